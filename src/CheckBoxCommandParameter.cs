@@ -1,0 +1,38 @@
+using Galvalia.Views;
+using System.Windows;
+using static DevExpress.Xpo.DB.MSSQLMessages;
+using Syncfusion.SfSkinManager;
+using Galvalia.Model;
+using DevExpress.Xpo;
+using Galvalia.Services;
+using Microsoft.EntityFrameworkCore;
+using Galvalia.Data;
+
+
+using MailKit.Net.Smtp;
+
+using MimeKit;
+
+using static Syncfusion.XlsIO.Parser.XlsToken;
+using DevExpress.Data.Filtering;
+using Syncfusion.PdfToImageConverter;
+using DevExpress.XtraEditors.DXErrorProvider;
+using DevExpress.Data.Browsing.Design;
+using Syncfusion.Windows.Shared;
+using System.Windows.Media.Animation;
+
+
+
+namespace Galvalia
+{
+    // Custom command parameter
+    public class CheckBoxCommandParameter
+    {
+        /// <summary>
+        /// Payload for a checkbox command. It carries the new checked state together with the grid
+        /// row it belongs to.
+        /// </summary>
+        public bool IsChecked { get; set; }
+        public ParentTestData RowData { get; set; }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.Windows;
+using static DevExpress.Xpo.DB.MSSQLMessages;
+using Syncfusion.SfSkinManager;
+using Galvalia.Model;
+using DevExpress.Xpo;
+using Galvalia.Services;
+using Microsoft.EntityFrameworkCore;
+using Galvalia.Data;
+
+
+using MailKit.Net.Smtp;
+
+using MimeKit;
+
+
+using static Syncfusion.XlsIO.Parser.XlsToken;
+using DevExpress.Data.Filtering;
+using Syncfusion.PdfToImageConverter;
+using DevExpress.XtraEditors.DXErrorProvider;
+using DevExpress.Data.Browsing.Design;
+using Syncfusion.Windows.Shared;
+using System.Windows.Media.Animation;
+
+
+
+namespace Galvalia
+{
+    /// <summary>
+    /// Daily closing figures, with gross, net and physical takings, the gap between them, advances
+    /// and credit. Values are set by the caller.
+    /// </summary>
+    public class ClotureObjectSource
+    {
+        public Decimal recettebrut { get; set; }
+        public Decimal recettenette { get; set; }
+        public Decimal recettephysique { get; set; }
+        public Decimal ecard { get; set; }
+        public Decimal acomptenv { get; set; }
+        public Decimal acompteav { get; set; }
+        public Decimal credit { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using DevExpress.Utils.About;
+
+namespace GalvaliaCM.Migrations
+{
+        /// <summary>
+        /// Migration configuration; the constructor sets nothing.
+        /// </summary>
+        internal class Configuration
+        {
+            public Configuration()
+            {
+        }
+    }
+}

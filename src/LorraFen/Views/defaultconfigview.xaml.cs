@@ -1,0 +1,65 @@
+using MimeKit.Cryptography;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Navigation;
+using LorraFen.Models;
+using LorraFen.Services;
+using LorraFen.ViewModels;
+
+namespace LorraFen.Views
+{
+    /// <summary>
+    /// Logique d'interaction pour defaultconfigView.xaml
+    /// </summary>
+    public partial class defaultconfigView : Window
+    {
+        public defaultconfigView()
+        {
+            InitializeComponent();
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            
+        }
+
+        private void Button_Click_1(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                // GoBack throws when the journal is empty, so it runs only when a previous page
+                // exists. Otherwise the click does nothing.
+                if (frame.NavigationService.CanGoBack == true )
+                {
+                    frame.NavigationService.GoBack();
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        private void Button_Click_2(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+              
+            
+                 // The frame starts on Pageconfig2, which becomes the first journal entry. A
+                 // failure here leaves the frame empty.
+                 frame.Navigate(new Pageconfig2());
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+    }
+}

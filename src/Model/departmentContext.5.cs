@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace Galvalia.Model
+{
+    public partial class departmentContext : DbContext
+    {
+        
+
+    }
+
+}

@@ -1,0 +1,6 @@
+namespace Galvalia.Model
+{
+    public partial class journalproduit
+    {
+    }
+}

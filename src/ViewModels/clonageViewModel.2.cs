@@ -1,0 +1,323 @@
+using DevExpress.Mvvm;
+using DevExpress.Mvvm.DataAnnotations;
+using DevExpress.Xpf.Core;
+using DevExpress.Xpf.Grid;
+using Galvalia.Model;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+
+namespace Galvalia.ViewModels
+{
+    public partial class clonageViewModel : ViewModelBase
+    {
+        /// <summary>
+        /// Plain auto-properties with no change notification of their own, so gridSelectionChanged2
+        /// raises PropertyChanged for each after recomputing them.
+        /// </summary>
+        public int lignetotal { get; set; }
+        public decimal totalqte { get; set; }
+        public decimal totalht { get; set; }
+        public decimal totalttc { get; set; }
+        [Command]
+        public void save(GridControl obj)
+        {
+            try
+            {
+                var x = obj.SelectedItems;
+                // An empty selection returns before any database work and leaves the dialog open.
+                if (x.Count == 0) return;
+                using (var service = new departmentContext())
+                {
+                    try
+                    {
+                        IsBusy = true;
+                        // The transaction is opened on the writing context so that all inserted
+                        // lines are committed together or not at all.
+                        service.Database.BeginTransaction();
+                        var ordre = 0;
+                        switch (MyTypedocument)
+                        {
+                            case "cfacture":
+                                // The new lines are numbered after the highest existing ordre of
+                                // the target document. The count check comes first because Max on
+                                // an empty sequence throws, so a document with no lines starts
+                                // numbering at 1. This reads through mycontext, not the service
+                                // context that writes the lines. An unknown MyTypedocument leaves
+                                // ordre at 0.
+                                if (mycalcul.Count(mycontext.detcfactures.Where(x => x.cfactureid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detcfactures.Where(x => x.cfactureid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            case "cdevis":
+                                if (mycalcul.Count(mycontext.detcdeviss.Where(x => x.cdevisid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detcdeviss.Where(x => x.cdevisid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            case "cbl":
+                                if (mycalcul.Count(mycontext.detcbls.Where(x => x.cblid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detcbls.Where(x => x.cblid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            case "ccommande":
+                                if (mycalcul.Count(mycontext.detccs.Where(x => x.ccommandeid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detccs.Where(x => x.ccommandeid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            case "ffacture":
+                                if (mycalcul.Count(mycontext.detffactures.Where(x => x.ffactureid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detffactures.Where(x => x.ffactureid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            case "fbl":
+                                if (mycalcul.Count(mycontext.detfbls.Where(x => x.fblid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detfbls.Where(x => x.fblid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            case "fdevis":
+                                if (mycalcul.Count(mycontext.detfdeviss.Where(x => x.fdevisid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detfdeviss.Where(x => x.fdevisid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            case "fcommande":
+                                if (mycalcul.Count(mycontext.detfcs.Where(x => x.fcommandeid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detfcs.Where(x => x.fcommandeid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            case "bontransfert":
+                                if (mycalcul.Count(mycontext.detbontransferts.Where(x => x.bontransfertid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detbontransferts.Where(x => x.bontransfertid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            case "cblt":
+                                if (mycalcul.Count(mycontext.detcblts.Where(x => x.cbltid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detcblts.Where(x => x.cbltid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            case "cbr":
+                                if (mycalcul.Count(mycontext.detcbrs.Where(x => x.cbrid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detcbrs.Where(x => x.cbrid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            case "cavoir":
+                                if (mycalcul.Count(mycontext.detcavoirs.Where(x => x.cavoirid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detcavoirs.Where(x => x.cavoirid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            case "fbr":
+                                if (mycalcul.Count(mycontext.detfbrs.Where(x => x.fbrid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detfbrs.Where(x => x.fbrid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            case "favoir":
+                                if (mycalcul.Count(mycontext.detfavoirs.Where(x => x.favoirid == Mydocumentid)) > 0)
+                                    ordre = mycontext.detfavoirs.Where(x => x.favoirid == Mydocumentid).Max(m => m.ordre);
+                                break;
+                            default:
+                                break;
+                        }
+                        foreach (var item in obj.SelectedItems)
+                        {
+                            // A selected item that is not a MyDocumentInfodet becomes null here.
+                            MyDocumentInfodet mysu = item as MyDocumentInfodet;
+
+                            // ordre is incremented before the product lookup, so a selected line
+                            // whose product is missing still uses up a number and leaves a gap in
+                            // the numbering.
+                            ordre = ordre + 1;
+                            var myprd = service.produits.Where(x => x.produitid == mysu.produitid).FirstOrDefault();
+                            decimal htachat;
+                            decimal ttcachat;
+                            // A missing product only shows a message. That line is not added, and
+                            // the loop goes on with the rest of the selection.
+                            if (myprd == null)
+                            {
+                                DXMessageBox.Show("Produit id " + mysu.produitid.ToString() + " n'existe pas");
+                            }
+                            else
+                            {
+                                // The ternary binds looser than the multiplication, so for
+                                // typeproduitid 3 htachat is cout_revient as is, while the charge
+                                // factor (1 + (dcachat + fodecachat) / 100) applies only to the
+                                // other branch. Example: dernachat 0, ht_achat 100, remise_achat
+                                // 10, dcachat 1, fodecachat 1 gives 100 * 0.9 * 1.02 = 91.8.
+                                htachat = myprd.typeproduitid == 3 ? myprd.cout_revient : (myprd.dernachat > 0 ? myprd.dernachat : myprd.ht_achat * (1 - myprd.remise_achat / 100)) * (1 + ((myprd.dcachat + myprd.fodecachat) / 100));
+                                // Unlike htachat, the type 3 branch here does apply the charge
+                                // factor before VAT. Continuing the example with tvaachat 19: 91.8
+                                // * 1.19 = 109.242. A non-zero dernachat replaces the discounted
+                                // ht_achat in both prices.
+                                ttcachat = myprd.typeproduitid == 3 ? myprd.cout_revient * (1 + ((myprd.dcachat + myprd.fodecachat) / 100)) * (1 + (myprd.tvaachat / 100)) : (myprd.dernachat > 0 ? myprd.dernachat : myprd.ht_achat * (1 - myprd.remise_achat / 100)) * (1 + ((myprd.dcachat + myprd.fodecachat) / 100)) * (1 + ((myprd.tvaachat) / 100));
+                                // Every case copies the amounts and taxes from the source line
+                                // unchanged. Only the document id, the order number and, where
+                                // set, the site and date come from this dialog.
+                                switch (MyTypedocument)
+                                {
+                                    case "cfacture":
+                                        // Client invoice, quote, delivery note and order lines
+                                        // carry the computed purchase prices htachat and ttcachat.
+                                        // The supplier-side, transfer, return and credit cases
+                                        // below do not set them.
+                                        service.detcfactures.Add(new detcfacture { cfactureid = this.Mydocumentid, produitid = mysu.produitid, taxefamilleid= mysu.taxefamille, qte = mysu.qte, ht = mysu.ht, ttc = mysu.ttc,totalht= mysu.totalht, totalhtnet = mysu.totalhtnet, totalttc = mysu.totalttc, totalttcnet = mysu.totalttcnet,remise=mysu.remise, remise2 = mysu.remise2, tva = mysu.tva,vtva= mysu.vtva, taxe1 = mysu.taxe1,vtaxe1= mysu.vtaxe1, taxe2 = mysu.taxe2,vtaxe2= mysu.vtaxe2, taxe3 = mysu.taxe3,vtaxe3= mysu.vtaxe3, taxe4 = mysu.taxe4,vtaxe4= mysu.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = mysu.description, htachat = htachat, ttcachat = ttcachat });
+                                        break;
+                                    case "cdevis":
+                                        // Quote lines get no siteid or date, unlike most other
+                                        // document types.
+                                        service.detcdeviss.Add(new detcdevis { cdevisid = this.Mydocumentid, produitid = mysu.produitid, taxefamilleid= mysu.taxefamille,qte = mysu.qte, ht = mysu.ht, ttc = mysu.ttc, totalht = mysu.totalht, totalhtnet = mysu.totalhtnet, totalttc = mysu.totalttc, totalttcnet = mysu.totalttcnet, remise = mysu.remise, remise2 = mysu.remise2, tva = mysu.tva, vtva = mysu.vtva, taxe1 = mysu.taxe1, vtaxe1 = mysu.vtaxe1, taxe2 = mysu.taxe2, vtaxe2 = mysu.vtaxe2, taxe3 = mysu.taxe3, vtaxe3 = mysu.vtaxe3, taxe4 = mysu.taxe4, vtaxe4 = mysu.vtaxe4, ordre = ordre, description = mysu.description, htachat = htachat, ttcachat = ttcachat });
+                                        break;
+                                    case "cbl":
+                                        service.detcbls.Add(new detcbl { cblid = this.Mydocumentid, produitid = mysu.produitid, taxefamilleid = mysu.taxefamille,qte = mysu.qte, ht = mysu.ht, ttc = mysu.ttc, totalht = mysu.totalht, totalhtnet = mysu.totalhtnet, totalttc = mysu.totalttc, totalttcnet = mysu.totalttcnet, remise = mysu.remise, remise2 = mysu.remise2, tva = mysu.tva, vtva = mysu.vtva, taxe1 = mysu.taxe1, vtaxe1 = mysu.vtaxe1, taxe2 = mysu.taxe2, vtaxe2 = mysu.vtaxe2, taxe3 = mysu.taxe3, vtaxe3 = mysu.vtaxe3, taxe4 = mysu.taxe4, vtaxe4 = mysu.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = mysu.description, htachat = htachat, ttcachat = ttcachat });
+                                        break;
+                                    case "ccommande":
+                                        service.detccs.Add(new detcc { ccommandeid = this.Mydocumentid, produitid = mysu.produitid, taxefamilleid = mysu.taxefamille,qte = mysu.qte, ht = mysu.ht, ttc = mysu.ttc, totalht = mysu.totalht, totalhtnet = mysu.totalhtnet, totalttc = mysu.totalttc, totalttcnet = mysu.totalttcnet, remise = mysu.remise, remise2 = mysu.remise2, tva = mysu.tva, vtva = mysu.vtva, taxe1 = mysu.taxe1, vtaxe1 = mysu.vtaxe1, taxe2 = mysu.taxe2, vtaxe2 = mysu.vtaxe2, taxe3 = mysu.taxe3, vtaxe3 = mysu.vtaxe3, taxe4 = mysu.taxe4, vtaxe4 = mysu.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = mysu.description, htachat = htachat, ttcachat = ttcachat });
+                                        break;
+                                    case "ffacture":
+                                        service.detffactures.Add(new detffacture { ffactureid = this.Mydocumentid, produitid = mysu.produitid, taxefamilleid = mysu.taxefamille,qte = mysu.qte, ht = mysu.ht, ttc = mysu.ttc, totalht = mysu.totalht, totalhtnet = mysu.totalhtnet, totalttc = mysu.totalttc, totalttcnet = mysu.totalttcnet, remise = mysu.remise, remise2 = mysu.remise2, tva = mysu.tva, vtva = mysu.vtva, taxe1 = mysu.taxe1, vtaxe1 = mysu.vtaxe1, taxe2 = mysu.taxe2, vtaxe2 = mysu.vtaxe2, taxe3 = mysu.taxe3, vtaxe3 = mysu.vtaxe3, taxe4 = mysu.taxe4, vtaxe4 = mysu.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = mysu.description });
+                                        break;
+                                    case "fcommande":
+                                        service.detfcs.Add(new detfc { fcommandeid = this.Mydocumentid, produitid = mysu.produitid, taxefamilleid = mysu.taxefamille,qte = mysu.qte, ht = mysu.ht, ttc = mysu.ttc, totalht = mysu.totalht, totalhtnet = mysu.totalhtnet, totalttc = mysu.totalttc, totalttcnet = mysu.totalttcnet, remise = mysu.remise, remise2 = mysu.remise2, tva = mysu.tva, vtva = mysu.vtva, taxe1 = mysu.taxe1, vtaxe1 = mysu.vtaxe1, taxe2 = mysu.taxe2, vtaxe2 = mysu.vtaxe2, taxe3 = mysu.taxe3, vtaxe3 = mysu.vtaxe3, taxe4 = mysu.taxe4, vtaxe4 = mysu.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = mysu.description });
+                                        break;
+                                    case "fbl":
+                                        service.detfbls.Add(new detfbl { fblid = this.Mydocumentid, produitid = mysu.produitid, taxefamilleid = mysu.taxefamille,qte = mysu.qte, ht = mysu.ht, ttc = mysu.ttc, totalht = mysu.totalht, totalhtnet = mysu.totalhtnet, totalttc = mysu.totalttc, totalttcnet = mysu.totalttcnet, remise = mysu.remise,remise2 = mysu.remise2, tva = mysu.tva, vtva = mysu.vtva, taxe1 = mysu.taxe1, vtaxe1 = mysu.vtaxe1, taxe2 = mysu.taxe2, vtaxe2 = mysu.vtaxe2, taxe3 = mysu.taxe3, vtaxe3 = mysu.vtaxe3, taxe4 = mysu.taxe4, vtaxe4 = mysu.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = mysu.description });
+                                        break;
+                                    case "fdevis":
+                                        // Supplier quote lines, like client quotes, get no siteid
+                                        // or date.
+                                        service.detfdeviss.Add(new detfdevis { fdevisid = this.Mydocumentid, produitid = mysu.produitid, taxefamilleid = mysu.taxefamille,qte = mysu.qte, ht = mysu.ht, ttc = mysu.ttc, totalht = mysu.totalht, totalhtnet = mysu.totalhtnet, totalttc = mysu.totalttc, totalttcnet = mysu.totalttcnet, remise = mysu.remise, remise2 = mysu.remise2, tva = mysu.tva, vtva = mysu.vtva, taxe1 = mysu.taxe1, vtaxe1 = mysu.vtaxe1, taxe2 = mysu.taxe2, vtaxe2 = mysu.vtaxe2, taxe3 = mysu.taxe3, vtaxe3 = mysu.vtaxe3, taxe4 = mysu.taxe4, vtaxe4 = mysu.vtaxe4, ordre = ordre, description = mysu.description});
+                                        break;
+                                    case "bontransfert":
+                                        // A transfer line is the only kind that also records the
+                                        // receiving site, taken from Mysite2id.
+                                        service.detbontransferts.Add(new detbontransfert { bontransfertid = this.Mydocumentid, produitid = mysu.produitid, taxefamilleid = mysu.taxefamille, qte = mysu.qte, ht = mysu.ht, ttc = mysu.ttc, totalht = mysu.totalht, totalhtnet = mysu.totalhtnet, totalttc = mysu.totalttc, totalttcnet = mysu.totalttcnet, remise = mysu.remise, remise2 = mysu.remise2, tva = mysu.tva, vtva = mysu.vtva, taxe1 = mysu.taxe1, vtaxe1 = mysu.vtaxe1, taxe2 = mysu.taxe2, vtaxe2 = mysu.vtaxe2, taxe3 = mysu.taxe3, vtaxe3 = mysu.vtaxe3, taxe4 = mysu.taxe4, vtaxe4 = mysu.vtaxe4, siteid = Mysiteid, siterecepteurid= Mysite2id, date = DateTime.Now, ordre = ordre, description = mysu.description });
+                                        break;
+                                    case "fbr":
+                                        service.detfbrs.Add(new detfbr { fbrid = this.Mydocumentid, produitid = mysu.produitid, taxefamilleid = mysu.taxefamille,qte = mysu.qte, ht = mysu.ht, ttc = mysu.ttc, totalht = mysu.totalht, totalhtnet = mysu.totalhtnet, totalttc = mysu.totalttc, totalttcnet = mysu.totalttcnet, remise = mysu.remise, remise2 = mysu.remise2, tva = mysu.tva, vtva = mysu.vtva, taxe1 = mysu.taxe1, vtaxe1 = mysu.vtaxe1, taxe2 = mysu.taxe2, vtaxe2 = mysu.vtaxe2, taxe3 = mysu.taxe3, vtaxe3 = mysu.vtaxe3, taxe4 = mysu.taxe4, vtaxe4 = mysu.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = mysu.description });
+                                        break;
+                                    case "favoir":
+                                        service.detfavoirs.Add(new detfavoir { favoirid = this.Mydocumentid, produitid = mysu.produitid, taxefamilleid = mysu.taxefamille,qte = mysu.qte, ht = mysu.ht, ttc = mysu.ttc, totalht = mysu.totalht, totalhtnet = mysu.totalhtnet, totalttc = mysu.totalttc, totalttcnet = mysu.totalttcnet, remise = mysu.remise, remise2 = mysu.remise2, tva = mysu.tva, vtva = mysu.vtva, taxe1 = mysu.taxe1, vtaxe1 = mysu.vtaxe1, taxe2 = mysu.taxe2, vtaxe2 = mysu.vtaxe2, taxe3 = mysu.taxe3, vtaxe3 = mysu.vtaxe3, taxe4 = mysu.taxe4, vtaxe4 = mysu.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = mysu.description });
+                                        break;
+                                    case "cbr":
+                                        service.detcbrs.Add(new detcbr { cbrid = this.Mydocumentid, produitid = mysu.produitid, taxefamilleid = mysu.taxefamille,qte = mysu.qte, ht = mysu.ht, ttc = mysu.ttc, totalht = mysu.totalht, totalhtnet = mysu.totalhtnet, totalttc = mysu.totalttc, totalttcnet = mysu.totalttcnet, remise = mysu.remise, remise2 = mysu.remise2, tva = mysu.tva, vtva = mysu.vtva, taxe1 = mysu.taxe1, vtaxe1 = mysu.vtaxe1, taxe2 = mysu.taxe2, vtaxe2 = mysu.vtaxe2, taxe3 = mysu.taxe3, vtaxe3 = mysu.vtaxe3, taxe4 = mysu.taxe4, vtaxe4 = mysu.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = mysu.description });
+                                        break;
+                                    case "cavoir":
+                                        service.detcavoirs.Add(new detcavoir { cavoirid = this.Mydocumentid, produitid = mysu.produitid, taxefamilleid = mysu.taxefamille,qte = mysu.qte, ht = mysu.ht, ttc = mysu.ttc, totalht = mysu.totalht, totalhtnet = mysu.totalhtnet, totalttc = mysu.totalttc, totalttcnet = mysu.totalttcnet, remise = mysu.remise, remise2 = mysu.remise2, tva = mysu.tva, vtva = mysu.vtva, taxe1 = mysu.taxe1, vtaxe1 = mysu.vtaxe1, taxe2 = mysu.taxe2, vtaxe2 = mysu.vtaxe2, taxe3 = mysu.taxe3, vtaxe3 = mysu.vtaxe3, taxe4 = mysu.taxe4, vtaxe4 = mysu.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = mysu.description });
+                                        break;
+                                    default:
+                                        break;
+                                }
+                            }
+                        }
+                        // All lines are saved in a single SaveChanges call, so one failing row
+                        // aborts the whole batch and leads to the rollback below.
+                        service.SaveChanges();
+                        service.Database.CommitTransaction();
+                        IsBusy = false;
+                        RaisePropertyChanged("IsBusy");
+                    }
+                    catch (Exception)
+                    {
+                        // The exception is swallowed here. IsBusy is not reset on this path, and
+                        // the window is still closed below without a message.
+                        service.Database.RollbackTransaction();
+                    }
+                }
+                // The window closes after both commit and rollback. It stays open only when the
+                // selection is empty or an error escapes the inner handler.
+                Close(mywindow);
+               
+            }
+            catch (Exception ex)
+            {
+                DXMessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Any failure while closing is reported in a message box rather than thrown back to the
+        /// caller.
+        /// </summary>
+        [Command]
+        public void Close(Window mywindow)
+        {
+            try
+            {
+                mywindow.Close();
+            }
+            catch (Exception ex)
+            {
+                DXMessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// A new document type reloads the list through afficherdocument(0, 0). Setting the same
+        /// value or null does not trigger a reload.
+        /// </summary>
+        public TypeDocumentclon SelectedTypeClon
+        {
+            get { return _selectedTypeClon; }
+            set
+            {
+                // This equality check stops a repeated selection from raising the change event and
+                // reloading the list.
+                if (_selectedTypeClon == value)
+                    return;
+                _selectedTypeClon = value;
+                RaisePropertyChanged(nameof(SelectedTypeClon));
+                if (_selectedTypeClon != null)
+                {
+
+                    try
+                    {
+                        afficherdocument(0, 0);
+
+                    }
+                    catch (Exception ex)
+                    {
+                        DXMessageBox.Show(ex.Message);
+                    }
+                }
+            }
+        }
+
+        public virtual DateTime? datedebut { get; set; }
+        public virtual DateTime? datefin { get; set; }
+        /// <summary>
+        /// Assigning a new list replaces the grid source entirely and raises the change event each
+        /// time, even when the same list is assigned again.
+        /// </summary>
+        public List<MyDocumentInfodet> lstMyDocumentInfodet
+        {
+            get { return _lstMyDocumentInfodet; }
+            set
+            {
+                _lstMyDocumentInfodet = value;
+                RaisePropertyChanged(nameof(lstMyDocumentInfodet));
+            }
+        }
+
+        public List<object> SelectedValues { get; set; }
+        /// <summary>
+        /// Recomputes the footer totals from the grid's current selection each time the selection
+        /// changes.
+        /// </summary>
+        [Command]
+        public void gridSelectionChanged2(GridControl obj)
+        {
+            try
+            {
+                // The totals are reset and rebuilt from the whole selection rather than adjusted
+                // by the change, so they always reflect exactly what is selected now.
+                lignetotal = 0;
+                totalqte = 0;
+                totalht = 0;
+                totalttc = 0;
+                foreach (var item in obj.SelectedItems)
+                {
+                    MyDocumentInfodet i = item as MyDocumentInfodet;
+
+                    lignetotal = lignetotal + 1;
+                    // Sums use the source line's totalht and totalttc as stored, not qte times
+                    // unit price.
+                    totalqte = totalqte + i.qte;
+                    totalht = totalht + i.totalht;
+                    totalttc = totalttc + i.totalttc;
+                }
+                // Property names are passed as strings, so renaming one of the total properties
+                // also requires updating these names.
+                RaisePropertyChanged("lignetotal");
+                RaisePropertyChanged("totalqte");
+                RaisePropertyChanged("totalht");
+                RaisePropertyChanged("totalttc");
+            }
+            catch (Exception) { }
+        }
+    }
+}

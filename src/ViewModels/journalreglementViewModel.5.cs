@@ -1,0 +1,6 @@
+using DevExpress.Mvvm;
+
+namespace Galvalia.ViewModels {
+    public partial class journalreglementViewModel : ViewModelBase {
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using ENTREPRISE.Model;
+using Galvalia.Model;
+using Galvalia.Components;
+using DevExpress.Xpf.Core;
+using Galvalia.Localization;
+using ENTREPRISE.ViewModels;
+using System.Data.Common;
+using ENTREPRISE.Stocks;
+namespace Galvalia.Views
+{
+    /// <summary>
+    /// Interaction logic for centrechargeView.xaml
+    /// </summary>
+    public partial class centrechargeView : UserControl
+    {
+        public centrechargeView()
+        {
+            try
+            {
+                this.InitializeComponent();
+
+            }
+            catch (Exception Ex) { }
+        }
+
+        /// <summary>
+        /// Not referenced by the markup shown; it has no effect.
+        /// </summary>
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+
+        }
+    }
+}

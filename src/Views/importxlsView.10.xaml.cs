@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Galvalia.Views
+{
+    public partial class importxlsView : Window
+    {
+    }
+}

@@ -1,0 +1,446 @@
+using DevExpress.Data.Filtering.Helpers;
+using DevExpress.Xpf.Grid;
+using Galvalia.Model;
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Media;
+
+
+namespace Galvalia.Views
+{
+    public partial class Inventairesearch : Window, INotifyPropertyChanged
+    {
+        public departmentContext mycontext
+        {
+            // The context is created on first access and reused afterwards, so every lookup in
+            // this window shares one instance unless it is replaced through the setter.
+            get { return _context ?? (_context = new departmentContext()); }
+            set
+            {
+                _context = value;
+                RaisePropertyChanged("mycontext");
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        private void RaisePropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+        }
+        departmentContext _context;
+        ObservableCollection<Column> _Columns;
+        inventaire Entity { get; set; }
+        int Mysiteid { get; set; }
+        bool ispartiel { get; set; }
+        /// <summary>
+        /// The count's partial flag and site are copied from the inventory passed in when the
+        /// window opens.
+        /// </summary>
+        public Inventairesearch(inventaire _Entity)
+        {
+            try
+            {
+                InitializeComponent();
+                Entity = _Entity;
+                ispartiel = _Entity.ispartiel;
+                Mysiteid = _Entity.siteid;
+            }
+            catch (Exception)
+            {
+            }
+
+        }
+
+        /// <summary>
+        /// Picks the first stored view for the detail view class, creates a standard one when the
+        /// class does not exist yet, then builds the grid from it.
+        /// </summary>
+        private void initcolumns()
+        {
+            try
+            {
+                // Columns are only built when the grid has none, so a repeated call does not add
+                // every column a second time.
+                if (gridControl.Columns == null || !gridControl.Columns.Any())
+                {
+                    var listmv = mydbinit.GetListMasterview("detailinventaireView", mycontext);
+                    var myview = 0;
+                    if (!listmv.Any())
+                    {
+                        // This checks for the view class row itself, not for its views. The
+                        // standard view is only inserted when the class is absent too. If the
+                        // class exists but no view is returned, myview stays 0.
+                        var mytest = mycontext.masterviewclasses.AsNoTracking().Where(x => x.libelle == "detailinventaireView").FirstOrDefault();
+                        if (mytest == null)
+                        {
+                            try
+                            {
+                                // The new class and its standard view are saved through their own
+                                // short-lived context, separate from mycontext.
+                                using (departmentContext mc = new departmentContext())
+                                {
+                                    mc.masterviewclasses.Add(new Galvalia.Model.masterviewclasse
+                                    {
+                                        libelle = "detailinventaireView",
+                                        tablename = "detinventaire",
+                                        titre = "Détails Inventaire",
+                                        isvisible = true
+
+                                    });
+                                    mc.masterviews.Add(new Galvalia.Model.masterview
+                                    {
+                                        classename = "detailinventaireView",
+                                        libelle = "Standard",
+                                        standard = true,
+                                        ispublic = true,
+                                        showcriteria = true,
+                                        showsummary = true,
+                                        allowfiltermulticolumn = true,
+                                        allowresizecolumn = true,
+                                        allowSorting = true
+                                    });
+                                    mc.SaveChanges();
+                                }
+
+                            }
+                            catch (Exception)
+                            {
+                            }
+                            // The list is read again after saving so the view id generated by the
+                            // insert can be picked up. If the save threw, the list may still be
+                            // empty and myview stays 0.
+                            listmv = mydbinit.GetListMasterview("detailinventaireView", mycontext);
+                            if (listmv != null && listmv.Any())
+                            {
+                                myview = listmv.FirstOrDefault().masterviewid;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        // When several views exist, the first one returned is used.
+                        myview = listmv.FirstOrDefault().masterviewid;
+                    }
+                    Affectcolumns(myview, "detailinventaireView");
+                }
+
+
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public ObservableCollection<Column> Columns
+        {
+            get
+            {
+                try
+                {
+                    return _Columns;
+                }
+                catch (Exception)
+                {
+                }
+                return null;
+            }
+
+            set
+            {
+                _Columns = value;
+                RaisePropertyChanged("Columns");
+            }
+        }
+
+        /// <summary>
+        /// Applies a stored view to the grid: search panel, filter row, totals, resizing, column
+        /// list, summaries and sort order. Nothing changes when the view is not found.
+        /// </summary>
+        public void Affectcolumns(int viewid, string classename)
+        {
+            try
+            {
+                var myview = mydbinit.GetMasterview(classename, viewid, mycontext);
+                if (myview != null)
+                {
+                    gridControl.View.ShowSearchPanelMode = myview.allowfiltermulticolumn ? ShowSearchPanelMode.Always : DevExpress.Xpf.Grid.ShowSearchPanelMode.Never;
+                    // A position of 0 means Center, 1 means Stretch and 2 means Right. Any other
+                    // value, negative ones included, gives Left.
+                    gridControl.View.SearchPanelHorizontalAlignment = myview.filtermulticolumnposition == 0 ? HorizontalAlignment.Center : (myview.filtermulticolumnposition == 1 ? HorizontalAlignment.Stretch : (myview.filtermulticolumnposition == 2 ? HorizontalAlignment.Right : HorizontalAlignment.Left));
+                    (gridControl.View as TableView).ShowAutoFilterRow = !myview.hidefilterrow;
+                    gridControl.View.ShowTotalSummary = myview.showsummary;
+                    (gridControl.View as TableView).AllowResizing = myview.allowresizecolumn;
+                    var showcriteria = myview.showcriteria;
+                    // Only visible detail rows are used, and their ordree value sets the
+                    // left-to-right column order. The rows are read without tracking.
+                    var colcontained = mycontext.masterviewdets.AsNoTracking().Where(x => x.masterviewid == viewid && x.visible == true).OrderBy(x => x.ordree).ToList();
+                    ObservableCollection<Column> mycolumns = new ObservableCollection<Column>();
+
+                    List<Column> myresult = new List<Column>();
+                    // Columns is reset to an empty collection. The generated columns are added
+                    // directly to gridControl.Columns instead.
+                    Columns = new ObservableCollection<Column>();
+
+                    foreach (var item in colcontained)
+                    {
+                        // A missing or non-positive minimum width becomes 100. The row is not
+                        // tracked, so this change stays in memory. After this step the MinWidth
+                        // fallback below never applies.
+                        if (item.minlargeur <= 0)
+                        {
+                            item.minlargeur = 100;
+                        }
+                        // Column types are matched on full CLR type names as stored in the view.
+                        // Any name not listed falls through to the plain text column.
+                        if (item.coltype == "System.Int64")
+                        {
+
+                            // MaxWidth never drops below MinWidth. For example, min 120 and max 0
+                            // give MaxWidth 120, which pins the column at 120 even though Width
+                            // asks for 100.
+                            gridControl.Columns.Add(new GridColumn
+                            {
+                                FieldName = item.libelle,
+                                Header = item.caption,
+                                AutoFilterCriteria = ClauseType.Equals,
+                                ColumnFilterMode = DevExpress.Xpf.Grid.ColumnFilterMode.DisplayText,
+                                MinWidth = item.minlargeur > 0 ? item.minlargeur : 100,
+                                MaxWidth = item.maxlargeur > item.minlargeur ? item.maxlargeur : item.minlargeur,
+                                Width = new GridColumnWidth(100, GridColumnUnitType.Pixel),
+
+                                ShowCriteriaInAutoFilterRow = true,
+                                AllowConditionalFormattingMenu = true,
+                                EditSettings = new DevExpress.Xpf.Editors.Settings.TextEditSettings { HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default}
+                                                                                                                      
+                            });
+                        }
+                        else if (item.coltype == "System.Decimal")
+                        {
+                            // stockreel is the only column given AllowEditing explicitly, so it is
+                            // the field meant to take the counted quantity.
+                            if (item.libelle == "stockreel")
+                            {
+                                gridControl.Columns.Add(new GridColumn
+                                {
+                                    FieldName = item.libelle,
+                                    Header = item.caption,
+                                    AutoFilterCriteria = ClauseType.Equals,
+                                    ColumnFilterMode = DevExpress.Xpf.Grid.ColumnFilterMode.Value,
+                                    MinWidth = item.minlargeur > 0 ? item.minlargeur : 100,
+                                    MaxWidth = item.maxlargeur > item.minlargeur ? item.maxlargeur : item.minlargeur,
+                                    Width = new GridColumnWidth(100, GridColumnUnitType.Pixel),
+
+                                    ShowCriteriaInAutoFilterRow = true,
+                                    AllowConditionalFormattingMenu = true,
+                                    AllowEditing = DevExpress.Utils.DefaultBoolean.True,
+                                    EditSettings = new DevExpress.Xpf.Editors.Settings.SpinEditSettings
+                                    {
+                                        DisplayFormat = !string.IsNullOrEmpty(item.displayformat) ? item.displayformat : "{0:### ### ##0.000}",
+
+                                    }
+                                });
+                            }
+                            else
+                            {
+                                gridControl.Columns.Add(new GridColumn
+                                {
+                                    FieldName = item.libelle,
+                                    Header = item.caption,
+                                    AutoFilterCriteria = ClauseType.Equals,
+                                    ColumnFilterMode = DevExpress.Xpf.Grid.ColumnFilterMode.Value,
+                                    MinWidth = item.minlargeur > 0 ? item.minlargeur : 100,
+                                    MaxWidth = item.maxlargeur > item.minlargeur ? item.maxlargeur : item.minlargeur,
+                                    Width = new GridColumnWidth(100, GridColumnUnitType.Pixel),
+
+                                    ShowCriteriaInAutoFilterRow = true,
+                                    AllowConditionalFormattingMenu = true,
+                                    EditSettings = new DevExpress.Xpf.Editors.Settings.SpinEditSettings
+                                    {
+                                        DisplayFormat = !string.IsNullOrEmpty(item.displayformat) ? item.displayformat : "{0:### ### ##0.000}",
+
+                                    }
+                                });
+                            }
+                        }
+                        else if (item.coltype == "System.Boolean")
+                        {
+                            gridControl.Columns.Add(new GridColumn
+                            {
+                                FieldName = item.libelle,
+                                Header = item.caption,
+                                AutoFilterCriteria = ClauseType.Equals,
+                                MinWidth = item.minlargeur > 0 ? item.minlargeur : 100,
+                                MaxWidth = item.maxlargeur > item.minlargeur ? item.maxlargeur : item.minlargeur,
+                                Width = new GridColumnWidth(100, GridColumnUnitType.Pixel),
+
+                                ShowCriteriaInAutoFilterRow = true,
+                                AllowConditionalFormattingMenu = true,
+                                EditSettings = new DevExpress.Xpf.Editors.Settings.CheckEditSettings { IsThreeState = false, NullValue = false}
+                            });
+                        }
+                        else if (item.coltype == "System.DateTime")
+                        {
+                            gridControl.Columns.Add(new GridColumn
+                            {
+                                FieldName = item.libelle,
+                                Header = item.caption,
+                                ColumnFilterMode = DevExpress.Xpf.Grid.ColumnFilterMode.DisplayText,
+                                MinWidth = item.minlargeur > 0 ? item.minlargeur : 100,
+                                MaxWidth = item.maxlargeur > item.minlargeur ? item.maxlargeur : item.minlargeur,
+                                Width = new GridColumnWidth(100, GridColumnUnitType.Pixel),
+
+                                ShowCriteriaInAutoFilterRow = true,
+                                AllowConditionalFormattingMenu = true,
+                                EditSettings = new DevExpress.Xpf.Editors.Settings.DateEditSettings
+                                {
+                                    DisplayFormat = !string.IsNullOrEmpty(item.displayformat) ? item.displayformat : "dd/MM/yyyy",
+
+                                }
+                            });
+                        }
+                        else
+                        {
+                            gridControl.Columns.Add(new GridColumn
+                            {
+                                FieldName = item.libelle,
+                                Header = item.caption,
+                                AutoFilterCriteria = ClauseType.Contains,
+                                ColumnFilterMode = DevExpress.Xpf.Grid.ColumnFilterMode.DisplayText,
+                                MinWidth = item.minlargeur > 0 ? item.minlargeur : 100,
+                                MaxWidth = item.maxlargeur > item.minlargeur ? item.maxlargeur : item.minlargeur,
+                                Width = new GridColumnWidth(100, GridColumnUnitType.Pixel),
+                                ShowCriteriaInAutoFilterRow = true,
+                                AllowConditionalFormattingMenu = true,
+                                EditSettings = new DevExpress.Xpf.Editors.Settings.TextEditSettings {MaxWidth = item.maxlargeur, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default}
+                                                        
+                            });
+                        }
+                    }
+                    // The data is refreshed once after all columns are added, before summaries and
+                    // sorting are applied.
+                    this.gridControl.RefreshData();
+                    if (myview.showsummary)
+                    {
+                        // The row count is attached to the first column that is not a total, so
+                        // the count and the sums show under different columns. With no such
+                        // column, no count is shown.
+                        var headchildfield = colcontained.Where(x => x.istotal == false).FirstOrDefault();
+                        if (headchildfield != null)
+                        {
+                            gridControl.TotalSummary.Add(new GridSummaryItem
+                            {
+                                SummaryType = DevExpress.Data.SummaryItemType.Count,
+                                FieldName = headchildfield.libelle,
+                                DisplayFormat = "{0}"
+                            });
+                        }
+
+                        // Each total column gets a sum. It uses that column's display format, or
+                        // three decimals by default.
+                        foreach (var item in colcontained.Where(x => x.istotal))
+                        {
+                            gridControl.TotalSummary.Add(new GridSummaryItem
+                            {
+                                SummaryType = DevExpress.Data.SummaryItemType.Sum,
+                                FieldName = item.libelle,
+                                DisplayFormat = !string.IsNullOrEmpty(item.displayformat) ? item.displayformat : "{0:### ### ##0.000}",
+                            });
+                        }
+                    }
+                    if (myview.allowSorting)
+                    {
+                        var mysort = myview.masterviewtrie;
+                        if (mysort != null)
+                        {
+                            // Existing sorting is cleared first so the stored keys are not stacked
+                            // on top of an earlier sort.
+                            gridControl.ClearSorting();
+                            // ordree ranks the sort keys, with the lowest applied first.
+                            foreach (var item in mysort.OrderBy(x => x.ordree))
+                            {
+                                // Only the exact text "Ascending" sorts ascending. Any other
+                                // tritype value, including null, sorts descending.
+                                var mysortinfo = new GridSortInfo(item.libelle, item.tritype == "Ascending" ? ListSortDirection.Ascending : ListSortDirection.Descending);
+                                gridControl.SortInfo.Add(mysortinfo);
+                            }
+                        }
+                    }
+                    if (gridControl.Columns.Count > 0)
+                    {
+                        // The first column in ordree order is pinned to the left so it stays
+                        // visible while scrolling horizontally.
+                        gridControl.Columns[0].Fixed = FixedStyle.Left;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+      
+        
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+        private void Window_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+
+        }
+
+        private void btadd_Click(object sender, RoutedEventArgs e)
+        {
+            
+        }
+
+        private void btn_Cancel_Click(object sender, RoutedEventArgs e)
+        {
+           
+            this.Close();
+        }
+
+      
+
+        private void btafficher_Click(object sender, RoutedEventArgs e)
+        {
+            
+        }
+        
+
+        private void TableView_ValidateCell(object sender, GridCellValidationEventArgs e)
+        {
+           
+        }
+
+       
+
+           
+        private void TableView_CustomCellAppearance(object sender, CustomCellAppearanceEventArgs e)
+        {
+            
+        }
+
+        private void TableView_Loaded(object sender, RoutedEventArgs e)
+        {
+            
+        }
+
+        private void TableView_CellValueChanged(object sender, CellValueChangedEventArgs e)
+        {
+        }
+
+        private void TableView_CellValueChanging(object sender, CellValueChangedEventArgs e)
+        {
+           
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Windows;
+using System.Windows.Controls;
+using LorraFen.BusinessLogic;
+using LorraFen.BusinessObjects;
+using System.Management;
+using System.Windows.Markup;
+using DevExpress.XtraPrinting.Shape.Native;
+
+namespace Galvalia.Views
+{
+    /// <summary>
+    /// Logique d'interaction pour listbonachatsview.xaml
+    /// </summary>
+    public partial class ListBonAchatsView : UserControl
+    {
+        /// <summary>
+        /// The constructor only loads the XAML, whose layout is a single empty Grid.
+        /// </summary>
+        public ListBonAchatsView()
+        {
+
+           
+            InitializeComponent();
+           
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using DevExpress.Xpf.Grid.LookUp;
+using FastReport.Export.PdfSimple;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using LorraFen.Models;
+using LorraFen.ViewModels;
+
+namespace Galvalia.Views
+{
+    /// <summary>
+    /// Logique d'interaction pour reglementffacturedetview.xaml
+    /// </summary>
+    public partial class reglementffacturedetView : UserControl
+    {
+        /// <summary>
+        /// Failures while loading the XAML are shown in a message box, and the control is still
+        /// created.
+        /// </summary>
+        public reglementffacturedetView()
+        {
+            try
+            {
+                InitializeComponent();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+    }
+}

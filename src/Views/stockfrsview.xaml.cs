@@ -1,0 +1,48 @@
+using DevExpress.Mvvm;
+using DevExpress.Xpf.Bars;
+using DevExpress.Xpf.WindowsUI;
+using Galvalia.Converts;
+using Galvalia.Model;
+using Galvalia.Toolbox;
+using Syncfusion.Data.Extensions;
+using Syncfusion.UI.Xaml.Grid;
+using Syncfusion.UI.Xaml.Grid.Converter;
+using Syncfusion.Windows.Shared;
+using Syncfusion.Windows.Tools.Controls;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Galvalia.Views
+{
+    /// <summary>
+    /// Logique d'interaction pour stockfrsview.xaml
+    /// </summary>
+    public partial class stockfrsView : UserControl
+    {
+        /// <summary>
+        /// Supplier stock view; failures in InitializeComponent are swallowed and leave an empty
+        /// control.
+        /// </summary>
+        public stockfrsView()
+        {
+            try
+            {
+                InitializeComponent();
+            }
+            catch (Exception)
+            {
+            }
+
+        }
+        public string Id { get; set; }
+        public string Title { get; set; }
+        /// <summary>
+        /// Always reports Dock, the same state as the other docked stock views.
+        /// </summary>
+        public DockState State
+        {
+            get { return DockState.Dock; }
+        }
+    }
+}

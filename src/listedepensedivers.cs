@@ -1,0 +1,35 @@
+using System.Windows;
+using static DevExpress.Xpo.DB.MSSQLMessages;
+using Syncfusion.SfSkinManager;
+using Galvalia.Model;
+using DevExpress.Xpo;
+using Galvalia.Services;
+using Microsoft.EntityFrameworkCore;
+using Galvalia.Data;
+
+
+using MailKit.Net.Smtp;
+
+using MimeKit;
+
+
+using static Syncfusion.XlsIO.Parser.XlsToken;
+using DevExpress.Data.Filtering;
+using Syncfusion.PdfToImageConverter;
+using DevExpress.XtraEditors.DXErrorProvider;
+using DevExpress.Data.Browsing.Design;
+using Syncfusion.Windows.Shared;
+using System.Windows.Media.Animation;
+
+namespace Galvalia
+{
+    /// <summary>
+    /// Miscellaneous expense row: label, family and amount.
+    /// </summary>
+    public class listedepensedivers
+    {
+        public string libelle { get; set; }
+        public string famillelibelle { get; set; }
+        public decimal montant { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.ComponentModel;
+using System.Windows.Controls;
+
+namespace Galvalia
+{
+    public partial class releveclientmultipleView : UserControl, INotifyPropertyChanged
+    {
+    }
+}
