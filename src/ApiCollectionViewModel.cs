@@ -9,7 +9,6 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Galvalia.Helpers;
 using Galvalia.Model;
 using Galvalia.Models;
 using Galvalia.Services;
@@ -37,7 +36,6 @@ using System.IO;
 using MahApps.Metro;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.LayoutControl;
-using Galvalia.Model.cartemotif;
 using System.Dynamic;
 
 namespace Galvalia

@@ -6,7 +6,6 @@ using Galvalia.Model;
 using DevExpress.Xpo;
 using Galvalia.Services;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Data;
 
 
 using MailKit.Net.Smtp;

@@ -4,7 +4,6 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using Galvalia.Models;
 using Galvalia.ViewModels;
-using Galvalia.Views.CRM;
 using RepositoryGalvalia;
 using System;
 using System.Windows;

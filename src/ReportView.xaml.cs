@@ -5,11 +5,8 @@ using Galvalia;
 
 using DevExpress.Data.Filtering;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Data;
 using Galvalia.Model;
-using Galvalia.Model.Models;
 using Galvalia.Views;
-using Galvalia.ViewModel;
 using DevExpress.Mvvm.UI;
 using DevExpress.Xpo;
 using Galvalia.ViewModels;

@@ -21,17 +21,13 @@ using DevExpress.Xpf.Printing;
 using DevExpress.XtraEditors;
 using DevExpress.Xpf.Core;
 
-using Galvalia.Classes;
 using TordeVik.Dbase;
 using TordeVik.Sbases;
 using TordeVik.CommonProcedures;
 
-using Galvalia.ModalForms;
 using IxviVan.Forms;
-using Galvalia.Tools;
 using Galvalia.Properties;
 using Galvalia.ViewModels;
-using Galvalia.ModalFormsVM;
 using System.Net.Http;
 using Syncfusion.SfSkinManager;
 

@@ -8,7 +8,6 @@ using DevExpress.Xpo;
 using System.Linq;
 using Galvalia.Services;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Data;
 
 
 using MailKit.Net.Smtp;

@@ -24,14 +24,11 @@ using TordeVik.Dbase;
 using TordeVik.Sbases;
 using TordeVik.CommonProcedures;
 using Syncfusion.XlsIO;
-using Galvalia.ModalForms;
 using IxviVan.Forms;
-using Galvalia.Tools;
 using Galvalia.Properties;
 using DevExpress.Spreadsheet;
 using Galvalia.ViewModels;
 using DevExpress.Xpf.Core;
-using Galvalia.ModalFormsVM;
 using DevExpress.Xpf.Grid;
 
 using FastReport;

@@ -23,16 +23,12 @@ using System.Timers;
 using System.Xml.Serialization;
 using TordeVik.CommonProcedures;
 using Syncfusion.SfSkinManager;
-using Galvalia.ModalForms;
 using IxviVan.Forms;
-using Galvalia.Tools;
 using Galvalia.Properties;
 
 using System.Net.Http;
 
 
-using Galvalia.Classes;
-using Galvalia.ModalForms;
 
 using IxviVan.Forms;
 

@@ -1,6 +1,4 @@
-using Galvalia.Dep;
 using Galvalia.Model;
-using Galvalia.Module;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.ObjectModel;

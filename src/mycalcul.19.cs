@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows;
-using Galvalia.ViewModel;
 using Galvalia.Model;
 using System.Collections.ObjectModel;
 using Microsoft.EntityFrameworkCore;

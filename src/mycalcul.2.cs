@@ -7,14 +7,9 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Dialogs.Views;
 using Galvalia.Model;
 using Mysql.Model;
 using Process;
-using LorraFen;
-using LorraFen.Print;
-using LorraFen.User;
-using LorraFen.Model;
 using System.Threading.Tasks;
 
 namespace Galvalia

@@ -1,8 +1,6 @@
 using DevExpress.Xpf.Core;
 using FastReport.Utils;
 using Galvalia.Model;
-using Galvalia.Modules.Accueil.Views;
-using Galvalia.Utils;
 using MailKit.Net.Smtp;
 using MimeKit;
 using Microsoft.EntityFrameworkCore;

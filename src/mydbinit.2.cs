@@ -1,4 +1,3 @@
-using Galvalia.ViewModel;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

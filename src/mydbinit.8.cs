@@ -1,10 +1,7 @@
 using DevExpress.Mvvm.Native;
 using DevExpress.XtraRichEdit.Model;
 using DsxGridCtrl;
-using Galvalia.Control;
-using Galvalia.GAB.GAB;
 using Galvalia.Model;
-using Galvalia.View;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,7 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using Galvalia.Helpers;
 using Galvalia.Model;
-using Galvalia.ViewModel;
 using Galvalia.Views;
-using Galvalia.Windows;
-using Galvalia.Windows.MOParams;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,12 +1,8 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using Galvalia.Communication;
-using Galvalia.Configuration;
-using Galvalia.Context;
 using Galvalia.Model;
 using Galvalia.Services;
-using Galvalia.UserControls;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Syncfusion.UI.Xaml.Grid.Helpers;

@@ -4,7 +4,6 @@ using System.Windows;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Xpf.Core;
 using Galvalia.Model;
-using Galvalia.Views.Popups;
 
 
 namespace Galvalia

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using Galvalia.Classes;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Galvalia.Views;

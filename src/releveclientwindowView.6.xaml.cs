@@ -1,10 +1,6 @@
 using DevExpress.Utils;
 using DevExpress.Utils.Behaviors;
 using DevExpress.Xpf.Grid;
-using Galvalia.Controls;
-using Galvalia.Mydialog;
-using Galvalia.Mysecurity;
-using Galvalia.Utilities;
 using Galvalia.Views;
 using Microsoft.Web.WebView2.Wpf;
 using Syncfusion.Windows.Shared;

@@ -1,9 +1,7 @@
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using Galvalia.Grid;
 using Galvalia.Model;
-using Galvalia.Reports;
 using Galvalia.ViewModels;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;

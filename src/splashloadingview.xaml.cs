@@ -1,5 +1,4 @@
 using DevExpress.Xpo.DB.Helpers;
-using Galvalia.ViewModel;
 using System.Windows.Controls;
 
 namespace Galvalia

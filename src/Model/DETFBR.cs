@@ -1,4 +1,3 @@
-using Galvalia.View;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.ComponentModel.DataAnnotations;

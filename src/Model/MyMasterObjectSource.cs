@@ -1,15 +1,5 @@
-using Galvalia.Controller;
 using Galvalia.ViewModels;
 using Galvalia.Views;
-using Galvalia.Views.etatcbillView;
-using Galvalia.Views.etatcdevisView;
-using Galvalia.Views.etatidentityView;
-using Galvalia.Views.etatrecuView;
-using Galvalia.Views.rapportjournalierView;
-using Galvalia.Views.rapportmensuelView;
-using Galvalia.Views.rapportmvtcltsView;
-using Galvalia.Views.rapportmvtsView;
-using Galvalia.Views.rapportprodcltsView;
 using System;
 using System.Collections.ObjectModel;
 

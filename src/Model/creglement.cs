@@ -1,5 +1,4 @@
 using DevExpress.Xpf.RichEdit;
-using Galvalia.Lettrage;
 using Galvalia.ViewModels;
 using System;
 using System.Collections.ObjectModel;

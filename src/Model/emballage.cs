@@ -1,8 +1,6 @@
 using Dapper;
 using DevExpress.Utils.Text.Internal;
 using Dsx.WinForm.ElectronicInvoiceInterface;
-using Galvalia.Parametres;
-using Galvalia.Parametres.dxsettings;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.ComponentModel.DataAnnotations;

@@ -1,6 +1,4 @@
 using DevExpress.Mvvm;
-using Galvalia.Data;
-using Galvalia.Model.Sage;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;

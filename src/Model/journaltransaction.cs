@@ -1,4 +1,3 @@
-using Galvalia.Model.Formula;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Galvalia.Model.Formula;
 
 
 using System;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Drawing;
 using System.Linq;
-using Galvalia.Model.Formula;
 
 namespace Galvalia.Model
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Galvalia.Model.Formula;
 
 namespace Galvalia.Model
 {

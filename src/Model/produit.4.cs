@@ -1,5 +1,4 @@
 using System;
-using Galvalia.Controller;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -2,7 +2,6 @@ using System;
 using Galvalia.Model;
 using DevExpress.Mvvm.POCO;
 using System.ComponentModel.DataAnnotations;
-using Galvalia.Model.Validations;
 using Dapper;
 using System.Collections.ObjectModel;
 using DevExpress.Data.Linq.Helpers;

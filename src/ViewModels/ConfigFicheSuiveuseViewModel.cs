@@ -1,6 +1,5 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Win32;

@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
-using Galvalia.Helpers;
 
 public partial class Detailvente : BindableBase {
 

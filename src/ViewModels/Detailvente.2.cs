@@ -1,9 +1,7 @@
 using System.Linq;
 using System.Linq.Expressions;
-using Galvalia.Bd;
 using DevExpress.Mvvm;
 using Microsoft.Win32;
-using Galvalia.Helper;
 using System.Windows.Forms;
 using System.Windows.Input;
 using DevExpress.Xpo.Logger.Transport;

@@ -1,8 +1,6 @@
 using DevExpress.Mvvm;
 using DevExpress.Xpo;
 using Galvalia.Model;
-using Galvalia.Sys;
-using Galvalia.View;
 using Microsoft.EntityFrameworkCore;
 using System.Data;
 using System.Linq;

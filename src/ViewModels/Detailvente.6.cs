@@ -1,7 +1,6 @@
 using DevExpress.Mvvm;
 using System.Linq;
 using System.Windows;
-using Galvalia.Login;
 
 namespace Galvalia.ViewModels
 {

@@ -1,5 +1,4 @@
 #pragma warning disable CS8618, CS0108
-using Galvalia.Localization;
 using System;
 using System.Linq;
 using DevExpress.Mvvm;

@@ -1,6 +1,4 @@
 using DevExpress.Mvvm;
-using Galvalia.UIClasses;
-using Galvalia.UIOperations;
 using System;
 using System.Data;
 using System.Windows;

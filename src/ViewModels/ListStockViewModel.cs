@@ -15,8 +15,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Galvalia.Model;
 using Syncfusion.UI.Xaml.Grid;
-using Galvalia.KitchenDisplaySystemService;
-using Galvalia.SynchronisationService;
 using Galvalia.Common;
 using System.Runtime.CompilerServices;
 

@@ -9,7 +9,6 @@ using System.Windows;
 using ViewModels;
 using System.ComponentModel;
 using Galvalia.Model;
-using Galvalia.ServiceOBJ;
 using DevExpress.Xpf.Grid;
 using System.Windows.Media.Animation;
 using DevExpress.Mvvm.Native;

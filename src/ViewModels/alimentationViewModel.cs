@@ -13,9 +13,7 @@ using DevExpress.Mvvm.DataAnnotations;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using System.Windows;
-using Galvalia.Helpers;
 using Galvalia.Model;
-using Galvalia.Model.Infrastructure;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.ViewModels

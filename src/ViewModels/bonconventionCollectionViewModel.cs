@@ -13,7 +13,6 @@ using Microsoft.EntityFrameworkCore;
 using System.Windows;
 using MahApps.Metro.Controls;
 using Galvalia.Views;
-using Galvalia.Localization;
 using System.Collections.ObjectModel;
 using DevExpress.Mvvm;
 

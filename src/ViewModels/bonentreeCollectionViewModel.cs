@@ -7,7 +7,6 @@ using DevExpress.XtraEditors.DXErrorProvider;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

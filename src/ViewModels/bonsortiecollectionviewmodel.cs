@@ -4,7 +4,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.Views;
-using Galvalia.Localization;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm;
 using System;

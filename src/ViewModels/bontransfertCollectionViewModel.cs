@@ -31,7 +31,6 @@ using System.Linq.Expressions;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.DataAnnotations;
 using Galvalia.Common;
-using Galvalia.Localization;
 using Galvalia.Views.Stock;
 
 using DevExpress.Xpf.Core.Serialization;

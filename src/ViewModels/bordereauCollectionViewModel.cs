@@ -14,7 +14,6 @@ using System.Globalization;
 using System.Linq.Expressions;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
-using Galvalia.Localization;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.ViewModels

@@ -8,7 +8,6 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Views;
 using System;
@@ -22,7 +21,6 @@ using System.IO;
 using DevExpress.Mvvm.Native;
 using System.Linq.Expressions;
 using DevExpress.Mvvm.Internal;
-using Galvalia.Controls;
 using System.Windows.Input;
 
 namespace Galvalia.ViewModels

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.ViewModel;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Views;
 using Galvalia.Views.Caisse;

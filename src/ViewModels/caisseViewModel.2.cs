@@ -4,10 +4,8 @@ using DevExpress.Mvvm.POCO;
 using System.Linq;
 using System.Windows;
 using DevExpress.Xpf.Core;
-using Galvalia.Buissness;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Localization;
 using Galvalia.Services;
 
 namespace Galvalia.ViewModels

@@ -18,7 +18,6 @@ using System.Net.Http.Headers;
 using System.Media;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Views.Caisse;
-using Galvalia.Views.PuntosBinger;
 using financeviewmodels;
 
 

@@ -12,13 +12,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using DevExpress.Mvvm;
 using Galvalia.Common;
-using Galvalia.Localization;
 using Galvalia.Model;
 
-using Galvalia.ViewModels.Common;
 using Galvalia.Views;
 using Galvalia.Views.Caisse;
-using Galvalia.Views.Reglement;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.ViewModels;

@@ -3,8 +3,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using Galvalia.Common;
-using Galvalia.Converters;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;

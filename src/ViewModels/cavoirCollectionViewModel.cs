@@ -21,7 +21,6 @@ using System.Windows;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using DevExpress.Utils.Animation;
-using Galvalia.Localization;
 using System.Globalization;
 using System.Resources;
 using System.Linq.Expressions;

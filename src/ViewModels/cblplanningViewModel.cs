@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 
 using DevExpress.Mvvm;
-using Galvalia.Data;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

@@ -1,5 +1,4 @@
 using Galvalia.Common;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Services;
 using DevAV;

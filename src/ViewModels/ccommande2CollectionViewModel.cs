@@ -14,8 +14,6 @@ using FastReport.Data;
 using FastReport.DevComponents.DotNetBar;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Helper;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -15,7 +15,6 @@ using DevExpress.Xpo.DB.Helpers;
 using DevExpress.Xpf.LayoutControl;
 using Dsg.ControlsWpf;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Syncfusion.Data;
 using TabItem = Dsg.ControlsWpf.CommonModel.TabItem;

@@ -1,4 +1,3 @@
-using Galvalia.Localization;
 
 using DevExpress.Xpo.DB.Helpers;
 using Galvalia.ViewModels;
@@ -7,7 +6,6 @@ using DevExpress.Spreadsheet;
 
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
-using Galvalia.POSDATA;
 using Galvalia.Views;
 
 using MailKit.Search;

@@ -16,7 +16,6 @@ using System.ComponentModel;
 using DevExpress.Xpf.Bars;
 
 using Galvalia.Services;
-using Galvalia.Localization;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Syncfusion.UI.Xaml.Grid;
 using xlsIO = Syncfusion.XlsIO;

@@ -8,7 +8,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpo.Helpers;
 
 using Galvalia.Common;
-using Galvalia.Serivces;
 using Galvalia.ViewModels;
 
 using Microsoft.EntityFrameworkCore;

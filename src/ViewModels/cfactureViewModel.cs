@@ -12,7 +12,6 @@ using DevExpress.Mvvm.Native;
 using DevExpress.Xpo.Helpers;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpo;
-using Galvalia.Ressources.Dictionary;
 using MoreLinq.Extensions;
 using System.Collections.Generic;
 using System.Windows;

@@ -47,7 +47,6 @@ using DevExpress.Mvvm.UI;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Views;
 using Galvalia.ViewModels;

@@ -8,7 +8,6 @@ using DevExpress.XtraRichEdit.Export.Mht;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
-using Galvalia.MyFactory;
 using Galvalia.Services;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;

@@ -14,7 +14,6 @@ using DevExpress.Mvvm.POCO;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Common;
 using Galvalia.Model;
-using Galvalia.Utils;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Views;
 using Label = System.Windows.Controls.Label;

@@ -18,7 +18,6 @@ using DevExpress.Xpf.Grid.Native;
 using Syncfusion.UI.Xaml.Grid;
 using System.Windows.Threading;
 using DevExpress.Mvvm.POCO;
-using Galvalia.Localization;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Xpf.LayoutControl;
 using Bravanix.Tools;

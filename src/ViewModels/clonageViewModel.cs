@@ -17,7 +17,6 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid.LookUp;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpo;
-using LorraFen_library;
 
 namespace Galvalia.ViewModels
 {

@@ -8,7 +8,6 @@ using DevExpress.Office.Utils;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -15,7 +15,6 @@ using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using Galvalia.Views;
-using Galvalia.Server;
 
 namespace Galvalia.ViewModels {
     public class codesoldepromoCollectionViewModel : CollectionViewModel<codesoldepromo, int, IdepartmentContextUnitOfWork>, IDisposable {

@@ -15,7 +15,6 @@ using System.ComponentModel;
 using Galvalia.Views;
 using DevExpress.Mvvm.POCO;
 using modernModel.ViewModels;
-using Galvalia.Localization;
 
 
 

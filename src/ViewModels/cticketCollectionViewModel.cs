@@ -7,7 +7,6 @@ using DevExpress.Xpf.Controls;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;

@@ -9,7 +9,6 @@ using DevExpress.Mvvm;
 using System.Windows;
 using ViewModels;
 using Galvalia.Model;
-using Galvalia.ServiceOBJ;
 using DevExpress.Xpf.Grid;
 using System.Globalization;
 using System.Windows.Media.Animation;

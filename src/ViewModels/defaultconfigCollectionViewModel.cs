@@ -4,7 +4,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

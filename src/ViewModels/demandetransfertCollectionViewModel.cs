@@ -15,7 +15,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpf.Core;
 using Galvalia.Common;
-using Galvalia.Localization;
 using Galvalia.Model;
 namespace Galvalia.ViewModels
 {

@@ -16,7 +16,6 @@ using DevExpress.Mvvm.ViewModel;
 using System.Net.Http;
 using DevExpress.Spreadsheet.Functions;
 using Galvalia.Common;
-using Galvalia.Localization;
 using Syncfusion.XlsIO.Parser.Biff_Records;
 
 namespace Galvalia.ViewModels

@@ -17,7 +17,6 @@ using Microsoft.EntityFrameworkCore;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using Galvalia.Common;
-using Galvalia.Mvvm.Services;
 
 namespace Galvalia.ViewModels
 {

@@ -4,7 +4,6 @@ using DevExpress.Mvvm;
 using DevExpress.Office.Drawing;
 using DevExpress.Spreadsheet;
 using Galvalia.Common;
-using Galvalia.Helper;
 using Galvalia.Model;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.EntityFrameworkCore;

@@ -4,7 +4,6 @@ using DevExpress.Mvvm;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.XtraEditors.DXErrorProvider;
 using Galvalia;
-using Galvalia.Ressources.Config;
 using System.Windows;
 using System.Diagnostics.Eventing.Reader;
 using System.Diagnostics.Metrics;

@@ -9,14 +9,10 @@ using System.Windows.Controls;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Galvalia.Views;
-using Galvalia.Assets.Commande;
 using System.Media;
 using DevExpress.Mvvm.Native;
 using System.ComponentModel.Design;
 using System.Net.Http.Json;
-using Galvalia.Service;
-using Galvalia.Class;
-using Galvalia.Localization;
 using DevExpress.Data;
 
 namespace Galvalia.ViewModels

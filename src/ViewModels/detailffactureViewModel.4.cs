@@ -7,7 +7,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using Galvalia.Model;
 using DevExpress.Xpf.Core;
-using Galvalia.Localization;
 #pragma warning disable 
 
 namespace Galvalia.ViewModels

@@ -24,7 +24,6 @@ using DevExpress.Mvvm;
 using DevExpress.Xpf.Printing;
 using Galvalia.Common;
 using DevExpress.Xpf.Grid;
-using Galvalia.Ordiservices.View.View;
 
 namespace Galvalia.ViewModels
 {

@@ -6,7 +6,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.LayoutControl;
 using Dsx.GridCtrl;
 using Galvalia.Common;
-using Galvalia.Helper;
 using Galvalia.Model;
 using Galvalia.Views;
 using Syncfusion.UI.Xaml.Grid;

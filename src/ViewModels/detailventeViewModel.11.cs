@@ -2,18 +2,14 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using Galvalia.Model;
-using Galvalia.Other.Commun;
 using Microsoft.Win32;
 using DevExpress.Xpf.Grid;
 using System.Net.Http.Headers;
 using DevExpress.Mvvm;
 using Galvalia.Common;
-using Galvalia.Business.Selling;
 using System.Windows.Controls;
 using DevExpress.DataAccess.Json;
-using Galvalia.Business.Sell;
 using DevExpress.Data;
-using Galvalia.Business.Common;
 
 namespace Galvalia.ViewModels
 {

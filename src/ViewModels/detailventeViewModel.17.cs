@@ -1,8 +1,4 @@
 using Galvalia.Model;
-using Galvalia.Repository;
-using Galvalia.UI.Documents.Ventes;
-using Galvalia.UI.Flash;
-using Galvalia.UI.Settings;
 using LogWatcher;
 using Microsoft.EntityFrameworkCore;
 using ProductNetConnect.Api;

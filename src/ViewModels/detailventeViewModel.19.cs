@@ -1,7 +1,6 @@
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Printing;
 using ExcelDataReader;
-using Galvalia.Views.DetailVente;
 
 namespace Galvalia.ViewModels
 {

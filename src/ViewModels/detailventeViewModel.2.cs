@@ -9,12 +9,6 @@ using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
 using System.Dynamic;
 using Galvalia.Views;
-using Galvalia.Helpers;
-using Galvalia.Enum;
-using Galvalia.Views.Chargement;
-using Galvalia.ViewModels.Chargement;
-using Galvalia.ViewModels.Gestionenchere;
-using Galvalia.Views.troisparts;
 
 namespace Galvalia.ViewModels
 {

@@ -9,14 +9,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Galvalia.View;
 using System.Reflection.Metadata;
 using DevExpress.Mvvm.Internal;
 using DevExpress.XtraEditors;
 using System.Xml.Linq;
 using MimeKit;
 using FastReport;
-using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

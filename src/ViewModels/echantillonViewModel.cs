@@ -16,7 +16,6 @@ using DevExpress.XtraPrinting.Native;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
-using Galvalia.Service;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.ValueGeneration.Internal;

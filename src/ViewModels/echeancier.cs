@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using System.Runtime.CompilerServices;
 using Galvalia;
-using Galvalia.Module;
 using DevExpress.Data.Filtering;
 using Galvalia.Model;
 

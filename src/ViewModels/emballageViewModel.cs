@@ -7,7 +7,6 @@ using DevExpress.Mvvm.UI;
 using DevExpress.Mvvm.ViewModel;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.UI.Xaml.Grid;

@@ -5,13 +5,11 @@ using System.Linq.Expressions;
 using System.Windows;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
-using Galvalia.Classes;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.Data;
 using System.Linq;
-using Galvalia.Localization;
 
 namespace Galvalia.ViewModels {
     public class entreecltViewModel : DevExpress.Mvvm.ViewModelBase {

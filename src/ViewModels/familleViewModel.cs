@@ -11,7 +11,6 @@ using System.Collections.ObjectModel;
 using System.Data;
 using System.Windows;
 using Syncfusion.UI.Xaml.Grid;
-using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

@@ -10,12 +10,9 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
-using Galvalia.AppModuleService;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
-using Galvalia.Modules.ViewModels;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.ViewModels

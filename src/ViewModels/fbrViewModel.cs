@@ -7,8 +7,6 @@ using FastReport;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
-using Galvalia.Printing;
-using Galvalia.Sage;
 using Galvalia.Views;
 using Galvalia.Views.Production;
 using Microsoft.EntityFrameworkCore;

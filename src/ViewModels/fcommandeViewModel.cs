@@ -18,7 +18,6 @@ using System.Collections.ObjectModel;
 using DevExpress.Xpf.Bars;
 using Galvalia.Views;
 using FastReport.Utils;
-using Galvalia.Converter;
 using FastReport;
 using Microsoft.EntityFrameworkCore;
 

@@ -16,7 +16,6 @@ using Galvalia.Model;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using System.Linq.Expressions;
-using Galvalia.Interop;
 
 namespace Galvalia.ViewModels
 {

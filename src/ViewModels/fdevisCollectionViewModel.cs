@@ -11,7 +11,6 @@ using Galvalia.Common;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Xpf.Editors;
 using DevExpress.Mvvm.DataModel;
-using Galvalia.Localization;
 using System.Windows;
 using Galvalia.Model;
 using DevAV.DbEditors;

@@ -15,7 +15,6 @@ using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
-using Galvalia.Localization;
 using Galvalia.Common;
 
 namespace Galvalia.ViewModels

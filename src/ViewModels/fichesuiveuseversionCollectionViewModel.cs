@@ -8,7 +8,6 @@ using DevExpress.Mvvm.POCO;
 using Galvalia.departmentContextDataModel;
 using DevExpress.Mvvm.DataModel;
 using Galvalia.Model;
-using Galvalia.Localization;
 using Galvalia.Common;
 using System.Linq.Expressions;
 using System.ComponentModel.DataAnnotations;

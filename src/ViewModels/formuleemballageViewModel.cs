@@ -17,7 +17,6 @@ using System.ComponentModel;
 using Galvalia.Common;
 using static System.Net.Mime.MediaTypeNames;
 using DevExpress.AutoCodeParser;
-using Galvalia.Localization;
 using System.Data;
 using Galvalia.departmentContextDataModel;
 using Microsoft.EntityFrameworkCore;

@@ -4,7 +4,6 @@ using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;

@@ -5,7 +5,6 @@ using DevExpress.Xpf.Grid;
 
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Views;
 

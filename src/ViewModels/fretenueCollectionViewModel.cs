@@ -7,8 +7,6 @@ using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
-using Galvalia.Report;
-using Galvalia.Reporting;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

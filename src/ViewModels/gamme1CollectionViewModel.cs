@@ -12,7 +12,6 @@ using Galvalia.Common;
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
 using Galvalia.Views;
-using Galvalia.Localization;
 using modernModel.ViewModels;
 using ViewModelInitInfo = DevExpress.Mvvm.ViewModel.ViewModelInitInfo;
 using UnitOfWorkPolicy = DevExpress.Mvvm.ViewModel.UnitOfWorkPolicy;

@@ -6,7 +6,6 @@ using DevExpress.Mvvm.ViewModel;
 using DevExpress.SpreadsheetSource.CF;
 using DevExpress.Xpf.LayoutControl;
 using Galvalia.Common;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;

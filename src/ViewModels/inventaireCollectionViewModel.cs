@@ -11,14 +11,12 @@ using System.Windows;
 using Galvalia.Model;
 using Galvalia.Views;
 using DevExpress.Xpf.Grid;
-using Galvalia.Commands;
 using Galvalia.Common;
 using static Galvalia.ViewModels.DevClientViewModel;
 using DevExpress.Utils.CommonDialogs;
 using DevExpress.Xpf.Editors;
 using System.Windows.Controls;
 using DevExpress.Xpf.LayoutControl;
-using Galvalia.Themes;
 using System.Windows.Documents;
 using DevExpress.Internal;
 using System.Collections;
@@ -27,16 +25,13 @@ using Syncfusion.SfGrid.WPF;
 using System.Data;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using Galvalia.Model.helpers;
 
 using Galvalia.departmentContextDataModel;
 using System.ComponentModel.DataAnnotations;
-using Galvalia.Localization;
 
 using System.Net.Http;
 using Syncfusion.XlsIO;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Model.SearchModel;
 
 using System.Globalization;
 using System.Net.Http.Headers;

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
 using Galvalia.Model;
-using Galvalia.Extentions;
 using Microsoft.EntityFrameworkCore;
 using System.Printing;
 

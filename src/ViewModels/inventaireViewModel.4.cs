@@ -19,7 +19,6 @@ using Dsx.Controls;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
-using Galvalia.Printing.Reporting;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;

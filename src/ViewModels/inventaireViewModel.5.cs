@@ -1,7 +1,4 @@
 using Galvalia.Common;
-using Galvalia.Dialogs;
-using Galvalia.Helper;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Microsoft.Win32;
 using MimeKit;
@@ -21,7 +18,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Core;
 using Syncfusion.XlsIO.Parser.Biff_Records.MsExcel;
-using Galvalia.Report;
 using System.Net.NetworkInformation;
 using Microsoft.EntityFrameworkCore.Metadata.Internal;
 using System.Transactions;

@@ -8,7 +8,6 @@ namespace Galvalia.ViewModels
     using DevExpress.Mvvm.ViewModel;
     using Galvalia.Model;
     using Galvalia.Common;
-    using Galvalia.CommonWPF;
     using Galvalia.departmentContextDataModel;
     using Syncfusion.UI.Xaml.Grid;
     using Syncfusion.Windows.Tools.Controls;

@@ -2,7 +2,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using FastReport.Export.Html;
 using Galvalia.Model;
-using Galvalia.ViewModels.autocomplete;
 using Syncfusion.UI.Xaml.Grid;
 using System;
 using System.Collections.Generic;

@@ -30,16 +30,12 @@ using DevExpress.Xpo;
 using static System.Net.Mime.MediaTypeNames;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.Utils;
-using Galvalia.Model.Service;
 using System.Drawing;
 using Brushes = System.Windows.Media.Brushes;
 
 using SWF = System.Windows.Forms;
 using Syncfusion.Windows.Controls;
 using System.Windows.Interactivity;
-using Galvalia.Model.Data;
-using Galvalia.Model.DTO;
-using Galvalia.Model.Bll;
 
 using Microsoft.Web.WebView2.Wpf;
 
@@ -71,26 +67,22 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using DevExpress.ClipboardSource.SpreadsheetML;
 
 using DevExpress.Xpo.DB.Helpers;
-using Galvalia.Model.Enums;
 using Syncfusion.XlsIO.Implementation.CellStyle;
 
 using ParameterDirection = System.Data.ParameterDirection;
 using Color = System.Windows.Media.Color;
 
 
-using Galvalia.Model.UpdaterApplication;
 
 
 using DBConnection = Galvalia.Model.Function.DBConnection;
 using DevExpress.XtraRichEdit.Export.Word.SmartTagProperty;
-using Galvalia.Model.Migrations;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Grid;
 
 using SpecialCardInformation = Galvalia.Model.Function.AccueilInfoService.SpecialCardInformation;
 using FragmentationInformation = Galvalia.Model.Function.AccueilInfoService.FragmentationInformation;
-using Galvalia.Model.Function;
 
 using Microsoft.EntityFrameworkCore.Query;
 

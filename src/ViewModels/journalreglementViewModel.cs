@@ -8,7 +8,6 @@ using System.Windows.Data;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Core;
-using Galvalia.Model.Reporting;
 
 namespace Galvalia.ViewModels
 {

@@ -5,7 +5,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using System.Windows;
-using Galvalia.operations;
 
 namespace Galvalia.ViewModels
 {

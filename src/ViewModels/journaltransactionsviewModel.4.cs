@@ -7,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Galvalia.Model;
 using System.Linq;
-using Galvalia.Services.EntityFramework;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Xpf.Grid;
 using System.Windows;

@@ -1,6 +1,5 @@
 using DevExpress.Mvvm.UI.Native;
 using Galvalia.Model;
-using Galvalia.IService;
 using System;
 using System.Collections.Generic;
 using System.Linq;

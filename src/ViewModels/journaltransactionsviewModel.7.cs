@@ -1,7 +1,6 @@
 using DevExpress.Mvvm;
 using FastReport.Shapes;
 using Galvalia;
-using Galvalia.Context;
 using Galvalia.Model;
 using Microsoft.Xaml.Behaviors;
 using System;

@@ -2,7 +2,6 @@ using DevExpress.Mvvm.Native;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
-using Galvalia.Views.print;
 using Microsoft.Xaml.Behaviors.Media;
 using Microsoft.Xaml.Behaviors.Core;
 using System;
@@ -25,7 +24,6 @@ using System.Numerics;
 using System.Net.Http.Json;
 using Dapper;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Controllers;
 
 namespace Galvalia.ViewModels
 {

@@ -5,10 +5,8 @@ using static Galvalia.DbModule;
 using Galvalia.Model;
 using MetroDemo.ExampleViews;
 using Galvalia.Common;
-using Galvalia.View.MessageBoxF;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using Galvalia.UserControls;
 
 namespace Galvalia.ViewModels
 {

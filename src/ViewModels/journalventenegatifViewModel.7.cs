@@ -2,7 +2,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using Galvalia.Model;
-using Galvalia.Form.Stat;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

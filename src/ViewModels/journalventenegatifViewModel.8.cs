@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Service;
 using System.Windows.Controls;
 using DsxGridCtrl;
 

@@ -1,7 +1,5 @@
 using Galvalia.Common;
-using Galvalia.Indexer;
 using Galvalia.Model;
-using Galvalia.MyEventMessage;
 using Galvalia.Views;
 using System;
 using System.Collections.Generic;

@@ -29,7 +29,6 @@ using DevExpress.Xpf.Spreadsheet;
 using System.Security.Policy;
 using DevExpress.Xpf.Printing.Export.UI;
 using Syncfusion.XlsIO;
-using Galvalia.Views.Dialogs;
 using static Galvalia.ViewModels.mvtachatViewModel;
 
 using DevExpress.Spreadsheet;

@@ -16,7 +16,6 @@ using DevExpress.Xpf.Grid;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Common;
 using Galvalia.Model;
-using Galvalia.Localization;
 using Galvalia.departmentContextDataModel;
 
 namespace Galvalia.ViewModels

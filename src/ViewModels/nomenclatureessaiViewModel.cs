@@ -9,7 +9,6 @@ using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpo;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;

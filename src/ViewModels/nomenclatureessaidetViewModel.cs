@@ -17,8 +17,6 @@ using DevExpress.Xpf.Grid.LookUp;
 using DevExpress.Linq;
 using DevExpress.Xpf.Docking.VisualElements;
 using Galvalia.Model;
-using Galvalia.Localization;
-using Galvalia.Collections;
 using System.Windows.Media.Animation;
 using System.Windows;
 using System.ComponentModel.DataAnnotations;

@@ -30,7 +30,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using Galvalia.Helpers;
 using DevExpress.XtraPrinting;
 using DevExpress.Xpf.LayoutControl;
 

@@ -21,7 +21,6 @@ using FastReport.Data;
 using MimeKit;
 using MailKit.Net.Smtp;
 using DevExpress.Mvvm.UI;
-using Galvalia.Localization;
 using Galvalia.Common;
 namespace Galvalia.ViewModels
 {

@@ -2,10 +2,8 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Models;
-using Galvalia.Models.imports;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -15,7 +13,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using Syncfusion.UI.Xaml.Grid;
-using Galvalia.Managers;
 
 namespace Galvalia.ViewModels
 {

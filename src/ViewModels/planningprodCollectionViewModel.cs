@@ -7,7 +7,6 @@ using DevExpress.Mvvm.ViewModel.Internal;
 using DevExpress.Xpf.Core;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using System;
 using System.Collections.Generic;

@@ -16,11 +16,9 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using Galvalia.Model;
-using Galvalia.Localization;
 using System.Data.Common;
 using System.Data;
 using Galvalia.Services;
-using Galvalia.Services.AcceesDB;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 

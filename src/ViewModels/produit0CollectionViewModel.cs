@@ -19,7 +19,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Common;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Galvalia.Views;

@@ -16,7 +16,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Services;
 using Galvalia.Views;

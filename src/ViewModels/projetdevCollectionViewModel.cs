@@ -12,7 +12,6 @@ using System.Windows;
 using Microsoft.Win32;
 using System.Windows.Controls;
 using Galvalia;
-using Galvalia.Localization;
 using System.Linq.Expressions;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;

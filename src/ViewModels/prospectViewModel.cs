@@ -9,7 +9,6 @@ using DevExpress.Mvvm.POCO;
 using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Microsoft.EntityFrameworkCore;
 using System.Windows;
 using Microsoft.Extensions.DependencyInjection;

@@ -12,7 +12,6 @@ using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpf.Core;
 using Galvalia.Common;
 using Galvalia.Model;
-using Galvalia.Extension;
 using Galvalia.Views;
 using DevExpress.Xpf.Grid;
 using DevExpress.Mvvm;

@@ -7,7 +7,6 @@ using DevExpress.Xpf.Core.ServerMode;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using MahApps.Metro.Controls;
 using Microsoft.EntityFrameworkCore;

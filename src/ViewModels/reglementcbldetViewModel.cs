@@ -8,7 +8,6 @@ using FastReport.Export.RichText;
 using FastReport.Utils;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -15,7 +15,6 @@ using DevExpress.Xpf.Core;
 using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using System.Windows.Input;
 using System.Threading.Tasks;
 using Syncfusion.UI.Xaml.Grid;

@@ -13,7 +13,6 @@ using Galvalia.Model;
 using System.Windows;
 using System.Data;
 using System.Windows.Controls;
-using Galvalia.Localization;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.Windows.Controls.Spreadsheet;
 using Syncfusion.Spreadsheet;

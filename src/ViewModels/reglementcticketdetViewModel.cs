@@ -16,9 +16,7 @@ using DevExpress.Mvvm.Xpf;
 using DevExpress.Xpf.Grid;
 
 using Galvalia;
-using Galvalia.Localization;
 using Galvalia.Model;
-using Galvalia.ExtensionMethods;
 using Galvalia.Common;
 using System.Windows;
 

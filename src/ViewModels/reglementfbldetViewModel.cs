@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Galvalia.ViewModels;
 using Galvalia.Model;
 using Galvalia.Common;
-using Galvalia.Localization;
 using FastReport;
 using FastReport.Export;
 using FastReport.Export.PdfSimple;

@@ -11,7 +11,6 @@ using DevExpress.Xpo;
 using System.Collections.ObjectModel;
 using Galvalia.Views;
 using DevExpress.Xpf.Bars;
-using Galvalia.WSServices;
 using Microsoft.Web.WebView2.Wpf;
 using System.Net.Mail;
 

@@ -16,7 +16,6 @@ using DevExpress.Data.Filtering;
 using Microsoft.EntityFrameworkCore;
 
 using static Galvalia.ViewModels.DocumentManagerViewModel;
-using Galvalia.Helper;
 using System.Net.Http;
 using System.Windows.Media.Media3D;
 using System.Drawing.Printing;

@@ -16,7 +16,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 using Syncfusion.UI.Xaml.Grid.Helpers;
 using Galvalia.ViewModels;
-using Galvalia.Views.DVSalde;
 using Syncfusion.UI.Xaml.Grid;
 
 namespace Galvalia.ViewModels

@@ -1,7 +1,6 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.ViewModel;
-using Galvalia.Helper;
 using Galvalia.Model;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;

@@ -2,7 +2,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.LayoutControl;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

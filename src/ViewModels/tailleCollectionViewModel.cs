@@ -5,7 +5,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Xaml.Behaviors.Core;

@@ -1,7 +1,6 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

@@ -11,7 +11,6 @@ using DevExpress.Mvvm;
 using System.Windows;
 using ViewModels;
 using Galvalia.Model;
-using Galvalia.ServiceOBJ;
 using DevExpress.Xpf.Grid;
 using System.Windows.Media.Animation;
 using DevExpress.Mvvm.Native;

@@ -10,7 +10,6 @@ using System.Windows;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
-using Galvalia.Localization;
 using System.Collections.ObjectModel;
 
 namespace Galvalia.ViewModels

@@ -18,7 +18,6 @@ using DevExpress.Xpf.Core;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using DevExpress.Mvvm.DataAnnotations;
-using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

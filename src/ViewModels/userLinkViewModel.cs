@@ -12,7 +12,6 @@ using System.Linq;
 using DevExpress.Xpf.Grid;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Mvvm;
-using Galvalia.Localization;
 using Galvalia.Views;
 using Galvalia.departmentContextDataModel;
 

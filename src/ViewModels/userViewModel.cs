@@ -1,6 +1,5 @@
 using DevExpress.Mvvm;
 using Galvalia.departmentContextDataModel;
-using Galvalia.ExtendEntit;
 using Galvalia.Model;
 using System;
 using System.Collections.Generic;
@@ -19,11 +18,9 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
 using DevExpress.Data.Filtering;
 using System.Windows;
-using Galvalia.Helper;
 using Microsoft.EntityFrameworkCore.Metadata.Conventions.Infrastructure;
 using System.Windows.Shapes;
 using Path = System.IO.Path;
-using Galvalia.Localization;
 using System.Data.Common;
 namespace Galvalia.ViewModels
 {

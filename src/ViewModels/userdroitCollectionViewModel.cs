@@ -4,7 +4,6 @@ using System;
 using System.Windows;
 using Galvalia.Common;
 using System.Linq;
-using Galvalia.Localization;
 using System.Collections.Generic;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;

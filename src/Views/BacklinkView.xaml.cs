@@ -1,5 +1,4 @@
 using Galvalia.Services;
-using Galvalia.Helpers;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

@@ -10,7 +10,6 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using LorraFen.Class;
 
 namespace Galvalia.Views
 {

@@ -10,7 +10,6 @@ using DevExpress.Xpf.Printing;
 using DevExpress.XtraPrinting.Native;
 using Galvalia.Common;
 using Galvalia.Model;
-using Galvalia.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

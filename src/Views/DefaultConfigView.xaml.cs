@@ -1,6 +1,5 @@
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
-using Galvalia.Helpers;
 using Galvalia.Model;
 using Galvalia.Services;
 using Galvalia.ViewModels;

@@ -1,4 +1,3 @@
-using Galvalia.CustomControl;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Grid;
-using Galvalia.CustomControl;
 using Galvalia.Model;
 using Galvalia.Properties;
 using Microsoft.EntityFrameworkCore;

@@ -1,8 +1,5 @@
 using DevExpress.Mvvm;
-using Galvalia.LocalModel;
 using Galvalia.Model;
-using Galvalia.Ressources;
-using Galvalia.ViewModel;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Win32;
 using System.ComponentModel;

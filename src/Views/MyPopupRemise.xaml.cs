@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Galvalia.Model;
 using DevExpress.Xpf.Bars;
-using Galvalia.Utils;
 using wpf = System.Windows.Controls;
 using Syncfusion.Windows.Shared;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;

@@ -4,7 +4,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors.Helpers;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
-using Galvalia.Utils;
 using Galvalia.ViewModels;
 using Syncfusion.Windows.Shared;
 using System;

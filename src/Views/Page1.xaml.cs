@@ -1,5 +1,3 @@
-using Galvalia.ViewModels.MainViewModels;
-using Galvalia.ViewModels.Pages;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

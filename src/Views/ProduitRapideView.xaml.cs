@@ -4,7 +4,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Galvalia.Utils;
 using Diag = System.Diagnostics;
 
 namespace Galvalia.Views

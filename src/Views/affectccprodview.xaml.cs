@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DevExpress.Xpf.Core;
 using Galvalia.Model;
-using Galvalia.Struct;
-using Galvalia.Utils;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using System.Windows;

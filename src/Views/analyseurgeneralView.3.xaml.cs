@@ -14,7 +14,6 @@ using System.IO.Ports;
 using Galvalia.ViewModels;
 using MimeKit.Encodings;
 using DevExpress.XtraGrid;
-using Galvalia.Helpers;
 using Syncfusion.Windows.Chart;
 using Syncfusion.XlsIO;
 using System.Runtime;

@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.ComponentModel;
 using Galvalia.Model;
-using Galvalia.ViewModel;
 using DevExpress.Xpf.Core;
 using System.Collections.ObjectModel;
 using System.Runtime.ConstrainedExecution;

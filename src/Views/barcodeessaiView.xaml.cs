@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Editors;
 using Galvalia.Model;
-using Galvalia.Print;
 using Galvalia.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using DevExpress.Mvvm;
 using Galvalia.Model;
-using Galvalia.ViewModel;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Windows;

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using Galvalia.Views.Bases;
 using Galvalia.Views.Journal;
 using MahApps.Metro.Controls;
 using System;

@@ -1,7 +1,5 @@
 using DevExpress.Mvvm.UI.Interactivity;
-using Galvalia.Localization;
 using Galvalia.Model;
-using Galvalia.Report;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using System;

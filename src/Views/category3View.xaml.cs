@@ -9,7 +9,6 @@ using DevExpress.Xpf.Grid;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
 using Galvalia.ViewModels;
-using Galvalia.Localization;
 
 namespace Galvalia.Views
 	{

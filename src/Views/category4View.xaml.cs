@@ -21,7 +21,6 @@ using Galvalia.Model;
 using Galvalia.ViewModels;
 using System.Windows.Threading;
 
-using Galvalia.Localization;
 using System.Text.Json;
 
 namespace Galvalia.Views

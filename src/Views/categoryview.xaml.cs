@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using Galvalia.Components;
 using DevExpress.Xpf.Core;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
@@ -14,7 +13,6 @@ using Microsoft.EntityFrameworkCore.ChangeTracking;
 using System.Printing;
 using System.Data;
 using ENTREPRISE.Stocks;
-using Galvalia.Localization;
 using ENTREPRISE.ViewModels;
 using Galvalia.ViewModels;
 

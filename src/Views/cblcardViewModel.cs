@@ -6,7 +6,6 @@ using DevExpress.Mvvm.ViewModel;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.DataAnnotations;
 using Galvalia.departmentContextDataModel;
-using Galvalia.Classes; 
 using Galvalia.Model;
 using DevExpress.Mvvm;
 using System.Collections.ObjectModel;

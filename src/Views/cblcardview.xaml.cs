@@ -2,9 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using LorraFen.Data;
 using Galvalia.ViewModels;
-using Galvalia.Data;
 using System.Windows.Media;
 using DevExpress.Xpf.Grid.LookUp;
 

@@ -1,4 +1,3 @@
-using Galvalia.Data;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using DevExpress.Mvvm.ViewModel;
@@ -8,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
 using EldaRex.Model;
-using LorraFen.Data;
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
 

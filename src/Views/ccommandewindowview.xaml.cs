@@ -11,7 +11,6 @@ using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpf.Core;
 using Galvalia.ViewModels;
 using Galvalia.Model;
-using Galvalia.Helpers;
 using DevExpress.Xpf.Bars;
 using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Grid.LookUp;
@@ -21,12 +20,9 @@ using System.Windows.Media.Animation;
 using System.Data;
 using Microsoft.EntityFrameworkCore;
 using System.Windows.Interop;
-using Galvalia.Printing.Reports.VENTE;
 using Galvalia.Views.Journal;
-using Galvalia.Printing.Class;
 using System.IO;
 using MahApps.Metro.Controls;
-using Galvalia.Printing.Reports;
 
 namespace Galvalia.Views {
     /// <summary>

@@ -6,7 +6,6 @@ using DevExpress.Xpf.Editors.Helpers;
 using DevExpress.Xpf.Editors.Internal;
 using DevExpress.Xpf.Editors.Validation.Native;
 using DevExpress.Xpf.Grid.LookUp;
-using Galvalia.Class;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

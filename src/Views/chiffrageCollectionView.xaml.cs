@@ -4,10 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Office;
 using DevExpress.Xpf.Grid;
-using Galvalia.Views.documentsVente;
 using Microsoft.Xaml.Behaviors.Core;
 using Microsoft.Xaml.Behaviors.Layout;
-using LorraFen.Helpers;
 
 
 

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.LayoutControl;
-using Galvalia.Helpers;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

@@ -3,7 +3,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.LayoutControl;
 using Galvalia.Model;
-using Galvalia.Navigation;
 using Galvalia.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -3,9 +3,7 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 
-using Galvalia.Classes;
 using Galvalia.Model;
-using Galvalia.Ordonnancement;
 using Galvalia.ViewModels;
 
 using Syncfusion.UI.Xaml.Grid;

@@ -15,7 +15,6 @@ using Microsoft.EntityFrameworkCore;
 using System.Data;
 using Dapper;
 using System.Security.Policy;
-using Galvalia.UnitOfWork;
 using System.Data.SqlClient;
 using System.Data.Common;
 using GridPrintLibrary;

@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
-using Galvalia.UserControls;
 using Galvalia.ViewModels;
 using MailKit.Security;
 using Microsoft.EntityFrameworkCore;

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
-using Galvalia.Tools;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCoreShared.Tools;
 using OfficeOpenXml;

@@ -1,5 +1,4 @@
 using DevExpress.Data;
-using Galvalia.Data;
 using Galvalia.Model;
 using System;
 using System.Linq;

@@ -1,13 +1,7 @@
 using DsxGridCtrl.ExtGridClasses;
 using FastReport.Utils;
-using Galvalia.Data.Core;
-using Galvalia.GPRO_Widgets;
 using Galvalia.Model;
-using Galvalia.Model.DTO;
 using Galvalia.Services;
-using Galvalia.Profiles.Terminals;
-using Galvalia.Profiles.Sales.BonDeCommande;
-using Galvalia._UX_Beta.ViewModel.Common;
 using GALVALIA.ViewModel.Sales.CustomerInvoices;
 using Microsoft.Win32;
 using MimeKit.Cryptography;

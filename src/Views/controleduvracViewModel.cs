@@ -2,7 +2,6 @@ using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
-using Galvalia.Functions;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

@@ -7,14 +7,11 @@ using System.Windows.Data;
 using System.Windows;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using Galvalia.Class;
 using Galvalia.ViewModels;
-using Galvalia.Printing;
 using Galvalia.Model;
 using Galvalia.Common;
 using Syncfusion.UI.Xaml.Grid;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.GalvaliaServices;
 
 namespace Galvalia.Views
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Galvalia.Localization;
 using System.Diagnostics;
 using System.Windows.Threading;
 using Syncfusion.SfSkinManager;

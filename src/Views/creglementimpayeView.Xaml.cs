@@ -7,7 +7,6 @@ using System.Windows.Input;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using Galvalia.Localization;
 using Syncfusion.Windows.Tools.Controls;
 using System.Windows.Documents;
 using System.Windows.Controls;

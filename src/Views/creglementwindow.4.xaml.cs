@@ -5,9 +5,7 @@ using System.Windows;
 using Common;
 using Common.ViewModel;
 using Galvalia.Common;
-using Galvalia.DataAccess;
 using Galvalia.Model;
-using Galvalia.Utilities;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Xpf.Grid;
 

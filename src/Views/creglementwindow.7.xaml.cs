@@ -2,7 +2,6 @@ using DevExpress.CodeParser;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

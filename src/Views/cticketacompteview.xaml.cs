@@ -15,8 +15,6 @@ using Syncfusion.Data.Extensions;
 using System.Data;
 using System.Data.Common;
 using Galvalia.Views;
-using Galvalia.ReportsLibr;
-using Galvalia.Kernel;
 using Galvalia;
 using Galvalia.Model;
 using Galvalia.ViewModels;

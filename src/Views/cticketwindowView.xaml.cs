@@ -15,10 +15,8 @@ using MahApps.Metro.Controls;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.ViewModels;
 using Galvalia.Model;
-using Galvalia.Localization;
 using Galvalia.Views.Journal;
 using static Galvalia.Model.MyGlobal;
-using LorraFen;
 using Window = System.Windows.Window;
 using MessageBox = DevExpress.Xpf.Core.DXMessageBox;
 

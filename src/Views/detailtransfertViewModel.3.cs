@@ -62,7 +62,6 @@ using static Galvalia.Mainwindow;
 
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore.Metadata.Internal;
-using Galvalia.Utilities;
 using System.Reflection.PortableExecutable;
 using MahApps.Metro.Controls;
 

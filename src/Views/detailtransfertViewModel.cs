@@ -1,7 +1,4 @@
-using Galvalia.Controllers;
 using Galvalia.Model;
-using Galvalia.Model.Enum;
-using Galvalia.CustomMessageBox;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +7,6 @@ using DevExpress.Mvvm;
 
 using Syncfusion.UI.Xaml.Grid;
 using System.Windows.Threading;
-using Galvalia.Utilities;
 
 
 using System.Windows.Media;

@@ -1,5 +1,4 @@
 using DevExpress.Xpo.DB;
-using Galvalia.Ctrls;
 using Galvalia.Model;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Win32;
@@ -17,7 +16,6 @@ using DevExpress.Data.Async.Helpers;
 using DevExpress.Xpo;
 using Object = System.Object;
 using System.Xml.Serialization;
-using Galvalia.Apis;
 using System.Net.Http;
 using System.Windows.Media.Effects;
 

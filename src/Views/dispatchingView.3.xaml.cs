@@ -3,7 +3,6 @@
 #pragma warning disable CS1591 // Missing XML comment for publicly visible type or member
 #pragma warning disable CA1416
 using DevExpress.Xpf.Core;
-using Galvalia.Helpers;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -2,7 +2,6 @@ using DevExpress.Office.History;
 using DevExpress.Office.PInvoke;
 using DevExpress.Xpf.PivotGrid;
 using Galvalia.Model;
-using Galvalia.Wizard2;
 using MahApps.Metro.Controls;
 using Microsoft.EntityFrameworkCore;
 

@@ -4,7 +4,6 @@ using DevExpress.Spreadsheet;
 using DevExpress.Xpf.Grid;
 using DsxGridCtrl;
 using FastReport;
-using Galvalia.Class;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.Windows.Tools.Controls;

@@ -2,7 +2,6 @@ using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Dialogs;
 using DevExpress.Xpf.Grid.Printing;
 using DevExpress.Xpf.Printing;
-using Galvalia.Class;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
-using Galvalia.Localization;
 using Galvalia.Model;
 
 namespace Galvalia.Views

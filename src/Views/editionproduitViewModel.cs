@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
-using Galvalia.Localization;
 using Microsoft.EntityFrameworkCore;
 using FastReport;
 using Syncfusion.Windows.Shared;

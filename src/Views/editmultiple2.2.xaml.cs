@@ -1,5 +1,4 @@
 using Galvalia.Model;
-using Galvalia.Utile;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.ObjectModel;

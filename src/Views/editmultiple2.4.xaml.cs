@@ -9,7 +9,6 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Filtering;
 
 
-using Galvalia.Class;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
 using DevExpress.Xpo;

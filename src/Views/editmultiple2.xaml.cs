@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using Galvalia.Model;
-using Galvalia.Views.Commercials;
 using System;
 using System.Collections.ObjectModel;
 using System.Data;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Galvalia.Localization;
 using DevExpress.Xpf.Editors;
 using Galvalia.Model;
 using Galvalia.ViewModels;

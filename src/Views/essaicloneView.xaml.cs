@@ -12,7 +12,6 @@ using DevExpress.Xpf.Editors.Validation;
 using DevExpress.Xpf.Editors;
 using Galvalia.Properties;
 using Galvalia.Model;
-using Galvalia.Helpers;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using static Galvalia.Views.fabriquantView;

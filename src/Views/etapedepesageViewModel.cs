@@ -2,8 +2,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Core;
 using Galvalia.Common;
-using Galvalia.Functions;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Services;
 using Microsoft.EntityFrameworkCore;

@@ -1,7 +1,6 @@
 using System;
 using DevExpress.Data.Extensions;
 using DevExpress.Xpf.Editors;
-using Galvalia.Functions;
 using Galvalia.ViewModels;
 using Microsoft.VisualBasic;
 using Microsoft.EntityFrameworkCore;

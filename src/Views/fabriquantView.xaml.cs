@@ -4,11 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Linq;
 using Galvalia.Model;
-using Galvalia.Localization;
 using System.ComponentModel;
 using Microsoft.VisualBasic;
 using System.Windows.Input;
-using Galvalia.Helpers;
 
 using DevExpress.Xpf.Editors;
 using System.Windows.Threading;

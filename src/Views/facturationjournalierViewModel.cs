@@ -8,9 +8,6 @@ using Dsg.Pos.Interface;
 using FastReport;
 using FastReport.Preview;
 using Galvalia.Model;
-using Galvalia.Modeles;
-using Galvalia.PrintPreview;
-using Galvalia.Utils;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -19,7 +16,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Collections.ObjectModel;
 using DocumentFormat.OpenXml.Spreadsheet;
-using Galvalia.Ctrls;
 
 namespace Galvalia.Views
 {

@@ -27,7 +27,6 @@ using Column = Galvalia.Model.Column;
 using Syncfusion.Data.Extensions;
 using DevExpress.XtraGrid.Columns;
 using Syncfusion.UI.Xaml.Grid;
-using Galvalia.Model.Vms;
 using Syncfusion.XlsIO;
 using Syncfusion.Windows.Shared;
 

@@ -1,5 +1,4 @@
 using DevExpress.Xpo.Metadata.Helpers;
-using Galvalia.Helpers;
 using System;
 using System.Windows.Controls;
 

@@ -8,8 +8,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.CodeView;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
-using Galvalia.Localization;
-using Galvalia.Commun;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.Views

@@ -1,6 +1,5 @@
 using System;
 using DevExpress.Xpf.Core;
-using Galvalia.Catalog;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System.Windows;

@@ -14,7 +14,6 @@ using DevExpress.Xpf.Core;
 using System.Windows.Controls;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Reporting.Reports;
 
 namespace Galvalia.Views
 {

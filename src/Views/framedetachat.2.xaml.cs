@@ -2,7 +2,6 @@ using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using Galvalia.ServiceHost;
 using Galvalia.Services;
 using Galvalia.ViewModels;
 using MimeKit;

@@ -7,7 +7,6 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpo;
 using FastReport;
-using Galvalia.Classes;
 using Galvalia.Model;
 using Galvalia.Properties;
 using Galvalia.ViewModels;

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Core;
 using Galvalia.Model;
-using Galvalia.TransfertStock;
 using Galvalia.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using System.Windows.Input;
 using DevExpress.Xpf.Grid;
 using DevExpress.XtraEditors;
-using Galvalia.Helpers;
-using Galvalia.LibGrid;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
@@ -17,9 +15,6 @@ using System.Windows.Controls;
 using DevExpress.XtraPrinting.Native;
 using DevExpress.XtraDataLayout;
 using IDCode;
-using Galvalia.AppWindows.MagasinWindows;
-using Galvalia.WindowsApp;
-using Galvalia.AppWindows.AchatWindows;
 using DevExpress.Xpf.Printing;
 using DevExpress.Office.Utils;
 using DevExpress.XtraDataLayout.DragHelpers;

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Data;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
-using Galvalia.Classes;
 using Galvalia.Model;
 using System.ComponentModel;
 using System.Media;

@@ -1,5 +1,4 @@
 using System;
-using Galvalia.ViewModel;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Editors;
 using System.Windows;

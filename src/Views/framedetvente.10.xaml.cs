@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using System.Collections.ObjectModel;
-using Galvalia.Localization;
 using Galvalia.ViewModels;
 
 namespace Galvalia.Views

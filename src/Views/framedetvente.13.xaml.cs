@@ -3,7 +3,6 @@ using DevExpress.Data.Helpers;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
 using Galvalia.Services;
-using Galvalia.Windows;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;

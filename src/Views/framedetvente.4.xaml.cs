@@ -1,7 +1,6 @@
 using DevExpress.Office.History;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
-using Galvalia.Reporting;
 using Galvalia.ViewModels;
 using MailKit.Search;
 using Microsoft.EntityFrameworkCore;

@@ -13,7 +13,6 @@ using Dapper;
 using IntPtr = System.IntPtr;
 using Syncfusion.Windows.Controls.Grid;
 using DevExpress.Xpf.Data;
-using Galvalia.ModelView;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.Views

@@ -3,7 +3,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.LookUp;
-using Galvalia.Helpers;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.Windows.Controls.Input;

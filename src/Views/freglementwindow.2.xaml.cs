@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.Model;
-using Galvalia.ModelView;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

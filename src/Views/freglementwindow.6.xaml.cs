@@ -4,7 +4,6 @@ using System.Linq;
 using DevExpress.Mvvm.UI;
 using Galvalia;
 using Galvalia.Common;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

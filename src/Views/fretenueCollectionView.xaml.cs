@@ -1,7 +1,4 @@
 using DevExpress.Xpf.Core;
-using Galvalia.DAL;
-using Galvalia.DAL.Parametre;
-using Galvalia.ViewModel_;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Core;
 using Dortatra.Helpers;
-using Galvalia.ArticlesP;
 using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.ViewModels;

@@ -6,14 +6,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Galvalia;
-using Galvalia.Controllers;
 using Galvalia.Model;
 using MahApps.Metro.Controls;
 using DevExpress.Xpf.Grid;
 using System.Collections.ObjectModel;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Dialog;
 
 namespace Galvalia.Views
 {

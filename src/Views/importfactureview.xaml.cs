@@ -9,8 +9,6 @@ using System.Windows.Forms;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Entities;
-using Galvalia.Helpers;
 using Galvalia.Services;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Internal;

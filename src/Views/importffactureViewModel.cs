@@ -1,7 +1,6 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using Galvalia.Model;
-using Galvalia.Repository;
 using Galvalia.ViewModels;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;

@@ -1,7 +1,5 @@
 using Dapper;
 using DevExpress.Xpf.Core;
-using Galvalia.Controllers;
-using Galvalia.Lang.Resources;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using System;

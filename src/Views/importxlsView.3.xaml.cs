@@ -1,7 +1,5 @@
 using DevExpress.Xpf.Grid;
-using Galvalia.BdConnexion;
 using Galvalia.Model;
-using Galvalia.Xpo;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -11,7 +11,6 @@ using Galvalia.Model;
 using DevExpress.Xpf.Editors;
 using Syncfusion.XlsIO;
 using Syncfusion.Data.Extensions;
-using Galvalia.ApiIntegration.Service;
 using DevExpress.Export;
 using DevExpress.Data;
 using DevExpress.Mvvm.Collections;

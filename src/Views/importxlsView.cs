@@ -1,6 +1,5 @@
 using DevExpress.Utils;
 using Galvalia.Model;
-using Galvalia.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Data;

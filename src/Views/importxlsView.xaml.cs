@@ -20,7 +20,6 @@ using DevExpress.Xpf.Utils;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using Galvalia.Model;
-using Galvalia.ModelTemp;
 using Galvalia.Properties;
 using System.Reflection;
 using s = System.Windows.Forms;

@@ -5,7 +5,6 @@ using DevExpress.XtraEditors;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using Galvalia.Helpers;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using System;

@@ -17,8 +17,6 @@ using Syncfusion.XlsIO;
 using Syncfusion.Data.Extensions;
 using System.Windows.Threading;
 
-using Galvalia.ViewModel;
-using Galvalia.Model.Services;
 using Microsoft.Win32;
 using DevExpress.Data;
 using static System.Net.Mime.MediaTypeNames;
@@ -29,7 +27,6 @@ using Dapper;
 using mvp_xlsexport = Galvalia.Model;
 using DevExpress.XtraReports.Native;
 using DevExpress.XtraPrinting.Native;
-using Galvalia.Utility;
 using System.Data.Common;
 
 namespace Galvalia.Views

@@ -1,5 +1,3 @@
-using Galvalia.Controller;
-using Galvalia.Dialog;
 using Galvalia.Model;
 using Syncfusion.UI.Xaml.Grid.Helpers;
 using System;

@@ -1,4 +1,3 @@
-using Galvalia.Models.Entities;
 using Galvalia.ViewModels;
 using System;
 using System.Windows;

@@ -2,7 +2,6 @@ using DevExpress.Mvvm.UI;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using Galvalia.UserControls;
 using Galvalia.ViewModels;
 using Microsoft.Xaml.Behaviors.Core;
 using Syncfusion.UI.Xaml.Editors;

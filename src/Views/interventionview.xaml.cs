@@ -1,5 +1,4 @@
 using DevExpress.Xpo;
-using Galvalia.Classes;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

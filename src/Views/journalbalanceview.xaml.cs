@@ -4,7 +4,6 @@ using DevExpress.Xpf.Printing;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraRichEdit;
 using DevExpress.Xpf.Grid;
-using Galvalia.Catalog;
 using Galvalia.Model;
 using System.Windows;
 using System.Windows.Controls;

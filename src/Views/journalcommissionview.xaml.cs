@@ -1,7 +1,6 @@
 using Dapper;
 using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Core;
-using Galvalia.Controllers;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using System;

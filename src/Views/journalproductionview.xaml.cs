@@ -1,6 +1,5 @@
 using Dapper;
 using DevExpress.Xpf.Core;
-using Galvalia.Lang.Resources;
 using Galvalia.ViewModels;
 using Syncfusion.UI.Xaml.Grid;
 using System;

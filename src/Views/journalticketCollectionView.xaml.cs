@@ -5,8 +5,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.DataVisualization;
-using LorraFen.BusinessLogic;
-using LorraFen.BusinessObjects;
 using Microsoft.VisualBasic.CompilerServices;
 using static Syncfusion.UI.Xaml.Grid.GridSummaryColumn;
 using System.Reflection.Metadata;

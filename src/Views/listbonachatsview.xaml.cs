@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using LorraFen.BusinessLogic;
-using LorraFen.BusinessObjects;
 using System.Management;
 using System.Windows.Markup;
 using DevExpress.XtraPrinting.Shape.Native;

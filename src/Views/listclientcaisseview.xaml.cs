@@ -2,8 +2,6 @@ using DevExpress.Data.Helpers;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using LorraFen.BusinessLogic;
-using LorraFen.BusinessObjects;
 
 namespace Galvalia.Views
 {

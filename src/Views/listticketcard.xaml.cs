@@ -23,7 +23,6 @@ using Galvalia.Views.Caisse;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 
-using LorraFen;
 using System.Windows.Media.Animation;
 using System.Runtime;
 using DevExpress.Mvvm.UI;

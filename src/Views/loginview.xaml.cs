@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using DevExpress.Xpf.Core;
 using Galvalia.Model;
-using Galvalia.Core.Shared;
 using Microsoft.EntityFrameworkCore;
 using System.Threading;
 using System.Windows;

@@ -18,7 +18,6 @@ using Microsoft.EntityFrameworkCore;
 using Syncfusion.UI.Xaml.Grid;
 using MahApps.Metro.Controls;
 using DevExpress.Data;
-using Galvalia.Controllers;
 using FastReport.Export.Email;
 namespace Galvalia.Views
 {

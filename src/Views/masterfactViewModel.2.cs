@@ -9,9 +9,6 @@ namespace Galvalia.Views {
     using System.Windows;
     using System.Windows.Controls;
     using Galvalia.Model;
-    using Galvalia.Views.Tables;
-    using Galvalia.ApparitionsServeur;
-    using Galvalia.ViewModels.Tables;
     using Galvalia.ViewModels;
     using static DevExpress.Data.Access.ConnectionForm;
     using DevExpress.Utils.Extensions;

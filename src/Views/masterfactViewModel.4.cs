@@ -8,7 +8,6 @@ using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;
 using WelraNia.Main;
-using Galvalia.Controls;
 using System.Windows.Controls;
 using DevExpress.Xpo.Helpers;
 using System.IO;

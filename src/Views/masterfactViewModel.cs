@@ -10,7 +10,6 @@ using System.Linq;
 using System.Net.Mime;
 using System.Windows;
 using DevExpress.Entity.Model;
-using Galvalia.Controls;
 using System.Collections.ObjectModel;
 
 

@@ -1,6 +1,5 @@
 using System;
 using DevExpress.Xpf.Core;
-using Galvalia.Views.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -8,7 +7,6 @@ using MahApps.Metro.Controls;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Core.Commands;
 using Galvalia.Model;
-using LorraFen.Helper;
 using DevExpress.Mvvm;
 using System.Dynamic;
 using System.Windows.Forms.Integration;

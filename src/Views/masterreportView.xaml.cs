@@ -12,7 +12,6 @@ using DevExpress.Xpo.DB;
 using DevExpress.Xpo;
 using DevExpress.Xpf.Core.Native;
 using Galvalia.Model;
-using LorraFen.Helper;
 using DevExpress.Xpf.Core.WizardFramework;
 using FastReport.Design.PageDesigners;
 using FastReport;

@@ -6,7 +6,6 @@ using System.Windows;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm;
 using Galvalia.Model;
-using Galvalia.Localization;
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 

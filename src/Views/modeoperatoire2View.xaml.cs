@@ -5,7 +5,6 @@ using DevExpress.Xpf.Core.ConditionalFormatting;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.Native;
 using Galvalia.Common;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

@@ -33,7 +33,6 @@ using MailKit.Security;
 using System.Net.Mime;
 using DevExpress.Mvvm.DataAnnotations;
 using Galvalia.Views;
-using Galvalia.ObjectsModel;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.Views

@@ -1,4 +1,3 @@
-using Galvalia.ViewModel;
 using Galvalia.ViewModels;
 using System;
 using System.Windows;

@@ -5,7 +5,6 @@ namespace Galvalia.Views
     using DevExpress.Xpf.Core;
     using DevExpress.Xpf.Grid;
     using DevExpress.Xpf.Grid.Native;
-    using Galvalia.Controllers;
     using System;
     using System.Windows;
     using System.Windows.Controls;

@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.Model;
-using Galvalia.Tools;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.UI.Xaml.Grid;

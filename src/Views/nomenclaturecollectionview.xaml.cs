@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
-using Galvalia.Tools;
 using Galvalia.ViewModels;
 using Syncfusion.Windows.Tools.Controls;
 using Syncfusion.XlsIO;

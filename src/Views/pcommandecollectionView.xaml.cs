@@ -6,7 +6,6 @@ using DevExpress.Xpf.Grid;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using LorraFen;
 
 namespace Galvalia.Views
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using Galvalia.Model;
-using Galvalia.Class;
 using Galvalia.ViewModels;
 using System.Collections.ObjectModel;
 using System.Windows.Input;

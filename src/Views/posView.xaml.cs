@@ -1,6 +1,4 @@
 using Galvalia.Model;
-using Galvalia.Repository;
-using Galvalia.Utilities;
 using Galvalia.ViewModels;
 using System;
 using System.Timers;

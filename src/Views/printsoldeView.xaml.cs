@@ -5,7 +5,6 @@ using DevExpress.XtraPrinting.BarCode;
 using DevExpress.XtraSplashScreen;
 using DsxGridCtrl;
 using Galvalia.Model;
-using Galvalia.Tools;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCoreShared.Tools;
 using OfficeOpenXml;

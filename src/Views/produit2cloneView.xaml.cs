@@ -17,8 +17,6 @@ using System.Windows.Forms;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Core;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Commun;
-using Galvalia.Localization;
 
 namespace Galvalia.Views
 {

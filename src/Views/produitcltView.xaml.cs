@@ -13,7 +13,6 @@ using Microsoft.EntityFrameworkCore;
 using System.ComponentModel;
 using DevExpress.Spreadsheet;
 using System.Reflection;
-using Galvalia.Localization;
 
 namespace Galvalia.Views
 {

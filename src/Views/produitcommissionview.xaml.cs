@@ -4,8 +4,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.LookUp;
 using Galvalia.Model;
 using Galvalia.ViewModels;
-using Galvalia.Views.Achats;
-using Galvalia.Views.Finance.RotList;
 using mywpf;
 using mywpf.Achat;
 using mywpf.Finance;

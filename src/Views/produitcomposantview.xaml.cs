@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using Galvalia.Converters;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

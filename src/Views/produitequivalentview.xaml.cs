@@ -1,4 +1,3 @@
-using Galvalia.Converters;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Syncfusion.Data.Extensions;

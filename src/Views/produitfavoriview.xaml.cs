@@ -2,7 +2,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
 using Galvalia.ViewModels;
-using Galvalia.Utils;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

@@ -3,8 +3,6 @@ using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using Galvalia.Database.Interfaces;
-using Galvalia.Localization;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -17,13 +15,7 @@ using Galvalia.Model;
 using Galvalia.Models;
 using System.Globalization;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Views.TransferStockDevViews;
-using Galvalia.Ctrls;
-using Galvalia.Ctrls.Models;
-using Galvalia.Models.Report;
 using Galvalia.ViewModels;
-using Galvalia.Views.Report;
-using Galvalia.Views.Web;
 using Galvalia.Services;
 
 namespace Galvalia.Views

@@ -13,7 +13,6 @@ using System.Net.Http.Json;
 using static HttpCommandProgressLib.CustomHttpCommand;
 using HttpCommandProgressLib;
 using System;
-using Galvalia.Commun;
 using static Galvalia.Commun.Utility;
 using static Galvalia.Commun.ItelemmWebService;
 using Syncfusion.SfGrid.WPF;

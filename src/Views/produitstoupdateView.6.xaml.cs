@@ -26,7 +26,6 @@ using DevExpress.Xpf.Grid;
 using System.Data.Common;
 using DevExpress.Xpf.Editors;
 using Dapper;
-using Galvalia.Model.ModelView.Web;
 
 namespace Galvalia.Views
 {

@@ -1,6 +1,5 @@
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
-using Galvalia.Controls;
 using Galvalia.Model;
 using Galvalia.Services;
 using Microsoft.EntityFrameworkCore;

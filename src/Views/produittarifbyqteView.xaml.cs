@@ -1,8 +1,5 @@
-using Galvalia.Localization;
 using Galvalia.Model;
-using Galvalia.Outils;
 using Galvalia.ViewModels;
-using Galvalia.Views.client;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

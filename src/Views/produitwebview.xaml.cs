@@ -5,7 +5,6 @@ namespace Galvalia.Views {
     using DevExpress.Xpf.Grid;
     using DevExpress.Xpf.Grid.LookUp;
     using DevExpress.Xpf.LayoutControl;
-    using Galvalia.Classes;
     using Galvalia.Model;
     using Galvalia.ViewModels;
     using Microsoft.EntityFrameworkCore;

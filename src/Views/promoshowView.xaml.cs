@@ -1,4 +1,3 @@
-using Galvalia.Class;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Forms.Integration;
 using System.Windows.Input;
 using Galvalia.ViewModels;
-using Galvalia.Class;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Galvalia.Model;

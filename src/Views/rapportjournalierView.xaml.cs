@@ -1,5 +1,4 @@
 using Galvalia.Model;
-using Galvalia.ViewModel;
 using Galvalia.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,4 @@
 using DevExpress.Xpf.Grid;
-using Galvalia.Class;
-using Galvalia.Dialog;
 using Galvalia.Models;
 using Galvalia.Services;
 using Galvalia.ViewModels;
@@ -14,7 +12,6 @@ using MessageBox = System.Windows.MessageBox;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using UserControl = System.Windows.Controls.UserControl;
 using static Galvalia.Enumeration.Enumerations;
-using Galvalia.Enumeration;
 
 namespace Galvalia.Views
 {

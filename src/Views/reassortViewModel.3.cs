@@ -1,5 +1,3 @@
-using Galvalia.Administrateur;
-using Galvalia.Biz;
 using Galvalia.Model;
 using System;
 using System.Collections.ObjectModel;

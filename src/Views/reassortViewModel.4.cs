@@ -15,7 +15,6 @@ using DevExpress.Mvvm;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.LayoutControl;
 using Galvalia;
-using Galvalia.DataAccess;
 using Galvalia.Model;
 using galvalia.scesale.Views;
 

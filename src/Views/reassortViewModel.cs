@@ -1,4 +1,3 @@
-using Galvalia.Controls;
 using Galvalia.Model;
 using System;
 using System.Collections.Generic;

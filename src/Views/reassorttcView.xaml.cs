@@ -14,17 +14,14 @@ using DevExpress.Xpf.Bars;
 using System.Linq.Expressions;
 using System.Collections.ObjectModel;
 using Microsoft.EntityFrameworkCore;
-using Galvalia.Tools;
 using DevExpress.Xpf.LayoutControl;
 using DevExpress.CodeParser;
 using System.Windows.Interactivity;
 using Messages_Galvalia;
-using Galvalia.OverlayPopup;
 using MahApps.Metro.Controls;
 using System.Windows.Forms;
 using Form = System.Windows.Forms.Form;
 using Microsoft.Win32;
-using Galvalia.Tools.Tools;
 using Galvalia.ViewModels;
 using Galvalia.Model;
 using DevExpress.Xpf.PivotGrid;
@@ -36,7 +33,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using Button = System.Windows.Controls.Button;
 using TextBox = System.Windows.Controls.TextBox;
-using Galvalia.Reports;
 
 namespace Galvalia.Views
 {

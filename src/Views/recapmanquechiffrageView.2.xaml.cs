@@ -1,7 +1,6 @@
 using DevExpress.Data;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.LookUp;
-using Galvalia.Core;
 using Syncfusion.UI.Xaml.ScrollAxis;
 using System;
 using System.Collections.Generic;

@@ -14,7 +14,6 @@ using System.Net.Mail;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using DevExpress.Xpf.Printing;
-using Galvalia.Localization;
 using DevExpress.Data.Linq;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Xpf.Grid;

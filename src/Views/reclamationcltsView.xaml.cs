@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using Galvalia.Model;
 using DevExpress.Xpf.Core;
 using DevExpress.Spreadsheet;
-using Galvalia.Localization;
 using DevExpress.Data.Access;
 using DevExpress.Xpf.Printing;
 using DevExpress.XtraReports.UI;

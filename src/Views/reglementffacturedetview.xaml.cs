@@ -3,8 +3,6 @@ using FastReport.Export.PdfSimple;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using LorraFen.Models;
-using LorraFen.ViewModels;
 
 namespace Galvalia.Views
 {

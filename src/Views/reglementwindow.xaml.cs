@@ -4,9 +4,7 @@ namespace Galvalia.Views
     using DevExpress.Xpf.Grid;
     using FastReport;
     using FastReport.Data;
-    using Galvalia.Localization;
     using Galvalia.Model;
-    using Galvalia.Views.Pos;
     using Microsoft.EntityFrameworkCore;
     using System;
     using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using DevExpress.Office.Utils;
 using DevExpress.Xpo.DB.Helpers;
 using Galvalia.ViewModels;
-using Galvalia.Localization;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;

@@ -1,7 +1,6 @@
 using DevExpress.Xpf.PivotGrid;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using Galvalia.Model;
-using Galvalia.ViewModelBase;
 using Galvalia.ViewModels;
 using System;
 using System.Collections.Generic;

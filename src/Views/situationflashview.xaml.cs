@@ -1,4 +1,3 @@
-using Galvalia.Controllers;
 using Syncfusion.UI.Xaml.Grid;
 using System;
 using System.Windows;

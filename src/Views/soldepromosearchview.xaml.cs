@@ -3,11 +3,9 @@ using DevExpress.Mvvm;
 using System.Windows;
 using DevExpress.Xpf.Grid.Printing;
 using System.Windows.Controls;
-using Galvalia.ViewModels.clientvm;
 using System.Net.Http.Json;
 using Galvalia.Model;
 using Galvalia.ViewModels;
-using Galvalia.Reporting;
 using DevExpress.Xpf.Grid;
 using System.Windows.Threading;
 

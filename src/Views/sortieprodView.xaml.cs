@@ -1,5 +1,3 @@
-using Galvalia.ModelView;
-using Galvalia.Repos;
 using Galvalia.Services;
 using System;
 using System.Windows;

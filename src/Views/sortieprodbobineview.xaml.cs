@@ -12,7 +12,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
-using LorraFen.Classes;
 namespace Galvalia.Views
 {
     /// <summary>

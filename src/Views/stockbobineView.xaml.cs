@@ -9,7 +9,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.PivotGrid;
 using Galvalia.Model;
 using Galvalia.ViewModels;
-using Galvalia.Views.Tier;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.CodeDom.Compiler;

@@ -3,7 +3,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
-using Galvalia.Reports;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.WindowsUI;
 using Dsx.WPF.Grid;
-using Galvalia.Converts;
 using Galvalia.Model;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.UI.Xaml.Grid.Converter;

@@ -1,7 +1,6 @@
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
-using Galvalia.Converts;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.Windows.Shared;

@@ -1,9 +1,7 @@
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.WindowsUI;
-using Galvalia.Converts;
 using Galvalia.Model;
-using Galvalia.Toolbox;
 using Syncfusion.Data.Extensions;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.UI.Xaml.Grid.Converter;

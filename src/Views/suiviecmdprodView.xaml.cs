@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Core;
 using DevExpress.XtraSpreadsheet.Commands;
 using Galvalia.Model;
-using Galvalia.ModelView;
 using Galvalia.Services;
 using Microsoft.Xaml.Behaviors.Layout;
 using Syncfusion.Data.Extensions;

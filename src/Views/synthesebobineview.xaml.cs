@@ -8,7 +8,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.ConditionalFormatting;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
-using Galvalia.Util;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

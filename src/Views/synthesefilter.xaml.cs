@@ -1,7 +1,5 @@
-using Galvalia.Models.Stats;
 using DevExpress.Xpf.Utils;
 using DevExpress.XtraRichEdit.Model;
-using Galvalia.Controllers;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
-using Galvalia.ModelView;
-using Galvalia.Views.Component.AppSetting;
 
 namespace Galvalia.Views
 {

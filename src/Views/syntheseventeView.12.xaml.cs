@@ -1,4 +1,3 @@
-using Galvalia.Helper;
 using Galvalia.Model;
 using Syncfusion.UI.Xaml.Grid;
 using System;

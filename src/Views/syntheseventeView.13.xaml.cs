@@ -1,5 +1,4 @@
 using Galvalia.Model;
-using Galvalia.Views.Stat;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
-using Galvalia.UI;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 #nullable disable
 using DevExpress.Xpf.Core;
-using Galvalia.Controllers;
 using Galvalia.Model;
 using Galvalia.Properties;
 using System;

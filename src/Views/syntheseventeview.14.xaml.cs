@@ -1,11 +1,7 @@
 using DevExpress.Xpf.Grid;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
-using Galvalia.GenericsClass;
-using Galvalia.Helpers;
 using Galvalia.Model;
-using Galvalia.ViewModels.Analyse;
-using GalvaliaEntities;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -13,13 +13,7 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using DevExpress.XtraExport;
-using Galvalia.Converter;
-using Galvalia.Database;
-using Galvalia.DataService;
-using Galvalia.Interface;
 using Galvalia.Model;
-using Galvalia.Reports;
-using Galvalia.Tools;
 using Syncfusion.Windows.Shared;
 using Syncfusion.XlsIO;
 

@@ -1,8 +1,5 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using Galvalia.Classes;
-using Galvalia.ViewModels.Simples;
-using Galvalia.Ws;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

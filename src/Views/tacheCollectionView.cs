@@ -14,7 +14,6 @@ using System.Windows.Media.Animation;
 using System.Collections.ObjectModel;
 using Colors = System.Windows.Media.Colors;
 using DevExpress.Mvvm.DataAnnotations;
-using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using DevExpress.Xpf.Bars;

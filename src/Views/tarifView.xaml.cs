@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using Galvalia.Model;
-using Galvalia.Localization;
 using Galvalia.ViewModels;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Galvalia.Model;
-using Galvalia.Localization;
 using Galvalia.ViewModels;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;

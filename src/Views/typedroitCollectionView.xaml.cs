@@ -35,7 +35,6 @@ using Syncfusion.Windows.Tools.Controls;
 using Syncfusion.DocIO.Rendering;
 using DevExpress.Spreadsheet.Model;
 using FastReport.Table;
-using Galvalia.Localization;
 
 namespace Galvalia.Views
 {

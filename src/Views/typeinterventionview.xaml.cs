@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using Galvalia.Model;
-using Galvalia.Localization;
 using Galvalia.ViewModels;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;

@@ -29,11 +29,9 @@ using Syncfusion.DocIO.Rendering;
 using DevExpress.Xpf.Map.Native;
 using DevExpress.Spreadsheet.Model;
 using FastReport.Table;
-using Galvalia.Model.Models;
 using DocumentFormat.OpenXml.Bibliography;
 using DevExpress.XtraGrid;
 using DevExpress.XtraPrinting.Native;
-using Galvalia.Localization;
 
 namespace Galvalia.Views
 {

@@ -8,7 +8,6 @@ using System.Windows.Media.Animation;
 using Galvalia.Model;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
-using LorraFen.MvvmMessageBox;
 
 
 

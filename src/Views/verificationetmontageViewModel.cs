@@ -13,7 +13,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Data;
 using System.Collections.Specialized;
-using Galvalia.Localization;
 
 namespace Galvalia.Views
 {

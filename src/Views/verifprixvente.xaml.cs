@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Core;
-using Galvalia.Localization;
 using Galvalia.Model;
 using System;
 using System.Windows;

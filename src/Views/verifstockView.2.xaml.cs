@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.LookUp;
-using Galvalia.Data;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

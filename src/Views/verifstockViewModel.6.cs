@@ -1,9 +1,6 @@
 using DevExpress.Mvvm;
-using Galvalia.Data;
-using Galvalia.Ewin;
 using Galvalia.Model;
 using Galvalia.Properties;
-using GalvaliaPos.Property;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.ObjectModel;

@@ -3,9 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using LorraFen.Models;
-using LorraFen.Services;
-using LorraFen.ViewModels;
 
 namespace LorraFen.Views
 {

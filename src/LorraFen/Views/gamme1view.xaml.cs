@@ -2,8 +2,6 @@ using DevExpress.XtraEditors.Filtering;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using LorraFen.Models;
-using LorraFen.ViewModels;
 
 namespace LorraFen.Views
 {

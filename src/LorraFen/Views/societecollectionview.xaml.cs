@@ -5,7 +5,6 @@ using LinqKit;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using LorraFen.ViewModels;
 
 namespace LorraFen.Views
 {

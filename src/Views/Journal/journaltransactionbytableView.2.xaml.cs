@@ -2,7 +2,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Layout.Core;
 using Galvalia.Model;
 using Galvalia.ViewModels;
-using Galvalia.ViewModels.Journal;
 using System;
 using System.Collections.Generic;
 using System.Linq;

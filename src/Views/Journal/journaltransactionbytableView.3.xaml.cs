@@ -1,5 +1,4 @@
 using Galvalia.Model;
-using Galvalia.Outils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
-using Galvalia.Views.Achat;
 using System;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.ViewModels;

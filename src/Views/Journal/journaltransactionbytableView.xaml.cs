@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Galvalia.ViewModel;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Core.Native;
 using System.Windows.Controls.Primitives;

@@ -4,7 +4,6 @@ using System.Windows;
 using Galvalia.Model;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
-using Galvalia.Views.Common;
 using DevExpress.Xpf.Core;
 using System.ComponentModel;
 

@@ -8,11 +8,9 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using System.Windows.Threading;
 using System.Linq;
-using Galvalia.View.common;
 using Galvalia.ViewModels;
 using DevExpress.Xpf.Core;
 using Galvalia.Model;
-using Galvalia.Dialogs;
 
 namespace Galvalia.Views.users
 {
