@@ -8,7 +8,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia
 {
-    public partial class releveclientwindowView : Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class releveclientwindowView : Window, System.ComponentModel.INotifyPropertyChanged
     {
         public void remplir_sansapi(Galvalia.Model.client myclient)
         {
@@ -505,7 +505,7 @@ namespace Galvalia
                 // Unallocated payments are read from a view covering all of the customer's
                 // payments, not just this period. Only differences above 0.1 with no credit-note
                 // amount count, and an empty result gives 0.
-                Mytotalnaffect = mycontext.vcreglementgraffect.AsNoTracking().Where(x => x.clientid == Selectedclient.clientid && x.diff > (decimal)0.1 && x.montantav == 0).Sum(x => x.diff).GetValueOrDefault();
+                Mytotalnaffect = mycontext.vcreglementgraffect.AsNoTracking().Where(x => x.clientid == Selectedclient.clientid && x.diff > (decimal)0.1 && x.montantav == 0).Sum(x => (decimal?)x.diff).GetValueOrDefault();
                 raisemultipleproperties();
 
                 gridControl0.RefreshData();

@@ -30,13 +30,12 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore;
 using System.Windows;
 using System.Collections;
-using FastReport.Data;
 using FastReport;
 using System.IO;
 using MahApps.Metro;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
 using System.Dynamic;
+using Humanizer;
 
 namespace Galvalia
 {

@@ -1,6 +1,5 @@
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Docking;
 using System;
 using System.Globalization;
 using System.Reflection;
@@ -237,7 +236,7 @@ namespace Galvalia
                             logact.clientname = clientname.ToString();
                             logact.clientport = clientport.ToString();
                             logact.clientadresse = clientadresse.ToString();
-                            logact.actiondate = actiondate.ToDateTime();
+                            logact.actiondate = Convert.ToDateTime(actiondate);
                             logact.modeaction = "F";
                             logact.modelibelle = "Fermeture Session";
                         }

@@ -5,8 +5,6 @@ using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Registrator;
-using DevExpress.XtraGrid.StyleFormatConditions;
 using DevExpress.XtraGrid.Views.Grid;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using Galvalia.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Win32;
 using System;

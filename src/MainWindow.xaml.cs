@@ -1,4 +1,3 @@
-using DevExpress.XtraEditors;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using MimeKit;

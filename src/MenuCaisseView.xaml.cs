@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Windows;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using System.Windows.Controls.Primitives;
 

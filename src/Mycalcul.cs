@@ -345,7 +345,7 @@ namespace Galvalia
                 { clients = clients, cavoirs = new ObservableCollection<Model.cavoir>() { mycavoir }, paramstring4 = mydbinit.Getrowretailconfig("messagefinbonachat", 0, "", "", 0, "", 0) };
                 // The credit-note report takes its end message from the retail setting
                 // "messagefinbonachat".
-                ShowReport(source, mydbinit.Defaultbonachat, isdirect: isdirect, isxpreport: false, 1, false);
+                ShowReport(source, mydbinit.Defaultbonachat, isdirect: isdirect, isdupliquer: false, 1, false);
             }
             catch (Exception EX)
             {
@@ -397,7 +397,7 @@ namespace Galvalia
                 // voucher is still saved.
                 if (!string.IsNullOrEmpty(mydbinit.DefaultbonachatFidelite))
                 {
-                    ShowReport(source, mydbinit.DefaultbonachatFidelite, isdirect: isdirect, isxpreport: false, 1, false);
+                    ShowReport(source, mydbinit.DefaultbonachatFidelite, isdirect: isdirect, isdupliquer: false, 1, false);
 
                 }
 

@@ -398,7 +398,7 @@ namespace Galvalia
         /// Same resolution as Getrowcaisseconfig, for retail settings. The first call per name also
         /// records pageid and pagelibelle in defaultretailconfigs, which group the setting by page.
         /// </summary>
-        public static dynamic Getrowretailconfig(string paramname, int typeid, dynamic defaultvalue = null, string caption = "",int pageid = 0, string pagelibelle = "", int ordreaffichage = 0)
+        public static dynamic Getrowretailconfig(string paramname, int typeid = 0, dynamic defaultvalue = null, string caption = "",int pageid = 0, string pagelibelle = "", int ordreaffichage = 0)
         {
             try
             {
@@ -506,7 +506,7 @@ namespace Galvalia
         /// Unlike the till and retail readers, this one records nothing. When no row matches it
         /// returns defaultvalue, or null when none is given, rather than a typed zero.
         /// </summary>
-        public static dynamic Getrowconfigvalue(string paramname, int typeid, dynamic defaultvalue = null)
+        public static dynamic Getrowconfigvalue(string paramname, int typeid = 0, dynamic defaultvalue = null)
         {
             try
             {

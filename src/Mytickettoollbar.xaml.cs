@@ -1,10 +1,8 @@
-using Apis.Models;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using Galvalia.Models;
 using Galvalia.ViewModels;
-using RepositoryGalvalia;
 using System;
 using System.Windows;
 using System.Windows.Controls;

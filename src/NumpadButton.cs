@@ -1,4 +1,5 @@
 using DevExpress.XtraEditors;
+using SimpleButton = DevExpress.XtraEditors.SimpleButton;
 using System;
 using System.ComponentModel;
 

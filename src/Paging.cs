@@ -1,10 +1,8 @@
 using System;
-using DevExpress.XtraEditors;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
-using DevExpress.Xpo.DB.Helpers;
 using System.Security.Cryptography;
 using System.Windows.Forms;
 using System.Reflection;

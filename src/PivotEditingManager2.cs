@@ -23,7 +23,7 @@ namespace Galvalia
     /// PivotGridControl. Edits are written into the Listedata lines matched by reference, colour
     /// label, size label and destination store.
     /// </summary>
-    public class PivotEditingManager2
+    public class PivotEditingManager2 : PivotEditingManager
     {
         public bool HideExpanders { get; set; }
 
@@ -51,7 +51,7 @@ namespace Galvalia
         /// </summary>
         public int Modeid { get; set; }
         List<site> listsite = new List<site>();
-        public PivotEditingManager2(PivotGridControl pivotGrid, List<site> _listsite, EditdispatchingView currentww, ObservableCollection<dispatchingdata> lsls, int _modeid = 0)
+        public PivotEditingManager2(PivotGridControl pivotGrid, List<site> _listsite, EditdispatchingView currentww, ObservableCollection<dispatchingdata> lsls, int _modeid = 0) : base(pivotGrid)
         {
             
             this.pivotGrid = pivotGrid;

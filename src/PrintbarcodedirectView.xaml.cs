@@ -6,6 +6,7 @@ using System.Windows;
 using FastReport;
 using FastReport.Utils;
 using Galvalia.Model;
+using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia
 {

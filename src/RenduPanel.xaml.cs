@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.LayoutControl;
 using System;
 using System.Windows;
 using System.Windows.Controls;

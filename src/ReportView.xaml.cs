@@ -8,16 +8,11 @@ using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
 using Galvalia.Views;
 using DevExpress.Mvvm.UI;
-using DevExpress.Xpo;
 using Galvalia.ViewModels;
-using DevExpress.Xpo.DB.Helpers;
 
 using System.Dynamic;
 using System.CodeDom;
-using DevExpress.Spreadsheet.Functions;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Diagram.Core.Layout.Native.Phylogenetic;
-using FastReport.DevComponents.DotNetBar;
 
 namespace Galvalia
 {

@@ -1,10 +1,10 @@
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Xpo.DB.Helpers;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
 using Galvalia.ViewModels;
+using Galvalia.Models;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

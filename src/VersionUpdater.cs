@@ -3,7 +3,6 @@ using System.Net;
 using System.IO;
 using System.Windows;
 using System.Diagnostics;
-using MonFramework;
 using MessageBox = System.Windows.MessageBox;
 using System.Windows.Controls.Primitives;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using DevExpress.XtraEditors;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Galvalia.Views;
@@ -572,7 +571,7 @@ namespace Galvalia
         {
             try
             {
-                _ = mycalcul.printbalanceencaissement(Encaissements);
+                mycalcul.printbalanceencaissement(Encaissements);
             }
             catch (Exception)
             {
@@ -583,7 +582,7 @@ namespace Galvalia
         {
             try
             {
-                _ = mycalcul.printbalancedecaissement(Decaissements);
+                mycalcul.printbalancedecaissement(Decaissements);
             }
             catch (Exception)
             {
@@ -594,7 +593,7 @@ namespace Galvalia
         {
             try
             {
-                _ = mycalcul.printbalance(Detbalances, "detbalance");
+                mycalcul.printbalance(Detbalances, "detbalance");
             }
             catch (Exception)
             {
@@ -604,7 +603,7 @@ namespace Galvalia
         {
             try
             {
-                _ = mycalcul.printbalance(Detbalances, "detbalance-mois-journee");
+                mycalcul.printbalance(Detbalances, "detbalance-mois-journee");
             }
             catch (Exception)
             {
@@ -615,7 +614,7 @@ namespace Galvalia
         {
             try
             {
-                _ = mycalcul.printbalance(Detbalances, "detbalance-mois");
+                mycalcul.printbalance(Detbalances, "detbalance-mois");
             }
             catch (Exception)
             {
@@ -626,7 +625,7 @@ namespace Galvalia
         {
             try
             {
-                _ = mycalcul.printbalance(Detbalances, "detbalance-mois-agence");
+                mycalcul.printbalance(Detbalances, "detbalance-mois-agence");
             }
             catch (Exception)
             {
@@ -637,7 +636,7 @@ namespace Galvalia
         {
             try
             {
-                _ = mycalcul.printbalance(Detbalances, "detbalance2");
+                mycalcul.printbalance(Detbalances, "detbalance2");
             }
             catch (Exception)
             {
@@ -652,7 +651,7 @@ namespace Galvalia
         {   //export données
             try
             {
-                var f = new exportinfo(parent: "Encaissement");
+                var f = new exportinfo(filename: "Encaissement");
                 var gridcontrol = this.gridControl;
                 // Only visible columns are offered, so columns hidden by the user are left out of
                 // the export.
@@ -677,7 +676,7 @@ namespace Galvalia
         {   //export données
             try
             {
-                var f = new exportinfo(parent: "Decaissement");
+                var f = new exportinfo(filename: "Decaissement");
                 var gridcontrol = this.gridControl2;
                 var libdata = ((IEnumerable<GridColumn>)this.TableView2.VisibleColumns).ToList<GridColumn>();
                 var res = new List<exportdata>();
@@ -700,7 +699,7 @@ namespace Galvalia
         {   //export données
             try
             {
-                var f = new exportinfo(parent: "Balance");
+                var f = new exportinfo(filename: "Balance");
                 var gridcontrol = this.gridControl0;
                 var libdata = ((IEnumerable<GridColumn>)this.TableView0.VisibleColumns).ToList<GridColumn>();
                 var res = new List<exportdata>();
@@ -773,7 +772,7 @@ namespace Galvalia
                         {
                             // mode 1 passes payments (freglements) to the shared edit window. The
                             // receipts handler passes mode 0.
-                            var f = new editcreglementView(typeupdate: 0, idreglements: selectedfreglements, desc: desc, mode: 1) { echeance = mycurecheance };
+                            var f = new editcreglementView(_modeedit: 0, _items: selectedfreglements, _description: desc, _modecltfrs: 1) { echeance = mycurecheance };
                             // When the edit window closes, the whole screen reloads, so the totals
                             // reflect the changes.
                             f.Closed += new EventHandler((s1, e1) => Cc_Closed(s1, e1));
@@ -783,7 +782,7 @@ namespace Galvalia
                     case "1":   //changer status
                         if (selectedfreglements != null && selectedfreglements.Count > 0)
                         {
-                            var f = new editcreglementView(typeupdate: 1, idreglements: selectedfreglements, desc: desc, mode: 1) { echeance = mycurecheance };
+                            var f = new editcreglementView(_modeedit: 1, _items: selectedfreglements, _description: desc, _modecltfrs: 1) { echeance = mycurecheance };
                             f.Closed += new EventHandler((s1, e1) => Cc_Closed(s1, e1));
                             mydbinit.Showwindow(f);
                         }
@@ -791,7 +790,7 @@ namespace Galvalia
                     case "2":   //Changer echeance
                         if (selectedfreglements != null && selectedfreglements.Count > 0)
                         {
-                            var f = new editcreglementView(typeupdate: 2, idreglements: selectedfreglements, desc: desc, mode: 1) { echeance = mycurecheance };
+                            var f = new editcreglementView(_modeedit: 2, _items: selectedfreglements, _description: desc, _modecltfrs: 1) { echeance = mycurecheance };
                             f.Closed += new EventHandler((s1, e1) => Cc_Closed(s1, e1));
                             mydbinit.Showwindow(f);
                         }
@@ -804,7 +803,7 @@ namespace Galvalia
                                 {
                                     // Details need the full freglement record, so nothing opens if
                                     // the row's id has no match in freglements.
-                                    var f = new freglementwindow(reg: mycurrfacture)
+                                    var f = new freglementwindow(_Myentity: mycurrfacture)
                                     {
                                         Title = $"Reglement Fournisseur {mycurrfacture.freglementid}"
                                     };
@@ -882,7 +881,7 @@ namespace Galvalia
                     case "0":   //distribuer
                         if (selectedcreglements != null && selectedcreglements.Count > 0)
                         {
-                            var f = new editcreglementView(typeupdate: 0, idreglements: selectedcreglements, desc: desc, mode: 0) { echeance = mycurecheance };
+                            var f = new editcreglementView(_modeedit: 0, _items: selectedcreglements, _description: desc, _modecltfrs: 0) { echeance = mycurecheance };
                             f.Closed += new EventHandler((s1, e1) => Cc_Closed(s1, e1));
                             mydbinit.Showwindow(f);
                         }
@@ -890,7 +889,7 @@ namespace Galvalia
                     case "1":   //changer status
                         if (selectedcreglements != null && selectedcreglements.Count > 0)
                         {
-                            var f = new editcreglementView(typeupdate: 1, idreglements: selectedcreglements, desc: desc, mode: 0) { echeance = mycurecheance };
+                            var f = new editcreglementView(_modeedit: 1, _items: selectedcreglements, _description: desc, _modecltfrs: 0) { echeance = mycurecheance };
                             f.Closed += new EventHandler((s1, e1) => Cc_Closed(s1, e1));
                             mydbinit.Showwindow(f);
                         }
@@ -898,7 +897,7 @@ namespace Galvalia
                     case "2":   //Changer echeance
                         if (selectedcreglements != null && selectedcreglements.Count > 0)
                         {
-                            var f = new editcreglementView(typeupdate: 2, idreglements: selectedcreglements, desc: desc, mode: 0) { echeance = mycurecheance };
+                            var f = new editcreglementView(_modeedit: 2, _items: selectedcreglements, _description: desc, _modecltfrs: 0) { echeance = mycurecheance };
                             f.Closed += new EventHandler((s1, e1) => Cc_Closed(s1, e1));
                             mydbinit.Showwindow(f);
                         }
@@ -909,7 +908,7 @@ namespace Galvalia
                             {
                                 if (mycurrfacture != null)
                                 {
-                                    var f = new creglementwindow(reg: mycurrfacture)
+                                    var f = new creglementwindow(_Myentity: mycurrfacture)
                                     {
                                         Title = $"Reglement Client {mycurrfacture.creglementid}"
                                     };

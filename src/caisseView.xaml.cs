@@ -14,22 +14,14 @@ using System.Data.Odbc;
 using System.Timers;
 using System.Xml.Serialization;
 
-using DevExpress.Xpf.PivotGrid.ChartDataProviders;
 
 
-using DevExpress.Xpf.Printing;
-using DevExpress.XtraEditors;
 using DevExpress.Xpf.Core;
 
-using TordeVik.Dbase;
-using TordeVik.Sbases;
-using TordeVik.CommonProcedures;
 
-using IxviVan.Forms;
 using Galvalia.Properties;
 using Galvalia.ViewModels;
 using System.Net.Http;
-using Syncfusion.SfSkinManager;
 
 namespace Galvalia
 {

@@ -1,9 +1,6 @@
 using System.Data;
 using System.Windows;
-using static DevExpress.Xpo.DB.MSSQLMessages;
-using Syncfusion.SfSkinManager;
 using Galvalia.Model;
-using DevExpress.Xpo;
 using System.Linq;
 using Galvalia.Services;
 using Microsoft.EntityFrameworkCore;
@@ -14,11 +11,7 @@ using MailKit.Net.Smtp;
 using MimeKit;
 
 
-using static Syncfusion.XlsIO.Parser.XlsToken;
 using DevExpress.Data.Filtering;
-using Syncfusion.PdfToImageConverter;
-using DevExpress.XtraEditors.DXErrorProvider;
-using DevExpress.Data.Browsing.Design;
 using Syncfusion.Windows.Shared;
 using System.Windows.Media.Animation;
 using System.Linq.Expressions;

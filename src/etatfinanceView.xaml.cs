@@ -3,15 +3,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Ribbon;
 using WinForms = System.Windows.Forms;
-using DevExpress.Xpf.PivotGrid.ChartDataProviders;
 
 using Syncfusion.Windows.Tools.Controls;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.Windows.Shared;
-using Syncfusion.Pdf;
-using Syncfusion.Pdf.Graphics;
-using Syncfusion.UI.Xaml.Grid.Converter;
-using Syncfusion.Pdf.Grid;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Data.OleDb;
@@ -19,12 +14,7 @@ using System.Data.Odbc;
 using System.Timers;
 using System.Xml.Serialization;
 
-using TordeVik.Dbase;
-using TordeVik.Sbases;
-using TordeVik.CommonProcedures;
-using Syncfusion.SfSkinManager;
 using Syncfusion.XlsIO;
-using IxviVan.Forms;
 using Galvalia.Properties;
 using DevExpress.Xpf.Core;
 using FastReport;

@@ -1,4 +1,3 @@
-using DevExpress.XtraGrid.Views.Base;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

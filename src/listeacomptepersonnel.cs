@@ -1,8 +1,5 @@
 using System.Windows;
-using static DevExpress.Xpo.DB.MSSQLMessages;
-using Syncfusion.SfSkinManager;
 using Galvalia.Model;
-using DevExpress.Xpo;
 using Galvalia.Services;
 using Microsoft.EntityFrameworkCore;
 
@@ -12,11 +9,7 @@ using MailKit.Net.Smtp;
 using MimeKit;
 
 
-using static Syncfusion.XlsIO.Parser.XlsToken;
 using DevExpress.Data.Filtering;
-using Syncfusion.PdfToImageConverter;
-using DevExpress.XtraEditors.DXErrorProvider;
-using DevExpress.Data.Browsing.Design;
 using Syncfusion.Windows.Shared;
 using System.Windows.Media.Animation;
 

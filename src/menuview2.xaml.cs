@@ -1,9 +1,5 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.UI;
-using DevExpress.XtraExport.Helpers;
-using DevExpress.Xpo.DB;
-using FastReport.Barcode;
-using FastReport.RichTextBasedExporters;
 using Galvalia.Models;
 using Galvalia.ViewModels;
 using System;

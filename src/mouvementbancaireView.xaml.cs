@@ -4,33 +4,23 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Syncfusion.XlsIO;
-using TordeVik.Dbase;
-using TordeVik.Sbases;
 using DocumentFormat.OpenXml.Office.Word;
 using WinForms = System.Windows.Forms;
 using Syncfusion.Windows.Tools.Controls;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.Windows.Shared;
-using Syncfusion.Pdf;
-using Syncfusion.Pdf.Graphics;
-using Syncfusion.UI.Xaml.Grid.Converter;
-using Syncfusion.Pdf.Grid;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Data.Odbc;
 using System.Timers;
 using System.Xml.Serialization;
-using TordeVik.CommonProcedures;
-using Syncfusion.SfSkinManager;
-using IxviVan.Forms;
 using Galvalia.Properties;
 
 using System.Net.Http;
 
 
 
-using IxviVan.Forms;
 
 
 

@@ -12,12 +12,9 @@ using MimeKit;
 using FastReport.Preview;
 using System.Windows.Threading;
 using System.Collections.ObjectModel;
-using DevExpress.Xpf.Printing;
 using DevExpress.Xpf.Core.Native;
 using DevExpress.Data.Filtering;
-using DevExpress.XtraPrinting;
 using Dapper;
-using DevExpress.RichEdit.Model.History;
 
 
 

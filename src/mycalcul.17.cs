@@ -1,8 +1,5 @@
 using FastReport;
-using FastReport.Data;
 using FastReport.Export.Email;
-using FastReport.Export.Html;
-using FastReport.Export.Image;
 using Galvalia.Model;
 using System;
 using System.Collections;

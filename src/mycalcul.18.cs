@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Data.Common;
 using System.Runtime.CompilerServices;
-using Microsoft.Xaml.Behaviors.Layout;
 using Galvalia.Model;
 
 

@@ -19,8 +19,8 @@ namespace Galvalia
             {
                 // Header and lines are read without tracking, since they are only printed. If the
                 // transfer is not found, a null header is still added and handed to the template.
-                var myfirstbt = mycontext.bontransferts.AsNoTracking().Where(x => x.bontransfertid == mybs.bontransfertid).GetbontransfertInfo().FirstOrDefault();
-                var mydet = new ObservableCollection<detbontransfert>(mycontext.detbontransferts.AsNoTracking().Where(x => x.bontransfertid == mybs.bontransfertid).GetProduitInfo(null).OrderBy(x => x.detbontransfertid));
+                var myfirstbt = bontransfert.GetbontransfertInfo(mycontext.bontransferts.AsNoTracking().Where(x => x.bontransfertid == mybs.bontransfertid)).FirstOrDefault();
+                var mydet = new ObservableCollection<detbontransfert>(detbontransfert.GetProduitInfo(mycontext.detbontransferts.AsNoTracking().Where(x => x.bontransfertid == mybs.bontransfertid), null).OrderBy(x => x.detbontransfertid));
                 ObservableCollection<bontransfert> mybt = new ObservableCollection<bontransfert>();
                 mybt.Add(myfirstbt);
                 MyMasterObjectSource mynewmaster = new MyMasterObjectSource
@@ -88,9 +88,9 @@ namespace Galvalia
         {
             try
             {
-                var myfirstbt = mycontext.bontransferts.AsNoTracking().Where(x => x.bontransfertid == mybs.bontransfertid).GetbontransfertInfo().FirstOrDefault();
+                var myfirstbt = bontransfert.GetbontransfertInfo(mycontext.bontransferts.AsNoTracking().Where(x => x.bontransfertid == mybs.bontransfertid)).FirstOrDefault();
                 ObservableCollection<detbontransfert> mydet = new ObservableCollection<detbontransfert>();
-                var mydet2 = new ObservableCollection<detbontransfert>(mycontext.detbontransferts.AsNoTracking().Where(x => x.bontransfertid == mybs.bontransfertid).GetProduitInfo(null).OrderBy(x => x.detbontransfertid));
+                var mydet2 = new ObservableCollection<detbontransfert>(detbontransfert.GetProduitInfo(mycontext.detbontransferts.AsNoTracking().Where(x => x.bontransfertid == mybs.bontransfertid), null).OrderBy(x => x.detbontransfertid));
                 if (mydbinit.Istaillecouleur)
                 {
                     // With size/colour variants on, lines are merged per product and discount:
@@ -141,7 +141,7 @@ namespace Galvalia
                 // from the database; it replaces the shared context for every later caller.
                 mycontext = new departmentContext();
                 var myfirstbt = GetbonsortieInfoToPrint( mybs);
-                var mydet = new ObservableCollection<detbonsortie>(mycontext.detbonsorties.Where(x => x.bonsortieid == mybs.bonsortieid).GetProduitInfo().OrderBy(x => x.bonsortieid).ToList());
+                var mydet = new ObservableCollection<detbonsortie>(detbonsortie.GetProduitInfo(mycontext.detbonsorties.Where(x => x.bonsortieid == mybs.bonsortieid)).OrderBy(x => x.bonsortieid).ToList());
                 ObservableCollection<bonsortie> mybt = new ObservableCollection<bonsortie>();
                 mybt.Add( myfirstbt);
                 MyMasterObjectSource mynewmaster = new MyMasterObjectSource
@@ -222,7 +222,7 @@ namespace Galvalia
                 // fresh; it replaces the shared context for every later caller.
                 mycontext = new departmentContext();
                 var myfirstbt = GetbonentreeInfoToPrint(mybs);
-                var mydet = new ObservableCollection<detbonentree>(mycontext.detbonentrees.Where(x => x.bonentreeid == mybs.bonentreeid).GetProduitInfo().OrderBy(x => x.bonentreeid).ToList());
+                var mydet = new ObservableCollection<detbonentree>(detbonentree.GetProduitInfo(mycontext.detbonentrees.Where(x => x.bonentreeid == mybs.bonentreeid)).OrderBy(x => x.bonentreeid).ToList());
                 ObservableCollection<bonentree> mybt = new ObservableCollection<bonentree>();
                 mybt.Add(myfirstbt);
                 MyMasterObjectSource mynewmaster = new MyMasterObjectSource

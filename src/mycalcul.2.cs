@@ -1,5 +1,3 @@
-using InitParameters.GInitDir;
-using SdsXper.Model;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -8,8 +6,6 @@ using System.Linq;
 using System.Windows;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
-using Mysql.Model;
-using Process;
 using System.Threading.Tasks;
 
 namespace Galvalia

@@ -14,10 +14,7 @@ using System.Windows.Media;
 namespace Galvalia
 {
     using FastReport;
-    using FastReport.Barcode;
-    using FastReport.Data.ConnectionEditors;
     using FastReport.Design.StandardDesigner;
-    using FastReport.TypeConverters;
     using FastReport.Utils;
     using Galvalia.Model;
     using Microsoft.EntityFrameworkCore;

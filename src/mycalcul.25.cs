@@ -2,7 +2,6 @@ using DevExpress.Data.Helpers;
 using FastReport;
 using FastReport.Preview;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Xaml.Behaviors.Core;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

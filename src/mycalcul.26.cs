@@ -624,8 +624,8 @@ namespace Galvalia
 
                         // Payments come from two sources: payments tied directly to the invoice,
                         // and detail rows of payments shared across documents.
-                        var ocreglementdts = new ObservableCollection<creglement>(mycontext.creglements.AsNoTracking().
-                    Where(x => x.typeid == 0 && x.documentid == mycfacture.cfactureid).GetfichesuivedetInfo());
+                        var ocreglementdts = new ObservableCollection<creglement>(creglement.GetfichesuivedetInfo(mycontext.creglements.AsNoTracking().
+                    Where(x => x.typeid == 0 && x.documentid == mycfacture.cfactureid)));
 
                         foreach (var xcreglementdt in mycontext.creglementdets.AsNoTracking().
                     Where(x => x.typeid == 0 && x.documentid == mycfacture.cfactureid).ToList())
@@ -633,7 +633,7 @@ namespace Galvalia
                             // Each detail row replaces the amounts of its payment with the share
                             // for this invoice. FirstOrDefault returns null when no payment
                             // matches, and the next line then throws into the catch.
-                            var xcreglement = mycontext.creglements.AsNoTracking().Where(x => x.creglementid == xcreglementdt.creglementid).GetfichesuivedetInfo().FirstOrDefault();
+                            var xcreglement = creglement.GetfichesuivedetInfo(mycontext.creglements.AsNoTracking().Where(x => x.creglementid == xcreglementdt.creglementid)).FirstOrDefault();
                             xcreglement.montantnet = xcreglementdt.montant;
                             xcreglement.montant = xcreglementdt.montant;
                             xcreglement.montantrs = xcreglementdt.montantrs;

@@ -1,4 +1,3 @@
-using FastReport.Table;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -18,7 +17,6 @@ using System.Net.Http;
 using System.Drawing.Imaging;
 using System.Windows.Media; 
 using FastReport.Utils;
-using FastReport.Barcode;
 
 namespace Galvalia
 {

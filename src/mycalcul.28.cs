@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using DevExpress.Xpf.Core;
 using FastReport;
 using FastReport.Export.Pdf;
@@ -20,7 +23,7 @@ using MessageBoxButton = System.Windows.MessageBoxButton;
 using MessageBoxResult = System.Windows.MessageBoxResult;
 
 namespace Galvalia;
-public static class mycalcul
+public static partial class mycalcul
 {
     /// <summary>
     /// A static event, so the sender is always null; handlers must not depend on the sender.
@@ -37,7 +40,6 @@ public static class mycalcul
         PropertyChanged.Invoke(null, new PropertyChangedEventArgs((string)fieldName));
     }
 
-    public static departmentContext mycontext { get; set; }
 
     /// <summary>
     /// Builds a report from the stored template with myobj as its only data row and returns it
@@ -273,9 +275,8 @@ public static class mycalcul
     }
 
     /// <summary>
-    /// Shows the report inside Demo.Form1, whose own FReport instance is reused as the report. The
-    /// form is built and initialised before the null check, so even a missing template pays that
-    /// cost.
+    /// Shows the report inside a CustomPreview form. The form is built before the null check, so
+    /// even a missing template pays that cost.
     /// </summary>
     public static void ShowReport(MyMasterObjectSource myobj, Galvalia.Model.masterreport mymasterredport)
     {
@@ -283,9 +284,9 @@ public static class mycalcul
         {
             var listsource = new List<MyMasterObjectSource>();
             listsource.Add(myobj);
-            Demo.Form1 myfr = new Demo.Form1();
-            myfr.initialiser();
-            var MyReport1 = myfr.FReport;
+            var myfr = new CustomPreview();
+            var MyReport1 = new FastReport.Report();
+            MyReport1.Preview = myfr.previewcpntrol;
             if (mymasterredport == null)
             {
                 return;

@@ -9,7 +9,6 @@ using System.Linq.Expressions;
 
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
-using mysimpleERP;
 using System.Collections;
 using System.Net.Http;
 

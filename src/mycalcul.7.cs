@@ -6,9 +6,7 @@ using System.Windows.Controls;
 
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
-using Microsoft.Xaml.Behaviors.Core;
 using System.Collections.ObjectModel;
-using DevExpress.Xpo;
 using DevExpress.Xpf.Core;
 
 

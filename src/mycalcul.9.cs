@@ -4,12 +4,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using Galvalia.Model;
-using ib.core;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using ib.action;
-using ib.windows;
 
 namespace Galvalia
 {

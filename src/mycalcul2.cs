@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using DevExpress.Xpf.LayoutControl.Serialization;
 
 namespace Galvalia
 {

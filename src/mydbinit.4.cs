@@ -25,7 +25,7 @@ namespace Galvalia
                 Galvalia.mydbinit.defaultretailconfigs = new List<Galvalia.Model.retailconfig>();
                 // Only rows for the current register are kept, so two registers in one shop can
                 // hold different ports, printers and scale paths under the same key.
-                Galvalia.mydbinit.initcaisseconfigs = mycontext.caisseconfigs.AsNoTracking().Where(x => x.caisseid == Galvalia.mycaisse.caisseid).ToList();
+                Galvalia.mydbinit.initcaisseconfigs = mycontext.caisseconfigs.AsNoTracking().Where(x => x.caisseid == Galvalia.mydbinit.mycaisse.caisseid).ToList();
                 Galvalia.mydbinit.defaultcaisseconfigs = new List<Galvalia.Model.caisseconfig>();
 
                 // Arguments are key, value type, default, label, group id, group name and order

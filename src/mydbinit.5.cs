@@ -38,7 +38,7 @@ namespace Galvalia
 				using (departmentContext db = new departmentContext())
 				{
 					mydetaillcloture = journalcaissedet.GetjournalcaissedetInfo(db.journalcaissedets.Where(x => x.journalcaisseid == mycloture.journalcaisseid)).OrderBy(x => x.sectionclotureid);
-					List<modereglement> mylstmode = db.modereglements.ToList();
+					List<Model.modereglement> mylstmode = db.modereglements.ToList();
 					myticketcloture = db.ctickets.Where(x => x.journalcaisseid == mycloture.journalcaisseid).Select(c => c.cticketid).Distinct();
 					// These queries are deferred. Each later Sum on myProdInfo runs a new query,
 					// so all of them must stay inside this using block while the context is alive.
@@ -130,7 +130,7 @@ namespace Galvalia
 							// is added to the theoretical amount of mode 1 only.
 							journalcaissedet mydetaillRET = mydetaillcloture.Where(x => x.sectionclotureid == 3 && x.libelle == "Retour Argent" ).FirstOrDefault();
 							if (mydetaillRET != null) { myretourargent = mydetaillRET.valeur; }
-							foreach (modereglement mode in mylstmode)
+							foreach (Model.modereglement mode in mylstmode)
 							{ 
 								// Section 3 holds the theoretical amounts and section 4 the
 								// counted amounts, both matched by substring of the mode label. A

@@ -189,6 +189,9 @@ namespace Galvalia
         public static bool Showlastachat { get; set; }
         public static int calcultempdocid { get; set; }
         public static int showstatusdocid { get; set; }
+        public static int decimalprecision { get; set; } = 3;
+        public static DateTime? mydateedition { get; set; }
+        public static string mystrpassager { get; set; } = "";
 
         public static int langueid { get; set; }
         public static int activiteid { get; set; }

@@ -1,5 +1,4 @@
 using DevExpress.Mvvm.Native;
-using DevExpress.XtraRichEdit.Model;
 using DsxGridCtrl;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;

@@ -258,4 +258,38 @@ public static partial class mydbinit
 			Exception ex2 = dre2;
 		}
 	}
+
+	/// <summary>
+	/// Ids of the modereglements rows that the till closing totals by mode (ekart and
+	/// bonconvention are the same mode: the gap of a voucher payment is kept in montantecart).
+	/// </summary>
+	public enum modereglement
+	{
+		espece = 1,
+		cheque = 2,
+		posmagizon = 4,
+		ticketresto = 5,
+		offres = 7,
+		ekart = 8,
+		bonconvention = 8,
+		coupon = 9
+	}
+
+	/// <summary>
+	/// Ids of the familledepenses rows that the till closing totals apart from other expenses.
+	/// </summary>
+	public enum familledep
+	{
+		acomptepersonnel = 7,
+		commissioncredit = 12,
+		commission = 13
+	}
+
+	/// <summary>
+	/// Document kinds of a payment's typeid (as Common.Typereglement numbers them).
+	/// </summary>
+	public enum documentype
+	{
+		ticket = 1
+	}
 }

@@ -6,8 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using DevExpress.XtraPrinting;
-using DevExpress.XtraReports.UI;
 using System.ComponentModel;
 using Galvalia.Model;
 using System.Collections.ObjectModel;
@@ -22,6 +20,9 @@ namespace Galvalia
 {
     public partial class PrintbarcodedirectView : Window, INotifyPropertyChanged
     {
+        private System.Windows.Controls.TextBlock pbMessage;
+        private System.Windows.Controls.ProgressBar prgTask;
+
         /// <summary>
         /// The window is built in code: a message line, a progress bar from 0 to 100, and a Loaded
         /// handler that starts printing.

@@ -5,14 +5,11 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using static Galvalia.Model.LookUpModel;
 using DevExpress.Xpf.Editors;
 using System.Data;
 using System.ComponentModel;
 using Galvalia.Model;
 using static Microsoft.EntityFrameworkCore.DbLoggerCategory;
-using static Galvalia.CustomBinding;
-using static AssetsTracker.WindowStyle;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Xpf.Grid;
 

@@ -8,18 +8,12 @@ using System.Net.Mail;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using AutoMapper;
 using DevExpress.Data;
 using DevExpress.Mvvm.UI;
-using DevExpress.Printing;
 using DevExpress.Xpf.Core.ConditionalFormatting;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
-using DevExpress.Xpf.Printing;
-using DevExpress.Xpf.Scheduler;
 using DsxGridCtrl;
-using DevExpress.Xpf.PivotGrid;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
 

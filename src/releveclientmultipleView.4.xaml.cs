@@ -2,7 +2,6 @@ namespace Galvalia;
 
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Xpo;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -24,7 +23,7 @@ public partial class releveclientmultipleView : UserControl,INotifyPropertyChang
     /// customer.
     /// </summary>
     [Command]
-    public void MyPrint(object obj)
+    public void MyPrint(object obj = null)
     {
         try
         {

@@ -325,6 +325,7 @@ namespace Galvalia
                 
             }
         }
+        ObservableCollection<Column> _Columns;
         public ObservableCollection<Column> Columns
         {
             // Any exception while reading the columns returns null instead of being raised to the

@@ -13,7 +13,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using static Galvalia.mydbinit;
-using Syncfusion.UI.Xaml.Diagram;
 using System.Windows.Media.Media3D;
 using Syncfusion.Windows.Controls.Input;
 using MimeKit;
@@ -22,15 +21,9 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid.LookUp;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
-using DevExpress.Xpf.WindowsUI;
-using FastReport.DevComponents.DotNetBar;
 using DevExpress.Xpf.Grid.Native;
 using System.Windows.Threading;
-using DevExpress.DataProcessing;
-using FastReport.Table;
 using Microsoft.EntityFrameworkCore;
-using ShortcutsControl = DevExpress.Xpf.Navigation.ShortcutsControl;
 
 namespace Galvalia
 {
@@ -226,7 +219,7 @@ namespace Galvalia
                 // this control so the editor can refer back to it.
                 var ctx = Galvalia.ViewModels.detailMasterViewModel.Create(null, "releveclientmultipleView", uniqueId);
                 ctx.ParentViewModel = this;
-                var tabItem = new Galvalia.ViewModels.TabItem(new Views.EditMasterView(null) { DataContext = ctx }, "MasterViewreleveclient", uniqueId, null);
+                var tabItem = new Galvalia.TabItem(new Views.EditMasterView(null) { DataContext = ctx }, "MasterViewreleveclient", uniqueId, null);
                 Galvalia.ViewModels.DevAVDbViewModel.DefaultMenu.Showdetail(tabItem);
             }
             catch (Exception vErr)

@@ -6,9 +6,6 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Xpf.Editors.Validation.Native;
-using DevExpress.XtraPrinting;
-using DevExpress.XtraPrinting.BarCode;
 using FastReport;
 
 using DevExpress.Xpf.Grid;
@@ -16,10 +13,7 @@ using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
-using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Filtering;
 using DevExpress.Xpf.Core;
-using DevExpress.XtraPrintingLinks;
 using Galvalia.Model;
 
 namespace Galvalia

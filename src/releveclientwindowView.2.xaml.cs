@@ -55,8 +55,8 @@ namespace Galvalia
                 {
                     // Sum yields null when no row matches, so ?? 0 keeps a customer with no
                     // documents at a zero contribution.
-                    decimal totalfacture1 = mycontext.cfactures.AsNoTracking().Where(x => x.clientid == cltid && x.cfacturedate.Date < fincalcul).Sum(x => x.totalttc) ?? 0;
-                    decimal totalfactureavoir1 = mycontext.cavoirs.AsNoTracking().Where(x => x.clientid == cltid && x.cavoirdate.Date < fincalcul).Sum(x => x.totalttc) ?? 0;
+                    decimal totalfacture1 = mycontext.cfactures.AsNoTracking().Where(x => x.clientid == cltid && x.cfacturedate.Date < fincalcul).Sum(x => (decimal?)x.totalttc) ?? 0;
+                    decimal totalfactureavoir1 = mycontext.cavoirs.AsNoTracking().Where(x => x.clientid == cltid && x.cavoirdate.Date < fincalcul).Sum(x => (decimal?)x.totalttc) ?? 0;
                     soldedepart += (totalfacture1 - totalfactureavoir1);
                 }
 
@@ -66,22 +66,22 @@ namespace Galvalia
                 {
                     // Transferred tickets, delivery notes and returns are skipped, since they are
                     // counted through the documents they were transferred to.
-                    decimal totaltickets1 = mycontext.ctickets.AsNoTracking().Where(x => x.clientid == cltid && x.transfere == false && x.cticketdate.Date < fincalcul).Sum(x => x.totalttc) ?? 0;
+                    decimal totaltickets1 = mycontext.ctickets.AsNoTracking().Where(x => x.clientid == cltid && x.transfere == false && x.cticketdate.Date < fincalcul).Sum(x => (decimal?)x.totalttc) ?? 0;
                     soldedepart += totaltickets1;
                 }
 
                 if (Bbons)
                 {
-                    decimal totalbls1 = mycontext.cbls.AsNoTracking().Where(x => x.clientid == cltid && x.transfere == false && x.cbldate.Date < fincalcul).Sum(x => x.totalttc) ?? 0;
-                    decimal totalretours1 = mycontext.cbrs.AsNoTracking().Where(x => x.clientid == cltid && x.transfere == false && x.cbrdate.Date < fincalcul).Sum(x => x.totalttc) ?? 0;
+                    decimal totalbls1 = mycontext.cbls.AsNoTracking().Where(x => x.clientid == cltid && x.transfere == false && x.cbldate.Date < fincalcul).Sum(x => (decimal?)x.totalttc) ?? 0;
+                    decimal totalretours1 = mycontext.cbrs.AsNoTracking().Where(x => x.clientid == cltid && x.transfere == false && x.cbrdate.Date < fincalcul).Sum(x => (decimal?)x.totalttc) ?? 0;
                     soldedepart += (totalbls1 - totalretours1);
                 }
 
                 // Payments with status 4 are excluded from both the payment total and the rebate
                 // total.
-                decimal totalreglementfacture1 = mycontext.creglements.AsNoTracking().Where(x => x.clientid == cltid  && x.statusreglementid != 4 && x.date.Date < fincalcul).Sum(x => x.montant) ?? 0;
-                decimal totalautredepense1 = mycontext.depenses.AsNoTracking().Where(x => x.clientid == cltid  &&  x.date.Date < fincalcul).Sum(x => x.montant) ?? 0;
-                decimal totalautredepense2 = mycontext.creglements.AsNoTracking().Where(x => x.clientid == cltid && x.statusreglementid != 4 && x.date.Date < fincalcul).Sum(x => x.ristourne) ?? 0;
+                decimal totalreglementfacture1 = mycontext.creglements.AsNoTracking().Where(x => x.clientid == cltid  && x.statusreglementid != 4 && x.date.Date < fincalcul).Sum(x => (decimal?)x.montant) ?? 0;
+                decimal totalautredepense1 = mycontext.depenses.AsNoTracking().Where(x => x.clientid == cltid  &&  x.date.Date < fincalcul).Sum(x => (decimal?)x.montant) ?? 0;
+                decimal totalautredepense2 = mycontext.creglements.AsNoTracking().Where(x => x.clientid == cltid && x.statusreglementid != 4 && x.date.Date < fincalcul).Sum(x => (decimal?)x.ristourne) ?? 0;
 
 
                 // Payments lower the balance while expenses and rebates raise it. For example, 1

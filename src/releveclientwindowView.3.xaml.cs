@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Linq;
-using DevExpress.Xpf.Data;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Runtime.CompilerServices;

@@ -258,7 +258,7 @@ public partial class releveclientwindowView : Window, INotifyPropertyChanged
                 // Subtract what has already been allocated from this withholding. If either value
                 // is null, GetValueOrDefault turns the result into zero, so the withholding is
                 // skipped.
-                var diff = (c.montant - (mycontext.detcretenues.AsNoTracking().Where(x => x.cretenueid == c.cretenueid).Sum(x => x.montant))).GetValueOrDefault();
+                var diff = ((decimal?)c.montant - (mycontext.detcretenues.AsNoTracking().Where(x => x.cretenueid == c.cretenueid).Sum(x => x.montant))).GetValueOrDefault();
                 // Remainders of one hundredth or less are treated as settled. For example, montant
                 // 100 with 99.995 already allocated leaves 0.005, and nothing is allocated.
                 if (diff > 0.010m)

@@ -1,5 +1,4 @@
 using DevExpress.Utils;
-using DevExpress.Utils.Behaviors;
 using DevExpress.Xpf.Grid;
 using Galvalia.Views;
 using Microsoft.Web.WebView2.Wpf;

@@ -1,4 +1,3 @@
-using DevExpress.Xpo.DB.Helpers;
 using System.Windows.Controls;
 
 namespace Galvalia

@@ -3,16 +3,14 @@ using System;
 using System.Linq;
 using System.Windows;
 using Galvalia.Model;
-using Syncfusion.UI.Xaml.Grid.ConditionalFormatting;
 using System.Transactions;
 using Microsoft.EntityFrameworkCore;
 using System.Data;
 
 namespace Galvalia
 {
-    internal class traitementimport
+    internal partial class traitementimport
     {
-        public static departmentContext mycontext { get; set; }
         /// <summary>
         /// Assigns lots to every line of one follow-up sheet and writes the first two lots back
         /// onto the line. All lines share one transaction. Any failure inside it rolls back the

@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Core;
 using Galvalia.Model;
 using Microsoft.Win32;
-using Microsoft.Xaml.Behaviors.Core;
 using System;
 using System.IO;
 using System.Linq;

@@ -15,10 +15,8 @@ using Syncfusion.XlsIO;
 
 namespace Galvalia
 {
-    internal class traitementimport
+    internal partial class traitementimport
     {
-        private List<string> exeltype;
-        public static departmentContext? mycontext { get; set; }
 
         public void updateprixart()
         {

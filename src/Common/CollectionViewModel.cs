@@ -215,7 +215,7 @@ namespace Galvalia.Common
             catch (Exception ex)
             {
 
-                DXMessageBox.Show("Ereur", ex.Message, buttonType: MessageBoxButton.OK, image: MessageBoxImage.Error);
+                DXMessageBox.Show("Ereur", ex.Message, MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
 

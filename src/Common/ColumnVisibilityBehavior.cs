@@ -7,7 +7,6 @@ using System.Windows.Interactivity;
 using DevExpress.Xpf.Grid;
 using System.Collections.Generic;
 using DevExpress.Xpf.Grid.LookUp;
-using DevExpress.Xpf.Editors.ValidationRules;
 using DevExpress.Xpf.Core.Native;
 using System.Collections.Specialized;
 using DevExpress.Xpf.Editors.Settings;

@@ -1,6 +1,5 @@
 namespace Galvalia.Common
 {
-    public enum EntityMessageType { Saved, Cancelled, Deleted }
     /// <summary>
     /// Immutable after construction: both properties are set only by the constructor.
     /// </summary>

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using DevExpress.Mvvm.Native;
-using DevExpress.Office.Utils;
 
 namespace Galvalia.Common
 {

@@ -1,4 +1,3 @@
-using DevExpress.Xpo;
 using System;
 
 namespace Galvalia.Model

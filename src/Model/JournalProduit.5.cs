@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
-using DevExpress.Xpo;
 using System.Linq.Expressions;
 using DevExpress.Data.Filtering;
 

@@ -319,6 +319,11 @@ namespace Galvalia.Model
         public decimal qtetrans5 { get; set; }
 
         [NotMapped]
+        public decimal qtt { get; set; }
+        [NotMapped]
+        public decimal qtepart { get; set; }
+
+        [NotMapped]
         public decimal qteent2 { get; set; }
         [NotMapped]
         public decimal qteent3 { get; set; }

@@ -1,5 +1,7 @@
 using Galvalia.ViewModels;
 using Galvalia.Views;
+using static Galvalia.Views.rapportjournalierView;
+using static Galvalia.Views.rapportmensuelView;
 using System;
 using System.Collections.ObjectModel;
 

@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.ComponentModel.DataAnnotations.Schema;
-using DevExpress.Utils.Design;
 
 namespace Galvalia.Model
 {

@@ -1,4 +1,3 @@
-using DevExpress.Xpo;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

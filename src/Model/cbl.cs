@@ -1,4 +1,3 @@
-using DevExpress.Xpo;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
@@ -197,6 +196,10 @@ namespace Galvalia.Model
         public decimal totaltva { get; set; }
         [DataType(DataType.Currency)]
         public decimal totalttc { get; set; }
+        public decimal remiseexcep { get; set; }
+        public decimal vremiseexcep { get; set; }
+        public bool livraison { get; set; }
+        public bool? livree { get; set; }
         [DataType(DataType.Currency)]
         public decimal acompte { get; set; }
         [DataType(DataType.Currency)]

@@ -115,6 +115,8 @@ namespace Galvalia.Model
 
         [DataType(DataType.Currency)]
         public decimal totalttc { get; set; }
+        public decimal remiseexcep { get; set; }
+        public decimal vremiseexcep { get; set; }
 
         [DataType(DataType.Currency)]
         public decimal acompte { get; set; }

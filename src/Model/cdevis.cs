@@ -186,6 +186,8 @@ namespace Galvalia.Model
         public decimal totaltva { get; set; }
         [DataType(DataType.Currency)]
         public decimal totalttc { get; set; }
+        public decimal remiseexcep { get; set; }
+        public decimal vremiseexcep { get; set; }
         [DataType(DataType.Currency)]
         public decimal droittimbre { get; set; }
         [DataType(DataType.Currency)]

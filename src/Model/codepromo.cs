@@ -66,6 +66,7 @@ namespace Galvalia.Model
         /// </summary>
         public DateTime? datedebut { get; set; }
         public DateTime? datefin { get; set; }
+        public DateTime? dateedition { get; set; }
         public string description { get; set; }
         public long? fournisseurid { get; set; }
         public virtual fournisseur fournisseur { get; set; }

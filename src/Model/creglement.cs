@@ -1,4 +1,3 @@
-using DevExpress.Xpf.RichEdit;
 using Galvalia.ViewModels;
 using System;
 using System.Collections.ObjectModel;

@@ -13,20 +13,8 @@ namespace Galvalia.Model
 {
     public partial class departmentContext : DbContext
     {
-        public DbSet<produitv> produitvs { get; set; } = null!;
-        public DbSet<defaultconfig> defaultconfigs { get; set; } = null!;
-        public DbSet<journalproduit> journalproduits { get; set; } = null!;
-
-        public DbSet<vdetmvtstc> vdetmvtstcs { get; set; } = null!;
-        public DbSet<ventreeprod> ventreeprods { get; set; } = null!;
-        public DbSet<vsortieprod> vsortieprods { get; set; } = null!;
-        public DbSet<vdetventeachat> vdetventeachats { get; set; } = null!;
-        public DbSet<vstockbybobine> vstockbybobines { get; set; } = null!;
-        public DbSet<cavoirsview> cavoirsviews { get; set; } = null!;
         public DbSet<detbonsortieview> detbonsortieviews { get; set; } = null!;
         public DbSet<detbonentreeview> detbonentreeviews { get; set; } = null!;
-        public DbSet<vfichetechniqueessaidet> vfichetechniqueessaidets { get; set; } = null!;
-        public DbSet<vstockfbllot> vstockfbllots { get; set; } = null!;
         public DbSet<vstockffacturelot> vstockffacturelots { get; set; } = null!;
         public DbSet<vpropositionachat> vpropositionachats { get; set; } = null!;
         public DbSet<vdetficheprodchiffrage> vdetficheprodchiffrages { get; set; } = null!;

@@ -1,12 +1,8 @@
 using System;
 using System.Linq;
-using Section.Mvvm.Command;
-using Logic;
-using Section.Ftp;
 using System.Windows;
 using System.Drawing.Printing;
 using System.Windows.Controls;
-using DevExpress.Spreadsheet;
 using System.Windows.Forms;
 
 namespace Galvalia.Model

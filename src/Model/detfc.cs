@@ -10,12 +10,9 @@ using System.Windows.Baml2006;
 using System.Windows.Ink;
 using Syncfusion.Data;
 using Microsoft.EntityFrameworkCore;
-using Syncfusion.Data.Extensions;
 using Syncfusion.UI.Xaml.Grid;
 using EntityState = Microsoft.EntityFrameworkCore.EntityState;
-using Syncfusion.UI.Xaml.Windows.Grid;
 using System.Windows.Input;
-using Syncfusion.Data.ItemsExtensions;
 using System.Linq.Expressions;
 
 namespace Galvalia.Model
@@ -75,8 +72,8 @@ namespace Galvalia.Model
                     produit2id = x.produit2id,
                     prodid = x.prodid,
                     ttcnet = x.qte != 0 ? x.totalttcnet / x.qte : 0,
-                    taillelibelle = x.produit2 is not null ? x.produit2.taille.taillelibelle : "",
-                    couleurlibelle = x.produit2 is not null ? x.produit2.couleur.couleurlibelle : "",
+                    taillelibelle = x.produit2 != null ? x.produit2.taille.taillelibelle : "",
+                    couleurlibelle = x.produit2 != null ? x.produit2.couleur.couleurlibelle : "",
                     modestock = x.modestock,
                     remise3 = x.remise3,
                     remiseglobal = x.totalht > 0 ? (1 - (x.totalhtnet / x.totalht)) * 100 : 0,

@@ -3,9 +3,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Data;
 using System.ComponentModel.DataAnnotations;
-using System.Linq.Dynamic.Core;
 using System.ComponentModel.DataAnnotations.Schema;
-using Obdalin.Module;
 
 namespace Galvalia.Model
 {    

@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using System.Data;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
-using System.Linq.Dynamic.Core;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Galvalia.Model

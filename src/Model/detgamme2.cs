@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
-using System.Linq.Dynamic.Core;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Galvalia.Model

@@ -1,6 +1,4 @@
 using Dapper;
-using DevExpress.Utils.Text.Internal;
-using Dsx.WinForm.ElectronicInvoiceInterface;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.ComponentModel.DataAnnotations;

@@ -5,9 +5,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Xpo;
-using DevExpress.Xpo.DB;
-using DevExpress.Xpo.Metadata;
 using System.Data;
 using Microsoft.EntityFrameworkCore;
 namespace Galvalia.Model
@@ -238,6 +235,7 @@ namespace Galvalia.Model
         public decimal droittimbre { get; set; }
         [DataType(DataType.Currency)]
         public decimal totalttc { get; set; }
+        public int? employeeid { get; set; }
         [DataType(DataType.Currency)]
         public decimal acompte { get; set; }
         [DataType(DataType.Currency)]

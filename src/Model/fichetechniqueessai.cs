@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using DevExpress.Xpo;
 
 namespace Galvalia.Model
 {

@@ -1,4 +1,3 @@
-using DevExpress.Data.Linq;
 using System;
 using System.ComponentModel;
 using System.Linq;

@@ -1,4 +1,3 @@
-using FastReport.Table;
 using System;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Galvalia.Model;
-using DevExpress.Spreadsheet;
 using System.Collections.ObjectModel;
 
 namespace Galvalia.Model
@@ -37,7 +36,7 @@ namespace Galvalia.Model
                     totalttc = x.totalttcnet,
                     tva = x.vtva,
                     date = x.cfacture.cfacturedate,                   
-                    typeid = (int)DocType.Facture,
+                    typeid = (int)Galvalia.Common.Typedocuments.Facture,
                     clientid = x.cfacture.clientid,
                     siteid = x.siteid,
                     familleid = x.produit == null ? 0 : x.produit.familleid,

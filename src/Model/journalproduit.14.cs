@@ -1,5 +1,4 @@
 using DevExpress.Mvvm;
-using DevExpress.XtraGrid;
 using FastReport;
 using FastReport.Utils;
 using System;

@@ -73,7 +73,7 @@ namespace Galvalia.Model
                     typeid = 17,                                    
                     siteid=x.siteid,
                     docid = x.inventaireid,
-                    fournisseurid = (x.produit.fournisseurid !=null? x.produit.fournisseurid: 0),
+                    fournisseurid = (long)(x.produit.fournisseurid !=null? x.produit.fournisseurid: 0),
                     tiers = cc.Where(v=>v.fournisseurid == x.produit.fournisseurid).FirstOrDefault().nom,
                     docnumero = x.inventaire.inventairenumero,
                     description = "Qte Actuelle = " + x.stockactuelle.ToString("0.###") + "  Qte Reel = " + x.stockreel.ToString("0.###"),

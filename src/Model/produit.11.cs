@@ -6,7 +6,7 @@ using System.Collections.ObjectModel;
 
 namespace Galvalia.Model
 {
-    public class produit
+    public partial class produit
     {
         /// <summary>
         /// New items take their defaults from the static mydbinit settings, so the same constructor

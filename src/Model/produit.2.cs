@@ -5,45 +5,8 @@ using DevExpress.Xpf.Core;
 
 namespace Galvalia.Model
 {
-    public class produit
+    public partial class produit
     {
-        public long produitid { get; set; }
-        public string produitcode { set; get; }
-        public string produitlibelle { set; get; }
-        public string description { set; get; }
-        public string reference { set; get; }
-        public string barcode2 { set; get; }
-
-        public int familleid { set; get; }
-        public int sousfamilleid { set; get; }
-        public int typeproduitid { set; get; }
-        public decimal ht_achat { set; get; }
-        public decimal ht_vente { set; get; }
-        public decimal remise_vente { set; get; }
-        public decimal pamp { set; get; }
-        public decimal prix_revient { set; get; }
-        public decimal ttc_achat { set; get; }
-        public decimal ttc_vente { set; get; }
-        public long? fournisseurid { set; get; }
-        public int? categoryid { get; set; }
-        public int? category4id { get; set; }
-
-        public virtual fournisseur fournisseur { set; get; }
-        public virtual typeproduit typeproduit { set; get; }
-        public virtual famille famille { get; set; }
-        public virtual sousfamille sousfamille { get; set; }
-        public virtual category category { get; set; }
-
-        public bool ispesable { get; set; }
-        public decimal tvaachat { get; set; }
-        public decimal tvavente { get; set; }
-        public decimal dcachat { get; set; }
-        public decimal dcvente { get; set; }
-        public decimal fodecachat { get; set; }
-        public decimal fodecvente { get; set; }
-        public decimal dernachat { get; set; }
-        public string codebalance { get; set; }
-        public string nomchimique { get; set; }
 
         public static IQueryable<produit> GetProduitInfo2(IQueryable<produit> query)
         {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 using System.Collections.Generic;
-using static Galvalia.Model.facture;
 using Galvalia.Model;
 
 namespace Galvalia.Model
@@ -13,47 +12,8 @@ namespace Galvalia.Model
     /// Catalogue product row, with prices, costs, category and unit links, and lot numbering parts
     /// (prefix, start, suffix, start date).
     /// </summary>
-    public class produit
+    public partial class produit
     {
-        public long produitid { get; set; }
-
-        public string produitcode { get; set; }
-
-        public string produitlibelle { get; set; }
-
-        public string reference { get; set; }
-
-        public int uniteid { get; set; }
-
-        public int typeproduitid { get; set; }
-
-        public decimal ht_achat { get; set; }
-        public decimal ht_vente { get; set; }
-        public decimal pamp { get; set; }
-        public decimal frais { get; set; }
-
-        public decimal ttc_achat { get; set; }
-
-        public decimal ttc_vente { get; set; }
-        public int? categoryid { get; set; }
-
-        public virtual unite unite { get; set; }
-
-        public virtual category category { get; set; }
-
-        public bool isstock { get; set; }
-
-        public long equivalentid { get; set; }
-
-        public string prefixelot { get; set; }
-        public string debutlot { get; set; }
-        public string suffixelot { get; set; }
-        public decimal qtestock { get; set; }
-
-        public decimal cout_revient { get; set; }
-
-
-        public DateTime datedebutlot { get; set; }
         /// <summary>
         /// Returns only products of the given type as a deferred query; nothing runs against the
         /// database until the caller enumerates it. With no type passed, 3 is used.

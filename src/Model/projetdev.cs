@@ -3,8 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using static Galvalia.Model.detcmd;
-using static Galvalia.Model.globalvar;
 
 namespace Galvalia.Model
 {

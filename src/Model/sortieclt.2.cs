@@ -7,7 +7,7 @@ namespace Galvalia.Model
     /// Stock output of a customer product; qtetheo is the expected quantity, qte the actual one,
     /// and ecart the gap between them.
     /// </summary>
-    public class sortieclt
+    public partial class sortieclt
     {
 
         /// <summary>

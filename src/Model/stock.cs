@@ -148,6 +148,39 @@ namespace Galvalia.Model
             }
         }
         /// <summary>
+        /// Size/colour stock: one line per product and site, its quantities summed over the rows of
+        /// its variants (produit2id set), which are kept in stock2s for the size/colour grid. The
+        /// rows are read into memory to be grouped, so the result is an in-memory query.
+        /// </summary>
+        public static IQueryable<stock> GetstockctInfo(IQueryable<stock> query)
+        {
+            var rows = query.Where(x => x.produit2id != null).Select(x => new stock
+            {
+                stockid = x.stockid,
+                produitid = x.produitid,
+                produit = x.produit,
+                produit2id = x.produit2id,
+                produit2 = x.produit2,
+                siteid = x.siteid,
+                site = x.site,
+                qtestock = x.qtestock,
+                stockvirtuel = x.stockvirtuel,
+                stockreserve = x.stockreserve
+            }).ToList();
+            return rows.GroupBy(x => new { x.produitid, x.siteid }).Select(g => new stock
+            {
+                produitid = g.Key.produitid,
+                produit = g.First().produit,
+                siteid = g.Key.siteid,
+                site = g.First().site,
+                qtestock = g.Sum(x => x.qtestock),
+                stockvirtuel = g.Sum(x => x.stockvirtuel),
+                stockreserve = g.Sum(x => x.stockreserve),
+                pamp = Math.Round(g.First().produit.pamp > 0 ? g.First().produit.pamp : g.First().produit.ht_achat, 3),
+                stock2s = new System.Collections.ObjectModel.ObservableCollection<stock>(g)
+            }).AsQueryable();
+        }
+        /// <summary>
         /// mydbinit.showstockglobal chooses the shape of the result: one line per product totalled
         /// over all sites, or one line per stock row.
         /// </summary>

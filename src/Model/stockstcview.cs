@@ -3,7 +3,6 @@ using Galvalia.Model;
 using DevExpress.Mvvm.POCO;
 using System.ComponentModel.DataAnnotations;
 using Dapper;
-using DevExpress.Data.Linq.Helpers;
 using System.Windows.Forms;
 using DevExpress.Data;
 using System.ComponentModel.DataAnnotations.Schema;

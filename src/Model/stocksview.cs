@@ -4,7 +4,6 @@ using DevExpress.Mvvm.POCO;
 using System.ComponentModel.DataAnnotations;
 using Dapper;
 using System.Collections.ObjectModel;
-using DevExpress.Data.Linq.Helpers;
 using System.Windows.Forms;
 using DevExpress.Data;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -3,7 +3,6 @@ using Galvalia.Views;
 using MailKit;
 using MimeKit;
 using Newtonsoft.Json;
-using Syncfusion.Data.Extensions;
 using System;
 using System.Net.Http;
 using System.Net;

@@ -16,15 +16,12 @@ using System.Xml.Linq;
 using Galvalia.Common;
 using Galvalia.Views;
 using System.Reflection.Metadata;
-using DevExpress.Data.Linq.Helpers;
 using Microsoft.Data.SqlClient;
 using System.Data;
 using Galvalia.Model;
-using DevExpress.Data.Browsing.Design.SqlBuilder;
-using DevExpress.RichEdit.Model;
 using MailKit;
-using DevExpress.Xpf.PivotGrid;
 using System.CodeDom;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {

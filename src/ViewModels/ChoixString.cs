@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Data;
 using DevExpress.Mvvm;
-using DevExpress.Utils.Extensions;
 using System.Windows.Markup;
 using System.Collections.ObjectModel;
 

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
+using Galvalia.Localization;
 namespace Galvalia.ViewModels
 {
     public class configfichesuiveuseViewModel : ViewModelBase

@@ -6,7 +6,7 @@ using System.Windows.Input;
 
 namespace Galvalia.ViewModels
 {
-    public class Detailvente : BindableBase
+    public partial class Detailvente : BindableBase
     {
         /// <summary>
         /// The result is a deferred query, so nothing runs until the caller enumerates it, and

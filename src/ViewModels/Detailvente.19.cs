@@ -5,7 +5,6 @@ namespace Galvalia.ViewModels
 {
     public partial class Detailvente : BindableBase
     {
-        protected Nullable<long> _produitid = default(Nullable<long>);
         public bool ispromo { get; set; }
         public string action { get; set; }
         public string actioncancel { get; set; }

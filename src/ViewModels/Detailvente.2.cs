@@ -4,7 +4,6 @@ using DevExpress.Mvvm;
 using Microsoft.Win32;
 using System.Windows.Forms;
 using System.Windows.Input;
-using DevExpress.Xpo.Logger.Transport;
 using static Dapper.SqlMapper;
 
 namespace Galvalia.ViewModels

@@ -1,5 +1,4 @@
 using DevExpress.Mvvm;
-using DevExpress.Xpo;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System.Data;
@@ -7,15 +6,13 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Windows;
-using static Galvalia.Sys.Constantes;
-using static Galvalia.Sys.Maths;
 
 namespace Galvalia.ViewModels
 {
     /// <summary>
     /// Bindable row shown in sale and credit-note line grids.
     /// </summary>
-    public class Detailvente : BindableBase
+    public partial class Detailvente : BindableBase
     {
 
         /// <summary>

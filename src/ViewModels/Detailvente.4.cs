@@ -1,6 +1,5 @@
 using System.Linq;
 
-using DevExpress.Xpo;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Core;
 using System.Windows.Threading;
@@ -15,7 +14,6 @@ using System.Windows.Controls;
 
 
 using System.Windows.Media.TextFormatting;
-using DevExpress.Xpo.Filtering;
 using System.Data;
 using System.Windows.Media.Effects;
 using System.DirectoryServices;
@@ -28,74 +26,37 @@ using Image = System.Drawing.Image;
 
 using Drawing = System.Drawing;
 using MimeKit;
-using DevExpress.XtraEditors.Filtering;
 
 using DevExpress.Mvvm.Native;
-using DevExpress.XtraRichEdit.Model;
-using DevExpress.XtraEditors.Drawing;
-using Syncfusion.UI.Xaml.Diagram;
-using Syncfusion.Windows.Shared.Native;
 using System.CodeDom;
-using Syncfusion.Windows.Controls.Notification;
 using System.Net.Http;
 using System.Reflection.Emit;
 using System.Security.Policy;
-using static DevExpress.Xpo.DB.DataStoreLongrunnersWatch;
 
 using Path = System.IO.Path;
-using DevExpress.Utils.Filtering;
-using DevExpress.XtraCharts.Designer.Native;
-using DevExpress.XtraEditors.Filtering;
-using FastReport.Table;
 using DevExpress.Data.Filtering.Helpers;
 using DevExpress.Utils;
 using MailKit;
 using MailKit.Net.Smtp;
 using Syncfusion.UI.Xaml.Grid;
-using DevExpress.Xpo.DB;
-using Syncfusion.Licensing;
-using DevExpress.Xpf.Docking.Serializer;
-using DevExpress.XtraEditors.Mask;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Button;
 using System.Windows.Controls.Primitives;
 using Syncfusion.Windows.Shared;
-using FastReport.Cloud.Connector;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Window;
-using Syncfusion.SfSkinManager;
-using DevExpress.Skins;
 using DevExpress.Mvvm.Native;
 using System.Windows.Media.Animation;
 using System.Data.Common;
-using Syncfusion.Grid;
 using System.Linq.Expressions;
-using DevExpress.Data.Linq.Helpers;
-using DevExpress.Data.Linq;
-using DevExpress.Data.Linq.Helpers;
-using DevExpress.Data.Linq;
-using static Galvalia.Windows.Document;
-using DevExpress.Data.Linq;
 using DevExpress.Data;
 using System.Windows.Media.Media3D;
-using DevExpress.XtraBars.Helpers;
 using System.Windows.Interop;
 using FastReport;
-using DevExpress.Utils.Drawing.Helpers;
-using static DevExpress.Xpo.DB.DataStoreLongrunnersWatch;
 using Org.BouncyCastle.Crypto.Digests;
 using DevExpress.Mvvm.Native;
-using DevExpress.Xpo;
-using DevExpress.XtraSpreadsheet.Commands;
-using DevExpress.XtraPrinting.Native;
-using DevExpress.Internal;
 using System.Security.Cryptography;
-using DevExpress.XtraExport.Implementation;
-using DevExpress.XtraExport.Helpers;
 using System.Windows.Shapes;
-using ImageMagick;
-using DevExpress.CodeParser;
 using DevExpress.Mvvm.Native;
-using DevExpress.Xpf.Printing.Native.ChangeGenerator;
 
 
 namespace Galvalia.ViewModels

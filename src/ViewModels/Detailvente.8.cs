@@ -1,12 +1,10 @@
 using DevExpress.Mvvm;
-using DevExpress.Spreadsheet;
 using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Runtime.Intrinsics.X86;
 using System.Windows.Controls;
-using Obdalin;
 using System.Windows;
 using DevExpress.Xpf.Grid;
 using System.Collections.Concurrent;

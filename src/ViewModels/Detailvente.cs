@@ -9,7 +9,7 @@ namespace Galvalia.ViewModels
     {
         protected Nullable<long> _id;
         protected bool _isnewrow;
-        protected Nullable<long> _produitid;
+        protected Nullable<long> _produitid = default(Nullable<long>);
 
         /// <summary>
         /// Reads a property by name through reflection; returns null when no such property exists,

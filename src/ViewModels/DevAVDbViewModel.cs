@@ -11,6 +11,7 @@ using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpf.Docking;
 using Galvalia.Model;
 using Galvalia.Views;
+using LorraFen.Views;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.ViewModels
@@ -1776,7 +1777,7 @@ namespace Galvalia.ViewModels
                     Type libelletype = null;
 
 
-                    // The view type is looked up by name in three namespaces, in this order. The
+                    // The view type is looked up by name in four namespaces, in this order. The
                     // libelle of a link must therefore equal a class name in one of them.
                     // Type.GetType without an assembly name searches only the calling assembly and
                     // the core library.
@@ -1788,6 +1789,10 @@ namespace Galvalia.ViewModels
                     if (libelletype == null)
                     {
                         libelletype = Type.GetType("Galvalia.Views.Report." + module.libelle);
+                    }
+                    if (libelletype == null)
+                    {
+                        libelletype = Type.GetType("LorraFen.Views." + module.libelle);
                     }
 
 
@@ -1997,6 +2002,31 @@ namespace Galvalia.ViewModels
                 {
                      libelletype1 = Type.GetType("Galvalia.Views.Report." + module.libelle);
                 }
+                if (libelletype1 == null)
+                {
+                    libelletype1 = Type.GetType("LorraFen.Views." + module.libelle);
+                }
+                // Links whose screen class bears another name.
+                if (module.libelle == "suiviecheanceView")
+                {
+                    libelletype1 = typeof(suivieecheanceView);
+                }
+                else if (module.libelle == "shopifyimageView")
+                {
+                    libelletype1 = typeof(shopifyimage2View);
+                }
+                else if (module.libelle == "siteCollectionView")
+                {
+                    libelletype1 = typeof(siteView);
+                }
+                else if (module.libelle == "familleclientCollectionView")
+                {
+                    libelletype1 = typeof(clientfamilleCollectionView);
+                }
+                else if (module.libelle == "famillefournisseurCollectionView")
+                {
+                    libelletype1 = typeof(fournisseurfamilleCollectionView);
+                }
 
                
 
@@ -2175,6 +2205,10 @@ namespace Galvalia.ViewModels
                     if (libelle1type1 == null)
                     {
                         libelle1type1 = Type.GetType("Galvalia.Views.Report." + module.libelle);
+                    }
+                    if (libelle1type1 == null)
+                    {
+                        libelle1type1 = Type.GetType("LorraFen.Views." + module.libelle);
                     }
                     object fgg = Activator.CreateInstance(libelle1type1);
                     TabItem tabbbb = TabItems.Where(x => x.ID == module.libelle).FirstOrDefault();

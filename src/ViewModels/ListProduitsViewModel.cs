@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DevExpress.XtraEditors;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
 namespace Galvalia.ViewModels
@@ -109,7 +108,7 @@ namespace Galvalia.ViewModels
         /// Static, so the paging position is shared by every instance of this view model, not held
         /// per window.
         /// </summary>
-        private static ModelTools.Paging PagedTable = new ModelTools.Paging();
+        private static Paging PagedTable = new Paging();
          public ObservableCollection<produit> LookupProduits
         {
             get
@@ -690,6 +689,38 @@ namespace Galvalia.ViewModels
          public ICommand RemplirGroupeCommand
         {
             get { return new Command(RemplirGroupe, true); }
+        }
+        public void RemplirGroupe(object obj)
+        {
+            try
+            {
+                // "Tous" (or nothing) turns grouping off; "Famille" or "Sous Famille" lists the
+                // groups of that kind and selects the first, which refreshes LookupProduits.
+                TypeGroupe = obj == null ? "Tous" : obj.ToString();
+                if (TypeGroupe == "Tous")
+                {
+                    IsGroup = false;
+                    RaisePropertyChanged("IsGroup");
+                    filter(null);
+                    return;
+                }
+                switch (TypeGroupe)
+                {
+                    case "Famille":
+                        ProduitGroupe = new ObservableCollection<mygroupeproduit>(mycontext.familles.Select(x => new mygroupeproduit { id = x.familleid, libelle = x.famillelibelle }).ToList());
+                        break;
+                    case "Sous Famille":
+                        ProduitGroupe = new ObservableCollection<mygroupeproduit>(mycontext.sousfamilles.Select(x => new mygroupeproduit { id = x.sousfamilleid, libelle = x.sousfamillelibelle }).ToList());
+                        break;
+                    default:
+                        ProduitGroupe = new ObservableCollection<mygroupeproduit>();
+                        break;
+                }
+                IsGroup = true;
+                RaisePropertyChanged("IsGroup");
+                SelectedGroupe = ProduitGroupe.FirstOrDefault();
+            }
+            catch (Exception e) { DevExpress.Xpf.Core.DXMessageBox.Show(e.Message); }
         }
         private mygroupeproduit mySelectedGroupe;
         public mygroupeproduit SelectedGroupe

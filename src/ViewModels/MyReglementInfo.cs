@@ -46,6 +46,9 @@ namespace Galvalia.ViewModels
         private string _agence;
         public string agence { get => _agence; set => SetProperty(ref _agence, value); }
 
+        private string _banque;
+        public string banque { get => _banque; set => SetProperty(ref _banque, value); }
+
         private long _docid;
         /// <summary>
         /// Foreign key to the owning document; kept separately from the navigation property below,

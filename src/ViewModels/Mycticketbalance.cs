@@ -2,11 +2,9 @@ using System;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.DataAnnotations;
 using Syncfusion.Windows.Shared;
-using Syncfusion.Editing;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Mvvm;
 using System.Windows;
-using ViewModels;
 using System.ComponentModel;
 using Galvalia.Model;
 using DevExpress.Xpf.Grid;
@@ -14,8 +12,6 @@ using System.Windows.Media.Animation;
 using DevExpress.Mvvm.Native;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using DevExpress.Office.History;
-using DevExpress.CodeParser;
 using DevExpress.Xpf.Editors;
 namespace Galvalia.ViewModels
 {

@@ -18,6 +18,7 @@ using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using Galvalia.Common;
 using Galvalia.Views;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {
@@ -295,7 +296,7 @@ namespace Galvalia.ViewModels
                 switch (arg as string)
                 {
                     case "gamme1":
-                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Galvalia.Views.gamme1CollectionView(), "GammeTaille", "gamme1CollectionView"));
+                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new LorraFen.Views.gamme1CollectionView(), "GammeTaille", "gamme1CollectionView"));
                         break;
                     case "gamme2":
                         DocumentManagerService.ShowNewEntityDocument<gamme2>(this, null);
@@ -307,11 +308,11 @@ namespace Galvalia.ViewModels
                         DocumentManagerService.ShowNewEntityDocument<detgamme2>(this, null);
                         break;
                     case "taille":
-                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Galvalia.Views.tailleCollectionView(), "Tailles", "tailleCollectionView"));
+                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new LorraFen.Views.tailleCollectionView(), "Tailles", "tailleCollectionView"));
                         break;
 
                     case "couleur":
-                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Galvalia.Views.couleurCollectionView(), "Couleurs", "couleurCollectionView"));
+                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new LorraFen.Views.couleurCollectionView(), "Couleurs", "couleurCollectionView"));
                         break;
                 }
 

@@ -1,5 +1,4 @@
 using Dapper;
-using DevExpress.CodeParser;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
@@ -9,25 +8,20 @@ using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Win32;
-using Syncfusion.SfInput.Wpf;
 using Syncfusion.Windows.Tools.Controls;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Collections.ObjectModel;
 using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using static Galvalia.Views.tarifcoefficientView;
-using static MahApps.Metro.Behaviours.TaskbarItemInfoBehavior;
 
 namespace Galvalia.ViewModels
 {
     public partial class ProduitViewModel : SingleObjectViewModel<Galvalia.Model.produit, long, IdepartmentContextUnitOfWork>
     {
-        /// <summary>
-        /// Each Selected* property only holds the picked object for the view; the matching My*id
-        /// property is what writes the key into Entity.
-        /// </summary>
-        Galvalia.Model.category2 selectedcategory2 = new Galvalia.Model.category2();
         public Galvalia.Model.category2 Selectedcategory2
         {
             get { return selectedcategory2; }
@@ -39,7 +33,6 @@ namespace Galvalia.ViewModels
             }
         }
 
-        int mycategory2id;
         public int Mycategory2id
         {
             get
@@ -56,7 +49,6 @@ namespace Galvalia.ViewModels
                 Entity.category2id = Mycategory2id;
             }
         }
-        Galvalia.Model.category3 selectedcategory3 = new Galvalia.Model.category3();
         public Galvalia.Model.category3 Selectedcategory3
         {
             get { return selectedcategory3; }
@@ -68,7 +60,6 @@ namespace Galvalia.ViewModels
             }
         }
 
-        int mycategory3id;
         public int Mycategory3id
         {
             get
@@ -83,7 +74,6 @@ namespace Galvalia.ViewModels
                 Entity.category3id = Mycategory3id;
             }
         }
-        Galvalia.Model.category4 selectedcategory4 = new Galvalia.Model.category4();
         public Galvalia.Model.category4 Selectedcategory4
         {
             get { return selectedcategory4; }
@@ -95,7 +85,6 @@ namespace Galvalia.ViewModels
             }
         }
 
-        int mycategory4id;
         public int Mycategory4id
         {
             get
@@ -110,7 +99,6 @@ namespace Galvalia.ViewModels
                 Entity.category4id = Mycategory4id;
             }
         }
-        Galvalia.Model.groupe selectedgroupe = new Galvalia.Model.groupe();
         public Galvalia.Model.groupe Selectedgroupe
         {
             get { return selectedgroupe; }
@@ -122,7 +110,6 @@ namespace Galvalia.ViewModels
             }
         }
 
-        int? mygroupeid;
         public int? Mygroupeid
         {
             get
@@ -137,7 +124,6 @@ namespace Galvalia.ViewModels
                 Entity.groupeid = Mygroupeid;
             }
         }
-        Galvalia.Model.taxefamille selectedtaxefamille = new Galvalia.Model.taxefamille();
         public Galvalia.Model.taxefamille Selectedtaxefamille
         {
             get { return selectedtaxefamille; }
@@ -149,7 +135,6 @@ namespace Galvalia.ViewModels
             }
         }
 
-        int mytypeproduitid;
         public int Mytypeproduitid
         {
             get
@@ -165,7 +150,6 @@ namespace Galvalia.ViewModels
             }
         }
 
-        int? mymodecommissionid;
         public int? Mymodecommissionid
         {
             get
@@ -181,7 +165,6 @@ namespace Galvalia.ViewModels
             }
         }
 
-        int mytaxefamilleid;
         public int Mytaxefamilleid
         {
             get
@@ -210,7 +193,6 @@ namespace Galvalia.ViewModels
                 }
             }
         }
-        Galvalia.Model.unite selectedunite = new Galvalia.Model.unite();
         public Galvalia.Model.unite Selectedunite
         {
             get { return selectedunite; }
@@ -222,7 +204,6 @@ namespace Galvalia.ViewModels
                 RaisePropertyChanged(x => x.Selectedunite);
             }
         }
-        int myuniteid;
         public int Myuniteid
         {
             get
@@ -238,7 +219,6 @@ namespace Galvalia.ViewModels
             }
         }
 
-        Galvalia.Model.fournisseur selectedfournisseur = new Galvalia.Model.fournisseur();
         public Galvalia.Model.fournisseur Selectedfournisseur
         {
             get { return selectedfournisseur; }
@@ -250,7 +230,6 @@ namespace Galvalia.ViewModels
             }
         }
 
-        long? myfournisseurid;
         public long? Myfournisseurid
         {
             get
@@ -278,7 +257,6 @@ namespace Galvalia.ViewModels
             }
             fieldnames[0] = "modf";
         }
-        int selectedIndex = 0;
         public int SelectedIndexTab
         {
             get { return selectedIndex; }
@@ -616,7 +594,6 @@ namespace Galvalia.ViewModels
             catch (Exception ex)
             { }
         }
-        decimal _Myremisetarif;
         /// <summary>
         /// The three tier setters always raise change notifications, even when the value is the
         /// same. The calctarif flag stops the recalculation they start from setting off the other
@@ -652,7 +629,6 @@ namespace Galvalia.ViewModels
             }
         }
       
-        decimal _Myhttarif;
         public decimal Myhttarif
         {
             get
@@ -683,7 +659,6 @@ namespace Galvalia.ViewModels
             }
         }
       
-        decimal _Myttctarif;
         public decimal Myttctarif
         {
             get

@@ -69,7 +69,7 @@ public partial class ProduitViewModel : SingleObjectViewModel<produit, long, dep
     /// Saving is not undone if refreshing the parent fails. Every exception after the base save is
     /// swallowed.
     /// </summary>
-    protected override void OnEntitySaved(long primaryKey, produit entity, bool isNewEntity)
+    protected override void OnEntitySaved(long primaryKey, produit entity, bool isNewEntity = false)
     {
         base.OnEntitySaved(primaryKey, entity, isNewEntity);
         try
@@ -265,7 +265,7 @@ public partial class ProduitViewModel : SingleObjectViewModel<produit, long, dep
                     {
                         if (mydbinit.mysociete.debutproduitcode == "aleatoire2" && !Entity.isachat)
                         {
-                            Entity.produitcode = produit.Getcode(mydbinit.mycontext.produits.AsNoTracking(), prefixe: mydbinit.mysociete.debutproduitcode2);
+                            Entity.produitcode = produit.Getcode(mydbinit.mycontext.produits.AsNoTracking(), debutproduitcode2: mydbinit.mysociete.debutproduitcode2);
                         }
                         else
                         {
@@ -292,7 +292,7 @@ public partial class ProduitViewModel : SingleObjectViewModel<produit, long, dep
                         // selected yet. Its short label feeds the code.
                         Selectedcategory4 = LookUpcategory4s.Entities.Where(x => x.category4id == Mycategory4id).FirstOrDefault();
                     }
-                    Entity.produitcode = produit.Getcode(mydbinit.mycontext.produits.AsNoTracking(), category4id: Convert.ToInt32(Entity.category4id), familleid: Entity.familleid, mlibellecourt4: Selectedcategory4.libellecourt, mfamillelibellecourt: Selectedfamille.libellecourt);
+                    Entity.produitcode = produit.Getcode(mydbinit.mycontext.produits.AsNoTracking(), saisonid: Convert.ToInt32(Entity.category4id), familleid: Entity.familleid, saisonlib: Selectedcategory4.libellecourt, famillelib: Selectedfamille.libellecourt);
                 }
                 else if (mydbinit.mysociete.debutproduitcode != null && mydbinit.mysociete.debutproduitcode.StartsWith("famillesousfamille"))
                 {
@@ -301,10 +301,10 @@ public partial class ProduitViewModel : SingleObjectViewModel<produit, long, dep
                     // than blocking the save.
                     int categ = Entity.category4id == null ? 0 : Entity.category4id.Value;
                     Entity.produitcode = produit.Getcode(mydbinit.mycontext.produits.AsNoTracking(),
-                        category4id:
+                        saisonid:
                     categ, 
-                        familleid:  familleid2,  mfamillelibellecourt: Selectedfamille.libellecourt,
-                         mlibellecourt2: Selectedsousfamille.libellecourt,
+                        familleid:  familleid2,  famillelib: Selectedfamille.libellecourt,
+                         sousfamillelib: Selectedsousfamille.libellecourt,
                         sousfamilleid: Entity.sousfamilleid
                         );
                 }
@@ -321,7 +321,7 @@ public partial class ProduitViewModel : SingleObjectViewModel<produit, long, dep
                     }
                     // Here the sub-family id is passed in the familleid slot, so the code is
                     // numbered per sub-family.
-                    Entity.produitcode = produit.Getcode(mydbinit.mycontext.produits.AsNoTracking(), category4id: Convert.ToInt32(Entity.category4id), familleid: Entity.sousfamilleid, mlibellecourt4: Selectedcategory4.libellecourt, mfamillelibellecourt: Selectedsousfamille.libellecourt);
+                    Entity.produitcode = produit.Getcode(mydbinit.mycontext.produits.AsNoTracking(), saisonid: Convert.ToInt32(Entity.category4id), familleid: Entity.sousfamilleid, saisonlib: Selectedcategory4.libellecourt, famillelib: Selectedsousfamille.libellecourt);
                 }
                 else if (mydbinit.mysociete.debutproduitcode != null && mydbinit.mysociete.debutproduitcode.StartsWith("sousfamille"))
                 {
@@ -336,7 +336,7 @@ public partial class ProduitViewModel : SingleObjectViewModel<produit, long, dep
                         return false;
                     }
                     
-                    Entity.produitcode = produit.Getcode(mydbinit.mycontext.produits.AsNoTracking(), familleid: Entity.familleid, mlibellecourt2: Selectedsousfamille.libellecourt, sousfamilleid: Entity.sousfamilleid);
+                    Entity.produitcode = produit.Getcode(mydbinit.mycontext.produits.AsNoTracking(), familleid: Entity.familleid, sousfamillelib: Selectedsousfamille.libellecourt, sousfamilleid: Entity.sousfamilleid);
                 }
 
                 else if (mydbinit.mysociete.debutproduitcode != null && mydbinit.mysociete.debutproduitcode.StartsWith("marque"))
@@ -353,7 +353,7 @@ public partial class ProduitViewModel : SingleObjectViewModel<produit, long, dep
                     }
 
                     Entity.produitcode = produit.Getcode(mydbinit.mycontext.produits.AsNoTracking(), familleid: Entity.familleid,
-                        mlibellecourt3: Selectedcategory2.libellecourt, mcategory2id: Selectedcategory2.category2id);
+                        marquelib: Selectedcategory2.libellecourt, marqueid: Selectedcategory2.category2id);
                 }
                 else
                 {

@@ -10,15 +10,11 @@ using System.Collections.ObjectModel;
 using Galvalia.Common;
 using System.ComponentModel.DataAnnotations;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.ServerMode;
-using DevExpress.Xpo;
 using System.Data;
 using Galvalia.Model;
-using DevExpress;
 using Galvalia.departmentContextDataModel;
 using DevExpress.Mvvm.ViewModel;
 using Microsoft.EntityFrameworkCore;
-using static DevExpress.Xpo.DB.DataStoreLongrunnersWatch;
 
 namespace Galvalia.ViewModels
 {

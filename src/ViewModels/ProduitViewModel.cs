@@ -4,7 +4,6 @@ using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.UI;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Spreadsheet;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
@@ -20,7 +19,6 @@ using System.Collections.ObjectModel;
 using System.Data.Common;
 using System.Linq;
 using System.Windows.Media;
-using Syncfusion.Data.Extensions;
 using MimeKit.Encodings;
 
 
@@ -102,22 +100,26 @@ namespace Galvalia.ViewModels
         category selectedcategory;
         int? mysiteid;
         int mycategoryid;
-        category2 selectedcategory2;
+        /// <summary>
+        /// Each Selected* property only holds the picked object for the view; the matching My*id
+        /// property is what writes the key into Entity.
+        /// </summary>
+        Galvalia.Model.category2 selectedcategory2 = new Galvalia.Model.category2();
         int mycategory2id;
-        category3 selectedcategory3;
+        Galvalia.Model.category3 selectedcategory3 = new Galvalia.Model.category3();
         int mycategory3id;
-        category4 selectedcategory4;
+        Galvalia.Model.category4 selectedcategory4 = new Galvalia.Model.category4();
         int mycategory4id;
-        groupe selectedgroupe;
-        taxefamille selectedtaxefamille;
+        Galvalia.Model.groupe selectedgroupe = new Galvalia.Model.groupe();
+        Galvalia.Model.taxefamille selectedtaxefamille = new Galvalia.Model.taxefamille();
         int mytypeproduitid;
         int? mymodecommissionid;
         int mytaxefamilleid;
-        unite selectedunite;
+        Galvalia.Model.unite selectedunite = new Galvalia.Model.unite();
         int myuniteid;
-        fournisseur selectedfournisseur;
+        Galvalia.Model.fournisseur selectedfournisseur = new Galvalia.Model.fournisseur();
         long? myfournisseurid;
-        int selectedIndex;
+        int selectedIndex = 0;
         bool Loadedpiece = false;
         decimal _Myremisetarif;
         decimal _Myhttarif;

@@ -96,7 +96,7 @@ namespace Galvalia.ViewModels
                 // The tag combines a fixed prefix with the long date only, so two new records
                 // opened on the same day share the same value.
                 var myrandom = "alimentationViewNew" + DateTime.Now.ToLongDateString();
-                var viewModel = alimentationViewModel.Create(primaryKey: null, initInfo: metadata, isplaninsertion: myrandom);
+                var viewModel = alimentationViewModel.Create(null, metadata, myrandom);
                 viewModel.ParentViewModel = this;
                 var openview = new Galvalia.Views.alimentationView(viewModel);
                 openview.Title = "Nouveau Alimentation";
@@ -118,7 +118,7 @@ namespace Galvalia.ViewModels
                     // model is expected to load the record from the metadata.
                     var metadata = new ViewModelInitInfo { PrimaryKey = projectionEntity.alimentationid };
                     var myrandom = $"Alimentation {projectionEntity.alimentationid}";
-                    var viewModel = alimentationViewModel.Create(primaryKey: null, initInfo: metadata, isplaninsertion: myrandom);
+                    var viewModel = alimentationViewModel.Create(null, metadata, myrandom);
                     viewModel.ParentViewModel = this;
                     var openview = new Galvalia.Views.alimentationView(viewModel);
                     openview.Title = "Alimentation " + projectionEntity.alimentationid.ToString();
@@ -203,7 +203,7 @@ namespace Galvalia.ViewModels
                         // loadgrid.
                         var fiche = grid_detail.VisibleItems as ObservableCollection<Object>;
                         var myfiche = fiche.Select(x => x as alimentation).ToList();
-                        Galvalia.Common.mycalcul.PrintMyalimentationliste(new ObservableCollection<alimentation>(myfiche), filters);
+                        mycalcul.PrintMyalimentationliste(new ObservableCollection<alimentation>(myfiche), filters);
                         break;
                     default:
                         break;
@@ -246,7 +246,7 @@ namespace Galvalia.ViewModels
                 var myetatslist = new List<int>();
                 if (Selectedetats != null)
                 {
-                    foreach (var item in Selectedetats)
+                    foreach (agenceb item in Selectedetats)
                     {
                         myetatslist.Add(item.agencebid);
 

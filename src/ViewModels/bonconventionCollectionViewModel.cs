@@ -1,7 +1,6 @@
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Grid;
-using DevExpress.XtraEditors;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
@@ -15,6 +14,7 @@ using MahApps.Metro.Controls;
 using Galvalia.Views;
 using System.Collections.ObjectModel;
 using DevExpress.Mvvm;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

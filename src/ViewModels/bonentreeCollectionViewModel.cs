@@ -3,7 +3,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.XtraEditors.DXErrorProvider;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
@@ -20,6 +19,7 @@ using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Galvalia.Localization;
 namespace Galvalia.ViewModels
 {
     /// <summary>
@@ -444,7 +444,7 @@ namespace Galvalia.ViewModels
                 var _status = new List<int>();
                 if (Selectedetats != null)
                 {
-                    foreach (var item in Selectedetats)
+                    foreach (etatbl item in Selectedetats)
                     {
                         _status.Add(item.etatblid);
                     }

@@ -4,7 +4,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Mvvm.ViewModel.ViewModelConverter;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;

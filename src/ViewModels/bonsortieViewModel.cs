@@ -1,3 +1,4 @@
+using DevExpress.Data.Async.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +14,6 @@ using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using Galvalia.Views;
-using DevExpress.Data.Async.Helpers;
 
 namespace Galvalia.ViewModels
 {

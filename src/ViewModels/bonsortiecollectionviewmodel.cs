@@ -17,6 +17,7 @@ using System.Windows;
 using System.Windows.Forms;
 using DevExpress.Xpf.Grid;
 using Microsoft.EntityFrameworkCore;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {
@@ -560,7 +561,7 @@ namespace Galvalia.ViewModels
                 // from them yet.
                 if (Selectedetats != null)
                 {
-                    foreach (var item in Selectedetats)
+                    foreach (etatbl item in Selectedetats)
                     {
                         idetats.Add(item.etatblid);
                     }

@@ -1,17 +1,12 @@
 using DevExpress.Data.Filtering;
-using DevExpress.Xpo.Logger;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using Syncfusion.Data;
-using DevExpress.Xpf.Editors.DateNavigator;
-using Syncfusion.Data.Extensions;
 using System.Globalization;
 using System.Drawing.Printing;
-using DevExpress.XtraEditors.ViewInfo;
 using System.Windows.Controls;
 using System.Data.Common;
-using DevExpress.Utils.About;
 using DevExpress.Xpf.Grid;
 
 using DevExpress.Xpf.Core.Native;
@@ -23,6 +18,7 @@ using System.Windows.Input;
 
 
 using DevExpress.Mvvm.DataModel;
+using DevExpress.Mvvm.ViewModel;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using DevExpress.Mvvm;
@@ -33,7 +29,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using Galvalia.Common;
 using Galvalia.Views.Stock;
 
-using DevExpress.Xpf.Core.Serialization;
 
 namespace Galvalia.ViewModels {
 	public class bontransfertCollectionViewModel : Galvalia.Common.CollectionViewModel<vcollbontransfertsview, long, IdepartmentContextUnitOfWork>, IDisposable {
@@ -636,7 +631,7 @@ namespace Galvalia.ViewModels {
 
                     if (Selectedetats != null)
                     {
-                        foreach (var w in Selectedetats)
+                        foreach (etatbl w in Selectedetats)
                         {
                             Listid.Add(w.etatblid);
                         }

@@ -17,6 +17,7 @@ using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

@@ -25,6 +25,7 @@ using System.Data;
 using System.Threading.Tasks;
 using MimeKit.Encodings;
 using Syncfusion.UI.Xaml.Grid;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {
@@ -483,7 +484,7 @@ namespace Galvalia.ViewModels
                                 employee = fact.employee,
                                 employeeid = fact.employeeid,
                                 zoneclient = fact.clientzone,
-                                numeropiece = (decimal)fact.cfacturenumero,
+                                numeropiece = fact.cfacturenumero,
                                 date = fact.cfacturedate,
                                 clientid = fact.clientid,
                                 client = fact.client,

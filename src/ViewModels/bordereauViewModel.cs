@@ -132,7 +132,7 @@ namespace Galvalia.ViewModels
             set
             {
                 this._isopen = value;
-                this.RaisePropertyChanged<bool>(x => x.ISOPEN);
+                this.RaisePropertyChanged(x => x.ISOPEN);
 
             }
         }
@@ -150,15 +150,15 @@ namespace Galvalia.ViewModels
                         // The setters below also write back into Entity, which is harmless here
                         // because they carry the same values just read.
                         Mymodeid = Entity.modereglementid;
-                        this.RaisePropertyChanged<int>(vm => vm.Mymodeid);
+                        this.RaisePropertyChanged(vm => vm.Mymodeid);
                         Myagencebid = Entity.agencebid;
                 
 
-                        this.RaisePropertyChanged<int>(vm => vm.Myagencebid);
+                        this.RaisePropertyChanged(vm => vm.Myagencebid);
                         // A null status on the slip is shown as 0.
                         Mystatusid = Entity.statusreglementid.HasValue? (int)Entity.statusreglementid:0 ;
 
-                        this.RaisePropertyChanged<int>(vm => vm.Mystatusid);
+                        this.RaisePropertyChanged(vm => vm.Mystatusid);
 
 
                     }

@@ -3,7 +3,6 @@ using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
@@ -14,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Utils;
 using System.Windows;
 using DevExpress.Mvvm.UI;
 using System.IO;
@@ -22,6 +20,7 @@ using DevExpress.Mvvm.Native;
 using System.Linq.Expressions;
 using DevExpress.Mvvm.Internal;
 using System.Windows.Input;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

@@ -1,15 +1,10 @@
-using DevExpress.Data.Linq.Helpers;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.CodeGenerators;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.XtraPrinting.BarCode.Native;
-using DevExpress.XtraReports.Parameters;
-using DevExpress.XtraRichEdit.Layout;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.DragDrop;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
@@ -17,7 +12,6 @@ using Galvalia.Model;
 using Galvalia.Views.Stock;
 using MailKit.Net.Imap;
 using MimeKit.Cryptography;
-using Syncfusion.Data.Extensions;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -462,7 +456,7 @@ namespace Galvalia.ViewModels {
 
 				var list = new List<int>();
                 if (Selectedetats != null)
-                    foreach (var items in Selectedetats) {
+                    foreach (etatbl items in Selectedetats) {
                         list.Add(items.etatblid);
                     }
 

@@ -11,6 +11,7 @@ using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
 using Galvalia.Views;
 using Galvalia.Views.Caisse;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels;
 

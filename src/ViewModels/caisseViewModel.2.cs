@@ -7,6 +7,7 @@ using DevExpress.Xpf.Core;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Services;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

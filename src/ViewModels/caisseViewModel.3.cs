@@ -3,16 +3,15 @@ using System.Linq;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
 using FastReport;
-using FastReport.Table;
 using Galvalia.Model;
 using Galvalia.Views;
-using MahApps.Metro.IconPacks;
 using Microsoft.EntityFrameworkCore;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Input;
 using Keyboard = System.Windows.Input.Keyboard;
 using Galvalia.Common;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {

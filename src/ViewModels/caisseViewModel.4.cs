@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Galvalia.Common;
-using CommonHelper;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;

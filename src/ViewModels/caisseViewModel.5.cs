@@ -11,14 +11,11 @@ using Galvalia.Model;
 using System.Collections.Concurrent;
 using Galvalia.Common;
 using DevExpress.Xpf.Grid;
-using DevExpress.XtraGrid;
-using DevExpress.Xpo;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Media;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Views.Caisse;
-using financeviewmodels;
 
 
 namespace Galvalia.ViewModels

@@ -6,6 +6,7 @@ using DevExpress.Mvvm;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Common;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {

@@ -17,6 +17,8 @@ using Galvalia.Model;
 using Galvalia.Views;
 using Galvalia.Views.Caisse;
 using Microsoft.EntityFrameworkCore;
+using Galvalia.Localization;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels;
 

@@ -13,6 +13,8 @@ using Galvalia.Properties;
 using Galvalia.Views;
 using Galvalia.Views.Caisse;
 using Microsoft.EntityFrameworkCore;
+using Galvalia.Localization;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {

@@ -1,6 +1,5 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using Galvalia.Common;
 using Galvalia.Model;
@@ -20,6 +19,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
+using Galvalia.Localization;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {
@@ -345,7 +346,7 @@ namespace Galvalia.ViewModels
         }
 
         private vproduit2stock CurrentProduct2 { get; set; }
-        private object SelectedProduct2 { get; set; }
+        private dynamic SelectedProduct2 { get; set; }
 
         #endregion
 

@@ -1,17 +1,9 @@
-using DevExpress.CodeParser;
 using DevExpress.Data.Helpers;
-using DevExpress.Data.Linq.Helpers;
-using DevExpress.Export.Xl;
-using DevExpress.Office.Utils;
-using DevExpress.Spreadsheet;
-using DevExpress.XtraRichEdit.Utils;
-using DevExpress.XtraRichEdit.Import.Html;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.Hierarchy;
-using DevExpress.XtraEditors;
 using Galvalia.Model;
 using Galvalia.Common;
 using Galvalia.Views;
@@ -30,11 +22,10 @@ using System.Xml.Linq;
 using System.Diagnostics;
 using System.Collections.ObjectModel;
 using Galvalia.ViewModels;
-using Document = Galvalia.Model.Document;
 using DataTable = System.Data.DataTable;
 using MessageBox = System.Windows.MessageBox;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.Data.Extensions;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 using DXMessageBox = DevExpress.Xpf.Core.DXMessageBox;
 using Process = System.Diagnostics.Process;
 
@@ -1395,6 +1386,32 @@ namespace Galvalia.ViewModels
                     // text.
                     _detcheques = new ObservableCollection<cheque>(cheque.GetInfo( mycontext.cheques.Where(x => x.agencebid == Selectedcarnetcheque.agencebid).OrderBy(x => x.numero)));
 
+                }
+                RaisePropertyChanged("Detcheques");
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+        /// <summary>
+        /// Reloads the cheques of the selected book's branch (as remplir_cheque does) keeping only
+        /// one status: obj is a status id (after a save) or the status combo, whose selected
+        /// statuscheque gives it; with no status every cheque of the branch is shown.
+        /// </summary>
+        public void Filtrercheque(object obj)
+        {
+            try
+            {
+                int statusid = 0;
+                if (obj is int id)
+                    statusid = id;
+                else if (((obj as System.Windows.Controls.Primitives.Selector)?.SelectedItem ?? SelectedStatus) is statuscheque st)
+                    statusid = st.statuschequeid;
+                _detcheques.Clear();
+                if (Selectedcarnetcheque != null)
+                {
+                    mycontext = new departmentContext();
+                    _detcheques = new ObservableCollection<cheque>(cheque.GetInfo(mycontext.cheques.Where(x => x.agencebid == Selectedcarnetcheque.agencebid && (statusid == 0 || x.statuschequeid == statusid)).OrderBy(x => x.numero)));
                 }
                 RaisePropertyChanged("Detcheques");
             }

@@ -9,13 +9,11 @@ using System.Collections.ObjectModel;
 using Galvalia.Model;
 using Syncfusion.UI.Xaml.Grid;
 using Microsoft.EntityFrameworkCore;
-using DevExpress.XtraSpreadsheet.Model;
 using System.Windows;
 using System.Security.Cryptography;
 using System.Data;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using DevExpress.Xpf.Data;
 using DevExpress.Mvvm.UI.Interactivity;
 
 

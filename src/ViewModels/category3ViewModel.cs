@@ -9,6 +9,7 @@ using Microsoft.EntityFrameworkCore;
 using Syncfusion.UI.Xaml.Grid;
 using System.Windows;
 using DevExpress.Mvvm.Native;
+using Galvalia.Localization;
 #pragma warning disable CA1416
 
 namespace Galvalia.ViewModels

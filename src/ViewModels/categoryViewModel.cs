@@ -11,6 +11,7 @@ using System.Windows;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.UI.Xaml.Grid;
 using DevExpress.Xpf.Core;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

@@ -15,15 +15,14 @@ using Galvalia.Views;
 using DataControlBase = DevExpress.Xpf.Grid.DataControlBase;
 using DevExpress.Xpf.Editors;
 using DevExpress.Mvvm.UI.Interactivity;
-using DevExpress.Xpf.Printing;
 using Microsoft.EntityFrameworkCore;
 using System.Windows;
 using System.Collections.Generic;
 using System.Xml.Linq;
-using DevExpress.Utils.Animation;
 using System.Globalization;
 using System.Resources;
 using System.Linq.Expressions;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels {
     public class cavoirCollectionViewModel : CollectionViewModel<Galvalia.Model.cavoir, long, IdepartmentContextUnitOfWork> {
@@ -673,7 +672,7 @@ namespace Galvalia.ViewModels {
 
                 var distetatid = new List<int>();
                 if (Selectedetats != null) {
-                    foreach (var t in Selectedetats) {
+                    foreach (etatfacture t in Selectedetats) {
                         distetatid.Add(t.etatfactureid);
                     }
                 }

@@ -24,7 +24,6 @@ using Dapper;
 
 
 using System.ComponentModel.DataAnnotations;
-using DevExpress.Xpo;
 
 using Galvalia;
 using DevExpress.Utils;
@@ -37,15 +36,13 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using System.Windows.Media.Effects;
 using DevExpress.Xpf.Core;
 
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.Grid;
 using System.Net.NetworkInformation;
 using Microsoft.EntityFrameworkCore.ValueGeneration.Internal;
 using System.Dynamic;
 using MimeKit;
-using DevExpress.DataProcessing;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels;
 
@@ -1782,7 +1779,7 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
                     mytileview = "produitViewNew" + DateTime.Now.ToLongDateString();
                     ProduitViewModel myproduitmodel = ProduitViewModel.Create(null, parameters, mytileview, null, 1, false);
                     myproduitmodel.ParentViewModel = this;
-                    DevAVDbViewModel.DefaultMenu.Adddetail(new Galvalia.Views.TabItem(new Galvalia.Views.produitView(0) { DataContext = myproduitmodel }, "Nouveau Produit", mytileview));
+                    DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.produitView(0) { DataContext = myproduitmodel }, "Nouveau Produit", mytileview));
                     break;
 
                 case "client":
@@ -1794,7 +1791,7 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
                     mytileview = "clientViewNew" + DateTime.Now.ToLongDateString();
                     clientViewModel myclienttmodel = clientViewModel.Create(null, parameters, mytileview);
                     myclienttmodel.ParentViewModel = this;
-                    DevAVDbViewModel.DefaultMenu.Adddetail(new Galvalia.Views.TabItem(new Galvalia.Views.clientView(0) { DataContext = myclienttmodel }, "Nouveau Client", mytileview));
+                    DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.clientView(0) { DataContext = myclienttmodel }, "Nouveau Client", mytileview));
                     break;
                 case "cavoir":
                     // The current note is closed before the new note tab opens.
@@ -1807,7 +1804,7 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
                     mytileview = "cavoirViewNew" + DateTime.Now.ToLongDateString();
                     cavoirViewModel mycavoirtmodel = cavoirViewModel.Create(null, parameters, mytileview);
                     mycavoirtmodel.ParentViewModel = this;
-                    DevAVDbViewModel.DefaultMenu.Adddetail(new Galvalia.Views.TabItem(new Galvalia.Views.cavoirView() { DataContext = mycavoirtmodel }, "Nouveau Avoir Vente", mytileview));
+                    DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.cavoirView() { DataContext = mycavoirtmodel }, "Nouveau Avoir Vente", mytileview));
                     break;
             }
 

@@ -20,6 +20,7 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 using System.Timers;
 using System.Windows;
@@ -585,7 +586,7 @@ namespace Galvalia.ViewModels
                 var distetatid = new List<int>();
                 if (Selectedetats != null)
                 {
-                    foreach (var ii in Selectedetats)
+                    foreach (etatbl ii in Selectedetats)
                     {
                         distetatid.Add(ii.etatblid);
                     }

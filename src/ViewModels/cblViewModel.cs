@@ -17,6 +17,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 
 using Galvalia.Views;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 using departmentContext = Galvalia.Model.departmentContext;
 
 
@@ -1870,7 +1871,7 @@ namespace Galvalia.ViewModels
                 {
                     return;
                 }
-                Views.masterfact r = new Views.masterfact();
+                Views.mastertransfert r = new Views.mastertransfert();
                 Views.masterfactViewModel rr = new Views.masterfactViewModel(r);
 
                 Dictionary<string, Object> mapars6 = new Dictionary<string, Object>();

@@ -619,7 +619,7 @@ namespace Galvalia.ViewModels
                     IsSharedTreeRoot = false
                 };
                 string documentType = "cbltViewNew" + DateTime.Now.ToLongDateString();
-                int _ClientId = mydbinit.CurrentUser.clientid;
+                long? _ClientId = mydbinit.CurrentUser.clientid;
                 var viewModel = cbltViewModel.Create(null, initInfo, documentType);
                 viewModel.ParentViewModel = this;
                 DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.cbltView(viewModel) { DataContext = viewModel },"Nouveau BL Transport", documentType));
@@ -877,7 +877,7 @@ namespace Galvalia.ViewModels
                 var distetatid = new List<int>(); // all ids
                 if (Selectedetats != null)
                 {
-                    foreach (var etat in Selectedetats)
+                    foreach (etatbl etat in Selectedetats)
                     {
                         distetatid.Add(etat.etatblid);
                     }

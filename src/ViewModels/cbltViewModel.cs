@@ -1,6 +1,7 @@
 using DevExpress.Data.Async.Helpers;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
+using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.ViewModel;
 using DevExpress.Mvvm.DataModel;
 using System;
@@ -12,13 +13,13 @@ using Galvalia.Model;
 using Galvalia.departmentContextDataModel;
 using System.Collections.ObjectModel;
 using System.Windows;
-using Syncfusion.GridCommon.ScrollAxis;
 using System.Data;
 using Galvalia.Views;
 using MimeKit.Encodings;
 using System.Data.SqlTypes;
 using Syncfusion.Windows.Controls.Grid;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {
@@ -55,7 +56,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-                Galvalia.DXMessageBox.Show("Erreur", ex.Message);
+                DXMessageBox.Show("Erreur", ex.Message);
             }
         }
         #endregion
@@ -593,7 +594,7 @@ namespace Galvalia.ViewModels
                     switch (obj.ToString())
                     {
                         case "etat_bl":
-                            mycalcul.PrintMycblt(Entity);
+                            mycalcul.PrintMycblt(Entity, false);
                             break;
                         case "etat_blsansprix":
                             mycalcul.PrintMycblt(Entity, true);
@@ -651,7 +652,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-                Galvalia.DXMessageBox.Show(ex.Message);
+                DXMessageBox.Show(ex.Message);
             }
         }
         private void Rr_Closed(object sender, EventArgs e)

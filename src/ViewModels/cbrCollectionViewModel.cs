@@ -1,18 +1,12 @@
 using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.Services;
-using DevAV;
-using DevAV.Common;
-using DevAV.ViewModels;
-using DevExpress.CodeParser;
-using DevExpress.DataAccess.EntityFrameworkCore;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
+using DevExpress.Mvvm.ViewModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.UI;
-using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Docking.Base;
 using DevExpress.Xpf.Grid;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Web.WebView2.Wpf;
@@ -32,7 +26,6 @@ using System.Security.Policy;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static System.Data.Entity.Infrastructure.Design.Executor;
 
 namespace Galvalia.ViewModels {
     /// <summary>
@@ -666,7 +659,7 @@ namespace Galvalia.ViewModels {
                 //applique à etat
                 List<int> distetatid = new List<int>();
                 if (Selectedetats != null) {
-                    foreach (var item in Selectedetats) {
+                    foreach (etatbl item in Selectedetats) {
                         distetatid.Add(item.etatblid);
                     }
                 }

@@ -9,9 +9,6 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.Printing;
-using DevExpress.Xpf.LayoutControl;
-using FastReport.Data;
-using FastReport.DevComponents.DotNetBar;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
@@ -29,6 +26,7 @@ using System.Net.Mail;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {
@@ -938,7 +936,7 @@ namespace Galvalia.ViewModels
                 var distetatid = new List<int>();
                 if (Selectedetats != null)
                 {
-                    foreach (var item in Selectedetats)
+                    foreach (etatcommande item in Selectedetats)
                     {
                         distetatid.Add(item.etatcommandeid);
                     }

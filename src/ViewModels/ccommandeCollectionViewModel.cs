@@ -11,16 +11,13 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Xpo.DB.Helpers;
-using DevExpress.Xpf.LayoutControl;
-using Dsg.ControlsWpf;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using Syncfusion.Data;
-using TabItem = Dsg.ControlsWpf.CommonModel.TabItem;
 using Galvalia.Common;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Xpf.Grid;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels {
 
@@ -462,9 +459,9 @@ namespace Galvalia.ViewModels {
                 // The saisiegridrow setting chooses the grid-row entry window instead of the
                 // standard order view.
                 if (mydbinit.saisiegridrow)
-                    DefaultMenu.Adddetail(new TabItem(new Views.ccommandewindowView(vm) { DataContext = vm }, "Nouveau Commande Vente", id));
+                    DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.ccommandewindowView(vm) { DataContext = vm }, "Nouveau Commande Vente", id));
                 else
-                    DefaultMenu.Adddetail(new TabItem(new Views.ccommandeView { DataContext = vm }, "Nouveau Commande Vente", id));
+                    DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.ccommandeView { DataContext = vm }, "Nouveau Commande Vente", id));
             }
             catch (Exception e)
             {
@@ -490,9 +487,9 @@ namespace Galvalia.ViewModels {
                     var  vm = ccommandeViewModel.Create(null, info, id, mydbinit.typecommandeid);
                     vm.ParentViewModel = this;
                     if (mydbinit.saisiegridrow)
-                        DefaultMenu.Showdetail(new TabItem(new Views.ccommandewindowView(vm) { DataContext = vm }, string.Format("Commande CLient {0}",projectionEntity.ccommandenumero), id));
+                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Views.ccommandewindowView(vm) { DataContext = vm }, string.Format("Commande CLient {0}",projectionEntity.ccommandenumero), id));
                     else
-                        DefaultMenu.Showdetail(new TabItem(new Views.ccommandeView { DataContext = vm }, string.Format("Commande CLient {0}", projectionEntity.ccommandenumero), id));
+                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Views.ccommandeView { DataContext = vm }, string.Format("Commande CLient {0}", projectionEntity.ccommandenumero), id));
                 }
             }
             catch (Exception e)
@@ -717,7 +714,7 @@ namespace Galvalia.ViewModels {
                 var dt = CultureInfo.CurrentCulture;
                 List<int> distetatid = new List<int>();
                 if (Selectedetats != null)
-                    foreach (var item in Selectedetats)
+                    foreach (etatcommande item in Selectedetats)
                     {
                         distetatid.Add(item.etatcommandeid);
                     }

@@ -17,7 +17,6 @@ using Galvalia.Views;
 using Galvalia.Common;
 
 using System.Data;
-using mydb;
 using DevExpress.Xpf.Core;
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;

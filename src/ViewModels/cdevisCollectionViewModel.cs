@@ -1,8 +1,6 @@
 
-using DevExpress.Xpo.DB.Helpers;
 using Galvalia.ViewModels;
 
-using DevExpress.Spreadsheet;
 
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
@@ -28,6 +26,7 @@ using DevExpress.Xpf.Core;
 using Microsoft.EntityFrameworkCore;
 
 using Galvalia.Common;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {
@@ -776,7 +775,7 @@ namespace Galvalia.ViewModels
                 
                 List<int> distetatid = new List<int>();
                 if(Selectedetats!=null)
-                foreach (var item in Selectedetats)
+                foreach (etatdevis item in Selectedetats)
                 {
                     distetatid.Add(item.etatdevisid);
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 using DevExpress.Mvvm;
 using System.Collections.ObjectModel;
 using Galvalia.Model;
@@ -8,12 +9,9 @@ using DevExpress.Mvvm.Xpf;
 using DevExpress.Mvvm.POCO; // Подключение POCO
 using DevExpress.Mvvm.DataAnnotations;
 using System.Windows;
-using DevExpress.Xpf.Core.DataProcessing.HistoryProcessing.HistoryActions;
 using System.Security.Policy;
 using System.Windows.Threading;
-using Syncfusion.Data.Extensions;
 using System.ComponentModel;
-using DevExpress.Xpf.Bars;
 
 using Galvalia.Services;
 using Microsoft.EntityFrameworkCore.ChangeTracking;

@@ -5,14 +5,12 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
 using DevExpress.Mvvm.Xpf;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpo.Helpers;
 
 using Galvalia.Common;
 using Galvalia.ViewModels;
 
 using Microsoft.EntityFrameworkCore;
 
-using Syncfusion.Grid;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

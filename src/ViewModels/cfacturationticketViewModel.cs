@@ -13,7 +13,6 @@ using System.Collections.ObjectModel;
 using DevExpress.Xpf.Grid;
 using DXMessage = System.Windows.MessageBox;
 using Syncfusion.UI.Xaml.Grid;
-using DevExpress.Xpo;
 using System.IO;
 using System.Data;
 using Microsoft.EntityFrameworkCore;

@@ -3,12 +3,9 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Spreadsheet;
 using DevExpress.Utils;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
@@ -24,6 +21,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

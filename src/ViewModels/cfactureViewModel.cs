@@ -9,23 +9,19 @@ using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.ViewModel;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.Native;
-using DevExpress.Xpo.Helpers;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Xpo;
-using MoreLinq.Extensions;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Syncfusion.Windows.PropertyGrid.Internal;
 using System.Threading.Tasks;
-using Syncfusion.XPS;
 using System.ComponentModel.DataAnnotations;
 using Syncfusion.Windows.Shared;
 using System.Collections.ObjectModel;
 using DocumentFormat.OpenXml.Office2013.Excel;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Views;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {
@@ -744,7 +740,7 @@ namespace Galvalia.ViewModels
                     // be entered before the line is kept.
                     if (rr.unitevente == "M2")
                     {
-                        var pdet = new piecedetaille(vv, IsLargeur: true, null, null,this);
+                        var pdet = new piecedetaille(vv, _isadd: true, null, null,this);
                         pdet.Closed += new System.EventHandler(Pdet_Closed);
                         pdet.ShowDialog();                        
                     }

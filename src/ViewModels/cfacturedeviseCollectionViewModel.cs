@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Data;
 using System.Linq;
@@ -12,10 +13,8 @@ using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.Native;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Mvvm.ViewModel.Internal;
 using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
@@ -25,20 +24,16 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Win32;
 using MimeKit;
 using Syncfusion.Windows.Tools.Controls;
-using DevExpress.XtraPrinting.Native;
 using System.IO;
 using System.Text.Json.Serialization;
-using DevExpress.Xpo.DB;
-using Syncfusion.Windows.Controls.RichTextBoxAdv;
 using System.Globalization;
 using System.Data.Common;
 using Syncfusion.UI.Xaml.Controls.DataPager;
 using MailKit.Security;
 using System.Collections.Generic;
-using DevExpress.Spreadsheet.Model;
-using DevExpress.XtraRichEdit.Layout;
 using Syncfusion.Windows.Shared;
 using MailKit;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels;
 
@@ -843,11 +838,9 @@ private int _Myviewid;
             var distetatid = new List<int>();
             if (Selectedetats != null)
             {
-                foreach (var item in Selectedetats)
+                foreach (etatfacture item in Selectedetats)
                 {
-                    // The ids are read from etatblid but compared against etatfactureid below, so
-                    // both properties must carry the same value for the state filter to match.
-                    distetatid.Add(item.etatblid);
+                    distetatid.Add(item.etatfactureid);
                 }
             }
             bool isetat = true;

@@ -6,39 +6,27 @@ using System.Linq.Expressions;
 using System.Net.Mail;
 using MailKit.Net.Smtp;
 using MimeKit;
-using DevExpress.XtraPrinting.Native.Navigation;
 using MimeKit.Text;
 using System.Security.Policy;
 using System.IO;
-using DevExpress.Xpo;
 using System.Windows.Controls;
 using System.Net.Mime;
-using DevExpress.XtraRichEdit.Layout;
 using System.Windows.Documents;
 using Syncfusion.XlsIO;
-using DevExpress.Printing;
 using System.Windows.Forms;
 using System.Drawing.Printing;
 using System.Windows.Threading;
 using System.Windows.Input;
 using System.Net.Http;
 using System.Net.Http.Json;
-using static Galvalia.Model.DataTableHelper;
-using DevExpress.XtraReports.UI;
-using MongoDB.Bson;
 using System.Globalization;
 using System.Diagnostics.Eventing.Reader;
-using DevExpress.Data.Extensions;
 using System.Management;
 using System.ComponentModel.DataAnnotations;
 using System.Windows;
-using Scriban;
-using static Galvalia.Model.HTMLHelper;
 using ZXing;
 using Microsoft.EntityFrameworkCore;
 using MahApps.Metro.Controls;
-using Microsoft.AspNetCore.Identity;
-using DevExpress.Utils.Menu;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
@@ -50,6 +38,7 @@ using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using Galvalia.Views;
 using Galvalia.ViewModels;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels {
     /// <summary>
@@ -666,7 +655,7 @@ namespace Galvalia.ViewModels {
                 var cultureInfo = System.Globalization.CultureInfo.CurrentCulture;
                 List<int> distetatid = new List<int>();
                 if (Selectedetats!=null)
-                    foreach (var x in Selectedetats)
+                    foreach (etatdevis x in Selectedetats)
                         distetatid.Add(x.etatdevisid);
                 bool isetat = true;
                 // Selecting no status and selecting every status both mean "no status filter", so
@@ -798,7 +787,7 @@ namespace Galvalia.ViewModels {
                         // "0" prints the selected estimate and does nothing when no row is
                         // selected.
                         if (SelectedEntity == null) return;
-                        mycalcul.PrintMychiffrage(SelectedEntity);
+                        mycalcul.PrintMychiffrage(SelectedEntity, false);
                         break;
                     case "1":
                         break;

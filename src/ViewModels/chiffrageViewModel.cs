@@ -1,10 +1,9 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
+using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
-using DevExpress.XtraRichEdit.Export.Mht;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
@@ -1120,7 +1119,7 @@ namespace Galvalia.ViewModels
         {
             try {
                 if (IsNew() || Entity.transfere) return;
-                var wnddoc = new Views.masterfact();
+                var wnddoc = new Views.mastertransfert();
 
                 var vmm = new Views.masterfactViewModel(wnddoc);
 

@@ -103,7 +103,7 @@ namespace Galvalia.ViewModels
                         {
                             return;
                         }
-                        Entity.clientcode = client.GetCode(mycontext.clients);
+                        Entity.clientcode = client.GetCode(mycontext.clients, null);
                        
                     }
                     else
@@ -659,7 +659,7 @@ namespace Galvalia.ViewModels
                         else if (mydbinit.siteclientobligatoire)
                             Entity.clientcode = client.GetCode(mycontext.clients, null, Mysiteid);
                         else
-                            Entity.clientcode = client.GetCode(mycontext.clients);
+                            Entity.clientcode = client.GetCode(mycontext.clients, null);
                     }
 
                  }
@@ -941,5 +941,33 @@ namespace Galvalia.ViewModels
         public IEntitiesViewModel<clientcategorie> Lookupclientcategories => GetLookUpEntitiesViewModel<clientViewModel, clientcategorie, int>(x => x.Lookupclientcategories, x => x.clientcategories);
         public IEntitiesViewModel<clientcategorie2> Lookupclientcategorie2s => GetLookUpEntitiesViewModel<clientViewModel, clientcategorie2, int>(x => x.Lookupclientcategorie2s, x => x.clientcategorie2s);
         public IEntitiesViewModel<clientfamille> LookUpclientfamilles => GetLookUpEntitiesViewModel<clientViewModel, clientfamille, int>(x => x.LookUpclientfamilles, x => x.clientfamilles);
+        /// <summary>
+        /// Called by the family and category screens opened from this card once they have saved:
+        /// the lookups are reloaded and a positive id (the row just saved) is set on the client.
+        /// </summary>
+        public void MyPropertyChanged(string obj, int idlook = 0)
+        {
+            try
+            {
+                if (obj == null) return;
+                RefreshLookUpCollections(true);
+                if (idlook > 0 && Entity != null)
+                {
+                    switch (obj)
+                    {
+                        case "clientfamilleCollectionView":
+                            Entity.clientfamilleid = idlook;
+                            break;
+                        case "clientcategorie2CollectionView":
+                            Entity.clientcategorie2id = idlook;
+                            break;
+                    }
+                    this.RaisePropertyChanged(x => x.Entity);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
     }
 }

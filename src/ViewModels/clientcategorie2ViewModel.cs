@@ -13,19 +13,14 @@ using System.Windows.Interop;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Editors.Settings;
-using DevExpress.XtraEditors;
 using DevExpress.Xpf.Grid.Native;
 using Syncfusion.UI.Xaml.Grid;
 using System.Windows.Threading;
 using DevExpress.Mvvm.POCO;
 using Microsoft.EntityFrameworkCore;
-using DevExpress.Xpf.LayoutControl;
-using Bravanix.Tools;
-using Syncfusion.UI.Xaml.TreeGrid;
 using DevExpress.Xpf.Core;
-using Syncfusion.Data.Extensions;
 using Syncfusion.Data;
-using AppMaquette.Tools;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

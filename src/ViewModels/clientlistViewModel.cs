@@ -4,7 +4,6 @@ using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
 using DevExpress.Mvvm.Xpf;
-using DevExpress.Xpo;
 using Galvalia.Model;
 using Galvalia.Views.Caisse;
 using Microsoft.Win32;

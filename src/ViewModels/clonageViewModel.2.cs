@@ -3,6 +3,7 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
+using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +16,9 @@ namespace Galvalia.ViewModels
         /// <summary>
         /// Plain auto-properties with no change notification of their own, so gridSelectionChanged2
         /// raises PropertyChanged for each after recomputing them.
+        /// </summary>
+        /// <summary>
+        /// Summary figures the screen binds to: line count, quantity, pre-tax and taxed totals.
         /// </summary>
         public int lignetotal { get; set; }
         public decimal totalqte { get; set; }
@@ -267,6 +271,103 @@ namespace Galvalia.ViewModels
             }
         }
 
+        /// <summary>
+        /// Lists the documents of the selected type (SelectedTypeClon) that can be copied: the
+        /// purchase ones when comboAVitem is "Achat", the sales ones otherwise, dated between
+        /// datedebut and datefin (by day, an unset bound is open) and, when a third party is
+        /// given (cltid for sales, frsid for purchases, else the one picked in frsclt), only
+        /// theirs. typedoc carries the type's label, which gridSelectionChanged reads.
+        /// </summary>
+        public void afficherdocument(long cltid = 0, long frsid = 0)
+        {
+            try
+            {
+                IQueryable<MyDocumentInfo> found = null;
+                if (SelectedTypeClon != null)
+                {
+                    bool isachat = comboAVitem == "Achat";
+                    long tiersid = isachat ? frsid : cltid;
+                    if (tiersid == 0 && frsclt != null)
+                        tiersid = frsclt.id;
+                    DateTime d1 = datedebut?.Date ?? DateTime.MinValue;
+                    DateTime d2 = datefin?.Date ?? DateTime.MaxValue.Date;
+                    string typedoc = SelectedTypeClon.libelle;
+                    if (isachat)
+                    {
+                        switch (typedoc)
+                        {
+                        case "Facture":
+                            found = mycontext.ffactures.AsNoTracking().Where(x => (tiersid == 0 || x.fournisseurid == tiersid) && x.ffacturedate.Date >= d1 && x.ffacturedate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.ffactureid, typedoc = typedoc, numero = x.ffacturenumero, tiers = x.fournisseur.nom, date = x.ffacturedate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        case "Bon de Livraison":
+                            found = mycontext.fbls.AsNoTracking().Where(x => (tiersid == 0 || x.fournisseurid == tiersid) && x.fbldate.Date >= d1 && x.fbldate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.fblid, typedoc = typedoc, numero = x.fblnumero, tiers = x.fournisseur.nom, date = x.fbldate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        case "Devis":
+                            found = mycontext.fdeviss.AsNoTracking().Where(x => (tiersid == 0 || x.fournisseurid == tiersid) && x.fdevisdate.Date >= d1 && x.fdevisdate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.fdevisid, typedoc = typedoc, numero = x.fdevisnumero, tiers = x.fournisseur.nom, date = x.fdevisdate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        case "Bon de commande":
+                            found = mycontext.fcommandes.AsNoTracking().Where(x => (tiersid == 0 || x.fournisseurid == tiersid) && x.fcommandedate.Date >= d1 && x.fcommandedate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.fcommandeid, typedoc = typedoc, numero = x.fcommandenumero, tiers = x.fournisseur.nom, date = x.fcommandedate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        case "Retour":
+                            found = mycontext.fbrs.AsNoTracking().Where(x => (tiersid == 0 || x.fournisseurid == tiersid) && x.fbrdate.Date >= d1 && x.fbrdate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.fbrid, typedoc = typedoc, numero = x.fbrnumero, tiers = x.fournisseur.nom, date = x.fbrdate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        case "Avoir":
+                            found = mycontext.favoirs.AsNoTracking().Where(x => (tiersid == 0 || x.fournisseurid == tiersid) && x.favoirdate.Date >= d1 && x.favoirdate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.favoirid, typedoc = typedoc, numero = x.favoirnumero, tiers = x.fournisseur.nom, date = x.favoirdate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        case "Bon Transfert":
+                            found = mycontext.bontransferts.AsNoTracking().Where(x => x.bontransfertdate.Date >= d1 && x.bontransfertdate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.bontransfertid, typedoc = typedoc, numero = x.bontransfertnumero, tiers = "", date = x.bontransfertdate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        }
+                    }
+                    else
+                    {
+                        switch (typedoc)
+                        {
+                        case "Facture":
+                            found = mycontext.cfactures.AsNoTracking().Where(x => (tiersid == 0 || x.clientid == tiersid) && x.cfacturedate.Date >= d1 && x.cfacturedate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.cfactureid, typedoc = typedoc, numero = x.cfacturenumero, tiers = x.client.nom, date = x.cfacturedate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        case "Bon de Livraison":
+                            found = mycontext.cbls.AsNoTracking().Where(x => (tiersid == 0 || x.clientid == tiersid) && x.cbldate.Date >= d1 && x.cbldate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.cblid, typedoc = typedoc, numero = x.cblnumero, tiers = x.client.nom, date = x.cbldate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        case "Devis":
+                            found = mycontext.cdeviss.AsNoTracking().Where(x => (tiersid == 0 || x.clientid == tiersid) && x.cdevisdate.Date >= d1 && x.cdevisdate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.cdevisid, typedoc = typedoc, numero = x.cdevisnumero, tiers = x.client.nom, date = x.cdevisdate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        case "Bon de commande":
+                            found = mycontext.ccommandes.AsNoTracking().Where(x => (tiersid == 0 || x.clientid == tiersid) && x.ccommandedate.Date >= d1 && x.ccommandedate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.ccommandeid, typedoc = typedoc, numero = x.ccommandenumero, tiers = x.client.nom, date = x.ccommandedate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        case "BL Transport":
+                            found = mycontext.cblts.AsNoTracking().Where(x => (tiersid == 0 || x.clientid == tiersid) && x.cbltdate.Date >= d1 && x.cbltdate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.cbltid, typedoc = typedoc, numero = x.cbltnumero, tiers = x.client.nom, date = x.cbltdate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        case "Retour":
+                            found = mycontext.cbrs.AsNoTracking().Where(x => (tiersid == 0 || x.clientid == tiersid) && x.cbrdate.Date >= d1 && x.cbrdate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.cbrid, typedoc = typedoc, numero = x.cbrnumero, tiers = x.client.nom, date = x.cbrdate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        case "Avoir":
+                            found = mycontext.cavoirs.AsNoTracking().Where(x => (tiersid == 0 || x.clientid == tiersid) && x.cavoirdate.Date >= d1 && x.cavoirdate.Date <= d2)
+                                .Select(x => new MyDocumentInfo { id = x.cavoirid, typedoc = typedoc, numero = x.cavoirnumero, tiers = x.client.nom, date = x.cavoirdate, totalht = x.totalnetht, totalttc = x.totalttc });
+                            break;
+                        }
+                    }
+                }
+                ViewDocumentInfo = new System.Collections.ObjectModel.ObservableCollection<MyDocumentInfo>(found == null ? new List<MyDocumentInfo>() : found.OrderByDescending(x => x.date).ToList());
+            }
+            catch (Exception ex)
+            {
+                DXMessageBox.Show(ex.Message);
+            }
+        }
         public virtual DateTime? datedebut { get; set; }
         public virtual DateTime? datefin { get; set; }
         /// <summary>

@@ -7,7 +7,6 @@ using System.Windows.Data;
 
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Xpf.Editors.Popups;
 using System.Net.Http.Json;
 using Galvalia.Model;
 using System.Windows.Threading;
@@ -16,7 +15,6 @@ using Syncfusion.UI.Xaml.Grid;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid.LookUp;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpo;
 
 namespace Galvalia.ViewModels
 {

@@ -4,7 +4,6 @@ using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.UI;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Office.Utils;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
@@ -24,9 +23,9 @@ using Galvalia.Views;
 using MahApps.Metro.Controls;
 using System.Globalization;
 using System.Net.Mail;
-using DevExpress.Data.Xpo.Logger.Transport;
 using Dapper;
 using Galvalia.Model;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

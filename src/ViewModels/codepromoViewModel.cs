@@ -276,7 +276,7 @@ namespace Galvalia.ViewModels
                 if (this.selectedsites != value)
                 {
                     this.selectedsites = value;
-                    this.RaisePropertyChanged<List<object>>((System.Linq.Expressions.Expression<Func<codepromoViewModel, List<object>>>)(x => x.Selectedsites));
+                    this.RaisePropertyChanged((System.Linq.Expressions.Expression<Func<codepromoViewModel, List<object>>>)(x => x.Selectedsites));
 
                 }
             }
@@ -576,7 +576,7 @@ namespace Galvalia.ViewModels
                 if (this.selectedfamilles != value)
                 {
                     this.selectedfamilles = value;
-                    this.RaisePropertyChanged<List<object>>((System.Linq.Expressions.Expression<Func<codepromoViewModel, List<object>>>)(x => x.Selectedfamilles));
+                    this.RaisePropertyChanged((System.Linq.Expressions.Expression<Func<codepromoViewModel, List<object>>>)(x => x.Selectedfamilles));
 
                 }
             }
@@ -592,7 +592,7 @@ namespace Galvalia.ViewModels
                 if (this.selectedgroupes != value)
                 {
                     this.selectedgroupes = value;
-                    this.RaisePropertyChanged<List<object>>((System.Linq.Expressions.Expression<Func<codepromoViewModel, List<object>>>)(x => x.Selectedgroupes));
+                    this.RaisePropertyChanged((System.Linq.Expressions.Expression<Func<codepromoViewModel, List<object>>>)(x => x.Selectedgroupes));
 
                 }
             }
@@ -609,7 +609,7 @@ namespace Galvalia.ViewModels
                 if (this.selectedsousfamilles != value)
                 {
                     this.selectedsousfamilles = value;
-                    this.RaisePropertyChanged<List<object>>((System.Linq.Expressions.Expression<Func<codepromoViewModel, List<object>>>)(x => x.Selectedsousfamilles));
+                    this.RaisePropertyChanged((System.Linq.Expressions.Expression<Func<codepromoViewModel, List<object>>>)(x => x.Selectedsousfamilles));
 
                 }
             }

@@ -14,40 +14,23 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.Xpf;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.DataModel;
-using DevExpress.Xpo;
-using DevExpress.Xpf;
 using DevExpress.Xpf.Core;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Xpf.Dialogs;
 
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Bars;
 
 
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using Galvalia.Common;
-using Syncfusion.Pdf.Exporting;
-using Syncfusion.Pdf;
-using DevExpress.Xpf.Printing;
 using Syncfusion.UI.Xaml.Grid;
-using SharpVectors.Converters;
 using System.Windows.Controls;
-using SixLabors.ImageSharp.Formats.Gif;
-using Syncfusion.Pdf.Parsing;
-using DevExpress.Pdf.Native.BouncyCastle.Asn1.BC;
 using System.Windows.Controls.Primitives;
 using Galvalia.Views;
 using MimeKit.Tnef;
-using DevExpress.Data.Async.Helpers;
-using xOpen.Controls.Option;
-using Syncfusion.DocIO.ReaderWriter.OpenXmlNativeParts;
-using ColumnTypes = Galvalia.Common.ColumnTypes;
 using GridColumn = Syncfusion.UI.Xaml.Grid.GridColumn;
-using ControlzEx.Behaviors;
 using Microsoft.Web.WebView2.Wpf;
 using Microsoft.Web.WebView2.Core;
-using Syncfusion.Pdf.Lists.Enums;
 using System.Data;
 
 namespace Galvalia.ViewModels

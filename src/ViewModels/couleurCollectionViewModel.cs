@@ -14,7 +14,8 @@ using System.Linq;
 using System.ComponentModel;
 using Galvalia.Views;
 using DevExpress.Mvvm.POCO;
-using modernModel.ViewModels;
+using Galvalia.Localization;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 
 

@@ -602,7 +602,7 @@ namespace Galvalia.ViewModels {
                 List<int> selecteidsmain = new List<int>();
                 if (Selectedetats != null)
                 {
-                    foreach (var item in Selectedetats)
+                    foreach (etatbl item in Selectedetats)
                     {
                         selecteidsmain.Add(item.etatblid);
                     }

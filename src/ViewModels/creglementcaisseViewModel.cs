@@ -3,7 +3,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Xpf.LayoutControl;
 using Galvalia.Common;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -23,6 +22,7 @@ using System.Windows.Controls;
 using DevExpress.Data.Helpers;
 using System.Data;
 using System.Security.Policy;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {

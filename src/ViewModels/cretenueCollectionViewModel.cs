@@ -3,7 +3,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Spreadsheet;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.Model;

@@ -3,7 +3,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Xpf.Controls;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
@@ -19,6 +18,7 @@ using System.Windows.Input;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Globalization;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels {
     public class cticketCollectionViewModel : Galvalia.Common.CollectionViewModel<cticket, long, IdepartmentContextUnitOfWork>, IDisposable {

@@ -39,7 +39,7 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
                 }
                 else
                 {
-                    mycalcul.PrintMycticket(Entity);
+                    mycalcul.PrintMycticket(Entity, false);
                 }
             }
         }

@@ -2,12 +2,10 @@ using System;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.DataAnnotations;
 using Syncfusion.Windows.Shared;
-using Syncfusion.Editing;
 using System.Windows.Data;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Mvvm;
 using System.Windows;
-using ViewModels;
 using Galvalia.Model;
 using DevExpress.Xpf.Grid;
 using System.Globalization;
@@ -15,8 +13,6 @@ using System.Windows.Media.Animation;
 using DevExpress.Mvvm.Native;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using DevExpress.Office.History;
-using DevExpress.CodeParser;
 using DevExpress.Xpf.Editors;
 namespace Galvalia.ViewModels
 {

@@ -16,6 +16,7 @@ using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpf.Core;
 using Galvalia.Common;
 using Galvalia.Model;
+using Galvalia.Localization;
 namespace Galvalia.ViewModels
 {
     public class demandetransfertCollectionViewModel: CollectionViewModel<demandetransfertsview, long, IdepartmentContextUnitOfWork>, IDisposable
@@ -548,7 +549,7 @@ namespace Galvalia.ViewModels
                 List<int> etatlist = new List<int>();
                 if(Selectedetats != null)
                 {
-                    foreach(var v in Selectedetats)
+                    foreach(etatbl v in Selectedetats)
                     {
                         etatlist.Add(v.etatblid);
                     }

@@ -7,16 +7,15 @@ using Galvalia.departmentContextDataModel;
 using DevExpress.Mvvm.POCO;
 using System.Collections.ObjectModel;
 using Microsoft.EntityFrameworkCore;
-using DevExpress.Spreadsheet;
 using System.Windows;
 using Galvalia.Model;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.ViewModel;
 using System.Net.Http;
-using DevExpress.Spreadsheet.Functions;
 using Galvalia.Common;
-using Syncfusion.XlsIO.Parser.Biff_Records;
+using Galvalia.Localization;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {
@@ -26,6 +25,7 @@ namespace Galvalia.ViewModels
         private  Galvalia.Model.departmentContext _context;
         private Galvalia.Model.cbr Mycurrentcbr;
         private long? cbrid;
+        private bool isperiod;
         private bool _isloaded;
         protected departmentContext mycontext
         {
@@ -53,7 +53,7 @@ namespace Galvalia.ViewModels
                 {
                     // When a cbr id is given, the grid shows only the expenses tied to that cbr
                     // instead of the whole table.
-                    Entities = Galvalia.Model.depense.GetByCbrid(mycontext.depenses,(long)cbrid,false);
+                    Entities = new ObservableCollection<depense>(Galvalia.Model.depense.GetfichesuivedetInfo(mycontext.depenses, cbrid));
                     // A selectedid of 0 means no particular expense was asked for, so the first
                     // expense of this cbr is selected; otherwise the requested expense is selected
                     // by its id.
@@ -316,7 +316,7 @@ namespace Galvalia.ViewModels
                 var distetatid = new List<int>();
                 if (Selectedetats != null)
                 {
-                    foreach (var etat in Selectedetats)
+                    foreach (agenceb etat in Selectedetats)
                     {
                         distetatid.Add(etat.agencebid);
                     }

@@ -14,7 +14,6 @@ using System.ComponentModel;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.Data;
 using Galvalia.Model;
-using lxcalcul;
 using Galvalia.Views;
 
 namespace Galvalia.ViewModels

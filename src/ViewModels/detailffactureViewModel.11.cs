@@ -1,11 +1,7 @@
 using Dapper;
-using DevExpress.Data.ChartDataSources;
 using DevExpress.Mvvm;
-using DevExpress.Office.Drawing;
-using DevExpress.Spreadsheet;
 using Galvalia.Common;
 using Galvalia.Model;
-using MahApps.Metro.Controls.Dialogs;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Internal;
 using Microsoft.VisualBasic;
@@ -23,19 +19,9 @@ namespace Galvalia.ViewModels
 {
     public partial class detailffactureViewModel : ViewModelBase
     {
-        private ObservableCollection<produit> _LookUpproduits;
-        public bool Showstock { get; set; }
-        protected departmentContext mycontext { get; set; }
         public int Mytypeid { get; set; }
         public int Mysiteid { get; set; }
         public long? Myfournisseurid { get; set; }
-        public decimal Myqte { get; set; }
-        public string Mycode { get; set; }
-        public string Mylibelleimport { get; set; }
-        public taxefamille Mytaxefamille { get; set; }
-        public produit SelectedProduct { get; set; }
-        public bool ISARTICLE { get; set; }
-        public bool ISNEWARTICLE { get; set; }
 
         /// <summary>
         /// The grid is refilled first, then the parent document is refreshed so its totals follow
@@ -93,6 +79,97 @@ namespace Galvalia.ViewModels
             }
 
 
+        }
+        /// <summary>
+        /// Saves the line being edited into the detail table of the document type (Mytypeid:
+        /// 12 quote, 13 order, 15 delivery note, 16 invoice, 17 return, 18 credit note, 7 exit
+        /// voucher, 8 entry voucher, 9 transfer): a new line (ISADD) is added to the document
+        /// Mydocumentid after its last line, an existing one is read back by its key and updated,
+        /// with the fields the form shows. The lines and the parent document are then refreshed
+        /// and a new line starts.
+        /// </summary>
+        private void ExecuteSavedet(object o)
+        {
+            try
+            {
+                if (SelectedProduct == null)
+                {
+                    DXMessageBox.Show("Article obligatoire");
+                    return;
+                }
+                Type dettype;
+                string docfield;
+                switch (Mytypeid)
+                {
+                    case 12: dettype = typeof(detfdevis); docfield = "fdevisid"; break;
+                    case 13: dettype = typeof(detfc); docfield = "fcommandeid"; break;
+                    case 15: dettype = typeof(detfbl); docfield = "fblid"; break;
+                    case 16: dettype = typeof(detffacture); docfield = "ffactureid"; break;
+                    case 17: dettype = typeof(detfbr); docfield = "fbrid"; break;
+                    case 18: dettype = typeof(detfavoir); docfield = "favoirid"; break;
+                    case 7: dettype = typeof(detbonsortie); docfield = "bonsortieid"; break;
+                    case 8: dettype = typeof(detbonentree); docfield = "bonentreeid"; break;
+                    case 9: dettype = typeof(detbontransfert); docfield = "bontransfertid"; break;
+                    default: return;
+                }
+                // Sets a column by name when the line type has it; nullable columns take the
+                // plain value, and a column the type lacks is skipped.
+                void setdet(object row, string name, object value)
+                {
+                    var prop = row.GetType().GetProperty(name);
+                    if (prop == null || !prop.CanWrite) return;
+                    var target = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                    prop.SetValue(row, value == null ? null : Convert.ChangeType(value, target), null);
+                }
+                using (var context = new departmentContext())
+                {
+                    object row;
+                    if (ISADD || Selecteddet == null)
+                    {
+                        row = Activator.CreateInstance(dettype);
+                        setdet(row, docfield, Mydocumentid);
+                        setdet(row, "siteid", Mysiteid);
+                        setdet(row, "date", Mydate);
+                        // The new line goes after the last one of the document.
+                        int ordre = Listedets == null || Listedets.Count == 0 ? 1 : (int)Listedets.Max(x => getmyvalue(x, "ordre")) + 1;
+                        setdet(row, "ordre", ordre);
+                        context.Add(row);
+                    }
+                    else
+                    {
+                        row = context.Find(dettype, dettype.GetProperty(dettype.Name + "id").GetValue((object)Selecteddet));
+                        if (row == null)
+                            return;
+                    }
+                    setdet(row, "produitid", SelectedProduct.produitid);
+                    setdet(row, "taxefamilleid", SelectedProduct.taxefamilleid);
+                    setdet(row, "qte", Myqte);
+                    setdet(row, "ht", Myht);
+                    setdet(row, "ttc", Myttc);
+                    setdet(row, "totalht", Mybrutht);
+                    setdet(row, "totalhtnet", Mynetht);
+                    setdet(row, "totalttc", Myttc * Myqte);
+                    setdet(row, "totalttcnet", Mynetttc);
+                    setdet(row, "remise", Myremise);
+                    setdet(row, "tva", Mytauxtva);
+                    setdet(row, "vtva", Myvtva);
+                    setdet(row, "taxe1", Mytauxdc);
+                    setdet(row, "vtaxe1", Myvdc);
+                    setdet(row, "taxe2", Mytauxfodec);
+                    setdet(row, "vtaxe2", Myvfodec);
+                    setdet(row, "description", Mydescription);
+                    setdet(row, "dlc", dlc);
+                    setdet(row, "dateproduction", dateproduction);
+                    setdet(row, "lot", Mylot);
+                    context.SaveChanges();
+                }
+                Refreshparent();
+                MyCurrentItem = null;
+            }
+            catch (Exception ex)
+            {
+                DXMessageBox.Show((ex.InnerException ?? ex).Message);
+            }
         }
         private bool SavedetCanExecute(object o)
         {

@@ -14,6 +14,7 @@ using DevExpress.Mvvm.Native;
 using System.ComponentModel.Design;
 using System.Net.Http.Json;
 using DevExpress.Data;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

@@ -1,9 +1,7 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Xpo.DB;
 using Galvalia.Common;
 using Galvalia.Model;
-using Syncfusion.Linq;
 using System;
 using System.Transactions;
 using System.Windows;

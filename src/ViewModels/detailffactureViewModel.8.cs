@@ -1,14 +1,9 @@
 using DevExpress.Data.Filtering;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Spreadsheet;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
-using DevExpress.Xpo;
 using Galvalia.Model;
-using Microsoft.Xaml.Behaviors.Core;
-using Syncfusion.Data.Extensions;
 
 using Syncfusion.XlsIO;
 using System.Data;

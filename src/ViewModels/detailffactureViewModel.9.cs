@@ -19,9 +19,7 @@ using Point = System.Windows.Point;
 using MenuItem = System.Windows.Controls.MenuItem;
 using ListBox = System.Windows.Controls.ListBox;
 using Binding = System.Windows.Data.Binding;
-using DevExpress.Xpf.Bars;
 using DevExpress.Mvvm;
-using DevExpress.Xpf.Printing;
 using Galvalia.Common;
 using DevExpress.Xpf.Grid;
 
@@ -170,7 +168,7 @@ namespace Galvalia.ViewModels
                 // The line dialog opens only when ISADD is false.
                 if (!ISADD)
                 {
-                    var wdial = new Galvalia.Views.editmultiple(Mydate, Mytypeid, SelectedProduct.produitid, Mydocumentid);
+                    var wdial = new Galvalia.Views.editmultiple(Mydate, Mytypeid, SelectedProduct.produitid, Mydocumentid, true);
                     wdial.Closed += Wwpp_Closed;
                     wdial.ShowDialog();
                 }
@@ -335,7 +333,7 @@ namespace Galvalia.ViewModels
 
         public virtual DateTime? dlc { get; set; }
         public virtual DateTime? dateproduction { get; set; }
-        public virtual object Selecteddet { get; set; }
+        public virtual dynamic Selecteddet { get; set; }
         public virtual string TileEdit { get; set; }
         public virtual bool ISADD { get; set; }
         public RelayCommand SavedetCommand

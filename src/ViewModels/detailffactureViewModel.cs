@@ -3,8 +3,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
-using Dsx.GridCtrl;
 using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.Views;

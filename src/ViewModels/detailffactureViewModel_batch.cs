@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Data.Common;
 using System.Linq;
 using System.Windows;
-using DevExpress.Data.Linq.Helpers;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
@@ -12,16 +11,12 @@ using DevExpress.Mvvm.ViewModel;
 using Galvalia.Model;
 using Galvalia.Views;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Core.ServerMode;
 using System.Windows.Input;
 using Syncfusion.UI.Xaml.Grid;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.Data;
 using System.Collections;
 using System.Dynamic;
-using Syncfusion.UI.Xaml.Grid.Converter;
-using Syncfusion.Data.Extensions;
-using Syncfusion.XlsIO.Parser.Biff_Records;
 using Syncfusion.Windows.Shared;
 
 namespace Galvalia.ViewModels
@@ -582,10 +577,7 @@ namespace Galvalia.ViewModels
                 RaisePropertyChanged("Listedets");
             }
         }
-        public int Mytypeid { get; set; }
-        public Int32 Mysiteid { get; set; }
         public Int32 Mysite2id { get; set; }
-        public Int64? Myfournisseurid { get; set; }
         public Int64 fblid { get; set; }
         public fbr Myfbr { get; set; }
         public Int64 Mydocumentid { get; set; }
@@ -617,7 +609,7 @@ namespace Galvalia.ViewModels
                 info.IsSharedTreeRoot = false;
 
                 var title = string.Format("Produit {0}", SelectedProduct.produitid);
-                ProduitViewModel detailViewModel = ProduitViewModel.Create(null, info, title,null,domaincode:1);
+                ProduitViewModel detailViewModel = ProduitViewModel.Create(null, info, title,null,typeproduitid:1);
                 detailViewModel.ParentViewModel = this;
 
                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new produitView(0) { DataContext = detailViewModel }, string.Format("Produit {0}", SelectedProduct.produitlibelle), title));

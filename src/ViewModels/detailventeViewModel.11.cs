@@ -8,31 +8,18 @@ using System.Net.Http.Headers;
 using DevExpress.Mvvm;
 using Galvalia.Common;
 using System.Windows.Controls;
-using DevExpress.DataAccess.Json;
 using DevExpress.Data;
 
 namespace Galvalia.ViewModels
 {
-    public class detailventeViewModel : ViewModelBase
+    public partial class detailventeViewModel : ViewModelBase
     {
 
 
 
 
         #region Propriete
-        private Boolean Isexoneretaxe;
-        private Boolean isexoneretva;
-        private ObservableCollection<Detailitemsremise> itemsremise;
-        public Boolean Showdc { get; set; }
-        public Boolean Showfodec { get; set; }
 
-        public decimal Myvtva { get; set; }
-        public decimal Myvdc { get; set; }
-        public decimal Myvfodec { get; set; }
-        public decimal Mytauxfodec { get; set; }
-        public decimal Mytauxdc { get; set; }
-        public decimal Mytauxtva { get; set; }
-        public produit SelectedProduct { get; set; }
         public virtual dynamic Selecteddet { get; set; }
 
 

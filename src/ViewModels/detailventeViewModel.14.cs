@@ -1,6 +1,5 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.XtraGrid.Columns;
 using Galvalia.Model;
 using Galvalia.Views;
 using MahApps.Metro.Controls;

@@ -4,12 +4,10 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm;
-using DevExpress.Xpf.LayoutControl;
 using DevExpress.Mvvm.UI.Interactivity;
 using Galvalia.Model;
 using DevExpress.Xpf.Grid;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.XtraRichEdit.Import.Doc;
 using Microsoft.EntityFrameworkCore;
 
 
@@ -37,7 +35,6 @@ namespace Galvalia.ViewModels
             }
         }
         
-        public virtual Object Selecteddet { get; set; }
 
         [Command]
         public void MoveRowDown(object obj)
@@ -193,7 +190,6 @@ namespace Galvalia.ViewModels
 
         }
         public virtual string TileEdit { get; set; }
-        public virtual bool ISADD { get; set; }
 
 
         public DelegateCommand<object> SavedetCommand { get; private set; }

@@ -1,9 +1,6 @@
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm;
-using FastReport.Data;
 using FastReport.Export;
-using FastReport.Export.PdfSimple;
-using FastReport.Tuning;
 using FastReport;
 using FastReport.Utils;
 using Galvalia.Model;
@@ -159,6 +156,116 @@ namespace Galvalia.ViewModels
             }
             catch (Exception)
             {
+            }
+        }
+
+        /// <summary>
+        /// Saves the line being edited into the detail table of the document type (Mytypeid, as
+        /// MyCurrentItem and remplir_griddet number them): a new line (ISADD) is added to the
+        /// document Mydocumentid after its last line, an existing one is read back by its key and
+        /// updated. The fields are the ones the form shows, the inverse of what is read when a line
+        /// is selected. The lines and the parent document are then refreshed and a new line
+        /// starts.
+        /// </summary>
+        private void ExecuteSavedet(object o)
+        {
+            try
+            {
+                if (Selecteddet == null || SelectedProduct == null)
+                    return;
+                string docfield;
+                switch (Mytypeid)
+                {
+                    case 0: docfield = "cdevisid"; break;
+                    case 1: docfield = "ccommandeid"; break;
+                    case 2: docfield = "cblid"; break;
+                    case 20: docfield = "cbltid"; break;
+                    case 3: docfield = "cfactureid"; break;
+                    case 4: docfield = "cticketid"; break;
+                    case 5: docfield = "cbrid"; break;
+                    case 6: docfield = "cavoirid"; break;
+                    default: return;
+                }
+                // Sets a column by name when the line type has it; nullable columns take the
+                // plain value, and a column the type lacks is skipped.
+                void setdet(object row, string name, object value)
+                {
+                    var prop = row.GetType().GetProperty(name);
+                    if (prop == null || !prop.CanWrite) return;
+                    var target = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                    prop.SetValue(row, value == null ? null : Convert.ChangeType(value, target), null);
+                }
+                Type dettype = ((object)Selecteddet).GetType();
+                using (var context = new departmentContext())
+                {
+                    object row;
+                    if (ISADD)
+                    {
+                        row = Activator.CreateInstance(dettype);
+                        setdet(row, docfield, Mydocumentid);
+                        setdet(row, "siteid", Mysiteid);
+                        setdet(row, "date", Mydate);
+                        // The new line goes after the last one of the document.
+                        int ordre = Listedets == null || Listedets.Count == 0 ? 1 : (int)Listedets.Max(x => getmyvalue(x, "ordre")) + 1;
+                        setdet(row, "ordre", ordre);
+                        context.Add(row);
+                    }
+                    else
+                    {
+                        row = context.Find(dettype, dettype.GetProperty(dettype.Name + "id").GetValue((object)Selecteddet));
+                        if (row == null)
+                            return;
+                    }
+                    setdet(row, "produitid", SelectedProduct.produitid);
+                    setdet(row, "taxefamilleid", SelectedProduct.taxefamilleid);
+                    setdet(row, "qte", Myqte);
+                    setdet(row, "ht", Myht);
+                    setdet(row, "ttc", Myttc);
+                    setdet(row, "totalht", Mybrutht);
+                    setdet(row, "totalhtnet", Mynetht);
+                    setdet(row, "totalttc", Myttc * Myqte);
+                    setdet(row, "totalttcnet", Mynetttc);
+                    setdet(row, "remise", Myremise);
+                    setdet(row, "tva", Mytauxtva);
+                    setdet(row, "vtva", Myvtva);
+                    setdet(row, "taxe1", Mytauxdc);
+                    setdet(row, "vtaxe1", Myvdc);
+                    setdet(row, "taxe2", Mytauxfodec);
+                    setdet(row, "vtaxe2", Myvfodec);
+                    setdet(row, "htachat", Myhtachat);
+                    setdet(row, "ttcachat", Myttcachat);
+                    setdet(row, "description", Mydescription);
+                    if (Showdesctechnique)
+                        setdet(row, "descriptiontechnique", Mydescriptiontechnique);
+                    setdet(row, "dlc", dlc);
+                    setdet(row, "dateproduction", dateproduction);
+                    setdet(row, "lot", Mylot);
+                    if (Showdimention && (Mytypeid == 2 || Mytypeid == 3 || Mytypeid == 4))
+                    {
+                        setdet(row, "largeur", Mylargeur);
+                        setdet(row, "longueur", Mylongueur);
+                    }
+                    if (Mytypeid == 1 && mydbinit.useunitevente)
+                    {
+                        setdet(row, "uniteventeid", Myuniteventeid);
+                        setdet(row, "nbrunite", Mynbrunite);
+                        setdet(row, "qtebyunite", Myqtebyunite);
+                    }
+                    if (ShowPoid && (Mytypeid == 0 || Mytypeid == 3))
+                    {
+                        setdet(row, "poidbrut", Mypoidbrut);
+                        setdet(row, "poidnet", Mypoidnet);
+                    }
+                    context.SaveChanges();
+                }
+                if (ISADD)
+                    updatetarifclt(SelectedProduct.produitid, Myclientid, Myuniteventeid);
+                Refreshparent();
+                MyCurrentItem = null;
+            }
+            catch (Exception ex)
+            {
+                DXMessageBox.Show((ex.InnerException ?? ex).Message);
             }
         }
 

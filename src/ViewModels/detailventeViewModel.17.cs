@@ -1,9 +1,5 @@
 using Galvalia.Model;
-using LogWatcher;
 using Microsoft.EntityFrameworkCore;
-using ProductNetConnect.Api;
-using ProductNetConnect.Data.Enum;
-using ProductNetConnect.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -11,10 +11,10 @@ using System.Linq;
 using System.Windows;
 using System.Reflection.Metadata;
 using DevExpress.Mvvm.Internal;
-using DevExpress.XtraEditors;
 using System.Xml.Linq;
 using MimeKit;
 using FastReport;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {
@@ -59,7 +59,7 @@ namespace Galvalia.ViewModels
                         // The bulk delete filters on myCurrentItem's produitid, not
                         // SelectedProduct's, so the two can differ if the selection is out of
                         // step.
-                        long objjjj = (long)myCurrentItem.produitid;
+                        long objjjj = (long)((dynamic)myCurrentItem).produitid;
                         foreach (var element2 in dbcontext.detcbrs.Where(x => x.produitid == objjjj))
                         {
                             dbcontext.detcbrs.Remove(element2);
@@ -69,7 +69,7 @@ namespace Galvalia.ViewModels
                     }
                     else
                     {
-                        long deeee = (long)myCurrentItem.detcbrid;
+                        long deeee = (long)((dynamic)myCurrentItem).detcbrid;
                         detcbr kk = dbcontext.detcbrs.Where(x => x.detcbrid == deeee).FirstOrDefault();
                         // The line may already be gone from the database; in that case nothing is
                         // removed and no error is raised.

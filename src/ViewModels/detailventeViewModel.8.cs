@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Xpo;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 namespace Galvalia.ViewModels

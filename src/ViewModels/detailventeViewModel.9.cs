@@ -2,7 +2,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Utils.CommonDialogs;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;

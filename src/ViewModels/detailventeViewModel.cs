@@ -17,7 +17,6 @@ using System.Windows.Data;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System;
-using DevExpress.Xpo.DB;
 
 namespace Galvalia.ViewModels
 {

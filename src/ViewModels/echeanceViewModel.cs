@@ -4,16 +4,12 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.Native;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.UI;
-using DevExpress.Pdf.Native;
-using DevExpress.Xpf.LayoutControl;
-using DevExpress.Xpf.RichEdit.Commands;
-using Dsx.WinForms.DsxModalDialog;
 using Galvalia.Model;
+using Microsoft.EntityFrameworkCore;
 using MahApps.Metro.Controls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
@@ -417,6 +413,58 @@ namespace Galvalia.ViewModels
 
             }
             return df;
+        }
+
+        /// <summary>
+        /// Builds the twelve month rows of the schedule from the due dates (echeance) of customer
+        /// receipts (creglements) and supplier payments (freglements). Row i (moisid 1 to 12)
+        /// covers the month decalage + i of year annee (0 gives January to December); its detail
+        /// lists hold that month of annee and, for the second year column, of annee + 1. The rows
+        /// keep the totals of the first year and their difference. The selected modes, statuses
+        /// and banks narrow both sides; an empty selection keeps everything.
+        /// </summary>
+        ObservableCollection<encaissement> remplir_encaissement(int annee, int decalage)
+        {
+            var result = new ObservableCollection<encaissement>();
+            try
+            {
+                List<int> modeids = Selectedmodes?.Select(x => x is modereglement m ? m.modereglementid : Convert.ToInt32(x)).ToList() ?? new List<int>();
+                List<int> statusids = Selectedstatuss?.Select(x => x is statusreglement st ? st.statusreglementid : Convert.ToInt32(x)).ToList() ?? new List<int>();
+                List<int> banqueids = Selectedbanques?.Select(x => x is agenceb b ? b.agencebid : Convert.ToInt32(x)).ToList() ?? new List<int>();
+                int derniere = annee + 1 + (decalage + 11) / 12;
+                var mycreglements = creglement.GetfichesuivedetInfo(mycontext.creglements.AsNoTracking().Where(x => x.echeance.Year >= annee && x.echeance.Year <= derniere
+                    && (modeids.Count == 0 || modeids.Contains(x.modereglementid))
+                    && (statusids.Count == 0 || statusids.Contains(x.statusreglementid))
+                    && (banqueids.Count == 0 || banqueids.Contains(x.agencebid)))).ToList();
+                var myfreglements = freglement.GetfichesuivedetInfo(mycontext.freglements.AsNoTracking().Where(x => x.echeance.Year >= annee && x.echeance.Year <= derniere
+                    && (modeids.Count == 0 || modeids.Contains(x.modereglementid))
+                    && (statusids.Count == 0 || statusids.Contains(x.statusreglementid))
+                    && (banqueids.Count == 0 || banqueids.Contains(x.agencebid)))).ToList();
+                var culture = System.Globalization.CultureInfo.CurrentCulture;
+                for (int i = 1; i <= 12; i++)
+                {
+                    int mois = (i - 1 + decalage) % 12 + 1;
+                    int an = annee + (i - 1 + decalage) / 12;
+                    var row = new encaissement
+                    {
+                        moisid = i,
+                        libelle = culture.DateTimeFormat.GetMonthName(mois) + " " + an,
+                        libelle2 = culture.DateTimeFormat.GetMonthName(mois) + " " + (an + 1),
+                        Encaissementdets = getdetencaissement(i, mois, an, mycreglements),
+                        Decaissementdets = getdetdecaissement(i, mois, an, myfreglements),
+                        Encaissementdet2s = getdetencaissement(i, mois, an + 1, mycreglements),
+                        Decaissementdet2s = getdetdecaissement(i, mois, an + 1, myfreglements)
+                    };
+                    row.totalencaissement = row.Encaissementdets.Sum(x => x.montant);
+                    row.totaldecaissement = row.Decaissementdets.Sum(x => x.montant);
+                    row.resultat = row.totalencaissement - row.totaldecaissement;
+                    result.Add(row);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return result;
         }
 
         [Command]

@@ -17,6 +17,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using Galvalia.Localization;
 namespace Galvalia.ViewModels
 {
     /// <summary>

@@ -10,6 +10,7 @@ using Microsoft.EntityFrameworkCore;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.Data;
 using System.Linq;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels {
     public class entreecltViewModel : DevExpress.Mvvm.ViewModelBase {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Utils.Extensions.Helpers;
 using DevExpress.Xpf.Core;
 using Galvalia.Model;
 using System.Linq;
@@ -11,7 +10,6 @@ using System.Collections.ObjectModel;
 
 using Syncfusion.Windows.Shared;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
 using System.Windows;
 using Syncfusion.UI.Xaml.Grid;
 using System.IO.Compression;
@@ -19,17 +17,13 @@ using System.Windows.Controls;
 using System.Management;
 using FastReport;
 using System.IO.Ports;
-using Syncfusion.SfSkinManager;
-using DXta.Helpers;
 using DevExpress.Mvvm;
 using System.Linq.Expressions;
-using DevExpress.CodeParser;
 using Dapper;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Mvvm.UI.Native;
 using System.Windows.Media;
 using System.ServiceProcess;
-using DXta;
 
 namespace Galvalia.ViewModels
 {

@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using System.Data;
 using System.Windows;
 using Syncfusion.UI.Xaml.Grid;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

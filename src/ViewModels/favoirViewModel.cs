@@ -5,11 +5,9 @@ using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
 using Galvalia.Common;
-using DevExpress.Data.Async;
 using Microsoft.Win32;
 using DevExpress.Mvvm;
 using System.Windows;
-using DevExpress.Xpf.Data;
 using System.Collections.ObjectModel;
 using Galvalia.Views;
 using DevExpress.Mvvm.POCO;
@@ -19,6 +17,7 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.ViewModel;
 using DevExpress.Mvvm.POCO.Internal;
 using DevExpress.Mvvm.UI.Interactivity;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 namespace Galvalia.ViewModels
 {
     public class favoirViewModel : SingleObjectViewModel<favoir

@@ -793,7 +793,7 @@ namespace Galvalia.ViewModels
                 MycurrentFilterDate = "";
                 List<int> distetatid = new List<int>();
                 if (Selectedetats != null)
-                    foreach (var r in Selectedetats)
+                    foreach (etatbl r in Selectedetats)
                     {
                         distetatid.Add(r.etatblid);
                     }

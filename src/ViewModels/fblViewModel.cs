@@ -1,3 +1,4 @@
+using DevExpress.Data.Async.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -20,7 +21,6 @@ using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using Galvalia.Views;
 using Galvalia.Views.Stock;
-using DevExpress.Data.Async.Helpers;
 using Syncfusion.XlsIO;
 using System.Windows.Documents;
 using Microsoft.Win32;

@@ -14,6 +14,7 @@ using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {
@@ -773,7 +774,7 @@ namespace Galvalia.ViewModels
                 var distetatid = new List<int>();
 
                 if (Selectedetats != null)
-                    foreach (var item in Selectedetats)
+                    foreach (etatbl item in Selectedetats)
                     {
                         distetatid.Add(item.etatblid);
                     }

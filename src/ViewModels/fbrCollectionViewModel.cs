@@ -1,11 +1,9 @@
 using DevExpress.Data.Filtering;
-using DevExpress.Internal;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
@@ -23,6 +21,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Input;
+using Galvalia.Localization;
 namespace Galvalia.ViewModels
 {
     public class fbrCollectionViewModel : CollectionViewModel<Galvalia.Model.fbr, long, Galvalia.departmentContextDataModel.IdepartmentContextUnitOfWork>, IDisposable
@@ -434,9 +433,9 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                var ViewModel = fbrViewModel.Create(projectionEntity: null, initializeInfo: new ViewModelInitInfo
+                var ViewModel = fbrViewModel.Create(unitOfWorkFactory: null, parametre: new ViewModelInitInfo
                 {
-                }, viewModelId: "fbrViewNew" + DateTime.Now.ToLongDateString());
+                }, docid: "fbrViewNew" + DateTime.Now.ToLongDateString());
                 ViewModel.ParentViewModel = this;
                 if (mydbinit.saisiegridrow == false)
                 {
@@ -460,10 +459,10 @@ namespace Galvalia.ViewModels
             {
                 if (projectionEntity != null)
                 {
-                    var ViewModel = fbrViewModel.Create(projectionEntity: null, initializeInfo: new ViewModelInitInfo
+                    var ViewModel = fbrViewModel.Create(unitOfWorkFactory: null, parametre: new ViewModelInitInfo
                     {
                         PrimaryKey = projectionEntity.fbrid,
-                    }, viewModelId: string.Format("fbr {0}", projectionEntity.fbrid));
+                    }, docid: string.Format("fbr {0}", projectionEntity.fbrid));
                     ViewModel.ParentViewModel = this;
                     if (mydbinit.saisiegridrow == false)
                     {
@@ -743,7 +742,7 @@ namespace Galvalia.ViewModels
                 var distetatid = new List<int>();
                 if (Selectedetats != null)
                 {
-                    foreach (var item in Selectedetats)
+                    foreach (etatbl item in Selectedetats)
                     {
                         distetatid.Add(item.etatblid);
                     }

@@ -25,6 +25,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {
@@ -790,8 +791,8 @@ namespace Galvalia.ViewModels
                             // Only lines not yet fully transferred (qtetrans < qte) are copied,
                             // each with its full qte. The header totals are copied from the whole
                             // return regardless.
-                            var detbllist = mycontext.detfbrs.Where(x => x.fbrid == Entity.fbrid &&
-                                x.qtetrans < x.qte).GetProduitInfo();
+                            var detbllist = detfbr.GetProduitInfo(mycontext.detfbrs.Where(x => x.fbrid == Entity.fbrid &&
+                                x.qtetrans < x.qte));
 
                             using (var db = new departmentContext())
                             {

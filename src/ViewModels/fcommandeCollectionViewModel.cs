@@ -22,6 +22,7 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels {
     public class fcommandeCollectionViewModel : Galvalia.Common.CollectionViewModel<fcommande, long, IdepartmentContextUnitOfWork>, IDisposable {

@@ -13,7 +13,6 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Mvvm.DataModel;
 using System.Windows;
 using Galvalia.Model;
-using DevAV.DbEditors;
 using System.Globalization;
 using DevExpress.Xpf.Grid;
 using Galvalia.Views;
@@ -21,8 +20,8 @@ using DevExpress.Utils;
 using Microsoft.Win32;
 using System.Data;
 using System.IO;
-using DevExpress.Xpf.LayoutControl;
 using FastReport;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {
@@ -752,11 +751,9 @@ namespace Galvalia.ViewModels
                 List<int> distetatid = new List<int>();
                 if (Selectedetats != null)
                 {
-                    foreach (var item in Selectedetats)
+                    foreach (etatdevis item in Selectedetats)
                     {
-                        // State ids come from etatblid on the selected items, while the caption
-                        // matches etats by etatdevisid.
-                        distetatid.Add(item.etatblid);
+                        distetatid.Add(item.etatdevisid);
                     }
                 }
                 bool isetat = true;

@@ -207,7 +207,7 @@ namespace Galvalia.ViewModels
 
                         foreach (var item in us)
                         {
-                            _Listefournisseurs.Add(new mygroupeproduit() { id = item.id, libelle = item.login });
+                            _Listefournisseurs.Add(new mygroupeproduit() { id = item.userid, libelle = item.login });
                         }
                         this.RaisePropertyChanged(x => x.Listefournisseurs);
                         Selectedfournisseur = Listefournisseurs?.FirstOrDefault();

@@ -16,6 +16,7 @@ using Galvalia.Views;
 using System.Collections.ObjectModel;
 using DevExpress.Xpf.Grid;
 using System.Windows;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 namespace Galvalia.ViewModels {
     public class ffactureViewModel : Galvalia.Common.SingleObjectViewModel<ffacture, long, IdepartmentContextUnitOfWork> {
         private bool _isloaded;
@@ -633,7 +634,7 @@ namespace Galvalia.ViewModels {
                 if (mydbinit.isregroupeqte && mydbinit.moderegroupeqte != 1) {
                     var Mydet = Listedets.Where(x => x.produitid == rr.produitid && x.id != null).FirstOrDefault();
                     if (Mydet != null) {
-                        if (DXMessageBox.Show("Confirmation", "Article existe déja Voulez vous Continuer ?", buttons: MessageBoxButton.YesNo) != MessageBoxResult.Yes) {
+                        if (DXMessageBox.Show("Confirmation", "Article existe déja Voulez vous Continuer ?", MessageBoxButton.YesNo) != MessageBoxResult.Yes) {
                             remplirgriddet();
                             return;
                         }
@@ -983,7 +984,7 @@ namespace Galvalia.ViewModels {
                             }
                         }
                     } else if (modeupdateproduit == 4) {
-                        if (DXMessageBox.Show("Confirmation", "Voulez vous mettre à jour les Prix dans Fiche article ?", buttons: MessageBoxButton.YesNo) == MessageBoxResult.Yes) {
+                        if (DXMessageBox.Show("Confirmation", "Voulez vous mettre à jour les Prix dans Fiche article ?", MessageBoxButton.YesNo) == MessageBoxResult.Yes) {
                             using (departmentContext context = new departmentContext()) {
                                 try {
                                     decimal Chttc = ht * (1 - (decimal)remise / 100) * (1 + (Lepro.dcachat + Lepro.fodecachat) / 100) * (1 + Lepro.tvaachat / 100);
@@ -1013,7 +1014,7 @@ namespace Galvalia.ViewModels {
                         }
                     }
                     else if (modeupdateproduit == 2) {
-                        if (DXMessageBox.Show("Confirmation", "Voulez vous mettre à jour les Prix dans Fiche article ?", buttons: MessageBoxButton.YesNo) == MessageBoxResult.Yes) {
+                        if (DXMessageBox.Show("Confirmation", "Voulez vous mettre à jour les Prix dans Fiche article ?", MessageBoxButton.YesNo) == MessageBoxResult.Yes) {
                             using (departmentContext context = new departmentContext()) {
                                 try {
                                     decimal Chttc = ht * (1 - (decimal)remise / 100) * (1 + (Lepro.dcachat + Lepro.fodecachat) / 100) * (1 + Lepro.tvaachat / 100);

@@ -16,6 +16,7 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
 using Galvalia.Common;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {
@@ -477,7 +478,7 @@ namespace Galvalia.ViewModels
                 List<int> statuts=new List<int>();
                 if (Selectedetats != null)
                 {
-                    foreach (var select in Selectedetats)
+                    foreach (etatbl select in Selectedetats)
                     {
                         statuts.Add(select.etatblid);
                     }

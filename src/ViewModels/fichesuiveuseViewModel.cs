@@ -2,6 +2,7 @@ using DevExpress.Data.Async.Helpers;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
+using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.ViewModel;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
@@ -17,6 +18,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {

@@ -20,12 +20,13 @@ using System.ComponentModel;
 using MailKit.Net.Smtp;
 using MimeKit;
 using MailKit;
-using DevExpress.Xpo;
 using Galvalia.departmentContextDataModel;
 using Syncfusion.UI.Xaml.Grid;
 using System.Drawing.Printing;
 using System.Drawing.Drawing2D;
 using System.Windows.Controls;
+using Galvalia.Localization;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {

@@ -17,6 +17,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows.Input;
 using System.Xml.Linq;
+using Galvalia.Localization;
 
 
 namespace Galvalia.ViewModels
@@ -676,19 +677,19 @@ namespace Galvalia.ViewModels
                     }
                     else if (obj.ToString() == "0")
                     {
-                        mycalcul.PrintMyFicheSuiveuse(SelectedEntity, "fichesuiveuse");
+                        mycalcul.PrintMyFicheSuiveuse(SelectedEntity, "fichesuiveuse", null, null);
                     }
                     else if (obj.ToString() == "2")
                     {
-                        mycalcul.PrintMyFicheSuiveuse(SelectedEntity, "demande_de_sortie");
+                        mycalcul.PrintMyFicheSuiveuse(SelectedEntity, "demande_de_sortie", null, null);
                     }
                     else if (obj.ToString() == "3")
                     {
-                        mycalcul.PrintMyFicheSuiveuse(SelectedEntity, "fichesuiveuse2");
+                        mycalcul.PrintMyFicheSuiveuse(SelectedEntity, "fichesuiveuse2", null, null);
                     }
                     else if (obj.ToString() == "4")
                     {
-                        mycalcul.PrintMyFicheSuiveuse(SelectedEntity, "fichesuiveuse3");
+                        mycalcul.PrintMyFicheSuiveuse(SelectedEntity, "fichesuiveuse3", null, null);
                     }
                 }
             }

@@ -5,18 +5,10 @@ using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.UI.Interactivity;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.ServerMode;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.RangeControl;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.LookUp;
-using DevExpress.Xpf.Scheduler;
-using DevExpress.Xpo;
-using DevExpress.Xpo.DB;
-using globaldb;
-using ImTools;
 using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.ViewModels;
@@ -26,13 +18,9 @@ using Microsoft.Web.WebView2.Core;
 using MimeKit;
 using Newtonsoft.Json;
 using Org.BouncyCastle.Asn1.X509;
-using Syncfusion.Printing;
-using Syncfusion.RichTextBoxAdv;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.UI.Xaml.ScrollAxis;
-using Syncfusion.Windows.PdfViewer;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -58,7 +46,8 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
 using System.Windows.Xps.Packaging;
-using ObdalinMetier;
+using Galvalia.Localization;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels {
     // You can extend the "fichesuiveuseversiondet" entity by adding new properties or by handling available events in the generated "fichesuiveuseversiondetViewModel" class: 
@@ -1017,7 +1006,7 @@ namespace Galvalia.ViewModels {
                 // context.
                 data.fichesuiveuseversiondets = new ObservableCollection<Model.fichesuiveuseversiondet>(Galvalia.Model.fichesuiveuseversiondet.GetfichesuiveversiondetInfo(mycontext.fichesuiveuseversiondets.AsNoTracking().Where(x => x.fichesuiveuseversionid == this.Entity.fichesuiveuseversionid)).ToList());
                 data.mysociete = mydbinit.mysociete;
-                mycalcul.ShowReport(data, nameof(Galvalia.Model.fichesuiveuseversiondet.sortieessai));
+                mycalcul.ShowReport(data, "sortieessai");
             }
             catch (Exception e) {
                 MessageBox.Show(e.Message);

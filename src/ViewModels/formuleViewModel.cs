@@ -4,7 +4,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpo;
 using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.departmentContextDataModel;

@@ -16,11 +16,11 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Galvalia.Common;
 using static System.Net.Mime.MediaTypeNames;
-using DevExpress.AutoCodeParser;
 using System.Data;
 using Galvalia.departmentContextDataModel;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {
@@ -552,7 +552,7 @@ namespace Galvalia.ViewModels
             }
         }
         public IEntitiesViewModel<Galvalia.Model.phaseproduction> LookUpPhases { get { return GetLookUpEntitiesViewModel(x => x.LookUpPhases, y => y.phaseproductions, null); } }
-        public IEntitiesViewModel<Model.produit> LookUpproduits { get { return GetLookUpProjectionsViewModel(x => x.LookUpproduits, y => y.produits, query => Model.produit.GetProduitInfo3 (query.Where(x=>x.typeproduitid ==2)), null); } }
+        public IEntitiesViewModel<Model.produit> LookUpproduits { get { return GetLookUpProjectionsViewModel(x => x.LookUpproduits, y => y.produits, query => Model.produit.GetProduitInfo3 (query.Where(x=>x.typeproduitid ==2))); } }
         ObservableCollection<formuleemballage> _LookUpformuleemballages;
 
         

@@ -9,27 +9,23 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
-using DevExpress.Entity.Model.Metadata;
 using DevExpress.Mvvm.Native;
-using DevExpress.Data.Utils.ServiceModel;
 using DevExpress.Mvvm.Internal;
 using System.ComponentModel.DataAnnotations;
 using System.Windows.Threading;
-using Metas.Gateway.Models;
-using Metas.Gateway.Data;
-using DevExpress.Utils.Serialization.Internal;
 using DevExpress.Data.Utils;
 using DevExpress.Data.Helpers;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.LookUp;
 using System.Collections.ObjectModel;
 using Microsoft.Win32;
-using DevExpress.Spreadsheet;
 using DevExpress.Xpf.Core;
 using System.Threading.Tasks;
+using Galvalia.Localization;
 
 
 namespace Galvalia.ViewModels

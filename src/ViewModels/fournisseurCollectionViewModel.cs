@@ -4,26 +4,23 @@ using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.UI;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Xpo;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net.Http.Json;
-using DevExpress.Xpo.DB;
 using System.Data;
 using System.Data.Common;
 using Galvalia.Common;
-using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Core;
 using Galvalia.Model;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Views;
 using DXMessageBox = DevExpress.Xpf.Core.DXMessageBox;
-using ConnectionHelp = Galvalia.Model.ConnectionHelp;
 using System.Windows;
 using System.Windows.Controls;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

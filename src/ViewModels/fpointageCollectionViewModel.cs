@@ -18,6 +18,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Input;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {
@@ -284,7 +285,7 @@ namespace Galvalia.ViewModels
 
                 // New tabs take their identifier from the current day's long date string.
                 var guid = "fpointageViewNew" + DateTime.Now.ToLongDateString();
-                var model = fpointageViewModel.Create(info: info, identifier: guid);
+                var model = fpointageViewModel.Create(parametre: info, docid: guid);
                 model.ParentViewModel = this;
 
                 DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new fpointageView { DataContext = model }, "Nouveau Pointage Achat", guid));
@@ -315,7 +316,7 @@ namespace Galvalia.ViewModels
                     // The identifier comes from the key, so the same record always gives the same
                     // identifier.
                     var guid = $"fpointage {projectionEntity.fpointageid}";
-                    var model = fpointageViewModel.Create(info: info, identifier: guid);
+                    var model = fpointageViewModel.Create(parametre: info, docid: guid);
                     model.ParentViewModel = this;
                     DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fpointageView { DataContext = model }, $"Pointage Achat {projectionEntity.numero}", guid));
 

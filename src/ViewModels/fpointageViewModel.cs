@@ -5,7 +5,6 @@ using Galvalia.Common;
 using Galvalia.Model;
 using DevExpress.Mvvm.DataModel;
 using Galvalia.departmentContextDataModel;
-using DevExpress.Xpf.Docking.Platform.ObjectModel;
 using DevExpress.Xpf.Grid;
 using System.Windows;
 using System;

@@ -21,9 +21,9 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using MessageBox = DevExpress.Xpf.Core.DXMessageBox;
 using Microsoft.EntityFrameworkCore.Query.Internal;
-using DevExpress.Logger;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore.Internal;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {

@@ -17,7 +17,6 @@ using System.Data;
 using DevExpress.Xpf.Core;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Grid;
-using DevExpress.XtraGrid.Views.Tile;
 using Microsoft.EntityFrameworkCore;
 using MessageBox = System.Windows.MessageBox;
 

@@ -12,9 +12,10 @@ using Galvalia.Common;
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
 using Galvalia.Views;
-using modernModel.ViewModels;
+using LorraFen.Views;
 using ViewModelInitInfo = DevExpress.Mvvm.ViewModel.ViewModelInitInfo;
 using UnitOfWorkPolicy = DevExpress.Mvvm.ViewModel.UnitOfWorkPolicy;
+using Galvalia.Localization;
 
 
 namespace Galvalia.ViewModels {

@@ -3,13 +3,10 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.Native;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.SpreadsheetSource.CF;
-using DevExpress.Xpf.LayoutControl;
 using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;
-using Syncfusion.Data.Extensions;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.Windows.Shared;
 using System;
@@ -374,7 +371,7 @@ namespace Galvalia.ViewModels
                 viewModelInitInfo.UnitOfWorkPolicy = UnitOfWorkPolicy.None;
                 viewModelInitInfo.UnitOfWorkFactory = null;
                 viewModelInitInfo.IsSharedTreeRoot = false;
-                var tailleCollectionView = new tailleCollectionView();
+                var tailleCollectionView = new LorraFen.Views.tailleCollectionView();
                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(tailleCollectionView, "Tailles", "tailleCollectionView", null));
             }
             catch (Exception ex)

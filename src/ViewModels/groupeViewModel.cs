@@ -11,6 +11,7 @@ using Microsoft.EntityFrameworkCore;
 using Galvalia.Views;
 using System.Windows;
 using DevExpress.Xpf.Core;
+using DevExpress.Mvvm.DataAnnotations;
 
 namespace Galvalia.ViewModels
 { 

@@ -827,7 +827,7 @@ namespace Galvalia.ViewModels
                 List<int> distetatid = new();
                 if (Selectedetats != null)
                 {
-                    foreach (var m in Selectedetats)
+                    foreach (etatficheprod m in Selectedetats)
                     {
                         distetatid.Add(m.etatficheprodid);
                     }

@@ -12,16 +12,11 @@ using Galvalia.Model;
 using Galvalia.Views;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
-using static Galvalia.ViewModels.DevClientViewModel;
-using DevExpress.Utils.CommonDialogs;
 using DevExpress.Xpf.Editors;
 using System.Windows.Controls;
-using DevExpress.Xpf.LayoutControl;
 using System.Windows.Documents;
-using DevExpress.Internal;
 using System.Collections;
 
-using Syncfusion.SfGrid.WPF;
 using System.Data;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
@@ -570,7 +565,7 @@ namespace Galvalia.ViewModels
                 List<int> mytab = new List<int>();
                 if (Selectedetats != null)
                 {
-                    foreach (var myetat in Selectedetats)
+                    foreach (etatbl myetat in Selectedetats)
                     {
                         mytab.Add(myetat.etatblid);
                     }

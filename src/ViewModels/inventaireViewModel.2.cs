@@ -16,6 +16,7 @@ using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 using Galvalia.Views;
 using System.Threading;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {

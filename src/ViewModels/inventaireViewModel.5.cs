@@ -17,10 +17,10 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Core;
-using Syncfusion.XlsIO.Parser.Biff_Records.MsExcel;
 using System.Net.NetworkInformation;
 using Microsoft.EntityFrameworkCore.Metadata.Internal;
 using System.Transactions;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

@@ -10,8 +10,6 @@ using System.Linq.Expressions;
 using Galvalia.Model;
 using Syncfusion.UI.Xaml.Grid;
 using DevExpress.Mvvm.UI;
-using DevExpress.Xpf.Editors.Filtering.Native;
-using DevExpress.XtraGrid.Base;
 using Galvalia.Views;
 using System.Windows.Controls;
 
@@ -75,7 +73,7 @@ namespace Galvalia.ViewModels
                     IsSharedTreeRoot = false
                 };
                 var Mytitle = string.Format("Produit {0}", MyCurrentItem.produitid);
-                ProduitViewModel vm = ProduitViewModel.Create(null, info, Mytitle, null, DisplayMode.Normal, false);
+                ProduitViewModel vm = ProduitViewModel.Create(null, info, Mytitle, null, 1, false);
                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem((new produitView(0){ DataContext = vm }), string.Format("Produit {0}", MyCurrentItem.produit.produitlibelle), Mytitle));
 
 

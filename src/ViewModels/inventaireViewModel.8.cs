@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using DevExpress.Mvvm.POCO;
 using Galvalia.Common;

@@ -23,10 +23,8 @@ namespace Galvalia.ViewModels
     using System.Windows.Threading;
     using System.Data;
     using System.IO;
-    using DevExpress.XtraGrid;
     using System.Net.Mail;
     using System.CodeDom.Compiler;
-    using DevExpress.XtraGrid.Columns;
     using System.Windows.Controls.Primitives;
 
     public partial class inventaireViewModel : SingleObjectViewModel<inventaire, long, IdepartmentContextUnitOfWork>
@@ -209,7 +207,7 @@ namespace Galvalia.ViewModels
                 detailview.ParentViewModel = this;
                 var ee = new Galvalia.Views.EditMasterView();
                 ee.DataContext = detailview;
-                DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(ee, "MasterView" + Classename, menuname));
+                DevAVDbViewModel.DefaultMenu.Showdetail(new Galvalia.TabItem(ee, "MasterView" + Classename, menuname));
             }
             catch (Exception ee)
             {

@@ -11,7 +11,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using Galvalia.Model;
-using DevExpress.Xpf.LayoutControl;
 using System.Security.Cryptography;
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json;
@@ -19,10 +18,7 @@ using System.Text.Json.Serialization;
 using Syncfusion.Data;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using DevExpress.XtraRichEdit;
 using DevExpress.Xpf.Grid;
-using Syncfusion.Data.Extensions;
 using Syncfusion.Windows.Tools.Controls;
 using Galvalia.ViewModels;
 

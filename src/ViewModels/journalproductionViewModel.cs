@@ -13,15 +13,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
 using Galvalia.Model;
-using Syncfusion.Data.Extensions;
 using System.Data;
 using Syncfusion.Windows.Tools.Controls;
 using Syncfusion.UI.Xaml.Grid;
 using Galvalia.Views;
 using static System.Net.Mime.MediaTypeNames;
 using System.Net.Mail;
-using FastReport.Design.Service;
-using DevExpress.Xpo;
 using Colors = System.Windows.Media.Colors;
 using MimeKit;
 using System.Management;
@@ -640,7 +637,7 @@ public class journalproductionViewModel : DevExpress.Mvvm.ViewModelBase
                                                    && (isclient ? x.clientid == Myclientid : true)
                                                    && (datedepart != null ? x.fichesuiveusedate.Date >= datedepart : true)
                                                    && (mydatefin != null ? x.fichesuiveusedate.Date <= mydatefin : true)                                               
-                                                   ).ToList())).ToList();
+                                                   )).ToList()).ToList();
 
 
 
@@ -679,11 +676,11 @@ public class journalproductionViewModel : DevExpress.Mvvm.ViewModelBase
                 // These comparisons are lifted: when datedebut or datefin is null, a comparison
                 // with null is false, so no delivery line passes and bls is empty. The summary
                 // needs both dates set to show any sales.
-                var bls = detcbl.GetProduitInfo(mycontext.detcbls.Where(c => gudids.Contains(c.produitid)).ToList()).Where(x => x.cbl.cbldate >= datedepart && x.cbl.cbldate <= mydatefin);
+                var bls = detcbl.GetProduitInfo(mycontext.detcbls.Where(c => gudids.Contains(c.produitid))).ToList().Where(x => x.cbl.cbldate >= datedepart && x.cbl.cbldate <= mydatefin);
 
                 // Only invoice lines with no detcblid are taken, so an invoiced delivery is
                 // counted once, through its delivery line, and never again through its invoice.
-                var factures = detcfacture.GetProduitInfo(mycontext.detcfactures.Where(c => gudids.Contains(c.produitid) && c.detcblid == null).ToList()).Where(x => x.detcblid == null && x.cfacture.cfacturedate >= datedepart && x.cfacture.cfacturedate <= mydatefin);
+                var factures = detcfacture.GetProduitInfo(mycontext.detcfactures.Where(c => gudids.Contains(c.produitid) && c.detcblid == null)).ToList().Where(x => x.detcblid == null && x.cfacture.cfacturedate >= datedepart && x.cfacture.cfacturedate <= mydatefin);
 
                 decimal totsale = 0;
                 foreach (var item in groupedSalesByMonth1)

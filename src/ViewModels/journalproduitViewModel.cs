@@ -11,7 +11,6 @@ using Galvalia.Model;
 
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore; 
-using Syncfusion.Data.Extensions;
 using Syncfusion.Windows.Controls;
 using System;
 using System.Collections.Generic;
@@ -1166,7 +1165,7 @@ namespace Galvalia.ViewModels
             set
             {
                 _Myviewid = value;
-                RaisePropertyChanged(x => x.Myviewid);
+                this.RaisePropertyChanged(x => x.Myviewid);
                 // The columns refresh message is only sent after the grid has loaded once and
                 // while column refresh is enabled.
                 if (!_is_first && refrechcolumns)
@@ -1188,7 +1187,7 @@ namespace Galvalia.ViewModels
             set
             {
                 _Selectedview = value;
-                RaisePropertyChanged(x => x.Selectedview);
+                this.RaisePropertyChanged(x => x.Selectedview);
             }
         }
         masterview _Selectedview;
@@ -1211,7 +1210,7 @@ namespace Galvalia.ViewModels
             set
             {
                 _view = value;
-                RaisePropertyChanged(x => x.Lookupviews);
+                this.RaisePropertyChanged(x => x.Lookupviews);
             }
         }
         List<masterview> _view;

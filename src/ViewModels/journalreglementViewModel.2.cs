@@ -1,6 +1,5 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
-using FastReport.Export.Html;
 using Galvalia.Model;
 using Syncfusion.UI.Xaml.Grid;
 using System;

@@ -228,9 +228,7 @@ namespace Galvalia.ViewModels
 				}
 			}
 		}
-		public virtual DateTime? datedebut { get; set; }
 
-		public virtual DateTime? datefin { get; set; }
 
 		/// <summary>
 		/// Reloads with the current date bounds after either date changes.

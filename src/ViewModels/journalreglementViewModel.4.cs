@@ -5,30 +5,18 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.Native;
 using Galvalia.Model;
 using System.Windows;
-using DevExpress.CodeParser;
 using Microsoft.EntityFrameworkCore;
 using System.Windows.Controls;
-using FastReport.Export.PdfSimple;
-using FastReport.Table;
 using System.ServiceProcess;
-using DevExpress.XtraRichEdit.Layout;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using FastReport.Matrix;
 using System.Net.Mail;
-using DevExpress.XtraPrinting.Native;
-using DevExpress.Printing.Native;
 using System.Net.Http.Headers;
 using System.Windows.Media.Media3D;
-using MahApps.Metro.Controls.Dialogs;
-using DevExpress.XtraPrinting.Layout.Native;
 using System.Data;
 
 
 
 using TextBox = System.Windows.Controls.TextBox;
-using DevExpress.Xpo;
 using static System.Net.Mime.MediaTypeNames;
-using DevExpress.XtraEditors.Repository;
 using DevExpress.Utils;
 using System.Drawing;
 using Brushes = System.Windows.Media.Brushes;
@@ -44,30 +32,21 @@ using System.Net.Http;
 using System.Net.Http.Json;
 
 
-using Unit = Galvalia.Model.unit;
-using Unity = Galvalia.Model.unity;
 
 using Clipboard = System.Windows.Clipboard;
-using Tag = Galvalia.Model.tag;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
-using DevExpress.Export;
 using MimeKit;
 using MailKit;
 using MailKit.Net.Smtp;
 
 
-using Documento = Galvalia.Model.Documento;
 
 using MailMessage = System.Net.Mail.MailMessage;
-using DevExpress.Xpo.DB;
 using System.Net.Mime;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 
-using DevExpress.ClipboardSource.SpreadsheetML;
 
-using DevExpress.Xpo.DB.Helpers;
-using Syncfusion.XlsIO.Implementation.CellStyle;
 
 using ParameterDirection = System.Data.ParameterDirection;
 using Color = System.Windows.Media.Color;
@@ -75,19 +54,14 @@ using Color = System.Windows.Media.Color;
 
 
 
-using DBConnection = Galvalia.Model.Function.DBConnection;
-using DevExpress.XtraRichEdit.Export.Word.SmartTagProperty;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Grid;
 
-using SpecialCardInformation = Galvalia.Model.Function.AccueilInfoService.SpecialCardInformation;
-using FragmentationInformation = Galvalia.Model.Function.AccueilInfoService.FragmentationInformation;
 
 using Microsoft.EntityFrameworkCore.Query;
 
 using Microsoft.VisualBasic;
-using static DevExpress.XtraPrinting.BarCode.Native.BarCodeHelper;
 using Galvalia.ViewModels;
 
 namespace Galvalia.ViewModels

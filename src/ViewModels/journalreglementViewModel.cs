@@ -1,6 +1,5 @@
 using Galvalia.Model;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.UI.Xaml.Grid.ScrollAxis;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -11,7 +10,7 @@ using DevExpress.Xpf.Core;
 
 namespace Galvalia.ViewModels
 {
-    public class journalreglementViewModel : ViewModelBase
+    public partial class journalreglementViewModel : ViewModelBase
     {
         public virtual DateTime? datedebut { get; set; }
         public virtual DateTime? datefin { get; set; }

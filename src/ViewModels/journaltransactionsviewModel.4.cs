@@ -283,5 +283,49 @@ namespace Galvalia.ViewModels
             }
         }
 
+        /// <summary>
+        /// The line added under a field that holds the id of another record (clientid, produitid,
+        /// modereglementid, ...): that record's label before and after the change, read from the
+        /// current data, so the journal shows who or what the id stands for. A deleted row gives
+        /// only the old label, an inserted row only the new one. Fields that are not such an id,
+        /// or whose record or label is not found, add nothing.
+        /// </summary>
+        public List<newolditem> addeditem(string action, newolditem item)
+        {
+            var lines = new List<newolditem>();
+            try
+            {
+                if (item == null || item.key == null || item.key.Length <= 2 || !item.key.EndsWith("id")) return lines;
+                var name = item.key.Substring(0, item.key.Length - 2);
+                var entityType = mycontext.Model.GetEntityTypes().FirstOrDefault(t => t.ClrType.Name == name && t.FindPrimaryKey() != null
+                    && t.FindPrimaryKey().Properties.Count == 1 && t.FindPrimaryKey().Properties[0].Name == item.key);
+                if (entityType == null) return lines;
+                var labelproperty = new[] { "libelle", "nom", name + "libelle", name + "name", "login", "designation" }
+                    .Select(x => entityType.ClrType.GetProperty(x)).FirstOrDefault(x => x != null && x.PropertyType == typeof(string));
+                if (labelproperty == null) return lines;
+                var keytype = entityType.FindPrimaryKey().Properties[0].ClrType;
+                keytype = Nullable.GetUnderlyingType(keytype) ?? keytype;
+                Func<string, string> label = value =>
+                {
+                    if (string.IsNullOrEmpty(value)) return null;
+                    var row = mycontext.Find(entityType.ClrType, Convert.ChangeType(value, keytype, System.Globalization.CultureInfo.InvariantCulture));
+                    return row == null ? null : (string)labelproperty.GetValue(row);
+                };
+                lines.Add(new newolditem
+                {
+                    key = name,
+                    libelle = name,
+                    olddata = action == "I" ? "" : label(item.olddata),
+                    newdata = action == "D" ? "" : label(item.newdata),
+                    modeaction = action,
+                    visible = item.visible
+                });
+            }
+            catch (System.Exception)
+            {
+            }
+            return lines;
+        }
+
     }
 }

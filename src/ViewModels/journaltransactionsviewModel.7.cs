@@ -1,5 +1,4 @@
 using DevExpress.Mvvm;
-using FastReport.Shapes;
 using Galvalia;
 using Galvalia.Model;
 using Microsoft.Xaml.Behaviors;

@@ -2,7 +2,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Xpo;
 using Galvalia.Model;
 using Microsoft.Win32;
 using System;

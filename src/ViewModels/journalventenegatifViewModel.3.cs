@@ -140,7 +140,7 @@ namespace Galvalia.ViewModels
 
                 // Products are loaded once and joined in memory. They supply family, sub-family
                 // and category for each line, which the ticket line itself does not hold.
-                List<produit> prods = mycontext.produits.AsNoTracking().GetProduitInfo2().ToList();
+                List<produit> prods = produit.GetProduitInfo2(mycontext.produits.AsNoTracking()).ToList();
                 
                 // Only id and name are projected for clients, which keeps this list small.
                 List<client> clts = mycontext.clients.AsNoTracking().Select(x => new client()
@@ -179,10 +179,10 @@ namespace Galvalia.ViewModels
                         // Ticket headers are filtered by the same date and client rules as the
                         // lines. Headers left out here also drop their lines, because the later
                         // Join is an inner join.
-                        List<cticket> mytickets = mycontext.ctickets.AsNoTracking().Where(x => true
+                        List<cticket> mytickets = cticket.GetblInfo(mycontext.ctickets.AsNoTracking().Where(x => true
                                                                                                && (datedepart != null ? x.cticketdate.Date >= datedepart : true)
                                                                                                && (mydatefin != null ? x.cticketdate.Date <= mydatefin : true)
-                                                                                               && (isclient ? x.clientid == Myclientid : true)).GetblInfo().ToList();
+                                                                                               && (isclient ? x.clientid == Myclientid : true))).ToList();
                         if (mytickets.Any())
                         {
                             // Only lines with retour false and stocknegatif true are kept. Returns

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using static Galvalia.DbModule;
 using Galvalia.Model;
-using MetroDemo.ExampleViews;
 using Galvalia.Common;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
@@ -63,7 +61,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                Consulter();
+                Consulternegatif();
             }
             catch (Exception ex)
             {
@@ -140,7 +138,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                MetroDemo.DevAVDbViewModel.DefaultMenu.RemoveByid("journalproduitView");
+                DevAVDbViewModel.DefaultMenu.RemoveByid("journalproduitView");
                 mycontext.Dispose();
             }
             catch (Exception ex)

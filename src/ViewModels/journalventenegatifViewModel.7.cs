@@ -17,7 +17,7 @@ namespace Galvalia.ViewModels
     /// per-product summary rows, taken from sales invoices, credit notes, orders and quotes, and
     /// exposes it through _lstJournal sorted by date.
     /// </summary>
-    public class journalventenegatifViewModel : ViewModelBase
+    public partial class journalventenegatifViewModel : ViewModelBase
     {
         #region :::::::: Variables ::::::::
         /// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Mail;
 using System.Windows;
 using Syncfusion.Windows.Shared;
-using ToolBox;
 using Syncfusion.Windows.Controls.Grid;
 using System.Windows.Controls;
 using System.Windows.Threading;

@@ -3,12 +3,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Syncfusion.Schedule;
 using Syncfusion.Windows.Shared;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Mvvm;
 using System.Windows.Media.Converters;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 
 namespace Galvalia.ViewModels

@@ -256,8 +256,8 @@ namespace Galvalia.ViewModels
                                         cc.Database.BeginTransaction();
                                         journalcaisse journalcaisse = new journalcaisse()
                                         {
-                                            userid = (long?)mydbinit.CurrentUser.userid,
-                                            employeeid = (long?)mydbinit.mycaissier.employeeid,
+                                            userid = mydbinit.CurrentUser.userid,
+                                            employeeid = mydbinit.mycaissier.employeeid,
                                             siteid = mydbinit.mysite.siteid,
                                             dateouverture = System.DateTime.Now,
                                             datecloture = System.DateTime.Now,

@@ -12,9 +12,9 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
-using DevExpress.Xpf.ConditionalFormatting;
 using System.Drawing.Printing;
 using FastReport;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

@@ -223,7 +223,7 @@ namespace Galvalia.ViewModels
             try
             {
                 // Closing removes the view's entry from the shared default menu by its view name.
-                Galvalia.DevAVDbViewModel.DefaultMenu.RemoveByid("modecommissionView");
+                Galvalia.ViewModels.DevAVDbViewModel.DefaultMenu.RemoveByid("modecommissionView");
             }
             catch (Exception)
             { }

@@ -8,6 +8,7 @@ using Galvalia.Model;
 using System.Data;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.EntityFrameworkCore;
+using DevExpress.Mvvm;
 
 namespace Galvalia.ViewModels
 {
@@ -1156,6 +1157,266 @@ namespace Galvalia.ViewModels
             {
             }
             return _echeancierclts;
+        }
+        /// <summary>
+        /// Builds the global schedule by bank account: customer receipts still to come (debit,
+        /// typeid 1) against supplier payments still to come (credit, typeid 1), each bank with its
+        /// lines in due-date order and a running balance. The banks of Selectedmybanque3s (ids) and
+        /// the modes of SelectedItemmode3s filter as in the other schedules, and the due dates are
+        /// limited by datedebut3 and datefin3 when they are set (from today on otherwise).
+        /// </summary>
+        private ObservableCollection<echeancier> remplir_echeancierglobal()
+        {
+            try
+            {
+                _echeancierglobals.Clear();
+                mycontext = new departmentContext();
+                var distbanqueid = new List<int>();
+                var distmodeid = new List<int>();
+                if (Selectedmybanque3s != null)
+                {
+                    foreach (var item in Selectedmybanque3s)
+                    {
+                        distbanqueid.Add(item is agenceb ? (item as agenceb).agencebid : Convert.ToInt32(item));
+                    }
+                }
+                var allbanques = banques;
+                var isbanque = !(distbanqueid.Count == 0 || distbanqueid.Count == allbanques.Count);
+                if (SelectedItemmode3s != null)
+                {
+                    foreach (var item in SelectedItemmode3s)
+                    {
+                        distmodeid.Add((item as modereglement).modereglementid);
+                    }
+                }
+                var ismode = !(distmodeid.Count == 0 || distmodeid.Count == modes.Count);
+                var mydatedebut = datedebut3 != null ? datedebut3.Value.Date : DateTime.Now.Date;
+                var isdatefin = datefin3 != null;
+                var mydatefin = isdatefin ? datefin3.Value.Date : DateTime.Now.Date;
+                var mycreglements = creglement.GetfichesuivedetInfo(mycontext.creglements)
+                 .AsNoTracking()
+                 .Where(x =>
+                 (true
+                 && x.modereglementid != 7
+                 && (ismode ? distmodeid.Contains(x.modereglementid) : true)
+                 && (isbanque ? distbanqueid.Contains(x.agencebid) : true)
+                 && x.echeance.Date >= mydatedebut
+                 && (isdatefin ? x.echeance.Date <= mydatefin : true)
+                 )).OrderBy(x => x.echeance.Date)
+                 .ThenBy(x => x.date.Date).ToList();
+                var myfreglements = freglement.GetfichesuivedetInfo(mycontext.freglements)
+                 .AsNoTracking()
+                 .Where(x =>
+                 (true
+                 && x.modereglementid != 7
+                 && (ismode ? distmodeid.Contains(x.modereglementid) : true)
+                 && (isbanque ? distbanqueid.Contains(x.agencebid) : true)
+                 && x.echeance.Date >= mydatedebut
+                 && (isdatefin ? x.echeance.Date <= mydatefin : true)
+                 )).OrderBy(x => x.echeance.Date)
+                 .ThenBy(x => x.date.Date).ToList();
+                var priorite2 = 0;
+                var mydetreleveall = new List<detreleveclient>();
+                foreach (agenceb bank in allbanques.Where(x => isbanque ? distbanqueid.Contains(x.agencebid) : true))
+                {
+                    var priorite = 0;
+                    var mydetreleve = new List<detreleveclient>();
+                    foreach (var item in mycreglements.Where(x => x.agencebid == bank.agencebid))
+                    {
+                        priorite = priorite + 1;
+                        mydetreleve.Add(new detreleveclient()
+                        {
+                            priorite = priorite,
+                            detid = item.creglementid,
+                            docid = item.numero,
+                            dateoperation = item.date.Date,
+                            designation = item.client.nom,
+                            mode = item.modereglement.libelle,
+                            etat = item.agenceb.libelle,
+                            debit = item.montantnet,
+                            credit = 0,
+                            echeance = item.echeance.Date,
+                            typeid = 1
+                        });
+                    }
+                    foreach (var item in myfreglements.Where(x => x.agencebid == bank.agencebid))
+                    {
+                        priorite = priorite + 1;
+                        mydetreleve.Add(new detreleveclient()
+                        {
+                            priorite = priorite,
+                            detid = item.freglementid,
+                            docid = item.numero,
+                            dateoperation = item.date.Date,
+                            designation = item.fournisseur.nom,
+                            mode = item.modereglement.libelle,
+                            etat = item.agenceb.libelle,
+                            debit = 0,
+                            credit = item.montantnet,
+                            echeance = item.echeance.Date,
+                            typeid = 1
+                        });
+                    }
+                    if (!mydetreleve.Any()) continue;
+                    // Lines in due-date order; each carries the bank's balance after it.
+                    mydetreleve = mydetreleve.OrderBy(x => x.echeance.Date).ThenBy(x => x.priorite).ToList();
+                    decimal solde = 0;
+                    foreach (var line in mydetreleve)
+                    {
+                        solde = solde + line.debit - line.credit;
+                        line.solde = solde;
+                    }
+                    mydetreleveall.AddRange(mydetreleve);
+                    priorite2 = priorite2 + 1;
+                    _echeancierglobals.Add(new echeancier()
+                    {
+                        priorite = priorite2,
+                        detid = bank.agencebid,
+                        libelle = bank.libelle,
+                        debit = mydetreleve.Sum(x => x.debit),
+                        credit = mydetreleve.Sum(x => x.credit),
+                        solde = solde,
+                        Detecheanciers = mydetreleve
+                    });
+                }
+                _detecheancierglobals = new ObservableCollection<detreleveclient>(mydetreleveall.OrderBy(x => x.echeance.Date).ThenBy(x => x.priorite));
+                RaisePropertyChanged("Detecheancierglobals");
+            }
+            catch (Exception ex)
+            {
+            }
+            return _echeancierglobals;
+        }
+        /// <summary>
+        /// Builds the statement of one bank account for datedebut to datefin: an opening line
+        /// (the account's starting balance plus every movement from its starting date to the day
+        /// before datedebut), then customer receipts as debits and supplier payments and expenses
+        /// as credits, by operation date, each with the running balance. Payments with status 4
+        /// are left out, as in the supplier statement. Mysoldedepart, Mytotalreglement (debits),
+        /// Mytotalavoir (credits) and Mysoldefinal are set for the printed statement.
+        /// </summary>
+        private ObservableCollection<detreleveclient> remplir_releve(agenceb mybanque)
+        {
+            try
+            {
+                mycontext = new departmentContext();
+                _detreleves = new ObservableCollection<detreleveclient>();
+                if (mybanque == null)
+                {
+                    Mytitle = "Relevé banque : ";
+                    RaisePropertyChanged("Mytitle");
+                    return _detreleves;
+                }
+                Mytitle = "Relevé banque : " + mybanque.libelle;
+                RaisePropertyChanged("Mytitle");
+                var bankid = mybanque.agencebid;
+                var datedepart = mybanque.datedepart.Date;
+                var mydatedebut = datedebut.Date < datedepart ? datedepart : datedebut.Date;
+                var mydatefin = datefin.Date;
+                // Opening balance: the starting balance plus the movements before the period.
+                var soldedep = mybanque.soldedepart
+                    + mycontext.creglements.AsNoTracking().Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.date.Date >= datedepart && x.date.Date < mydatedebut).Sum(x => x.montantnet)
+                    - mycontext.freglements.AsNoTracking().Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.date.Date >= datedepart && x.date.Date < mydatedebut).Sum(x => x.montantnet)
+                    - mycontext.depenses.AsNoTracking().Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.date.Date >= datedepart && x.date.Date < mydatedebut).Sum(x => x.montant);
+                var tabcreg = creglement.GetfichesuivedetInfo(mycontext.creglements.Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.date.Date >= mydatedebut && x.date.Date <= mydatefin))
+                    .AsNoTracking().OrderBy(x => x.date).ThenBy(x => x.creglementid).ToList();
+                var tabfreg = freglement.GetfichesuivedetInfo(mycontext.freglements.Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.date.Date >= mydatedebut && x.date.Date <= mydatefin))
+                    .AsNoTracking().OrderBy(x => x.date).ThenBy(x => x.freglementid).ToList();
+                var tabdep = depense.GetfichesuivedetInfo(mycontext.depenses.Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.date.Date >= mydatedebut && x.date.Date <= mydatefin), null)
+                    .AsNoTracking().OrderBy(x => x.date).ThenBy(x => x.depenseid).ToList();
+                var distfregid = tabfreg.Select(x => x.freglementid).ToList();
+                var tabregdet = mycontext.freglementdets.AsNoTracking().Where(x => distfregid.Contains(x.freglementid)).ToList();
+                var priorite = 0;
+                var lines = new List<detreleveclient>();
+                foreach (var item in tabcreg)
+                {
+                    priorite++;
+                    lines.Add(new detreleveclient()
+                    {
+                        priorite = priorite,
+                        detid = item.creglementid,
+                        docid = item.numero,
+                        dateoperation = item.date.Date,
+                        designation = item.client.nom,
+                        mode = item.modereglement.libelle,
+                        etat = item.statusreglement.libelle,
+                        debit = item.montantnet,
+                        credit = 0,
+                        echeance = item.echeance.Date,
+                        typeid = 1
+                    });
+                }
+                foreach (var item in tabfreg)
+                {
+                    priorite++;
+                    lines.Add(new detreleveclient()
+                    {
+                        priorite = priorite,
+                        detid = item.freglementid,
+                        docid = item.numero,
+                        dateoperation = item.date.Date,
+                        designation = item.fournisseur.nom + " " + getdofreglement(item, tabregdet),
+                        mode = item.modereglement.libelle,
+                        etat = item.statusreglement.libelle,
+                        debit = 0,
+                        credit = item.montantnet,
+                        echeance = item.echeance.Date,
+                        typeid = 2
+                    });
+                }
+                foreach (var item in tabdep)
+                {
+                    priorite++;
+                    lines.Add(new detreleveclient()
+                    {
+                        priorite = priorite,
+                        detid = item.depenseid,
+                        docid = item.numero,
+                        dateoperation = item.date.Date,
+                        designation = item.familledepense.libelle + " " + item.libelle,
+                        mode = item.modereglement.libelle,
+                        etat = item.agenceb.libelle,
+                        debit = 0,
+                        credit = item.montant,
+                        echeance = item.echeance.Date,
+                        typeid = 3
+                    });
+                }
+                _detreleves.Add(new detreleveclient()
+                {
+                    priorite = 0,
+                    detid = 0,
+                    docid = "",
+                    dateoperation = mydatedebut,
+                    designation = "Solde de départ",
+                    typelibelle = "soldedepart",
+                    mode = "",
+                    etat = "",
+                    debit = soldedep,
+                    credit = 0,
+                    solde = soldedep,
+                    echeance = mydatedebut,
+                });
+                var solde = soldedep;
+                foreach (var line in lines.OrderBy(x => x.dateoperation).ThenBy(x => x.priorite))
+                {
+                    solde = solde + line.debit - line.credit;
+                    line.solde = solde;
+                    _detreleves.Add(line);
+                }
+                Mysoldedepart = soldedep;
+                Mytotalreglement = lines.Sum(x => x.debit);
+                Mytotalavoir = lines.Sum(x => x.credit);
+                Mysoldefinal = solde;
+                RaisePropertyChanged("Mysoldedepart");
+                RaisePropertyChanged("Mytotalreglement");
+                RaisePropertyChanged("Mytotalavoir");
+                RaisePropertyChanged("Mysoldefinal");
+            }
+            catch (Exception ex)
+            {
+            }
+            return _detreleves;
         }
         /// <summary>
         /// Returns the document reference text for a supplier payment. When documentid is set, it

@@ -14,26 +14,15 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.EntityFrameworkCore;
 using System.Net.Http.Json;
-using DevExpress.Xpo.DB.Helpers;
 using Galvalia.Views;
-using DevExpress.Utils.About;
-using DevExpress.Xpf.Printing;
 using Galvalia.Model;
-using DevExpress.Xpf.RichEdit.Export.Native;
 using System.Net.Http.Headers;
-using DevExpress.Charts.Native;
-using static DevExpress.Xpf.LayoutControl.DataBindingHelper;
 using System.Collections;
 using System.Windows.Data;
-using DevExpress.Xpf.Spreadsheet;
 using System.Security.Policy;
-using DevExpress.Xpf.Printing.Export.UI;
 using Syncfusion.XlsIO;
-using static Galvalia.ViewModels.mvtachatViewModel;
 
-using DevExpress.Spreadsheet;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.Windows.Data;
 namespace Galvalia.ViewModels
 {
     /// <summary>

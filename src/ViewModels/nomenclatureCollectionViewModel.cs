@@ -7,10 +7,8 @@ namespace Galvalia.ViewModels
     using DevExpress.Mvvm.UI;
     using DevExpress.Mvvm.ViewModel;
     using DevExpress.Xpf.Grid;
-    using DevExpress.Xpf.LayoutControl;
     using global::Galvalia.Common;
     using global::Galvalia.departmentContextDataModel;
-    using global::Galvalia.Helpers;
     using global::Galvalia.Localization;
     using global::Galvalia.Model;
     using global::Galvalia.Services;
@@ -581,7 +579,7 @@ namespace Galvalia.ViewModels
                 if (Selectedetats != null)
                 {
 
-                    foreach (var item in Selectedetats)
+                    foreach (etatbl item in Selectedetats)
                     {
                         MesItemssort.Add(item.etatblid);
                     }

@@ -9,11 +9,11 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.ViewModel;
 using DevExpress.Mvvm.POCO;
-using DevExpress.XtraPrinting;
 using System.ComponentModel;
 using Galvalia.Common;
 using System.Linq;
 using System.Collections.ObjectModel;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels
 {

@@ -8,14 +8,12 @@ using System.Collections.ObjectModel;
 using Galvalia.Model;
 
 using Microsoft.EntityFrameworkCore;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 
 using System.Windows.Input;
 using System.Collections.Generic;
 using Galvalia.Common;
 using System.Windows;
-using DevExpress.Data.Filtering.Exceptions;
 using System.Windows.Media.Media3D;
 using DevExpress.Data.Filtering;
 

@@ -20,6 +20,7 @@ using System.Net.Http.Json;
 using System.Windows;
 using System.Windows.Input;
 using System.Xml.Linq;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 { 

@@ -6,15 +6,12 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Xpo;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;
-using Syncfusion.Data.Extensions;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.UI.Xaml.TreeGrid;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -23,6 +20,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels {
     public class nomenclatureessaiViewModel : SingleObjectViewModel<nomenclatureessai, int, IdepartmentContextUnitOfWork> {
@@ -790,7 +788,7 @@ namespace Galvalia.ViewModels {
                 // The document id uses today's date, so two new sheets opened the same day share
                 // an id.
                 string searchName = "fichesuiveuseversionViewNew" + DateTime.Now.ToLongDateString();
-                fichesuiveuseversionViewModel rr = fichesuiveuseversionViewModel.Create(parametre: view, docid: searchName, essaiid: Entity.nomenclatureessaiid);
+                fichesuiveuseversionViewModel rr = fichesuiveuseversionViewModel.Create(parametre: view, docid: searchName, nomenclatureessaiid: Entity.nomenclatureessaiid);
                 rr.ParentViewModel = this;
                 DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.fichesuiveuseversionView() {
                     DataContext = rr
@@ -872,7 +870,7 @@ namespace Galvalia.ViewModels {
                 switch (arg as string) {
                   
                     case "produit": {
-                            ProduitViewModel rp = ProduitViewModel.Create(parametre: view, docid: searchName,typeid:1);
+                            ProduitViewModel rp = ProduitViewModel.Create(parametre: view, docid: searchName,typeproduitid:1);
                             rp.ParentViewModel = this;
                             DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.produitView() { DataContext = rp }, "Nouveau Produit", searchName));
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using DevExpress.Office.Utils;
 using DevExpress.Xpf.Core;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
@@ -14,27 +13,25 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.LookUp;
-using DevExpress.Linq;
-using DevExpress.Xpf.Docking.VisualElements;
 using Galvalia.Model;
 using System.Windows.Media.Animation;
 using System.Windows;
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
-using DevExpress.Xpf.Docking.Serializers;
 using Galvalia.Common;
 using System.Data;
 using DevExpress.Utils;
 using Syncfusion.Windows.Controls;
 using System.Linq.Expressions;
-using DevExpress.Pdf;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.Data.Extensions;
 using Microsoft.EntityFrameworkCore;
 using System.Threading;
 using System.Windows.Documents;
 using System.Windows.Threading;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
+using Galvalia.Localization;
+using Galvalia.departmentContextDataModel;
 
 namespace Galvalia.ViewModels
 {

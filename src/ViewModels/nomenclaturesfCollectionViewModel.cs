@@ -30,8 +30,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.XtraPrinting;
-using DevExpress.Xpf.LayoutControl;
 
 namespace Galvalia.ViewModels
 {
@@ -362,7 +360,7 @@ namespace Galvalia.ViewModels
                 // The document id includes the long date, so two new-formula tabs opened on the
                 // same day share the same id.
                 string documentid = "nomenclatureViewNew" + DateTime.Now.ToLongDateString();
-                var nomenclature = nomenclatureViewModel.Create(viewModelInitializationParameter: firstNavigationParameter, primaryKey: null, documentId: documentid);
+                var nomenclature = nomenclatureViewModel.Create(parametre: firstNavigationParameter, docid: documentid);
                 nomenclature.ParentViewModel = this;
                 nomenclature.Mytypeprodid = 1;
                 var detailitem = new TabItem(new Galvalia.Views.nomenclatureView() { DataContext = nomenclature }, "Nouveau Formule", documentid);
@@ -391,7 +389,7 @@ namespace Galvalia.ViewModels
                     // open for the same formula. The key goes through ViewModelInitInfo, while
                     // primaryKey stays null.
                     string documentid = string.Format("nomenclature {0}", projectionEntity.nomenclatureid);
-                    var nomenclature = nomenclatureViewModel.Create(viewModelInitializationParameter: firstNavigationParameter, primaryKey: null, documentId: documentid);
+                    var nomenclature = nomenclatureViewModel.Create(parametre: firstNavigationParameter, docid: documentid);
                     nomenclature.ParentViewModel = this;
                     nomenclature.Mytypeprodid = 1;
                     var detailitem = new TabItem(new Galvalia.Views.nomenclatureView() { DataContext = nomenclature }, string.Format("Formule {0}", projectionEntity.nomenclatureid), documentid);
@@ -669,7 +667,7 @@ namespace Galvalia.ViewModels
 
                 if (Selectedetats != null)
                 {
-                    foreach (var item in Selectedetats)
+                    foreach (etatbl item in Selectedetats)
                     {
                         ListINTString.Add(item.etatblid);
                     }
@@ -776,13 +774,13 @@ namespace Galvalia.ViewModels
                     switch (obj.ToString())
                     {
                         case "1":
-                            mycalcul.PrintMyNomenclature(SelectedEntity, "etat_nomenclature");
+                            mycalcul.PrintMyNomenclature(SelectedEntity, "etat_nomenclature", null, null);
                             break;
                         case "2":
-                            mycalcul.PrintMyNomenclature(SelectedEntity, "etat_nomenclature2");
+                            mycalcul.PrintMyNomenclature(SelectedEntity, "etat_nomenclature2", null, null);
                             break;
                         case "3":
-                            mycalcul.PrintMyNomenclature(SelectedEntity, "etat_nomenclature3");
+                            mycalcul.PrintMyNomenclature(SelectedEntity, "etat_nomenclature3", null, null);
                             break;
 
                     }

@@ -12,16 +12,15 @@ using DevExpress.Mvvm;
 using Galvalia.Model;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Xpf;
 using DevExpress.Xpf.Core;
 using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpo;
-using FastReport.Data;
 using MimeKit;
 using MailKit.Net.Smtp;
 using DevExpress.Mvvm.UI;
 using Galvalia.Common;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
+using Galvalia.Localization;
 namespace Galvalia.ViewModels
 {
     public class noteViewModel : ViewModelBase

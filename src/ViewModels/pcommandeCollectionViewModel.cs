@@ -737,7 +737,7 @@ namespace Galvalia.ViewModels
                 List<int> distetatid = new List<int>();
                 if (Selectedetats != null)
                 {
-                    foreach (var item in Selectedetats)
+                    foreach (etatpcommande item in Selectedetats)
                     {
                         distetatid.Add(item.etatpcommandeid);
                     }

@@ -1,5 +1,4 @@
 using DevExpress.Data.Filtering;
-using DevExpress.Data.Linq;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
@@ -21,6 +20,7 @@ using System.Data;
 using Galvalia.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels {
     public class planningprodViewModel : SingleObjectViewModel<planningprod, long, IdepartmentContextUnitOfWork>

@@ -19,6 +19,7 @@ using Newtonsoft.Json;
 using Galvalia.Model;
 using Galvalia.Services;
 using Galvalia.Views;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

@@ -59,7 +59,7 @@ namespace Galvalia.ViewModels
                 bool issite = true;
                 if (Selectedsites != null)
                 {
-                    foreach (var item in Selectedsites)
+                    foreach (site item in Selectedsites)
                     {
                         distsiteid.Add(item.siteid);
                     }
@@ -68,7 +68,7 @@ namespace Galvalia.ViewModels
                 bool iszone = true;
                 if (Selectedzones != null)
                 {
-                    foreach (var item in Selectedzones)
+                    foreach (clientcategorie2 item in Selectedzones)
                     {
                         distzoneid.Add(item.clientcategorie2id);
                     }

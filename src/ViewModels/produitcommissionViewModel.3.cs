@@ -1,5 +1,8 @@
 using Galvalia.Model;
+using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
 using Microsoft.EntityFrameworkCore;
@@ -42,9 +45,9 @@ public partial class produitcommissionViewModel : ViewModelBase
             bool iszone = false ;
 
             if (Selectedsites != null)
-                distsiteid = Selectedsites.Select(l1 => l1.siteid).ToList();
+                distsiteid = Selectedsites.Cast<site>().Select(l1 => l1.siteid).ToList();
             if (Selectedzones != null)
-                distzoneid = Selectedzones.Select(l1 => l1.clientcategorie2id).ToList();
+                distzoneid = Selectedzones.Cast<clientcategorie2>().Select(l1 => l1.clientcategorie2id).ToList();
 
 			// Picking no site or every site means no site filter at all. The same rule applies to
 			// zones, so the query skips the Contains test in those cases.

@@ -62,7 +62,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                masterview mymasterview = this.mydbinit.GetMasterview(classename, viewid, mycontext);
+                masterview mymasterview = mydbinit.GetMasterview(classename, viewid, mycontext);
                 if (mymasterview != null)
                 {
 
@@ -241,7 +241,7 @@ namespace Galvalia.ViewModels
                 }
                 ds.employees = myempl;
                 ds.paramstring = param;
-                this.mycalcul.ShowReport(ds, "produitcommission");
+                mycalcul.ShowReport(ds, "produitcommission");
             }
             catch (Exception ex)
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
-using DevExpress.XtraEditors;
 using Galvalia.Model;
 
 namespace Galvalia.ViewModels

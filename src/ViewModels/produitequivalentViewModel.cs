@@ -46,7 +46,7 @@ namespace Galvalia.ViewModels
                     {
                         // Equivalents share the current product's equivalentid. The current
                         // product itself is excluded.
-                        _LookUpproduit2s = Galvalia.Model.produit.GetProduitInfo(mycontext.produits.AsNoTracking().Where(x => x.equivalentid == base.Entity.equivalentid && x.produitid!= base.Entity.produitid), false, 0);
+                        _LookUpproduit2s = Galvalia.Model.produit.GetProduitInfo(mycontext.produits.AsNoTracking().Where(x => x.equivalentid == Entity.equivalentid && x.produitid!= Entity.produitid), false, 0);
                     } 
                 }
                 catch (Exception)
@@ -83,7 +83,7 @@ namespace Galvalia.ViewModels
                         return null;
                     }
                     // Rebuilt on every read, so the candidate list always reflects the database.
-                    _LookUpproduits = Galvalia.Model.produit.GetProduitInfo(mycontext.produits.AsNoTracking().Where(x => x.typeproduitid == base.Entity.typeproduitid && x.produitid != base.Entity.produitid && x.equivalentid==0), false, 0);
+                    _LookUpproduits = Galvalia.Model.produit.GetProduitInfo(mycontext.produits.AsNoTracking().Where(x => x.typeproduitid == Entity.typeproduitid && x.produitid != Entity.produitid && x.equivalentid==0), false, 0);
                 } catch (Exception) 
                 {
                     return null;
@@ -162,7 +162,7 @@ namespace Galvalia.ViewModels
                 Selected.Clear();
                 // Candidates are products of the same type, excluding the current one, that belong
                 // to no group (equivalentid 0).
-                _LookUpproduits = Galvalia.Model.produit.GetProduitInfo(mycontext.produits.AsNoTracking().Where(x => x.typeproduitid == base.Entity.typeproduitid && x.produitid != base.Entity.produitid && x.equivalentid==0), false, 0);
+                _LookUpproduits = Galvalia.Model.produit.GetProduitInfo(mycontext.produits.AsNoTracking().Where(x => x.typeproduitid == Entity.typeproduitid && x.produitid != Entity.produitid && x.equivalentid==0), false, 0);
                 this.RaisePropertyChanged(x => x.LookUpproduits);
             } catch (Exception) 
             { }
@@ -174,7 +174,7 @@ namespace Galvalia.ViewModels
                 // With no group id the previous list is kept. Property change is still raised, so
                 // the grid rebinds.
                 if(myequivalent>0)
-                _LookUpproduit2s = Galvalia.Model.produit.GetProduitInfo(mycontext.produits.AsNoTracking().Where(x => x.equivalentid == myequivalent && x.produitid != base.Entity.produitid), false, 0);
+                _LookUpproduit2s = Galvalia.Model.produit.GetProduitInfo(mycontext.produits.AsNoTracking().Where(x => x.equivalentid == myequivalent && x.produitid != Entity.produitid), false, 0);
                 this.RaisePropertyChanged(x => x.LookUpproduit2s);
             }
             catch (Exception)

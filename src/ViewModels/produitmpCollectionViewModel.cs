@@ -4,7 +4,6 @@ using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
-using Syncfusion.XlsIO.Implementation.XmlSerialization;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

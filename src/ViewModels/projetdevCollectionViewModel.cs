@@ -25,6 +25,7 @@ using Binding = System.Windows.Data.Binding;
 using UnitOfWorkPolicy = DevExpress.Mvvm.ViewModel.UnitOfWorkPolicy;
 using ViewModelInitInfo = DevExpress.Mvvm.ViewModel.ViewModelInitInfo;
 using System.IO;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

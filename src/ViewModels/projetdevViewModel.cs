@@ -560,7 +560,7 @@ namespace Galvalia.ViewModels
 
                     // Only clients that are not blocked are offered, and the code lookup in
                     // SaveCore searches this same filtered set.
-                    entitiesviewmodel = this.GetLookUpEntitiesViewModel(x => x.LookUpclients, x => x.clients, query => query.Where(x => x.bloque.Equals(false)).GetclientInfo(false));
+                    entitiesviewmodel = this.GetLookUpEntitiesViewModel(x => x.LookUpclients, x => x.clients, query => client.GetclientInfo(query.Where(x => x.bloque.Equals(false)), false));
 
                 }
                 catch (Exception)
@@ -582,7 +582,7 @@ namespace Galvalia.ViewModels
                 {
 
                     // Only prospects that are not blocked are offered, as for clients.
-                    entitiesviewmodel = this.GetLookUpEntitiesViewModel(x => x.LookUpprospects, x => x.prospects, query => query.Where(x => x.bloque.Equals(false)).GetprospectInfo());
+                    entitiesviewmodel = this.GetLookUpEntitiesViewModel(x => x.LookUpprospects, x => x.prospects, query => prospect.GetprospectInfo(query.Where(x => x.bloque.Equals(false))));
 
                 }
                 catch (Exception)

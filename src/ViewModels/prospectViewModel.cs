@@ -16,6 +16,7 @@ using System.Windows.Input;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using System.Windows.Controls;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.ViewModels;
 

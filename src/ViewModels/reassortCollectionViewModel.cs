@@ -592,7 +592,7 @@ namespace Galvalia.ViewModels
                 List<int> _selectetats = new List<int>();
                 if (Selectedetats != null)
                 {
-                    foreach (var item in Selectedetats)
+                    foreach (etatbl item in Selectedetats)
                     {
                         _selectetats.Add(item.etatblid);
                     }

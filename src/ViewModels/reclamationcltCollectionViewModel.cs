@@ -3,20 +3,19 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Xpf.Core.ServerMode;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using MahApps.Metro.Controls;
 using Microsoft.EntityFrameworkCore;
-using Syncfusion.Data.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {
@@ -376,7 +375,7 @@ namespace Galvalia.ViewModels
                 {
                     // Reads the saved layouts from the database on every get. The constructor
                     // reads this property twice.
-                    _view = this.mydbinit.GetListMasterview("reclamationcltCollectionView", this.mycontext);
+                    _view = mydbinit.GetListMasterview("reclamationcltCollectionView", this.mycontext);
                     // On first use no layout class exists for this screen, so the class and a
                     // public "Standard" view are created, then the list is read again.
                     if (!_view.Any())
@@ -399,7 +398,7 @@ namespace Galvalia.ViewModels
                             }
                             catch (Exception ex)
                             { }
-                            _view = this.mydbinit.GetListMasterview("reclamationcltCollectionView", this.mycontext);
+                            _view = mydbinit.GetListMasterview("reclamationcltCollectionView", this.mycontext);
                         }
                     }
                     return _view;

@@ -9,7 +9,6 @@ using Galvalia.Model;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Microsoft.EntityFrameworkCore;
-using DevExpress.Mvvm.ViewModel.Implementation;
 using System.Collections.ObjectModel;
 using System.Windows;
 using ViewModelInitInfo = DevExpress.Mvvm.ViewModel.ViewModelInitInfo;

@@ -3,8 +3,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using FastReport;
-using FastReport.Export.PdfSimple;
-using FastReport.Export.RichText;
 using FastReport.Utils;
 using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
@@ -17,9 +15,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using DevExpress.XtraEditors;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 namespace Galvalia.ViewModels {
     public class reglementcbldetViewModel : SingleObjectViewModel<cbl, long, departmentContextDataModel.IdepartmentContextUnitOfWork> { 
         int _TabIndex;

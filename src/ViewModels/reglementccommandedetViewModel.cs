@@ -20,6 +20,8 @@ using System.Threading.Tasks;
 using Syncfusion.UI.Xaml.Grid;
 using Microsoft.EntityFrameworkCore;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

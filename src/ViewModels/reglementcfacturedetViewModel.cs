@@ -14,22 +14,16 @@ using System.Windows;
 using System.Data;
 using System.Windows.Controls;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.Windows.Controls.Spreadsheet;
-using Syncfusion.Spreadsheet;
 using System.Windows.Input;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.Generic;
-using DevExpress.Xpf.Docking;
 using Galvalia.Views;
-using DevExpress.Pdf.Native;
 using FastReport;
 
 using System.ComponentModel;
-using DevExpress.Xpf.RichEdit.Controls;
 using System.Data.Common;
-using DevExpress.XtraPrinting.Native;
 
 namespace Galvalia.ViewModels {
 	/// <summary>
@@ -1114,23 +1108,5 @@ namespace Galvalia.ViewModels {
 		public IEntitiesViewModel<statusreglement> Lookupstatus {
 			get { return this.GetLookUpEntitiesViewModel(x=>x.Lookupstatus,x=>x.statusreglements,null); }
 		}
-	}
-	/// <summary>
-	/// Flat row for the payment detail grid. montantnet is always montant minus montantrs when it
-	/// is filled from LookUpSubreglementdets.
-	/// </summary>
-	public class MyReglementInfo {
-		public int id {get;set;}
-		public int MyDocumentReglementInfoid {get;set;}
-		public long numero {get; set; }
-		public DateTime date {get; set; }
-		public decimal montant {get; set; }
-		public decimal montantrs {get; set; }
-		public decimal montantnet {get; set; }
-		public string mode {get; set; }
-		public string status {get; set; }
-		public string banque {get; set; }
-		public string agence {get; set; }
-		public DateTime? echeance {get; set; }
 	}
 }

@@ -31,6 +31,7 @@ using MailKit.Net.Smtp;
 using MailKit.Search;
 using MimeKit;
 using MimeKit.Utils;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 #pragma warning disable DX1201 // 'POCOViewModel' suffix is recommended for the type of View Model
 namespace Galvalia.ViewModels {
     public class reglementcticketdetViewModel : SingleObjectViewModel<cticket, long, Galvalia.departmentContextDataModel.IdepartmentContextUnitOfWork> {

@@ -5,7 +5,6 @@ using Galvalia.Model;
 using Galvalia.Common;
 using FastReport;
 using FastReport.Export;
-using FastReport.Export.PdfSimple;
 
 
 using System.Data;
@@ -37,6 +36,7 @@ using DevExpress.Xpf.Core;
 
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 
 namespace Galvalia.ViewModels

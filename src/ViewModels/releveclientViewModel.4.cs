@@ -7,10 +7,8 @@ using System.Windows.Controls;
 using DevExpress.Xpf.Core;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
-using DevExpress.Xpo;
 using System.Collections.ObjectModel;
 using Galvalia.Views;
-using DevExpress.Xpf.Bars;
 using Microsoft.Web.WebView2.Wpf;
 using System.Net.Mail;
 

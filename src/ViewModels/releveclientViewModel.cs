@@ -6,7 +6,6 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Core;
 using Galvalia.Model;
 using Syncfusion.UI.Xaml.Grid;
-using DevExpress.Xpo;
 using System.Data;
 using System.Windows.Controls;
 using Galvalia.Views;
@@ -15,13 +14,11 @@ using System.Windows;
 using DevExpress.Data.Filtering;
 using Microsoft.EntityFrameworkCore;
 
-using static Galvalia.ViewModels.DocumentManagerViewModel;
 using System.Net.Http;
 using System.Windows.Media.Media3D;
 using System.Drawing.Printing;
 using System.Net.Http.Headers;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Parser;
 using System.Windows.Interactivity;
 using DevExpress.Xpf.Grid;
 using Syncfusion.Data;
@@ -36,7 +33,23 @@ namespace Galvalia.ViewModels
         private ListView mylistview;
         private SfDataGrid mygridglobal;
         private ObservableCollection<client> _LookUpclients;
-        public ObservableCollection<detreleveclient> Detreleves { get; set; }
+        public ObservableCollection<detreleveclient> Detreleves {
+            get
+            {
+                try
+                {
+
+                    return _detreleves;
+                }
+                catch (Exception ee) { }
+                return null;
+            }
+            set
+            {
+                _detreleves = value;
+                RaisePropertyChanged("Detreleves");
+            }
+        }
         public decimal Myecheance { get; set; } = 0;
         public decimal Mysolde { get; set; } = 0;
         protected IDocumentManagerService DocumentManagerService { get { return this.GetService<IDocumentManagerService>(); } }

@@ -2,8 +2,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Xpo;
-using DevExpress.Xpo.DB;
 using Galvalia.Model;
 using Galvalia.Services;
 using Galvalia.Views;
@@ -460,10 +458,6 @@ namespace Galvalia.ViewModels
             get; set;}
         public decimal Mytotalecheance {
             get; set;}
-        public decimal Myecheance {
-            get; set;}
-        public decimal Mysolde {
-            get; set;}
 
         /// <summary>
         /// Loaded lazily on first read, with the highest balance first. If loading throws, the
@@ -496,23 +490,6 @@ namespace Galvalia.ViewModels
         #region Helpers
 
 
-        public ObservableCollection<detreleveclient> Detreleves {
-            get
-            {
-                try
-                {
-
-                    return _detreleves;
-                }
-                catch (Exception ee) { }
-                return null;
-            }
-            set
-            {
-                _detreleves = value;
-                RaisePropertyChanged("Detreleves");
-            }
-        }
         public ObservableCollection<detreleveclient> Detreleve2s {
             get
             {

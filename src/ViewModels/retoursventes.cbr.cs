@@ -14,7 +14,6 @@ using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;
-using NavigationService = Galvalia.Common.NavigationService;
 using Frame = System.Windows.Controls.Frame;
 
 namespace Galvalia.ViewModels
@@ -1561,7 +1560,7 @@ namespace Galvalia.ViewModels
                 // Only saved slips that have not been transferred can be transferred. The transfer
                 // window opens before the credit note is created.
                 if (IsNew() || Entity.transfere) return;
-                var m = new masterfact();
+                var m = new mastertransfert();
                 var mr = new masterfactViewModel(m);
                 var parametr = new Dictionary<string, object>
                 {
@@ -1849,7 +1848,7 @@ namespace Galvalia.ViewModels
                 if (Entity != null)
                     switch (obj.ToString())
                     {
-                        case "etat_cbr": mycalcul.PrintMycbr(Entity); break;
+                        case "etat_cbr": mycalcul.PrintMycbr(Entity, false); break;
                         case "nv": mycalcul.PrintMycbr(Entity, true); break;
                     }
             }

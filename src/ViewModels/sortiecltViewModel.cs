@@ -1,7 +1,6 @@
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Xpf.LayoutControl;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -13,6 +12,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Syncfusion.UI.Xaml.Grid;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

@@ -5,6 +5,7 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using Galvalia.Model;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 using System.Windows;
 using System.ComponentModel;
 using System.Windows.Controls;

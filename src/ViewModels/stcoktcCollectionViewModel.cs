@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
 using System.Windows;
 using DevExpress.Mvvm;
@@ -11,10 +12,8 @@ using DevExpress.Xpf.Grid;
 using Galvalia.Model;
 using System.Data;
 using Galvalia.Views;
-using DevExpress.Data.Mask;
-using DevExpress.Spreadsheet;
-using DevExpress.XtraPrinting;
 using System.Windows.Media.Media3D;
+using DevExpress.Mvvm.DataAnnotations;
 
 namespace Galvalia.ViewModels
 {

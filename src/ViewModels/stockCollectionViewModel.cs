@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using DevExpress.Data.Filtering;
-using DevExpress.Xpo;
 using Galvalia.Model;
 using System.Windows;
 using System.Windows.Input;
@@ -19,7 +18,6 @@ using Galvalia.Common;
 using Galvalia.Views;
 using DevExpress.Xpf.Grid;
 using DevExpress.Mvvm.UI;
-using DevExpress.Xpf.LayoutControl;
 using System.CodeDom.Compiler;
 using System.Runtime.CompilerServices;
 using System.Windows.Media;
@@ -137,7 +135,7 @@ namespace Galvalia.ViewModels
                 // The tab key includes the current date, so two new-product tabs opened on the
                 // same day share a key.
                 var key = "produitViewNew" + DateTime.Now.ToLongDateString();
-                var produitViewModel = ProduitViewModel.Create(viewModelInitInfo: ViewModelInit, ID: key);
+                var produitViewModel = ProduitViewModel.Create(parametre: ViewModelInit, docid: key);
                 produitViewModel.ParentViewModel = this;
                 DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new produitView(0) { DataContext = produitViewModel }, "Nouveau Produit", key));
             }
@@ -214,9 +212,9 @@ namespace Galvalia.ViewModels
 
                     var ID = string.Format("Produit {0}", projectionEntity.produitid);
 
-                    var produitViewModel = ProduitViewModel.Create(viewModelInitInfo: ViewModelInit, ID: ID);
+                    var produitViewModel = ProduitViewModel.Create(parametre: ViewModelInit, docid: ID);
                     produitViewModel.ParentViewModel = this;
-                    DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new produitView(0) { DataContext = produitViewModel }, string.Format("Produit {0}", projectionEntity.produit.produitlibelle), ID, Options: null));
+                    DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new produitView(0) { DataContext = produitViewModel }, string.Format("Produit {0}", projectionEntity.produit.produitlibelle), ID, null));
                 }
 
 

@@ -10,17 +10,14 @@ using System.Windows.Input;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Office;
 using Galvalia.Model;
 using Galvalia.Views;
 using DevExpress.Xpf.Core;
 using DevExpress.Mvvm.DataModel;
 using Galvalia.Common;
-using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.Grid.TreeList;
 using Galvalia.departmentContextDataModel;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Charts.Native;
 using System.Collections;
 using System.Data.Common;
 using System.Dynamic;
@@ -29,20 +26,9 @@ using System.Windows.Controls.Primitives;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Editors;
 using System.ServiceModel;
-using DevExpress.Printing.ExportHelpers;
-using DevExpress.CodeParser;
-using DevExpress.Xpf.PropertyGrid.Internal;
-using DevExpress.Entity.Model.Metadata;
-using DevExpress.XtraReports.UI;
 using Syncfusion.Windows.Controls.Grid;
 using System.CodeDom.Compiler;
-using DevExpress.Xpf.Printing;
-using DevExpress.Printing;
-using FastReport.Export.RichText;
-using FastReport.Data.ConnectionEditors.ContentControls;
-using DevExpress.Services.Implementation;
 using DevExpress.Xpf.Core.Native;
-using static Galvalia.ViewModels.departmentDetailViewModel;
 using ViewModelInitInfo = DevExpress.Mvvm.ViewModel.ViewModelInitInfo;
 using UnitOfWorkPolicy = DevExpress.Mvvm.ViewModel.UnitOfWorkPolicy;
 
@@ -177,7 +163,7 @@ namespace Galvalia.ViewModels
                             stock prd = list_stock2.Where(p => p.produit2 != null && p.produit2.tailleid==tt && p.produit2.couleurid== cc).FirstOrDefault();
                             if (prd != null)
                             {
-                                long mydetailprixid = prd.produit2id;
+                                long mydetailprixid = (long)prd.produit2id;
                                 decimal myqty = prd.qtestock;
                                 // Each size becomes a column keyed by its label, holding the
                                 // quantity rounded to 0 decimals. Decimal.Round uses banker's

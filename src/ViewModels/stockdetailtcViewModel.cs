@@ -11,6 +11,8 @@ using System.ComponentModel;
 using Galvalia.Views;
 using System.Windows.Controls.Primitives;
 using System.Dynamic;
+using DevExpress.Mvvm.DataAnnotations;
+using DevExpress.Mvvm.POCO;
 namespace Galvalia.ViewModels
 {
     /// <summary>

@@ -16,7 +16,6 @@ using Syncfusion.UI.Xaml.Grid;
 using System.Windows.Controls;
 using Syncfusion.Data;
 using System.Printing;
-using DevExpress.Xpo;
 using Galvalia.Model;
 
 namespace Galvalia.ViewModels

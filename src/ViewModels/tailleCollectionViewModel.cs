@@ -7,9 +7,6 @@ using Galvalia.Common;
 using Galvalia.departmentContextDataModel;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Xaml.Behaviors.Core;
-using Syncfusion.Data.Extensions;
-using Syncfusion.Data.Helpers;
 using Syncfusion.UI.Xaml.Grid;
 using System;
 using System.Collections.Generic;
@@ -20,6 +17,8 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

@@ -15,8 +15,6 @@ using Galvalia.Views;
 using System.Windows.Controls;
 using Galvalia.Views.Caisse;
 using System.Globalization;
-using DevExpress.Spreadsheet;
-using DevExpress.Spreadsheet.Charts;
 using Syncfusion.Data;
 using System.Windows.Forms.Integration;
 using Microsoft.EntityFrameworkCore;

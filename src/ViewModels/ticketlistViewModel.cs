@@ -5,11 +5,9 @@ using System.Collections.ObjectModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.DataAnnotations;
 using Syncfusion.Windows.Shared;
-using Syncfusion.Editing;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Mvvm;
 using System.Windows;
-using ViewModels;
 using Galvalia.Model;
 using DevExpress.Xpf.Grid;
 using System.Windows.Media.Animation;
@@ -17,8 +15,6 @@ using DevExpress.Mvvm.Native;
 using System.Windows.Controls;
 using System.Diagnostics;
 using System.Windows.Controls.Primitives;
-using DevExpress.Office.History;
-using DevExpress.CodeParser;
 using DevExpress.Xpf.Editors;
 
 namespace Galvalia.ViewModels

@@ -18,7 +18,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.XtraPrinting;
 
 namespace Galvalia.ViewModels
 {

@@ -11,6 +11,7 @@ using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
 using System.Collections.ObjectModel;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Forms;
 using DevExpress.Mvvm;
-using DevExpress.Spreadsheet;
 using DevExpress.Xpf.Core;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;

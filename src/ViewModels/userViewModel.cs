@@ -12,7 +12,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpf.Editors.Settings;
 using System.Collections.ObjectModel;
-using Syncfusion.Data.Extensions;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
@@ -22,6 +21,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Conventions.Infrastructure;
 using System.Windows.Shapes;
 using Path = System.IO.Path;
 using System.Data.Common;
+using Galvalia.Localization;
 namespace Galvalia.ViewModels
 {
     /// <summary>

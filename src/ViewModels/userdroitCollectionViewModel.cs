@@ -16,6 +16,7 @@ using DevExpress.Mvvm;
 using System.Windows.Input;
 using DevExpress.Mvvm.POCO;
 using Galvalia.Views.users;
+using Galvalia.Localization;
 
 #endregion
 

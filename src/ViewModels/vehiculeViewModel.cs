@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Net.Http;
 using Galvalia.Model;
-using DevExpress.Xpo;
 using FastReport;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Common;
@@ -19,6 +18,8 @@ using System.Net.Http.Headers;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using Syncfusion.UI.Xaml.Grid;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
+using Galvalia.Localization;
 
 namespace Galvalia.ViewModels
 {

@@ -22,6 +22,7 @@ using Syncfusion.UI.Xaml.Grid;
 using Galvalia.departmentContextDataModel;
 using DevExpress.Mvvm.POCO;
 using Syncfusion.XlsIO;
+using Galvalia.Localization;
 
 
 namespace Galvalia.ViewModels;

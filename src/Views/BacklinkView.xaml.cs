@@ -13,7 +13,6 @@ using Microsoft.EntityFrameworkCore.ChangeTracking;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Core;
 using SR = System.Reflection;
-using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.Core.ConditionalFormatting;
 using System.Collections.ObjectModel;
 

@@ -1,4 +1,3 @@
-using DevExpress.Core;
 using DevExpress.Xpf.Grid;
 using Galvalia.Services;
 using Galvalia.ViewModels;

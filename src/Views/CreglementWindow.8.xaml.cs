@@ -1,13 +1,8 @@
-using DevExpress.Data.Extensions;
 using DevExpress.Mvvm.DataModel;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.RangeControl.ChartDataProviders;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Printing;
-using DevExpress.XtraPrinting.Native;
 using Galvalia.Common;
 using Galvalia.Model;
 using System;

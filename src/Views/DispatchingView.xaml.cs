@@ -52,7 +52,28 @@ namespace Galvalia.Views
         private ObservableCollection<Model.sousfamille> _sousfamilles;
         private ObservableCollection<Model.famille> _familles;
         private ObservableCollection<decimal> _listeremises;
-        public ObservableCollection<decimal> listeremises { get; set; }
+        public ObservableCollection<decimal> listeremises
+        {
+            get
+            {
+                try
+                {
+                    if (_listeremises == null)
+                    {
+                        // Starts with a single 0 entry, so the list is never empty.
+                        _listeremises = new ObservableCollection<decimal>() { 0 };
+                    }
+                    return _listeremises;
+                }
+                catch (Exception ex) { }
+                return null;
+            }
+            set
+            {
+                _listeremises = value;
+                RaisePropertyChanged("listeremises");
+            }
+        }
         private ObservableCollection<Model.category4> _saisons;
         private ObservableCollection<Model.category> _rayons;
         private ObservableCollection<Model.fournisseur> _LookUpfournisseurs;

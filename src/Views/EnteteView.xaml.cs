@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Grid;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
@@ -15,15 +14,12 @@ using FastReport;
 using Microsoft.Win32;
 using System.Net.Http.Headers;
 using DevExpress.Data.Filtering;
-using DevExpress.Xpo.Logger.Transport;
 using Color = System.Windows.Media.Color;
 using DevExpress.Xpf.Core.ConditionalFormatting;
 using DevExpress.Xpf.Core;
-using FastReport.Barcode;
 
 using FastReport.Export.Pdf;
 
-using DevExpress.Xpo.DB.Helpers;
 using DevExpress.Xpf.Grid.HitTest;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.LayoutControl;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using System;

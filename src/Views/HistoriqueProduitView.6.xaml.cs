@@ -5,8 +5,6 @@ using Microsoft.Win32;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using static Galvalia.Ressources.Gestion_Parametre;
-using static Syncfusion.XlsIO.ExcelParseOptions;
 using TabItem = System.Windows.Controls.TabItem;
 
 namespace Galvalia.Views
@@ -16,11 +14,6 @@ namespace Galvalia.Views
     /// </summary>
     public partial class historiqueproduitView : Window, INotifyPropertyChanged
     {
-        /// <summary>
-        /// Declared to satisfy INotifyPropertyChanged, so WPF bindings can listen for property
-        /// changes on this window.
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public historiqueproduitView()
         {

@@ -1,4 +1,3 @@
-using DevExpress.Xpo.DB.Helpers;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using System;
@@ -7,6 +6,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Forms;

@@ -11,7 +11,6 @@ using DevExpress.Xpf.Core;
 using System.ComponentModel;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
-using Setting = Galvalia.Model.Setting;
 
 namespace Galvalia.Views
 {

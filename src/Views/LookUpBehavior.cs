@@ -26,6 +26,14 @@ namespace Galvalia.Views
             base.OnDetaching();
             AssociatedObject.PopupOpened -= AssociatedObject_PopupOpened;     
         }
+
+        /// <summary>
+        /// The drop-down lists Mydatasource: it is given to the LookUpEdit each time its popup opens.
+        /// </summary>
+        private void AssociatedObject_PopupOpened(object sender, RoutedEventArgs e)
+        {
+            AssociatedObject.ItemsSource = Mydatasource;
+        }
       
         /// <summary>
         /// Wraps the dependency property; a failure while setting it is swallowed, so the value

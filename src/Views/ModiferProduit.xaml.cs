@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Core;
 using Galvalia.Model;
 using Galvalia.ViewModels;
-using Syncfusion.Data.Extensions;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Galvalia.Model;
-using DevExpress.Xpf.Bars;
 using wpf = System.Windows.Controls;
 using Syncfusion.Windows.Shared;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;

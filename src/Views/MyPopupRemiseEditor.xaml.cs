@@ -1,5 +1,3 @@
-using DevExpress.Xpf;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors.Helpers;
 using DevExpress.Xpf.Grid;

@@ -1,5 +1,3 @@
-using DevExpress.Xpf;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors.Helpers;
 using DevExpress.Xpf.Grid;
@@ -73,7 +71,7 @@ namespace Galvalia.Views
                 var entryDirectoryViewModel = MyPopupRemiseViewModel.Create();
                 this.DataContext = entryDirectoryViewModel;
                 InitializeComponent();
-                myspin2.Value = entryDirectoryViewModel.MyRemise;
+                myspin2.Value = Convert.ToDouble(entryDirectoryViewModel.MyRemise);
                 myspin2.FocusedBorderBrush = Brushes.BlueViolet;
                 myspin2.TextSelectionOnFocus = true;
                 myspin2.Focus();

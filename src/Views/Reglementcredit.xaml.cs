@@ -3,7 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Syncfusion.Shared.Grid;
 using Syncfusion.Windows.Shared;
 
 namespace Galvalia.Views
@@ -74,7 +73,7 @@ namespace Galvalia.Views
                 if (e.Key == Key.Enter)
                 {
                   
-                    (this.DataContext as ReglementcreditViewModel).ValiderReglementCredit(this.mywindow);
+                    (this.DataContext as ReglementcreditViewModel).ValiderReglementCredit(this);
                 }
             }
             catch (Exception es)

@@ -1,10 +1,8 @@
 using DevExpress.Data.Filtering;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Xpf.CodeView.VisualStudio.Options;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Internal;
-using DevExpress.Xpf.Editors.Validation;
 using DevExpress.Xpf.Grid;
+using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.Data.SqlClient;
@@ -17,7 +15,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
-using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.Core;
 
 namespace Galvalia.Views

@@ -5,29 +5,14 @@ using System.Windows.Controls;
 using System.Media;
 using System.Runtime.CompilerServices;
 using System.Windows.Media;
-using DevExpress.Xpo;
-using DevExpress.XtraGrid.Views.Layout.ViewInfo;
 using Galvalia.Model;
 using Galvalia.Views;
-using DevExpress.Xpf.Printing;
-using DevExpress.DataAccess.Native.Json;
 using SortDescription = System.ComponentModel.SortDescription;
 using DockState = Syncfusion.Windows.Tools.Controls.DockState;
-using IDockingWindow = Syncfusion.Windows.Tools.Controls.IDockingWindow;
-using ObdaLinV23.Models;
-using ObdaLinV23.ViewModel;
-using DevExpress.Xpf.PropertyGrid;
-using DevExpress.XtraPrinting;
 using DevExpress.Mvvm.Native;
-using DevExpress.Xpf.Diagram;
 using System.Data.Common;
 using MimeKit;
-using DevExpress.Charts.Native;
-using DevExpress.Xpf.LayoutControl;
-using DevExpress.CodeParser;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
-using DevExpress.CodeParser.LanguageModels;
-using DevExpress.Xpo.DB.Exceptions;
 
 #pragma warning disable 1591
 
@@ -41,13 +26,10 @@ using System.Windows.Controls;
 using System.Windows.Forms.Integration;
 using System.Windows.Media;
 using DevExpress.Xpf.Grid;
-using ObdaLinV23.ViewModels;
-using System.Reactive.Disposables;
 using Galvalia.Model;
 using Syncfusion.UI.Xaml.Grid;
 using System.Net.Http;
 using System.Net.Http.Json;
-using ObdaLinV23.Models;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
@@ -56,7 +38,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Syncfusion.Windows.Tools.Controls;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.NavBar;
+using Microsoft.EntityFrameworkCore;
 
 
 
@@ -227,7 +209,7 @@ public partial class AdresseClientWindow : UserControl
                     return;
                 }
                 // Only an explicit No cancels the delete.
-                if ((Galvalia.Views.DXMessageBox.Show("Confirmation", Galvalia.Localization.ViewResources.Confirmation_Delete_row, MessageBoxButton.YesNo) == MessageBoxResult.No))
+                if ((DevExpress.Xpf.Core.DXMessageBox.Show("Confirmation", Galvalia.Localization.ViewResources.Confirmation_Delete_row, MessageBoxButton.YesNo) == MessageBoxResult.No))
                 {
                     return;
                 }

@@ -1,6 +1,4 @@
-using DevExpress.Xpf.Editors.Popups;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpo.DB.Helpers;
 using DsxGridCtrl;
 using Syncfusion.UI.Xaml.Grid;
 using System;

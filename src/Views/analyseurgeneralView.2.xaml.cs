@@ -77,7 +77,7 @@ namespace Galvalia.Views
                 if (Selectedsites != null)
                 {
                     distsiteid = new List<int>();
-                    foreach (var s in Selectedsites)
+                    foreach (dynamic s in Selectedsites)
                     {
                         distsiteid.Add(s.siteid);
                     }
@@ -86,7 +86,7 @@ namespace Galvalia.Views
                 if (Selectedfamilles != null)
                 {
                     distfamilleid = new List<int>();
-                    foreach (var s in Selectedfamilles)
+                    foreach (dynamic s in Selectedfamilles)
                     {
                         distfamilleid.Add(s.familleid);
                     }
@@ -97,7 +97,7 @@ namespace Galvalia.Views
                 if (Selectedsousfamilles != null)
                 {
                     distsousfamilleid = new List<int>();
-                    foreach (var s in Selectedsousfamilles)
+                    foreach (dynamic s in Selectedsousfamilles)
                     {
                         distsousfamilleid.Add(s.sousfamilleid);
                     }
@@ -108,7 +108,7 @@ namespace Galvalia.Views
                 if (Selectedsaisons != null)
                 {
                     distsaisons = new List<int>();
-                    foreach (var s in Selectedsaisons)
+                    foreach (dynamic s in Selectedsaisons)
                     {
                         distsaisons.Add(s.category4id);
                     }
@@ -118,7 +118,7 @@ namespace Galvalia.Views
                 if (Selectedrayons != null)
                 {
                     distrayons = new List<int>();
-                    foreach (var s in Selectedrayons)
+                    foreach (dynamic s in Selectedrayons)
                     {
                         distrayons.Add(s.categoryid);
                     }

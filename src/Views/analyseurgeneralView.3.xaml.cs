@@ -13,16 +13,11 @@ using DevExpress.Xpf.Editors.Settings;
 using System.IO.Ports;
 using Galvalia.ViewModels;
 using MimeKit.Encodings;
-using DevExpress.XtraGrid;
-using Syncfusion.Windows.Chart;
 using Syncfusion.XlsIO;
 using System.Runtime;
 using System.Globalization;
-using DevExpress.Charts.Model;
 using Microsoft.Web.WebView2.Core;
 using System.Windows.Threading;
-using DevExpress.ClipboardSource.SpreadsheetML;
-using DevExpress.Charts.Native;
 
 namespace Galvalia.Views
 {

@@ -9,7 +9,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
-using DevExpress.XtraRichEdit.Export.OpenXml;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.Views

@@ -85,55 +85,55 @@ namespace Galvalia.Views
           {
             _indicateur2s = new ObservableCollection<indicateurstat>()
             {
-              new Galvalia.indicateurstat()
+              new Galvalia.Views.indicateurstat()
               {
                 id = 0,
                 libelle = "",
                 priorite = 0
               },
-                          new Galvalia.indicateurstat()
+                          new Galvalia.Views.indicateurstat()
                           {
                             id = 1,
                             libelle = "Site",
                             priorite = 1
                           },
-              new Galvalia.indicateurstat()
+              new Galvalia.Views.indicateurstat()
               {
                 id = 2,
                 libelle = "Fournisseur",
                 priorite = 2
               },
-                                        new Galvalia.indicateurstat()
+                                        new Galvalia.Views.indicateurstat()
                                         {
                                             id = 3,
                                             libelle = "Rayon",
                                             priorite = 3
                                         },
-                                        new Galvalia.indicateurstat()
+                                        new Galvalia.Views.indicateurstat()
                                         {
                                           id = 4,
                                           libelle = "Saison",
                                           priorite = 4
                                         },
-                                        new Galvalia.indicateurstat()
+                                        new Galvalia.Views.indicateurstat()
                                         {
                                           id = 5,
                                           libelle = "Sous Famille",
                                           priorite = 5
                                         },
-                                        new Galvalia.indicateurstat()
+                                        new Galvalia.Views.indicateurstat()
                                         {
                                           id = 6,
                                           libelle = "Famille",
                                           priorite = 6
                                         },
-                                        new Galvalia.indicateurstat()
+                                        new Galvalia.Views.indicateurstat()
                                         {
                                             id = 7,
                                             libelle = "Journee",
                                             priorite = 7
                                         },
-                                        new Galvalia.indicateurstat()
+                                        new Galvalia.Views.indicateurstat()
                                         {
                                             id = 8,
                                             libelle = "Mois",
@@ -177,62 +177,62 @@ namespace Galvalia.Views
             // "Site" is 4 here and 1 there, so ids must not be compared across the two lists.
             _indicateurs = new ObservableCollection<indicateurstat>()
             {
-              new Galvalia.indicateurstat()
+              new Galvalia.Views.indicateurstat()
               {
                 id = 1,
                 libelle = "Produit",
                 priorite = 2
               },
-              new Galvalia.indicateurstat()
+              new Galvalia.Views.indicateurstat()
               {
                 id = 11,
                 libelle = "Fournisseur",
                 priorite = 3
               },
               
-              new Galvalia.indicateurstat()
+              new Galvalia.Views.indicateurstat()
               {
                 id = 4,
                 libelle = "Site",
                 priorite = 7
               },
-              new Galvalia.indicateurstat()
+              new Galvalia.Views.indicateurstat()
               {
                 id = 7,
                 libelle = "Rayon",
                 priorite = 8
               },
-              new Galvalia.indicateurstat()
+              new Galvalia.Views.indicateurstat()
               {
                 id = 8,
                 libelle = "Saison",
                 priorite = 9
               },
-              new Galvalia.indicateurstat()
+              new Galvalia.Views.indicateurstat()
               {
                 id = 9,
                 libelle = "Sous Famille",
                 priorite = 10
               },
-              new Galvalia.indicateurstat()
+              new Galvalia.Views.indicateurstat()
               {
                 id = 10,
                 libelle = "Famille",
                 priorite = 11
               },
-              new Galvalia.indicateurstat()
+              new Galvalia.Views.indicateurstat()
               {
                 id = 13,
                 libelle = "Journee",
                 priorite = 13
               },
-              new Galvalia.indicateurstat()
+              new Galvalia.Views.indicateurstat()
               {
                 id = 14,
                 libelle = "Semaine",
                 priorite = 14
               },
-              new Galvalia.indicateurstat()
+              new Galvalia.Views.indicateurstat()
               {
                 id = 15,
                 libelle = "Mois",

@@ -13,7 +13,6 @@ using DevExpress.Xpf.Core;
 using System.Collections.ObjectModel;
 using System.Runtime.ConstrainedExecution;
 using System.Threading.Tasks;
-using ObdalinData;
 
 namespace Galvalia.Views
 {

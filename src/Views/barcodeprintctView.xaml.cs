@@ -1,6 +1,3 @@
-using DevExpress.Mvvm.ViewModel.Implementation;
-using DevExpress.Spreadsheet;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.ConditionalFormatting;
 using DevExpress.Xpf.Editors;

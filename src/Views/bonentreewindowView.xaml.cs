@@ -218,7 +218,7 @@ namespace Galvalia.Views
         {
             try
             {
-                if (!Utility.mydbinit.verifdroitbyname("showinfoachat"))
+                if (!mydbinit.verifdroitbyname("showinfoachat"))
                     return;
                 infosmarge myvalid = new infosmarge(MyDataContext.Entity);
                 myvalid.Closed += Cmpp_Closed;
@@ -250,7 +250,7 @@ namespace Galvalia.Views
             {
                 if (!MyDataContext.Isedit)
                     return "Document Vide";
-                if (!Utility.mydbinit.verifdroitbyname("updatedocachat"))
+                if (!mydbinit.verifdroitbyname("updatedocachat"))
                     return "Modification non autorisé";
             }
             catch (Exception)
@@ -421,7 +421,7 @@ namespace Galvalia.Views
                 var myc = new clonageView(new Dictionary<string, object>() { { "bonentree", MyDataContext.Entity.bonentreeid } });
                 myc.WindowState = WindowState.Maximized;
                 myc.Closed += (s, a) => { reloadframe(); };
-                Utility.mydbinit.Showwindow(myc);
+                mydbinit.Showwindow(myc);
             }
             catch (Exception ex)
             {

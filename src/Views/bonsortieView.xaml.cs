@@ -1,4 +1,3 @@
-using DevExpress.Xpf.WindowsUI;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Ribbon.Customization;
 using Galvalia.ViewModels;
 
 namespace Galvalia.Views

@@ -1,4 +1,3 @@
-using Syncfusion.Data.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -25,6 +24,7 @@ using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Win32;
 using Pretty;
+using Syncfusion.Data.Extensions;
 
 namespace Galvalia.Views
 {
@@ -422,11 +422,11 @@ namespace Galvalia.Views
                 // The window key includes the date, so each new-product window gets a fresh view
                 // model key.
                 string key = "produitViewNew" + DateTime.Now.ToLongDateString();
-                var vm = ProduitViewModel.Create(null, ssi, key, null,ispromo:1); ;
+                var vm = ProduitViewModel.Create(null, ssi, key, null,1); ;
                 vm.ParentViewModel = this;
                 wdd = new Window();
                 wdd.DataContext = vm;
-                wdd.Content = new produitView(typeview: 1) { DataContext = vm };
+                wdd.Content = new produitView(modeid: 1) { DataContext = vm };
                 wdd.WindowState = WindowState.Maximized;
                 wdd.Title = string.Format("Nouveau Produit");
                 wdd.Closed += Wdd_Closed;
@@ -462,7 +462,7 @@ namespace Galvalia.Views
                
                 wdd = new Window();
                 wdd.DataContext = vm;
-                wdd.Content = new produitView(typeview: 2) { DataContext = vm };
+                wdd.Content = new produitView(modeid: 2) { DataContext = vm };
                 wdd.WindowState = WindowState.Maximized;
                 wdd.Title = string.Format("Produit {0}",  libelle);
                 wdd.Closed += Wdd_Closed;
@@ -477,7 +477,7 @@ namespace Galvalia.Views
             try
             {
                 focucednewrow();
-                produitshowView mm = new produitshowView(this,type:1,sitei: MyDataContext.Mysiteid);
+                produitshowView mm = new produitshowView(this,modeliste:1,siteid: MyDataContext.Mysiteid);
                 mm.Closed += Crrr_Closed;
                 mydbinit.Showwindow(mm);
                 
@@ -2001,14 +2001,14 @@ namespace Galvalia.Views
                                 var produit = MyDataContext.LookUpproduits.Where(x => x.produitid == row.produitid).FirstOrDefault();
                                 if (mydbinit.modesaisiedeclinaison==0)
                                 {
-                                    editmultiple wb = new editmultiple(MyDataContext.Entity.bontransfertdate, 9, (long)row.produitid, MyDataContext.Entity.bontransfertid, Isbtline: true, sitenotmandatory: false, MyDataContext.Mysiteid,null,MyDataContext.Mysite2id);
+                                    editmultiple wb = new editmultiple(MyDataContext.Entity.bontransfertdate, 9, (long)row.produitid, MyDataContext.Entity.bontransfertid, isachat: true, isadd: false, MyDataContext.Mysiteid,null,MyDataContext.Mysite2id);
                                     wb.Closed += Me_Closed;
                                     mydbinit.Showwindow(wb);
 
                                 }
                                 else
                                 {
-                                    editmultiple2 wb = new editmultiple2(MyDataContext.Entity.bontransfertdate, 9, (long)row.produitid, MyDataContext.Entity.bontransfertid, Isbtline: true, sitenotmandatory: false, MyDataContext.Mysiteid,null,MyDataContext.Mysite2id);
+                                    editmultiple2 wb = new editmultiple2(MyDataContext.Entity.bontransfertdate, 9, (long)row.produitid, MyDataContext.Entity.bontransfertid, isachat: true, isadd: false, MyDataContext.Mysiteid,null,MyDataContext.Mysite2id);
                                     wb.Closed += Me_Closed;
                                     mydbinit.Showwindow(wb);
 
@@ -2060,7 +2060,7 @@ namespace Galvalia.Views
                 var fsite = MyDataContext.mycontext.sites.Where(x => x.siteid == MyDataContext.Entity.siteid).FirstOrDefault();
 
 
-                barcodeprintctView wndw = new barcodeprintctView(recdetails, mtitle, 9,false, fsite,msitertc, entetepromo:true, remdup:remdup);
+                barcodeprintctView wndw = new barcodeprintctView(recdetails, mtitle, 9,false, fsite,msitertc, ispromo:true, tauxpromo:remdup);
                 wndw.ShowDialog();
 
 
@@ -2339,7 +2339,7 @@ namespace Galvalia.Views
         {
             try
             {
-                MyDataContext.Cloner();
+                MyDataContext.Cloner(null);
             }
             catch (Exception ex)
             {

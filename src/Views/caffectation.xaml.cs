@@ -3,6 +3,7 @@ using DevExpress.Xpf.Core;
 using Galvalia.Common;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;

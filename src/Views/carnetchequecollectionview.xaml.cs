@@ -2,13 +2,11 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.Win32;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.UI.Xaml.GridCommon.ScrollAxis;
 using Syncfusion.Windows.Tools.Controls;
 
 using System.Windows;
 using System.Windows.Controls;
 using System;
-using Obdalin.Views;
 
 namespace Galvalia.Views
 {

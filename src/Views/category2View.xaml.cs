@@ -1,4 +1,5 @@
 using DevExpress.Mvvm.UI.Interactivity;
+using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

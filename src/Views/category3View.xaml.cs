@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Microsoft.EntityFrameworkCore;
+using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 

@@ -10,13 +10,12 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using DevExpress.Xpf.Grid;
 
-using Obdalin.Model;
 using DevExpress.Mvvm;
 using DevExpress.Data;
-using DevExpress.Spreadsheet;
 using Syncfusion.Windows.Shared;
 
 using Microsoft.EntityFrameworkCore;
+using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using System.Windows.Threading;

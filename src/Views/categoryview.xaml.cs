@@ -7,13 +7,12 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using DevExpress.Xpf.Core;
+using Galvalia.Localization;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using System.Printing;
 using System.Data;
-using ENTREPRISE.Stocks;
-using ENTREPRISE.ViewModels;
 using Galvalia.ViewModels;
 
 namespace Galvalia.Views

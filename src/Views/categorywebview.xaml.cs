@@ -1,11 +1,10 @@
-using DevExpress.Data.Linq.Helpers;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
+using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
-using Syncfusion.Windows.PivotGrid.Printing;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,5 +1,3 @@
-using DevExpress.Utils.Drawing;
-using DevExpress.Utils.Filtering;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using System;

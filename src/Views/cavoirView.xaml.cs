@@ -5,13 +5,8 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.TreeList;
 using DevExpress.Xpf.Editors;
 using System.Drawing;
-using Syncfusion.UI.Xaml.Spreadsheet.Helpers.ConditionalFormat;
-using Syncfusion.UI.Xaml.Spreadsheet.Helpers;
-using DevExpress.Xpf.WindowsUI;
-using SfDataGridWpf.Helpers;
 using DevExpress.Xpf.Core;
 using System.Diagnostics.Contracts;
-using DevExpress.BarCodes.QRCode;
 
 namespace Galvalia.Views
 {

@@ -67,7 +67,7 @@ namespace Galvalia.Views
         {
             try
             {
-                var frame1 = framedet.Content as Galvalia.Views.Vente.framedetvente;
+                var frame1 = framedet.Content as Galvalia.Views.framedetvente;
                 if (frame1 != null)
                     frame1.focucednewrow();
                 else
@@ -83,7 +83,7 @@ namespace Galvalia.Views
             {
                 // The 6 is the same document type code passed to masterremise, complementcfacture,
                 // notedocView and infosclient for this credit note.
-                framedet.Content = new Galvalia.Views.Vente.framedetvente(this, MyDataContext, 6, MyDataContext.Entity);
+                framedet.Content = new Galvalia.Views.framedetvente(this, MyDataContext, 6, MyDataContext.Entity);
                 focucednewrow();
             }
             catch (Exception ex) { }
@@ -100,7 +100,7 @@ namespace Galvalia.Views
             try
             {
                 MyDataContext.myrefresh();
-                framedet.Content = new Galvalia.Views.Vente.framedetvente(this, MyDataContext, 6, MyDataContext.Entity);
+                framedet.Content = new Galvalia.Views.framedetvente(this, MyDataContext, 6, MyDataContext.Entity);
                 focucednewrow();
             }
             catch (Exception ex) { }
@@ -310,7 +310,7 @@ namespace Galvalia.Views
                     return;
 
                 }
-                int indocnum = MyDataContext.Entity.cavoirnumero;
+                long indocnum = MyDataContext.Entity.cavoirnumero;
                 decimal totalttce = MyDataContext.Entity.totalttc;
                 decimal totalht = MyDataContext.Entity.totalnetht;
                 decimal remiseentete = MyDataContext.Entity.remise;

@@ -11,7 +11,6 @@ using DevExpress.Mvvm;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore; 
-using DevExpress.CodeParser;
 using System.Linq;
 using Galvalia.Common;
 using System.Windows.Controls;
@@ -1427,7 +1426,7 @@ namespace Galvalia.Views
                     return;
                 }
 
-                var dd3 = new masterfact();
+                var dd3 = new mastertransfert();
                 var new2 = new masterfactViewModel(dd3);
                 var newdic = new Dictionary<string, object>();
                 newdic.Add("typeid", 2);

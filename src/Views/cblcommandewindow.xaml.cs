@@ -1,7 +1,5 @@
-using DevExpress.Dialogs.Core.ViewModel;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.Native;
-using DevExpress.Utils.DPI;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;

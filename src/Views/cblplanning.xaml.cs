@@ -6,7 +6,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
-using EldaRex.Model;
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
 

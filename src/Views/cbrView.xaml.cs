@@ -1,15 +1,12 @@
 using DevExpress.Mvvm.UI;
-using DevExpress.Spreadsheet;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.LookUp;
-using DevExpress.Xpo;
 using Galvalia.Models;
 using Galvalia.ViewModels;
 using MailKit.Search;
-using DevExpress.Xpf.Printing;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 
 using UserControl = System.Windows.Controls.UserControl;
-using MessageBoxResult = DevExpress.Xpf.Core.MessageBoxResult;
 
 
 

@@ -11,7 +11,6 @@ using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpf.Core;
 using Galvalia.ViewModels;
 using Galvalia.Model;
-using DevExpress.Xpf.Bars;
 using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Grid.LookUp;
 using DevExpress.Xpf.Grid;

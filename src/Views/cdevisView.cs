@@ -1,7 +1,4 @@
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
-using DevExpress.Xpf.WindowsUI;
-using DevExpress.Xpf.WindowsUI.Navigation;
 using System;
 using System.Data.Common;
 using System.Windows;

@@ -15,6 +15,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
+using Galvalia.Localization;
 using Galvalia.Model;
 using DevExpress.Xpf.Bars;
 using DevExpress.Mvvm.ViewModel;

@@ -1,12 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ENTREPRISE.Model;
 using Galvalia.Model;
 using DevExpress.Xpf.Core;
-using ENTREPRISE.ViewModels;
 using System.Data.Common;
-using ENTREPRISE.Stocks;
 namespace Galvalia.Views
 {
     /// <summary>

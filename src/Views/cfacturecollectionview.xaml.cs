@@ -1,14 +1,13 @@
-using DevExpress.XtraRichEdit.Import.Html;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Data;
 using DevExpress.Xpf.Editors.Helpers;
-using DevExpress.Xpf.Editors.Internal;
-using DevExpress.Xpf.Editors.Validation.Native;
 using DevExpress.Xpf.Grid.LookUp;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Data;
 using System.Data.Common;
 using System.IO;

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Bars;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -7,7 +6,6 @@ using System.Windows.Controls;
 using System.Collections;
 using System.Collections.Generic;
 using Galvalia.Model;
-using DevExpress.XtraPrinting;
 using System.Diagnostics;
 using System.IO;
 using DevExpress.Xpf.Grid;

@@ -9,9 +9,7 @@ using System.Windows.Media;
 using System.Windows.Controls.Primitives;
 using System.Drawing.Imaging;
 using Galvalia.Model;
-using Obdalin.Assets.ProgressWindow;
 using System.Data.Common;
-using CommonServiceLocator;
 
 namespace Galvalia.Views
 {

@@ -2,10 +2,7 @@ using System;
 using System.IO.Packaging;
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Office;
 using DevExpress.Xpf.Grid;
-using Microsoft.Xaml.Behaviors.Core;
-using Microsoft.Xaml.Behaviors.Layout;
 
 
 

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Galvalia.Model;
-using DevExpress.Xpf.Printing;
 using Microsoft.EntityFrameworkCore;
 namespace Galvalia.Views
 {

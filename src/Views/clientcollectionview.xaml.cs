@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using DevExpress.Xpf.Grid.LookUp;
 using DevExpress.Xpf.Core;
 using Syncfusion.Windows.Tools.Controls;
-using exportpdf;
 using DevExpress.Xpf.Editors;
 
 namespace Galvalia.Views

@@ -1,7 +1,6 @@
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using System;
@@ -14,11 +13,7 @@ namespace Galvalia.Views
 {
     public partial class clonageView : Window
     {
-        public int lignetotal { get; set; }
-        public decimal totalqte { get; set; }
-        public decimal totalht { get; set; }
 
-        public decimal totalttc { get; set; }
         /// <summary>
         /// Appends the rows selected in gridprod to the document given by MyTypedocument and
         /// Mydocumentid. Each new line is numbered after that document's current highest order, and

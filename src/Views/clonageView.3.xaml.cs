@@ -1,7 +1,4 @@
 using DevExpress.Mvvm.Internal;
-using DevExpress.Spreadsheet;
-using DevExpress.Xpo;
-using DevExpress.Xpo.Helpers;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using System;

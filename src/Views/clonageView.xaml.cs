@@ -212,7 +212,7 @@ namespace Galvalia.Views
                 this.DataContext = this;
                 // The logged-in site is the default, overridden below when the caller passes
                 // "siteid".
-                Mysiteid = Galvalia.Ordonnancement.mydbinit.mysite.siteid;
+                Mysiteid = mydbinit.mysite.siteid;
 
                 // Target types offered for cloning. The ids run from 1 to 8 and are paired with
                 // the labels shown to the user.

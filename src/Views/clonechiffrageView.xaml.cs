@@ -1,6 +1,6 @@
 using DocumentFormat.OpenXml.Drawing.Diagrams;
-using FastReport.DevComponents.StyleCoach;
 using Galvalia.Model;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Win32;
 using System;
@@ -16,11 +16,8 @@ using System.Collections.ObjectModel;
 using DevExpress.Xpf.Grid.TreeList;
 using Colors = System.Windows.Media.Colors;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Xpf.Editors.Flyout;
 using System.Data.Common;
-using static DevExpress.Drawing.Printing.Internal.DXPageSizeInfo;
 using DevExpress.Xpf.Grid.Native;
-using DevExpress.Spreadsheet;
 
 namespace Galvalia.Views
 {

@@ -1,4 +1,3 @@
-using DevExpress.Xpf.Bars;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -6,8 +5,6 @@ using DevExpress.Xpf.Core;
 using Microsoft.EntityFrameworkCore;
 using JetBrains.Annotations;
 using System.Windows.Media.Animation;
-using DevExpress.XtraPrinting.BarCode;
-using BarcodeLib;
 using System.Security.Cryptography;
 using System.Text;
 using System;

@@ -18,7 +18,7 @@ using Microsoft.EntityFrameworkCore;
 using DataObject = System.Windows.DataObject;
 using DevExpress.Xpf.Editors.Settings;
 using System.Windows.Media;
-using static Galvalia.Model.mydbinit;
+using static Galvalia.mydbinit;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Editors.Helpers;
 #endregion

@@ -44,7 +44,7 @@ namespace Galvalia.Views
                 bool isfamille = true;
                 if (Selectedfamilles != null)
                 {
-                    foreach (var i in Selectedfamilles)
+                    foreach (dynamic i in Selectedfamilles)
                     {
                         distfamilleid.Add(i.familleid);
                     }
@@ -53,7 +53,7 @@ namespace Galvalia.Views
                 bool issousfamille = true;
                 if (Selectedsousfamilles != null)
                 {
-                    foreach (var i in Selectedsousfamilles)
+                    foreach (dynamic i in Selectedsousfamilles)
                     {
                         distsousfamilleid.Add(i.sousfamilleid);
                     }
@@ -62,7 +62,7 @@ namespace Galvalia.Views
                 bool issaison = true;
                 if (Selectedsaisons != null)
                 {
-                    foreach (var i in Selectedsaisons)
+                    foreach (dynamic i in Selectedsaisons)
                     {
                         distsaisons.Add(i.category4id);
                     }
@@ -71,7 +71,7 @@ namespace Galvalia.Views
                 bool israyon = true;
                 if (Selectedrayons != null)
                 {
-                    foreach (var i in Selectedrayons)
+                    foreach (dynamic i in Selectedrayons)
                     {
                         distrayons.Add(i.categoryid);
                     }

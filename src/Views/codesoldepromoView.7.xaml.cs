@@ -14,13 +14,8 @@ using System.Windows.Threading;
 using Galvalia.Properties;
 using DevExpress.Xpf.Core;
 using System.Windows.Controls.Primitives;
-using DevExpress.Xpf.Bars;
 using System.Data;
-using DevExpress.Xpf.Printing;
 using DevExpress.Xpf.Editors.Settings;
-using DevExpress.XtraReports.UI;
-using DevExpress.XtraPrinting;
-using DevExpress.XtraPrinting.Export.Pdf;
 using System.Net.Mail;
 using MimeKit.Text;
 using MimeKit;
@@ -118,7 +113,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-                DevExpress.Xpf.Editors.DXMessageBox.Show(ex.Message);
+                DevExpress.Xpf.Core.DXMessageBox.Show(ex.Message);
             }
         }
     }

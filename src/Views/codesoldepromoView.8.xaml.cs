@@ -1,13 +1,10 @@
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCoreShared.Tools;
-using OfficeOpenXml;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;
-using WpfDatagrid.View;
 
 namespace Galvalia.Views
 {

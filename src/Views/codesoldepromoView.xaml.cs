@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using CodeGeneratorMenu;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.FilteringUI;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;

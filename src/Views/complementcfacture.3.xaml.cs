@@ -1,4 +1,3 @@
-using DevExpress.Xpo;
 using Galvalia.Model;
 using System.Collections.Generic;
 using System.Net.Http;

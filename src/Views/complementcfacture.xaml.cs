@@ -1,8 +1,6 @@
-using DsxGridCtrl.ExtGridClasses;
 using FastReport.Utils;
 using Galvalia.Model;
 using Galvalia.Services;
-using GALVALIA.ViewModel.Sales.CustomerInvoices;
 using Microsoft.Win32;
 using MimeKit.Cryptography;
 using System.Windows;
@@ -28,7 +26,7 @@ namespace Galvalia.Views
         /// <summary>
         /// Stored as object, so any use needs a cast to the concrete view model type.
         /// </summary>
-        private object Myviewmodel;
+        private dynamic Myviewmodel;
         private int Mytypeid;
         /// <summary>
         /// Identifier of the document being completed; read together with Mytypeid to tell which

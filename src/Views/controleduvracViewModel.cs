@@ -5,6 +5,7 @@ using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Syncfusion.UI.Xaml.Grid;
 using System;

@@ -12,9 +12,8 @@ using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.Data.Extensions;
 using Microsoft.EntityFrameworkCore;
-using static Galvalia.Common.Enumeration;
+using Syncfusion.Data.Extensions;
 
 namespace Galvalia.Views
 {

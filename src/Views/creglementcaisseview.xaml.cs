@@ -1,3 +1,4 @@
+using Galvalia.Localization;
 using System;
 using System.Linq;
 using System.Windows;
@@ -5,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Diagnostics;
 using System.Windows.Threading;
-using Syncfusion.SfSkinManager;
 using DevExpress.Xpf.Grid;
 using System.Windows.Media.Animation;
 using DevExpress.Xpf.Core;

@@ -12,6 +12,7 @@ using System.Windows.Documents;
 using System.Windows.Controls;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Win32.SafeHandles;
+using Galvalia.Localization;
 using Galvalia.Model;
 using Microsoft.VisualBasic;
 using FastReport;

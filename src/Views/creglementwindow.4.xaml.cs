@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
-using Common;
-using Common.ViewModel;
 using Galvalia.Common;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
@@ -11,7 +9,7 @@ using DevExpress.Xpf.Grid;
 
 namespace Galvalia.Views
 {
-	public partial class creglementwindow : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+	public partial class creglementwindow : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged
 	{
 		/// <summary>
 		/// Rebuilds the document lists only when modeaffcihage is 1; any other value leaves the

@@ -13,7 +13,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.UI;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpo;
 using Galvalia.Model;
 
 using Galvalia.Services;
@@ -221,9 +220,9 @@ namespace Galvalia.Views
                 {
                     initialColumn = myrow.CurrentColumn;
                     if (offset == +1)
-                        _ = myrow.View.MoveNextCell();
+                        myrow.View.MoveNextCell();
                     else
-                        _ = myrow.View.MovePrevCell();
+                        myrow.View.MovePrevCell();
                 }
                 while (!myrow.CurrentColumn.TabStop && initialColumn != myrow.CurrentColumn);
                 // Marking the key handled keeps the grid's own Tab, Enter and arrow handling from

@@ -1,4 +1,3 @@
-using DevExpress.Xpo;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -14,11 +13,9 @@ using Dapper;
 using System.Windows.Documents;
 using System.Net.Mail;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.XlsIO.FormulaParser.DirectVisitors;
 using FastReport;
-using DevExpress.Xpf.Data;
-using DevExpress.Data.Mask;
 using Microsoft.EntityFrameworkCore;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.Views
 {

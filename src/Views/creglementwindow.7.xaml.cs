@@ -1,7 +1,7 @@
-using DevExpress.CodeParser;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
+using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

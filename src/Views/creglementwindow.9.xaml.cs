@@ -1,13 +1,8 @@
-using DevExpress.Office.Utils;
-using DevExpress.Xpf.CodeView;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.ServerMode;
-using DevExpress.Xpf.Editors.DateNavigator;
-using DevExpress.Xpf.Editors.Filtering;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.Native;
-using DevExpress.XtraRichEdit.Fields.Expression.Functions;
+using DevExpress.Xpf.CodeView;
 using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.ViewModels;

@@ -2,7 +2,6 @@ using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using DevExpress.Xpf.Grid.LookUp;
-using DevExpress.Xpo.DB;
 using FastReport;
 using FastReport.Export.Pdf;
 using System;

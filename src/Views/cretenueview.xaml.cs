@@ -5,6 +5,7 @@ using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

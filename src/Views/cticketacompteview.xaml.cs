@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.IO;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.Data;
-using Syncfusion.Data.Extensions;
 using System.Data;
 using System.Data.Common;
 using Galvalia.Views;
@@ -21,18 +20,13 @@ using Galvalia.ViewModels;
 using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.WindowsUI;
 using DevExpress.Xpf.Editors.Settings;
-using DevExpress.Xpf.Printing;
 using System.Net.Mail;
 using System.Linq;
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
-using DevExpress.Printing.Preview;
 using DevExpress.Xpf.PivotGrid;
-using DevExpress.XtraPivotGrid;
 using DevExpress.Utils;
 using DevExpress.Data.Filtering.Helpers;
 using System.Management;
@@ -519,7 +513,7 @@ namespace Galvalia.Views
                         // sort runs on the materialized list returned by GetblInfo, so the
                         // database query itself is not ordered.
                         tab1 = cticket.GetblInfo(mycontext.ctickets.AsNoTracking()
-                       .Where(x => issite ? distsiteid.Contains(x.siteid.Value) : true)
+                       .Where(x => issite ? distsiteid.Contains(x.siteid) : true)
                        .Where(x => x.retour == false)
                        .Where(x => (x.totalttc > 0 && x.netapayer > (decimal)0.01))
                       
@@ -536,7 +530,7 @@ namespace Galvalia.Views
 
                     case 1:
                         tab1 = cticket.GetblInfo(mycontext.ctickets.AsNoTracking()
-                       .Where(x => issite ? distsiteid.Contains(x.siteid.Value) : true)
+                       .Where(x => issite ? distsiteid.Contains(x.siteid) : true)
                        .Where(x => x.retour == false)
                        .Where(x => (x.acompte > 0 && x.totalttc > 0 && x.netapayer > (decimal)0.01))
                        .Where(x => datedebut.HasValue ? x.cticketdate >= datedebut : true)
@@ -551,7 +545,7 @@ namespace Galvalia.Views
 
                     case 2:
                         tab1 = cticket.GetblInfo(mycontext.ctickets.AsNoTracking()
-                       .Where(x => issite ? distsiteid.Contains(x.siteid.Value) : true)
+                       .Where(x => issite ? distsiteid.Contains(x.siteid) : true)
                        .Where(x => x.retour == false)
                        .Where(x => (x.acompte==0 && x.totalttc > 0 && x.netapayer > (decimal)0.01))
                        .Where(x => datedebut.HasValue ? x.cticketdate >= datedebut : true)
@@ -564,7 +558,7 @@ namespace Galvalia.Views
 
                     case 3:
                         tab1 = cticket.GetblInfo(mycontext.ctickets.AsNoTracking()
-                       .Where(x => issite ? distsiteid.Contains(x.siteid.Value) : true)
+                       .Where(x => issite ? distsiteid.Contains(x.siteid) : true)
                        .Where(x => x.retour == false)
                        .Where(x => (x.totalttc > 0 && Math.Abs(x.netapayer)<= (decimal)0.01))
                        .Where(x => datedebut.HasValue ? x.cticketdate >= datedebut : true)
@@ -579,7 +573,7 @@ namespace Galvalia.Views
                         // "All" applies only the site and date filters, so returns and zero or
                         // negative totals are listed as well.
                         tab1 = cticket.GetblInfo(mycontext.ctickets.AsNoTracking()
-                       .Where(x => issite ? distsiteid.Contains(x.siteid.Value) : true)
+                       .Where(x => issite ? distsiteid.Contains(x.siteid) : true)
                        .Where(x => datedebut.HasValue ? x.cticketdate >= datedebut : true)
                        .Where(x => datefin.HasValue ? x.cticketdate <= datefin : true))
                        .OrderByDescending(x => x.cticketdate.Date)
@@ -760,7 +754,7 @@ namespace Galvalia.Views
 
                 var ticket1 = gridControl.CurrentItem as Galvalia.Model.cticket;
                 if (ticket1 == null) return;
-                mycalcul.PrintMycticket(ticket1);
+                mycalcul.PrintMycticket(ticket1, false);
 
             }
             catch (Exception)

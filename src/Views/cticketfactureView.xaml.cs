@@ -314,7 +314,7 @@ namespace Galvalia.Views
                 // positive quantity and totalqtettans of zero or less. The date bounds compare the
                 // date part only, so an end date includes that whole day. An empty bound is not
                 // applied.
-                _Listebls = new ObservableCollection<cticket>(mycontext.ctickets.AsNoTracking()
+                _Listebls = new ObservableCollection<cticket>(cticket.GetblInfo(mycontext.ctickets.AsNoTracking()
                       .Where(
                         x => x.transfere == false
                             && ((mydbinit.site1id > 0 ? x.siteid == mydbinit.site1id : true)
@@ -325,7 +325,7 @@ namespace Galvalia.Views
                             && (datefin.HasValue ? x.cticketdate.Date <= vdatefin : true)
                       && (chkclt.IsChecked == false || x.clientid == Myclientid)))
                       .OrderBy(x => x.cticketdate).ThenBy(x => x.cticketnumero)
-                      .GetblInfo().ToList());
+                      ).ToList());
                 this.RaisePropertyChanged("Listebls");
                 gridControl.ItemsSource = Listebls;
                 gridControl.Columns["client.nom"].Visible = chkclt.IsChecked.GetValueOrDefault();
@@ -410,12 +410,12 @@ namespace Galvalia.Views
                 // tickets can be shown together. Their lines are sorted by ordre after being
                 // loaded.
                 var distcticket = Selected.Select(x => x.cticketid).ToList();
-                _detailbls = new ObservableCollection<detcticket>(mycontext.detctickets
+                _detailbls = new ObservableCollection<detcticket>(detcticket.GetProduitInfo(mycontext.detctickets
                     .Where(x=>x.retour==false 
                     && distcticket.Any(s => s == x.cticketid)
                     && (mydbinit.site1id > 0 ? x.siteid == mydbinit.site1id : true)
                     )
-                    .GetProduitInfo().ToList().OrderBy(x => x.ordre));
+                    ).ToList().OrderBy(x => x.ordre));
                 this.RaisePropertyChanged("Detailbls");
                 if (griddet != null)
                 {

@@ -14,9 +14,9 @@ using DevExpress.Xpf.Grid;
 using MahApps.Metro.Controls;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.ViewModels;
+using Galvalia.Localization;
 using Galvalia.Model;
 using Galvalia.Views.Journal;
-using static Galvalia.Model.MyGlobal;
 using Window = System.Windows.Window;
 using MessageBox = DevExpress.Xpf.Core.DXMessageBox;
 

@@ -6,14 +6,12 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using DXP.DataModel;
 using Galvalia.Model;
 using Galvalia.Services;
 using Galvalia.ViewModels;
 using Galvalia.Views.Journal;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.Data;
-using Syncfusion.Data.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -28,6 +26,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
+using Syncfusion.Data.Extensions;
 
 namespace Galvalia.Views
 {
@@ -934,7 +933,7 @@ namespace Galvalia.Views
                     griddet.CurrentColumn = Column2;
                     FrameworkElement myelem = gridview.GetCellElementByRowHandleAndColumn(myrowhandle, Column2);
                     gridview.FocusedRowHandle = myrowhandle;
-                    if (myelem == null) { return; }
+                    if (myelem != null)
                     myelem.Focus();
                 }
 

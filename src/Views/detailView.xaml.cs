@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Obdalin_Dll_DB;
-using Syncfusion.Data.Extensions;
 using DevExpress.Mvvm;
 using Syncfusion.Data;
 using Syncfusion.UI.Xaml.Grid;

@@ -13,7 +13,6 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Windows.Media.Media3D;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
 using System.Security.Cryptography;
 
 namespace Galvalia.Views

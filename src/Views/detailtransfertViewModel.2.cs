@@ -5,7 +5,6 @@ using System.Linq;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.Native;
 using DevExpress.Mvvm.POCO;
-using DevExpress.Xpo;
 using Dapper;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;

@@ -7,58 +7,39 @@ using Syncfusion.UI.Xaml.ScrollAxis;
 using System.Windows;
 using System.Windows.Controls;
 
-using MahApps.Metro.Controls.Dialogs;
 
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Xpf.Core;
 
 using DevExpress.Data;
 using DevExpress.Data.Filtering;
-using DevExpress.XtraPrinting;
-using DevExpress.XtraPrint;
-using DevExpress.Xpo.DB.Helpers;
-using DevExpress.Xpf.Printing;
-using DevExpress.XtraReports.UI;
 
 
 
 using FastReport;
 using Galvalia.ViewModels;
 using Syncfusion.UI.Xaml.Grid;
-using DevExpress.Xpf.Core.WindowsUI;
 using static Microsoft.EntityFrameworkCore.DbLoggerCategory.Database;
 
-using DevExpress.Xpo;
 using DevExpress.Xpf.Grid;
 using System.IO;
 using System.Windows.Threading;
-using System.Linq.Dynamic.Core;
 using Syncfusion.XlsIO;
 
 
 using static System.Windows.Forms.DataFormats;
-using Aspose.Cells;
 using System.Net.Mail;
 
 
-using DevExpress.Data.Linq;
-using DevExpress.Data.Linq.Helpers;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Core.Native;
 using Microsoft.EntityFrameworkCore.Internal;
 
-using Microsoft.AspNetCore.Mvc.ModelBinding.Validation;
 using System.Windows.Shell;
 using System.Windows.Media.Animation;
 using DevExpress.Mvvm.POCO;
-using FastReport.DevComponents.DotNetBar;
 using System.ComponentModel.Design;
-using FastReport.DevComponents.DotNetBar.Controls;
-using FastReport.Table;
-using FastReport.Data;
-using static DevExpress.XtraPrinting.BarCode.Native.BarCodeGeneratorBase;
 using System.Windows.Controls.Primitives;
-using static Galvalia.Mainwindow;
 
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore.Metadata.Internal;
@@ -67,31 +48,17 @@ using MahApps.Metro.Controls;
 
 using System.Net.Http;
 using System.Windows.Forms;
-using DevExpress.DataAccess.Native.Sql;
-using static Galvalia.Mainwindow.PrintingMessageWindow;
-using DevExpress.ClipboardSource.SpreadsheetML;
-using static Galvalia.Mainwindow.EditionMessageWindow;
-using DevExpress.Printing.ExportHelpers;
-using Microsoft.CodeAnalysis.CSharp.Syntax;
-using DevExpress.Data.Internal;
-using DevExpress.XtraEditors;
-using DevExpress.XtraPrinting.Export;
 using DevExpress.Mvvm.ViewModel;
 using Microsoft.CodeAnalysis;
 using System.ComponentModel.DataAnnotations;
-using DevExpress.Xpf.Core.Serialization;
-using DevExpress.Office.History;
 using Galvalia;
-using DErrorEventArgs = Syncfusion.UI.Xaml.Grid.DataErrorEventArgs;
 using TabControl = System.Windows.Controls.TabControl;
 using TabItem = System.Windows.Controls.TabItem;
-using Syncfusion.SfSkinManager;
 
 using System.Net.Http.Json;
 using Galvalia.ViewModels;
 using System.Diagnostics.Metrics;
 using System.Runtime.CompilerServices;
-using static DevExpress.Xpo.DB.DataStoreLongrunnersWatch;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.ViewModel;
 
@@ -99,7 +66,6 @@ namespace Galvalia.Views;
 
 public partial class detailtransfertViewModel : ViewModelBase
 {
-    public int Mytypeid { get; set; }
 
 
 

@@ -134,7 +134,7 @@ namespace Galvalia.Views
         private object myCurrentItem;
         public long Mydocumentid;
         private SfDataGrid mygrid;
-        public object MyCurrentItem
+        public dynamic MyCurrentItem
         {
             get { return myCurrentItem; }
             set

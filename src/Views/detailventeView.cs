@@ -1,6 +1,4 @@
-using Syncfusion.Windows.Controls.Grid.Native;
 using System;
-using DevExpress.Xpf.Data;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,4 +1,3 @@
-using DevExpress.Xpo.DB;
 using Galvalia.Model;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Win32;
@@ -12,8 +11,6 @@ using System.Security.Policy;
 using System.Windows;
 using System.Windows.Controls;
 using WpfGrid = Syncfusion.UI.Xaml.Grid.SfDataGrid;
-using DevExpress.Data.Async.Helpers;
-using DevExpress.Xpo;
 using Object = System.Object;
 using System.Xml.Serialization;
 using System.Net.Http;
@@ -28,29 +25,4 @@ namespace Galvalia.Views
     {
     }
 
-    #region ViewModel
-
-    /// <summary>
-    /// Holds one inventory difference row: a product, its variant (colour and size labels) and a
-    /// site, with the quantity gap recorded for that combination.
-    /// </summary>
-    public class DonneesInventaire
-    {
-        public long produitid { get; set; }
-        /// <summary>
-        /// Kept alongside produitid so a row can identify the variant-level product as well as the
-        /// base product.
-        /// </summary>
-        public long produit2id { get; set; }
-        public string reference { get; set; }
-        public string libelle { get; set; }
-        public string couleurlibelle { get; set; }
-        public string taillelibelle { get; set; }
-        public string sitelibelle { get; set; }
-        /// <summary>
-        /// Decimal, so fractional quantities and negative gaps keep their exact value.
-        /// </summary>
-        public decimal qteecart { get; set; }
-    }
-    #endregion
 }

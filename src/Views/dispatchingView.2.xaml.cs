@@ -230,7 +230,5 @@ namespace Galvalia.Views
             }
         }
 
-        public virtual DateTime? datedebut { get; set; }
-        public virtual DateTime? datefin { get; set; }
     }
 }

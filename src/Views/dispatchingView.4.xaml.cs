@@ -6,22 +6,17 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.CodeView;
 using Galvalia.Model;
 using System.Windows.Input;
-using BaseLibrary;
-using static BaseLibrary.UtilitiesOperations;
 using X = Microsoft.EntityFrameworkCore;
 using System.ComponentModel;
 using System.ServiceProcess;
-using DevExpress.Xpo;
 using Dapper;
 using System.Net.NetworkInformation;
 using Microsoft.EntityFrameworkCore;
 using System.Net.Http;
 using System.Net.Http.Json;
 using Syncfusion.XlsIO;
-using DevExpress.Office.NumberConverters;
 using Microsoft.Web.WebView2.Wpf;
 using System.Windows.Documents;
 using Galvalia.Views;
@@ -78,7 +73,7 @@ namespace Galvalia.Views
 
                     distsiteid = new List<int>();
 
-                    foreach (var item in Selectedsites)
+                    foreach (dynamic item in Selectedsites)
                     {
                         distsiteid.Add(item.siteid);
                     }
@@ -86,7 +81,7 @@ namespace Galvalia.Views
 
                 if (Selectedfamilles != null)
                 {
-                    foreach (var item in Selectedfamilles)
+                    foreach (dynamic item in Selectedfamilles)
                     {
                         distfamilleid.Add(item.familleid);
                     }
@@ -96,7 +91,7 @@ namespace Galvalia.Views
 
                 if (Selectedsousfamilles != null)
                 {
-                    foreach (var item in Selectedsousfamilles)
+                    foreach (dynamic item in Selectedsousfamilles)
                     {
                         distsousfamilleid.Add(item.sousfamilleid);
                     }
@@ -106,7 +101,7 @@ namespace Galvalia.Views
 
                 if (Selectedsaisons != null)
                 {
-                    foreach (var item in Selectedsaisons)
+                    foreach (dynamic item in Selectedsaisons)
                     {
                         distsaisons.Add(item.category4id);
                     }
@@ -116,7 +111,7 @@ namespace Galvalia.Views
 
                 if (Selectedrayons != null)
                 {
-                    foreach (var item in Selectedrayons)
+                    foreach (dynamic item in Selectedrayons)
                     {
                         distrayons.Add(item.categoryid);
                     }

@@ -1,5 +1,3 @@
-using DevExpress.Office.History;
-using DevExpress.Office.PInvoke;
 using DevExpress.Xpf.PivotGrid;
 using Galvalia.Model;
 using MahApps.Metro.Controls;
@@ -137,28 +135,6 @@ namespace Galvalia.Views
         }
 
 
-        public ObservableCollection<decimal> listeremises
-        {
-            get
-            {
-                try
-                {
-                    if (_listeremises == null)
-                    {
-                        // Starts with a single 0 entry, so the list is never empty.
-                        _listeremises = new ObservableCollection<decimal>() { 0 };
-                    }
-                    return _listeremises;
-                }
-                catch (Exception ex) { }
-                return null;
-            }
-            set
-            {
-                _listeremises = value;
-                RaisePropertyChanged("listeremises");
-            }
-        }
         public ObservableCollection<category4> saisons
         {
             get

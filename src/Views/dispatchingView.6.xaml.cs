@@ -1,6 +1,5 @@
 using DevExpress.Data;
 using DevExpress.Mvvm.Native;
-using DevExpress.Spreadsheet;
 using DevExpress.Xpf.Grid;
 using DsxGridCtrl;
 using FastReport;
@@ -15,7 +14,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Syncfusion.DataSource;
 using Border = System.Windows.Controls.Border;
 using Control = System.Windows.Controls.Control;
 using Grid = System.Windows.Controls.Grid;

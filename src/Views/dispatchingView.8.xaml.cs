@@ -1,7 +1,5 @@
 using DevExpress.Mvvm.Native;
-using DevExpress.Xpf.Dialogs;
 using DevExpress.Xpf.Grid.Printing;
-using DevExpress.Xpf.Printing;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -9,22 +7,11 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;
-using DevExpress.XtraPrinting;
-using DevExpress.XtraPrintingLinks;
 using MimeKit;
-using DevExpress.CodeParser;
-using DevExpress.XtraRichEdit.Model;
-using DevExpress.Xpf.WindowsUI.Navigation.Internal;
 using static Microsoft.EntityFrameworkCore.DbLoggerCategory.Database;
-using DevExpress.Xpf.PivotGrid;
 using MimeKit.Cryptography;
 using Dapper;
-using Syncfusion.Windows.Controls.Primitives;
-using DevExpress.Xpf.Printing.Native;
-using Syncfusion.Data.Extensions;
 using DevExpress.Xpf.Core.ConditionalFormatting;
-using ControlzEx.Standard;
-using DevExpress.Xpf.Data.Native;
 using System.Windows.Media.Animation;
 
 namespace Galvalia.Views

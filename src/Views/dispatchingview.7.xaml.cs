@@ -1,10 +1,5 @@
 using DevExpress.Mvvm.UI;
-using DevExpress.Utils.About;
-using DevExpress.Xpf.DemoBase;
-using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
-using DevExpress.XtraRichEdit.Model;
-using DXSampleExplorer;
 using Galvalia.Model;
 using Galvalia.Services;
 
@@ -15,25 +10,13 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Syncfusion.Data.Extensions;
-using Syncfusion.Reporting.Engine.ProcessingObjects;
-using static DXSampleExplorer.ExplorerWindow;
 
 using System.Windows.Media.TextFormatting;
 using Syncfusion.Data;
-using DevExpress.XtraPrinting.Native.Parameters;
-using Guna.UI2.WinForms.Suite;
-using DevExpress.Xpf.LayoutControl;
-using DevExpress.XtraSpreadsheet.Model;
-using Syncfusion.Data.Helpers;
 using Syncfusion.Windows.Tools;
-using FastReport.Table;
-using DevExpress.Xpo;
 using DevExpress.Xpf.Core;
 using System.Collections.ObjectModel;
 using Microsoft.EntityFrameworkCore;
-using SixLabors.ImageSharp;
-using Syncfusion.Sk.WinForms.DataGrid.Events;
 
 namespace Galvalia.Views
 {

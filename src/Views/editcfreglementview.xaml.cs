@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interactivity;
-using DevExpress.Xpf.LayoutControl;
 using DevExpress.Xpf.Core;
 using System.Windows.Input;
 using DevExpress.Xpf.Grid;

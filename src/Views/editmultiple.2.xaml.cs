@@ -1,7 +1,6 @@
 using MimeKit;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using DevExpress.XtraGrid.Columns;
 using Dapper;
 using FastReport;
 using System;
@@ -18,6 +17,7 @@ using System.Windows.Threading;
 using Globalization = System.Globalization;
 using Image = System.Drawing.Image;
 using Galvalia.Model;
+using Microsoft.EntityFrameworkCore;
 using Galvalia.ViewModels;
 
 namespace Galvalia.Views

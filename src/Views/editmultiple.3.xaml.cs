@@ -1,15 +1,10 @@
 using DevExpress.Data.Utils;
 using DevExpress.Mvvm.Native;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
-using DevExpress.Xpo;
-using DevExpress.XtraEditors;
 using Galvalia.Model;
 using Galvalia.Services;
-using Microsoft.Xaml.Behaviors.Core;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,7 +13,6 @@ using System.Dynamic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Markup;
-using DevExpress.XtraPrinting;
 
 namespace Galvalia.Views
 {

@@ -1,6 +1,5 @@
 using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Grid;
-using FastReport.Code;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

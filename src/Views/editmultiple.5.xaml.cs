@@ -1,28 +1,18 @@
 using DevExpress.Data;
 using DevExpress.Mvvm;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.WizardFramework.Style;
-using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Editors;
-using ExpressionEvaluator.Generated;
 using Galvalia.Model;
 using Galvalia.ViewModels;
-using lgescaisse;
-using MahApps.Metro.Behaviours;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.VisualBasic;
-using MusicCard;
-using Syncfusion.SfInput;
 using Syncfusion.Windows.Controls.Input;
-using Syncfusion.Windows.PropertyGrid;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using static DevExpress.XtraPdfViewer.Commands.PDFOperationCommands;
 
 namespace Galvalia.Views
 {
@@ -33,6 +23,32 @@ namespace Galvalia.Views
 
     public partial class editmultiple : Window
     {
+        /// <summary>
+        /// Document type ids of Mytypeid, numbered as editmultiple2 numbers them: sales 0 to 6
+        /// (20 for cblt), stock exits 7, entries 8, transfers 9, purchases 12 to 18, inventory 99.
+        /// </summary>
+        enum _mytypedoc
+        {
+            dvtevente = 0,
+            vcom = 1,
+            outb = 2,
+            outf = 3,
+            outl = 4,
+            outr = 5,
+            outz = 6,
+            outs = 7,
+            ine = 8,
+            OBT = 9,
+            dvtea = 12,
+            vfa = 13,
+            inpb = 15,
+            inff = 16,
+            inr = 17,
+            inz = 18,
+            outt = 20,
+            inventaire = 99
+        }
+
         /// <summary>
         /// Loads the detail lines of Myproduitid inside document Mydocumentid, picking the line
         /// table from Mytypeid, newest ordre first. An unknown type leaves the list as it was.

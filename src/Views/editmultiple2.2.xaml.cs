@@ -13,7 +13,6 @@ namespace Galvalia.Views
     public partial class editmultiple2 : Window
     {
         public decimal Myremise { get; set; }
-        public decimal Myqte { get; set; }
 
         public void remplir_declinaisons()
         {
@@ -118,6 +117,5 @@ namespace Galvalia.Views
             
         }
 
-        private departmentContext mycontext { get; set; }
     }
 }

@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Syncfusion.Windows.Controls.Grid;
 using Syncfusion.Windows.Shared;
-using Syncfusion.Grouping;
-using Syncfusion.UI.Xaml.Grid.ScrollAxis;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.Native;
 using System.Collections.ObjectModel;

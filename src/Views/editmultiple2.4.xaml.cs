@@ -5,14 +5,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Filtering;
 
 
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
-using DevExpress.Xpo;
-using DevExpress.Xpf.Editors.Validation;
 using DevExpress.Xpf.Grid;
 namespace Galvalia.Views;
 /// <summary>
@@ -236,7 +232,6 @@ public partial class editmultiple2 : Window
         }
     }
     // -------------------- calcul prixs
-    private produitsview Myproduit { get; set; }
     private void txtprixht_EditValueChanged(object sender, DevExpress.Xpf.Editors.EditValueChangedEventArgs e)
     {
         try

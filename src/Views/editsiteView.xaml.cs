@@ -9,7 +9,6 @@ using System.Windows.Input;
 using Galvalia.Model;
 using DevExpress.Xpf.Grid;
 using System.Printing;
-using DevExpress.Xpf.Printing;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.Views

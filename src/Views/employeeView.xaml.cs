@@ -11,7 +11,6 @@ using Microsoft.EntityFrameworkCore;
 using System.ComponentModel;
 using System.Windows.Controls;
 using Galvalia.Model;
-using DevExpress.Xpo;
 
 namespace Galvalia.Views
 {

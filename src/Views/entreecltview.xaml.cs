@@ -4,13 +4,11 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using System.Windows;
 using Syncfusion.Data;
-using Syncfusion.Data.Extensions;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.XlsIO;
 using System.Windows.Controls;
 using Microsoft.Win32;
 using WinForms = System.Windows.Forms;
-using DevExpress.Xpf.WindowsUI;
 using Galvalia.ViewModels;
 using DevExpress.Data;
 namespace Galvalia.Views

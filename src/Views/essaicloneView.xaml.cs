@@ -8,7 +8,6 @@ using System.ComponentModel;
 
 
 using System.Data;
-using DevExpress.Xpf.Editors.Validation;
 using DevExpress.Xpf.Editors;
 using Galvalia.Properties;
 using Galvalia.Model;
@@ -17,7 +16,6 @@ using Microsoft.EntityFrameworkCore;
 using static Galvalia.Views.fabriquantView;
 using System.Collections.ObjectModel;
 using System.Windows.Interop;
-using static Galvalia.Views.ProddevashView;
 
 namespace Galvalia.Views;
 public partial class essaicloneView : Window, INotifyPropertyChanged

@@ -761,7 +761,7 @@ public partial class etatjourneeView : INotifyPropertyChanged
 		try
 		{
 			pb = new ProgressDialog();
-			pb.SetProgressProprity(1.0, 100.0, isindeterminate: false);
+			pb.SetProgressProprity(1.0, 100.0, issplash: false);
 			pb.Show();
 			pb.UpdateProgress(10.0);
 			if (Myjournalcaisse != null)

@@ -14,11 +14,9 @@ namespace Galvalia.Views
   using System.Windows;
   using Microsoft.EntityFrameworkCore.ChangeTracking;
   using System.Windows.Forms;
-  using static Galvalia.ViewModels.DevMapLocationViewModel;
   using Galvalia.ViewModels;
   using System.Windows.Shapes;
   using Microsoft.Win32;
-  using FastReport.DevComponents.DotNetBar.Controls;
   using System.Windows.Threading;
   using Microsoft.EntityFrameworkCore;
   using System.Linq.Expressions;

@@ -1,5 +1,4 @@
 using System;
-using DevExpress.Data.Extensions;
 using DevExpress.Xpf.Editors;
 using Galvalia.ViewModels;
 using Microsoft.VisualBasic;
@@ -7,10 +6,8 @@ using Microsoft.EntityFrameworkCore;
 using System.Linq;
 using System.Windows;
 using Syncfusion.Windows.Controls;
-using Syncfusion.Windows.Controls.Notification;
 
 using Syncfusion.Data;
-using Syncfusion.Data.Extensions;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpo.DB.Exceptions;
 using Microsoft.Win32;
 using System;
 using System.Collections;

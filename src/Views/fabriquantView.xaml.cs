@@ -1,3 +1,4 @@
+using Galvalia.Localization;
 using System;
 using Microsoft.Win32;
 using System.Windows;

@@ -3,8 +3,6 @@ using DevExpress.Mvvm.CodeGenerators;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Core.Native;
-using DevExpress.XtraPrinting;
-using Dsg.Pos.Interface;
 using FastReport;
 using FastReport.Preview;
 using Galvalia.Model;

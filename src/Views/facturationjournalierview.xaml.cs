@@ -41,7 +41,7 @@ namespace Galvalia.Views
                 // locked fields stay empty.
                 if( cfactureid> 0 )
                 {
-                    (DataContext as ViewModels.importticketViewModel).Setcfactureid( cfactureid, cltid, datedebut, wpp);
+                    (DataContext as importticketViewModel).Setcfactureid( cfactureid, cltid, datedebut, wpp);
                     
                 }
                 lbsite.Visibility = mydbinit.site1id > 0 ? Visibility.Collapsed : Visibility.Visible;

@@ -23,9 +23,7 @@ using ICommand = System.Windows.Input.ICommand;
 using MessageBox = System.Windows.Forms.MessageBox;
 using DevExpress.Xpf.Bars;
 using System.Diagnostics;
-using Column = Galvalia.Model.Column;
-using Syncfusion.Data.Extensions;
-using DevExpress.XtraGrid.Columns;
+using Column = Galvalia.Column;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.XlsIO;
 using Syncfusion.Windows.Shared;
@@ -219,7 +217,7 @@ namespace Galvalia.Views
                 Galvalia.Views.EditMasterView userControl = new Galvalia.Views.EditMasterView() { DataContext = valuee1 };
 
               
-                ViewModels.DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(contentcontrol: userControl, title: "MasterView factures non réglées", tag: mykey));
+                ViewModels.DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(userControl, "MasterView factures non réglées", mykey));
             }
             catch (Exception ex)
             {
@@ -752,7 +750,7 @@ namespace Galvalia.Views
                     ObservableCollection<DevExpress.Xpf.Grid.GridColumn> mycolumns = new ObservableCollection<DevExpress.Xpf.Grid.GridColumn>();
                     List<DevExpress.Xpf.Grid.GridColumn> mylist = new List<DevExpress.Xpf.Grid.GridColumn>();
 
-                    Columns = new ObservableCollection<Model.Column>();
+                    Columns = new ObservableCollection<Column>();
                     foreach (var item in detViews)
                     {
                         // A non-positive minimum width becomes 100. This changes the loaded
@@ -1203,7 +1201,7 @@ namespace Galvalia.Views
             try
             {
                 // Closing removes this screen's tab by its type name.
-                var valuee = ViewModels.DevAVDbViewModel.DefaultMenu.RemoveByid(this.GetType().Name);
+                ViewModels.DevAVDbViewModel.DefaultMenu.RemoveByid(this.GetType().Name);
             }
             catch (Exception)
             {

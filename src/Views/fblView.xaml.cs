@@ -1,5 +1,4 @@
 using DevExpress.Mvvm.Native;
-using DevExpress.XtraPrinting.BarCode;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;

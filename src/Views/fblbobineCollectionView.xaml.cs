@@ -13,7 +13,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 
 using System.Windows.Media.Animation;
-using static LorraFen.TechMoulti;
 using System.Collections;
 
 namespace Galvalia.Views

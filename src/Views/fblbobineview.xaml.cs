@@ -17,15 +17,11 @@ using DataModel=Galvalia.departmentContextDataModel;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Management;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Popups;
 using DevExpress.Xpf.Grid;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.ViewModel;
-using DevExpress.Printing.Core.RichEditExport;
 using System.Text.RegularExpressions;
-using DevExpress.XtraSpreadsheet.Commands;
 namespace Galvalia.Views
 {
     /// <summary>

@@ -7,7 +7,6 @@ using Galvalia.ViewModels;
 using System.Data.SqlClient;
 using System.IO.Ports;
 using Syncfusion.Windows.Tools.Controls;
-using Syncfusion.SfSkinManager;
 using Syncfusion.Windows.Tools;
 using System.Windows.Controls;
 using System.Windows;
@@ -16,8 +15,6 @@ using System.Collections.Generic;
 using Galvalia.Model;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.UI.Xaml.Grid.Helpers;
-using GridEndEdit = Syncfusion.UI.Xaml.Grid.GridEndEdit;
-using GridEditAction = Syncfusion.UI.Xaml.Grid.GridEditAction;
 using RoutedEventArgs = System.Windows.RoutedEventArgs;
 
 namespace Galvalia.Views

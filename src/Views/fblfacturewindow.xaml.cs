@@ -1,9 +1,7 @@
 using DevExpress.Mvvm.Native;
-using DevExpress.XtraPrinting.BarCode;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.Native;
-using FastReport.Data;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

@@ -1,8 +1,8 @@
+using Galvalia.Localization;
 using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.Printing.Native;
-using FastReport.Data;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using MahApps.Metro.Controls;
@@ -312,7 +312,7 @@ namespace Galvalia.Views
                 focucednewrow();
                 produitshowView Crrr = new(this, 1, MyDataContext.Mysiteid);
                 Crrr.Closed += Crrr_Closed;
-                _ = mydbinit.Showwindow(Crrr);
+                mydbinit.Showwindow(Crrr);
             }
             catch (Exception ex)
             {
@@ -536,7 +536,7 @@ namespace Galvalia.Views
                     }
                     else if (isrow0)
                     {
-                        var wd = new EditdescriptionView(Row0, 15, MyDataContext.Entity.fblid, docid: 0);
+                        var wd = new EditdescriptionView(Row0, 15, MyDataContext.Entity.fblid, _detid: 0);
                         var w = Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
                         if (w != null)
                         {

@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
 using Galvalia.Views;
 using System;
 using System.Windows;
@@ -10,13 +9,8 @@ namespace Galvalia.Views
 {
     using Galvalia.ViewModels;
     using System;
-    using DevExpress.Xpf;
     using DevExpress.Xpf.Editors;
     using DevExpress.Xpf.Editors.Settings;
-    using DevExpress.Xpf.Editors.Filtering;
-    using DevExpress.Xpf.Editors.Popups;
-    using DevExpress.Xpf.Editors.Validation;
-    using DevExpress.Xpf.WindowsUI;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;

@@ -1,5 +1,4 @@
 using DevExpress.Mvvm.Native;
-using DevExpress.XtraRichEdit.Commands;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -11,8 +10,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
 using static Galvalia.Model.produit;
-using static Galvalia.Model.willstatus;
-using static Galvalia.Views.fichesuiviachatchiffrageViewmodel;
 
 namespace Galvalia.Views
 {

@@ -1,6 +1,4 @@
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Xpf.Docking;
-using DevExpress.Xpf.Docking.Base;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.Model;

@@ -1,7 +1,4 @@
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Docking;
-using DevExpress.Xpf.Docking.Base;
 using DevExpress.Xpf.Grid;
 using Galvalia.Common;
 using Galvalia.Model;

@@ -1,4 +1,3 @@
-using DevExpress.Xpo.Metadata.Helpers;
 using System;
 using System.Windows.Controls;
 

@@ -1,5 +1,4 @@
 using Dapper;
-using DevExpress.Xpf.CodeView;
 using FastReport;
 using FastReport.Export.Email;
 using FastReport.Export.Pdf;
@@ -16,6 +15,7 @@ using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
 using System.Data;
 using System.Collections.ObjectModel;
+using DevExpress.Xpf.CodeView;
 
 namespace Galvalia.Views
 {

@@ -1,3 +1,4 @@
+using Galvalia.Localization;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -5,10 +6,10 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.CodeView;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
+using DevExpress.Xpf.CodeView;
 
 namespace Galvalia.Views
 {

@@ -1,4 +1,3 @@
-using Syncfusion.UI.Xaml.Grid.Converter;
 using Syncfusion.Windows.Tools.Controls;
 using System;
 using System.Windows;

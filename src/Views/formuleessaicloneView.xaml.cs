@@ -2,7 +2,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Editors;
 using System;
 using System.Windows;
-using DevExpress.Spreadsheet;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -8,8 +8,6 @@ using System.Windows.Forms.Integration;
 using DevExpress.Xpf.Core;
 using Syncfusion.Windows.Tools.Controls;
 using DevExpress.Xpf.Editors;
-using Syncfusion.Data.Extensions;
-using Syncfusion.Windows.Tools.Converter;
 using Syncfusion.Windows.Tools;
 using System.Windows.Controls.Primitives;
 using System.Windows.Controls.Ribbon;
@@ -17,7 +15,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using Syncfusion.Windows.Controls.Input;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
 using Syncfusion.UI.Xaml.Grid;
 using System.Data.OleDb;
 

@@ -5,7 +5,6 @@ using DevExpress.Xpf.Grid;
 using Galvalia.Services;
 using Galvalia.ViewModels;
 using MimeKit;
-using Syncfusion.Linq;
 using System;
 using System.ComponentModel;
 using System.Net.Http;

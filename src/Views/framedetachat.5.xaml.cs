@@ -5,7 +5,6 @@ using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpo;
 using FastReport;
 using Galvalia.Model;
 using Galvalia.Properties;

@@ -1,7 +1,6 @@
 #pragma warning disable CS8602, CS8618
 using DevExpress.Data;
 using DevExpress.Mvvm.Native;
-using DevExpress.Utils.Filtering;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using Galvalia.Model;

@@ -1,6 +1,5 @@
 using System.Windows.Input;
 using DevExpress.Xpf.Grid;
-using DevExpress.XtraEditors;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
@@ -12,15 +11,6 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.XtraPrinting.Native;
-using DevExpress.XtraDataLayout;
-using IDCode;
-using DevExpress.Xpf.Printing;
-using DevExpress.Office.Utils;
-using DevExpress.XtraDataLayout.DragHelpers;
-using Xcconst;
-using Xcadmin;
-using DevExpress.XtraGrid;
 using DevExpress.Xpf.Editors.Helpers;
 using DevExpress.Xpf.Core;
 namespace Galvalia.Views
@@ -152,7 +142,7 @@ namespace Galvalia.Views
                     };
 
 
-                    mydbinit.Showwindow(new Galvalia.AppWindows.AchatWindows.historiqueproduitView(data));
+                    mydbinit.Showwindow(new historiqueproduitView(data));
                 }
 
             }

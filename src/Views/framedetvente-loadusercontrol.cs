@@ -4,7 +4,6 @@ using DevExpress.Xpf.Editors;
 using System.Windows;
 using DevExpress.Mvvm.Native;
 using System.Data.Common;
-using DevExpress.Xpf.Bars;
 using System.Windows.Controls;
 using Galvalia.Model;
 using Syncfusion.XlsIO;

@@ -21,12 +21,6 @@ namespace Galvalia.Views
     public partial class framedetvente : UserControl, INotifyPropertyChanged
     {
 
-        protected departmentContext mycontext { get; set; }
-        private object Entity { get; set; }
-        public ObservableCollection<produitsview> LookUpproduits { get; set; }
-        private Int64 Mydocumentid { get; set; }
-        private DateTime Mydocumentdate { get; set; }
-        public ObservableCollection<Detailvente> Listedets { get; set; }
         private void editdetcolor()
         {
             try

@@ -12,7 +12,6 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using System.Security.Principal;
 using Microsoft.EntityFrameworkCore;
-using DevExpress.Xpf.Core.Serialization;
 using System.ComponentModel;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;

@@ -1,4 +1,3 @@
-using DevExpress.Office.History;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
 using Galvalia.ViewModels;
@@ -6,7 +5,6 @@ using MailKit.Search;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.Win32;
-using mymodel.ModelView;
 using Syncfusion.XlsIO;
 using System;
 using System.Collections.ObjectModel;

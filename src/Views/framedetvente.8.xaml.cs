@@ -1,6 +1,5 @@
 using DevExpress.Mvvm.DataModel;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +11,6 @@ using Galvalia.Model;
 using Dapper;
 using IntPtr = System.IntPtr;
 using Syncfusion.Windows.Controls.Grid;
-using DevExpress.Xpf.Data;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.Views

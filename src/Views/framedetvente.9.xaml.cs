@@ -12,11 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using DevExpress.CodeParser;
-using DevExpress.Xpo;
-using DevExpress.XtraEditors;
-using DevExpress.XtraGrid;
-using DevExpress.XtraRichEdit.Commands;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.Windows.Tools;
 

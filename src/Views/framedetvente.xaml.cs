@@ -12,9 +12,7 @@ using System.Collections.ObjectModel;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Syncfusion.Data;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.LayoutControl;
-using Syncfusion.Data.Extensions;
 using System.Net.Http.Json;
 using Microsoft.VisualBasic;
 

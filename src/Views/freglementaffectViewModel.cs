@@ -1,6 +1,5 @@
 using Galvalia.Common;
 using Galvalia.Model;
-using MahApps.Metro.Controls.Dialogs;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -11,11 +10,9 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using System.Windows;
 using Microsoft.EntityFrameworkCore;
-using DevExpress.Xpo.DB.Helpers;
 using Syncfusion.XlsIO;
 using FastReport;
 using System.Data;
-using Syncfusion.XlsIO.Parser.Biff_Records;
 using Galvalia.ViewModels;
 using Syncfusion.Data;
 

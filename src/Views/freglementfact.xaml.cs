@@ -1,4 +1,3 @@
-using DevExpress.XtraEditors;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;

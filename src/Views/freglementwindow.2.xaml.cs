@@ -49,7 +49,7 @@ namespace Galvalia.Views {
                 // and return rows reuse whatever value the last invoice left here.
                 string libelletype = "";
                 switch (Myentity.typeid) {
-                    case (int)Typereglement.vers_Facture:
+                    case (int)Typereglement.Facture:
                         // A positive documentid means the payment points straight at one invoice
                         // and its amount is read from the header. Otherwise it is spread over
                         // several documents listed in freglementdet.
@@ -113,7 +113,7 @@ namespace Galvalia.Views {
                             var marrivage = ffacture.GetfactureInfo(mycontext.ffactures.AsNoTracking().Where(x=> x.fournisseurid == Myfournisseurid && listid.Contains(x.ffactureid)).OrderBy(x=> x.ffacturedate).ThenBy(x=> x.ffacturenumero)).ToList();
                             // Each detail line gives one row, so an invoice that appears in two
                             // lines shows twice with each partial amount.
-                            foreach (var ccdet in Listedets.Where(x => x.typeid == (int)Typereglement.vers_Facture)) {
+                            foreach (var ccdet in Listedets.Where(x => x.typeid == (int)Typereglement.Facture)) {
                                 if (ccdet.documentid > 0) {
                                     var mdoc = marrivage.Where(x => x.ffactureid == ccdet.documentid).FirstOrDefault();
                                     if (mdoc != null) {
@@ -146,7 +146,7 @@ namespace Galvalia.Views {
                             var listave = mycontext.favoirs.AsNoTracking().Where(x=> x.fournisseurid == Myfournisseurid && listavid.Contains(x.favoirid)).OrderBy(x=> x.favoirdate).ThenBy(x=> x.favoirnumero).ToList();
                             // Credit notes applied inside a multi-document payment count against
                             // it, so their amount is shown negated.
-                            foreach (var ccdet in Listedets.Where(x => x.typeid == (int)Typereglement.vers_AV)) {
+                            foreach (var ccdet in Listedets.Where(x => x.typeid == (int)Typereglement.Avoir)) {
                                 if (ccdet.documentid > 0) {
                                     var mdoc = listave.Where(x => x.favoirid == ccdet.documentid).FirstOrDefault();
 
@@ -171,7 +171,7 @@ namespace Galvalia.Views {
                         break;
                     // Delivery-note payments follow the same two paths as invoices, with returns
                     // (fbr) in place of credit notes.
-                    case (int)Typereglement.vers_BL:
+                    case (int)Typereglement.BL:
                          if (Myentity.documentid > 0) {
                             var docu = mycontext.fbls.Where(x => x.fournisseurid == Myfournisseurid && x.fblid == Myentity.documentid).FirstOrDefault();
 
@@ -262,7 +262,7 @@ namespace Galvalia.Views {
                             }
                         }
                         break;
-                    case (int)Typereglement.vers_BC:
+                    case (int)Typereglement.Commande:
                         if (Myentity.documentid > 0) {
                             var docu = mycontext.fcommandes.Where(x => x.fournisseurid == Myfournisseurid && x.fcommandeid == Myentity.documentid).FirstOrDefault();
 
@@ -308,7 +308,7 @@ namespace Galvalia.Views {
                     // rather than an offset.
                     case 99:
                         var listave_1 = mycontext.favoirs.AsNoTracking().Where(x => x.fournisseurid == Myfournisseurid && listavid.Contains(x.favoirid)).OrderBy(x => x.favoirdate).ThenBy(x => x.favoirnumero).ToList();
-                            foreach (var ccdet in Listedets.Where(x => x.typeid == (int)Typereglement.vers_AV)) {
+                            foreach (var ccdet in Listedets.Where(x => x.typeid == (int)Typereglement.Avoir)) {
                                 if (ccdet.documentid > 0) {
                                     var mdoc = listave_1.Where(x => x.favoirid == ccdet.documentid).FirstOrDefault();
                                     if (mdoc != null) {
@@ -334,7 +334,7 @@ namespace Galvalia.Views {
                     case 98:
                         List<fbr> listbr = mycontext.fbrs.AsNoTracking().Where(x => x.fournisseurid == Myfournisseurid && listavid.Contains(x.fbrid)).OrderBy(x => x.fbrdate).ThenBy(x => x.fbrnumero).ToList();
 
-                            foreach (var ccdet in Listedets.Where(x => x.typeid == (int)Typereglement.vers_BR)) {
+                            foreach (var ccdet in Listedets.Where(x => x.typeid == (int)Typereglement.Retour)) {
                                 if (ccdet.documentid > 0) {
                                     var mdoc = listbr.Where(x => x.fbrid == ccdet.documentid).FirstOrDefault();
                                     if (mdoc != null) {

@@ -15,7 +15,6 @@ using Microsoft.EntityFrameworkCore;
 using System.Runtime.CompilerServices;
 using DevExpress.Xpf.Editors;
 using System.Windows.Interop;
-using FastReport.Barcode;
 using System.Windows.Threading;
 using System.Net.Mail;
 

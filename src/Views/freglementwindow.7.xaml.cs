@@ -11,26 +11,22 @@
 // ReSharper disable UseStringInterpolation
 using System;
 using System.Windows; using System.ComponentModel; using System.ComponentModel.DataAnnotations; using System.Data; using System.Linq; using System.Text.RegularExpressions; using System.Windows.Forms; using System.Windows.Controls.Primitives; using System.IO; using System.IO.Ports; using System.Net.Mail; using System.Net; using System.Xaml; using System.Xml; using System.Net.Http; using System.Net.Http.Json; using System.Collections; using System.Collections.Generic; using System.Collections.ObjectModel;
-using System.Management; using Microsoft.Win32; using Microsoft.Xaml.Behaviors; using DocumentFormat.OpenXml; using DocumentFormat.OpenXml.Packaging; using DocumentFormat.OpenXml.Wordprocessing; using Microsoft.Office.Interop.Word; using System.Windows.Controls; using Syncfusion.UI.Xaml.Grid; using Syncfusion.Data.Extensions; using Syncfusion.UI.Xaml.TreeGrid; using FastReport.Data; using FastReport; using System.IO.IsolatedStorage; using Microsoft.EntityFrameworkCore.ChangeTracking; using System.Windows.Data; using System.Windows.Media.Animation; using System.Windows.Input; using Microsoft.EntityFrameworkCore; using System.Windows.Media; using Galvalia.ApiService; using DevExpress.Xpf.Editors.Filtering; using System.Text.Json; using Grpc.Core; using Microsoft.EntityFrameworkCore.SqlServer.Migrations.Internal;
+using System.Management; using Microsoft.Win32; using Microsoft.Xaml.Behaviors; using DocumentFormat.OpenXml; using DocumentFormat.OpenXml.Packaging; using DocumentFormat.OpenXml.Wordprocessing; using System.Windows.Controls; using Syncfusion.UI.Xaml.Grid; using FastReport; using System.IO.IsolatedStorage; using Microsoft.EntityFrameworkCore.ChangeTracking; using System.Windows.Data; using System.Windows.Media.Animation; using System.Windows.Input; using Microsoft.EntityFrameworkCore; using System.Windows.Media; using System.Text.Json;
 using Microsoft.EntityFrameworkCore.ChangeTracking.Internal;
 using Microsoft.Web.WebView2.Core;
 using DevExpress.Mvvm.CodeGenerators;
-using System.Web.UI.DataVisualization.Charting; using DevExpress.Utils.Taskbar.Core;
 using System.Windows.Threading;
-using WebSocketSharp;
-using WebSocketSharp.Net;
-using CommandParameter = DevExpress.Mvvm.UI.CommandParameter;
 using System.Linq.Expressions;
 using DevExpress.Mvvm.POCO;
 using System.Windows;
 
 using Galvalia.Model;
 
-using Microsoft.Xaml.Behaviors.Core;
 
 using Galvalia.Common;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.ChangeTracking.Internal;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 
 

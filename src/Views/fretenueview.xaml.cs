@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Core;
-using Dortatra.Helpers;
 using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.ViewModels;

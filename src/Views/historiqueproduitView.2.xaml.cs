@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
-using static Galvalia.Model.ConstConfig;
 
 namespace Galvalia.Views
 {
@@ -16,16 +15,7 @@ namespace Galvalia.Views
     /// </summary>
     public partial class historiqueproduitView : Window, INotifyPropertyChanged
     {
-        ObservableCollection<journalproduit> _detjournalproduit2s;
-        protected departmentContext mycontext { get;  set; }
-        public virtual DateTime? datedebut { get; set; }
-        public virtual DateTime? datefin { get; set; }
-        public virtual DateTime? heuredebut { get; set; }
-        public virtual DateTime? heurefin { get; set; }
-        public ObservableCollection<journalproduit> detjournalproduit2s{ get; set; }
-        public virtual long Myclientid { get; set; } = 0;
 
-        public Int64 Myproduitid { get; set; } = 0;
 
         /// <summary>
         /// Rebuilds the sales history of product Myproduitid from delivery-note lines and invoice

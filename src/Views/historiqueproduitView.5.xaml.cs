@@ -8,7 +8,6 @@ using Syncfusion.Windows.Shared;
 using System.Collections.Generic;
 using System.ComponentModel;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Editors.DataPager;
 
 
 namespace Galvalia.Views
@@ -129,8 +128,6 @@ namespace Galvalia.Views
         }
 
         public virtual DateTime Mydate { get; set; }
-        public long Myproduitid { get; set; }
-        public int Mytypeid { get; set; }
         public long Mydocumentid { get; set; }
         public string Mytitle { get; set; }
 

@@ -10,7 +10,6 @@ using System.Windows;
 using Microsoft.EntityFrameworkCore;
 using System.Windows.Controls;
 using System.Windows.Media.Media3D;
-using DevExpress.Xpo;
 
 namespace Galvalia.Views
 {
@@ -26,9 +25,13 @@ namespace Galvalia.Views
         private ObservableCollection<journalproduit> _detjournalproduits;
         private ObservableCollection<journalproduit> _detjournalproduit2s;
         private bool _isopen;
-        public long Myproduitid { get; set; }
+        public Int64 Myproduitid { get; set; } = 0;
         public int Mytypeid { get; set; }
 
+        /// <summary>
+        /// Declared to satisfy INotifyPropertyChanged, so WPF bindings can listen for property
+        /// changes on this window.
+        /// </summary>
         public event PropertyChangedEventHandler PropertyChanged;
 
         private void RaisePropertyChanged(string propertyName)
@@ -206,7 +209,7 @@ namespace Galvalia.Views
                 RaisePropertyChanged("detjournalproduit2s");
             }
         }
-        public virtual long Myclientid { get; set; }
+        public virtual long Myclientid { get; set; } = 0;
 
         public virtual long Myfournisseurid { get; set; }
 

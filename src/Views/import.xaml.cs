@@ -561,11 +561,11 @@ namespace Galvalia.Views
                         using FileStream inputStream = new FileStream(editorimport.Text, FileMode.Open);
                         if (ext.Contains("xlsx"))
                         {
-                            this.workbook.LoadDocument(inputStream, DocumentFormat.Xlsx);
+                            this.workbook.LoadDocument(inputStream, DevExpress.Spreadsheet.DocumentFormat.Xlsx);
                         }
                         else
                         {
-                            this.workbook.LoadDocument(inputStream, DocumentFormat.Csv);
+                            this.workbook.LoadDocument(inputStream, DevExpress.Spreadsheet.DocumentFormat.Csv);
                         }
 
                         CellRange usedRange = this.workbook.Worksheets[0].GetUsedRange();

@@ -558,7 +558,7 @@ namespace Galvalia.Views
                 var lstblsp = mycontext.detfbls.AsNoTracking().Where(x => lsfbls.Contains(x.fblid) && x.siteid == 100);
                 // Per-note totals are built from the detail lines: vtaxe1 goes into totaldc,
                 // vtaxe2 into totalfodec, vtva into totaltva, and totalttcnet into totalttc.
-                var gbp = lstblsp.GroupBy(v => new fo<long>(v.fblid)).Select(x => new ParentTestData()
+                var gbp = lstblsp.GroupBy(v => new { v.fblid }).Select(x => new ParentTestData()
                 {
                     id = x.Key.fblid,
                     totalht = x.Sum(j => j.totalht),
@@ -591,7 +591,7 @@ namespace Galvalia.Views
                 // This is one parent row per supplier, with the sums of its notes. The date and
                 // name come from the first note in the group, so the parent date is only one
                 // sample of its children's dates.
-                var ppv = mpv.GroupBy(v => new fp<long>(v.fournisseurid)).Select(x => new ParentTestData()
+                var ppv = mpv.GroupBy(v => new { v.fournisseurid }).Select(x => new ParentTestData()
                 {
                     fournisseurid = x.Key.fournisseurid,
                     raison = x.FirstOrDefault().raison,
@@ -669,7 +669,7 @@ namespace Galvalia.Views
                 // As for delivery notes, only siteid 100 detail rows count toward the totals, and
                 // a return note without them is not listed.
                 var lstblsp = mycontext.detfbrs.AsNoTracking().Where(x => lsfbrs.Contains(x.fbrid) && x.siteid == 100);
-                var gbp = lstblsp.GroupBy(v => new fq<long>(v.fbrid)).Select(x => new ParentTestData()
+                var gbp = lstblsp.GroupBy(v => new { v.fbrid }).Select(x => new ParentTestData()
                 {
                     id = x.Key.fbrid,
                     totalht = x.Sum(j => j.totalht),
@@ -696,7 +696,7 @@ namespace Galvalia.Views
                     fournisseurcode = l3.fournisseurcode,
                     numero = h.l1.fbrnumero
                 });
-                var ppv = mpv.GroupBy(v => new fp<long>(v.fournisseurid)).Select(x => new ParentTestData()
+                var ppv = mpv.GroupBy(v => new { v.fournisseurid }).Select(x => new ParentTestData()
                 {
                     fournisseurid = x.Key.fournisseurid,
                     raison = x.FirstOrDefault().raison,

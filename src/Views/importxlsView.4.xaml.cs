@@ -4,17 +4,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Data;
 using System.Windows.Controls.Primitives;
-using Demoo;
 using System.Net.Http;
 using System.Text.Json;
 using Galvalia.Model;
 using DevExpress.Xpf.Editors;
 using Syncfusion.XlsIO;
-using Syncfusion.Data.Extensions;
-using DevExpress.Export;
 using DevExpress.Data;
 using DevExpress.Mvvm.Collections;
-using DevExpress.XtraPrinting;
 namespace Galvalia.Views
 {
     /// <summary>
@@ -22,7 +18,6 @@ namespace Galvalia.Views
     /// </summary>
     public partial class importxlsView : Window
     {
-        public string tablename { get; set; }
         /// <summary>
         /// Turns a sheet label into the id of the record with the same text in the table named by
         /// tablename. It returns the id on a match, 0 when the table is known but nothing matches,

@@ -1,14 +1,8 @@
-using AutoCompleteTextBox.Editors;
-using Renvelio.Views.setting;
-using DevExpress.Spreadsheet;
 using DevExpress.Utils;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.CodeView;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.ExpressionEditor;
 using DevExpress.Xpf.Grid;
 using FastReport;
-using FastReport.Data;
 using Galvalia.Model;
 using MahApps.Metro.Controls;
 using Microsoft.EntityFrameworkCore;

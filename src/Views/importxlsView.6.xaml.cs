@@ -1,6 +1,4 @@
-using DevExpress.CodeParser;
 using DevExpress.Mvvm.Native;
-using DevExpress.Spreadsheet;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using Galvalia.Model;
@@ -12,12 +10,9 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using Syncfusion.XlsIO;
-using Application = Microsoft.Office.Interop.Excel.Application;
 using Microsoft.Win32;
 using System.IO;
-using DevExpress.Xpf.Printing;
 using MailKit;
-using DevExpress.Utils.Extensions;
 
 namespace Galvalia.Views
 {

@@ -16,8 +16,6 @@ using System.Net.Mail;
 using System.Windows.Media.Converters;
 using Syncfusion.XlsIO;
 using System.Linq;
-using DevExpress.XtraSpreadsheet.Commands;
-using DevExpress.Xpo.DB.Helpers;
 using DevExpress.Mvvm.Native;
 using Galvalia.Model;
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Dynamic;
-using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.Native;
@@ -13,19 +12,14 @@ using System.Windows.Interop;
 using Microsoft.Win32;
 using System.Net.Http;
 using DevExpress.Mvvm.DataAnnotations;
-using Syncfusion.XlsIO.Implementation.XmlSerialization;
 using Syncfusion.XlsIO;
 
-using DevExpress.Data.Linq;
 using DevExpress.Xpf.Editors;
 using System.Windows;
 using DevExpress.Data;
-using DevExpress.Xpf.Utils;
-using DevExpress.CodeParser;
 using static Microsoft.EntityFrameworkCore.DbLoggerCategory;
 using System.Security.Policy;
 using System.Security.AccessControl;
-using DevExpress.Xpo;
 using System.Windows.Controls;
 
 namespace Galvalia.Views

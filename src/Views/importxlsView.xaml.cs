@@ -16,7 +16,6 @@ using System.Management;
 using Path = System.IO.Path;
 using MahApps.Metro.Controls;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Utils;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using Galvalia.Model;
@@ -24,16 +23,12 @@ using Galvalia.Properties;
 using System.Reflection;
 using s = System.Windows.Forms;
 using DevExpress.Mvvm.Native;
-using DevExpress.ClipboardSource.SpreadsheetML;
 using static Galvalia.Views.importxlsView;
 using System.Xml.Linq;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.XlsIO.Parser.Biff_Records;
-using DevExpress.XtraRichEdit.Layout;
 using Microsoft.Win32;
 using Microsoft.EntityFrameworkCore;
 using MimeKit.Cryptography;
-using DevExpress.XtraRichEdit.Import.Rtf;
 using System.Security.Policy;
 
 namespace Galvalia.Views

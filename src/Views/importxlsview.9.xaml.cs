@@ -1,7 +1,4 @@
-using DevExpress.Data.Extensions;
 using DevExpress.Utils;
-using DevExpress.Utils.Extensions;
-using DevExpress.XtraEditors;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;

@@ -6,27 +6,20 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
-using static Galvalia.Utility.Dialogs;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.Model;
-using DevExpress.Xpf.LayoutControl;
 using MaterialDesignThemes.Wpf;
 using Microsoft.VisualBasic;
 using Syncfusion.Windows.Shared;
 using Syncfusion.XlsIO;
-using Syncfusion.Data.Extensions;
 using System.Windows.Threading;
 
 using Microsoft.Win32;
 using DevExpress.Data;
 using static System.Net.Mime.MediaTypeNames;
 using System.Windows.Input;
-using DevExpress.Xpf.NavBar;
-using DevExpress.Xpo;
 using Dapper;
 using mvp_xlsexport = Galvalia.Model;
-using DevExpress.XtraReports.Native;
-using DevExpress.XtraPrinting.Native;
 using System.Data.Common;
 
 namespace Galvalia.Views

@@ -3,8 +3,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using Galvalia.ViewModels;
-using Microsoft.Xaml.Behaviors.Core;
-using Syncfusion.UI.Xaml.Editors;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -1,4 +1,3 @@
-using DevExpress.Xpo;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;

@@ -1,8 +1,4 @@
 using System;
-using Catalog;
-using DevExpress.Xpf.Printing;
-using DevExpress.XtraPrinting;
-using DevExpress.XtraRichEdit;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
 using System.Windows;

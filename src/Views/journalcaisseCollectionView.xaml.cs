@@ -1,5 +1,4 @@
 using DevExpress.Data;
-using DevExpress.Data.Linq;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Microsoft.EntityFrameworkCore;
@@ -135,7 +134,7 @@ namespace Galvalia.Views
                 // recreated.
                 if (gridControl.Columns == null || !gridControl.Columns.Any())
                 {
-                    var mylistmasterviews = modGlobalVariable.mydbinit.GetListMasterview("journalcaisseCollectionView", mycontext);
+                    var mylistmasterviews = mydbinit.GetListMasterview("journalcaisseCollectionView", mycontext);
                     int vmasterviewid = 0;
                     // If the user has no saved master view, the code looks for the class row by
                     // libelle. It creates that row and a public "Standard" view only when the
@@ -163,7 +162,7 @@ namespace Galvalia.Views
                             }
                             // If the class row already exists but no view is returned,
                             // vmasterviewid stays 0 and Affectcolumns is called with 0.
-                            mylistmasterviews = modGlobalVariable.mydbinit.GetListMasterview("journalcaisseCollectionView", mycontext);
+                            mylistmasterviews = mydbinit.GetListMasterview("journalcaisseCollectionView", mycontext);
                             if (mylistmasterviews != null && mylistmasterviews.Any())
                             {
                                 vmasterviewid = mylistmasterviews.FirstOrDefault().masterviewid;
@@ -213,7 +212,7 @@ namespace Galvalia.Views
         {
             try
             {
-                var mastervue = modGlobalVariable.mydbinit.GetMasterview(classename, viewid, mycontext);
+                var mastervue = mydbinit.GetMasterview(classename, viewid, mycontext);
                 if (mastervue != null)
                 {
                     // The mapping is inverted from the flag name: allowfiltermulticolumn true
@@ -611,7 +610,7 @@ namespace Galvalia.Views
             {
                 // Printing requires the "printjournalcaisse" right. Any failure while checking the
                 // right also cancels the print.
-                if (!GlobalVariableBase.mydbinit.verifdroitbyname("printjournalcaisse")) { return; }
+                if (!mydbinit.verifdroitbyname("printjournalcaisse")) { return; }
             }
             catch (Exception ex)
             {
@@ -625,7 +624,7 @@ namespace Galvalia.Views
                 {
                     return;
                 }
-                GlobalVariableBase.mycalcul.printjournalcaisse(selectedrow.journalcaisseid, false);
+                mycalcul.printjournalcaisse(selectedrow.journalcaisseid, false);
             }
             catch (Exception ex)
             {
@@ -649,7 +648,7 @@ namespace Galvalia.Views
                 myclasse.ParentViewModel = this;
                 EditMasterView frmedit = new EditMasterView();
                 frmedit.DataContext = myclasse;
-                ViewModels.DevAVDbViewModel.DefaultMenu.Showdetail(new ViewModels.TabItem(frmedit, "MasterViewjournalcaisse", vcle));
+                ViewModels.DevAVDbViewModel.DefaultMenu.Showdetail(new Galvalia.TabItem(frmedit, "MasterViewjournalcaisse", vcle));
             }
             catch (Exception ex)
             {
@@ -665,7 +664,7 @@ namespace Galvalia.Views
             {
                 try
                 {
-                    if (!GlobalVariableBase.mydbinit.verifdroitbyname("printjournalcaisse")) { return; }
+                    if (!mydbinit.verifdroitbyname("printjournalcaisse")) { return; }
                 }
                 catch (Exception ex)
                 {
@@ -675,7 +674,7 @@ namespace Galvalia.Views
                 // apply to what is printed.
                 ObservableCollection<journalcaisse> mylistobj = new ObservableCollection<journalcaisse>((gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as journalcaisse).ToList());
                 // The current date range is passed along with the rows for the report.
-                GlobalVariableBase.mycalcul.printlistjournalcaisse(mylistobj, datedebut, datefin);
+                mycalcul.printlistjournalcaisse(mylistobj, datedebut, datefin);
             }
             catch (Exception ex)
             {
@@ -745,7 +744,7 @@ namespace Galvalia.Views
                 try
                 {
                     // Exporting requires the "exportjournalcaisse" right.
-                    if (!GlobalVariableBase.mydbinit.verifdroitbyname("exportjournalcaisse")) { return; }
+                    if (!mydbinit.verifdroitbyname("exportjournalcaisse")) { return; }
                 }
                 catch (Exception ex)
                 {

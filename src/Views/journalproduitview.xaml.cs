@@ -2,7 +2,6 @@ using DevExpress.Xpf.Core;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
-using Syncfusion.XlsIO.Parser.Biff_Records;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;

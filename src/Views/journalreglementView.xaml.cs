@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;
 using Syncfusion.Data;
-using Syncfusion.Data.Extensions;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.UI.Xaml.Grid.Helpers;
 using Syncfusion.UI.Xaml.ScrollAxis;
@@ -218,7 +217,7 @@ namespace Galvalia.Views
             {
                 // A null value or an id of 0 means no supplier is chosen, so nothing is loaded.
                 if (lookfrs.EditValue == null || lookfrs.EditValue.ToString() == "0") return;
-                var ttmodel = (base.DataContext as clonageViewModel);
+                var ttmodel = (base.DataContext as journalreglementViewModel);
                 // The supplier id goes in the second argument, with 0 in the customer position.
                 ttmodel.afficherdocument(0, (long)lookfrs.EditValue);
             }

@@ -1,20 +1,12 @@
 using DevExpress.Xpf.Grid.TreeList;
-using DevExpress.Xpf.PivotGrid.PrefilterDialog;
-using DevExpress.XtraScheduler.Internal;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.DataVisualization;
 using Microsoft.VisualBasic.CompilerServices;
-using static Syncfusion.UI.Xaml.Grid.GridSummaryColumn;
 using System.Reflection.Metadata;
-using Syncfusion.XlsIO.FileFormat_Structures;
-using DevExpress.Xpf.Mvvm.Services;
-using DevExpress.XtraReports.UI;
 using FastReport;
 using System.ComponentModel.DataAnnotations;
 using System.Windows.Automation.Peers;
-using DevExpress.Xpf.LayoutControl;
 
 namespace Galvalia.Views
 {

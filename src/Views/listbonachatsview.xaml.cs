@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Management;
 using System.Windows.Markup;
-using DevExpress.XtraPrinting.Shape.Native;
 
 namespace Galvalia.Views
 {

@@ -16,7 +16,6 @@ using Galvalia.ViewModels;
 using System.Collections.Concurrent;
 using DevExpress.Mvvm.Xpf;
 using Microsoft.EntityFrameworkCore;
-using String_Resources;
 
 using Galvalia.Views.Caisse;
 

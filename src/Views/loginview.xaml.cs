@@ -11,8 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using DevExpress.Xpo.DB;
-using static Galvalia.AutoUpdater;
 
 namespace Galvalia.Views
 {

@@ -17,27 +17,20 @@ using Microsoft.EntityFrameworkCore.Migrations;
 using Galvalia.Common;
 using Microsoft.EntityFrameworkCore;
 using System;
-using Syncfusion.SfSkinManager;
 using Syncfusion.XlsIO;
 using System.Linq;
-using Syncfusion.XlsxIO;
 using Syncfusion.UI.Xaml.Grid;
 using DevExpress.Xpf.Grid;
 using Syncfusion.Windows.Shared;
 using System.Windows.Controls.Primitives;
 using System.Windows.Forms;
 using MahApps.Metro.Controls;
-using Syncfusion.PivotAnalysis.CalculatedField;
-using static Galvalia.Common.FolderWirch;
-using static Galvalia.Common.CheckFile;
 using Syncfusion;
 using Microsoft.Win32;
 using DevExpress.Xpf.Editors;
-using Syncfusion.XlsIO.Parser.Biff_Records;
 using Syncfusion.Windows.Controls.Grid;
 using System.Net.Http.Json;
 using System.Diagnostics.Metrics;
-using DevExpress.CodeParser;
 using System.Runtime.CompilerServices;
 using DevExpress.Utils;
 using System.Windows.Media.Animation;
@@ -648,9 +641,9 @@ namespace Galvalia.Views
                     // saisiegridrow picks the window-style entry view; otherwise the standard
                     // invoice view is used.
                     if (mydbinit.saisiegridrow)
-                        cfactureViewModel.DefaultMenu.Showdetail(new TabItem(new cfacturewindowView(vm) { DataContext = vm }, String.Format("Facture Vente N° {0}", number), docname));
+                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cfacturewindowView(vm) { DataContext = vm }, String.Format("Facture Vente N° {0}", number), docname));
                     else
-                        cfactureViewModel.DefaultMenu.Showdetail(new TabItem(new cfactureView() { DataContext = vm }, String.Format("Facture Vente N° {0}", number), docname));
+                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cfactureView() { DataContext = vm }, String.Format("Facture Vente N° {0}", number), docname));
                 }
                 // Runs after any outcome of the switch except the early returns, including when
                 // the transaction failed.

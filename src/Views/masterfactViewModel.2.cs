@@ -10,8 +10,6 @@ namespace Galvalia.Views {
     using System.Windows.Controls;
     using Galvalia.Model;
     using Galvalia.ViewModels;
-    using static DevExpress.Data.Access.ConnectionForm;
-    using DevExpress.Utils.Extensions;
 
     public partial class masterfactViewModel : ViewModelBase {
       
@@ -29,7 +27,7 @@ namespace Galvalia.Views {
                 // Mymodeid throws and lands in the outer catch.
                 decimal timbre = (mode.istimbre == true) ? 0 : mydbinit.mysociete.droittimbre;
                 // avs is read from the mode here but nothing below uses it.
-                bool avs = mode.avsurimpot;
+                decimal avs = mode.avsurimpot;
               
                 long id = 0;
                
@@ -351,10 +349,10 @@ namespace Galvalia.Views {
                         // The saisiegridrow setting chooses between the grid-entry window and the
                         // standard credit note view. Both share the same view model.
                         if (mydbinit.saisiegridrow) {
-                            DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cavoirwindowView(avoirViewModel) { DataContext = avoirViewModel },
+                            DevAVDbViewModel.DefaultMenu.Showdetail(new Galvalia.TabItem(new cavoirwindowView(avoirViewModel) { DataContext = avoirViewModel },
                            $"Avoir Vente N° {id}", parentPrimaryKey, null));
                         } else {
-                            DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cavoirView { DataContext = avoirViewModel },
+                            DevAVDbViewModel.DefaultMenu.Showdetail(new Galvalia.TabItem(new cavoirView { DataContext = avoirViewModel },
                            $"Avoir Vente N° {id}", parentPrimaryKey, null));
                         }
                            

@@ -1,19 +1,13 @@
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Xpo;
-using DevExpress.Xpo.DB;
-using Velrivel.Main;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;
-using WelraNia.Main;
 using System.Windows.Controls;
-using DevExpress.Xpo.Helpers;
 using System.IO;
 using DevExpress.Xpf.Core.Native;
 using System.Windows.Forms;
-using DevExpress.Utils.Filtering.Internal;
 using Microsoft.Win32;
 
 namespace Galvalia.Views
@@ -34,7 +28,7 @@ namespace Galvalia.Views
 
                 if (mymodepiece.istimbre == false)
                 {
-                    bool droittimbre = mydbinit.mysociete.droittimbre;
+                    decimal droittimbre = mydbinit.mysociete.droittimbre;
                 }
                 if (Mytypecommandeid > 0)
                 {
@@ -549,7 +543,7 @@ namespace Galvalia.Views
 
                 if (mymodepiece.istimbre == false)
                 {
-                    bool droittimbre = mydbinit.mysociete.droittimbre;
+                    decimal droittimbre = mydbinit.mysociete.droittimbre;
                 }
                 int? inttype = null;
                 if (Mytypecommandeid > 0)

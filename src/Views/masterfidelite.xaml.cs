@@ -4,14 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Galvalia.Views;
 using Galvalia.ViewModels;
-using Syncfusion.UI.Xaml.Controls.Notification;
 using System.Windows.Automation.Peers;
-using DevExpress.Xpf.Bars;
 using System.Windows.Threading;
-using DevExpress.Xpf.Docking;
 using Syncfusion.Windows.Shared;
 using DevExpress.Xpf.Core;
-using static DevExpress.Utils.Paint.XPaint;
 
 namespace Galvalia.Views
 {

@@ -6,10 +6,7 @@ using Syncfusion.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.Data.Model;
-using Syncfusion.Data.Extensions;
 using Syncfusion.Data;
-using DevExpress.Xpo;
 using Dapper;
 
 namespace Galvalia.Views

@@ -1,5 +1,4 @@
 using DevExpress.Mvvm;
-using Syncfusion.UI.Xaml.DataForm;
 using Syncfusion.UI.Xaml.Grid;
 using System.Windows;
 using System.Windows.Controls;
@@ -8,16 +7,12 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.UI.Xaml.Charts;
-using Syncfusion.Charts;
 using Galvalia.Model;
 using System.ServiceProcess;
 using DevExpress.Mvvm.Native;
 using MessageBox = System.Windows.MessageBox;
 using Syncfusion.Windows.Controls;
-using DevExpress.Bim.DataUpdate;
-using Syncfusion.DocIO.DLS;
 using Syncfusion.Windows.Shared;
-using DevExpress.CodeParser;
 using Dapper;
 
 namespace Galvalia.Views

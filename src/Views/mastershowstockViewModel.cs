@@ -5,17 +5,13 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Xpo;
 using DevExpress.Data;
 using DevExpress.Data.Filtering;
-using DevExpress.Data.Linq;
-using DevExpress.Data.Linq.Helpers;
 using DevExpress.Mvvm.POCO;
 using DevExpress.Mvvm.DataAnnotations;
 using System.ComponentModel.DataAnnotations;
 using System.Data;
 using Dapper;
-using DevExpress.XtraEditors;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.Views

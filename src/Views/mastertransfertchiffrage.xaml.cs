@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpo;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -35,22 +35,22 @@ namespace Galvalia.Views
                 // value keeps the French headers set in the XAML.
                 if (mydbinit.langueid == 1)
                 {
-                    Myvente.Header = Galvalia.Views.Viewarabe.Caisse;
-                    mystock.Header = Galvalia.Views.Viewarabe.Stock;
-                    Myclient.Header = Galvalia.Views.Viewarabe.Client;
-                    myarticle.Header = Galvalia.Views.Viewarabe.Article;
-                    myfournisseur.Header = Galvalia.Views.Viewarabe.Fournisseur;
-                    myjournalprod.Header = Galvalia.Views.Viewarabe.JournalProduit;
-                    mycloture.Header = Galvalia.Views.Viewarabe.Cloture;
-                    myedition.Header = Galvalia.Views.Viewarabe.Barcode;
-                    journalcloture.Header = Galvalia.Views.Viewarabe.JournalCaisse;
-                    myvendeur.Header = Galvalia.Views.Viewarabe.Vendeur;
-                    myfbl.Header = Galvalia.Views.Viewarabe.Reception;
-                    mycticket.Header = Galvalia.Views.Viewarabe.Tickets;
-                    myetatjournee.Header = Galvalia.Views.Viewarabe.EtatJournee;
-                    myconfig.Header = Galvalia.Views.Viewarabe.Configuration;
-                    mydepense.Header = Galvalia.Views.Viewarabe.Depense;
-                    releveclt.Header = Galvalia.Views.Viewarabe.RelevesClients;
+                    Myvente.Header = Galvalia.Viewarabe.Caisse;
+                    mystock.Header = Galvalia.Viewarabe.Stock;
+                    Myclient.Header = Galvalia.Viewarabe.Client;
+                    myarticle.Header = Galvalia.Viewarabe.Article;
+                    myfournisseur.Header = Galvalia.Viewarabe.Fournisseur;
+                    myjournalprod.Header = Galvalia.Viewarabe.JournalProduit;
+                    mycloture.Header = Galvalia.Viewarabe.Cloture;
+                    myedition.Header = Galvalia.Viewarabe.Barcode;
+                    journalcloture.Header = Galvalia.Viewarabe.JournalCaisse;
+                    myvendeur.Header = Galvalia.Viewarabe.Vendeur;
+                    myfbl.Header = Galvalia.Viewarabe.Reception;
+                    mycticket.Header = Galvalia.Viewarabe.Tickets;
+                    myetatjournee.Header = Galvalia.Viewarabe.EtatJournee;
+                    myconfig.Header = Galvalia.Viewarabe.Configuration;
+                    mydepense.Header = Galvalia.Viewarabe.Depense;
+                    releveclt.Header = Galvalia.Viewarabe.RelevesClients;
                 }
 
 

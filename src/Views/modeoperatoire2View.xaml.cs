@@ -1,3 +1,4 @@
+using Galvalia.Localization;
 using DevExpress.Data.Filtering;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
@@ -18,6 +19,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 
 

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.Views
 {

@@ -2,7 +2,6 @@ using Galvalia.Model;
 using Galvalia.Services;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.XlsIO.Parser.Biff_Records;
 using System;
 using System.Windows;
 using System.Windows.Controls;

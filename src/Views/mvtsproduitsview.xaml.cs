@@ -18,7 +18,6 @@ using System.IO;
 using DevExpress.Xpf.Editors;
 using Galvalia.ViewModels;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.LayoutControl;
 using System.Windows.Controls.Primitives;
 using Syncfusion.Windows.Controls;
 using System.Drawing.Printing;

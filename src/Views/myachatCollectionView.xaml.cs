@@ -1,6 +1,5 @@
 namespace Galvalia.Views
 {
-    using DevExpress.Spreadsheet;
     using DevExpress.Utils;
     using DevExpress.Xpf.Core;
     using DevExpress.Xpf.Grid;

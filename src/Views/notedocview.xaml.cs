@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using DevExpress.Data.Filtering;
 using DevExpress.Mvvm.DataModel;
-using DevExpress.Xpf.Data;
 using Galvalia.Model;
 using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 

@@ -1,7 +1,5 @@
 using DevExpress.Data;
 using DevExpress.Data.Filtering;
-using DevExpress.Data.Linq;
-using DevExpress.Data.Linq.Helpers;
 using DevExpress.Xpf.Grid;
 using System;
 using System.Windows;

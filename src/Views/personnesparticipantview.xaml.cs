@@ -1,6 +1,6 @@
-using DevExpress.XtraRichEdit.Import.OpenXml;
 using Microsoft.EntityFrameworkCore;
 using System;
+using MvvmHelpers;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,15 +1,12 @@
 using DevExpress.Xpf.Grid;
-using DevExpress.XtraRichEdit.Import.OpenXml;
 using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Syncfusion.Windows.Tools.Controls;
 using DevExpress.Data;
-using DevExpress.XtraPrinting;
 using Syncfusion.UI.Xaml.Grid;
 using Microsoft.EntityFrameworkCore;
-using static Galvalia.Model.nomenclatureresouce;
 
 namespace Galvalia.Views
 {
@@ -56,7 +53,7 @@ namespace Galvalia.Views
                     // The total cost cell is computed from the bill-of-materials lines of the
                     // row's nomenclatureid rather than taken from the bound value. Each cell draw
                     // runs a query.
-                    var somme = mydbinit.mycontext.nomenclaturedets.AsNoTracking().Where(v => v.nomenclatureid == (long)gridControl.GetCellValue(e.RowHandle, "nomenclatureid")).GetfichesuivedetInfo().Sum(v => v.cout);
+                    var somme = Galvalia.Model.nomenclaturedet.GetfichesuivedetInfo(mydbinit.mycontext.nomenclaturedets.AsNoTracking().Where(v => v.nomenclatureid == (long)gridControl.GetCellValue(e.RowHandle, "nomenclatureid"))).Sum(v => v.cout);
 
                     // The value is formatted with three decimals, for example 12.5 shows as
                     // "12.500".
@@ -64,7 +61,7 @@ namespace Galvalia.Views
                 }
                 else  if (e.Column.FieldName.Equals("coutunitaire"))
                 {
-                    var somme = mydbinit.mycontext.nomenclaturedets.AsNoTracking().Where(v => v.nomenclatureid == (long)gridControl.GetCellValue(e.RowHandle, "nomenclatureid")).GetfichesuivedetInfo().Sum(v => v.coutunitaire);
+                    var somme = Galvalia.Model.nomenclaturedet.GetfichesuivedetInfo(mydbinit.mycontext.nomenclaturedets.AsNoTracking().Where(v => v.nomenclatureid == (long)gridControl.GetCellValue(e.RowHandle, "nomenclatureid"))).Sum(v => v.coutunitaire);
 
                     e.DisplayText = somme.ToString("0.000");
                 } 

@@ -1,24 +1,14 @@
 using DevExpress.Mvvm.Native;
-using DevExpress.XtraEditors;
-using DevExpress.XtraPrinting;
-using DevExpress.XtraPrinting.BarCode;
-using DevExpress.XtraSplashScreen;
 using DsxGridCtrl;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCoreShared.Tools;
-using OfficeOpenXml;
 using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using Syncfusion.XlsIO.Implementation.XmlSerialization;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using WpfDatagrid.View;
-using WpfReporting;
 using SimpleButton = DevExpress.Xpf.Core.SimpleButton;
 
 namespace Galvalia.Views

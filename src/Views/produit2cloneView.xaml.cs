@@ -1,3 +1,4 @@
+using Galvalia.Localization;
 using System;
 using DevExpress.Xpf.Grid;
  using DevExpress.Mvvm;

@@ -11,7 +11,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel;
-using DevExpress.Spreadsheet;
 using System.Reflection;
 
 namespace Galvalia.Views

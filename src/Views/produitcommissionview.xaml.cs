@@ -4,10 +4,6 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.LookUp;
 using Galvalia.Model;
 using Galvalia.ViewModels;
-using mywpf;
-using mywpf.Achat;
-using mywpf.Finance;
-using Syncfusion.Data.Extensions;
 using Syncfusion.Windows.Shared;
 using Syncfusion.Windows.Tools.Controls;
 using System;
@@ -16,7 +12,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using static Syncfusion.Windows.Shared.Util;
 
 namespace Galvalia.Views
 {

@@ -4,7 +4,6 @@ using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Win32;
-using Syncfusion.Data.Extensions;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.ObjectModel;

@@ -1,6 +1,5 @@
 using Galvalia.Model;
 using Galvalia.ViewModels;
-using Syncfusion.Data.Extensions;
 using System;
 using System.Linq.Expressions;
 using System.Windows;

@@ -1,3 +1,4 @@
+using Galvalia.Localization;
 using DevExpress.Mvvm.UI;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;

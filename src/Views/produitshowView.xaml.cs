@@ -1,5 +1,3 @@
-using device;
-using DevExpress.Xpo.DB.Helpers;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Win32;

@@ -8,14 +8,8 @@ using DevExpress.Xpf.Core;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using DevExpress.Xpf.Grid;
-using static Galvalia.Commun.EasyEncrypt;
 using System.Net.Http.Json;
-using static HttpCommandProgressLib.CustomHttpCommand;
-using HttpCommandProgressLib;
 using System;
-using static Galvalia.Commun.Utility;
-using static Galvalia.Commun.ItelemmWebService;
-using Syncfusion.SfGrid.WPF;
 using System.ComponentModel;
 using System.Linq.Expressions;
 
@@ -56,7 +50,7 @@ namespace Galvalia.Views
 
                 if (Selectedfamilles is not null)
                 {
-                    foreach (var row in Selectedfamilles)
+                    foreach (Galvalia.Model.famille row in Selectedfamilles)
                     {
                         distfamilleid.Add(row.familleid);
                     }
@@ -65,7 +59,7 @@ namespace Galvalia.Views
                 bool issousfamille = true;
                 if (Selectedsousfamilles is not null)
                 {
-                    foreach (var row in Selectedsousfamilles)
+                    foreach (Galvalia.Model.sousfamille row in Selectedsousfamilles)
                     {
                         distsousfamilleid.Add(row.sousfamilleid);
                     }
@@ -74,7 +68,7 @@ namespace Galvalia.Views
                 bool issaison = true;
                 if (Selectedsaisons is not null)
                 {
-                    foreach (var row in Selectedsaisons)
+                    foreach (Galvalia.Model.category4 row in Selectedsaisons)
                     {
                         distsaisons.Add(row.category4id);
                     }
@@ -83,7 +77,7 @@ namespace Galvalia.Views
                 bool israyon = true;
                 if (Selectedrayons is not null)
                 {
-                    foreach (var row in Selectedrayons)
+                    foreach (Galvalia.Model.category row in Selectedrayons)
                     {
                         distrayons.Add(row.categoryid);
                     }
@@ -92,7 +86,7 @@ namespace Galvalia.Views
                 bool iscategorieweb = true;
                 if (Selectedcategorywebs is not null)
                 {
-                    foreach (var row in Selectedcategorywebs)
+                    foreach (Galvalia.Model.categorieweb row in Selectedcategorywebs)
                     {
                         distcategoriewebid.Add(row.categoriewebid);
                     }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -822,13 +823,13 @@ namespace Galvalia.Views
             }
         }
         /// <summary>
-        /// Nothing is sent unless the selected type is checked and the user confirms.
+        /// Nothing is sent unless a type is selected and the user confirms.
         /// </summary>
         private async void btupdate_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                if (selectedType.isCheck == false)
+                if (selectedType == null)
                 {
                     return;
                 }
@@ -837,21 +838,13 @@ namespace Galvalia.Views
                     return;
             
 
-                // The category chosen on the synthese1 panel is captured before sending, because
+                // The category chosen on the category lookup is captured before sending, because
                 // type 3 needs it.
-                selectedcategory = synthese1.selectedcategory;
+                selectedcategory = Selectedcategory;
 
                 this.Cursor = Cursors.Wait;
-                // When no shop type is set, the default is WooCommerce.
-                if (mycontext.commercial.myboutique == null)
-                    sendproductwoocommerce();
-                else
-                {
-                    if(mycontext.commercial.myboutique == typeboutique.shopify)
-                        sendproductshopify();
-                    else
-                        sendproductwoocommerce();
-                }
+                // The shop comes from mydbinit.modewebApi: 3 or 4 Shopify, any other WooCommerce.
+                sendproductexception();
                 
                 // The send methods return at their first await, so the cursor is reset while the
                 // upload is still running.

@@ -489,7 +489,7 @@ namespace Galvalia.Views
                 switch (senderTag.ToString())
                 {
                     case "1":
-                        btupdate2_Click(sender, null);
+                        btupdate_Click(sender, null);
                         break;
                     case "2":
                         btupdateprix_Click(sender, null);

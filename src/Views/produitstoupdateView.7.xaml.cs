@@ -243,4 +243,12 @@ namespace Galvalia.Views
         }
     }
 
+    /// <summary>
+    /// Element types of the screen (ElementToAdded.typeid): 0 is "Produits".
+    /// </summary>
+    public enum typeadd
+    {
+        Product = 0
+    }
+
 }

@@ -15,7 +15,6 @@ using System.Data.Common;
 using System.Windows.Media;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using DevExpress.XtraEditors;
 
 namespace Galvalia.Views
 {

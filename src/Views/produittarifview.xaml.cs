@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DevExpress.Xpf.Ribbon;
 using Galvalia.Views;
 using DevExpress.Xpf.Grid;
 using System.Windows.Controls.Primitives;

@@ -4,7 +4,6 @@ namespace Galvalia.Views {
     using DevExpress.Xpf.Editors.Settings;
     using DevExpress.Xpf.Grid;
     using DevExpress.Xpf.Grid.LookUp;
-    using DevExpress.Xpf.LayoutControl;
     using Galvalia.Model;
     using Galvalia.ViewModels;
     using Microsoft.EntityFrameworkCore;

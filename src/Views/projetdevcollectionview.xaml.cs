@@ -1,7 +1,4 @@
-using DevExpress.Office.PInvoke;
 using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Layout.Core;
-using DevExpress.Xpf.Utils;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -1,3 +1,4 @@
+using Galvalia.Localization;
 using DevExpress.Mvvm.ViewModel;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;

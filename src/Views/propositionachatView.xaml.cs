@@ -12,16 +12,12 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Galvalia.Model;
 using System.ComponentModel.Design;
-using DevExpress.Xpf.Bars;
-using DevExpress.XtraCharts;
-using DevExpress.XtraReports.UI;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Mvvm.POCO;
 using FastReport;
 using Microsoft.EntityFrameworkCore;
-using DevExpress.Utils.Drawing;
 
 namespace Galvalia.Views
 {

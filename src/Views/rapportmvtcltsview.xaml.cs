@@ -8,10 +8,8 @@ using System.Collections.ObjectModel;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
 using Galvalia.ViewModels;
-using DevExpress.Xpo;
 using DevExpress.Xpf.Core;
 using Syncfusion.Windows.Controls;
-using DevExpress.Xpf.Charts;
 
 namespace Galvalia.Views
 {

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Input;
 using ComboBoxEdit = DevExpress.Xpf.Editors.ComboBoxEdit;
 using GridControl = DevExpress.Xpf.Grid.GridControl;
-using GroupBox = DevExpress.Xpf.Editors.GroupBox;
 using Label = System.Windows.Controls.Label;
 using ValidationEventArgs = DevExpress.Xpf.Editors.ValidationEventArgs;
 using System.Collections.ObjectModel;

@@ -11,7 +11,6 @@ using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 using MessageBox = System.Windows.MessageBox;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using UserControl = System.Windows.Controls.UserControl;
-using static Galvalia.Enumeration.Enumerations;
 
 namespace Galvalia.Views
 {

@@ -1,4 +1,3 @@
-using DevExpress.XtraSpreadsheet.Commands;
 using Galvalia.Model;
 using System;
 using System.Windows;

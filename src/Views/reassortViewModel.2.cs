@@ -5,7 +5,6 @@ using System.Linq;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Xpf.Grid.TreeList;
-using DevExpress.Xpf.Printing;
 using DevExpress.Xpf.Core;
 using DevExpress.Utils;
 using System.Resources;
@@ -13,12 +12,8 @@ using Galvalia.Model;
 using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using Microsoft.EntityFrameworkCore;
-using DevExpress.XtraPrinting;
-using DevExpress.XtraPivotGrid;
 using System.Collections;
 using System.Windows;
-using static DevExpress.Xpo.DB.DataStoreLongrunnersWatch;
-using DevExpress.XtraCharts;
 
 namespace Galvalia.Views
 {

@@ -21,10 +21,7 @@ using System.Windows.Interop;
 using DevExpress.Xpf.Core;
 using Microsoft.EntityFrameworkCore;
 using MimeKit;
-using DevExpress.Xpf.LayoutControl;
-using DevExpress.Spreadsheet;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpo.DB.Helpers;
 using System.Management;
 using System.Dynamic;
 

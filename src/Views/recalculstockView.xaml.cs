@@ -1,12 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Xpf.Editors.Popups;
 using DevExpress.Xpf.Grid;
 using DevExpress.XtraEditors.DXErrorProvider;
 using Syncfusion.UI.Xaml.Grid;
-using DevExpress.XtraRichEdit.Model;
-using DevExpress.XtraPrinting.Native;
 namespace Galvalia.Views
 {
     /// <summary>

@@ -13,7 +13,6 @@ using Microsoft.EntityFrameworkCore;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Editors;
 using TableView = DevExpress.Xpf.Grid.TableView;
-using DevExpress.Xpf.LayoutControl;
 
 namespace Galvalia.Views
 {
@@ -217,6 +216,22 @@ namespace Galvalia.Views
         {
 
         }
+
+        // The controls that InitializeComponent builds (this view has no XAML).
+        private bool _contentLoaded;
+        internal System.Windows.Controls.Grid grid0;
+        internal DateEdit mydatedebut;
+        internal DateEdit mydatefin;
+        internal ComboBoxEdit comboindicateur;
+        internal ComboBoxEdit comboindicateur2;
+        internal DevExpress.Xpf.LayoutControl.LayoutItem lbgroupe;
+        internal DevExpress.Xpf.LayoutControl.LayoutItem lbgroupe2;
+        internal SimpleButton bafficher;
+        internal SimpleButton btexport;
+        internal SimpleButton btconfig;
+        internal SimpleButton btclose;
+        internal GridControl gridControl;
+        internal DevExpress.Xpf.Grid.TableView TableView;
 
         public void InitializeComponent()
         {

@@ -1,5 +1,3 @@
-using DevExpress.Xpo;
-using DevExpress.Xpo.DB.Helpers;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Syncfusion.UI.Xaml.Grid;
@@ -9,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 using System.Runtime.InteropServices;
 using System.Transactions;
 using System.Windows;

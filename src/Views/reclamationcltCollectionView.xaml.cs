@@ -6,15 +6,11 @@ using System.Windows.Controls;
 using Galvalia.Model;
 using DevExpress.Xpf.Core;
 using Syncfusion.PivotAnalysis.Base;
-using DevExpress.XtraReports.UI;
-using Syncfusion.Grid;
 using Microsoft.Win32;
 using System.Windows.Shell;
 using System.Net.Mail;
 using System.Net.Http;
 using System.Net.NetworkInformation;
-using DevExpress.Xpf.Printing;
-using DevExpress.Data.Linq;
 using Microsoft.EntityFrameworkCore;
 using DevExpress.Xpf.Grid;
 

@@ -5,10 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Galvalia.Model;
 using DevExpress.Xpf.Core;
-using DevExpress.Spreadsheet;
-using DevExpress.Data.Access;
-using DevExpress.Xpf.Printing;
-using DevExpress.XtraReports.UI;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.Views

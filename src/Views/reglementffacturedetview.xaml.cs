@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Grid.LookUp;
-using FastReport.Export.PdfSimple;
 using System;
 using System.Windows;
 using System.Windows.Controls;

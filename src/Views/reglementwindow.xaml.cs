@@ -1,9 +1,9 @@
 namespace Galvalia.Views
 {
+    using Galvalia.Localization;
     using DevExpress.Xpf.Core;
     using DevExpress.Xpf.Grid;
     using FastReport;
-    using FastReport.Data;
     using Galvalia.Model;
     using Microsoft.EntityFrameworkCore;
     using System;

@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using DevExpress.Data.Linq.Helpers;
 using DevExpress.Xpf.Core;
 using Syncfusion.UI.Xaml.Grid;
 

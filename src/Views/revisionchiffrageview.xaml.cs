@@ -1,5 +1,4 @@
-using DevExpress.Office.Utils;
-using DevExpress.Xpo.DB.Helpers;
+using Galvalia.Localization;
 using Galvalia.ViewModels;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;

@@ -1,5 +1,3 @@
-using DevExpress.Office.Utils;
-using DevExpress.Xpo.DB.Helpers;
 using Galvalia.ViewModels;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.PivotGrid;
-using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using System;

@@ -13,7 +13,6 @@
     using Microsoft.EntityFrameworkCore;
     using TextBox = System.Windows.Controls.TextBox;
     using CheckBox = System.Windows.Controls.CheckBox;
-    using DevExpress.Xpf.LayoutControl;
     using Microsoft.Win32;
 
     namespace Galvalia.Views

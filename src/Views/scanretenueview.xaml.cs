@@ -9,10 +9,6 @@ using System.Printing;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Editors;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.Data.Collections;
-using EddyLib.CardScanChequeDriver;
-using TwitterWrapper.TwitterDesktopAuth;
-using DevExpress.XtraEditors.ItemsWizard;
 
 namespace Galvalia.Views
 {

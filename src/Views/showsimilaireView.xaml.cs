@@ -11,12 +11,10 @@ using System.Linq.Expressions;
 using DevExpress.Xpf.Grid.Printing;
 using FastReport;
 using Galvalia.Model;
-using DevExpress.XtraReports.UI;
 using DevExpress.Xpf.Editors;
 using Microsoft.EntityFrameworkCore;
 using System.Data.Common;
 using System.Windows.Controls.Primitives;
-using DevExpress.Xpf.GridTreeView;
 using DevExpress.Xpf.Core;
 using System.Windows.Media.Effects;
 namespace Galvalia.Views

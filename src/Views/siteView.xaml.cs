@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
 using System.Windows.Input;
-using DevExpress.XtraPrinting;
 using DevExpress.Xpf.Core;
 using Microsoft.EntityFrameworkCore;
 using System.Windows.Controls.Primitives;

@@ -2,7 +2,6 @@ using DevExpress.Mvvm.Native;
 using System;
 using System.Linq;
 using Galvalia.Model;
-using DevExpress.Xpo;
 using System.Windows;
 using DevExpress.Xpf.Core;
 using System.Windows.Controls;

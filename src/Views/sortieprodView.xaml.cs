@@ -2,7 +2,6 @@ using Galvalia.Services;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using WindowsFormsIntegrationManual;
 
 namespace Galvalia.Views
 {

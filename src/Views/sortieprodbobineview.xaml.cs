@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Editors;
-using global::Galvalia.Classes;
 using global::Galvalia.Localization;
 using global::Galvalia.Model;
 using global::Galvalia.ViewModels;
@@ -8,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Documents;
@@ -314,17 +314,17 @@ namespace Galvalia.Views
 
                 if (Myproduit == null)
                 {
-                    Classes.DXMessageBox.Show("Erreur,Produit Bobine non existant");
+                    DevExpress.Xpf.Core.DXMessageBox.Show("Erreur,Produit Bobine non existant");
                     return;
                 }
                 if (string.IsNullOrEmpty(txtlot.Text))
                 {
-                    Classes.DXMessageBox.Show("Erreur,Lot non valide");
+                    DevExpress.Xpf.Core.DXMessageBox.Show("Erreur,Lot non valide");
                     return;
                 }
                 if (txtpoids.Value <= 0)
                 {
-                    Classes.DXMessageBox.Show("Erreur,Poids non valide");
+                    DevExpress.Xpf.Core.DXMessageBox.Show("Erreur,Poids non valide");
                     return;
                 }
 
@@ -335,7 +335,7 @@ namespace Galvalia.Views
                 // type.
                 if (Mytypematiereid == null)
                 {
-                    Classes.DXMessageBox.Show("Type matière non valide");
+                    DevExpress.Xpf.Core.DXMessageBox.Show("Type matière non valide");
                 }
                 Myfabriquantid = null;
                 // Withdrawal is allowed only if this site holds at least one unit of the bobine
@@ -356,7 +356,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    Classes.DXMessageBox.Show("Erreur,Stock non disponible");
+                    DevExpress.Xpf.Core.DXMessageBox.Show("Erreur,Stock non disponible");
 
                     return;
                 }
@@ -366,7 +366,7 @@ namespace Galvalia.Views
                     !System.Text.RegularExpressions.Regex.IsMatch(txtlot.Text, @"^\d+$") ||
                     txtlot.Text.Length != 18)
                 {
-                    Classes.DXMessageBox.Show("Erreur,Format barcode non valide");
+                    DevExpress.Xpf.Core.DXMessageBox.Show("Erreur,Format barcode non valide");
                     return;
                 }
                 // qte is fixed at 1: one scan withdraws one whole reel, whatever txtqte shows.
@@ -688,13 +688,13 @@ namespace Galvalia.Views
                         }
                         if (Mytypematiereid == null)
                         {
-                            Classes.DXMessageBox.Show("Type matière non valide");
+                            DevExpress.Xpf.Core.DXMessageBox.Show("Type matière non valide");
                         }
 
                     }
                     else
                     {
-                        Classes.DXMessageBox.Show("Barcode non valide");
+                        DevExpress.Xpf.Core.DXMessageBox.Show("Barcode non valide");
                         txtbarcode.Focus();
                         txtbarcode.SelectAll();
                     }
@@ -1005,7 +1005,7 @@ namespace Galvalia.Views
                         if (!System.Text.RegularExpressions.Regex.IsMatch(barcode, @"^\d+$") ||
                     barcode.Length != 18)
                         {
-                            Classes.DXMessageBox.Show("Barcode non valide");
+                            DevExpress.Xpf.Core.DXMessageBox.Show("Barcode non valide");
                             txtbarcode.Focus();
                             txtbarcode.SelectAll();
                             return;

@@ -5,7 +5,6 @@ using System;
 using System.Drawing.Printing;
 using System.Linq.Expressions;
 using Syncfusion.Windows.Shared;
-using FastReport.Data;
 using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.Views

@@ -1,6 +1,5 @@
 using DevExpress.Data.Filtering.Helpers;
 using DevExpress.Xpf.Charts;
-using DevExpress.Xpf.Charts.Model;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Helpers;

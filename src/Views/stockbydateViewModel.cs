@@ -316,7 +316,7 @@ namespace Galvalia.Views
                             Mycolumns.Add(new Column(vv.libelle, vv.caption, FieldTypes.Decimal, !string.IsNullOrEmpty(vv.displayformat) ? vv.displayformat : "{0:### ### ##0.000}", vv.largeur, vv.minlargeur, vv.maxlargeur, vv.istotal, showcriteria));
                         }
                         else if (vv.coltype == "System.Boolean")
-                            Mycolumns.Add(new Column(vv.libelle, vv.caption, FieldTypes.Bool, vv.displayformat, vv.largeur, vv.minlargeur, vv.maxlargeur, istotal: false, showcriteria: false));
+                            Mycolumns.Add(new Column(vv.libelle, vv.caption, FieldTypes.Bool, vv.displayformat, vv.largeur, vv.minlargeur, vv.maxlargeur, istotal: false, ShowCriteria: false));
                         else if (vv.coltype == "System.DateTime")
                             Mycolumns.Add(new Column(vv.libelle, vv.caption, FieldTypes.Date, !string.IsNullOrEmpty(vv.displayformat) ? vv.displayformat : "dd/MM/yyyy", vv.largeur, vv.minlargeur, vv.maxlargeur, istotal: false, showcriteria));
                         else

@@ -1,10 +1,5 @@
-using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.WindowsUI;
-using Dsx.WPF.Grid;
 using Galvalia.Model;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.UI.Xaml.Grid.Converter;
-using Syncfusion.Windows.Controls.Notification;
 using Syncfusion.Windows.Shared;
 using Syncfusion.Windows.Tools.Controls;
 using System;

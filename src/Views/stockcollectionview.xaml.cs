@@ -2,6 +2,7 @@ using DevExpress.Mvvm;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using Galvalia.Model;
+using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.Windows.Shared;
 using Syncfusion.Windows.Tools.Controls;

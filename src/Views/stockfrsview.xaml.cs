@@ -1,10 +1,6 @@
 using DevExpress.Mvvm;
-using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.WindowsUI;
 using Galvalia.Model;
-using Syncfusion.Data.Extensions;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.UI.Xaml.Grid.Converter;
 using Syncfusion.Windows.Shared;
 using Syncfusion.Windows.Tools.Controls;
 using System;

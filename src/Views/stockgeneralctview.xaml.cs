@@ -16,9 +16,7 @@ using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Docking;
 using System.Windows.Media;
-using SoftwareSolution;
 using DevExpress.Utils;
 using Galvalia.ViewModels;
 

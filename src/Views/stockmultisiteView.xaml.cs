@@ -10,33 +10,25 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Charts;
-using DevExpress.Xpf.CodeView;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.PivotGrid;
-using DevExpress.Xpf.PropertyGrid;
 using Microsoft.Win32;
 using System.Windows.Controls;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.ViewModel;
 using Microsoft.EntityFrameworkCore;
-using DevExpress.XtraRichEdit.Model;
 using Galvalia.Model;
 using System.ComponentModel;
 using Galvalia.ViewModels;
 using DevExpress.Mvvm.POCO;
 using System.Windows.Controls.Primitives;
-using DevExpress.XtraRichEdit.Model.History;
 using DevExpress.Data.Helpers;
-using DevExpress.Xpf.Controls;
-using DevExpress.Spreadsheet;
-using DevExpress.Spreadsheet.Functions;
-using DevExpress.XtraSpreadsheet.Menu;
 using System.Windows.Input;
 using System.Windows.Interactivity;
+using DevExpress.Xpf.CodeView;
 
 namespace Galvalia.Views
 {
@@ -233,7 +225,7 @@ namespace Galvalia.Views
         {
             try
             {
-                Listedets = new ObservableCollection<Galvalia.Model.dispatchingdata>(); pb = new ProgressDialog();
+                Listedets = new ObservableCollection<dispatchingdata>(); pb = new ProgressDialog();
                 pb.SetProgressProprity(1, 100, false);
                 pb.Show();
                 pb.UpdateProgress(10);

@@ -1,22 +1,19 @@
-using DevExpress.CodeParser;
 using DevExpress.Data;
 using DevExpress.Data.Filtering.Helpers;
 using DevExpress.Mvvm.Native;
 using DevExpress.Mvvm.UI;
-using DevExpress.Pdf.Native;
 using DevExpress.Xpf.Editors.Settings;
 using DevExpress.Xpf.Grid;
-using DevExpress.XtraGrid.Views.Layout.ViewInfo;
-using DevExpress.XtraRichEdit.Model;
-using Dsx.ExportXls;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Update.Internal;
 using Microsoft.Win32;
-using Sfw.Universal.Encriptor;
 using Syncfusion.Windows.Tools.Controls;
 using Syncfusion.XlsIO;
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;
@@ -880,7 +877,7 @@ namespace Galvalia.Views
         {
             try
             {
-                string viewname = nameof(EditMasterstocktcCollectionView);
+                string viewname = "EditMasterstocktcCollectionView";
                 var model = Galvalia.ViewModels.detailMasterViewModel.Create(null, nameof(stocktcCollectionView), viewname);
                 // The configuration editor gets this view as its parent view model.
                 model.ParentViewModel = this;

@@ -5,14 +5,12 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.TextFormatting;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking.Internal;
-using DevExpress.XtraRichEdit.API.Native;
 using Font = System.Drawing.Font;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -23,7 +21,6 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using System.Globalization;
 using DevExpress.Utils;
-using Syncfusion.XlsIO.Implementation.XmlSerialization;
 using System.ComponentModel.Design;
 
 namespace Galvalia.Views

@@ -1,9 +1,6 @@
 using DevExpress.Xpf.Core;
-using DevExpress.XtraSpreadsheet.Commands;
 using Galvalia.Model;
 using Galvalia.Services;
-using Microsoft.Xaml.Behaviors.Layout;
-using Syncfusion.Data.Extensions;
 using System;
 using System.Windows;
 using System.Windows.Controls;

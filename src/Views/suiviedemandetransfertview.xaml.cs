@@ -1,5 +1,3 @@
-using DevExpress.Charts.Model;
-using DevExpress.Data.Filtering.Exceptions;
 using DevExpress.Mvvm;
 using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
@@ -759,7 +757,7 @@ namespace Galvalia.Views
                     rfp = mycontext.produits.AsNoTracking().Where(x => x.reference == rftxt || x.barcode2 == rftxt || x.produitcode == rftxt).FirstOrDefault();
                     if (rfp != null)
                     {
-                        int rfpproduitid = rfp.produitid;
+                        long rfpproduitid = rfp.produitid;
                     }
                 }
 

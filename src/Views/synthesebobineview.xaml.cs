@@ -3,7 +3,6 @@ using DevExpress.Data;
 using DevExpress.Utils;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Charts;
-using DevExpress.Xpf.CodeView;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.ConditionalFormatting;
 using DevExpress.Xpf.Grid;
@@ -19,11 +18,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Xproerp;
 using DataTable = System.Data.DataTable;
 using Color = System.Windows.Media.Color;
 using tableview = DevExpress.Xpf.Grid.TableView;
 using gridcontrol = DevExpress.Xpf.Grid.GridControl;
+using DevExpress.Xpf.CodeView;
 
 namespace Galvalia.Views
 {
@@ -968,8 +967,8 @@ namespace Galvalia.Views
                         .SelectMany(a => a.det7.DefaultIfEmpty(), (a, detd2) => new dispatchingdata
                         {
                             produit2id = a.a.a.a.a.a.a.a.a.a.a.l1.produit2id,
-                            tailleid = (long)a.a.a.a.a.a.a.a.a.a.a.l1.tailleid,
-                            couleurid = (long)a.a.a.a.a.a.a.a.a.a.a.l1.couleurid,
+                            tailleid = (int)a.a.a.a.a.a.a.a.a.a.a.l1.tailleid,
+                            couleurid = (int)a.a.a.a.a.a.a.a.a.a.a.l1.couleurid,
                             couleurlibelle = a.a.a.a.a.a.a.a.a.a.a.l1.couleurlibelle,
                             taillelibelle = a.a.a.a.a.a.a.a.a.a.a.l1.taillelibelle,
                             produitid = a.a.a.a.a.a.a.a.a.a.a.l1.produitid,
@@ -1001,14 +1000,14 @@ namespace Galvalia.Views
                 {
                     case "0":
                         {
-                            var mywi = new EditdispatchingView(prodid, reslist.ToList(), ssalonid);
+                            var mywi = new EditdispatchingView(prodid, reslist.ToList(), ssalonid, null, 1);
                             mydbinit.Showwindow(mywi);
                             break;
                         }
                     case "1":
                         {
                             // Tag "1" opens the same window with showdisp set to 0.
-                            var mywik = new EditdispatchingView(prodid, reslist.ToList(), ssalonid, showdisp: 0);
+                            var mywik = new EditdispatchingView(prodid, reslist.ToList(), ssalonid, null, 0);
                             mydbinit.Showwindow(mywik);
                             break;
 

@@ -1,9 +1,6 @@
-using DevExpress.Xpf.Utils;
-using DevExpress.XtraRichEdit.Model;
 using System;
 using System.ComponentModel;
 using System.Windows;
-using DevExpress.Xpo;
 using DevExpress.Data;
 using Galvalia.Models;
 

@@ -257,7 +257,6 @@ namespace Galvalia.Views
 
         }
 
-        public event PropertyChangedEventHandler? PropertyChanged;
         /// <summary>
         /// This raises PropertyChanged for the named property when any handler is attached.
         /// </summary>

@@ -12,13 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Syncfusion.XlsIO;
 using ClosedXML.Excel;
-using Syncfusion.Linq;
-using LiveCharts.Wpf;
-using LiveCharts;
-using DevExpress.CodeParser;
-using Syncfusion.ExcelChartToImageConverter;
-using FronterAddIn1.BO.Shapes;
-using Syncfusion.Drawing;
 
 namespace Galvalia.Views
 {

@@ -11,7 +11,6 @@ using System.Windows.Input;
 using Syncfusion.Data;
 using Syncfusion.PivotAnalysis.Base;
 using Syncfusion.UI.Xaml.Grid;
-using static DevExpress.Xpo.DB.DataStoreLongrunnersWatch;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 
 namespace Galvalia.Views

@@ -11,12 +11,9 @@
   using Galvalia.Model;
   using System.Windows.Controls.Primitives;
   using System.Security.RightsManagement;
-  using Syncfusion.Data.Extensions;
   using DevExpress.Xpf.Core.Native;
   using System.Windows.Media.Media3D;
   using System.Windows.Media.Animation;
-  using Syncfusion.XlsIO.Implementation.XmlSerialization;
-  using DevExpress.Office.Utils;
   using System.Security.Policy;
   
   namespace Galvalia.Views
@@ -307,33 +304,4 @@
           #endregion
       }
   
-      /// <summary>
-      /// A named series of labelled values, such as one period in a chart.
-      /// </summary>
-      public class DataSeries
-      {
-          public string periodename { get; set; }
-          public ObservableCollection<DataPoint> Values { get; set; }
-      }
-  
-      public class DataPoint
-      {
-          public string libelle { get; set; }
-          public decimal Value { get; set; }
-      }
-  
-      /// <summary>
-      /// One row of a comparison between two values. vvariation and pvariation hold the variation
-      /// between valeur1 and valeur2, and priorite sets the row order.
-      /// </summary>
-      public class comparatif
-      {
-          public int id { get; set; }
-          public string libelle { get; set; }
-          public int priorite { get; set; }
-          public decimal valeur1 { get; set; }
-          public decimal valeur2 { get; set; }
-          public decimal vvariation { get; set; }
-          public decimal pvariation { get; set; }
-      }
   }

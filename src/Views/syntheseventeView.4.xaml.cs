@@ -1,17 +1,12 @@
-using DevExpress.Charts.Native;
-using DevExpress.Export.Xl;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.Printing;
 using DevExpress.Xpf.Grid.TreeList.Printing;
-using DevExpress.Xpo.DB.Helpers;
-using FastReport.Export.Html;
 using Galvalia.Model;
 using Galvalia.Views;
 using Microsoft.EntityFrameworkCore;
-using Syncfusion.Data.Extensions;
 using Syncfusion.Windows.Shared;
 using System;
 using System.Collections.Generic;

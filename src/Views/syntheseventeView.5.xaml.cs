@@ -8,7 +8,6 @@ namespace Galvalia.Views
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
-    using DevExpress.Xpf.CodeView;
     using DevExpress.Xpf.Grid;
     using Galvalia.Model;
     using Microsoft.EntityFrameworkCore;

@@ -1,4 +1,3 @@
-using DevExpress.XtraGrid.Columns;
 using Galvalia.Model;
 using Microsoft.Win32;
 using System;
@@ -12,7 +11,7 @@ namespace Galvalia.Views
     /// <summary>
     /// Logique d'interaction pour syntheseventeView.xaml
     /// </summary>
-    public partial class syntheseventeView : UserControl, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+    public partial class syntheseventeView : UserControl, INotifyPropertyChanged
     {
         /// <summary>
         /// Builds the indicator-2 sales summary from the in-memory ticket lines. It returns one

@@ -1,8 +1,5 @@
 using DevExpress.Data.Filtering;
-using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.Core.Serialization;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Grid.ViewBehaviors;
@@ -235,8 +232,8 @@ namespace Galvalia.Views
 
 
 
-        public virtual System.Nullable<DateTime> datedebut { get; set; }
-        public virtual System.Nullable<DateTime> datefin { get; set; }
+        public virtual DateTime? datedebut { get; set; } = DateTime.Now.Date;
+        public virtual DateTime? datefin { get; set; } = DateTime.Now.Date;
 
         public fournisseur SelectedFournisseur
         {

@@ -1,6 +1,4 @@
 using DevExpress.Xpf.Grid;
-using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Controls;
 using Galvalia.Model;
 using System;
 using System.Collections.Generic;

@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Spreadsheet;
-using DevExpress.Spreadsheet;
 using Syncfusion.XlsIO;
 using Syncfusion.Windows.Shared;
 using System.Net.Http;

@@ -8,11 +8,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using DevExpress.Mvvm;
-using DevExpress.Xpf.Charts;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid;
-using DevExpress.XtraExport;
 using Galvalia.Model;
 using Syncfusion.Windows.Shared;
 using Syncfusion.XlsIO;
@@ -24,8 +22,6 @@ namespace Galvalia.Views
     /// </summary>
     public partial class syntheseventeView : UserControl, INotifyPropertyChanged
     {
-        public virtual DateTime? datedebut { get; set; } = DateTime.Now.Date;
-        public virtual DateTime? datefin { get; set; } = DateTime.Now.Date;
         private void bttransfert_Click(object sender, RoutedEventArgs e)
         {
             var pBar = new ProgressDialog();

@@ -1,3 +1,4 @@
+using Galvalia.Localization;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -391,12 +391,12 @@ namespace Galvalia.Views
                 {
 
                     await EmailService.SendEmailAsync(
-                      fromAddress: mydbinit.mysociete.emailadresse,
-                      toAddresses: mailgestion,
+                      fromEmail: mydbinit.mysociete.emailadresse,
+                      toEmail: mailgestion,
                       subject: "Nouvelle tâche crée",
                       body: GenererBodyTache(TacheToMail),
-                      smtpHost: mydbinit.mysociete.emailhost,
-                      smtpPort: mydbinit.mysociete.emailport,
+                      smtpServer: mydbinit.mysociete.emailhost,
+                      port: mydbinit.mysociete.emailport,
                       username: mydbinit.mysociete.emailusername,
                       password: mydbinit.mysociete.emailpassword);
 
@@ -405,12 +405,12 @@ namespace Galvalia.Views
                 {
 
                     await EmailService.SendEmailAsync(
-                            fromAddress: mydbinit.mysociete.emailadresse,
-                            toAddresses: mailgestion,
+                            fromEmail: mydbinit.mysociete.emailadresse,
+                            toEmail: mailgestion,
                             subject: "Modification tâche",
                             body: GenererBodyTache(TacheToMail),
-                            smtpHost: mydbinit.mysociete.emailhost,
-                            smtpPort: mydbinit.mysociete.emailport,
+                            smtpServer: mydbinit.mysociete.emailhost,
+                            port: mydbinit.mysociete.emailport,
                             username: mydbinit.mysociete.emailusername,
                             password: mydbinit.mysociete.emailpassword);
 

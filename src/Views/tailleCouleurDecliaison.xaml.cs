@@ -13,7 +13,6 @@ using Microsoft.EntityFrameworkCore;
 using System.IO.Ports;
 using System.Windows.Threading;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Window;
-using DevExpress.Xpf.LayoutControl;
 using Microsoft.Win32;
 using System.IO.Compression;
 using MahApps.Metro.Controls;

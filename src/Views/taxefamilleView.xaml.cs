@@ -15,7 +15,6 @@ using System.Windows.Interactivity;
 using Dapper;
 using Microsoft.EntityFrameworkCore;
 
-using DevExpress;
 using System.Net.Http.Headers;
 using System.Windows.Forms.Integration;
 

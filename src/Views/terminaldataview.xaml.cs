@@ -13,9 +13,7 @@ using System.Runtime.CompilerServices;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Editors.Settings;
-using DevExpress.XtraRichEdit.Import.OpenXml;
 
 
 namespace Galvalia.Views

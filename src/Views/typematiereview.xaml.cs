@@ -9,10 +9,8 @@ namespace Galvalia.Views
     using System.Windows.Controls;
     using System.Windows.Input;
     using DevExpress.Xpf.Grid;
-    using ObdaLinV23.ViewModels;
     using Galvalia.Model;
     using Microsoft.EntityFrameworkCore;
-    using System.Reactive.Disposables;
     using System.ComponentModel;
 
     public partial class typematiereView : UserControl, INotifyPropertyChanged

@@ -8,8 +8,6 @@ namespace Galvalia.Views
     using System.Windows.Forms.Integration;
     using System.Windows.Input;
     using DevExpress.Xpf.Grid;
-    using ObdaLinV23.ViewModels;
-    using System.Reactive.Disposables;
     using Galvalia.Model;
     using Syncfusion.UI.Xaml.Grid;
 

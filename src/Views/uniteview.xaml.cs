@@ -7,8 +7,6 @@ namespace Galvalia.Views
     using System.Windows.Controls;
     using System.Windows.Forms.Integration;
     using DevExpress.Xpf.Grid;
-    using ObdaLinV23.ViewModels;
-    using System.Reactive.Disposables;
     using Galvalia.Model;
     using Syncfusion.UI.Xaml.Grid;
     using Syncfusion.Windows.Tools.Controls;

@@ -450,8 +450,8 @@ namespace Galvalia.Views
                                 {
                                     // A carried-over grant is true only when the menu item is
                                     // active and the old row was visible.
-                                    var isactif = gr.isactif && ii.isvisible;
-                                    ctx.userbackgrlinks.Add(new userbackgrlink { backgrlinkid = gr.backgrlinkid, userid = Myuserid, libelle = gr.libelle, caption = gr.caption, description = gr.description, accorde = isactif, ordre = ordre });
+                                    var isactifgr = gr.isactif && ii.isvisible;
+                                    ctx.userbackgrlinks.Add(new userbackgrlink { backgrlinkid = gr.backgrlinkid, userid = Myuserid, libelle = gr.libelle, caption = gr.caption, description = gr.description, accorde = isactifgr, ordre = ordre });
                                 }
                                 else
                                 {
@@ -475,9 +475,9 @@ namespace Galvalia.Views
                                 var ii = lks2.FirstOrDefault(x => x.libelle == lk.libelle);
                                 if (ii != null)
                                 {
-                                    var isactif = lk.isactif && ii.isvisible;
+                                    var isactiflk = lk.isactif && ii.isvisible;
                                     // Entry order runs from 1 across all entries, not per group.
-                                    ctx.userbacklinks.Add(new userbacklink { backlinkid = lk.backlinkid, backgrlinkid = lk.backgrlinkid, userid = Myuserid, libelle = lk.libelle, caption = lk.caption, description = lk.description, accorde =isactif, ordre =ordre++ });
+                                    ctx.userbacklinks.Add(new userbacklink { backlinkid = lk.backlinkid, backgrlinkid = lk.backgrlinkid, userid = Myuserid, libelle = lk.libelle, caption = lk.caption, description = lk.description, accorde =isactiflk, ordre =ordre++ });
                                 }
                                 else
                                 {

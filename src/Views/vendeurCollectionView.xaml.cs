@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Dynamic;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.UI.Xaml.TreeGrid;
 using System.Windows.Media.Animation;
 using Galvalia.Model;
 using System.Windows.Controls.Primitives;

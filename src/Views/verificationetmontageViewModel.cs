@@ -1,8 +1,8 @@
+using Galvalia.Localization;
 using Galvalia.Common;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using DevExpress.Mvvm.DataAnnotations;
-using DevExpress.Xpo;
 using Microsoft.EntityFrameworkCore;
 using Syncfusion.UI.Xaml.Grid;
 using System;
@@ -13,6 +13,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Data;
 using System.Collections.Specialized;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace Galvalia.Views
 {

@@ -8,8 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using DevExpress.XtraEditors.DXErrorProvider;
-using Proxy;
 using DevExpress.Xpf.Core;
 using Microsoft.EntityFrameworkCore;
 using System.Windows.Forms;

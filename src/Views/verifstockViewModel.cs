@@ -1,5 +1,4 @@
 using DevExpress.Mvvm;
-using DevExpress.Xpf.Core.FilteringUI;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.VisualBasic;
 using Microsoft.Win32;

@@ -1,3 +1,4 @@
+using Galvalia.Localization;
 using DevExpress.Mvvm;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;

@@ -1,4 +1,3 @@
-using DevExpress.Utils.About;
 
 namespace GalvaliaCM.Migrations
 {

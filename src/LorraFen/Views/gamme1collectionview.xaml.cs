@@ -1,5 +1,5 @@
-using BL.Management.grid.Classes;
 using DevExpress.Mvvm.Native;
+using Galvalia;
 using System;
 using System.Windows;
 using System.Windows.Controls;

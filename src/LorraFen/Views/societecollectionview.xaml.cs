@@ -1,7 +1,4 @@
 using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Charts.Native;
-using DevExpress.Xpf.LayoutControl;
-using LinqKit;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

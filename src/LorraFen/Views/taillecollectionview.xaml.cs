@@ -1,4 +1,3 @@
-using BL.Management.grid.Classes;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Grid;
-using DevExpress.XtraRichEdit.Model;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using Microsoft.EntityFrameworkCore;
@@ -7,7 +6,6 @@ using System;
 using System.Security.Policy;
 using System.Windows;
 using System.Windows.Controls;
-using static DevExpress.Xpo.DB.DataStoreLongrunnersWatch;
 
 namespace Galvalia.Views.Caisse
 {

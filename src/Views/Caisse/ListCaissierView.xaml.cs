@@ -12,14 +12,10 @@ using Syncfusion.UI.Xaml.Grid;
 using Galvalia.ViewModels;
 using System.Windows.Controls.Primitives;
 using DevExpress.Xpf.Grid.HitTest;
-using DevExpress.Xpo;
 using Syncfusion.UI.Xaml.Controls.DataPager;
 using DevExpress.Mvvm.DataAnnotations;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
-using DevExpress.XtraRichEdit.Model;
-using DevExpress.Xpo.DB;
-using DevExpress.CodeParser;
 
 namespace Galvalia.Views.Caisse
 {

@@ -7,14 +7,6 @@ namespace Galvalia.Views.Caisse
 	/// <summary>
 	/// Interaction logic for MypopupRetour.xaml
 	/// </summary>
-	public enum MypopupRetourResult
-	{
-        avoir,
-        retour_argent,
-        yes,
-		No,
-
-	}
 	public enum MypopupRetourButtons
 	{
 		YesNo,

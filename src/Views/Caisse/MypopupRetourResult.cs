@@ -7,6 +7,7 @@ namespace Galvalia.Views.Caisse
     {
         No = 0,
         avoir = 1,
-        retour_argent = 2
+        retour_argent = 2,
+        yes = 3
     }
 }

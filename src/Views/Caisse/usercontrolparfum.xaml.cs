@@ -1,4 +1,3 @@
-using DevExpress.XtraPrinting.Native;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Layout.Core;
 using Galvalia.Model;
 using Galvalia.ViewModels;
 using System;

@@ -10,7 +10,6 @@ using DevExpress.Xpf.Core;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel;
 using System.Diagnostics.Contracts;
-using Syncfusion.XlsIO.Parser.Biff_Records;
 using Dapper;
 using DevExpress.Xpf.Editors;
 using Syncfusion.Windows.Tools.Controls;

@@ -7,24 +7,17 @@ using System.Windows.Controls;
 using Syncfusion.Windows.Controls;
 using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Filtering;
 using DevExpress.Xpf.Core;
 using System.ComponentModel;
 using System.Data.SqlClient;
 using Microsoft.Win32;
 using Dapper;
 using FastReport;
-using FastReport.Data;
 using System.Data;
 using FastReport.Export.Pdf;
-using DevExpress.Xpf.LayoutControl;
-using DevExpress.CodeParser;
-using DevExpress.Xpo;
 using Syncfusion.UI.Xaml.Grid;
 using System.Diagnostics.Contracts;
-using Microsoft.Xaml.Behaviors.Layout;
 using Microsoft.EntityFrameworkCore;
-using Syncfusion.Grid.Model;
 
 namespace Galvalia.Views.Stock
 {

@@ -248,7 +248,7 @@ namespace Galvalia.Views.Stock
 
                     // The tab title uses the business number, and the parameter string uses the
                     // database id.
-                    var model = bontransfertViewModel.Create(null,serv, parameter: myparameter, 0, 0);
+                    var model = bontransfertViewModel.Create(null,serv, docid: myparameter, 0, 0);
                     model.ParentViewModel = this;
                     bontransfertwindowView nw = new bontransfertwindowView(model);
                     nw.DataContext = model;

@@ -1,6 +1,0 @@
-namespace Galvalia.Model
-{
-    public partial class journalproduit
-    {
-    }
-}

@@ -1,8 +1,0 @@
-using System.Windows;
-
-namespace Galvalia.Views
-{
-    public partial class importxlsView : Window
-    {
-    }
-}

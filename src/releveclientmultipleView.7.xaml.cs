@@ -1,9 +1,0 @@
-using System.ComponentModel;
-using System.Windows.Controls;
-
-namespace Galvalia
-{
-    public partial class releveclientmultipleView : UserControl, INotifyPropertyChanged
-    {
-    }
-}

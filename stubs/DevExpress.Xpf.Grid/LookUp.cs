@@ -1,0 +1,59 @@
+// Stand-in for DevExpress WPF Grid look-up editors (not served by any registry here): LookUpEdit is the
+// editors' list editor (selection follows EditValue through ValueMember/DisplayMember) whose popup is a grid;
+// the grid of the popup shows the same items and its current item follows the editor's selection.
+using System.Collections;
+using System.ComponentModel;
+using System.Windows;
+using DevExpress.Xpf.Editors;
+
+namespace DevExpress.Xpf.Grid.LookUp
+{
+    public class LookUpEditStyleSettings : LookUpEditStyleSettingsBase { }
+    public class SearchLookUpEditStyleSettings : LookUpEditStyleSettings { }
+    public class MultiSelectLookUpEditStyleSettings : LookUpEditStyleSettings { internal override bool IsMultiSelect => true; }
+    public class CheckedGroupValueEditStyleSettings : MultiSelectLookUpEditStyleSettings { }
+
+    /// <summary>A list editor showing its items in groups (here: a plain list editor).</summary>
+    public class GroupValueEdit : LookUpEditBase { }
+
+    /// <summary>A list editor whose popup shows the items in a grid.</summary>
+    public class LookUpEdit : LookUpEditBase
+    {
+        public static readonly DependencyProperty AutoPopulateColumnsProperty = DependencyProperty.Register(nameof(AutoPopulateColumns), typeof(bool), typeof(LookUpEdit),
+            new FrameworkPropertyMetadata(true, (d, e) => ((LookUpEdit)d).SyncGrid()));
+
+        private GridControl popupGrid;
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == ItemsSourceProperty || e.Property == SelectedItemProperty) SyncGrid();
+        }
+
+        public bool AutoPopulateColumns { get => (bool)GetValue(AutoPopulateColumnsProperty); set => SetValue(AutoPopulateColumnsProperty, value); }
+
+        /// <summary>The grid of the popup (holds the same items as the editor).</summary>
+        public GridControl GetGridControl()
+        {
+            if (popupGrid == null)
+            {
+                popupGrid = new GridControl();
+                popupGrid.CurrentItemChanged += (s, e) => { if (e.NewItem != null && !Equals(SelectedItem, e.NewItem) && IsPopupOpen) SelectedItem = e.NewItem; };
+                SyncGrid();
+            }
+            return popupGrid;
+        }
+
+        private void SyncGrid()
+        {
+            if (popupGrid == null) return;
+            object source = ItemsSource is IListSource ls ? ls.GetList() : ItemsSource;
+            if (!ReferenceEquals(popupGrid.ItemsSource, source))
+            {
+                popupGrid.AutoGenerateColumns = AutoPopulateColumns ? AutoGenerateColumnsMode.AddNew : AutoGenerateColumnsMode.None;
+                popupGrid.ItemsSource = source as IEnumerable;
+            }
+            if (SelectedItem != null) popupGrid.CurrentItem = SelectedItem;
+        }
+    }
+}

@@ -1,0 +1,585 @@
+// Stand-in for the Syncfusion pivot grid (Syncfusion.PivotAnalysis.WPF and the cell grid under it;
+// paid licence, not served here). A renderer is not rebuilt: the control, its engine and its cell
+// grid hold the settings, items and cell values the program reads and writes, and raise nothing
+// on their own (there is no drawing, no mouse or keyboard editing). Cells are kept per position.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Syncfusion.PivotAnalysis.Base;
+using Syncfusion.Windows.ComponentModel;
+using Syncfusion.Windows.Controls.Cells;
+using Syncfusion.Windows.Controls.Grid;
+
+namespace Syncfusion.PivotAnalysis.Base
+{
+    public enum SummaryType { Sum, Count, Average, Max, Min, DoubleTotalSum, DoubleAverage, DoubleMaximum, DoubleMinimum, DecimalTotalSum, IntTotalSum, CountSummary, DisplayIfDiscreteValuesEqual, Custom }
+
+    [Flags]
+    public enum PivotCellType
+    {
+        None = 0,
+        ValueCell = 1,
+        ExpanderCell = 2,
+        TopLeftCell = 4,
+        RowHeaderCell = 8,
+        ColumnHeaderCell = 16,
+        GrandTotalCell = 32,
+        TotalCell = 64,
+        CalculationHeaderCell = 128,
+        HeaderCell = 256,
+    }
+
+    /// <summary>A field laid out as pivot rows or columns.</summary>
+    public class PivotItem
+    {
+        public string FieldMappingName { get; set; }
+        public string FieldHeader { get; set; }
+        public string TotalHeader { get; set; }
+        public string Format { get; set; }
+        public bool ShowSubTotal { get; set; } = true;
+        public bool AllowFilter { get; set; } = true;
+        public bool AllowSort { get; set; } = true;
+        public bool AllowRunTimeGroupByField { get; set; } = true;
+    }
+
+    /// <summary>A value computed over the pivot (Format, SummaryType...).</summary>
+    public class PivotComputationInfo
+    {
+        public string CalculationName { get; set; }
+        public string FieldName { get; set; }
+        public string FieldHeader { get; set; }
+        public string Format { get; set; }
+        public string Description { get; set; }
+        public SummaryType SummaryType { get; set; }
+        public SummaryBase Summary { get; set; }
+    }
+
+    public abstract class SummaryBase
+    {
+        public abstract void Combine(object other);
+        /// <summary>Adds the values another summary of the same kind has combined.</summary>
+        public abstract void CombineSummary(SummaryBase other);
+        /// <summary>A new, empty summary of the same kind.</summary>
+        public abstract SummaryBase GetInstance();
+        public abstract object GetResult();
+        public abstract void Reset();
+    }
+
+    /// <summary>Shows a text value when all combined values are the same, else nothing.</summary>
+    public class DisplayIfDiscreteValuesEqual : SummaryBase
+    {
+        private object _value;
+        private bool _differs;
+
+        public override void Combine(object other)
+        {
+            if (_differs) return;
+            if (_value == null) _value = other;
+            else if (!Equals(_value, other)) _differs = true;
+        }
+
+        public override void CombineSummary(SummaryBase other)
+        {
+            if (other is DisplayIfDiscreteValuesEqual summary)
+            {
+                if (summary._differs) _differs = true;
+                else if (summary._value != null) Combine(summary._value);
+            }
+        }
+
+        public override SummaryBase GetInstance() => new DisplayIfDiscreteValuesEqual();
+
+        public override object GetResult() => _differs ? string.Empty : _value;
+
+        public override void Reset()
+        {
+            _value = null;
+            _differs = false;
+        }
+    }
+
+    /// <summary>One cell of the pivot: its value, shown text and kind.</summary>
+    public class PivotCellInfo
+    {
+        public object Value { get; set; }
+        public string FormattedText { get; set; }
+        public PivotCellType CellType { get; set; }
+        public string Format { get; set; }
+        public string Key { get; set; }
+        public SummaryBase Summary { get; set; }
+        public IList RawValues { get; set; } = new List<object>();
+        public int RowIndex { get; set; }
+        public int ColumnIndex { get; set; }
+        public object Tag { get; set; }
+        /// <summary>The merged block this cell heads, or null.</summary>
+        public CoveredCellRange CellRange { get; set; }
+
+        /// <summary>The value as a number (0 when it is not one).</summary>
+        public double DoubleValue
+        {
+            get
+            {
+                if (Value == null) return 0;
+                try { return Convert.ToDouble(Value, System.Globalization.CultureInfo.CurrentCulture); }
+                catch (Exception) { return 0; }
+            }
+        }
+    }
+
+    public class CoveredCellRange
+    {
+        public CoveredCellRange(int top, int left, int bottom, int right)
+        {
+            Top = top;
+            Left = left;
+            Bottom = bottom;
+            Right = right;
+        }
+
+        public int Top { get; }
+        public int Left { get; }
+        public int Bottom { get; }
+        public int Right { get; }
+    }
+
+    /// <summary>An ordered list kept sorted by its comparer.</summary>
+    public class BinaryList : List<object>
+    {
+        public int AddIfUnique(object item)
+        {
+            int index = BinarySearch(item);
+            if (index >= 0) return index;
+            Insert(~index, item);
+            return ~index;
+        }
+    }
+
+    /// <summary>The pivot engine: holds the fields, calculations and items; cells are kept by position.</summary>
+    public class PivotEngine
+    {
+        private readonly Dictionary<(int, int), PivotCellInfo> _cells = new Dictionary<(int, int), PivotCellInfo>();
+
+        public List<PivotItem> PivotRows { get; } = new List<PivotItem>();
+        public List<PivotItem> PivotColumns { get; } = new List<PivotItem>();
+        public List<PivotComputationInfo> PivotCalculations { get; } = new List<PivotComputationInfo>();
+        public object ItemSource { get; set; }
+        public IList DataSourceList => ItemSource as IList ?? (ItemSource is IEnumerable e ? new List<object>(System.Linq.Enumerable.Cast<object>(e)) : new List<object>());
+        public bool ShowCalculationsAsColumns { get; set; } = true;
+        public bool UseIndexedEngine { get; set; }
+        public bool ShowGrandTotals { get; set; } = true;
+        public int RowCount { get; set; }
+        public int ColumnCount { get; set; }
+
+        public PivotCellInfo this[int row, int column]
+        {
+            get
+            {
+                if (row < 0 || column < 0) return null;
+                if (!_cells.TryGetValue((row, column), out PivotCellInfo cell))
+                    _cells[(row, column)] = cell = new PivotCellInfo { RowIndex = row, ColumnIndex = column, FormattedText = string.Empty };
+                return cell;
+            }
+        }
+
+        public List<object> GetRawItemsFor(int row, int column) => new List<object>();
+
+        public string GetFieldNameAtIndex(int column)
+        {
+            if (PivotCalculations.Count == 0) return string.Empty;
+            return PivotCalculations[Math.Abs(column) % PivotCalculations.Count].FieldName;
+        }
+
+        public void Populate() => _cells.Clear();
+        public void Reset() => _cells.Clear();
+    }
+}
+
+namespace Syncfusion.Windows.ComponentModel
+{
+    public class SyncfusionRoutedEventArgs : RoutedEventArgs
+    {
+        public SyncfusionRoutedEventArgs() { }
+        public SyncfusionRoutedEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source) { }
+    }
+
+    public class SyncfusionCancelRoutedEventArgs : SyncfusionRoutedEventArgs
+    {
+        public bool Cancel { get; set; }
+    }
+
+    public delegate void SyncfusionCancelRoutedEventHandler(object sender, SyncfusionCancelRoutedEventArgs e);
+}
+
+namespace Syncfusion.Windows.Controls.Cells
+{
+    /// <summary>A row and column position in the cell grid.</summary>
+    public struct RowColumnIndex
+    {
+        public RowColumnIndex(int rowIndex, int columnIndex)
+        {
+            RowIndex = rowIndex;
+            ColumnIndex = columnIndex;
+        }
+
+        public int RowIndex { get; set; }
+        public int ColumnIndex { get; set; }
+        public override string ToString() => $"R{RowIndex}C{ColumnIndex}";
+    }
+}
+
+namespace Syncfusion.Windows.Controls.Grid
+{
+    public enum GridCellActivateAction { None, SetCurrent, ClickOnCell, DblClickOnCell, PositionCaret, SelectAll }
+
+    /// <summary>The look and value of one cell.</summary>
+    public class GridStyleInfo
+    {
+        public int RowIndex { get; set; }
+        public int ColumnIndex { get; set; }
+        public object CellValue { get; set; }
+        public string CellType { get; set; }
+        public bool ReadOnly { get; set; }
+        public string FormattedText { get; set; }
+        public string Format { get; set; }
+        public object Tag { get; set; }
+        public System.Windows.Media.Brush Background { get; set; }
+        public System.Windows.Media.Brush Foreground { get; set; }
+        public HorizontalAlignment HorizontalAlignment { get; set; }
+        public VerticalAlignment VerticalAlignment { get; set; }
+    }
+
+    public class GridModelOptions
+    {
+        public GridCellActivateAction ActivateCurrentCellBehavior { get; set; } = GridCellActivateAction.DblClickOnCell;
+    }
+
+    /// <summary>The grid's cells, kept by position.</summary>
+    public class GridModel
+    {
+        private readonly Dictionary<(int, int), GridStyleInfo> _cells = new Dictionary<(int, int), GridStyleInfo>();
+
+        public GridStyleInfo this[int row, int column]
+        {
+            get
+            {
+                if (!_cells.TryGetValue((row, column), out GridStyleInfo style))
+                    _cells[(row, column)] = style = new GridStyleInfo { RowIndex = row, ColumnIndex = column };
+                return style;
+            }
+        }
+
+        public GridModelOptions Options { get; } = new GridModelOptions();
+        public int RowCount { get; set; }
+        public int ColumnCount { get; set; }
+    }
+
+    public struct GridRangeInfo
+    {
+        public int Top { get; private set; }
+        public int Left { get; private set; }
+        public int Bottom { get; private set; }
+        public int Right { get; private set; }
+
+        public static GridRangeInfo Cell(int row, int column) => new GridRangeInfo { Top = row, Left = column, Bottom = row, Right = column };
+        public static GridRangeInfo Cells(int top, int left, int bottom, int right) => new GridRangeInfo { Top = top, Left = left, Bottom = bottom, Right = right };
+    }
+
+    /// <summary>A block of merged cells.</summary>
+    public class CoveredCellInfo
+    {
+        public CoveredCellInfo(int top, int left, int bottom, int right)
+        {
+            Top = top;
+            Left = left;
+            Bottom = bottom;
+            Right = right;
+        }
+
+        public int Top { get; }
+        public int Left { get; }
+        public int Bottom { get; }
+        public int Right { get; }
+    }
+
+    public class GridCellRendererBase
+    {
+        public bool IsModified { get; set; }
+        public object ControlValue { get; set; }
+    }
+
+    /// <summary>The current cell of the grid.</summary>
+    public class GridCurrentCell
+    {
+        public int RowIndex { get; private set; } = -1;
+        public int ColumnIndex { get; private set; } = -1;
+        public bool IsEditing { get; private set; }
+        public GridCellRendererBase Renderer { get; } = new GridCellRendererBase();
+
+        public bool MoveTo(int rowIndex, int columnIndex)
+        {
+            RowIndex = rowIndex;
+            ColumnIndex = columnIndex;
+            return true;
+        }
+
+        public bool MoveTo(RowColumnIndex index) => MoveTo(index.RowIndex, index.ColumnIndex);
+
+        internal void BeginEdit() => IsEditing = true;
+
+        public void CancelEdit()
+        {
+            IsEditing = false;
+            Renderer.IsModified = false;
+        }
+
+        public void Deactivate()
+        {
+            IsEditing = false;
+            RowIndex = -1;
+            ColumnIndex = -1;
+        }
+    }
+
+    public class GridCellEventArgs : EventArgs
+    {
+        public GridCellEventArgs(RowColumnIndex cell, GridStyleInfo style)
+        {
+            Cell = cell;
+            Style = style;
+        }
+
+        public RowColumnIndex Cell { get; }
+        public GridStyleInfo Style { get; }
+        public bool Handled { get; set; }
+    }
+
+    public class GridQueryCellInfoEventArgs : GridCellEventArgs
+    {
+        public GridQueryCellInfoEventArgs(RowColumnIndex cell, GridStyleInfo style) : base(cell, style) { }
+    }
+
+    public class GridCommitCellInfoEventArgs : GridCellEventArgs
+    {
+        public GridCommitCellInfoEventArgs(RowColumnIndex cell, GridStyleInfo style) : base(cell, style) { }
+    }
+
+    public class GridPrepareRenderCellEventArgs : GridCellEventArgs
+    {
+        public GridPrepareRenderCellEventArgs(RowColumnIndex cell, GridStyleInfo style) : base(cell, style) { }
+    }
+
+    public class GridCellTextEventArgs : GridCellEventArgs
+    {
+        public GridCellTextEventArgs(RowColumnIndex cell, GridStyleInfo style, string text) : base(cell, style)
+        {
+            Text = text;
+        }
+
+        public string Text { get; set; }
+    }
+
+    public class GridCellClickEventArgs : GridCellEventArgs
+    {
+        public GridCellClickEventArgs(RowColumnIndex cell, GridStyleInfo style, MouseButtonEventArgs mouseEventArgs) : base(cell, style)
+        {
+            MouseEventArgs = mouseEventArgs;
+        }
+
+        public MouseButtonEventArgs MouseEventArgs { get; }
+    }
+
+    public class GridCellKeyEventArgs : SyncfusionRoutedEventArgs
+    {
+        public GridCellKeyEventArgs(int rowIndex, int columnIndex, KeyEventArgs keyEventArgs)
+        {
+            RowIndex = rowIndex;
+            ColumnIndex = columnIndex;
+            KeyEventArgs = keyEventArgs;
+        }
+
+        public int RowIndex { get; }
+        public int ColumnIndex { get; }
+        public KeyEventArgs KeyEventArgs { get; }
+        public Key Key => KeyEventArgs?.Key ?? Key.None;
+    }
+
+    public delegate void GridQueryCellInfoEventHandler(object sender, GridQueryCellInfoEventArgs e);
+    public delegate void GridCommitCellInfoEventHandler(object sender, GridCommitCellInfoEventArgs e);
+    public delegate void GridPrepareRenderCellEventHandler(object sender, GridPrepareRenderCellEventArgs e);
+    public delegate void GridCellTextEventHandler(object sender, GridCellTextEventArgs e);
+    public delegate void GridCellClickEventHandler(object sender, GridCellClickEventArgs e);
+    public delegate void GridCellKeyEventHandler(object sender, GridCellKeyEventArgs e);
+
+    /// <summary>The cell grid: a model of cells, a current cell and the cell events (raised when a cell is invalidated, committed, clicked or keyed).</summary>
+    public class GridControlBase : Control
+    {
+        private readonly Dictionary<(int, int), CoveredCellInfo> _covered = new Dictionary<(int, int), CoveredCellInfo>();
+
+        public GridModel Model { get; } = new GridModel();
+        public GridCurrentCell CurrentCell { get; } = new GridCurrentCell();
+
+        public event GridQueryCellInfoEventHandler QueryCellInfo;
+        public event GridCommitCellInfoEventHandler CommitCellInfo;
+        public event GridPrepareRenderCellEventHandler PrepareRenderCell;
+        public event GridCellTextEventHandler QueryCellFormattedText;
+        public event GridCellClickEventHandler CellClick;
+        public event GridCellKeyEventHandler CurrentCellKeyDown;
+        public event SyncfusionCancelRoutedEventHandler CurrentCellStartEditing;
+
+        /// <summary>Merged cells are not laid out: each cell covers itself.</summary>
+        public CoveredCellInfo GetCoveredCell(RowColumnIndex index)
+            => _covered.TryGetValue((index.RowIndex, index.ColumnIndex), out CoveredCellInfo covered) ? covered
+               : new CoveredCellInfo(index.RowIndex, index.ColumnIndex, index.RowIndex, index.ColumnIndex);
+
+        /// <summary>Asks the handlers for a cell's look and value, as drawing the cell would.</summary>
+        public void InvalidateCell(GridRangeInfo range)
+        {
+            for (int r = range.Top; r <= range.Bottom; r++)
+                for (int c = range.Left; c <= range.Right; c++)
+                {
+                    var index = new RowColumnIndex(r, c);
+                    GridStyleInfo style = Model[r, c];
+                    QueryCellInfo?.Invoke(this, new GridQueryCellInfoEventArgs(index, style));
+                    var text = new GridCellTextEventArgs(index, style, style.FormattedText ?? style.CellValue?.ToString());
+                    QueryCellFormattedText?.Invoke(this, text);
+                    style.FormattedText = text.Text;
+                    PrepareRenderCell?.Invoke(this, new GridPrepareRenderCellEventArgs(index, style));
+                }
+        }
+
+        public void InvalidateCells() { }
+
+        /// <summary>Commits a value to a cell as an edit would: the handlers of CommitCellInfo see it first.</summary>
+        public void CommitValue(int row, int column, object value)
+        {
+            GridStyleInfo style = Model[row, column];
+            var args = new GridCommitCellInfoEventArgs(new RowColumnIndex(row, column), new GridStyleInfo { RowIndex = row, ColumnIndex = column, CellValue = value });
+            CommitCellInfo?.Invoke(this, args);
+            if (!args.Handled)
+                style.CellValue = value;
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            if (CurrentCell.RowIndex >= 0)
+                CurrentCellKeyDown?.Invoke(this, new GridCellKeyEventArgs(CurrentCell.RowIndex, CurrentCell.ColumnIndex, e));
+        }
+
+        /// <summary>Starts editing the current cell unless a CurrentCellStartEditing handler cancels.</summary>
+        public bool BeginEditCurrentCell()
+        {
+            var args = new SyncfusionCancelRoutedEventArgs();
+            CurrentCellStartEditing?.Invoke(this, args);
+            if (args.Cancel) return false;
+            CurrentCell.BeginEdit();
+            return true;
+        }
+
+        /// <summary>A click on the grid is a click on its current cell (cells are not laid out).</summary>
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonUp(e);
+            if (CurrentCell.RowIndex >= 0)
+                CellClick?.Invoke(this, new GridCellClickEventArgs(new RowColumnIndex(CurrentCell.RowIndex, CurrentCell.ColumnIndex), Model[CurrentCell.RowIndex, CurrentCell.ColumnIndex], e));
+        }
+    }
+}
+
+namespace Syncfusion.Windows.Controls.PivotGrid
+{
+    public enum PivotGridVisualStyle { Default, Metro, Office2007Blue, Office2010Blue, Office2013, Office2016White, Office2019Colorful }
+
+    /// <summary>The cell grid inside a pivot grid.</summary>
+    public class PivotGridControlBase : GridControlBase
+    {
+        public PivotGridControlBase(PivotGridControl owner)
+        {
+            Owner = owner;
+        }
+
+        public PivotGridControl Owner { get; }
+        public PivotEngine PivotEngine => Owner.PivotEngine;
+    }
+
+    /// <summary>Applies the value edits of a pivot grid.</summary>
+    public class PivotEditingManager
+    {
+        public PivotEditingManager(PivotGridControl pivotGrid)
+        {
+            PivotGrid = pivotGrid;
+        }
+
+        public PivotGridControl PivotGrid { get; }
+
+        /// <summary>Stores an edited value in the pivot cell and the grid cell.</summary>
+        protected virtual void ChangeValue(object oldValue, object newValue, int row1, int col1, PivotCellInfo pi)
+        {
+            if (pi != null)
+            {
+                pi.Value = newValue;
+                pi.FormattedText = newValue?.ToString() ?? string.Empty;
+            }
+            PivotGrid.InternalGrid.Model[row1, col1].CellValue = newValue;
+        }
+
+        /// <summary>Edits a cell as typing in it would.</summary>
+        public void EditValue(int row, int column, object newValue)
+        {
+            PivotCellInfo pi = PivotGrid.PivotEngine[row, column];
+            ChangeValue(pi?.Value, newValue, row, column, pi);
+        }
+    }
+
+    public class HyperlinkCellClickEventArgs : EventArgs
+    {
+        public HyperlinkCellClickEventArgs(RowColumnIndex rowColumnIndex, PivotCellInfo cellInfo)
+        {
+            RowColumnIndex = rowColumnIndex;
+            PivotCellInfo = cellInfo;
+        }
+
+        public RowColumnIndex RowColumnIndex { get; }
+        public PivotCellInfo PivotCellInfo { get; }
+    }
+
+    /// <summary>The pivot grid: its engine's fields and calculations, its items and its cell grid.</summary>
+    public class PivotGridControl : Control
+    {
+        public PivotGridControl()
+        {
+            PivotEngine = new PivotEngine();
+            InternalGrid = new PivotGridControlBase(this);
+            EditManager = new PivotEditingManager(this);
+        }
+
+        public static readonly DependencyProperty ItemSourceProperty = DependencyProperty.Register(
+            nameof(ItemSource), typeof(object), typeof(PivotGridControl), new PropertyMetadata(null, (d, e) => ((PivotGridControl)d).PivotEngine.ItemSource = e.NewValue));
+        public object ItemSource { get => GetValue(ItemSourceProperty); set => SetValue(ItemSourceProperty, value); }
+
+        public static readonly DependencyProperty ShowGrandTotalsProperty = DependencyProperty.Register(
+            nameof(ShowGrandTotals), typeof(bool), typeof(PivotGridControl), new PropertyMetadata(true, (d, e) => ((PivotGridControl)d).PivotEngine.ShowGrandTotals = (bool)e.NewValue));
+        public bool ShowGrandTotals { get => (bool)GetValue(ShowGrandTotalsProperty); set => SetValue(ShowGrandTotalsProperty, value); }
+
+        public PivotEngine PivotEngine { get; }
+        public PivotGridControlBase InternalGrid { get; }
+        public PivotEditingManager EditManager { get; set; }
+        public List<PivotItem> PivotRows => PivotEngine.PivotRows;
+        public List<PivotItem> PivotColumns => PivotEngine.PivotColumns;
+        public List<PivotComputationInfo> PivotCalculations => PivotEngine.PivotCalculations;
+        public bool ShowCalculationsAsColumns { get => PivotEngine.ShowCalculationsAsColumns; set => PivotEngine.ShowCalculationsAsColumns = value; }
+        public bool EnableValueEditing { get; set; }
+        public bool EnableSpecificColumnEditing { get; set; }
+        public List<string> EditColumnList { get; set; } = new List<string>();
+        public bool EnableUpdating { get; set; }
+        public bool ShowFieldList { get; set; }
+        public bool ShowPivotValueChooser { get; set; }
+        public PivotGridVisualStyle VisualStyle { get; set; }
+
+        public void Refresh() => PivotEngine.Populate();
+    }
+}
