@@ -508,7 +508,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                DevAVDbViewModel.DefaultMenu.MyNavigate(tag.ToString());
+                DevAVDbViewModel.DefaultMenu.MyNavigate(DevAVDbViewModel.DefaultMenu.Myinitlink.Where(x => x.libelle == tag.ToString()).FirstOrDefault());
             }
             catch (Exception ex)
             {

@@ -162,7 +162,7 @@ namespace DevExpress.Mvvm.ViewModel
         ObservableCollection<TProjection> IEntitiesViewModel<TProjection>.Entities { get { return Entities; } }
 
         /// <summary>Closes the document that shows this view model.</summary>
-        protected void Close()
+        public void Close()
         {
             if (DocumentOwner != null)
                 DocumentOwner.Close(this, false);
