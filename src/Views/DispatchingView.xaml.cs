@@ -1,4 +1,5 @@
 using DevExpress.Xpf.CodeView;
+using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -48,6 +49,72 @@ namespace Galvalia.Views
 
 
         private ObservableCollection<dispatchingdata> _Listedets;
+        public ObservableCollection<Galvalia.Model.dispatching> Listedet2s
+        {
+            get
+            {
+                try
+                {
+                    if (_Listedet2s == null)
+                    {
+                        _Listedet2s = new ObservableCollection<dispatching>(); ;
+                    }
+                    return _Listedet2s;
+                }
+                catch (Exception ex) { }
+                // Reached only if the getter throws, in which case bindings receive null instead
+                // of a collection.
+                return null;
+            }
+            set
+            {
+                _Listedet2s = value;
+                RaisePropertyChanged("Listedet2s");
+            }
+        }
+        public ObservableCollection<Galvalia.Model.detdispatchingsview> Listedet3s
+        {
+            get
+            {
+                try
+                {
+                    if (_Listedet3s == null)
+                    {
+                        _Listedet3s = new ObservableCollection<detdispatchingsview>();
+                    }
+                    return _Listedet3s;
+                }
+                catch (Exception ex) { }
+                return null;
+            }
+            set
+            {
+                _Listedet3s = value;
+                RaisePropertyChanged("Listedet3s");
+            }
+        }
+        public ObservableCollection<dispatchingdata> Listedets
+        {
+            get
+            {
+                try
+                {
+                    if (_Listedets == null)
+                    {
+                        _Listedets = new ObservableCollection<dispatchingdata>();
+                    }
+
+                    return _Listedets;
+                }
+                catch (Exception ex) { }
+                return null;
+            }
+            set
+            {
+                _Listedets = value;
+                RaisePropertyChanged("Listedets");
+            }
+        }
 
         private ObservableCollection<Model.sousfamille> _sousfamilles;
         private ObservableCollection<Model.famille> _familles;
