@@ -487,8 +487,8 @@ namespace Galvalia.ViewModels
             try
             {
                 // Closes this screen by removing its entry from the default menu, keyed by the
-                // view name.
-                DevAVDbViewModel.DefaultMenu?.RemoveByid("suivieecheanceView");
+                // menu link id (suiviecheanceView).
+                DevAVDbViewModel.DefaultMenu?.RemoveByid("suiviecheanceView");
            }
 
             catch (System.Exception)

@@ -455,7 +455,7 @@ namespace Galvalia.Views
         {
             try
             {
-                DevAVDbViewModel.DefaultMenu.RemoveByid("importfactureView");
+                DevAVDbViewModel.DefaultMenu.RemoveByid("importachatView");
                 // Closing removes the menu entry and disposes the source context. A later access
                 // to mycontext after this would use the disposed instance.
                 mycontext.Dispose();
