@@ -1,32 +1,23 @@
 using System;
-using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using Galvalia.Model;
-using Microsoft.EntityFrameworkCore;
 
 namespace Galvalia.Views
 {
     /// <summary>
-    /// List of the chargefixeprevs table, edited in place: the grid shows the context's tracked rows, so
-    /// rows added, changed or removed in it are written by Enregistrer.
+    /// List of the chargefixeprevs table, edited in place through TableGridEditor.
     /// </summary>
     public partial class chargefixeprevCollectionView : UserControl
     {
-        private departmentContext _context;
-        protected departmentContext mycontext
-        {
-            get { return this._context ?? (this._context = new departmentContext()); }
-        }
-
-        private ObservableCollection<chargefixeprev> _Listechargefixeprevs;
+        private TableGridEditor<chargefixeprev> editor;
 
         public chargefixeprevCollectionView()
         {
             try
             {
                 InitializeComponent();
-                remplir_det();
+                editor = new TableGridEditor<chargefixeprev>(gridControl, "chargefixeprevCollectionView");
             }
             catch (Exception ex)
             {
@@ -34,52 +25,10 @@ namespace Galvalia.Views
             }
         }
 
-        private void remplir_det()
-        {
-            mycontext.chargefixeprevs.Load();
-            _Listechargefixeprevs = mycontext.chargefixeprevs.Local.ToObservableCollection();
-            gridControl.ItemsSource = _Listechargefixeprevs;
-        }
+        private void btsave_Click(object sender, RoutedEventArgs e) => editor.Save();
 
-        private void btsave_Click(object sender, RoutedEventArgs e)
-        {
-            try
-            {
-                mycontext.SaveChanges();
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.InnerException?.Message ?? ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
-            }
-        }
+        private void btdelete_Click(object sender, RoutedEventArgs e) => editor.DeleteCurrent();
 
-        private void btdelete_Click(object sender, RoutedEventArgs e)
-        {
-            try
-            {
-                if (gridControl.CurrentItem is chargefixeprev row && MessageBox.Show("Voulez vous supprimer cette ligne ?", "Confirmation", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
-                {
-                    _Listechargefixeprevs.Remove(row);
-                    mycontext.SaveChanges();
-                }
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.InnerException?.Message ?? ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
-            }
-        }
-
-        private void btclose_Click(object sender, RoutedEventArgs e)
-        {
-            try
-            {
-                ViewModels.DevAVDbViewModel.DefaultMenu.RemoveByid("chargefixeprevCollectionView");
-                mycontext.Dispose();
-            }
-            catch (Exception)
-            {
-
-            }
-        }
+        private void btclose_Click(object sender, RoutedEventArgs e) => editor.Close();
     }
 }
