@@ -1,37 +1,16 @@
 using System;
-using System.Windows.Input;
+using Galvalia.Common;
 
 namespace Galvalia
 {
     /// <summary>
-    /// Command built by the view models as new Command(handler, true): runs the handler with the
-    /// command parameter; the flag given at construction is what CanExecute answers.
+    /// Command built by the view models as new Command(handler, true): a RelayCommand that runs the
+    /// handler with the command parameter and whose CanExecute answers the flag given at construction.
     /// </summary>
-    public class Command : ICommand
+    public class Command : RelayCommand
     {
-        private readonly Action<object> execute;
-        private readonly bool canExecute;
-
-        public Command(Action<object> execute, bool canExecute)
+        public Command(Action<object> execute, bool canExecute) : base(execute, parameter => canExecute)
         {
-            this.execute = execute;
-            this.canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return canExecute;
-        }
-
-        public void Execute(object parameter)
-        {
-            execute(parameter);
         }
     }
 }

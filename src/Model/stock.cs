@@ -154,19 +154,7 @@ namespace Galvalia.Model
         /// </summary>
         public static IQueryable<stock> GetstockctInfo(IQueryable<stock> query)
         {
-            var rows = query.Where(x => x.produit2id != null).Select(x => new stock
-            {
-                stockid = x.stockid,
-                produitid = x.produitid,
-                produit = x.produit,
-                produit2id = x.produit2id,
-                produit2 = x.produit2,
-                siteid = x.siteid,
-                site = x.site,
-                qtestock = x.qtestock,
-                stockvirtuel = x.stockvirtuel,
-                stockreserve = x.stockreserve
-            }).ToList();
+            var rows = GetstockInfo2(query.Where(x => x.produit2id != null)).ToList();
             return rows.GroupBy(x => new { x.produitid, x.siteid }).Select(g => new stock
             {
                 produitid = g.Key.produitid,
@@ -176,7 +164,7 @@ namespace Galvalia.Model
                 qtestock = g.Sum(x => x.qtestock),
                 stockvirtuel = g.Sum(x => x.stockvirtuel),
                 stockreserve = g.Sum(x => x.stockreserve),
-                pamp = Math.Round(g.First().produit.pamp > 0 ? g.First().produit.pamp : g.First().produit.ht_achat, 3),
+                pamp = g.First().pamp,
                 stock2s = new System.Collections.ObjectModel.ObservableCollection<stock>(g)
             }).AsQueryable();
         }

@@ -64,10 +64,7 @@ namespace DevExpress.Mvvm.ViewModel
         /// <summary>The same, for a lambda whose parameter type is written out ((MyViewModel x) => x.Property).</summary>
         protected void RaisePropertyChanged<TViewModel, TProperty>(Expression<Func<TViewModel, TProperty>> property)
         {
-            var body = property.Body;
-            if (body is UnaryExpression unary)
-                body = unary.Operand;
-            RaisePropertyChanged(((MemberExpression)body).Member.Name);
+            RaisePropertyChanged(DynamicMemberName.Of(property));
         }
 
         /// <summary>The rows as loaded so far, without loading them (null before the first load).</summary>
