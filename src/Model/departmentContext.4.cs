@@ -69,6 +69,8 @@ public partial class departmentContext : DbContext
             mydbinit.mystation = stations.Where(x => x.volumeserialnumber == serialnumber || (maccc != "" && x.adressemac == maccc)).FirstOrDefault();
 
         }
+        // A station with a cash register (station.caisseid) runs as a till.
+        mydbinit.iscaisse = mydbinit.mystation?.caisseid != null;
         // This tests the local found before the insert, not mydbinit.mystation. On the first run
         // of a new workstation the till is therefore never looked up, even when iscaisse is set.
         if (mystation != null && mydbinit.iscaisse)

@@ -32,9 +32,7 @@ namespace Galvalia.Views
         {
             try
             {
-                // Any DataContext other than fblCollectionViewModel, including null, makes the
-                // click do nothing.
-                var dc = this.DataContext as fblCollectionViewModel;
+                var dc = this.DataContext as interventionCollectionViewModel;
                 if (dc == null) { return; }
                 dc.Print("1");
             }
@@ -47,7 +45,7 @@ namespace Galvalia.Views
         {
             try
             {
-                var dc = this.DataContext as fblCollectionViewModel;
+                var dc = this.DataContext as interventionCollectionViewModel;
                 if (dc == null) { return; }
                 dc.Print("2");
             }
