@@ -17,9 +17,6 @@ namespace Galvalia.ViewModels
         /// Plain auto-properties with no change notification of their own, so gridSelectionChanged2
         /// raises PropertyChanged for each after recomputing them.
         /// </summary>
-        /// <summary>
-        /// Summary figures the screen binds to: line count, quantity, pre-tax and taxed totals.
-        /// </summary>
         public int lignetotal { get; set; }
         public decimal totalqte { get; set; }
         public decimal totalht { get; set; }

@@ -129,6 +129,8 @@ namespace Galvalia.ViewModels
                         row = Activator.CreateInstance(dettype);
                         setdet(row, docfield, Mydocumentid);
                         setdet(row, "siteid", Mysiteid);
+                        // A transfer line also records the receiving site (site2id of the slip).
+                        setdet(row, "siterecepteurid", Mysite2id);
                         setdet(row, "date", Mydate);
                         // The new line goes after the last one of the document.
                         int ordre = Listedets == null || Listedets.Count == 0 ? 1 : (int)Listedets.Max(x => getmyvalue(x, "ordre")) + 1;
@@ -163,6 +165,9 @@ namespace Galvalia.ViewModels
                     setdet(row, "lot", Mylot);
                     context.SaveChanges();
                 }
+                // As after a delete, the stock shown in the product list follows the saved line.
+                if (Showstock && Myproduitid > 0 && LookUpproduits.Where(x => x.produitid == Myproduitid).FirstOrDefault() != null)
+                    LookUpproduits.Where(x => x.produitid == Myproduitid).FirstOrDefault().qtestock = getstock(Myproduitid, null);
                 Refreshparent();
                 MyCurrentItem = null;
             }

@@ -260,6 +260,9 @@ namespace Galvalia.ViewModels
                 }
                 if (ISADD)
                     updatetarifclt(SelectedProduct.produitid, Myclientid, Myuniteventeid);
+                // As after a delete, the stock shown in the product list follows the saved line.
+                if (Showstock == true && Myproduitid > 0 && LookUpproduits.Where(x => x.produitid == Myproduitid).FirstOrDefault() != null)
+                    LookUpproduits.Where(x => x.produitid == Myproduitid).FirstOrDefault().qtestock = getstock(Myproduitid);
                 Refreshparent();
                 MyCurrentItem = null;
             }

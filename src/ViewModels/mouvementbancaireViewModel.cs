@@ -1162,8 +1162,9 @@ namespace Galvalia.ViewModels
         /// Builds the global schedule by bank account: customer receipts still to come (debit,
         /// typeid 1) against supplier payments still to come (credit, typeid 1), each bank with its
         /// lines in due-date order and a running balance. The banks of Selectedmybanque3s (ids) and
-        /// the modes of SelectedItemmode3s filter as in the other schedules, and the due dates are
-        /// limited by datedebut3 and datefin3 when they are set (from today on otherwise).
+        /// the modes of SelectedItemmode3s filter as in the other schedules, and the due dates (or the
+        /// operation dates when Selectedecheance is "Operation") are limited by datedebut3 and
+        /// datefin3 when they are set (from today on otherwise).
         /// </summary>
         private ObservableCollection<echeancier> remplir_echeancierglobal()
         {
@@ -1190,6 +1191,8 @@ namespace Galvalia.ViewModels
                     }
                 }
                 var ismode = !(distmodeid.Count == 0 || distmodeid.Count == modes.Count);
+                // The date selector (Selectedecheance) filters by due date or by operation date.
+                var parop = Convert.ToString(Selectedecheance) == "Operation";
                 var mydatedebut = datedebut3 != null ? datedebut3.Value.Date : DateTime.Now.Date;
                 var isdatefin = datefin3 != null;
                 var mydatefin = isdatefin ? datefin3.Value.Date : DateTime.Now.Date;
@@ -1200,8 +1203,8 @@ namespace Galvalia.ViewModels
                  && x.modereglementid != 7
                  && (ismode ? distmodeid.Contains(x.modereglementid) : true)
                  && (isbanque ? distbanqueid.Contains(x.agencebid) : true)
-                 && x.echeance.Date >= mydatedebut
-                 && (isdatefin ? x.echeance.Date <= mydatefin : true)
+                 && (parop ? x.date : x.echeance).Date >= mydatedebut
+                 && (isdatefin ? (parop ? x.date : x.echeance).Date <= mydatefin : true)
                  )).OrderBy(x => x.echeance.Date)
                  .ThenBy(x => x.date.Date).ToList();
                 var myfreglements = freglement.GetfichesuivedetInfo(mycontext.freglements)
@@ -1211,8 +1214,8 @@ namespace Galvalia.ViewModels
                  && x.modereglementid != 7
                  && (ismode ? distmodeid.Contains(x.modereglementid) : true)
                  && (isbanque ? distbanqueid.Contains(x.agencebid) : true)
-                 && x.echeance.Date >= mydatedebut
-                 && (isdatefin ? x.echeance.Date <= mydatefin : true)
+                 && (parop ? x.date : x.echeance).Date >= mydatedebut
+                 && (isdatefin ? (parop ? x.date : x.echeance).Date <= mydatefin : true)
                  )).OrderBy(x => x.echeance.Date)
                  .ThenBy(x => x.date.Date).ToList();
                 var priorite2 = 0;
@@ -1291,7 +1294,8 @@ namespace Galvalia.ViewModels
         /// Builds the statement of one bank account for datedebut to datefin: an opening line
         /// (the account's starting balance plus every movement from its starting date to the day
         /// before datedebut), then customer receipts as debits and supplier payments and expenses
-        /// as credits, by operation date, each with the running balance. Payments with status 4
+        /// as credits, by due date (by operation date when Selectedecheance is "Operation"), each
+        /// with the running balance. Payments with status 4
         /// are left out, as in the supplier statement. Mysoldedepart, Mytotalreglement (debits),
         /// Mytotalavoir (credits) and Mysoldefinal are set for the printed statement.
         /// </summary>
@@ -1310,19 +1314,21 @@ namespace Galvalia.ViewModels
                 Mytitle = "Relevé banque : " + mybanque.libelle;
                 RaisePropertyChanged("Mytitle");
                 var bankid = mybanque.agencebid;
+                // The date selector (Selectedecheance) picks due dates or operation dates.
+                var parop = Convert.ToString(Selectedecheance) == "Operation";
                 var datedepart = mybanque.datedepart.Date;
                 var mydatedebut = datedebut.Date < datedepart ? datedepart : datedebut.Date;
                 var mydatefin = datefin.Date;
                 // Opening balance: the starting balance plus the movements before the period.
                 var soldedep = mybanque.soldedepart
-                    + mycontext.creglements.AsNoTracking().Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.date.Date >= datedepart && x.date.Date < mydatedebut).Sum(x => x.montantnet)
-                    - mycontext.freglements.AsNoTracking().Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.date.Date >= datedepart && x.date.Date < mydatedebut).Sum(x => x.montantnet)
-                    - mycontext.depenses.AsNoTracking().Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.date.Date >= datedepart && x.date.Date < mydatedebut).Sum(x => x.montant);
-                var tabcreg = creglement.GetfichesuivedetInfo(mycontext.creglements.Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.date.Date >= mydatedebut && x.date.Date <= mydatefin))
+                    + creglement.GetfichesuivedetInfo(mycontext.creglements.AsNoTracking().Where(x => x.agencebid == bankid && x.statusreglementid != 4 && (parop ? x.date : x.echeance).Date >= datedepart && (parop ? x.date : x.echeance).Date < mydatedebut)).Sum(x => x.montantnet)
+                    - mycontext.freglements.AsNoTracking().Where(x => x.agencebid == bankid && x.statusreglementid != 4 && (parop ? x.date : x.echeance).Date >= datedepart && (parop ? x.date : x.echeance).Date < mydatedebut).Sum(x => x.montantnet)
+                    - mycontext.depenses.AsNoTracking().Where(x => x.agencebid == bankid && x.statusreglementid != 4 && (parop ? x.date : x.echeance).Date >= datedepart && (parop ? x.date : x.echeance).Date < mydatedebut).Sum(x => x.montant);
+                var tabcreg = creglement.GetfichesuivedetInfo(mycontext.creglements.Where(x => x.agencebid == bankid && x.statusreglementid != 4 && (parop ? x.date : x.echeance).Date >= mydatedebut && (parop ? x.date : x.echeance).Date <= mydatefin))
                     .AsNoTracking().OrderBy(x => x.date).ThenBy(x => x.creglementid).ToList();
-                var tabfreg = freglement.GetfichesuivedetInfo(mycontext.freglements.Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.date.Date >= mydatedebut && x.date.Date <= mydatefin))
+                var tabfreg = freglement.GetfichesuivedetInfo(mycontext.freglements.Where(x => x.agencebid == bankid && x.statusreglementid != 4 && (parop ? x.date : x.echeance).Date >= mydatedebut && (parop ? x.date : x.echeance).Date <= mydatefin))
                     .AsNoTracking().OrderBy(x => x.date).ThenBy(x => x.freglementid).ToList();
-                var tabdep = depense.GetfichesuivedetInfo(mycontext.depenses.Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.date.Date >= mydatedebut && x.date.Date <= mydatefin), null)
+                var tabdep = depense.GetfichesuivedetInfo(mycontext.depenses.Where(x => x.agencebid == bankid && x.statusreglementid != 4 && (parop ? x.date : x.echeance).Date >= mydatedebut && (parop ? x.date : x.echeance).Date <= mydatefin), null)
                     .AsNoTracking().OrderBy(x => x.date).ThenBy(x => x.depenseid).ToList();
                 var distfregid = tabfreg.Select(x => x.freglementid).ToList();
                 var tabregdet = mycontext.freglementdets.AsNoTracking().Where(x => distfregid.Contains(x.freglementid)).ToList();
@@ -1375,7 +1381,7 @@ namespace Galvalia.ViewModels
                         dateoperation = item.date.Date,
                         designation = item.familledepense.libelle + " " + item.libelle,
                         mode = item.modereglement.libelle,
-                        etat = item.agenceb.libelle,
+                        etat = item.statusreglement.libelle,
                         debit = 0,
                         credit = item.montant,
                         echeance = item.echeance.Date,
@@ -1398,7 +1404,7 @@ namespace Galvalia.ViewModels
                     echeance = mydatedebut,
                 });
                 var solde = soldedep;
-                foreach (var line in lines.OrderBy(x => x.dateoperation).ThenBy(x => x.priorite))
+                foreach (var line in lines.OrderBy(x => parop ? x.dateoperation : x.echeance).ThenBy(x => x.priorite))
                 {
                     solde = solde + line.debit - line.credit;
                     line.solde = solde;

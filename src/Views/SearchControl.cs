@@ -12,12 +12,6 @@ namespace Galvalia.Views
     /// </summary>
     public class SearchControl : TextBox
     {
-        public string SearchText
-        {
-            get { return Text; }
-            set { Text = value; }
-        }
-
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
             base.OnTextChanged(e);

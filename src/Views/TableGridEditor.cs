@@ -40,7 +40,7 @@ namespace Galvalia.Views
         {
             try
             {
-                if (gridControl.CurrentItem is T row && MessageBox.Show("Voulez vous supprimer cette ligne ?", "Confirmation", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                if (gridControl.CurrentItem is T row && MessageBox.Show(Localization.ViewResources.Confirmation_Delete_row, "Confirmation", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     mycontext.Set<T>().Remove(row);
                     mycontext.SaveChanges();

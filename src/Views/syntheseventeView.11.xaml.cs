@@ -24,7 +24,7 @@ namespace Galvalia.Views
         /// Builds one summary row per grouped set of ticket lines. Set libperformance, totalqte and
         /// totaltttc before projecting, because every row's percentage divides by them.
         /// </summary>
-        private sealed class SyntheseGroupProjection
+        private sealed partial class SyntheseGroupProjection
         {
             public string libperformance;
             public decimal totalqte;

@@ -17,6 +17,13 @@ namespace Galvalia.Views
     {
         private sealed partial class epi
         {
+            public syntheseventeView asja;
+            public List<int> distfamilleid, distsousfamilleid, distsaisons, distrayons;
+            public List<string> disttailleid, distcouleurid;
+            public bool isfamille, istaille, iscouleur, issousfamille, issaison, israyon, isfournisseur;
+            public int modedate;
+            public DateTime? vdatedeb, vdatefin;
+
             private decimal CalculerPourcentage(IEnumerable<statdetcticketview> lignes)
             {
                 // Share of the whole selection as a percentage: quantity when libperformance is

@@ -20,7 +20,7 @@ namespace Galvalia.Views
     /// </summary>
     public partial class syntheseventeView : UserControl, INotifyPropertyChanged
     {
-        private sealed partial class PerformanceScope
+        private sealed partial class epi
         {
             /// <summary>
             /// Builds one row per week number. Only the week number is used, so the same week of
@@ -230,7 +230,7 @@ namespace Galvalia.Views
             }
         }
 
-        private sealed partial class ProductScope
+        private sealed partial class epi
         {
             /// <summary>
             /// Shared state for the lambdas below. libperformance, totalqte and totalttc must be

@@ -181,6 +181,7 @@ namespace Galvalia.Views
                 // the projections.
                 epi.totalttc = clt.Sum(x => x.totalttcnet);
                 epi.totalqte = clt.Sum(x => x.qte);
+                SyntheseGroupProjection sgp = new SyntheseGroupProjection { libperformance = epi.libperformance, totalqte = epi.totalqte, totalttc = epi.totalttc };
 
                 pb.UpdateProgress(40);
 
@@ -199,75 +200,75 @@ namespace Galvalia.Views
                                 {
                                     case 1:
                                         {
-                                            clt2 = clt.GroupBy(x => new { x.produitid, x.siteid }).Select(epi.asjd).ToList();
+                                            clt2 = clt.GroupBy(x => (x.produitid, x.siteid)).Select(epi.BuildProductSite).ToList();
                                             break;
                                         }
                                     case 2:
                                         {
-                                            clt2 = clt.GroupBy(x => new { x.produitid, x.fournisseurid }).Select(epi.asje).ToList();
+                                            clt2 = clt.GroupBy(x => (x.produitid, x.fournisseurid)).Select(epi.BuildProductSupplier).ToList();
                                             break;
                                         }
                                     case 3:
                                         {
-                                            clt2 = clt.GroupBy(x => new { x.produitid, x.categoryid }).Select(epi.asjf).ToList();
+                                            clt2 = clt.GroupBy(x => (x.produitid, x.categoryid)).Select(epi.ParCategorie).ToList();
                                             break;
                                         }
                                     case 4:
                                         {
-                                            clt2 = clt.GroupBy(x => new { x.produitid, x.category4id }).Select(epi.asjg).ToList();
+                                            clt2 = clt.GroupBy(x => (x.produitid, x.category4id)).Select(epi.ParCategorie4).ToList();
                                             break;
                                         }
                                     case 5:
                                         {
-                                            clt2 = clt.GroupBy(x => new { x.produitid, x.sousfamilleid }).Select(epi.asjh).ToList();
+                                            clt2 = clt.GroupBy(x => (x.produitid, x.sousfamilleid)).Select(epi.ParSousFamille).ToList();
                                             break;
                                         }
                                     case 6:
                                         {
-                                            clt2 = clt.GroupBy(x => new { x.produitid, x.familleid }).Select(epi.asji).ToList();
+                                            clt2 = clt.GroupBy(x => (x.produitid, x.familleid)).Select(epi.ParFamille).ToList();
                                             break;
                                         }
                                     case 7:
                                         {
-                                            clt2 = clt.GroupBy(x => new { x.produitid, x.date.Date }).Select(epi.asjj).ToList();
+                                            clt2 = clt.GroupBy(x => (x.produitid, x.date.Date)).Select(epi.ParJour).ToList();
                                             break;
                                         }
                                     case 8:
                                         {
-                                            clt2 = clt.GroupBy(x => new { x.produitid, x.date.Year, x.date.Month }).Select(epi.asjk).ToList();
+                                            clt2 = clt.GroupBy(x => (x.produitid, x.date.Year, x.date.Month)).Select(epi.ParMois).ToList();
                                             break;
                                         }
                                     case 9:
                                         {
-                                            clt2 = clt.GroupBy(x => new { x.produitid, x.remise }).Select(epi.asjl).ToList();
+                                            clt2 = clt.GroupBy(x => (x.produitid, x.remise)).Select(epi.ToSyntheseRemise).ToList();
                                             break;
                                         }
                                 }
                             }
                             else
                             {
-                                clt2 = clt.GroupBy(x => x.produitid).Select(epi.asjm).ToList();
+                                clt2 = clt.GroupBy(x => x.produitid).Select(sgp.ToSyntheseProduit).ToList();
                             }
                             break;
                         }
                     case 2:
                         {
-                            clt2 = clt.GroupBy(x => x.couleurid).Select(epi.asjn).ToList();
+                            clt2 = clt.GroupBy(x => x.couleurid).Select(sgp.ToSyntheseCouleur).ToList();
                             break;
                         }
                     case 3:
                         {
-                            clt2 = clt.GroupBy(x => x.tailleid).Select(epi.asjo).ToList();
+                            clt2 = clt.GroupBy(x => x.tailleid).Select(sgp.ToSyntheseTaille).ToList();
                             break;
                         }
                     case 4:
                         {
-                            clt2 = clt.GroupBy(x => x.siteid).Select(epi.asjp).ToList();
+                            clt2 = clt.GroupBy(x => x.siteid).Select(sgp.ToSyntheseSite).ToList();
                             break;
                         }
                     case 5:
                         {
-                            clt2 = clt.GroupBy(x => x.employeeid).Select(epi.asjq).ToList();
+                            clt2 = clt.GroupBy(x => x.employeeid).Select(sgp.ToSyntheseCommercial).ToList();
                             break;
                         }
                     case 6:
@@ -295,47 +296,47 @@ namespace Galvalia.Views
                                 {
                                     case 1:
                                         {
-                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.siteid }).Select(epi.asjr).ToList();
+                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.siteid }).Select(sgp.ToSyntheseSiteProduit).ToList();
                                             break;
                                         }
                                     case 2:
                                         {
-                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.fournisseurid }).Select(epi.asjs).ToList();
+                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.fournisseurid }).Select(sgp.ToSyntheseFournisseurProduit).ToList();
                                             break;
                                         }
                                     case 3:
                                         {
-                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.categoryid }).Select(epi.asjt).ToList();
+                                            clt22 = clt.GroupBy(x => (x.produit2id, x.categoryid)).Select(x => SyntheseParCategorie(x, epi.libperformance, epi.totalqte, epi.totalttc)).ToList();
                                             break;
                                         }
                                     case 4:
                                         {
-                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.category4id }).Select(epi.asju).ToList();
+                                            clt22 = clt.GroupBy(x => (x.produit2id, x.category4id)).Select(x => SyntheseParCategorie4(x, epi.libperformance, epi.totalqte, epi.totalttc)).ToList();
                                             break;
                                         }
                                     case 5:
                                         {
-                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.sousfamilleid }).Select(epi.asjv).ToList();
+                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.sousfamilleid }).Select(sgp.BySousFamille).ToList();
                                             break;
                                         }
                                     case 6:
                                         {
-                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.familleid }).Select(epi.asjw).ToList();
+                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.familleid }).Select(sgp.ByFamille).ToList();
                                             break;
                                         }
                                     case 7:
                                         {
-                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.date.Date }).Select(epi.asjx).ToList();
+                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.date.Date }).Select(sgp.ByJour).ToList();
                                             break;
                                         }
                                     case 8:
                                         {
-                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.date.Year, x.date.Month }).Select(epi.asjy).ToList();
+                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.date.Year, x.date.Month }).Select(sgp.ByMois).ToList();
                                             break;
                                         }
                                     case 9:
                                         {
-                                            clt22 = clt.GroupBy(x => new { x.produit2id, x.remise }).Select(epi.asjz).ToList();
+                                            clt22 = clt.GroupBy(x => (x.produit2id, x.remise)).Select(epi.ToSyntheseRemise).ToList();
                                             break;
                                         }
                                 }
@@ -442,7 +443,7 @@ namespace Galvalia.Views
                                 // With no secondary indicator, both stk2 and stk3 are collapsed to
                                 // one total per product2 before joining. Each sale group then
                                 // matches at most one row from each of those two lists.
-                                List<synthesevente> clt22 = clt.GroupBy(x => x.produit2id).Select(epi.aska).ToList();
+                                List<synthesevente> clt22 = clt.GroupBy(x => x.produit2id).Select(epi.ToSyntheseProduit).ToList();
 
                                 stk2 = stk2.GroupBy(x => x.produit2id)
                                            .Select(x => new Galvalia.Model.stock2 { produit2id = x.Key, stockvirtuel = x.Sum(j => j.stockvirtuel) }).ToList();
@@ -490,52 +491,52 @@ namespace Galvalia.Views
                         }
                     case 7:
                         {
-                            clt2 = clt.GroupBy(x => x.categoryid).Select(epi.askb).ToList();
+                            clt2 = clt.GroupBy(x => x.categoryid).Select(epi.ToSyntheseCategorie).ToList();
                             break;
                         }
                     case 8:
                         {
-                            clt2 = clt.GroupBy(x => x.category4id).Select(epi.askc).ToList();
+                            clt2 = clt.GroupBy(x => x.category4id).Select(epi.ToSyntheseCategorie4).ToList();
                             break;
                         }
                     case 9:
                         {
-                            clt2 = clt.GroupBy(x => x.sousfamilleid).Select(epi.askd).ToList();
+                            clt2 = clt.GroupBy(x => x.sousfamilleid).Select(epi.ToSyntheseSousFamille).ToList();
                             break;
                         }
                     case 10:
                         {
-                            clt2 = clt.GroupBy(x => x.familleid).Select(epi.aske).ToList();
+                            clt2 = clt.GroupBy(x => x.familleid).Select(epi.ToSyntheseFamille).ToList();
                             break;
                         }
                     case 11:
                         {
-                            clt2 = clt.GroupBy(x => x.fournisseurid).Select(epi.askf).ToList();
+                            clt2 = clt.GroupBy(x => x.fournisseurid).Select(epi.ToSyntheseFournisseur).ToList();
                             break;
                         }
                     case 12:
                         {
-                            clt2 = clt.GroupBy(x => x.date.Hour).Select(epi.askg).ToList();
+                            clt2 = clt.GroupBy(x => x.date.Hour).Select(epi.ToSyntheseNumero).ToList();
                             break;
                         }
                     case 13:
                         {
-                            clt2 = clt.GroupBy(x => x.date.Date).Select(epi.askh).ToList();
+                            clt2 = clt.GroupBy(x => x.date.Date).Select(epi.ToSyntheseDate).ToList();
                             break;
                         }
                     case 14:
                         {
-                            clt2 = clt.GroupBy(x => GetWeekNumber(x.date)).Select(epi.aski).ToList();
+                            clt2 = clt.GroupBy(x => GetWeekNumber(x.date)).Select(epi.BuildWeek).ToList();
                             break;
                         }
                     case 15:
                         {
-                            clt2 = clt.GroupBy(x => new { x.date.Year, x.date.Month }).Select(epi.askj).ToList();
+                            clt2 = clt.GroupBy(x => (x.date.Year, x.date.Month)).Select(epi.BuildMonth).ToList();
                             break;
                         }
                     case 16:
                         {
-                            clt2 = clt.GroupBy(x => x.remise).Select(epi.askk).ToList();
+                            clt2 = clt.GroupBy(x => x.remise).Select(epi.BuildRemise).ToList();
                             break;
                         }
 
@@ -548,9 +549,9 @@ namespace Galvalia.Views
                 // quantity is zero are dropped from the grid.
                 if (indicid < 12)
                 {
-                    if ((indicid == 1 || indicid == 6) && indicid2 > 0) Listedets = new ObservableCollection<synthesevente>(clt2.Where(x => x.qte != 0).OrderBy(x => x.indicateur2id).ThenByDescending(epi.askl));
+                    if ((indicid == 1 || indicid == 6) && indicid2 > 0) Listedets = new ObservableCollection<synthesevente>(clt2.Where(x => x.qte != 0).OrderBy(x => x.indicateur2id).ThenByDescending(epi.PeriodSortValue));
                     else
-                        Listedets = new ObservableCollection<synthesevente>(clt2.Where(x => x.qte != 0).OrderByDescending(epi.askm));
+                        Listedets = new ObservableCollection<synthesevente>(clt2.Where(x => x.qte != 0).OrderByDescending(epi.RemiseSortValue));
                 }
                 else Listedets = new ObservableCollection<synthesevente>(clt2.Where(x => x.qte != 0).OrderBy(x => x.indicateurid));
 
@@ -637,18 +638,18 @@ namespace Galvalia.Views
                 {
                     clt2top = clt.GroupBy(x => x.produit2id).
                          Where(x => x.Sum(a => a.qte) > 0).
-                         Select(epi.askn)
+                         Select(epi.BuildProductDetail)
                          .Take(10)
-                         .OrderByDescending(epi.asko)
+                         .OrderByDescending(epi.ProductDetailSortValue)
                          .ToList();
                 }
                 else
                 {
                     clt2top = clt.GroupBy(x => x.produitid).
                          Where(x => x.Sum(a => a.qte) > 0).
-                         Select(epi.askp)
+                         Select(epi.BuildProduct)
                          .Take(10)
-                         .OrderByDescending(epi.askq)
+                         .OrderByDescending(epi.ProductSortValue)
                          .ToList();
                 }
 
@@ -679,7 +680,7 @@ namespace Galvalia.Views
                 // groups but still includes any negative ones.
                 if (!isprod)
                 {
-                    List<synthesevente> clt5 = clt2.OrderByDescending(epi.askr).Take(10).ToList();
+                    List<synthesevente> clt5 = clt2.OrderByDescending(epi.PerformanceLabel).Take(10).ToList();
 
                     Listedet3s = new ObservableCollection<synthesevente>(clt5);
 
@@ -704,8 +705,8 @@ namespace Galvalia.Views
                     // sorted afterwards. With fewer than two departments, the second chart keeps
                     // its previous data.
                     List<synthesevente> clt5 = clt.GroupBy(x => x.categoryid).
-                         Select(epi.asks)
-                         .OrderByDescending(epi.askt)
+                         Select(epi.BuildCategory)
+                         .OrderByDescending(epi.CategorySortValue)
                          .ToList();
 
                     int i = 1;
@@ -713,7 +714,7 @@ namespace Galvalia.Views
                     foreach (synthesevente item in clt5)
                     {
                         List<synthesevente> clt6 = clt.Where(x => x.categoryid == item.indicateurid).GroupBy(x => x.couleurid).
-                        Select(epi.asku).Take(5).OrderByDescending(epi.askv).ToList();
+                        Select(epi.BuildColor).Take(5).OrderByDescending(epi.ColorSortValue).ToList();
 
                         if (i == 1)
                         {

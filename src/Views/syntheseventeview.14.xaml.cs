@@ -15,7 +15,7 @@ namespace Galvalia.Views
         /// Regroupe les lignes de tickets par produit et par un second indicateur
         /// et calcule la part de chaque groupe dans le total des ventes.
         /// </summary>
-        private sealed partial class PerformanceRegroupement
+        private sealed partial class epi
         {
             /// <summary>
             /// The key pairs the product with the second indicator, so one product yields one row

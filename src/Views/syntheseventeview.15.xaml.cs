@@ -19,7 +19,7 @@ namespace Galvalia.Views
     /// </summary>
     public partial class syntheseventeView : UserControl, INotifyPropertyChanged
     {
-        private sealed partial class SyntheseGrouping
+        private sealed partial class SyntheseGroupProjection
         {
             /// <summary>
             /// Collapses one product's ticket lines into a single row. Descriptive fields such as
