@@ -90,12 +90,12 @@ namespace Galvalia.Views
                 // The line constructor sets Mytype, which leads to Valider. Otherwise the entered
                 // value goes to ValiderPU.
                 if (viewmodel.Mytype != null)
-                {viewmodel.Valider(Convert.ToDecimal(myspin2.Value));
+                {viewmodel.Valider(myspin2);
                 
                 }
                 else
                 {
-                viewmodel.ValiderPU(Convert.ToDecimal(myspin2.Value));
+                viewmodel.ValiderPU(myspin2);
 
                 }
             }
