@@ -3,9 +3,11 @@
 -- (notbackoffice must be false), its employee, and the first societes row, whose licence and trial are checked.
 BEGIN;
 
--- the site of myedit.ini (Siteid=1), of the user and of the company
-INSERT INTO sites (siteabrege, libelle, ordre, bloque, isvente, isachat, isstock, istransfert, isdefault, modestockmin, isstockweb)
-VALUES ('S1', 'Site principal', 1, false, true, true, true, true, true, 0, false);
+-- the site of myedit.ini (Siteid=100), of the user and of the company; 100 is the site the code writes
+-- by default (Model/stock.cs, stock2.cs, bordereau.cs, EmployeeViewModel.SaveCore, reglementcticketdetViewModel)
+INSERT INTO sites (siteid, siteabrege, libelle, ordre, bloque, isvente, isachat, isstock, istransfert, isdefault, modestockmin, isstockweb)
+VALUES (100, 'S1', 'Site principal', 1, false, true, true, true, true, true, 0, false);
+SELECT setval(pg_get_serial_sequence('sites', 'siteid'), 100);
 
 -- a demo company within its trial period: the trial starts the day the database is created
 INSERT INTO societes (raison, libelle, bloque, droittimbre, tauxrs, siteid, appupdate, emailport,
@@ -54,5 +56,152 @@ INSERT INTO defaultconfigs (paramintname, paramintvalue, paramlongvalue, typeid,
     ('sousfamilleid', (SELECT min(sousfamilleid) FROM sousfamilles), 0, 0, false),
     ('uniteid', (SELECT min(uniteid) FROM unites), 0, 0, false),
     ('taxefamilleid', (SELECT min(taxefamilleid) FROM taxefamilles), 0, 0, false);
+
+-- Lookup rows whose fixed ids the program's jobs write (constructors, SaveTicket, payments, raw SQL updates)
+-- or look up by id, and that nothing in the program seeds. Only the ids the code uses; labels as the code
+-- shows them where it shows one. Explicit ids into identity columns, then each sequence is moved past them.
+-- (initData seeds modalitereglements, etatreclamationclts, etatpcommandes, etatficheprods, etatfichesuiveuses,
+-- etatdemandetransferts and statusfactures itself at login: not repeated here.)
+
+-- etatbls: new tickets/BLs/returns take 1 (Model/cticket.cs:20, cbl.cs:22, cbr.cs:22, fbl.cs:21,
+-- caisseViewModel.5.cs:226); a ticket put on hold takes 2 (caisseViewModel.7.cs:817, shown as "tickets En attente"
+-- by ClotureCaisse.cs:84); an invoiced ticket takes 3 (caisseViewModel.10.cs:243, message "Ticket facturée" :140)
+INSERT INTO etatbls (etatblid, libelle) VALUES (1, 'Non facturé'), (2, 'En attente'), (3, 'Facturé');
+
+-- modepieces: 1 for every new sales/purchase document and client (cbl.cs:23, cfacture.cs:23, ccommande.cs:28,
+-- client.cs:23, caisseViewModel.5.cs:239); 2 for a ticket made by its constructor (cticket.cs:21), priced without
+-- taxes by tarifclientdetViewModel.cs:231 (so istva/istaxe strip the taxes as fblViewModel.cs:377 reads them);
+-- 6 for credit notes and returns (cavoir.cs:26, favoir.cs:21, cbr.cs:23, fbr.cs:23), without stamp duty
+-- (fbrViewModel.cs:824, so istimbre as favoirViewModel.cs:505 reads it)
+INSERT INTO modepieces (modepieceid, libelle, istva, istaxe, istimbre, ispoid, isimport, retenuetva, avsurimpot) VALUES
+    (1, 'Normal', false, false, false, false, false, 0, 0),
+    (2, 'Exonéré', true, true, false, false, false, 0, 0),
+    (6, 'Avoir', false, false, true, false, false, 0, 0);
+
+-- statutdocuments: the till writes back the status GetblInfo computes, 1 to 4 (Model/cticket.cs:131,
+-- caisseViewModel.3.cs:382-391), and 5 is read as cancelled; the same six rows ticketlistViewModel.cs:91-101 adds
+-- when the ticket list first opens (its block then finds the table filled)
+INSERT INTO statutdocuments (statutdocumentid, libelle, couleurcode, priorite) VALUES
+    (1, 'Non Payé', '#FFFFFF00', 1),
+    (2, 'Payé', '#FF008000', 2),
+    (3, 'Acompte', '#FFFFA500', 3),
+    (4, 'Retour', '#FF9BBB59', 4),
+    (5, 'Annulé', '#FFC0504D', 5),
+    (6, 'Vide', '#FF00B0F0', 6);
+
+-- statusreglements: 2 for a paid payment (creglement.cs:41, caisseViewModel.7.cs:417/440, caisseViewModel.5.cs:532,
+-- creglementcaisseViewModel.cs:436 looks it up; "Payé" in releveclientViewModel.3.cs:546, carnetcheque Payer :1248);
+-- 1 for cheques/bills waiting for their due date (creglementcaisseViewModel.cs:453, depense.cs:33, ccommande.cs:29,
+-- bordereauViewModel.cs:330; command Echeance carnetchequeCollectionViewModel.cs:893); 3 for payments on a deposit
+-- slip or bank check (bordereau.cs:24, cpointage.cs:22, fpointage.cs:19); 4 is the unpaid status every statement
+-- reads ("Impayé", releveclientViewModel.3.cs:546, facturesnonregleesView.xaml.cs:698)
+INSERT INTO statusreglements (statusreglementid, libelle) VALUES
+    (1, 'Echéance'), (2, 'Payé'), (3, 'Encaissé'), (4, 'Impayé');
+
+-- modereglements: 1 cash is written by every till payment and expense (caisseViewModel.7.cs:416, creglement.cs:39,
+-- depense.cs:31) and the payment screen selects it (creglementcaisseViewModel.cs:336); 2 by deposit slips and bank
+-- checks (bordereau.cs:21, cpointage.cs:20); 7 for written-off remainders (reglementbl.xaml.cs:246, "Offre" in
+-- etatjourneeView.xaml.cs:648); 3 prints a bill of exchange (creglementwindow.9.xaml.cs:140); 4 and 5 are totalled as
+-- "Carte Crédit" and "Chèque Cadeau" (etatjourneeView.xaml.cs:689-710); 6, 9 and 10 open the meal-ticket, credit-note
+-- and voucher panels of the till payment (creglementcaisseViewModel.cs:563-594); labels from etatjourneeView
+-- (1, 2, 4, 5, 7) and from those panels (3, 6, 9, 10)
+INSERT INTO modereglements (modereglementid, libelle, priorite, isvisible, hidevente, hideincaisse, hideachat, nbprintcopie, reduction) VALUES
+    (1, 'Espèces', 1, true, false, false, false, 0, 0),
+    (2, 'Chèque', 2, true, false, false, false, 0, 0),
+    (3, 'Traite', 3, true, false, false, false, 0, 0),
+    (4, 'Carte Crédit', 4, true, false, false, false, 0, 0),
+    (5, 'Chèque Cadeau', 5, true, false, false, false, 0, 0),
+    (6, 'Ticket restaurant', 6, true, false, false, false, 0, 0),
+    (7, 'Offre', 7, true, false, false, false, 0, 0),
+    (9, 'Avoir', 9, true, false, false, false, 0, 0),
+    (10, 'Bon d''achat', 10, true, false, false, false, 0, 0);
+
+-- devises: 1 is the local currency of every new sales document (cbl.cs:28, cfacture.cs:33, cdevis.cs:26,
+-- ccommande.cs:38, cavoir.cs:36); any other id prints as export (mycalcul.26.cs:230); label and precision as
+-- Model/devise.cs:8-10 and ConvertisseurNombreEnLettre.cs:19 ("Dinars", 3 decimals)
+INSERT INTO devises (deviseid, libelle, partprecision) VALUES (1, 'Dinars', 3);
+
+-- etatdeviss, etatcommandes: new quotes and orders take 1 (cdevis.cs:19, fdevis.cs:23, chiffrage.cs:135;
+-- ccommande.cs:27, fcommande.cs:22)
+INSERT INTO etatdeviss (etatdevisid, libelle) VALUES (1, 'En cours');
+INSERT INTO etatcommandes (etatcommandeid, libelle, priorite) VALUES (1, 'En cours', 1);
+
+-- etatfactures: new invoices and credit notes take 1 (cfacture.cs:22, ffacture.cs:23, cavoir.cs:25,
+-- caisseViewModel.10.cs:183); 2 once their commission is settled, read as "validated invoices"
+-- (produitcommissionViewModel.cs:142, produitcommissionViewModel.3.cs:66-70); 3 once declared to accounting
+-- (exportcomptaView.xaml.cs:1117, cfacturewindowview.xaml.cs:459)
+INSERT INTO etatfactures (etatfactureid, libelle) VALUES (1, 'En cours'), (2, 'Validée'), (3, 'Déclarée');
+
+-- modelivraisons: new sales and production orders take 1 (ccommande.cs:35, pcommande.cs:25)
+INSERT INTO modelivraisons (modelivraisonid, libelle) VALUES (1, 'Livraison');
+
+-- etatbontranferts: a transfer is 1 when written (bontransfert.cs:24, bontransfertViewModel.cs:106-107 reads its
+-- label), 2 once sent and 3 once received (bontransfertCollectionView.xaml.cs:486, 677); labels as initData gives
+-- the same steps of etatdemandetransferts (departmentContext.4.cs:486-502)
+INSERT INTO etatbontranferts (etatbontransfertid, libelle, priorite) VALUES
+    (1, 'En cours de rédaction', 1), (2, 'Envoyé', 2), (3, 'Confirmé', 3);
+
+-- familledepenses: a new expense takes 1 (depense.cs:37, alimentation.cs:31), counted under "DEPENSES DIV"
+-- (etatjourneeView.xaml.cs:553); a till refund takes 10 "Retour Argent" (caisseViewModel.5.cs:537,
+-- retourargent.xaml.cs:87, ClotureCaisse.cs:110); the day closing reads 7 as staff advances and 13 as commissions
+-- (ClotureCaisse.cs:259-263, etatjourneeView.xaml.cs:564-575), the client statement 11 as "Credit Client"
+-- (releveclientViewModel.3.cs:112-115)
+INSERT INTO familledepenses (familledepenseid, libelle, paie) VALUES
+    (1, 'DEPENSES DIV', false), (7, 'ACOMPTES PERSONNELS', false), (10, 'Retour Argent', false),
+    (11, 'Credit Client', false), (13, 'Commission PERSONNELS', false);
+
+-- statuscheques: a new cheque book writes its cheques with 4 (carnetchequeCollectionViewModel.cs:576), command
+-- Dechirer sets 5 (:797), command Utiliser sets 6 (:854)
+INSERT INTO statuscheques (statuschequeid, libelle) VALUES (4, 'Non utilisé'), (5, 'Déchiré'), (6, 'Utilisé');
+
+-- agencebs: a payment, expense or deposit slip of a user without a bank agency takes agency 1 (creglement.cs:43,
+-- depense.cs:34-36, freglement.cs:33, bordereau.cs:23)
+INSERT INTO agencebs (agencebid, libelle, soldedepart, datedepart, bloque) VALUES (1, 'Caisse', 0, CURRENT_DATE, false);
+
+-- clientfamilles, fournisseurfamilles: every new client and supplier takes family 100 (client.cs:24,
+-- fournisseur.cs:22, traitementimport.cs:73)
+INSERT INTO clientfamilles (clientfamilleid, libelle, bloque) VALUES (100, 'DIVERS', false);
+INSERT INTO fournisseurfamilles (fournisseurfamilleid, fournisseurfamillelibelle, bloque) VALUES (100, 'DIVERS', false);
+
+-- the walk-in client of the till: initData finds it by the name "Passager" (departmentContext.4.cs:637); SaveTicket
+-- reads clienttemp.clientid (caisseViewModel.5.cs:50, 74, 99, 171) and gives a new ticket its clientid (:204, 225), and
+-- ctickets.clientid is NOT NULL; counter-sale client (isventecomptoir) as caisseViewModel.10.cs:149 and
+-- ClotureCaisse.cs:90 expect; code as client.GetCode gives the first client (Model/client.cs:212, "411" + "0001")
+INSERT INTO clients (code, clientcode, nom, remise, solde, echeance, impaye, plafonecheance, plafonsolde, bloque,
+                     autofacturation, fidelite, clientfamilleid, datecreation, datemodification, soldeinitial,
+                     datesoldeinitial, plafonremise, isventecomptoir, pointfideliteinitial, bloquercredit, cumulfidelite,
+                     pointfidelite, soldefidelite, datenaissance, isconvention, webid, tauxrs, latitude, longitude)
+VALUES (0, '4110001', 'Passager', 0, 0, 0, 0, 0, 0, false, false, false, 100, CURRENT_DATE, CURRENT_DATE, 0,
+        CURRENT_DATE, 0, true, 0, false, 0, 0, 0, CURRENT_DATE, false, 0, 0, 0, 0);
+
+-- report layouts: every print loads its layout by name from masterreports (mycalcul.28.cs ShowReport; a missing
+-- name prints nothing). The document defaults of mydbinit.8.cs (mycalcul.mynameetat*, reports of type 1 as
+-- configdefaultViewModel.cs:382 lists them) and the till's ticket and closing (mydbinit.4.cs DefaultTicket,
+-- DefaultTicketCloture), each an empty one-page layout for the report engine
+INSERT INTO reporttypes (reporttypeid, libelle) VALUES (1, 'Document');
+INSERT INTO masterreports (libelle, reporttypeid, arriereplan, texteformat)
+SELECT n, 1, false, '<?xml version="1.0" encoding="utf-8"?><Report><ReportPage Name="Page1"/></Report>'
+FROM unnest(ARRAY['cfacture_entete', 'cbl_entete', 'cblsansprix_entete', 'ccommande_entete', 'cdevis_entete',
+                  'cavoir_entete', 'cbr_entete', 'cticket_entete', 'fcommande_entete', 'fbl_entete', 'ffacture_entete',
+                  'fdevis_entete', 'favoir_entete', 'fbr_entete', 'bonsortie_entete', 'modelticket1', 'journalcaisse']) AS n;
+SELECT setval(pg_get_serial_sequence('reporttypes', 'reporttypeid'), 1);
+
+-- move each identity past the explicit ids above
+SELECT setval(pg_get_serial_sequence('etatbls', 'etatblid'), (SELECT max(etatblid) FROM etatbls));
+SELECT setval(pg_get_serial_sequence('modepieces', 'modepieceid'), (SELECT max(modepieceid) FROM modepieces));
+SELECT setval(pg_get_serial_sequence('statutdocuments', 'statutdocumentid'), (SELECT max(statutdocumentid) FROM statutdocuments));
+SELECT setval(pg_get_serial_sequence('statusreglements', 'statusreglementid'), (SELECT max(statusreglementid) FROM statusreglements));
+SELECT setval(pg_get_serial_sequence('modereglements', 'modereglementid'), (SELECT max(modereglementid) FROM modereglements));
+SELECT setval(pg_get_serial_sequence('devises', 'deviseid'), (SELECT max(deviseid) FROM devises));
+SELECT setval(pg_get_serial_sequence('etatdeviss', 'etatdevisid'), (SELECT max(etatdevisid) FROM etatdeviss));
+SELECT setval(pg_get_serial_sequence('etatcommandes', 'etatcommandeid'), (SELECT max(etatcommandeid) FROM etatcommandes));
+SELECT setval(pg_get_serial_sequence('etatfactures', 'etatfactureid'), (SELECT max(etatfactureid) FROM etatfactures));
+SELECT setval(pg_get_serial_sequence('modelivraisons', 'modelivraisonid'), (SELECT max(modelivraisonid) FROM modelivraisons));
+SELECT setval(pg_get_serial_sequence('etatbontranferts', 'etatbontransfertid'), (SELECT max(etatbontransfertid) FROM etatbontranferts));
+SELECT setval(pg_get_serial_sequence('familledepenses', 'familledepenseid'), (SELECT max(familledepenseid) FROM familledepenses));
+SELECT setval(pg_get_serial_sequence('statuscheques', 'statuschequeid'), (SELECT max(statuschequeid) FROM statuscheques));
+SELECT setval(pg_get_serial_sequence('agencebs', 'agencebid'), (SELECT max(agencebid) FROM agencebs));
+SELECT setval(pg_get_serial_sequence('clientfamilles', 'clientfamilleid'), (SELECT max(clientfamilleid) FROM clientfamilles));
+SELECT setval(pg_get_serial_sequence('fournisseurfamilles', 'fournisseurfamilleid'), (SELECT max(fournisseurfamilleid) FROM fournisseurfamilles));
 
 COMMIT;

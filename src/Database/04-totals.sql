@@ -1,0 +1,859 @@
+-- Header totals kept up to date by the database. Load after 01-tables.sql, 02-views.sql and 03-data.sql.
+--
+-- The program never writes the totals of a document header itself: it saves the lines (often by raw
+-- SQL, e.g. "update detcbls set ... where cblid={0}") and the payments, then reads the header back
+-- (totalttc, netapayer, acompte, ...). So:
+--   * a change of a document's lines recomputes that header's totals from all its lines; netapayer
+--     is then totalttc minus the stored acompte;
+--   * a payment added, changed or removed (creglements/creglementdets, freglements/freglementdets)
+--     adds its amount to, or takes it off, the acompte (what has been paid) of the document it names
+--     by typeid + documentid, and netapayer follows.
+-- No trigger sits on the headers themselves: what the program writes there itself (rounding a
+-- ticket, "update cbls set transfere=true,acompte=0", the acompte an invoice made from a till ticket
+-- starts with, the exceptional discount, the supplier corrections) stays as it writes it, and
+-- payments move the stored acompte from there.
+
+-- ---------------------------------------------------------------------------------------------------
+-- Payments.
+-- A payment names its document either on its header (creglements.typeid/documentid, one document)
+-- or on its detail rows (creglementdets, several documents; the header then has documentid 0), and
+-- the program counts both (mycalcul.26.cs, mycalcul.17.cs: "Payments come from two sources").
+-- montant holds cash plus withholding; a credit note used in the payment is held apart in montantav
+-- (creglementViewModel.cs: "allocated 800, rs 20, credit 100 gives montant 720, montantrs 20,
+-- montantav 100"), so the document is paid montant + montantav.
+-- typeid: 0 invoice, 1 ticket, 2 delivery note, 3 order, 4 unallocated advance (documentid 0)
+-- (creglementViewModel.cs Typereglements and remplir_gridreglementdet, reglementccommandedetViewModel.cs).
+-- The credit note used is named by documentavid: with typeid 0 a customer credit note (cavoirs), with
+-- typeid 2 a customer return (cbrs), on the supplier side with typeid 0 a supplier credit note
+-- (favoirs). Its acompte is what has been used of it (montantav) and netapayer what is left
+-- (creglementViewModel.cs/freglementViewModel.cs list them with dejapaye = acompte, resteapaye =
+-- totalttc - acompte, and offer only those with netapayer > 0).
+-- ---------------------------------------------------------------------------------------------------
+
+-- Adds p_amount (negative to take it off) to what customer document p_typeid/p_documentid has been
+-- paid. Tickets, delivery notes and orders once invoiced (transfere) are left alone: the program
+-- zeroes their acompte itself and moves their payments to the invoice ("update cbls set
+-- transfere=true,acompte=0" then "update creglements set typeid=0,documentid=<invoice>";
+-- cfacturationblViewModel.cs, cfacturationticketViewModel.cs, masterfactView.xaml.cs).
+-- An invoice's net to pay also takes off its exceptional discount (editremiseexcepview.xaml.cs:
+-- netapayer = totalttc - vremiseexcep - acompte).
+CREATE FUNCTION galvalia_customer_document_paid(p_typeid integer, p_documentid bigint, p_amount numeric) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF p_documentid IS NULL OR p_documentid <= 0 OR p_amount = 0 THEN
+        RETURN;
+    END IF;
+    CASE p_typeid
+        WHEN 0 THEN
+            UPDATE cfactures SET acompte = acompte + p_amount, netapayer = totalttc - vremiseexcep - (acompte + p_amount)
+            WHERE cfactureid = p_documentid;
+        WHEN 1 THEN
+            UPDATE ctickets SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE cticketid = p_documentid AND NOT transfere;
+        WHEN 2 THEN
+            UPDATE cbls SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE cblid = p_documentid AND NOT transfere;
+        WHEN 3 THEN
+            UPDATE ccommandes SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE ccommandeid = p_documentid AND NOT transfere;
+        ELSE
+            NULL;
+    END CASE;
+END $$;
+
+-- Adds p_amount to what has been used of the customer credit note a payment names in documentavid.
+CREATE FUNCTION galvalia_customer_credit_used(p_typeid integer, p_creditid bigint, p_amount numeric) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF p_creditid IS NULL OR p_creditid <= 0 OR p_amount = 0 THEN
+        RETURN;
+    END IF;
+    CASE p_typeid
+        WHEN 0 THEN
+            UPDATE cavoirs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE cavoirid = p_creditid;
+        WHEN 2 THEN
+            UPDATE cbrs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE cbrid = p_creditid;
+        ELSE
+            NULL;
+    END CASE;
+END $$;
+
+-- Supplier side: typeid 0 invoice (its credit notes: favoirs), 2 delivery note (freglementViewModel.cs,
+-- reglementfbldetViewModel.cs, freglementfact.xaml.cs); netapayer = totalttc - acompte
+-- (masterremiseViewModel.cs).
+CREATE FUNCTION galvalia_supplier_document_paid(p_typeid integer, p_documentid bigint, p_amount numeric) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF p_documentid IS NULL OR p_documentid <= 0 OR p_amount = 0 THEN
+        RETURN;
+    END IF;
+    CASE p_typeid
+        WHEN 0 THEN
+            UPDATE ffactures SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE ffactureid = p_documentid;
+        WHEN 2 THEN
+            UPDATE fbls SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE fblid = p_documentid;
+        ELSE
+            NULL;
+    END CASE;
+END $$;
+
+CREATE FUNCTION galvalia_supplier_credit_used(p_typeid integer, p_creditid bigint, p_amount numeric) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF p_creditid IS NULL OR p_creditid <= 0 OR p_amount = 0 OR p_typeid <> 0 THEN
+        RETURN;
+    END IF;
+    UPDATE favoirs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+    WHERE favoirid = p_creditid;
+END $$;
+
+-- creglements and creglementdets (both carry typeid, documentid, documentavid, montant, montantav):
+-- the old row is taken off, the new one added.
+CREATE FUNCTION galvalia_creglements_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN
+        PERFORM galvalia_customer_document_paid(OLD.typeid, OLD.documentid, -(OLD.montant + OLD.montantav));
+        PERFORM galvalia_customer_credit_used(OLD.typeid, OLD.documentavid, -OLD.montantav);
+    END IF;
+    IF TG_OP IN ('INSERT', 'UPDATE') THEN
+        PERFORM galvalia_customer_document_paid(NEW.typeid, NEW.documentid, NEW.montant + NEW.montantav);
+        PERFORM galvalia_customer_credit_used(NEW.typeid, NEW.documentavid, NEW.montantav);
+    END IF;
+    RETURN NULL;
+END $$;
+
+-- freglements and freglementdets
+CREATE FUNCTION galvalia_freglements_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN
+        PERFORM galvalia_supplier_document_paid(OLD.typeid, OLD.documentid, -(OLD.montant + OLD.montantav));
+        PERFORM galvalia_supplier_credit_used(OLD.typeid, OLD.documentavid, -OLD.montantav);
+    END IF;
+    IF TG_OP IN ('INSERT', 'UPDATE') THEN
+        PERFORM galvalia_supplier_document_paid(NEW.typeid, NEW.documentid, NEW.montant + NEW.montantav);
+        PERFORM galvalia_supplier_credit_used(NEW.typeid, NEW.documentavid, NEW.montantav);
+    END IF;
+    RETURN NULL;
+END $$;
+
+-- A return ticket is settled by its refund: the cash refund (depenses.cticketid, montant) or the
+-- credit note issued for it (cavoirs.cticketid, totalttc). The till expects netapayer 0 once either
+-- exists and the return open again once it is removed (caisseViewModel.7.cs Savereglementdet and
+-- OpenReglemntPanel, caisseViewModel.5.cs Genereravoire/Genererdepense); when a credit note is
+-- partly used the till splits it into two notes of the same cticketid whose totals add up to the
+-- first (creglementcaisseViewModel.cs). A refund counts as a negative payment of the ticket.
+CREATE FUNCTION galvalia_depenses_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN
+        PERFORM galvalia_customer_document_paid(1, OLD.cticketid, OLD.montant);
+    END IF;
+    IF TG_OP IN ('INSERT', 'UPDATE') THEN
+        PERFORM galvalia_customer_document_paid(1, NEW.cticketid, -NEW.montant);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_cavoirs_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN
+        PERFORM galvalia_customer_document_paid(1, OLD.cticketid, OLD.totalttc);
+    END IF;
+    IF TG_OP IN ('INSERT', 'UPDATE') THEN
+        PERFORM galvalia_customer_document_paid(1, NEW.cticketid, -NEW.totalttc);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE TRIGGER creglements_paid AFTER INSERT OR DELETE ON creglements
+    FOR EACH ROW EXECUTE FUNCTION galvalia_creglements_changed();
+CREATE TRIGGER creglements_paid_update AFTER UPDATE ON creglements
+    FOR EACH ROW WHEN ((OLD.typeid, OLD.documentid, OLD.documentavid, OLD.montant, OLD.montantav)
+                       IS DISTINCT FROM (NEW.typeid, NEW.documentid, NEW.documentavid, NEW.montant, NEW.montantav))
+    EXECUTE FUNCTION galvalia_creglements_changed();
+
+CREATE TRIGGER creglementdets_paid AFTER INSERT OR DELETE ON creglementdets
+    FOR EACH ROW EXECUTE FUNCTION galvalia_creglements_changed();
+CREATE TRIGGER creglementdets_paid_update AFTER UPDATE ON creglementdets
+    FOR EACH ROW WHEN ((OLD.typeid, OLD.documentid, OLD.documentavid, OLD.montant, OLD.montantav)
+                       IS DISTINCT FROM (NEW.typeid, NEW.documentid, NEW.documentavid, NEW.montant, NEW.montantav))
+    EXECUTE FUNCTION galvalia_creglements_changed();
+
+CREATE TRIGGER freglements_paid AFTER INSERT OR DELETE ON freglements
+    FOR EACH ROW EXECUTE FUNCTION galvalia_freglements_changed();
+CREATE TRIGGER freglements_paid_update AFTER UPDATE ON freglements
+    FOR EACH ROW WHEN ((OLD.typeid, OLD.documentid, OLD.documentavid, OLD.montant, OLD.montantav)
+                       IS DISTINCT FROM (NEW.typeid, NEW.documentid, NEW.documentavid, NEW.montant, NEW.montantav))
+    EXECUTE FUNCTION galvalia_freglements_changed();
+
+CREATE TRIGGER freglementdets_paid AFTER INSERT OR DELETE ON freglementdets
+    FOR EACH ROW EXECUTE FUNCTION galvalia_freglements_changed();
+CREATE TRIGGER freglementdets_paid_update AFTER UPDATE ON freglementdets
+    FOR EACH ROW WHEN ((OLD.typeid, OLD.documentid, OLD.documentavid, OLD.montant, OLD.montantav)
+                       IS DISTINCT FROM (NEW.typeid, NEW.documentid, NEW.documentavid, NEW.montant, NEW.montantav))
+    EXECUTE FUNCTION galvalia_freglements_changed();
+
+CREATE TRIGGER depenses_ticket_refund AFTER INSERT OR DELETE ON depenses
+    FOR EACH ROW EXECUTE FUNCTION galvalia_depenses_changed();
+CREATE TRIGGER depenses_ticket_refund_update AFTER UPDATE ON depenses
+    FOR EACH ROW WHEN ((OLD.cticketid, OLD.montant) IS DISTINCT FROM (NEW.cticketid, NEW.montant))
+    EXECUTE FUNCTION galvalia_depenses_changed();
+
+CREATE TRIGGER cavoirs_ticket_refund AFTER INSERT OR DELETE ON cavoirs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_cavoirs_changed();
+CREATE TRIGGER cavoirs_ticket_refund_update AFTER UPDATE ON cavoirs
+    FOR EACH ROW WHEN ((OLD.cticketid, OLD.totalttc) IS DISTINCT FROM (NEW.cticketid, NEW.totalttc))
+    EXECUTE FUNCTION galvalia_cavoirs_changed();
+
+-- ---------------------------------------------------------------------------------------------------
+-- Header totals from the lines. A line holds totalht (gross HT), totalhtnet (HT after its discount),
+-- vtaxe1 (DC), vtaxe2 (FODEC), vtva, totalttc (gross TTC) and totalttcnet (TTC after discount,
+-- = totalhtnet + vtaxe1 + vtaxe2 + vtva; cblViewModel.cs, masterremiseViewModel.cs). A global
+-- discount is spread over the lines by the program (masterremiseViewModel.cs, MyPopupRemiseViewModel.cs),
+-- so the header only reports it:
+--   totalqte = sum qte, totalbrutht = sum totalht, totalnetht = sum totalhtnet,
+--   vremise = totalbrutht - totalnetht (the HT discount: the invoice print shows Total HT, Remise,
+--   TotalNet HT; the amount mode of masterremise is "a discount before tax" on the summed totalht),
+--   remise = vremise * 100 / totalbrutht,
+--   totaldc = sum vtaxe1, totalfodec = sum vtaxe2, totaltva = sum vtva,
+--   totalttc = sum totalttcnet, plus droittimbre on quotes, invoices and credit notes ("the stamp
+--   is not in the lines": masterremiseViewModel.cs, detailventeViewModel.10.cs, mycalcul.26.cs
+--   and mycalcul.24.cs print "Timbre" before "Net a Payer" = totalttc), plus correction on the
+--   supplier delivery notes, return notes, invoices and credit notes (masterremiseViewModel.cs:
+--   totalttc = sum totalttcnet [+ timbre] + correction, netapayer = totalttc - acompte),
+--   netapayer = totalttc - acompte (acompte as stored),
+--   margins as the ticket journal computes them (cticket.cs GetJournalCticketInfo, detcbl.cs):
+--   totalhtachat = sum htachat * qte, margeht = totalnetht - totalhtachat,
+--   pmargeht = margeht * 100 / totalhtachat (100 when totalhtachat is 0), and the same in TTC.
+-- Quotients and products are rounded to 6 decimals (the program's Math.Round(..., 6)) so that they
+-- fit a .NET decimal.
+-- ---------------------------------------------------------------------------------------------------
+
+-- Tickets: a return line (retour) counts negative (detcticket.cs GetProduitInfo: "summing rows nets
+-- returns against sales"; a return ticket has netapayer < 0, caisseViewModel.7.cs). The till's global
+-- discount is on TTC: totalavremise is the TTC before discount, vremise = totalavremise - totalttc
+-- (cticket.cs: totalbrutttc = totalttc + vremise; MyPopupRemiseViewModel.cs turns vremise into a
+-- percentage of totalavremise; ClotureCaisse.cs: discount = totalavremise - totalttc). The header is a
+-- return (retour) when it holds a return line.
+CREATE FUNCTION galvalia_cticket_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE ctickets h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        totaltva = s.tva,
+        totalavremise = s.ttc,
+        totalttc = s.ttcnet,
+        vremise = s.ttc - s.ttcnet,
+        remise = CASE WHEN s.ttc <> 0 THEN round((s.ttc - s.ttcnet) * 100 / s.ttc, 6) ELSE 0 END,
+        totalfidelite = s.fidelite,
+        totalhtachat = s.htachat,
+        totalttcachat = s.ttcachat,
+        margeht = s.htnet - s.htachat,
+        margettc = s.ttcnet - s.ttcachat,
+        pmargeht = CASE WHEN s.htachat > 0 THEN round((s.htnet - s.htachat) * 100 / s.htachat, 6) ELSE 100 END,
+        pmargettc = CASE WHEN s.ttcachat > 0 THEN round((s.ttcnet - s.ttcachat) * 100 / s.ttcachat, 6) ELSE 100 END,
+        retour = s.retour,
+        netapayer = s.ttcnet - h.acompte
+    FROM (SELECT COALESCE(sum(CASE WHEN retour THEN -qte ELSE qte END), 0) AS qte,
+                 COALESCE(sum(CASE WHEN retour THEN -totalht ELSE totalht END), 0) AS ht,
+                 COALESCE(sum(CASE WHEN retour THEN -totalhtnet ELSE totalhtnet END), 0) AS htnet,
+                 COALESCE(sum(CASE WHEN retour THEN -vtva ELSE vtva END), 0) AS tva,
+                 COALESCE(sum(CASE WHEN retour THEN -totalttc ELSE totalttc END), 0) AS ttc,
+                 COALESCE(sum(CASE WHEN retour THEN -totalttcnet ELSE totalttcnet END), 0) AS ttcnet,
+                 COALESCE(sum(CASE WHEN retour THEN -totalfidelite ELSE totalfidelite END), 0) AS fidelite,
+                 round(COALESCE(sum(CASE WHEN retour THEN -htachat * qte ELSE htachat * qte END), 0), 6) AS htachat,
+                 round(COALESCE(sum(CASE WHEN retour THEN -ttcachat * qte ELSE ttcachat * qte END), 0), 6) AS ttcachat,
+                 COALESCE(bool_or(retour), false) AS retour
+          FROM detctickets WHERE cticketid = p_id) s
+    WHERE h.cticketid = p_id;
+END $$;
+
+-- Customer delivery notes (no stamp duty column)
+CREATE FUNCTION galvalia_cbl_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE cbls h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaldc = s.dc,
+        totalfodec = s.fodec,
+        totaltva = s.tva,
+        totalttc = s.ttcnet,
+        netapayer = s.ttcnet - h.acompte,
+        totalhtachat = s.htachat,
+        totalttcachat = s.ttcachat,
+        margeht = s.htnet - s.htachat,
+        margettc = s.ttcnet - s.ttcachat,
+        pmargeht = CASE WHEN s.htachat > 0 THEN round((s.htnet - s.htachat) * 100 / s.htachat, 6) ELSE 100 END,
+        pmargettc = CASE WHEN s.ttcachat > 0 THEN round((s.ttcnet - s.ttcachat) * 100 / s.ttcachat, 6) ELSE 100 END
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtaxe1), 0) AS dc,
+                 COALESCE(sum(vtaxe2), 0) AS fodec, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet,
+                 round(COALESCE(sum(htachat * qte), 0), 6) AS htachat,
+                 round(COALESCE(sum(ttcachat * qte), 0), 6) AS ttcachat
+          FROM detcbls WHERE cblid = p_id) s
+    WHERE h.cblid = p_id;
+END $$;
+
+-- Customer invoices: stamp duty on top of the lines; the net to pay also takes off the exceptional
+-- discount (editremiseexcepview.xaml.cs); the withholding is totalttc * tauxrs / 100 + totaltva *
+-- retenuetva / 100 (cfactureViewModel.cs SaveCore).
+CREATE FUNCTION galvalia_cfacture_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE cfactures h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaldc = s.dc,
+        totalfodec = s.fodec,
+        totaltva = s.tva,
+        totalttc = s.ttcnet + h.droittimbre,
+        netapayer = s.ttcnet + h.droittimbre - h.vremiseexcep - h.acompte,
+        totalrs = round((s.ttcnet + h.droittimbre) * h.tauxrs / 100 + s.tva * h.retenuetva / 100, 6),
+        totalhtachat = s.htachat,
+        totalttcachat = s.ttcachat,
+        margeht = s.htnet - s.htachat,
+        margettc = s.ttcnet - s.ttcachat,
+        pmargeht = CASE WHEN s.htachat > 0 THEN round((s.htnet - s.htachat) * 100 / s.htachat, 6) ELSE 100 END,
+        pmargettc = CASE WHEN s.ttcachat > 0 THEN round((s.ttcnet - s.ttcachat) * 100 / s.ttcachat, 6) ELSE 100 END
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtaxe1), 0) AS dc,
+                 COALESCE(sum(vtaxe2), 0) AS fodec, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet,
+                 round(COALESCE(sum(htachat * qte), 0), 6) AS htachat,
+                 round(COALESCE(sum(ttcachat * qte), 0), 6) AS ttcachat
+          FROM detcfactures WHERE cfactureid = p_id) s
+    WHERE h.cfactureid = p_id;
+END $$;
+
+-- Customer orders
+CREATE FUNCTION galvalia_ccommande_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE ccommandes h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaldc = s.dc,
+        totalfodec = s.fodec,
+        totaltva = s.tva,
+        totalttc = s.ttcnet,
+        netapayer = s.ttcnet - h.acompte,
+        totalhtachat = s.htachat,
+        totalttcachat = s.ttcachat,
+        margeht = s.htnet - s.htachat,
+        margettc = s.ttcnet - s.ttcachat,
+        pmargeht = CASE WHEN s.htachat > 0 THEN round((s.htnet - s.htachat) * 100 / s.htachat, 6) ELSE 100 END,
+        pmargettc = CASE WHEN s.ttcachat > 0 THEN round((s.ttcnet - s.ttcachat) * 100 / s.ttcachat, 6) ELSE 100 END
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtaxe1), 0) AS dc,
+                 COALESCE(sum(vtaxe2), 0) AS fodec, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet,
+                 round(COALESCE(sum(htachat * qte), 0), 6) AS htachat,
+                 round(COALESCE(sum(ttcachat * qte), 0), 6) AS ttcachat
+          FROM detccs WHERE ccommandeid = p_id) s
+    WHERE h.ccommandeid = p_id;
+END $$;
+
+-- Customer quotes: stamp duty on top of the lines; nothing to pay
+CREATE FUNCTION galvalia_cdevis_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE cdeviss h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaldc = s.dc,
+        totalfodec = s.fodec,
+        totaltva = s.tva,
+        totalttc = s.ttcnet + h.droittimbre,
+        totalhtachat = s.htachat,
+        totalttcachat = s.ttcachat,
+        margeht = s.htnet - s.htachat,
+        margettc = s.ttcnet - s.ttcachat,
+        pmargeht = CASE WHEN s.htachat > 0 THEN round((s.htnet - s.htachat) * 100 / s.htachat, 6) ELSE 100 END,
+        pmargettc = CASE WHEN s.ttcachat > 0 THEN round((s.ttcnet - s.ttcachat) * 100 / s.ttcachat, 6) ELSE 100 END
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtaxe1), 0) AS dc,
+                 COALESCE(sum(vtaxe2), 0) AS fodec, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet,
+                 round(COALESCE(sum(htachat * qte), 0), 6) AS htachat,
+                 round(COALESCE(sum(ttcachat * qte), 0), 6) AS ttcachat
+          FROM detcdeviss WHERE cdevisid = p_id) s
+    WHERE h.cdevisid = p_id;
+END $$;
+
+-- Customer credit notes: stamp duty on top of the lines
+CREATE FUNCTION galvalia_cavoir_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE cavoirs h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaldc = s.dc,
+        totalfodec = s.fodec,
+        totaltva = s.tva,
+        totalttc = s.ttcnet + h.droittimbre,
+        netapayer = s.ttcnet + h.droittimbre - h.acompte
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtaxe1), 0) AS dc,
+                 COALESCE(sum(vtaxe2), 0) AS fodec, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet
+          FROM detcavoirs WHERE cavoirid = p_id) s
+    WHERE h.cavoirid = p_id;
+END $$;
+
+-- Customer returns
+CREATE FUNCTION galvalia_cbr_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE cbrs h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaldc = s.dc,
+        totalfodec = s.fodec,
+        totaltva = s.tva,
+        totalttc = s.ttcnet,
+        netapayer = s.ttcnet - h.acompte
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtaxe1), 0) AS dc,
+                 COALESCE(sum(vtaxe2), 0) AS fodec, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet
+          FROM detcbrs WHERE cbrid = p_id) s
+    WHERE h.cbrid = p_id;
+END $$;
+
+-- Supplier delivery notes: correction on top of the lines
+CREATE FUNCTION galvalia_fbl_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE fbls h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaldc = s.dc,
+        totalfodec = s.fodec,
+        totaltva = s.tva,
+        totalttc = s.ttcnet + h.correction,
+        netapayer = s.ttcnet + h.correction - h.acompte
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtaxe1), 0) AS dc,
+                 COALESCE(sum(vtaxe2), 0) AS fodec, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet
+          FROM detfbls WHERE fblid = p_id) s
+    WHERE h.fblid = p_id;
+END $$;
+
+-- Supplier invoices: stamp duty and correction on top of the lines; the withholding is
+-- (totalttc - droittimbre) * tauxrs / 100, never negative (ffactureViewModel.cs SaveCore)
+CREATE FUNCTION galvalia_ffacture_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE ffactures h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaldc = s.dc,
+        totalfodec = s.fodec,
+        totaltva = s.tva,
+        totalttc = s.ttcnet + h.droittimbre + h.correction,
+        netapayer = s.ttcnet + h.droittimbre + h.correction - h.acompte,
+        totalrs = round(GREATEST(s.ttcnet + h.correction, 0) * h.tauxrs / 100, 6)
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtaxe1), 0) AS dc,
+                 COALESCE(sum(vtaxe2), 0) AS fodec, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet
+          FROM detffactures WHERE ffactureid = p_id) s
+    WHERE h.ffactureid = p_id;
+END $$;
+
+-- Supplier orders
+CREATE FUNCTION galvalia_fcommande_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE fcommandes h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaldc = s.dc,
+        totalfodec = s.fodec,
+        totaltva = s.tva,
+        totalttc = s.ttcnet,
+        netapayer = s.ttcnet - h.acompte
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtaxe1), 0) AS dc,
+                 COALESCE(sum(vtaxe2), 0) AS fodec, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet
+          FROM detfcs WHERE fcommandeid = p_id) s
+    WHERE h.fcommandeid = p_id;
+END $$;
+
+-- Supplier quotes: stamp duty on top of the lines (detailffactureViewModel_batch.cs); nothing to pay
+CREATE FUNCTION galvalia_fdevis_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE fdeviss h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaldc = s.dc,
+        totalfodec = s.fodec,
+        totaltva = s.tva,
+        totalttc = s.ttcnet + h.droittimbre
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtaxe1), 0) AS dc,
+                 COALESCE(sum(vtaxe2), 0) AS fodec, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet
+          FROM detfdeviss WHERE fdevisid = p_id) s
+    WHERE h.fdevisid = p_id;
+END $$;
+
+-- Supplier credit notes: stamp duty and correction on top of the lines
+CREATE FUNCTION galvalia_favoir_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE favoirs h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaldc = s.dc,
+        totalfodec = s.fodec,
+        totaltva = s.tva,
+        totalttc = s.ttcnet + h.droittimbre + h.correction,
+        netapayer = s.ttcnet + h.droittimbre + h.correction - h.acompte
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtaxe1), 0) AS dc,
+                 COALESCE(sum(vtaxe2), 0) AS fodec, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet
+          FROM detfavoirs WHERE favoirid = p_id) s
+    WHERE h.favoirid = p_id;
+END $$;
+
+-- Supplier returns: correction on top of the lines
+CREATE FUNCTION galvalia_fbr_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE fbrs h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaldc = s.dc,
+        totalfodec = s.fodec,
+        totaltva = s.tva,
+        totalttc = s.ttcnet + h.correction,
+        netapayer = s.ttcnet + h.correction - h.acompte
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtaxe1), 0) AS dc,
+                 COALESCE(sum(vtaxe2), 0) AS fodec, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet
+          FROM detfbrs WHERE fbrid = p_id) s
+    WHERE h.fbrid = p_id;
+END $$;
+
+-- Transfers between sites: the same sums, nothing to pay
+CREATE FUNCTION galvalia_bontransfert_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE bontransferts h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaltva = s.tva,
+        totalttc = s.ttcnet
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet
+          FROM detbontransferts WHERE bontransfertid = p_id) s
+    WHERE h.bontransfertid = p_id;
+END $$;
+
+-- The line triggers: recompute the header the line left and the header it joined.
+CREATE FUNCTION galvalia_detctickets_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_cticket_totals(OLD.cticketid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.cticketid <> OLD.cticketid) THEN
+        PERFORM galvalia_cticket_totals(NEW.cticketid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detcbls_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_cbl_totals(OLD.cblid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.cblid <> OLD.cblid) THEN
+        PERFORM galvalia_cbl_totals(NEW.cblid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detcfactures_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_cfacture_totals(OLD.cfactureid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.cfactureid <> OLD.cfactureid) THEN
+        PERFORM galvalia_cfacture_totals(NEW.cfactureid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detccs_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_ccommande_totals(OLD.ccommandeid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.ccommandeid <> OLD.ccommandeid) THEN
+        PERFORM galvalia_ccommande_totals(NEW.ccommandeid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detcdeviss_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_cdevis_totals(OLD.cdevisid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.cdevisid <> OLD.cdevisid) THEN
+        PERFORM galvalia_cdevis_totals(NEW.cdevisid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detcavoirs_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_cavoir_totals(OLD.cavoirid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.cavoirid <> OLD.cavoirid) THEN
+        PERFORM galvalia_cavoir_totals(NEW.cavoirid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detcbrs_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_cbr_totals(OLD.cbrid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.cbrid <> OLD.cbrid) THEN
+        PERFORM galvalia_cbr_totals(NEW.cbrid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detfbls_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_fbl_totals(OLD.fblid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.fblid <> OLD.fblid) THEN
+        PERFORM galvalia_fbl_totals(NEW.fblid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detffactures_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_ffacture_totals(OLD.ffactureid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.ffactureid <> OLD.ffactureid) THEN
+        PERFORM galvalia_ffacture_totals(NEW.ffactureid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detfcs_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_fcommande_totals(OLD.fcommandeid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.fcommandeid <> OLD.fcommandeid) THEN
+        PERFORM galvalia_fcommande_totals(NEW.fcommandeid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detfdeviss_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_fdevis_totals(OLD.fdevisid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.fdevisid <> OLD.fdevisid) THEN
+        PERFORM galvalia_fdevis_totals(NEW.fdevisid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detfavoirs_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_favoir_totals(OLD.favoirid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.favoirid <> OLD.favoirid) THEN
+        PERFORM galvalia_favoir_totals(NEW.favoirid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detfbrs_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_fbr_totals(OLD.fbrid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.fbrid <> OLD.fbrid) THEN
+        PERFORM galvalia_fbr_totals(NEW.fbrid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detbontransferts_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_bontransfert_totals(OLD.bontransfertid); END IF;
+    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.bontransfertid <> OLD.bontransfertid) THEN
+        PERFORM galvalia_bontransfert_totals(NEW.bontransfertid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+-- A line update recomputes its header only when an amount (or the header it belongs to) changed,
+-- so saving e.g. qtetrans or ordre leaves the header as it is.
+CREATE TRIGGER detctickets_totals AFTER INSERT OR DELETE ON detctickets
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detctickets_changed();
+CREATE TRIGGER detctickets_totals_update AFTER UPDATE ON detctickets
+    FOR EACH ROW WHEN ((OLD.cticketid, OLD.retour, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtva, OLD.totalttc,
+                        OLD.totalttcnet, OLD.totalfidelite, OLD.htachat, OLD.ttcachat)
+                       IS DISTINCT FROM (NEW.cticketid, NEW.retour, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtva, NEW.totalttc,
+                        NEW.totalttcnet, NEW.totalfidelite, NEW.htachat, NEW.ttcachat))
+    EXECUTE FUNCTION galvalia_detctickets_changed();
+
+CREATE TRIGGER detcbls_totals AFTER INSERT OR DELETE ON detcbls
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detcbls_changed();
+CREATE TRIGGER detcbls_totals_update AFTER UPDATE ON detcbls
+    FOR EACH ROW WHEN ((OLD.cblid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva,
+                        OLD.totalttcnet, OLD.htachat, OLD.ttcachat)
+                       IS DISTINCT FROM (NEW.cblid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva,
+                        NEW.totalttcnet, NEW.htachat, NEW.ttcachat))
+    EXECUTE FUNCTION galvalia_detcbls_changed();
+
+CREATE TRIGGER detcfactures_totals AFTER INSERT OR DELETE ON detcfactures
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detcfactures_changed();
+CREATE TRIGGER detcfactures_totals_update AFTER UPDATE ON detcfactures
+    FOR EACH ROW WHEN ((OLD.cfactureid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva,
+                        OLD.totalttcnet, OLD.htachat, OLD.ttcachat)
+                       IS DISTINCT FROM (NEW.cfactureid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva,
+                        NEW.totalttcnet, NEW.htachat, NEW.ttcachat))
+    EXECUTE FUNCTION galvalia_detcfactures_changed();
+
+CREATE TRIGGER detccs_totals AFTER INSERT OR DELETE ON detccs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detccs_changed();
+CREATE TRIGGER detccs_totals_update AFTER UPDATE ON detccs
+    FOR EACH ROW WHEN ((OLD.ccommandeid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva,
+                        OLD.totalttcnet, OLD.htachat, OLD.ttcachat)
+                       IS DISTINCT FROM (NEW.ccommandeid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva,
+                        NEW.totalttcnet, NEW.htachat, NEW.ttcachat))
+    EXECUTE FUNCTION galvalia_detccs_changed();
+
+CREATE TRIGGER detcdeviss_totals AFTER INSERT OR DELETE ON detcdeviss
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detcdeviss_changed();
+CREATE TRIGGER detcdeviss_totals_update AFTER UPDATE ON detcdeviss
+    FOR EACH ROW WHEN ((OLD.cdevisid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva,
+                        OLD.totalttcnet, OLD.htachat, OLD.ttcachat)
+                       IS DISTINCT FROM (NEW.cdevisid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva,
+                        NEW.totalttcnet, NEW.htachat, NEW.ttcachat))
+    EXECUTE FUNCTION galvalia_detcdeviss_changed();
+
+CREATE TRIGGER detcavoirs_totals AFTER INSERT OR DELETE ON detcavoirs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detcavoirs_changed();
+CREATE TRIGGER detcavoirs_totals_update AFTER UPDATE ON detcavoirs
+    FOR EACH ROW WHEN ((OLD.cavoirid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
+                       IS DISTINCT FROM (NEW.cavoirid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
+    EXECUTE FUNCTION galvalia_detcavoirs_changed();
+
+CREATE TRIGGER detcbrs_totals AFTER INSERT OR DELETE ON detcbrs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detcbrs_changed();
+CREATE TRIGGER detcbrs_totals_update AFTER UPDATE ON detcbrs
+    FOR EACH ROW WHEN ((OLD.cbrid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
+                       IS DISTINCT FROM (NEW.cbrid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
+    EXECUTE FUNCTION galvalia_detcbrs_changed();
+
+CREATE TRIGGER detfbls_totals AFTER INSERT OR DELETE ON detfbls
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detfbls_changed();
+CREATE TRIGGER detfbls_totals_update AFTER UPDATE ON detfbls
+    FOR EACH ROW WHEN ((OLD.fblid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
+                       IS DISTINCT FROM (NEW.fblid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
+    EXECUTE FUNCTION galvalia_detfbls_changed();
+
+CREATE TRIGGER detffactures_totals AFTER INSERT OR DELETE ON detffactures
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detffactures_changed();
+CREATE TRIGGER detffactures_totals_update AFTER UPDATE ON detffactures
+    FOR EACH ROW WHEN ((OLD.ffactureid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
+                       IS DISTINCT FROM (NEW.ffactureid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
+    EXECUTE FUNCTION galvalia_detffactures_changed();
+
+CREATE TRIGGER detfcs_totals AFTER INSERT OR DELETE ON detfcs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detfcs_changed();
+CREATE TRIGGER detfcs_totals_update AFTER UPDATE ON detfcs
+    FOR EACH ROW WHEN ((OLD.fcommandeid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
+                       IS DISTINCT FROM (NEW.fcommandeid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
+    EXECUTE FUNCTION galvalia_detfcs_changed();
+
+CREATE TRIGGER detfdeviss_totals AFTER INSERT OR DELETE ON detfdeviss
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detfdeviss_changed();
+CREATE TRIGGER detfdeviss_totals_update AFTER UPDATE ON detfdeviss
+    FOR EACH ROW WHEN ((OLD.fdevisid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
+                       IS DISTINCT FROM (NEW.fdevisid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
+    EXECUTE FUNCTION galvalia_detfdeviss_changed();
+
+CREATE TRIGGER detfavoirs_totals AFTER INSERT OR DELETE ON detfavoirs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detfavoirs_changed();
+CREATE TRIGGER detfavoirs_totals_update AFTER UPDATE ON detfavoirs
+    FOR EACH ROW WHEN ((OLD.favoirid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
+                       IS DISTINCT FROM (NEW.favoirid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
+    EXECUTE FUNCTION galvalia_detfavoirs_changed();
+
+CREATE TRIGGER detfbrs_totals AFTER INSERT OR DELETE ON detfbrs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detfbrs_changed();
+CREATE TRIGGER detfbrs_totals_update AFTER UPDATE ON detfbrs
+    FOR EACH ROW WHEN ((OLD.fbrid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
+                       IS DISTINCT FROM (NEW.fbrid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
+    EXECUTE FUNCTION galvalia_detfbrs_changed();
+
+CREATE TRIGGER detbontransferts_totals AFTER INSERT OR DELETE ON detbontransferts
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detbontransferts_changed();
+CREATE TRIGGER detbontransferts_totals_update AFTER UPDATE ON detbontransferts
+    FOR EACH ROW WHEN ((OLD.bontransfertid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtva, OLD.totalttcnet)
+                       IS DISTINCT FROM (NEW.bontransfertid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtva, NEW.totalttcnet))
+    EXECUTE FUNCTION galvalia_detbontransferts_changed();
