@@ -259,6 +259,16 @@ namespace DevExpress.Xpf.Editors
     {
         public static readonly DependencyProperty AllowEditingInputBoxProperty = DependencyProperty.Register(nameof(AllowEditingInputBox), typeof(bool), typeof(MRUEdit), new FrameworkPropertyMetadata(true));
         public bool AllowEditingInputBox { get => (bool)GetValue(AllowEditingInputBoxProperty); set => SetValue(AllowEditingInputBoxProperty, value); }
+
+        /// <summary>Raised when the list of recent entries opens.</summary>
+        public static readonly RoutedEvent PopupEvent = EventManager.RegisterRoutedEvent(nameof(Popup), RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(MRUEdit));
+        public event RoutedEventHandler Popup { add => AddHandler(PopupEvent, value); remove => RemoveHandler(PopupEvent, value); }
+
+        public override void ShowPopup()
+        {
+            base.ShowPopup();
+            if (IsPopupOpen) RaiseEvent(new RoutedEventArgs(PopupEvent, this));
+        }
     }
 
     /// <summary>A list editor: the selected item's value is the EditValue.</summary>
