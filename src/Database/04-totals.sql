@@ -607,143 +607,23 @@ BEGIN
     WHERE h.bontransfertid = p_id;
 END $$;
 
--- The line triggers: recompute the header the line left and the header it joined.
-CREATE FUNCTION galvalia_detctickets_changed() RETURNS trigger
+-- The line trigger: recompute the header the line left and the header it joined. Its arguments name
+-- the line's header key (TG_ARGV[0]) and the header's totals function (TG_ARGV[1]).
+CREATE FUNCTION galvalia_lines_changed() RETURNS trigger
 LANGUAGE plpgsql AS $$
+DECLARE
+    old_id bigint;
+    new_id bigint;
 BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_cticket_totals(OLD.cticketid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.cticketid <> OLD.cticketid) THEN
-        PERFORM galvalia_cticket_totals(NEW.cticketid);
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN
+        old_id := (to_jsonb(OLD) ->> TG_ARGV[0])::bigint;
+        EXECUTE format('SELECT %I($1)', TG_ARGV[1]) USING old_id;
     END IF;
-    RETURN NULL;
-END $$;
-
-CREATE FUNCTION galvalia_detcbls_changed() RETURNS trigger
-LANGUAGE plpgsql AS $$
-BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_cbl_totals(OLD.cblid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.cblid <> OLD.cblid) THEN
-        PERFORM galvalia_cbl_totals(NEW.cblid);
-    END IF;
-    RETURN NULL;
-END $$;
-
-CREATE FUNCTION galvalia_detcfactures_changed() RETURNS trigger
-LANGUAGE plpgsql AS $$
-BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_cfacture_totals(OLD.cfactureid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.cfactureid <> OLD.cfactureid) THEN
-        PERFORM galvalia_cfacture_totals(NEW.cfactureid);
-    END IF;
-    RETURN NULL;
-END $$;
-
-CREATE FUNCTION galvalia_detccs_changed() RETURNS trigger
-LANGUAGE plpgsql AS $$
-BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_ccommande_totals(OLD.ccommandeid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.ccommandeid <> OLD.ccommandeid) THEN
-        PERFORM galvalia_ccommande_totals(NEW.ccommandeid);
-    END IF;
-    RETURN NULL;
-END $$;
-
-CREATE FUNCTION galvalia_detcdeviss_changed() RETURNS trigger
-LANGUAGE plpgsql AS $$
-BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_cdevis_totals(OLD.cdevisid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.cdevisid <> OLD.cdevisid) THEN
-        PERFORM galvalia_cdevis_totals(NEW.cdevisid);
-    END IF;
-    RETURN NULL;
-END $$;
-
-CREATE FUNCTION galvalia_detcavoirs_changed() RETURNS trigger
-LANGUAGE plpgsql AS $$
-BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_cavoir_totals(OLD.cavoirid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.cavoirid <> OLD.cavoirid) THEN
-        PERFORM galvalia_cavoir_totals(NEW.cavoirid);
-    END IF;
-    RETURN NULL;
-END $$;
-
-CREATE FUNCTION galvalia_detcbrs_changed() RETURNS trigger
-LANGUAGE plpgsql AS $$
-BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_cbr_totals(OLD.cbrid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.cbrid <> OLD.cbrid) THEN
-        PERFORM galvalia_cbr_totals(NEW.cbrid);
-    END IF;
-    RETURN NULL;
-END $$;
-
-CREATE FUNCTION galvalia_detfbls_changed() RETURNS trigger
-LANGUAGE plpgsql AS $$
-BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_fbl_totals(OLD.fblid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.fblid <> OLD.fblid) THEN
-        PERFORM galvalia_fbl_totals(NEW.fblid);
-    END IF;
-    RETURN NULL;
-END $$;
-
-CREATE FUNCTION galvalia_detffactures_changed() RETURNS trigger
-LANGUAGE plpgsql AS $$
-BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_ffacture_totals(OLD.ffactureid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.ffactureid <> OLD.ffactureid) THEN
-        PERFORM galvalia_ffacture_totals(NEW.ffactureid);
-    END IF;
-    RETURN NULL;
-END $$;
-
-CREATE FUNCTION galvalia_detfcs_changed() RETURNS trigger
-LANGUAGE plpgsql AS $$
-BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_fcommande_totals(OLD.fcommandeid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.fcommandeid <> OLD.fcommandeid) THEN
-        PERFORM galvalia_fcommande_totals(NEW.fcommandeid);
-    END IF;
-    RETURN NULL;
-END $$;
-
-CREATE FUNCTION galvalia_detfdeviss_changed() RETURNS trigger
-LANGUAGE plpgsql AS $$
-BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_fdevis_totals(OLD.fdevisid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.fdevisid <> OLD.fdevisid) THEN
-        PERFORM galvalia_fdevis_totals(NEW.fdevisid);
-    END IF;
-    RETURN NULL;
-END $$;
-
-CREATE FUNCTION galvalia_detfavoirs_changed() RETURNS trigger
-LANGUAGE plpgsql AS $$
-BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_favoir_totals(OLD.favoirid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.favoirid <> OLD.favoirid) THEN
-        PERFORM galvalia_favoir_totals(NEW.favoirid);
-    END IF;
-    RETURN NULL;
-END $$;
-
-CREATE FUNCTION galvalia_detfbrs_changed() RETURNS trigger
-LANGUAGE plpgsql AS $$
-BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_fbr_totals(OLD.fbrid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.fbrid <> OLD.fbrid) THEN
-        PERFORM galvalia_fbr_totals(NEW.fbrid);
-    END IF;
-    RETURN NULL;
-END $$;
-
-CREATE FUNCTION galvalia_detbontransferts_changed() RETURNS trigger
-LANGUAGE plpgsql AS $$
-BEGIN
-    IF TG_OP IN ('UPDATE', 'DELETE') THEN PERFORM galvalia_bontransfert_totals(OLD.bontransfertid); END IF;
-    IF TG_OP = 'INSERT' OR (TG_OP = 'UPDATE' AND NEW.bontransfertid <> OLD.bontransfertid) THEN
-        PERFORM galvalia_bontransfert_totals(NEW.bontransfertid);
+    IF TG_OP IN ('INSERT', 'UPDATE') THEN
+        new_id := (to_jsonb(NEW) ->> TG_ARGV[0])::bigint;
+        IF TG_OP = 'INSERT' OR new_id <> old_id THEN
+            EXECUTE format('SELECT %I($1)', TG_ARGV[1]) USING new_id;
+        END IF;
     END IF;
     RETURN NULL;
 END $$;
@@ -751,109 +631,109 @@ END $$;
 -- A line update recomputes its header only when an amount (or the header it belongs to) changed,
 -- so saving e.g. qtetrans or ordre leaves the header as it is.
 CREATE TRIGGER detctickets_totals AFTER INSERT OR DELETE ON detctickets
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detctickets_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('cticketid', 'galvalia_cticket_totals');
 CREATE TRIGGER detctickets_totals_update AFTER UPDATE ON detctickets
     FOR EACH ROW WHEN ((OLD.cticketid, OLD.retour, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtva, OLD.totalttc,
                         OLD.totalttcnet, OLD.totalfidelite, OLD.htachat, OLD.ttcachat)
                        IS DISTINCT FROM (NEW.cticketid, NEW.retour, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtva, NEW.totalttc,
                         NEW.totalttcnet, NEW.totalfidelite, NEW.htachat, NEW.ttcachat))
-    EXECUTE FUNCTION galvalia_detctickets_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('cticketid', 'galvalia_cticket_totals');
 
 CREATE TRIGGER detcbls_totals AFTER INSERT OR DELETE ON detcbls
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detcbls_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('cblid', 'galvalia_cbl_totals');
 CREATE TRIGGER detcbls_totals_update AFTER UPDATE ON detcbls
     FOR EACH ROW WHEN ((OLD.cblid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva,
                         OLD.totalttcnet, OLD.htachat, OLD.ttcachat)
                        IS DISTINCT FROM (NEW.cblid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva,
                         NEW.totalttcnet, NEW.htachat, NEW.ttcachat))
-    EXECUTE FUNCTION galvalia_detcbls_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('cblid', 'galvalia_cbl_totals');
 
 CREATE TRIGGER detcfactures_totals AFTER INSERT OR DELETE ON detcfactures
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detcfactures_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('cfactureid', 'galvalia_cfacture_totals');
 CREATE TRIGGER detcfactures_totals_update AFTER UPDATE ON detcfactures
     FOR EACH ROW WHEN ((OLD.cfactureid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva,
                         OLD.totalttcnet, OLD.htachat, OLD.ttcachat)
                        IS DISTINCT FROM (NEW.cfactureid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva,
                         NEW.totalttcnet, NEW.htachat, NEW.ttcachat))
-    EXECUTE FUNCTION galvalia_detcfactures_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('cfactureid', 'galvalia_cfacture_totals');
 
 CREATE TRIGGER detccs_totals AFTER INSERT OR DELETE ON detccs
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detccs_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('ccommandeid', 'galvalia_ccommande_totals');
 CREATE TRIGGER detccs_totals_update AFTER UPDATE ON detccs
     FOR EACH ROW WHEN ((OLD.ccommandeid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva,
                         OLD.totalttcnet, OLD.htachat, OLD.ttcachat)
                        IS DISTINCT FROM (NEW.ccommandeid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva,
                         NEW.totalttcnet, NEW.htachat, NEW.ttcachat))
-    EXECUTE FUNCTION galvalia_detccs_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('ccommandeid', 'galvalia_ccommande_totals');
 
 CREATE TRIGGER detcdeviss_totals AFTER INSERT OR DELETE ON detcdeviss
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detcdeviss_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('cdevisid', 'galvalia_cdevis_totals');
 CREATE TRIGGER detcdeviss_totals_update AFTER UPDATE ON detcdeviss
     FOR EACH ROW WHEN ((OLD.cdevisid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva,
                         OLD.totalttcnet, OLD.htachat, OLD.ttcachat)
                        IS DISTINCT FROM (NEW.cdevisid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva,
                         NEW.totalttcnet, NEW.htachat, NEW.ttcachat))
-    EXECUTE FUNCTION galvalia_detcdeviss_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('cdevisid', 'galvalia_cdevis_totals');
 
 CREATE TRIGGER detcavoirs_totals AFTER INSERT OR DELETE ON detcavoirs
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detcavoirs_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('cavoirid', 'galvalia_cavoir_totals');
 CREATE TRIGGER detcavoirs_totals_update AFTER UPDATE ON detcavoirs
     FOR EACH ROW WHEN ((OLD.cavoirid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
                        IS DISTINCT FROM (NEW.cavoirid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
-    EXECUTE FUNCTION galvalia_detcavoirs_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('cavoirid', 'galvalia_cavoir_totals');
 
 CREATE TRIGGER detcbrs_totals AFTER INSERT OR DELETE ON detcbrs
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detcbrs_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('cbrid', 'galvalia_cbr_totals');
 CREATE TRIGGER detcbrs_totals_update AFTER UPDATE ON detcbrs
     FOR EACH ROW WHEN ((OLD.cbrid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
                        IS DISTINCT FROM (NEW.cbrid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
-    EXECUTE FUNCTION galvalia_detcbrs_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('cbrid', 'galvalia_cbr_totals');
 
 CREATE TRIGGER detfbls_totals AFTER INSERT OR DELETE ON detfbls
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detfbls_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('fblid', 'galvalia_fbl_totals');
 CREATE TRIGGER detfbls_totals_update AFTER UPDATE ON detfbls
     FOR EACH ROW WHEN ((OLD.fblid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
                        IS DISTINCT FROM (NEW.fblid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
-    EXECUTE FUNCTION galvalia_detfbls_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('fblid', 'galvalia_fbl_totals');
 
 CREATE TRIGGER detffactures_totals AFTER INSERT OR DELETE ON detffactures
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detffactures_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('ffactureid', 'galvalia_ffacture_totals');
 CREATE TRIGGER detffactures_totals_update AFTER UPDATE ON detffactures
     FOR EACH ROW WHEN ((OLD.ffactureid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
                        IS DISTINCT FROM (NEW.ffactureid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
-    EXECUTE FUNCTION galvalia_detffactures_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('ffactureid', 'galvalia_ffacture_totals');
 
 CREATE TRIGGER detfcs_totals AFTER INSERT OR DELETE ON detfcs
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detfcs_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('fcommandeid', 'galvalia_fcommande_totals');
 CREATE TRIGGER detfcs_totals_update AFTER UPDATE ON detfcs
     FOR EACH ROW WHEN ((OLD.fcommandeid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
                        IS DISTINCT FROM (NEW.fcommandeid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
-    EXECUTE FUNCTION galvalia_detfcs_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('fcommandeid', 'galvalia_fcommande_totals');
 
 CREATE TRIGGER detfdeviss_totals AFTER INSERT OR DELETE ON detfdeviss
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detfdeviss_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('fdevisid', 'galvalia_fdevis_totals');
 CREATE TRIGGER detfdeviss_totals_update AFTER UPDATE ON detfdeviss
     FOR EACH ROW WHEN ((OLD.fdevisid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
                        IS DISTINCT FROM (NEW.fdevisid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
-    EXECUTE FUNCTION galvalia_detfdeviss_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('fdevisid', 'galvalia_fdevis_totals');
 
 CREATE TRIGGER detfavoirs_totals AFTER INSERT OR DELETE ON detfavoirs
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detfavoirs_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('favoirid', 'galvalia_favoir_totals');
 CREATE TRIGGER detfavoirs_totals_update AFTER UPDATE ON detfavoirs
     FOR EACH ROW WHEN ((OLD.favoirid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
                        IS DISTINCT FROM (NEW.favoirid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
-    EXECUTE FUNCTION galvalia_detfavoirs_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('favoirid', 'galvalia_favoir_totals');
 
 CREATE TRIGGER detfbrs_totals AFTER INSERT OR DELETE ON detfbrs
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detfbrs_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('fbrid', 'galvalia_fbr_totals');
 CREATE TRIGGER detfbrs_totals_update AFTER UPDATE ON detfbrs
     FOR EACH ROW WHEN ((OLD.fbrid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtaxe1, OLD.vtaxe2, OLD.vtva, OLD.totalttcnet)
                        IS DISTINCT FROM (NEW.fbrid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva, NEW.totalttcnet))
-    EXECUTE FUNCTION galvalia_detfbrs_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('fbrid', 'galvalia_fbr_totals');
 
 CREATE TRIGGER detbontransferts_totals AFTER INSERT OR DELETE ON detbontransferts
-    FOR EACH ROW EXECUTE FUNCTION galvalia_detbontransferts_changed();
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('bontransfertid', 'galvalia_bontransfert_totals');
 CREATE TRIGGER detbontransferts_totals_update AFTER UPDATE ON detbontransferts
     FOR EACH ROW WHEN ((OLD.bontransfertid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtva, OLD.totalttcnet)
                        IS DISTINCT FROM (NEW.bontransfertid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtva, NEW.totalttcnet))
-    EXECUTE FUNCTION galvalia_detbontransferts_changed();
+    EXECUTE FUNCTION galvalia_lines_changed('bontransfertid', 'galvalia_bontransfert_totals');
