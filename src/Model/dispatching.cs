@@ -29,6 +29,21 @@ public class dispatching {
         return count != null ? count.dispatchingnumero + 1 : Convert.ToInt64(year.ToString().Substring(2, 2) + "0001");
     }
 
+    /// <summary>
+    /// The pending order (state 0) of this type from siteid to siterecepteurid; when none is pending a
+    /// new one is added and saved at once, so its id can be used for the lines.
+    /// </summary>
+    public static dispatching GetPending(departmentContext db, int typeid, int siteid, int siterecepteurid)
+    {
+        dispatching pending = db.dispatchings.Where(x => x.etatdispatchingid == 0 && x.typeid == typeid && x.siteid == siteid && x.siterecepteurid == siterecepteurid).FirstOrDefault();
+        if (pending == null)
+        {
+            pending = db.dispatchings.Add(new dispatching { siteid = siteid, siterecepteurid = siterecepteurid, typeid = typeid }).Entity;
+            db.SaveChanges();
+        }
+        return pending;
+    }
+
     public static dispatching Getdispatching(IQueryable<dispatching> query, long numm)
     {
         var result = from x in query

@@ -460,17 +460,8 @@ namespace Galvalia.Views
                                     {
                                         // Reuses the pending order (state 0) for the same type,
                                         // source and destination, and creates one only when none
-                                        // exists. SaveChanges runs at once so the new order id can
-                                        // be used for the detail line.
-                                        tempdisp = dbcontext.dispatchings.Where(x => x.etatdispatchingid == 0 && x.typeid == this.Modeid && x.siteid == rr.sitedispid && x.siterecepteurid == rr.sitedestid).FirstOrDefault();
-
-                                        if (tempdisp == null)
-                                        {
-                                            EntityEntry<Model.dispatching> tempddd = dbcontext.dispatchings.Add(new Model.dispatching
-                                            { siteid = rr.sitedispid, siterecepteurid = rr.sitedestid, typeid = Modeid });
-                                            dbcontext.SaveChanges();
-                                            tempdisp = tempddd.Entity;
-                                        }
+                                        // exists.
+                                        tempdisp = Model.dispatching.GetPending(dbcontext, Modeid, rr.sitedispid, rr.sitedestid);
                                         // A detail is matched by order, type, sites and both
                                         // product ids, and is updated only while it is still
                                         // pending (state 0).

@@ -3,7 +3,6 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.ChangeTracking;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -253,14 +252,7 @@ namespace Galvalia.Views
                     try
                     {
                         dbcontext.Database.BeginTransaction();
-                        Model.dispatching tempdisp = dbcontext.dispatchings.Where(x => x.etatdispatchingid == 0 && x.typeid == this.Modeid && x.siteid == idfrom && x.siterecepteurid == idto).FirstOrDefault();
-                        if (tempdisp == null)
-                        {
-                            EntityEntry<Model.dispatching> tempddd = dbcontext.dispatchings.Add(new Model.dispatching
-                            { siteid = idfrom, siterecepteurid = idto, typeid = Modeid });
-                            dbcontext.SaveChanges();
-                            tempdisp = tempddd.Entity;
-                        }
+                        Model.dispatching tempdisp = Model.dispatching.GetPending(dbcontext, Modeid, idfrom, idto);
                         Model.detdispatching detrr = dbcontext.detdispatchings.Where(x => x.dispatchingid == tempdisp.dispatchingid && x.typeid == this.Modeid && x.produitid == rr.produitid && x.produit2id == rr.produit2id).FirstOrDefault();
                         if (detrr != null)
                         {

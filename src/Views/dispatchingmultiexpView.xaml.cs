@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using Galvalia.Model;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.ChangeTracking;
 
 namespace Galvalia.Views
 {
@@ -157,14 +156,7 @@ namespace Galvalia.Views
                         int compte = 0;
                         foreach (var rr in kept)
                         {
-                            Model.dispatching tempdisp = dbcontext.dispatchings.Where(x => x.etatdispatchingid == 0 && x.typeid == Modeid && x.siteid == rr.siteid && x.siterecepteurid == siteid).FirstOrDefault();
-                            if (tempdisp == null)
-                            {
-                                EntityEntry<Model.dispatching> tempddd = dbcontext.dispatchings.Add(new Model.dispatching
-                                { siteid = rr.siteid, siterecepteurid = siteid, typeid = Modeid });
-                                dbcontext.SaveChanges();
-                                tempdisp = tempddd.Entity;
-                            }
+                            Model.dispatching tempdisp = Model.dispatching.GetPending(dbcontext, Modeid, rr.siteid, siteid);
                             compte++;
                             detdispatching detrr = anciens.Where(x => x.siteid == rr.siteid).FirstOrDefault();
                             if (detrr != null)
