@@ -1,7 +1,8 @@
 // Stand-in for DevExpress WPF docking (not served by any registry here): a DockLayoutManager that holds
 // layout groups and panels for real. A DocumentGroup keeps its panels (given or generated from ItemsSource
-// with ItemStyle), shows the selected one, and its DockController activates, closes and removes them with
-// the DockItemClosing/DockItemClosed events. No floating, dragging, theming or drawing.
+// with ItemStyle), shows the selected one under a strip of tab headers (each panel's Caption and a close
+// button), and its DockController activates, closes and removes them with the DockItemClosing/DockItemClosed
+// events: a header click activates its panel, its close button closes it. No floating, dragging or theming.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,7 +12,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Markup;
+using System.Windows.Media;
 using DevExpress.Xpf.Docking.Base;
 
 namespace DevExpress.Xpf.Docking.Base
@@ -87,6 +90,7 @@ namespace DevExpress.Xpf.Docking
     public class LayoutGroup : BaseLayoutItem
     {
         readonly Panel host;
+        readonly WrapPanel tabStrip;
         readonly Dictionary<object, BaseLayoutItem> generated = new Dictionary<object, BaseLayoutItem>();
         bool syncingSelection;
         BaseLayoutItem selectedItem;
@@ -104,7 +108,18 @@ namespace DevExpress.Xpf.Docking
         {
             Items.CollectionChanged += OnItemsChanged;
             host = IsTabbed ? (Panel)new System.Windows.Controls.Grid() : new UniformGrid();
-            Content = host;
+            if (IsTabbed)
+            {
+                // A tabbed group shows a strip of headers above its selected panel.
+                tabStrip = new WrapPanel();
+                var root = new DockPanel();
+                DockPanel.SetDock(tabStrip, Dock.Top);
+                root.Children.Add(tabStrip);
+                root.Children.Add(host);
+                Content = root;
+            }
+            else
+                Content = host;
             UpdateHost();
         }
 
@@ -186,10 +201,61 @@ namespace DevExpress.Xpf.Docking
             try { SelectedTabIndex = item == null ? -1 : index; }
             finally { syncingSelection = false; }
             if (IsTabbed)
+            {
                 foreach (var child in Items)
                     child.Visibility = child == item ? Visibility.Visible : Visibility.Collapsed;
+                UpdateTabStrip();
+            }
             if (item != old)
                 SelectedItemChanged?.Invoke(this, new SelectedItemChangedEventArgs(item, old));
+        }
+
+        /// <summary>Rebuilds the tab headers: one per item, in order, the selected one highlighted.</summary>
+        void UpdateTabStrip()
+        {
+            tabStrip.Children.Clear();
+            foreach (var item in Items)
+                tabStrip.Children.Add(CreateTabHeader(item));
+        }
+
+        /// <summary>A tab header: the item's Caption and, when it may close, a close button. A click on the
+        /// header activates the item, a click on the button closes it, both through the DockController.</summary>
+        FrameworkElement CreateTabHeader(BaseLayoutItem item)
+        {
+            var caption = new ContentPresenter { VerticalAlignment = VerticalAlignment.Center };
+            caption.SetBinding(ContentPresenter.ContentProperty, new Binding(nameof(Caption)) { Source = item });
+            var close = new Button { Content = "\u00D7", Padding = new Thickness(4, 0, 4, 0), Margin = new Thickness(6, 0, 0, 0), ToolTip = "Fermer" };
+            close.SetBinding(VisibilityProperty, new Binding(nameof(AllowClose)) { Source = item, Converter = new BooleanToVisibilityConverter() });
+            close.Click += (s, e) => FindManager()?.DockController.Close(item);
+            var content = new StackPanel { Orientation = Orientation.Horizontal };
+            content.Children.Add(caption);
+            content.Children.Add(close);
+            bool selected = item == selectedItem;
+            var header = new Border
+            {
+                Child = content,
+                Padding = new Thickness(8, 3, 4, 3),
+                Margin = new Thickness(0, 0, 2, 0),
+                BorderBrush = Brushes.Gray,
+                BorderThickness = new Thickness(1, 1, 1, selected ? 0 : 1),
+                Background = selected ? Brushes.White : Brushes.Gainsboro,
+                Cursor = System.Windows.Input.Cursors.Hand,
+            };
+            header.MouseLeftButtonDown += (s, e) =>
+            {
+                var manager = FindManager();
+                if (manager != null) manager.DockController.Activate(item);
+                else Select(item);
+            };
+            return header;
+        }
+
+        /// <summary>The DockLayoutManager that shows this group (up the logical tree), or null.</summary>
+        DockLayoutManager FindManager()
+        {
+            for (DependencyObject node = this; node != null; node = LogicalTreeHelper.GetParent(node))
+                if (node is DockLayoutManager manager) return manager;
+            return null;
         }
 
         internal void Select(BaseLayoutItem item)

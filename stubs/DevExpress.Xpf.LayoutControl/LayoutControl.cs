@@ -209,9 +209,37 @@ namespace DevExpress.Xpf.LayoutControl
         protected internal virtual void OnTileClick(Tile tile) => TileClick?.Invoke(this, new TileClickEventArgs(tile));
     }
 
-    /// <summary>A clickable tile (ContentControl with a Header); a click raises Click, runs Command and tells its TileLayoutControl.</summary>
+    /// <summary>A clickable tile (ContentControl with a Header): a plain coloured box of a fixed size showing its
+    /// Content above its Header; a click raises Click, runs Command and tells its TileLayoutControl.</summary>
     public class Tile : ContentControl
     {
+        static Tile()
+        {
+            var border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+            border.SetValue(Border.PaddingProperty, new TemplateBindingExtension(PaddingProperty));
+            var panel = new FrameworkElementFactory(typeof(DockPanel));
+            var header = new FrameworkElementFactory(typeof(ContentPresenter));
+            header.SetValue(DockPanel.DockProperty, Dock.Bottom);
+            header.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(HeaderProperty));
+            header.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Left);
+            var content = new FrameworkElementFactory(typeof(ContentPresenter));
+            content.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Center);
+            content.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
+            panel.AppendChild(header);
+            panel.AppendChild(content);
+            border.AppendChild(panel);
+            TemplateProperty.OverrideMetadata(typeof(Tile), new FrameworkPropertyMetadata(new ControlTemplate(typeof(Tile)) { VisualTree = border }));
+            WidthProperty.OverrideMetadata(typeof(Tile), new FrameworkPropertyMetadata(150.0));
+            HeightProperty.OverrideMetadata(typeof(Tile), new FrameworkPropertyMetadata(110.0));
+            MarginProperty.OverrideMetadata(typeof(Tile), new FrameworkPropertyMetadata(new Thickness(4)));
+            PaddingProperty.OverrideMetadata(typeof(Tile), new FrameworkPropertyMetadata(new Thickness(8)));
+            BackgroundProperty.OverrideMetadata(typeof(Tile), new FrameworkPropertyMetadata(System.Windows.Media.Brushes.SteelBlue));
+            ForegroundProperty.OverrideMetadata(typeof(Tile), new FrameworkPropertyMetadata(System.Windows.Media.Brushes.White));
+            FontSizeProperty.OverrideMetadata(typeof(Tile), new FrameworkPropertyMetadata(14.0));
+            CursorProperty.OverrideMetadata(typeof(Tile), new FrameworkPropertyMetadata(Cursors.Hand));
+        }
+
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register(nameof(Header), typeof(object), typeof(Tile));
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(nameof(Command), typeof(ICommand), typeof(Tile));
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register(nameof(CommandParameter), typeof(object), typeof(Tile));
@@ -222,10 +250,20 @@ namespace DevExpress.Xpf.LayoutControl
 
         public event EventHandler Click;
 
+        /// <summary>A click: the left button pressed and released over the tile.</summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonDown(e);
+            e.Handled = CaptureMouse();
+        }
+
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonUp(e);
-            OnClick();
+            if (!IsMouseCaptured) return;
+            ReleaseMouseCapture();
+            e.Handled = true;
+            if (IsMouseOver) OnClick();
         }
 
         protected virtual void OnClick()

@@ -1,10 +1,15 @@
 // Stand-in for DevExpress WPF pivot grid (not served by any registry here): holds its data source and
-// fields, offers the selection/drill-down members the program calls (empty: nothing is summarised or
-// drawn) and exports the source rows of its fields to .xlsx (ClosedXML) or .csv.
+// fields and computes the data area the program reads back: the source rows grouped by the row and
+// column fields (sorted values, a total after each group of more than one value, a grand total last),
+// with one column per data field, so that RowCount, ColumnCount and CreateDrillDownDataSource give the
+// source rows behind each cell. Nothing is drawn (no cells, no selection, no cell events); it exports
+// the source rows of its fields to .xlsx (ClosedXML) or .csv.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -45,11 +50,14 @@ namespace DevExpress.Xpf.PivotGrid
 
     public class PivotGridField : FrameworkContentElement
     {
-        public static readonly DependencyProperty FieldNameProperty = DependencyProperty.Register(nameof(FieldName), typeof(string), typeof(PivotGridField));
+        // A change of what the field groups or sums makes its grid compute its data area again.
+        static void OnLayoutChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) => ((PivotGridField)d).Owner?.InvalidateLayout();
+
+        public static readonly DependencyProperty FieldNameProperty = DependencyProperty.Register(nameof(FieldName), typeof(string), typeof(PivotGridField), new PropertyMetadata(null, OnLayoutChanged));
         public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register(nameof(Caption), typeof(string), typeof(PivotGridField));
-        public static readonly DependencyProperty AreaProperty = DependencyProperty.Register(nameof(Area), typeof(FieldArea), typeof(PivotGridField));
-        public static readonly DependencyProperty AreaIndexProperty = DependencyProperty.Register(nameof(AreaIndex), typeof(int), typeof(PivotGridField));
-        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(PivotGridField), new PropertyMetadata(true));
+        public static readonly DependencyProperty AreaProperty = DependencyProperty.Register(nameof(Area), typeof(FieldArea), typeof(PivotGridField), new PropertyMetadata(FieldArea.RowArea, OnLayoutChanged));
+        public static readonly DependencyProperty AreaIndexProperty = DependencyProperty.Register(nameof(AreaIndex), typeof(int), typeof(PivotGridField), new PropertyMetadata(0, OnLayoutChanged));
+        public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(PivotGridField), new PropertyMetadata(true, OnLayoutChanged));
         public static readonly DependencyProperty CellTemplateProperty = DependencyProperty.Register(nameof(CellTemplate), typeof(DataTemplate), typeof(PivotGridField));
 
         public string FieldName { get => (string)GetValue(FieldNameProperty); set => SetValue(FieldNameProperty, value); }
@@ -61,14 +69,34 @@ namespace DevExpress.Xpf.PivotGrid
 
         internal PivotGridControl Owner { get; set; }
 
-        internal object ValueOf(object row) => string.IsNullOrEmpty(FieldName) || row == null ? null : row.GetType().GetProperty(FieldName)?.GetValue(row);
+        internal object ValueOf(object row)
+        {
+            if (string.IsNullOrEmpty(FieldName) || row == null) return null;
+            if (row is System.Data.DataRowView view)
+                return view.Row.Table.Columns.Contains(FieldName) && !view.Row.IsNull(FieldName) ? view[FieldName] : null;
+            return row.GetType().GetProperty(FieldName)?.GetValue(row);
+        }
 
         /// <summary>The distinct values of the field in the source rows, sorted.</summary>
-        public object[] GetVisibleValues() => Owner == null ? new object[0] : Owner.SourceRows().Select(ValueOf).Distinct().OrderBy(x => x).ToArray();
+        public object[] GetVisibleValues() => Owner == null ? new object[0] : Owner.SourceRows().Select(ValueOf).Distinct().OrderBy(x => x, PivotValueComparer.Instance).ToArray();
     }
 
     public class PivotGridFieldCollection : ObservableCollection<PivotGridField>
     {
+    }
+
+    /// <summary>Orders field values as the grid sorts them: empty first, then by value (by text across types).</summary>
+    sealed class PivotValueComparer : IComparer<object>
+    {
+        public static readonly PivotValueComparer Instance = new PivotValueComparer();
+
+        public int Compare(object x, object y)
+        {
+            if (x == null || x is DBNull) return y == null || y is DBNull ? 0 : -1;
+            if (y == null || y is DBNull) return 1;
+            if (x.GetType() == y.GetType() && x is IComparable comparable) return comparable.CompareTo(y);
+            return string.Compare(Convert.ToString(x), Convert.ToString(y), StringComparison.CurrentCulture);
+        }
     }
 
     public class PivotDrillDownDataRow
@@ -155,22 +183,31 @@ namespace DevExpress.Xpf.PivotGrid
     public delegate void PivotFieldDisplayTextEventHandler(object sender, PivotFieldDisplayTextEventArgs e);
     public delegate void PivotCustomFieldListSortEventHandler(object sender, PivotCustomFieldListSortEventArgs e);
 
-    /// <summary>A pivot grid: keeps DataSource and Fields; no summary is computed or drawn.</summary>
+    /// <summary>A pivot grid: keeps DataSource and Fields and computes its data area (rows, columns and the
+    /// source rows behind each cell); nothing is drawn.</summary>
     public class PivotGridControl : Control
     {
-        public static readonly DependencyProperty DataSourceProperty = DependencyProperty.Register(nameof(DataSource), typeof(object), typeof(PivotGridControl));
+        public static readonly DependencyProperty DataSourceProperty = DependencyProperty.Register(nameof(DataSource), typeof(object), typeof(PivotGridControl),
+            new PropertyMetadata(null, (d, e) => ((PivotGridControl)d).OnDataSourceChanged(e.OldValue, e.NewValue)));
+
+        // The data area: the source row indexes behind each row and each column group, and the data fields.
+        List<int[]> layoutRows;
+        List<int[]> layoutColumns;
+        int dataFieldCount;
 
         public PivotGridControl()
         {
-            Fields.CollectionChanged += (s, e) => { foreach (var field in Fields) field.Owner = this; };
+            Fields.CollectionChanged += (s, e) => { foreach (var field in Fields) field.Owner = this; InvalidateLayout(); };
         }
 
         public object DataSource { get => GetValue(DataSourceProperty); set => SetValue(DataSourceProperty, value); }
         public PivotGridFieldCollection Fields { get; } = new PivotGridFieldCollection();
         public System.Drawing.Rectangle Selection { get; set; }
         public PivotMultiSelection MultiSelection { get; } = new PivotMultiSelection();
-        public int ColumnCount => 0;
-        public int RowCount => 0;
+        /// <summary>The columns of the data area: one per data field under each column value, total and the grand total.</summary>
+        public int ColumnCount { get { EnsureLayout(); return layoutColumns.Count * dataFieldCount; } }
+        /// <summary>The rows of the data area: each row value, the totals and the grand total.</summary>
+        public int RowCount { get { EnsureLayout(); return layoutRows.Count; } }
 
         public event PivotCellEventHandler CellDoubleClick;
         public event RoutedEventHandler CellSelectionChanged;
@@ -181,13 +218,74 @@ namespace DevExpress.Xpf.PivotGrid
         public event PivotFieldDisplayTextEventHandler FieldValueDisplayText;
 
         public void BeginUpdate() { }
-        public void EndUpdate() { }
-        public void RefreshData() { }
+        public void EndUpdate() => InvalidateLayout();
+        public void RefreshData() => InvalidateLayout();
 
-        internal IEnumerable<object> SourceRows() => (DataSource as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>();
+        internal IEnumerable<object> SourceRows()
+        {
+            var source = DataSource is IListSource listSource ? listSource.GetList() : DataSource as IEnumerable;
+            return source?.Cast<object>() ?? Enumerable.Empty<object>();
+        }
 
-        /// <summary>The source rows behind a cell: none, as no cells are summarised.</summary>
-        public PivotDrillDownDataSource CreateDrillDownDataSource(int columnIndex, int rowIndex) => new PivotDrillDownDataSource(Enumerable.Empty<PivotDrillDownDataRow>());
+        /// <summary>The source rows behind a cell of the data area (with their index in the data source);
+        /// none outside the data area.</summary>
+        public PivotDrillDownDataSource CreateDrillDownDataSource(int columnIndex, int rowIndex)
+        {
+            EnsureLayout();
+            if (rowIndex < 0 || rowIndex >= layoutRows.Count || columnIndex < 0 || columnIndex >= layoutColumns.Count * dataFieldCount)
+                return new PivotDrillDownDataSource(Enumerable.Empty<PivotDrillDownDataRow>());
+            var rows = SourceRows().ToList();
+            var inColumn = new HashSet<int>(layoutColumns[columnIndex / dataFieldCount]);
+            return new PivotDrillDownDataSource(layoutRows[rowIndex].Where(inColumn.Contains).Select(i => new PivotDrillDownDataRow(i, rows[i])));
+        }
+
+        void OnDataSourceChanged(object oldValue, object newValue)
+        {
+            if (oldValue is INotifyCollectionChanged oldNotify) oldNotify.CollectionChanged -= OnSourceCollectionChanged;
+            if (newValue is INotifyCollectionChanged notify) notify.CollectionChanged += OnSourceCollectionChanged;
+            InvalidateLayout();
+        }
+
+        void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => InvalidateLayout();
+
+        internal void InvalidateLayout() => layoutRows = null;
+
+        List<PivotGridField> AreaFields(FieldArea area) => Fields.Where(f => f.Visible && f.Area == area).OrderBy(f => f.AreaIndex).ToList();
+
+        /// <summary>Groups the source rows by the row fields and by the column fields (once per change).</summary>
+        void EnsureLayout()
+        {
+            if (layoutRows != null) return;
+            var rows = SourceRows().ToList();
+            var all = Enumerable.Range(0, rows.Count).ToArray();
+            dataFieldCount = Math.Max(1, AreaFields(FieldArea.DataArea).Count);
+            layoutColumns = Groups(rows, all, AreaFields(FieldArea.ColumnArea));
+            layoutRows = Groups(rows, all, AreaFields(FieldArea.RowArea));
+        }
+
+        /// <summary>The groups of one axis in order: each value of the innermost field under its outer values,
+        /// sorted; after a group the total of its values when it holds more than one; the grand total last.</summary>
+        static List<int[]> Groups(List<object> rows, int[] all, List<PivotGridField> fields)
+        {
+            var groups = new List<int[]>();
+            if (fields.Count > 0) AddGroups(rows, all, fields, 0, groups);
+            groups.Add(all);
+            return groups;
+        }
+
+        static void AddGroups(List<object> rows, int[] indexes, List<PivotGridField> fields, int level, List<int[]> groups)
+        {
+            if (level == fields.Count)
+            {
+                groups.Add(indexes);
+                return;
+            }
+            var values = indexes.GroupBy(i => fields[level].ValueOf(rows[i])).OrderBy(g => g.Key, PivotValueComparer.Instance).ToList();
+            foreach (var value in values)
+                AddGroups(rows, value.ToArray(), fields, level + 1, groups);
+            if (level > 0 && values.Count > 1)
+                groups.Add(indexes);
+        }
 
         IEnumerable<PivotGridField> ExportFields() => Fields.Where(f => f.Visible).OrderBy(f => f.Area == FieldArea.DataArea).ThenBy(f => f.AreaIndex);
 

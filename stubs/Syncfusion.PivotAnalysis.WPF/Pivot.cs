@@ -2,10 +2,16 @@
 // paid licence, not served here). A renderer is not rebuilt: the control, its engine and its cell
 // grid hold the settings, items and cell values the program reads and writes, and raise nothing
 // on their own (there is no drawing, no mouse or keyboard editing). Cells are kept per position.
+// The engine computes the table the program reads back (PivotEngine.Populate, run when the control's
+// ItemSource is set and on Refresh): the items grouped by the pivot rows and columns (sorted values),
+// one column per calculation under each column value, subtotals after the groups of fields that show
+// them and grand totals last, each value cell summing its calculation over its items; the cell grid's
+// model gets the same values.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -102,6 +108,93 @@ namespace Syncfusion.PivotAnalysis.Base
         }
     }
 
+    /// <summary>The summary of a calculation of the built-in kinds over the values it combines.</summary>
+    sealed class FieldSummary : SummaryBase
+    {
+        private readonly SummaryType _type;
+        private int _count;
+        private int _numbers;
+        private decimal _sum;
+        private decimal? _max;
+        private decimal? _min;
+
+        public FieldSummary(SummaryType type) { _type = type; }
+
+        public override void Combine(object other)
+        {
+            if (other == null || other is DBNull) return;
+            _count++;
+            decimal value;
+            try { value = Convert.ToDecimal(other, System.Globalization.CultureInfo.CurrentCulture); }
+            catch (Exception) { return; }
+            _numbers++;
+            _sum += value;
+            if (_max == null || value > _max) _max = value;
+            if (_min == null || value < _min) _min = value;
+        }
+
+        public override void CombineSummary(SummaryBase other)
+        {
+            if (!(other is FieldSummary summary)) return;
+            _count += summary._count;
+            _numbers += summary._numbers;
+            _sum += summary._sum;
+            if (summary._max != null && (_max == null || summary._max > _max)) _max = summary._max;
+            if (summary._min != null && (_min == null || summary._min < _min)) _min = summary._min;
+        }
+
+        public override SummaryBase GetInstance() => new FieldSummary(_type);
+
+        public override object GetResult()
+        {
+            switch (_type)
+            {
+                case SummaryType.Count:
+                case SummaryType.CountSummary: return _count;
+                case SummaryType.IntTotalSum: return (int)_sum;
+                case SummaryType.DecimalTotalSum: return _sum;
+                case SummaryType.Average:
+                case SummaryType.DoubleAverage: return _numbers == 0 ? 0.0 : (double)(_sum / _numbers);
+                case SummaryType.Max:
+                case SummaryType.DoubleMaximum: return (double)(_max ?? 0);
+                case SummaryType.Min:
+                case SummaryType.DoubleMinimum: return (double)(_min ?? 0);
+                default: return (double)_sum;
+            }
+        }
+
+        public override void Reset()
+        {
+            _count = _numbers = 0;
+            _sum = 0;
+            _max = _min = null;
+        }
+    }
+
+    /// <summary>Reads a named value of an item (a property, or a column of a DataRowView) and orders values.</summary>
+    static class PivotValues
+    {
+        public static object Of(object item, string name)
+        {
+            if (item == null || string.IsNullOrEmpty(name)) return null;
+            if (item is System.Data.DataRowView view)
+                return view.Row.Table.Columns.Contains(name) && !view.Row.IsNull(name) ? view[name] : null;
+            return item.GetType().GetProperty(name)?.GetValue(item);
+        }
+
+        public static string Format(object value, string format)
+            => value == null ? string.Empty : string.IsNullOrEmpty(format) ? value.ToString() : string.Format("{0:" + format + "}", value);
+
+        /// <summary>Empty first, then by value (by text across types).</summary>
+        public static readonly IComparer<object> Order = Comparer<object>.Create((x, y) =>
+        {
+            if (x == null) return y == null ? 0 : -1;
+            if (y == null) return 1;
+            if (x.GetType() == y.GetType() && x is IComparable comparable) return comparable.CompareTo(y);
+            return string.Compare(Convert.ToString(x), Convert.ToString(y), StringComparison.CurrentCulture);
+        });
+    }
+
     /// <summary>One cell of the pivot: its value, shown text and kind.</summary>
     public class PivotCellInfo
     {
@@ -158,10 +251,36 @@ namespace Syncfusion.PivotAnalysis.Base
         }
     }
 
-    /// <summary>The pivot engine: holds the fields, calculations and items; cells are kept by position.</summary>
+    /// <summary>The pivot engine: holds the fields, calculations and items; cells are kept by position.
+    /// Populate lays the table out: the header rows (one per pivot column, then one naming the
+    /// calculations when there are several), then a row per value of the pivot rows; the row headers
+    /// (one column per pivot row), then a column per calculation under each value of the pivot columns.
+    /// A field that shows subtotals (not the innermost) has an expander header spanning its group and a
+    /// total row or column after it; the grand totals come last. As the engine that is not indexed,
+    /// RowCount and ColumnCount count one row and one column past the table.</summary>
     public class PivotEngine
     {
         private readonly Dictionary<(int, int), PivotCellInfo> _cells = new Dictionary<(int, int), PivotCellInfo>();
+        private readonly Dictionary<(int, int), int[]> _rawItems = new Dictionary<(int, int), int[]>();
+        private List<object> _items = new List<object>();
+
+        /// <summary>A row or column of the table: its items, and whether it is a value, a subtotal or the grand total.</summary>
+        private sealed class AxisEntry
+        {
+            public int[] Items;
+            public PivotCellType Kind;
+            public int Level;
+            public object Value;
+        }
+
+        /// <summary>The header of a group: its field level, its first and last entries and its value.</summary>
+        private sealed class AxisHeader
+        {
+            public int Level;
+            public int First;
+            public int Last;
+            public object Value;
+        }
 
         public List<PivotItem> PivotRows { get; } = new List<PivotItem>();
         public List<PivotItem> PivotColumns { get; } = new List<PivotItem>();
@@ -185,16 +304,182 @@ namespace Syncfusion.PivotAnalysis.Base
             }
         }
 
-        public List<object> GetRawItemsFor(int row, int column) => new List<object>();
+        /// <summary>The items summed in a value cell (none for any other cell).</summary>
+        public List<object> GetRawItemsFor(int row, int column)
+            => _rawItems.TryGetValue((row, column), out int[] items) ? items.Select(i => _items[i]).ToList() : new List<object>();
 
+        /// <summary>The field of the calculation shown in a value column.</summary>
         public string GetFieldNameAtIndex(int column)
         {
             if (PivotCalculations.Count == 0) return string.Empty;
+            if (ShowCalculationsAsColumns) column -= PivotRows.Count;
             return PivotCalculations[Math.Abs(column) % PivotCalculations.Count].FieldName;
         }
 
-        public void Populate() => _cells.Clear();
+        /// <summary>The rows and columns of the table laid out (past the header rows and columns).</summary>
+        internal int TableRowCount => RowCount - (UseIndexedEngine || RowCount == 0 ? 0 : 1);
+        internal int TableColumnCount => ColumnCount - (UseIndexedEngine || ColumnCount == 0 ? 0 : 1);
+        internal IEnumerable<KeyValuePair<(int, int), PivotCellInfo>> Cells => _cells;
+
+        /// <summary>Computes the table from ItemSource, the pivot rows and columns and the calculations.</summary>
+        public void Populate()
+        {
+            _cells.Clear();
+            _rawItems.Clear();
+            _items = DataSourceList.Cast<object>().ToList();
+            int[] all = Enumerable.Range(0, _items.Count).ToArray();
+            var rowHeaders = new List<AxisHeader>();
+            var columnHeaders = new List<AxisHeader>();
+            List<AxisEntry> rows = Axis(PivotRows, all, rowHeaders);
+            List<AxisEntry> columns = Axis(PivotColumns, all, columnHeaders);
+
+            int fieldRows = PivotRows.Count;
+            int fieldColumns = PivotColumns.Count;
+            int calculations = Math.Max(1, PivotCalculations.Count);
+            bool calculationRow = PivotCalculations.Count > 1 || fieldColumns == 0;
+            int headerRows = fieldColumns + (calculationRow ? 1 : 0);
+            int tableRows = headerRows + rows.Count;
+            int tableColumns = fieldRows + columns.Count * calculations;
+
+            // The top left block; its last row names the pivot rows.
+            for (int r = 0; r < headerRows; r++)
+                for (int c = 0; c < fieldRows; c++)
+                {
+                    if (r == headerRows - 1)
+                        SetCell(r, c, PivotRows[c].FieldHeader ?? PivotRows[c].FieldMappingName, PivotCellType.HeaderCell | PivotCellType.RowHeaderCell, null, null);
+                    else
+                        SetCell(r, c, null, PivotCellType.TopLeftCell, null, null);
+                }
+
+            // The column headers, the subtotal and grand total headers and the calculation names.
+            for (int r = 0; r < headerRows; r++)
+                for (int c = fieldRows; c < tableColumns; c++)
+                    SetCell(r, c, null, r == headerRows - 1 && calculationRow ? PivotCellType.CalculationHeaderCell : PivotCellType.ColumnHeaderCell, null, null);
+            foreach (var header in columnHeaders)
+            {
+                int first = fieldRows + header.First * calculations;
+                int last = fieldRows + header.Last * calculations + calculations - 1;
+                bool expander = header.Level < fieldColumns - 1 && PivotColumns[header.Level].ShowSubTotal;
+                var cell = SetCell(header.Level, first, header.Value, PivotCellType.ColumnHeaderCell | (expander ? PivotCellType.ExpanderCell : PivotCellType.None), PivotColumns[header.Level].Format, null);
+                if (last > first) cell.CellRange = new CoveredCellRange(header.Level, first, header.Level, last);
+            }
+            for (int e = 0; e < columns.Count; e++)
+            {
+                if (columns[e].Kind != PivotCellType.None && fieldColumns > 0)
+                    SetCell(columns[e].Level, fieldRows + e * calculations, TotalLabel(columns[e], PivotColumns), columns[e].Kind | PivotCellType.ColumnHeaderCell, null, null);
+                if (calculationRow)
+                    for (int k = 0; k < calculations && k < PivotCalculations.Count; k++)
+                        SetCell(headerRows - 1, fieldRows + e * calculations + k, CalculationHeader(PivotCalculations[k]), PivotCellType.CalculationHeaderCell, null, null);
+            }
+
+            // The row headers: each value on the first row of its group, the subtotal and grand total labels.
+            for (int r = 0; r < rows.Count; r++)
+                for (int c = 0; c < fieldRows; c++)
+                    SetCell(headerRows + r, c, null, PivotCellType.RowHeaderCell | rows[r].Kind, null, null);
+            foreach (var header in rowHeaders)
+            {
+                bool expander = header.Level < fieldRows - 1 && PivotRows[header.Level].ShowSubTotal;
+                var cell = SetCell(headerRows + header.First, header.Level, header.Value, PivotCellType.RowHeaderCell | (expander ? PivotCellType.ExpanderCell : PivotCellType.None), PivotRows[header.Level].Format, null);
+                if (header.Last > header.First) cell.CellRange = new CoveredCellRange(headerRows + header.First, header.Level, headerRows + header.Last, header.Level);
+            }
+            for (int r = 0; r < rows.Count; r++)
+                if (rows[r].Kind != PivotCellType.None && fieldRows > 0)
+                    SetCell(headerRows + r, rows[r].Level, TotalLabel(rows[r], PivotRows), rows[r].Kind | PivotCellType.RowHeaderCell, null, null);
+
+            // The value cells: each calculation summed over the items of its row and its column.
+            for (int e = 0; e < columns.Count; e++)
+            {
+                var inColumn = new HashSet<int>(columns[e].Items);
+                for (int r = 0; r < rows.Count; r++)
+                {
+                    int[] items = rows[r].Items.Where(inColumn.Contains).ToArray();
+                    for (int k = 0; k < calculations; k++)
+                    {
+                        var calculation = k < PivotCalculations.Count ? PivotCalculations[k] : null;
+                        SummaryBase summary = calculation == null ? null : NewSummary(calculation);
+                        var raw = new List<object>();
+                        if (summary != null)
+                            foreach (int i in items)
+                            {
+                                object value = PivotValues.Of(_items[i], calculation.FieldName);
+                                raw.Add(value);
+                                summary.Combine(value);
+                            }
+                        object result = summary == null || items.Length == 0 ? null : summary.GetResult();
+                        var cell = SetCell(headerRows + r, fieldRows + e * calculations + k, result, PivotCellType.ValueCell | rows[r].Kind | columns[e].Kind, calculation?.Format, summary);
+                        cell.RawValues = raw;
+                        _rawItems[(cell.RowIndex, cell.ColumnIndex)] = items;
+                    }
+                }
+            }
+
+            RowCount = tableRows + (UseIndexedEngine || tableRows == 0 ? 0 : 1);
+            ColumnCount = tableColumns + (UseIndexedEngine || tableColumns == 0 ? 0 : 1);
+        }
+
         public void Reset() => _cells.Clear();
+
+        private PivotCellInfo SetCell(int row, int column, object value, PivotCellType type, string format, SummaryBase summary)
+        {
+            var cell = new PivotCellInfo
+            {
+                RowIndex = row,
+                ColumnIndex = column,
+                Value = value,
+                FormattedText = PivotValues.Format(value, format),
+                CellType = type,
+                Format = format,
+                Summary = summary,
+            };
+            _cells[(row, column)] = cell;
+            return cell;
+        }
+
+        private static string CalculationHeader(PivotComputationInfo calculation)
+            => calculation.FieldHeader ?? calculation.CalculationName ?? calculation.FieldName;
+
+        private static string TotalLabel(AxisEntry entry, List<PivotItem> fields)
+            => entry.Kind == PivotCellType.GrandTotalCell ? "Grand Total" : entry.Value + " " + (fields[entry.Level].TotalHeader ?? "Total");
+
+        private static SummaryBase NewSummary(PivotComputationInfo calculation)
+        {
+            if (calculation.Summary != null) return calculation.Summary.GetInstance();
+            if (calculation.SummaryType == SummaryType.DisplayIfDiscreteValuesEqual) return new DisplayIfDiscreteValuesEqual();
+            return new FieldSummary(calculation.SummaryType);
+        }
+
+        /// <summary>The entries of one axis: the groups of its fields, then the grand total.</summary>
+        private List<AxisEntry> Axis(List<PivotItem> fields, int[] all, List<AxisHeader> headers)
+        {
+            var entries = new List<AxisEntry>();
+            if (fields.Count == 0)
+            {
+                entries.Add(new AxisEntry { Items = all, Kind = PivotCellType.None });
+                return entries;
+            }
+            AddGroups(fields, all, 0, entries, headers);
+            if (ShowGrandTotals)
+                entries.Add(new AxisEntry { Items = all, Kind = PivotCellType.GrandTotalCell, Level = 0 });
+            return entries;
+        }
+
+        private void AddGroups(List<PivotItem> fields, int[] items, int level, List<AxisEntry> entries, List<AxisHeader> headers)
+        {
+            if (level == fields.Count)
+            {
+                entries.Add(new AxisEntry { Items = items, Kind = PivotCellType.None, Level = level });
+                return;
+            }
+            var groups = items.GroupBy(i => PivotValues.Of(_items[i], fields[level].FieldMappingName)).OrderBy(g => g.Key, PivotValues.Order);
+            foreach (var group in groups)
+            {
+                int first = entries.Count;
+                AddGroups(fields, group.ToArray(), level + 1, entries, headers);
+                headers.Add(new AxisHeader { Level = level, First = first, Last = entries.Count - 1, Value = group.Key });
+                if (level < fields.Count - 1 && fields[level].ShowSubTotal)
+                    entries.Add(new AxisEntry { Items = group.ToArray(), Kind = PivotCellType.TotalCell, Level = level, Value = group.Key });
+            }
+        }
     }
 }
 
@@ -275,6 +560,8 @@ namespace Syncfusion.Windows.Controls.Grid
         public GridModelOptions Options { get; } = new GridModelOptions();
         public int RowCount { get; set; }
         public int ColumnCount { get; set; }
+
+        internal void Clear() => _cells.Clear();
     }
 
     public struct GridRangeInfo
@@ -558,7 +845,12 @@ namespace Syncfusion.Windows.Controls.PivotGrid
         }
 
         public static readonly DependencyProperty ItemSourceProperty = DependencyProperty.Register(
-            nameof(ItemSource), typeof(object), typeof(PivotGridControl), new PropertyMetadata(null, (d, e) => ((PivotGridControl)d).PivotEngine.ItemSource = e.NewValue));
+            nameof(ItemSource), typeof(object), typeof(PivotGridControl), new PropertyMetadata(null, (d, e) =>
+            {
+                var grid = (PivotGridControl)d;
+                grid.PivotEngine.ItemSource = e.NewValue;
+                grid.Refresh();
+            }));
         public object ItemSource { get => GetValue(ItemSourceProperty); set => SetValue(ItemSourceProperty, value); }
 
         public static readonly DependencyProperty ShowGrandTotalsProperty = DependencyProperty.Register(
@@ -580,6 +872,21 @@ namespace Syncfusion.Windows.Controls.PivotGrid
         public bool ShowPivotValueChooser { get; set; }
         public PivotGridVisualStyle VisualStyle { get; set; }
 
-        public void Refresh() => PivotEngine.Populate();
+        /// <summary>Computes the pivot again and gives the cell grid's model its values and texts.</summary>
+        public void Refresh()
+        {
+            PivotEngine.Populate();
+            GridModel model = InternalGrid.Model;
+            model.Clear();
+            model.RowCount = PivotEngine.TableRowCount;
+            model.ColumnCount = PivotEngine.TableColumnCount;
+            foreach (var pair in PivotEngine.Cells)
+            {
+                GridStyleInfo style = model[pair.Key.Item1, pair.Key.Item2];
+                style.CellValue = pair.Value.Value;
+                style.FormattedText = pair.Value.FormattedText;
+                style.Format = pair.Value.Format;
+            }
+        }
     }
 }
