@@ -7,7 +7,9 @@
 --     is then totalttc minus the stored acompte;
 --   * a payment added, changed or removed (creglements/creglementdets, freglements/freglementdets)
 --     adds its amount to, or takes it off, the acompte (what has been paid) of the document it names
---     by typeid + documentid, and netapayer follows.
+--     by typeid + documentid, and netapayer follows;
+--   * a withholding (detcretenues, detfretenues) counts as paid on the invoice or credit note it
+--     names, as a payment does, and its rspaye follows (see "Withholdings" below).
 -- No trigger sits on the headers themselves: what the program writes there itself (rounding a
 -- ticket, "update cbls set transfere=true,acompte=0", the acompte an invoice made from a till ticket
 -- starts with, the exceptional discount, the supplier corrections) stays as it writes it, and
@@ -20,7 +22,9 @@
 -- the program counts both (mycalcul.26.cs, mycalcul.17.cs: "Payments come from two sources").
 -- montant holds cash plus withholding; a credit note used in the payment is held apart in montantav
 -- (creglementViewModel.cs: "allocated 800, rs 20, credit 100 gives montant 720, montantrs 20,
--- montantav 100"), so the document is paid montant + montantav.
+-- montantav 100"), so the document is paid montant + montantav. On an invoice (typeid 0) the
+-- withholding part (montantrs) is counted with the invoice's other withholdings (see below), so
+-- the payment itself adds montant - montantrs + montantav.
 -- typeid: 0 invoice, 1 ticket, 2 delivery note, 3 order, 4 unallocated advance (documentid 0)
 -- (creglementViewModel.cs Typereglements and remplir_gridreglementdet, reglementccommandedetViewModel.cs).
 -- The credit note used is named by documentavid: with typeid 0 a customer credit note (cavoirs), with
@@ -111,18 +115,101 @@ BEGIN
     WHERE favoirid = p_creditid;
 END $$;
 
--- creglements and creglementdets (both carry typeid, documentid, documentavid, montant, montantav):
--- the old row is taken off, the new one added.
+-- ---------------------------------------------------------------------------------------------------
+-- Withholdings. The withholding a customer keeps back on an invoice (retenue a la source) counts as
+-- paid on it. The program records it in one of two ways:
+--   * on the payment itself, montantrs of a payment row naming the invoice (typeid 0), its montant
+--     holding cash plus withholding (creglementViewModel.cs SaveCore, freglementViewModel.cs);
+--   * in withholding rows (cretenues/detcretenues, fretenues/detfretenues) naming the invoice or
+--     credit note (cfactureid/cavoirid, ffactureid/favoirid), the payment's rows then holding the cash
+--     alone: the payment windows take the withholding off the invoice's balance before giving it the
+--     cash ("item4.netapayer -= keyValuePair2.Value", CreglementWindow.8.xaml.cs:444; creglementwindow.6.xaml.cs,
+--     freglementwindow.7.xaml.cs, freglementfact.xaml.cs), the withholding screens spread a payment's
+--     withholding over invoices (cretenueview.xaml.cs, fretenueview.xaml.cs).
+-- reglementcfacturedetViewModel.cs does both for one payment; its withholding rows are then not
+-- counted again on the invoice the payment names.
+-- rspaye is the withholding paid on the document: the payment screens offer an invoice's
+-- withholding only while rspaye is 0 (creglementViewModel.cs, freglementViewModel.cs,
+-- CreglementWindow.8.xaml.cs), the withholding screens while rspaye < totalrs, and show what is left
+-- as totalrs - rspaye (cretenueview.xaml.cs, fretenueview.xaml.cs). The acompte holds it with the
+-- payments: a change of rspaye moves acompte and netapayer by as much.
+-- ---------------------------------------------------------------------------------------------------
+
+-- Recomputes the withholding paid (rspaye) on customer invoice p_cfactureid and credit note
+-- p_cavoirid (either may be null) from its payments and withholding rows.
+CREATE FUNCTION galvalia_customer_withholding(p_cfactureid bigint, p_cavoirid bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+DECLARE
+    v numeric;
+BEGIN
+    IF p_cfactureid > 0 THEN
+        SELECT COALESCE((SELECT sum(montantrs) FROM creglements WHERE typeid = 0 AND documentid = p_cfactureid), 0)
+             + COALESCE((SELECT sum(montantrs) FROM creglementdets WHERE typeid = 0 AND documentid = p_cfactureid), 0)
+             + COALESCE((SELECT sum(d.montant) FROM detcretenues d JOIN cretenues w ON w.cretenueid = d.cretenueid
+                         WHERE d.cfactureid = p_cfactureid
+                         AND NOT EXISTS (SELECT 1 FROM creglements r WHERE r.creglementid = w.creglementid
+                                         AND r.typeid = 0 AND r.documentid = p_cfactureid AND r.montantrs <> 0)
+                         AND NOT EXISTS (SELECT 1 FROM creglementdets r WHERE r.creglementid = w.creglementid
+                                         AND r.typeid = 0 AND r.documentid = p_cfactureid AND r.montantrs <> 0)), 0)
+        INTO v;
+        UPDATE cfactures SET acompte = acompte + v - rspaye,
+                             netapayer = totalttc - vremiseexcep - (acompte + v - rspaye), rspaye = v
+        WHERE cfactureid = p_cfactureid AND rspaye <> v;
+    END IF;
+    IF p_cavoirid > 0 THEN
+        SELECT COALESCE(sum(montant), 0) INTO v FROM detcretenues WHERE cavoirid = p_cavoirid;
+        UPDATE cavoirs SET acompte = acompte + v - rspaye, netapayer = totalttc - (acompte + v - rspaye), rspaye = v
+        WHERE cavoirid = p_cavoirid AND rspaye <> v;
+    END IF;
+END $$;
+
+-- Supplier side: invoices (ffactures, paid by freglements/freglementdets) and credit notes (favoirs).
+CREATE FUNCTION galvalia_supplier_withholding(p_ffactureid bigint, p_favoirid bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+DECLARE
+    v numeric;
+BEGIN
+    IF p_ffactureid > 0 THEN
+        SELECT COALESCE((SELECT sum(montantrs) FROM freglements WHERE typeid = 0 AND documentid = p_ffactureid), 0)
+             + COALESCE((SELECT sum(montantrs) FROM freglementdets WHERE typeid = 0 AND documentid = p_ffactureid), 0)
+             + COALESCE((SELECT sum(d.montant) FROM detfretenues d JOIN fretenues w ON w.fretenueid = d.fretenueid
+                         WHERE d.ffactureid = p_ffactureid
+                         AND NOT EXISTS (SELECT 1 FROM freglements r WHERE r.freglementid = w.freglementid
+                                         AND r.typeid = 0 AND r.documentid = p_ffactureid AND r.montantrs <> 0)
+                         AND NOT EXISTS (SELECT 1 FROM freglementdets r WHERE r.freglementid = w.freglementid
+                                         AND r.typeid = 0 AND r.documentid = p_ffactureid AND r.montantrs <> 0)), 0)
+        INTO v;
+        UPDATE ffactures SET acompte = acompte + v - rspaye, netapayer = totalttc - (acompte + v - rspaye), rspaye = v
+        WHERE ffactureid = p_ffactureid AND rspaye <> v;
+    END IF;
+    IF p_favoirid > 0 THEN
+        SELECT COALESCE(sum(montant), 0) INTO v FROM detfretenues WHERE favoirid = p_favoirid;
+        UPDATE favoirs SET acompte = acompte + v - rspaye, netapayer = totalttc - (acompte + v - rspaye), rspaye = v
+        WHERE favoirid = p_favoirid AND rspaye <> v;
+    END IF;
+END $$;
+
+-- creglements and creglementdets (both carry typeid, documentid, documentavid, montant, montantrs,
+-- montantav): the old row is taken off, the new one added, then the withholding of the invoices they
+-- name is recomputed.
 CREATE FUNCTION galvalia_creglements_changed() RETURNS trigger
 LANGUAGE plpgsql AS $$
 BEGIN
     IF TG_OP IN ('UPDATE', 'DELETE') THEN
-        PERFORM galvalia_customer_document_paid(OLD.typeid, OLD.documentid, -(OLD.montant + OLD.montantav));
+        PERFORM galvalia_customer_document_paid(OLD.typeid, OLD.documentid,
+            -(OLD.montant - CASE WHEN OLD.typeid = 0 THEN OLD.montantrs ELSE 0 END + OLD.montantav));
         PERFORM galvalia_customer_credit_used(OLD.typeid, OLD.documentavid, -OLD.montantav);
     END IF;
     IF TG_OP IN ('INSERT', 'UPDATE') THEN
-        PERFORM galvalia_customer_document_paid(NEW.typeid, NEW.documentid, NEW.montant + NEW.montantav);
+        PERFORM galvalia_customer_document_paid(NEW.typeid, NEW.documentid,
+            NEW.montant - CASE WHEN NEW.typeid = 0 THEN NEW.montantrs ELSE 0 END + NEW.montantav);
         PERFORM galvalia_customer_credit_used(NEW.typeid, NEW.documentavid, NEW.montantav);
+    END IF;
+    IF TG_OP IN ('UPDATE', 'DELETE') AND OLD.typeid = 0 THEN
+        PERFORM galvalia_customer_withholding(OLD.documentid, NULL);
+    END IF;
+    IF TG_OP IN ('INSERT', 'UPDATE') AND NEW.typeid = 0 THEN
+        PERFORM galvalia_customer_withholding(NEW.documentid, NULL);
     END IF;
     RETURN NULL;
 END $$;
@@ -132,12 +219,45 @@ CREATE FUNCTION galvalia_freglements_changed() RETURNS trigger
 LANGUAGE plpgsql AS $$
 BEGIN
     IF TG_OP IN ('UPDATE', 'DELETE') THEN
-        PERFORM galvalia_supplier_document_paid(OLD.typeid, OLD.documentid, -(OLD.montant + OLD.montantav));
+        PERFORM galvalia_supplier_document_paid(OLD.typeid, OLD.documentid,
+            -(OLD.montant - CASE WHEN OLD.typeid = 0 THEN OLD.montantrs ELSE 0 END + OLD.montantav));
         PERFORM galvalia_supplier_credit_used(OLD.typeid, OLD.documentavid, -OLD.montantav);
     END IF;
     IF TG_OP IN ('INSERT', 'UPDATE') THEN
-        PERFORM galvalia_supplier_document_paid(NEW.typeid, NEW.documentid, NEW.montant + NEW.montantav);
+        PERFORM galvalia_supplier_document_paid(NEW.typeid, NEW.documentid,
+            NEW.montant - CASE WHEN NEW.typeid = 0 THEN NEW.montantrs ELSE 0 END + NEW.montantav);
         PERFORM galvalia_supplier_credit_used(NEW.typeid, NEW.documentavid, NEW.montantav);
+    END IF;
+    IF TG_OP IN ('UPDATE', 'DELETE') AND OLD.typeid = 0 THEN
+        PERFORM galvalia_supplier_withholding(OLD.documentid, NULL);
+    END IF;
+    IF TG_OP IN ('INSERT', 'UPDATE') AND NEW.typeid = 0 THEN
+        PERFORM galvalia_supplier_withholding(NEW.documentid, NULL);
+    END IF;
+    RETURN NULL;
+END $$;
+
+-- detcretenues and detfretenues: the documents the old and the new row name.
+CREATE FUNCTION galvalia_detcretenues_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN
+        PERFORM galvalia_customer_withholding(OLD.cfactureid, OLD.cavoirid);
+    END IF;
+    IF TG_OP IN ('INSERT', 'UPDATE') THEN
+        PERFORM galvalia_customer_withholding(NEW.cfactureid, NEW.cavoirid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE FUNCTION galvalia_detfretenues_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN
+        PERFORM galvalia_supplier_withholding(OLD.ffactureid, OLD.favoirid);
+    END IF;
+    IF TG_OP IN ('INSERT', 'UPDATE') THEN
+        PERFORM galvalia_supplier_withholding(NEW.ffactureid, NEW.favoirid);
     END IF;
     RETURN NULL;
 END $$;
@@ -175,30 +295,44 @@ END $$;
 CREATE TRIGGER creglements_paid AFTER INSERT OR DELETE ON creglements
     FOR EACH ROW EXECUTE FUNCTION galvalia_creglements_changed();
 CREATE TRIGGER creglements_paid_update AFTER UPDATE ON creglements
-    FOR EACH ROW WHEN ((OLD.typeid, OLD.documentid, OLD.documentavid, OLD.montant, OLD.montantav)
-                       IS DISTINCT FROM (NEW.typeid, NEW.documentid, NEW.documentavid, NEW.montant, NEW.montantav))
+    FOR EACH ROW WHEN ((OLD.typeid, OLD.documentid, OLD.documentavid, OLD.montant, OLD.montantrs, OLD.montantav)
+                       IS DISTINCT FROM (NEW.typeid, NEW.documentid, NEW.documentavid, NEW.montant, NEW.montantrs, NEW.montantav))
     EXECUTE FUNCTION galvalia_creglements_changed();
 
 CREATE TRIGGER creglementdets_paid AFTER INSERT OR DELETE ON creglementdets
     FOR EACH ROW EXECUTE FUNCTION galvalia_creglements_changed();
 CREATE TRIGGER creglementdets_paid_update AFTER UPDATE ON creglementdets
-    FOR EACH ROW WHEN ((OLD.typeid, OLD.documentid, OLD.documentavid, OLD.montant, OLD.montantav)
-                       IS DISTINCT FROM (NEW.typeid, NEW.documentid, NEW.documentavid, NEW.montant, NEW.montantav))
+    FOR EACH ROW WHEN ((OLD.typeid, OLD.documentid, OLD.documentavid, OLD.montant, OLD.montantrs, OLD.montantav)
+                       IS DISTINCT FROM (NEW.typeid, NEW.documentid, NEW.documentavid, NEW.montant, NEW.montantrs, NEW.montantav))
     EXECUTE FUNCTION galvalia_creglements_changed();
 
 CREATE TRIGGER freglements_paid AFTER INSERT OR DELETE ON freglements
     FOR EACH ROW EXECUTE FUNCTION galvalia_freglements_changed();
 CREATE TRIGGER freglements_paid_update AFTER UPDATE ON freglements
-    FOR EACH ROW WHEN ((OLD.typeid, OLD.documentid, OLD.documentavid, OLD.montant, OLD.montantav)
-                       IS DISTINCT FROM (NEW.typeid, NEW.documentid, NEW.documentavid, NEW.montant, NEW.montantav))
+    FOR EACH ROW WHEN ((OLD.typeid, OLD.documentid, OLD.documentavid, OLD.montant, OLD.montantrs, OLD.montantav)
+                       IS DISTINCT FROM (NEW.typeid, NEW.documentid, NEW.documentavid, NEW.montant, NEW.montantrs, NEW.montantav))
     EXECUTE FUNCTION galvalia_freglements_changed();
 
 CREATE TRIGGER freglementdets_paid AFTER INSERT OR DELETE ON freglementdets
     FOR EACH ROW EXECUTE FUNCTION galvalia_freglements_changed();
 CREATE TRIGGER freglementdets_paid_update AFTER UPDATE ON freglementdets
-    FOR EACH ROW WHEN ((OLD.typeid, OLD.documentid, OLD.documentavid, OLD.montant, OLD.montantav)
-                       IS DISTINCT FROM (NEW.typeid, NEW.documentid, NEW.documentavid, NEW.montant, NEW.montantav))
+    FOR EACH ROW WHEN ((OLD.typeid, OLD.documentid, OLD.documentavid, OLD.montant, OLD.montantrs, OLD.montantav)
+                       IS DISTINCT FROM (NEW.typeid, NEW.documentid, NEW.documentavid, NEW.montant, NEW.montantrs, NEW.montantav))
     EXECUTE FUNCTION galvalia_freglements_changed();
+
+CREATE TRIGGER detcretenues_paid AFTER INSERT OR DELETE ON detcretenues
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detcretenues_changed();
+CREATE TRIGGER detcretenues_paid_update AFTER UPDATE ON detcretenues
+    FOR EACH ROW WHEN ((OLD.cretenueid, OLD.cfactureid, OLD.cavoirid, OLD.montant)
+                       IS DISTINCT FROM (NEW.cretenueid, NEW.cfactureid, NEW.cavoirid, NEW.montant))
+    EXECUTE FUNCTION galvalia_detcretenues_changed();
+
+CREATE TRIGGER detfretenues_paid AFTER INSERT OR DELETE ON detfretenues
+    FOR EACH ROW EXECUTE FUNCTION galvalia_detfretenues_changed();
+CREATE TRIGGER detfretenues_paid_update AFTER UPDATE ON detfretenues
+    FOR EACH ROW WHEN ((OLD.fretenueid, OLD.ffactureid, OLD.favoirid, OLD.montant)
+                       IS DISTINCT FROM (NEW.fretenueid, NEW.ffactureid, NEW.favoirid, NEW.montant))
+    EXECUTE FUNCTION galvalia_detfretenues_changed();
 
 CREATE TRIGGER depenses_ticket_refund AFTER INSERT OR DELETE ON depenses
     FOR EACH ROW EXECUTE FUNCTION galvalia_depenses_changed();
