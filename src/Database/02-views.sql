@@ -1,6 +1,9 @@
 -- Views that departmentContext maps with ToView (OnModelCreating), one per view class.
 -- Plainest working form: each column is taken from the table it comes from, cast to the type of
--- the view class property; a column with no source in the tables is a typed constant.
+-- the view class property; a column with no source in the tables, or that no screen reads, is a
+-- typed constant. The report views compute what their screens filter, group or sum; the lines and
+-- operations they share are in two views the program does not map (galvalia_document_lines,
+-- galvalia_report_operations), beside the function getjournalproduit that the journals call.
 -- Load after 01-tables.sql.
 
 CREATE VIEW detbonentreeviews AS
@@ -891,6 +894,9 @@ FROM detffactures d
     LEFT JOIN stocks st ON st.produitid = d.produitid AND st.siteid = d.siteid AND st.produit2id IS NULL
     LEFT JOIN fournisseurs fh ON fh.fournisseurid = h.fournisseurid;
 
+-- Ticket lines for the sales syntheses (syntheseventeView groups by employeeid under the name in
+-- commercial, and filters on the till day datedebutjournee when asked): the day is the opening and
+-- closing of the ticket's till journal.
 CREATE VIEW statdetcticketviews AS
 SELECT
     (p.barcode2)::text AS barcode,
@@ -900,14 +906,14 @@ SELECT
     (c1.categorylibelle)::text AS categorylibelle,
     (h.clientid)::bigint AS clientid,
     (p.produitcode)::text AS code,
-    NULL::text AS commercial,
+    (e.name)::text AS commercial,
     COALESCE((p2.couleurid)::integer, 0) AS couleurid,
     (co.couleurlibelle)::text AS couleurlibelle,
     COALESCE((h.cticketnumero)::bigint, 0) AS cticketnumero,
     COALESCE((d.date)::timestamp without time zone, '0001-01-01') AS date,
-    '0001-01-01'::timestamp without time zone AS datedebutjournee,
+    COALESCE((jc.dateouverture)::timestamp without time zone, h.cticketdate, '0001-01-01') AS datedebutjournee,
     COALESCE((h.cticketdate)::timestamp without time zone, '0001-01-01') AS datedocument,
-    '0001-01-01'::timestamp without time zone AS datefinjournee,
+    COALESCE((jc.datecloture)::timestamp without time zone, h.cticketdate, '0001-01-01') AS datefinjournee,
     COALESCE((d.date)::timestamp without time zone, '0001-01-01') AS datesaisie,
     COALESCE((d.taxe1)::numeric, 0) AS dc,
     (d.description)::text AS description,
@@ -965,7 +971,9 @@ FROM detctickets d
     LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid
     LEFT JOIN categories c1 ON c1.categoryid = p.categoryid
     LEFT JOIN categories4 c4 ON c4.category4id = p.category4id
-    LEFT JOIN fournisseurs fr ON fr.fournisseurid = p.fournisseurid;
+    LEFT JOIN fournisseurs fr ON fr.fournisseurid = p.fournisseurid
+    LEFT JOIN employees e ON e.employeeid = h.employeeid
+    LEFT JOIN journalcaisses jc ON jc.journalcaisseid = h.journalcaisseid;
 
 CREATE VIEW statdetfblviews AS
 SELECT
@@ -1363,7 +1371,7 @@ SELECT
     COALESCE((p.promoactif)::boolean, false) AS promoactif,
     COALESCE((p.qtecolisage)::numeric, 0) AS qtecolisage,
     COALESCE((p.qtestock)::numeric, 0) AS qtestock,
-    0::numeric AS qtestockmin,
+    COALESCE((p.stock_min)::numeric, 0) AS qtestockmin,
     (p.reference)::text AS reference,
     COALESCE((p.remise_achat)::numeric, 0) AS remise_achat,
     COALESCE((p.remise_max)::numeric, 0) AS remise_max,
@@ -2600,8 +2608,8 @@ SELECT
     COALESCE((h.datefin)::timestamp without time zone, '0001-01-01') AS datefin,
     (h.description)::text AS description,
     COALESCE((h.etatbontransfertid)::integer, 0) AS etatbontransfertid,
-    NULL::text AS etatcouleur,
-    NULL::text AS etatlibelle,
+    (e.couleurcode)::text AS etatcouleur,
+    (e.libelle)::text AS etatlibelle,
     (h.libellelivraison)::text AS libellelivraison,
     (h.libelleprint)::text AS libelleprint,
     (ve.matricule)::text AS matricule,
@@ -2628,7 +2636,8 @@ FROM bontransferts h
     LEFT JOIN sites s ON s.siteid = h.siteid
     LEFT JOIN sites sr ON sr.siteid = h.siterecepteurid
     LEFT JOIN vehicules ve ON ve.vehiculeid = h.vehiculeid
-    LEFT JOIN employees ch ON ch.employeeid = h.chauffeurid;
+    LEFT JOIN employees ch ON ch.employeeid = h.chauffeurid
+    LEFT JOIN etatbontranferts e ON e.etatbontransfertid = h.etatbontransfertid;
 
 CREATE VIEW cticketsviews AS
 SELECT
@@ -2966,22 +2975,25 @@ FROM journalcaisses j
     LEFT JOIN sites s ON s.siteid = j.siteid
     LEFT JOIN users us ON us.userid = j.userid;
 
+-- Receipts and disbursements (balanceview, tableaucomparatifView): typebalanceid 0 the customer
+-- payments (receipts, summed on debit), 1 the supplier payments and 2 the expenses (disbursements,
+-- summed on credit); journee is the day the screens filter on.
 CREATE VIEW vbalances AS
 SELECT
     COALESCE((r.agencebid)::integer, 0) AS agencebid,
     (ag.libelle)::text AS agencelibelle,
     (r.agencereglement)::text AS agencereglement,
     COALESCE((EXTRACT(YEAR FROM r.date))::integer, 0) AS annee,
-    COALESCE((to_char(r.date, 'YYYY-MM'))::integer, 0) AS anneemois,
-    COALESCE((r.montant)::numeric, 0) AS credit,
+    COALESCE((to_char(r.date, 'YYYYMM'))::integer, 0) AS anneemois,
+    r.credit AS credit,
     COALESCE((r.date)::timestamp without time zone, '0001-01-01') AS date,
     COALESCE((r.datecreation)::timestamp without time zone, '0001-01-01') AS datecreation,
-    0::numeric AS debit,
+    r.debit AS debit,
     (r.description)::text AS description,
     COALESCE((r.echeance)::timestamp without time zone, '0001-01-01') AS echeance,
-    COALESCE((r.creglementid)::bigint, 0) AS id,
+    r.id AS id,
     NULL::text AS jourlibelle,
-    COALESCE((r.date)::timestamp without time zone, '0001-01-01') AS journee,
+    COALESCE(date_trunc('day', r.date), '0001-01-01') AS journee,
     (mr.libelle)::text AS modelibelle,
     COALESCE((r.modereglementid)::integer, 0) AS modereglementid,
     COALESCE((EXTRACT(MONTH FROM r.date))::integer, 0) AS mois,
@@ -2998,38 +3010,61 @@ SELECT
     (s.libelle)::text AS sitelibelle,
     (sr.libelle)::text AS statuslibelle,
     COALESCE((r.statusreglementid)::integer, 0) AS statusreglementid,
-    (cl.code)::text AS tierscode,
-    COALESCE((r.clientid)::bigint, 0) AS tiersid,
-    (cl.nom)::text AS tierslibelle,
-    1::integer AS typebalanceid,
-    'Reglement client'::text AS typebalancelibelle,
+    r.tierscode AS tierscode,
+    COALESCE(r.tiersid, 0) AS tiersid,
+    r.tierslibelle AS tierslibelle,
+    r.typebalanceid AS typebalanceid,
+    r.typebalancelibelle AS typebalancelibelle,
     COALESCE((r.typeid)::integer, 0) AS typeid,
     (r.userid)::integer AS userid,
     (us.login)::text AS userlibelle
-FROM creglements r
-    LEFT JOIN clients cl ON cl.clientid = r.clientid
+FROM (
+    SELECT c.creglementid AS id, 0 AS typebalanceid, 'Encaissement'::text AS typebalancelibelle, c.montant AS debit,
+        0::numeric AS credit, c.date, c.datecreation, c.echeance, c.montant, c.montantnet, c.montantrs, c.typeid,
+        c.agencebid, c.agencereglement, c.raisonreglement, c.description, c.numero, c.observation, c.siteid,
+        c.statusreglementid, c.modereglementid, c.userid, c.clientid AS tiersid, (cl.code)::text AS tierscode,
+        cl.nom AS tierslibelle
+    FROM creglements c LEFT JOIN clients cl ON cl.clientid = c.clientid
+    UNION ALL
+    SELECT f.freglementid, 1, 'Decaissement', 0, f.montant, f.date, f.datecreation, f.echeance, f.montant, f.montantnet,
+        f.montantrs, f.typeid, f.agencebid, f.agencereglement, f.raisonreglement, f.description, f.numero, f.observation,
+        f.siteid, f.statusreglementid, f.modereglementid, f.userid, f.fournisseurid, (fr.code)::text, fr.nom
+    FROM freglements f LEFT JOIN fournisseurs fr ON fr.fournisseurid = f.fournisseurid
+    UNION ALL
+    SELECT d.depenseid, 2, 'Depense', 0, d.montant, d.date, d.datecreation, d.echeance, d.montant, d.montant, 0, 0,
+        d.agencebid, NULL, NULL, d.description, d.numero, d.observation, d.siteid, d.statusreglementid,
+        d.modereglementid, NULL, d.clientid, (cl.code)::text, COALESCE(d.benificiaire, cl.nom)
+    FROM depenses d LEFT JOIN clients cl ON cl.clientid = d.clientid
+) r
     LEFT JOIN sites s ON s.siteid = r.siteid
     LEFT JOIN modereglements mr ON mr.modereglementid = r.modereglementid
     LEFT JOIN statusreglements sr ON sr.statusreglementid = r.statusreglementid
     LEFT JOIN agencebs ag ON ag.agencebid = r.agencebid
     LEFT JOIN users us ON us.userid = r.userid;
 
+-- A customer payment and what of it is not yet allocated (releveclientwindowView and
+-- releveclientmultipleView allocate diff to open documents; AjustementStockView sums it): a payment
+-- that names its document on its header (documentid) is allocated whole, one that names them on its
+-- detail rows (creglementdets) is allocated by their montant.
 CREATE VIEW vcreglementgraffect AS
 SELECT
     COALESCE((r.clientid)::bigint, 0) AS clientid,
     COALESCE((r.creglementid)::bigint, 0) AS creglementid,
     COALESCE((r.date)::timestamp without time zone, '0001-01-01') AS date,
-    0::numeric AS diff,
+    r.montant - a.totalaffect AS diff,
     COALESCE((r.documentid)::bigint, 0) AS documentid,
     COALESCE((r.echeance)::timestamp without time zone, '0001-01-01') AS echeance,
     COALESCE((r.modereglementid)::integer, 0) AS modereglementid,
     COALESCE((r.montant)::numeric, 0) AS montant,
-    0::numeric AS montantaffect,
+    a.montantaffect AS montantaffect,
     COALESCE((r.montantav)::numeric, 0) AS montantav,
     COALESCE((r.statusreglementid)::integer, 0) AS statusreglementid,
-    0::numeric AS totalaffect,
+    a.totalaffect AS totalaffect,
     COALESCE((r.typeid)::integer, 0) AS typeid
-FROM creglements r;
+FROM creglements r
+    CROSS JOIN LATERAL (SELECT COALESCE(sum(d.montant), 0) AS montantaffect,
+                               CASE WHEN r.documentid > 0 THEN r.montant ELSE 0 END + COALESCE(sum(d.montant), 0) AS totalaffect
+                        FROM creglementdets d WHERE d.creglementid = r.creglementid) a;
 
 CREATE VIEW vcfacturegraffect AS
 SELECT
@@ -3049,6 +3084,11 @@ SELECT
     COALESCE((h.totalttc)::numeric, 0) AS totalttc
 FROM cfactures h;
 
+-- One row per customer for the multiple statement (releveclientmultipleView filters on zoneid, the
+-- client's zone; its automatic allocation takes the customers with diff1 > 0 and nonaffecte > 0):
+-- nonaffecte is what the customer's payments hold not yet allocated (vcreglementgraffect.diff),
+-- restefacture and diff1 what the customer's invoices still owe (netapayer), which the allocation
+-- can take.
 CREATE VIEW verifsoldeclt AS
 SELECT
     0::numeric AS acomptesursolde,
@@ -3061,7 +3101,7 @@ SELECT
     COALESCE((cl.clientid)::bigint, 0) AS clientid,
     COALESCE((cl.datesoldeinitial)::timestamp without time zone, '0001-01-01') AS datesoldeinitial,
     0::numeric AS diff,
-    0::numeric AS diff1,
+    COALESCE(fa.reste, 0) AS diff1,
     0::numeric AS diff2,
     COALESCE((cl.echeance)::numeric, 0) AS echeance,
     (cl.email)::text AS email,
@@ -3072,7 +3112,7 @@ SELECT
     COALESCE((cl.impaye)::numeric, 0) AS impaye,
     (cl.mf)::text AS mf,
     (cl.nom)::text AS nom,
-    0::numeric AS nonaffecte,
+    COALESCE(na.nonaffecte, 0) AS nonaffecte,
     (cl.rc)::text AS rc,
     COALESCE((cl.remise)::numeric, 0) AS remise,
     0::numeric AS resteavoir,
@@ -3080,7 +3120,7 @@ SELECT
     0::numeric AS resteblnonsolde,
     0::numeric AS restebr,
     0::numeric AS restefactnonsolde,
-    0::numeric AS restefacture,
+    COALESCE(fa.reste, 0) AS restefacture,
     0::numeric AS restenonsolde,
     COALESCE((cl.solde)::numeric, 0) AS solde,
     COALESCE((cl.soldeinitial)::numeric, 0) AS soldeinitial,
@@ -3101,18 +3141,29 @@ SELECT
     0::numeric AS totalfacture,
     0::numeric AS totalreglement,
     0::numeric AS totalristourne,
-    NULL::integer AS zoneid,
-    NULL::text AS zonelibelle
+    (cl.clientcategorie2id)::integer AS zoneid,
+    (z.libelle)::text AS zonelibelle
 FROM clients cl
     LEFT JOIN employees e ON e.employeeid = cl.employeeid
     LEFT JOIN clientfamilles cf ON cf.clientfamilleid = cl.clientfamilleid
-    LEFT JOIN tarifs tf ON tf.tarifid = cl.tarifid;
+    LEFT JOIN tarifs tf ON tf.tarifid = cl.tarifid
+    LEFT JOIN clientcategorie2s z ON z.clientcategorie2id = cl.clientcategorie2id
+    LEFT JOIN (SELECT g.clientid, sum(g.diff) AS nonaffecte FROM vcreglementgraffect g
+               WHERE g.diff > 0 AND g.montantav = 0 GROUP BY g.clientid) na ON na.clientid = cl.clientid
+    LEFT JOIN (SELECT h.clientid, sum(h.netapayer) AS reste FROM cfactures h
+               WHERE h.netapayer > 0 GROUP BY h.clientid) fa ON fa.clientid = cl.clientid;
 
+-- Costing lines of the production sheets (ficheprodchiffrageview, chiffragecomposantView, the
+-- shortage recap recapmanquechiffrageView that groups by affair, supplier, family, sub-family):
+-- qtestock is the component's stock at the line's site, qtemanque what is asked and neither given
+-- out (qteprod) nor in that stock; the lists of shortages keep qtemanque > 0, the release request
+-- qtemanque <= 0. The affair and number are the costing's (chiffrages), as the purchase proposals
+-- made from the shortages copy them.
 CREATE VIEW vdetficheprodchiffrages AS
 SELECT
-    NULL::text AS affairelibelle,
+    (ch.nomaffaire)::text AS affairelibelle,
     COALESCE((d.chiffrageid)::bigint, 0) AS chiffrageid,
-    0::bigint AS chiffragenumero,
+    COALESCE((ch.chiffragenumero)::bigint, 0) AS chiffragenumero,
     (d.composantchiffrageid)::bigint AS composantchiffrageid,
     COALESCE((d.coutht)::numeric, 0) AS coutht,
     COALESCE((h.datecreation)::timestamp without time zone, '0001-01-01') AS datecreation,
@@ -3120,14 +3171,14 @@ SELECT
     COALESCE((d.detchiffrageid)::bigint, 0) AS detchiffrageid,
     COALESCE((d.detficheprodchiffrageid)::bigint, 0) AS detficheprodchiffrageid,
     COALESCE((h.etatficheprodid)::integer, 0) AS etatficheprodid,
-    NULL::text AS etatproductionlibelle,
+    (ef.libelle)::text AS etatproductionlibelle,
     COALESCE((pc.familleid)::integer, 0) AS famillecmpid,
-    NULL::text AS famillecmplibelle,
+    (fc.famillelibelle)::text AS famillecmplibelle,
     COALESCE((d.ficheprodchiffrageid)::bigint, 0) AS ficheprodchiffrageid,
     COALESCE((h.ficheproddate)::timestamp without time zone, '0001-01-01') AS ficheproddate,
     COALESCE((h.ficheprodnumero)::bigint, 0) AS ficheprodnumero,
     (pc.fournisseurid)::bigint AS frscmpid,
-    NULL::text AS frscmplibelle,
+    (fr.nom)::text AS frscmplibelle,
     (p.produitlibelle)::text AS libelle,
     (s.libelle2)::text AS libelle2,
     NULL::text AS libelle3,
@@ -3146,26 +3197,36 @@ SELECT
     (p.produitlibelle)::text AS produitlibelle,
     COALESCE((d.qtechiffre)::numeric, 0) AS qtechiffre,
     COALESCE((d.qtedemande)::numeric, 0) AS qtedemande,
-    0::numeric AS qtemanque,
+    COALESCE((d.qtedemande - d.qteprod - COALESCE(st.qtestock, 0))::numeric, 0) AS qtemanque,
     0::numeric AS qtepf,
     COALESCE((d.qteprod)::numeric, 0) AS qteprod,
     COALESCE((d.qtepropose)::numeric, 0) AS qtepropose,
     COALESCE((d.qtereserve)::numeric, 0) AS qtereserve,
-    COALESCE((p.qtestock)::numeric, 0) AS qtestock,
+    COALESCE((st.qtestock)::numeric, 0) AS qtestock,
     (p.reference)::text AS reference,
     COALESCE((d.siteid)::integer, 0) AS siteid,
     (s.libelle)::text AS sitelibelle,
     COALESCE((pc.sousfamilleid)::integer, 0) AS sousfamillecmpid,
-    NULL::text AS sousfamillecmplibelle,
+    (sfc.sousfamillelibelle)::text AS sousfamillecmplibelle,
     0::numeric AS totalvht,
     0::numeric AS totalvttc,
-    0::integer AS versionnumero
+    COALESCE((ch.versionnumero)::integer, 0) AS versionnumero
 FROM detficheprodchiffrages d
     JOIN ficheprodchiffrages h ON h.ficheprodchiffrageid = d.ficheprodchiffrageid
     LEFT JOIN produits p ON p.produitid = d.produitid
     LEFT JOIN produits pc ON pc.produitid = d.produitcmpid
-    LEFT JOIN sites s ON s.siteid = d.siteid;
+    LEFT JOIN sites s ON s.siteid = d.siteid
+    LEFT JOIN chiffrages ch ON ch.chiffrageid = d.chiffrageid
+    LEFT JOIN etatficheprods ef ON ef.etatficheprodid = h.etatficheprodid
+    LEFT JOIN familles fc ON fc.familleid = pc.familleid
+    LEFT JOIN sousfamilles sfc ON sfc.sousfamilleid = pc.sousfamilleid
+    LEFT JOIN fournisseurs fr ON fr.fournisseurid = pc.fournisseurid
+    LEFT JOIN stocks st ON st.produitid = d.produitcmpid AND st.siteid = d.siteid AND st.produit2id IS NULL;
 
+-- Lines of a production plan (planningprodViewModel, planningprodView): the follow sheet made for
+-- the line (fichesuiveuses.detplanningprodid; a line that has one is not edited), its number and lot,
+-- the employees put on the line (planningprodemps, one name a line as the plan's print writes them)
+-- and what the order line still has to produce.
 CREATE VIEW vdetplanningprods AS
 SELECT
     COALESCE((cc.ccommandedate)::timestamp without time zone, '0001-01-01') AS ccommandedate,
@@ -3178,15 +3239,16 @@ SELECT
     (cc.dateproduction)::timestamp without time zone AS dateproduction,
     COALESCE((d.detccid)::bigint, 0) AS detccid,
     COALESCE((d.detplanningprodid)::bigint, 0) AS detplanningprodid,
-    NULL::text AS emplist,
-    NULL::bigint AS fichesuiveuseid,
-    NULL::bigint AS fichesuiveusenumero,
+    (SELECT string_agg(e.name || E' \n', '' ORDER BY pe.planningprodempid) FROM planningprodemps pe
+        JOIN employees e ON e.employeeid = pe.employeeid WHERE pe.detplanningprodid = d.detplanningprodid) AS emplist,
+    (fs.fichesuiveuseid)::bigint AS fichesuiveuseid,
+    (fs.fichesuiveusenumero)::bigint AS fichesuiveusenumero,
     COALESCE((d.heuredebut)::interval, '0') AS heuredebut,
     COALESCE((d.heuredebutreel)::interval, '0') AS heuredebutreel,
     COALESCE((d.heurefin)::interval, '0') AS heurefin,
     COALESCE((d.heurefinreel)::interval, '0') AS heurefinreel,
     (cl.nom)::text AS nomclient,
-    NULL::text AS numerolot,
+    (fs.numerolot)::text AS numerolot,
     (d.observation)::text AS observation,
     COALESCE((d.planningproddate)::timestamp without time zone, '0001-01-01') AS planningproddate,
     COALESCE((d.planningprodid)::bigint, 0) AS planningprodid,
@@ -3198,15 +3260,20 @@ SELECT
     COALESCE((dc.qte)::numeric, 0) AS qtecmd,
     COALESCE((d.qte)::numeric, 0) AS qteplanning,
     COALESCE((dc.qteprod)::numeric, 0) AS qteprod,
-    0::numeric AS qtereste,
+    COALESCE((dc.qte - dc.qteprod)::numeric, 0) AS qtereste,
     COALESCE((d.valide)::boolean, false) AS valide
 FROM detplanningprods d
     JOIN planningprods h ON h.planningprodid = d.planningprodid
     LEFT JOIN detccs dc ON dc.detccid = d.detccid
     LEFT JOIN ccommandes cc ON cc.ccommandeid = dc.ccommandeid
     LEFT JOIN clients cl ON cl.clientid = cc.clientid
-    LEFT JOIN produits p ON p.produitid = dc.produitid;
+    LEFT JOIN produits p ON p.produitid = dc.produitid
+    LEFT JOIN LATERAL (SELECT f.fichesuiveuseid, f.fichesuiveusenumero, f.numerolot FROM fichesuiveuses f
+        WHERE f.detplanningprodid = d.detplanningprodid ORDER BY f.fichesuiveuseid DESC LIMIT 1) fs ON true;
 
+-- The production follow-up of the customer order lines (suiviecmdprodView, planningprodView checks a
+-- planned quantity against qtereste): what is left to produce, and the latest follow sheet made for
+-- the line (fichesuiveuses.detccid) with its state, number and lot.
 CREATE VIEW suiviecmdprods AS
 SELECT
     COALESCE((dc.ccommandeid)::integer, 0) AS ccommandeid,
@@ -3217,23 +3284,26 @@ SELECT
     (cc.dateproduction)::timestamp without time zone AS dateproduction,
     (dc.description)::text AS description,
     COALESCE((dc.detccid)::bigint, 0) AS detccid,
-    NULL::text AS etatlibelle,
-    NULL::integer AS fichesuiveuseid,
+    (ef.libelle)::text AS etatlibelle,
+    (fs.fichesuiveuseid)::integer AS fichesuiveuseid,
     (cl.nom)::text AS nomclient,
     COALESCE((cc.ccommandenumero)::integer, 0) AS numero,
-    NULL::text AS numerolot,
-    NULL::integer AS numeroproduction,
+    (fs.numerolot)::text AS numerolot,
+    (fs.fichesuiveusenumero)::integer AS numeroproduction,
     (p.produitcode)::text AS produitcode,
     COALESCE((dc.produitid)::bigint, 0) AS produitid,
     (p.produitlibelle)::text AS produitlibelle,
     COALESCE((dc.qte)::numeric, 0) AS qte,
     COALESCE((dc.qteplanning)::numeric, 0) AS qteplanning,
     COALESCE((dc.qteprod)::numeric, 0) AS qteprod,
-    COALESCE((dc.qte)::numeric, 0) AS qtereste
+    COALESCE((dc.qte - dc.qteprod)::numeric, 0) AS qtereste
 FROM detccs dc
     JOIN ccommandes cc ON cc.ccommandeid = dc.ccommandeid
     LEFT JOIN clients cl ON cl.clientid = cc.clientid
-    LEFT JOIN produits p ON p.produitid = dc.produitid;
+    LEFT JOIN produits p ON p.produitid = dc.produitid
+    LEFT JOIN LATERAL (SELECT f.fichesuiveuseid, f.fichesuiveusenumero, f.numerolot, f.etatfichesuiveuseid FROM fichesuiveuses f
+        WHERE f.detccid = dc.detccid ORDER BY f.fichesuiveusedate DESC, f.fichesuiveuseid DESC LIMIT 1) fs ON true
+    LEFT JOIN etatfichesuiveuses ef ON ef.etatfichesuiveuseid = fs.etatfichesuiveuseid;
 
 CREATE VIEW suiviecmdprod2s AS
 SELECT
@@ -3292,214 +3362,436 @@ SELECT
 FROM detctickets d
     LEFT JOIN produits p ON p.produitid = d.produitid;
 
-CREATE VIEW getjournalproduit AS
-SELECT
-    (p.category4id)::integer AS vcategory4id,
-    (c4.category4libelle)::text AS vcategory4libelle,
-    (p.categoryid)::integer AS vcategoryid,
-    (c1.categorylibelle)::text AS vcategorylibelle,
-    NULL::text AS vcommercial,
-    NULL::text AS vcouleur,
-    COALESCE((d.date)::timestamp without time zone, '0001-01-01') AS vdate,
-    (d.description)::text AS vdescription,
-    COALESCE((d.detcticketid)::bigint, 0) AS vdetid,
-    COALESCE((d.cticketid)::bigint, 0) AS vdocid,
-    'Ticket'::text AS vdoclibelle,
-    COALESCE((h.cticketnumero)::bigint, 0) AS vdocnumero,
-    NULL::text AS vdocorigin,
-    1::text AS vdoctype,
-    (f.famillelibelle)::text AS vfamille,
-    COALESCE((p.familleid)::integer, 0) AS vfamilleid,
-    NULL::bigint AS vfrsid,
-    NULL::text AS vfrslibelle,
-    COALESCE((d.ht)::numeric, 0) AS vht,
-    'V'::text AS vpiecetype,
-    (p.produitcode)::text AS vproduitcode,
-    COALESCE((d.produitid)::bigint, 0) AS vproduitid,
-    (p.produitlibelle)::text AS vproduitlibelle,
-    0::numeric AS vqtediff,
-    0::numeric AS vqteentree,
-    COALESCE((d.qte)::numeric, 0) AS vqtesortie,
-    0::numeric AS vqtetrans,
-    (p.reference)::text AS vreference,
-    COALESCE((d.remise)::numeric, 0) AS vremise,
-    COALESCE((d.siteid)::integer, 0) AS vsiteid,
-    (s.libelle)::text AS vsitelibelle,
-    0::integer AS vsiterecepteurid,
-    NULL::text AS vsiterecepteurlibelle,
-    (sf.sousfamillelibelle)::text AS vsousfamille,
-    COALESCE((p.sousfamilleid)::integer, 0) AS vsousfamilleid,
-    NULL::text AS vtaille,
-    COALESCE((d.taxe1)::numeric, 0) AS vtaxe1,
-    COALESCE((d.taxe2)::numeric, 0) AS vtaxe2,
-    (h.clientid)::bigint AS vtierid,
-    (cl.nom)::text AS vtiers,
-    0::numeric AS vtotalcoutht,
-    0::numeric AS vtotalcoutttc,
-    COALESCE((d.totalht)::numeric, 0) AS vtotalht,
-    COALESCE((d.totalhtnet)::numeric, 0) AS vtotalhtnet,
-    COALESCE((d.totalttc)::numeric, 0) AS vtotalttc,
-    COALESCE((d.totalttcnet)::numeric, 0) AS vtotalttcnet,
-    COALESCE((d.ttc)::numeric, 0) AS vttc,
-    COALESCE((d.tva)::numeric, 0) AS vtva,
-    1::integer AS vtypeid
-FROM detctickets d
-    JOIN ctickets h ON h.cticketid = d.cticketid
-    LEFT JOIN produits p ON p.produitid = d.produitid
-    LEFT JOIN sites s ON s.siteid = d.siteid
-    LEFT JOIN clients cl ON cl.clientid = h.clientid
-    LEFT JOIN familles f ON f.familleid = p.familleid
-    LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid
-    LEFT JOIN categories c1 ON c1.categoryid = p.categoryid
-    LEFT JOIN categories4 c4 ON c4.category4id = p.category4id;
+-- Every document line that the product journal, the sales/purchase analyser, the stock C/T movements
+-- and the rotation per zone read, one row per line (a transfer line gives two: its exit at the sending
+-- site and its entry at the receiving one). Not mapped by the program; the views and the function
+-- getjournalproduit below read it.
+--   typeid: the product journal's document kinds (journalproduitViewModel TypeDocs and Edit):
+--     0 devis, 1 commande, 2 BL, 3 facture, 4 ticket, 5 retour, 6 avoir (sales); 7 demande de prix,
+--     8 commande, 9 reception, 10 facture, 11 retour, 12 avoir (purchases); 13 sortie, 14 entree,
+--     15 transfert, 16 inventaire, 17 production; 44 chiffrage output (verifstockViewModel's
+--     "Sortie Chiffrage").
+--   modedocid: the kinds vdetventeachats carries (verifstockViewModel.4/.5, analyseurgeneralView):
+--     0 ticket, 1 ticket return, 2 BL, 3 return, 4 invoice, 5 credit note (sales); 6 reception,
+--     7 return, 8 invoice, 9 credit note (purchases).
+--   isstock: the line moves the stock, by the program's stock rule (verifstockViewModel.3 Corriger,
+--     stockbydateViewModel): quotes and orders do not; an invoice line made from a delivery note or a
+--     ticket line, a credit-note line made from a return and a supplier invoice/credit-note line made
+--     from a reception/return do not (their source line already moved it); an inventory counts its
+--     validated gap, a follow sheet its confirmed output and use, a costing sheet past state 1 what it
+--     gave out (qteprod).
+--   Quantities: qteentree (into stock) and qtesortie (out of stock), both positive; amounts are
+--     signed, negative for returns and credit notes (a ticket line marked retour included, as
+--     04-totals.sql counts it). coutht/coutttc: the cost of what a sales line sold (htachat x qte).
+CREATE VIEW galvalia_document_lines AS
+SELECT 0 AS typeid, NULL::integer AS modedocid, 'Vente'::text AS doctype, 'Devis'::text AS doclibelle, 'V'::text AS piecetype,
+    false AS isstock, h.cdevisid AS docid, d.detcdevisid AS detid, h.cdevisnumero AS docnumero, h.cdevisdate AS docdate,
+    d.date AS linedate, h.siteid AS siteid, 0 AS siterecepteurid, d.produitid AS produitid, d.produit2id AS produit2id,
+    h.clientid AS tierid, h.employeeid AS employeeid, d.description AS description, 0::numeric AS qteentree,
+    d.qte AS qtesortie, d.qtetrans AS qtetrans, d.ht AS ht, d.ttc AS ttc, d.remise AS remise, d.tva AS tva, d.taxe1 AS taxe1,
+    d.taxe2 AS taxe2, d.totalht AS totalht, d.totalhtnet AS totalhtnet, d.totalttc AS totalttc, d.totalttcnet AS totalttcnet,
+    d.htachat * d.qte AS coutht, d.ttcachat * d.qte AS coutttc
+FROM detcdeviss d JOIN cdeviss h ON h.cdevisid = d.cdevisid
+UNION ALL
+SELECT 1, NULL, 'Vente', 'Commande Vente', 'V', false, h.ccommandeid, d.detccid, h.ccommandenumero, h.ccommandedate, d.date,
+    d.siteid, 0, d.produitid, d.produit2id, h.clientid, h.employeeid, d.description, 0, d.qte, d.qtetrans, d.ht, d.ttc, d.remise,
+    d.tva, d.taxe1, d.taxe2, d.totalht, d.totalhtnet, d.totalttc, d.totalttcnet, d.htachat * d.qte, d.ttcachat * d.qte
+FROM detccs d JOIN ccommandes h ON h.ccommandeid = d.ccommandeid
+UNION ALL
+SELECT 2, 2, 'Vente', 'Livraison', 'V', true, h.cblid, d.detcblid, h.cblnumero, h.cbldate, d.date,
+    d.siteid, 0, d.produitid, d.produit2id, h.clientid, h.employeeid, d.description, 0, d.qte, d.qtetrans, d.ht, d.ttc, d.remise,
+    d.tva, d.taxe1, d.taxe2, d.totalht, d.totalhtnet, d.totalttc, d.totalttcnet, d.htachat * d.qte, d.ttcachat * d.qte
+FROM detcbls d JOIN cbls h ON h.cblid = d.cblid
+UNION ALL
+SELECT 3, 4, 'Vente', 'Facture Vente', 'V', d.detcblid IS NULL AND d.detcticketid IS NULL, h.cfactureid, d.detcfactureid,
+    h.cfacturenumero, h.cfacturedate, d.date, d.siteid, 0, d.produitid, d.produit2id, h.clientid, h.employeeid, d.description,
+    0, d.qte, d.qtetrans, d.ht, d.ttc, d.remise, d.tva, d.taxe1, d.taxe2, d.totalht, d.totalhtnet, d.totalttc, d.totalttcnet,
+    d.htachat * d.qte, d.ttcachat * d.qte
+FROM detcfactures d JOIN cfactures h ON h.cfactureid = d.cfactureid
+UNION ALL
+SELECT 4, CASE WHEN d.retour THEN 1 ELSE 0 END, 'Vente', CASE WHEN d.retour THEN 'Retour Ticket' ELSE 'Ticket' END, 'V', true,
+    h.cticketid, d.detcticketid, h.cticketnumero, h.cticketdate, d.date, d.siteid, 0, d.produitid, d.produit2id, h.clientid,
+    h.employeeid, d.description, CASE WHEN d.retour THEN d.qte ELSE 0 END, CASE WHEN d.retour THEN 0 ELSE d.qte END, d.qtetrans,
+    d.ht, d.ttc, d.remise, d.tva, d.taxe1, d.taxe2, s.sign * d.totalht, s.sign * d.totalhtnet, s.sign * d.totalttc,
+    s.sign * d.totalttcnet, s.sign * d.htachat * d.qte, s.sign * d.ttcachat * d.qte
+FROM detctickets d JOIN ctickets h ON h.cticketid = d.cticketid
+    CROSS JOIN LATERAL (SELECT CASE WHEN d.retour THEN -1 ELSE 1 END AS sign) s
+UNION ALL
+SELECT 5, 3, 'Vente', 'Retour Vente', 'V', true, h.cbrid, d.detcbrid, h.cbrnumero, h.cbrdate, d.date,
+    d.siteid, 0, d.produitid, d.produit2id, h.clientid, h.employeeid, d.description, d.qte, 0, d.qtetrans, d.ht, d.ttc, d.remise,
+    d.tva, d.taxe1, d.taxe2, -d.totalht, -d.totalhtnet, -d.totalttc, -d.totalttcnet, -d.htachat * d.qte, -d.ttcachat * d.qte
+FROM detcbrs d JOIN cbrs h ON h.cbrid = d.cbrid
+UNION ALL
+SELECT 6, 5, 'Vente', 'Avoir Vente', 'V', d.detcbrid IS NULL, h.cavoirid, d.detcavoirid, h.cavoirnumero, h.cavoirdate, d.date,
+    d.siteid, 0, d.produitid, d.produit2id, h.clientid, h.employeeid, d.description, d.qte, 0, d.qtetrans, d.ht, d.ttc, d.remise,
+    d.tva, d.taxe1, d.taxe2, -d.totalht, -d.totalhtnet, -d.totalttc, -d.totalttcnet, -d.htachat * d.qte, -d.ttcachat * d.qte
+FROM detcavoirs d JOIN cavoirs h ON h.cavoirid = d.cavoirid
+UNION ALL
+SELECT 7, NULL, 'Achat', 'Demande de Prix', 'A', false, h.fdevisid, d.detfdevisid, h.fdevisnumero, h.fdevisdate, h.fdevisdate,
+    h.siteid, 0, d.produitid, d.produit2id, h.fournisseurid, NULL, d.description, d.qte, 0, d.qtetrans, d.ht, d.ttc, d.remise,
+    d.tva, d.taxe1, d.taxe2, d.totalht, d.totalhtnet, d.totalttc, d.totalttcnet, 0, 0
+FROM detfdeviss d JOIN fdeviss h ON h.fdevisid = d.fdevisid
+UNION ALL
+SELECT 8, NULL, 'Achat', 'Commande Achat', 'A', false, h.fcommandeid, d.detfcid, h.fcommandenumero, h.fcommandedate, d.date,
+    d.siteid, 0, d.produitid, d.produit2id, h.fournisseurid, NULL, d.description, d.qte, 0, d.qtetrans, d.ht, d.ttc, d.remise,
+    d.tva, d.taxe1, d.taxe2, d.totalht, d.totalhtnet, d.totalttc, d.totalttcnet, 0, 0
+FROM detfcs d JOIN fcommandes h ON h.fcommandeid = d.fcommandeid
+UNION ALL
+SELECT 9, 6, 'Achat', 'Reception', 'A', true, h.fblid, d.detfblid, h.fblnumero, h.fbldate, d.date,
+    d.siteid, 0, d.produitid, d.produit2id, h.fournisseurid, NULL, d.description, d.qte, 0, d.qtetrans, d.ht, d.ttc, d.remise,
+    d.tva, d.taxe1, d.taxe2, d.totalht, d.totalhtnet, d.totalttc, d.totalttcnet, 0, 0
+FROM detfbls d JOIN fbls h ON h.fblid = d.fblid
+UNION ALL
+SELECT 10, 8, 'Achat', 'Facture Achat', 'A', d.detfblid IS NULL, h.ffactureid, d.detffactureid, h.ffacturenumero, h.ffacturedate,
+    d.date, d.siteid, 0, d.produitid, d.produit2id, h.fournisseurid, h.employeeid, d.description, d.qte, 0, d.qtetrans, d.ht,
+    d.ttc, d.remise, d.tva, d.taxe1, d.taxe2, d.totalht, d.totalhtnet, d.totalttc, d.totalttcnet, 0, 0
+FROM detffactures d JOIN ffactures h ON h.ffactureid = d.ffactureid
+UNION ALL
+SELECT 11, 7, 'Achat', 'Retour Achat', 'A', true, h.fbrid, d.detfbrid, h.fbrnumero, h.fbrdate, d.date,
+    d.siteid, 0, d.produitid, d.produit2id, h.fournisseurid, NULL, d.description, 0, d.qte, d.qtetrans, d.ht, d.ttc, d.remise,
+    d.tva, d.taxe1, d.taxe2, -d.totalht, -d.totalhtnet, -d.totalttc, -d.totalttcnet, 0, 0
+FROM detfbrs d JOIN fbrs h ON h.fbrid = d.fbrid
+UNION ALL
+SELECT 12, 9, 'Achat', 'Avoir Achat', 'A', d.detfbrid IS NULL, h.favoirid, d.detfavoirid, h.favoirnumero, h.favoirdate, d.date,
+    d.siteid, 0, d.produitid, d.produit2id, h.fournisseurid, NULL, d.description, 0, d.qte, d.qtetrans, d.ht, d.ttc, d.remise,
+    d.tva, d.taxe1, d.taxe2, -d.totalht, -d.totalhtnet, -d.totalttc, -d.totalttcnet, 0, 0
+FROM detfavoirs d JOIN favoirs h ON h.favoirid = d.favoirid
+UNION ALL
+SELECT 13, NULL, 'Stock', 'Sortie', 'S', true, h.bonsortieid, d.detbonsortieid, h.bonsortienumero, h.bonsortiedate, d.date,
+    d.siteid, 0, d.produitid, d.produit2id, h.clientid, NULL, d.description, 0, d.qte, 0, d.ht, d.ttc, d.remise, d.tva,
+    d.taxe1, d.taxe2, d.totalht, d.totalhtnet, d.totalttc, d.totalttcnet, 0, 0
+FROM detbonsorties d JOIN bonsorties h ON h.bonsortieid = d.bonsortieid
+UNION ALL
+SELECT 14, NULL, 'Stock', 'Entree', 'S', true, h.bonentreeid, d.detbonentreeid, h.bonentreenumero, h.bonentreedate, d.date,
+    d.siteid, 0, d.produitid, d.produit2id, h.clientid, NULL, d.description, d.qte, 0, 0, d.ht, d.ttc, d.remise, d.tva,
+    d.taxe1, d.taxe2, d.totalht, d.totalhtnet, d.totalttc, d.totalttcnet, 0, 0
+FROM detbonentrees d JOIN bonentrees h ON h.bonentreeid = d.bonentreeid
+UNION ALL
+SELECT 15, NULL, 'Stock', 'Transfert', 'S', true, h.bontransfertid, d.detbontransfertid, h.bontransfertnumero, h.bontransfertdate,
+    d.date, t.siteid, d.siterecepteurid, d.produitid, d.produit2id, NULL, NULL, d.description, t.entree, t.sortie, 0, d.ht,
+    d.ttc, d.remise, d.tva, d.taxe1, d.taxe2, d.totalht, d.totalhtnet, d.totalttc, d.totalttcnet, 0, 0
+FROM detbontransferts d JOIN bontransferts h ON h.bontransfertid = d.bontransfertid
+    CROSS JOIN LATERAL (VALUES (d.siteid, 0::numeric, d.qte), (d.siterecepteurid, d.qte, 0::numeric)) t(siteid, entree, sortie)
+UNION ALL
+SELECT 16, NULL, 'Stock', 'Inventaire', 'S', true, h.inventaireid, d.detinventaireid, h.inventairenumero, d.dateaffectaion,
+    d.dateaffectaion, d.siteid, 0, d.produitid, d.produit2id, NULL, NULL, d.description, GREATEST(d.ecart, 0),
+    GREATEST(-d.ecart, 0), 0, d.htachat, d.ttcachat, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0
+FROM detinventaires d JOIN inventaires h ON h.inventaireid = d.inventaireid
+WHERE d.validee
+UNION ALL
+SELECT 17, NULL, 'Stock', 'Production', 'S', true, f.fichesuiveuseid, f.fichesuiveuseid, f.fichesuiveusenumero,
+    f.fichesuiveusedate, f.fichesuiveusedate, f.siteid, 0, f.produitid, NULL, f.clientid, NULL, f.description,
+    f.qtereel / (CASE WHEN f.qteunitaire > 0 THEN f.qteunitaire ELSE 1 END), 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0
+FROM fichesuiveuses f
+WHERE f.confirme
+UNION ALL
+SELECT 17, NULL, 'Stock', 'Production', 'S', true, f.fichesuiveuseid, d.fichesuiveusedetid, f.fichesuiveusenumero,
+    f.fichesuiveusedate, f.fichesuiveusedate, d.siteid, 0, d.produitid, NULL, f.clientid, NULL, f.description, 0, d.qtereel,
+    0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0
+FROM fichesuiveusedets d JOIN fichesuiveuses f ON f.fichesuiveuseid = d.fichesuiveuseid
+WHERE d.confirme
+UNION ALL
+SELECT 17, NULL, 'Stock', 'Production', 'S', true, f.fichesuiveuseid, e.emballageid, f.fichesuiveusenumero,
+    f.fichesuiveusedate, f.fichesuiveusedate, e.siteid, 0, e.produitid, NULL, f.clientid, NULL, e.libelle, 0, e.qte,
+    0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0
+FROM emballages e JOIN fichesuiveuses f ON f.fichesuiveuseid = e.fichesuiveuseid
+WHERE e.confirme
+UNION ALL
+SELECT 44, NULL, 'Chiffrage', 'Sortie Chiffrage', 'S', true, h.ficheprodchiffrageid, d.detficheprodchiffrageid,
+    h.ficheprodnumero, d.datesortie, d.datesortie, d.siteid, 0, d.produitcmpid, NULL, NULL, h.employeeid, h.description, 0,
+    d.qteprod, 0, d.prixuht, 0, 0, 0, 0, 0, d.coutht, d.coutht, 0, 0, 0, 0
+FROM detficheprodchiffrages d JOIN ficheprodchiffrages h ON h.ficheprodchiffrageid = d.ficheprodchiffrageid
+WHERE h.etatficheprodid > 1 AND d.qteprod > 0;
 
-CREATE VIEW vdetmvtstcs AS
-SELECT
-    COALESCE((d.date)::timestamp without time zone, '0001-01-01') AS dateoperation,
-    COALESCE((d.detcticketid)::bigint, 0) AS detid,
-    COALESCE((d.cticketid)::bigint, 0) AS docid,
-    'Ticket'::text AS doclibelle,
-    1::integer AS modedocid,
-    COALESCE((d.produit2id)::bigint, 0) AS produit2id,
-    COALESCE((d.produitid)::bigint, 0) AS produitid,
-    0::numeric AS qteachat,
-    0::numeric AS qteecart,
-    COALESCE((-d.qte)::numeric, 0) AS qteinout,
-    0::numeric AS qtetransfert,
-    COALESCE((d.qte)::numeric, 0) AS qtevente,
-    COALESCE((d.siteid)::integer, 0) AS siteid
-FROM detctickets d;
-
-CREATE VIEW vdetventeachats AS
-SELECT
-    (cl.nom)::text AS clientlibelle,
-    COALESCE((h.clientid)::bigint, 0) AS cltid,
-    COALESCE((h.cticketdate)::timestamp without time zone, '0001-01-01') AS datedocument,
-    COALESCE((d.date)::timestamp without time zone, '0001-01-01') AS datesaisie,
-    COALESCE((d.taxe1)::numeric, 0) AS dc,
-    COALESCE((h.cticketnumero)::bigint, 0) AS documentnumero,
-    COALESCE((p.familleid)::integer, 0) AS familleid,
-    (f.famillelibelle)::text AS famillelibelle,
-    COALESCE((d.taxe2)::numeric, 0) AS fodec,
-    (p.fournisseurid)::bigint AS fournisseurid,
-    (fr.nom)::text AS fournisseurlibelle,
-    COALESCE((p.fournisseurid)::bigint, 0) AS frsid,
-    1::integer AS modedocid,
-    (h.cticketnumero)::text AS piecenumero,
-    COALESCE((d.ht)::numeric, 0) AS prixht,
-    COALESCE((d.ttc)::numeric, 0) AS prixttc,
-    (d.produit2id)::bigint AS produit2id,
-    COALESCE((d.produitid)::bigint, 0) AS produitid,
-    COALESCE((d.qte)::numeric, 0) AS qte,
-    0::numeric AS qteachat,
-    COALESCE((-d.qte)::numeric, 0) AS qteinout,
-    (p.categoryid)::integer AS rayonid,
-    (c1.categorylibelle)::text AS rayonlibelle,
-    COALESCE((d.remise)::numeric, 0) AS remise,
-    (p.category4id)::integer AS saisonid,
-    (c4.category4libelle)::text AS saisonlibelle,
-    COALESCE((d.siteid)::integer, 0) AS siteid,
-    (s.libelle)::text AS sitelibelle,
-    COALESCE((p.sousfamilleid)::integer, 0) AS sousfamilleid,
-    (sf.sousfamillelibelle)::text AS sousfamillelibelle,
-    0::numeric AS totalcoutht,
-    0::numeric AS totalcoutttc,
-    COALESCE((d.totalht)::numeric, 0) AS totalht,
-    COALESCE((h.totalhtachat)::numeric, 0) AS totalhtachat,
-    0::numeric AS totalhtinout,
-    COALESCE((d.totalhtnet)::numeric, 0) AS totalhtnet,
-    0::numeric AS totalhtnetachat,
-    0::numeric AS totalhtnetinout,
-    COALESCE((d.totalttc)::numeric, 0) AS totalttc,
-    COALESCE((h.totalttcachat)::numeric, 0) AS totalttcachat,
-    0::numeric AS totalttcinout,
-    COALESCE((d.totalttcnet)::numeric, 0) AS totalttcnet,
-    0::numeric AS totalttcnetachat,
-    0::numeric AS totalttcnetinout,
-    COALESCE((d.tva)::numeric, 0) AS tva,
-    COALESCE((p.typeproduitid)::integer, 0) AS typeproduitid
-FROM detctickets d
-    JOIN ctickets h ON h.cticketid = d.cticketid
-    LEFT JOIN produits p ON p.produitid = d.produitid
-    LEFT JOIN sites s ON s.siteid = d.siteid
-    LEFT JOIN clients cl ON cl.clientid = h.clientid
+-- The product journal, called with 21 values as parameters (journalproduitViewModel.Consulter,
+-- tableaucomparatifView, syntheseventeView): product, tier (the document's client or supplier),
+-- product supplier, first and last day, sales / purchases / stock kinds wanted, stock display (only
+-- the lines that move the stock), sites, families, sub-families, document kinds (typeid, read when
+-- not all documents), a value every call passes as true, ignore tickets, all documents, rayons
+-- (categoryid), seasons (category4id), production, ignore customer invoices (and their credit
+-- notes, as verifstockViewModel.5 does), costing. A null or empty list does not filter.
+-- The days are compared by date (a timestamp or timestamptz argument alike). vdoctype is 'Vente',
+-- 'Achat', 'Stock' or 'Chiffrage' (the screens sum vtotalttcnet of 'Vente' or 'Achat'); vqteentree
+-- and vqtesortie are what goes into and out of the stock, amounts are signed (returns and credit
+-- notes negative); vqtediff, the running balance, is left to the screen.
+CREATE FUNCTION getjournalproduit(p_produitid bigint, p_tierid bigint, p_fournisseurid bigint,
+    p_datedebut timestamp with time zone, p_datefin timestamp with time zone,
+    p_isvente boolean, p_isachat boolean, p_isstock boolean, p_modestock boolean,
+    p_siteids integer[], p_familleids integer[], p_sousfamilleids integer[], p_typedocids integer[],
+    p_toujours boolean, p_ignoreticket boolean, p_alldocs boolean, p_categoryids integer[], p_category4ids integer[],
+    p_isproduction boolean, p_ignorecfacture boolean, p_ischiffrage boolean)
+RETURNS TABLE (vdetid bigint, vtypeid integer, vfamilleid integer, vsousfamilleid integer, vproduitid bigint,
+    vsiteid integer, vtierid bigint, vproduitcode text, vproduitlibelle text, vdate timestamp without time zone,
+    vdocid bigint, vpiecetype text, vdoctype text, vcommercial text, vdescription text, vdoclibelle text, vtiers text,
+    vdocnumero bigint, vqteentree numeric, vqtesortie numeric, vqtediff numeric, vqtetrans numeric, vht numeric,
+    vttc numeric, vtotalht numeric, vremise numeric, vtotalhtnet numeric, vtva numeric, vtaxe1 numeric, vtaxe2 numeric,
+    vtotalttc numeric, vtotalttcnet numeric, vfamille text, vsousfamille text, vtaille text, vcouleur text,
+    vdocorigin text, vsitelibelle text, vcategoryid integer, vcategory4id integer, vcategorylibelle text,
+    vcategory4libelle text, vreference text, vsiterecepteurid integer, vsiterecepteurlibelle text, vfrsid bigint,
+    vfrslibelle text, vtotalcoutht numeric, vtotalcoutttc numeric)
+LANGUAGE sql STABLE AS $$
+SELECT l.detid, l.typeid, COALESCE(p.familleid, 0), COALESCE(p.sousfamilleid, 0), l.produitid, l.siteid, l.tierid,
+    p.produitcode, p.produitlibelle, l.docdate, l.docid, l.piecetype, l.doctype, e.name, l.description, l.doclibelle,
+    CASE WHEN l.doctype = 'Achat' THEN ft.nom ELSE cl.nom END, l.docnumero, l.qteentree, l.qtesortie, 0::numeric,
+    l.qtetrans, l.ht, l.ttc, l.totalht, l.remise, l.totalhtnet, l.tva, l.taxe1, l.taxe2, l.totalttc, l.totalttcnet,
+    f.famillelibelle, sf.sousfamillelibelle, ta.taillelibelle, co.couleurlibelle, NULL::text, s.libelle, p.categoryid,
+    p.category4id, c1.categorylibelle, c4.category4libelle, p.reference, l.siterecepteurid, sr.libelle, p.fournisseurid,
+    fr.nom, l.coutht, l.coutttc
+FROM galvalia_document_lines l
+    LEFT JOIN produits p ON p.produitid = l.produitid
     LEFT JOIN familles f ON f.familleid = p.familleid
     LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid
     LEFT JOIN categories c1 ON c1.categoryid = p.categoryid
     LEFT JOIN categories4 c4 ON c4.category4id = p.category4id
-    LEFT JOIN fournisseurs fr ON fr.fournisseurid = p.fournisseurid;
+    LEFT JOIN fournisseurs fr ON fr.fournisseurid = p.fournisseurid
+    LEFT JOIN produit2s p2 ON p2.produit2id = l.produit2id
+    LEFT JOIN tailles ta ON ta.tailleid = p2.tailleid
+    LEFT JOIN couleurs co ON co.couleurid = p2.couleurid
+    LEFT JOIN sites s ON s.siteid = l.siteid
+    LEFT JOIN sites sr ON sr.siteid = l.siterecepteurid
+    LEFT JOIN employees e ON e.employeeid = l.employeeid
+    LEFT JOIN clients cl ON l.doctype <> 'Achat' AND cl.clientid = l.tierid
+    LEFT JOIN fournisseurs ft ON l.doctype = 'Achat' AND ft.fournisseurid = l.tierid
+WHERE ((p_isvente AND l.typeid BETWEEN 0 AND 6) OR (p_isachat AND l.typeid BETWEEN 7 AND 12)
+        OR (p_isstock AND l.typeid >= 13))
+    AND (NOT COALESCE(p_modestock, false) OR l.isstock)
+    AND (p_produitid IS NULL OR l.produitid = p_produitid)
+    AND (p_tierid IS NULL OR l.tierid = p_tierid)
+    AND (p_fournisseurid IS NULL OR p.fournisseurid = p_fournisseurid)
+    AND (p_datedebut IS NULL OR l.docdate >= p_datedebut::date)
+    AND (p_datefin IS NULL OR l.docdate < p_datefin::date + 1)
+    AND (COALESCE(cardinality(p_siteids), 0) = 0 OR l.siteid = ANY (p_siteids))
+    AND (COALESCE(cardinality(p_familleids), 0) = 0 OR p.familleid = ANY (p_familleids))
+    AND (COALESCE(cardinality(p_sousfamilleids), 0) = 0 OR p.sousfamilleid = ANY (p_sousfamilleids))
+    AND (COALESCE(cardinality(p_categoryids), 0) = 0 OR p.categoryid = ANY (p_categoryids))
+    AND (COALESCE(cardinality(p_category4ids), 0) = 0 OR p.category4id = ANY (p_category4ids))
+    AND (COALESCE(p_alldocs, true) OR COALESCE(cardinality(p_typedocids), 0) = 0 OR l.typeid = ANY (p_typedocids))
+    AND (NOT COALESCE(p_ignoreticket, false) OR l.typeid <> 4)
+    AND (NOT COALESCE(p_ignorecfacture, false) OR l.typeid NOT IN (3, 6))
+    AND (COALESCE(p_isproduction, false) OR l.typeid <> 17)
+    AND (COALESCE(p_ischiffrage, false) OR l.typeid <> 44)
+$$;
 
+-- departmentContext maps getjournalproduit as a view too: every line of the journal, every kind.
+CREATE VIEW getjournalproduit AS
+SELECT * FROM getjournalproduit(NULL, NULL, NULL, NULL, NULL, true, true, true, false, NULL, NULL, NULL, NULL, true,
+    false, true, NULL, NULL, true, false, true);
+
+-- Stock movements of the C/T stock screens (stocktccollectionview, stockgeneralctview), which compute
+-- qteachat - qtevente + qtetransfert + qteinout + qteecart: the lines that move the stock, each in its
+-- column with its sign (qtevente net of returns, qteachat net of returns, a transfer negative at the
+-- sending site and positive at the receiving one, stock entries/exits, production and costing in
+-- qteinout, the validated inventory gaps in qteecart). modedocid is the journal's typeid.
+CREATE VIEW vdetmvtstcs AS
+SELECT
+    l.docdate AS dateoperation,
+    l.detid AS detid,
+    l.docid AS docid,
+    l.doclibelle AS doclibelle,
+    l.typeid AS modedocid,
+    COALESCE(l.produit2id, 0) AS produit2id,
+    l.produitid AS produitid,
+    CASE WHEN l.doctype = 'Achat' THEN l.qteentree - l.qtesortie ELSE 0 END AS qteachat,
+    CASE WHEN l.typeid = 16 THEN l.qteentree - l.qtesortie ELSE 0 END AS qteecart,
+    CASE WHEN l.typeid IN (13, 14, 17, 44) THEN l.qteentree - l.qtesortie ELSE 0 END AS qteinout,
+    CASE WHEN l.typeid = 15 THEN l.qteentree - l.qtesortie ELSE 0 END AS qtetransfert,
+    CASE WHEN l.doctype = 'Vente' THEN l.qtesortie - l.qteentree ELSE 0 END AS qtevente,
+    l.siteid AS siteid
+FROM galvalia_document_lines l
+WHERE l.isstock;
+
+-- Sales and purchase lines (analyseurgeneralView, verifstockViewModel, the last sale/purchase price
+-- of the document screens), by modedocid. Sales fill qte and the sales totals (cltid: the client),
+-- purchases qteachat and the purchase totals (frsid: the supplier); returns and credit notes are
+-- negative, qteinout is the stock move. fournisseurid is the supplier of a purchase line, the
+-- product's supplier on a sales line; totalcout* is what a sales line cost.
+CREATE VIEW vdetventeachats AS
+SELECT
+    (cl.nom)::text AS clientlibelle,
+    CASE WHEN l.doctype = 'Vente' THEN l.tierid ELSE 0 END AS cltid,
+    l.docdate AS datedocument,
+    l.linedate AS datesaisie,
+    l.taxe1 AS dc,
+    l.docnumero AS documentnumero,
+    COALESCE((p.familleid)::integer, 0) AS familleid,
+    (f.famillelibelle)::text AS famillelibelle,
+    l.taxe2 AS fodec,
+    fr.fournisseurid AS fournisseurid,
+    (fr.nom)::text AS fournisseurlibelle,
+    CASE WHEN l.doctype = 'Achat' THEN l.tierid ELSE 0 END AS frsid,
+    l.modedocid AS modedocid,
+    (l.docnumero)::text AS piecenumero,
+    l.ht AS prixht,
+    l.ttc AS prixttc,
+    l.produit2id AS produit2id,
+    l.produitid AS produitid,
+    CASE WHEN l.doctype = 'Vente' THEN l.qtesortie - l.qteentree ELSE 0 END AS qte,
+    CASE WHEN l.doctype = 'Achat' THEN l.qteentree - l.qtesortie ELSE 0 END AS qteachat,
+    l.qteentree - l.qtesortie AS qteinout,
+    (p.categoryid)::integer AS rayonid,
+    (c1.categorylibelle)::text AS rayonlibelle,
+    l.remise AS remise,
+    (p.category4id)::integer AS saisonid,
+    (c4.category4libelle)::text AS saisonlibelle,
+    l.siteid AS siteid,
+    (s.libelle)::text AS sitelibelle,
+    COALESCE((p.sousfamilleid)::integer, 0) AS sousfamilleid,
+    (sf.sousfamillelibelle)::text AS sousfamillelibelle,
+    CASE WHEN l.doctype = 'Vente' THEN l.coutht ELSE 0 END AS totalcoutht,
+    CASE WHEN l.doctype = 'Vente' THEN l.coutttc ELSE 0 END AS totalcoutttc,
+    CASE WHEN l.doctype = 'Vente' THEN l.totalht ELSE 0 END AS totalht,
+    CASE WHEN l.doctype = 'Achat' THEN l.totalht ELSE 0 END AS totalhtachat,
+    0::numeric AS totalhtinout,
+    CASE WHEN l.doctype = 'Vente' THEN l.totalhtnet ELSE 0 END AS totalhtnet,
+    CASE WHEN l.doctype = 'Achat' THEN l.totalhtnet ELSE 0 END AS totalhtnetachat,
+    0::numeric AS totalhtnetinout,
+    CASE WHEN l.doctype = 'Vente' THEN l.totalttc ELSE 0 END AS totalttc,
+    CASE WHEN l.doctype = 'Achat' THEN l.totalttc ELSE 0 END AS totalttcachat,
+    0::numeric AS totalttcinout,
+    CASE WHEN l.doctype = 'Vente' THEN l.totalttcnet ELSE 0 END AS totalttcnet,
+    CASE WHEN l.doctype = 'Achat' THEN l.totalttcnet ELSE 0 END AS totalttcnetachat,
+    0::numeric AS totalttcnetinout,
+    l.tva AS tva,
+    COALESCE((p.typeproduitid)::integer, 0) AS typeproduitid
+FROM galvalia_document_lines l
+    LEFT JOIN produits p ON p.produitid = l.produitid
+    LEFT JOIN sites s ON s.siteid = l.siteid
+    LEFT JOIN clients cl ON l.doctype = 'Vente' AND cl.clientid = l.tierid
+    LEFT JOIN fournisseurs fr ON fr.fournisseurid = CASE WHEN l.doctype = 'Achat' THEN l.tierid ELSE p.fournisseurid END
+    LEFT JOIN familles f ON f.familleid = p.familleid
+    LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid
+    LEFT JOIN categories c1 ON c1.categoryid = p.categoryid
+    LEFT JOIN categories4 c4 ON c4.category4id = p.category4id
+WHERE l.modedocid IS NOT NULL AND l.isstock;
+
+-- Sales per product and client zone (rotationarticleparzoneView groups by zoneid): the sales lines
+-- that move the stock, net of returns, in the zone of their client (clients.clientcategorie2id).
 CREATE VIEW rotationzoneproduits AS
 SELECT
     (p.produitlibelle)::text AS designation,
-    COALESCE((d.date)::timestamp without time zone, '0001-01-01') AS detdate,
+    l.docdate AS detdate,
     (f.famillelibelle)::text AS famille,
-    ''::text AS libellezone,
+    (z.libelle)::text AS libellezone,
     (p.produitcode)::text AS produitcode,
-    COALESCE((d.produitid)::bigint, 0) AS produitid,
+    l.produitid AS produitid,
     (sf.sousfamillelibelle)::text AS sousfamille,
-    COALESCE((d.totalhtnet)::numeric, 0) AS totalhtnet,
-    COALESCE((d.qte)::numeric, 0) AS totalqte,
-    COALESCE((d.totalttcnet)::numeric, 0) AS totalttcnet,
-    0::integer AS zoneid
-FROM detctickets d
-    LEFT JOIN produits p ON p.produitid = d.produitid
+    l.totalhtnet AS totalhtnet,
+    l.qtesortie - l.qteentree AS totalqte,
+    l.totalttcnet AS totalttcnet,
+    (cl.clientcategorie2id)::integer AS zoneid
+FROM galvalia_document_lines l
+    LEFT JOIN clients cl ON cl.clientid = l.tierid
+    LEFT JOIN clientcategorie2s z ON z.clientcategorie2id = cl.clientcategorie2id
+    LEFT JOIN produits p ON p.produitid = l.produitid
     LEFT JOIN familles f ON f.familleid = p.familleid
-    LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid;
+    LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid
+WHERE l.doctype = 'Vente' AND l.isstock;
 
+-- What the daily and monthly reports (rapportjournalierView, rapportmensuelView) and the customer
+-- turnover by month (rapportmvtcltsView) add up, one row per document or payment, under the codes
+-- those screens read: tab cbl/cfacture/cbr/cavoir with typeop CAVENTE, tab fbl/ffacture/fbr/favoir
+-- with CAACHAT (the screens add BL and invoice, take off returns and credit notes), tab creglement
+-- REGVENTE, freglement REGACHAT, depense DEPENSE. value is the document's totalttc or the payment's
+-- montant. A till ticket is the till's delivery note and counts under cbl. A delivery note, ticket or
+-- return that has been turned into an invoice or credit note (transfere) is left out, as the
+-- program's turnover of the day leaves it out (clientCollectionViewModel: "an invoice made from one
+-- is not counted twice"). Not mapped by the program.
+CREATE VIEW galvalia_report_operations AS
+SELECT h.cbldate AS dateoperation, h.siteid, 'cbl'::text AS tab, 'CAVENTE'::text AS typeop, h.totalttc AS value,
+    h.clientid, NULL::integer AS modereglementid
+FROM cbls h WHERE NOT h.transfere
+UNION ALL
+SELECT h.cticketdate, h.siteid, 'cbl', 'CAVENTE', h.totalttc, h.clientid, NULL FROM ctickets h WHERE NOT h.transfere
+UNION ALL
+SELECT h.cfacturedate, h.siteid, 'cfacture', 'CAVENTE', h.totalttc, h.clientid, NULL FROM cfactures h
+UNION ALL
+SELECT h.cbrdate, h.siteid, 'cbr', 'CAVENTE', h.totalttc, h.clientid, NULL FROM cbrs h WHERE NOT h.transfere
+UNION ALL
+SELECT h.cavoirdate, h.siteid, 'cavoir', 'CAVENTE', h.totalttc, h.clientid, NULL FROM cavoirs h
+UNION ALL
+SELECT h.fbldate, h.siteid, 'fbl', 'CAACHAT', h.totalttc, NULL, NULL FROM fbls h WHERE NOT h.transfere
+UNION ALL
+SELECT h.ffacturedate, h.siteid, 'ffacture', 'CAACHAT', h.totalttc, NULL, NULL FROM ffactures h
+UNION ALL
+SELECT h.fbrdate, h.siteid, 'fbr', 'CAACHAT', h.totalttc, NULL, NULL FROM fbrs h WHERE NOT h.transfere
+UNION ALL
+SELECT h.favoirdate, h.siteid, 'favoir', 'CAACHAT', h.totalttc, NULL, NULL FROM favoirs h
+UNION ALL
+SELECT r.date, r.siteid, 'creglement', 'REGVENTE', r.montant, r.clientid, r.modereglementid FROM creglements r
+UNION ALL
+SELECT r.date, r.siteid, 'freglement', 'REGACHAT', r.montant, NULL, r.modereglementid FROM freglements r
+UNION ALL
+SELECT r.date, r.siteid, 'depense', 'DEPENSE', r.montant, NULL, r.modereglementid FROM depenses r;
+
+-- One row per day, site, tab and typeop: the daily report reads the first row of a day for each code.
 CREATE VIEW rapportjournaliers AS
 SELECT
-    COALESCE((h.cticketdate)::timestamp without time zone, '0001-01-01') AS dateoperation,
-    COALESCE((h.siteid)::bigint, 0) AS site,
-    1::text AS tab,
-    'Vente'::text AS typeop,
-    COALESCE((h.netapayer)::numeric, 0) AS value
-FROM ctickets h;
+    date_trunc('day', o.dateoperation) AS dateoperation,
+    (o.siteid)::bigint AS site,
+    o.tab AS tab,
+    o.typeop AS typeop,
+    sum(o.value) AS value
+FROM galvalia_report_operations o
+GROUP BY 1, 2, 3, 4;
 
+-- The same per month: dateoperation is the month as 'YYYY-MM', which the screen reads with
+-- Convert.ToDateTime (the 1st of the month) and sorts as text.
 CREATE VIEW rapportmensuels AS
 SELECT
-    (h.cticketdate)::text AS dateoperation,
-    COALESCE((h.siteid)::bigint, 0) AS site,
-    1::text AS tab,
-    'Vente'::text AS typeop,
-    COALESCE((h.netapayer)::numeric, 0) AS value
-FROM ctickets h;
+    to_char(o.dateoperation, 'YYYY-MM') AS dateoperation,
+    (o.siteid)::bigint AS site,
+    o.tab AS tab,
+    o.typeop AS typeop,
+    sum(o.value) AS value
+FROM galvalia_report_operations o
+GROUP BY 1, 2, 3, 4;
 
+-- Customer (REGVENTE) and supplier (REGACHAT) payments per day, site and payment mode: the donuts of
+-- the daily report sum value per libelle.
 CREATE VIEW reglementmodes AS
 SELECT
-    COALESCE((r.date)::timestamp without time zone, '0001-01-01') AS dateoperation,
+    date_trunc('day', o.dateoperation) AS dateoperation,
     (mr.libelle)::text AS libelle,
-    COALESCE((r.modereglementid)::bigint, 0) AS modereglementid,
-    COALESCE((r.siteid)::bigint, 0) AS site,
-    1::text AS tab,
-    'Reglement'::text AS typeop,
-    COALESCE((r.montant)::numeric, 0) AS value
-FROM creglements r
-    LEFT JOIN modereglements mr ON mr.modereglementid = r.modereglementid;
+    (o.modereglementid)::bigint AS modereglementid,
+    (o.siteid)::bigint AS site,
+    o.tab AS tab,
+    o.typeop AS typeop,
+    sum(o.value) AS value
+FROM galvalia_report_operations o
+    LEFT JOIN modereglements mr ON mr.modereglementid = o.modereglementid
+WHERE o.typeop IN ('REGVENTE', 'REGACHAT')
+GROUP BY 1, 2, 3, 4, 5, 6;
 
 CREATE VIEW reglementmodemensuels AS
 SELECT
-    (r.date)::text AS dateoperation,
+    to_char(o.dateoperation, 'YYYY-MM') AS dateoperation,
     (mr.libelle)::text AS libelle,
-    COALESCE((r.modereglementid)::bigint, 0) AS modereglementid,
-    COALESCE((r.siteid)::bigint, 0) AS site,
-    1::text AS tab,
-    'Reglement'::text AS typeop,
-    COALESCE((r.montant)::numeric, 0) AS value
-FROM creglements r
-    LEFT JOIN modereglements mr ON mr.modereglementid = r.modereglementid;
+    (o.modereglementid)::bigint AS modereglementid,
+    (o.siteid)::bigint AS site,
+    o.tab AS tab,
+    o.typeop AS typeop,
+    sum(o.value) AS value
+FROM galvalia_report_operations o
+    LEFT JOIN modereglements mr ON mr.modereglementid = o.modereglementid
+WHERE o.typeop IN ('REGVENTE', 'REGACHAT')
+GROUP BY 1, 2, 3, 4, 5, 6;
 
+-- Sales per client and month (rapportmvtcltsView): dateoperation 'MM/YYYY', as the screen puts a row
+-- in its month column by the first two characters and reads the date with Convert.ToDateTime;
+-- zoneclient is the client's zone (clientcategorie2id) and commercial its salesman (employeeid), the
+-- ids the screen's zone and salesman filters compare.
 CREATE VIEW caventes AS
 SELECT
     (cl.code)::text AS clientcode,
-    (h.clientid)::bigint AS clientid,
-    (e.name)::bigint AS commercial,
-    (h.cticketdate)::text AS dateoperation,
+    o.clientid AS clientid,
+    (cl.employeeid)::bigint AS commercial,
+    to_char(o.dateoperation, 'MM/YYYY') AS dateoperation,
     (cl.nom)::text AS nom,
-    1::text AS tab,
-    'Vente'::text AS typeop,
-    (h.netapayer)::numeric AS value,
-    0::bigint AS zoneclient
-FROM ctickets h
-    LEFT JOIN clients cl ON cl.clientid = h.clientid
-    LEFT JOIN employees e ON e.employeeid = h.employeeid;
+    o.tab AS tab,
+    o.typeop AS typeop,
+    sum(o.value) AS value,
+    (cl.clientcategorie2id)::bigint AS zoneclient
+FROM galvalia_report_operations o
+    JOIN clients cl ON cl.clientid = o.clientid
+WHERE o.typeop = 'CAVENTE'
+GROUP BY cl.clientid, o.clientid, 4, o.tab, o.typeop;
