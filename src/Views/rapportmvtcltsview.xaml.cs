@@ -101,9 +101,9 @@ namespace Galvalia.Views
                         fin = new DateTime(dt.Year, 12, 31);
                         debut = new DateTime(dt.Year, 1, 1);
                     }
-                        // dateoperation is stored as text, so it is converted to a date before
+                        // dateoperation is stored as text, which the server cannot convert, so the rows are read and it is converted to a date before
                         // comparing with the whole-month bounds, which include both ends.
-                        Items = db.caventes.Where(x=> Convert.ToDateTime(x.dateoperation).Date>=debut.Date && Convert.ToDateTime(x.dateoperation).Date <= fin.Date).ToList();
+                        Items = db.caventes.AsEnumerable().Where(x=> Convert.ToDateTime(x.dateoperation).Date>=debut.Date && Convert.ToDateTime(x.dateoperation).Date <= fin.Date).ToList();
 
                     List<cavente> itemZ = new List<cavente>();
                     if (zone.SelectedItems.Count > 0)
