@@ -44,7 +44,7 @@ namespace Galvalia.ViewModels
 
         
         protected depenseCollectionViewModel(IUnitOfWorkFactory<IdepartmentContextUnitOfWork> unitOfWorkFactory, long? cbrid, long selectedid)
-              : base(unitOfWorkFactory, x => x.depenses)
+              : base(unitOfWorkFactory ?? UnitOfWorkSource.GetUnitOfWorkFactory(), x => x.depenses)
         {
            
                 this.cbrid = cbrid;

@@ -24,6 +24,8 @@ namespace Galvalia.Views
             try
             {
                 this.InitializeComponent();
+                // The menu opens this list without a view model; the till's menu sets its own after.
+                DataContext = Galvalia.ViewModels.depenseCollectionViewModel.Create();
            }
 
             catch (Exception ex)

@@ -43,6 +43,7 @@ namespace Galvalia.Views
 
         private void Button_Click(object sender, System.Windows.RoutedEventArgs e)
         {
+            (DataContext as journaldocumentViewModel)?.afficherdocument();
         }
 
         private void GridCheckBoxSelectorColumn_Changed(object sender, EventArgs e)
@@ -221,8 +222,7 @@ namespace Galvalia.Views
                     return;
                 }
                 var context = this.DataContext as journaldocumentViewModel;
-
-
+                context.afficherdocument(0, (long)lookfrs.EditValue);
             }
             catch (Exception)
             {
@@ -240,8 +240,7 @@ namespace Galvalia.Views
                     return;
                 }
                 var context = this.DataContext as journaldocumentViewModel;
-
-
+                context.afficherdocument((long)lookclt.EditValue, 0);
             }
             catch (Exception)
             {
