@@ -201,7 +201,7 @@ namespace DevExpress.Mvvm.ViewModel
 
         /// <summary>
         /// Saves the unit of work. A store error is shown in a message box and gives false; on success
-        /// OnEntitySaved sends the EntityMessage.
+        /// the entity is read again by its key (OnEntityChanged runs) and OnEntitySaved sends the EntityMessage.
         /// </summary>
         protected virtual bool SaveCore()
         {
@@ -216,6 +216,7 @@ namespace DevExpress.Mvvm.ViewModel
                 primaryKey = Repository.GetPrimaryKey(Entity);
                 PrimaryKey = primaryKey;
                 newEntity = null;
+                LoadEntityByKey(primaryKey);
             }
             catch (DbException e)
             {
