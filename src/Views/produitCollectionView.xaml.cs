@@ -78,14 +78,14 @@ namespace Galvalia.Views
         {
             try
             {
+                // The local list (produit0CollectionViewModel) and the web API one both print; any
+                // print error is swallowed.
+                (DataContext as Galvalia.ViewModels.produit0CollectionViewModel)?.Print("0");
                 var dc = DataContext as Galvalia.ViewModels.produitCollectionViewModel;
                 if (dc == null)
                 {
                     return;
                 }
-                // The print handlers act only when DataContext is a produitCollectionViewModel,
-                // which the branch above does not create, so they return silently otherwise; any
-                // print error is swallowed.
                 dc.Print("0");
             }
             catch (Exception )
@@ -97,6 +97,7 @@ namespace Galvalia.Views
         {
             try
             {
+                (DataContext as Galvalia.ViewModels.produit0CollectionViewModel)?.Print("1");
                 var dc = DataContext as Galvalia.ViewModels.produitCollectionViewModel;
                 if (dc == null)
                 {
@@ -144,6 +145,7 @@ namespace Galvalia.Views
         {
             try
             {
+                (DataContext as Galvalia.ViewModels.produit0CollectionViewModel)?.Print("3");
                 var dc = DataContext as Galvalia.ViewModels.produitCollectionViewModel;
                 if (dc == null)
                 {
