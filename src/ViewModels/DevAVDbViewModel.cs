@@ -1794,6 +1794,27 @@ namespace Galvalia.ViewModels
                     {
                         libelletype = Type.GetType("LorraFen.Views." + module.libelle);
                     }
+                    // Links whose screen class bears another name, as in MyNavigate.
+                    if (module.libelle == "suiviecheanceView")
+                    {
+                        libelletype = typeof(suivieecheanceView);
+                    }
+                    else if (module.libelle == "shopifyimageView")
+                    {
+                        libelletype = typeof(shopifyimage2View);
+                    }
+                    else if (module.libelle == "siteCollectionView")
+                    {
+                        libelletype = typeof(siteView);
+                    }
+                    else if (module.libelle == "familleclientCollectionView")
+                    {
+                        libelletype = typeof(clientfamilleCollectionView);
+                    }
+                    else if (module.libelle == "famillefournisseurCollectionView")
+                    {
+                        libelletype = typeof(fournisseurfamilleCollectionView);
+                    }
 
 
                     // The company screen edits the single current company record by its key.
@@ -1846,6 +1867,13 @@ namespace Galvalia.ViewModels
                         {
                             Mouse.OverrideCursor = null;
                             var vm = new relevefournisseurwindowView(null);
+                            vm.ShowDialog();
+                        }
+                        else if (module.libelle == "barcodeprintView")
+                        {
+                            Mouse.OverrideCursor = null;
+                            var vm = new barcodeprintView();
+                            vm.DataContext = new barcodeprintViewModel(null);
                             vm.ShowDialog();
                         }
                         else if (module.libelle == "cblplanning")

@@ -199,7 +199,7 @@ namespace Galvalia.Views
         {
             try
             {
-                DefaultMenu.MyNavigatecollection("relevefournisseurView");
+                DefaultMenu.MyNavigatecollection("relevefournisseurwindowView");
             }
             catch (Exception)
             {

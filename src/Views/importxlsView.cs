@@ -98,9 +98,10 @@ namespace Galvalia.Views
                 }
 
 
-                // An unrecognised tab value falls to default and fails without showing any
-                // message.
-                switch (tab)
+                // The table shown (rayon and saison name the category and category4 tables) picks
+                // the required columns; an unrecognised one falls to default and fails without
+                // showing any message.
+                switch (tablename)
                 {
                     case "produit":
                       foreach(var item in listobligatoireproduit)
