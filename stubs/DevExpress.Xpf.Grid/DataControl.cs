@@ -1,6 +1,7 @@
 // Stand-in for DevExpress WPF Grid (not served by any registry here): the data control (GridControl) holds
 // its rows (ItemsSource through the WPF ItemsControl), the current item, the selection and the columns, and
-// raises CurrentItemChanged / SelectedItemChanged / SelectionChanged when they change. No drawing.
+// raises CurrentItemChanged / SelectedItemChanged / SelectionChanged when they change. Its view draws the rows
+// (a plain WPF DataGrid, see Presenter.cs).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -62,7 +63,8 @@ namespace DevExpress.Xpf.Grid
 
         static DataControlBase()
         {
-            // No theme: the control keeps no template and draws nothing (no row containers are generated).
+            // No theme: the template (GridControl) shows the view, which draws the rows; the ItemsControl itself
+            // generates no row containers.
             DefaultStyleKeyProperty.OverrideMetadata(typeof(DataControlBase), new FrameworkPropertyMetadata(typeof(DataControlBase)));
         }
 
@@ -100,14 +102,20 @@ namespace DevExpress.Xpf.Grid
         public abstract DataViewBase DataView { get; }
 
         // ---- rows -------------------------------------------------------------------------------------
-        /// <summary>The rows, in display order (the ItemsControl's view of ItemsSource).</summary>
-        public IList VisibleItems => Items.Cast<object>().ToList();
-        public int VisibleRowCount => Items.Count;
+        /// <summary>The rows, in display order (the ItemsControl's view of ItemsSource), as the list type the
+        /// program reads them as.</summary>
+        public ObservableCollection<object> VisibleItems => new ObservableCollection<object>(Rows);
+        public int VisibleRowCount => RowCount;
 
-        internal bool IsValidRowHandle(int rowHandle) => rowHandle >= 0 && rowHandle < Items.Count;
+        /// <summary>The rows of the view, without the new item placeholder the drawn grid adds at the end
+        /// while it offers a new item row.</summary>
+        internal IEnumerable<object> Rows => Items.Cast<object>().Where(i => i != System.Windows.Data.CollectionView.NewItemPlaceholder);
+        internal int RowCount => Items.Count > 0 && Items[Items.Count - 1] == System.Windows.Data.CollectionView.NewItemPlaceholder ? Items.Count - 1 : Items.Count;
+
+        internal bool IsValidRowHandle(int rowHandle) => rowHandle >= 0 && rowHandle < RowCount;
         public object GetRow(int rowHandle) => IsValidRowHandle(rowHandle) ? Items[rowHandle] : rowHandle == NewItemRowHandle ? DataView?.NewItemRow : null;
         public int GetRowHandleByVisibleIndex(int visibleIndex) => IsValidRowHandle(visibleIndex) ? visibleIndex : InvalidRowHandle;
-        internal int FindRow(object item) => item == null ? InvalidRowHandle : (Items.IndexOf(item) is int i && i >= 0 ? i : InvalidRowHandle);
+        internal int FindRow(object item) => item == null || item == System.Windows.Data.CollectionView.NewItemPlaceholder ? InvalidRowHandle : (Items.IndexOf(item) is int i && i >= 0 ? i : InvalidRowHandle);
 
         public virtual object GetCellValue(int rowHandle, string fieldName) => ReadField(GetRow(rowHandle), fieldName);
         public object GetCellValue(int rowHandle, GridColumn column) => column == null ? null : GetCellValue(rowHandle, column.FieldName);
@@ -118,11 +126,26 @@ namespace DevExpress.Xpf.Grid
         public virtual void SetCellValue(int rowHandle, string fieldName, object value) => WriteField(GetRow(rowHandle), fieldName, value);
         public void SetCellValue(int rowHandle, GridColumn column, object value) { if (column != null) SetCellValue(rowHandle, column.FieldName, value); }
 
-        /// <summary>Re-reads the rows from ItemsSource.</summary>
+        /// <summary>Re-reads the rows from ItemsSource. While the drawn grid holds a row in edit (the view
+        /// refuses a refresh then), the refresh waits until that row's edit has ended.</summary>
         public virtual void RefreshData()
         {
+            if (Items is System.ComponentModel.IEditableCollectionView editable && (editable.IsAddingNew || editable.IsEditingItem))
+            {
+                refreshPending = true;
+                return;
+            }
+            refreshPending = false;
             Items.Refresh();
             OnRowsChanged();
+        }
+
+        private bool refreshPending;
+
+        /// <summary>The drawn grid ended a row's edit: a refresh asked for meanwhile is done now.</summary>
+        internal void OnRowEditEnded()
+        {
+            if (refreshPending) RefreshData();
         }
         public void RefreshRow(int rowHandle) => RefreshData();
         public void BeginDataUpdate() { }
@@ -186,7 +209,7 @@ namespace DevExpress.Xpf.Grid
         {
             if (ItemsSource is ITypedList typed) return typed.GetItemProperties(null);
             if (ItemsSource is IListSource source && source.GetList() is ITypedList typed2) return typed2.GetItemProperties(null);
-            object first = Items.Count > 0 ? Items[0] : null;
+            object first = Rows.FirstOrDefault();
             if (first != null) return TypeDescriptor.GetProperties(first);
             Type itemType = ItemsSource?.GetType().GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>))?.GetGenericArguments()[0];
             return itemType == null ? null : TypeDescriptor.GetProperties(itemType);
@@ -239,7 +262,7 @@ namespace DevExpress.Xpf.Grid
             try
             {
                 ownSelectionClear();
-                object first = Items.Count > 0 ? Items[0] : null;
+                object first = Rows.FirstOrDefault();
                 if (!Equals(CurrentItem, first)) CurrentItem = first;
                 else SelectCurrent(first);
             }
@@ -252,8 +275,8 @@ namespace DevExpress.Xpf.Grid
         protected virtual void OnRowsChanged()
         {
             if (CurrentItem != null && !Items.Contains(CurrentItem))
-                CurrentItem = Items.Count > 0 ? Items[0] : null;
-            else if (CurrentItem == null && Items.Count > 0 && ItemsSource != null)
+                CurrentItem = Rows.FirstOrDefault();
+            else if (CurrentItem == null && RowCount > 0 && ItemsSource != null)
                 CurrentItem = Items[0];
             DataView?.SyncFocusedRowHandle();
         }
@@ -367,7 +390,7 @@ namespace DevExpress.Xpf.Grid
         {
             if (SelectedItems == null) return;
             BeginSelection();
-            try { foreach (object row in Items) if (!SelectedItems.Contains(row)) SelectedItems.Add(row); }
+            try { foreach (object row in Rows) if (!SelectedItems.Contains(row)) SelectedItems.Add(row); }
             finally { EndSelection(); }
         }
         public void UnselectAll() { if (SelectedItems != null && SelectedItems.Count > 0) SelectedItems.Clear(); }

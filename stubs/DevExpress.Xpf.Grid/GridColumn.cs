@@ -153,6 +153,22 @@ namespace DevExpress.Xpf.Grid
         /// <summary>The grid that holds the column.</summary>
         internal GridControl OwnerControl { get; set; }
         public DataViewBase View => OwnerControl?.View;
+
+        /// <summary>The edit settings join the column's logical tree (their bindings see the grid's DataContext);
+        /// the view that shows the column hears of each change.</summary>
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == EditSettingsProperty)
+            {
+                if (e.OldValue is DependencyObject old && LogicalTreeHelper.GetParent(old) == this) RemoveLogicalChild(old);
+                if (e.NewValue is DependencyObject settings && LogicalTreeHelper.GetParent(settings) == null) AddLogicalChild(settings);
+            }
+            if (this is GridColumn column) OwnerControl?.View?.OnColumnChanged(column, e.Property);
+        }
+
+        protected override System.Collections.IEnumerator LogicalChildren
+            => (EditSettings == null ? new object[0] : new object[] { EditSettings }).GetEnumerator();
     }
 
     /// <summary>A column of a GridControl.</summary>

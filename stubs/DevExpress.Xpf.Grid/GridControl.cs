@@ -1,6 +1,6 @@
 // Stand-in for DevExpress WPF Grid (not served by any registry here): GridControl with its columns, view,
 // sorting (applied to the rows through the WPF collection view), summaries (computed from the rows), bands
-// and detail descriptors. No drawing.
+// and detail descriptors. Its template shows its view, which draws the rows (Presenter.cs); no theming.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,6 +33,22 @@ namespace DevExpress.Xpf.Grid
         private readonly GridSortInfoCollection sortInfo = new GridSortInfoCollection();
         private readonly ObservableCollection<GridGroupSummarySortInfo> groupSummarySortInfo = new ObservableCollection<GridGroupSummarySortInfo>();
         private readonly ObservableCollection<GridControlBand> bands = new ObservableCollection<GridControlBand>();
+
+        static GridControl()
+        {
+            TemplateProperty.OverrideMetadata(typeof(GridControl), new FrameworkPropertyMetadata(ViewHost.CreateTemplate(typeof(GridControl))));
+        }
+
+        private ViewHost viewHost;
+
+        /// <summary>The template's host shows the view (which stays the grid's logical child).</summary>
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (viewHost != null) viewHost.Child = null;
+            viewHost = GetTemplateChild(ViewHost.PartName) is System.Windows.Controls.Border border ? (ViewHost)(border.Child = new ViewHost()) : null;
+            if (viewHost != null) viewHost.Child = View;
+        }
 
         public GridControl()
         {
@@ -73,6 +89,7 @@ namespace DevExpress.Xpf.Grid
         {
             if (oldView != null) { oldView.SetDataControl(null); RemoveLogicalChild(oldView); }
             if (newView != null) { newView.SetDataControl(this); AddLogicalChild(newView); newView.SyncFocusedRowHandle(); }
+            if (viewHost != null) viewHost.Child = newView;
         }
 
         protected override IEnumerator LogicalChildren
@@ -110,9 +127,10 @@ namespace DevExpress.Xpf.Grid
         internal void OnColumnRemoved(GridColumn column) { if (column.OwnerControl == this) column.OwnerControl = null; RemoveLogicalChild(column); }
 
         /// <summary>The text a cell shows; CustomColumnDisplayText may replace it.</summary>
-        internal string GetDisplayText(int rowHandle, GridColumn column)
+        internal string GetDisplayText(int rowHandle, GridColumn column) => GetDisplayText(rowHandle, column, GetCellValue(rowHandle, column));
+
+        internal string GetDisplayText(int rowHandle, GridColumn column, object value)
         {
-            object value = GetCellValue(rowHandle, column);
             string text = column?.ActualEditSettings != null ? column.ActualEditSettings.GetDisplayText(value, true) : Convert.ToString(value);
             var args = new CustomColumnDisplayTextEventArgs(column, rowHandle, value, text) { RoutedEvent = CustomColumnDisplayTextEvent, Source = this };
             RaiseEvent(args);
@@ -144,7 +162,7 @@ namespace DevExpress.Xpf.Grid
         internal object GetTotalSummaryValue(GridSummaryItem item)
         {
             if (item == null) return null;
-            IEnumerable<object> rows = Items.Cast<object>();
+            IEnumerable<object> rows = Rows;
             if (item.SummaryType == SummaryItemType.Count) return rows.Count();
             if (item.SummaryType == SummaryItemType.Custom) return CalculateCustomSummary(item);
             var values = rows.Select(r => ReadField(r, item.FieldName)).Where(v => v != null && v != DBNull.Value).ToList();
@@ -162,7 +180,7 @@ namespace DevExpress.Xpf.Grid
         {
             var args = new CustomSummaryEventArgs(InvalidRowHandle, null, null, CustomSummaryProcess.Start, item, -1);
             CustomSummary?.Invoke(this, args);
-            for (int i = 0; i < Items.Count && !args.TotalValueReady; i++)
+            for (int i = 0; i < RowCount && !args.TotalValueReady; i++)
             {
                 args.RowHandle = i;
                 args.Row = Items[i];

@@ -1,6 +1,7 @@
 // Stand-in for DevExpress WPF Grid look-up editors (not served by any registry here): LookUpEdit is the
 // editors' list editor (selection follows EditValue through ValueMember/DisplayMember) whose popup is a grid;
-// the grid of the popup shows the same items and its current item follows the editor's selection.
+// the grid of the popup shows the same items and its current item follows the editor's selection. A popup
+// template's PART_GridControl shows the editor's items; a click or Enter on a row picks it.
 using System.Collections;
 using System.ComponentModel;
 using System.Windows;
@@ -43,6 +44,34 @@ namespace DevExpress.Xpf.Grid.LookUp
             }
             return popupGrid;
         }
+
+        /// <summary>The grid of a PopupContentTemplate (PART_GridControl) lists the editor's items; a row clicked or
+        /// Enter picks the row as the editor's selected item.</summary>
+        protected override void OnPopupContentCreated(FrameworkElement content)
+        {
+            if (!(content is System.Windows.Controls.Control control) || !(control.Template?.FindName("PART_GridControl", control) is GridControl grid)) return;
+            object source = ItemsSource is IListSource ls ? ls.GetList() : ItemsSource;
+            if (!ReferenceEquals(grid.ItemsSource, source)) grid.ItemsSource = source;
+            if (SelectedItem != null) grid.CurrentItem = SelectedItem;
+            if (templateGrid == grid) return;
+            templateGrid = grid;
+            grid.PreviewMouseLeftButtonUp += (s, e) =>
+            {
+                object row = grid.GetRow(grid.View?.GetRowHandleByTreeElement(e.OriginalSource as DependencyObject) ?? DataControlBase.InvalidRowHandle);
+                if (row == null) return;
+                SetCurrentValue(SelectedItemProperty, row);
+                ClosePopup();
+            };
+            grid.PreviewKeyDown += (s, e) =>
+            {
+                if (e.Key != System.Windows.Input.Key.Enter || grid.CurrentItem == null) return;
+                SetCurrentValue(SelectedItemProperty, grid.CurrentItem);
+                ClosePopup();
+                e.Handled = true;
+            };
+        }
+
+        private GridControl templateGrid;
 
         private void SyncGrid()
         {

@@ -1,7 +1,8 @@
 // Stand-in for DevExpress WPF Grid (not served by any registry here): the views of a grid (TableView,
 // CardView) hold the focused row (kept in step with the grid's current item), the display options the XAML
 // sets, and the editing events (InitNewRow, ValidateRow, CellValueChanged, ...) raised by the view's own
-// editing operations (AddNewRow, SetCellValue through the view, CommitEditing). No drawing.
+// editing operations (AddNewRow, SetCellValue through the view, CommitEditing). A view draws its rows with a
+// plain WPF DataGrid (Presenter.cs), whose cell and row edits go through those same operations.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -151,9 +152,10 @@ namespace DevExpress.Xpf.Grid
         /// <summary>The grid the view belongs to.</summary>
         public GridControl Grid => dataControl;
         public bool IsEditing => editingRow != null;
-        public object ActiveEditor => null;
-        /// <summary>The presenter of the scrolled rows (none: the view draws no rows).</summary>
-        public ScrollContentPresenter ScrollContentPresenter => null;
+        /// <summary>The editor of the cell being edited (null when no cell is in edit).</summary>
+        public object ActiveEditor => presenter?.ActiveEditor;
+        /// <summary>The presenter of the scrolled rows (the inner DataGrid's).</summary>
+        public ScrollContentPresenter ScrollContentPresenter => presenter?.FindScrollContentPresenter();
         /// <summary>The selected rows (the grid's selection).</summary>
         public IList SelectedRows => dataControl?.SelectedItems;
 
@@ -165,7 +167,11 @@ namespace DevExpress.Xpf.Grid
         }
         public IList<GridColumn> VisibleColumns => dataControl == null ? new List<GridColumn>() : dataControl.Columns.Where(c => c.Visible).OrderBy(c => c.ActualVisibleIndex).ToList();
 
-        internal void SetDataControl(GridControl control) => dataControl = control;
+        internal void SetDataControl(GridControl control)
+        {
+            dataControl = control;
+            presenter?.Attach(control);
+        }
 
         // ---- focus: kept in step with the grid's current item ---------------------------------------------
         internal void SyncFocusedRowHandle()
@@ -175,7 +181,7 @@ namespace DevExpress.Xpf.Grid
             try
             {
                 object current = dataControl.CurrentItem;
-                FocusedRowHandle = dataControl.FindRow(current);
+                FocusedRowHandle = editingNewRow && current != null && ReferenceEquals(current, editingRow) ? DataControlBase.NewItemRowHandle : dataControl.FindRow(current);
                 FocusedRow = current;
             }
             finally { syncingFocus = false; }
@@ -228,21 +234,40 @@ namespace DevExpress.Xpf.Grid
             if (dataControl != null) dataControl.CurrentColumn = cols[index];
         }
 
-        public void ScrollIntoView(int rowHandle) { }
-        public void ScrollIntoView(object row) { }
+        public void ScrollIntoView(int rowHandle) => ScrollIntoView(dataControl?.GetRow(rowHandle));
+        public void ScrollIntoView(object row) { if (row != null) presenter?.ScrollIntoView(row); }
 
         // ---- editing --------------------------------------------------------------------------------------
-        /// <summary>Starts editing the focused cell; ShowingEditor may cancel it.</summary>
-        internal void ShowEditor()
+        /// <summary>Starts editing the focused cell; ShowingEditor (or RowEditStarting) may cancel it.</summary>
+        internal bool ShowEditor()
         {
-            if (dataControl == null || !AllowEditing) return;
-            GridColumn column = FocusedColumn ?? dataControl.CurrentColumn;
+            GridColumn column = FocusedColumn ?? dataControl?.CurrentColumn;
+            if (dataControl == null || !CanEditColumn(column)) return false;
             int handle = FocusedRowHandle;
             var showing = new ShowingEditorEventArgs(this, handle, column) { RoutedEvent = ShowingEditorEvent };
             RaiseEvent(showing);
-            if (showing.Cancel) return;
-            BeginRowEdit(handle);
+            if (showing.Cancel) return false;
+            if (!BeginRowEdit(handle)) return false;
             RaiseEvent(new EditorEventArgs(this, handle, column) { RoutedEvent = ShownEditorEvent });
+            return true;
+        }
+
+        /// <summary>Whether a column's cells can be edited: the column's AllowEditing when set, else the view's,
+        /// and never a ReadOnly column.</summary>
+        internal bool CanEditColumn(GridColumn column)
+        {
+            if (column == null) return AllowEditing;
+            if (column.ReadOnly || column.AllowEditing == DevExpress.Utils.DefaultBoolean.False) return false;
+            return column.AllowEditing == DevExpress.Utils.DefaultBoolean.True || AllowEditing;
+        }
+
+        /// <summary>The inner grid added a row from its new item row: it is edited as the new item row
+        /// (NewItemRowHandle) and InitNewRow lets the program fill it.</summary>
+        internal void InitNewItemRow(object row)
+        {
+            editingRow = row;
+            editingNewRow = true;
+            RaiseEvent(new InitNewRowEventArgs(this, DataControlBase.NewItemRowHandle) { RoutedEvent = InitNewRowEvent });
         }
         public void PostEditor() { }
 
@@ -260,19 +285,24 @@ namespace DevExpress.Xpf.Grid
             return true;
         }
 
-        /// <summary>Sets a cell as an editor would: CellValueChanging, ValidateCell, then CellValueChanged.</summary>
-        internal void SetCellValueByEditor(int rowHandle, GridColumn column, object value)
+        /// <summary>Sets a cell as an editor would: CellValueChanging, ValidateCell, then CellValueChanged.
+        /// False when ValidateCell marked the value invalid (the value is not written).</summary>
+        internal bool SetCellValueByEditor(int rowHandle, GridColumn column, object value) => SetCellValueByEditor(rowHandle, column, value, out _);
+
+        internal bool SetCellValueByEditor(int rowHandle, GridColumn column, object value, out object errorContent)
         {
-            if (dataControl == null || column == null) return;
+            errorContent = null;
+            if (dataControl == null || column == null) return false;
             BeginRowEdit(rowHandle);
             object row = rowHandle == DataControlBase.NewItemRowHandle ? editingRow : dataControl.GetRow(rowHandle);
             object oldValue = DataControlBase.ReadField(row, column.FieldName);
             RaiseEvent(new CellValueChangedEventArgs(this, rowHandle, column, value, oldValue) { RoutedEvent = CellValueChangingEvent });
             var validation = new GridCellValidationEventArgs(this, value, row, rowHandle, column) { RoutedEvent = ValidateCellEvent };
             RaiseEvent(validation);
-            if (!validation.IsValid) return;
+            if (!validation.IsValid) { errorContent = validation.ErrorContent; return false; }
             DataControlBase.WriteField(row, column.FieldName, validation.Value);
             RaiseEvent(new CellValueChangedEventArgs(this, rowHandle, column, validation.Value, oldValue) { RoutedEvent = CellValueChangedEvent });
+            return true;
         }
 
         /// <summary>Adds a new row to the rows (IBindingList / IList) and raises AddingNewRow and InitNewRow.</summary>
@@ -303,20 +333,27 @@ namespace DevExpress.Xpf.Grid
 
         internal virtual object OnAddingNewRow() => null;
 
+        /// <summary>The error of the row refused by the last CommitEditing, to display (InvalidRowException's DisplayError).</summary>
+        internal string RowError { get; private set; }
+
         /// <summary>Ends editing the focused row: ValidateRow (InvalidRowException when invalid), then RowEditFinished.</summary>
         internal bool CommitEditing() => CommitEditing(false);
         internal bool CommitEditing(bool force)
         {
             if (editingRow == null) return true;
             object row = editingRow;
-            int handle = dataControl?.FindRow(row) ?? DataControlBase.InvalidRowHandle;
+            int handle = HandleOf(row);
             var validation = new GridRowValidationEventArgs(this, row, handle) { RoutedEvent = ValidateRowEvent };
             RaiseEvent(validation);
             if (!validation.IsValid)
             {
                 var invalid = new InvalidRowExceptionEventArgs(this, handle, row, new Exception(validation.ErrorContent?.ToString())) { RoutedEvent = InvalidRowExceptionEvent };
                 RaiseEvent(invalid);
-                if (invalid.ExceptionMode != ExceptionMode.Ignore && !force) return false;
+                if (invalid.ExceptionMode != ExceptionMode.Ignore && !force)
+                {
+                    RowError = invalid.ExceptionMode == ExceptionMode.DisplayError ? invalid.Exception?.Message : null;
+                    return false;
+                }
             }
             (row as IEditableObject)?.EndEdit();
             editingRow = null;
@@ -330,7 +367,7 @@ namespace DevExpress.Xpf.Grid
             if (editingRow == null) return;
             object row = editingRow;
             (row as IEditableObject)?.CancelEdit();
-            int handle = dataControl?.FindRow(row) ?? DataControlBase.InvalidRowHandle;
+            int handle = HandleOf(row);
             editingRow = null;
             editingNewRow = false;
             RaiseEvent(new RowEditFinishedEventArgs(this, handle, row, false) { RoutedEvent = RowEditFinishedEvent });
@@ -465,8 +502,8 @@ namespace DevExpress.Xpf.Grid
         public event CustomRowAppearanceEventHandler CustomRowAppearance { add => AddHandler(CustomRowAppearanceEvent, value); remove => RemoveHandler(CustomRowAppearanceEvent, value); }
         public event MouseButtonEventHandler RowMouseOver { add => AddHandler(RowMouseOverEvent, value); remove => RemoveHandler(RowMouseOverEvent, value); }
 
-        /// <summary>The element of a cell (none: the grid draws no cells).</summary>
-        public FrameworkElement GetCellElementByRowHandleAndColumn(int rowHandle, ColumnBase column) => null;
+        /// <summary>The element the inner DataGrid shows for a cell (null when the row is not drawn).</summary>
+        public FrameworkElement GetCellElementByRowHandleAndColumn(int rowHandle, ColumnBase column) => Presenter?.GetCellElement(rowHandle, column as GridColumn);
     }
 
     /// <summary>The card view of a grid.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for the Syncfusion WPF editors and containers (Syncfusion.Shared.WPF, Syncfusion.Tools.WPF,
 // Syncfusion.SfInput.WPF, Syncfusion.SfGrid.WPF; paid licence, not served here): each derives from
 // the nearest WPF control and adds the properties and events the program's XAML and code use.
-// No theming, no drawing.
+// No theming; the drop-down button and the colour picker are drawn with plain WPF controls (Presenter.cs).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -193,7 +193,7 @@ namespace Syncfusion.Windows.Shared
     }
 
     /// <summary>Colour picker: the chosen Color (two-way).</summary>
-    public class ColorPicker : Control
+    public partial class ColorPicker : Control
     {
         public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(
             nameof(Color), typeof(Color), typeof(ColorPicker),
@@ -273,7 +273,7 @@ namespace Syncfusion.Windows.Tools.Controls
     public class TaskBar : ItemsControl { }
 
     /// <summary>Button that opens its drop-down (Content, usually a DropDownMenuGroup) when clicked.</summary>
-    public class DropDownButtonAdv : ContentControl
+    public partial class DropDownButtonAdv : ContentControl
     {
         public static readonly DependencyProperty LabelProperty = DependencyProperty.Register(
             nameof(Label), typeof(string), typeof(DropDownButtonAdv), new PropertyMetadata(null));
@@ -286,7 +286,8 @@ namespace Syncfusion.Windows.Tools.Controls
         protected override void OnMouseLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonUp(e);
-            IsDropDownOpen = !IsDropDownOpen;
+            // With its template, the drop-down button (PART_Toggle) opens and closes the drop-down.
+            if (GetTemplateChild(ToggleName) == null) IsDropDownOpen = !IsDropDownOpen;
         }
     }
 

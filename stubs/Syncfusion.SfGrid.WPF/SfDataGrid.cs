@@ -2,7 +2,7 @@
 // A plain WPF control that holds what the program reads and writes: items, columns, the record
 // view, selection, current item and details views, and raises the grid's events where its own
 // behaviour would (selection and current item changes, items source changes, column generation,
-// details view expansion). It draws nothing.
+// details view expansion). It shows its records in a plain WPF DataGrid (Presenter.cs).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,7 +24,7 @@ namespace Syncfusion.UI.Xaml.Grid
     public enum RowType { DefaultRow, HeaderRow, AddNewRow, FilterRow, SummaryRow, TableSummaryRow, CaptionRow, DetailsViewRow, UnBoundRow, StackedHeaderRow, TopHeaderRow }
 
     /// <summary>The data grid.</summary>
-    public class SfDataGrid : Control
+    public partial class SfDataGrid : Control
     {
         private bool _syncingSelection;
 
@@ -287,7 +287,8 @@ namespace Syncfusion.UI.Xaml.Grid
                 object first = SelectedItems.FirstOrDefault();
                 SetCurrentValue(SelectedItemProperty, first);
                 SetCurrentValue(SelectedIndexProperty, IndexOf(first));
-                SetCurrentValue(CurrentItemProperty, first);
+                // A row clicked in multiple selection keeps the current cell, selected or not.
+                if (!KeepCurrentItem) SetCurrentValue(CurrentItemProperty, first);
             }
             finally { _syncingSelection = false; }
             var added = e.Action == NotifyCollectionChangedAction.Reset ? SelectedItems.ToList() : e.NewItems?.Cast<object>().ToList() ?? new List<object>();

@@ -1,5 +1,6 @@
 // Stand-in for DevExpress WPF editors (not served by any registry here): plain controls that keep an EditValue
-// and raise EditValueChanging/EditValueChanged when it changes; no theming or drawing.
+// and raise EditValueChanging/EditValueChanged when it changes; each shows its value in a plain WPF control
+// (EditorTemplates.cs); no theming.
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -58,7 +59,7 @@ namespace DevExpress.Xpf.Editors
     public enum EditMode { Standalone, InplaceActive, InplaceInactive }
 
     /// <summary>Base of the editors: keeps EditValue and raises its change events.</summary>
-    public class BaseEdit : Control
+    public partial class BaseEdit : Control
     {
         bool updatingValue;
 

@@ -1,5 +1,6 @@
 // Stand-in for DevExpress WPF editors (not served by any registry here): list editors (combo box, list box, MRU)
-// whose selection follows EditValue (ValueMember/DisplayMember read from the items) and raise SelectedIndexChanged.
+// whose selection follows EditValue (ValueMember/DisplayMember read from the items) and raise SelectedIndexChanged;
+// their list is a WPF ListBox (in the drop-down of the combo box), see EditorTemplates.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -77,7 +78,7 @@ namespace DevExpress.Xpf.Editors
     }
 
     [ContentProperty("Items")]
-    public class LookUpEditBase : PopupBaseEdit
+    public partial class LookUpEditBase : PopupBaseEdit
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(object), typeof(LookUpEditBase),
             new FrameworkPropertyMetadata(null, (d, e) => ((LookUpEditBase)d).OnItemsSourceChanged(e.OldValue, e.NewValue)));
@@ -136,7 +137,8 @@ namespace DevExpress.Xpf.Editors
             return source is IEnumerable e ? e.Cast<object>().ToList() : new List<object>();
         }
 
-        public object GetItemValue(object item) => item is ComboBoxEditItem && string.IsNullOrEmpty(ValueMember) ? item : MemberReader.Read(item, ValueMember);
+        /// <summary>An item's value: its ValueMember; for an item written in XAML (ComboBoxEditItem), its content (the text the program compares).</summary>
+        public object GetItemValue(object item) => item is ComboBoxEditItem cbi && string.IsNullOrEmpty(ValueMember) ? cbi.Content : MemberReader.Read(item, ValueMember);
         public object GetDisplayValue(object item) => item is ComboBoxEditItem cbi && string.IsNullOrEmpty(DisplayMember) ? cbi.Content : MemberReader.Read(item, DisplayMember);
 
         public object GetItemFromValue(object value) => GetItemsList().FirstOrDefault(i => MemberReader.ValueEquals(GetItemValue(i), value));
@@ -233,6 +235,8 @@ namespace DevExpress.Xpf.Editors
             var item = newIndex >= 0 ? list[newIndex] : null;
             SetEditValueFromEditor(item == null ? null : GetItemValue(item));
             if (item == null) SyncSelectionFromEditValue();
+            // The index was already the new one when the selection was synced: the change is announced here.
+            if (oldIndex != newIndex && SelectedIndex == newIndex) RaiseEvent(new RoutedEventArgs(SelectedIndexChangedEvent, this));
         }
 
         protected override object ParseText(string text)
@@ -273,7 +277,7 @@ namespace DevExpress.Xpf.Editors
 
     /// <summary>A list editor: the selected item's value is the EditValue.</summary>
     [ContentProperty("Items")]
-    public class ListBoxEdit : BaseEdit
+    public partial class ListBoxEdit : BaseEdit
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(object), typeof(ListBoxEdit), new FrameworkPropertyMetadata(null, (d, e) => ((ListBoxEdit)d).SyncSelection()));
         public static readonly DependencyProperty DisplayMemberProperty = DependencyProperty.Register(nameof(DisplayMember), typeof(string), typeof(ListBoxEdit), new FrameworkPropertyMetadata(null));

@@ -1,4 +1,5 @@
-// Stand-in for DevExpress WPF editors (not served by any registry here): check, image, search and date-range editors; no drawing.
+// Stand-in for DevExpress WPF editors (not served by any registry here): check, image, search and date-range editors,
+// shown with a WPF CheckBox, Image and TextBox (EditorTemplates.cs); no theming.
 using System;
 using System.IO;
 using System.Windows;
@@ -9,7 +10,7 @@ using System.Windows.Media.Imaging;
 namespace DevExpress.Xpf.Editors
 {
     [System.Windows.Markup.ContentProperty("Content")]
-    public class CheckEdit : BaseEdit
+    public partial class CheckEdit : BaseEdit
     {
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register(nameof(IsChecked), typeof(bool?), typeof(CheckEdit),
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((CheckEdit)d).OnIsCheckedChanged((bool?)e.NewValue)));
@@ -60,7 +61,7 @@ namespace DevExpress.Xpf.Editors
         public void SetImage(ImageSource source) => editor.SetImageFromEditor(source);
     }
 
-    public class ImageEdit : BaseEdit
+    public partial class ImageEdit : BaseEdit
     {
         public static readonly DependencyProperty SourceProperty = DependencyProperty.Register(nameof(Source), typeof(ImageSource), typeof(ImageEdit),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((ImageEdit)d).OnSourceChanged((ImageSource)e.NewValue)));
@@ -152,7 +153,7 @@ namespace DevExpress.Xpf.Editors
         }
     }
 
-    public class SearchControl : Control
+    public partial class SearchControl : Control
     {
         public static readonly DependencyProperty SearchTextProperty = DependencyProperty.Register(nameof(SearchText), typeof(string), typeof(SearchControl),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));

@@ -1,5 +1,6 @@
 // Stand-in for DevExpress WPF editors (not served by any registry here): popup editors (date, combo box, memo,
-// popup container) that open/close their popup with the usual events and keep the selection in line with EditValue.
+// popup container) that open/close their popup with the usual events and keep the selection in line with EditValue;
+// shown with a WPF TextBox, a drop-down button and a Popup, the date editor with a DatePicker (EditorTemplates.cs).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -54,7 +55,7 @@ namespace DevExpress.Xpf.Editors
     public delegate void ClosingPopupEventHandler(object sender, ClosingPopupEventArgs e);
     public delegate void ClosePopupEventHandler(object sender, ClosePopupEventArgs e);
 
-    public class PopupBaseEdit : ButtonEdit
+    public partial class PopupBaseEdit : ButtonEdit
     {
         public static readonly DependencyProperty IsPopupOpenProperty = DependencyProperty.Register(nameof(IsPopupOpen), typeof(bool), typeof(PopupBaseEdit),
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((PopupBaseEdit)d).OnIsPopupOpenChanged((bool)e.NewValue)));
@@ -130,7 +131,7 @@ namespace DevExpress.Xpf.Editors
         }
     }
 
-    public class DateEdit : PopupBaseEdit
+    public partial class DateEdit : PopupBaseEdit
     {
         public static readonly DependencyProperty DateTimeProperty = DependencyProperty.Register(nameof(DateTime), typeof(DateTime), typeof(DateEdit),
             new FrameworkPropertyMetadata(System.DateTime.MinValue, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DateEdit)d).OnDateTimeChanged((DateTime)e.NewValue)));
@@ -180,7 +181,7 @@ namespace DevExpress.Xpf.Editors
         }
     }
 
-    public class MemoEdit : PopupBaseEdit
+    public partial class MemoEdit : PopupBaseEdit
     {
         public static readonly DependencyProperty ShowIconProperty = DependencyProperty.Register(nameof(ShowIcon), typeof(bool), typeof(MemoEdit), new FrameworkPropertyMetadata(true));
         public static readonly DependencyProperty MemoTextWrappingProperty = DependencyProperty.Register(nameof(MemoTextWrapping), typeof(TextWrapping), typeof(MemoEdit), new FrameworkPropertyMetadata(TextWrapping.Wrap));
@@ -190,7 +191,7 @@ namespace DevExpress.Xpf.Editors
         public bool MemoAcceptsReturn { get => (bool)GetValue(MemoAcceptsReturnProperty); set => SetValue(MemoAcceptsReturnProperty, value); }
     }
 
-    public class PopupContainerEdit : PopupBaseEdit
+    public partial class PopupContainerEdit : PopupBaseEdit
     {
         public static readonly DependencyProperty PopupContentProperty = DependencyProperty.Register(nameof(PopupContent), typeof(object), typeof(PopupContainerEdit), new FrameworkPropertyMetadata(null));
         public object PopupContent { get => GetValue(PopupContentProperty); set => SetValue(PopupContentProperty, value); }

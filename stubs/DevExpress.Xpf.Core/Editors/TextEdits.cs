@@ -1,5 +1,6 @@
 // Stand-in for DevExpress WPF editors (not served by any registry here): text, button, spin and password editors
-// that keep Text in line with EditValue; no theming or drawing.
+// that keep Text in line with EditValue, shown with a WPF TextBox / PasswordBox and buttons (EditorTemplates.cs);
+// no theming.
 using System;
 using System.Collections.ObjectModel;
 using System.Globalization;
@@ -13,9 +14,10 @@ namespace DevExpress.Xpf.Editors
 {
     public enum MaskType { None, Simple, Regular, RegEx, Numeric, DateTime, DateTimeAdvancingCaret, TimeSpan, TimeSpanAdvancingCaret }
 
-    public class TextEditBase : BaseEdit
+    public partial class TextEditBase : BaseEdit
     {
         bool syncingText;
+        bool textInput;
 
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register(nameof(Text), typeof(string), typeof(TextEditBase),
             new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((TextEditBase)d).OnTextChanged((string)e.OldValue, (string)e.NewValue)));
@@ -55,6 +57,7 @@ namespace DevExpress.Xpf.Editors
         {
             SelectionStart = 0;
             SelectionLength = (Text ?? string.Empty).Length;
+            (FocusTarget as TextBox)?.SelectAll();
         }
 
         /// <summary>Empties the text (and so the value).</summary>
@@ -70,6 +73,7 @@ namespace DevExpress.Xpf.Editors
         {
             SelectionStart = start;
             SelectionLength = length;
+            (FocusTarget as TextBox)?.Select(start, length);
         }
 
         protected override string FormatDisplayText(object value)
@@ -91,7 +95,8 @@ namespace DevExpress.Xpf.Editors
 
         void SyncTextFromEditValue()
         {
-            if (syncingText) return;
+            // While the user types, the text stays as typed (it is formatted again when the editor loses focus).
+            if (syncingText || textInput) return;
             syncingText = true;
             try { SetCurrentValue(TextProperty, EditValue == null ? string.Empty : FormatDisplayText(EditValue)); }
             finally { syncingText = false; }
@@ -100,7 +105,9 @@ namespace DevExpress.Xpf.Editors
         protected virtual void OnTextChanged(string oldText, string newText)
         {
             if (syncingText || IsUpdatingEditValue) return;
-            SetEditValueFromEditor(ParseText(newText));
+            textInput = true;
+            try { SetEditValueFromEditor(ParseText(newText)); }
+            finally { textInput = false; }
         }
 
         /// <summary>Turns typed text into an edit value (a number when the mask is numeric).</summary>
@@ -122,7 +129,7 @@ namespace DevExpress.Xpf.Editors
         public bool AutoHighlight { get => (bool)GetValue(AutoHighlightProperty); set => SetValue(AutoHighlightProperty, value); }
     }
 
-    public class PasswordBoxEdit : TextEditBase
+    public partial class PasswordBoxEdit : TextEditBase
     {
         public static readonly DependencyProperty PasswordProperty = DependencyProperty.Register(nameof(Password), typeof(string), typeof(PasswordBoxEdit),
             new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((PasswordBoxEdit)d).OnPasswordChanged((string)e.NewValue)));
@@ -133,6 +140,7 @@ namespace DevExpress.Xpf.Editors
 
         void OnPasswordChanged(string password)
         {
+            if (passwordBox != null && passwordBox.Password != password) passwordBox.Password = password;
             if (!Equals(EditValue as string, password)) SetEditValueFromEditor(password);
         }
 
@@ -199,7 +207,7 @@ namespace DevExpress.Xpf.Editors
     }
 
     [ContentProperty("Buttons")]
-    public class ButtonEdit : TextEdit
+    public partial class ButtonEdit : TextEdit
     {
         public static readonly DependencyProperty AllowDefaultButtonProperty = DependencyProperty.Register(nameof(AllowDefaultButton), typeof(bool?), typeof(ButtonEdit), new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty IsTextEditableProperty = DependencyProperty.Register(nameof(IsTextEditable), typeof(bool?), typeof(ButtonEdit), new FrameworkPropertyMetadata(null));
@@ -221,7 +229,7 @@ namespace DevExpress.Xpf.Editors
         public void PerformDefaultButtonClick() => OnDefaultButtonClick();
     }
 
-    public class SpinEdit : ButtonEdit
+    public partial class SpinEdit : ButtonEdit
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(nameof(Value), typeof(decimal), typeof(SpinEdit),
             new FrameworkPropertyMetadata(0m, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((SpinEdit)d).OnValueChanged((decimal)e.NewValue)));
