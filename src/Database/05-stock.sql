@@ -16,7 +16,8 @@
 --   journal that Views/verifstockViewModel checks the stored stock against (verifstockViewModel.5.cs
 --   Consulter, verifstockViewModel.2.cs getachat, verifstockViewModel.cs getachat2,
 --   verifstockViewModel.4.cs calculdepart), whose settings leave some movements out.
--- Nothing is dated: the stock is the sum of every movement ever saved.
+-- The stock is the sum of every movement ever saved; getstockbydateid (06-functions.sql) counts the
+-- same movements up to a date.
 
 -- ---------------------------------------------------------------------------------------------------
 -- Settings, read as the program reads them at login (mydbinit.8.cs) from defaultconfigs.
@@ -53,8 +54,13 @@ $$;
 -- Each line below cites the rule it follows; "Corriger" names both recalculations
 -- (recalculstockViewModel.cs and verifstockViewModel.3.cs), "the journal" verifstockViewModel's.
 -- Lines without a variant column (production, costing, transformation) count on the product row.
+-- With p_before only the movements dated before it count, each dated as the journal dates it
+-- (verifstockViewModel.4.cs calculdepart, verifstockViewModel.cs getachat2): by its document's date,
+-- an inventory line by its dateaffectaion, a production sheet and its lines by the sheet's date, a
+-- costing line by its datesortie, a transformation by its datetransformation.
 -- ---------------------------------------------------------------------------------------------------
-CREATE FUNCTION galvalia_stock_quantity(p_siteid integer, p_produitid bigint, p_produit2id bigint) RETURNS numeric
+CREATE FUNCTION galvalia_stock_quantity(p_siteid integer, p_produitid bigint, p_produit2id bigint,
+                                        p_before timestamp DEFAULT NULL) RETURNS numeric
 LANGUAGE plpgsql STABLE AS $$
 DECLARE
     q numeric := 0;
@@ -73,38 +79,49 @@ BEGIN
     -- linked delivery note line"), customer returns in, credit notes in unless tied to a return
     -- line (detcbrid).
     q := q - COALESCE((SELECT sum(qte) FROM detcbls WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id), 0);
+                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_before IS NULL OR cblid IN (SELECT cblid FROM cbls WHERE cbldate < p_before))), 0);
     IF v_tickets THEN
         q := q + COALESCE((SELECT sum(CASE WHEN retour THEN qte ELSE -qte END) FROM detctickets
                            WHERE produitid = p_produitid AND siteid = p_siteid
-                           AND produit2id IS NOT DISTINCT FROM p_produit2id), 0);
+                           AND produit2id IS NOT DISTINCT FROM p_produit2id
+                           AND (p_before IS NULL OR cticketid IN (SELECT cticketid FROM ctickets WHERE cticketdate < p_before))), 0);
     END IF;
     q := q + COALESCE((SELECT sum(qte) FROM detcbrs WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id), 0);
+                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_before IS NULL OR cbrid IN (SELECT cbrid FROM cbrs WHERE cbrdate < p_before))), 0);
     IF v_invoices THEN
         q := q - COALESCE((SELECT sum(qte) FROM detcfactures WHERE produitid = p_produitid AND siteid = p_siteid
-                           AND detcblid IS NULL AND produit2id IS NOT DISTINCT FROM p_produit2id), 0);
+                           AND detcblid IS NULL AND produit2id IS NOT DISTINCT FROM p_produit2id
+                           AND (p_before IS NULL OR cfactureid IN (SELECT cfactureid FROM cfactures WHERE cfacturedate < p_before))), 0);
         q := q + COALESCE((SELECT sum(qte) FROM detcavoirs WHERE produitid = p_produitid AND siteid = p_siteid
-                           AND detcbrid IS NULL AND produit2id IS NOT DISTINCT FROM p_produit2id), 0);
+                           AND detcbrid IS NULL AND produit2id IS NOT DISTINCT FROM p_produit2id
+                           AND (p_before IS NULL OR cavoirid IN (SELECT cavoirid FROM cavoirs WHERE cavoirdate < p_before))), 0);
     END IF;
 
     -- Purchases. Corriger and getachat: delivery notes in, invoices in unless tied to a
     -- delivery-note line (detfblid), supplier returns out, credit notes out unless tied to a return
     -- line (detfbrid).
     q := q + COALESCE((SELECT sum(qte) FROM detfbls WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id), 0);
+                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_before IS NULL OR fblid IN (SELECT fblid FROM fbls WHERE fbldate < p_before))), 0);
     q := q + COALESCE((SELECT sum(qte) FROM detffactures WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND detfblid IS NULL AND produit2id IS NOT DISTINCT FROM p_produit2id), 0);
+                       AND detfblid IS NULL AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_before IS NULL OR ffactureid IN (SELECT ffactureid FROM ffactures WHERE ffacturedate < p_before))), 0);
     q := q - COALESCE((SELECT sum(qte) FROM detfbrs WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id), 0);
+                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_before IS NULL OR fbrid IN (SELECT fbrid FROM fbrs WHERE fbrdate < p_before))), 0);
     q := q - COALESCE((SELECT sum(qte) FROM detfavoirs WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND detfbrid IS NULL AND produit2id IS NOT DISTINCT FROM p_produit2id), 0);
+                       AND detfbrid IS NULL AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_before IS NULL OR favoirid IN (SELECT favoirid FROM favoirs WHERE favoirdate < p_before))), 0);
 
     -- Stock notes. Corriger and getachat: exit notes out, entry notes in.
     q := q - COALESCE((SELECT sum(qte) FROM detbonsorties WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id), 0);
+                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_before IS NULL OR bonsortieid IN (SELECT bonsortieid FROM bonsorties WHERE bonsortiedate < p_before))), 0);
     q := q + COALESCE((SELECT sum(qte) FROM detbonentrees WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id), 0);
+                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_before IS NULL OR bonentreeid IN (SELECT bonentreeid FROM bonentrees WHERE bonentreedate < p_before))), 0);
 
     -- Transfers. Corriger and getachat: out of the sending site (siteid), into the receiving site
     -- (siterecepteurid). With modebontransfert above 0 (transfers validated in steps) the journal
@@ -113,16 +130,19 @@ BEGIN
     -- lines' state with their header's (bontransfertViewModel.cs pointerall).
     q := q - COALESCE((SELECT sum(qte) FROM detbontransferts WHERE produitid = p_produitid AND siteid = p_siteid
                        AND produit2id IS NOT DISTINCT FROM p_produit2id
-                       AND (v_transfermode <= 0 OR etatbontransfertid > 1)), 0);
+                       AND (v_transfermode <= 0 OR etatbontransfertid > 1)
+                       AND (p_before IS NULL OR bontransfertid IN (SELECT bontransfertid FROM bontransferts WHERE bontransfertdate < p_before))), 0);
     q := q + COALESCE((SELECT sum(qte) FROM detbontransferts WHERE produitid = p_produitid AND siterecepteurid = p_siteid
                        AND produit2id IS NOT DISTINCT FROM p_produit2id
-                       AND (v_transfermode <= 0 OR etatbontransfertid = 3)), 0);
+                       AND (v_transfermode <= 0 OR etatbontransfertid = 3)
+                       AND (p_before IS NULL OR bontransfertid IN (SELECT bontransfertid FROM bontransferts WHERE bontransfertdate < p_before))), 0);
 
     -- Inventories. verifstockViewModel.3.cs Corriger: the gap (ecart) of each validated count line
     -- is a movement; validation writes it (inventaireViewModel.4.cs Confirmer: "update detinventaires
     -- set validee=true, ecart=stockreel-stockactuelle").
     q := q + COALESCE((SELECT sum(ecart) FROM detinventaires WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND validee AND produit2id IS NOT DISTINCT FROM p_produit2id), 0);
+                       AND validee AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_before IS NULL OR dateaffectaion < p_before)), 0);
 
     IF p_produit2id IS NULL THEN
         -- Production, with the production option on, from confirmed sheets only (Corriger, the
@@ -131,19 +151,23 @@ BEGIN
         -- instead with lotprodobligatoire and mpgroupebynomchimique (verifstockViewModel.2.cs).
         IF v_production THEN
             q := q + COALESCE((SELECT sum(round(qtereel / CASE WHEN qteunitaire > 0 THEN qteunitaire ELSE 1 END, 6))
-                               FROM fichesuiveuses WHERE produitid = p_produitid AND siteid = p_siteid AND confirme), 0);
+                               FROM fichesuiveuses WHERE produitid = p_produitid AND siteid = p_siteid AND confirme
+                               AND (p_before IS NULL OR fichesuiveusedate < p_before)), 0);
             IF v_lots THEN
                 q := q - COALESCE((SELECT sum(d.qte) FROM detlotfichesuiveuses d
                                    JOIN fichesuiveuses h ON h.fichesuiveuseid = d.fichesuiveuseid
-                                   WHERE d.produitid = p_produitid AND d.siteid = p_siteid AND h.confirme), 0);
+                                   WHERE d.produitid = p_produitid AND d.siteid = p_siteid AND h.confirme
+                                   AND (p_before IS NULL OR h.fichesuiveusedate < p_before)), 0);
             ELSE
                 q := q - COALESCE((SELECT sum(d.qtereel) FROM fichesuiveusedets d
                                    JOIN fichesuiveuses h ON h.fichesuiveuseid = d.fichesuiveuseid
-                                   WHERE d.produitid = p_produitid AND d.siteid = p_siteid AND h.confirme), 0);
+                                   WHERE d.produitid = p_produitid AND d.siteid = p_siteid AND h.confirme
+                                   AND (p_before IS NULL OR h.fichesuiveusedate < p_before)), 0);
             END IF;
             q := q - COALESCE((SELECT sum(d.qte) FROM emballages d
                                JOIN fichesuiveuses h ON h.fichesuiveuseid = d.fichesuiveuseid
-                               WHERE d.produitid = p_produitid AND d.siteid = p_siteid AND h.confirme), 0);
+                               WHERE d.produitid = p_produitid AND d.siteid = p_siteid AND h.confirme
+                               AND (p_before IS NULL OR h.fichesuiveusedate < p_before)), 0);
         END IF;
 
         -- Costing, with ischiffrage: a component (produitcmpid) produced (qteprod above 0) leaves
@@ -153,16 +177,19 @@ BEGIN
             q := q - COALESCE((SELECT sum(d.qteprod) FROM detficheprodchiffrages d
                                JOIN ficheprodchiffrages h ON h.ficheprodchiffrageid = d.ficheprodchiffrageid
                                WHERE d.produitcmpid = p_produitid AND d.siteid = p_siteid AND d.qteprod > 0
-                               AND h.etatficheprodid NOT IN (1, 6)), 0);
+                               AND h.etatficheprodid NOT IN (1, 6)
+                               AND (p_before IS NULL OR d.datesortie < p_before)), 0);
         END IF;
 
         -- Transformations, with modetransformation above 0 (the journal): the source product out,
         -- the target product in.
         IF v_transformation THEN
             q := q - COALESCE((SELECT sum(qtesource) FROM bontransformations WHERE produitsourceid = p_produitid
-                               AND siteid = p_siteid AND qtesource > 0), 0);
+                               AND siteid = p_siteid AND qtesource > 0
+                               AND (p_before IS NULL OR datetransformation < p_before)), 0);
             q := q + COALESCE((SELECT sum(qtecible) FROM bontransformations WHERE produitcibleid = p_produitid
-                               AND siteid = p_siteid AND qtecible > 0), 0);
+                               AND siteid = p_siteid AND qtecible > 0
+                               AND (p_before IS NULL OR datetransformation < p_before)), 0);
         END IF;
     END IF;
     RETURN q;

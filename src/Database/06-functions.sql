@@ -1,0 +1,243 @@
+-- Functions the program calls by name in its own SQL. Load after 01-tables.sql to 05-stock.sql.
+--
+-- The program passes its values as parameters (FromSql / SqlQuery with interpolated values), so
+-- each signature takes the types Npgsql sends for them: int -> integer, long -> bigint,
+-- string -> text, DateTime -> timestamp without time zone (departmentContext turns on Npgsql's
+-- legacy timestamp behaviour). The rows come back by column name into the mapped row classes.
+
+-- ---------------------------------------------------------------------------------------------------
+-- getstock(siteid): the products with their stock at one site, read into vproduitstock (the till's
+-- product list ListProduitsCaisseBG.xaml.cs remplirprod and LookupProduits, produitfavoriview.xaml.cs,
+-- produitshowView.xaml.cs). The rows of vproduitstocks (02-views.sql), each product once with the
+-- stocks row of that site (produit2id null), plus the other columns the callers select. A product with
+-- no stocks row there has qtestock 0 and siteid 0, as in the view: the callers keep the rows of their
+-- site or of site 0.
+-- ---------------------------------------------------------------------------------------------------
+CREATE FUNCTION getstock(p_siteid integer)
+RETURNS TABLE (produitid bigint, barcode2 text, reference text, produitlibelle text, produitlibellecourt text,
+               produitcode text, typeproduitid integer, ht_vente numeric, ttc_vente numeric, tvavente numeric,
+               fodecvente numeric, dcvente numeric, taxefamilleid integer, promoactif boolean, remiseduau numeric,
+               remise_vente numeric, remise_achat numeric, ht_achat numeric, ttc_achat numeric, tvaachat numeric,
+               fodecachat numeric, dcachat numeric, declinaison boolean, codepromoid integer,
+               datepremption timestamp without time zone, datedebutremise timestamp without time zone,
+               datefinremise timestamp without time zone, isfidelite boolean, ispack boolean, tarifid integer,
+               tarif text, remise_max numeric, familleid integer, famillelibelle text, sousfamilleid integer,
+               sousfamillelibelle text, categoryid integer, categorylibelle text, category2id integer,
+               category2libelle text, category3id integer, category3libelle text, category4id integer,
+               category4libelle text, fournisseurid bigint, fournisseur text, uniteid integer, unitevente text,
+               uniteachat text, unitestockage text, isvente boolean, isachat boolean, isstock boolean,
+               groupeid integer, groupelibelle text, qtestock numeric, siteid integer, stockinducator text,
+               entreeencour numeric, cout_revient numeric, prix_revient numeric, dernachat numeric)
+LANGUAGE sql STABLE AS $$
+SELECT
+    COALESCE((p.produitid)::bigint, 0),
+    (p.barcode2)::text,
+    (p.reference)::text,
+    (p.produitlibelle)::text,
+    (p.produitlibellecourt)::text,
+    (p.produitcode)::text,
+    COALESCE((p.typeproduitid)::integer, 0),
+    COALESCE((p.ht_vente)::numeric, 0),
+    COALESCE((p.ttc_vente)::numeric, 0),
+    COALESCE((p.tvavente)::numeric, 0),
+    COALESCE((p.fodecvente)::numeric, 0),
+    COALESCE((p.dcvente)::numeric, 0),
+    COALESCE((p.taxefamilleid)::integer, 0),
+    COALESCE((p.promoactif)::boolean, false),
+    COALESCE((p.remiseduau)::numeric, 0),
+    COALESCE((p.remise_vente)::numeric, 0),
+    COALESCE((p.remise_achat)::numeric, 0),
+    COALESCE((p.ht_achat)::numeric, 0),
+    COALESCE((p.ttc_achat)::numeric, 0),
+    COALESCE((p.tvaachat)::numeric, 0),
+    COALESCE((p.fodecachat)::numeric, 0),
+    COALESCE((p.dcachat)::numeric, 0),
+    COALESCE((p.declinaison)::boolean, false),
+    (p.codepromoid)::integer,
+    (p.datepremption)::timestamp without time zone,
+    (p.datedebutremise)::timestamp without time zone,
+    (p.datefinremise)::timestamp without time zone,
+    COALESCE((p.isfidelite)::boolean, false),
+    COALESCE((p.ispack)::boolean, false),
+    (p.tarifid)::integer,
+    (tf.libelle)::text,
+    COALESCE((p.remise_max)::numeric, 0),
+    COALESCE((p.familleid)::integer, 0),
+    (f.famillelibelle)::text,
+    COALESCE((p.sousfamilleid)::integer, 0),
+    (sf.sousfamillelibelle)::text,
+    (p.categoryid)::integer,
+    (c1.categorylibelle)::text,
+    (p.category2id)::integer,
+    (c2.category2libelle)::text,
+    (p.category3id)::integer,
+    (c3.category3libelle)::text,
+    (p.category4id)::integer,
+    (c4.category4libelle)::text,
+    (p.fournisseurid)::bigint,
+    (fr.nom)::text,
+    (p.uniteid)::integer,
+    (u.unitevente)::text,
+    (u.uniteachat)::text,
+    (u.unitestockage)::text,
+    COALESCE((p.isvente)::boolean, false),
+    COALESCE((p.isachat)::boolean, false),
+    COALESCE((p.isstock)::boolean, false),
+    (p.groupeid)::integer,
+    (g.groupelibelle)::text,
+    COALESCE((st.qtestock)::numeric, 0),
+    COALESCE((st.siteid)::integer, 0),
+    NULL::text,
+    COALESCE((st.entreeencour)::numeric, 0),
+    COALESCE((p.cout_revient)::numeric, 0),
+    COALESCE((p.prix_revient)::numeric, 0),
+    COALESCE((p.dernachat)::numeric, 0)
+FROM produits p
+    LEFT JOIN LATERAL (SELECT s.qtestock, s.siteid, s.entreeencour FROM stocks s WHERE s.produitid = p.produitid
+                       AND s.siteid = p_siteid AND s.produit2id IS NULL ORDER BY s.stockid LIMIT 1) st ON true
+    LEFT JOIN familles f ON f.familleid = p.familleid
+    LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid
+    LEFT JOIN categories c1 ON c1.categoryid = p.categoryid
+    LEFT JOIN categories2 c2 ON c2.category2id = p.category2id
+    LEFT JOIN categories3 c3 ON c3.category3id = p.category3id
+    LEFT JOIN categories4 c4 ON c4.category4id = p.category4id
+    LEFT JOIN fournisseurs fr ON fr.fournisseurid = p.fournisseurid
+    LEFT JOIN unites u ON u.uniteid = p.uniteid
+    LEFT JOIN tarifs tf ON tf.tarifid = p.tarifid
+    LEFT JOIN groupes g ON g.groupeid = p.groupeid
+$$;
+
+-- ---------------------------------------------------------------------------------------------------
+-- getstockprolongee(siteid, produitid, reference): the variants (size/colour) offered for a product
+-- picked in the till's product list, with their stock at the site, read into vproduit2stock
+-- (ListProduitsCaisse.xaml.cs remplirprod2). The reference is the product's, upper-cased, or null
+-- when it has none: the variants of every product of that reference are offered (setproduct2 looks a
+-- chosen variant's own product up in the list, which may be another than the one picked), otherwise
+-- the product's own. The rows of vproduit2stocks (02-views.sql) with the stocks row of that site,
+-- plus the other columns the caller selects.
+-- ---------------------------------------------------------------------------------------------------
+CREATE FUNCTION getstockprolongee(p_siteid integer, p_produitid bigint, p_reference text)
+RETURNS TABLE (produitid bigint, produit2code text, barcode2 text, reference text, produitlibelle text,
+               produitlibellecourt text, produitcode text, ht_vente numeric, ttc_vente numeric, tvavente numeric,
+               fodecvente numeric, dcvente numeric, taxefamilleid integer, promoactif boolean, remiseduau numeric,
+               remise_vente numeric, remise_achat numeric, ht_achat numeric, ttc_achat numeric, tvaachat numeric,
+               fodecachat numeric, dcachat numeric, declinaison boolean, codepromoid integer,
+               datepremption timestamp without time zone, datedebutremise timestamp without time zone,
+               datefinremise timestamp without time zone, isfidelite boolean, ispack boolean, tarifid integer,
+               tarif text, remise_max numeric, familleid integer, famillelibelle text, sousfamilleid integer,
+               sousfamillelibelle text, categoryid integer, categorylibelle text, category2id integer,
+               category2libelle text, category3id integer, category3libelle text, category4id integer,
+               category4libelle text, fournisseurid bigint, fournisseur text, uniteid integer, unitevente text,
+               uniteachat text, unitestockage text, isvente boolean, isachat boolean, isstock boolean,
+               groupeid integer, qtestock numeric, siteid integer, ordree integer, produit2id bigint,
+               tailleid integer, taillelibelle text, couleurid integer, couleurlibelle text, couleurcode text,
+               stockinducator text, entreeencour numeric)
+LANGUAGE sql STABLE AS $$
+SELECT
+    COALESCE((p.produitid)::bigint, 0),
+    (p2.produit2code)::text,
+    (p2.barcode2)::text,
+    (p.reference)::text,
+    (p.produitlibelle)::text,
+    (p.produitlibellecourt)::text,
+    (p.produitcode)::text,
+    COALESCE((p.ht_vente)::numeric, 0),
+    COALESCE((p.ttc_vente)::numeric, 0),
+    COALESCE((p.tvavente)::numeric, 0),
+    COALESCE((p.fodecvente)::numeric, 0),
+    COALESCE((p.dcvente)::numeric, 0),
+    COALESCE((p.taxefamilleid)::integer, 0),
+    COALESCE((p.promoactif)::boolean, false),
+    COALESCE((p.remiseduau)::numeric, 0),
+    COALESCE((p.remise_vente)::numeric, 0),
+    COALESCE((p.remise_achat)::numeric, 0),
+    COALESCE((p.ht_achat)::numeric, 0),
+    COALESCE((p.ttc_achat)::numeric, 0),
+    COALESCE((p.tvaachat)::numeric, 0),
+    COALESCE((p.fodecachat)::numeric, 0),
+    COALESCE((p.dcachat)::numeric, 0),
+    COALESCE((p.declinaison)::boolean, false),
+    (p.codepromoid)::integer,
+    (p.datepremption)::timestamp without time zone,
+    (p.datedebutremise)::timestamp without time zone,
+    (p.datefinremise)::timestamp without time zone,
+    COALESCE((p.isfidelite)::boolean, false),
+    COALESCE((p.ispack)::boolean, false),
+    (p.tarifid)::integer,
+    (tf.libelle)::text,
+    COALESCE((p.remise_max)::numeric, 0),
+    COALESCE((p.familleid)::integer, 0),
+    (f.famillelibelle)::text,
+    COALESCE((p.sousfamilleid)::integer, 0),
+    (sf.sousfamillelibelle)::text,
+    (p.categoryid)::integer,
+    (c1.categorylibelle)::text,
+    (p.category2id)::integer,
+    (c2.category2libelle)::text,
+    (p.category3id)::integer,
+    (c3.category3libelle)::text,
+    (p.category4id)::integer,
+    (c4.category4libelle)::text,
+    (p.fournisseurid)::bigint,
+    (fr.nom)::text,
+    (p.uniteid)::integer,
+    (u.unitevente)::text,
+    (u.uniteachat)::text,
+    (u.unitestockage)::text,
+    COALESCE((p.isvente)::boolean, false),
+    COALESCE((p.isachat)::boolean, false),
+    COALESCE((p.isstock)::boolean, false),
+    (p.groupeid)::integer,
+    COALESCE((st.qtestock)::numeric, 0),
+    (st.siteid)::integer,
+    COALESCE((p2.ordree)::integer, 0),
+    COALESCE((p2.produit2id)::bigint, 0),
+    COALESCE((p2.tailleid)::integer, 0),
+    (ta.taillelibelle)::text,
+    COALESCE((p2.couleurid)::integer, 0),
+    (co.couleurlibelle)::text,
+    (co.couleurcode)::text,
+    NULL::text,
+    COALESCE((st.entreeencour)::numeric, 0)
+FROM produit2s p2
+    JOIN produits p ON p.produitid = p2.produitid
+    LEFT JOIN tailles ta ON ta.tailleid = p2.tailleid
+    LEFT JOIN couleurs co ON co.couleurid = p2.couleurid
+    LEFT JOIN LATERAL (SELECT s.qtestock, s.siteid, s.entreeencour FROM stocks s WHERE s.produit2id = p2.produit2id
+                       AND s.siteid = p_siteid ORDER BY s.stockid LIMIT 1) st ON true
+    LEFT JOIN familles f ON f.familleid = p.familleid
+    LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid
+    LEFT JOIN categories c1 ON c1.categoryid = p.categoryid
+    LEFT JOIN categories2 c2 ON c2.category2id = p.category2id
+    LEFT JOIN categories3 c3 ON c3.category3id = p.category3id
+    LEFT JOIN categories4 c4 ON c4.category4id = p.category4id
+    LEFT JOIN fournisseurs fr ON fr.fournisseurid = p.fournisseurid
+    LEFT JOIN unites u ON u.uniteid = p.uniteid
+    LEFT JOIN tarifs tf ON tf.tarifid = p.tarifid
+WHERE p.produitid = p_produitid OR upper(p.reference) = p_reference
+$$;
+
+-- ---------------------------------------------------------------------------------------------------
+-- getstockbydateid(produitid, [produit2id,] siteid, date): the stock of a product at a site before a
+-- date, with the usestockdepart setting (inventaireViewModel.3.cs getstockactuel: the stock a count
+-- line records when it is scanned; editmultiple.5.xaml.cs getstockactuel). It is the stock of
+-- 05-stock.sql's rules (galvalia_stock_quantity) counting only the movements dated before the date,
+-- as the callers' own sum does without the setting. The variant form is called in size/colour mode
+-- (Istaillecouleur): a variant above 0 gives that variant's stock; 0 (a count line without a
+-- variant), like the form without a variant, gives the product's with all its variants, as the
+-- callers' sum reads "produit2id > 0 ? x.produit2id == produit2id : true".
+-- ---------------------------------------------------------------------------------------------------
+CREATE FUNCTION getstockbydateid(p_produitid bigint, p_produit2id bigint, p_siteid integer,
+                                 p_date timestamp without time zone) RETURNS numeric
+LANGUAGE sql STABLE AS $$
+    SELECT COALESCE(sum(galvalia_stock_quantity(p_siteid, p_produitid, v.produit2id, p_date)), 0)
+    FROM (SELECT p_produit2id AS produit2id WHERE p_produit2id > 0
+          UNION ALL SELECT NULL WHERE NOT p_produit2id > 0
+          UNION ALL SELECT produit2id FROM produit2s WHERE produitid = p_produitid AND NOT p_produit2id > 0) v
+$$;
+
+CREATE FUNCTION getstockbydateid(p_produitid bigint, p_siteid integer, p_date timestamp without time zone)
+RETURNS numeric
+LANGUAGE sql STABLE AS $$
+    SELECT getstockbydateid(p_produitid, 0, p_siteid, p_date)
+$$;
