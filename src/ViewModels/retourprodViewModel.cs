@@ -175,7 +175,7 @@ namespace Galvalia.ViewModels
                 if (obj != null && mygrid == null)
                 {
                     mygrid = (GridControl)obj;
-                    Affectcolumns(mygrid, this.Myviewid, "facturesnonregleesView");
+                    Affectcolumns(mygrid, this.Myviewid, "retourprodView");
                 }
             }
             catch (Exception ex)

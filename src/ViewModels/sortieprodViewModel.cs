@@ -101,9 +101,7 @@ namespace Galvalia.ViewModels
                 if (obj != null && mygrid == null)
                 {
                     mygrid = (GridControl)obj;
-                    // The layout is looked up under "facturesnonregleesView", while the layouts
-                    // listed and seeded on this screen use "sortieprodView".
-                    Affectcolumns(mygrid, Myviewid, "facturesnonregleesView");
+                    Affectcolumns(mygrid, Myviewid, "sortieprodView");
 
                 }
             }

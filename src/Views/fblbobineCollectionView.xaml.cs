@@ -39,7 +39,7 @@ namespace Galvalia.Views
             {
                 // Printing needs the view model; with any other DataContext the click does
                 // nothing.
-                fblCollectionViewModel d = this.DataContext as fblCollectionViewModel;
+                fblbobineCollectionViewModel d = this.DataContext as fblbobineCollectionViewModel;
                 if (d == null)
                     return;
 
@@ -57,7 +57,7 @@ namespace Galvalia.Views
             try
             {
               
-                fblCollectionViewModel d = this.DataContext as fblCollectionViewModel;
+                fblbobineCollectionViewModel d = this.DataContext as fblbobineCollectionViewModel;
                 if (d == null)
                     return;
 

@@ -540,6 +540,7 @@ namespace Galvalia.Views
 
                         }
                         listview = mydbinit.GetListMasterview(nameof(stocktcCollectionView), mycontext);
+                        if (listview.Any()) iddefaultview = listview.FirstOrDefault().masterviewid;
                     }
                 }
                 Affectcolumns(iddefaultview, nameof(stocktcCollectionView));
