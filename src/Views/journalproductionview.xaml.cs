@@ -36,9 +36,8 @@ namespace Galvalia.Views
             try
             {
                 var context = this.DataContext as journalproductionViewModel;
-                // The bound row object is passed to the view model, which decides how to show the
-                // product's details.
-                context.AfficherDetailProduit(e.RowData);
+                // The view model reads a product id, so the row's produitid is passed.
+                context.AfficherDetailProduit(((Galvalia.Model.journalproduit)e.RowData).produitid);
             }
             catch (Exception ex) { DXMessageBox.Show(ex.Message); }
         }

@@ -30,5 +30,14 @@ namespace Galvalia.Views
         {
 
         }
+
+        /// <summary>
+        /// The list shares its layout name with the PF formulas, so its tab is closed by its own
+        /// menu id.
+        /// </summary>
+        private void btclose_Click(object sender, RoutedEventArgs e)
+        {
+            Galvalia.ViewModels.DevAVDbViewModel.DefaultMenu.RemoveByid("nomenclaturesfCollectionView");
+        }
     }
 }

@@ -246,16 +246,18 @@ namespace Galvalia.Views
             var barre = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new Thickness(5) };
 
             mydatedebut = new DateEdit { Width = 120, Margin = new Thickness(2) };
+            mydatedebut.SetBinding(BaseEdit.EditValueProperty, new System.Windows.Data.Binding("datedebut") { Source = this, Mode = System.Windows.Data.BindingMode.TwoWay });
             barre.Children.Add(mydatedebut);
 
             mydatefin = new DateEdit { Width = 120, Margin = new Thickness(2) };
+            mydatefin.SetBinding(BaseEdit.EditValueProperty, new System.Windows.Data.Binding("datefin") { Source = this, Mode = System.Windows.Data.BindingMode.TwoWay });
             barre.Children.Add(mydatefin);
 
-            comboindicateur = new ComboBoxEdit { Width = 150 };
+            comboindicateur = new ComboBoxEdit { Width = 150, DisplayMember = "libelle", ItemsSource = indicateurs };
             lbgroupe = new DevExpress.Xpf.LayoutControl.LayoutItem { Content = comboindicateur, Margin = new Thickness(2) };
             barre.Children.Add(lbgroupe);
 
-            comboindicateur2 = new ComboBoxEdit { Width = 150 };
+            comboindicateur2 = new ComboBoxEdit { Width = 150, DisplayMember = "libelle", ItemsSource = indicateur2s };
             lbgroupe2 = new DevExpress.Xpf.LayoutControl.LayoutItem { Content = comboindicateur2, Margin = new Thickness(2) };
             barre.Children.Add(lbgroupe2);
 

@@ -56,14 +56,15 @@ namespace Galvalia.Views
             try
             {
 
-                this.InitializeComponent();
-                this.DataContext = this;
                 // The default range starts five days back at midnight. For example, run at any
-                // time on the 10th, it starts at 00:00 on the 5th.
+                // time on the 10th, it starts at 00:00 on the 5th. The dates are set before the
+                // editors are built, so their bindings show them.
                 datedebut = DateTime.Now.Date.AddDays(-5);
                 // The end is 23:59:00 today, not 23:59:59, so records stamped in the last minute
                 // of the day fall outside a range that compares with <= datefin.
                 datefin = DateTime.Now.Date.AddHours(23).AddMinutes(59);
+                this.InitializeComponent();
+                this.DataContext = this;
 
             }
             catch (Exception)
