@@ -2109,7 +2109,7 @@ namespace Galvalia.ViewModels
                         var vm = new cblplanning();
                         vm.ShowDialog();
                     }
-                    else if (module.libelle == "defaultconfigView")
+                    else if (module.libelle == "defaultConfigView")
                     {
                         Mouse.OverrideCursor = null;
                         var vm = new defaultconfigView();

@@ -156,7 +156,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                DevAVDbViewModel.DefaultMenu.RemoveByid("clientfamilleCollectionView");
+                DevAVDbViewModel.DefaultMenu.RemoveByid(DevAVDbViewModel.DefaultMenu.TabItems.FirstOrDefault(x => (x.Content as System.Windows.FrameworkElement)?.DataContext == this)?.ID);
             }
 
             catch (Exception ex)

@@ -118,9 +118,9 @@ namespace Galvalia.ViewModels {
 			
 			try {
 				base.UpdateSelectedEntity();
-				// Calls the base version directly, so the override below that fills
-				// Selectedcouleur and TileEdit does not run from here.
-				base.OnSelectedEntityChanged();
+				// Runs the override, which fills Selectedcouleur and TileEdit (a blank colour
+				// when nothing is selected).
+				OnSelectedEntityChanged();
 
 			} catch (Exception) {
 

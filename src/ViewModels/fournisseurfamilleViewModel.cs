@@ -201,7 +201,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                DevAVDbViewModel.DefaultMenu.RemoveByid("fournisseurfamilleCollectionView");
+                DevAVDbViewModel.DefaultMenu.RemoveByid(DevAVDbViewModel.DefaultMenu.TabItems.FirstOrDefault(x => (x.Content as System.Windows.FrameworkElement)?.DataContext == this)?.ID);
             }
             catch (Exception)
             {

@@ -103,7 +103,9 @@ namespace Galvalia.Views
         {
             try
             {
-              
+                // The view model's delete asks for confirmation and removes the grid's current row.
+                new employeeViewModel() { MyCurrentItem = griddet.CurrentItem as employee }.Deleteemployee(null);
+                remplir_det();
             }
             catch (Exception ex)
             {

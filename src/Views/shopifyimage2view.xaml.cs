@@ -694,11 +694,12 @@ namespace Galvalia.Views
                 client.DefaultRequestHeaders.Add("X-Shopify-Access-Token", accessToken);
 
                 // Images are sent one per request, colour by colour, in the order they appear in
-                // each colour's list.
-                foreach (var color in ProductColors)
+                // each colour's gallery (the pictures added by the add button or by a drop).
+                int sent = 0;
+                foreach (var color in Galleries)
                 {
 
-                    var images = color.Images;
+                    var images = color.ImagesPaths.Select(p => new ImageItem { Path = p });
                     foreach (var img in images)
                     {
                         // The file is read in full, though only its public URL is sent in the
@@ -747,14 +748,19 @@ namespace Galvalia.Views
                         });
 
                         var content = new StringContent(jsonBody, Encoding.UTF8, "application/json");
-                        // The response is read but not checked, so media errors returned by the
-                        // shop do not stop the loop or the success message.
+                        // An HTTP error or a media error returned by the shop stops the loop and is
+                        // shown by the catch below instead of the success message.
                         var res = await client.PostAsync(shopUrl, content);
                         var response = await res.Content.ReadAsStringAsync();
+                        res.EnsureSuccessStatusCode();
+                        var media = JObject.Parse(response)["data"]?["productCreateMedia"];
+                        if (media?.Type != JTokenType.Object || media["mediaUserErrors"]?.HasValues == true) throw new Exception(response);
+                        sent++;
                     }
                 }
 
-                // Shown once the loop finishes, whether or not each request succeeded.
+                // Shown once every image has been accepted, and only when at least one was sent.
+                if (sent == 0) { MessageBox.Show("Aucune image à envoyer", "Shopify", MessageBoxButton.OK, MessageBoxImage.Warning); return; }
                 MessageBox.Show("Toutes les images ont été envoyées avec succès", "Shopify", MessageBoxButton.OK, MessageBoxImage.Information);
             }
             catch (Exception ex)

@@ -93,13 +93,13 @@ namespace Galvalia.Views
             try
             {
                 // As a window child, close the window. Otherwise the view lives in the main menu
-                // and is removed by its id "siteView".
+                // and its own tab is removed ("siteView" or "siteCollectionView").
                 if (this.Parent is Window)
                 {
                     (this.Parent as Window)?.Close();
                 }
                 else
-                    ViewModels.DevAVDbViewModel.DefaultMenu.RemoveByid("siteView");
+                    ViewModels.DevAVDbViewModel.DefaultMenu.RemoveByid(ViewModels.DevAVDbViewModel.DefaultMenu.TabItems.FirstOrDefault(x => x.Content == this)?.ID);
             }
             catch (Exception )
             {

@@ -50,8 +50,9 @@ namespace LorraFen.Views
               
             
                  // The frame starts on Pageconfig2, which becomes the first journal entry. A
-                 // failure here leaves the frame empty.
-                 frame.Navigate(new Pageconfig2());
+                 // failure here leaves the frame empty. A page in a frame does not inherit the
+                 // window's DataContext, so the settings view model is handed to it.
+                 frame.Navigate(new Pageconfig2() { DataContext = DataContext });
             }
             catch (Exception ex)
             {
