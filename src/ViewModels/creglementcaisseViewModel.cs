@@ -1294,7 +1294,7 @@ namespace Galvalia.ViewModels
                 myqte_ticketresto = 0;
                 MymontantU_ticketresto = 0;
                 this.RaisePropertyChanged(x => x.MymontantU_ticketresto);
-                this.RaisePropertyChanged(x => x.myqte_ticketresto);
+                this.RaisePropertyChanged(x => x.Myqte_ticketresto);
 
             }
             catch (Exception ex)
@@ -1677,6 +1677,7 @@ namespace Galvalia.ViewModels
                 LoadEntityByKey(Repository.GetPrimaryKey(Entity));
                 Selectedavoir = null;
                 this.RaisePropertyChanged(x => x.Selectedavoir);
+                Selectedbonachat = null;
                 Showinfocheque = false;
                 this.RaisePropertyChanged(x => x.Showinfocheque);
                 // The mode always reverts to 1 after an attempt, which also hides the cheque,
