@@ -1881,7 +1881,7 @@ namespace Galvalia.ViewModels
                             var vm = new cblplanning();
                             vm.ShowDialog();
                         }
-                        else if (module.libelle == "defaultconfigView")
+                        else if (module.libelle == "defaultConfigView")
                         {
                             var vm = new defaultconfigView();
                             vm.ShowDialog();

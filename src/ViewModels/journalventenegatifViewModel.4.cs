@@ -129,7 +129,7 @@ namespace Galvalia.ViewModels
 
 
         /// <summary>
-        /// Removes the menu entry registered under "journalproduitView" and disposes the context.
+        /// Removes the menu entry registered under "journalventenegatifView" (this screen's tab) and disposes the context.
         /// After this, any getter that reads mycontext will throw, and that exception is swallowed
         /// into a null result.
         /// </summary>
@@ -138,7 +138,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                DevAVDbViewModel.DefaultMenu.RemoveByid("journalproduitView");
+                DevAVDbViewModel.DefaultMenu.RemoveByid("journalventenegatifView");
                 mycontext.Dispose();
             }
             catch (Exception ex)
