@@ -1,10 +1,17 @@
 // Stand-in for DevExpress WPF Grid look-up editors (not served by any registry here): LookUpEdit is the
 // editors' list editor (selection follows EditValue through ValueMember/DisplayMember) whose popup is a grid;
 // the grid of the popup shows the same items and its current item follows the editor's selection. A popup
-// template's PART_GridControl shows the editor's items; a click or Enter on a row picks it.
+// template's PART_GridControl shows the editor's items; a click or Enter on a row picks it. Without a popup template,
+// the drop-down lists the items in columns (each simple-typed property with AutoPopulateColumns, else DisplayMember),
+// with a tick column when several items may be picked.
+using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
 using DevExpress.Xpf.Editors;
 
 namespace DevExpress.Xpf.Grid.LookUp
@@ -72,6 +79,41 @@ namespace DevExpress.Xpf.Grid.LookUp
         }
 
         private GridControl templateGrid;
+
+        /// <summary>The drop-down's list shows the items in columns.</summary>
+        internal override ListBox CreatePopupList() => new ListView { MaxWidth = 900 };
+
+        internal override void PreparePopupList(ListBox list)
+        {
+            if (!(list is ListView listView)) return;
+            list.ItemContainerStyle = null;
+            list.ItemTemplate = null;
+            list.DisplayMemberPath = null;
+            var view = new GridView();
+            if (IsMultiSelect)
+            {
+                var tick = new DataTemplate { VisualTree = CreateTickBox(typeof(ListViewItem)) };
+                view.Columns.Add(new GridViewColumn { CellTemplate = tick, Width = 28 });
+            }
+            foreach (PropertyDescriptor field in PopupFields())
+                view.Columns.Add(new GridViewColumn { Header = field.DisplayName, DisplayMemberBinding = new Binding(field.Name) });
+            if (view.Columns.Count == (IsMultiSelect ? 1 : 0))
+                view.Columns.Add(new GridViewColumn { DisplayMemberBinding = new Binding() });
+            listView.View = view;
+        }
+
+        /// <summary>The columns of the drop-down: the items' simple-typed properties (AutoPopulateColumns), else DisplayMember.</summary>
+        private IEnumerable<PropertyDescriptor> PopupFields()
+        {
+            object first = GetItemsList().FirstOrDefault();
+            if (first == null) return Enumerable.Empty<PropertyDescriptor>();
+            var fields = TypeDescriptor.GetProperties(first).Cast<PropertyDescriptor>();
+            if (!AutoPopulateColumns) return fields.Where(f => f.Name == DisplayMember);
+            return fields.Where(f => IsSimple(Nullable.GetUnderlyingType(f.PropertyType) ?? f.PropertyType));
+        }
+
+        private static bool IsSimple(Type type)
+            => type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan) || type == typeof(Guid);
 
         private void SyncGrid()
         {

@@ -870,7 +870,11 @@ namespace DevExpress.Xpf.Grid
         protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
         {
             if (Column.CellTemplate != null)
-                return new ContentPresenter { Content = new EditGridCellData(presenter.View, Column, dataItem), ContentTemplate = Column.CellTemplate };
+            {
+                var content = new ContentPresenter { Content = new EditGridCellData(presenter.View, Column, dataItem), ContentTemplate = Column.CellTemplate };
+                content.Loaded += (s, e) => BindCellEditor(content);
+                return content;
+            }
             if (dataItem == CollectionView.NewItemPlaceholder || string.IsNullOrEmpty(Column.FieldName)) return new TextBlock();
             if (IsCheck(dataItem))
             {
@@ -893,6 +897,15 @@ namespace DevExpress.Xpf.Grid
             binding.Bindings.Add(new Binding());
             text.SetBinding(TextBlock.TextProperty, binding);
             return text;
+        }
+
+        /// <summary>An editor named PART_Editor in a cell template edits the cell: its EditValue (unless the template sets
+        /// it) is bound two-way to the cell's Value, which goes through the view's editing events.</summary>
+        private static void BindCellEditor(ContentPresenter content)
+        {
+            if (!(content.ContentTemplate?.FindName("PART_Editor", content) is DevExpress.Xpf.Editors.BaseEdit editor)) return;
+            if (editor.ReadLocalValue(DevExpress.Xpf.Editors.BaseEdit.EditValueProperty) != DependencyProperty.UnsetValue) return;
+            editor.SetBinding(DevExpress.Xpf.Editors.BaseEdit.EditValueProperty, new Binding(nameof(EditGridCellData.Value)) { Mode = BindingMode.TwoWay });
         }
 
         /// <summary>The settings' alignment, else numbers to the right.</summary>

@@ -153,6 +153,8 @@ namespace DevExpress.Xpf.LayoutControl
 
         static LayoutItem()
         {
+            // Its own style key: the theme's ContentControl style would replace the template below.
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(LayoutItem), new FrameworkPropertyMetadata(typeof(LayoutItem)));
             TemplateProperty.OverrideMetadata(typeof(LayoutItem), new FrameworkPropertyMetadata(LeftTemplate));
             HorizontalContentAlignmentProperty.OverrideMetadata(typeof(LayoutItem), new FrameworkPropertyMetadata(HorizontalAlignment.Stretch));
             VerticalContentAlignmentProperty.OverrideMetadata(typeof(LayoutItem), new FrameworkPropertyMetadata(VerticalAlignment.Stretch));
@@ -215,6 +217,7 @@ namespace DevExpress.Xpf.LayoutControl
     {
         static Tile()
         {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(Tile), new FrameworkPropertyMetadata(typeof(Tile)));
             var border = new FrameworkElementFactory(typeof(Border));
             border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
             border.SetValue(Border.PaddingProperty, new TemplateBindingExtension(PaddingProperty));

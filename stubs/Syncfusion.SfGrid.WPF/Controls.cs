@@ -1,7 +1,8 @@
 // Stand-in for the Syncfusion WPF editors and containers (Syncfusion.Shared.WPF, Syncfusion.Tools.WPF,
 // Syncfusion.SfInput.WPF, Syncfusion.SfGrid.WPF; paid licence, not served here): each derives from
 // the nearest WPF control and adds the properties and events the program's XAML and code use.
-// No theming; the drop-down button and the colour picker are drawn with plain WPF controls (Presenter.cs).
+// No theming; the drop-down button and the colour picker are drawn with plain WPF controls (Presenter.cs), the
+// auto-complete text box shows its suggestions in a plain drop-down list.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -316,10 +317,95 @@ namespace Syncfusion.Windows.Tools.Controls
 
 namespace Syncfusion.Windows.Controls.Input
 {
-    /// <summary>Text box with auto-complete; Filter decides which suggestions match the typed text.</summary>
+    /// <summary>Text box with auto-complete: while the user types, the items of AutoCompleteSource that match the text
+    /// (Filter decides, else those starting with it) show in a drop-down list under the box; a click on one, or Enter on
+    /// the one chosen with the arrow keys, puts it in Text. Escape or leaving the box closes the list.</summary>
     public class SfTextBoxExt : TextBox
     {
+        public static readonly DependencyProperty AutoCompleteSourceProperty = DependencyProperty.Register(nameof(AutoCompleteSource), typeof(IEnumerable), typeof(SfTextBoxExt), new PropertyMetadata(null));
+
+        private Popup suggestionPopup;
+        private ListBox suggestionList;
+        private bool picking;
+
         public AutoCompleteFilterPredicate<object> Filter { get; set; }
+        public IEnumerable AutoCompleteSource { get => (IEnumerable)GetValue(AutoCompleteSourceProperty); set => SetValue(AutoCompleteSourceProperty, value); }
+
+        protected override void OnTextChanged(TextChangedEventArgs e)
+        {
+            base.OnTextChanged(e);
+            if (picking || !IsKeyboardFocusWithin || AutoCompleteSource == null) return;
+            string text = Text ?? string.Empty;
+            List<object> matches = text.Length == 0 ? new List<object>() : AutoCompleteSource.Cast<object>()
+                .Where(item => Filter != null ? Filter(text, item) : (Convert.ToString(item, CultureInfo.CurrentCulture) ?? string.Empty).StartsWith(text, StringComparison.CurrentCultureIgnoreCase))
+                .ToList();
+            if (matches.Count == 0) { CloseSuggestions(); return; }
+            if (suggestionPopup == null) CreateSuggestionPopup();
+            suggestionList.ItemsSource = matches;
+            suggestionPopup.MinWidth = ActualWidth;
+            suggestionPopup.IsOpen = true;
+        }
+
+        private void CreateSuggestionPopup()
+        {
+            // The list never takes the focus: the user keeps typing in the box.
+            var itemStyle = new Style(typeof(ListBoxItem));
+            itemStyle.Setters.Add(new Setter(FocusableProperty, false));
+            suggestionList = new ListBox { MaxHeight = 240, Focusable = false, ItemContainerStyle = itemStyle };
+            suggestionList.PreviewMouseLeftButtonUp += (s, e) =>
+            {
+                if (ItemsControl.ContainerFromElement(suggestionList, e.OriginalSource as DependencyObject) is ListBoxItem row)
+                    Pick(suggestionList.ItemContainerGenerator.ItemFromContainer(row));
+            };
+            suggestionPopup = new Popup { PlacementTarget = this, Placement = PlacementMode.Bottom, StaysOpen = false, Child = suggestionList };
+        }
+
+        protected override void OnPreviewKeyDown(System.Windows.Input.KeyEventArgs e)
+        {
+            if (suggestionPopup != null && suggestionPopup.IsOpen)
+            {
+                int count = suggestionList.Items.Count;
+                switch (e.Key)
+                {
+                    case System.Windows.Input.Key.Down:
+                    case System.Windows.Input.Key.Up:
+                        suggestionList.SelectedIndex = Math.Max(0, Math.Min(count - 1, suggestionList.SelectedIndex + (e.Key == System.Windows.Input.Key.Down ? 1 : -1)));
+                        suggestionList.ScrollIntoView(suggestionList.SelectedItem);
+                        e.Handled = true;
+                        return;
+                    case System.Windows.Input.Key.Enter when suggestionList.SelectedItem != null:
+                        Pick(suggestionList.SelectedItem);
+                        e.Handled = true;
+                        return;
+                    case System.Windows.Input.Key.Escape:
+                        CloseSuggestions();
+                        e.Handled = true;
+                        return;
+                }
+            }
+            base.OnPreviewKeyDown(e);
+        }
+
+        protected override void OnLostKeyboardFocus(System.Windows.Input.KeyboardFocusChangedEventArgs e)
+        {
+            base.OnLostKeyboardFocus(e);
+            CloseSuggestions();
+        }
+
+        /// <summary>A suggestion taken: it becomes the text (and so reaches a binding of Text).</summary>
+        private void Pick(object item)
+        {
+            picking = true;
+            try { SetCurrentValue(TextProperty, Convert.ToString(item, CultureInfo.CurrentCulture)); }
+            finally { picking = false; }
+            CaretIndex = Text?.Length ?? 0;
+            CloseSuggestions();
+        }
+
+        private void CloseSuggestions()
+        {
+            if (suggestionPopup != null) suggestionPopup.IsOpen = false;
+        }
     }
 
     public delegate bool AutoCompleteFilterPredicate<T>(string search, T item);

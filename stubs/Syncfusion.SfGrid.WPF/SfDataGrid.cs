@@ -128,6 +128,7 @@ namespace Syncfusion.UI.Xaml.Grid
         public event CurrentCellActivatedEventHandler CurrentCellActivated;
         public event CurrentCellBeginEditEventHandler CurrentCellBeginEdit;
         public event EventHandler<CurrentCellEndEditEventArgs> CurrentCellEndEdit;
+        // Raised by a drop-down cell (a combo box column); no grid of the program has one, so nothing raises it.
         public event CurrentCellDropDownSelectionChangedEventHandler CurrentCellDropDownSelectionChanged;
         public event CurrentCellRequestNavigateEventHandler CurrentCellRequestNavigate;
         public event GridDetailsViewExpandingEventHandler DetailsViewExpanding;
@@ -408,14 +409,6 @@ namespace Syncfusion.UI.Xaml.Grid
             accessor.SetValue(CurrentItem, CurrentColumn.MappingName, validating.NewValue);
             CurrentCellEndEdit?.Invoke(this, new CurrentCellEndEditEventArgs(this, CurrentRowColumnIndex()));
             return true;
-        }
-
-        /// <summary>Picks an item in the current cell's drop-down: raises CurrentCellDropDownSelectionChanged, then commits it.</summary>
-        public bool SelectDropDownItem(int selectedIndex, object selectedItem)
-        {
-            if (CurrentItem == null) return false;
-            CurrentCellDropDownSelectionChanged?.Invoke(this, new CurrentCellDropDownSelectionChangedEventArgs(this, CurrentRowColumnIndex(), selectedIndex, selectedItem));
-            return CommitEdit(selectedItem);
         }
 
         /// <summary>Follows the link of the current cell: raises CurrentCellRequestNavigate with the cell's value.</summary>

@@ -1,8 +1,13 @@
 // Stand-in for DevExpress WPF core controls (not served by any registry here): a tab control that keeps the selected
-// tab and raises SelectionChanging/SelectionChanged when it changes; no theming or drawing.
+// tab and raises SelectionChanging/SelectionChanged when it changes. It shows a strip of its tabs' headers (a click on
+// one selects it) beside the selected tab's content, with plain WPF elements and no theming.
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Media;
 
 namespace DevExpress.Xpf.Core
 {
@@ -31,8 +36,34 @@ namespace DevExpress.Xpf.Core
     public delegate void TabControlSelectionChangedEventHandler(object sender, TabControlSelectionChangedEventArgs e);
     public delegate void TabControlSelectionChangingEventHandler(object sender, TabControlSelectionChangingEventArgs e);
 
+    /// <summary>A tab: shows its Header in the tab control's strip (its Content is shown by the tab control while it
+    /// is selected); a click on the header selects it.</summary>
     public class DXTabItem : HeaderedContentControl
     {
+        static DXTabItem()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DXTabItem), new FrameworkPropertyMetadata(typeof(DXTabItem)));
+            var border = new FrameworkElementFactory(typeof(Border), "Bd");
+            border.SetValue(Border.BackgroundProperty, Brushes.Gainsboro);
+            border.SetValue(Border.BorderBrushProperty, Brushes.Gray);
+            border.SetValue(Border.BorderThicknessProperty, new Thickness(1));
+            border.SetValue(Border.PaddingProperty, new Thickness(8, 3, 8, 3));
+            border.SetValue(MarginProperty, new Thickness(0, 0, 2, 2));
+            border.SetValue(MinWidthProperty, 40.0);
+            border.SetValue(MinHeightProperty, 22.0);
+            var header = new FrameworkElementFactory(typeof(ContentPresenter));
+            header.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(HeaderProperty));
+            header.SetValue(ContentPresenter.ContentTemplateProperty, new TemplateBindingExtension(HeaderTemplateProperty));
+            header.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
+            border.AppendChild(header);
+            var template = new ControlTemplate(typeof(DXTabItem)) { VisualTree = border };
+            var selected = new Trigger { Property = IsSelectedProperty, Value = true };
+            selected.Setters.Add(new Setter(Border.BackgroundProperty, Brushes.White, "Bd"));
+            template.Triggers.Add(selected);
+            TemplateProperty.OverrideMetadata(typeof(DXTabItem), new FrameworkPropertyMetadata(template));
+            CursorProperty.OverrideMetadata(typeof(DXTabItem), new FrameworkPropertyMetadata(Cursors.Hand));
+        }
+
         public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register(nameof(IsSelected), typeof(bool), typeof(DXTabItem),
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DXTabItem)d).OnIsSelectedChanged((bool)e.NewValue)));
         public static readonly DependencyProperty AllowHideProperty = DependencyProperty.Register(nameof(AllowHide), typeof(bool?), typeof(DXTabItem), new FrameworkPropertyMetadata(null));
@@ -50,10 +81,65 @@ namespace DevExpress.Xpf.Core
             if (owner == null) return;
             if (selected) owner.SelectTabItem(this);
         }
+
+        /// <summary>A click on the header selects the tab (the tab control may refuse it in SelectionChanging).</summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonDown(e);
+            var owner = Owner;
+            if (owner == null || e.Handled) return;
+            owner.SelectTabItem(this);
+            e.Handled = true;
+        }
+
+        /// <summary>Content set (or changed) while the tab is selected shows at once.</summary>
+        protected override void OnContentChanged(object oldContent, object newContent)
+        {
+            base.OnContentChanged(oldContent, newContent);
+            Owner?.UpdateSelectedContent();
+        }
     }
 
+    /// <summary>A tab control: its items (the tabs) stand in a strip on the TabStripPlacement side, and the selected
+    /// tab's Content (SelectedContent) fills the rest.</summary>
     public class DXTabControl : ItemsControl
     {
+        static DXTabControl()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DXTabControl), new FrameworkPropertyMetadata(typeof(DXTabControl)));
+            var root = new FrameworkElementFactory(typeof(DockPanel));
+            var strip = new FrameworkElementFactory(typeof(ItemsPresenter));
+            strip.SetValue(DockPanel.DockProperty, new TemplateBindingExtension(TabStripPlacementProperty));
+            var border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BorderBrushProperty, Brushes.Gray);
+            border.SetValue(Border.BorderThicknessProperty, new Thickness(1));
+            border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+            border.SetValue(Border.PaddingProperty, new TemplateBindingExtension(PaddingProperty));
+            var content = new FrameworkElementFactory(typeof(ContentPresenter));
+            content.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(SelectedContentProperty));
+            border.AppendChild(content);
+            root.AppendChild(strip);
+            root.AppendChild(border);
+            TemplateProperty.OverrideMetadata(typeof(DXTabControl), new FrameworkPropertyMetadata(new ControlTemplate(typeof(DXTabControl)) { VisualTree = root }));
+            var panel = new FrameworkElementFactory(typeof(WrapPanel));
+            panel.SetBinding(WrapPanel.OrientationProperty, new Binding(nameof(TabStripPlacement))
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(DXTabControl), 1),
+                Converter = new StripOrientationConverter(),
+            });
+            ItemsPanelProperty.OverrideMetadata(typeof(DXTabControl), new FrameworkPropertyMetadata(new ItemsPanelTemplate(panel)));
+        }
+
+        /// <summary>Tabs stand in a row above or below the content, in a column beside it.</summary>
+        private sealed class StripOrientationConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+                => value is Dock dock && (dock == Dock.Left || dock == Dock.Right) ? Orientation.Vertical : Orientation.Horizontal;
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+        }
+
+        static readonly DependencyPropertyKey SelectedContentPropertyKey = DependencyProperty.RegisterReadOnly(nameof(SelectedContent), typeof(object), typeof(DXTabControl), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty SelectedContentProperty = SelectedContentPropertyKey.DependencyProperty;
         public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register(nameof(SelectedIndex), typeof(int), typeof(DXTabControl),
             new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DXTabControl)d).OnSelectedIndexChanged((int)e.OldValue, (int)e.NewValue)));
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(DXTabControl),
@@ -80,6 +166,8 @@ namespace DevExpress.Xpf.Core
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public Dock TabStripPlacement { get => (Dock)GetValue(TabStripPlacementProperty); set => SetValue(TabStripPlacementProperty, value); }
+        /// <summary>What the control shows below its strip: the selected tab's Content.</summary>
+        public object SelectedContent => GetValue(SelectedContentProperty);
         public DXTabItem SelectedContainer => SelectedIndex >= 0 ? ItemContainerGenerator.ContainerFromIndex(SelectedIndex) as DXTabItem ?? SelectedItem as DXTabItem : null;
 
         public event TabControlSelectionChangedEventHandler SelectionChanged { add => AddHandler(SelectionChangedEvent, value); remove => RemoveHandler(SelectionChangedEvent, value); }
@@ -121,6 +209,14 @@ namespace DevExpress.Xpf.Core
                 }
             }
             finally { changing = was; }
+            UpdateSelectedContent();
+        }
+
+        internal void UpdateSelectedContent()
+        {
+            int index = SelectedIndex;
+            object item = index >= 0 && index < Items.Count ? Items[index] : null;
+            SetValue(SelectedContentPropertyKey, item is DXTabItem tab ? tab.Content : item);
         }
 
         void OnSelectedItemChanged(object item)

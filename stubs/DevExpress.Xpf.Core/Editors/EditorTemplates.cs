@@ -473,13 +473,51 @@ namespace DevExpress.Xpf.Editors
         internal override FrameworkElement CreatePopupContent()
         {
             if (PopupContentTemplate != null) return base.CreatePopupContent();
-            popupList = new ListBox { MaxHeight = double.IsInfinity(PopupMaxHeight) ? 320 : PopupMaxHeight, BorderThickness = new Thickness(0) };
+            popupList = CreatePopupList();
+            popupList.MaxHeight = double.IsInfinity(PopupMaxHeight) ? 320 : PopupMaxHeight;
+            popupList.BorderThickness = new Thickness(0);
             popupList.SelectionChanged += OnPopupListSelectionChanged;
             popupList.PreviewMouseLeftButtonUp += (s, e) =>
             {
                 if (!IsMultiSelect && ItemsControl.ContainerFromElement(popupList, e.OriginalSource as DependencyObject) is ListBoxItem) ClosePopup();
             };
             return popupList;
+        }
+
+        /// <summary>The list of the drop-down (a derived editor may show its items in columns).</summary>
+        internal virtual ListBox CreatePopupList() => new ListBox();
+
+        /// <summary>Lets a derived editor lay out how the drop-down's list shows its items.</summary>
+        internal virtual void PreparePopupList(ListBox list) { }
+
+        /// <summary>With several picks, each row shows a tick box that follows the row's selection (a click on the row ticks it).</summary>
+        private static readonly Style CheckedItemStyle = CreateCheckedItemStyle();
+
+        private static Style CreateCheckedItemStyle()
+        {
+            var border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+            border.SetValue(Border.PaddingProperty, new Thickness(2, 1, 2, 1));
+            var panel = new FrameworkElementFactory(typeof(DockPanel));
+            panel.AppendChild(CreateTickBox(typeof(ListBoxItem)));
+            panel.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            border.AppendChild(panel);
+            var style = new Style(typeof(ListBoxItem));
+            style.Setters.Add(new Setter(TemplateProperty, new ControlTemplate(typeof(ListBoxItem)) { VisualTree = border }));
+            style.Setters.Add(new Setter(BackgroundProperty, Brushes.Transparent));
+            return style;
+        }
+
+        /// <summary>A check box showing whether the row (the ListBoxItem or ListViewItem around it) is selected; clicks go to the row.</summary>
+        internal static FrameworkElementFactory CreateTickBox(Type rowType)
+        {
+            var box = new FrameworkElementFactory(typeof(CheckBox));
+            box.SetBinding(ToggleButton.IsCheckedProperty, new Binding(nameof(ListBoxItem.IsSelected)) { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, rowType, 1), Mode = BindingMode.OneWay });
+            box.SetValue(IsHitTestVisibleProperty, false);
+            box.SetValue(FocusableProperty, false);
+            box.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
+            box.SetValue(MarginProperty, new Thickness(0, 0, 4, 0));
+            return box;
         }
 
         internal override void RefreshPopupContent()
@@ -493,6 +531,8 @@ namespace DevExpress.Xpf.Editors
                 if (ItemTemplate != null) popupList.ItemTemplate = ItemTemplate;
                 else popupList.DisplayMemberPath = DisplayMember;
                 popupList.SelectionMode = IsMultiSelect ? SelectionMode.Multiple : SelectionMode.Single;
+                popupList.ItemContainerStyle = IsMultiSelect ? CheckedItemStyle : null;
+                PreparePopupList(popupList);
                 popupList.ItemsSource = GetItemsList();
                 if (IsMultiSelect) foreach (object item in SelectedItems) popupList.SelectedItems.Add(item);
                 else popupList.SelectedItem = SelectedItem;

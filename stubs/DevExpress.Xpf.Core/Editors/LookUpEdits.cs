@@ -126,7 +126,7 @@ namespace DevExpress.Xpf.Editors
         public event RoutedEventHandler SelectedIndexChanged { add => AddHandler(SelectedIndexChangedEvent, value); remove => RemoveHandler(SelectedIndexChangedEvent, value); }
         public event ProcessNewValueEventHandler ProcessNewValue { add => AddHandler(ProcessNewValueEvent, value); remove => RemoveHandler(ProcessNewValueEvent, value); }
 
-        bool IsMultiSelect => StyleSettings?.IsMultiSelect ?? false;
+        internal bool IsMultiSelect => StyleSettings?.IsMultiSelect ?? false;
 
         /// <summary>The list the editor picks from: ItemsSource, or the XAML Items.</summary>
         public IList<object> GetItemsList()
