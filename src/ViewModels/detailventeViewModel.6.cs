@@ -35,7 +35,7 @@ namespace Galvalia.ViewModels
                         }
                     case 1:
                         {
-                            thehandler = ((ISupportParentViewModel)this).ParentViewModel as pcommandeViewModel;
+                            thehandler = ((ISupportParentViewModel)this).ParentViewModel as ccommandeViewModel;
                             break;
                         }
                     case 2:

@@ -200,7 +200,8 @@ namespace DevExpress.Mvvm.ViewModel
         }
 
         /// <summary>
-        /// Saves the unit of work. A store error is shown in a message box and gives false; on success
+        /// Saves the unit of work and reads the entity back by its key (so OnEntityChanged sees the
+        /// saved entity). A store error is shown in a message box and gives false; on success
         /// OnEntitySaved sends the EntityMessage.
         /// </summary>
         protected virtual bool SaveCore()
@@ -216,6 +217,7 @@ namespace DevExpress.Mvvm.ViewModel
                 primaryKey = Repository.GetPrimaryKey(Entity);
                 PrimaryKey = primaryKey;
                 newEntity = null;
+                LoadEntityByKey(primaryKey);
             }
             catch (DbException e)
             {
