@@ -103,10 +103,10 @@ namespace Galvalia.Views
                 }
                 else if (e.Key == Key.F2)
                 {
-                    // F2 prints the current document with the "etat_br" layout and F3 with
+                    // F2 prints the current document with the "etat_cbr" layout and F3 with
                     // "etat_ticket".
                     if (this.DataContext == null) return;
-                    (this.DataContext as cbrViewModel).MyPrint("etat_br");
+                    (this.DataContext as cbrViewModel).MyPrint("etat_cbr");
                 }
                 else if (e.Key == Key.F3)
                 {

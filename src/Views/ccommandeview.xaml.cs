@@ -63,7 +63,7 @@ namespace Galvalia.Views
                 {
                     // F5 saves, and does nothing while no DataContext is set.
                     if (DataContext == null) return;
-                    (DataContext as pcommandeViewModel).Save();
+                    (DataContext as ccommandeViewModel).Save();
                 }
 
 
