@@ -57,6 +57,30 @@ INSERT INTO defaultconfigs (paramintname, paramintvalue, paramlongvalue, typeid,
     ('uniteid', (SELECT min(uniteid) FROM unites), 0, 0, false),
     ('taxefamilleid', (SELECT min(taxefamilleid) FROM taxefamilles), 0, 0, false);
 
+-- the product of a voucher's remainder: when the till uses part of a credit note, the new note for the rest gets
+-- one line for the product labelled "Bon d'achat", with its taxefamilleid (creglementcaisseViewModel.cs:1536-1542;
+-- without it the payment is rolled back); the tax family seeded above (no tax, as the line's tva 0), the code
+-- produit.Getcode gives the first product, every other figure and flag zero
+INSERT INTO produits (produitcode, produitlibelle, groupeid, familleid, sousfamilleid, taxefamilleid, uniteid, typeproduitid,
+                      ht_achat, ht_vente, remise_vente, remise_achat, remise_max, stock_min, pamp, pmarge, pmarque,
+                      coefficient, frais, prix_revient, ttc_achat, ttc_vente, ismasque, isfidelite, isvente, isachat,
+                      isstock, islotachat, islotvente, isserial, ispesable, isbloqueupdate, isbloqueremachat,
+                      isbloqueremvente, declinaison, valstock, periodepamp, equivalentid, datecreation, datemodification,
+                      productiondate, qtestock, tvaachat, tvavente, dcachat, dcvente, fodecachat, fodecvente, cout_revient,
+                      dernachat, ht_vente2, remise_vente2, pmarge2, ttc_vente2, qtecolisage, prixarrondi, datedebutlot,
+                      promoactif, remiseduau, favori, ispack, hideinweb, codesimilaire, webid, isventeweb, qtestockweb,
+                      periodegarantie, tauxperte, tauxrisque)
+VALUES ('1000000001', 'Bon d''achat', (SELECT min(groupeid) FROM groupes), (SELECT min(familleid) FROM familles),
+        (SELECT min(sousfamilleid) FROM sousfamilles), (SELECT min(taxefamilleid) FROM taxefamilles),
+        (SELECT min(uniteid) FROM unites), (SELECT min(typeproduitid) FROM typeproduits),
+        0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, false, false, false, false,
+        false, false, false, false, false, false, false,
+        false, false, 0, 0, 0, CURRENT_DATE, CURRENT_DATE,
+        false, 0, 0, 0, 0, 0, 0, 0, 0,
+        0, 0, 0, 0, 0, 0, false, CURRENT_DATE,
+        false, 0, false, false, false, 0, 0, false, 0,
+        0, 0, 0);
+
 -- Lookup rows whose fixed ids the program's jobs write (constructors, SaveTicket, payments, raw SQL updates)
 -- or look up by id, and that nothing in the program seeds. Only the ids the code uses; labels as the code
 -- shows them where it shows one. Explicit ids into identity columns, then each sequence is moved past them.

@@ -37,9 +37,9 @@ namespace Galvalia.Views
                 if (tabControl.SelectedIndex < 0)
                     return;
                 var vm = DataContext as Galvalia.ViewModels.favoirViewModel;
-                // The selected tab position is passed on as is, so the order of the tabs in the
-                // XAML decides what the view model edits.
-                if (vm != null) vm.EditOrder(tabControl.SelectedIndex);
+                // The selected tab's Tag is the number the view model gives that tab; a tab
+                // without one opens nothing.
+                if (vm != null) vm.EditOrder((tabControl.SelectedItem as FrameworkElement)?.Tag);
             }
             catch (Exception ex) { }
         }

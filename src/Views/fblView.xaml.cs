@@ -39,8 +39,8 @@ namespace Galvalia.Views
         }
 
         /// <summary>
-        /// Forwards the tab index to EditOrder. An index of -1, meaning no tab is selected, is
-        /// ignored.
+        /// Forwards the selected tab's Tag (the number the view model gives that tab) to EditOrder.
+        /// An index of -1, meaning no tab is selected, is ignored.
         /// </summary>
         private void TabControl_SelectionChanged(object sender, TabControlSelectionChangedEventArgs e)
         {
@@ -53,7 +53,7 @@ namespace Galvalia.Views
                 }
                 if (MyDataContext != null)
                 {
-                    MyDataContext.EditOrder(tabControl.SelectedIndex);
+                    MyDataContext.EditOrder((tabControl.SelectedItem as FrameworkElement)?.Tag);
                 }
             }
             catch (Exception e1)

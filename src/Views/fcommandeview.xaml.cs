@@ -38,9 +38,9 @@ namespace Galvalia.Views
                 var dc = DataContext as fcommandeViewModel;
                 if (dc != null)
                 {
-                    // The selected tab's index goes to the view model, so reordering the tabs in
-                    // XAML changes which index each one sends.
-                    dc.EditOrder(tabControl.SelectedIndex);
+                    // The selected tab's Tag is the number the view model gives that tab; a tab
+                    // without one opens nothing.
+                    dc.EditOrder((tabControl.SelectedItem as FrameworkElement)?.Tag);
                 }
             }
             catch (Exception ex) { }
