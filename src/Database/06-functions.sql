@@ -8,8 +8,9 @@
 -- ---------------------------------------------------------------------------------------------------
 -- getstock(siteid): the products with their stock at one site, read into vproduitstock (the till's
 -- product list ListProduitsCaisseBG.xaml.cs remplirprod and LookupProduits, produitfavoriview.xaml.cs,
--- produitshowView.xaml.cs). The rows of vproduitstocks (02-views.sql), each product once with the
--- stocks row of that site (produit2id null), plus the other columns the callers select. A product with
+-- produitshowView.xaml.cs). The rows of vproduitstocks (02-views.sql), each product once (the view
+-- repeats it for each of its stocks rows) with the stocks row of that site (produit2id null), plus the
+-- other columns the callers select, from produits and unites. A product with
 -- no stocks row there has qtestock 0 and siteid 0, as in the view: the callers keep the rows of their
 -- site or of site 0.
 -- ---------------------------------------------------------------------------------------------------
@@ -29,82 +30,22 @@ RETURNS TABLE (produitid bigint, barcode2 text, reference text, produitlibelle t
                groupeid integer, groupelibelle text, qtestock numeric, siteid integer, stockinducator text,
                entreeencour numeric, cout_revient numeric, prix_revient numeric, dernachat numeric)
 LANGUAGE sql STABLE AS $$
-SELECT
-    COALESCE((p.produitid)::bigint, 0),
-    (p.barcode2)::text,
-    (p.reference)::text,
-    (p.produitlibelle)::text,
-    (p.produitlibellecourt)::text,
-    (p.produitcode)::text,
-    COALESCE((p.typeproduitid)::integer, 0),
-    COALESCE((p.ht_vente)::numeric, 0),
-    COALESCE((p.ttc_vente)::numeric, 0),
-    COALESCE((p.tvavente)::numeric, 0),
-    COALESCE((p.fodecvente)::numeric, 0),
-    COALESCE((p.dcvente)::numeric, 0),
-    COALESCE((p.taxefamilleid)::integer, 0),
-    COALESCE((p.promoactif)::boolean, false),
-    COALESCE((p.remiseduau)::numeric, 0),
-    COALESCE((p.remise_vente)::numeric, 0),
-    COALESCE((p.remise_achat)::numeric, 0),
-    COALESCE((p.ht_achat)::numeric, 0),
-    COALESCE((p.ttc_achat)::numeric, 0),
-    COALESCE((p.tvaachat)::numeric, 0),
-    COALESCE((p.fodecachat)::numeric, 0),
-    COALESCE((p.dcachat)::numeric, 0),
-    COALESCE((p.declinaison)::boolean, false),
-    (p.codepromoid)::integer,
-    (p.datepremption)::timestamp without time zone,
-    (p.datedebutremise)::timestamp without time zone,
-    (p.datefinremise)::timestamp without time zone,
-    COALESCE((p.isfidelite)::boolean, false),
-    COALESCE((p.ispack)::boolean, false),
-    (p.tarifid)::integer,
-    (tf.libelle)::text,
-    COALESCE((p.remise_max)::numeric, 0),
-    COALESCE((p.familleid)::integer, 0),
-    (f.famillelibelle)::text,
-    COALESCE((p.sousfamilleid)::integer, 0),
-    (sf.sousfamillelibelle)::text,
-    (p.categoryid)::integer,
-    (c1.categorylibelle)::text,
-    (p.category2id)::integer,
-    (c2.category2libelle)::text,
-    (p.category3id)::integer,
-    (c3.category3libelle)::text,
-    (p.category4id)::integer,
-    (c4.category4libelle)::text,
-    (p.fournisseurid)::bigint,
-    (fr.nom)::text,
-    (p.uniteid)::integer,
-    (u.unitevente)::text,
-    (u.uniteachat)::text,
-    (u.unitestockage)::text,
-    COALESCE((p.isvente)::boolean, false),
-    COALESCE((p.isachat)::boolean, false),
-    COALESCE((p.isstock)::boolean, false),
-    (p.groupeid)::integer,
-    (g.groupelibelle)::text,
-    COALESCE((st.qtestock)::numeric, 0),
-    COALESCE((st.siteid)::integer, 0),
-    NULL::text,
-    COALESCE((st.entreeencour)::numeric, 0),
-    COALESCE((p.cout_revient)::numeric, 0),
-    COALESCE((p.prix_revient)::numeric, 0),
-    COALESCE((p.dernachat)::numeric, 0)
-FROM produits p
+SELECT v.produitid, v.barcode2, v.reference, v.produitlibelle, v.produitlibellecourt, v.produitcode, v.typeproduitid,
+    v.ht_vente, v.ttc_vente, v.tvavente, v.fodecvente, v.dcvente, v.taxefamilleid, v.promoactif, v.remiseduau,
+    v.remise_vente, v.remise_achat, v.ht_achat, v.ttc_achat, v.tvaachat, v.fodecachat, v.dcachat, v.declinaison,
+    (p.codepromoid)::integer, (p.datepremption)::timestamp without time zone, v.datedebutremise, v.datefinremise,
+    v.isfidelite, COALESCE((p.ispack)::boolean, false), (p.tarifid)::integer, v.tarif, v.remise_max, v.familleid,
+    v.famillelibelle, v.sousfamilleid, v.sousfamillelibelle, v.categoryid, v.categorylibelle, v.category2id,
+    v.category2libelle, v.category3id, v.category3libelle, v.category4id, v.category4libelle, v.fournisseurid,
+    v.fournisseur, (p.uniteid)::integer, v.unitevente, (u.uniteachat)::text, (u.unitestockage)::text, v.isvente,
+    v.isachat, v.isstock, v.groupeid, v.groupelibelle, COALESCE((st.qtestock)::numeric, 0),
+    COALESCE((st.siteid)::integer, 0), NULL::text, COALESCE((st.entreeencour)::numeric, 0), v.cout_revient,
+    v.prix_revient, v.dernachat
+FROM (SELECT DISTINCT ON (produitid) * FROM vproduitstocks ORDER BY produitid) v
+    JOIN produits p ON p.produitid = v.produitid
+    LEFT JOIN unites u ON u.uniteid = p.uniteid
     LEFT JOIN LATERAL (SELECT s.qtestock, s.siteid, s.entreeencour FROM stocks s WHERE s.produitid = p.produitid
                        AND s.siteid = p_siteid AND s.produit2id IS NULL ORDER BY s.stockid LIMIT 1) st ON true
-    LEFT JOIN familles f ON f.familleid = p.familleid
-    LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid
-    LEFT JOIN categories c1 ON c1.categoryid = p.categoryid
-    LEFT JOIN categories2 c2 ON c2.category2id = p.category2id
-    LEFT JOIN categories3 c3 ON c3.category3id = p.category3id
-    LEFT JOIN categories4 c4 ON c4.category4id = p.category4id
-    LEFT JOIN fournisseurs fr ON fr.fournisseurid = p.fournisseurid
-    LEFT JOIN unites u ON u.uniteid = p.uniteid
-    LEFT JOIN tarifs tf ON tf.tarifid = p.tarifid
-    LEFT JOIN groupes g ON g.groupeid = p.groupeid
 $$;
 
 -- ---------------------------------------------------------------------------------------------------
@@ -113,8 +54,8 @@ $$;
 -- (ListProduitsCaisse.xaml.cs remplirprod2). The reference is the product's, upper-cased, or null
 -- when it has none: the variants of every product of that reference are offered (setproduct2 looks a
 -- chosen variant's own product up in the list, which may be another than the one picked), otherwise
--- the product's own. The rows of vproduit2stocks (02-views.sql) with the stocks row of that site,
--- plus the other columns the caller selects.
+-- the product's own. The rows of vproduit2stocks (02-views.sql), each variant once with the stocks row
+-- of that site, plus the other columns the caller selects, from produits and unites.
 -- ---------------------------------------------------------------------------------------------------
 CREATE FUNCTION getstockprolongee(p_siteid integer, p_produitid bigint, p_reference text)
 RETURNS TABLE (produitid bigint, produit2code text, barcode2 text, reference text, produitlibelle text,
@@ -133,88 +74,23 @@ RETURNS TABLE (produitid bigint, produit2code text, barcode2 text, reference tex
                tailleid integer, taillelibelle text, couleurid integer, couleurlibelle text, couleurcode text,
                stockinducator text, entreeencour numeric)
 LANGUAGE sql STABLE AS $$
-SELECT
-    COALESCE((p.produitid)::bigint, 0),
-    (p2.produit2code)::text,
-    (p2.barcode2)::text,
-    (p.reference)::text,
-    (p.produitlibelle)::text,
-    (p.produitlibellecourt)::text,
-    (p.produitcode)::text,
-    COALESCE((p.ht_vente)::numeric, 0),
-    COALESCE((p.ttc_vente)::numeric, 0),
-    COALESCE((p.tvavente)::numeric, 0),
-    COALESCE((p.fodecvente)::numeric, 0),
-    COALESCE((p.dcvente)::numeric, 0),
-    COALESCE((p.taxefamilleid)::integer, 0),
-    COALESCE((p.promoactif)::boolean, false),
-    COALESCE((p.remiseduau)::numeric, 0),
-    COALESCE((p.remise_vente)::numeric, 0),
-    COALESCE((p.remise_achat)::numeric, 0),
-    COALESCE((p.ht_achat)::numeric, 0),
-    COALESCE((p.ttc_achat)::numeric, 0),
-    COALESCE((p.tvaachat)::numeric, 0),
-    COALESCE((p.fodecachat)::numeric, 0),
-    COALESCE((p.dcachat)::numeric, 0),
-    COALESCE((p.declinaison)::boolean, false),
-    (p.codepromoid)::integer,
-    (p.datepremption)::timestamp without time zone,
-    (p.datedebutremise)::timestamp without time zone,
-    (p.datefinremise)::timestamp without time zone,
-    COALESCE((p.isfidelite)::boolean, false),
-    COALESCE((p.ispack)::boolean, false),
-    (p.tarifid)::integer,
-    (tf.libelle)::text,
-    COALESCE((p.remise_max)::numeric, 0),
-    COALESCE((p.familleid)::integer, 0),
-    (f.famillelibelle)::text,
-    COALESCE((p.sousfamilleid)::integer, 0),
-    (sf.sousfamillelibelle)::text,
-    (p.categoryid)::integer,
-    (c1.categorylibelle)::text,
-    (p.category2id)::integer,
-    (c2.category2libelle)::text,
-    (p.category3id)::integer,
-    (c3.category3libelle)::text,
-    (p.category4id)::integer,
-    (c4.category4libelle)::text,
-    (p.fournisseurid)::bigint,
-    (fr.nom)::text,
-    (p.uniteid)::integer,
-    (u.unitevente)::text,
-    (u.uniteachat)::text,
-    (u.unitestockage)::text,
-    COALESCE((p.isvente)::boolean, false),
-    COALESCE((p.isachat)::boolean, false),
-    COALESCE((p.isstock)::boolean, false),
-    (p.groupeid)::integer,
-    COALESCE((st.qtestock)::numeric, 0),
-    (st.siteid)::integer,
-    COALESCE((p2.ordree)::integer, 0),
-    COALESCE((p2.produit2id)::bigint, 0),
-    COALESCE((p2.tailleid)::integer, 0),
-    (ta.taillelibelle)::text,
-    COALESCE((p2.couleurid)::integer, 0),
-    (co.couleurlibelle)::text,
-    (co.couleurcode)::text,
-    NULL::text,
+SELECT v.produitid, v.produit2code, v.barcode2, v.reference, v.produitlibelle, v.produitlibellecourt, v.produitcode,
+    v.ht_vente, v.ttc_vente, v.tvavente, v.fodecvente, v.dcvente, v.taxefamilleid, v.promoactif, v.remiseduau,
+    v.remise_vente, v.remise_achat, v.ht_achat, v.ttc_achat, v.tvaachat, v.fodecachat, v.dcachat, v.declinaison,
+    (p.codepromoid)::integer, (p.datepremption)::timestamp without time zone, v.datedebutremise, v.datefinremise,
+    v.isfidelite, COALESCE((p.ispack)::boolean, false), (p.tarifid)::integer, v.tarif, v.remise_max, v.familleid,
+    v.famillelibelle, v.sousfamilleid, v.sousfamillelibelle, v.categoryid, v.categorylibelle, v.category2id,
+    v.category2libelle, v.category3id, v.category3libelle, v.category4id, v.category4libelle, v.fournisseurid,
+    v.fournisseur, (p.uniteid)::integer, v.unitevente, (u.uniteachat)::text, (u.unitestockage)::text, v.isvente,
+    v.isachat, v.isstock, v.groupeid, COALESCE((st.qtestock)::numeric, 0), (st.siteid)::integer, v.ordree,
+    v.produit2id, v.tailleid, v.taillelibelle, v.couleurid, v.couleurlibelle, v.couleurcode, v.stockinducator,
     COALESCE((st.entreeencour)::numeric, 0)
-FROM produit2s p2
-    JOIN produits p ON p.produitid = p2.produitid
-    LEFT JOIN tailles ta ON ta.tailleid = p2.tailleid
-    LEFT JOIN couleurs co ON co.couleurid = p2.couleurid
-    LEFT JOIN LATERAL (SELECT s.qtestock, s.siteid, s.entreeencour FROM stocks s WHERE s.produit2id = p2.produit2id
-                       AND s.siteid = p_siteid ORDER BY s.stockid LIMIT 1) st ON true
-    LEFT JOIN familles f ON f.familleid = p.familleid
-    LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid
-    LEFT JOIN categories c1 ON c1.categoryid = p.categoryid
-    LEFT JOIN categories2 c2 ON c2.category2id = p.category2id
-    LEFT JOIN categories3 c3 ON c3.category3id = p.category3id
-    LEFT JOIN categories4 c4 ON c4.category4id = p.category4id
-    LEFT JOIN fournisseurs fr ON fr.fournisseurid = p.fournisseurid
+FROM (SELECT DISTINCT ON (produit2id) * FROM vproduit2stocks WHERE produitid = p_produitid OR upper(reference) = p_reference
+      ORDER BY produit2id) v
+    JOIN produits p ON p.produitid = v.produitid
     LEFT JOIN unites u ON u.uniteid = p.uniteid
-    LEFT JOIN tarifs tf ON tf.tarifid = p.tarifid
-WHERE p.produitid = p_produitid OR upper(p.reference) = p_reference
+    LEFT JOIN LATERAL (SELECT s.qtestock, s.siteid, s.entreeencour FROM stocks s WHERE s.produit2id = v.produit2id
+                       AND s.siteid = p_siteid ORDER BY s.stockid LIMIT 1) st ON true
 $$;
 
 -- ---------------------------------------------------------------------------------------------------
