@@ -22,14 +22,13 @@ public class ReportViewTests
     [Fact]
     public void DailyAndMonthlyReportsReadTheSalesAndPaymentCodes()
     {
-        using var cn = Open();
+        using var cn = Db.Open();
         if (cn == null) return;
-        using var tx = cn.BeginTransaction();
         var s = Sales(cn);
-        var mode = Insert(cn, "modereglements", new() { ["libelle"] = "Espèces test" });
-        Insert(cn, "creglements", new() { ["clientid"] = s.client, ["siteid"] = s.site, ["date"] = Day, ["typeid"] = 4,
-            ["montant"] = 25m, ["montantnet"] = 25m, ["modereglementid"] = mode, ["statusreglementid"] = Min(cn, "statusreglements"),
-            ["agencebid"] = Min(cn, "agencebs") });
+        var mode = cn.Insert("modereglements", new() { ["libelle"] = "Espèces test" });
+        cn.Insert("creglements", new() { ["clientid"] = s.client, ["siteid"] = s.site, ["date"] = Day, ["typeid"] = 4,
+            ["montant"] = 25m, ["montantnet"] = 25m, ["modereglementid"] = mode, ["statusreglementid"] = cn.Min("statusreglements"),
+            ["agencebid"] = cn.Min("agencebs") });
 
         decimal Value(string view, object date, string tab, string typeop) => Scalar(cn, $"select sum(value) from {view} " +
             "where dateoperation = @d and site = @site and tab = @tab and typeop = @typeop",
@@ -41,7 +40,6 @@ public class ReportViewTests
             "and libelle = 'Espèces test'", ("d", Day.Date)));
         Assert.Equal(50m, Scalar(cn, "select sum(value) from caventes where clientid = @c and dateoperation = '03/2031' " +
             "and tab = 'cbl' and typeop = 'CAVENTE' and zoneclient = @z", ("c", s.client), ("z", (long)s.zone)));
-        tx.Rollback();
     }
 
     /// <summary>
@@ -51,13 +49,11 @@ public class ReportViewTests
     [Fact]
     public void SalesShowInTheZoneOfTheirCustomer()
     {
-        using var cn = Open();
+        using var cn = Db.Open();
         if (cn == null) return;
-        using var tx = cn.BeginTransaction();
         var s = Sales(cn);
         Assert.Equal(5m, Scalar(cn, "select sum(totalqte) from rotationzoneproduits where zoneid = @z and libellezone = 'Zone test' " +
             "and produitid = @p", ("z", s.zone), ("p", s.produit)));
-        tx.Rollback();
     }
 
     /// <summary>
@@ -69,24 +65,22 @@ public class ReportViewTests
     [Fact]
     public void APurchaseLineAppearsInTheAnalyserAndTheStockMovements()
     {
-        using var cn = Open();
+        using var cn = Db.Open();
         if (cn == null) return;
-        using var tx = cn.BeginTransaction();
         var s = Sales(cn);
-        var supplier = Insert(cn, "fournisseurs", new() { ["nom"] = "test", ["fournisseurfamilleid"] = Min(cn, "fournisseurfamilles") });
-        var fbl = Insert(cn, "fbls", new() { ["fournisseurid"] = supplier, ["siteid"] = s.site, ["fbldate"] = Day,
+        var supplier = cn.Insert("fournisseurs", new() { ["nom"] = "test", ["fournisseurfamilleid"] = cn.Min("fournisseurfamilles") });
+        var fbl = cn.Insert("fbls", new() { ["fournisseurid"] = supplier, ["siteid"] = s.site, ["fbldate"] = Day,
             ["modepieceid"] = s.modepiece, ["etatblid"] = s.etat });
-        Insert(cn, "detfbls", new() { ["fblid"] = fbl, ["produitid"] = s.produit, ["siteid"] = s.site, ["qte"] = 4m, ["ht"] = 10m,
+        cn.Insert("detfbls", new() { ["fblid"] = fbl, ["produitid"] = s.produit, ["siteid"] = s.site, ["qte"] = 4m, ["ht"] = 10m,
             ["totalht"] = 40m, ["remise"] = 10m, ["totalhtnet"] = 36m, ["totalttc"] = 40m, ["totalttcnet"] = 36m });
 
-        var a = Row(cn, "select qteachat, totalhtachat, totalhtnetachat, qte from vdetventeachats where modedocid = 6 " +
+        var a = cn.Row("select qteachat, totalhtachat, totalhtnetachat, qte from vdetventeachats where modedocid = 6 " +
             "and frsid = @f and fournisseurid = @f and produitid = @p", ("f", supplier), ("p", s.produit));
         Assert.Equal(new[] { 4m, 40m, 36m, 0m }, a);
-        Assert.Equal(new[] { 2m, 20m, 6m }, Row(cn, "select qte, totalttcnet, totalcoutht from vdetventeachats " +
+        Assert.Equal(new[] { 2m, 20m, 6m }, cn.Row("select qte, totalttcnet, totalcoutht from vdetventeachats " +
             "where modedocid = 0 and cltid = @c", ("c", s.client)));
-        Assert.Equal(new[] { 4m, 5m }, Row(cn, "select sum(qteachat), sum(qtevente) from vdetmvtstcs where produitid = @p " +
+        Assert.Equal(new[] { 4m, 5m }, cn.Row("select sum(qteachat), sum(qtevente) from vdetmvtstcs where produitid = @p " +
             "and siteid = @site", ("p", s.produit), ("site", s.site)));
-        tx.Rollback();
     }
 
     /// <summary>
@@ -96,23 +90,21 @@ public class ReportViewTests
     [Fact]
     public void TheBalanceShowsReceiptsAndDisbursements()
     {
-        using var cn = Open();
+        using var cn = Db.Open();
         if (cn == null) return;
-        using var tx = cn.BeginTransaction();
         var s = Sales(cn);
-        var common = new Dictionary<string, object> { ["siteid"] = s.site, ["date"] = Day, ["modereglementid"] = Min(cn, "modereglements"),
-            ["statusreglementid"] = Min(cn, "statusreglements"), ["agencebid"] = Min(cn, "agencebs") };
-        var supplier = Insert(cn, "fournisseurs", new() { ["nom"] = "test", ["fournisseurfamilleid"] = Min(cn, "fournisseurfamilles") });
-        var receipt = Insert(cn, "creglements", new(common) { ["clientid"] = s.client, ["montant"] = 25m, ["montantnet"] = 25m });
-        var payment = Insert(cn, "freglements", new(common) { ["fournisseurid"] = supplier, ["montant"] = 10m, ["montantnet"] = 10m });
-        var expense = Insert(cn, "depenses", new(common) { ["montant"] = 5m, ["familledepenseid"] = Min(cn, "familledepenses") });
+        var common = new Dictionary<string, object> { ["siteid"] = s.site, ["date"] = Day, ["modereglementid"] = cn.Min("modereglements"),
+            ["statusreglementid"] = cn.Min("statusreglements"), ["agencebid"] = cn.Min("agencebs") };
+        var supplier = cn.Insert("fournisseurs", new() { ["nom"] = "test", ["fournisseurfamilleid"] = cn.Min("fournisseurfamilles") });
+        var receipt = cn.Insert("creglements", new(common) { ["clientid"] = s.client, ["montant"] = 25m, ["montantnet"] = 25m });
+        var payment = cn.Insert("freglements", new(common) { ["fournisseurid"] = supplier, ["montant"] = 10m, ["montantnet"] = 10m });
+        var expense = cn.Insert("depenses", new(common) { ["montant"] = 5m, ["familledepenseid"] = cn.Min("familledepenses") });
 
-        decimal[] Balance(long id, int type) => Row(cn, "select debit, credit from vbalances where id = @id and typebalanceid = @t " +
+        decimal[] Balance(long id, int type) => cn.Row("select debit, credit from vbalances where id = @id and typebalanceid = @t " +
             "and journee = @d", ("id", id), ("t", type), ("d", Day.Date));
         Assert.Equal(new[] { 25m, 0m }, Balance(receipt, 0));
         Assert.Equal(new[] { 0m, 10m }, Balance(payment, 1));
         Assert.Equal(new[] { 0m, 5m }, Balance(expense, 2));
-        tx.Rollback();
     }
 
     /// <summary>
@@ -124,13 +116,12 @@ public class ReportViewTests
     [Fact]
     public void TheComparativeJournalFunctionAnswersTheSalesOfThePeriod()
     {
-        using var cn = Open();
+        using var cn = Db.Open();
         if (cn == null) return;
-        using var tx = cn.BeginTransaction();
         var s = Sales(cn);
-        var facture = Insert(cn, "cfactures", new() { ["clientid"] = s.client, ["siteid"] = s.site, ["cfacturedate"] = Day,
-            ["modepieceid"] = s.modepiece, ["etatfactureid"] = Insert(cn, "etatfactures", new() { ["libelle"] = "test" }) });
-        Insert(cn, "detcfactures", new() { ["cfactureid"] = facture, ["produitid"] = s.produit, ["siteid"] = s.site, ["qte"] = 3m,
+        var facture = cn.Insert("cfactures", new() { ["clientid"] = s.client, ["siteid"] = s.site, ["cfacturedate"] = Day,
+            ["modepieceid"] = s.modepiece, ["etatfactureid"] = cn.Insert("etatfactures", new() { ["libelle"] = "test" }) });
+        cn.Insert("detcfactures", new() { ["cfactureid"] = facture, ["produitid"] = s.produit, ["siteid"] = s.site, ["qte"] = 3m,
             ["totalttcnet"] = 30m, ["detcblid"] = s.detcbl });
 
         using var cmd = new NpgsqlCommand("select vdoctype, vtotalttcnet from getjournalproduit(" +
@@ -143,7 +134,6 @@ public class ReportViewTests
         using (var r = cmd.ExecuteReader()) while (r.Read()) rows.Add((r.GetString(0), r.GetDecimal(1)));
         Assert.Equal(2, rows.Count);
         Assert.Equal(50m, rows.Where(x => x.Item1 == "Vente").Sum(x => x.Item2));
-        tx.Rollback();
     }
 
     /// <summary>
@@ -152,84 +142,23 @@ public class ReportViewTests
     /// </summary>
     static (long client, int zone, long produit, int site, long modepiece, long etat, long detcbl) Sales(NpgsqlConnection cn)
     {
-        var site = (int)Min(cn, "sites");
-        var zone = (int)Insert(cn, "clientcategorie2s", new() { ["libelle"] = "Zone test" });
-        var client = Insert(cn, "clients", new() { ["nom"] = "test", ["clientfamilleid"] = Min(cn, "clientfamilles"),
+        var site = (int)cn.Min("sites");
+        var zone = (int)cn.Insert("clientcategorie2s", new() { ["libelle"] = "Zone test" });
+        var client = cn.Insert("clients", new() { ["nom"] = "test", ["clientfamilleid"] = cn.Min("clientfamilles"),
             ["clientcategorie2id"] = zone });
-        var produit = Insert(cn, "produits", new()
-        {
-            ["familleid"] = (int)Min(cn, "familles"), ["sousfamilleid"] = (int)Min(cn, "sousfamilles"),
-            ["taxefamilleid"] = (int)Min(cn, "taxefamilles"), ["uniteid"] = (int)Min(cn, "unites"), ["typeproduitid"] = (int)Min(cn, "typeproduits"),
-        });
-        var modepiece = Insert(cn, "modepieces", new());
-        var etat = Insert(cn, "etatbls", new() { ["libelle"] = "test" });
-        var ticket = Insert(cn, "ctickets", new() { ["clientid"] = client, ["siteid"] = site, ["cticketdate"] = Day,
+        var produit = cn.Produit();
+        var modepiece = cn.Insert("modepieces", new());
+        var etat = cn.Insert("etatbls", new() { ["libelle"] = "test" });
+        var ticket = cn.Insert("ctickets", new() { ["clientid"] = client, ["siteid"] = site, ["cticketdate"] = Day,
             ["modepieceid"] = modepiece, ["etatblid"] = etat });
-        Insert(cn, "detctickets", new() { ["cticketid"] = ticket, ["produitid"] = produit, ["siteid"] = site, ["qte"] = 2m,
+        cn.Insert("detctickets", new() { ["cticketid"] = ticket, ["produitid"] = produit, ["siteid"] = site, ["qte"] = 2m,
             ["totalht"] = 20m, ["totalhtnet"] = 20m, ["totalttc"] = 20m, ["totalttcnet"] = 20m, ["htachat"] = 3m });
-        var cbl = Insert(cn, "cbls", new() { ["clientid"] = client, ["siteid"] = site, ["cbldate"] = Day,
+        var cbl = cn.Insert("cbls", new() { ["clientid"] = client, ["siteid"] = site, ["cbldate"] = Day,
             ["modepieceid"] = modepiece, ["etatblid"] = etat });
-        var detcbl = Insert(cn, "detcbls", new() { ["cblid"] = cbl, ["produitid"] = produit, ["siteid"] = site, ["qte"] = 3m,
+        var detcbl = cn.Insert("detcbls", new() { ["cblid"] = cbl, ["produitid"] = produit, ["siteid"] = site, ["qte"] = 3m,
             ["totalht"] = 30m, ["totalhtnet"] = 30m, ["totalttc"] = 30m, ["totalttcnet"] = 30m });
         return (client, zone, produit, site, modepiece, etat, detcbl);
     }
 
-    static NpgsqlConnection Open()
-    {
-        var cs = Environment.GetEnvironmentVariable("GALVALIA_TEST_DB");
-        if (string.IsNullOrEmpty(cs)) return null;
-        var cn = new NpgsqlConnection(cs);
-        cn.Open();
-        return cn;
-    }
-
-    static long Min(NpgsqlConnection cn, string table)
-    {
-        using var cmd = new NpgsqlCommand($"select min({table.TrimEnd('s')}id) from {table}", cn);
-        return Convert.ToInt64(cmd.ExecuteScalar());
-    }
-
-    /// <summary>
-    /// Inserts a row into table and returns its key. Every required column (not null, no default) that
-    /// values does not give gets 0, false, an empty text or now; the key is the identity column.
-    /// </summary>
-    static long Insert(NpgsqlConnection cn, string table, Dictionary<string, object> values)
-    {
-        var row = new Dictionary<string, object>();
-        string key = null;
-        using (var cmd = new NpgsqlCommand("select column_name, data_type, is_identity from information_schema.columns " +
-            "where table_schema = 'public' and table_name = @t and is_nullable = 'NO' and column_default is null", cn))
-        {
-            cmd.Parameters.AddWithValue("t", table);
-            using var r = cmd.ExecuteReader();
-            while (r.Read())
-            {
-                if (r.GetString(2) == "YES") { key = r.GetString(0); continue; }
-                row[r.GetString(0)] = r.GetString(1) switch
-                {
-                    "integer" => 0, "bigint" => 0L, "smallint" => (short)0, "numeric" => 0m, "double precision" => 0d, "real" => 0f,
-                    "boolean" => false, "text" => "",
-                    var d when d.StartsWith("timestamp") => DateTime.Now,
-                    var d => throw new InvalidOperationException($"{table}: no test value for a required {d} column"),
-                };
-            }
-        }
-        foreach (var (column, value) in values) row[column] = value;
-        var names = row.Keys.ToList();
-        using var insert = new NpgsqlCommand($"insert into {table} ({string.Join(", ", names)}) values " +
-            $"({string.Join(", ", names.Select((_, i) => "@p" + i))}) returning {key}", cn);
-        for (var i = 0; i < names.Count; i++) insert.Parameters.AddWithValue("p" + i, row[names[i]]);
-        return Convert.ToInt64(insert.ExecuteScalar());
-    }
-
-    static decimal Scalar(NpgsqlConnection cn, string sql, params (string, object)[] args) => Row(cn, sql, args)[0];
-
-    static decimal[] Row(NpgsqlConnection cn, string sql, params (string, object)[] args)
-    {
-        using var cmd = new NpgsqlCommand(sql, cn);
-        foreach (var (name, value) in args) cmd.Parameters.AddWithValue(name, value);
-        using var r = cmd.ExecuteReader();
-        Assert.True(r.Read());
-        return Enumerable.Range(0, r.FieldCount).Select(i => r.IsDBNull(i) ? 0m : r.GetDecimal(i)).ToArray();
-    }
+    static decimal Scalar(NpgsqlConnection cn, string sql, params (string, object)[] args) => cn.Row(sql, args)[0];
 }

@@ -1,4 +1,3 @@
-using Npgsql;
 using Xunit;
 
 namespace Galvalia.Tests;
@@ -20,11 +19,9 @@ public class StockMovementTests
         using var db = Db.Open();
         if (db == null) return;
         var (produit, site) = db.Parents();
-        var variant = db.Insert("produit2s", new() { ["produitid"] = produit, ["tailleid"] = db.Insert("tailles", new()),
-            ["couleurid"] = db.Insert("couleurs", new()) });
+        var variant = db.Variant(produit);
         db.Insert("detfbls", new() { ["fblid"] = db.Fbl(site), ["produitid"] = produit, ["produit2id"] = variant, ["siteid"] = site, ["qte"] = 10m });
-        db.Insert("detcbls", new() { ["cblid"] = db.Insert("cbls", new() { ["clientid"] = db.Client(), ["siteid"] = site,
-            ["modepieceid"] = db.Insert("modepieces", new()), ["etatblid"] = 1 }),
+        db.Insert("detcbls", new() { ["cblid"] = db.Header("cbls", site, "cbldate", DateTime.Now),
             ["produitid"] = produit, ["produit2id"] = variant, ["siteid"] = site, ["qte"] = 3m });
 
         Assert.Equal(new[] { 7m, 7m }, db.Row("select (select qtestock from stocks where siteid = @p0 and produitid = @p1 and produit2id = @p2), " +
@@ -148,108 +145,5 @@ public class StockMovementTests
         db.Insert("creglementdets", new() { ["creglementid"] = payment, ["clientid"] = client, ["typeid"] = 0, ["documentid"] = facture, ["montant"] = 985m });
 
         Assert.Equal(new[] { 15m, 1000m, 0m, 15m }, db.Row("select totalrs, acompte, netapayer, rspaye from cfactures where cfactureid = @p0", facture));
-    }
-
-    /// <summary>A connection and transaction on GALVALIA_TEST_DB, rolled back when disposed.</summary>
-    sealed class Db : IDisposable
-    {
-        readonly NpgsqlConnection cn;
-        readonly NpgsqlTransaction tx;
-
-        Db(string cs)
-        {
-            cn = new NpgsqlConnection(cs);
-            cn.Open();
-            tx = cn.BeginTransaction();
-        }
-
-        public static Db Open()
-        {
-            var cs = Environment.GetEnvironmentVariable("GALVALIA_TEST_DB");
-            return string.IsNullOrEmpty(cs) ? null : new Db(cs);
-        }
-
-        public void Dispose()
-        {
-            tx.Rollback();
-            cn.Dispose();
-        }
-
-        /// <summary>A product (on the family rows 03-data.sql creates) and the site.</summary>
-        public (long produit, int site) Parents()
-        {
-            long Min(string sql) => Convert.ToInt64(new NpgsqlCommand(sql, cn).ExecuteScalar());
-            var produit = Insert("produits", new()
-            {
-                ["familleid"] = Min("select min(familleid) from familles"), ["sousfamilleid"] = Min("select min(sousfamilleid) from sousfamilles"),
-                ["taxefamilleid"] = Min("select min(taxefamilleid) from taxefamilles"), ["uniteid"] = Min("select min(uniteid) from unites"),
-                ["typeproduitid"] = Min("select min(typeproduitid) from typeproduits"),
-            });
-            return (produit, (int)Min("select min(siteid) from sites"));
-        }
-
-        public long Client() => Insert("clients", new() { ["nom"] = "test", ["clientfamilleid"] = Insert("clientfamilles", new()) });
-
-        public long Supplier() => Insert("fournisseurs", new() { ["nom"] = "test", ["fournisseurfamilleid"] = Insert("fournisseurfamilles", new()) });
-
-        /// <summary>A supplier delivery note at the site (etatblid 1: 03-data.sql).</summary>
-        public long Fbl(int site) => Insert("fbls", new() { ["fournisseurid"] = Supplier(), ["siteid"] = site,
-            ["modepieceid"] = Insert("modepieces", new()), ["etatblid"] = 1 });
-
-        /// <summary>The product's stock at the site (its stocks row without variant), 0 without a row.</summary>
-        public decimal Stock(int site, long produit) =>
-            Row("select coalesce((select qtestock from stocks where siteid = @p0 and produitid = @p1 and produit2id is null), 0)", site, produit)[0];
-
-        /// <summary>
-        /// Inserts a row into table and returns its key. Every required column (not null, no default) that
-        /// values does not give gets 0, false, an empty text or now; the key is the identity column.
-        /// </summary>
-        public long Insert(string table, Dictionary<string, object> values)
-        {
-            var row = new Dictionary<string, object>();
-            string key = null;
-            using (var cmd = Command("select column_name, data_type, is_identity from information_schema.columns " +
-                "where table_schema = 'public' and table_name = @p0 and is_nullable = 'NO' and column_default is null", table))
-            using (var r = cmd.ExecuteReader())
-            {
-                while (r.Read())
-                {
-                    if (r.GetString(2) == "YES") { key = r.GetString(0); continue; }
-                    row[r.GetString(0)] = r.GetString(1) switch
-                    {
-                        "integer" => 0, "bigint" => 0L, "smallint" => (short)0, "numeric" => 0m, "double precision" => 0d, "real" => 0f,
-                        "boolean" => false, "text" => "",
-                        var d when d.StartsWith("timestamp") => DateTime.Now,
-                        var d => throw new InvalidOperationException($"{table}: no test value for a required {d} column"),
-                    };
-                }
-            }
-            foreach (var (column, value) in values) row[column] = value;
-            var names = row.Keys.ToList();
-            using var insert = Command($"insert into {table} ({string.Join(", ", names)}) values " +
-                $"({string.Join(", ", names.Select((_, i) => "@p" + i))}) returning {key}", names.Select(n => row[n]).ToArray());
-            return Convert.ToInt64(insert.ExecuteScalar());
-        }
-
-        public void Execute(string sql, params object[] args)
-        {
-            using var cmd = Command(sql, args);
-            cmd.ExecuteNonQuery();
-        }
-
-        public decimal[] Row(string sql, params object[] args)
-        {
-            using var cmd = Command(sql, args);
-            using var r = cmd.ExecuteReader();
-            Assert.True(r.Read());
-            return Enumerable.Range(0, r.FieldCount).Select(i => r.GetDecimal(i)).ToArray();
-        }
-
-        NpgsqlCommand Command(string sql, params object[] args)
-        {
-            var cmd = new NpgsqlCommand(sql, cn, tx);
-            for (var i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("p" + i, args[i]);
-            return cmd;
-        }
     }
 }
