@@ -123,7 +123,6 @@ namespace DevExpress.Mvvm {
         protected AsyncCommandBase(bool? useCommandManager) : base(useCommandManager) { }
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public bool AllowMultipleExecution { get; set; }
         public bool IsExecuting {
             get { return isExecuting; }
             private set {
@@ -135,7 +134,7 @@ namespace DevExpress.Mvvm {
             }
         }
         protected override bool CanExecuteCore(object parameter) {
-            return (AllowMultipleExecution || !IsExecuting) && CanExecuteAsyncCore(parameter);
+            return !IsExecuting && CanExecuteAsyncCore(parameter);
         }
         protected override async void ExecuteCore(object parameter) {
             if(!CanExecuteCore(parameter))

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace DevExpress.Mvvm {
-    public enum ServiceSearchMode { PreferLocal, LocalOnly, PreferParents }
+    public enum ServiceSearchMode { PreferLocal, PreferParents }
 
     public interface ISupportServices {
         IServiceContainer ServiceContainer { get; }
@@ -81,8 +81,6 @@ namespace DevExpress.Mvvm {
         object GetServiceCore(Type type, string key, ServiceSearchMode searchMode, HashSet<object> visited) {
             if(owner != null && !visited.Add(owner))
                 return null;
-            if(searchMode == ServiceSearchMode.LocalOnly)
-                return FindLocal(type, key, true);
             if(searchMode == ServiceSearchMode.PreferParents)
                 return GetFromParent(type, key, searchMode, visited) ?? FindLocal(type, key, true);
             object local = FindLocal(type, key, false);
@@ -143,7 +141,7 @@ namespace DevExpress.Mvvm {
     // Message box --------------------------------------------------------------------------
     public enum MessageButton { OK = 0, OKCancel = 1, YesNoCancel = 3, YesNo = 4 }
     public enum MessageResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
-    public enum MessageIcon { None = 0, Error = 16, Hand = 16, Stop = 16, Question = 32, Exclamation = 48, Warning = 48, Information = 64, Asterisk = 64 }
+    public enum MessageIcon { None = 0, Error = 16, Hand = 16, Stop = 16, Question = 32, Exclamation = 48, Warning = 48, Information = 64 }
 
     public interface IMessageBoxService {
         MessageResult Show(string messageBoxText, string caption, MessageButton button, MessageIcon icon, MessageResult defaultResult);
@@ -170,9 +168,7 @@ namespace DevExpress.Mvvm {
     public interface INavigationService {
         void Navigate(string viewType, object viewModel, object param, object parentViewModel, bool saveToJournal);
         void GoBack();
-        void GoForward();
         bool CanGoBack { get; }
-        bool CanGoForward { get; }
         object Current { get; }
     }
     public static class NavigationServiceExtensions {
@@ -200,21 +196,10 @@ namespace DevExpress.Mvvm {
         void OnClose(System.ComponentModel.CancelEventArgs e);
         void OnDestroy();
     }
-    public class ActiveDocumentChangedEventArgs : EventArgs {
-        public ActiveDocumentChangedEventArgs(IDocument oldDocument, IDocument newDocument) {
-            OldDocument = oldDocument;
-            NewDocument = newDocument;
-        }
-        public IDocument OldDocument { get; private set; }
-        public IDocument NewDocument { get; private set; }
-    }
-    public delegate void ActiveDocumentChangedEventHandler(object sender, ActiveDocumentChangedEventArgs e);
-
     public interface IDocumentManagerService {
         IDocument CreateDocument(string documentType, object viewModel, object parameter, object parentViewModel);
         IDocument ActiveDocument { get; set; }
         IEnumerable<IDocument> Documents { get; }
-        event ActiveDocumentChangedEventHandler ActiveDocumentChanged;
     }
     public static class DocumentManagerServiceExtensions {
         public static IDocument CreateDocument(this IDocumentManagerService service, object viewModel) {
@@ -228,20 +213,6 @@ namespace DevExpress.Mvvm {
         }
         public static IDocument FindDocumentById(this IDocumentManagerService service, object id) {
             return service.Documents.FirstOrDefault(d => Equals(d.Id, id));
-        }
-        public static IDocument FindDocument(this IDocumentManagerService service, object viewModel) {
-            return service.Documents.FirstOrDefault(d => ReferenceEquals(WpfBridge.GetViewModel(d.Content), viewModel));
-        }
-        public static IDocument FindDocumentByIdOrCreate(this IDocumentManagerService service, object id, Func<IDocumentManagerService, IDocument> createDocumentCallback) {
-            IDocument document = service.FindDocumentById(id);
-            if(document == null) {
-                document = createDocumentCallback(service);
-                document.Id = id;
-            }
-            return document;
-        }
-        public static IEnumerable<IDocument> GetDocumentsByParentViewModel(this IDocumentManagerService service, object parentViewModel) {
-            return service.Documents.Where(d => ReferenceEquals((WpfBridge.GetViewModel(d.Content) as ISupportParentViewModel)?.ParentViewModel, parentViewModel)).ToList();
         }
     }
 

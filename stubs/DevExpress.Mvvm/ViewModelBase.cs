@@ -27,15 +27,12 @@ namespace DevExpress.Mvvm {
         IServiceContainer serviceContainer;
 
         protected ViewModelBase() {
-            if(IsInDesignMode)
-                OnInitializeInDesignMode();
-            else
+            if(!IsInDesignMode)
                 OnInitializeInRuntime();
         }
 
         protected bool IsInDesignMode { get { return IsInDesignModeStatic; } }
 
-        protected virtual void OnInitializeInDesignMode() { }
         protected virtual void OnInitializeInRuntime() { }
 
         protected object Parameter {
@@ -62,20 +59,15 @@ namespace DevExpress.Mvvm {
                 if(ReferenceEquals(value, this))
                     throw new InvalidOperationException("ViewModel cannot be parent of itself.");
                 parentViewModel = value;
-                OnParentViewModelChanged(value);
             }
         }
-        protected virtual void OnParentViewModelChanged(object parentViewModel) { }
         object ISupportParentViewModel.ParentViewModel {
             get { return ParentViewModel; }
             set { ParentViewModel = value; }
         }
 
         protected IServiceContainer ServiceContainer {
-            get { return serviceContainer ?? (serviceContainer = CreateServiceContainer()); }
-        }
-        protected virtual IServiceContainer CreateServiceContainer() {
-            return new ServiceContainer(this);
+            get { return serviceContainer ?? (serviceContainer = new ServiceContainer(this)); }
         }
         IServiceContainer ISupportServices.ServiceContainer { get { return ServiceContainer; } }
 

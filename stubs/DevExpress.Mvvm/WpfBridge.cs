@@ -1,6 +1,6 @@
 // Stand-in for the DevExpress MVVM library (DevExpress.Mvvm; not served by any registry here):
-// the few places where the MVVM core touches WPF (design mode, CommandManager requery, a view's
-// DataContext, the default message box service), kept together in one file.
+// the few places where the MVVM core touches WPF (design mode, CommandManager requery, the
+// default message box service), kept together in one file.
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -21,9 +21,6 @@ namespace DevExpress.Mvvm {
         }
         public static void InvalidateRequerySuggested() {
             CommandManager.InvalidateRequerySuggested();
-        }
-        public static object GetViewModel(object view) {
-            return view is FrameworkElement element ? element.DataContext : view;
         }
         public static IMessageBoxService CreateMessageBoxService() {
             return new DevExpress.Mvvm.UI.MessageBoxService();

@@ -6,7 +6,7 @@ namespace DevExpress.Xpf.Core
     public class DXMessageBox : System.Windows.Controls.Control
     {
         /// <summary>Kinds of box the program asks for by name.</summary>
-        public enum MessageBoxType { Information, Warning, Error, Confirmation, ConfirmationWithYesNo, ConfirmationWithYesNoCancel }
+        public enum MessageBoxType { Information, Warning, Error, Confirmation, ConfirmationWithYesNo }
 
         public static MessageBoxResult Show(string messageBoxText)
             => MessageBox.Show(messageBoxText ?? string.Empty);
@@ -60,7 +60,6 @@ namespace DevExpress.Xpf.Core
                 case MessageBoxType.Warning: return MessageBox.Show(messageBoxText ?? string.Empty, caption ?? string.Empty, MessageBoxButton.OK, MessageBoxImage.Warning);
                 case MessageBoxType.Confirmation: return MessageBox.Show(messageBoxText ?? string.Empty, caption ?? string.Empty, MessageBoxButton.OKCancel, MessageBoxImage.Question);
                 case MessageBoxType.ConfirmationWithYesNo: return MessageBox.Show(messageBoxText ?? string.Empty, caption ?? string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question);
-                case MessageBoxType.ConfirmationWithYesNoCancel: return MessageBox.Show(messageBoxText ?? string.Empty, caption ?? string.Empty, MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
                 default: return MessageBox.Show(messageBoxText ?? string.Empty, caption ?? string.Empty, MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }

@@ -12,7 +12,7 @@ namespace DevExpress.Utils
 
 namespace DevExpress.Data
 {
-    public enum UnboundColumnType { Bound, Integer, Decimal, DateTime, String, Boolean, Object }
+    public enum UnboundColumnType { Bound, Decimal, DateTime, String, Boolean, Object }
     public enum SummaryItemType { Sum, Min, Max, Count, Average, Custom, None }
 }
 
@@ -23,10 +23,9 @@ namespace DevExpress.Xpf.Core.ConditionalFormatting
     {
         public CustomAppearanceEventArgs(object source, System.Windows.DependencyProperty property, object originalValue) : base(null, source)
         {
-            Property = property; OriginalValue = originalValue; Result = originalValue;
+            Property = property; Result = originalValue;
         }
         public System.Windows.DependencyProperty Property { get; }
-        public object OriginalValue { get; }
         public object ConditionalValue { get; set; }
         public object Result { get; set; }
     }

@@ -42,8 +42,6 @@ namespace DevExpress.Xpf.Grid
         {
             if (AssociatedObject != null && !Equals(AssociatedObject.CurrentItem, item)) AssociatedObject.CurrentItem = item;
         }
-
-        protected void RaisePasteCompleted() => PasteCompleted?.Invoke(this, EventArgs.Empty);
     }
 
     /// <summary>Filters the rows of a table view by its search text, in the chosen columns.</summary>

@@ -33,7 +33,7 @@ namespace DevExpress.Xpf.Grid
     public delegate void CustomRowAppearanceEventHandler(object sender, CustomRowAppearanceEventArgs e);
     public delegate void GridMenuEventHandler(object sender, GridMenuEventArgs e);
 
-    public enum ExceptionMode { DisplayError, ThrowException, NoAction, Ignore }
+    public enum ExceptionMode { DisplayError, NoAction, Ignore }
 
     public class CurrentItemChangedEventArgs : RoutedEventArgs
     {
@@ -90,8 +90,7 @@ namespace DevExpress.Xpf.Grid
 
     public class RowEditFinishedEventArgs : RowEventArgs
     {
-        public RowEditFinishedEventArgs(object source, int rowHandle, object row, bool success) : base(source, rowHandle, row) { Success = success; }
-        public bool Success { get; }
+        public RowEditFinishedEventArgs(object source, int rowHandle, object row) : base(source, rowHandle, row) { }
     }
 
     public class FocusedRowHandleChangedEventArgs : RoutedEventArgs
@@ -145,7 +144,6 @@ namespace DevExpress.Xpf.Grid
     public class EditorEventArgs : CellValueEventArgs
     {
         public EditorEventArgs(object source, int rowHandle, GridColumn column) : base(source, rowHandle, column, DataControlBase.ReadField((source as DataViewBase)?.Grid?.GetRow(rowHandle), column?.FieldName)) { }
-        public object Editor => null;
     }
 
     public class ShowingEditorEventArgs : CellValueEventArgs

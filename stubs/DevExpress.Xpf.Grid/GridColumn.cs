@@ -12,7 +12,7 @@ using DevExpress.Xpf.Editors.Settings;
 
 namespace DevExpress.Xpf.Grid
 {
-    public enum FixedStyle { None, Left, Right, Near = Left, Far = Right }
+    public enum FixedStyle { None, Left, Right, Near = Left }
     public enum ColumnFilterMode { Value, DisplayText }
     public enum GridColumnUnitType { Auto, Pixel, Star }
 
@@ -132,7 +132,6 @@ namespace DevExpress.Xpf.Grid
                 if (prop != null) return prop.PropertyType;
                 return UnboundType switch
                 {
-                    UnboundColumnType.Integer => typeof(int),
                     UnboundColumnType.Decimal => typeof(decimal),
                     UnboundColumnType.DateTime => typeof(DateTime),
                     UnboundColumnType.String => typeof(string),

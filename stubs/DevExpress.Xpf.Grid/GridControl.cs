@@ -178,7 +178,7 @@ namespace DevExpress.Xpf.Grid
 
         private object CalculateCustomSummary(GridSummaryItem item)
         {
-            var args = new CustomSummaryEventArgs(InvalidRowHandle, null, null, CustomSummaryProcess.Start, item, -1);
+            var args = new CustomSummaryEventArgs(InvalidRowHandle, null, null, CustomSummaryProcess.Start, item);
             CustomSummary?.Invoke(this, args);
             for (int i = 0; i < RowCount && !args.TotalValueReady; i++)
             {

@@ -127,7 +127,7 @@ namespace DevExpress.Xpf.Grid
 namespace DevExpress.Xpf.Grid
 {
     /// <summary>The state a row indicator shows.</summary>
-    public enum IndicatorState { None, Focused, Changed, NewItemRow, AutoFilterRow, Error, FocusedError }
+    public enum IndicatorState { None, Changed, NewItemRow, AutoFilterRow, Error, FocusedError }
 
     /// <summary>The header cell over the row indicator column (a part of the grid's visual tree).</summary>
     public class IndicatorColumnHeader : Control { }

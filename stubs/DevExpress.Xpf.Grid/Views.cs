@@ -19,12 +19,12 @@ namespace DevExpress.Xpf.Grid
     public enum GridViewNavigationStyle { None, Row, Cell }
     public enum ShowSearchPanelMode { Default, Always, Never, HotKey }
     public enum NewItemRowPosition { None, Top, Bottom }
-    public enum EditorShowMode { Default, MouseDown, MouseUp, MouseUpFocused }
-    public enum EditorButtonShowMode { ShowAlways, ShowForFocusedRow, ShowForFocusedCell, ShowOnlyInEditor }
-    public enum ShowFilterPanelMode { Default, ShowAlways, Never }
-    public enum BestFitMode { Default, AllRows, VisibleRows, DistinctValues, Smart }
+    public enum EditorShowMode { Default, MouseDown, MouseUp }
+    public enum EditorButtonShowMode { ShowOnlyInEditor }
+    public enum ShowFilterPanelMode { Default, Never }
+    public enum BestFitMode { Default, AllRows }
     public enum BestFitArea { None, Header, Rows, TotalSummary, GroupSummary, All }
-    public enum UseLightweightTemplates { None, Row, FocusedRow, GroupRow, All }
+    public enum UseLightweightTemplates { None, Row, FocusedRow, All }
 
     /// <summary>Base of the grid views.</summary>
     public abstract partial class DataViewBase : Control
@@ -358,7 +358,7 @@ namespace DevExpress.Xpf.Grid
             (row as IEditableObject)?.EndEdit();
             editingRow = null;
             editingNewRow = false;
-            RaiseEvent(new RowEditFinishedEventArgs(this, handle, row, true) { RoutedEvent = RowEditFinishedEvent });
+            RaiseEvent(new RowEditFinishedEventArgs(this, handle, row) { RoutedEvent = RowEditFinishedEvent });
             return true;
         }
 
@@ -370,7 +370,7 @@ namespace DevExpress.Xpf.Grid
             int handle = HandleOf(row);
             editingRow = null;
             editingNewRow = false;
-            RaiseEvent(new RowEditFinishedEventArgs(this, handle, row, false) { RoutedEvent = RowEditFinishedEvent });
+            RaiseEvent(new RowEditFinishedEventArgs(this, handle, row) { RoutedEvent = RowEditFinishedEvent });
         }
         public void CancelRowChanges() => CancelRowEdit();
 

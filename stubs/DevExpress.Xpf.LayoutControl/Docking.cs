@@ -33,8 +33,7 @@ namespace DevExpress.Xpf.Docking.Base
 
     public class DockItemClosedEventArgs : ItemEventArgs
     {
-        public DockItemClosedEventArgs(BaseLayoutItem item) : base(item) { AffectedItems = new[] { item }; }
-        public BaseLayoutItem[] AffectedItems { get; private set; }
+        public DockItemClosedEventArgs(BaseLayoutItem item) : base(item) { }
     }
 
     public class SelectedItemChangedEventArgs : ItemEventArgs
@@ -66,7 +65,6 @@ namespace DevExpress.Xpf.Docking
         public object Caption { get => GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
         public bool AllowClose { get => (bool)GetValue(AllowCloseProperty); set => SetValue(AllowCloseProperty, value); }
         public bool IsActive { get => (bool)GetValue(IsActiveProperty); set => SetValue(IsActiveProperty, value); }
-        public bool IsClosed { get; internal set; }
 
         /// <summary>The group that holds this item (null for a root group or a removed item).</summary>
         public LayoutGroup LayoutParent { get; internal set; }
@@ -388,7 +386,6 @@ namespace DevExpress.Xpf.Docking
             manager.RaiseDockItemClosing(args);
             if (args.Cancel) return false;
             item.LayoutParent?.Remove(item);
-            item.IsClosed = true;
             if (manager.ActiveDockItem == item) manager.SetActiveItem(null);
             manager.RaiseDockItemClosed(new DockItemClosedEventArgs(item));
             return true;

@@ -19,11 +19,9 @@ namespace DevExpress.Xpf.WindowsUI.Navigation
         public NavigationFrame Frame { get => (NavigationFrame)GetValue(FrameProperty) ?? AssociatedObject as NavigationFrame; set => SetValue(FrameProperty, value); }
 
         public bool CanGoBack => Frame?.CanGoBack ?? false;
-        public bool CanGoForward => Frame?.CanGoForward ?? false;
         public object Current => (Frame?.Content as FrameworkElement)?.DataContext ?? Frame?.Content;
 
         public void GoBack() => Frame?.GoBack();
-        public void GoForward() => Frame?.GoForward();
 
         public void Navigate(string viewType, object viewModel, object param, object parentViewModel, bool saveToJournal)
         {

@@ -9,7 +9,7 @@ using System.Windows.Input;
 
 namespace DevExpress.Xpf.LayoutControl
 {
-    public enum LayoutGroupView { Group, GroupBox, Tabs }
+    public enum LayoutGroupView { Group, GroupBox }
     public enum LayoutItemLabelPosition { Left, Top }
     public enum LayoutItemLabelsAlignment { Default, Local }
 
@@ -190,7 +190,6 @@ namespace DevExpress.Xpf.LayoutControl
     {
         public static readonly DependencyProperty IsFlowBreakProperty = DependencyProperty.RegisterAttached("IsFlowBreak", typeof(bool), typeof(FlowLayoutControl));
         public static bool GetIsFlowBreak(DependencyObject element) => (bool)element.GetValue(IsFlowBreakProperty);
-        public static void SetIsFlowBreak(DependencyObject element, bool value) => element.SetValue(IsFlowBreakProperty, value);
 
         public static readonly DependencyProperty AllowAddFlowBreaksDuringItemMovingProperty = DependencyProperty.Register(nameof(AllowAddFlowBreaksDuringItemMoving), typeof(bool), typeof(FlowLayoutControl), new PropertyMetadata(true));
         public bool AllowAddFlowBreaksDuringItemMoving { get => (bool)GetValue(AllowAddFlowBreaksDuringItemMovingProperty); set => SetValue(AllowAddFlowBreaksDuringItemMovingProperty, value); }

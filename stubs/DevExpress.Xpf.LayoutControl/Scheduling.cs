@@ -29,7 +29,6 @@ namespace DevExpress.Xpf.Scheduling
         public string Subject { get; set; }
         public string Description { get; set; }
         public string Location { get; set; }
-        public object SourceObject { get; set; }
         public override string ToString() => Subject;
     }
 
@@ -62,10 +61,6 @@ namespace DevExpress.Xpf.Scheduling
         public double AllDayAppointmentMinHeight { get; set; }
     }
 
-    public class DayView : ViewBase
-    {
-    }
-
     public class ViewCollection : ObservableCollection<ViewBase>
     {
         /// <summary>The first week view (one is added when there is none).</summary>
@@ -89,15 +84,12 @@ namespace DevExpress.Xpf.Scheduling
 
     public class AppointmentAddedEventArgs : EventArgs
     {
-        public AppointmentAddedEventArgs(IReadOnlyList<AppointmentItem> appointments) { Appointments = appointments; }
-        public IReadOnlyList<AppointmentItem> Appointments { get; private set; }
     }
 
     public class AppointmentItemOperationEventArgs : EventArgs
     {
-        public AppointmentItemOperationEventArgs(AppointmentItem appointment) { Appointment = appointment; Allow = true; }
+        public AppointmentItemOperationEventArgs(AppointmentItem appointment) { Appointment = appointment; }
         public AppointmentItem Appointment { get; private set; }
-        public bool Allow { get; set; }
     }
 
     [ContentProperty(nameof(Views))]
@@ -150,7 +142,6 @@ namespace DevExpress.Xpf.Scheduling
                 Subject = Get(mappings.Subject)?.ToString(),
                 Description = Get(mappings.Description)?.ToString(),
                 Location = Get(mappings.Location)?.ToString(),
-                SourceObject = data,
             };
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for DevExpress WPF WindowsUI navigation and navigation controls (not served by any registry here):
-// a NavigationFrame that shows the content it navigates to, keeps a back/forward journal and raises
+// a NavigationFrame that shows the content it navigates to, keeps a back journal and raises
 // Navigating/Navigated; a tile navigation pane of plain buttons. No animation, theming or drawing.
 using System;
 using System.Collections.Generic;
@@ -11,23 +11,19 @@ using DevExpress.Xpf.WindowsUI.Navigation;
 
 namespace DevExpress.Xpf.WindowsUI.Navigation
 {
-    public enum NavigationMode { New, Back, Forward, Refresh }
-
     public class NavigatingEventArgs : EventArgs
     {
-        public NavigatingEventArgs(object content, object parameter, NavigationMode mode) { Content = content; Parameter = parameter; NavigationMode = mode; }
+        public NavigatingEventArgs(object content, object parameter) { Content = content; Parameter = parameter; }
         public object Content { get; private set; }
         public object Parameter { get; private set; }
-        public NavigationMode NavigationMode { get; private set; }
         public bool Cancel { get; set; }
     }
 
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(object content, object parameter, NavigationMode mode) { Content = content; Parameter = parameter; NavigationMode = mode; }
+        public NavigationEventArgs(object content, object parameter) { Content = content; Parameter = parameter; }
         public object Content { get; private set; }
         public object Parameter { get; private set; }
-        public NavigationMode NavigationMode { get; private set; }
     }
 
     public delegate void NavigatingEventHandler(object sender, NavigatingEventArgs e);
@@ -36,15 +32,13 @@ namespace DevExpress.Xpf.WindowsUI.Navigation
 
 namespace DevExpress.Xpf.WindowsUI
 {
-    /// <summary>Shows the content it navigates to; keeps a journal for GoBack/GoForward.</summary>
+    /// <summary>Shows the content it navigates to; keeps a journal for GoBack.</summary>
     public class NavigationFrame : ContentControl
     {
         readonly Stack<KeyValuePair<object, object>> back = new Stack<KeyValuePair<object, object>>();
-        readonly Stack<KeyValuePair<object, object>> forward = new Stack<KeyValuePair<object, object>>();
 
         public object Parameter { get; private set; }
         public bool CanGoBack => back.Count > 0;
-        public bool CanGoForward => forward.Count > 0;
 
         public event NavigatingEventHandler Navigating;
         public event NavigatedEventHandler Navigated;
@@ -52,35 +46,26 @@ namespace DevExpress.Xpf.WindowsUI
         /// <summary>Shows content (Navigating may cancel); the shown content goes to the back journal when saveToJournal.</summary>
         public bool Navigate(object content, object parameter = null, bool saveToJournal = true)
         {
-            if (!Show(content, parameter, NavigationMode.New, saveToJournal ? back : null)) return false;
-            forward.Clear();
-            return true;
+            return Show(content, parameter, saveToJournal ? back : null);
         }
 
         public void GoBack()
         {
             if (!CanGoBack) return;
             var entry = back.Peek();
-            if (Show(entry.Key, entry.Value, NavigationMode.Back, forward)) back.Pop();
+            if (Show(entry.Key, entry.Value, null)) back.Pop();
         }
 
-        public void GoForward()
+        bool Show(object content, object parameter, Stack<KeyValuePair<object, object>> journal)
         {
-            if (!CanGoForward) return;
-            var entry = forward.Peek();
-            if (Show(entry.Key, entry.Value, NavigationMode.Forward, back)) forward.Pop();
-        }
-
-        bool Show(object content, object parameter, NavigationMode mode, Stack<KeyValuePair<object, object>> journal)
-        {
-            var navigating = new NavigatingEventArgs(content, parameter, mode);
+            var navigating = new NavigatingEventArgs(content, parameter);
             Navigating?.Invoke(this, navigating);
             if (navigating.Cancel) return false;
             if (journal != null && Content != null)
                 journal.Push(new KeyValuePair<object, object>(Content, Parameter));
             Parameter = parameter;
             Content = content;
-            Navigated?.Invoke(this, new NavigationEventArgs(content, parameter, mode));
+            Navigated?.Invoke(this, new NavigationEventArgs(content, parameter));
             return true;
         }
     }

@@ -12,7 +12,7 @@ using System.Windows.Media;
 
 namespace DevExpress.Xpf.Charts
 {
-    public enum ScaleType { Auto, Qualitative, Numerical, DateTime }
+    public enum ScaleType { Auto, DateTime }
 
     public class DrawOptions
     {
@@ -23,7 +23,6 @@ namespace DevExpress.Xpf.Charts
     {
         public CustomDrawSeriesPointEventArgs(DrawOptions drawOptions) { DrawOptions = drawOptions; }
         public DrawOptions DrawOptions { get; private set; }
-        public string LabelText { get; set; }
     }
 
     public class CustomDrawCrosshairEventArgs : EventArgs

@@ -45,8 +45,8 @@ namespace DevExpress.Xpf.PivotGrid.Internal
 
 namespace DevExpress.Xpf.PivotGrid
 {
-    public enum FieldArea { RowArea, ColumnArea, FilterArea, DataArea }
-    public enum FieldValueType { Value, Total, GrandTotal, CustomTotal }
+    public enum FieldArea { RowArea, ColumnArea, DataArea }
+    public enum FieldValueType { Value, Total, GrandTotal }
 
     public class PivotGridField : FrameworkContentElement
     {
@@ -139,7 +139,6 @@ namespace DevExpress.Xpf.PivotGrid
         public string DisplayText { get; set; }
         public PivotGridField DataField { get; set; }
         public PivotGridField RowField { get; set; }
-        public PivotGridField ColumnField { get; set; }
         public object GetFieldValue(PivotGridField field) => null;
     }
 

@@ -25,8 +25,6 @@ namespace DevExpress.Spreadsheet
         public bool IsText => Value is string;
         public bool IsDateTime => Value is DateTime;
         public string TextValue => Value as string;
-        public double NumericValue => Value is double d ? d : 0;
-        public DateTime DateTimeValue => Value is DateTime d ? d : default;
         public override string ToString() => Value is double d ? d.ToString(CultureInfo.CurrentCulture) : Convert.ToString(Value, CultureInfo.CurrentCulture) ?? "";
     }
 

@@ -18,9 +18,9 @@ using DevExpress.XtraGrid.Views.Grid;
 
 namespace DevExpress.XtraEditors.Controls
 {
-    public enum ButtonPredefines { Ellipsis, Down, Up, Left, Right, Plus, Minus, Redo, Undo, Combo, Close, OK, Delete, DropDown, Search, Clear, Glyph }
-    public enum BorderStyles { Default, NoBorder, Simple, Flat, HotFlat, UltraFlat, Style3D, Office2003 }
-    public enum BestFitMode { None, BestFit, BestFitResizePopup }
+    public enum ButtonPredefines { Down, Up, Left, Right, Plus, Redo, Undo, Combo, Close, OK, Delete, Search, Clear, Glyph }
+    public enum BorderStyles { Default, Office2003 }
+    public enum BestFitMode { None, BestFit }
 
     public class EditorButtonImageOptions
     {
@@ -64,7 +64,7 @@ namespace DevExpress.XtraEditors.Controls
 
 namespace DevExpress.XtraEditors.Repository
 {
-    public enum GridLookUpSearchMode { AutoComplete, AutoFilter, AutoSearch, OnlyInPopup }
+    public enum GridLookUpSearchMode { OnlyInPopup }
 
     /// <summary>The settings of a grid look-up editor; a change of the data source or members rebinds the editor.</summary>
     public class RepositoryItemGridLookUpEditBase
@@ -114,7 +114,7 @@ namespace DevExpress.XtraEditors.Repository
 
 namespace DevExpress.XtraEditors
 {
-    public enum FindMode { Default, Always, FindClick }
+    public enum FindMode { Default, Always }
 
     /// <summary>A WinForms combo box bound to Properties.DataSource; EditValue is the selected value.</summary>
     public abstract class GridLookUpEditBase : System.Windows.Forms.ComboBox
@@ -173,7 +173,7 @@ namespace DevExpress.XtraEditors
 
 namespace DevExpress.XtraGrid.Views.Base
 {
-    public enum ShowFilterPanelMode { Default, ShowAlways, Never }
+    public enum ShowFilterPanelMode { Default, Never }
 }
 
 namespace DevExpress.XtraGrid.Columns
@@ -206,7 +206,7 @@ namespace DevExpress.XtraGrid.Columns
 
 namespace DevExpress.XtraGrid.Views.Grid
 {
-    public enum DrawFocusRectStyle { None, CellFocus, RowFocus, RowFullFocus }
+    public enum DrawFocusRectStyle { None, RowFocus }
 
     public class GridOptionsCustomization { public bool CustomizationFormSearchBoxVisible { get; set; } }
     public class GridOptionsFind

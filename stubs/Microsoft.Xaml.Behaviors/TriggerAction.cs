@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Wpf (not served by any registry here): the trigger actions the
 // program derives from. Attaching sets AssociatedObject and calls OnAttached, detaching calls OnDetaching;
-// a targeted action's Target is its TargetObject, else the object it is attached to.
+// a targeted action's Target is the object it is attached to.
 using System;
 using System.Windows;
 using System.Windows.Media.Animation;
@@ -37,12 +37,6 @@ namespace Microsoft.Xaml.Behaviors
         protected virtual void OnAttached() { }
         protected virtual void OnDetaching() { }
 
-        /// <summary>Runs the action when it is enabled (what a trigger calls when it fires).</summary>
-        public void CallInvoke(object parameter)
-        {
-            if (IsEnabled) Invoke(parameter);
-        }
-
         public void Attach(DependencyObject dependencyObject)
         {
             if (dependencyObject == associatedObject) return;
@@ -71,16 +65,7 @@ namespace Microsoft.Xaml.Behaviors
 
     public abstract class TargetedTriggerAction<T> : TriggerAction<DependencyObject> where T : class
     {
-        public static readonly DependencyProperty TargetObjectProperty =
-            DependencyProperty.Register(nameof(TargetObject), typeof(object), typeof(TargetedTriggerAction<T>));
-
-        public object TargetObject
-        {
-            get => GetValue(TargetObjectProperty);
-            set => SetValue(TargetObjectProperty, value);
-        }
-
-        /// <summary>TargetObject when set, else the object the action is attached to.</summary>
-        protected T Target => (TargetObject ?? base.AssociatedObject) as T;
+        /// <summary>The object the action is attached to.</summary>
+        protected T Target => base.AssociatedObject as T;
     }
 }

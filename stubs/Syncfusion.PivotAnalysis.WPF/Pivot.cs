@@ -22,7 +22,7 @@ using Syncfusion.Windows.Controls.Grid;
 
 namespace Syncfusion.PivotAnalysis.Base
 {
-    public enum SummaryType { Sum, Count, Average, Max, Min, DoubleTotalSum, DoubleAverage, DoubleMaximum, DoubleMinimum, DecimalTotalSum, IntTotalSum, CountSummary, DisplayIfDiscreteValuesEqual, Custom }
+    public enum SummaryType { Sum, Count, Average, Max, Min, IntTotalSum, DisplayIfDiscreteValuesEqual, Custom }
 
     [Flags]
     public enum PivotCellType
@@ -149,16 +149,11 @@ namespace Syncfusion.PivotAnalysis.Base
         {
             switch (_type)
             {
-                case SummaryType.Count:
-                case SummaryType.CountSummary: return _count;
+                case SummaryType.Count: return _count;
                 case SummaryType.IntTotalSum: return (int)_sum;
-                case SummaryType.DecimalTotalSum: return _sum;
-                case SummaryType.Average:
-                case SummaryType.DoubleAverage: return _numbers == 0 ? 0.0 : (double)(_sum / _numbers);
-                case SummaryType.Max:
-                case SummaryType.DoubleMaximum: return (double)(_max ?? 0);
-                case SummaryType.Min:
-                case SummaryType.DoubleMinimum: return (double)(_min ?? 0);
+                case SummaryType.Average: return _numbers == 0 ? 0.0 : (double)(_sum / _numbers);
+                case SummaryType.Max: return (double)(_max ?? 0);
+                case SummaryType.Min: return (double)(_min ?? 0);
                 default: return (double)_sum;
             }
         }
@@ -518,7 +513,7 @@ namespace Syncfusion.Windows.Controls.Cells
 
 namespace Syncfusion.Windows.Controls.Grid
 {
-    public enum GridCellActivateAction { None, SetCurrent, ClickOnCell, DblClickOnCell, PositionCaret, SelectAll }
+    public enum GridCellActivateAction { None, DblClickOnCell, SelectAll }
 
     /// <summary>The look and value of one cell.</summary>
     public class GridStyleInfo
@@ -779,7 +774,7 @@ namespace Syncfusion.Windows.Controls.Grid
 
 namespace Syncfusion.Windows.Controls.PivotGrid
 {
-    public enum PivotGridVisualStyle { Default, Metro, Office2007Blue, Office2010Blue, Office2013, Office2016White, Office2019Colorful }
+    public enum PivotGridVisualStyle { Default, Metro, Office2007Blue, Office2013, Office2019Colorful }
 
     /// <summary>The cell grid inside a pivot grid.</summary>
     public class PivotGridControlBase : GridControlBase

@@ -268,7 +268,7 @@ namespace Syncfusion.Windows.Tools.Controls
 
     public class ComboBoxItemAdv : ComboBoxItem { }
 
-    public enum DockState { Dock, Float, AutoHidden, Hidden, Document }
+    public enum DockState { Dock, Float, Hidden, Document }
 
     /// <summary>A bar of groups of items.</summary>
     public class TaskBar : ItemsControl { }
@@ -302,11 +302,10 @@ namespace Syncfusion.Windows.Tools.Controls
 
     public class CloseButtonEventArgs : RoutedEventArgs { }
 
-    /// <summary>The tab selected before and after a change of tab.</summary>
+    /// <summary>The tab selected after a change of tab.</summary>
     public class SelectedItemChangedEventArgs : EventArgs
     {
         public object NewSelectedItem { get; set; }
-        public object OldSelectedItem { get; set; }
     }
 
     public class CloseTabEventArgs : RoutedEventArgs

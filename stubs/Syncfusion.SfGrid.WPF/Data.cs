@@ -11,9 +11,9 @@ using System.Reflection;
 
 namespace Syncfusion.Data
 {
-    public enum DataReflectionMode { Default, Display, Value }
+    public enum DataReflectionMode { Default, Value }
 
-    public enum SummaryType { CountAggregate, DoubleAggregate, Int32Aggregate, Custom }
+    public enum SummaryType { CountAggregate, DoubleAggregate, Custom }
 
     public class SortColumnDescription
     {

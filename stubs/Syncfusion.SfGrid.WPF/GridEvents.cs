@@ -223,7 +223,7 @@ namespace Syncfusion.UI.Xaml.Grid
         public object Record { get; }
     }
 
-    public enum UnBoundActions { QueryData, CommitData }
+    public enum UnBoundActions { QueryData }
 
     public class GridUnboundColumnEventsArgs : GridEventArgs
     {
@@ -248,10 +248,6 @@ namespace Syncfusion.UI.Xaml.Grid
     public delegate void CurrentCellDropDownSelectionChangedEventHandler(object sender, CurrentCellDropDownSelectionChangedEventArgs e);
     public delegate void CurrentCellRequestNavigateEventHandler(object sender, CurrentCellRequestNavigateEventArgs e);
     public delegate void GridDetailsViewExpandingEventHandler(object sender, GridDetailsViewExpandingEventArgs e);
-    public delegate void GridDetailsViewLoadingAndUnloadingEventHandler(object sender, DetailsViewLoadingAndUnloadingEventArgs e);
-    public delegate void AutoGeneratingColumnEventHandler(object sender, AutoGeneratingColumnArgs e);
-    public delegate void AutoGeneratingRelationsEventHandler(object sender, AutoGeneratingRelationsArgs e);
-    public delegate void QueryRowHeightEventHandler(object sender, QueryRowHeightEventArgs e);
     public delegate void GridItemsSourceChangedEventHandler(object sender, GridItemsSourceChangedEventArgs e);
     public delegate void GridCellDoubleTappedEventHandler(object sender, GridCellDoubleTappedEventArgs e);
     public delegate void GridUnboundColumnEventsHandler(object sender, GridUnboundColumnEventsArgs e);

@@ -72,7 +72,7 @@ namespace Syncfusion.UI.Xaml.Grid
         }
 
         /// <summary>A record's details grid: a copy of the definition's grid whose events are raised on the
-        /// definition's grid (OriginalSender is the details grid), then DetailsViewLoading.</summary>
+        /// definition's grid (OriginalSender is the details grid).</summary>
         internal DetailsViewDataGrid CreateDetailsGrid(GridViewDefinition definition, IEnumerable items)
         {
             SfDataGrid source = definition.DataGrid ?? new SfDataGrid();
@@ -99,7 +99,6 @@ namespace Syncfusion.UI.Xaml.Grid
             }
             source.ForwardEventsOf(details);
             details.ItemsSource = items;
-            DetailsViewLoading?.Invoke(this, new DetailsViewLoadingAndUnloadingEventArgs(this, details));
             return details;
         }
 

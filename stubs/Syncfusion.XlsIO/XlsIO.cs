@@ -100,7 +100,6 @@ namespace Syncfusion.XlsIO
         string Text { get; set; }
         /// <summary>Value of the first cell as a string; setting parses numbers and dates.</summary>
         string Value { get; set; }
-        double Number { get; set; }
         DateTime DateTime { get; set; }
         IStyle CellStyle { get; }
         IRange[] Cells { get; }
@@ -527,20 +526,6 @@ namespace Syncfusion.XlsIO
                 else
                     Assign(c, value, parseText: true);
             });
-        }
-
-        public double Number
-        {
-            get
-            {
-                var value = First.Value;
-                if (value.IsNumber) return value.GetNumber();
-                if (value.IsDateTime) return value.GetDateTime().ToOADate();
-                if (value.IsTimeSpan) return value.GetTimeSpan().TotalDays;
-                if (value.IsBoolean) return value.GetBoolean() ? 1 : 0;
-                return double.NaN;
-            }
-            set => ForEachCell(c => c.Value = value);
         }
 
         public DateTime DateTime

@@ -13,14 +13,13 @@ using WordPressPCL.Models;
 
 namespace WordPressPCL.Models
 {
-    public enum AuthMethod { Bearer, JWT, ApplicationPassword }
+    public enum AuthMethod { Bearer, JWT }
 
     /// <summary>A media item created on the site.</summary>
     public class MediaItem
     {
         public int Id { get; set; }
         public string SourceUrl { get; set; }
-        public string Link { get; set; }
     }
 }
 
@@ -51,7 +50,6 @@ namespace WordPressPCL.Client
             {
                 Id = root.TryGetProperty("id", out JsonElement id) ? id.GetInt32() : 0,
                 SourceUrl = root.TryGetProperty("source_url", out JsonElement url) ? url.GetString() : null,
-                Link = root.TryGetProperty("link", out JsonElement link) ? link.GetString() : null,
             };
         }
 
@@ -95,8 +93,6 @@ namespace WordPressPCL
         public Media Media { get; }
 
         public void SetJWToken(string token) => _jwtToken = token;
-
-        public string GetToken() => _jwtToken;
 
         internal Uri Endpoint(string route) => new Uri(_baseUri, _defaultPath + route);
 

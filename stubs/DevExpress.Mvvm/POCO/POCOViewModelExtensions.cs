@@ -1,7 +1,7 @@
 // Stand-in for the DevExpress MVVM library (DevExpress.Mvvm; not served by any registry here):
 // the extension methods view models call on themselves: this.RaisePropertyChanged(x => x.Prop),
 // this.RaisePropertiesChanged(), this.GetService<T>(), this.RaiseCanExecuteChanged(x => x.Method()),
-// this.GetCommand / GetAsyncCommand, this.UpdateCommands(), IsInDesignMode.
+// this.GetCommand, IsInDesignMode.
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -74,15 +74,6 @@ namespace DevExpress.Mvvm.POCO {
         }
         public static IDelegateCommand GetCommand<T>(this T viewModel, Expression<Action<T>> methodExpression) {
             return GetCommandCore(viewModel, methodExpression) as IDelegateCommand;
-        }
-        public static IAsyncCommand GetAsyncCommand<T>(this T viewModel, Expression<Func<T, System.Threading.Tasks.Task>> methodExpression) {
-            return GetCommandCore(viewModel, methodExpression) as IAsyncCommand;
-        }
-        public static void UpdateCommands(this object viewModel) {
-            foreach(PropertyDescriptor property in TypeDescriptor.GetProperties(viewModel)) {
-                if(typeof(ICommand).IsAssignableFrom(property.PropertyType) && property.Name.EndsWith("Command", StringComparison.Ordinal))
-                    (property.GetValue(viewModel) as IDelegateCommand)?.RaiseCanExecuteChanged();
-            }
         }
 
         static ICommand GetCommandCore(object viewModel, LambdaExpression methodExpression) {

@@ -1,6 +1,6 @@
 // Stand-in for the DevExpress MVVM library (DevExpress.Mvvm; not served by any registry here):
 // EventToCommand: subscribes to the named event of the element it is attached to and executes the
-// bound command (with CommandParameter, or the event args / their converted form).
+// bound command (with CommandParameter, or the event args).
 using System;
 using System.Reflection;
 using System.Windows;
@@ -29,8 +29,6 @@ namespace DevExpress.Mvvm.UI {
             DependencyProperty.Register("CommandParameter", typeof(object), typeof(EventToCommand), new PropertyMetadata(null));
         public static readonly DependencyProperty PassEventArgsToCommandProperty =
             DependencyProperty.Register("PassEventArgsToCommand", typeof(bool), typeof(EventToCommand), new PropertyMetadata(false));
-        public static readonly DependencyProperty EventArgsConverterProperty =
-            DependencyProperty.Register("EventArgsConverter", typeof(IEventArgsConverter), typeof(EventToCommand), new PropertyMetadata(null));
 
         public string EventName {
             get { return (string)GetValue(EventNameProperty); }
@@ -47,10 +45,6 @@ namespace DevExpress.Mvvm.UI {
         public bool PassEventArgsToCommand {
             get { return (bool)GetValue(PassEventArgsToCommandProperty); }
             set { SetValue(PassEventArgsToCommandProperty, value); }
-        }
-        public IEventArgsConverter EventArgsConverter {
-            get { return (IEventArgsConverter)GetValue(EventArgsConverterProperty); }
-            set { SetValue(EventArgsConverterProperty, value); }
         }
 
         EventInfo subscribedEvent;
@@ -98,10 +92,8 @@ namespace DevExpress.Mvvm.UI {
             if(command == null)
                 return;
             object parameter = CommandParameter;
-            if(parameter == null && PassEventArgsToCommand) {
-                IEventArgsConverter converter = EventArgsConverter;
-                parameter = converter != null ? converter.Convert(sender, args) : args;
-            }
+            if(parameter == null && PassEventArgsToCommand)
+                parameter = args;
             if(command.CanExecute(parameter))
                 command.Execute(parameter);
         }

@@ -33,7 +33,6 @@ namespace DevExpress.Mvvm.UI.Interactivity {
                 return associatedObject;
             }
         }
-        protected Type AssociatedType { get { return associatedType; } }
 
         public void Attach(DependencyObject obj) {
             if(ReferenceEquals(obj, associatedObject))

@@ -19,8 +19,6 @@ namespace DevExpress.Xpf.Core {
         readonly List<WindowDocument> documents = new List<WindowDocument>();
         IDocument activeDocument;
 
-        public event ActiveDocumentChangedEventHandler ActiveDocumentChanged;
-
         public IEnumerable<IDocument> Documents { get { return documents.ToArray(); } }
 
         public IDocument ActiveDocument {
@@ -28,10 +26,8 @@ namespace DevExpress.Xpf.Core {
             set {
                 if(ReferenceEquals(activeDocument, value))
                     return;
-                IDocument old = activeDocument;
                 activeDocument = value;
                 (value as WindowDocument)?.Activate();
-                ActiveDocumentChanged?.Invoke(this, new ActiveDocumentChangedEventArgs(old, value));
             }
         }
 

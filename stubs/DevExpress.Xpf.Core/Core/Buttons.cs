@@ -11,28 +11,12 @@ namespace DevExpress.Xpf.Core
     {
         public static readonly DependencyProperty GlyphProperty = DependencyProperty.Register(nameof(Glyph), typeof(ImageSource), typeof(SimpleButton), new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty GlyphAlignmentProperty = DependencyProperty.Register(nameof(GlyphAlignment), typeof(Dock), typeof(SimpleButton), new FrameworkPropertyMetadata(Dock.Left));
-        public static readonly DependencyProperty GlyphHeightProperty = DependencyProperty.Register(nameof(GlyphHeight), typeof(double), typeof(SimpleButton), new FrameworkPropertyMetadata(double.NaN));
-        public static readonly DependencyProperty GlyphWidthProperty = DependencyProperty.Register(nameof(GlyphWidth), typeof(double), typeof(SimpleButton), new FrameworkPropertyMetadata(double.NaN));
-        public static readonly DependencyProperty GlyphToContentOffsetProperty = DependencyProperty.Register(nameof(GlyphToContentOffset), typeof(double), typeof(SimpleButton), new FrameworkPropertyMetadata(double.NaN));
-        public static readonly DependencyProperty ButtonKindProperty = DependencyProperty.Register(nameof(ButtonKind), typeof(ButtonKind), typeof(SimpleButton), new FrameworkPropertyMetadata(ButtonKind.Simple));
         public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register(nameof(IsChecked), typeof(bool?), typeof(SimpleButton), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public ImageSource Glyph { get => (ImageSource)GetValue(GlyphProperty); set => SetValue(GlyphProperty, value); }
         public Dock GlyphAlignment { get => (Dock)GetValue(GlyphAlignmentProperty); set => SetValue(GlyphAlignmentProperty, value); }
-        public double GlyphHeight { get => (double)GetValue(GlyphHeightProperty); set => SetValue(GlyphHeightProperty, value); }
-        public double GlyphWidth { get => (double)GetValue(GlyphWidthProperty); set => SetValue(GlyphWidthProperty, value); }
-        public double GlyphToContentOffset { get => (double)GetValue(GlyphToContentOffsetProperty); set => SetValue(GlyphToContentOffsetProperty, value); }
-        public ButtonKind ButtonKind { get => (ButtonKind)GetValue(ButtonKindProperty); set => SetValue(ButtonKindProperty, value); }
         public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
-
-        protected override void OnClick()
-        {
-            if (ButtonKind == ButtonKind.Toggle) SetCurrentValue(IsCheckedProperty, IsChecked != true);
-            base.OnClick();
-        }
     }
-
-    public enum ButtonKind { Simple, Toggle, Repeat }
 
     /// <summary>Base of the buttons that show a popup (drop-down and split buttons).</summary>
     public abstract class DropDownButtonBase : SimpleButton

@@ -52,13 +52,10 @@ namespace DevExpress.Xpf.Core
 
         /// <summary>Passes progress to a splash view that shows it (a view implementing ISplashScreen).</summary>
         public static void Progress(double value, double maxValue = 100) => (current?.Content as ISplashScreen ?? current as ISplashScreen)?.Progress(value);
-        public static void SetState(object state) => (current?.Content as ISplashScreen ?? current as ISplashScreen)?.SetProgressState(state != null);
     }
 
     public interface ISplashScreen
     {
         void Progress(double value);
-        void CloseSplashScreen();
-        void SetProgressState(bool isIndeterminate);
     }
 }

@@ -66,11 +66,9 @@ namespace DevExpress.Xpf.Core
 
         public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register(nameof(IsSelected), typeof(bool), typeof(DXTabItem),
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DXTabItem)d).OnIsSelectedChanged((bool)e.NewValue)));
-        public static readonly DependencyProperty AllowHideProperty = DependencyProperty.Register(nameof(AllowHide), typeof(bool?), typeof(DXTabItem), new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty GlyphProperty = DependencyProperty.Register(nameof(Glyph), typeof(System.Windows.Media.ImageSource), typeof(DXTabItem), new FrameworkPropertyMetadata(null));
 
         public bool IsSelected { get => (bool)GetValue(IsSelectedProperty); set => SetValue(IsSelectedProperty, value); }
-        public bool? AllowHide { get => (bool?)GetValue(AllowHideProperty); set => SetValue(AllowHideProperty, value); }
         public System.Windows.Media.ImageSource Glyph { get => (System.Windows.Media.ImageSource)GetValue(GlyphProperty); set => SetValue(GlyphProperty, value); }
 
         internal DXTabControl Owner => ItemsControl.ItemsControlFromItemContainer(this) as DXTabControl;
@@ -168,7 +166,6 @@ namespace DevExpress.Xpf.Core
         public Dock TabStripPlacement { get => (Dock)GetValue(TabStripPlacementProperty); set => SetValue(TabStripPlacementProperty, value); }
         /// <summary>What the control shows below its strip: the selected tab's Content.</summary>
         public object SelectedContent => GetValue(SelectedContentProperty);
-        public DXTabItem SelectedContainer => SelectedIndex >= 0 ? ItemContainerGenerator.ContainerFromIndex(SelectedIndex) as DXTabItem ?? SelectedItem as DXTabItem : null;
 
         public event TabControlSelectionChangedEventHandler SelectionChanged { add => AddHandler(SelectionChangedEvent, value); remove => RemoveHandler(SelectionChangedEvent, value); }
         public event TabControlSelectionChangingEventHandler SelectionChanging { add => AddHandler(SelectionChangingEvent, value); remove => RemoveHandler(SelectionChangingEvent, value); }
@@ -191,8 +188,6 @@ namespace DevExpress.Xpf.Core
             if (index >= 0) SetCurrentValue(SelectedIndexProperty, index);
         }
 
-        public void SelectNext() { if (SelectedIndex < Items.Count - 1) SetCurrentValue(SelectedIndexProperty, SelectedIndex + 1); }
-        public void SelectPrev() { if (SelectedIndex > 0) SetCurrentValue(SelectedIndexProperty, SelectedIndex - 1); }
 
         /// <summary>Brings SelectedItem and the tabs' IsSelected in line with the index (an index set before the tabs were added).</summary>
         void ApplySelection(int index)

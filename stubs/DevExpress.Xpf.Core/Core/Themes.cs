@@ -15,9 +15,6 @@ namespace DevExpress.Xpf.Core
 
     public static class ThemeManager
     {
-        public static readonly DependencyProperty ThemeNameProperty = DependencyProperty.RegisterAttached("ThemeName", typeof(string), typeof(ThemeManager), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
-        public static string GetThemeName(DependencyObject d) => (string)d.GetValue(ThemeNameProperty);
-        public static void SetThemeName(DependencyObject d, string value) => d.SetValue(ThemeNameProperty, value);
 
         /// <summary>Themes are not drawn here: preloading has nothing to load.</summary>
         public static void PreloadThemeResource(string themeName, bool runTypeInitializers = true) { }
@@ -27,8 +24,6 @@ namespace DevExpress.Xpf.Core
     public class ThemedWindow : Window
     {
         public static readonly DependencyProperty ShowIconProperty = DependencyProperty.Register(nameof(ShowIcon), typeof(bool), typeof(ThemedWindow), new FrameworkPropertyMetadata(true));
-        public static readonly DependencyProperty ShowTitleProperty = DependencyProperty.Register(nameof(ShowTitle), typeof(bool), typeof(ThemedWindow), new FrameworkPropertyMetadata(true));
         public bool ShowIcon { get => (bool)GetValue(ShowIconProperty); set => SetValue(ShowIconProperty, value); }
-        public bool ShowTitle { get => (bool)GetValue(ShowTitleProperty); set => SetValue(ShowTitleProperty, value); }
     }
 }

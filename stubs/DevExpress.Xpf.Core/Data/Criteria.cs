@@ -81,8 +81,8 @@ namespace DevExpress.Data.Filtering.Helpers
 {
     public enum ClauseType
     {
-        Equals, DoesNotEqual, Greater, GreaterOrEqual, Less, LessOrEqual, Between, NotBetween, Contains, DoesNotContain,
-        BeginsWith, EndsWith, Like, NotLike, IsNull, IsNotNull, AnyOf, NoneOf, IsNullOrEmpty, IsNotNullOrEmpty
+        Equals, Between, Contains, DoesNotContain,
+        BeginsWith, EndsWith, Like, IsNullOrEmpty
     }
 }
 

@@ -6,33 +6,26 @@ using System.Collections.Generic;
 namespace DevExpress.Data
 {
     public enum CustomSummaryProcess { Start, Calculate, Finalize }
-    public enum SummaryMode { AllRows, Selection, Mixed }
 
     /// <summary>Arguments of a custom summary: the grid calls Start, Calculate for each row, then Finalize.</summary>
     public class CustomSummaryEventArgs : EventArgs
     {
         public CustomSummaryEventArgs() { }
-        public CustomSummaryEventArgs(int rowHandle, object row, object fieldValue, CustomSummaryProcess summaryProcess, object item, int groupLevel)
+        public CustomSummaryEventArgs(int rowHandle, object row, object fieldValue, CustomSummaryProcess summaryProcess, object item)
         {
             RowHandle = rowHandle;
             Row = row;
             FieldValue = fieldValue;
             SummaryProcess = summaryProcess;
             Item = item;
-            GroupLevel = groupLevel;
         }
         public int RowHandle { get; set; }
-        public int GroupRowHandle { get; set; }
-        public int GroupLevel { get; set; }
         public object Row { get; set; }
         public object FieldValue { get; set; }
         public CustomSummaryProcess SummaryProcess { get; set; }
         public object Item { get; set; }
         public object TotalValue { get; set; }
         public bool TotalValueReady { get; set; }
-        public bool IsTotalSummary => GroupRowHandle == 0 && GroupLevel < 0;
-        public bool IsGroupSummary => !IsTotalSummary;
-        public SummaryMode Mode { get; set; }
         public object GetValue(string fieldName) => Row == null ? null : System.ComponentModel.TypeDescriptor.GetProperties(Row).Find(fieldName, true)?.GetValue(Row);
     }
 

@@ -10,7 +10,6 @@ namespace DevExpress.Xpf.Editors
 {
     public delegate void EditValueChangedEventHandler(object sender, EditValueChangedEventArgs e);
     public delegate void EditValueChangingEventHandler(object sender, EditValueChangingEventArgs e);
-    public delegate void ValidationEventHandler(object sender, ValidationEventArgs e);
 
     public class EditValueChangedEventArgs : RoutedEventArgs
     {
@@ -45,15 +44,6 @@ namespace DevExpress.Xpf.Editors
         public bool IsValid { get; set; }
         public object ErrorContent { get; set; }
         public ValidationErrorType ErrorType { get; set; }
-        public void SetError(object errorContent) { IsValid = false; ErrorContent = errorContent; }
-        public void SetError(object errorContent, ValidationErrorType errorType) { IsValid = false; ErrorContent = errorContent; ErrorType = errorType; }
-    }
-
-    public class BaseValidationError
-    {
-        public BaseValidationError(object errorContent) { ErrorContent = errorContent; }
-        public object ErrorContent { get; private set; }
-        public ValidationErrorType ErrorType { get; set; }
     }
 
     public enum EditMode { Standalone, InplaceActive, InplaceInactive }
@@ -68,7 +58,6 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register(nameof(IsReadOnly), typeof(bool), typeof(BaseEdit), new FrameworkPropertyMetadata(false));
         public static readonly DependencyProperty DisplayFormatStringProperty = DependencyProperty.Register(nameof(DisplayFormatString), typeof(string), typeof(BaseEdit), new FrameworkPropertyMetadata(null, (d, e) => ((BaseEdit)d).UpdateDisplayText()));
         public static readonly DependencyProperty NullTextProperty = DependencyProperty.Register(nameof(NullText), typeof(string), typeof(BaseEdit), new FrameworkPropertyMetadata(null));
-        public static readonly DependencyProperty ShowNullTextProperty = DependencyProperty.Register(nameof(ShowNullText), typeof(bool), typeof(BaseEdit), new FrameworkPropertyMetadata(true));
         public static readonly DependencyProperty ShowNullTextForEmptyValueProperty = DependencyProperty.Register(nameof(ShowNullTextForEmptyValue), typeof(bool), typeof(BaseEdit), new FrameworkPropertyMetadata(false));
         public static readonly DependencyProperty AllowNullInputProperty = DependencyProperty.Register(nameof(AllowNullInput), typeof(bool), typeof(BaseEdit), new FrameworkPropertyMetadata(true));
         public static readonly DependencyProperty NullValueProperty = DependencyProperty.Register(nameof(NullValue), typeof(object), typeof(BaseEdit), new FrameworkPropertyMetadata(null));
@@ -76,19 +65,15 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty ValidateOnEnterKeyPressedProperty = DependencyProperty.Register(nameof(ValidateOnEnterKeyPressed), typeof(bool), typeof(BaseEdit), new FrameworkPropertyMetadata(true));
         public static readonly DependencyProperty EditValueChangedDelayProperty = DependencyProperty.Register(nameof(EditValueChangedDelay), typeof(int), typeof(BaseEdit), new FrameworkPropertyMetadata(0));
         public static readonly DependencyProperty ShowBorderProperty = DependencyProperty.Register(nameof(ShowBorder), typeof(bool), typeof(BaseEdit), new FrameworkPropertyMetadata(true));
-        public static readonly DependencyProperty HasValidationErrorProperty = DependencyProperty.Register(nameof(HasValidationError), typeof(bool), typeof(BaseEdit), new FrameworkPropertyMetadata(false));
-        public static readonly DependencyProperty ValidationErrorProperty = DependencyProperty.Register(nameof(ValidationError), typeof(BaseValidationError), typeof(BaseEdit), new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty EditModeProperty = DependencyProperty.Register(nameof(EditMode), typeof(EditMode), typeof(BaseEdit), new FrameworkPropertyMetadata(EditMode.Standalone));
 
         public static readonly RoutedEvent EditValueChangedEvent = EventManager.RegisterRoutedEvent(nameof(EditValueChanged), RoutingStrategy.Direct, typeof(EditValueChangedEventHandler), typeof(BaseEdit));
         public static readonly RoutedEvent EditValueChangingEvent = EventManager.RegisterRoutedEvent(nameof(EditValueChanging), RoutingStrategy.Direct, typeof(EditValueChangingEventHandler), typeof(BaseEdit));
-        public static readonly RoutedEvent ValidateEvent = EventManager.RegisterRoutedEvent(nameof(Validate), RoutingStrategy.Direct, typeof(ValidationEventHandler), typeof(BaseEdit));
 
         public object EditValue { get => GetValue(EditValueProperty); set => SetValue(EditValueProperty, value); }
         public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
         public string DisplayFormatString { get => (string)GetValue(DisplayFormatStringProperty); set => SetValue(DisplayFormatStringProperty, value); }
         public string NullText { get => (string)GetValue(NullTextProperty); set => SetValue(NullTextProperty, value); }
-        public bool ShowNullText { get => (bool)GetValue(ShowNullTextProperty); set => SetValue(ShowNullTextProperty, value); }
         public bool ShowNullTextForEmptyValue { get => (bool)GetValue(ShowNullTextForEmptyValueProperty); set => SetValue(ShowNullTextForEmptyValueProperty, value); }
         public bool AllowNullInput { get => (bool)GetValue(AllowNullInputProperty); set => SetValue(AllowNullInputProperty, value); }
         public object NullValue { get => GetValue(NullValueProperty); set => SetValue(NullValueProperty, value); }
@@ -96,15 +81,12 @@ namespace DevExpress.Xpf.Editors
         public bool ValidateOnEnterKeyPressed { get => (bool)GetValue(ValidateOnEnterKeyPressedProperty); set => SetValue(ValidateOnEnterKeyPressedProperty, value); }
         public int EditValueChangedDelay { get => (int)GetValue(EditValueChangedDelayProperty); set => SetValue(EditValueChangedDelayProperty, value); }
         public bool ShowBorder { get => (bool)GetValue(ShowBorderProperty); set => SetValue(ShowBorderProperty, value); }
-        public bool HasValidationError { get => (bool)GetValue(HasValidationErrorProperty); private set => SetValue(HasValidationErrorProperty, value); }
-        public BaseValidationError ValidationError { get => (BaseValidationError)GetValue(ValidationErrorProperty); private set => SetValue(ValidationErrorProperty, value); }
         /// <summary>The text the editor shows for its value (formatted, or the display member of the chosen item).</summary>
         public string DisplayText => FormatDisplayText(EditValue);
         public EditMode EditMode { get => (EditMode)GetValue(EditModeProperty); set => SetValue(EditModeProperty, value); }
 
         public event EditValueChangedEventHandler EditValueChanged { add => AddHandler(EditValueChangedEvent, value); remove => RemoveHandler(EditValueChangedEvent, value); }
         public event EditValueChangingEventHandler EditValueChanging { add => AddHandler(EditValueChangingEvent, value); remove => RemoveHandler(EditValueChangingEvent, value); }
-        public event ValidationEventHandler Validate { add => AddHandler(ValidateEvent, value); remove => RemoveHandler(ValidateEvent, value); }
 
         protected bool IsUpdatingEditValue => updatingValue;
 
@@ -155,24 +137,6 @@ namespace DevExpress.Xpf.Editors
         /// <summary>Called when something the display text depends on changes.</summary>
         protected virtual void UpdateDisplayText() { }
 
-        public bool DoValidate()
-        {
-            var args = new ValidationEventArgs(ValidateEvent, this, EditValue, System.Globalization.CultureInfo.CurrentCulture);
-            RaiseEvent(args);
-            if (args.IsValid) { ClearError(); return true; }
-            ValidationError = new BaseValidationError(args.ErrorContent) { ErrorType = args.ErrorType };
-            HasValidationError = true;
-            return false;
-        }
-
-        public void ClearError()
-        {
-            ValidationError = null;
-            HasValidationError = false;
-        }
-
         public virtual void SelectAll() { }
-
-        public static BaseValidationError GetValidationError(DependencyObject d) => (d as BaseEdit)?.ValidationError;
     }
 }

@@ -200,18 +200,15 @@ namespace DevExpress.Xpf.Editors
         {
             switch (kind)
             {
-                case GlyphKind.Apply: return "✓";
                 case GlyphKind.Cancel: case GlyphKind.Clear: return "✕";
-                case GlyphKind.Down: case GlyphKind.DropDown: return "▼";
+                case GlyphKind.Down: return "▼";
                 case GlyphKind.Up: return "▲";
-                case GlyphKind.Left: case GlyphKind.Prev: case GlyphKind.Previous: return "◄";
-                case GlyphKind.Right: case GlyphKind.Next: case GlyphKind.Forward: return "►";
+                case GlyphKind.Left: case GlyphKind.Previous: return "◄";
+                case GlyphKind.Right: case GlyphKind.Next: return "►";
                 case GlyphKind.First: return "|◄";
                 case GlyphKind.Last: return "►|";
-                case GlyphKind.PrevPage: return "«";
                 case GlyphKind.NextPage: return "»";
                 case GlyphKind.Plus: return "+";
-                case GlyphKind.Minus: return "−";
                 case GlyphKind.Edit: return "✎";
                 case GlyphKind.Search: return "🔍";
                 case GlyphKind.Refresh: return "⟳";

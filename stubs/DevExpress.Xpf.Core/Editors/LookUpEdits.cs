@@ -18,12 +18,11 @@ namespace DevExpress.Xpf.Editors
     {
         public ProcessNewValueEventArgs(RoutedEvent routedEvent, string displayText) : base(routedEvent) { DisplayText = displayText; }
         public string DisplayText { get; private set; }
-        public bool PostponedValidation { get; set; }
     }
 
     public delegate void ProcessNewValueEventHandler(DependencyObject sender, ProcessNewValueEventArgs e);
 
-    /// <summary>Style settings of an editor (plain, checked or radio list).</summary>
+    /// <summary>Style settings of an editor (plain or checked list).</summary>
     public class BaseEditStyleSettings : DependencyObject
     {
         internal virtual bool IsMultiSelect => false;
@@ -33,10 +32,6 @@ namespace DevExpress.Xpf.Editors
     public class LookUpEditStyleSettingsBase : PopupBaseEditStyleSettings { }
     public class ComboBoxStyleSettings : LookUpEditStyleSettingsBase { }
     public class CheckedComboBoxStyleSettings : ComboBoxStyleSettings { internal override bool IsMultiSelect => true; }
-    public class RadioComboBoxStyleSettings : ComboBoxStyleSettings { }
-    public class ListBoxEditStyleSettings : BaseEditStyleSettings { }
-    public class CheckedListBoxEditStyleSettings : ListBoxEditStyleSettings { internal override bool IsMultiSelect => true; }
-    public class RadioListBoxEditStyleSettings : ListBoxEditStyleSettings { }
 
     public class ListItemCollection : ObservableCollection<object> { }
 
@@ -89,12 +84,9 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register(nameof(SelectedIndex), typeof(int), typeof(LookUpEditBase),
             new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((LookUpEditBase)d).OnSelectedIndexChanged((int)e.OldValue, (int)e.NewValue)));
         public static readonly DependencyProperty StyleSettingsProperty = DependencyProperty.Register(nameof(StyleSettings), typeof(BaseEditStyleSettings), typeof(LookUpEditBase), new FrameworkPropertyMetadata(null));
-        public static readonly DependencyProperty AutoCompleteProperty = DependencyProperty.Register(nameof(AutoComplete), typeof(bool), typeof(LookUpEditBase), new FrameworkPropertyMetadata(false));
-        public static readonly DependencyProperty IncrementalFilteringProperty = DependencyProperty.Register(nameof(IncrementalFiltering), typeof(bool?), typeof(LookUpEditBase), new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty ShowCustomItemsProperty = DependencyProperty.Register(nameof(ShowCustomItems), typeof(bool?), typeof(LookUpEditBase), new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty SeparatorStringProperty = DependencyProperty.Register(nameof(SeparatorString), typeof(string), typeof(LookUpEditBase), new FrameworkPropertyMetadata(", "));
         public static readonly DependencyProperty ItemTemplateProperty = DependencyProperty.Register(nameof(ItemTemplate), typeof(DataTemplate), typeof(LookUpEditBase), new FrameworkPropertyMetadata(null));
-        public static readonly DependencyProperty ApplyItemTemplateToSelectedItemProperty = DependencyProperty.Register(nameof(ApplyItemTemplateToSelectedItem), typeof(bool), typeof(LookUpEditBase), new FrameworkPropertyMetadata(false));
         public static readonly RoutedEvent SelectedIndexChangedEvent = EventManager.RegisterRoutedEvent(nameof(SelectedIndexChanged), RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(LookUpEditBase));
         public static readonly RoutedEvent ProcessNewValueEvent = EventManager.RegisterRoutedEvent(nameof(ProcessNewValue), RoutingStrategy.Direct, typeof(ProcessNewValueEventHandler), typeof(LookUpEditBase));
 
@@ -116,12 +108,9 @@ namespace DevExpress.Xpf.Editors
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public ObservableCollection<object> SelectedItems { get; private set; }
         public BaseEditStyleSettings StyleSettings { get => (BaseEditStyleSettings)GetValue(StyleSettingsProperty); set => SetValue(StyleSettingsProperty, value); }
-        public bool AutoComplete { get => (bool)GetValue(AutoCompleteProperty); set => SetValue(AutoCompleteProperty, value); }
-        public bool? IncrementalFiltering { get => (bool?)GetValue(IncrementalFilteringProperty); set => SetValue(IncrementalFilteringProperty, value); }
         public bool? ShowCustomItems { get => (bool?)GetValue(ShowCustomItemsProperty); set => SetValue(ShowCustomItemsProperty, value); }
         public string SeparatorString { get => (string)GetValue(SeparatorStringProperty); set => SetValue(SeparatorStringProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
-        public bool ApplyItemTemplateToSelectedItem { get => (bool)GetValue(ApplyItemTemplateToSelectedItemProperty); set => SetValue(ApplyItemTemplateToSelectedItemProperty, value); }
 
         public event RoutedEventHandler SelectedIndexChanged { add => AddHandler(SelectedIndexChangedEvent, value); remove => RemoveHandler(SelectedIndexChangedEvent, value); }
         public event ProcessNewValueEventHandler ProcessNewValue { add => AddHandler(ProcessNewValueEvent, value); remove => RemoveHandler(ProcessNewValueEvent, value); }

@@ -19,7 +19,6 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty ContentTemplateProperty = DependencyProperty.Register(nameof(ContentTemplate), typeof(DataTemplate), typeof(CheckEdit), new FrameworkPropertyMetadata(null));
         public static readonly RoutedEvent CheckedEvent = EventManager.RegisterRoutedEvent(nameof(Checked), RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(CheckEdit));
         public static readonly RoutedEvent UncheckedEvent = EventManager.RegisterRoutedEvent(nameof(Unchecked), RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(CheckEdit));
-        public static readonly RoutedEvent IndeterminateEvent = EventManager.RegisterRoutedEvent(nameof(Indeterminate), RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(CheckEdit));
 
         public CheckEdit() { SetCurrentValue(EditValueProperty, false); }
 
@@ -30,12 +29,11 @@ namespace DevExpress.Xpf.Editors
 
         public event RoutedEventHandler Checked { add => AddHandler(CheckedEvent, value); remove => RemoveHandler(CheckedEvent, value); }
         public event RoutedEventHandler Unchecked { add => AddHandler(UncheckedEvent, value); remove => RemoveHandler(UncheckedEvent, value); }
-        public event RoutedEventHandler Indeterminate { add => AddHandler(IndeterminateEvent, value); remove => RemoveHandler(IndeterminateEvent, value); }
 
         void OnIsCheckedChanged(bool? value)
         {
             if (!IsUpdatingEditValue) SetEditValueFromEditor(value);
-            RaiseEvent(new RoutedEventArgs(value == true ? CheckedEvent : value == false ? UncheckedEvent : IndeterminateEvent, this));
+            if (value != null) RaiseEvent(new RoutedEventArgs(value == true ? CheckedEvent : UncheckedEvent, this));
         }
 
         protected override void OnEditValueApplied(object oldValue, object newValue)
@@ -43,13 +41,6 @@ namespace DevExpress.Xpf.Editors
             base.OnEditValueApplied(oldValue, newValue);
             bool? value = newValue == null ? (bool?)null : newValue is bool b ? b : (newValue is string s ? (bool.TryParse(s, out var p) ? p : (bool?)null) : Convert.ToBoolean(newValue));
             SetCurrentValue(IsCheckedProperty, value);
-        }
-
-        /// <summary>What a click does: turns the check over.</summary>
-        public void Toggle()
-        {
-            if (IsReadOnly) return;
-            SetCurrentValue(IsCheckedProperty, IsChecked == true ? (IsThreeState ? (bool?)null : false) : (IsChecked == null ? false : true));
         }
     }
 

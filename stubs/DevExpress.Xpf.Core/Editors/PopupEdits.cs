@@ -17,25 +17,12 @@ using System.Windows.Markup;
 namespace DevExpress.Xpf.Editors
 {
     public enum PopupCloseMode { Normal, Cancel }
-    public enum PopupWidthMode { ContentWidth, SizeToContent, SameAsEditor, Auto }
-    public enum PopupFooterButtons { None, Close, OkCancel }
+    public enum PopupWidthMode { ContentWidth, SizeToContent, Auto }
 
     public class OpenPopupEventArgs : RoutedEventArgs
     {
         public OpenPopupEventArgs() { }
         public OpenPopupEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source) { }
-        public bool Cancel { get; set; }
-    }
-
-    public class ClosingPopupEventArgs : RoutedEventArgs
-    {
-        public ClosingPopupEventArgs(RoutedEvent routedEvent, object source, PopupCloseMode closeMode, object editValue) : base(routedEvent, source)
-        {
-            CloseMode = closeMode;
-            EditValue = editValue;
-        }
-        public PopupCloseMode CloseMode { get; private set; }
-        public object EditValue { get; set; }
         public bool Cancel { get; set; }
     }
 
@@ -52,7 +39,6 @@ namespace DevExpress.Xpf.Editors
     }
 
     public delegate void OpenPopupEventHandler(object sender, OpenPopupEventArgs e);
-    public delegate void ClosingPopupEventHandler(object sender, ClosingPopupEventArgs e);
     public delegate void ClosePopupEventHandler(object sender, ClosePopupEventArgs e);
 
     public partial class PopupBaseEdit : ButtonEdit
@@ -62,17 +48,12 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty PopupContentTemplateProperty = DependencyProperty.Register(nameof(PopupContentTemplate), typeof(ControlTemplate), typeof(PopupBaseEdit), new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty ShowSizeGripProperty = DependencyProperty.Register(nameof(ShowSizeGrip), typeof(bool), typeof(PopupBaseEdit), new FrameworkPropertyMetadata(true));
         public static readonly DependencyProperty PopupWidthProperty = DependencyProperty.Register(nameof(PopupWidth), typeof(double), typeof(PopupBaseEdit), new FrameworkPropertyMetadata(double.NaN));
-        public static readonly DependencyProperty PopupHeightProperty = DependencyProperty.Register(nameof(PopupHeight), typeof(double), typeof(PopupBaseEdit), new FrameworkPropertyMetadata(double.NaN));
         public static readonly DependencyProperty PopupMinWidthProperty = DependencyProperty.Register(nameof(PopupMinWidth), typeof(double), typeof(PopupBaseEdit), new FrameworkPropertyMetadata(0d));
         public static readonly DependencyProperty PopupMaxHeightProperty = DependencyProperty.Register(nameof(PopupMaxHeight), typeof(double), typeof(PopupBaseEdit), new FrameworkPropertyMetadata(double.PositiveInfinity));
         public static readonly DependencyProperty PopupWidthModeProperty = DependencyProperty.Register(nameof(PopupWidthMode), typeof(PopupWidthMode), typeof(PopupBaseEdit), new FrameworkPropertyMetadata(PopupWidthMode.ContentWidth));
-        public static readonly DependencyProperty PopupFooterButtonsProperty = DependencyProperty.Register(nameof(PopupFooterButtons), typeof(PopupFooterButtons?), typeof(PopupBaseEdit), new FrameworkPropertyMetadata(null));
-        public static readonly DependencyProperty ImmediatePopupProperty = DependencyProperty.Register(nameof(ImmediatePopup), typeof(bool), typeof(PopupBaseEdit), new FrameworkPropertyMetadata(false));
-        public static readonly DependencyProperty FocusPopupOnOpenProperty = DependencyProperty.Register(nameof(FocusPopupOnOpen), typeof(bool), typeof(PopupBaseEdit), new FrameworkPropertyMetadata(true));
 
         public static readonly RoutedEvent PopupOpeningEvent = EventManager.RegisterRoutedEvent(nameof(PopupOpening), RoutingStrategy.Direct, typeof(OpenPopupEventHandler), typeof(PopupBaseEdit));
         public static readonly RoutedEvent PopupOpenedEvent = EventManager.RegisterRoutedEvent(nameof(PopupOpened), RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(PopupBaseEdit));
-        public static readonly RoutedEvent PopupClosingEvent = EventManager.RegisterRoutedEvent(nameof(PopupClosing), RoutingStrategy.Direct, typeof(ClosingPopupEventHandler), typeof(PopupBaseEdit));
         public static readonly RoutedEvent PopupClosedEvent = EventManager.RegisterRoutedEvent(nameof(PopupClosed), RoutingStrategy.Direct, typeof(ClosePopupEventHandler), typeof(PopupBaseEdit));
 
         bool changingPopup;
@@ -81,17 +62,12 @@ namespace DevExpress.Xpf.Editors
         public ControlTemplate PopupContentTemplate { get => (ControlTemplate)GetValue(PopupContentTemplateProperty); set => SetValue(PopupContentTemplateProperty, value); }
         public bool ShowSizeGrip { get => (bool)GetValue(ShowSizeGripProperty); set => SetValue(ShowSizeGripProperty, value); }
         public double PopupWidth { get => (double)GetValue(PopupWidthProperty); set => SetValue(PopupWidthProperty, value); }
-        public double PopupHeight { get => (double)GetValue(PopupHeightProperty); set => SetValue(PopupHeightProperty, value); }
         public double PopupMinWidth { get => (double)GetValue(PopupMinWidthProperty); set => SetValue(PopupMinWidthProperty, value); }
         public double PopupMaxHeight { get => (double)GetValue(PopupMaxHeightProperty); set => SetValue(PopupMaxHeightProperty, value); }
         public PopupWidthMode PopupWidthMode { get => (PopupWidthMode)GetValue(PopupWidthModeProperty); set => SetValue(PopupWidthModeProperty, value); }
-        public PopupFooterButtons? PopupFooterButtons { get => (PopupFooterButtons?)GetValue(PopupFooterButtonsProperty); set => SetValue(PopupFooterButtonsProperty, value); }
-        public bool ImmediatePopup { get => (bool)GetValue(ImmediatePopupProperty); set => SetValue(ImmediatePopupProperty, value); }
-        public bool FocusPopupOnOpen { get => (bool)GetValue(FocusPopupOnOpenProperty); set => SetValue(FocusPopupOnOpenProperty, value); }
 
         public event OpenPopupEventHandler PopupOpening { add => AddHandler(PopupOpeningEvent, value); remove => RemoveHandler(PopupOpeningEvent, value); }
         public event RoutedEventHandler PopupOpened { add => AddHandler(PopupOpenedEvent, value); remove => RemoveHandler(PopupOpenedEvent, value); }
-        public event ClosingPopupEventHandler PopupClosing { add => AddHandler(PopupClosingEvent, value); remove => RemoveHandler(PopupClosingEvent, value); }
         public event ClosePopupEventHandler PopupClosed { add => AddHandler(PopupClosedEvent, value); remove => RemoveHandler(PopupClosedEvent, value); }
 
         void OnIsPopupOpenChanged(bool open)
@@ -118,16 +94,10 @@ namespace DevExpress.Xpf.Editors
         public void ClosePopup() => ClosePopupCore(PopupCloseMode.Normal);
         public void CancelPopup() => ClosePopupCore(PopupCloseMode.Cancel);
 
-        protected virtual object GetPopupEditValue() => EditValue;
-
         void ClosePopupCore(PopupCloseMode mode)
         {
-            var closing = new ClosingPopupEventArgs(PopupClosingEvent, this, mode, GetPopupEditValue());
-            RaiseEvent(closing);
-            if (closing.Cancel) { SetPopupOpen(true); return; }
             SetPopupOpen(false);
-            if (mode == PopupCloseMode.Normal && !Equals(closing.EditValue, EditValue)) SetEditValueFromEditor(closing.EditValue);
-            RaiseEvent(new ClosePopupEventArgs(PopupClosedEvent, this, mode, closing.EditValue));
+            RaiseEvent(new ClosePopupEventArgs(PopupClosedEvent, this, mode, EditValue));
         }
     }
 
@@ -137,16 +107,12 @@ namespace DevExpress.Xpf.Editors
             new FrameworkPropertyMetadata(System.DateTime.MinValue, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((DateEdit)d).OnDateTimeChanged((DateTime)e.NewValue)));
         public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register(nameof(MinValue), typeof(DateTime?), typeof(DateEdit), new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register(nameof(MaxValue), typeof(DateTime?), typeof(DateEdit), new FrameworkPropertyMetadata(null));
-        public static readonly DependencyProperty ShowTodayProperty = DependencyProperty.Register(nameof(ShowToday), typeof(bool), typeof(DateEdit), new FrameworkPropertyMetadata(true));
-        public static readonly DependencyProperty ShowClearButtonProperty = DependencyProperty.Register(nameof(ShowClearButton), typeof(bool), typeof(DateEdit), new FrameworkPropertyMetadata(true));
 
         public DateEdit() { MaskType = MaskType.DateTime; }
 
         public DateTime DateTime { get => (DateTime)GetValue(DateTimeProperty); set => SetValue(DateTimeProperty, value); }
         public DateTime? MinValue { get => (DateTime?)GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }
         public DateTime? MaxValue { get => (DateTime?)GetValue(MaxValueProperty); set => SetValue(MaxValueProperty, value); }
-        public bool ShowToday { get => (bool)GetValue(ShowTodayProperty); set => SetValue(ShowTodayProperty, value); }
-        public bool ShowClearButton { get => (bool)GetValue(ShowClearButtonProperty); set => SetValue(ShowClearButtonProperty, value); }
 
         void OnDateTimeChanged(DateTime value)
         {

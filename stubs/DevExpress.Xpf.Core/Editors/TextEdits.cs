@@ -12,7 +12,7 @@ using System.Windows.Media;
 
 namespace DevExpress.Xpf.Editors
 {
-    public enum MaskType { None, Simple, Regular, RegEx, Numeric, DateTime, DateTimeAdvancingCaret, TimeSpan, TimeSpanAdvancingCaret }
+    public enum MaskType { None, Regular, Numeric, DateTime, TimeSpan }
 
     public partial class TextEditBase : BaseEdit
     {
@@ -49,14 +49,11 @@ namespace DevExpress.Xpf.Editors
         public CharacterCasing CharacterCasing { get => (CharacterCasing)GetValue(CharacterCasingProperty); set => SetValue(CharacterCasingProperty, value); }
 
         public int SelectionStart { get; set; }
-        public int SelectionLength { get; set; }
-        public int CaretIndex { get; set; }
         public string SelectedText { get; set; }
 
         public override void SelectAll()
         {
             SelectionStart = 0;
-            SelectionLength = (Text ?? string.Empty).Length;
             (FocusTarget as TextBox)?.SelectAll();
         }
 
@@ -72,7 +69,6 @@ namespace DevExpress.Xpf.Editors
         public void Select(int start, int length)
         {
             SelectionStart = start;
-            SelectionLength = length;
             (FocusTarget as TextBox)?.Select(start, length);
         }
 
@@ -151,9 +147,7 @@ namespace DevExpress.Xpf.Editors
         }
     }
 
-    public enum GlyphKind { None, User, Custom, Apply, Cancel, Down, DropDown, Edit, Left, Plus, Minus, Redo, Refresh, Right, Search, Undo, Up, Regular, Forward, Last, Next, NextPage, Prev, PrevPage, Previous, First, Clear }
-
-    public delegate void ButtonClickEventHandler(object sender, RoutedEventArgs e);
+    public enum GlyphKind { None, User, Custom, Cancel, Down, Edit, Left, Plus, Redo, Refresh, Right, Search, Undo, Up, Regular, Last, Next, NextPage, Previous, First, Clear }
 
     /// <summary>Base of the buttons shown in a ButtonEdit.</summary>
     public abstract class ButtonInfoBase : FrameworkContentElement
@@ -171,7 +165,6 @@ namespace DevExpress.Xpf.Editors
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(nameof(Command), typeof(ICommand), typeof(ButtonInfo), new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register(nameof(CommandParameter), typeof(object), typeof(ButtonInfo), new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty CommandTargetProperty = DependencyProperty.Register(nameof(CommandTarget), typeof(IInputElement), typeof(ButtonInfo), new FrameworkPropertyMetadata(null));
-        public static readonly DependencyProperty IsDefaultButtonProperty = DependencyProperty.Register(nameof(IsDefaultButton), typeof(bool), typeof(ButtonInfo), new FrameworkPropertyMetadata(false));
         public static readonly RoutedEvent ClickEvent = EventManager.RegisterRoutedEvent(nameof(Click), RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ButtonInfo));
 
         public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
@@ -180,7 +173,6 @@ namespace DevExpress.Xpf.Editors
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public IInputElement CommandTarget { get => (IInputElement)GetValue(CommandTargetProperty); set => SetValue(CommandTargetProperty, value); }
-        public bool IsDefaultButton { get => (bool)GetValue(IsDefaultButtonProperty); set => SetValue(IsDefaultButtonProperty, value); }
 
         public event RoutedEventHandler Click { add => AddHandler(ClickEvent, value); remove => RemoveHandler(ClickEvent, value); }
 

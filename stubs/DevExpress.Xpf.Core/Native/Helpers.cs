@@ -24,16 +24,6 @@ namespace DevExpress.Xpf.Core.Native
             }
             return null;
         }
-
-        public static T FindParentObject<T>(DependencyObject child) where T : class
-        {
-            while (child != null)
-            {
-                if (child is T t) return t;
-                child = child is Visual ? VisualTreeHelper.GetParent(child) : LogicalTreeHelper.GetParent(child);
-            }
-            return null;
-        }
     }
 }
 

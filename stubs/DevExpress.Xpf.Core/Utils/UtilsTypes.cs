@@ -14,19 +14,14 @@ namespace DevExpress.Utils
         public override string ToString() => Key == Keys.None ? string.Empty : Key.ToString();
     }
 
-    public enum HorzAlignment { Default, Near, Center, Far }
     public enum VertAlignment { Default, Top, Center, Bottom }
     public enum ToolTipAnchor { Default, Object, Cursor }
-    public enum ToolTipIconType { None, Application, Asterisk, Error, Exclamation, Hand, Information, Question, Warning, WindLogo, Default }
+    public enum ToolTipIconType { None, Application, Error, Exclamation, Hand, Information, Question, Warning, Default }
 
     public class TextOptions
     {
-        public HorzAlignment HAlignment { get; set; }
         public VertAlignment VAlignment { get; set; }
-        public WordWrap WordWrap { get; set; }
     }
-
-    public enum WordWrap { Default, NoWrap, Wrap }
 
     public class AppearanceObject
     {
