@@ -696,7 +696,7 @@ namespace Syncfusion.Windows.Controls.Grid
     public delegate void GridCellClickEventHandler(object sender, GridCellClickEventArgs e);
     public delegate void GridCellKeyEventHandler(object sender, GridCellKeyEventArgs e);
 
-    /// <summary>The cell grid: a model of cells, a current cell and the cell events (raised when a cell is invalidated, committed, clicked or keyed).</summary>
+    /// <summary>The cell grid: a model of cells, a current cell and the cell events (raised when a cell is invalidated, clicked or keyed).</summary>
     public class GridControlBase : Control
     {
         private readonly Dictionary<(int, int), CoveredCellInfo> _covered = new Dictionary<(int, int), CoveredCellInfo>();
@@ -735,31 +735,11 @@ namespace Syncfusion.Windows.Controls.Grid
 
         public void InvalidateCells() { }
 
-        /// <summary>Commits a value to a cell as an edit would: the handlers of CommitCellInfo see it first.</summary>
-        public void CommitValue(int row, int column, object value)
-        {
-            GridStyleInfo style = Model[row, column];
-            var args = new GridCommitCellInfoEventArgs(new RowColumnIndex(row, column), new GridStyleInfo { RowIndex = row, ColumnIndex = column, CellValue = value });
-            CommitCellInfo?.Invoke(this, args);
-            if (!args.Handled)
-                style.CellValue = value;
-        }
-
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
             if (CurrentCell.RowIndex >= 0)
                 CurrentCellKeyDown?.Invoke(this, new GridCellKeyEventArgs(CurrentCell.RowIndex, CurrentCell.ColumnIndex, e));
-        }
-
-        /// <summary>Starts editing the current cell unless a CurrentCellStartEditing handler cancels.</summary>
-        public bool BeginEditCurrentCell()
-        {
-            var args = new SyncfusionCancelRoutedEventArgs();
-            CurrentCellStartEditing?.Invoke(this, args);
-            if (args.Cancel) return false;
-            CurrentCell.BeginEdit();
-            return true;
         }
 
         /// <summary>A click on the grid is a click on its current cell (cells are not laid out).</summary>

@@ -125,14 +125,12 @@ namespace Syncfusion.UI.Xaml.Grid
 
     public class CurrentCellRequestNavigateEventArgs : GridEventArgs
     {
-        public CurrentCellRequestNavigateEventArgs(object originalSource, object navigateText, object rowData, RowColumnIndex rowColumnIndex) : base(originalSource)
+        public CurrentCellRequestNavigateEventArgs(object originalSource, object rowData, RowColumnIndex rowColumnIndex) : base(originalSource)
         {
-            NavigateText = navigateText;
             RowData = rowData;
             RowColumnIndex = rowColumnIndex;
         }
 
-        public object NavigateText { get; }
         public object RowData { get; }
         public RowColumnIndex RowColumnIndex { get; }
         public bool Handled { get; set; }
@@ -223,19 +221,15 @@ namespace Syncfusion.UI.Xaml.Grid
         public object Record { get; }
     }
 
-    public enum UnBoundActions { QueryData }
-
     public class GridUnboundColumnEventsArgs : GridEventArgs
     {
-        public GridUnboundColumnEventsArgs(object originalSource, UnBoundActions action, object value, GridColumn column, object record) : base(originalSource)
+        public GridUnboundColumnEventsArgs(object originalSource, object value, GridColumn column, object record) : base(originalSource)
         {
-            UnBoundAction = action;
             Value = value;
             Column = column;
             Record = record;
         }
 
-        public UnBoundActions UnBoundAction { get; }
         public object Value { get; set; }
         public GridColumn Column { get; }
         public object Record { get; }

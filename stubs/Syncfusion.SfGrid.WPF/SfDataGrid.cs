@@ -389,22 +389,6 @@ namespace Syncfusion.UI.Xaml.Grid
             return true;
         }
 
-        /// <summary>Follows the link of the current cell: raises CurrentCellRequestNavigate with the cell's value.</summary>
-        public void RequestNavigate()
-        {
-            if (CurrentItem == null || CurrentColumn == null) return;
-            object text = new PropertyAccessProvider().GetValue(CurrentItem, CurrentColumn.MappingName);
-            CurrentCellRequestNavigate?.Invoke(this, new CurrentCellRequestNavigateEventArgs(this, text, CurrentItem, CurrentRowColumnIndex()));
-        }
-
-        /// <summary>The value of a column the items do not hold: QueryUnboundColumnValue supplies it.</summary>
-        public object GetUnboundValue(GridColumn column, object record)
-        {
-            var args = new GridUnboundColumnEventsArgs(this, UnBoundActions.QueryData, null, column, record);
-            QueryUnboundColumnValue?.Invoke(this, args);
-            return args.Value;
-        }
-
         private RowColumnIndex CurrentRowColumnIndex() => new RowColumnIndex(RowIndexOf(CurrentItem), CurrentColumn == null ? -1 : Columns.IndexOf(CurrentColumn));
 
         public void ClearSorting() => SortColumnDescriptions.Clear();

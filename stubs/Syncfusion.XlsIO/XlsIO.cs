@@ -22,8 +22,6 @@ namespace Syncfusion.XlsIO
     {
         None = 0,
         ColumnNames = 1,
-        DetectColumnTypes = 4,
-        ExportHiddenRows = 64,
     }
 
     /// <summary>Entry point: <c>new ExcelEngine().Excel</c> gives the application.</summary>
@@ -406,7 +404,7 @@ namespace Syncfusion.XlsIO
         /// Reads a block into a table. With ColumnNames the block's first row names the columns
         /// (an empty or repeated name gets "ColumnN"); otherwise columns are Column1, Column2, ...
         /// Columns are typed object (text as string, numbers as double, dates as DateTime,
-        /// booleans as bool, empty as DBNull) unless DetectColumnTypes asks for the first data row's type.
+        /// booleans as bool, empty as DBNull); hidden rows are left out.
         /// </summary>
         private DataTable ExportDataTable(int firstRow, int firstColumn, int maxRows, int maxColumns, ExcelExportDataTableOptions options)
         {
@@ -423,25 +421,18 @@ namespace Syncfusion.XlsIO
                     if (!string.IsNullOrWhiteSpace(text) && !table.Columns.Contains(text))
                         name = text;
                 }
-                Type type = typeof(object);
-                if ((options & ExcelExportDataTableOptions.DetectColumnTypes) != 0)
-                {
-                    object first = ExcelRange.Read(Xl.Cell(names ? firstRow + 1 : firstRow, firstColumn + c));
-                    if (first != null)
-                        type = first.GetType();
-                }
                 int n = 1;
                 string unique = name;
                 while (table.Columns.Contains(unique))
                     unique = name + (n++);
-                table.Columns.Add(unique, type);
+                table.Columns.Add(unique, typeof(object));
             }
             if (names)
                 row++;
             table.BeginLoadData();
             for (; row <= lastRow; row++)
             {
-                if ((options & ExcelExportDataTableOptions.ExportHiddenRows) == 0 && Xl.Row(row).IsHidden)
+                if (Xl.Row(row).IsHidden)
                     continue;
                 var values = new object[maxColumns];
                 for (int c = 0; c < maxColumns; c++)
