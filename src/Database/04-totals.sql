@@ -25,7 +25,9 @@
 -- montantav 100"), so the document is paid montant + montantav. On an invoice (typeid 0) the
 -- withholding part (montantrs) is counted with the invoice's other withholdings (see below), so
 -- the payment itself adds montant - montantrs + montantav.
--- typeid: 0 invoice, 1 ticket, 2 delivery note, 3 order, 4 unallocated advance (documentid 0)
+-- typeid: 0 invoice, 1 ticket, 2 delivery note, 3 order, 4 unallocated advance (documentid 0), or
+-- on a detail row naming an invoice, the part of a type-4 payment that the payment window spreads
+-- over the client's oldest open invoices (CreglementWindow.8.xaml.cs addrow0, case 4)
 -- (creglementViewModel.cs Typereglements and remplir_gridreglementdet, reglementccommandedetViewModel.cs).
 -- The credit note used is named by documentavid: with typeid 0 a customer credit note (cavoirs), with
 -- typeid 2 a customer return (cbrs), on the supplier side with typeid 0 a supplier credit note
@@ -48,7 +50,7 @@ BEGIN
         RETURN;
     END IF;
     CASE p_typeid
-        WHEN 0 THEN
+        WHEN 0, 4 THEN
             UPDATE cfactures SET acompte = acompte + p_amount, netapayer = totalttc - vremiseexcep - (acompte + p_amount)
             WHERE cfactureid = p_documentid;
         WHEN 1 THEN
@@ -85,7 +87,8 @@ BEGIN
 END $$;
 
 -- Supplier side: typeid 0 invoice (its credit notes: favoirs), 2 delivery note (freglementViewModel.cs,
--- reglementfbldetViewModel.cs, freglementfact.xaml.cs); netapayer = totalttc - acompte
+-- reglementfbldetViewModel.cs, freglementfact.xaml.cs), 4 on a detail row naming an invoice as on the
+-- customer side (freglementwindow.7.xaml.cs addrow0, case 4); netapayer = totalttc - acompte
 -- (masterremiseViewModel.cs).
 CREATE FUNCTION galvalia_supplier_document_paid(p_typeid integer, p_documentid bigint, p_amount numeric) RETURNS void
 LANGUAGE plpgsql AS $$
@@ -94,7 +97,7 @@ BEGIN
         RETURN;
     END IF;
     CASE p_typeid
-        WHEN 0 THEN
+        WHEN 0, 4 THEN
             UPDATE ffactures SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
             WHERE ffactureid = p_documentid;
         WHEN 2 THEN

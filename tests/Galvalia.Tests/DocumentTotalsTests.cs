@@ -75,6 +75,31 @@ public class DocumentTotalsTests
         Assert.Equal(new[] { 100m, 51.171m }, f);
     }
 
+    /// <summary>
+    /// A type-4 payment (an advance on its header, documentid 0) that the payment window spreads over
+    /// the client's oldest invoices pays each invoice its detail rows name.
+    /// </summary>
+    [Fact]
+    public void SpreadPaymentLinesPayTheInvoicesTheyName()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var (client, produit, modepiece, site) = Parents(cn);
+        var facture = cn.Insert("cfactures", new() { ["clientid"] = client, ["siteid"] = site, ["modepieceid"] = modepiece,
+            ["etatfactureid"] = cn.Insert("etatfactures", new() { ["libelle"] = "test" }) });
+        cn.Insert("detcfactures", new() { ["cfactureid"] = facture, ["produitid"] = produit, ["siteid"] = site, ["qte"] = 1m,
+            ["totalht"] = 50m, ["totalhtnet"] = 50m, ["totalttc"] = 50m, ["totalttcnet"] = 50m });
+        var payment = cn.Insert("creglements", new() { ["clientid"] = client, ["siteid"] = site, ["typeid"] = 4, ["documentid"] = 0,
+            ["montant"] = 30m, ["montantnet"] = 30m, ["modereglementid"] = cn.Insert("modereglements", new()),
+            ["statusreglementid"] = cn.Insert("statusreglements", new() { ["libelle"] = "test" }),
+            ["agencebid"] = cn.Insert("agencebs", new()) });
+        Assert.Equal(new[] { 0m, 50m }, cn.Row("select acompte, netapayer from cfactures where cfactureid = @id", ("id", facture)));
+
+        cn.Insert("creglementdets", new() { ["creglementid"] = payment, ["clientid"] = client, ["typeid"] = 4,
+            ["documentid"] = facture, ["montant"] = 30m });
+        Assert.Equal(new[] { 30m, 20m }, cn.Row("select acompte, netapayer from cfactures where cfactureid = @id", ("id", facture)));
+    }
+
     /// <summary>A client, a product (on the family rows 03-data.sql creates), a piece mode and the site.</summary>
     static (long client, long produit, long modepiece, long site) Parents(NpgsqlConnection cn)
     {
