@@ -1,0 +1,241 @@
+-- Quantities already transferred kept up to date by the database. Load after 01-tables.sql to
+-- 06-functions.sql.
+--
+-- A document line's qtetrans is the quantity of it already carried into a later document. The
+-- program reads it wherever it transforms a document (it offers only the lines with qtetrans < qte,
+-- each with qte - qtetrans left, and refuses to delete a line whose qte equals its qtetrans), but
+-- never writes it: each transfer writes the new lines with the id of the line they come from
+-- (e.g. detfbls.detfcid, "Each note line keeps detfcid so it can be traced back to the order line
+-- it was delivered from", fcommandeblViewModel.cs). So a line added, changed (its link or its qte)
+-- or removed that names a source line recomputes that source line's qtetrans as the sum of the qte
+-- of every line that names it, by any of the links below. Nothing else is touched: the source
+-- headers' transfere flags stay as the program writes them.
+--
+-- The links counted are the ones the program writes when it transfers lines and reads back through
+-- the source line's qtetrans:
+--   sales quote line (detcdeviss) <- order, delivery note and invoice lines (detcdevisid)
+--   sales order line (detccs)     <- delivery note and invoice lines (detccid)
+--   sales delivery line (detcbls) <- invoice lines (detcblid)
+--   till ticket line (detctickets) <- invoice lines (detcticketid)
+--   customer return line (detcbrs) <- credit note lines (detcbrid)
+--   supplier quote line (detfdeviss) <- supplier order lines (detfdevisid)
+--   supplier order line (detfcs)  <- receipt and supplier invoice lines (detfcid)
+--   supplier receipt line (detfbls) <- supplier invoice lines (detfblid)
+--   supplier return line (detfbrs) <- supplier credit note lines (detfbrid)
+--
+-- Left out, because the program gives them another meaning or never reads them back:
+--   * return lines naming a delivery or invoice line (detcbrs.detcblid/detcfactureid,
+--     detfbrs.detfblid/detffactureid): the return screens count a return against the sold line's
+--     qteretour, not its qtetrans (mvtsventeViewModel.cs afficher, mvtsachatViewModel.cs: a sold
+--     line is offered for return while qteretour < qte, with qte - qteretour left to return, and a
+--     delivery line besides only while qte > qtetrans, i.e. not yet all invoiced);
+--   * credit note lines naming an invoice line (detcavoirs.detcfactureid; detfavoirs.detffactureid,
+--     which nothing writes): a credit note cancels the invoice line rather than carrying it on; the
+--     invoice-to-credit-note transfer offers each invoice line's whole qte (detcfacture.cs
+--     GetProduitInfo: qtereste = qte; masterfactViewModel.2.cs createavoir case 3), and the product
+--     history lists invoice lines with no qtetrans condition (historiqueproduitView.4.xaml.cs);
+--   * quote lines naming a costing line (detcdeviss.detchiffrageid): a costing sheet is copied whole
+--     into each new quote (mastertransfertchiffrage.xaml.cs, masterfactViewModel.4.cs createcdevis),
+--     and nothing reads detchiffrages.qtetrans;
+--   * detcbls.detinterventionid (interventions have no qtetrans), and detctickets.detccid and
+--     detcblts.detccid, which nothing writes;
+--   * detreassorts/detreassorttcs.qtetrans, the quantity to send to a site, which the restocking
+--     screens write themselves (reassorttcView.xaml.cs).
+
+-- ---------------------------------------------------------------------------------------------------
+-- Sets the qtetrans of source line p_id of table p_source to the sum of the qte of the lines that
+-- name it. Each branch lists the links of one source table with the rules they come from: where
+-- the program reads the source's qtetrans (first) and where it writes the link (then).
+-- ---------------------------------------------------------------------------------------------------
+CREATE FUNCTION galvalia_line_transferred(p_source text, p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF p_id IS NULL THEN
+        RETURN;
+    END IF;
+    CASE p_source
+        -- Read: mastertransfert.xaml.cs TableView2_ValidateCell (quantity to transfer 0 to
+        -- qte - qtetrans), detcdevis.cs GetProduitInfo (qtereste = qte - qtetrans), which
+        -- masterfactViewModel.3.cs createbl, masterfactView.xaml.cs createfacture and
+        -- masterfactViewModel.4.cs createcommande (qtereste <= qte - qtetrans) transfer;
+        -- cdeviswindowView.xaml.cs (a line with qte = qtetrans is not deleted).
+        -- Written: detccs.detcdevisid (masterfactViewModel.4.cs createcommande), detcbls.detcdevisid
+        -- (masterfactViewModel.3.cs createbl case 0), detcfactures.detcdevisid
+        -- (masterfactView.xaml.cs createfacture case 0); detailtransfertViewModel.2.cs lists these
+        -- three as a quote's follow-up lines.
+        WHEN 'detcdeviss' THEN
+            UPDATE detcdeviss SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detccs WHERE detcdevisid = p_id)
+                                           + (SELECT COALESCE(sum(qte), 0) FROM detcbls WHERE detcdevisid = p_id)
+                                           + (SELECT COALESCE(sum(qte), 0) FROM detcfactures WHERE detcdevisid = p_id)
+            WHERE detcdevisid = p_id;
+        -- Read: cblcommandeViewModel.cs Transfererbl and Transferer and cblcommandewindow.xaml.cs
+        -- (qtereste <= qte - qtetrans), mastertransfert.xaml.cs TableView_ValidateCell and
+        -- detcc.cs GetProduitInfo (qtereste = qte - qtetrans) for masterfactViewModel.3.cs createbl
+        -- and masterfactView.xaml.cs createfacture, affectccprodview.xaml.cs (qtetrans < qte).
+        -- Written: detcbls.detccid (cblcommandeViewModel.cs, cblcommandewindow.xaml.cs,
+        -- masterfactViewModel.3.cs createbl case 1), detcfactures.detccid (masterfactView.xaml.cs
+        -- createfacture case 1); detailtransfertViewModel.2.cs lists both as an order's follow-up.
+        WHEN 'detccs' THEN
+            UPDATE detccs SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detcbls WHERE detccid = p_id)
+                                       + (SELECT COALESCE(sum(qte), 0) FROM detcfactures WHERE detccid = p_id)
+            WHERE detccid = p_id;
+        -- Read: cfacturationblViewModel.cs Transfererbl and Transferer, cblfacturewindow.xaml.cs and
+        -- cblFacturationView.xaml.cs (qtereste <= qte - qtetrans, detcbl.cs GetProduitInfo
+        -- qtereste = qte - qtetrans), detailventeViewModel.5.cs ("bl facturé": a line with
+        -- qte = qtetrans is not deleted), mvtsventeViewModel.cs (qte > qtetrans),
+        -- historiqueproduitView.4.xaml.cs (lines with qtetrans < qte).
+        -- Written: detcfactures.detcblid (cfacturationblViewModel.cs, cblfacturewindow.xaml.cs,
+        -- masterfactView.xaml.cs createfacture case 2, importfactureViewModel.cs).
+        WHEN 'detcbls' THEN
+            UPDATE detcbls SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detcfactures WHERE detcblid = p_id)
+            WHERE detcblid = p_id;
+        -- Read: cticketwindowView.xaml.cs (a line with qte = qtetrans is not deleted),
+        -- historiqueproduitView.4.xaml.cs (ticket lines with qtetrans < qte).
+        -- Written: detcfactures.detcticketid (cticketViewModel.cs, cfacturationticketViewModel.cs,
+        -- cticketfactureView.xaml.cs, caisseViewModel.10.cs, importticketViewModel.cs).
+        WHEN 'detctickets' THEN
+            UPDATE detctickets SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detcfactures WHERE detcticketid = p_id)
+            WHERE detcticketid = p_id;
+        -- Read: retoursventes.cbr.cs createfacture (lines with qtetrans < qte), masterfactViewModel.2.cs
+        -- createavoir case 5 (lines with qtetrans <= 0), historiqueproduitView.4.xaml.cs (return lines
+        -- with qtetrans < qte).
+        -- Written: detcavoirs.detcbrid (the same two, facturationjournalierViewModel.cs,
+        -- importticketViewModel.cs, importfactureViewModel.cs).
+        WHEN 'detcbrs' THEN
+            UPDATE detcbrs SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detcavoirs WHERE detcbrid = p_id)
+            WHERE detcbrid = p_id;
+        -- Read: the quote's lines grid (Detailvente.12.cs GetInfofdevis, from detfdevisviews).
+        -- Written: detfcs.detfdevisid (fdevisViewModel.cs createcommande).
+        WHEN 'detfdeviss' THEN
+            UPDATE detfdeviss SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detfcs WHERE detfdevisid = p_id)
+            WHERE detfdevisid = p_id;
+        -- Read: fcommandeViewModel.cs Transfert "bl" and "facture" (lines with qtetrans < qte, each
+        -- with qte - qtetrans), fcommandeblViewModel.cs AfficherDetails (qtelivree = qtetrans,
+        -- resteqte = qte - qtetrans), fcommandewindowview.xaml.cs (qte = qtetrans is not deleted).
+        -- Written: detfbls.detfcid (fcommandeViewModel.cs Transfert "bl", fcommandeblViewModel.cs
+        -- Transferer), detffactures.detfcid (fcommandeViewModel.cs Transfert "facture").
+        WHEN 'detfcs' THEN
+            UPDATE detfcs SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detfbls WHERE detfcid = p_id)
+                                       + (SELECT COALESCE(sum(qte), 0) FROM detffactures WHERE detfcid = p_id)
+            WHERE detfcid = p_id;
+        -- Read: fblfacturewindow.xaml.cs Transferer (qtereste <= qte - qtetrans, DetFbl.cs
+        -- GetProduitInfo qtereste = qte - qtetrans), detailffactureViewModel.4.cs and
+        -- fblwindowView.xaml.cs ("bl facturé": qte = qtetrans is not deleted), mvtsachatViewModel.cs
+        -- (qte > qtetrans), reassorttcView.xaml.cs (qte - qtetrans of the lines with qtetrans < qte),
+        -- historiqueproduitView.3.xaml.cs (lines with qtetrans < qte).
+        -- Written: detffactures.detfblid (fblfacturewindow.xaml.cs, ffacturationblViewModel.cs,
+        -- fblViewModel.cs Transfert "facture", importachatViewModel.cs).
+        WHEN 'detfbls' THEN
+            UPDATE detfbls SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detffactures WHERE detfblid = p_id)
+            WHERE detfblid = p_id;
+        -- Read: fbrViewModel.cs Transfert "avoir" (lines with qtetrans < qte), fbrwindowView.xaml.cs
+        -- (qte = qtetrans is not deleted), historiqueproduitView.3.xaml.cs (lines with qtetrans < qte).
+        -- Written: detfavoirs.detfbrid (fbrViewModel.cs Transfert "avoir", importachatViewModel.cs).
+        WHEN 'detfbrs' THEN
+            UPDATE detfbrs SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detfavoirs WHERE detfbrid = p_id)
+            WHERE detfbrid = p_id;
+    END CASE;
+END $$;
+
+-- The line trigger: TG_ARGV[0] is the line's link column, named as the key of the source line it
+-- names, and TG_ARGV[1] the source table. A line added or removed recomputes the line it names; a
+-- line changed recomputes the line it named and, when its link changed, the one it names now.
+CREATE FUNCTION galvalia_transfer_lines_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+DECLARE
+    old_id bigint;
+    new_id bigint;
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN
+        old_id := (to_jsonb(OLD) ->> TG_ARGV[0])::bigint;
+        PERFORM galvalia_line_transferred(TG_ARGV[1], old_id);
+    END IF;
+    IF TG_OP IN ('INSERT', 'UPDATE') THEN
+        new_id := (to_jsonb(NEW) ->> TG_ARGV[0])::bigint;
+        IF TG_OP = 'INSERT' OR new_id IS DISTINCT FROM old_id THEN
+            PERFORM galvalia_line_transferred(TG_ARGV[1], new_id);
+        END IF;
+    END IF;
+    RETURN NULL;
+END $$;
+
+-- One pair of triggers per link: insert and delete always, update only when the link or qte changed
+-- (so the program's own updates of prices, taxes or ordre, and this file's updates of qtetrans,
+-- recompute nothing).
+CREATE TRIGGER detccs_detcdevisid_trans AFTER INSERT OR DELETE ON detccs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detcdevisid', 'detcdeviss');
+CREATE TRIGGER detccs_detcdevisid_trans_update AFTER UPDATE ON detccs
+    FOR EACH ROW WHEN ((OLD.detcdevisid, OLD.qte) IS DISTINCT FROM (NEW.detcdevisid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detcdevisid', 'detcdeviss');
+
+CREATE TRIGGER detcbls_detcdevisid_trans AFTER INSERT OR DELETE ON detcbls
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detcdevisid', 'detcdeviss');
+CREATE TRIGGER detcbls_detcdevisid_trans_update AFTER UPDATE ON detcbls
+    FOR EACH ROW WHEN ((OLD.detcdevisid, OLD.qte) IS DISTINCT FROM (NEW.detcdevisid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detcdevisid', 'detcdeviss');
+
+CREATE TRIGGER detcbls_detccid_trans AFTER INSERT OR DELETE ON detcbls
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detccid', 'detccs');
+CREATE TRIGGER detcbls_detccid_trans_update AFTER UPDATE ON detcbls
+    FOR EACH ROW WHEN ((OLD.detccid, OLD.qte) IS DISTINCT FROM (NEW.detccid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detccid', 'detccs');
+
+CREATE TRIGGER detcfactures_detcdevisid_trans AFTER INSERT OR DELETE ON detcfactures
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detcdevisid', 'detcdeviss');
+CREATE TRIGGER detcfactures_detcdevisid_trans_update AFTER UPDATE ON detcfactures
+    FOR EACH ROW WHEN ((OLD.detcdevisid, OLD.qte) IS DISTINCT FROM (NEW.detcdevisid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detcdevisid', 'detcdeviss');
+
+CREATE TRIGGER detcfactures_detccid_trans AFTER INSERT OR DELETE ON detcfactures
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detccid', 'detccs');
+CREATE TRIGGER detcfactures_detccid_trans_update AFTER UPDATE ON detcfactures
+    FOR EACH ROW WHEN ((OLD.detccid, OLD.qte) IS DISTINCT FROM (NEW.detccid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detccid', 'detccs');
+
+CREATE TRIGGER detcfactures_detcblid_trans AFTER INSERT OR DELETE ON detcfactures
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detcblid', 'detcbls');
+CREATE TRIGGER detcfactures_detcblid_trans_update AFTER UPDATE ON detcfactures
+    FOR EACH ROW WHEN ((OLD.detcblid, OLD.qte) IS DISTINCT FROM (NEW.detcblid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detcblid', 'detcbls');
+
+CREATE TRIGGER detcfactures_detcticketid_trans AFTER INSERT OR DELETE ON detcfactures
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detcticketid', 'detctickets');
+CREATE TRIGGER detcfactures_detcticketid_trans_update AFTER UPDATE ON detcfactures
+    FOR EACH ROW WHEN ((OLD.detcticketid, OLD.qte) IS DISTINCT FROM (NEW.detcticketid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detcticketid', 'detctickets');
+
+CREATE TRIGGER detcavoirs_detcbrid_trans AFTER INSERT OR DELETE ON detcavoirs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detcbrid', 'detcbrs');
+CREATE TRIGGER detcavoirs_detcbrid_trans_update AFTER UPDATE ON detcavoirs
+    FOR EACH ROW WHEN ((OLD.detcbrid, OLD.qte) IS DISTINCT FROM (NEW.detcbrid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detcbrid', 'detcbrs');
+
+CREATE TRIGGER detfcs_detfdevisid_trans AFTER INSERT OR DELETE ON detfcs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detfdevisid', 'detfdeviss');
+CREATE TRIGGER detfcs_detfdevisid_trans_update AFTER UPDATE ON detfcs
+    FOR EACH ROW WHEN ((OLD.detfdevisid, OLD.qte) IS DISTINCT FROM (NEW.detfdevisid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detfdevisid', 'detfdeviss');
+
+CREATE TRIGGER detfbls_detfcid_trans AFTER INSERT OR DELETE ON detfbls
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detfcid', 'detfcs');
+CREATE TRIGGER detfbls_detfcid_trans_update AFTER UPDATE ON detfbls
+    FOR EACH ROW WHEN ((OLD.detfcid, OLD.qte) IS DISTINCT FROM (NEW.detfcid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detfcid', 'detfcs');
+
+CREATE TRIGGER detffactures_detfcid_trans AFTER INSERT OR DELETE ON detffactures
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detfcid', 'detfcs');
+CREATE TRIGGER detffactures_detfcid_trans_update AFTER UPDATE ON detffactures
+    FOR EACH ROW WHEN ((OLD.detfcid, OLD.qte) IS DISTINCT FROM (NEW.detfcid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detfcid', 'detfcs');
+
+CREATE TRIGGER detffactures_detfblid_trans AFTER INSERT OR DELETE ON detffactures
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detfblid', 'detfbls');
+CREATE TRIGGER detffactures_detfblid_trans_update AFTER UPDATE ON detffactures
+    FOR EACH ROW WHEN ((OLD.detfblid, OLD.qte) IS DISTINCT FROM (NEW.detfblid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detfblid', 'detfbls');
+
+CREATE TRIGGER detfavoirs_detfbrid_trans AFTER INSERT OR DELETE ON detfavoirs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detfbrid', 'detfbrs');
+CREATE TRIGGER detfavoirs_detfbrid_trans_update AFTER UPDATE ON detfavoirs
+    FOR EACH ROW WHEN ((OLD.detfbrid, OLD.qte) IS DISTINCT FROM (NEW.detfbrid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detfbrid', 'detfbrs');
