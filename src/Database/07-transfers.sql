@@ -11,6 +11,12 @@
 -- of every line that names it, by any of the links below. Nothing else is touched: the source
 -- headers' transfere flags stay as the program writes them.
 --
+-- Likewise a sold or received line's qteretour is the quantity of it already returned: the return
+-- screens read it (they offer a line while qteretour < qte, with qte - qteretour left to return, and
+-- refuse a return beyond it) and write each return line with the id of the line it returns, but
+-- never write qteretour. The same machinery keeps it as the sum of the qte of the return lines that
+-- name the line, by the return links listed after the transfer links.
+--
 -- The links counted are the ones the program writes when it transfers lines and reads back through
 -- the source line's qtetrans:
 --   sales quote line (detcdeviss) <- order, delivery note and invoice lines (detcdevisid)
@@ -22,18 +28,26 @@
 --   supplier order line (detfcs)  <- receipt and supplier invoice lines (detfcid)
 --   supplier receipt line (detfbls) <- supplier invoice lines (detfblid)
 --   supplier return line (detfbrs) <- supplier credit note lines (detfbrid)
+-- and, into qteretour:
+--   sales delivery line (detcbls)    <- customer return lines (detcbrs.detcblid)
+--   sales invoice line (detcfactures) <- customer return lines (detcbrs.detcfactureid)
+--   supplier receipt line (detfbls)  <- supplier return lines (detfbrs.detfblid)
+--   supplier invoice line (detffactures) <- supplier return lines (detfbrs.detffactureid)
+-- (a return counts against the returned line's qteretour, not its qtetrans: a delivery line is
+-- offered for return only while qte > qtetrans besides, i.e. not yet all invoiced).
 --
 -- Left out, because the program gives them another meaning or never reads them back:
---   * return lines naming a delivery or invoice line (detcbrs.detcblid/detcfactureid,
---     detfbrs.detfblid/detffactureid): the return screens count a return against the sold line's
---     qteretour, not its qtetrans (mvtsventeViewModel.cs afficher, mvtsachatViewModel.cs: a sold
---     line is offered for return while qteretour < qte, with qte - qteretour left to return, and a
---     delivery line besides only while qte > qtetrans, i.e. not yet all invoiced);
+--   * the qteretour of ticket lines (detctickets) and of detcblts: the till writes a return as a
+--     ticket line of its own (retour) naming no sold line (caisseViewModel.5.cs), detctickets.venteid
+--     and detventeid are written by nothing, no return line names a detcblts line, and no screen
+--     reads either qteretour (only the models' projections copy it);
 --   * credit note lines naming an invoice line (detcavoirs.detcfactureid; detfavoirs.detffactureid,
 --     which nothing writes): a credit note cancels the invoice line rather than carrying it on; the
 --     invoice-to-credit-note transfer offers each invoice line's whole qte (detcfacture.cs
 --     GetProduitInfo: qtereste = qte; masterfactViewModel.2.cs createavoir case 3), and the product
---     history lists invoice lines with no qtetrans condition (historiqueproduitView.4.xaml.cs);
+--     history lists invoice lines with no qtetrans condition (historiqueproduitView.4.xaml.cs); nor
+--     do they count in the invoice line's qteretour, which the return screens weigh against their
+--     own return lines only;
 --   * quote lines naming a costing line (detcdeviss.detchiffrageid): a costing sheet is copied whole
 --     into each new quote (mastertransfertchiffrage.xaml.cs, masterfactViewModel.4.cs createcdevis),
 --     and nothing reads detchiffrages.qtetrans;
@@ -43,14 +57,42 @@
 --     screens write themselves (reassorttcView.xaml.cs).
 
 -- ---------------------------------------------------------------------------------------------------
--- Sets the qtetrans of source line p_id of table p_source to the sum of the qte of the lines that
--- name it. Each branch lists the links of one source table with the rules they come from: where
--- the program reads the source's qtetrans (first) and where it writes the link (then).
+-- Sets the qtetrans (or, p_column 'qteretour', the qteretour) of source line p_id of table p_source
+-- to the sum of the qte of the lines that name it. Each branch lists the links of one source table
+-- with the rules they come from: where the program reads the source's column (first) and where it
+-- writes the link (then).
 -- ---------------------------------------------------------------------------------------------------
-CREATE FUNCTION galvalia_line_transferred(p_source text, p_id bigint) RETURNS void
+CREATE FUNCTION galvalia_line_transferred(p_source text, p_id bigint, p_column text DEFAULT 'qtetrans')
+RETURNS void
 LANGUAGE plpgsql AS $$
 BEGIN
     IF p_id IS NULL THEN
+        RETURN;
+    END IF;
+    IF p_column = 'qteretour' THEN
+        -- The sales return screen (mvtsventeViewModel.cs) reads both sources' qteretour: afficher
+        -- offers the lines with qteretour < qte, remplirdata shows qte - qteretour left to return,
+        -- Ajouter_ArticleRetour defaults the quantity to that and refuses one beyond it, as do
+        -- OnItemDocumentInfodetPropertyChanged and OnItemitemDetailretourPropertyChanged; save writes
+        -- each return line with detcblid or detcfactureid, the line it came from.
+        -- inventaireViewModel.2.cs besides counts the delivery lines after a count as qte - qteretour.
+        -- The purchase return screen (mvtsachatViewModel.cs) does the same with detfbls and
+        -- detffactures, and its save writes detfbrs.detfblid or detffactureid;
+        -- inventaireViewModel.2.cs counts the receipt lines as qte - qteretour.
+        CASE p_source
+            WHEN 'detcbls' THEN
+                UPDATE detcbls SET qteretour = (SELECT COALESCE(sum(qte), 0) FROM detcbrs WHERE detcblid = p_id)
+                WHERE detcblid = p_id;
+            WHEN 'detcfactures' THEN
+                UPDATE detcfactures SET qteretour = (SELECT COALESCE(sum(qte), 0) FROM detcbrs WHERE detcfactureid = p_id)
+                WHERE detcfactureid = p_id;
+            WHEN 'detfbls' THEN
+                UPDATE detfbls SET qteretour = (SELECT COALESCE(sum(qte), 0) FROM detfbrs WHERE detfblid = p_id)
+                WHERE detfblid = p_id;
+            WHEN 'detffactures' THEN
+                UPDATE detffactures SET qteretour = (SELECT COALESCE(sum(qte), 0) FROM detfbrs WHERE detffactureid = p_id)
+                WHERE detffactureid = p_id;
+        END CASE;
         RETURN;
     END IF;
     CASE p_source
@@ -138,8 +180,9 @@ BEGIN
 END $$;
 
 -- The line trigger: TG_ARGV[0] is the line's link column, named as the key of the source line it
--- names, and TG_ARGV[1] the source table. A line added or removed recomputes the line it names; a
--- line changed recomputes the line it named and, when its link changed, the one it names now.
+-- names, TG_ARGV[1] the source table and TG_ARGV[2], when given, the source column kept ('qteretour';
+-- qtetrans without it). A line added or removed recomputes the line it names; a line changed
+-- recomputes the line it named and, when its link changed, the one it names now.
 CREATE FUNCTION galvalia_transfer_lines_changed() RETURNS trigger
 LANGUAGE plpgsql AS $$
 DECLARE
@@ -148,20 +191,20 @@ DECLARE
 BEGIN
     IF TG_OP IN ('UPDATE', 'DELETE') THEN
         old_id := (to_jsonb(OLD) ->> TG_ARGV[0])::bigint;
-        PERFORM galvalia_line_transferred(TG_ARGV[1], old_id);
+        PERFORM galvalia_line_transferred(TG_ARGV[1], old_id, COALESCE(TG_ARGV[2], 'qtetrans'));
     END IF;
     IF TG_OP IN ('INSERT', 'UPDATE') THEN
         new_id := (to_jsonb(NEW) ->> TG_ARGV[0])::bigint;
         IF TG_OP = 'INSERT' OR new_id IS DISTINCT FROM old_id THEN
-            PERFORM galvalia_line_transferred(TG_ARGV[1], new_id);
+            PERFORM galvalia_line_transferred(TG_ARGV[1], new_id, COALESCE(TG_ARGV[2], 'qtetrans'));
         END IF;
     END IF;
     RETURN NULL;
 END $$;
 
 -- One pair of triggers per link: insert and delete always, update only when the link or qte changed
--- (so the program's own updates of prices, taxes or ordre, and this file's updates of qtetrans,
--- recompute nothing).
+-- (so the program's own updates of prices, taxes or ordre, and this file's updates of qtetrans and
+-- qteretour, recompute nothing).
 CREATE TRIGGER detccs_detcdevisid_trans AFTER INSERT OR DELETE ON detccs
     FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detcdevisid', 'detcdeviss');
 CREATE TRIGGER detccs_detcdevisid_trans_update AFTER UPDATE ON detccs
@@ -239,3 +282,30 @@ CREATE TRIGGER detfavoirs_detfbrid_trans AFTER INSERT OR DELETE ON detfavoirs
 CREATE TRIGGER detfavoirs_detfbrid_trans_update AFTER UPDATE ON detfavoirs
     FOR EACH ROW WHEN ((OLD.detfbrid, OLD.qte) IS DISTINCT FROM (NEW.detfbrid, NEW.qte))
     EXECUTE FUNCTION galvalia_transfer_lines_changed('detfbrid', 'detfbrs');
+
+-- The return links, into the returned line's qteretour: mvtsventeViewModel.cs and
+-- mvtsachatViewModel.cs save write them; the return notes' editors then change or delete their
+-- lines (deleting e.g. in detailventeViewModel.5.cs, detailffactureViewModel.4.cs, fbrViewModel.cs).
+CREATE TRIGGER detcbrs_detcblid_retour AFTER INSERT OR DELETE ON detcbrs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detcblid', 'detcbls', 'qteretour');
+CREATE TRIGGER detcbrs_detcblid_retour_update AFTER UPDATE ON detcbrs
+    FOR EACH ROW WHEN ((OLD.detcblid, OLD.qte) IS DISTINCT FROM (NEW.detcblid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detcblid', 'detcbls', 'qteretour');
+
+CREATE TRIGGER detcbrs_detcfactureid_retour AFTER INSERT OR DELETE ON detcbrs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detcfactureid', 'detcfactures', 'qteretour');
+CREATE TRIGGER detcbrs_detcfactureid_retour_update AFTER UPDATE ON detcbrs
+    FOR EACH ROW WHEN ((OLD.detcfactureid, OLD.qte) IS DISTINCT FROM (NEW.detcfactureid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detcfactureid', 'detcfactures', 'qteretour');
+
+CREATE TRIGGER detfbrs_detfblid_retour AFTER INSERT OR DELETE ON detfbrs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detfblid', 'detfbls', 'qteretour');
+CREATE TRIGGER detfbrs_detfblid_retour_update AFTER UPDATE ON detfbrs
+    FOR EACH ROW WHEN ((OLD.detfblid, OLD.qte) IS DISTINCT FROM (NEW.detfblid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detfblid', 'detfbls', 'qteretour');
+
+CREATE TRIGGER detfbrs_detffactureid_retour AFTER INSERT OR DELETE ON detfbrs
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detffactureid', 'detffactures', 'qteretour');
+CREATE TRIGGER detfbrs_detffactureid_retour_update AFTER UPDATE ON detfbrs
+    FOR EACH ROW WHEN ((OLD.detffactureid, OLD.qte) IS DISTINCT FROM (NEW.detffactureid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detffactureid', 'detffactures', 'qteretour');

@@ -103,6 +103,35 @@ public class TransferredQuantityTests
         Assert.Equal(new[] { 2m, 0m }, cn.Row("select qtetrans, count(*) filter (where qtetrans < qte)::numeric from detcbrs where detcbrid = @p0 group by qtetrans", detcbr));
     }
 
+    /// <summary>
+    /// A delivery line of 5 returned 2 (mvtsvente save: detcbrs.detcblid) shows 2 returned and 3 left
+    /// to return (afficher, remplirdata: qte - qteretour); the return line raised to 5 leaves nothing
+    /// to offer (qteretour &lt; qte); named to an invoice line instead, it moves the 5 there, and
+    /// deleting it gives them back.
+    /// </summary>
+    [Fact]
+    public void SoldLineReturnedInPartOffersTheRestAndGetsItBackWhenTheReturnLineGoes()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var (produit, site) = cn.Parents();
+        var client = cn.Client();
+        var detcbl = Line(cn, "detcbls", "cblid", Doc(cn, "cbls", "clientid", client, "etatblid", site), produit, site, 5m);
+        var detcf = Line(cn, "detcfactures", "cfactureid", Doc(cn, "cfactures", "clientid", client, "etatfactureid", site), produit, site, 5m);
+        var detcbr = Line(cn, "detcbrs", "cbrid", Doc(cn, "cbrs", "clientid", client, "etatblid", site), produit, site, 2m, ("detcblid", detcbl));
+        Assert.Equal(new[] { 2m, 3m }, cn.Row("select qteretour, qte - qteretour from detcbls where detcblid = @p0", detcbl));
+
+        cn.Execute("update detcbrs set qte = 5 where detcbrid = @p0", detcbr);
+        Assert.Equal(new[] { 5m, 0m }, cn.Row("select qteretour, count(*) filter (where qteretour < qte)::numeric from detcbls where detcblid = @p0 group by qteretour", detcbl));
+
+        cn.Execute("update detcbrs set detcblid = null, detcfactureid = @p0 where detcbrid = @p1", detcf, detcbr);
+        Assert.Equal(new[] { 0m, 5m }, cn.Row("select (select qteretour from detcbls where detcblid = @p0), " +
+            "(select qteretour from detcfactures where detcfactureid = @p1)", detcbl, detcf));
+
+        cn.Execute("delete from detcbrs where detcbrid = @p0", detcbr);
+        Assert.Equal(0m, cn.Row("select qteretour from detcfactures where detcfactureid = @p0", detcf)[0]);
+    }
+
     /// <summary>A document header of the party, at the site, in state 1 (03-data.sql).</summary>
     static long Doc(NpgsqlConnection cn, string table, string partyColumn, long party, string stateColumn, int site) =>
         cn.Insert(table, new() { [partyColumn] = party, ["siteid"] = site, ["modepieceid"] = cn.Min("modepieces"), [stateColumn] = 1 });
