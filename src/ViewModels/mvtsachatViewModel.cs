@@ -594,7 +594,7 @@ namespace Galvalia.ViewModels
                         reference = item.produit.reference,
                         ht = item.ht,
                         ttc = item.ttc,
-                        qte = (decimal)(item.qte - item.qteretour),
+                        qte = (decimal)item.qte,
                         qteretour = (decimal)item.qteretour,
                         qtearetour = 0,
                         totalht = (decimal)item.totalht,

@@ -622,7 +622,7 @@ namespace Galvalia.ViewModels
                         reference = item.produit.reference,
                         ht = item.ht,
                         ttc = item.ttc,
-                        qte = item.qte - item.qteretour,
+                        qte = item.qte,
                         qteretour = item.qteretour,
                         qtearetour = 0,
                         totalht = item.totalht,
