@@ -821,7 +821,7 @@ namespace DevExpress.Xpf.Grid
     /// <summary>A DataGrid column showing a grid column: display and editing elements made from the column's
     /// CellTemplate or EditSettings (a check box for bool fields, a combo box for list settings, a date picker
     /// for dates, a text box otherwise).</summary>
-    internal sealed class GridColumnAdapter : DataGridColumn
+    internal sealed class GridColumnAdapter : StandIns.Grids.FieldEditingColumn
     {
         private readonly TableViewPresenter presenter;
 
@@ -834,14 +834,6 @@ namespace DevExpress.Xpf.Grid
         }
 
         internal GridColumn Column { get; }
-
-        /// <summary>State of an editing element: the value it started from and the field's type.</summary>
-        private sealed class EditorState
-        {
-            public object Original;
-            public string OriginalText;
-            public Type Type;
-        }
 
         internal void Sync()
         {
@@ -939,38 +931,16 @@ namespace DevExpress.Xpf.Grid
                 editor = combo;
             }
             else if (Column.EditSettings is DateEditSettings || plain == typeof(DateTime))
-                editor = new DatePicker { SelectedDate = value is DateTime date ? date : (DateTime?)null, BorderThickness = new Thickness(0) };
+                editor = DateEditor(value);
             else
             {
-                var box = new TextBox
-                {
-                    Text = Convert.ToString(value, CultureInfo.CurrentCulture),
-                    BorderThickness = new Thickness(0),
-                    Padding = new Thickness(0),
-                    TextAlignment = AlignmentOf(type),
-                    MaxLength = (Column.EditSettings as TextEditSettings)?.MaxLength ?? 0,
-                };
-                state.OriginalText = box.Text;
+                TextBox box = TextEditor(value, state);
+                box.TextAlignment = AlignmentOf(type);
+                box.MaxLength = (Column.EditSettings as TextEditSettings)?.MaxLength ?? 0;
                 editor = box;
             }
             editor.Tag = state;
             return editor;
-        }
-
-        protected override object PrepareCellForEdit(FrameworkElement editingElement, RoutedEventArgs editingEventArgs)
-        {
-            if (editingElement is TextBox box)
-            {
-                box.Focus();
-                if (editingEventArgs is TextCompositionEventArgs typed)
-                {
-                    box.Text = typed.Text;
-                    box.Select(box.Text.Length, 0);
-                }
-                else box.SelectAll();
-            }
-            else editingElement.Focus();
-            return (editingElement.Tag as EditorState)?.Original;
         }
 
         /// <summary>The value an editing element holds, as the field's type when the text reads as one; false when unchanged.</summary>
@@ -979,29 +949,12 @@ namespace DevExpress.Xpf.Grid
             var state = element.Tag as EditorState;
             value = null;
             if (state == null) return false;
-            switch (element)
+            if (element is ComboBox combo)
             {
-                case ComboBox combo:
-                    value = string.IsNullOrEmpty(combo.SelectedValuePath) ? combo.SelectedItem : combo.SelectedValue;
-                    return !Equals(value, state.Original);
-                case DatePicker picker:
-                    value = picker.SelectedDate;
-                    return !Equals(value, state.Original as DateTime?);
-                case TextBox box:
-                    if (box.Text == state.OriginalText) return false;
-                    value = ParseText(box.Text, state.Type);
-                    return true;
+                value = string.IsNullOrEmpty(combo.SelectedValuePath) ? combo.SelectedItem : combo.SelectedValue;
+                return !Equals(value, state.Original);
             }
-            return false;
-        }
-
-        private static object ParseText(string text, Type type)
-        {
-            Type plain = Nullable.GetUnderlyingType(type) ?? type;
-            if (plain == typeof(string) || plain == typeof(object)) return text;
-            if (string.IsNullOrWhiteSpace(text)) return plain != type || !type.IsValueType ? null : (object)text;
-            try { return plain.IsEnum ? Enum.Parse(plain, text, true) : Convert.ChangeType(text, plain, CultureInfo.CurrentCulture); }
-            catch (Exception) { return text; }
+            return ReadField(element, state, out value);
         }
 
         /// <summary>A cell's text: the column's edit settings format it, CustomColumnDisplayText may replace it.</summary>

@@ -491,7 +491,7 @@ namespace Syncfusion.UI.Xaml.Grid
 
     /// <summary>A DataGrid column showing a grid column: a check box (GridCheckBoxColumn), the CellTemplate (on the
     /// record), or the formatted value; edited in a text box (a date picker for GridDateTimeColumn).</summary>
-    internal sealed class SfColumnAdapter : DataGridColumn
+    internal sealed class SfColumnAdapter : StandIns.Grids.FieldEditingColumn
     {
         private readonly SfGridPresenter presenter;
 
@@ -503,13 +503,6 @@ namespace Syncfusion.UI.Xaml.Grid
         }
 
         internal GridColumn Column { get; }
-
-        private sealed class EditorState
-        {
-            public object Original;
-            public string OriginalText;
-            public Type Type;
-        }
 
         internal void Sync()
         {
@@ -561,54 +554,17 @@ namespace Syncfusion.UI.Xaml.Grid
             var state = new EditorState { Original = value, Type = type };
             FrameworkElement editor;
             if (Column is GridDateTimeColumn || (Nullable.GetUnderlyingType(type) ?? type) == typeof(DateTime))
-                editor = new DatePicker { SelectedDate = value is DateTime date ? date : (DateTime?)null, BorderThickness = new Thickness(0) };
-            else
-            {
-                var box = new TextBox { Text = Convert.ToString(value, CultureInfo.CurrentCulture), BorderThickness = new Thickness(0), Padding = new Thickness(0) };
-                state.OriginalText = box.Text;
-                editor = box;
-            }
+                editor = DateEditor(value);
+            else editor = TextEditor(value, state);
             editor.Tag = state;
             return editor;
-        }
-
-        protected override object PrepareCellForEdit(FrameworkElement editingElement, RoutedEventArgs editingEventArgs)
-        {
-            if (editingElement is TextBox box)
-            {
-                box.Focus();
-                if (editingEventArgs is TextCompositionEventArgs typed)
-                {
-                    box.Text = typed.Text;
-                    box.Select(box.Text.Length, 0);
-                }
-                else box.SelectAll();
-            }
-            else editingElement.Focus();
-            return (editingElement.Tag as EditorState)?.Original;
         }
 
         /// <summary>The value an editing element holds (as the field's type when the text reads as one); false when unchanged.</summary>
         internal bool ReadEditor(FrameworkElement element, out object value)
         {
             value = null;
-            if (!(element.Tag is EditorState state)) return false;
-            if (element is DatePicker picker)
-            {
-                value = picker.SelectedDate;
-                return !Equals(value, state.Original as DateTime?);
-            }
-            if (!(element is TextBox box) || box.Text == state.OriginalText) return false;
-            Type plain = Nullable.GetUnderlyingType(state.Type) ?? state.Type;
-            string text = box.Text;
-            if (plain == typeof(string) || plain == typeof(object)) value = text;
-            else if (string.IsNullOrWhiteSpace(text)) value = plain != state.Type || !state.Type.IsValueType ? null : (object)text;
-            else
-            {
-                try { value = plain.IsEnum ? Enum.Parse(plain, text, true) : Convert.ChangeType(text, plain, CultureInfo.CurrentCulture); }
-                catch (Exception) { value = text; }
-            }
-            return true;
+            return element.Tag is EditorState state && ReadField(element, state, out value);
         }
     }
 }
