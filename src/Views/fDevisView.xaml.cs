@@ -42,9 +42,8 @@ namespace Galvalia.Views
 
                 if (this.DataContext is fdevisViewModel content)
                 {
-                    // The selected tab index is passed straight to the view model as the order to
-                    // edit, so tab order must match its list order.
-                    content.EditOrder(tabControl.SelectedIndex);
+                    // The selected tab's Tag is the number the view model gives that tab.
+                    content.EditOrder((tabControl.SelectedItem as FrameworkElement)?.Tag);
                 }
 
 

@@ -60,9 +60,8 @@ namespace Galvalia.Views
                 }
                 if (MyDataContext != null)
                 {
-                    // The tab index is passed unchanged, so the view model's EditOrder must treat
-                    // tab order as meaningful.
-                    MyDataContext.EditOrder(tabControl.SelectedIndex);
+                    // The selected tab's Tag is the number the view model gives that tab.
+                    MyDataContext.EditOrder((tabControl.SelectedItem as FrameworkElement)?.Tag);
                 }
             }
             catch (Exception m_err)
