@@ -51,14 +51,14 @@ namespace Galvalia.ViewModels
 	{
 
 		/// <summary>
-		/// Command bound to the document grid. It rebuilds lstMyDocumentInfodet from every selected
+		/// Called with the document grid's selected items. It rebuilds lstMyDocumentInfodet from every selected
 		/// MyDocumentInfo by reading each document's product lines through mycontext. When
 		/// Ischecked is set, lines with the same produitid are merged into one row. Otherwise every
 		/// line is listed as it is. The list is rebuilt from scratch on each call, so nothing from
 		/// an earlier selection survives.
 		/// </summary>
 		[Command]
-		public  void gridSelectionChanged(GridControl obj)
+		public  void gridSelectionChanged(IList rowHandles)
 		{
             // Ischecked is read once, so the whole rebuild runs in a single mode even if the flag
             // changes while documents are being read.
@@ -69,7 +69,6 @@ namespace Galvalia.ViewModels
             // Documents are visited in selection order, and that order decides which document's
             // line a merged product keeps. An empty selection leaves an empty list, which the
             // final notification still publishes.
-            IList rowHandles = obj.SelectedItems;
             // The list is replaced rather than cleared, so lines from documents no longer selected
             // drop out. The new instance reaches the view through the notifications below.
             lstMyDocumentInfodet = new List<MyDocumentInfodet>();
@@ -636,6 +635,8 @@ namespace Galvalia.ViewModels
             // Publishes the rebuilt list once at the end. This is the only notification when
             // nothing was merged, when merging is off, or when the selection is empty.
             RaisePropertiesChanged("lstMyDocumentInfodet");
+            // The lines grid and MyPrint read itemDocumentInfodet.
+            itemDocumentInfodet = new System.Collections.ObjectModel.ObservableCollection<MyDocumentInfodet>(lstMyDocumentInfodet);
 
         }
     }

@@ -30,7 +30,7 @@ namespace Galvalia.ViewModels
         public void EditValueChanged(CheckEdit e)
         {
 
-            gridSelectionChanged(griddoc);
+            gridSelectionChanged(griddoc.SelectedItems);
              
         }
         [Command]

@@ -92,6 +92,8 @@ namespace Galvalia.Views
         {
             try
             {
+                // The selected documents' lines fill the lines grid (itemDocumentInfodet).
+                (DataContext as journaldocumentViewModel)?.gridSelectionChanged(prodprintGrid2.SelectedItems);
                 var info = prodprintGrid2.SelectionController.CurrentCellManager.CurrentRowColumnIndex;
                 var node = Syncfusion.UI.Xaml.Grid.Helpers.SelectionHelper.GetNodeEntry(prodprintGrid2, info.RowIndex);
                 // Group caption, summary and header nodes are skipped, so only data records are
