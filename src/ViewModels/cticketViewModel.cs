@@ -644,6 +644,12 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
                 Loadedcommande = true;
                 EditOrder(0);
             }
+            // EditOrder fills the lines only in grid entry mode and for a saved ticket; the
+            // window's grid and its "+" read Listedets in every mode.
+            if (Listedets == null)
+            {
+                remplirgriddet();
+            }
         }
         catch (Exception ex) { }
         Loadedcommande = true;
