@@ -173,6 +173,12 @@ namespace Galvalia.ViewModels
             {
                 if (Selecteddet == null || SelectedProduct == null)
                     return;
+                // As Deletedetail: once a payment is assigned to the document, no line is saved.
+                if (Nochange)
+                {
+                    DXMessageBox.Show("Operation Réfusé,Reglement affecté ! ");
+                    return;
+                }
                 string docfield;
                 switch (Mytypeid)
                 {
