@@ -2157,6 +2157,11 @@ namespace Galvalia.ViewModels
 
 
         }
+        /// <summary>
+        /// The client search dialog this screen opens binds its Ajouter button here; it creates
+        /// the client as the till does.
+        /// </summary>
+        public ICommand CreateClientCommand { get { return caisseViewModel.DefaultCaisse.CreateClientCommand; } }
         private Model.client _selectedclient;
         /// <summary>
         /// Gets or sets the selectedclient.
