@@ -51,6 +51,9 @@ $$;
 
 -- ---------------------------------------------------------------------------------------------------
 -- The stock of one product (and variant: p_produit2id, null for the product itself) at one site.
+-- The product's own stock counts every line of the product, whatever its variant, as the program's
+-- does (inventaireViewModel.3.cs: "A variant id of 0 or less matches every variant"; Corriger sums
+-- without a variant filter); a variant's counts the lines of that variant.
 -- Each line below cites the rule it follows; "Corriger" names both recalculations
 -- (recalculstockViewModel.cs and verifstockViewModel.3.cs), "the journal" verifstockViewModel's.
 -- Lines without a variant column (production, costing, transformation) count on the product row.
@@ -79,23 +82,23 @@ BEGIN
     -- linked delivery note line"), customer returns in, credit notes in unless tied to a return
     -- line (detcbrid).
     q := q - COALESCE((SELECT sum(qte) FROM detcbls WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                        AND (p_before IS NULL OR cblid IN (SELECT cblid FROM cbls WHERE cbldate < p_before))), 0);
     IF v_tickets THEN
         q := q + COALESCE((SELECT sum(CASE WHEN retour THEN qte ELSE -qte END) FROM detctickets
                            WHERE produitid = p_produitid AND siteid = p_siteid
-                           AND produit2id IS NOT DISTINCT FROM p_produit2id
+                           AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                            AND (p_before IS NULL OR cticketid IN (SELECT cticketid FROM ctickets WHERE cticketdate < p_before))), 0);
     END IF;
     q := q + COALESCE((SELECT sum(qte) FROM detcbrs WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                        AND (p_before IS NULL OR cbrid IN (SELECT cbrid FROM cbrs WHERE cbrdate < p_before))), 0);
     IF v_invoices THEN
         q := q - COALESCE((SELECT sum(qte) FROM detcfactures WHERE produitid = p_produitid AND siteid = p_siteid
-                           AND detcblid IS NULL AND produit2id IS NOT DISTINCT FROM p_produit2id
+                           AND detcblid IS NULL AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                            AND (p_before IS NULL OR cfactureid IN (SELECT cfactureid FROM cfactures WHERE cfacturedate < p_before))), 0);
         q := q + COALESCE((SELECT sum(qte) FROM detcavoirs WHERE produitid = p_produitid AND siteid = p_siteid
-                           AND detcbrid IS NULL AND produit2id IS NOT DISTINCT FROM p_produit2id
+                           AND detcbrid IS NULL AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                            AND (p_before IS NULL OR cavoirid IN (SELECT cavoirid FROM cavoirs WHERE cavoirdate < p_before))), 0);
     END IF;
 
@@ -103,24 +106,24 @@ BEGIN
     -- delivery-note line (detfblid), supplier returns out, credit notes out unless tied to a return
     -- line (detfbrid).
     q := q + COALESCE((SELECT sum(qte) FROM detfbls WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                        AND (p_before IS NULL OR fblid IN (SELECT fblid FROM fbls WHERE fbldate < p_before))), 0);
     q := q + COALESCE((SELECT sum(qte) FROM detffactures WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND detfblid IS NULL AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND detfblid IS NULL AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                        AND (p_before IS NULL OR ffactureid IN (SELECT ffactureid FROM ffactures WHERE ffacturedate < p_before))), 0);
     q := q - COALESCE((SELECT sum(qte) FROM detfbrs WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                        AND (p_before IS NULL OR fbrid IN (SELECT fbrid FROM fbrs WHERE fbrdate < p_before))), 0);
     q := q - COALESCE((SELECT sum(qte) FROM detfavoirs WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND detfbrid IS NULL AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND detfbrid IS NULL AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                        AND (p_before IS NULL OR favoirid IN (SELECT favoirid FROM favoirs WHERE favoirdate < p_before))), 0);
 
     -- Stock notes. Corriger and getachat: exit notes out, entry notes in.
     q := q - COALESCE((SELECT sum(qte) FROM detbonsorties WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                        AND (p_before IS NULL OR bonsortieid IN (SELECT bonsortieid FROM bonsorties WHERE bonsortiedate < p_before))), 0);
     q := q + COALESCE((SELECT sum(qte) FROM detbonentrees WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                        AND (p_before IS NULL OR bonentreeid IN (SELECT bonentreeid FROM bonentrees WHERE bonentreedate < p_before))), 0);
 
     -- Transfers. Corriger and getachat: out of the sending site (siteid), into the receiving site
@@ -129,11 +132,11 @@ BEGIN
     -- (verifstockViewModel.2.cs getachat, verifstockViewModel.cs getachat2); the program moves the
     -- lines' state with their header's (bontransfertViewModel.cs pointerall).
     q := q - COALESCE((SELECT sum(qte) FROM detbontransferts WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                        AND (v_transfermode <= 0 OR etatbontransfertid > 1)
                        AND (p_before IS NULL OR bontransfertid IN (SELECT bontransfertid FROM bontransferts WHERE bontransfertdate < p_before))), 0);
     q := q + COALESCE((SELECT sum(qte) FROM detbontransferts WHERE produitid = p_produitid AND siterecepteurid = p_siteid
-                       AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                        AND (v_transfermode <= 0 OR etatbontransfertid = 3)
                        AND (p_before IS NULL OR bontransfertid IN (SELECT bontransfertid FROM bontransferts WHERE bontransfertdate < p_before))), 0);
 
@@ -141,7 +144,7 @@ BEGIN
     -- is a movement; validation writes it (inventaireViewModel.4.cs Confirmer: "update detinventaires
     -- set validee=true, ecart=stockreel-stockactuelle").
     q := q + COALESCE((SELECT sum(ecart) FROM detinventaires WHERE produitid = p_produitid AND siteid = p_siteid
-                       AND validee AND produit2id IS NOT DISTINCT FROM p_produit2id
+                       AND validee AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                        AND (p_before IS NULL OR dateaffectaion < p_before)), 0);
 
     IF p_produit2id IS NULL THEN
@@ -196,8 +199,8 @@ BEGIN
 END $$;
 
 -- Writes the stock of a site, product and variant into its stocks row, and for a variant into its
--- stock2s row too (stockid: the variant's stocks row), creating the rows that are missing. The
--- program reads a product's stock from the stocks row of its site with produit2id null (stocksviews,
+-- stock2s row too (stockid: the variant's stocks row), creating the rows that are missing; a
+-- variant's refresh refreshes its product's row too. The program reads a product's stock from the stocks row of its site with produit2id null (stocksviews,
 -- vstockgeneralcts, the line editors), a variant's from stocks by produit2id (vproduit2stocks,
 -- stock.GetstockctInfo, produit2.GetProduit2stk) or from stock2s (stockstcviews, inventaireViewModel.4.cs,
 -- verifstockViewModel.5.cs, the dispatching and transfer screens).
@@ -209,6 +212,10 @@ DECLARE
 BEGIN
     IF p_siteid IS NULL OR p_produitid IS NULL THEN
         RETURN;
+    END IF;
+    IF p_produit2id IS NOT NULL THEN
+        -- the product's own row counts the variant's lines too
+        PERFORM galvalia_stock_refresh(p_siteid, p_produitid, NULL);
     END IF;
     q := galvalia_stock_quantity(p_siteid, p_produitid, p_produit2id);
     SELECT stockid INTO v_stockid FROM stocks

@@ -100,16 +100,13 @@ $$;
 -- 05-stock.sql's rules (galvalia_stock_quantity) counting only the movements dated before the date,
 -- as the callers' own sum does without the setting. The variant form is called in size/colour mode
 -- (Istaillecouleur): a variant above 0 gives that variant's stock; 0 (a count line without a
--- variant), like the form without a variant, gives the product's with all its variants, as the
--- callers' sum reads "produit2id > 0 ? x.produit2id == produit2id : true".
+-- variant), like the form without a variant, gives the product's, which counts all its variants, as
+-- the callers' sum reads "produit2id > 0 ? x.produit2id == produit2id : true".
 -- ---------------------------------------------------------------------------------------------------
 CREATE FUNCTION getstockbydateid(p_produitid bigint, p_produit2id bigint, p_siteid integer,
                                  p_date timestamp without time zone) RETURNS numeric
 LANGUAGE sql STABLE AS $$
-    SELECT COALESCE(sum(galvalia_stock_quantity(p_siteid, p_produitid, v.produit2id, p_date)), 0)
-    FROM (SELECT p_produit2id AS produit2id WHERE p_produit2id > 0
-          UNION ALL SELECT NULL WHERE NOT p_produit2id > 0
-          UNION ALL SELECT produit2id FROM produit2s WHERE produitid = p_produitid AND NOT p_produit2id > 0) v
+    SELECT galvalia_stock_quantity(p_siteid, p_produitid, CASE WHEN p_produit2id > 0 THEN p_produit2id END, p_date)
 $$;
 
 CREATE FUNCTION getstockbydateid(p_produitid bigint, p_siteid integer, p_date timestamp without time zone)

@@ -129,9 +129,10 @@ namespace Galvalia.ViewModels
                 // With no product there is no stock, so the method returns 0.
                 if (prodid == null) return 0;
 
-                // With global stock turned on, quantities are summed across every site and the
-                // second product id is ignored. A product with no stock rows gives 0.
-                if (mydbinit.showstockglobal) return (mycontext.stocks.AsNoTracking().Where(x => x.produitid == prodid)).Sum(x => x.qtestock);
+                // With global stock turned on, the product's own rows (which count all its
+                // variants) are summed across every site and the second product id is ignored. A
+                // product with no stock rows gives 0.
+                if (mydbinit.showstockglobal) return (mycontext.stocks.AsNoTracking().Where(x => x.produitid == prodid && x.produit2id == null)).Sum(x => x.qtestock);
                 else
                 {
                     // Size and colour mode matches the second product id as well. When prod2id is

@@ -146,11 +146,11 @@ namespace Galvalia.ViewModels
                 }
 
 
-                // Global mode sums stock over every site and every variant. prod2id and the
-                // current site are ignored here.
+                // Global mode sums stock over every site and every variant: the product's own
+                // rows count all its variants. prod2id and the current site are ignored here.
                 if (mydbinit.showstockglobal == true)
                 {
-                    mystock = mycontext.stocks.AsNoTracking().Where(x => x.produitid == prodid).Sum(x => x.qtestock);
+                    mystock = mycontext.stocks.AsNoTracking().Where(x => x.produitid == prodid && x.produit2id == null).Sum(x => x.qtestock);
                     return mystock;
 
                 }

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.EntityFrameworkCore;
 using Galvalia.ViewModels;
+using Galvalia.Services;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.CodeView;
 
@@ -150,6 +151,56 @@ namespace Galvalia.Views
             catch (Exception)
             {
 
+            }
+        }
+
+        /// <summary>
+        /// Asks the product service to restock from the previous day's sales, then refreshes the
+        /// screen. Errors are shown to the user here, unlike in the other handlers.
+        /// </summary>
+        private async void btnalimenter_Click(object sender, RoutedEventArgs e)
+        {
+            if (DevExpress.Xpf.Core.DXMessageBox.Show("Confirmation", "Voulez vous alimenter par qte vendue Hier", MessageBoxButton.YesNo) == MessageBoxResult.No)
+            {
+                return;
+            }
+
+            ProduitService produitService = new ProduitService();
+            ProgressDialog pb = null;
+            try
+            {
+                // Créer et afficher le dialog de progression
+                pb = new ProgressDialog();
+                pb.SetProgressProprity(1, 100, false);
+                pb.Show();
+                pb.UpdateProgress(10);
+
+                // Désactiver le bouton pendant l'opération
+                btnalimentermanuel.IsEnabled = false;
+
+                pb.UpdateProgress(30);
+
+                await produitService.AlimenterStockManuel();
+
+                pb.UpdateProgress(80);
+
+                pb.UpdateProgress(100);
+
+                // Rafraîchir l'affichage
+                Actualiser();
+            }
+            catch (Exception ex)
+            {
+                DevExpress.Xpf.Core.DXMessageBox.Show("Erreur lors de l'alimentation du stock: " + ex.Message, "Erreur",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                btnalimentermanuel.IsEnabled = true;
+                if (pb != null)
+                {
+                    pb.Close();
+                }
             }
         }
 

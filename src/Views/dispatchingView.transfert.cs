@@ -17,8 +17,9 @@ namespace Galvalia.Views
     /// <summary>
     /// The transfer version of the screen: a sending store (sitefrom) and a receiving store
     /// (siteto), the products with stock in the sending store (ProdBas), the lines of the pending
-    /// transfer order of that pair (det), and the save that turns the pending order into a
-    /// transfer note.
+    /// transfer order of that pair (det, and the transfer list List2), and the save that turns the
+    /// lines selected in the transfer list into a transfer note (the first commit's save, moved here
+    /// from dispatchingview.7.xaml.cs).
     /// </summary>
     public partial class dispatchingView : UserControl, INotifyPropertyChanged
     {
@@ -41,6 +42,7 @@ namespace Galvalia.Views
         public class transfertligne
         {
             public long detdispatchingid { get; set; }
+            public long dispatchingid { get; set; }
             public long produitid { get; set; }
             public long? produit2id { get; set; }
             public string nom { get; set; }
@@ -182,13 +184,14 @@ namespace Galvalia.Views
                     .OrderBy(x => x.ordre)
                     .Select(x => new
                     {
-                        x.detdispatchingid, x.produitid, x.produit2id, x.qte, x.produit.reference, x.produit.produitlibelle,
+                        x.detdispatchingid, x.dispatchingid, x.produitid, x.produit2id, x.qte, x.produit.reference, x.produit.produitlibelle,
                         taille = x.produit2 != null ? x.produit2.taille.taillelibelle : "",
                         couleur = x.produit2 != null ? x.produit2.couleur.couleurlibelle : ""
                     }).ToList()
                     .Select(x => new transfertligne
                     {
                         detdispatchingid = x.detdispatchingid,
+                        dispatchingid = x.dispatchingid,
                         produitid = x.produitid,
                         produit2id = x.produit2id,
                         nom = x.reference + " " + x.produitlibelle + " " + x.taille + " " + x.couleur,
@@ -224,6 +227,10 @@ namespace Galvalia.Views
 
                 det = new ObservableCollection<transfertligne>(lignes);
                 ProdBas = new ObservableCollection<transfertligne>(prods);
+                // The transfer list offers the pending lines to the save, all selected as the
+                // dispatch list's detail grid selects them (remplirdet).
+                List2 = new ObservableCollection<transfertligne>(lignes);
+                dgridlist.SelectAll();
                 // The save button works on what has just been reloaded ("ACTUALISEZ AVANT").
                 btnvalider.IsEnabled = true;
             }
@@ -424,65 +431,136 @@ namespace Galvalia.Views
         }
 
         /// <summary>
-        /// Turns the pending transfer order of the chosen pair of stores into a transfer note with
-        /// its lines priced from the products' sale prices, and marks the order and its lines done,
-        /// as the dispatch screen's save does.
+        /// Same flow as the transfer request, but it creates transfer notes that keep the
+        /// dispatch's own direction (site to receiving site). Both the header and the line query
+        /// are also limited to the current mode. The dispatches and lines are those of the lines
+        /// selected in the transfer list (dgridlist).
         /// </summary>
         private void btnvalider_Click(object sender, RoutedEventArgs e)
         {
-            ProgressDialog pb3 = null;
             try
             {
-                int idfrom = Getsiteid(sitefrom);
-                int idto = Getsiteid(siteto);
+                if (this.dgridlist.SelectedItems == null || this.dgridlist.SelectedItems.Count == 0)
+                {
+                    return;
+                }
+                // The button is disabled during the run to stop double submission. The finally
+                // block turns it back on, even on the early returns.
                 btnvalider.IsEnabled = false;
-                pb3 = new ProgressDialog();
-                pb3.SetProgressProprity(1, 100, false);
-                pb3.Show();
-                pb3.UpdateProgress(10);
-                var MyListes = mycontext.dispatchings.AsNoTracking().Where(x => x.etatdispatchingid == 0 && x.typeid == Modeid && x.siteid == idfrom && x.siterecepteurid == idto).ToList();
-                List<long> Listeids = MyListes.Select(x => x.dispatchingid).ToList();
-                var MyListesdet = detdispatching.GetProduitInfo(mycontext.detdispatchings.AsNoTracking().Where(x => x.etatdispatchingid == 0 && x.typeid == Modeid && Listeids.Contains(x.dispatchingid)), null).ToList();
-                pb3.UpdateProgress(30);
+                pb2 = new ProgressDialog();
+                pb2.SetProgressProprity(1, 100, false);
+                pb2.Show();
+                pb2.UpdateProgress(10);
+
+                List<long> Listeids = new List<long>();
+                foreach (var item in this.dgridlist.SelectedItems)
+                {
+                    if (item != null)
+                    {
+                        long id = (item as transfertligne).dispatchingid;
+                        // Duplicate IDs are dropped, though Contains in the query would tolerate
+                        // them.
+                        if (!Listeids.Contains(id))
+                        {
+                            Listeids.Add(id);
+                        }
+                       
+                    }
+                }
+                var MyListes = mycontext.dispatchings.AsNoTracking().Where(x => x.etatdispatchingid == 0 && x.typeid == Modeid &&  Listeids.Contains(x.dispatchingid)).ToList();
+                var SelectedDispatchs = this.dgridlist.SelectedItems;
+
+                List<long?> Listeidp = new List<long?>();
+                if (SelectedDispatchs != null)
+                {
+                    foreach (var item in SelectedDispatchs)
+                    {
+                        if (item != null)
+                        {
+                            Listeidp.Add((item as transfertligne).produit2id);
+                        }
+                    }
+                }
+                
+                
+                var MyListesdet = detdispatching.GetProduitInfo(mycontext.detdispatchings.AsNoTracking().Where(x => x.etatdispatchingid == 0 && x.typeid == Modeid && Listeids.Contains(x.dispatchingid) && Listeidp.Any(vv => vv == x.produit2id)),null).ToList();
+
+
+
+                pb2.UpdateProgress(30);
+
                 if (MyListes.Any() && MyListesdet.Any())
                 {
+                    // Notes can only be issued when every selected dispatch is sent from site 101.
+                    // A single other sender aborts the whole batch before anything is written.
+                    if (MyListes.Where(x => x.siteid != 101).FirstOrDefault() != null)
+                    {
+                        DevExpress.Xpf.Core.DXMessageBox.Show("Expediteur non valide !");
+                        pb2.Close();
+                        return;
+                    }
+
                     using (departmentContext db = new departmentContext())
                     {
+
                         try
                         {
+
                             db.Database.BeginTransaction();
                             foreach (dispatching d in MyListes)
                             {
+
+                                // Note numbering is per year and per sending site, unlike the
+                                // request numbering, which is per year only.
                                 var l6 = db.bontransferts.Add(new bontransfert { siteid = d.siteid, siterecepteurid = d.siterecepteurid, bontransfertnumero = bontransfert.Getnumber(db.bontransferts, d.datecreation.Year, d.siteid), etatbontransfertid = 2 });
                                 db.SaveChanges();
                                 var idi6 = l6.Entity.bontransfertid;
+                                var num66 = l6.Entity.bontransfertnumero;
                                 int t6 = 1;
                                 foreach (var item in MyListesdet.Where(x => x.dispatchingid == d.dispatchingid).ToList())
                                 {
                                     decimal ht = item.produit.ht_vente;
                                     decimal ttc = item.produit.ttc_vente;
                                     decimal qte = item.qte;
+                                    decimal ht_vente = item.produit.ht_vente;
                                     decimal tvavente = item.produit.tvavente;
                                     decimal dcvente = item.produit.dcvente;
                                     decimal fodecvente = item.produit.fodecvente;
-                                    decimal taxe1 = ht * qte * (dcvente / 100);
-                                    decimal taxe2 = ht * qte * (fodecvente / 100);
-                                    decimal vtva = ht * qte * (1 + (dcvente + fodecvente) / 100) * (tvavente / 100);
+
+
+
+                                    // Same tax chain as for transfer requests: the two percentage
+                                    // taxes first, then VAT on the taxed base.
+                                    decimal taxe1 = ht_vente * qte * (item.produit.dcvente / 100);
+                                    decimal taxe2 = ht * qte * (item.produit.fodecvente / 100);
+                                    decimal vtva = ht * qte * (1 + (item.produit.dcvente + item.produit.fodecvente) / 100) * (item.produit.tvavente / 100);
                                     decimal totalht = ht * qte;
                                     decimal remise = 0;
                                     decimal totalhtnet = ht * qte;
-                                    decimal totalttc = ht * qte * (1 + (dcvente + fodecvente) / 100) * (1 + tvavente / 100);
+                                    decimal totalttc = ht * qte * (1 + (item.produit.dcvente + item.produit.fodecvente) / 100) * (1 + item.produit.tvavente / 100);
 
-                                    db.detbontransferts.Add(new detbontransfert { bontransfertid = idi6, etatbontransfertid = 2, qteenvoi = item.qte,
+
+
+
+
+
+
+
+                                    db.detbontransferts.Add(new detbontransfert { bontransfertid = idi6,  etatbontransfertid = 2,qteenvoi= item.qte,
                                         siteid = item.siteid, siterecepteurid = item.siterecepteurid, date = DateTime.Now, qte = item.qte, produitid = item.produitid, produit2id = item.produit2id,
-                                        taxefamilleid = item.produit.taxefamilleid, ht = ht, ttc = ttc, tva = tvavente, taxe1 = dcvente, taxe2 = fodecvente,
+                                        taxefamilleid = item.produit.taxefamilleid, ht = ht_vente, ttc = ttc, tva = tvavente, taxe1 = dcvente, taxe2 = fodecvente,
                                         vtva = vtva, vtaxe1 = taxe1, vtaxe2 = taxe2, remise = remise, totalht = totalht, totalhtnet = totalhtnet, totalttc = totalttc, totalttcnet = totalttc, ordre = t6 });
                                     t6++;
 
+
+
+                                    //detdispatching
                                     var MyOnedetdispatch = db.detdispatchings.Where(x => x.detdispatchingid == item.detdispatchingid).FirstOrDefault();
                                     if (MyOnedetdispatch != null)
                                     {
                                         MyOnedetdispatch.etatdispatchingid = 1;
+
+                                        db.detdispatchings.Attach(MyOnedetdispatch);
                                         db.Entry(MyOnedetdispatch).State = EntityState.Modified;
                                     }
                                 }
@@ -491,30 +569,44 @@ namespace Galvalia.Views
                                 if (OneDispatch != null)
                                 {
                                     OneDispatch.etatdispatchingid = 1;
+
+                                    db.dispatchings.Attach(OneDispatch);
                                     db.Entry(OneDispatch).State = EntityState.Modified;
+                                    db.SaveChanges();
                                 }
+
+
                                 db.SaveChanges();
                             }
+
                             db.Database.CommitTransaction();
+
                         }
                         catch (Exception)
                         {
+
                             db.Database.RollbackTransaction();
                         }
                     }
+
+                    pb2.UpdateProgress(80);
+                    Actualiser();
                 }
-                pb3.UpdateProgress(80);
-                Actualiser();
-                pb3.UpdateProgress(100);
+                pb2.UpdateProgress(100);
+
             }
             catch (Exception)
             {
+
+
             }
             finally
             {
-                btnvalider.IsEnabled = true;
+               btnvalider.IsEnabled = true; 
             }
-            if (pb3 != null) { pb3.Close(); }
+        
+
+            if (pb2 != null) { pb2.Close(); }
         }
 
         private void sizetemplate_SelectedIndexChanged(object sender, RoutedEventArgs e)

@@ -548,8 +548,9 @@ namespace Galvalia.Views
                 // category4id or categoryid are dropped rather than matched.
                 List<produit> listep = produit.GetProduitInfosolde(mycontext.produits.AsNoTracking().Where(x => x.isstock && x.ismasque == false && (isfournisseur?x.fournisseurid == Myfournisseurid:true) && (isfamille ? distfamilleid.Contains(x.familleid) : true) && (issousfamille ? distsousfamilleid.Contains(x.sousfamilleid) : true) && (issaison ? (x.category4id != null && distsaisonid.Contains((int)x.category4id)) : true) && (israyon ? (x.categoryid != null && distrayonid.Contains((int)x.categoryid)) : true) )).ToList();
                 // Stock rows are summed per product id across the matching rows, giving one total
-                // per product. For example, 3 at one site and 5 at another give 8.
-                List<stock> liste= mycontext.stocks.AsNoTracking().Where(x =>Myproduitid==null || x.produit2id == Myproduitid && (issite ? distsiteid.Contains(x.siteid): true)).GroupBy(v => new
+                // per product. For example, 3 at one site and 5 at another give 8. Without
+                // Myproduitid these are the product's own rows, which count all its variants.
+                List<stock> liste= mycontext.stocks.AsNoTracking().Where(x =>Myproduitid==null ? x.produit2id == null : x.produit2id == Myproduitid && (issite ? distsiteid.Contains(x.siteid): true)).GroupBy(v => new
                 {
                     produitid = v.produitid
                 }).Select(x => new stock

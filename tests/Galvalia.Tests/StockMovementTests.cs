@@ -11,7 +11,8 @@ public class StockMovementTests
 {
     /// <summary>
     /// A purchase delivery note line of a variant raises its site's stock (stocks and stock2s); a sales
-    /// delivery note line lowers it.
+    /// delivery note line lowers it. The product's own row (produit2id null, what the product screens
+    /// read) holds the whole stock of the product sold by variant.
     /// </summary>
     [Fact]
     public void DeliveryNotesRaiseAndLowerTheStockOfTheirSite()
@@ -24,8 +25,9 @@ public class StockMovementTests
         db.Insert("detcbls", new() { ["cblid"] = db.Header("cbls", site, "cbldate", DateTime.Now),
             ["produitid"] = produit, ["produit2id"] = variant, ["siteid"] = site, ["qte"] = 3m });
 
-        Assert.Equal(new[] { 7m, 7m }, db.Row("select (select qtestock from stocks where siteid = @p0 and produitid = @p1 and produit2id = @p2), " +
-            "(select qtestock from stock2s where siteid = @p0 and produitid = @p1 and produit2id = @p2)", site, produit, variant));
+        Assert.Equal(new[] { 7m, 7m, 7m }, db.Row("select (select qtestock from stocks where siteid = @p0 and produitid = @p1 and produit2id = @p2), " +
+            "(select qtestock from stock2s where siteid = @p0 and produitid = @p1 and produit2id = @p2), " +
+            "(select qtestock from vproduitstocks where siteid = @p0 and produitid = @p1)", site, produit, variant));
     }
 
     /// <summary>
