@@ -61,6 +61,8 @@ namespace Galvalia.Views
         // 00:00 + 23h + 59min = 23:59:00, so sales in the final 59 seconds fall outside the
         // default range.
         datefin = DateTime.Now.Date.AddHours(23.00).AddMinutes(59.00);
+        // The date editors read the period before it was set here: they are told it changed.
+        RaisePropertyChanged("datedebut"); RaisePropertyChanged("datefin");
 
         // Notifying before SelectedIndex is set lets the combo pick up the lazily built list, so
         // index 0 refers to an existing item.

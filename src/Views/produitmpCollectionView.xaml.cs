@@ -50,7 +50,7 @@ namespace Galvalia.Views
         {
             try
             {
-                ViewModels.produitCollectionViewModel context = DataContext as ViewModels.produitCollectionViewModel;
+                ViewModels.produitmpCollectionViewModel context = DataContext as ViewModels.produitmpCollectionViewModel;
                 if (context == null)
                     return;
                 context.Print("0");
@@ -64,7 +64,7 @@ namespace Galvalia.Views
         {
             try
             {
-                ViewModels.produitCollectionViewModel context = DataContext as ViewModels.produitCollectionViewModel;
+                ViewModels.produitmpCollectionViewModel context = DataContext as ViewModels.produitmpCollectionViewModel;
                 if (context == null)
                     return;
                 context.Print("1");

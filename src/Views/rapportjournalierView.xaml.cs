@@ -35,9 +35,9 @@ namespace Galvalia.Views
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // Closing removes the menu entry by its label, so the label must match the one used to
-            // open this view.
-            DevAVDbViewModel.DefaultMenu.RemoveByid("Rapport Journalier");
+            // Closing removes the tab by its id, the menu link's libelle this view was opened
+            // under.
+            DevAVDbViewModel.DefaultMenu.RemoveByid("rapportjournalierView");
         }
 
         private List<string> list { get; set; } = new List<string>();

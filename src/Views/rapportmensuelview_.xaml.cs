@@ -93,8 +93,8 @@ namespace Galvalia.Views
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // Closing removes the tab registered in the menu under "Rapport Mensuel".
-            DevAVDbViewModel.DefaultMenu.RemoveByid("Rapport Mensuel");
+            // Closing removes the tab by its id, the menu link's libelle "rapportmensuelView".
+            DevAVDbViewModel.DefaultMenu.RemoveByid("rapportmensuelView");
         }
 
         public long siteid { get; set; }

@@ -49,6 +49,7 @@ namespace Galvalia.Views
 
         public virtual void suivantweek(object sender, RoutedEventArgs e)
         {
+            moveweek(7);
         }
 
         public virtual void week(object sender, RoutedEventArgs e)
@@ -57,6 +58,40 @@ namespace Galvalia.Views
 
         public virtual void precedentweek(object sender, RoutedEventArgs e)
         {
+            moveweek(-7);
+        }
+
+        /// <summary>
+        /// Shows the week that ends the given number of days after the current period's end (the
+        /// coming Sunday when no end is set), Monday to Sunday.
+        /// </summary>
+        private void moveweek(int days)
+        {
+            try
+            {
+                var vm = DataContext as ViewModels.suiviecmdprodViewModel;
+                if (vm == null) return;
+                DateTime dt = DateTime.Today;
+                var fin = (vm.datefin ?? ((dt.DayOfWeek == DayOfWeek.Sunday) ? dt : dt.AddDays(7 - (int)dt.DayOfWeek))).Date.AddDays(days);
+                showperiode(fin.AddDays(-6), fin);
+            }
+            catch (Exception ex)
+            {
+                DXMessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Hands the period to the view model and lists its rows. Before the grid has loaded, its
+        /// Loaded (loadgrid) lists them.
+        /// </summary>
+        private void showperiode(DateTime debut, DateTime fin)
+        {
+            var vm = DataContext as ViewModels.suiviecmdprodViewModel;
+            if (vm == null) return;
+            vm.datedebut = debut;
+            vm.datefin = fin;
+            if (vm.grid_detail != null) vm.loadgrid(griddata);
         }
 
         private void scheduler_MouseDoubleClick(object sender, MouseButtonEventArgs e)
@@ -73,6 +108,7 @@ namespace Galvalia.Views
                 var tt = (dt.DayOfWeek == DayOfWeek.Sunday) ? dt : dt.AddDays(7 - (int)dt.DayOfWeek);
                 // The Monday that begins that week, six days before the Sunday.
                 var tt1 = tt.AddDays(-6);
+                showperiode(tt1, tt);
             }
             catch (Exception ex)
             {
