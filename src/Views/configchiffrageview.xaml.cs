@@ -274,6 +274,8 @@ namespace Galvalia.Views
             try
             {
                 if (SelectedMachine == null) return;
+                // The machine's fields were edited in place: its rates are worked out again from them.
+                RefreshCalculs();
                 using var ctx = new departmentContext();
                 // An id of 0 means the row has never been inserted. The key is only assigned by
                 // SaveChanges.
@@ -388,13 +390,17 @@ namespace Galvalia.Views
                 {
                     // Sinon, on ajoute
                     using var ctx = new departmentContext();
-                    ctx.defaultconfigs.Add(new defaultconfig
+                    var newparam = new defaultconfig
                     {
                         paramname = paramName,
                         paramvalue = value.ToString(),
                         paramtypeid = "3"
-                    });
+                    };
+                    ctx.defaultconfigs.Add(newparam);
                     ctx.SaveChanges();
+                    // Kept in the session's list, so a second save updates this row instead of
+                    // adding another: the next start reads the first row of a name, the older value.
+                    mydbinit.mydefaultconfigs.Add(newparam);
                 }
             }
             catch (Exception ex)
