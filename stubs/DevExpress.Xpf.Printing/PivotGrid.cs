@@ -2,8 +2,8 @@
 // fields and computes the data area the program reads back: the source rows grouped by the row and
 // column fields (sorted values, a total after each group of more than one value, a grand total last),
 // with one column per data field, so that RowCount, ColumnCount and CreateDrillDownDataSource give the
-// source rows behind each cell. Nothing is drawn (no cells, no selection, no cell events); it exports
-// the source rows of its fields to .xlsx (ClosedXML) or .csv.
+// source rows behind each cell. It draws that table (PivotGridDraw.cs) and exports the source rows of
+// its fields to .xlsx (ClosedXML) or .csv.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -139,7 +139,9 @@ namespace DevExpress.Xpf.PivotGrid
         public string DisplayText { get; set; }
         public PivotGridField DataField { get; set; }
         public PivotGridField RowField { get; set; }
-        public object GetFieldValue(PivotGridField field) => null;
+        internal PivotGridControl Owner { get; set; }
+        /// <summary>The value of a row or column field for this cell (null for a field the cell's row or column does not group by).</summary>
+        public object GetFieldValue(PivotGridField field) => Owner?.FieldValueAt(field, ColumnIndex, RowIndex);
     }
 
     public class PivotCellEventArgs : PivotCellBaseEventArgs { }
@@ -157,8 +159,11 @@ namespace DevExpress.Xpf.PivotGrid
         public string DisplayText { get; set; }
         public bool IsColumn { get; set; }
         public FieldValueType ValueType { get; set; }
-        public PivotGridField[] GetHigherLevelFields() => new PivotGridField[0];
-        public object GetHigherLevelFieldValue(PivotGridField field) => null;
+        // The fields of the same axis above this value, outermost first, and their values for it.
+        internal PivotGridField[] HigherFields { get; set; } = new PivotGridField[0];
+        internal object[] HigherValues { get; set; } = new object[0];
+        public PivotGridField[] GetHigherLevelFields() => HigherFields;
+        public object GetHigherLevelFieldValue(PivotGridField field) { int i = Array.IndexOf(HigherFields, field); return i < 0 ? null : HigherValues[i]; }
     }
 
     public class PivotFieldDisplayTextEventArgs : PivotFieldValueEventArgs { }
@@ -182,16 +187,27 @@ namespace DevExpress.Xpf.PivotGrid
     public delegate void PivotFieldDisplayTextEventHandler(object sender, PivotFieldDisplayTextEventArgs e);
     public delegate void PivotCustomFieldListSortEventHandler(object sender, PivotCustomFieldListSortEventArgs e);
 
-    /// <summary>A pivot grid: keeps DataSource and Fields and computes its data area (rows, columns and the
-    /// source rows behind each cell); nothing is drawn.</summary>
-    public class PivotGridControl : Control
+    /// <summary>A row or a column of the data area: the source rows it holds, the values of its axis fields
+    /// from the outermost (all of them for a value, the group's for a total, none for the grand total).</summary>
+    sealed class PivotAxisItem
+    {
+        public PivotAxisItem(int[] rows, object[] values, FieldValueType type) { Rows = rows; Values = values; Type = type; }
+        public int[] Rows { get; }
+        public object[] Values { get; }
+        public FieldValueType Type { get; }
+    }
+
+    /// <summary>A pivot grid: keeps DataSource and Fields, computes its data area (rows, columns and the
+    /// source rows behind each cell) and draws it.</summary>
+    public partial class PivotGridControl : Control
     {
         public static readonly DependencyProperty DataSourceProperty = DependencyProperty.Register(nameof(DataSource), typeof(object), typeof(PivotGridControl),
             new PropertyMetadata(null, (d, e) => ((PivotGridControl)d).OnDataSourceChanged(e.OldValue, e.NewValue)));
 
         // The data area: the source row indexes behind each row and each column group, and the data fields.
-        List<int[]> layoutRows;
-        List<int[]> layoutColumns;
+        List<PivotAxisItem> layoutRows;
+        List<PivotAxisItem> layoutColumns;
+        List<PivotGridField> rowFields, columnFields, dataFields;
         int dataFieldCount;
 
         public PivotGridControl()
@@ -201,7 +217,8 @@ namespace DevExpress.Xpf.PivotGrid
 
         public object DataSource { get => GetValue(DataSourceProperty); set => SetValue(DataSourceProperty, value); }
         public PivotGridFieldCollection Fields { get; } = new PivotGridFieldCollection();
-        public System.Drawing.Rectangle Selection { get; set; }
+        /// <summary>The selected cells of the data area (X column, Y row), set by a click in the drawn table.</summary>
+        public System.Drawing.Rectangle Selection { get; private set; }
         public PivotMultiSelection MultiSelection { get; } = new PivotMultiSelection();
         /// <summary>The columns of the data area: one per data field under each column value, total and the grand total.</summary>
         public int ColumnCount { get { EnsureLayout(); return layoutColumns.Count * dataFieldCount; } }
@@ -234,8 +251,8 @@ namespace DevExpress.Xpf.PivotGrid
             if (rowIndex < 0 || rowIndex >= layoutRows.Count || columnIndex < 0 || columnIndex >= layoutColumns.Count * dataFieldCount)
                 return new PivotDrillDownDataSource(Enumerable.Empty<PivotDrillDownDataRow>());
             var rows = SourceRows().ToList();
-            var inColumn = new HashSet<int>(layoutColumns[columnIndex / dataFieldCount]);
-            return new PivotDrillDownDataSource(layoutRows[rowIndex].Where(inColumn.Contains).Select(i => new PivotDrillDownDataRow(i, rows[i])));
+            var inColumn = new HashSet<int>(layoutColumns[columnIndex / dataFieldCount].Rows);
+            return new PivotDrillDownDataSource(layoutRows[rowIndex].Rows.Where(inColumn.Contains).Select(i => new PivotDrillDownDataRow(i, rows[i])));
         }
 
         void OnDataSourceChanged(object oldValue, object newValue)
@@ -247,7 +264,11 @@ namespace DevExpress.Xpf.PivotGrid
 
         void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => InvalidateLayout();
 
-        internal void InvalidateLayout() => layoutRows = null;
+        internal void InvalidateLayout()
+        {
+            layoutRows = null;
+            ScheduleDraw();
+        }
 
         List<PivotGridField> AreaFields(FieldArea area) => Fields.Where(f => f.Visible && f.Area == area).OrderBy(f => f.AreaIndex).ToList();
 
@@ -257,33 +278,37 @@ namespace DevExpress.Xpf.PivotGrid
             if (layoutRows != null) return;
             var rows = SourceRows().ToList();
             var all = Enumerable.Range(0, rows.Count).ToArray();
-            dataFieldCount = Math.Max(1, AreaFields(FieldArea.DataArea).Count);
-            layoutColumns = Groups(rows, all, AreaFields(FieldArea.ColumnArea));
-            layoutRows = Groups(rows, all, AreaFields(FieldArea.RowArea));
+            rowFields = AreaFields(FieldArea.RowArea);
+            columnFields = AreaFields(FieldArea.ColumnArea);
+            dataFields = AreaFields(FieldArea.DataArea);
+            dataFieldCount = Math.Max(1, dataFields.Count);
+            layoutColumns = Groups(rows, all, columnFields);
+            layoutRows = Groups(rows, all, rowFields);
         }
 
         /// <summary>The groups of one axis in order: each value of the innermost field under its outer values,
         /// sorted; after a group the total of its values when it holds more than one; the grand total last.</summary>
-        static List<int[]> Groups(List<object> rows, int[] all, List<PivotGridField> fields)
+        static List<PivotAxisItem> Groups(List<object> rows, int[] all, List<PivotGridField> fields)
         {
-            var groups = new List<int[]>();
-            if (fields.Count > 0) AddGroups(rows, all, fields, 0, groups);
-            groups.Add(all);
+            var groups = new List<PivotAxisItem>();
+            if (fields.Count > 0) AddGroups(rows, all, fields, new object[0], groups);
+            groups.Add(new PivotAxisItem(all, new object[0], FieldValueType.GrandTotal));
             return groups;
         }
 
-        static void AddGroups(List<object> rows, int[] indexes, List<PivotGridField> fields, int level, List<int[]> groups)
+        static void AddGroups(List<object> rows, int[] indexes, List<PivotGridField> fields, object[] outer, List<PivotAxisItem> groups)
         {
+            int level = outer.Length;
             if (level == fields.Count)
             {
-                groups.Add(indexes);
+                groups.Add(new PivotAxisItem(indexes, outer, FieldValueType.Value));
                 return;
             }
             var values = indexes.GroupBy(i => fields[level].ValueOf(rows[i])).OrderBy(g => g.Key, PivotValueComparer.Instance).ToList();
             foreach (var value in values)
-                AddGroups(rows, value.ToArray(), fields, level + 1, groups);
+                AddGroups(rows, value.ToArray(), fields, outer.Append(value.Key).ToArray(), groups);
             if (level > 0 && values.Count > 1)
-                groups.Add(indexes);
+                groups.Add(new PivotAxisItem(indexes, outer, FieldValueType.Total));
         }
 
         IEnumerable<PivotGridField> ExportFields() => Fields.Where(f => f.Visible).OrderBy(f => f.Area == FieldArea.DataArea).ThenBy(f => f.AreaIndex);
