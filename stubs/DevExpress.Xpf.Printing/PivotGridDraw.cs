@@ -32,6 +32,7 @@ namespace DevExpress.Xpf.PivotGrid
         bool drawPending;
         HashSet<int>[] columnRows;
         List<object> drawnSource;
+        List<PivotAxisItem> drawnRows;
         // The data cells drawn, by row of the data area (rows scrolled out of view are dropped).
         readonly Dictionary<int, List<Border>> drawnCells = new Dictionary<int, List<Border>>();
 
@@ -81,6 +82,7 @@ namespace DevExpress.Xpf.PivotGrid
             EnsureLayout();
             drawnSource = SourceRows().ToList();
             columnRows = layoutColumns.Select(c => new HashSet<int>(c.Rows)).ToArray();
+            drawnRows = layoutRows;
             drawnCells.Clear();
             table.Children.Clear();
             var header = DrawHeader();
@@ -199,9 +201,9 @@ namespace DevExpress.Xpf.PivotGrid
         /// <summary>One row of the data area: its header values (an outer value only where it changes) and its cells.</summary>
         internal UIElement DrawRow(int r)
         {
-            EnsureLayout();
+            // The data area changed since the table was drawn: it is drawn again (ScheduleDraw), this line stays empty.
+            if (layoutRows == null || !ReferenceEquals(layoutRows, drawnRows) || r >= layoutRows.Count) return new Grid();
             var grid = TableGrid();
-            if (r >= layoutRows.Count || columnRows == null || columnRows.Length != layoutColumns.Count) return grid;
             var item = layoutRows[r];
             var previous = r > 0 ? layoutRows[r - 1] : null;
             int dc = layoutColumns.Count * dataFieldCount, hc = HeaderColumnCount;
