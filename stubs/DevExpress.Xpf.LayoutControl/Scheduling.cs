@@ -1,6 +1,8 @@
 // Stand-in for DevExpress WPF scheduler (not served by any registry here): lists the appointments built
 // from DataSource.AppointmentsSource through AppointmentMappings (ListBox, Subject shown) for the current
-// week; a double-click on one raises AppointmentWindowShowing. No calendar is drawn.
+// week; a double-click on one raises AppointmentWindowShowing with it, a double-click beside them asks
+// CustomAllowAppointmentCreate and raises AppointmentWindowShowing with a new appointment (Id 0, today's
+// slot). No calendar is drawn.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -145,12 +147,24 @@ namespace DevExpress.Xpf.Scheduling
             };
         }
 
-        /// <summary>A double-click on an appointment asks AppointmentWindowShowing to show it.</summary>
+        /// <summary>A double-click on an appointment asks AppointmentWindowShowing to show it; a double-click
+        /// beside the appointments makes a new one (Id 0) for the chosen day, which is today in the shown week
+        /// (else the week's first day), from the day's start to an hour later: CustomAllowAppointmentCreate is
+        /// asked, then AppointmentWindowShowing shows it.</summary>
         protected override void OnMouseDoubleClick(MouseButtonEventArgs e)
         {
             base.OnMouseDoubleClick(e);
-            if (SelectedItem is AppointmentItem appointment)
-                AppointmentWindowShowing?.Invoke(this, new AppointmentWindowShowingEventArgs(appointment));
+            if (ContainerFromElement(this, e.OriginalSource as DependencyObject) is ListBoxItem item)
+            {
+                if (ItemContainerGenerator.ItemFromContainer(item) is AppointmentItem appointment)
+                    AppointmentWindowShowing?.Invoke(this, new AppointmentWindowShowingEventArgs(appointment));
+                return;
+            }
+            SelectedItem = null;
+            DateTime day = VisibleIntervals.Any(x => x.Start <= DateTime.Now && DateTime.Now < x.End) ? DateTime.Today : VisibleIntervals[0].Start;
+            var created = new AppointmentItem { Id = 0, Start = day, End = day.AddHours(1) };
+            CustomAllowAppointmentCreate?.Invoke(this, new AppointmentItemOperationEventArgs(created));
+            AppointmentWindowShowing?.Invoke(this, new AppointmentWindowShowingEventArgs(created));
         }
     }
 }

@@ -1,7 +1,10 @@
 // Stand-in for the Syncfusion pivot grid (Syncfusion.PivotAnalysis.WPF and the cell grid under it;
 // paid licence, not served here). A renderer is not rebuilt: the control, its engine and its cell
-// grid hold the settings, items and cell values the program reads and writes, and raise nothing
-// on their own (there is no drawing, no mouse or keyboard editing). Cells are kept per position.
+// grid hold the settings, items and cell values the program reads and writes. Cells are kept per
+// position. The cell grid draws its cells as a plain WPF table (merged blocks spanning their cells),
+// each cell drawn asking the program's cell events for its look; a click makes a cell current, a
+// double-click edits a cell the handlers made an editable text box, and the typed text is committed
+// through CommitCellInfo.
 // The engine computes the table the program reads back (PivotEngine.Populate, run when the control's
 // ItemSource is set and on Refresh): the items grouped by the pivot rows and columns (sorted values),
 // one column per calculation under each column value, subtotals after the groups of fields that show
@@ -15,6 +18,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Threading;
 using Syncfusion.PivotAnalysis.Base;
 using Syncfusion.Windows.ComponentModel;
 using Syncfusion.Windows.Controls.Cells;
@@ -601,10 +606,17 @@ namespace Syncfusion.Windows.Controls.Grid
         public bool IsEditing { get; private set; }
         public GridCellRendererBase Renderer { get; } = new GridCellRendererBase();
 
+        /// <summary>Raised with the old position when the current cell moves.</summary>
+        internal event Action<int, int> Moved;
+        /// <summary>Raised when an edit is cancelled, so the grid closes its editor.</summary>
+        internal event Action EditCancelled;
+
         public bool MoveTo(int rowIndex, int columnIndex)
         {
+            int oldRow = RowIndex, oldColumn = ColumnIndex;
             RowIndex = rowIndex;
             ColumnIndex = columnIndex;
+            Moved?.Invoke(oldRow, oldColumn);
             return true;
         }
 
@@ -612,17 +624,23 @@ namespace Syncfusion.Windows.Controls.Grid
 
         internal void BeginEdit() => IsEditing = true;
 
-        public void CancelEdit()
+        internal void EndEdit()
         {
             IsEditing = false;
             Renderer.IsModified = false;
         }
 
+        public void CancelEdit()
+        {
+            bool editing = IsEditing;
+            EndEdit();
+            if (editing) EditCancelled?.Invoke();
+        }
+
         public void Deactivate()
         {
-            IsEditing = false;
-            RowIndex = -1;
-            ColumnIndex = -1;
+            CancelEdit();
+            MoveTo(-1, -1);
         }
     }
 
@@ -696,10 +714,33 @@ namespace Syncfusion.Windows.Controls.Grid
     public delegate void GridCellClickEventHandler(object sender, GridCellClickEventArgs e);
     public delegate void GridCellKeyEventHandler(object sender, GridCellKeyEventArgs e);
 
-    /// <summary>The cell grid: a model of cells, a current cell and the cell events (raised when a cell is invalidated, clicked or keyed).</summary>
-    public class GridControlBase : Control
+    /// <summary>The cell grid: a model of cells drawn as a plain WPF table (a merged block spans its cells), a
+    /// current cell and the cell events. Each cell drawn asks QueryCellInfo, QueryCellFormattedText and
+    /// PrepareRenderCell for its look and shows the text and colours they leave. A click makes a cell the
+    /// current cell and raises CellClick; a double-click on a cell the handlers made a "TextBox" and left
+    /// editable asks CurrentCellStartEditing (which may cancel) and opens a text box on it. Enter or leaving
+    /// it stores the typed text, when changed, as the cell's value and raises CommitCellInfo; Escape cancels.
+    /// Keys on the current cell raise CurrentCellKeyDown.</summary>
+    public class GridControlBase : ContentControl
     {
         private readonly Dictionary<(int, int), CoveredCellInfo> _covered = new Dictionary<(int, int), CoveredCellInfo>();
+        private readonly Dictionary<(int, int), Border> _drawn = new Dictionary<(int, int), Border>();
+        private readonly System.Windows.Controls.Grid _table = new System.Windows.Controls.Grid();
+        private TextBox _editor;
+        private string _editorText;
+        private bool _layOutPending;
+
+        public GridControlBase()
+        {
+            Content = new ScrollViewer { HorizontalScrollBarVisibility = ScrollBarVisibility.Auto, VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = _table };
+            CurrentCell.Moved += (row, column) =>
+            {
+                MarkCurrent(row, column);
+                if (CurrentCell.RowIndex >= 0 && CurrentCell.ColumnIndex >= 0)
+                    DrawCell(CurrentCell.RowIndex, CurrentCell.ColumnIndex);
+            };
+            CurrentCell.EditCancelled += () => EndEdit(false);
+        }
 
         public GridModel Model { get; } = new GridModel();
         public GridCurrentCell CurrentCell { get; } = new GridCurrentCell();
@@ -712,42 +753,176 @@ namespace Syncfusion.Windows.Controls.Grid
         public event GridCellKeyEventHandler CurrentCellKeyDown;
         public event SyncfusionCancelRoutedEventHandler CurrentCellStartEditing;
 
-        /// <summary>Merged cells are not laid out: each cell covers itself.</summary>
+        /// <summary>The merged block a cell belongs to (the cell alone when it is not merged).</summary>
         public CoveredCellInfo GetCoveredCell(RowColumnIndex index)
             => _covered.TryGetValue((index.RowIndex, index.ColumnIndex), out CoveredCellInfo covered) ? covered
                : new CoveredCellInfo(index.RowIndex, index.ColumnIndex, index.RowIndex, index.ColumnIndex);
 
-        /// <summary>Asks the handlers for a cell's look and value, as drawing the cell would.</summary>
+        internal void ClearCovered() => _covered.Clear();
+
+        internal void Cover(CoveredCellInfo block)
+        {
+            for (int r = block.Top; r <= block.Bottom; r++)
+                for (int c = block.Left; c <= block.Right; c++)
+                    _covered[(r, c)] = block;
+        }
+
+        /// <summary>Draws the cells again, as the grid redraws them.</summary>
         public void InvalidateCell(GridRangeInfo range)
         {
             for (int r = range.Top; r <= range.Bottom; r++)
                 for (int c = range.Left; c <= range.Right; c++)
-                {
-                    var index = new RowColumnIndex(r, c);
-                    GridStyleInfo style = Model[r, c];
-                    QueryCellInfo?.Invoke(this, new GridQueryCellInfoEventArgs(index, style));
-                    var text = new GridCellTextEventArgs(index, style, style.FormattedText ?? style.CellValue?.ToString());
-                    QueryCellFormattedText?.Invoke(this, text);
-                    style.FormattedText = text.Text;
-                    PrepareRenderCell?.Invoke(this, new GridPrepareRenderCellEventArgs(index, style));
-                }
+                    DrawCell(r, c);
         }
 
-        public void InvalidateCells() { }
+        public void InvalidateCells()
+        {
+            foreach (var key in _drawn.Keys.ToList())
+                DrawCell(key.Item1, key.Item2);
+        }
+
+        /// <summary>Fills a cell's style from the grid's source before the handlers see it (nothing here).</summary>
+        protected virtual void FillStyle(GridStyleInfo style) { }
+
+        /// <summary>Whether a cell is a header or a total (drawn grey or bold).</summary>
+        protected virtual bool IsHeaderCell(int row, int column) => false;
+        protected virtual bool IsTotalCell(int row, int column) => false;
+
+        /// <summary>Lays the model's cells out again once the handlers hooked beside the change are in place
+        /// (the program hooks some after giving the grid its data).</summary>
+        internal void LayOut()
+        {
+            if (_layOutPending) return;
+            _layOutPending = true;
+            Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+            {
+                _layOutPending = false;
+                EndEdit(false);
+                _drawn.Clear();
+                _table.Children.Clear();
+                _table.RowDefinitions.Clear();
+                _table.ColumnDefinitions.Clear();
+                for (int r = 0; r < Model.RowCount; r++)
+                    _table.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                for (int c = 0; c < Model.ColumnCount; c++)
+                    _table.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                for (int r = 0; r < Model.RowCount; r++)
+                    for (int c = 0; c < Model.ColumnCount; c++)
+                    {
+                        CoveredCellInfo block = GetCoveredCell(new RowColumnIndex(r, c));
+                        if (block.Top != r || block.Left != c) continue;
+                        var border = new Border { BorderThickness = new Thickness(0.5), Tag = new RowColumnIndex(r, c) };
+                        System.Windows.Controls.Grid.SetRow(border, r);
+                        System.Windows.Controls.Grid.SetColumn(border, c);
+                        System.Windows.Controls.Grid.SetRowSpan(border, Math.Min(block.Bottom, Model.RowCount - 1) - r + 1);
+                        System.Windows.Controls.Grid.SetColumnSpan(border, Math.Min(block.Right, Model.ColumnCount - 1) - c + 1);
+                        border.MouseLeftButtonDown += Cell_MouseLeftButtonDown;
+                        _table.Children.Add(border);
+                        _drawn[(r, c)] = border;
+                        DrawCell(r, c);
+                    }
+            }));
+        }
+
+        /// <summary>Asks the handlers for a cell's look and value and shows what they leave.</summary>
+        private void DrawCell(int r, int c)
+        {
+            var index = new RowColumnIndex(r, c);
+            GridStyleInfo style = Model[r, c];
+            FillStyle(style);
+            QueryCellInfo?.Invoke(this, new GridQueryCellInfoEventArgs(index, style));
+            string shown = style.FormattedText ?? style.CellValue?.ToString();
+            var text = new GridCellTextEventArgs(index, style, shown);
+            QueryCellFormattedText?.Invoke(this, text);
+            // A handler may change the text it is given or the source's own text (read again).
+            if (text.Text == shown) FillStyle(style);
+            else style.FormattedText = text.Text;
+            PrepareRenderCell?.Invoke(this, new GridPrepareRenderCellEventArgs(index, style));
+
+            if (!_drawn.TryGetValue((r, c), out Border border) || (_editor != null && border.Child == _editor)) return;
+            bool header = IsHeaderCell(r, c);
+            border.Background = style.Background ?? (header ? Brushes.Gainsboro : style.CellType == "TextBox" && !style.ReadOnly ? Brushes.White : Brushes.WhiteSmoke);
+            border.Child = new TextBlock
+            {
+                Text = style.FormattedText ?? style.CellValue?.ToString() ?? string.Empty,
+                Foreground = style.Foreground ?? Brushes.Black,
+                FontWeight = header || IsTotalCell(r, c) ? FontWeights.Bold : FontWeights.Normal,
+                TextAlignment = header ? TextAlignment.Left : TextAlignment.Right,
+                Margin = new Thickness(4, 1, 4, 1),
+            };
+            MarkCurrent(r, c);
+        }
+
+        private void MarkCurrent(int r, int c)
+        {
+            if (!_drawn.TryGetValue((r, c), out Border border)) return;
+            bool current = GetCoveredCell(new RowColumnIndex(CurrentCell.RowIndex, CurrentCell.ColumnIndex)).Top == r
+                && GetCoveredCell(new RowColumnIndex(CurrentCell.RowIndex, CurrentCell.ColumnIndex)).Left == c && CurrentCell.RowIndex >= 0;
+            border.BorderBrush = current ? Brushes.RoyalBlue : Brushes.LightGray;
+            border.BorderThickness = new Thickness(current ? 1.5 : 0.5);
+        }
+
+        private void Cell_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            var border = (Border)sender;
+            if (_editor != null && border.Child == _editor) return;
+            var index = (RowColumnIndex)border.Tag;
+            Focus();
+            CurrentCell.MoveTo(index);
+            CellClick?.Invoke(this, new GridCellClickEventArgs(index, Model[index.RowIndex, index.ColumnIndex], e));
+            if (e.ClickCount == 2)
+                BeginEdit(index);
+            e.Handled = true;
+        }
+
+        /// <summary>Opens a text box on a cell the handlers (asked again now) made an editable text box.</summary>
+        private void BeginEdit(RowColumnIndex index)
+        {
+            DrawCell(index.RowIndex, index.ColumnIndex);
+            GridStyleInfo style = Model[index.RowIndex, index.ColumnIndex];
+            if (style.CellType != "TextBox" || style.ReadOnly || !_drawn.TryGetValue((index.RowIndex, index.ColumnIndex), out Border border)) return;
+            var starting = new SyncfusionCancelRoutedEventArgs();
+            CurrentCellStartEditing?.Invoke(this, starting);
+            if (starting.Cancel) return;
+            CurrentCell.BeginEdit();
+            _editorText = style.FormattedText ?? style.CellValue?.ToString() ?? string.Empty;
+            _editor = new TextBox { Text = _editorText, Tag = index, MinWidth = 40, TextAlignment = TextAlignment.Right };
+            _editor.KeyDown += (s, e) =>
+            {
+                if (e.Key == Key.Enter) { EndEdit(true); e.Handled = true; }
+                else if (e.Key == Key.Escape) { CurrentCell.CancelEdit(); e.Handled = true; }
+            };
+            _editor.LostKeyboardFocus += (s, e) => EndEdit(true);
+            border.Child = _editor;
+            _editor.Focus();
+            _editor.SelectAll();
+        }
+
+        /// <summary>Closes the editor; a changed text becomes the cell's value and is committed.</summary>
+        private void EndEdit(bool commit)
+        {
+            TextBox editor = _editor;
+            if (editor == null) return;
+            _editor = null;
+            var index = (RowColumnIndex)editor.Tag;
+            if (commit && CurrentCell.IsEditing && editor.Text != _editorText)
+            {
+                GridStyleInfo style = Model[index.RowIndex, index.ColumnIndex];
+                CurrentCell.Renderer.ControlValue = editor.Text;
+                CurrentCell.Renderer.IsModified = true;
+                style.CellValue = editor.Text;
+                CommitCellInfo?.Invoke(this, new GridCommitCellInfoEventArgs(index, style));
+            }
+            CurrentCell.EndEdit();
+            if (editor.IsKeyboardFocusWithin) Focus();
+            DrawCell(index.RowIndex, index.ColumnIndex);
+        }
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
             if (CurrentCell.RowIndex >= 0)
                 CurrentCellKeyDown?.Invoke(this, new GridCellKeyEventArgs(CurrentCell.RowIndex, CurrentCell.ColumnIndex, e));
-        }
-
-        /// <summary>A click on the grid is a click on its current cell (cells are not laid out).</summary>
-        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
-        {
-            base.OnMouseLeftButtonUp(e);
-            if (CurrentCell.RowIndex >= 0)
-                CellClick?.Invoke(this, new GridCellClickEventArgs(new RowColumnIndex(CurrentCell.RowIndex, CurrentCell.ColumnIndex), Model[CurrentCell.RowIndex, CurrentCell.ColumnIndex], e));
         }
     }
 }
@@ -766,6 +941,22 @@ namespace Syncfusion.Windows.Controls.PivotGrid
 
         public PivotGridControl Owner { get; }
         public PivotEngine PivotEngine => Owner.PivotEngine;
+
+        /// <summary>A cell's value (the text it shows, never null), text and format come from the engine's cell.</summary>
+        protected override void FillStyle(GridStyleInfo style)
+        {
+            PivotCellInfo cell = PivotEngine[style.RowIndex, style.ColumnIndex];
+            if (cell == null) return;
+            style.CellValue = cell.FormattedText ?? string.Empty;
+            style.FormattedText = cell.FormattedText;
+            style.Format = cell.Format;
+        }
+
+        protected override bool IsHeaderCell(int row, int column)
+            => (PivotEngine[row, column].CellType & PivotCellType.ValueCell) == 0;
+
+        protected override bool IsTotalCell(int row, int column)
+            => (PivotEngine[row, column].CellType & (PivotCellType.TotalCell | PivotCellType.GrandTotalCell)) != 0;
     }
 
     /// <summary>Applies the value edits of a pivot grid.</summary>
@@ -809,14 +1000,15 @@ namespace Syncfusion.Windows.Controls.PivotGrid
         public PivotCellInfo PivotCellInfo { get; }
     }
 
-    /// <summary>The pivot grid: its engine's fields and calculations, its items and its cell grid.</summary>
-    public class PivotGridControl : Control
+    /// <summary>The pivot grid: its engine's fields and calculations, its items and its cell grid, which it shows.</summary>
+    public class PivotGridControl : ContentControl
     {
         public PivotGridControl()
         {
             PivotEngine = new PivotEngine();
             InternalGrid = new PivotGridControlBase(this);
             EditManager = new PivotEditingManager(this);
+            Content = InternalGrid;
         }
 
         public static readonly DependencyProperty ItemSourceProperty = DependencyProperty.Register(
@@ -847,21 +1039,26 @@ namespace Syncfusion.Windows.Controls.PivotGrid
         public bool ShowPivotValueChooser { get; set; }
         public PivotGridVisualStyle VisualStyle { get; set; }
 
-        /// <summary>Computes the pivot again and gives the cell grid's model its values and texts.</summary>
+        /// <summary>Computes the pivot again, gives the cell grid's model its cells (each one's value is the
+        /// text it shows, as the program reads them back) and merged blocks, and draws the table again.</summary>
         public void Refresh()
         {
             PivotEngine.Populate();
             GridModel model = InternalGrid.Model;
             model.Clear();
+            InternalGrid.ClearCovered();
             model.RowCount = PivotEngine.TableRowCount;
             model.ColumnCount = PivotEngine.TableColumnCount;
             foreach (var pair in PivotEngine.Cells)
             {
                 GridStyleInfo style = model[pair.Key.Item1, pair.Key.Item2];
-                style.CellValue = pair.Value.Value;
+                style.CellValue = pair.Value.FormattedText ?? string.Empty;
                 style.FormattedText = pair.Value.FormattedText;
                 style.Format = pair.Value.Format;
+                if (pair.Value.CellRange is CoveredCellRange range)
+                    InternalGrid.Cover(new CoveredCellInfo(range.Top, range.Left, range.Bottom, range.Right));
             }
+            InternalGrid.LayOut();
         }
     }
 }
