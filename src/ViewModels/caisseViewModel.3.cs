@@ -103,6 +103,10 @@ namespace Galvalia.ViewModels
                         myrefreshVendeur(SelectedVendeur);
                     }
                 }
+                else if (msg == "CloseStock")
+                {
+                    ShowCaisse();
+                }
                 else if (msg == "setfocus")
                 {
 
