@@ -30,12 +30,14 @@ namespace UrlwebApi
             var builder = WebApplication.CreateSlimBuilder();
             builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
             var app = builder.Build();
-            var reads = new Reads(new Db(connectionString));
+            var db = new Db(connectionString);
+            var reads = new Reads(db);
             var pushes = new Pushes();
 
             app.MapPut("/api/stock/Getetatdestock", (HttpRequest r) => Read<FilterProduit>(r, reads.Etatdestock));
             app.MapPut("/api/produit/Getmvtsproduits", (HttpRequest r) => Read<FilterProduit>(r, reads.Mvtsproduits));
             app.MapPut("/api/produit/Getcollectionproduit", (HttpRequest r) => Read<FilterProduit>(r, reads.Produits));
+            app.MapPut("/api/client/Getrelevebyclientid", (HttpRequest r) => Read<CustomFilters>(r, new Releve(db).Compute));
             app.MapPut("/api/creglement/Getcollection", (HttpRequest r) => Read<CreglementFilter>(r, reads.Creglements));
             foreach (var name in new[] { "users", "status", "modes" })
                 app.MapGet("/api/lookup/" + name, () => Answer(() => reads.Lookup(name)));
