@@ -4,6 +4,7 @@
 // deserializes (Newtonsoft, names as the program's classes spell them), except Getreportbyname,
 // whose caller (PrintService) reads a masterreport as the whole body. It listens on loopback only.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
@@ -39,6 +40,18 @@ namespace UrlwebApi
             app.MapPut("/api/produit/Getcollectionproduit", (HttpRequest r) => Read<FilterProduit>(r, reads.Produits));
             app.MapPut("/api/client/Getrelevebyclientid", (HttpRequest r) => Read<CustomFilters>(r, new Releve(db).Compute));
             app.MapPut("/api/creglement/Getcollection", (HttpRequest r) => Read<CreglementFilter>(r, reads.Creglements));
+            var writes = new Writes(connectionString);
+            // The two writes answer 200 once done; a failure is an error status, which ApiClient checks.
+            app.MapDelete("/api/creglement", async (HttpRequest r) =>
+            {
+                writes.DeleteCreglements(JsonConvert.DeserializeObject<List<long>>(await new StreamReader(r.Body).ReadToEndAsync()));
+                return Results.Ok();
+            });
+            app.MapPut("/api/creglement/status", async (HttpRequest r) =>
+            {
+                writes.UpdateStatus(JsonConvert.DeserializeObject<Writes.StatusChange>(await new StreamReader(r.Body).ReadToEndAsync()));
+                return Results.Ok();
+            });
             foreach (var name in new[] { "users", "status", "modes" })
                 app.MapGet("/api/lookup/" + name, () => Answer(() => reads.Lookup(name)));
             app.MapGet("/api/MasterView/Getmasterviewbyclassename/{name}", (string name) => Answer(() => reads.Masterview(name)));

@@ -117,7 +117,8 @@ public class UrlwebApiTests : IAsyncLifetime
 
     /// <summary>
     /// Règlements (creglementCollectionViewModel, with UrlwebApi set): the lookups and the payments of a
-    /// customer (group Client), each with the number of the document it pays.
+    /// customer (group Client), each with the number of the document it pays; a status set and a
+    /// deletion through the service reach the database.
     /// </summary>
     [Fact]
     public async Task Payments_OfTheCustomer_WithThePaidDocumentNumber_AndTheLookups()
@@ -137,5 +138,10 @@ public class UrlwebApiTests : IAsyncLifetime
         var payment = Assert.Single(paid);
         Assert.Equal(("7002", "BL", 6m, "api client"), (payment.documentnumero, payment.documenttype, payment.montant, payment.client.nom));
         Assert.Empty(await api.GetCreglementsAsync(new CreglementFilter { GroupeType = "Client", GroupeId = client, DateFin = Received }));
+
+        await api.UpdateStatusAsync(new[] { payment.creglementid }, 4);
+        Assert.Equal(4, Assert.Single(await api.GetCreglementsAsync(new CreglementFilter { GroupeType = "Client", GroupeId = client })).statusreglementid);
+        await api.DeleteCreglementsAsync(new[] { payment.creglementid });
+        Assert.Empty(await api.GetCreglementsAsync(new CreglementFilter { GroupeType = "Client", GroupeId = client }));
     }
 }
