@@ -128,11 +128,13 @@ namespace DevExpress.Xpf.PivotGrid
             return true;
         }
 
-        /// <summary>How many items from index share the values of the item at index down to level.</summary>
+        /// <summary>How many items from index share the values of the item at index down to level (the group's own
+        /// total, which has its header beside it, not included).</summary>
         static int RunLength(List<PivotAxisItem> items, int index, int level)
         {
             int n = 1;
-            while (index + n < items.Count && SharesOuterValues(items[index], items[index + n], level)) n++;
+            while (index + n < items.Count && SharesOuterValues(items[index], items[index + n], level)
+                && (items[index + n].Type == FieldValueType.Value || items[index + n].Values.Length > level + 1)) n++;
             return n;
         }
 

@@ -782,11 +782,11 @@ namespace Syncfusion.Windows.Controls.Grid
         }
 
         /// <summary>Fills a cell's style from the grid's source before the handlers see it (nothing here).</summary>
-        protected virtual void FillStyle(GridStyleInfo style) { }
+        private protected virtual void FillStyle(GridStyleInfo style) { }
 
         /// <summary>Whether a cell is a header or a total (drawn grey or bold).</summary>
-        protected virtual bool IsHeaderCell(int row, int column) => false;
-        protected virtual bool IsTotalCell(int row, int column) => false;
+        private protected virtual bool IsHeaderCell(int row, int column) => false;
+        private protected virtual bool IsTotalCell(int row, int column) => false;
 
         /// <summary>Lays the model's cells out again once the handlers hooked beside the change are in place
         /// (the program hooks some after giving the grid its data).</summary>
@@ -943,7 +943,7 @@ namespace Syncfusion.Windows.Controls.PivotGrid
         public PivotEngine PivotEngine => Owner.PivotEngine;
 
         /// <summary>A cell's value (the text it shows, never null), text and format come from the engine's cell.</summary>
-        protected override void FillStyle(GridStyleInfo style)
+        private protected override void FillStyle(GridStyleInfo style)
         {
             PivotCellInfo cell = PivotEngine[style.RowIndex, style.ColumnIndex];
             if (cell == null) return;
@@ -952,10 +952,10 @@ namespace Syncfusion.Windows.Controls.PivotGrid
             style.Format = cell.Format;
         }
 
-        protected override bool IsHeaderCell(int row, int column)
+        private protected override bool IsHeaderCell(int row, int column)
             => (PivotEngine[row, column].CellType & PivotCellType.ValueCell) == 0;
 
-        protected override bool IsTotalCell(int row, int column)
+        private protected override bool IsTotalCell(int row, int column)
             => (PivotEngine[row, column].CellType & (PivotCellType.TotalCell | PivotCellType.GrandTotalCell)) != 0;
     }
 

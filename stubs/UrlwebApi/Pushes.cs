@@ -2,7 +2,8 @@
 // that no registry serves. This file: the pushes. The real service forwards them to the web shop
 // (products, stock, prices, promotions, images, sizes and colours) or to other machines (the manual
 // stock feed); no shop and no other machine is rebuilt here. Each push is received and kept in
-// memory, and the answer says exactly that: nothing was sent on. The verification calls answer from
+// memory, and the answer says exactly that: IsSuccess false, with the message that nothing was sent on
+// (the callers show it, and do not take the push for done). The verification calls answer from
 // what was kept: the sizes, colours or categories sent earlier (Envoyerattrebutestoweb, type 1
 // Tailles, 2 Couleurs, 3 categories: produitstoupdateView) that the list asked about does not hold.
 using System;
@@ -23,7 +24,7 @@ namespace UrlwebApi
         public MainResponseModel Keep(string route, JToken body)
         {
             Received.Enqueue((route, DateTime.Now, body));
-            return new MainResponseModel { IsSuccess = true, Content = Kept };
+            return new MainResponseModel { ErrorMessage = Kept };
         }
 
         /// <summary>
