@@ -124,11 +124,11 @@ namespace Galvalia.Views
         private ICommand _sitetoCommand;
         public ICommand sitetoCommand => _sitetoCommand ?? (_sitetoCommand = new DelegateCommand(() => Ouvrirsites(siteto)));
         private ICommand _ValidFilter;
-        public ICommand ValidFilter => _ValidFilter ?? (_ValidFilter = new DelegateCommand(Actualiser));
+        public ICommand ValidFilter { get => _ValidFilter ?? (_ValidFilter = new DelegateCommand(Actualiser)); set => _ValidFilter = value; }
         private ICommand _ActCommand;
-        public ICommand ActCommand => _ActCommand ?? (_ActCommand = new DelegateCommand(Actualiser));
+        public ICommand ActCommand { get => _ActCommand ?? (_ActCommand = new DelegateCommand(Actualiser)); set => _ActCommand = value; }
         private ICommand _ActualiserVenteCommand;
-        public ICommand ActualiserVenteCommand => _ActualiserVenteCommand ?? (_ActualiserVenteCommand = new DelegateCommand(Actualiser));
+        public ICommand ActualiserVenteCommand { get => _ActualiserVenteCommand ?? (_ActualiserVenteCommand = new DelegateCommand(Actualiser)); set => _ActualiserVenteCommand = value; }
         #endregion
 
         /// <summary>
