@@ -2159,9 +2159,19 @@ namespace Galvalia.ViewModels
         }
         /// <summary>
         /// The client search dialog this screen opens binds its Ajouter button here; it creates
-        /// the client as the till does.
+        /// the client as the till does, which hands a saved client back to the till's
+        /// Selectedclient; that client then becomes this screen's client and the list is reread.
         /// </summary>
-        public ICommand CreateClientCommand { get { return caisseViewModel.DefaultCaisse.CreateClientCommand; } }
+        [Command]
+        public void CreateClient()
+        {
+            var caisse = caisseViewModel.DefaultCaisse;
+            var old = caisse.Selectedclient;
+            caisse.CreateClient(null);
+            if (caisse.Selectedclient == old) return;
+            this.RaisePropertyChanged(x => x.LookupClient);
+            Selectedclient = LookupClient.FirstOrDefault(x => x.clientid == caisse.Selectedclient.clientid);
+        }
         private Model.client _selectedclient;
         /// <summary>
         /// Gets or sets the selectedclient.

@@ -103,9 +103,22 @@ namespace Galvalia.Views
 
         }
 
+        /// <summary>
+        /// "+" adds the product picked beside it as a line, as the ticket window's "+" does: the
+        /// view model fills the line from the product, then saves it and reloads Listedets.
+        /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-
+            try
+            {
+                var vm = DataContext as cticketViewModel;
+                var row = new Detailvente();
+                vm.getproduitbyid(vm.Myproduitid, row);
+                vm.addrowdet(row);
+            }
+            catch (System.Exception)
+            {
+            }
         }
 
         private void lookclient_EditValueChanged(object sender, DevExpress.Xpf.Editors.EditValueChangedEventArgs e)
