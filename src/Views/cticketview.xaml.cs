@@ -112,8 +112,19 @@ namespace Galvalia.Views
             try
             {
                 var vm = DataContext as cticketViewModel;
+                // The ticket window's checks (verifaddindoc, addrow0) hold here too.
+                if (vm.Isedit == false || vm.Entity.transfere == true || (mydbinit.CurrentUserdroit.notupdatedocregle == true && vm.Entity.acompte > 0 && vm.Entity.totalqte > 0))
+                {
+                    MessageBox.Show("Ajout non autorisé");
+                    return;
+                }
                 var row = new Detailvente();
                 vm.getproduitbyid(vm.Myproduitid, row);
+                if (row.prixht <= 0 && mydbinit.acceptprix0 == false)
+                {
+                    MessageBox.Show("Erreur ,Prix 0");
+                    return;
+                }
                 vm.addrowdet(row);
             }
             catch (System.Exception)
