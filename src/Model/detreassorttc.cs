@@ -23,6 +23,8 @@ public class detreassorttc {
                              produit = x.produit,
                              produit2=x.produit2,
                              produit2id=x.produit2id,
+                             taillelibelle = x.produit2.taille.taillelibelle,
+                             couleurlibelle = x.produit2.couleur.couleurlibelle,
                              qtetrans = x.qtetrans,
                              siteexp=x.siteexp,
                              qteentree=x.qteentree,
@@ -73,5 +75,13 @@ public class detreassorttc {
 
     [NotMapped]
     public decimal stockexpmin { get; set; }
+
+    /// <summary>
+    /// Not stored; set by GetInfo from the variant, for the size/colour pivot of reassordetttcView.
+    /// </summary>
+    [NotMapped]
+    public string taillelibelle { get; set; }
+    [NotMapped]
+    public string couleurlibelle { get; set; }
 
 }

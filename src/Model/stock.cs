@@ -176,14 +176,15 @@ namespace Galvalia.Model
         {
             try
             {
-                // Global mode groups by produitid and sums every quantity column across sites and
-                // across produit2 variants, because rows with produit2id set are not filtered out
-                // here. The result has no stockid or site. Its siteid keeps the constructor
+                // Global mode groups by produitid and sums every quantity column across sites, over
+                // the product rows alone (produit2id null), which already count their variants'
+                // lines. The result has no stockid or site. Its siteid keeps the constructor
                 // default of 100.
                 if (mydbinit.showstockglobal)
                 {
                     return
                         query
+                        .Where(vv => vv.produit2id == null)
                         .GroupBy(v => new { v.produitid })
                         .Select(x => new
                         {

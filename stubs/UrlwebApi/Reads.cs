@@ -39,13 +39,15 @@ namespace UrlwebApi
         /// <summary>
         /// stock/Getetatdestock (etatstockView): one etatstock row per product (or variant) and site.
         /// The rows are the stocks rows of the stock views vproduitstocks / vproduit2stocks, and the
-        /// product, variant and site of any journal line of the period; the period's quantities come
+        /// product, variant and site of any journal line of the period; a product's own row counts its
+        /// variants' lines too (05-stock.sql), so it keeps only what its variant rows do not hold, and
+        /// is left out where they hold it all: each unit is counted once. The period's quantities come
         /// from the journal (achat: receptions and purchase invoices; retourachat: supplier returns
         /// and credit notes; vente: delivery notes, invoices, tickets; retourvente: returns, credit
         /// notes, ticket returns; entrer / sortie: the stock documents, transfers, inventory gaps,
         /// production); stock is the stocks row's quantity, or with an end date the stock at the end
-        /// of that day (galvalia_stock_quantity, 05-stock.sql); valstk is that stock at the product's
-        /// sale price (pvttc, ttc_vente).
+        /// of that day (galvalia_stock_quantity, 05-stock.sql; a product's own row less its
+        /// variants'); valstk is that stock at the product's sale price (pvttc, ttc_vente).
         /// </summary>
         public List<Dictionary<string, object>> Etatdestock(FilterProduit f) => db.Rows(@"
 WITH j AS (
@@ -61,8 +63,10 @@ WITH j AS (
     GROUP BY 1, 2, 3, 4),
 s AS (
     SELECT produitid, NULL::bigint AS produit2id, produitcode AS code, reference, produitlibelle AS libelle, '' AS taille,
-        '' AS couleur, siteid, qtestock, familleid, sousfamilleid, categoryid, category4id, fournisseurid
-    FROM vproduitstocks WHERE siteid > 0
+        '' AS couleur, siteid, qtestock - v.held AS qtestock, familleid, sousfamilleid, categoryid, category4id, fournisseurid
+    FROM vproduitstocks p CROSS JOIN LATERAL (SELECT count(*) AS n, COALESCE(sum(w.qtestock), 0) AS held FROM vproduit2stocks w
+        WHERE w.produitid = p.produitid AND w.siteid = p.siteid) v
+    WHERE siteid > 0 AND (v.n = 0 OR qtestock <> v.held)
     UNION ALL
     SELECT produitid, produit2id, produit2code, reference, produitlibelle, COALESCE(taillelibelle, ''), COALESCE(couleurlibelle, ''),
         siteid, qtestock, familleid, sousfamilleid, categoryid, category4id, fournisseurid
@@ -94,7 +98,9 @@ FROM r
     JOIN produits p ON p.produitid = r.produitid
     LEFT JOIN sites si ON si.siteid = r.siteid
     CROSS JOIN LATERAL (SELECT CASE WHEN @datefin IS NULL THEN r.qtestock
-        ELSE galvalia_stock_quantity(r.siteid, r.produitid, r.produit2id, (@datefin::date + 1)::timestamp) END AS stock) k
+        ELSE galvalia_stock_quantity(r.siteid, r.produitid, r.produit2id, (@datefin::date + 1)::timestamp)
+            - CASE WHEN r.produit2id IS NULL THEN COALESCE((SELECT sum(galvalia_stock_quantity(r.siteid, r.produitid, p2.produit2id,
+                (@datefin::date + 1)::timestamp)) FROM produit2s p2 WHERE p2.produitid = r.produitid), 0) ELSE 0 END END AS stock) k
 ORDER BY r.libelle, r.produitid, r.taille, r.couleur, si.libelle", p => Bind(p, f));
 
         /// <summary>
