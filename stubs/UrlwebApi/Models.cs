@@ -13,7 +13,6 @@ namespace UrlwebApi
         public string ErrorMessage { get; set; }
         public object Content { get; set; }
         public object Content2 { get; set; }
-        public object Content3 { get; set; }
     }
 
     public class FilterProduit

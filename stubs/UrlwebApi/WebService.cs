@@ -19,10 +19,8 @@ namespace UrlwebApi
     {
         static readonly string[] PushRoutes =
         {
-            "UpdateProdduits", "UpdateProdduit2s", "Envoyerproduitstoweb", "Envoyerproduitsweb", "UpdateProduitwebshopify",
-            "UpdateProduitweb", "UpdateStockProduitweb", "UpdatePrixbyparentid", "UpdateStockPrixbyparentid",
-            "UpdateStock2webbyparentid", "UpdateStockwebbyparentid", "UpdateStockPrixVariations", "UpdateStockVariations",
-            "UpdateStockProduitweb2", "Updatepromo", "Envoyerattrebutestoweb",
+            "UpdateProdduit2s", "UpdateProduitwebshopify", "UpdateProduitweb", "UpdateStockProduitweb", "UpdatePrixbyparentid",
+            "UpdateStockwebbyparentid", "UpdateStockPrixVariations", "Envoyerattrebutestoweb",
         };
 
         /// <summary>The service on the database connectionString, listening at port on 127.0.0.1 (0: a free port).</summary>
@@ -64,8 +62,8 @@ namespace UrlwebApi
             foreach (var route in PushRoutes)
                 app.MapPut("/api/produit/" + route, async (HttpRequest r) => Json(pushes.Keep(route, await Token(r))));
             app.MapPut("/api/produit/UpdateImageweb/{produitid:long}", (long produitid) => Json(pushes.Keep("UpdateImageweb", produitid)));
-            app.MapPut("/api/Stock/alimenter-stock-manuel", async (HttpRequest r) => Json(pushes.Keep("alimenter-stock-manuel", await Token(r))));
-            foreach (var kind in new[] { "taille", "couleur", "category", "subcategory" })
+            app.MapPut("/api/Stock/alimenter-stock-manuel", () => Answer(() => new Restock(connectionString).FromYesterdaysSales()));
+            foreach (var kind in new[] { "taille", "couleur" })
                 app.MapPut("/api/produit/verification" + kind, async (HttpRequest r) => Json(pushes.Verify(kind, await Token(r))));
             return app;
         }
