@@ -31,14 +31,13 @@ namespace DevExpress.XtraPivotGrid.Selection
 
 namespace DevExpress.Xpf.PivotGrid.Internal
 {
-    /// <summary>The data context of a cell of the data area.</summary>
+    /// <summary>The data context of a cell drawn by a field's CellTemplate (no pivot field of the program has
+    /// one, so none is drawn here: the program only tests an editor's data context for it).</summary>
     public class CellsAreaItem
     {
         public int ColumnIndex { get; set; }
         public int RowIndex { get; set; }
-        public object Value { get; set; }
         public object RowValue { get; set; }
-        public string DisplayText { get; set; }
         public bool IsTotalAppearance { get; set; }
     }
 }
@@ -101,20 +100,17 @@ namespace DevExpress.Xpf.PivotGrid
 
     public class PivotDrillDownDataRow
     {
-        public PivotDrillDownDataRow(int listSourceRowIndex, object row) { ListSourceRowIndex = listSourceRowIndex; Row = row; }
+        public PivotDrillDownDataRow(int listSourceRowIndex) { ListSourceRowIndex = listSourceRowIndex; }
         public int ListSourceRowIndex { get; private set; }
-        public object Row { get; private set; }
     }
 
     /// <summary>The source rows behind a cell.</summary>
-    public class PivotDrillDownDataSource : IEnumerable<PivotDrillDownDataRow>
+    public class PivotDrillDownDataSource
     {
         readonly List<PivotDrillDownDataRow> rows;
         public PivotDrillDownDataSource(IEnumerable<PivotDrillDownDataRow> rows) { this.rows = rows.ToList(); }
         public int RowCount => rows.Count;
         public PivotDrillDownDataRow this[int index] => rows[index];
-        public IEnumerator<PivotDrillDownDataRow> GetEnumerator() => rows.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => rows.GetEnumerator();
     }
 
     public class PivotGridXlsxExportOptions
@@ -123,7 +119,6 @@ namespace DevExpress.Xpf.PivotGrid
         public DefaultBoolean ExportRowAreaHeaders { get; set; }
         public DefaultBoolean ExportDataAreaHeaders { get; set; }
         public DefaultBoolean ExportFilterAreaHeaders { get; set; }
-        public string SheetName { get; set; }
     }
 
     public class PivotMultiSelection
@@ -135,7 +130,6 @@ namespace DevExpress.Xpf.PivotGrid
     {
         public int ColumnIndex { get; set; }
         public int RowIndex { get; set; }
-        public object Value { get; set; }
         public string DisplayText { get; set; }
         public PivotGridField DataField { get; set; }
         public PivotGridField RowField { get; set; }
@@ -175,9 +169,6 @@ namespace DevExpress.Xpf.PivotGrid
 
     public class PivotCustomFieldListSortEventArgs : RoutedEventArgs
     {
-        public PivotGridField Field { get; set; }
-        public int Result { get; set; }
-        public bool Handled { get; set; }
     }
 
     public delegate void PivotCellEventHandler(object sender, PivotCellEventArgs e);
@@ -233,8 +224,6 @@ namespace DevExpress.Xpf.PivotGrid
         public event PivotCustomValueAppearanceEventHandler CustomValueAppearance;
         public event PivotFieldDisplayTextEventHandler FieldValueDisplayText;
 
-        public void BeginUpdate() { }
-        public void EndUpdate() => InvalidateLayout();
         public void RefreshData() => InvalidateLayout();
 
         internal IEnumerable<object> SourceRows()
@@ -250,9 +239,8 @@ namespace DevExpress.Xpf.PivotGrid
             EnsureLayout();
             if (rowIndex < 0 || rowIndex >= layoutRows.Count || columnIndex < 0 || columnIndex >= layoutColumns.Count * dataFieldCount)
                 return new PivotDrillDownDataSource(Enumerable.Empty<PivotDrillDownDataRow>());
-            var rows = SourceRows().ToList();
             var inColumn = new HashSet<int>(layoutColumns[columnIndex / dataFieldCount].Rows);
-            return new PivotDrillDownDataSource(layoutRows[rowIndex].Rows.Where(inColumn.Contains).Select(i => new PivotDrillDownDataRow(i, rows[i])));
+            return new PivotDrillDownDataSource(layoutRows[rowIndex].Rows.Where(inColumn.Contains).Select(i => new PivotDrillDownDataRow(i)));
         }
 
         void OnDataSourceChanged(object oldValue, object newValue)
@@ -321,7 +309,7 @@ namespace DevExpress.Xpf.PivotGrid
             var fields = ExportFields().ToList();
             using (var workbook = new ClosedXML.Excel.XLWorkbook())
             {
-                var sheet = workbook.Worksheets.Add(string.IsNullOrEmpty(options?.SheetName) ? "Sheet1" : options.SheetName);
+                var sheet = workbook.Worksheets.Add("Sheet1");
                 for (int c = 0; c < fields.Count; c++)
                     sheet.Cell(1, c + 1).Value = fields[c].Caption ?? fields[c].FieldName;
                 int r = 2;

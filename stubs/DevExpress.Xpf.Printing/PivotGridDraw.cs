@@ -3,10 +3,9 @@
 // column field values, totals and grand total, and the data field captions when there are several); below, one
 // line per row of the data area (virtualized): the row field values, then one cell per column, the sum of the
 // data field over the source rows behind it. FieldValueDisplayText / CustomValueAppearance are raised for each
-// header value drawn, CustomCellDisplayText / CustomCellAppearance for each cell drawn; a data field's
-// CellTemplate shows its cells with a CellsAreaItem as data context. A click on a cell selects it, on a header
-// its rows or columns (Selection, MultiSelection, CellSelectionChanged); a double-click on a cell raises
-// CellDoubleClick.
+// header value drawn, CustomCellDisplayText / CustomCellAppearance for each cell drawn. A click on a cell selects
+// it, on a header its rows or columns (Selection, MultiSelection, CellSelectionChanged); a double-click on a cell
+// raises CellDoubleClick.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using DevExpress.Xpf.PivotGrid.Internal;
 using DevExpress.XtraPivotGrid.Selection;
 
 namespace DevExpress.Xpf.PivotGrid
@@ -250,11 +248,11 @@ namespace DevExpress.Xpf.PivotGrid
             return values.All(IsNumber) ? values.Sum(v => Convert.ToDecimal(v)) : (object)values.Count;
         }
 
-        T CellArgs<T>(int column, int row, object value, string text) where T : PivotCellBaseEventArgs, new()
+        T CellArgs<T>(int column, int row, string text) where T : PivotCellBaseEventArgs, new()
         {
             var item = layoutRows[row];
             var rowField = item.Type == FieldValueType.Value ? rowFields.LastOrDefault() : item.Type == FieldValueType.Total ? rowFields[item.Values.Length - 1] : null;
-            return new T { Owner = this, ColumnIndex = column, RowIndex = row, Value = value, DisplayText = text, DataField = dataFields.Count > 0 ? dataFields[column % dataFieldCount] : null, RowField = rowField };
+            return new T { Owner = this, ColumnIndex = column, RowIndex = row, DisplayText = text, DataField = dataFields.Count > 0 ? dataFields[column % dataFieldCount] : null, RowField = rowField };
         }
 
         /// <summary>The value of a row or column field for a cell of the data area.</summary>
@@ -269,32 +267,25 @@ namespace DevExpress.Xpf.PivotGrid
             return level >= 0 && column >= 0 && c < layoutColumns.Count && level < layoutColumns[c].Values.Length ? layoutColumns[c].Values[level] : null;
         }
 
-        /// <summary>A data cell: its text from CustomCellDisplayText, its colours from CustomCellAppearance, drawn by the
-        /// data field's CellTemplate when it has one; a click selects it, a double-click raises CellDoubleClick.</summary>
+        /// <summary>A data cell: its text from CustomCellDisplayText, its colours from CustomCellAppearance; a click
+        /// selects it, a double-click raises CellDoubleClick.</summary>
         Border DataCell(int column, int row)
         {
             var value = CellValue(column, row);
             var text = value is decimal number ? number.ToString("#,0.###", CultureInfo.CurrentCulture) : Convert.ToString(value, CultureInfo.CurrentCulture);
-            var display = CellArgs<PivotCellDisplayTextEventArgs>(column, row, value, text);
+            var display = CellArgs<PivotCellDisplayTextEventArgs>(column, row, text);
             CustomCellDisplayText?.Invoke(this, display);
-            var appearance = CellArgs<PivotCustomCellAppearanceEventArgs>(column, row, value, display.DisplayText);
+            var appearance = CellArgs<PivotCustomCellAppearanceEventArgs>(column, row, display.DisplayText);
             CustomCellAppearance?.Invoke(this, appearance);
             bool total = layoutRows[row].Type != FieldValueType.Value || layoutColumns[column / dataFieldCount].Type != FieldValueType.Value;
             var border = Cell(display.DisplayText, appearance.Background ?? Brushes.Transparent, appearance.Foreground, total, TextAlignment.Right);
             border.Tag = new CellMark(column, row, border.Background);
-            var template = display.DataField?.CellTemplate;
-            if (template != null)
-                border.Child = new ContentPresenter
-                {
-                    ContentTemplate = template,
-                    Content = new CellsAreaItem { ColumnIndex = column, RowIndex = row, Value = value, RowValue = layoutRows[row].Values.LastOrDefault(), DisplayText = display.DisplayText, IsTotalAppearance = total }
-                };
             if (Selection.Contains(column, row)) border.Background = SelectedBackground;
             border.PreviewMouseLeftButtonDown += (s, e) =>
             {
                 Select(new System.Drawing.Rectangle(column, row, 1, 1));
                 if (e.ClickCount == 2)
-                    CellDoubleClick?.Invoke(this, CellArgs<PivotCellEventArgs>(column, row, value, display.DisplayText));
+                    CellDoubleClick?.Invoke(this, CellArgs<PivotCellEventArgs>(column, row, display.DisplayText));
             };
             return border;
         }

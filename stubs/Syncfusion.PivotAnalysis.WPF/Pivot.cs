@@ -27,7 +27,7 @@ using Syncfusion.Windows.Controls.Grid;
 
 namespace Syncfusion.PivotAnalysis.Base
 {
-    public enum SummaryType { Sum, Count, Average, Max, Min, IntTotalSum, DisplayIfDiscreteValuesEqual, Custom }
+    public enum SummaryType { Sum, IntTotalSum }
 
     [Flags]
     public enum PivotCellType
@@ -64,9 +64,7 @@ namespace Syncfusion.PivotAnalysis.Base
         public string FieldName { get; set; }
         public string FieldHeader { get; set; }
         public string Format { get; set; }
-        public string Description { get; set; }
         public SummaryType SummaryType { get; set; }
-        public SummaryBase Summary { get; set; }
     }
 
     public abstract class SummaryBase
@@ -80,95 +78,37 @@ namespace Syncfusion.PivotAnalysis.Base
         public abstract void Reset();
     }
 
-    /// <summary>Shows a text value when all combined values are the same, else nothing.</summary>
-    public class DisplayIfDiscreteValuesEqual : SummaryBase
+    /// <summary>Named by the program, which tests a cell's summary for this kind; no calculation of the
+    /// program uses it, so it computes nothing here.</summary>
+    public abstract class DisplayIfDiscreteValuesEqual : SummaryBase
     {
-        private object _value;
-        private bool _differs;
-
-        public override void Combine(object other)
-        {
-            if (_differs) return;
-            if (_value == null) _value = other;
-            else if (!Equals(_value, other)) _differs = true;
-        }
-
-        public override void CombineSummary(SummaryBase other)
-        {
-            if (other is DisplayIfDiscreteValuesEqual summary)
-            {
-                if (summary._differs) _differs = true;
-                else if (summary._value != null) Combine(summary._value);
-            }
-        }
-
-        public override SummaryBase GetInstance() => new DisplayIfDiscreteValuesEqual();
-
-        public override object GetResult() => _differs ? string.Empty : _value;
-
-        public override void Reset()
-        {
-            _value = null;
-            _differs = false;
-        }
     }
 
-    /// <summary>The summary of a calculation of the built-in kinds over the values it combines.</summary>
+    /// <summary>The summary of a calculation (Sum, or IntTotalSum as a whole number) over the values it combines.</summary>
     sealed class FieldSummary : SummaryBase
     {
         private readonly SummaryType _type;
-        private int _count;
-        private int _numbers;
         private decimal _sum;
-        private decimal? _max;
-        private decimal? _min;
 
         public FieldSummary(SummaryType type) { _type = type; }
 
         public override void Combine(object other)
         {
             if (other == null || other is DBNull) return;
-            _count++;
-            decimal value;
-            try { value = Convert.ToDecimal(other, System.Globalization.CultureInfo.CurrentCulture); }
-            catch (Exception) { return; }
-            _numbers++;
-            _sum += value;
-            if (_max == null || value > _max) _max = value;
-            if (_min == null || value < _min) _min = value;
+            try { _sum += Convert.ToDecimal(other, System.Globalization.CultureInfo.CurrentCulture); }
+            catch (Exception) { }
         }
 
         public override void CombineSummary(SummaryBase other)
         {
-            if (!(other is FieldSummary summary)) return;
-            _count += summary._count;
-            _numbers += summary._numbers;
-            _sum += summary._sum;
-            if (summary._max != null && (_max == null || summary._max > _max)) _max = summary._max;
-            if (summary._min != null && (_min == null || summary._min < _min)) _min = summary._min;
+            if (other is FieldSummary summary) _sum += summary._sum;
         }
 
         public override SummaryBase GetInstance() => new FieldSummary(_type);
 
-        public override object GetResult()
-        {
-            switch (_type)
-            {
-                case SummaryType.Count: return _count;
-                case SummaryType.IntTotalSum: return (int)_sum;
-                case SummaryType.Average: return _numbers == 0 ? 0.0 : (double)(_sum / _numbers);
-                case SummaryType.Max: return (double)(_max ?? 0);
-                case SummaryType.Min: return (double)(_min ?? 0);
-                default: return (double)_sum;
-            }
-        }
+        public override object GetResult() => _type == SummaryType.IntTotalSum ? (object)(int)_sum : (double)_sum;
 
-        public override void Reset()
-        {
-            _count = _numbers = 0;
-            _sum = 0;
-            _max = _min = null;
-        }
+        public override void Reset() => _sum = 0;
     }
 
     /// <summary>Reads a named value of an item (a property, or a column of a DataRowView) and orders values.</summary>
@@ -396,7 +336,7 @@ namespace Syncfusion.PivotAnalysis.Base
                     for (int k = 0; k < calculations; k++)
                     {
                         var calculation = k < PivotCalculations.Count ? PivotCalculations[k] : null;
-                        SummaryBase summary = calculation == null ? null : NewSummary(calculation);
+                        SummaryBase summary = calculation == null ? null : new FieldSummary(calculation.SummaryType);
                         var raw = new List<object>();
                         if (summary != null)
                             foreach (int i in items)
@@ -416,8 +356,6 @@ namespace Syncfusion.PivotAnalysis.Base
             RowCount = tableRows + (UseIndexedEngine || tableRows == 0 ? 0 : 1);
             ColumnCount = tableColumns + (UseIndexedEngine || tableColumns == 0 ? 0 : 1);
         }
-
-        public void Reset() => _cells.Clear();
 
         private PivotCellInfo SetCell(int row, int column, object value, PivotCellType type, string format, SummaryBase summary)
         {
@@ -440,13 +378,6 @@ namespace Syncfusion.PivotAnalysis.Base
 
         private static string TotalLabel(AxisEntry entry, List<PivotItem> fields)
             => entry.Kind == PivotCellType.GrandTotalCell ? "Grand Total" : entry.Value + " " + (fields[entry.Level].TotalHeader ?? "Total");
-
-        private static SummaryBase NewSummary(PivotComputationInfo calculation)
-        {
-            if (calculation.Summary != null) return calculation.Summary.GetInstance();
-            if (calculation.SummaryType == SummaryType.DisplayIfDiscreteValuesEqual) return new DisplayIfDiscreteValuesEqual();
-            return new FieldSummary(calculation.SummaryType);
-        }
 
         /// <summary>The entries of one axis: the groups of its fields, then the grand total.</summary>
         private List<AxisEntry> Axis(List<PivotItem> fields, int[] all, List<AxisHeader> headers)
@@ -487,8 +418,6 @@ namespace Syncfusion.Windows.ComponentModel
 {
     public class SyncfusionRoutedEventArgs : RoutedEventArgs
     {
-        public SyncfusionRoutedEventArgs() { }
-        public SyncfusionRoutedEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source) { }
     }
 
     public class SyncfusionCancelRoutedEventArgs : SyncfusionRoutedEventArgs
@@ -512,13 +441,12 @@ namespace Syncfusion.Windows.Controls.Cells
 
         public int RowIndex { get; set; }
         public int ColumnIndex { get; set; }
-        public override string ToString() => $"R{RowIndex}C{ColumnIndex}";
     }
 }
 
 namespace Syncfusion.Windows.Controls.Grid
 {
-    public enum GridCellActivateAction { None, DblClickOnCell, SelectAll }
+    public enum GridCellActivateAction { DblClickOnCell }
 
     /// <summary>The look and value of one cell.</summary>
     public class GridStyleInfo
@@ -529,12 +457,6 @@ namespace Syncfusion.Windows.Controls.Grid
         public string CellType { get; set; }
         public bool ReadOnly { get; set; }
         public string FormattedText { get; set; }
-        public string Format { get; set; }
-        public object Tag { get; set; }
-        public System.Windows.Media.Brush Background { get; set; }
-        public System.Windows.Media.Brush Foreground { get; set; }
-        public HorizontalAlignment HorizontalAlignment { get; set; }
-        public VerticalAlignment VerticalAlignment { get; set; }
     }
 
     public class GridModelOptions
@@ -572,7 +494,6 @@ namespace Syncfusion.Windows.Controls.Grid
         public int Right { get; private set; }
 
         public static GridRangeInfo Cell(int row, int column) => new GridRangeInfo { Top = row, Left = column, Bottom = row, Right = column };
-        public static GridRangeInfo Cells(int top, int left, int bottom, int right) => new GridRangeInfo { Top = top, Left = left, Bottom = bottom, Right = right };
     }
 
     /// <summary>A block of merged cells.</summary>
@@ -654,7 +575,6 @@ namespace Syncfusion.Windows.Controls.Grid
 
         public RowColumnIndex Cell { get; }
         public GridStyleInfo Style { get; }
-        public bool Handled { get; set; }
     }
 
     public class GridQueryCellInfoEventArgs : GridCellEventArgs
@@ -674,37 +594,22 @@ namespace Syncfusion.Windows.Controls.Grid
 
     public class GridCellTextEventArgs : GridCellEventArgs
     {
-        public GridCellTextEventArgs(RowColumnIndex cell, GridStyleInfo style, string text) : base(cell, style)
-        {
-            Text = text;
-        }
-
-        public string Text { get; set; }
+        public GridCellTextEventArgs(RowColumnIndex cell, GridStyleInfo style) : base(cell, style) { }
     }
 
     public class GridCellClickEventArgs : GridCellEventArgs
     {
-        public GridCellClickEventArgs(RowColumnIndex cell, GridStyleInfo style, MouseButtonEventArgs mouseEventArgs) : base(cell, style)
-        {
-            MouseEventArgs = mouseEventArgs;
-        }
-
-        public MouseButtonEventArgs MouseEventArgs { get; }
+        public GridCellClickEventArgs(RowColumnIndex cell, GridStyleInfo style) : base(cell, style) { }
     }
 
     public class GridCellKeyEventArgs : SyncfusionRoutedEventArgs
     {
-        public GridCellKeyEventArgs(int rowIndex, int columnIndex, KeyEventArgs keyEventArgs)
+        public GridCellKeyEventArgs(Key key)
         {
-            RowIndex = rowIndex;
-            ColumnIndex = columnIndex;
-            KeyEventArgs = keyEventArgs;
+            Key = key;
         }
 
-        public int RowIndex { get; }
-        public int ColumnIndex { get; }
-        public KeyEventArgs KeyEventArgs { get; }
-        public Key Key => KeyEventArgs?.Key ?? Key.None;
+        public Key Key { get; }
     }
 
     public delegate void GridQueryCellInfoEventHandler(object sender, GridQueryCellInfoEventArgs e);
@@ -831,21 +736,18 @@ namespace Syncfusion.Windows.Controls.Grid
             GridStyleInfo style = Model[r, c];
             FillStyle(style);
             QueryCellInfo?.Invoke(this, new GridQueryCellInfoEventArgs(index, style));
-            string shown = style.FormattedText ?? style.CellValue?.ToString();
-            var text = new GridCellTextEventArgs(index, style, shown);
-            QueryCellFormattedText?.Invoke(this, text);
-            // A handler may change the text it is given or the source's own text (read again).
-            if (text.Text == shown) FillStyle(style);
-            else style.FormattedText = text.Text;
+            QueryCellFormattedText?.Invoke(this, new GridCellTextEventArgs(index, style));
+            // A handler may change the source's own text (read again).
+            FillStyle(style);
             PrepareRenderCell?.Invoke(this, new GridPrepareRenderCellEventArgs(index, style));
 
             if (!_drawn.TryGetValue((r, c), out Border border) || (_editor != null && border.Child == _editor)) return;
             bool header = IsHeaderCell(r, c);
-            border.Background = style.Background ?? (header ? Brushes.Gainsboro : style.CellType == "TextBox" && !style.ReadOnly ? Brushes.White : Brushes.WhiteSmoke);
+            border.Background = header ? Brushes.Gainsboro : style.CellType == "TextBox" && !style.ReadOnly ? Brushes.White : Brushes.WhiteSmoke;
             border.Child = new TextBlock
             {
                 Text = style.FormattedText ?? style.CellValue?.ToString() ?? string.Empty,
-                Foreground = style.Foreground ?? Brushes.Black,
+                Foreground = Brushes.Black,
                 FontWeight = header || IsTotalCell(r, c) ? FontWeights.Bold : FontWeights.Normal,
                 TextAlignment = header ? TextAlignment.Left : TextAlignment.Right,
                 Margin = new Thickness(4, 1, 4, 1),
@@ -869,7 +771,7 @@ namespace Syncfusion.Windows.Controls.Grid
             var index = (RowColumnIndex)border.Tag;
             Focus();
             CurrentCell.MoveTo(index);
-            CellClick?.Invoke(this, new GridCellClickEventArgs(index, Model[index.RowIndex, index.ColumnIndex], e));
+            CellClick?.Invoke(this, new GridCellClickEventArgs(index, Model[index.RowIndex, index.ColumnIndex]));
             if (e.ClickCount == 2)
                 BeginEdit(index);
             e.Handled = true;
@@ -922,14 +824,14 @@ namespace Syncfusion.Windows.Controls.Grid
         {
             base.OnKeyDown(e);
             if (CurrentCell.RowIndex >= 0)
-                CurrentCellKeyDown?.Invoke(this, new GridCellKeyEventArgs(CurrentCell.RowIndex, CurrentCell.ColumnIndex, e));
+                CurrentCellKeyDown?.Invoke(this, new GridCellKeyEventArgs(e.Key));
         }
     }
 }
 
 namespace Syncfusion.Windows.Controls.PivotGrid
 {
-    public enum PivotGridVisualStyle { Default, Metro, Office2007Blue, Office2013, Office2019Colorful }
+    public enum PivotGridVisualStyle { Office2019Colorful }
 
     /// <summary>The cell grid inside a pivot grid.</summary>
     public class PivotGridControlBase : GridControlBase
@@ -942,14 +844,13 @@ namespace Syncfusion.Windows.Controls.PivotGrid
         public PivotGridControl Owner { get; }
         public PivotEngine PivotEngine => Owner.PivotEngine;
 
-        /// <summary>A cell's value (the text it shows, never null), text and format come from the engine's cell.</summary>
+        /// <summary>A cell's value (the text it shows, never null) and text come from the engine's cell.</summary>
         private protected override void FillStyle(GridStyleInfo style)
         {
             PivotCellInfo cell = PivotEngine[style.RowIndex, style.ColumnIndex];
             if (cell == null) return;
             style.CellValue = cell.FormattedText ?? string.Empty;
             style.FormattedText = cell.FormattedText;
-            style.Format = cell.Format;
         }
 
         private protected override bool IsHeaderCell(int row, int column)
@@ -979,25 +880,16 @@ namespace Syncfusion.Windows.Controls.PivotGrid
             }
             PivotGrid.InternalGrid.Model[row1, col1].CellValue = newValue;
         }
-
-        /// <summary>Edits a cell as typing in it would.</summary>
-        public void EditValue(int row, int column, object newValue)
-        {
-            PivotCellInfo pi = PivotGrid.PivotEngine[row, column];
-            ChangeValue(pi?.Value, newValue, row, column, pi);
-        }
     }
 
     public class HyperlinkCellClickEventArgs : EventArgs
     {
-        public HyperlinkCellClickEventArgs(RowColumnIndex rowColumnIndex, PivotCellInfo cellInfo)
+        public HyperlinkCellClickEventArgs(RowColumnIndex rowColumnIndex)
         {
             RowColumnIndex = rowColumnIndex;
-            PivotCellInfo = cellInfo;
         }
 
         public RowColumnIndex RowColumnIndex { get; }
-        public PivotCellInfo PivotCellInfo { get; }
     }
 
     /// <summary>The pivot grid: its engine's fields and calculations, its items and its cell grid, which it shows.</summary>
@@ -1054,7 +946,6 @@ namespace Syncfusion.Windows.Controls.PivotGrid
                 GridStyleInfo style = model[pair.Key.Item1, pair.Key.Item2];
                 style.CellValue = pair.Value.FormattedText ?? string.Empty;
                 style.FormattedText = pair.Value.FormattedText;
-                style.Format = pair.Value.Format;
                 if (pair.Value.CellRange is CoveredCellRange range)
                     InternalGrid.Cover(new CoveredCellInfo(range.Top, range.Left, range.Bottom, range.Right));
             }
