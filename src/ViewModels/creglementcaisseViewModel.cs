@@ -2165,12 +2165,18 @@ namespace Galvalia.ViewModels
         [Command]
         public void CreateClient()
         {
-            var caisse = caisseViewModel.DefaultCaisse;
-            var old = caisse.Selectedclient;
-            caisse.CreateClient(null);
-            if (caisse.Selectedclient == old) return;
-            this.RaisePropertyChanged(x => x.LookupClient);
-            Selectedclient = LookupClient.FirstOrDefault(x => x.clientid == caisse.Selectedclient.clientid);
+            try
+            {
+                var caisse = caisseViewModel.DefaultCaisse;
+                var old = caisse.Selectedclient;
+                caisse.CreateClient(null);
+                if (caisse.Selectedclient == old) return;
+                this.RaisePropertyChanged(x => x.LookupClient);
+                Selectedclient = LookupClient.FirstOrDefault(x => x.clientid == caisse.Selectedclient.clientid);
+            }
+            catch (Exception ex)
+            {
+            }
         }
         private Model.client _selectedclient;
         /// <summary>
