@@ -25,7 +25,10 @@ static class Db
     public static long Min(this NpgsqlConnection cn, string table) => Convert.ToInt64(cn.Scalar($"select min({table.TrimEnd('s')}id) from {table}"));
 
     /// <summary>A product on the family, unit and type rows 03-data.sql creates, with the values given.</summary>
-    public static long Produit(this NpgsqlConnection cn, Dictionary<string, object> values = null)
+    public static long Produit(this NpgsqlConnection cn, Dictionary<string, object> values = null) => cn.Insert("produits", cn.ProduitRow(values));
+
+    /// <summary>The columns of <see cref="Produit"/>'s row.</summary>
+    public static Dictionary<string, object> ProduitRow(this NpgsqlConnection cn, Dictionary<string, object> values = null)
     {
         var row = new Dictionary<string, object>
         {
@@ -33,7 +36,7 @@ static class Db
             ["uniteid"] = cn.Min("unites"), ["typeproduitid"] = cn.Min("typeproduits"),
         };
         foreach (var (column, value) in values ?? new()) row[column] = value;
-        return cn.Insert("produits", row);
+        return row;
     }
 
     /// <summary>A product for sale of that reference and the first site.</summary>

@@ -8,20 +8,19 @@ using Xunit;
 namespace Galvalia.Tests;
 
 /// <summary>
-/// Job: with mydbinit.UrlwebApi set, the screens that read the back-end web service get their rows from
-/// its replacement (stubs/UrlwebApi), started here on 127.0.0.1 on a free port, computed from the
-/// database named by GALVALIA_TEST_DB (skipped when it is not set), through the program's own callers
-/// (ProduitService, ApiClient). The service reads on its own connection, so the rows a test
-/// needs are committed, and deleted again when it ends.
+/// The web service tests' fixture: the replacement (stubs/UrlwebApi) started on 127.0.0.1 at a free port
+/// on the database named by GALVALIA_TEST_DB (skipped when it is not set), mydbinit.UrlwebApi pointing
+/// at it, and a connection of the test's own. The service reads and writes on its own connection, so
+/// the rows a test adds (<see cref="Add"/>) are committed, and deleted again, with the stock rows
+/// the triggers made for them and the dispatch lines of a variant, when it ends.
 /// </summary>
-[Collection("mydbinit")]
-public class UrlwebApiTests : IAsyncLifetime
+public abstract class WebServiceTest : IAsyncLifetime
 {
-    WebApplication app;
-    NpgsqlConnection cn;
-    readonly List<(string table, long id)> inserted = new();
+    protected WebApplication app;
+    protected NpgsqlConnection cn;
+    protected readonly List<(string table, long id)> inserted = new();
 
-    public async Task InitializeAsync()
+    public virtual async Task InitializeAsync()
     {
         var cs = Environment.GetEnvironmentVariable("GALVALIA_TEST_DB");
         if (string.IsNullOrEmpty(cs)) return;
@@ -33,37 +32,46 @@ public class UrlwebApiTests : IAsyncLifetime
         cn.Open();
     }
 
-    public async Task DisposeAsync()
+    public virtual async Task DisposeAsync()
     {
         mydbinit.UrlwebApi = null;
         if (app == null) return;
         await app.StopAsync();
-        var produits = inserted.Where(x => x.table == "produits").Select(x => x.id).ToList();
         foreach (var (table, id) in Enumerable.Reverse(inserted))
         {
-            if (table == "produits")
-                foreach (var t in new[] { "stock2s", "stocks", "stockbybobines" }) cn.Execute($"delete from {t} where produitid = @p0", id);
-            cn.Execute($"delete from {table} where {table.TrimEnd('s')}id = @p0", id);
+            var key = table.TrimEnd('s') + "id";
+            if (table == "produit2s") cn.Execute("delete from detdispatchings where produit2id = @p0", id);
+            if (table == "produits") cn.Execute("delete from stockbybobines where produitid = @p0", id);
+            if (table is "produits" or "produit2s")
+                foreach (var t in new[] { "stock2s", "stocks" }) cn.Execute($"delete from {t} where {key} = @p0", id);
+            cn.Execute($"delete from {table} where {key} = @p0", id);
         }
         cn.Dispose();
     }
 
-    long Add(string table, Dictionary<string, object> values)
+    protected long Add(string table, Dictionary<string, object> values)
     {
         var id = cn.Insert(table, values);
         inserted.Add((table, id));
         return id;
     }
+}
 
+/// <summary>
+/// Job: with mydbinit.UrlwebApi set, the screens that read the back-end web service get their rows from
+/// its replacement (stubs/UrlwebApi), computed from the database, through the program's own callers
+/// (ProduitService, ApiClient).
+/// </summary>
+[Collection("mydbinit")]
+public class UrlwebApiTests : WebServiceTest
+{
     static readonly DateTime Received = new(2024, 3, 5), Delivered = new(2024, 3, 20);
 
     /// <summary>A product received (10) on 5 March 2024 and delivered (3) on 20 March at the first site.</summary>
     (long produit, int site, long client) ReceivedAndDelivered()
     {
         var site = (int)cn.Min("sites");
-        var produit = Add("produits", new() { ["produitlibelle"] = "api test", ["ttc_vente"] = 2m, ["familleid"] = cn.Min("familles"),
-            ["sousfamilleid"] = cn.Min("sousfamilles"), ["taxefamilleid"] = cn.Min("taxefamilles"), ["uniteid"] = cn.Min("unites"),
-            ["typeproduitid"] = cn.Min("typeproduits") });
+        var produit = Add("produits", cn.ProduitRow(new() { ["produitlibelle"] = "api test", ["ttc_vente"] = 2m }));
         var fournisseur = Add("fournisseurs", new() { ["nom"] = "api frs", ["fournisseurfamilleid"] = Add("fournisseurfamilles", new()) });
         var client = Add("clients", new() { ["nom"] = "api client", ["clientfamilleid"] = Add("clientfamilles", new()) });
         var modepiece = Add("modepieces", new());

@@ -1,7 +1,6 @@
 using Galvalia.Model;
 using Galvalia.Services;
 using Galvalia.Views;
-using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json;
 using Npgsql;
 using Xunit;
@@ -13,48 +12,15 @@ namespace Galvalia.Tests;
 /// so the stock readers count each unit once: the stock list in global mode (stock.GetstockInfo with
 /// mydbinit.showstockglobal, handed the stocks rows as the database keeps them) and the stock state
 /// (etatstockView through ProduitService.Getetatdestock, the web service's replacement started
-/// in-process as in UrlwebApiTests). The rows are committed for the service and deleted at the end.
+/// in-process by WebServiceTest).
 /// </summary>
 [Collection("mydbinit")]
-public class VariantCountTests : IAsyncLifetime
+public class VariantCountTests : WebServiceTest
 {
-    WebApplication app;
-    NpgsqlConnection cn;
-    readonly List<(string table, long id)> inserted = new();
-
-    public async Task InitializeAsync()
+    public override Task DisposeAsync()
     {
-        var cs = Environment.GetEnvironmentVariable("GALVALIA_TEST_DB");
-        if (string.IsNullOrEmpty(cs)) return;
-        Session.Reset();
-        app = UrlwebApi.WebService.Build(cs, 0);
-        await app.StartAsync();
-        mydbinit.UrlwebApi = app.Urls.First();
-        cn = new NpgsqlConnection(cs);
-        cn.Open();
-    }
-
-    public async Task DisposeAsync()
-    {
-        mydbinit.UrlwebApi = null;
         mydbinit.showstockglobal = false;
-        if (app == null) return;
-        await app.StopAsync();
-        foreach (var (table, id) in Enumerable.Reverse(inserted))
-        {
-            var key = table.TrimEnd('s') + "id";
-            if (table is "produits" or "produit2s")
-                foreach (var t in new[] { "stock2s", "stocks" }) cn.Execute($"delete from {t} where {key} = @p0", id);
-            cn.Execute($"delete from {table} where {key} = @p0", id);
-        }
-        cn.Dispose();
-    }
-
-    long Add(string table, Dictionary<string, object> values)
-    {
-        var id = cn.Insert(table, values);
-        inserted.Add((table, id));
-        return id;
+        return base.DisposeAsync();
     }
 
     [Fact]
@@ -62,9 +28,7 @@ public class VariantCountTests : IAsyncLifetime
     {
         if (app == null) return;
         var site = (int)cn.Min("sites");
-        var produit = Add("produits", new() { ["produitlibelle"] = "variant count", ["familleid"] = cn.Min("familles"),
-            ["sousfamilleid"] = cn.Min("sousfamilles"), ["taxefamilleid"] = cn.Min("taxefamilles"), ["uniteid"] = cn.Min("unites"),
-            ["typeproduitid"] = cn.Min("typeproduits") });
+        var produit = Add("produits", cn.ProduitRow(new() { ["produitlibelle"] = "variant count" }));
         var fbl = Add("fbls", new() { ["fournisseurid"] = Add("fournisseurs", new() { ["nom"] = "frs",
             ["fournisseurfamilleid"] = Add("fournisseurfamilles", new()) }), ["siteid"] = site, ["modepieceid"] = Add("modepieces", new()),
             ["etatblid"] = 1, ["fbldate"] = DateTime.Now });
