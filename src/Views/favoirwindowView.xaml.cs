@@ -1013,6 +1013,10 @@ namespace Galvalia.Views {
       }
     }
     private void txtremise_Click(object sender, RoutedEventArgs e) {
+      try {
+        MyDataContext.ShowMasterremise();
+      } catch (Exception) {
+      }
     }
     /// <summary>
     /// Shows the history of the product on the entry row if one is chosen, otherwise that of the

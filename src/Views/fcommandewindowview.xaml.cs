@@ -1600,6 +1600,11 @@ namespace Galvalia.Views
 
         private void txtremise_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                MyDataContext.ShowMasterremise();
+            }
+            catch (Exception ex) { }
         }
 
         private void btshowjournal_Click(object sender, RoutedEventArgs e)
