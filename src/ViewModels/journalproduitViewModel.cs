@@ -1334,7 +1334,7 @@ namespace Galvalia.ViewModels
                             if (mydbinit.saisiegridrow)
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new bontransfertwindowView(viewmodel) { DataContext = viewmodel }, vtitre, vkey));
                             else
-                                DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new bontransfertView() { DataContext = viewmodel }, vtitre, vkey));
+                                DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new bontransfertwindowView(viewmodel) { DataContext = viewmodel }, vtitre, vkey));
                             break;
                         // Transformation rows carry typeid 0, so Edit opens them as a sales quote
                         // with the transformation id.

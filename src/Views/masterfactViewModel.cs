@@ -575,7 +575,7 @@ namespace Galvalia.Views
                     var info = new DevExpress.Mvvm.ViewModel.ViewModelInitInfo() { UnitOfWorkPolicy = default(DevExpress.Mvvm.ViewModel.UnitOfWorkPolicy), PrimaryKey = bontransfertid, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                     var viewModel = Galvalia.ViewModels.bontransfertViewModel.Create(null, info, uniqueKey, 0, 0);
                     viewModel.ParentViewModel = this;
-                    var view = new Galvalia.Views.bontransfertView() { DataContext = viewModel };
+                    var view = new Galvalia.Views.bontransfertwindowView(viewModel) { DataContext = viewModel };
                     // The new transfer opens as a tab in the default menu, keyed by its id so the
                     // same transfer maps to one key.
                     Galvalia.ViewModels.DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(view, Mytitre, uniqueKey, null));
