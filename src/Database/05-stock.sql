@@ -8,7 +8,8 @@
 --     qtestock of the stocks row of that site, product and variant from all the movements, as the
 --     program's own recalculation does (a site/product/variant that has no row yet gets one once it
 --     holds stock, and a variant gets its stock2s row beside it);
---   * a reel received, transferred, taken out or entered creates or moves its stockbybobines row.
+--   * a reel received, transferred, taken out or entered creates or moves its stockbybobines row;
+--   * a client's entry or exit (entreeclts, sortieclts) moves its product's produitclts row.
 --
 -- The movements and their direction are the program's own stock rules:
 --   Views/recalculstockViewModel.cs getachat and Corriger, Views/verifstockViewModel.3.cs Corriger
@@ -586,3 +587,41 @@ CREATE TRIGGER sortieprods_reel_update AFTER UPDATE ON sortieprods
 
 CREATE TRIGGER detbontransferts_reel AFTER INSERT OR DELETE ON detbontransferts
     FOR EACH ROW EXECUTE FUNCTION galvalia_reel_transferred();
+
+-- ---------------------------------------------------------------------------------------------------
+-- Client stock (Stock -> Stock/Client, stockcltViewModel): each product a client keeps with us
+-- (produitclts) shows what came in (entree: the entries of entreecltViewModel), what went out
+-- (sortie: the exits of sortiecltViewModel) and what is left (qtestock, entree - sortie). The
+-- screens write only the entries and exits (add, change of qte, delete).
+-- ---------------------------------------------------------------------------------------------------
+CREATE FUNCTION galvalia_clientstock_refresh(p_produitcltid bigint) RETURNS void
+LANGUAGE sql AS $$
+    UPDATE produitclts p SET entree = s.entree, sortie = s.sortie, qtestock = s.entree - s.sortie
+    FROM (SELECT (SELECT COALESCE(sum(qte), 0) FROM entreeclts WHERE produitcltid = p_produitcltid) AS entree,
+                 (SELECT COALESCE(sum(qte), 0) FROM sortieclts WHERE produitcltid = p_produitcltid) AS sortie) s
+    WHERE p.produitcltid = p_produitcltid
+$$;
+
+CREATE FUNCTION galvalia_clientstock_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') THEN
+        PERFORM galvalia_clientstock_refresh(OLD.produitcltid);
+    END IF;
+    IF TG_OP IN ('INSERT', 'UPDATE') THEN
+        PERFORM galvalia_clientstock_refresh(NEW.produitcltid);
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE TRIGGER entreeclts_stock AFTER INSERT OR DELETE ON entreeclts
+    FOR EACH ROW EXECUTE FUNCTION galvalia_clientstock_changed();
+CREATE TRIGGER entreeclts_stock_update AFTER UPDATE ON entreeclts
+    FOR EACH ROW WHEN ((OLD.produitcltid, OLD.qte) IS DISTINCT FROM (NEW.produitcltid, NEW.qte))
+    EXECUTE FUNCTION galvalia_clientstock_changed();
+
+CREATE TRIGGER sortieclts_stock AFTER INSERT OR DELETE ON sortieclts
+    FOR EACH ROW EXECUTE FUNCTION galvalia_clientstock_changed();
+CREATE TRIGGER sortieclts_stock_update AFTER UPDATE ON sortieclts
+    FOR EACH ROW WHEN ((OLD.produitcltid, OLD.qte) IS DISTINCT FROM (NEW.produitcltid, NEW.qte))
+    EXECUTE FUNCTION galvalia_clientstock_changed();
