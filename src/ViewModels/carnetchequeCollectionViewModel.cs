@@ -741,29 +741,27 @@ namespace Galvalia.ViewModels
                         var freglement = mycontext.freglements.Where(x => x.freglementid == Mycurrentcheque.freglementid).FirstOrDefault();
                        
                         // A cheque already linked to a payment opens that payment. Otherwise a new
-                        // payment form opens with mode 2, the current branch and this cheque
-                        // preselected.
-                        var viewModel = freglementViewModel.Create(null, new DevExpress.Mvvm.ViewModel.ViewModelInitInfo { UnitOfWorkPolicy = DevExpress.Mvvm.ViewModel.UnitOfWorkPolicy.Default, PrimaryKey = freglement.freglementid, UnitOfWorkFactory = null, IsSharedTreeRoot = false }, string.Format("freglement {0}", freglement.freglementid), 0, 0);
-                        viewModel.ParentViewModel = this;
-
-                        TabItem myview = new TabItem(new freglementView(null) { DataContext = viewModel },
-                             string.Format("Reglement Fournisseur {0}", freglement.freglementid), string.Format("freglement {0}", freglement.freglementid));
-
-                        DevAVDbViewModel.DefaultMenu.Showdetail(myview);
+                        // payment window opens with mode 2, the current branch and this cheque
+                        // preselected (set once the window has loaded its own defaults).
+                        freglementwindow myview = new freglementwindow(freglement) { Title = string.Format("Reglement Fournisseur {0}", freglement.freglementid) };
+                        myview.ShowDialog();
+                        Refreshcheque(Mycurrentcheque.chequeid);
 
 
                     }
                     else
                     {
                      
-                        var viewModel = freglementViewModel.Create(null, new DevExpress.Mvvm.ViewModel.ViewModelInitInfo { UnitOfWorkPolicy = DevExpress.Mvvm.ViewModel.UnitOfWorkPolicy.Default, UnitOfWorkFactory = null, IsSharedTreeRoot = false }, "freglementViewNew" + DateTime.Now.ToLongDateString(), Mycurrentcheque.chequeid, 0);
-                        viewModel.ParentViewModel = this;
-                        viewModel.Selectedmode = mycontext.modereglements.Where(x=>x.modereglementid == 2).FirstOrDefault();
-                        viewModel.Selectedagence = Selectedbanque;
-                        viewModel.Mychequeid = Mycurrentcheque.chequeid;
-                       
-                        TabItem myview = new TabItem(new freglementView(null) { DataContext = viewModel }, "Nouveau Reglement Fournisseur", "freglementViewNew" + DateTime.Now.ToLongDateString());
-                        DevAVDbViewModel.DefaultMenu.Adddetail(myview);
+                        freglementwindow myview = new freglementwindow(null) { Title = "Nouveau Reglement Fournisseur" };
+                        int mychequeid = Mycurrentcheque.chequeid;
+                        myview.Loaded += (s, e) =>
+                        {
+                            myview.Mymode0id = 2;
+                            myview.Mybanque0id = Selectedbanque.agencebid;
+                            myview.Selectedcheque = myview.Detcheques.Where(x => x.chequeid == mychequeid).FirstOrDefault();
+                        };
+                        myview.ShowDialog();
+                        Refreshcheque(Mycurrentcheque.chequeid);
                     }
                        
                 }

@@ -207,17 +207,15 @@ namespace Galvalia.ViewModels
                                 break;
                             case "freglements":
                                 string titlefreg = string.Format("Reglement Vente {0}", keyid);
-                                // The extra zero arguments open the payment with no preset values
-                                // from the caller. Only the key decides what is shown.
-                                freglementViewModel fregctx = freglementViewModel.Create(null, paraminfopr, keyid, 0, 0L);
-                                fregctx.ParentViewModel = this;
-                                DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Views.freglementView(null) { DataContext = fregctx }, titlefreg, titlefreg, null));
+                                var freg = mycontext.freglements.Where(x => x.freglementid == Convert.ToInt64(keyid)).FirstOrDefault();
+                                // A payment deleted since has no row: freglementwindow(null) would open a new one.
+                                if (freg != null) new Views.freglementwindow(freg) { Title = titlefreg }.ShowDialog();
                                 break;
                             case "freglementdets":
                                 string titlefregd = string.Format("Reglement Vente {0}", keyid);
-                                freglementViewModel fregctxd = freglementViewModel.Create(null, paraminfopr, keyid, 0, 0L);
-                                fregctxd.ParentViewModel = this;
-                                DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Views.freglementView(null) { DataContext = fregctxd }, titlefregd, titlefregd, null));
+                                var fregd = mycontext.freglements.Where(x => x.freglementid == Convert.ToInt64(keyid)).FirstOrDefault();
+                                // A payment deleted since has no row: freglementwindow(null) would open a new one.
+                                if (fregd != null) new Views.freglementwindow(fregd) { Title = titlefregd }.ShowDialog();
                                 break;
                             case "fournisseurs":
                                 var frs = mycontext.fournisseurs.Where(x => x.fournisseurid == Convert.ToInt64(keyid)).FirstOrDefault();

@@ -630,16 +630,7 @@ namespace Galvalia.ViewModels
                     {
                         var mydata = mycontext.freglements.AsNoTracking().Where(x => x.freglementid == Mycurrentechglobal.detid).FirstOrDefault();
                         if (mydata == null) return;
-                        var mdoc = string.Format("freglement{0}", mydata.freglementid);
-                        var mview = DocumentManagerService.FindDocumentById(mdoc);
-                        if (mview == null)
-                        {
-                            mview = DocumentManagerService.CreateDocument("freglementView", mydata.freglementid, this);
-                            mview.Title = string.Format("freglement -{0}", mydata.freglementid);
-                            mview.Id = mdoc;
-                            mview.DestroyOnClose = true;
-                        }
-                        mview.Show();
+                        new Galvalia.Views.freglementwindow(mydata) { Title = string.Format("freglement -{0}", mydata.freglementid) }.ShowDialog();
                     }
                     
                 }
@@ -658,16 +649,7 @@ namespace Galvalia.ViewModels
                 {
                     var mydata = mycontext.freglements.AsNoTracking().Where(x => x.freglementid == Mycurrentechfrs.detid).FirstOrDefault();
                     if (mydata == null) return;
-                    var mdoc = string.Format("freglement{0}", mydata.freglementid);
-                    var mview = DocumentManagerService.FindDocumentById(mdoc);
-                    if (mview == null)
-                    {
-                        mview = DocumentManagerService.CreateDocument("freglementView", mydata.freglementid, this);
-                        mview.Title = string.Format("freglement -{0}", mydata.freglementid);
-                        mview.Id = mdoc;
-                        mview.DestroyOnClose = true;
-                    }
-                    mview.Show();
+                    new Galvalia.Views.freglementwindow(mydata) { Title = string.Format("freglement -{0}", mydata.freglementid) }.ShowDialog();
                 }
             }
             catch (Exception ex)
