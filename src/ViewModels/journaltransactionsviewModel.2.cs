@@ -195,15 +195,13 @@ namespace Galvalia.ViewModels
                                 // no longer exists does not fail here; only the view model load
                                 // can fail.
                                 string titlecreg = string.Format("Reglement Vente {0}", keyid);
-                                creglementViewModel cregctx = creglementViewModel.Create(null, paraminfopr, keyid, null);
-                                cregctx.ParentViewModel = this;
-                                DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Views.creglementView { DataContext = cregctx }, titlecreg, titlecreg, null));
+                                var creg = mycontext.creglements.Where(x => x.creglementid == Convert.ToInt64(keyid)).FirstOrDefault();
+                                mydbinit.Showwindow(new Views.creglementwindow(creg) { Title = titlecreg });
                                 break;
                             case "creglementdets":
                                 string titlecregd = string.Format("Reglement Vente {0}", keyid);
-                                creglementViewModel cregctxd = creglementViewModel.Create(null, paraminfopr, keyid, null);
-                                cregctxd.ParentViewModel = this;
-                                DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Views.creglementView { DataContext = cregctxd }, titlecregd, titlecregd, null));
+                                var cregd = mycontext.creglements.Where(x => x.creglementid == Convert.ToInt64(keyid)).FirstOrDefault();
+                                mydbinit.Showwindow(new Views.creglementwindow(cregd) { Title = titlecregd });
                                 break;
                             case "freglements":
                                 string titlefreg = string.Format("Reglement Vente {0}", keyid);

@@ -614,18 +614,7 @@ namespace Galvalia.ViewModels
                         // The document id is built from the record id, so opening the same record
                         // again brings its existing window forward instead of creating a second
                         // one.
-                        var mdoc = string.Format("creglement{0}", mydata.creglementid);
-                        var mview = DocumentManagerService.FindDocumentById(mdoc);
-                        if (mview == null)
-                        {
-                            mview = DocumentManagerService.CreateDocument("creglementView", mydata.creglementid, this);
-                            mview.Title = string.Format("creglement -{0}", mydata.creglementid);
-                            mview.Id = mdoc;
-                            // Closing the window disposes of it, and the next open creates a new
-                            // one.
-                            mview.DestroyOnClose = true;
-                        }
-                        mview.Show();
+                        mydbinit.Showwindow(new Views.creglementwindow(mydata) { Title = string.Format("creglement -{0}", mydata.creglementid) });
                     } else
                     {
                         var mydata = mycontext.freglements.AsNoTracking().Where(x => x.freglementid == Mycurrentechglobal.detid).FirstOrDefault();
@@ -684,16 +673,7 @@ namespace Galvalia.ViewModels
                 {
                     var mydata = mycontext.creglements.AsNoTracking().Where(x => x.creglementid == Mycurrentechclt.detid).FirstOrDefault();
                     if (mydata == null) return;
-                    var mdoc = string.Format("creglement{0}", mydata.creglementid);
-                    var mview = DocumentManagerService.FindDocumentById(mdoc);
-                    if (mview == null)
-                    {
-                        mview = DocumentManagerService.CreateDocument("creglementView", mydata.creglementid, this);
-                        mview.Title = string.Format("creglement -{0}", mydata.creglementid);
-                        mview.Id = mdoc;
-                        mview.DestroyOnClose = true;
-                    }
-                    mview.Show();
+                    mydbinit.Showwindow(new Views.creglementwindow(mydata) { Title = string.Format("creglement -{0}", mydata.creglementid) });
                 }
             }
             catch (Exception ex)
