@@ -129,7 +129,7 @@ namespace Galvalia.ViewModels
                         DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.category3View() { DataContext = new category3ViewModel() { Myparent = this } }, "Catégorie3s", name));
                         break;
                     case "category4":
-                        DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.categoryView() { DataContext = new category4ViewModel() { Myparent = this } }, "Catégorie4s", name));
+                        DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.category4View() { DataContext = new category4ViewModel() { Myparent = this } }, "Catégorie4s", name));
                         break;
                     case "unite":
                         DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.uniteView() { DataContext = new uniteViewModel() { Myparent = this } }, "Unités", name));

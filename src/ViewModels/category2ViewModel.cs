@@ -102,7 +102,7 @@ namespace Galvalia.ViewModels
                 remplir_griddet();
                 if (id > 0)
                 {
-                    var r = Listecategorie2s.Where(x => x.category2id == id).FirstOrDefault();
+                    var r = Listedets.Where(x => x.category2id == id).FirstOrDefault();
                     MyCurrentItem = r;
 
                 }
@@ -396,7 +396,7 @@ namespace Galvalia.ViewModels
                 // Savecategory2.
                 _Listecategorie2s = new ObservableCollection<category2>(mycontext.categories2.AsNoTracking());
 
-                RaisePropertyChanged(nameof(Listecategorie2s));
+                RaisePropertyChanged(nameof(Listedets));
             }
             catch (Exception ex)
             {
@@ -447,7 +447,7 @@ namespace Galvalia.ViewModels
         #endregion
         #region proprietes
 
-        public ObservableCollection<category2> Listecategorie2s
+        public ObservableCollection<category2> Listedets
         {
             get
             {
@@ -465,7 +465,7 @@ namespace Galvalia.ViewModels
             }
             set
             {
-                _Listecategorie2s = value; RaisePropertyChanged(nameof(Listecategorie2s));
+                _Listecategorie2s = value; RaisePropertyChanged(nameof(Listedets));
             }
         }
 

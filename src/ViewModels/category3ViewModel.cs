@@ -43,7 +43,7 @@ namespace Galvalia.ViewModels
                 {
                     // If no row has this id, MyCurrentItem becomes null, which opens the form in
                     // new-entry mode.
-                    category3 tr = Listecategories3.Where(x => x.category3id == id).FirstOrDefault();
+                    category3 tr = Listedets.Where(x => x.category3id == id).FirstOrDefault();
                     MyCurrentItem = tr;
 
                 }
@@ -325,7 +325,7 @@ namespace Galvalia.ViewModels
                         // The list was just reloaded, so the new row's generated id is found by
                         // matching the label. If several rows share the label, the first one is
                         // used; if none matches, the id stays 0.
-                        category3 abgt = Listecategories3.Where(x => x.category3libelle == Mylibelle).FirstOrDefault();
+                        category3 abgt = Listedets.Where(x => x.category3libelle == Mylibelle).FirstOrDefault();
                         if(abgt!=null)
                         {
                             vvv = abgt.category3id;
@@ -369,7 +369,7 @@ namespace Galvalia.ViewModels
                 // so its items are detached from any context and the grid rebinds through the
                 // notification below.
                 _Listecategories3 = new ObservableCollection<category3>(mycontext.categories3.AsNoTracking());
-                RaisePropertyChanged(nameof(Listecategories3));
+                RaisePropertyChanged(nameof(Listedets));
             }
             catch (Exception)
             {
@@ -412,7 +412,7 @@ namespace Galvalia.ViewModels
 
         }
 
-        public ObservableCollection<category3> Listecategories3
+        public ObservableCollection<category3> Listedets
         {
             get
             {
@@ -432,7 +432,7 @@ namespace Galvalia.ViewModels
             set
             {
                 _Listecategories3 = value;
-                RaisePropertyChanged(nameof(Listecategories3));
+                RaisePropertyChanged(nameof(Listedets));
             }
         }
 

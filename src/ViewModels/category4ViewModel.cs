@@ -46,7 +46,7 @@ public class category4ViewModel : ViewModelBase
             remplir_griddet();
             if (id > 0)
             {
-                var elem = Listecategories4.Where(x => x.category4id == id).FirstOrDefault();
+                var elem = Listedets.Where(x => x.category4id == id).FirstOrDefault();
                 MyCurrentItem = elem;
             }
 
@@ -265,7 +265,7 @@ public class category4ViewModel : ViewModelBase
                     // The new row's key is read back by matching the label in the reloaded list.
                     // If two categories share the label, the first match wins. If none matches, 0
                     // is sent.
-                    var elem = Listecategories4.Where(x => x.category4libelle == Mylibelle).FirstOrDefault();
+                    var elem = Listedets.Where(x => x.category4libelle == Mylibelle).FirstOrDefault();
 
                     if (elem != null) result = elem.category4id;
                 }
@@ -303,7 +303,7 @@ public class category4ViewModel : ViewModelBase
             // The list is loaded with AsNoTracking, so its items are detached from every context.
             // This is why saving an edit has to attach the item to a new context.
             _Listecategories4 = new ObservableCollection<category4>(mycontext.categories4.AsNoTracking());
-            RaisePropertyChanged(nameof(Listecategories4));
+            RaisePropertyChanged(nameof(Listedets));
         }
         catch (Exception ex)
         {
@@ -325,7 +325,7 @@ public class category4ViewModel : ViewModelBase
     }
 
 
-    public ObservableCollection<category4> Listecategories4
+    public ObservableCollection<category4> Listedets
     {
         get
         {
@@ -338,7 +338,7 @@ public class category4ViewModel : ViewModelBase
         set
         {
             _Listecategories4 = value;
-            RaisePropertyChanged("Listecategories4");
+            RaisePropertyChanged("Listedets");
         }
     }
     [Command]

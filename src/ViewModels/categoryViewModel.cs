@@ -83,7 +83,7 @@ namespace Galvalia.ViewModels
                 {
                     // When no category has this id, the current item stays null and the form is
                     // not put into new mode.
-                    var categorys = Listecategories.Where(x => x.categoryid == id).FirstOrDefault();
+                    var categorys = Listedets.Where(x => x.categoryid == id).FirstOrDefault();
                     MyCurrentItem = categorys;
                 }
             }
@@ -291,7 +291,7 @@ namespace Galvalia.ViewModels
                         // The new key is found again by matching the label in the reloaded list,
                         // so when two categories share a label the first match wins, and when none
                         // matches the parent gets 0.
-                        var pdc = Listecategories.Where(x => x.categorylibelle == Mylibelle).FirstOrDefault();
+                        var pdc = Listedets.Where(x => x.categorylibelle == Mylibelle).FirstOrDefault();
                         if(pdc!=null)
                         {
                             _id=pdc.categoryid;
@@ -337,7 +337,7 @@ namespace Galvalia.ViewModels
               // The grid gets untracked copies, so editing a row never changes the shared context,
               // and saving always goes through a new context.
               _Listecategories = new ObservableCollection<category>(mycontext.categories.AsNoTracking());
-                RaisePropertyChanged("Listecategories");
+                RaisePropertyChanged("Listedets");
 
             }
             catch (Exception ex)
@@ -377,7 +377,7 @@ namespace Galvalia.ViewModels
         }
 
          private ObservableCollection<category> _Listecategories = new ObservableCollection<category>();
-        public ObservableCollection<category> Listecategories
+        public ObservableCollection<category> Listedets
         {
             get
             {
@@ -396,7 +396,7 @@ namespace Galvalia.ViewModels
             set
             {
                 _Listecategories = value;
-                RaisePropertyChanged("Listecategories");
+                RaisePropertyChanged("Listedets");
 
 
 

@@ -1495,6 +1495,12 @@ namespace Galvalia.ViewModels
 
 
                         }
+                        // Columns moved to the hidden list (Masquer des colonnes) are saved hidden.
+                        foreach (var myrow in itemsdetsnonvisible)
+                        {
+                            var res = mymodel.masterviewdets.Where(x => x.masterviewdetid == myrow.masterviewdetid).FirstOrDefault();
+                            if (res != null) res.visible = false;
+                        }
                         mymodel.SaveChanges();
                         mymodel.Database.CommitTransaction();
                     }

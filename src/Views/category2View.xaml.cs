@@ -83,6 +83,8 @@ namespace Galvalia.Views
         /// </summary>
         private void btdelete_Click(object sender, RoutedEventArgs e)
         {
+            // Opened with its view model as DataContext (from a product or a sample): the button's command deletes.
+            if (DataContext != this) return;
             try
             {
 
@@ -130,6 +132,8 @@ namespace Galvalia.Views
         //Ajout
         private void btadd_Click(object sender, RoutedEventArgs e)
         {
+            // Opened with its view model as DataContext (from a product or a sample): the button's command saves.
+            if (DataContext != this) return;
             try
             {
                 if (string.IsNullOrEmpty(txtlibelle.Text))

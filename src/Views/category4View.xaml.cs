@@ -80,6 +80,8 @@ namespace Galvalia.Views
 
         private void btdelete_Click(object sender, RoutedEventArgs e)
         {
+            // Opened with its view model as DataContext (from a product or a sample): the button's command deletes.
+            if (DataContext != this) return;
             try
             {
                 var MyCurrentItem = griddet.CurrentItem as category4;
@@ -122,6 +124,8 @@ namespace Galvalia.Views
 
         private void btadd_Click(object sender, RoutedEventArgs e)
         {
+            // Opened with its view model as DataContext (from a product or a sample): the button's command saves.
+            if (DataContext != this) return;
             try
             {
                 if (string.IsNullOrEmpty(txtlibelle.Text))

@@ -95,6 +95,8 @@ namespace Galvalia.Views
 
         private void btdelete_Click(object sender, RoutedEventArgs e)
         {
+            // Opened with its view model as DataContext (from a product or a sample): the button's command deletes.
+            if (DataContext != this) return;
             try
             {
                 category gridlgn = griddet.CurrentItem as category;
@@ -132,6 +134,8 @@ namespace Galvalia.Views
 
         private void btadd_Click(object sender, RoutedEventArgs e)
         {
+            // Opened with its view model as DataContext (from a product or a sample): the button's command saves.
+            if (DataContext != this) return;
             try
             {
                 // Only null or empty text is refused. A label made of spaces is accepted.
