@@ -124,10 +124,10 @@ namespace Galvalia.ViewModels
                     return;
                 }
                 // Rejects the new tier when an existing tier of this product has either bound
-                // inside the new range.
+                // inside the new range, or holds the whole new range.
                 var tarif = mycontext.tarifproduitdets.AsNoTracking().Where(x => x.produitid == Entity.produitid 
                 && (Myqte1 <= x.qte1 && x.qte1 <= Myqte2 || Myqte1 <= x.qte2
-                && x.qte2 <= Myqte2) ).FirstOrDefault();
+                && x.qte2 <= Myqte2 || x.qte1 <= Myqte1 && Myqte2 <= x.qte2) ).FirstOrDefault();
                 if (tarif != null)
                 {
                     DXMessageBox.Show("intervalle existe déja");
