@@ -43,8 +43,9 @@ namespace Galvalia
                 var userdistmasterview = usersmasterview.Select(x => x.masterviewid).ToList();
 
                 // Includes standard and public views plus those linked to this user, whoever
-                // created them.
-                var masterviews = ctx.masterviews.AsNoTracking().Where(x => x.classename == classname && (x.standard || x.ispublic || userdistmasterview.Contains(x.masterviewid)));
+                // created them. Read once, so the user's default flag set below stays on the
+                // cached views.
+                var masterviews = ctx.masterviews.AsNoTracking().Where(x => x.classename == classname && (x.standard || x.ispublic || userdistmasterview.Contains(x.masterviewid))).ToList();
                 // When the user has several rows flagged isdefault, FirstOrDefault keeps only one.
                 var userdefault = usersmasterview.Where(x => x.isdefault).FirstOrDefault();
                 if (userdefault != null)

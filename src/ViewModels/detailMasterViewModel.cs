@@ -448,6 +448,9 @@ namespace Galvalia.ViewModels
                     }
 
                 }
+                // The sorts grid and the "Tri sur" columns follow the chosen layout.
+                this.RaisePropertyChanged(x => x.LookUpmasterviewtries);
+                this.RaisePropertyChanged(x => x.lookcolumns);
                 this.RaisePropertyChanged(x => x.EntityMasterView);
             }
         }
