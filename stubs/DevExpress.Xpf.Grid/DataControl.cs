@@ -295,7 +295,7 @@ namespace DevExpress.Xpf.Grid
             syncing = true;
             try
             {
-                if (SelectionMode == MultiSelectMode.MultipleRow || SelectionMode == MultiSelectMode.Cell)
+                if (SelectionMode != MultiSelectMode.None)
                 {
                     if (item != null && SelectedItems != null && SelectedItems.Count == 0) { SelectedItems.Add(item); SelectedItem = item; }
                 }
@@ -316,7 +316,7 @@ namespace DevExpress.Xpf.Grid
             try
             {
                 if (newItem != null) CurrentItem = newItem;
-                if (SelectedItems != null && !(newItem != null && SelectedItems.Contains(newItem) && SelectionMode == MultiSelectMode.MultipleRow)) SetSingleSelection(newItem);
+                if (SelectedItems != null && !(newItem != null && SelectedItems.Contains(newItem) && (SelectionMode == MultiSelectMode.MultipleRow || SelectionMode == MultiSelectMode.Row))) SetSingleSelection(newItem);
             }
             finally { syncing = false; }
         }

@@ -276,7 +276,7 @@ namespace DevExpress.Xpf.Grid
             // Cells are edited through the rows' collection view: a plain enumerable (no IList) is shown read-only.
             dataGrid.IsReadOnly = !(dataGrid.ItemsSource is IList);
             dataGrid.CanUserAddRows = !dataGrid.IsReadOnly && view.AllowEditing && gridView != null && gridView.NewItemRowPosition != NewItemRowPosition.None;
-            dataGrid.SelectionMode = grid.SelectionMode == MultiSelectMode.MultipleRow || grid.SelectionMode == MultiSelectMode.Cell ? DataGridSelectionMode.Extended : DataGridSelectionMode.Single;
+            dataGrid.SelectionMode = grid.SelectionMode != MultiSelectMode.None ? DataGridSelectionMode.Extended : DataGridSelectionMode.Single;
             bool indicator = table?.ShowIndicator ?? false;
             dataGrid.HeadersVisibility = view.ShowColumnHeaders
                 ? (indicator ? DataGridHeadersVisibility.All : DataGridHeadersVisibility.Column)
