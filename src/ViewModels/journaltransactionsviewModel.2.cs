@@ -190,18 +190,16 @@ namespace Galvalia.ViewModels
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Views.cavoirView { DataContext = cavoctxd }, titlecavod, titlecavod, null));
                                 break;
                             case "creglements":
-                                // Payments read no row first, so the title shows the raw key
-                                // rather than a document number. For the same reason, a key that
-                                // no longer exists does not fail here; only the view model load
-                                // can fail.
+                                // The title shows the raw key rather than a document number.
                                 string titlecreg = string.Format("Reglement Vente {0}", keyid);
                                 var creg = mycontext.creglements.Where(x => x.creglementid == Convert.ToInt64(keyid)).FirstOrDefault();
-                                mydbinit.Showwindow(new Views.creglementwindow(creg) { Title = titlecreg });
+                                // A payment deleted since has no row: creglementwindow(null) would open a new one.
+                                if (creg != null) mydbinit.Showwindow(new Views.creglementwindow(creg) { Title = titlecreg });
                                 break;
                             case "creglementdets":
                                 string titlecregd = string.Format("Reglement Vente {0}", keyid);
                                 var cregd = mycontext.creglements.Where(x => x.creglementid == Convert.ToInt64(keyid)).FirstOrDefault();
-                                mydbinit.Showwindow(new Views.creglementwindow(cregd) { Title = titlecregd });
+                                if (cregd != null) mydbinit.Showwindow(new Views.creglementwindow(cregd) { Title = titlecregd });
                                 break;
                             case "freglements":
                                 string titlefreg = string.Format("Reglement Vente {0}", keyid);
