@@ -1331,10 +1331,7 @@ namespace Galvalia.ViewModels
                             vtitre = string.Format("Transfert {0}", projectionEntity.docnumero);
                             viewmodel = bontransfertViewModel.Create(null, info, vkey);
                             viewmodel.ParentViewModel = this;
-                            if (mydbinit.saisiegridrow)
-                                DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new bontransfertwindowView(viewmodel) { DataContext = viewmodel }, vtitre, vkey));
-                            else
-                                DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new bontransfertwindowView(viewmodel) { DataContext = viewmodel }, vtitre, vkey));
+                            DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new bontransfertwindowView(viewmodel) { DataContext = viewmodel }, vtitre, vkey));
                             break;
                         // Transformation rows carry typeid 0, so Edit opens them as a sales quote
                         // with the transformation id.
