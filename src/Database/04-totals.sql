@@ -7,9 +7,11 @@
 --     is then totalttc minus the stored acompte;
 --   * a payment added, changed or removed (creglements/creglementdets, freglements/freglementdets)
 --     adds its amount to, or takes it off, the acompte (what has been paid) of the document it names
---     by typeid + documentid, and netapayer follows;
+--     by typeid + documentid, and netapayer follows (a bounced payment settled later, typeid 77: its
+--     acompteimpaye);
 --   * a withholding (detcretenues, detfretenues) counts as paid on the invoice or credit note it
---     names, as a payment does, and its rspaye follows (see "Withholdings" below).
+--     names, as a payment does, and its rspaye follows (see "Withholdings" below);
+--   * a client's loyalty points follow its tickets and vouchers (see "Loyalty points" below).
 -- No trigger sits on the headers themselves: what the program writes there itself (rounding a
 -- ticket, "update cbls set transfere=true,acompte=0", the acompte an invoice made from a till ticket
 -- starts with, the exceptional discount, the supplier corrections) stays as it writes it, and
@@ -28,7 +30,10 @@
 -- typeid: 0 invoice, 1 ticket, 2 delivery note, 3 order, 4 unallocated advance (documentid 0), or
 -- on a detail row naming an invoice, the part of a type-4 payment that the payment window spreads
 -- over the client's oldest open invoices (CreglementWindow.8.xaml.cs addrow0, case 4)
--- (creglementViewModel.cs Typereglements and remplir_gridreglementdet, reglementccommandedetViewModel.cs).
+-- (creglementViewModel.cs Typereglements and remplir_gridreglementdet, reglementccommandedetViewModel.cs),
+-- 77 on a detail row, a bounced payment (creglements, statusreglementid 4) that it settles
+-- (creglementimpayeView.Xaml.cs bvalider_Click, CreglementWindow.8.xaml.cs case 77): what has been
+-- settled of it is its acompteimpaye, what is still owed montantnet - acompteimpaye.
 -- The credit note used is named by documentavid: with typeid 0 a customer credit note (cavoirs), with
 -- typeid 2 a customer return (cbrs), on the supplier side with typeid 0 a supplier credit note
 -- (favoirs). Its acompte is what has been used of it (montantav) and netapayer what is left
@@ -62,6 +67,9 @@ BEGIN
         WHEN 3 THEN
             UPDATE ccommandes SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
             WHERE ccommandeid = p_documentid AND NOT transfere;
+        WHEN 77 THEN
+            UPDATE creglements SET acompteimpaye = acompteimpaye + p_amount
+            WHERE creglementid = p_documentid;
         ELSE
             NULL;
     END CASE;
@@ -348,6 +356,59 @@ CREATE TRIGGER cavoirs_ticket_refund AFTER INSERT OR DELETE ON cavoirs
 CREATE TRIGGER cavoirs_ticket_refund_update AFTER UPDATE ON cavoirs
     FOR EACH ROW WHEN ((OLD.cticketid, OLD.totalttc) IS DISTINCT FROM (NEW.cticketid, NEW.totalttc))
     EXECUTE FUNCTION galvalia_cavoirs_changed();
+
+-- ---------------------------------------------------------------------------------------------------
+-- Loyalty points. The till reads the client back after a payment and offers a voucher once its
+-- pointfidelite reaches the threshold (caisseViewModel.7.cs, creglementcaisseViewModel.cs,
+-- Mycalcul.cs Generebonachat); the till's client panel and list show them. The program records
+-- each ticket's points (ctickets.totalfidelite, a return's negative, from its lines above) and
+-- the points a voucher uses (bonachats.totalfidelite: Mycalcul.cs Generebonachat,
+-- masterfidelite.xaml.cs). So cumulfidelite = pointfideliteinitial + the points of the client's
+-- tickets, and pointfidelite = cumulfidelite - the points of its vouchers, recomputed whenever the
+-- client row is written (its initial points, or a save of the whole row) and whenever a ticket or
+-- voucher of it changes.
+-- ---------------------------------------------------------------------------------------------------
+
+CREATE FUNCTION galvalia_clients_points() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    NEW.cumulfidelite := NEW.pointfideliteinitial
+        + COALESCE((SELECT sum(totalfidelite) FROM ctickets WHERE clientid = NEW.clientid), 0);
+    NEW.pointfidelite := NEW.cumulfidelite
+        - COALESCE((SELECT sum(totalfidelite) FROM bonachats WHERE clientid = NEW.clientid), 0);
+    RETURN NEW;
+END $$;
+
+-- ctickets and bonachats: the client the old and the new row name is written again, which
+-- recomputes its points; a row without points changes none (a new ticket, or the till setting the
+-- client of a ticket before its lines: "update ctickets set clientid=...", caisseViewModel.3.cs).
+CREATE FUNCTION galvalia_client_points_changed() RETURNS trigger
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF TG_OP IN ('UPDATE', 'DELETE') AND OLD.totalfidelite <> 0 THEN
+        UPDATE clients SET pointfidelite = pointfidelite WHERE clientid = OLD.clientid;
+    END IF;
+    IF TG_OP IN ('INSERT', 'UPDATE') AND NEW.totalfidelite <> 0
+       AND NOT (TG_OP = 'UPDATE' AND NEW.clientid = OLD.clientid AND OLD.totalfidelite <> 0) THEN
+        UPDATE clients SET pointfidelite = pointfidelite WHERE clientid = NEW.clientid;
+    END IF;
+    RETURN NULL;
+END $$;
+
+CREATE TRIGGER clients_points BEFORE INSERT OR UPDATE OF pointfideliteinitial, cumulfidelite, pointfidelite ON clients
+    FOR EACH ROW EXECUTE FUNCTION galvalia_clients_points();
+
+CREATE TRIGGER ctickets_points AFTER INSERT OR DELETE ON ctickets
+    FOR EACH ROW EXECUTE FUNCTION galvalia_client_points_changed();
+CREATE TRIGGER ctickets_points_update AFTER UPDATE ON ctickets
+    FOR EACH ROW WHEN ((OLD.clientid, OLD.totalfidelite) IS DISTINCT FROM (NEW.clientid, NEW.totalfidelite))
+    EXECUTE FUNCTION galvalia_client_points_changed();
+
+CREATE TRIGGER bonachats_points AFTER INSERT OR DELETE ON bonachats
+    FOR EACH ROW EXECUTE FUNCTION galvalia_client_points_changed();
+CREATE TRIGGER bonachats_points_update AFTER UPDATE ON bonachats
+    FOR EACH ROW WHEN ((OLD.clientid, OLD.totalfidelite) IS DISTINCT FROM (NEW.clientid, NEW.totalfidelite))
+    EXECUTE FUNCTION galvalia_client_points_changed();
 
 -- ---------------------------------------------------------------------------------------------------
 -- Header totals from the lines. A line holds totalht (gross HT), totalhtnet (HT after its discount),
