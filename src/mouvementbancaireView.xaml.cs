@@ -117,6 +117,25 @@ namespace Galvalia
         {
 
         }
+
+        /// <summary>
+        /// A double click on a line of a bank's schedule makes it the current line and opens its
+        /// supplier payment (the details grids are copies of the definition's grid, outside the
+        /// view's DataContext, so their row comes from the event).
+        /// </summary>
+        private void FirstDetailsViewGrid_CellDoubleTapped(object sender, GridCellDoubleTappedEventArgs e)
+        {
+            var vm = (Galvalia.ViewModels.mouvementbancaireViewModel)DataContext;
+            vm.Mycurrentechfrs = e.Record as Galvalia.Model.detreleveclient;
+            vm.Consulterfrs(null);
+        }
+
+        private void CltDetailsViewGrid_CellDoubleTapped(object sender, GridCellDoubleTappedEventArgs e)
+        {
+            var vm = (Galvalia.ViewModels.mouvementbancaireViewModel)DataContext;
+            vm.Mycurrentechclt = e.Record as Galvalia.Model.detreleveclient;
+            vm.Consulterclt(null);
+        }
     }
 
 

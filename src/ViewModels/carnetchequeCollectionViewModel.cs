@@ -741,7 +741,7 @@ namespace Galvalia.ViewModels
                         var freglement = mycontext.freglements.Where(x => x.freglementid == Mycurrentcheque.freglementid).FirstOrDefault();
                        
                         // A cheque already linked to a payment opens that payment. Otherwise a new
-                        // payment window opens with mode 2, the current branch and this cheque
+                        // payment window opens with mode 2, the cheque's own bank and this cheque
                         // preselected (set once the window has loaded its own defaults).
                         freglementwindow myview = new freglementwindow(freglement) { Title = string.Format("Reglement Fournisseur {0}", freglement.freglementid) };
                         myview.ShowDialog();
@@ -754,10 +754,11 @@ namespace Galvalia.ViewModels
                      
                         freglementwindow myview = new freglementwindow(null) { Title = "Nouveau Reglement Fournisseur" };
                         int mychequeid = Mycurrentcheque.chequeid;
+                        int mybanqueid = Mycurrentcheque.agencebid;
                         myview.Loaded += (s, e) =>
                         {
                             myview.Mymode0id = 2;
-                            myview.Mybanque0id = Selectedbanque.agencebid;
+                            myview.Mybanque0id = mybanqueid;
                             myview.Selectedcheque = myview.Detcheques.Where(x => x.chequeid == mychequeid).FirstOrDefault();
                         };
                         myview.ShowDialog();

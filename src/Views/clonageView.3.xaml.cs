@@ -675,9 +675,11 @@ namespace Galvalia.Views
                 if (disp != null) disp.Dispose();
             }
 
-            // Rows that were only added never raised a notification, so this final raise makes the
-            // grid show the complete list after every document has been read.
+            // The rows were added to the list the grid already holds: a List raises nothing, and a
+            // raise under the same reference changes no binding, so the grid re-reads the list once
+            // every document has been read.
             RaisePropertyChanged("lstMyDocumentInfodet");
+            gridprod.RefreshData();
 
         }
 
