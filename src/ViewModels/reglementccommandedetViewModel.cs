@@ -681,7 +681,7 @@ namespace Galvalia.ViewModels
                 // The parent order screen is refreshed so that its view of the payments follows
                 // this change.
                 ParentViewModel = ParentViewModel;
-                ((((ISupportParentViewModel)this).ParentViewModel as pcommandeViewModel))
+                ((((ISupportParentViewModel)this).ParentViewModel as ccommandeViewModel))
                         .myrefresh();
                 // The order is reloaded by key so that the totals used in the next amount check
                 // match the database after this change.
@@ -755,7 +755,7 @@ namespace Galvalia.ViewModels
                 remplir_gridreglementdet();
                 MyCurrentItem = null;
                 ParentViewModel = ParentViewModel;
-                ((((ISupportParentViewModel)this).ParentViewModel as pcommandeViewModel))
+                ((((ISupportParentViewModel)this).ParentViewModel as ccommandeViewModel))
                     .myrefresh();
 
             }
