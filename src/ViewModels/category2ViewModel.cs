@@ -353,10 +353,12 @@ namespace Galvalia.ViewModels
                     }
                 }
               
+                // Read before the reload: the grid then makes its first row current, which sets ISNEW and Mylibelle from it.
+                bool isnew = ISNEW; string libelle = Mylibelle;
                 remplir_griddet();
                 // Opened from a product: the product's Marque lookup gets the saved row (0 after an edit), as the other category screens do.
                 if (Myparent is ProduitViewModel)
-                    ((dynamic)Myparent).MyPropertyChanged("category2", ISNEW ? Listedets.Where(x => x.category2libelle == Mylibelle).Select(x => x.category2id).FirstOrDefault() : 0);
+                    ((dynamic)Myparent).MyPropertyChanged("category2", isnew ? Listedets.Where(x => x.category2libelle == libelle).Select(x => x.category2id).FirstOrDefault() : 0);
                 // After saving, the list is reloaded and the form is reset to a new entry, so the
                 // next save adds a new row instead of changing the one just saved.
                 Newcategory2(null);

@@ -315,17 +315,19 @@ namespace Galvalia.ViewModels
                     }
 
                 }
+                // Read before the reload: the grid then makes its first row current, which sets ISNEW and Mylibelle from it.
+                bool isnew = ISNEW; string libelle = Mylibelle;
                 remplir_griddet();
 
                 if (Myparent is ProduitViewModel)
                 {
                     int vvv = 0;
-                    if (ISNEW)
+                    if (isnew)
                     {
                         // The list was just reloaded, so the new row's generated id is found by
                         // matching the label. If several rows share the label, the first one is
                         // used; if none matches, the id stays 0.
-                        category3 abgt = Listedets.Where(x => x.category3libelle == Mylibelle).FirstOrDefault();
+                        category3 abgt = Listedets.Where(x => x.category3libelle == libelle).FirstOrDefault();
                         if(abgt!=null)
                         {
                             vvv = abgt.category3id;

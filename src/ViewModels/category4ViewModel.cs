@@ -255,17 +255,19 @@ public class category4ViewModel : ViewModelBase
                     _context2.SaveChanges();
                 }
             }
+            // Read before the reload: the grid then makes its first row current, which sets ISNEW and Mylibelle from it.
+            bool isnew = ISNEW; string? libelle = Mylibelle;
             remplir_griddet();
             // The id is handed back only when this screen was opened from the product screen.
             if (Myparent is ProduitViewModel)
             {
                 int result = 0;
-                if (ISNEW)
+                if (isnew)
                 {
                     // The new row's key is read back by matching the label in the reloaded list.
                     // If two categories share the label, the first match wins. If none matches, 0
                     // is sent.
-                    var elem = Listedets.Where(x => x.category4libelle == Mylibelle).FirstOrDefault();
+                    var elem = Listedets.Where(x => x.category4libelle == libelle).FirstOrDefault();
 
                     if (elem != null) result = elem.category4id;
                 }

@@ -281,17 +281,19 @@ namespace Galvalia.ViewModels
                     }
                 }
 
+                // Read before the reload: the grid then makes its first row current, which sets ISNEW and Mylibelle from it.
+                bool isnew = ISNEW; string libelle = Mylibelle;
                 remplir_griddet();
                 if (Myparent is ProduitViewModel)
                 {
 
                     int _id = 0;
-                    if (ISNEW)
+                    if (isnew)
                     {
                         // The new key is found again by matching the label in the reloaded list,
                         // so when two categories share a label the first match wins, and when none
                         // matches the parent gets 0.
-                        var pdc = Listedets.Where(x => x.categorylibelle == Mylibelle).FirstOrDefault();
+                        var pdc = Listedets.Where(x => x.categorylibelle == libelle).FirstOrDefault();
                         if(pdc!=null)
                         {
                             _id=pdc.categoryid;
@@ -301,9 +303,7 @@ namespace Galvalia.ViewModels
                     // of 0 is sent after an edit or when the new row was not found.
                     Myparent.MyPropertyChanged("category", _id);
                 }
-                // Resetting to a blank new item happens only after the parent has been told,
-                // because it sets ISNEW back to true and clears Mylibelle, which the lookup above
-                // depends on.
+                // Resetting to a blank new item happens only after the parent has been told.
                 Newcategory(null);
             }
             catch (Exception ex)

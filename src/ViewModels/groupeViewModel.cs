@@ -348,18 +348,19 @@ namespace Galvalia.ViewModels
                     }
                 }
                 // The list is reloaded before the parent is notified, so the lookup below can see
-                // the new row.
+                // the new row. Read before the reload: the grid then makes its first row current, which sets ISNEW and Mylibelle from it.
+                bool isnew = ISNEW; string libelle = Mylibelle;
                 remplir_griddet();
 
                 if (Myparent is ProduitViewModel)
                 {
                     int newid = 0;
-                    if (ISNEW == true)
+                    if (isnew == true)
                     {
                         // The new id is recovered by matching the name in the reloaded list. If
                         // names repeat, the first match wins. For an edit, or when nothing
                         // matches, 0 is sent.
-                        var zg = Listegroupes.Where(x => x.groupelibelle == Mylibelle).FirstOrDefault();
+                        var zg = Listegroupes.Where(x => x.groupelibelle == libelle).FirstOrDefault();
                         if (zg != null) { newid = zg.groupeid; }
                     }
                     Myparent.MyPropertyChanged("groupe", newid);
