@@ -109,7 +109,8 @@ namespace Galvalia.ViewModels
                         foreach (var item in (parameter as Dictionary<string, object>))
                         {
                             // Each value is unboxed to its exact type: typeid must be a boxed int,
-                            // and the three ids boxed longs. Any other boxed type throws
+                            // and the three ids boxed longs (clientid may be null: a stock note
+                            // without client). Any other boxed type throws
                             // InvalidCastException, which the catch below rethrows. A missing key
                             // leaves that property at its previous value.
                             if (item.Key == "typeid")
@@ -122,7 +123,7 @@ namespace Galvalia.ViewModels
                             }
                             if (item.Key == "clientid")
                             {
-                                Myclientid = (long)item.Value;
+                                Myclientid = (long?)item.Value;
                             }
                             if (item.Key == "fournisseurid")
                             {
