@@ -75,7 +75,7 @@ namespace Galvalia.Views.Promo
                             if (yy != null)
                             {
                                 // The selected combo index picks which remise/prixttc pair to set.
-                                // Indexes 0, 1, 2, 4 and 5 are handled; any other index leaves the
+                                // Indexes 0 to 4 are Remise 1 to Remise 5; any other index leaves the
                                 // prices unchanged but still copies qtestock.
                                 switch (comboremise.SelectedIndex)
                                 {
@@ -94,11 +94,11 @@ namespace Galvalia.Views.Promo
                                         yy.remise3 = txtremise.Value;
                                         yy.prixttc3 = pp.ancienprix * (1 - txtremise.Value / 100);
                                         break;
-                                    case 4:
+                                    case 3:
                                         yy.remise4 = txtremise.Value;
                                         yy.prixttc4 = pp.ancienprix * (1 - txtremise.Value / 100);
                                         break;
-                                    case 5:
+                                    case 4:
                                         yy.remise5 = txtremise.Value;
                                         yy.prixttc5 = pp.ancienprix * (1 - txtremise.Value / 100);
                                         break;
