@@ -286,8 +286,8 @@ namespace Galvalia.Views
                     }
                     RaisePropertyChanged("Mymodeleid");
                 }
-                // The printer always comes from settings, whatever the user chose in the combo
-                // box.
+                // The printer is preset from settings; the printer combo box can change it
+                // before printing.
                 Myimprimante = mydbinit.mybarcodeprinter;
                 RaisePropertyChanged("Myimprimante");
 
