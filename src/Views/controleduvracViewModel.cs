@@ -47,6 +47,7 @@ namespace Galvalia.Views
                 // page is constructed. If it is null, the first query throws and the error ends up
                 // in the message box.
                 this.Entity = fichesuiveuseViewModel.Defaultfichesuiveuse.Entity;
+                itemdet.CollectionChanged += _itemdet_CollectionChanged;
                 remplir_etapes();
             }
             catch (Exception ex)
@@ -59,8 +60,8 @@ namespace Galvalia.Views
         
         /// <summary>
         /// Keeps each row's PropertyChanged subscription in step with the collection, attaching to
-        /// added rows and detaching from removed ones. Unless this handler is hooked to itemdet,
-        /// cell edits are never auto-saved.
+        /// added rows and detaching from removed ones. The constructor hooks it to itemdet, so
+        /// cell edits are auto-saved.
         /// </summary>
         private void _itemdet_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {

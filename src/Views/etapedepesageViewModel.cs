@@ -56,6 +56,7 @@ namespace Galvalia.Views
                 // Takes the sheet currently selected in the sheet list. It must be set before
                 // remplir_etapes, which filters on its id.
                 Entity = fichesuiveuseViewModel.Defaultfichesuiveuse.Entity;
+                itemdet.CollectionChanged += _itemdet_CollectionChanged;
                 remplir_etapes();
             }
             catch (Exception ex)

@@ -82,6 +82,7 @@ namespace Galvalia.Views
                 // The sheet comes from the shared default, so it must be set before this page is
                 // created. Every query below is keyed on its fichesuiveuseid.
                 Entity = fichesuiveuseViewModel.Defaultfichesuiveuse.Entity;
+                itemdet.CollectionChanged += _itemdet_CollectionChanged;
                 remplir_etapes();
             
             }

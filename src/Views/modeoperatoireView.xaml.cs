@@ -48,6 +48,7 @@ namespace Galvalia.Views
             try
             {
                 Entity = fichesuiveuseViewModel.Defaultfichesuiveuse.Entity;
+                itemdet.CollectionChanged += _itemdet_CollectionChanged;
                 remplir_etapes();
                 
             }

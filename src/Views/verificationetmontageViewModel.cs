@@ -49,6 +49,7 @@ namespace Galvalia.Views
                 // shown and the grid stays empty.
                 Entity = fichesuiveuseViewModel.Defaultfichesuiveuse.Entity;
 
+                itemdet.CollectionChanged += _itemdet_CollectionChanged;
                 remplir_etapes();
             }
             catch (Exception ex) { DXMessageBox.Show(ex.Message); }
@@ -56,8 +57,8 @@ namespace Galvalia.Views
 
         /// <summary>
         /// Keeps exactly one PropertyChanged handler on each row in the collection. Added rows
-        /// subscribe and removed rows unsubscribe. The handler is only attached through this method
-        /// once it is hooked to itemdet.CollectionChanged.
+        /// subscribe and removed rows unsubscribe. The constructor hooks it to
+        /// itemdet.CollectionChanged before the first load.
         /// </summary>
         private void _itemdet_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {

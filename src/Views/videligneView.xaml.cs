@@ -103,6 +103,7 @@ namespace Galvalia.Views
                 // Reads the batch from a shared static; Entity must be set before remplir_etapes,
                 // because every query filters on Entity.fichesuiveuseid.
                 Entity = Galvalia.ViewModels.fichesuiveuseViewModel.Defaultfichesuiveuse.Entity;
+                itemdet.CollectionChanged += _itemdet_CollectionChanged;
                 remplir_etapes();
 
             }
