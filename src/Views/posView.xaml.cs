@@ -479,7 +479,9 @@ namespace Galvalia.Views
 
         private void mylistview2_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-
+            // Once the picked bottle has been added, the pick is cleared so the same bottle can be
+            // picked again for the next product.
+            if (mylistview2.SelectedIndex >= 0) this.Dispatcher.BeginInvoke(new Action(() => mylistview2.SelectedIndex = -1));
         }
 
         #region langues specifiqie 
