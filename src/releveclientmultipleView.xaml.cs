@@ -279,6 +279,10 @@ namespace Galvalia
                 // The query runs here, when the collection copies it; setting Listeclients raises
                 // the change notice that rebinds the grid.
                 Listeclients = new ObservableCollection<verifsoldeclt>(newlist);
+                Mytotalsolde = Listeclients.Sum(x => x.solde);
+                RaisePropertyChanged("Mytotalsolde");
+                Mytotalecheance = Listeclients.Sum(x => x.echeance);
+                RaisePropertyChanged("Mytotalecheance");
                 gridControl0.RefreshData();
             }
             catch (Exception e)

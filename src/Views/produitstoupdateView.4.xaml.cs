@@ -526,7 +526,7 @@ namespace Galvalia.Views
                 {
                     return;
                 }
-                var myrow = (vdetcodesoldepromo)e.Row;
+                var myrow = (vproduitsweb)e.Row;
                 decimal mydecimal;
                 mydecimal = 0;
                 // A value that does not parse leaves mydecimal at 0 and is accepted; only negative
