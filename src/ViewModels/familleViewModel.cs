@@ -403,19 +403,20 @@ namespace Galvalia.ViewModels
                         _context.SaveChanges();
                     }
                 }
-                // ISNEW is still the value it had during the save here, because Newfamille only
-                // runs at the end. The parent notification below depends on that.
+                // Read before the reload: the grid then makes its first row current, which sets
+                // ISNEW and Mylibelle from it.
+                bool isnew = ISNEW; string libelle = Mylibelle;
                 remplir_griddet();
                 var s = this.ParentViewModel as ProduitViewModel;
                 if (s is ProduitViewModel)
                 {
                     int Idobj = 0;
-                    if (ISNEW)
+                    if (isnew)
                     {
                         // The new id is found by matching the label in the reloaded list. With
                         // duplicate labels, the first match wins. With no match, the id stays 0.
                         // An edit always sends 0.
-                        var t = Listefamilles.Where(x => x.famillelibelle == Mylibelle).FirstOrDefault();
+                        var t = Listefamilles.Where(x => x.famillelibelle == libelle).FirstOrDefault();
                         if (t != null) { Idobj = t.familleid; }
                     }
                     ((dynamic)s).MyPropertyChanged("famille", Idobj);                
@@ -460,19 +461,20 @@ namespace Galvalia.ViewModels
                         _context.SaveChanges();
                     }
                 }
-                // The reload uses the current family's id. It also calls NewSousfamille, yet
-                // ISNEW2 is cleared only by selecting a row, so the check below still reflects the
-                // saved entry.
+                // The reload uses the current family's id. Read before it: it calls NewSousfamille,
+                // which clears Mylibelle2, and the grid then makes its first row current, which
+                // sets ISNEW2 and Mylibelle2 from it.
+                bool isnew2 = ISNEW2; string libelle2 = Mylibelle2;
                 remplir_sousfamille(MyCurrentItem.familleid);
                 var s = this.ParentViewModel as ProduitViewModel;
                 if (s is ProduitViewModel)
                 {
                     int Idobj = 0;
-                    if (ISNEW2)
+                    if (isnew2)
                     {
                         // As with families, the id is found by first label match among the
                         // reloaded sub-families, and falls back to 0.
-                        var t = ListeSousfamilles.Where(x => x.sousfamillelibelle == Mylibelle2).FirstOrDefault();
+                        var t = ListeSousfamilles.Where(x => x.sousfamillelibelle == libelle2).FirstOrDefault();
                         if (t != null) { Idobj = t.sousfamilleid; }
                     }
                     ((dynamic)s).MyPropertyChanged("sousfamille", Idobj);
