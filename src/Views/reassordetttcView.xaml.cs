@@ -1460,11 +1460,11 @@ namespace Galvalia.Views
                 viewmodel.detjournalreassorttcs = new ObservableCollection<detreassorttc>(detreassorttc.GetInfo(mydbinit.mycontext.detreassorttcs
                 .Where(x => x.reassortid == Selectedrow.reassortid && x.produitid == Selectedrow.produitid)));
 
-                // The per-site summary lines for the left grid are loaded without tracking.
-                var vv = detreassort.GetInfo(mydbinit.mycontext.detreassorts
-              .AsNoTracking().Where(x => x.produitid == Selectedrow.produitid && x.reassortid == Selectedrow.reassortid)).ToList();
+                // The per-site summary lines for the left grid are loaded without tracking, as
+                // vdetreassort rows, the type griddet_CurrentItemChanged reads.
                 // The left grid lists destination sites in their configured order.
-                vv = vv.OrderBy(x => x.sitedest.ordre).ToList();
+                var vv = mydbinit.mycontext.vdetreassorts.AsNoTracking().Where(x => x.produitid == Selectedrow.produitid && x.reassortid == Selectedrow.reassortid)
+              .Join(mydbinit.mycontext.sites, x => x.sitedestid, s => s.siteid, (x, s) => new { x, s.ordre }).OrderBy(j => j.ordre).Select(j => j.x).ToList();
                 // Only an explicit save refreshes the left grid. Internal saves leave its current
                 // row in place, which would otherwise fire CurrentItemChanged again.
                 if (isrefrech) {
