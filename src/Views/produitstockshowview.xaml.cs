@@ -692,17 +692,19 @@ namespace Galvalia.Views
         }
 
         /// <summary>
-        /// Returns one product to the parent and closes the window with a true dialog result.
+        /// Returns the grid's current product to the parent as a one-product list, as setliste
+        /// returns the whole list, and closes the window with a true dialog result.
         /// Nothing happens while no product is selected.
         /// </summary>
         private void setproduct()
         {
             try
             {
+                SelectedProduct = gridclt.CurrentItem as vproduitstock;
                 if (SelectedProduct!=null)
                 {
                     DialogResult = true;
-                    Windowparent.SetProduitidfiltrer(SelectedProduct.produitid);
+                    Windowparent.SetProduitfiltrer(new List<vproduitstock> { SelectedProduct });
                     Close();
                 }
             }
