@@ -104,20 +104,20 @@ namespace Galvalia.ViewModels
         /// Each Selected* property only holds the picked object for the view; the matching My*id
         /// property is what writes the key into Entity.
         /// </summary>
-        Galvalia.Model.category2 selectedcategory2 = new Galvalia.Model.category2();
+        Galvalia.Model.category2 selectedcategory2;
         int mycategory2id;
-        Galvalia.Model.category3 selectedcategory3 = new Galvalia.Model.category3();
+        Galvalia.Model.category3 selectedcategory3;
         int mycategory3id;
-        Galvalia.Model.category4 selectedcategory4 = new Galvalia.Model.category4();
+        Galvalia.Model.category4 selectedcategory4;
         int mycategory4id;
-        Galvalia.Model.groupe selectedgroupe = new Galvalia.Model.groupe();
-        Galvalia.Model.taxefamille selectedtaxefamille = new Galvalia.Model.taxefamille();
+        Galvalia.Model.groupe selectedgroupe;
+        Galvalia.Model.taxefamille selectedtaxefamille;
         int mytypeproduitid;
         int? mymodecommissionid;
         int mytaxefamilleid;
-        Galvalia.Model.unite selectedunite = new Galvalia.Model.unite();
+        Galvalia.Model.unite selectedunite;
         int myuniteid;
-        Galvalia.Model.fournisseur selectedfournisseur = new Galvalia.Model.fournisseur();
+        Galvalia.Model.fournisseur selectedfournisseur;
         long? myfournisseurid;
         int selectedIndex = 0;
         bool Loadedpiece = false;
