@@ -349,14 +349,14 @@ namespace Galvalia.ViewModels
 
                 
                 List<Galvalia.Model.produitctview> produitlist = mycontext.produitctviews.AsNoTracking().
-                Where(x => true && (myproduitid > 0 ? x.produitid == myproduitid : true) && (isfournisseur ? x.fournisseurid == Myfournisseurid : true) &&
+                Where(x => true && (myproduitid > 0 ? x.produitid == myproduitid : true) && (isfournisseur ? x.fournisseurid == ffournisseurid : true) &&
                 (issaison ? x.category4id != null && distsaisons.Contains((int)x.category4id) : true) && (israyon ? x.categoryid != null && distrayons.Contains((int)x.categoryid) : true)
                 && (isfamille ? distfamilleid.Contains(x.familleid) : true) && (issousfamille ? distsousfamilleid.Contains(x.sousfamilleid) : true)).ToList().OrderBy(x => x.produitcode).ThenBy(x => x.ordree).ToList();
 
 
                 var det = mycontext.statdetcticketviews.AsNoTracking().Where(x => true && x.typeproduitid == 1 && (datedebut != null ? x.datedocument >= vdatedeb : true) && (datefin != null ? x.datedocument <= vdatefin : true) &&
                 (issite   ? distsiteid.Contains((int)x.siteid) : true) &&
-                (isfournisseur ? x.fournisseurid == Myfournisseurid : true) &&
+                (isfournisseur ? x.fournisseurid == ffournisseurid : true) &&
                   (issaison ? x.category4id != null && distsaisons.Contains((int)x.category4id) : true) && (israyon ? x.categoryid != null && distrayons.Contains((int)x.categoryid) : true)
                     && (isfamille ? distfamilleid.Contains(x.familleid) : true) && (issousfamille ? distsousfamilleid.Contains(x.sousfamilleid) : true))
                 .ToList()
@@ -370,7 +370,7 @@ namespace Galvalia.ViewModels
 
                 var detf = mycontext.statdetfblviews.AsNoTracking().Where(x => true && x.typeproduitid == 1 && (datedebut != null ? x.datedocument >= vdatedeb : true) && (datefin != null ? x.datedocument <= vdatefin : true) &&
                 (issite  ? distsiteid.Contains((int)x.siteid) : true) &&
-                 (isfournisseur ? x.fournisseurid == Myfournisseurid : true) &&
+                 (isfournisseur ? x.fournisseurid == ffournisseurid : true) &&
                  (issaison ? x.category4id != null && distsaisons.Contains((int)x.category4id) : true) && (israyon ? x.categoryid != null && distrayons.Contains((int)x.categoryid) : true)
                     && (isfamille ? distfamilleid.Contains(x.familleid) : true) && (issousfamille ? distsousfamilleid.Contains(x.sousfamilleid) : true))
                 .ToList()
@@ -382,7 +382,7 @@ namespace Galvalia.ViewModels
                 });
                 var detret = mycontext.statdetfbrviews.AsNoTracking().Where(x => true && x.typeproduitid == 1 && (datedebut != null ? x.datedocument >= vdatedeb : true) && (datefin != null ? x.datedocument <= vdatefin : true) &&
                 (issite  ? distsiteid.Contains((int)x.siteid) : true) &&
-                (isfournisseur ? x.fournisseurid == Myfournisseurid : true) &&
+                (isfournisseur ? x.fournisseurid == ffournisseurid : true) &&
                  (issaison ? x.category4id != null && distsaisons.Contains((int)x.category4id) : true) && (israyon ? x.categoryid != null && distrayons.Contains((int)x.categoryid) : true)
                     && (isfamille ? distfamilleid.Contains(x.familleid) : true) && (issousfamille ? distsousfamilleid.Contains(x.sousfamilleid) :true) ).ToList()
                 .GroupBy(x => x.produit2id)
@@ -1657,7 +1657,7 @@ namespace Galvalia.ViewModels
                         {
                             
                                 List<long> prodddid = new List<long>();
-                                var prodids = mycontext.produitsviews.AsNoTracking().Where(x => (isfournisseur ? x.fournisseurid == Myfournisseurid : true) &&
+                                var prodids = mycontext.produitsviews.AsNoTracking().Where(x => (isfournisseur ? x.fournisseurid == ffournisseurid : true) &&
                                  (distcategory4id != null ? x.category4id != null && distcategory4id.Contains((int)x.category4id) : true) && (distcategoryid != null ? x.categoryid != null && distcategoryid.Contains((int)x.categoryid) : true)
                                    && (distfamilleid != null ? distfamilleid.Contains(x.familleid) : true) && (distsousfamilleid != null ? distsousfamilleid.Contains(x.sousfamilleid) : true)
                                     ).ToList();
@@ -1693,7 +1693,7 @@ namespace Galvalia.ViewModels
                         if (mydbinit.modetransformation > 0 & ISSTOCK)
                         {
                            
-                                var prodids = mycontext.produitsviews.AsNoTracking().Where(x => (isfournisseur ? x.fournisseurid == Myfournisseurid : true) &&
+                                var prodids = mycontext.produitsviews.AsNoTracking().Where(x => (isfournisseur ? x.fournisseurid == ffournisseurid : true) &&
                                 (distcategory4id != null ? x.category4id != null && distcategory4id.Contains((int)x.category4id) : true) && (distcategoryid != null ? x.categoryid != null && distcategoryid.Contains((int)x.categoryid) : true)
                                 && (distfamilleid != null ? distfamilleid.Contains(x.familleid) : true) && (distsousfamilleid != null ? distsousfamilleid.Contains(x.sousfamilleid) : true)).ToList();
                                 // Unlike standard mode, prodddid is always the full filtered
