@@ -1739,6 +1739,9 @@ CREATE TABLE echantillons (
     fournisseurid bigint,
     fabriquantid integer,
     confirme boolean NOT NULL,
+    -- Not mapped: the Formules Essais confirmation (nomenclatureessaiViewModel Confirme) and the trial
+    -- sheet's (fichesuiveuseversionViewModel Confirme) set it by name to the product made from the sample.
+    produitid bigint,
     CONSTRAINT "PK_echantillons" PRIMARY KEY (echantillonid),
     CONSTRAINT "FK_echantillons_fabriquants_fabriquantid" FOREIGN KEY (fabriquantid) REFERENCES fabriquants (fabriquantid),
     CONSTRAINT "FK_echantillons_fournisseurs_fournisseurid" FOREIGN KEY (fournisseurid) REFERENCES fournisseurs (fournisseurid)
