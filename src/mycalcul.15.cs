@@ -410,12 +410,10 @@ System.Collections.ObjectModel.ObservableCollection<Galvalia.Model.cfacture> pro
                             {
                                 // Every invoice in the batch gets the same timestamp, taken once
                                 // before the loop, so all rows printed together share one print
-                                // date. The date is passed as the string from
-                                // DateTime.Now.ToString(), so its stored form follows the current
-                                // culture's date format. Values go in through ExecuteSqlRaw's
+                                // date. Values go in through ExecuteSqlRaw's
                                 // {0}/{1} placeholders, which become parameters rather than being
                                 // spliced into the SQL text.
-                                context.Database.ExecuteSqlRaw("update cfactures set dateimpression={0} where cfactureid={1}", mydate.ToString(), cfacture.cfactureid);
+                                context.Database.ExecuteSqlRaw("update cfactures set dateimpression={0} where cfactureid={1}", mydate, cfacture.cfactureid);
                             }
 
                             context.Database.CommitTransaction();
