@@ -49,6 +49,10 @@ INSERT INTO taxefamilles (taxefamillelibelle, dcachat, dcvente, fodecachat, fode
 VALUES ('TVA 0', 0, 0, 0, 0, 0, 0, false);
 -- new products take typeproduitid 1 (mydbinit.typeproduitid defaults to 1)
 INSERT INTO typeproduits (typeproduitlibelle) VALUES ('Article');
+-- the production and essai confirmations create their products with typeproduitid 3 (PF)
+-- (nomenclatureessaiViewModel.cs:304, fichesuiveuseversionviewmodel.cs:391)
+INSERT INTO typeproduits (typeproduitid, typeproduitlibelle) VALUES (3, 'Produit fini');
+SELECT setval(pg_get_serial_sequence('typeproduits', 'typeproduitid'), 3);
 
 INSERT INTO defaultconfigs (paramintname, paramintvalue, paramlongvalue, typeid, paramboolvalue) VALUES
     ('groupeid', (SELECT min(groupeid) FROM groupes), 0, 0, false),
