@@ -13,6 +13,7 @@ namespace Galvalia.Model
         {
             bonentreedate = DateTime.Now;
             datecreation = DateTime.Now;
+            siteid=mydbinit.mysite.siteid;
         }
         /// <summary>
         /// Next received-slip number for the year: one past the highest number dated in that year.

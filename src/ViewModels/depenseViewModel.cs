@@ -611,12 +611,20 @@ namespace Galvalia.ViewModels
                         {
                             if (Anciendepense != null)
                             {
+                                // The fields still hold the previous expense's values; cleared, each
+                                // setter below writes its copy to the new entity.
+                                mymodeid = myagencebid = _Mystatus0id = myfamilledepenseid = 0;
+                                _Myecheance = _Mydate = default(DateTime);
                                 Mymodeid = Anciendepense.modereglementid;
                                 Myagencebid = Anciendepense.agencebid;
                                 Mystatus0id = Anciendepense.statusreglementid;
                                 Myfamilledepenseid = Anciendepense.familledepenseid;
                                 Myecheance = Anciendepense.echeance;
                                 Mydate = Anciendepense.date;
+                                Mymontant = 0;
+                                Myclientid = 0L;
+                                Myemployeeid = 0;
+                                Mychequeid = null;
                                 // Calls the base method directly, skipping this class's override,
                                 // so the values just copied are not overwritten from the new
                                 // entity.
