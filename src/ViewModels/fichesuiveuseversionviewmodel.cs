@@ -380,8 +380,10 @@ namespace Galvalia.ViewModels
                            
                                 var transaction = context.Database.BeginTransaction();
 
-                           // A new product code is generated for each product created. Each new
-                           // product is then read back by that code to get its generated id.
+                           // A product code is generated for each product created, from codes this
+                           // transaction's inserts don't reach yet, so a sample's product can share
+                           // the sheet product's code. Each new product is read back as the newest
+                           // row with its code to get its generated id.
                            var NewCode = produit.Getcode(mycontext.produits, "", 0, 0, "", "", 0, "", 0, "");
 
                                 context.produits.Add(new produit
@@ -445,7 +447,7 @@ namespace Galvalia.ViewModels
 
                                     });
                                     context.SaveChanges();
-                                    produit mypp = context.produits.Where(x => x.produitcode == NewCodeprod).FirstOrDefault();
+                                    produit mypp = context.produits.Where(x => x.produitcode == NewCodeprod).OrderByDescending(x => x.produitid).FirstOrDefault();
                                     if (mypp == null)
                                     {
                                         context.Database.RollbackTransaction();

@@ -334,8 +334,9 @@ namespace Galvalia.ViewModels {
                         foreach (nomenclatureessaidet item in lstdet) {
                             if(item.echantillonid != null) {
                                 echantillon myechan = lstechantillons.Where(x => x.echantillonid == item.echantillonid).FirstOrDefault();
-                                // Sample products are written with the code myprod and read back
-                                // by that same code; azz is computed but not stored.
+                                // Sample products are written with the code myprod, which the essai's
+                                // product already has, so the newest row with that code is read back;
+                                // azz is computed but not stored.
                                 string azz = produit.Getcode(mycontext.produits, "", 0, 0, "", "", 0, "", 0,"");
                                 db.produits.Add(new produit() {
                                     produitlibelle = myechan.libelle,
@@ -347,7 +348,7 @@ namespace Galvalia.ViewModels {
                                 });
                                 db.SaveChanges();
 
-                                produit mypp = db.produits.Where(x => x.produitcode == myprod).FirstOrDefault();
+                                produit mypp = db.produits.Where(x => x.produitcode == myprod).OrderByDescending(x => x.produitid).FirstOrDefault();
                                 if (mypp == null) {
                                     db.Database.RollbackTransaction();
                                     return;
