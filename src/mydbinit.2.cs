@@ -544,6 +544,11 @@ namespace Galvalia
                     return a;
                 }).ToList());
 
+                // The payment panes read the profile's two flags, so they take the joined grant:
+                // edits are refused when sales (100009) or purchase (100010) payment edits are blocked.
+                uudroit.notupdatereglement = currenttypedroits.Any(x => (x.typedroitid == 100009 || x.typedroitid == 100010) && x.bloque);
+                uudroit.notdeletereglement = currenttypedroits.Any(x => x.typedroitid == 100007 && x.bloque);
+
 
                 // on clone
                 var lesclones = new ObservableCollection<Galvalia.Model.typedroit>(currenttypedroits.Select(objEntity => (Galvalia.Model.typedroit)objEntity.Clone()).ToList());

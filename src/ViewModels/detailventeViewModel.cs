@@ -323,9 +323,8 @@ namespace Galvalia.ViewModels
                 ShowProductsPanel = false;
                 base.RaisePropertyChanged("ShowProductsPanel");
                 this.RaisePropertyChanged("Showbonification");
-                // The right is inverted: Showinfoachat is true when
-                // verifdroitbyname("showinfoachat") returns false.
-                Showinfoachat = !mydbinit.verifdroitbyname("showinfoachat");
+                // Showinfoachat is true when the user holds the "showinfoachat" right.
+                Showinfoachat = mydbinit.verifdroitbyname("showinfoachat");
                 this.RaisePropertyChanged("Showinfoachat");
                 Showjournalinit = true;
                 // The second price column shows only when modestockdn is exactly 1.

@@ -54,7 +54,7 @@ namespace Galvalia.ViewModels
             // The user's rights decide the initial grouping mode, read in OnLoaded, and how many
             // days back the list starts.
             Myafficheid = mydbinit.CurrentUser.userdroit.modefactureid;
-            Myreculid = mydbinit.CurrentUser.userdroit.reculventeid;
+            Myreculid = mydbinit.CurrentUser.userdroit.reculachatid;
           
             // A positive day count starts the list that many days before now; for example, 30
             // starts it 30 days ago. Zero or less starts it on January 1 of the current year.

@@ -55,7 +55,7 @@ public class fretenueCollectionViewModel : CollectionViewModel<
             // A positive look-back count opens the screen on that many days before today, for
             // example 30 gives today minus 30 days; zero or less starts on 1 January of the
             // current year.
-            Myreculid = mydbinit.CurrentUser.userdroit.reculventeid;
+            Myreculid = mydbinit.CurrentUser.userdroit.reculachatid;
             if (Myreculid > 0) {
                 datedebut = DateTime.Now.AddDays(-Myreculid);
                 this.RaisePropertyChanged(x => x.datedebut);
