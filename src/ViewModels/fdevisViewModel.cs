@@ -518,7 +518,7 @@ namespace Galvalia.ViewModels
                 long fcommandeid = 0;
                 // The order number is taken from the current year, not from the request's date,
                 // and is read before the transaction starts.
-                long mynumero = ccommande.Getnumber(mycontext.ccommandes.AsNoTracking(), DateTime.Now.Year, null, 0);
+                long mynumero = fcommande.Getnumber(mycontext.fcommandes.AsNoTracking(), DateTime.Now.Year);
                 IQueryable<detfdevis> myCCdetail;
                 // The line query is deferred. It runs on the view model's context when the foreach
                 // enumerates it, while inserts go through a separate context.

@@ -286,7 +286,7 @@ namespace Galvalia.ViewModels
                     try
                     {
                         contextTransaction.Database.BeginTransaction();
-                        contextTransaction.Database.ExecuteSqlRaw("update fbls set transfere=true where fblid={0}", Selectedbl.fblid);
+                        foreach (var fblid in distcbl) contextTransaction.Database.ExecuteSqlRaw("update fbls set transfere=true where fblid={0}", fblid);
                         // detfactures is a query on the reading context, so it runs again here,
                         // outside the transaction.
                         foreach (var item in detfactures)
