@@ -5170,7 +5170,7 @@ CREATE TABLE fichesuiveuses (
     CONSTRAINT "FK_fichesuiveuses_ccommandes_ccommandeid" FOREIGN KEY (ccommandeid) REFERENCES ccommandes (ccommandeid),
     CONSTRAINT "FK_fichesuiveuses_clients_clientid" FOREIGN KEY (clientid) REFERENCES clients (clientid),
     CONSTRAINT "FK_fichesuiveuses_detccs_detccid" FOREIGN KEY (detccid) REFERENCES detccs (detccid),
-    CONSTRAINT "FK_fichesuiveuses_detplanningprods_detplanningprodid" FOREIGN KEY (detplanningprodid) REFERENCES detplanningprods (detplanningprodid),
+    CONSTRAINT "FK_fichesuiveuses_detplanningprods_detplanningprodid" FOREIGN KEY (detplanningprodid) REFERENCES detplanningprods (detplanningprodid) ON DELETE SET NULL,
     CONSTRAINT "FK_fichesuiveuses_etatfichesuiveuses_etatfichesuiveuseid" FOREIGN KEY (etatfichesuiveuseid) REFERENCES etatfichesuiveuses (etatfichesuiveuseid) ON DELETE CASCADE,
     CONSTRAINT "FK_fichesuiveuses_nomenclatures_nomenclatureid" FOREIGN KEY (nomenclatureid) REFERENCES nomenclatures (nomenclatureid),
     CONSTRAINT "FK_fichesuiveuses_pcommandes_pcommandeid" FOREIGN KEY (pcommandeid) REFERENCES pcommandes (pcommandeid),

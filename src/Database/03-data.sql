@@ -50,9 +50,10 @@ VALUES ('TVA 0', 0, 0, 0, 0, 0, 0, false);
 -- new products take typeproduitid 1 (mydbinit.typeproduitid defaults to 1)
 INSERT INTO typeproduits (typeproduitlibelle) VALUES ('Article');
 -- the production and essai confirmations create their products with typeproduitid 3 (PF)
--- (nomenclatureessaiViewModel.cs:304, fichesuiveuseversionviewmodel.cs:391)
-INSERT INTO typeproduits (typeproduitid, typeproduitlibelle) VALUES (3, 'Produit fini');
-SELECT setval(pg_get_serial_sequence('typeproduits', 'typeproduitid'), 3);
+-- (nomenclatureessaiViewModel.cs:304, fichesuiveuseversionviewmodel.cs:391); a stocktake import creates an unknown
+-- code's product with 4 (inventaireViewModel.5.cs:155)
+INSERT INTO typeproduits (typeproduitid, typeproduitlibelle) VALUES (3, 'Produit fini'), (4, 'Article importé');
+SELECT setval(pg_get_serial_sequence('typeproduits', 'typeproduitid'), 4);
 
 INSERT INTO defaultconfigs (paramintname, paramintvalue, paramlongvalue, typeid, paramboolvalue) VALUES
     ('groupeid', (SELECT min(groupeid) FROM groupes), 0, 0, false),
@@ -205,14 +206,25 @@ VALUES (0, '4110001', 'Passager', 0, 0, 0, 0, 0, 0, false, false, false, 100, CU
 -- report layouts: every print loads its layout by name from masterreports (mycalcul.28.cs ShowReport; a missing
 -- name prints nothing). The document defaults of mydbinit.8.cs (mycalcul.mynameetat*, reports of type 1 as
 -- configdefaultViewModel.cs:382 lists them) and the till's ticket and closing (mydbinit.4.cs DefaultTicket,
--- DefaultTicketCloture), each an empty one-page layout for the report engine
-INSERT INTO reporttypes (reporttypeid, libelle) VALUES (1, 'Document');
+-- DefaultTicketCloture), each an empty one-page layout for the report engine; type 4 for the barcode label models
+-- that the label windows list (barcodesearch.xaml.cs:111), made on the Master Report screen
+INSERT INTO reporttypes (reporttypeid, libelle) VALUES (1, 'Document'), (4, 'Code à barre');
 INSERT INTO masterreports (libelle, reporttypeid, arriereplan, texteformat)
 SELECT n, 1, false, '<?xml version="1.0" encoding="utf-8"?><Report><ReportPage Name="Page1"/></Report>'
 FROM unnest(ARRAY['cfacture_entete', 'cbl_entete', 'cblsansprix_entete', 'ccommande_entete', 'cdevis_entete',
                   'cavoir_entete', 'cbr_entete', 'cticket_entete', 'fcommande_entete', 'fbl_entete', 'ffacture_entete',
                   'fdevis_entete', 'favoir_entete', 'fbr_entete', 'bonsortie_entete', 'modelticket1', 'journalcaisse']) AS n;
-SELECT setval(pg_get_serial_sequence('reporttypes', 'reporttypeid'), 1);
+SELECT setval(pg_get_serial_sequence('reporttypes', 'reporttypeid'), 4);
+
+-- a new task takes type 1 and status 1 (Model/tache.cs:18-19, looked up by tacheview.xaml.cs Valider)
+INSERT INTO typetaches (typetacheid, libelle, ordre) VALUES (1, 'Général', 1);
+SELECT setval(pg_get_serial_sequence('typetaches', 'typetacheid'), 1);
+INSERT INTO statustaches (statustacheid, libelle, ordre) VALUES (1, 'A faire', 1);
+SELECT setval(pg_get_serial_sequence('statustaches', 'statustacheid'), 1);
+
+-- a new work post takes type 1 (postechargeView.xaml.cs:34)
+INSERT INTO typepostecharges (typepostechargeid, libelle) VALUES (1, 'Machine');
+SELECT setval(pg_get_serial_sequence('typepostecharges', 'typepostechargeid'), 1);
 
 -- move each identity past the explicit ids above
 SELECT setval(pg_get_serial_sequence('etatbls', 'etatblid'), (SELECT max(etatblid) FROM etatbls));

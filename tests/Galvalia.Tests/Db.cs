@@ -82,7 +82,7 @@ static class Db
                 row[r.GetString(0)] = r.GetString(1) switch
                 {
                     "integer" => 0, "bigint" => 0L, "smallint" => (short)0, "numeric" => 0m, "double precision" => 0d, "real" => 0f,
-                    "boolean" => false, "text" => "",
+                    "boolean" => false, "text" => "", "interval" => TimeSpan.Zero,
                     var d when d.StartsWith("timestamp") => DateTime.Now,
                     var d => throw new InvalidOperationException($"{table}: no test value for a required {d} column"),
                 };

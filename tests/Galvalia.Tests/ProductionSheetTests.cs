@@ -113,6 +113,27 @@ public class ProductionSheetTests
     }
 
     /// <summary>
+    /// Planning journalier's Supprimer (planningprodCollectionViewModel.Delete) on an open plan whose
+    /// line launched a sheet: EF's delete of the plan takes its lines and keeps the sheet, unlinked.
+    /// </summary>
+    [Fact]
+    public void DeletingAPlanKeepsItsLinesSheetUnlinked()
+    {
+        using var db = Db.Open();
+        if (db == null) return;
+        var (output, site) = db.Parents();
+        var plan = db.Insert("planningprods", new());
+        var order = db.Insert("ccommandes", new() { ["clientid"] = db.Client(), ["siteid"] = site, ["modepieceid"] = 1, ["etatcommandeid"] = 1 });
+        var line = db.Insert("detccs", new() { ["ccommandeid"] = order, ["produitid"] = output, ["siteid"] = site, ["taxefamilleid"] = db.Min("taxefamilles") });
+        var sheet = Sheet(db, output, site);
+        db.Execute("update fichesuiveuses set detplanningprodid=@p0 where fichesuiveuseid=@p1",
+            db.Insert("detplanningprods", new() { ["planningprodid"] = plan, ["detccid"] = line }), sheet);
+
+        db.Execute("DELETE FROM planningprods WHERE planningprodid = @p0", plan);
+        Assert.Equal(new[] { 1m, 0m }, db.Row("select count(*), count(detplanningprodid) from fichesuiveuses where fichesuiveuseid = @p0", sheet));
+    }
+
+    /// <summary>
     /// A trial sheet's stock confirmation (fichesuiveuseversiondetViewModel.Confirmerlot) stores the
     /// flag on the sheet and its lines, and cancelling it (Annulerconfirmation) clears them: the
     /// statements also name the lines' confirme and the lot rows' table, which the model does not map.
