@@ -114,7 +114,7 @@ namespace Galvalia.Views
                                 // The price carried on the picked line is discarded, so every
                                 // amount below is worked from ht_vente.
                                 if (MyTypedocument == "bontransfert") {det.ht = prods.ht_vente;  }
-                                decimal totht, tva, taxe1, taxe2,ttc,totttc, totalhtnet, htachat, ttcachat;
+                                decimal totht, tva, taxe1, taxe2,ttc,totttc, totalhtnet, totalttc, htachat, ttcachat;
                                 // Line net before tax, with remise as a percentage off the unit
                                 // price. Example: qte 2, ht 100, remise 10 gives 2 × 100 × 0.9 =
                                 // 180.
@@ -134,6 +134,8 @@ namespace Galvalia.Views
                                 // while the discounted amount totht goes to totalhtnet. Example: 2
                                 // × 100 = 200.
                                 totalhtnet =  det.qte * det.ht;
+                                // Gross line amount before discount with all taxes. Example: 200 × 1.01 × 1.19 = 240.38.
+                                totalttc = totalhtnet * (1 + (det.taxe1 + det.taxe2) / 100) * (1 + (det.tva / 100));
                                 // Discounted line total including all taxes, with the same
                                 // stacking as the VAT amount. Example: 180 × 1.01 × 1.19 =
                                 // 216.342.

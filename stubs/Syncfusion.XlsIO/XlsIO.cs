@@ -229,7 +229,7 @@ namespace Syncfusion.XlsIO
         internal static XLWorkbook Read(Stream stream, bool csv, System.Text.Encoding encoding = null)
         {
             var xl = new XLWorkbook();
-            var config = new ExcelDataReader.ExcelReaderConfiguration { FallbackEncoding = encoding ?? System.Text.Encoding.UTF8 };
+            var config = new ExcelDataReader.ExcelReaderConfiguration { FallbackEncoding = encoding ?? System.Text.Encoding.UTF8, AutodetectSeparators = new[] { ',' } };
             using (var reader = csv
                 ? ExcelDataReader.ExcelReaderFactory.CreateCsvReader(stream, config)
                 : ExcelDataReader.ExcelReaderFactory.CreateBinaryReader(stream))
