@@ -98,13 +98,13 @@ namespace Galvalia
                 cmdprodobligatoire = Getrowconfigvalue("cmdprodobligatoire", 2, false);
                 modeformatlotprod = Getrowconfigvalue("modeformatlotprod", 1, 0);
                 isproductionmelange = listdefaultconfig.Where(x => x.paramstringname == "isproductionmelange")?.FirstOrDefault()?.paramboolvalue ?? false;
-                Isbalance = Getrowconfigvalue("isbalance", 2, false);
-                Formatticketbalance = Getrowconfigvalue("formatticketbalance", 1, 20);
-                Exporter_Formatticketbalance = Getrowconfigvalue("exporterformatticketbalance", 2, false);
+                Isbalance = iscaisse ? Isbalance : Getrowconfigvalue("isbalance", 2, false);
+                Formatticketbalance = iscaisse ? Formatticketbalance : Getrowconfigvalue("formatticketbalance", 1, 20);
+                Exporter_Formatticketbalance = iscaisse ? Exporter_Formatticketbalance : Getrowconfigvalue("exporterformatticketbalance", 2, false);
                 // Calls without a kind or default only pass the setting name. Whatever comes back
                 // when the row is missing is decided inside Getrowconfigvalue.
-                cheminbalance = Getrowconfigvalue("cheminbalance");
-                cheminimportbalance = Getrowconfigvalue("cheminimportbalance");
+                cheminbalance = iscaisse ? cheminbalance : Getrowconfigvalue("cheminbalance");
+                cheminimportbalance = iscaisse ? cheminimportbalance : Getrowconfigvalue("cheminimportbalance");
                 isbaseimport = Getrowconfigvalue("isbaseimport", 2, false);
                 // The import connection settings are read only on the first base. When
                 // issecondbase is true, ipimport, portimport and baseimport keep whatever values
