@@ -99,4 +99,19 @@ public class SettingsTests
         mydbinit.mydefaultconfigs = null;
         Assert.Null(mydbinit.Getrowconfig("nbjours"));
     }
+
+    [Fact]
+    public void TillScaleSettings_AsLoadedFromTheTillsConfiguration_StayInForceAfterLogin()
+    {
+        // a till station: initparamscaisse has loaded them, then the login runs initetatname
+        mydbinit.iscaisse = true;
+        mydbinit.Isbalance = true;
+        mydbinit.Formatticketbalance = 13;
+        mydbinit.cheminimportbalance = "C:/balance/import";
+        mydbinit.mydefaultconfigs = new List<defaultconfig>();   // nothing writes them there
+
+        mydbinit.initetatname();
+
+        Assert.Equal((true, 13, "C:/balance/import"), (mydbinit.Isbalance, mydbinit.Formatticketbalance, mydbinit.cheminimportbalance));
+    }
 }
