@@ -234,7 +234,7 @@ public partial class bontransfertCollectionView : UserControl
 
                         PrintbarcodedirectView barcordirectvw = new PrintbarcodedirectView(mymasterredport
                             , Myimprimante, mybarcode, pp.bontransfertnumero
-                           , mysitee, mysitef, pp.bontransfertid);
+                           , mysitee, mysitef, pp.bontransfertid, 0);
                         barcordirectvw.Show();
                         // This blocks the UI thread for one second between windows. Nothing in
                         // this method is awaited, so the whole loop runs synchronously.
