@@ -834,7 +834,7 @@ namespace Galvalia.Views
                                         {
                                             clientid = Myclientid,
                                             creglementid = Myentity.creglementid,
-                                            documentid = item15.cblid,
+                                            documentid = item15.cavoirid,
                                             montant = restpaye,
                                             typeid = 5,
                                             statusreglementid = Mystatus0id
@@ -899,7 +899,7 @@ namespace Galvalia.Views
                                         {
                                             clientid = Myclientid,
                                             creglementid = Myentity.creglementid,
-                                            documentid = item17.cblid,
+                                            documentid = item17.cbrid,
                                             montant = restpaye,
                                             typeid = 6,
                                             statusreglementid = Mystatus0id
