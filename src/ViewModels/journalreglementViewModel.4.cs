@@ -71,7 +71,7 @@ namespace Galvalia.ViewModels
 
         /// <summary>
         /// Fills ViewDocumentInfo with the documents of the type in SelectedTypeDoc. cltid filters
-        /// the customer types (1 to 4 and 9) and frsid filters the supplier types (5 to 8). Each id
+        /// the customer types (1 to 4 and 9) and frsid filters the supplier types (5 to 7). Each id
         /// is ignored by the types that don't use it. A value of 0, or anything not above 0, means
         /// no filter on that party, so the default call lists every customer or supplier. Only
         /// documents with totalqte above 0 are listed, so documents with a zero or negative
@@ -97,9 +97,10 @@ namespace Galvalia.ViewModels
                         // below, so the per-row Add notifications go to a collection nothing is
                         // bound to yet. An id matched by no case leaves this collection empty.
                         ViewDocumentInfo = new ObservableCollection<MyDocumentInfo>();
-                        // The cases map SelectedTypeDoc.id to a table: 1 to 4 are sales invoices,
-                        // delivery notes, quotes and orders; 5 to 8 are the same for purchases; 9
-                        // is transfer delivery notes. Every case follows the same four-way pattern
+                        // The cases map SelectedTypeDoc.id to a table as the type combo numbers
+                        // them: 1 to 4 are sales invoices, tickets, delivery notes and orders; 5 to
+                        // 7 are purchase invoices, reception notes and orders; 9 is transfer
+                        // delivery notes. Every case follows the same four-way pattern
                         // on datedebut and datefin, so a change to the filter must be repeated in
                         // all of them.
                         switch (SelectedTypeDoc.id)
@@ -152,9 +153,44 @@ namespace Galvalia.ViewModels
                                 }
                                 break;
 
-                            //bon livraison de vente
+                            //tickets de vente
 
                             case 2:
+                                ShowClient = true;
+                                if (datedebut != null && datefin != null)
+                                {
+                                    foreach (var ticket in mycontext.ctickets.Where(m => m.totalqte > 0 && (cltid > 0 ? m.clientid == cltid : true) && m.cticketdate.Date >= Convert.ToDateTime(datedebut).Date && m.cticketdate.Date <= Convert.ToDateTime(datefin).Date))
+                                    {
+                                        ViewDocumentInfo.Add(new MyDocumentInfo { id = ticket.cticketid, numero = ticket.cticketnumero, date = ticket.cticketdate, totalht = ticket.totalnetht, totalttc = ticket.totalttc });
+                                    }
+                                }
+                                else if (datedebut != null)
+                                {
+                                    foreach (var ticket in mycontext.ctickets.Where(m => m.totalqte > 0 && (cltid > 0 ? m.clientid == cltid : true) && m.cticketdate.Date >= Convert.ToDateTime(datedebut).Date))
+                                    {
+                                        ViewDocumentInfo.Add(new MyDocumentInfo { id = ticket.cticketid, numero = ticket.cticketnumero, date = ticket.cticketdate, totalht = ticket.totalnetht, totalttc = ticket.totalttc });
+                                    }
+                                }
+                                else if (datefin != null)
+                                {
+                                    foreach (var ticket in mycontext.ctickets.Where(m => m.totalqte > 0 && (cltid > 0 ? m.clientid == cltid : true) && m.cticketdate.Date <= Convert.ToDateTime(datefin).Date))
+                                    {
+                                        ViewDocumentInfo.Add(new MyDocumentInfo { id = ticket.cticketid, numero = ticket.cticketnumero, date = ticket.cticketdate, totalht = ticket.totalnetht, totalttc = ticket.totalttc });
+                                    }
+                                }
+                                else
+                                {
+                                    foreach (var ticket in mycontext.ctickets.Where(m => m.totalqte > 0))
+                                    {
+                                        ViewDocumentInfo.Add(new MyDocumentInfo { id = ticket.cticketid, numero = ticket.cticketnumero, date = ticket.cticketdate, totalht = ticket.totalnetht, totalttc = ticket.totalttc });
+                                    }
+
+                                }
+                                break;
+
+                            //bon livraison de vente
+
+                            case 3:
                                 // Delivery notes show the customer column, like the other sales
                                 // types.
                                 ShowClient = true;
@@ -184,41 +220,6 @@ namespace Galvalia.ViewModels
                                     foreach (var bl in mycontext.cbls.Where(m => m.totalqte > 0))
                                     {
                                         ViewDocumentInfo.Add(new MyDocumentInfo { id = bl.cblid, numero = bl.cblnumero, date = bl.cbldate, totalht = bl.totalnetht, totalttc = bl.totalttc });
-                                    }
-
-                                }
-                                break;
-
-                            //bons   de devis de vente
-
-                            case 3:
-                                ShowClient = true;
-                                if (datedebut != null && datefin != null)
-                                {
-                                    foreach (var cdevis in mycontext.cdeviss.Where(m => m.totalqte > 0 && (cltid > 0 ? m.clientid == cltid : true) && m.cdevisdate.Date >= Convert.ToDateTime(datedebut).Date && m.cdevisdate.Date <= Convert.ToDateTime(datefin).Date))
-                                    {
-                                        ViewDocumentInfo.Add(new MyDocumentInfo { id = cdevis.cdevisid, numero = cdevis.cdevisnumero, date = cdevis.cdevisdate, totalht = cdevis.totalnetht, totalttc = cdevis.totalttc });
-                                    }
-                                }
-                                else if (datedebut != null)
-                                {
-                                    foreach (var cdevis in mycontext.cdeviss.Where(m => m.totalqte > 0 && (cltid > 0 ? m.clientid == cltid : true) && m.cdevisdate.Date >= Convert.ToDateTime(datedebut).Date))
-                                    {
-                                        ViewDocumentInfo.Add(new MyDocumentInfo { id = cdevis.cdevisid, numero = cdevis.cdevisnumero, date = cdevis.cdevisdate, totalht = cdevis.totalnetht, totalttc = cdevis.totalttc });
-                                    }
-                                }
-                                else if (datefin != null)
-                                {
-                                    foreach (var cdevis in mycontext.cdeviss.Where(m => m.totalqte > 0 && (cltid > 0 ? m.clientid == cltid : true) && m.cdevisdate.Date <= Convert.ToDateTime(datefin).Date))
-                                    {
-                                        ViewDocumentInfo.Add(new MyDocumentInfo { id = cdevis.cdevisid, numero = cdevis.cdevisnumero, date = cdevis.cdevisdate, totalht = cdevis.totalnetht, totalttc = cdevis.totalttc });
-                                    }
-                                }
-                                else
-                                {
-                                    foreach (var cdevis in mycontext.cdeviss.Where(m =>  m.totalqte > 0))
-                                    {
-                                        ViewDocumentInfo.Add(new MyDocumentInfo { id = cdevis.cdevisid, numero = cdevis.cdevisnumero, date = cdevis.cdevisdate, totalht = cdevis.totalnetht, totalttc = cdevis.totalttc });
                                     }
 
                                 }
@@ -338,44 +339,9 @@ namespace Galvalia.ViewModels
                                 }
                                 break;
 
-                            //bons de devis d'achat
-
-                            case 7:
-
-                                if (datedebut != null && datefin != null)
-                                {
-                                    foreach (var frdevis in mycontext.fdeviss.Where(m =>m.totalqte > 0 && (frsid > 0 ? m.fournisseurid == frsid : true) && m.fdevisdate.Date >= Convert.ToDateTime(datedebut).Date && m.fdevisdate.Date <= Convert.ToDateTime(datefin).Date))
-                                    {
-                                        ViewDocumentInfo.Add(new MyDocumentInfo { id = frdevis.fdevisid, numero = frdevis.fdevisnumero, date = frdevis.fdevisdate, totalht = frdevis.totalnetht, totalttc = frdevis.totalttc });
-                                    }
-                                }
-                                else if (datedebut != null)
-                                {
-                                    foreach (var frdevis in mycontext.fdeviss.Where(m =>m.totalqte > 0 && (frsid > 0 ? m.fournisseurid == frsid : true) && m.fdevisdate.Date >= Convert.ToDateTime(datedebut).Date))
-                                    {
-                                        ViewDocumentInfo.Add(new MyDocumentInfo { id = frdevis.fdevisid, numero = frdevis.fdevisnumero, date = frdevis.fdevisdate, totalht = frdevis.totalnetht, totalttc = frdevis.totalttc });
-                                    }
-                                }
-                                else if (datefin != null)
-                                {
-                                    foreach (var frdevis in mycontext.fdeviss.Where(m =>m.totalqte > 0 && (frsid > 0 ? m.fournisseurid == frsid : true) && m.fdevisdate.Date <= Convert.ToDateTime(datefin).Date))
-                                    {
-                                        ViewDocumentInfo.Add(new MyDocumentInfo { id = frdevis.fdevisid, numero = frdevis.fdevisnumero, date = frdevis.fdevisdate, totalht = frdevis.totalnetht, totalttc = frdevis.totalttc });
-                                    }
-                                }
-                                else
-                                {
-                                    foreach (var frdevis in mycontext.fdeviss.Where(m =>m.totalqte > 0 ))
-                                    {
-                                        ViewDocumentInfo.Add(new MyDocumentInfo { id = frdevis.fdevisid, numero = frdevis.fdevisnumero, date = frdevis.fdevisdate, totalht = frdevis.totalnetht, totalttc = frdevis.totalttc });
-                                    }
-
-                                }
-                                break;
-
                             //commandes  d  'achat
 
-                            case 8:
+                            case 7:
 
                                 if (datedebut != null && datefin != null)
                                 {
