@@ -113,7 +113,7 @@ namespace Galvalia.Views
             {
                 // Removes this screen's menu entry and then disposes the shared context, after
                 // which mycontext must not be reused.
-                DevAVDbViewModel.DefaultMenu.RemoveByid("journalcticketCollectionView");
+                DevAVDbViewModel.DefaultMenu.RemoveByid("cticketacompteView");
                 mycontext.Dispose();
             }
             catch (Exception)
