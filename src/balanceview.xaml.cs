@@ -790,7 +790,7 @@ namespace Galvalia
                     case "2":   //Changer echeance
                         if (selectedfreglements != null && selectedfreglements.Count > 0)
                         {
-                            var f = new editcreglementView(_modeedit: 2, _items: selectedfreglements, _description: desc, _modecltfrs: 1) { echeance = mycurecheance };
+                            var f = new editcreglementView(_modeedit: 1, _items: selectedfreglements, _description: desc, _modecltfrs: 1) { echeance = mycurecheance };
                             f.Closed += new EventHandler((s1, e1) => Cc_Closed(s1, e1));
                             mydbinit.Showwindow(f);
                         }
@@ -897,7 +897,7 @@ namespace Galvalia
                     case "2":   //Changer echeance
                         if (selectedcreglements != null && selectedcreglements.Count > 0)
                         {
-                            var f = new editcreglementView(_modeedit: 2, _items: selectedcreglements, _description: desc, _modecltfrs: 0) { echeance = mycurecheance };
+                            var f = new editcreglementView(_modeedit: 1, _items: selectedcreglements, _description: desc, _modecltfrs: 0) { echeance = mycurecheance };
                             f.Closed += new EventHandler((s1, e1) => Cc_Closed(s1, e1));
                             mydbinit.Showwindow(f);
                         }
