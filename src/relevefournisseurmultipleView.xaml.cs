@@ -410,10 +410,10 @@ namespace Galvalia
                                     }
                                     else if (ff.typeid == 6)
                                     {
-                                        var mybr = mycontext.cbrs.AsNoTracking().Where(x => x.cbrid == ff.documentid).FirstOrDefault();
+                                        var mybr = mycontext.fbrs.AsNoTracking().Where(x => x.fbrid == ff.documentid).FirstOrDefault();
                                         if (mybr != null)
                                         {
-                                            myvalue = myvalue + "  > BR " + mybr.cbrnumero + "  " + ff.montant.ToString("# ##0.000");
+                                            myvalue = myvalue + "  > BR " + mybr.fbrnumero + "  " + ff.montant.ToString("# ##0.000");
                                         }
                                     }
                                 }

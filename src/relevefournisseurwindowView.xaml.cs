@@ -347,9 +347,9 @@ namespace Galvalia
                                     else
                                  if (cd.typeid == 6)
                                     {
-                                        var ff = mycontext.cbrs.AsNoTracking().Where(x => x.cbrid == cd.documentid).FirstOrDefault();
+                                        var ff = mycontext.fbrs.AsNoTracking().Where(x => x.fbrid == cd.documentid).FirstOrDefault();
                                         if (ff != null)
-                                            ret += "  > BR " + ff.cbrnumero + "  " + cd.montant.ToString("# ##0.000");
+                                            ret += "  > BR " + ff.fbrnumero + "  " + cd.montant.ToString("# ##0.000");
                                     }
                                 }
                                 else
