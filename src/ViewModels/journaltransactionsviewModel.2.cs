@@ -177,14 +177,14 @@ namespace Galvalia.ViewModels
                                 break;
                             case "cavoirs":
                                 var cavo = mycontext.cavoirs.Where(x => x.cavoirid == Convert.ToInt64(keyid)).FirstOrDefault();
-                                string titlecavo = string.Format("Avoir Achat {0}", cavo.cavoirnumero);
+                                string titlecavo = string.Format("Avoir Vente {0}", cavo.cavoirnumero);
                                 cavoirViewModel cavoctx = cavoirViewModel.Create(null, paraminfopr, keyid);
                                 cavoctx.ParentViewModel = this;
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Views.cavoirView { DataContext = cavoctx }, titlecavo, titlecavo, null));
                                 break;
                             case "detcavoirs":
                                 var cavod = mycontext.cavoirs.Where(x => x.cavoirid == Convert.ToInt64(keyid)).FirstOrDefault();
-                                string titlecavod = string.Format("Avoir Achat {0}", cavod.cavoirnumero);
+                                string titlecavod = string.Format("Avoir Vente {0}", cavod.cavoirnumero);
                                 cavoirViewModel cavoctxd = cavoirViewModel.Create(null, paraminfopr, keyid);
                                 cavoctxd.ParentViewModel = this;
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Views.cavoirView { DataContext = cavoctxd }, titlecavod, titlecavod, null));
