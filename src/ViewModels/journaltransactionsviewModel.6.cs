@@ -150,10 +150,7 @@ namespace Galvalia.ViewModels
                         colvisible = getcolvisible("ccommandeCollectionView");
                         break;
                     case ("detccs"):
-                        // The key looked up here is "commandeid", while the parent is matched on
-                        // ccommandeid. The key has to match the column name as it is stored in the
-                        // logged items.
-                        if (action == "I") id = Convert.ToInt64(newolditems.Find(x => x.key == "commandeid").newdata); else id = Convert.ToInt64(newolditems.Find(x => x.key == "commandeid").olddata);
+                        if (action == "I") id = Convert.ToInt64(newolditems.Find(x => x.key == "ccommandeid").newdata); else id = Convert.ToInt64(newolditems.Find(x => x.key == "ccommandeid").olddata);
                         var ccs = mycontext.ccommandes.Where(x => x.ccommandeid == id).FirstOrDefault();
                         if (ccs != null) refdesc = ccs.ccommandenumero.ToString();
                         actionname = actionnamediplay + "detail client commande N° " + refdesc;

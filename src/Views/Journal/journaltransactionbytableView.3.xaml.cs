@@ -290,13 +290,11 @@ namespace Galvalia.Views.Journal
                     case "detccs":
                         if (action == "I")
                         {
-                            // This key is "commandeid", not "ccommandeid". It must match the
-                            // column name as it is recorded in the journal for this detail table.
-                            ref1 = Convert.ToInt64(newolditems.Find(x => x.key == "commandeid").newdata);
+                            ref1 = Convert.ToInt64(newolditems.Find(x => x.key == "ccommandeid").newdata);
                         }
                         else
                         {
-                            ref1 = Convert.ToInt64(newolditems.Find(x => x.key == "commandeid").olddata);
+                            ref1 = Convert.ToInt64(newolditems.Find(x => x.key == "ccommandeid").olddata);
                         }
                         ccommande selcc = mycontext.ccommandes.Where(x => x.ccommandeid == ref1).FirstOrDefault();
                         if (selcc != null)
