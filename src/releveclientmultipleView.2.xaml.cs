@@ -170,7 +170,7 @@ namespace Galvalia
                                     if (ff.typeid == 3)
                                     {
                                         var item = mycontext.ccommandes.AsNoTracking().Where(x => x.ccommandeid == ff.documentid).FirstOrDefault();
-                                        if (item != null) ret = ret + "  > BC " + item.cblnumero + "  " + ff.montant.ToString("# ##0.000");
+                                        if (item != null) ret = ret + "  > BC " + item.ccommandenumero + "  " + ff.montant.ToString("# ##0.000");
                                     }
                                 }
                                 else
