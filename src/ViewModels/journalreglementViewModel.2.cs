@@ -149,7 +149,7 @@ namespace Galvalia.ViewModels
 
                             {
 
-                                var result = GetReglementInfo(i.ffactureid, i.ffacturenumero, true);
+                                var result = GetReglementInfo(i.ffactureid, i.ffacturenumero, false);
 
                                 // On supplier documents, clientid carries the supplier id, so the
                                 // same row type serves both sides.
@@ -170,7 +170,7 @@ namespace Galvalia.ViewModels
 
 
                                
-                                var result = GetReglementInfo(i.fblid, i.fblnumero, true);
+                                var result = GetReglementInfo(i.fblid, i.fblnumero, false);
 
                                 itemReglementInfo.Add(new MyDocumentReglementInfo { numero = i.fblnumero, clientid = i.fournisseurid, date = i.fbldate, raison = i.fournisseur.nom, restapaye = i.netapayer, totalht = i.totalnetht, totalttc = i.totalttc, MyDocumentReglementInfoid = i.fblid, DocReglementInfo = result });
 
@@ -186,7 +186,7 @@ namespace Galvalia.ViewModels
 
                             {
 
-                                var result = GetReglementInfo(i.fcommandeid, i.fcommandenumero, true);
+                                var result = GetReglementInfo(i.fcommandeid, i.fcommandenumero, false);
 
                                 itemReglementInfo.Add(new MyDocumentReglementInfo { numero = i.fcommandenumero, clientid = i.fournisseurid, date = i.fcommandedate, raison = i.fournisseur.nom, restapaye = i.netapayer, totalht = i.totalnetht, totalttc = i.totalttc, MyDocumentReglementInfoid = i.fcommandeid, DocReglementInfo = result });
 
