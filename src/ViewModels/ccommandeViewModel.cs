@@ -1257,8 +1257,8 @@ namespace Galvalia.ViewModels {
                                             ttc = ht + v1 + v2 + v;
                                             
                                             vv = dd.ht * (1 + t1 / 100 + t2 / 100) * (1 + tva / 100);
-                                            db.Database.ExecuteSqlRaw("update detccs set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},totalttc={6},totalttcnet={7} where detccid={8}",
-                                                t1, t2, t, v1, v2, v, ttc, vt, dd.detccid);
+                                            db.Database.ExecuteSqlRaw("update detccs set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},ttc={6},totalttc={7},totalttcnet={8} where detccid={9}",
+                                                t1, t2, t, v1, v2, v, vv, ttc, vt, dd.detccid);
 
                                         }
 
