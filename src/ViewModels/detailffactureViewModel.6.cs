@@ -21,8 +21,9 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                // IsLockedPrix stays true while the fields are assigned one by one, and it is
-                // cleared on every exit path by the finally block.
+                // IsLockedPrix is set while the fields are assigned one by one (the Mynetttc
+                // setter releases it, so the later setters recompute with the rates then held),
+                // and it is cleared on every exit path by the finally block.
                 IsLockedPrix = true;
                 MyselectTabNavigation = 0;
                 RaisePropertyChanged("MyselectTabNavigation");
@@ -253,8 +254,10 @@ namespace Galvalia.ViewModels
                 }
                 RaisePropertyChanged("ShowTaxePanel");
                 // New lines recompute the derived prices starting from HT, after the tax rows
-                // exist.
+                // exist; an existing line (not an import line) is recomputed from its stored
+                // amounts with its own rates, now that remplir_taxe has set them.
                 if (ISADD) Mycalcul_prix("ht");
+                else if (!isimport) Mycalcul_prix("remise");
                 IsLockedPrix = false;
                 return;
             }
