@@ -68,6 +68,7 @@ namespace Galvalia.ViewModels
                         Mypxht = (Myprixht * Myqte) * (1 - (Myremise / 100));
                         Mynetht = Mypxht;
                         remiseunitaire = Mypxht;
+                        montanthtvente = Myprixht;
                         Myvdc = remiseunitaire * Mytauxdc / 100;
                         Myvfodec = remiseunitaire * Mytauxfodec / 100;
                         remiseunitaire = remiseunitaire * (1 + (Mytauxdc + Mytauxfodec) / 100);
