@@ -1987,7 +1987,7 @@ namespace Galvalia.Views
                     // The tab key includes the date, so a second new-note tab opened on the same
                     // day reuses that key.
                     viewName = viewName2 + DateTime.Now.ToLongDateString();
-                    var ss2 = Create(null, info, viewName, clientid.Value);
+                    var ss2 = cblViewModel.Create(null, info, viewName, clientid.Value);
                     ss2.ParentViewModel = this;
                     DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new cblView() { DataContext = ss2 }, "Nouveau BL Vente", viewName));
 
@@ -2041,7 +2041,7 @@ namespace Galvalia.Views
                         viewName = viewName5 + DateTime.Now.ToLongDateString();
                         // A new note starts with the current user's linked client, or 0 when there
                         // is none.
-                        var ss2 = Create(null, info, viewName, mydbinit.CurrentUser.clientid ?? 0);
+                        var ss2 = cblViewModel.Create(null, info, viewName, mydbinit.CurrentUser.clientid ?? 0);
                         ss2.ParentViewModel = this;
                         DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new cblView() { DataContext = ss2 }, "Nouveau BL Vente", viewName));
 

@@ -160,7 +160,7 @@ public partial class detailtransfertViewModel : ViewModelBase
                 cnumero = mytag.Replace("Commande:", "");
                 mytags = string.Format("ccommande {0}", documentid);
                 mytitre = string.Format("Commande CLient {0}", cnumero);
-                mydetail = pcommandeViewModel.Create(null, parameter, mytags, null);
+                mydetail = ccommandeViewModel.Create(null, parameter, mytags, null);
                 mydetail.ParentViewModel = this;
                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new ccommandeView() { DataContext = mydetail }, mytitre, mytags));
 
