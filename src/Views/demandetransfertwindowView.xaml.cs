@@ -297,7 +297,7 @@ namespace Galvalia.Views
                 };
                 // The tab key includes the current long date, so two "new product" tabs opened on
                 // the same day share one key.
-                string key = "demandetransfertViewNew" + DateTime.Now.ToLongDateString();
+                string key = "produitViewNew" + DateTime.Now.ToLongDateString();
                 var myViewModel = ProduitViewModel.Create(null, parameters, key, null, 1, false);
                 myViewModel.ParentViewModel = this;
                 DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new produitView(0) { DataContext = myViewModel }, "Nouveau Produit", key, null));
