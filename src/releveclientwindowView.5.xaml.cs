@@ -102,7 +102,14 @@ public partial class releveclientwindowView : Window, INotifyPropertyChanged
                         id = $"cfacture {d.detid}";
                         var cm2 = cfactureViewModel.Create(null, svm, id);
                         cm2.ParentViewModel = this;
-                        ret = createandshowwindow(new cfacturewindowView(cm2) { DataContext = cm2 }, $"Facture Client {d.docid}", id);
+                        if (mydbinit.saisiegridrow)
+                        {
+                            ret = createandshowwindow(new cfacturewindowView(cm2) { DataContext = cm2 }, $"Facture Client {d.docid}", id);
+                        }
+                        else
+                        {
+                            ret = createandshowwindow(new cfactureView() { DataContext = cm2 }, $"Facture Client {d.docid}", id);
+                        }
                         break;
 
                     }
@@ -121,7 +128,14 @@ public partial class releveclientwindowView : Window, INotifyPropertyChanged
                         id = $"cbl {d.detid}";
                         var cm2 = cblViewModel.Create(null, svm, id, 0);
                         cm2.ParentViewModel = this;
-                        ret = createandshowwindow(new cblwindowView(cm2) { DataContext = cm2 }, $"BL Client {d.docid}", id);
+                        if (mydbinit.saisiegridrow)
+                        {
+                            ret = createandshowwindow(new cblwindowView(cm2) { DataContext = cm2 }, $"BL Client {d.docid}", id);
+                        }
+                        else
+                        {
+                            ret = createandshowwindow(new cblView() { DataContext = cm2 }, $"BL Client {d.docid}", id);
+                        }
                         break;
                     }
                 case "Commande":

@@ -2340,7 +2340,14 @@ namespace Galvalia.ViewModels
                     var documentInitInfo = new ViewModelInitInfo { UnitOfWorkPolicy = UnitOfWorkPolicy.Isolated, UnitOfWorkFactory = null, PrimaryKey = Mydevisid, IsSharedTreeRoot = false };
                     var vm = cdevisViewModel.Create(null, documentInitInfo, windowDocumentId);
                     vm.ParentViewModel = ParentViewModel;
-                    DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cdeviswindowView(vm) { DataContext = vm }, string.Format("Devis CLient {0}", Mydevisnumero), windowDocumentId, null));
+                    if (mydbinit.saisiegridrow)
+                    {
+                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cdeviswindowView(vm) { DataContext = vm }, string.Format("Devis CLient {0}", Mydevisnumero), windowDocumentId, null));
+                    }
+                    else
+                    {
+                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cdevisView { DataContext = vm }, string.Format("Devis CLient {0}", Mydevisnumero), windowDocumentId, null));
+                    }
 
                 }
             }
@@ -2366,7 +2373,14 @@ namespace Galvalia.ViewModels
                 var documentInitInfo = new ViewModelInitInfo { UnitOfWorkPolicy = UnitOfWorkPolicy.Isolated, UnitOfWorkFactory = null, PrimaryKey = Mydevis.cdevisid, IsSharedTreeRoot = false };
                 var vm = cdevisViewModel.Create(null, documentInitInfo, windowDocumentId);
                 vm.ParentViewModel = ParentViewModel;
-                DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cdeviswindowView(vm) { DataContext = vm }, string.Format("Devis CLient {0}", Mydevis.cdevisnumero), windowDocumentId, null));
+                if (mydbinit.saisiegridrow)
+                {
+                    DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cdeviswindowView(vm) { DataContext = vm }, string.Format("Devis CLient {0}", Mydevis.cdevisnumero), windowDocumentId, null));
+                }
+                else
+                {
+                    DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cdevisView { DataContext = vm }, string.Format("Devis CLient {0}", Mydevis.cdevisnumero), windowDocumentId, null));
+                }
 
 
             }
