@@ -234,6 +234,12 @@ namespace Galvalia.ViewModels {
                                 Selectedclient = Listeclients.FirstOrDefault();
                                 break;
                             }
+                        case "Etat": {
+                                Listeclients = new ObservableCollection<mygroupeproduit>(etats.Select(x => new mygroupeproduit() { id = x.etatfactureid, libelle = x.libelle }));
+                                this.RaisePropertyChanged(x => x.Listeclients);
+                                Selectedclient = Listeclients.FirstOrDefault();
+                                break;
+                            }
                         case "Mois": {
                                 var gc = mycontext.cavoirs.AsNoTracking().Where(x => true && (datedebut.HasValue ? x.cavoirdate.Date >= datedebut : true) && (datefin.HasValue ? x.cavoirdate.Date <= datefin : true));
                                 var gg = gc.GroupBy(x => new {
@@ -271,8 +277,7 @@ namespace Galvalia.ViewModels {
                             break;
                     }
                     // Every grouping except "Tous" ends here with grouping on and the filter
-                    // reapplied. Types without a case, such as "Etat", keep the empty list built
-                    // above.
+                    // reapplied. Types without a case keep the empty list built above.
                     IsGroup = true;
                     this.RaisePropertyChanged(x => x.IsGroup);
                     Valider();

@@ -199,9 +199,7 @@ namespace Galvalia.ViewModels
                 {
                     _isloaded = true;
                     // modeblid selects the starting grouping: 1 means Tous (no grouping), 0
-                    // Client, 2 Utilisateur, 3 Commercial, 4 Mois and 5 Etat. No case in
-                    // RemplirGroupe builds an "Etat" list, so for 5 the list stays empty and
-                    // nothing gets selected.
+                    // Client, 2 Utilisateur, 3 Commercial, 4 Mois and 5 Etat.
                     if (Myafficheid == 1)
                     {
                         IsGroup = false;
@@ -385,6 +383,11 @@ namespace Galvalia.ViewModels
                                 id = 0,
                                 libelle = "Vide",
                             });
+                            RaisePropertyChanged(x => x.Listeclients);
+                            Selectedclient = Listeclients.FirstOrDefault();
+                            break;
+                        case "Etat":
+                            Listeclients = new ObservableCollection<mygroupeproduit>(etats.Select(x => new mygroupeproduit { id = x.etatblid, libelle = x.libelle }));
                             RaisePropertyChanged(x => x.Listeclients);
                             Selectedclient = Listeclients.FirstOrDefault();
                             break;

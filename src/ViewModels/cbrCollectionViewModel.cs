@@ -247,6 +247,11 @@ namespace Galvalia.ViewModels {
                             this.RaisePropertyChanged(x => x.Listeclients);
                             Selectedclient = Listeclients.FirstOrDefault();
                             break;
+                        case "Etat":
+                            Listeclients = new ObservableCollection<mygroupeproduit>(etats.Select(x => new mygroupeproduit { id = x.etatblid, libelle = x.libelle }));
+                            this.RaisePropertyChanged(x => x.Listeclients);
+                            Selectedclient = Listeclients.FirstOrDefault();
+                            break;
                         case "Mois":
                             var gc = mycontext.cbrs.AsNoTracking().Where(x => true
                             && (datedebut.HasValue ? x.cbrdate.Date >= datedebut : true)
