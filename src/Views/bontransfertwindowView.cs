@@ -1602,17 +1602,17 @@ namespace Galvalia.Views
                 else if (e.Key == Key.F5)
                 {
                     if (base.DataContext == null) return;
-                    (base.DataContext as cblViewModel).Save();
+                    (base.DataContext as bontransfertViewModel).Save();
                 }
                 else if (e.Key == Key.F1)
                 {
                     if (base.DataContext == null) return;
-                    (base.DataContext as cblViewModel).CreateDocument("cbl");
+                    (base.DataContext as bontransfertViewModel).CreateDocument("bontransfert");
                 }
                 else if (e.Key == Key.F3)
                 {
                     if (base.DataContext == null) return;
-                    (base.DataContext as cblViewModel).MyPrint("etat_ticket");
+                    (base.DataContext as bontransfertViewModel).MyPrint("bontransfert");
                 }
             }
             catch (Exception)

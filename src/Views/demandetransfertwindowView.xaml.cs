@@ -1037,18 +1037,18 @@ namespace Galvalia.Views
                 else if (e.Key == Key.F5)
                 {
                     if (DataContext == null) { return; }
-                    (DataContext as cblViewModel).Save();
+                    (DataContext as demandetransfertViewModel).Save();
                 }
                 else if (e.Key == Key.F1)
                 {
                     if (DataContext == null) { return; }
-                    (DataContext as cblViewModel).CreateDocument("cbl");
+                    (DataContext as demandetransfertViewModel).CreateDocument("demandetransfert");
                 }
                 else if (e.Key == Key.F3)
                 {
                     if (DataContext == null) { return; }
 
-                    (DataContext as cblViewModel).MyPrint("etat_ticket");
+                    (DataContext as demandetransfertViewModel).MyPrint("demandetransfert");
                 }
 
 
