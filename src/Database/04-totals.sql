@@ -506,6 +506,26 @@ BEGIN
     WHERE h.cblid = p_id;
 END $$;
 
+-- BL Transport (cblts): the delivery note's sums, with only the columns cblts has (no DC, FODEC or margins)
+CREATE FUNCTION galvalia_cblt_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE cblts h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaltva = s.tva,
+        totalttc = s.ttcnet,
+        netapayer = s.ttcnet - h.acompte
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet
+          FROM detcblts WHERE cbltid = p_id) s
+    WHERE h.cbltid = p_id;
+END $$;
+
 -- Customer invoices: stamp duty on top of the lines; the net to pay also takes off the exceptional
 -- discount (editremiseexcepview.xaml.cs); the withholding is totalttc * tauxrs / 100 + totaltva *
 -- retenuetva / 100 (cfactureViewModel.cs SaveCore).
@@ -845,6 +865,13 @@ CREATE TRIGGER detcbls_totals_update AFTER UPDATE ON detcbls
                        IS DISTINCT FROM (NEW.cblid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva,
                         NEW.totalttcnet, NEW.htachat, NEW.ttcachat))
     EXECUTE FUNCTION galvalia_lines_changed('cblid', 'galvalia_cbl_totals');
+
+CREATE TRIGGER detcblts_totals AFTER INSERT OR DELETE ON detcblts
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('cbltid', 'galvalia_cblt_totals');
+CREATE TRIGGER detcblts_totals_update AFTER UPDATE ON detcblts
+    FOR EACH ROW WHEN ((OLD.cbltid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtva, OLD.totalttcnet)
+                       IS DISTINCT FROM (NEW.cbltid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtva, NEW.totalttcnet))
+    EXECUTE FUNCTION galvalia_lines_changed('cbltid', 'galvalia_cblt_totals');
 
 CREATE TRIGGER detcfactures_totals AFTER INSERT OR DELETE ON detcfactures
     FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('cfactureid', 'galvalia_cfacture_totals');

@@ -100,6 +100,29 @@ public class DocumentTotalsTests
         Assert.Equal(new[] { 30m, 20m }, cn.Row("select acompte, netapayer from cfactures where cfactureid = @id", ("id", facture)));
     }
 
+    /// <summary>
+    /// A BL Transport (cblts) of two lines with a 10 % line discount reports their sums on its header,
+    /// which its footer, print and Remise window read, and takes its stored acompte off the net to pay.
+    /// </summary>
+    [Fact]
+    public void TransportNoteTotalsFollowItsLines()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var (client, produit, modepiece, site) = Parents(cn);
+        var cblt = cn.Insert("cblts", new() { ["clientid"] = client, ["siteid"] = site, ["modepieceid"] = modepiece,
+            ["etatblid"] = 1, ["acompte"] = 69.513m });
+        // 3 x 100 HT -> 270 after the 10 %, DC 1 % = 2.7, TVA 19 % on 272.7 = 51.813; 1 x 50 HT -> 45 without tax
+        cn.Insert("detcblts", new() { ["cbltid"] = cblt, ["produitid"] = produit, ["siteid"] = site, ["qte"] = 3m, ["ht"] = 100m,
+            ["totalht"] = 300m, ["remise"] = 10m, ["totalhtnet"] = 270m, ["taxe1"] = 1m, ["vtaxe1"] = 2.7m, ["tva"] = 19m,
+            ["vtva"] = 51.813m, ["totalttc"] = 360.57m, ["totalttcnet"] = 324.513m });
+        cn.Insert("detcblts", new() { ["cbltid"] = cblt, ["produitid"] = produit, ["siteid"] = site, ["qte"] = 1m, ["ht"] = 50m,
+            ["totalht"] = 50m, ["remise"] = 10m, ["totalhtnet"] = 45m, ["totalttc"] = 50m, ["totalttcnet"] = 45m });
+
+        Assert.Equal(new[] { 4m, 350m, 315m, 35m, 10m, 51.813m, 369.513m, 300m }, cn.Row("select totalqte, totalbrutht, totalnetht, " +
+            "vremise, remise, totaltva, totalttc, netapayer from cblts where cbltid = @id", ("id", cblt)));
+    }
+
     /// <summary>A client, a product (on the family rows 03-data.sql creates), a piece mode and the site.</summary>
     static (long client, long produit, long modepiece, long site) Parents(NpgsqlConnection cn)
     {
