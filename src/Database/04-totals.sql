@@ -95,7 +95,8 @@ BEGIN
 END $$;
 
 -- Supplier side: typeid 0 invoice (its credit notes: favoirs), 2 delivery note (freglementViewModel.cs,
--- reglementfbldetViewModel.cs, freglementfact.xaml.cs), 4 on a detail row naming an invoice as on the
+-- reglementfbldetViewModel.cs, freglementfact.xaml.cs), 3 order (freglementViewModel.cs Typereglements
+-- case 3, orders not transferred with netapayer > 0), 4 on a detail row naming an invoice as on the
 -- customer side (freglementwindow.7.xaml.cs addrow0, case 4); netapayer = totalttc - acompte
 -- (masterremiseViewModel.cs).
 CREATE FUNCTION galvalia_supplier_document_paid(p_typeid integer, p_documentid bigint, p_amount numeric) RETURNS void
@@ -111,6 +112,9 @@ BEGIN
         WHEN 2 THEN
             UPDATE fbls SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
             WHERE fblid = p_documentid;
+        WHEN 3 THEN
+            UPDATE fcommandes SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE fcommandeid = p_documentid AND NOT transfere;
         ELSE
             NULL;
     END CASE;

@@ -123,6 +123,28 @@ public class DocumentTotalsTests
             "vremise, remise, totaltva, totalttc, netapayer from cblts where cbltid = @id", ("id", cblt)));
     }
 
+    /// <summary>
+    /// A supplier order of 300 paid 100 by a payment of type Commande (freglementViewModel, typeid 3)
+    /// shows 100 paid and 200 to pay, so the payment window offers only the rest (netapayer &gt; 0).
+    /// </summary>
+    [Fact]
+    public void SupplierOrderPaymentBringsDownItsAmountDue()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var (_, produit, modepiece, site) = Parents(cn);
+        var supplier = cn.Supplier();
+        var commande = cn.Insert("fcommandes", new() { ["fournisseurid"] = supplier, ["siteid"] = site, ["modepieceid"] = modepiece,
+            ["etatcommandeid"] = 1 });
+        cn.Insert("detfcs", new() { ["fcommandeid"] = commande, ["produitid"] = produit, ["siteid"] = site, ["qte"] = 3m,
+            ["totalht"] = 300m, ["totalhtnet"] = 300m, ["totalttc"] = 300m, ["totalttcnet"] = 300m });
+        cn.Insert("freglements", new() { ["fournisseurid"] = supplier, ["siteid"] = site, ["typeid"] = 3, ["documentid"] = commande,
+            ["montant"] = 100m, ["montantnet"] = 100m, ["modereglementid"] = 1, ["statusreglementid"] = cn.Min("statusreglements"),
+            ["agencebid"] = cn.Min("agencebs") });
+
+        Assert.Equal(new[] { 300m, 100m, 200m }, cn.Row("select totalttc, acompte, netapayer from fcommandes where fcommandeid = @id", ("id", commande)));
+    }
+
     /// <summary>A client, a product (on the family rows 03-data.sql creates), a piece mode and the site.</summary>
     static (long client, long produit, long modepiece, long site) Parents(NpgsqlConnection cn)
     {
