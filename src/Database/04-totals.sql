@@ -11,7 +11,9 @@
 --     acompteimpaye);
 --   * a withholding (detcretenues, detfretenues) counts as paid on the invoice or credit note it
 --     names, as a payment does, and its rspaye follows (see "Withholdings" below);
---   * a client's loyalty points follow its tickets and vouchers (see "Loyalty points" below).
+--   * a client's loyalty points follow its tickets and vouchers (see "Loyalty points" below);
+--   * a deposit slip's amounts (bordereaus.montant, montantreel) follow the payments it holds, as a
+--     header follows its lines (see "Deposit slips" below).
 -- No trigger sits on the headers themselves: what the program writes there itself (rounding a
 -- ticket, "update cbls set transfere=true,acompte=0", the acompte an invoice made from a till ticket
 -- starts with, the exceptional discount, the supplier corrections) stays as it writes it, and
@@ -829,8 +831,26 @@ BEGIN
     WHERE h.bontransfertid = p_id;
 END $$;
 
+-- Deposit slips (bordereaus), from the payments they hold (creglements.bordereauid): montant is the sum
+-- of their montantnet, montantreel of their slip amounts, montantbordereau where it is above 0, else
+-- montantnet (creglement.cs GetfichesuivedetInfo; the slip's grid writes montantbordereau,
+-- bordereauview.xaml.cs validermontant). The list, the editor and the print read both
+-- (bordereauview.xaml, bordereauViewModel.cs Myprint: montantreel in words).
+CREATE FUNCTION galvalia_bordereau_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE bordereaus h SET
+        montant = s.net,
+        montantreel = s.reel
+    FROM (SELECT COALESCE(sum(montantnet), 0) AS net,
+                 COALESCE(sum(CASE WHEN montantbordereau > 0 THEN montantbordereau ELSE montantnet END), 0) AS reel
+          FROM creglements WHERE bordereauid = p_id) s
+    WHERE h.bordereauid = p_id;
+END $$;
+
 -- The line trigger: recompute the header the line left and the header it joined. Its arguments name
--- the line's header key (TG_ARGV[0]) and the header's totals function (TG_ARGV[1]).
+-- the line's header key (TG_ARGV[0]; a payment's slip, bordereauid, may be null) and the header's
+-- totals function (TG_ARGV[1]).
 CREATE FUNCTION galvalia_lines_changed() RETURNS trigger
 LANGUAGE plpgsql AS $$
 DECLARE
@@ -843,7 +863,7 @@ BEGIN
     END IF;
     IF TG_OP IN ('INSERT', 'UPDATE') THEN
         new_id := (to_jsonb(NEW) ->> TG_ARGV[0])::bigint;
-        IF TG_OP = 'INSERT' OR new_id <> old_id THEN
+        IF TG_OP = 'INSERT' OR new_id IS DISTINCT FROM old_id THEN
             EXECUTE format('SELECT %I($1)', TG_ARGV[1]) USING new_id;
         END IF;
     END IF;
@@ -966,3 +986,10 @@ CREATE TRIGGER detbontransferts_totals_update AFTER UPDATE ON detbontransferts
     FOR EACH ROW WHEN ((OLD.bontransfertid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtva, OLD.totalttcnet)
                        IS DISTINCT FROM (NEW.bontransfertid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtva, NEW.totalttcnet))
     EXECUTE FUNCTION galvalia_lines_changed('bontransfertid', 'galvalia_bontransfert_totals');
+
+CREATE TRIGGER creglements_bordereau AFTER INSERT OR DELETE ON creglements
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('bordereauid', 'galvalia_bordereau_totals');
+CREATE TRIGGER creglements_bordereau_update AFTER UPDATE ON creglements
+    FOR EACH ROW WHEN ((OLD.bordereauid, OLD.montantnet, OLD.montantbordereau)
+                       IS DISTINCT FROM (NEW.bordereauid, NEW.montantnet, NEW.montantbordereau))
+    EXECUTE FUNCTION galvalia_lines_changed('bordereauid', 'galvalia_bordereau_totals');

@@ -145,6 +145,35 @@ public class DocumentTotalsTests
         Assert.Equal(new[] { 300m, 100m, 200m }, cn.Row("select totalttc, acompte, netapayer from fcommandes where fcommandeid = @id", ("id", commande)));
     }
 
+    /// <summary>
+    /// A deposit slip holding cheques of 120 and 80 (the latter given a slip amount of 75 in the slip's
+    /// grid, bordereauview's "update creglements set montantbordereau") shows montant 200 and
+    /// montantreel 195; the cheque of 80 taken off it (bordereauViewModel's "bordereauid=null") leaves
+    /// 120 and 120, and put on another slip (creglementsearch) counts there.
+    /// </summary>
+    [Fact]
+    public void DepositSlipAmountsFollowItsCheques()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var (client, _, _, site) = Parents(cn);
+        long Slip() => cn.Insert("bordereaus", new() { ["siteid"] = site, ["modereglementid"] = 2, ["agencebid"] = cn.Min("agencebs") });
+        long Cheque(long slip, decimal amount) => cn.Insert("creglements", new() { ["clientid"] = client, ["siteid"] = site,
+            ["montant"] = amount, ["montantnet"] = amount, ["modereglementid"] = 2, ["statusreglementid"] = cn.Min("statusreglements"),
+            ["agencebid"] = cn.Min("agencebs"), ["bordereauid"] = slip });
+        var (slip, other) = (Slip(), Slip());
+        Cheque(slip, 120m);
+        var cheque = Cheque(slip, 80m);
+        cn.Execute("update creglements set montantbordereau=@p0 where creglementid=@p1", 75m, cheque);
+        decimal[] Amounts(long id) => cn.Row("select montant, montantreel from bordereaus where bordereauid = @p0", id);
+        Assert.Equal(new[] { 200m, 195m }, Amounts(slip));
+
+        cn.Execute("update creglements  set bordereauid=null,statusreglementid=1 where creglementid=@p0", cheque);
+        Assert.Equal(new[] { 120m, 120m }, Amounts(slip));
+        cn.Execute("update creglements  set  bordereauid=@p0,statusreglementid=1  where creglementid=@p1", other, cheque);
+        Assert.Equal(new[] { 80m, 75m }, Amounts(other));
+    }
+
     /// <summary>A client, a product (on the family rows 03-data.sql creates), a piece mode and the site.</summary>
     static (long client, long produit, long modepiece, long site) Parents(NpgsqlConnection cn)
     {
