@@ -36,6 +36,10 @@
 -- (a return counts against the returned line's qteretour, not its qtetrans: a delivery line is
 -- offered for return only while qte > qtetrans besides, i.e. not yet all invoiced).
 --
+-- Likewise an order line's production: its qteplanning is the sum of the qte of the plan lines that
+-- name it (detplanningprods.detccid) and its qteprod the sum of the qtereel of its confirmed
+-- production sheets (fichesuiveuses.detccid, confirme), as Planning journalier's picker reads them.
+--
 -- Left out, because the program gives them another meaning or never reads them back:
 --   * the qteretour of ticket lines (detctickets) and of detcblts: the till writes a return as a
 --     ticket line of its own (retour) naming no sold line (caisseViewModel.5.cs), detctickets.venteid
@@ -57,8 +61,8 @@
 --     screens write themselves (reassorttcView.xaml.cs).
 
 -- ---------------------------------------------------------------------------------------------------
--- Sets the qtetrans (or, p_column 'qteretour', the qteretour) of source line p_id of table p_source
--- to the sum of the qte of the lines that name it. Each branch lists the links of one source table
+-- Sets the qtetrans (or, p_column 'qteretour', the qteretour; 'qteplanning' or 'qteprod', of an
+-- order line) of source line p_id of table p_source to the sum of the qte of the lines that name it. Each branch lists the links of one source table
 -- with the rules they come from: where the program reads the source's column (first) and where it
 -- writes the link (then).
 -- ---------------------------------------------------------------------------------------------------
@@ -93,6 +97,22 @@ BEGIN
                 UPDATE detffactures SET qteretour = (SELECT COALESCE(sum(qte), 0) FROM detfbrs WHERE detffactureid = p_id)
                 WHERE detffactureid = p_id;
         END CASE;
+        RETURN;
+    END IF;
+    -- Read: detplanningprodview.xaml.cs Ajouter des lignes (suiviecmdprod2s lines with
+    -- qte > qteprod + qteplanning), planningprodView "Qté Produite" (vdetplanningprods.qteprod),
+    -- suiviecmdprods.qtereste, affectccprodview.xaml.cs (qteprod < qte).
+    -- Written: detplanningprods.detccid (detplanningprodview.xaml.cs), fichesuiveuses.detccid
+    -- (fichesuiveuseViewModel.cs Mydetccid) and confirme (fichesuiveuseViewModel.cs Fermer,
+    -- fichesuiveusedetViewModel.cs Confirmerlot, undone by Annulerconfirmation).
+    IF p_column = 'qteplanning' THEN
+        UPDATE detccs SET qteplanning = (SELECT COALESCE(sum(qte), 0) FROM detplanningprods WHERE detccid = p_id)
+        WHERE detccid = p_id;
+        RETURN;
+    END IF;
+    IF p_column = 'qteprod' THEN
+        UPDATE detccs SET qteprod = (SELECT COALESCE(sum(qtereel), 0) FROM fichesuiveuses WHERE detccid = p_id AND confirme)
+        WHERE detccid = p_id;
         RETURN;
     END IF;
     CASE p_source
@@ -180,9 +200,9 @@ BEGIN
 END $$;
 
 -- The line trigger: TG_ARGV[0] is the line's link column, named as the key of the source line it
--- names, TG_ARGV[1] the source table and TG_ARGV[2], when given, the source column kept ('qteretour';
--- qtetrans without it). A line added or removed recomputes the line it names; a line changed
--- recomputes the line it named and, when its link changed, the one it names now.
+-- names, TG_ARGV[1] the source table and TG_ARGV[2], when given, the source column kept ('qteretour',
+-- 'qteplanning', 'qteprod'; qtetrans without it). A line added or removed recomputes the line it
+-- names; a line changed recomputes the line it named and, when its link changed, the one it names now.
 CREATE FUNCTION galvalia_transfer_lines_changed() RETURNS trigger
 LANGUAGE plpgsql AS $$
 DECLARE
@@ -309,3 +329,17 @@ CREATE TRIGGER detfbrs_detffactureid_retour AFTER INSERT OR DELETE ON detfbrs
 CREATE TRIGGER detfbrs_detffactureid_retour_update AFTER UPDATE ON detfbrs
     FOR EACH ROW WHEN ((OLD.detffactureid, OLD.qte) IS DISTINCT FROM (NEW.detffactureid, NEW.qte))
     EXECUTE FUNCTION galvalia_transfer_lines_changed('detffactureid', 'detffactures', 'qteretour');
+
+-- The production links, into the order line's qteplanning and qteprod: a sheet counts once confirmed,
+-- so its confirme is watched with its link and quantity.
+CREATE TRIGGER detplanningprods_detccid_planning AFTER INSERT OR DELETE ON detplanningprods
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detccid', 'detccs', 'qteplanning');
+CREATE TRIGGER detplanningprods_detccid_planning_update AFTER UPDATE ON detplanningprods
+    FOR EACH ROW WHEN ((OLD.detccid, OLD.qte) IS DISTINCT FROM (NEW.detccid, NEW.qte))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detccid', 'detccs', 'qteplanning');
+
+CREATE TRIGGER fichesuiveuses_detccid_prod AFTER INSERT OR DELETE ON fichesuiveuses
+    FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detccid', 'detccs', 'qteprod');
+CREATE TRIGGER fichesuiveuses_detccid_prod_update AFTER UPDATE ON fichesuiveuses
+    FOR EACH ROW WHEN ((OLD.detccid, OLD.qtereel, OLD.confirme) IS DISTINCT FROM (NEW.detccid, NEW.qtereel, NEW.confirme))
+    EXECUTE FUNCTION galvalia_transfer_lines_changed('detccid', 'detccs', 'qteprod');

@@ -132,6 +132,42 @@ public class TransferredQuantityTests
         Assert.Equal(0m, cn.Row("select qteretour from detcfactures where detcfactureid = @p0", detcf)[0]);
     }
 
+    /// <summary>
+    /// An order line of 10 planned 6 then 4 (Ajouter des lignes: detplanningprods.detccid) is planned
+    /// for 10 and leaves Planning journalier's picker (suiviecmdprod2s, qte &gt; qteprod + qteplanning);
+    /// a plan line moved to another order line moves its quantity. Its production sheet counts its
+    /// real quantity once closed (Fermer: confirme), shown as "Qté Produite", and no more once deleted.
+    /// </summary>
+    [Fact]
+    public void OrderLinePlannedAndProducedLeavesThePlanningPicker()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var (produit, site) = cn.Parents();
+        var commande = Doc(cn, "ccommandes", "clientid", cn.Client(), "etatcommandeid", site);
+        var detcc = Line(cn, "detccs", "ccommandeid", commande, produit, site, 10m);
+        var other = Line(cn, "detccs", "ccommandeid", commande, produit, site, 5m);
+        var plan = cn.Insert("planningprods", new());
+        long Planned(long line, decimal qte) => cn.Insert("detplanningprods", new() { ["planningprodid"] = plan, ["detccid"] = line, ["qte"] = qte });
+        decimal[] Follow(long line) => cn.Row("select qteplanning, qteprod, (select count(*) from suiviecmdprod2s s where s.detccid = @p0 " +
+            "and s.qte > s.qteprod + s.qteplanning) from detccs where detccid = @p0", line);
+        Planned(detcc, 6m);
+        var moved = Planned(detcc, 4m);
+        Assert.Equal(new[] { 10m, 0m, 0m }, Follow(detcc));
+
+        cn.Execute("update detplanningprods set detccid = @p0 where detplanningprodid = @p1", other, moved);
+        Assert.Equal(new[] { 6m, 0m, 1m }, Follow(detcc));
+        Assert.Equal(new[] { 4m, 0m, 1m }, Follow(other));
+
+        var sheet = cn.Insert("fichesuiveuses", new() { ["produitid"] = produit, ["siteid"] = site, ["detccid"] = detcc, ["qte"] = 4m,
+            ["qtereel"] = 4m, ["etatfichesuiveuseid"] = cn.Insert("etatfichesuiveuses", new() { ["libelle"] = "test" }) });
+        Assert.Equal(0m, Follow(detcc)[1]);
+        cn.Execute("update  fichesuiveuses set confirme=true where fichesuiveuseid=@p0", sheet);
+        Assert.Equal(new[] { 6m, 4m, 0m }, Follow(detcc));
+        cn.Execute("delete from fichesuiveuses where fichesuiveuseid = @p0", sheet);
+        Assert.Equal(new[] { 6m, 0m, 1m }, Follow(detcc));
+    }
+
     /// <summary>A document header of the party, at the site, in state 1 (03-data.sql).</summary>
     static long Doc(NpgsqlConnection cn, string table, string partyColumn, long party, string stateColumn, int site) =>
         cn.Insert(table, new() { [partyColumn] = party, ["siteid"] = site, ["modepieceid"] = cn.Min("modepieces"), [stateColumn] = 1 });
