@@ -11,7 +11,9 @@
 --     acompteimpaye);
 --   * a withholding (detcretenues, detfretenues) counts as paid on the invoice or credit note it
 --     names, as a payment does, and its rspaye follows (see "Withholdings" below);
---   * a client's loyalty points follow its tickets and vouchers (see "Loyalty points" below).
+--   * a client's loyalty points follow its tickets and vouchers (see "Loyalty points" below);
+--   * a deposit slip's amounts (bordereaus.montant, montantreel) follow the payments it holds, as a
+--     header follows its lines (see "Deposit slips" below).
 -- No trigger sits on the headers themselves: what the program writes there itself (rounding a
 -- ticket, "update cbls set transfere=true,acompte=0", the acompte an invoice made from a till ticket
 -- starts with, the exceptional discount, the supplier corrections) stays as it writes it, and
@@ -95,7 +97,8 @@ BEGIN
 END $$;
 
 -- Supplier side: typeid 0 invoice (its credit notes: favoirs), 2 delivery note (freglementViewModel.cs,
--- reglementfbldetViewModel.cs, freglementfact.xaml.cs), 4 on a detail row naming an invoice as on the
+-- reglementfbldetViewModel.cs, freglementfact.xaml.cs), 3 order (freglementViewModel.cs Typereglements
+-- case 3, orders not transferred with netapayer > 0), 4 on a detail row naming an invoice as on the
 -- customer side (freglementwindow.7.xaml.cs addrow0, case 4); netapayer = totalttc - acompte
 -- (masterremiseViewModel.cs).
 CREATE FUNCTION galvalia_supplier_document_paid(p_typeid integer, p_documentid bigint, p_amount numeric) RETURNS void
@@ -111,6 +114,9 @@ BEGIN
         WHEN 2 THEN
             UPDATE fbls SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
             WHERE fblid = p_documentid;
+        WHEN 3 THEN
+            UPDATE fcommandes SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE fcommandeid = p_documentid AND NOT transfere;
         ELSE
             NULL;
     END CASE;
@@ -506,6 +512,26 @@ BEGIN
     WHERE h.cblid = p_id;
 END $$;
 
+-- BL Transport (cblts): the delivery note's sums, with only the columns cblts has (no DC, FODEC or margins)
+CREATE FUNCTION galvalia_cblt_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE cblts h SET
+        totalqte = s.qte,
+        totalbrutht = s.ht,
+        totalnetht = s.htnet,
+        vremise = s.ht - s.htnet,
+        remise = CASE WHEN s.ht <> 0 THEN round((s.ht - s.htnet) * 100 / s.ht, 6) ELSE 0 END,
+        totaltva = s.tva,
+        totalttc = s.ttcnet,
+        netapayer = s.ttcnet - h.acompte
+    FROM (SELECT COALESCE(sum(qte), 0) AS qte, COALESCE(sum(totalht), 0) AS ht,
+                 COALESCE(sum(totalhtnet), 0) AS htnet, COALESCE(sum(vtva), 0) AS tva,
+                 COALESCE(sum(totalttcnet), 0) AS ttcnet
+          FROM detcblts WHERE cbltid = p_id) s
+    WHERE h.cbltid = p_id;
+END $$;
+
 -- Customer invoices: stamp duty on top of the lines; the net to pay also takes off the exceptional
 -- discount (editremiseexcepview.xaml.cs); the withholding is totalttc * tauxrs / 100 + totaltva *
 -- retenuetva / 100 (cfactureViewModel.cs SaveCore).
@@ -805,8 +831,26 @@ BEGIN
     WHERE h.bontransfertid = p_id;
 END $$;
 
+-- Deposit slips (bordereaus), from the payments they hold (creglements.bordereauid): montant is the sum
+-- of their montantnet, montantreel of their slip amounts, montantbordereau where it is above 0, else
+-- montantnet (creglement.cs GetfichesuivedetInfo; the slip's grid writes montantbordereau,
+-- bordereauview.xaml.cs validermontant). The list, the editor and the print read both
+-- (bordereauview.xaml, bordereauViewModel.cs Myprint: montantreel in words).
+CREATE FUNCTION galvalia_bordereau_totals(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE bordereaus h SET
+        montant = s.net,
+        montantreel = s.reel
+    FROM (SELECT COALESCE(sum(montantnet), 0) AS net,
+                 COALESCE(sum(CASE WHEN montantbordereau > 0 THEN montantbordereau ELSE montantnet END), 0) AS reel
+          FROM creglements WHERE bordereauid = p_id) s
+    WHERE h.bordereauid = p_id;
+END $$;
+
 -- The line trigger: recompute the header the line left and the header it joined. Its arguments name
--- the line's header key (TG_ARGV[0]) and the header's totals function (TG_ARGV[1]).
+-- the line's header key (TG_ARGV[0]; a payment's slip, bordereauid, may be null) and the header's
+-- totals function (TG_ARGV[1]).
 CREATE FUNCTION galvalia_lines_changed() RETURNS trigger
 LANGUAGE plpgsql AS $$
 DECLARE
@@ -819,7 +863,7 @@ BEGIN
     END IF;
     IF TG_OP IN ('INSERT', 'UPDATE') THEN
         new_id := (to_jsonb(NEW) ->> TG_ARGV[0])::bigint;
-        IF TG_OP = 'INSERT' OR new_id <> old_id THEN
+        IF TG_OP = 'INSERT' OR new_id IS DISTINCT FROM old_id THEN
             EXECUTE format('SELECT %I($1)', TG_ARGV[1]) USING new_id;
         END IF;
     END IF;
@@ -845,6 +889,13 @@ CREATE TRIGGER detcbls_totals_update AFTER UPDATE ON detcbls
                        IS DISTINCT FROM (NEW.cblid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtaxe1, NEW.vtaxe2, NEW.vtva,
                         NEW.totalttcnet, NEW.htachat, NEW.ttcachat))
     EXECUTE FUNCTION galvalia_lines_changed('cblid', 'galvalia_cbl_totals');
+
+CREATE TRIGGER detcblts_totals AFTER INSERT OR DELETE ON detcblts
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('cbltid', 'galvalia_cblt_totals');
+CREATE TRIGGER detcblts_totals_update AFTER UPDATE ON detcblts
+    FOR EACH ROW WHEN ((OLD.cbltid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtva, OLD.totalttcnet)
+                       IS DISTINCT FROM (NEW.cbltid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtva, NEW.totalttcnet))
+    EXECUTE FUNCTION galvalia_lines_changed('cbltid', 'galvalia_cblt_totals');
 
 CREATE TRIGGER detcfactures_totals AFTER INSERT OR DELETE ON detcfactures
     FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('cfactureid', 'galvalia_cfacture_totals');
@@ -935,3 +986,10 @@ CREATE TRIGGER detbontransferts_totals_update AFTER UPDATE ON detbontransferts
     FOR EACH ROW WHEN ((OLD.bontransfertid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtva, OLD.totalttcnet)
                        IS DISTINCT FROM (NEW.bontransfertid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtva, NEW.totalttcnet))
     EXECUTE FUNCTION galvalia_lines_changed('bontransfertid', 'galvalia_bontransfert_totals');
+
+CREATE TRIGGER creglements_bordereau AFTER INSERT OR DELETE ON creglements
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('bordereauid', 'galvalia_bordereau_totals');
+CREATE TRIGGER creglements_bordereau_update AFTER UPDATE ON creglements
+    FOR EACH ROW WHEN ((OLD.bordereauid, OLD.montantnet, OLD.montantbordereau)
+                       IS DISTINCT FROM (NEW.bordereauid, NEW.montantnet, NEW.montantbordereau))
+    EXECUTE FUNCTION galvalia_lines_changed('bordereauid', 'galvalia_bordereau_totals');

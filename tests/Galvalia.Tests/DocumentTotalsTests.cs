@@ -100,6 +100,80 @@ public class DocumentTotalsTests
         Assert.Equal(new[] { 30m, 20m }, cn.Row("select acompte, netapayer from cfactures where cfactureid = @id", ("id", facture)));
     }
 
+    /// <summary>
+    /// A BL Transport (cblts) of two lines with a 10 % line discount reports their sums on its header,
+    /// which its footer, print and Remise window read, and takes its stored acompte off the net to pay.
+    /// </summary>
+    [Fact]
+    public void TransportNoteTotalsFollowItsLines()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var (client, produit, modepiece, site) = Parents(cn);
+        var cblt = cn.Insert("cblts", new() { ["clientid"] = client, ["siteid"] = site, ["modepieceid"] = modepiece,
+            ["etatblid"] = 1, ["acompte"] = 69.513m });
+        // 3 x 100 HT -> 270 after the 10 %, DC 1 % = 2.7, TVA 19 % on 272.7 = 51.813; 1 x 50 HT -> 45 without tax
+        cn.Insert("detcblts", new() { ["cbltid"] = cblt, ["produitid"] = produit, ["siteid"] = site, ["qte"] = 3m, ["ht"] = 100m,
+            ["totalht"] = 300m, ["remise"] = 10m, ["totalhtnet"] = 270m, ["taxe1"] = 1m, ["vtaxe1"] = 2.7m, ["tva"] = 19m,
+            ["vtva"] = 51.813m, ["totalttc"] = 360.57m, ["totalttcnet"] = 324.513m });
+        cn.Insert("detcblts", new() { ["cbltid"] = cblt, ["produitid"] = produit, ["siteid"] = site, ["qte"] = 1m, ["ht"] = 50m,
+            ["totalht"] = 50m, ["remise"] = 10m, ["totalhtnet"] = 45m, ["totalttc"] = 50m, ["totalttcnet"] = 45m });
+
+        Assert.Equal(new[] { 4m, 350m, 315m, 35m, 10m, 51.813m, 369.513m, 300m }, cn.Row("select totalqte, totalbrutht, totalnetht, " +
+            "vremise, remise, totaltva, totalttc, netapayer from cblts where cbltid = @id", ("id", cblt)));
+    }
+
+    /// <summary>
+    /// A supplier order of 300 paid 100 by a payment of type Commande (freglementViewModel, typeid 3)
+    /// shows 100 paid and 200 to pay, so the payment window offers only the rest (netapayer &gt; 0).
+    /// </summary>
+    [Fact]
+    public void SupplierOrderPaymentBringsDownItsAmountDue()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var (_, produit, modepiece, site) = Parents(cn);
+        var supplier = cn.Supplier();
+        var commande = cn.Insert("fcommandes", new() { ["fournisseurid"] = supplier, ["siteid"] = site, ["modepieceid"] = modepiece,
+            ["etatcommandeid"] = 1 });
+        cn.Insert("detfcs", new() { ["fcommandeid"] = commande, ["produitid"] = produit, ["siteid"] = site, ["qte"] = 3m,
+            ["totalht"] = 300m, ["totalhtnet"] = 300m, ["totalttc"] = 300m, ["totalttcnet"] = 300m });
+        cn.Insert("freglements", new() { ["fournisseurid"] = supplier, ["siteid"] = site, ["typeid"] = 3, ["documentid"] = commande,
+            ["montant"] = 100m, ["montantnet"] = 100m, ["modereglementid"] = 1, ["statusreglementid"] = cn.Min("statusreglements"),
+            ["agencebid"] = cn.Min("agencebs") });
+
+        Assert.Equal(new[] { 300m, 100m, 200m }, cn.Row("select totalttc, acompte, netapayer from fcommandes where fcommandeid = @id", ("id", commande)));
+    }
+
+    /// <summary>
+    /// A deposit slip holding cheques of 120 and 80 (the latter given a slip amount of 75 in the slip's
+    /// grid, bordereauview's "update creglements set montantbordereau") shows montant 200 and
+    /// montantreel 195; the cheque of 80 taken off it (bordereauViewModel's "bordereauid=null") leaves
+    /// 120 and 120, and put on another slip (creglementsearch) counts there.
+    /// </summary>
+    [Fact]
+    public void DepositSlipAmountsFollowItsCheques()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var (client, _, _, site) = Parents(cn);
+        long Slip() => cn.Insert("bordereaus", new() { ["siteid"] = site, ["modereglementid"] = 2, ["agencebid"] = cn.Min("agencebs") });
+        long Cheque(long slip, decimal amount) => cn.Insert("creglements", new() { ["clientid"] = client, ["siteid"] = site,
+            ["montant"] = amount, ["montantnet"] = amount, ["modereglementid"] = 2, ["statusreglementid"] = cn.Min("statusreglements"),
+            ["agencebid"] = cn.Min("agencebs"), ["bordereauid"] = slip });
+        var (slip, other) = (Slip(), Slip());
+        Cheque(slip, 120m);
+        var cheque = Cheque(slip, 80m);
+        cn.Execute("update creglements set montantbordereau=@p0 where creglementid=@p1", 75m, cheque);
+        decimal[] Amounts(long id) => cn.Row("select montant, montantreel from bordereaus where bordereauid = @p0", id);
+        Assert.Equal(new[] { 200m, 195m }, Amounts(slip));
+
+        cn.Execute("update creglements  set bordereauid=null,statusreglementid=1 where creglementid=@p0", cheque);
+        Assert.Equal(new[] { 120m, 120m }, Amounts(slip));
+        cn.Execute("update creglements  set  bordereauid=@p0,statusreglementid=1  where creglementid=@p1", other, cheque);
+        Assert.Equal(new[] { 80m, 75m }, Amounts(other));
+    }
+
     /// <summary>A client, a product (on the family rows 03-data.sql creates), a piece mode and the site.</summary>
     static (long client, long produit, long modepiece, long site) Parents(NpgsqlConnection cn)
     {
