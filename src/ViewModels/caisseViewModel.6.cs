@@ -299,8 +299,9 @@ namespace Galvalia.ViewModels
         }
 
         /// <summary>
-        /// Clears the held flag of the current ticket in its own transaction; a failing save is
-        /// rolled back silently and the in-memory flag stays false.
+        /// Clears the held flag of the current ticket (enattente, and etatblid back to 1 as a new
+        /// ticket has it) in its own transaction; a failing save is rolled back silently and the
+        /// in-memory flag stays false.
         /// </summary>
         public void TicketToEncoure()
         {
@@ -313,6 +314,7 @@ namespace Galvalia.ViewModels
                         {
                             src.Database.BeginTransaction();
                             this.CurrentCtickt.enattente = false;
+                            this.CurrentCtickt.etatblid = 1;
                             src.ctickets.Attach(this.CurrentCtickt);
                             src.Entry(this.CurrentCtickt).State = EntityState.Modified;
                             src.SaveChanges();
