@@ -133,9 +133,9 @@ public partial class caisseViewModel : ViewModelBase
                 DXMessageBox.Show(ViewResources.Confirmation_Caption, "Vous n'avez pas le droit de facturé sur cette caisse!!", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
-            // A ticket already in status 3 has been invoiced; stopping here prevents a second
-            // invoice for it.
-            if (CurrentCtickt.etatblid == 3)
+            // A ticket already in status 3 (invoiced here) or transferred (invoiced from the back
+            // office) has been invoiced; stopping here prevents a second invoice for it.
+            if (CurrentCtickt.etatblid == 3 || CurrentCtickt.transfere)
             {
                 DXMessageBox.Show("Ticket facturée");
                 return;
@@ -238,9 +238,9 @@ public partial class caisseViewModel : ViewModelBase
                     // These raw updates run inside the same transaction, so a later failure also
                     // undoes the ticket link and the invoiced status.
                     context.Database.ExecuteSqlRaw("update cfactures set cticketid={0} where cfactureid={1}", CurrentCtickt.cticketid, myfacture.cfactureid);
-                    // Status 3 marks the ticket as invoiced; the check near the top of this method
-                    // refuses to invoice it again.
-                    context.Database.ExecuteSqlRaw("update ctickets set etatblid=3 where cticketid={0}", CurrentCtickt.cticketid);
+                    // Status 3 and transfere mark the ticket as invoiced; the check near the top of
+                    // this method and the back office's Transfert refuse to invoice it again.
+                    context.Database.ExecuteSqlRaw("update ctickets set etatblid=3,transfere=true where cticketid={0}", CurrentCtickt.cticketid);
                     context.SaveChanges();
                     context.Database.CommitTransaction();
                     idfact = myfacture.cfactureid;
