@@ -413,8 +413,9 @@ namespace Galvalia.ViewModels
 
         /// <summary>
         /// Closing an unconfirmed sheet that has at least one component line marks the header, the
-        /// lot allocations and the lines as confirmed. After that, quantity edits and lot
-        /// regeneration are refused. A sheet with no lines closes without being confirmed.
+        /// lot allocations, the lines and the packaging rows as confirmed. After that, quantity
+        /// edits and lot regeneration are refused. A sheet with no lines closes without being
+        /// confirmed.
         /// </summary>
         [Command]
         public void ViewClose(object obj)
@@ -436,6 +437,7 @@ namespace Galvalia.ViewModels
                                 mydata.Database.ExecuteSqlRaw("update  fichesuiveuses set confirme=true where fichesuiveuseid={0}", Entity.fichesuiveuseid);
                                 mydata.Database.ExecuteSqlRaw("update  detlotfichesuiveuses set confirme=true where fichesuiveuseid={0}", Entity.fichesuiveuseid);
                                 mydata.Database.ExecuteSqlRaw("update  fichesuiveusedets set confirme=true where fichesuiveuseid={0}", Entity.fichesuiveuseid);
+                                mydata.Database.ExecuteSqlRaw("update  emballages set confirme=true where fichesuiveuseid={0}", Entity.fichesuiveuseid);
                                 mydata.SaveChanges();
                                 mydata.Database.CommitTransaction();
                             }
