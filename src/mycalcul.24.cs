@@ -426,7 +426,7 @@ namespace Galvalia
                 {
                     // The no-price template ignores the currency, so the amount in words stays in
                     // the default form set above.
-                    ShowReport(myobjet, "cavoir_nv",ismultiple, false, 1, false);
+                    ShowReport(myobjet, "cavoir_nv", ismultiple: ismultiple);
                 }
                 else
                 {
@@ -451,16 +451,16 @@ namespace Galvalia
                         myobjet.Totalenlettre = ConvertisseurNombreEnLettre.NumberConverted(decimal.Parse(cavoir.totalttc.ToString("0.000")), devise);
                         if (masterreport != null)
                         {
-                            ShowReport(myobjet, text3, ismultiple, false,1,false);
+                            ShowReport(myobjet, text3, ismultiple: ismultiple);
                         }
                         else
                         {
-                            ShowReport(myobjet, "cavoir_entete", ismultiple, false,1,false);
+                            ShowReport(myobjet, "cavoir_entete", ismultiple: ismultiple);
                         }
                     }
                     else
                     {
-                        ShowReport(myobjet, "cavoir_entete", ismultiple, false,1,false);
+                        ShowReport(myobjet, "cavoir_entete", ismultiple: ismultiple);
                     }
 
                 }
