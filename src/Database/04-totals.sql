@@ -11,11 +11,13 @@
 --     acompteimpaye);
 --   * a withholding (detcretenues, detfretenues) counts as paid on the invoice or credit note it
 --     names, as a payment does, and its rspaye follows (see "Withholdings" below);
---   * a client's loyalty points follow its tickets and vouchers (see "Loyalty points" below).
+--   * a client's loyalty points follow its tickets and vouchers (see "Loyalty points" below);
+--   * a production sheet's unit cost follows its lines (see "Production sheets" below).
 -- No trigger sits on the headers themselves: what the program writes there itself (rounding a
 -- ticket, "update cbls set transfere=true,acompte=0", the acompte an invoice made from a till ticket
 -- starts with, the exceptional discount, the supplier corrections) stays as it writes it, and
--- payments move the stored acompte from there.
+-- payments move the stored acompte from there. The one exception is a production sheet's quantity,
+-- which its unit cost is divided by (the program writes no cost there).
 
 -- ---------------------------------------------------------------------------------------------------
 -- Payments.
@@ -805,6 +807,35 @@ BEGIN
     WHERE h.bontransfertid = p_id;
 END $$;
 
+-- Production sheets: the unit cost of the sheet's output, as the formula screen computes it
+-- (nomenclatureViewModel.cs dispalycout: material + packaging + the product's frais). Each component
+-- line (fichesuiveusedets) and packaging row (emballages) holds its total cost in cout (coutttc in
+-- TTC); the sheet's share is that total over its quantity, scaled by units per pack as the lines'
+-- own unit costs are (fichesuiveuseViewModel.cs: cout / (qtereel, else qte, else 1) * (qteunitaire,
+-- else 1)); frais is copied from the product when the sheet is created and is already per unit.
+-- Synthese Production (journalproduit.cs) and Stock/Date read coututotal.
+CREATE FUNCTION galvalia_fichesuiveuse_costs(p_id bigint) RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE fichesuiveuses h SET
+        coutump = s.mp,
+        coututtcmp = s.mpttc,
+        coutuemb = s.emb,
+        coututtcemb = s.embttc,
+        coututotal = s.mp + s.emb + h.frais,
+        coututtctotal = s.mpttc + s.embttc + h.frais
+    FROM (SELECT round(d.cout / q.qte * q.u, 6) AS mp, round(d.coutttc / q.qte * q.u, 6) AS mpttc,
+                 round(e.cout / q.qte * q.u, 6) AS emb, round(e.coutttc / q.qte * q.u, 6) AS embttc
+          FROM (SELECT CASE WHEN qtereel > 0 THEN qtereel WHEN qte > 0 THEN qte ELSE 1 END AS qte,
+                       CASE WHEN qteunitaire > 0 THEN qteunitaire ELSE 1 END AS u
+                FROM fichesuiveuses WHERE fichesuiveuseid = p_id) q,
+               (SELECT COALESCE(sum(cout), 0) AS cout, COALESCE(sum(coutttc), 0) AS coutttc
+                FROM fichesuiveusedets WHERE fichesuiveuseid = p_id) d,
+               (SELECT COALESCE(sum(cout), 0) AS cout, COALESCE(sum(coutttc), 0) AS coutttc
+                FROM emballages WHERE fichesuiveuseid = p_id) e) s
+    WHERE h.fichesuiveuseid = p_id;
+END $$;
+
 -- The line trigger: recompute the header the line left and the header it joined. Its arguments name
 -- the line's header key (TG_ARGV[0]) and the header's totals function (TG_ARGV[1]).
 CREATE FUNCTION galvalia_lines_changed() RETURNS trigger
@@ -935,3 +966,19 @@ CREATE TRIGGER detbontransferts_totals_update AFTER UPDATE ON detbontransferts
     FOR EACH ROW WHEN ((OLD.bontransfertid, OLD.qte, OLD.totalht, OLD.totalhtnet, OLD.vtva, OLD.totalttcnet)
                        IS DISTINCT FROM (NEW.bontransfertid, NEW.qte, NEW.totalht, NEW.totalhtnet, NEW.vtva, NEW.totalttcnet))
     EXECUTE FUNCTION galvalia_lines_changed('bontransfertid', 'galvalia_bontransfert_totals');
+
+-- A production sheet's unit cost follows its component and packaging lines, and its own quantity,
+-- units per pack and frais (the costs the function writes do not fire it again).
+CREATE TRIGGER fichesuiveusedets_costs AFTER INSERT OR DELETE ON fichesuiveusedets
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('fichesuiveuseid', 'galvalia_fichesuiveuse_costs');
+CREATE TRIGGER fichesuiveusedets_costs_update AFTER UPDATE ON fichesuiveusedets
+    FOR EACH ROW WHEN ((OLD.fichesuiveuseid, OLD.cout, OLD.coutttc) IS DISTINCT FROM (NEW.fichesuiveuseid, NEW.cout, NEW.coutttc))
+    EXECUTE FUNCTION galvalia_lines_changed('fichesuiveuseid', 'galvalia_fichesuiveuse_costs');
+CREATE TRIGGER emballages_costs AFTER INSERT OR DELETE ON emballages
+    FOR EACH ROW EXECUTE FUNCTION galvalia_lines_changed('fichesuiveuseid', 'galvalia_fichesuiveuse_costs');
+CREATE TRIGGER emballages_costs_update AFTER UPDATE ON emballages
+    FOR EACH ROW WHEN ((OLD.fichesuiveuseid, OLD.cout, OLD.coutttc) IS DISTINCT FROM (NEW.fichesuiveuseid, NEW.cout, NEW.coutttc))
+    EXECUTE FUNCTION galvalia_lines_changed('fichesuiveuseid', 'galvalia_fichesuiveuse_costs');
+CREATE TRIGGER fichesuiveuses_costs AFTER UPDATE ON fichesuiveuses
+    FOR EACH ROW WHEN ((OLD.qte, OLD.qtereel, OLD.qteunitaire, OLD.frais) IS DISTINCT FROM (NEW.qte, NEW.qtereel, NEW.qteunitaire, NEW.frais))
+    EXECUTE FUNCTION galvalia_lines_changed('fichesuiveuseid', 'galvalia_fichesuiveuse_costs');

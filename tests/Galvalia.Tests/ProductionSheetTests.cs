@@ -134,6 +134,29 @@ public class ProductionSheetTests
     }
 
     /// <summary>
+    /// A sheet's unit cost (04-totals.sql), read by Synthése Production (journalproduit.cs) and
+    /// Stock/Date: a sheet of 10 whose packaging row (the sheet's save) costs 10 and whose component
+    /// line (the components frame) costs 30, with frais 0.5, costs 30/10 + 10/10 + 0.5 = 4.5 a unit,
+    /// and a real quantity of 20 halves the lines' share.
+    /// </summary>
+    [Fact]
+    public void ASheetsUnitCostIsItsLinesOverItsQuantityPlusFrais()
+    {
+        using var db = Db.Open();
+        if (db == null) return;
+        var (output, site) = db.Parents();
+        var sheet = db.Insert("fichesuiveuses", new() { ["produitid"] = output, ["siteid"] = site, ["fichesuiveusedate"] = DateTime.Now,
+            ["etatfichesuiveuseid"] = db.Insert("etatfichesuiveuses", new() { ["libelle"] = "test" }), ["qte"] = 10m, ["qtereel"] = 10m, ["frais"] = 0.5m });
+        db.Insert("emballages", new() { ["fichesuiveuseid"] = sheet, ["produitid"] = db.Produit(), ["siteid"] = site, ["qte"] = 10m, ["cout"] = 10m, ["coutttc"] = 11.9m });
+        db.Insert("fichesuiveusedets", new() { ["fichesuiveuseid"] = sheet, ["produitid"] = db.Produit(), ["siteid"] = site, ["qte"] = 10m, ["cout"] = 30m, ["coutttc"] = 35.7m });
+        decimal[] Costs() => db.Row("select coutump, coutuemb, coututotal, coututtcmp, coututtcemb, coututtctotal from fichesuiveuses where fichesuiveuseid = @p0", sheet);
+        Assert.Equal(new[] { 3m, 1m, 4.5m, 3.57m, 1.19m, 5.26m }, Costs());
+
+        db.Execute("update fichesuiveuses set qtereel=@p1 where fichesuiveuseid=@p0", sheet, 20m);
+        Assert.Equal(new[] { 1.5m, 0.5m, 2.5m, 1.785m, 0.595m, 2.88m }, Costs());
+    }
+
+    /// <summary>
     /// A trial sheet's stock confirmation (fichesuiveuseversiondetViewModel.Confirmerlot) stores the
     /// flag on the sheet and its lines, and cancelling it (Annulerconfirmation) clears them: the
     /// statements also name the lines' confirme and the lot rows' table, which the model does not map.
