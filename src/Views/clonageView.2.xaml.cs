@@ -92,6 +92,9 @@ namespace Galvalia.Views
                             case "favoir":
                                 if (mycalcul.Count(mycontext.detfavoirs.Where(x => x.favoirid == Mydocumentid)) > 0) { ordre = mycontext.detfavoirs.Where(x => x.favoirid == Mydocumentid).Max(m => m.ordre); }
                                 break;
+                            case "cticket":
+                                if (mycalcul.Count(mycontext.detctickets.Where(x => x.cticketid == Mydocumentid)) > 0) { ordre = mycontext.detctickets.Where(x => x.cticketid == Mydocumentid).Max(m => m.ordre); }
+                                break;
 
                         }
 
@@ -563,6 +566,72 @@ namespace Galvalia.Views
                                             date = DateTime.Now,
                                             ordre = ordre,
                                             description = det.description
+                                        });
+                                        break;
+                                    case "cblt":
+                                        context.detcblts.Add(new detcblt()
+                                        {
+                                            cbltid = Mydocumentid,
+                                            produitid = det.produitid,
+                                            taxefamilleid = det.taxefamille,
+                                            qte = det.qte,
+                                            ht = det.ht,
+                                            ttc = ttc,
+                                            totalht = totalhtnet,
+                                            totalhtnet = totht,
+                                            totalttc = totalttc,
+                                            totalttcnet = totttc,
+                                            remise = det.remise,
+                                            remise2 = det.remise2,
+                                            tva = det.tva,
+                                            vtva = tva,
+                                            taxe1 = det.taxe1,
+                                            vtaxe1 = taxe1,
+                                            taxe2 = det.taxe2,
+                                            vtaxe2 = taxe2,
+                                            taxe3 = det.taxe3,
+                                            vtaxe3 = det.vtaxe3,
+                                            taxe4 = det.taxe4,
+                                            vtaxe4 = det.vtaxe4,
+                                            siteid = Mysiteid,
+                                            date = DateTime.Now,
+                                            ordre = ordre,
+                                            description = det.description,
+                                            htachat = htachat,
+                                            ttcachat = ttcachat
+                                        });
+                                        break;
+                                    case "cticket":
+                                        context.detctickets.Add(new detcticket()
+                                        {
+                                            cticketid = Mydocumentid,
+                                            produitid = det.produitid,
+                                            taxefamilleid = det.taxefamille,
+                                            qte = det.qte,
+                                            ht = det.ht,
+                                            ttc = ttc,
+                                            totalht = totalhtnet,
+                                            totalhtnet = totht,
+                                            totalttc = totalttc,
+                                            totalttcnet = totttc,
+                                            remise = det.remise,
+                                            remise2 = det.remise2,
+                                            tva = det.tva,
+                                            vtva = tva,
+                                            taxe1 = det.taxe1,
+                                            vtaxe1 = taxe1,
+                                            taxe2 = det.taxe2,
+                                            vtaxe2 = taxe2,
+                                            taxe3 = det.taxe3,
+                                            vtaxe3 = det.vtaxe3,
+                                            taxe4 = det.taxe4,
+                                            vtaxe4 = det.vtaxe4,
+                                            siteid = Mysiteid,
+                                            date = DateTime.Now,
+                                            ordre = ordre,
+                                            description = det.description,
+                                            htachat = htachat,
+                                            ttcachat = ttcachat
                                         });
                                         break;
                                 }
