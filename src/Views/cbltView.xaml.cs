@@ -2460,7 +2460,7 @@ namespace Galvalia.Views
             {
 
 
-                var winm = new Galvalia.Views.notedocView(MyDataContext, 2, this.MyDataContext.Entity.cbltid);
+                var winm = new Galvalia.Views.notedocView(MyDataContext, 22, this.MyDataContext.Entity.cbltid);
 
                 winm.Closed += Cmpp_Closed;
                 try

@@ -23,7 +23,7 @@ namespace Galvalia.Views
         /// </summary>
         private object Myviewmodel;
         /// <summary>
-        /// Selects which table the note is written to: 0 to 6 and 12, 13, 15 to 18 are handled, any
+        /// Selects which table the note is written to: 0 to 6, 12, 13, 15 to 18 and 22 are handled, any
         /// other value saves nothing but still closes the dialog.
         /// </summary>
         private int Mytypeid;
@@ -152,7 +152,18 @@ namespace Galvalia.Views
                             }
                             break;
 
-                        // Codes 12 onward address the purchase-side tables (f prefix), mirroring
+                        case 22:
+                            sentItem = (context.cblts.Where(x => x.cbltid == Mydocumentid).FirstOrDefault());
+                            if (sentItem != null)
+                            {
+                                sentItem.notelibelle = txtdescription.Text;
+
+                                context.Entry(sentItem).State = EntityState.Modified;
+                                context.SaveChanges();
+                            }
+                            break;
+
+                        // Codes 12 to 18 address the purchase-side tables (f prefix), mirroring
                         // the sales-side codes 0 to 6 (c prefix).
                         case 12:
                             sentItem = (context.fdeviss.Where(x => x.fdevisid == Mydocumentid).FirstOrDefault());
