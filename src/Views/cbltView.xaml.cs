@@ -1559,7 +1559,7 @@ namespace Galvalia.Views
                 // Discount in TTC = gross − net − stamp duty, with the stamp duty fixed at 0 here.
                 // For example, 500 gross and 450 net give 50.
                 decimal Myvremisettc = initbrutttc - initttc - Myinittimbre;
-                var roundvalue = 2;
+                var roundvalue = 22;
                   var myrem = new masterremise();
                 var mymyvm = new masterremiseViewModel(myrem);
                 Dictionary<string, dynamic> newparams = new Dictionary<string, dynamic>();

@@ -1006,6 +1006,51 @@ namespace Galvalia.Views
                                 break;
                             }
 
+                        // Same steps as the type 0 branch, on the detcblts lines.
+                        case 22:
+                            IQueryable<detcblt> detcblts = detcblt.GetProduitInfo(mycontext.detcblts.Where(x => x.cbltid == Mydocumentid));
+                            if (detcblts is null || detcblts.Any() == false) { return; }
+                            Myinitnet = detcblts.Sum(x => x.totalttc);
+                            if (Myinitnet <= 0) return;
+                            premise = Myinitnet - Mytotnet;
+                            if (premise < 0) return;
+                            taux = decimal.Round((premise * 100) / Myinitnet, 6);
+                            using (var dbcontext = new departmentContext())
+                                try
+                                {
+                                    dbcontext.Database.BeginTransaction();
+
+                                    foreach (var entity in detcblts)
+                                    {
+                                        entity.remise = taux;
+                                        decimal netht = entity.totalht ;
+                                        netht *= (1 - (taux / 100));
+                                        entity.totalhtnet = netht;
+                                        if (entity.taxe1 > 0) { entity.vtaxe1 = netht * (entity.taxe1 / 100); }
+                                        if (entity.taxe2 > 0) { entity.vtaxe2 = netht * (entity.taxe2 / 100); }
+                                        netht = netht + entity.vtaxe1 + entity.vtaxe2;
+                                        if (entity.tva > 0)
+                                        {
+                                            entity.vtva = netht * (entity.tva / 100);
+                                            netht = netht + entity.vtva;
+                                        }
+                                        entity.totalttcnet = netht;
+
+                                        dbcontext.detcblts.Attach(entity);
+                                        dbcontext.Entry(entity).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+
+                                    }
+
+
+                                    dbcontext.SaveChanges();
+                                    dbcontext.Database.CommitTransaction();
+                                }
+                                catch (Exception ex)
+                                {
+                                    dbcontext.Database.RollbackTransaction();
+                                    DXMessageBox.Show(ex.Message);
+                                }
+                            break;
                         default:
                             break;
                     }
@@ -1386,6 +1431,48 @@ namespace Galvalia.Views
                                         entity.totalttcnet = netht;
                                         totnet = totnet + netht;
                                         dbcontext.detffactures.Attach(entity);
+                                        dbcontext.Entry(entity).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+
+                                    }
+
+
+                                    dbcontext.SaveChanges();
+                                    dbcontext.Database.CommitTransaction();
+                                }
+                                catch (Exception ex)
+                                {
+                                    dbcontext.Database.RollbackTransaction();
+                                    DXMessageBox.Show(ex.Message);
+                                }
+                            break;
+                        case 22:
+                            IQueryable<detcblt> detcblts = detcblt.GetProduitInfo(mycontext.detcblts.Where(x => x.cbltid == Mydocumentid));
+                            if (detcblts is null || detcblts.Any() == false) { return; }
+                            decimal taux22;
+                             taux22 = 0;
+                             taux22 = Mypremise;
+                            using (var dbcontext = new departmentContext())
+                                try
+                                {
+                                    dbcontext.Database.BeginTransaction();
+
+                                    foreach (var entity in detcblts)
+                                    {
+                                        entity.remise = taux22;
+                                        decimal netht = entity.totalht;
+                                        netht *= (1 - (taux22 / 100));
+                                        entity.totalhtnet = netht;
+                                        if (entity.taxe1 > 0) { entity.vtaxe1 = netht * (entity.taxe1 / 100); }
+                                        if (entity.taxe2 > 0) { entity.vtaxe2 = netht * (entity.taxe2 / 100); }
+                                        netht = netht + entity.vtaxe1 + entity.vtaxe2;
+                                        if (entity.tva > 0)
+                                        {
+                                            entity.vtva = netht * (entity.tva / 100);
+                                            netht = netht + entity.vtva;
+                                        }
+                                        entity.totalttcnet = netht;
+
+                                        dbcontext.detcblts.Attach(entity);
                                         dbcontext.Entry(entity).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
 
                                     }
@@ -1797,6 +1884,50 @@ namespace Galvalia.Views
                                         totnet = totnet + netht;
 
                                         dbcontext.detffactures.Attach(entity);
+                                        dbcontext.Entry(entity).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+
+                                    }
+
+
+                                    dbcontext.SaveChanges();
+                                    dbcontext.Database.CommitTransaction();
+                                }
+                                catch (Exception ex)
+                                {
+                                    dbcontext.Database.RollbackTransaction();
+                                    DXMessageBox.Show(ex.Message);
+                                }
+                            break;
+                        case 22:
+                            IQueryable<detcblt> detcblts = detcblt.GetProduitInfo(mycontext.detcblts.Where(x => x.cbltid == Mydocumentid));
+                            if (detcblts is null || detcblts.Any() == false) { return; }
+                            Myinitnet = detcblts.Sum(x => x.totalht);
+                            Mytotnet = Myinitnet - Myvremise;
+                            if (Mytotnet <= 0 || Myinitnet <= 0) return;
+                             taux = decimal.Round((Myvremise * 100) / Myinitnet, 6);
+                            using (var dbcontext = new departmentContext())
+                                try
+                                {
+                                    dbcontext.Database.BeginTransaction();
+
+                                    foreach (var entity in detcblts)
+                                    {
+                                        entity.remise = taux;
+
+                                        decimal netht = entity.totalht;
+                                        netht *= (1 - (taux / 100));
+                                        entity.totalhtnet = netht;
+                                        if (entity.taxe1 > 0) { entity.vtaxe1 = netht * (entity.taxe1 / 100); }
+                                        if (entity.taxe2 > 0) { entity.vtaxe2 = netht * (entity.taxe2 / 100); }
+                                        netht = netht + entity.vtaxe1 + entity.vtaxe2;
+                                        if (entity.tva > 0)
+                                        {
+                                            entity.vtva = netht * (entity.tva / 100);
+                                            netht = netht + entity.vtva;
+                                        }
+                                        entity.totalttcnet = netht;
+
+                                        dbcontext.detcblts.Attach(entity);
                                         dbcontext.Entry(entity).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
 
                                     }
