@@ -272,6 +272,16 @@ namespace Galvalia.Views
                                 }
 
                                 break;
+                            case 22:
+                                currentdetail = context.detcblts.Where(x => x.cbltid == Mydocumentid && x.detcbltid == Mydetid).FirstOrDefault();
+                                if (currentdetail != null)
+                                {
+                                    currentdetail.description = txtdescription.Text;
+                                    context.Entry(currentdetail).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+                                    context.SaveChanges();
+                                }
+
+                                break;
                         }
 
 

@@ -450,7 +450,7 @@ namespace Galvalia.Views
                     var row = (Galvalia.ViewModels.Detailvente)griddet.CurrentItem;
                     // Grid rows pass their own id. The entry row passes 0 because it has not been
                     // saved yet.
-                    var wd = new Galvalia.Views.EditdescriptionView(row, 2, MyDataContext.Entity.cbltid, row.id.Value);
+                    var wd = new Galvalia.Views.EditdescriptionView(row, 22, MyDataContext.Entity.cbltid, row.id.Value);
                     var win = System.Windows.Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
 
                     if (win != null)
@@ -500,7 +500,7 @@ namespace Galvalia.Views
                     {
                         var row = Row0;
 
-                        var wd = new Galvalia.Views.EditdescriptionView(row, 2, MyDataContext.Entity.cbltid, 0);
+                        var wd = new Galvalia.Views.EditdescriptionView(row, 22, MyDataContext.Entity.cbltid, 0);
                         var win = System.Windows.Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
 
                         if (win != null)
