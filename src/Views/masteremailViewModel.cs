@@ -545,6 +545,17 @@ namespace Galvalia.Views
                         m_FReport.BaseName = "BL " + myenvoibl.cblnumero.ToString();
                         m_FReport.FileName = "BL " + myenvoibl.cblnumero.ToString();
                         break;
+                    case 7:
+                        cblt myenvoiblt = cblt.GetblInfo(mycontext.cblts.AsNoTracking().Where(x => x.cbltid == Mydocumentid)).FirstOrDefault();
+                        if (!String.IsNullOrEmpty(myenvoiblt.client.email))
+                        {
+                            Mydestination = myenvoiblt.client.email;
+                            RaisePropertyChanged("Mydestination");
+                        }
+                        m_FReport = mycalcul.PrintMycblt(myenvoiblt, false, true);
+                        m_FReport.BaseName = "BL Transport " + myenvoiblt.cbltnumero.ToString();
+                        m_FReport.FileName = "BL Transport " + myenvoiblt.cbltnumero.ToString();
+                        break;
                     case 0:
                         cdevis myenvoidevis = cdevis.GetdevisInfo(mycontext.cdeviss.AsNoTracking().Where(x => x.cdevisid == Mydocumentid)).FirstOrDefault();
                         if (!String.IsNullOrEmpty(myenvoidevis.client.email))
