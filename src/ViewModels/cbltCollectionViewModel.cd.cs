@@ -667,8 +667,7 @@ namespace Galvalia.ViewModels
 
         /// <summary>
         /// The order of checks matters. Notes flagged as transferred are skipped silently, then
-        /// permission is checked, then linked payments in both payment tables (typeid 2) block the
-        /// delete, and only after all of that does the user confirm.
+        /// permission is checked, and only after that does the user confirm.
         /// </summary>
         public override void Delete(cblt projectionEntity)
         {
@@ -682,21 +681,6 @@ namespace Galvalia.ViewModels
                 if (mydbinit.verifdroitbyname("deletedocvente")== false)
                 {
                     DXMessageBox.Show("Suppression non autorisé");
-                    return;
-                }
-                //test si non lie à un reglement
-
-                var _find = mycontext.creglements.Where(x => x.clientid == projectionEntity.clientid && x.typeid == 2 && x.documentid == projectionEntity.cbltid).FirstOrDefault();
-                if (_find != null)
-                {
-                    MessageBox.Show("Suppression impossible ,des reglements affectés à ce BL", "Information");
-                    return;
-                }
-                // test reglement det
-                var _findrgldet = mycontext.creglementdets.Where(x =>  x.typeid == 2 && x.documentid == projectionEntity.cbltid).FirstOrDefault();
-                if (_findrgldet != null)
-                {
-                    MessageBox.Show("Suppression impossible ,des reglements affectés à cet BL", "Information");
                     return;
                 }
 
