@@ -1147,7 +1147,7 @@ namespace Galvalia.Views
                 
                 MyDataContext.Listedets.Move(curindex, curindex - 1);
 
-                MyDataContext.Rorder(2);
+                MyDataContext.Rorder(4);
                 this.griddet.UnselectAll();
                 this.griddet.View.FocusedRowHandle = previndex;
                 this.griddet.SelectItem(previndex);
@@ -1181,7 +1181,7 @@ namespace Galvalia.Views
 
                 MyDataContext.Listedets.Move(curindex, curindex + 1);
 
-                MyDataContext.Rorder(2);
+                MyDataContext.Rorder(4);
                 this.griddet.UnselectAll();
                 this.griddet.View.FocusedRowHandle = nextindex;
                 this.griddet.SelectItem(nextindex);
