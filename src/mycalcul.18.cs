@@ -18,7 +18,7 @@ namespace Galvalia
 {
     public static partial class mycalcul
     {
-        public static FastReport.Report PrintMycticket(cticket mycticketp, bool sansprix, bool ismultiple = false)
+        public static FastReport.Report PrintMycticket(cticket mycticketp, bool sansprix, bool ismultiple = false, bool showpreview = false)
         {
             FastReport.Report rapport = null;
             try
@@ -149,13 +149,15 @@ namespace Galvalia
                    
 
                 }
+                else if (showpreview)
+                { rapport = PreviewReport(f, myetatcticket); }
                 else
                 { ShowReport(f, myetatcticket); }
             }
             catch (Exception ex)
             { System.Windows.MessageBox.Show(ex.Message); }
-            // Nothing assigns rapport after null, so every call returns null. Callers in multiple
-            // mode read the result from MergedReport.
+            // rapport is set only in preview mode; every other call returns null. Callers in
+            // multiple mode read the result from MergedReport.
             return rapport;
         }
       

@@ -465,7 +465,7 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
         {
             { "documentid", Entity.cticketid },
             { "Mytitle", "Envoi Email Ticket Client N° : "+Entity.cticketnumero.ToString()},
-            { "typeid", 2 },
+            { "typeid", 4 },
             {"Myobjet","Ticket N° : "+Entity.cticketnumero.ToString() },
             {"clientid",Entity.clientid }
          };

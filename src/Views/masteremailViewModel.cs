@@ -556,6 +556,17 @@ namespace Galvalia.Views
                         m_FReport.BaseName = "BL Transport " + myenvoiblt.cbltnumero.ToString();
                         m_FReport.FileName = "BL Transport " + myenvoiblt.cbltnumero.ToString();
                         break;
+                    case 4:
+                        cticket myenvoiticket = cticket.GetblInfo(mycontext.ctickets.AsNoTracking().Where(x => x.cticketid == Mydocumentid)).FirstOrDefault();
+                        if (!String.IsNullOrEmpty(myenvoiticket.client.email))
+                        {
+                            Mydestination = myenvoiticket.client.email;
+                            RaisePropertyChanged("Mydestination");
+                        }
+                        m_FReport = mycalcul.PrintMycticket(myenvoiticket, false, false, true);
+                        m_FReport.BaseName = "Ticket " + myenvoiticket.cticketnumero.ToString();
+                        m_FReport.FileName = "Ticket " + myenvoiticket.cticketnumero.ToString();
+                        break;
                     case 0:
                         cdevis myenvoidevis = cdevis.GetdevisInfo(mycontext.cdeviss.AsNoTracking().Where(x => x.cdevisid == Mydocumentid)).FirstOrDefault();
                         if (!String.IsNullOrEmpty(myenvoidevis.client.email))
