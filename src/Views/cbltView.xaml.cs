@@ -450,7 +450,7 @@ namespace Galvalia.Views
                     var row = (Galvalia.ViewModels.Detailvente)griddet.CurrentItem;
                     // Grid rows pass their own id. The entry row passes 0 because it has not been
                     // saved yet.
-                    var wd = new Galvalia.Views.EditdescriptionView(row, 2, MyDataContext.Entity.cbltid, row.id.Value);
+                    var wd = new Galvalia.Views.EditdescriptionView(row, 22, MyDataContext.Entity.cbltid, row.id.Value);
                     var win = System.Windows.Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
 
                     if (win != null)
@@ -500,7 +500,7 @@ namespace Galvalia.Views
                     {
                         var row = Row0;
 
-                        var wd = new Galvalia.Views.EditdescriptionView(row, 2, MyDataContext.Entity.cbltid, 0);
+                        var wd = new Galvalia.Views.EditdescriptionView(row, 22, MyDataContext.Entity.cbltid, 0);
                         var win = System.Windows.Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
 
                         if (win != null)
@@ -1559,7 +1559,7 @@ namespace Galvalia.Views
                 // Discount in TTC = gross − net − stamp duty, with the stamp duty fixed at 0 here.
                 // For example, 500 gross and 450 net give 50.
                 decimal Myvremisettc = initbrutttc - initttc - Myinittimbre;
-                var roundvalue = 2;
+                var roundvalue = 22;
                   var myrem = new masterremise();
                 var mymyvm = new masterremiseViewModel(myrem);
                 Dictionary<string, dynamic> newparams = new Dictionary<string, dynamic>();
@@ -2460,7 +2460,7 @@ namespace Galvalia.Views
             {
 
 
-                var winm = new Galvalia.Views.notedocView(MyDataContext, 2, this.MyDataContext.Entity.cbltid);
+                var winm = new Galvalia.Views.notedocView(MyDataContext, 22, this.MyDataContext.Entity.cbltid);
 
                 winm.Closed += Cmpp_Closed;
                 try

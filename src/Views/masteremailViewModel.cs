@@ -545,6 +545,28 @@ namespace Galvalia.Views
                         m_FReport.BaseName = "BL " + myenvoibl.cblnumero.ToString();
                         m_FReport.FileName = "BL " + myenvoibl.cblnumero.ToString();
                         break;
+                    case 7:
+                        cblt myenvoiblt = cblt.GetblInfo(mycontext.cblts.AsNoTracking().Where(x => x.cbltid == Mydocumentid)).FirstOrDefault();
+                        if (!String.IsNullOrEmpty(myenvoiblt.client.email))
+                        {
+                            Mydestination = myenvoiblt.client.email;
+                            RaisePropertyChanged("Mydestination");
+                        }
+                        m_FReport = mycalcul.PrintMycblt(myenvoiblt, false, true);
+                        m_FReport.BaseName = "BL Transport " + myenvoiblt.cbltnumero.ToString();
+                        m_FReport.FileName = "BL Transport " + myenvoiblt.cbltnumero.ToString();
+                        break;
+                    case 4:
+                        cticket myenvoiticket = cticket.GetblInfo(mycontext.ctickets.AsNoTracking().Where(x => x.cticketid == Mydocumentid)).FirstOrDefault();
+                        if (!String.IsNullOrEmpty(myenvoiticket.client.email))
+                        {
+                            Mydestination = myenvoiticket.client.email;
+                            RaisePropertyChanged("Mydestination");
+                        }
+                        m_FReport = mycalcul.PrintMycticket(myenvoiticket, false, false, true);
+                        m_FReport.BaseName = "Ticket " + myenvoiticket.cticketnumero.ToString();
+                        m_FReport.FileName = "Ticket " + myenvoiticket.cticketnumero.ToString();
+                        break;
                     case 0:
                         cdevis myenvoidevis = cdevis.GetdevisInfo(mycontext.cdeviss.AsNoTracking().Where(x => x.cdevisid == Mydocumentid)).FirstOrDefault();
                         if (!String.IsNullOrEmpty(myenvoidevis.client.email))
