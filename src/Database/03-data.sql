@@ -205,14 +205,15 @@ VALUES (0, '4110001', 'Passager', 0, 0, 0, 0, 0, 0, false, false, false, 100, CU
 
 -- report layouts: every print loads its layout by name from masterreports (mycalcul.28.cs ShowReport; a missing
 -- name prints nothing). The document defaults of mydbinit.8.cs (mycalcul.mynameetat*, reports of type 1 as
--- configdefaultViewModel.cs:382 lists them) and the till's ticket and closing (mydbinit.4.cs DefaultTicket,
--- DefaultTicketCloture), each an empty one-page layout for the report engine; type 4 for the barcode label models
+-- configdefaultViewModel.cs:382 lists them), the BL Transport's (mycalcul.21.cs PrintMycblt, also its e-mail)
+-- and the till's ticket and closing (mydbinit.4.cs DefaultTicket, DefaultTicketCloture), each an empty one-page
+-- layout for the report engine; type 4 for the barcode label models
 -- that the label windows list (barcodesearch.xaml.cs:111), made on the Master Report screen
 INSERT INTO reporttypes (reporttypeid, libelle) VALUES (1, 'Document'), (4, 'Code à barre');
 INSERT INTO masterreports (libelle, reporttypeid, arriereplan, texteformat)
 SELECT n, 1, false, '<?xml version="1.0" encoding="utf-8"?><Report><ReportPage Name="Page1"/></Report>'
 FROM unnest(ARRAY['cfacture_entete', 'cbl_entete', 'cblsansprix_entete', 'ccommande_entete', 'cdevis_entete',
-                  'cavoir_entete', 'cbr_entete', 'cticket_entete', 'fcommande_entete', 'fbl_entete', 'ffacture_entete',
+                  'cavoir_entete', 'cbr_entete', 'cticket_entete', 'cblt_entete', 'fcommande_entete', 'fbl_entete', 'ffacture_entete',
                   'fdevis_entete', 'favoir_entete', 'fbr_entete', 'bonsortie_entete', 'modelticket1', 'journalcaisse']) AS n;
 SELECT setval(pg_get_serial_sequence('reporttypes', 'reporttypeid'), 4);
 
