@@ -62,7 +62,8 @@
 
 -- ---------------------------------------------------------------------------------------------------
 -- Sets the qtetrans (or, p_column 'qteretour', the qteretour; 'qteplanning' or 'qteprod', of an
--- order line) of source line p_id of table p_source to the sum of the qte of the lines that name it. Each branch lists the links of one source table
+-- order line) of source line p_id of table p_source to the sum of the qte of the lines that name it
+-- (for qteprod, the qtereel of its confirmed sheets). Each branch lists the links of one source table
 -- with the rules they come from: where the program reads the source's column (first) and where it
 -- writes the link (then).
 -- ---------------------------------------------------------------------------------------------------
