@@ -1062,7 +1062,7 @@ namespace Galvalia.ViewModels
 
 
                                 mymvt.cout = couttotal;
-                                mymvt.coutttc = coutttc;
+                                mymvt.coutttc = coutttcreel;
                                 mymvt.coutureel = coutureel;
                                 mymvt.coututtcreel = coutttc;
 
