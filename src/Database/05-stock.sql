@@ -80,8 +80,8 @@ DECLARE
 BEGIN
     -- Sales. Corriger: delivery notes out, tickets out and their return lines (retour) back in,
     -- invoices out unless tied to a delivery-note line (detcblid: "already counted through the
-    -- linked delivery note line"), customer returns in, credit notes in unless tied to a return
-    -- line (detcbrid).
+    -- linked delivery note line") or a ticket line (detcticketid, as the journal), customer returns
+    -- in, credit notes in unless tied to a return line (detcbrid).
     q := q - COALESCE((SELECT sum(qte) FROM detcbls WHERE produitid = p_produitid AND siteid = p_siteid
                        AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                        AND (p_before IS NULL OR cblid IN (SELECT cblid FROM cbls WHERE cbldate < p_before))), 0);
@@ -96,7 +96,7 @@ BEGIN
                        AND (p_before IS NULL OR cbrid IN (SELECT cbrid FROM cbrs WHERE cbrdate < p_before))), 0);
     IF v_invoices THEN
         q := q - COALESCE((SELECT sum(qte) FROM detcfactures WHERE produitid = p_produitid AND siteid = p_siteid
-                           AND detcblid IS NULL AND (p_produit2id IS NULL OR produit2id = p_produit2id)
+                           AND detcblid IS NULL AND detcticketid IS NULL AND (p_produit2id IS NULL OR produit2id = p_produit2id)
                            AND (p_before IS NULL OR cfactureid IN (SELECT cfactureid FROM cfactures WHERE cfacturedate < p_before))), 0);
         q := q + COALESCE((SELECT sum(qte) FROM detcavoirs WHERE produitid = p_produitid AND siteid = p_siteid
                            AND detcbrid IS NULL AND (p_produit2id IS NULL OR produit2id = p_produit2id)
@@ -314,8 +314,8 @@ CREATE TRIGGER detctickets_stock_update AFTER UPDATE ON detctickets
 CREATE TRIGGER detcfactures_stock AFTER INSERT OR DELETE ON detcfactures
     FOR EACH ROW EXECUTE FUNCTION galvalia_stock_lines_changed('produitid', 'produit2id', 'siteid');
 CREATE TRIGGER detcfactures_stock_update AFTER UPDATE ON detcfactures
-    FOR EACH ROW WHEN ((OLD.produitid, OLD.produit2id, OLD.siteid, OLD.qte, OLD.detcblid)
-                       IS DISTINCT FROM (NEW.produitid, NEW.produit2id, NEW.siteid, NEW.qte, NEW.detcblid))
+    FOR EACH ROW WHEN ((OLD.produitid, OLD.produit2id, OLD.siteid, OLD.qte, OLD.detcblid, OLD.detcticketid)
+                       IS DISTINCT FROM (NEW.produitid, NEW.produit2id, NEW.siteid, NEW.qte, NEW.detcblid, NEW.detcticketid))
     EXECUTE FUNCTION galvalia_stock_lines_changed('produitid', 'produit2id', 'siteid');
 
 CREATE TRIGGER detcbrs_stock AFTER INSERT OR DELETE ON detcbrs

@@ -51,6 +51,27 @@ public class StockMovementTests
     }
 
     /// <summary>
+    /// A ticket invoiced at the till (caisseViewModel.10.cs: the invoice lines keep the ticket lines'
+    /// detcticketid) leaves the stock once: 10 received, a ticket of 2, invoiced, leave 8.
+    /// </summary>
+    [Fact]
+    public void InvoiceLineTiedToATicketLineDoesNotCountTwice()
+    {
+        using var db = Db.Open();
+        if (db == null) return;
+        var (produit, site) = db.Parents();
+        var client = db.Client();
+        db.Insert("detfbls", new() { ["fblid"] = db.Fbl(site), ["produitid"] = produit, ["siteid"] = site, ["qte"] = 10m });
+        var ticket = db.Insert("ctickets", new() { ["clientid"] = client, ["siteid"] = site, ["modepieceid"] = db.Insert("modepieces", new()),
+            ["etatblid"] = 3, ["transfere"] = true });
+        var ligne = db.Insert("detctickets", new() { ["cticketid"] = ticket, ["produitid"] = produit, ["siteid"] = site, ["qte"] = 2m });
+        var facture = db.Insert("cfactures", new() { ["clientid"] = client, ["siteid"] = site, ["modepieceid"] = db.Insert("modepieces", new()),
+            ["etatfactureid"] = 1, ["cticketid"] = ticket });
+        db.Insert("detcfactures", new() { ["cfactureid"] = facture, ["detcticketid"] = ligne, ["produitid"] = produit, ["siteid"] = site, ["qte"] = 2m });
+        Assert.Equal(8m, db.Stock(site, produit));
+    }
+
+    /// <summary>
     /// With transfers validated in steps (modebontransfert 1), a transfer line leaves the sending site
     /// once sent (state 2) and reaches the receiving site once received (state 3), as the program moves
     /// the lines' state (bontransfertViewModel.pointerall).
