@@ -1546,8 +1546,7 @@ FROM produits p
     LEFT JOIN unites u ON u.uniteid = p.uniteid
     LEFT JOIN tarifs tf ON tf.tarifid = p.tarifid
     LEFT JOIN categoriewebs cw ON cw.categoriewebid = p.categoriewebid
-    LEFT JOIN groupes g ON g.groupeid = p.groupeid
-WHERE p.isventeweb = true;
+    LEFT JOIN groupes g ON g.groupeid = p.groupeid;
 
 CREATE VIEW vpropositionachats AS
 SELECT
@@ -2670,7 +2669,7 @@ SELECT
     COALESCE((h.remise)::numeric, 0) AS remise,
     COALESCE((cl.remise)::numeric, 0) AS remiseclient,
     COALESCE((h.retour)::boolean, false) AS retour,
-    COALESCE((se.libelle)::integer, 0) AS siteemployee,
+    COALESCE((e.siteid)::integer, 0) AS siteemployee,
     COALESCE((h.siteid)::integer, 0) AS siteid,
     COALESCE((cl.solde)::numeric, 0) AS solde,
     COALESCE((cl.soldefidelite)::numeric, 0) AS soldefidelite,
@@ -3323,7 +3322,7 @@ SELECT
     COALESCE((dc.qte)::numeric, 0) AS qte,
     COALESCE((dc.qteplanning)::numeric, 0) AS qteplanning,
     COALESCE((dc.qteprod)::numeric, 0) AS qteprod,
-    COALESCE((dc.qte)::numeric, 0) AS qtereste
+    COALESCE((dc.qte - dc.qteplanning - dc.qteprod)::numeric, 0) AS qtereste
 FROM detccs dc
     JOIN ccommandes cc ON cc.ccommandeid = dc.ccommandeid
     LEFT JOIN clients cl ON cl.clientid = cc.clientid

@@ -137,6 +137,20 @@ public class ReportViewTests
     }
 
     /// <summary>
+    /// The till's ticket view (cticketsviews: Clôture, the ticket print, Etat journée) reads a ticket
+    /// of the seeded employee, whose site is 'Site principal', with siteemployee its site id (100).
+    /// </summary>
+    [Fact]
+    public void TheTicketViewReadsATicketOfTheSeededEmployee()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var ticket = cn.Insert("ctickets", new() { ["clientid"] = cn.Client(), ["siteid"] = (int)cn.Min("sites"),
+            ["modepieceid"] = cn.Insert("modepieces", new()), ["etatblid"] = 1, ["employeeid"] = (int)cn.Min("employees") });
+        Assert.Equal(100m, Scalar(cn, "select siteemployee from cticketsviews where cticketid = @t", ("t", ticket)));
+    }
+
+    /// <summary>
     /// A customer in zone "Zone test" who bought at the till (ticket: 2 x 10) and on a delivery note
     /// (3 x 10) on Day, on the first site; the product costs 3 a unit on the ticket.
     /// </summary>
