@@ -39,8 +39,11 @@
 -- (creglementimpayeView.Xaml.cs bvalider_Click, CreglementWindow.8.xaml.cs case 77): what has been
 -- settled of it is its acompteimpaye, what is still owed montantnet - acompteimpaye.
 -- The credit note used is named by documentavid: with typeid 0 a customer credit note (cavoirs), with
--- typeid 2 a customer return (cbrs), on the supplier side with typeid 0 a supplier credit note
--- (favoirs). Its acompte is what has been used of it (montantav) and netapayer what is left
+-- typeid 2 a customer return (cbrs), on the supplier side likewise (favoirs, fbrs); or by a detail
+-- row's documentid with typeid 5 (cavoirs) or 6 (cbrs), montant the part used, as the payment window
+-- writes the credits it uses or refunds (CreglementWindow.8.xaml.cs addrow0, Ristourne AV/BR; on the
+-- supplier side favoirs, fbrs: freglementwindow.7.xaml.cs). Its acompte is what has been used of it
+-- (montantav, or montant) and netapayer what is left
 -- (creglementViewModel.cs/freglementViewModel.cs list them with dejapaye = acompte, resteapaye =
 -- totalttc - acompte, and offer only those with netapayer > 0).
 -- ---------------------------------------------------------------------------------------------------
@@ -74,6 +77,12 @@ BEGIN
         WHEN 77 THEN
             UPDATE creglements SET acompteimpaye = acompteimpaye + p_amount
             WHERE creglementid = p_documentid;
+        WHEN 5 THEN
+            UPDATE cavoirs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE cavoirid = p_documentid;
+        WHEN 6 THEN
+            UPDATE cbrs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE cbrid = p_documentid;
         ELSE
             NULL;
     END CASE;
@@ -101,7 +110,8 @@ END $$;
 -- Supplier side: typeid 0 invoice (its credit notes: favoirs), 2 delivery note (freglementViewModel.cs,
 -- reglementfbldetViewModel.cs, freglementfact.xaml.cs), 3 order (freglementViewModel.cs Typereglements
 -- case 3, orders not transferred with netapayer > 0), 4 on a detail row naming an invoice as on the
--- customer side (freglementwindow.7.xaml.cs addrow0, case 4); netapayer = totalttc - acompte
+-- customer side (freglementwindow.7.xaml.cs addrow0, case 4), 5 and 6 a credit note and a return
+-- used, as on the customer side; netapayer = totalttc - acompte
 -- (masterremiseViewModel.cs).
 CREATE FUNCTION galvalia_supplier_document_paid(p_typeid integer, p_documentid bigint, p_amount numeric) RETURNS void
 LANGUAGE plpgsql AS $$
@@ -119,6 +129,12 @@ BEGIN
         WHEN 3 THEN
             UPDATE fcommandes SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
             WHERE fcommandeid = p_documentid AND NOT transfere;
+        WHEN 5 THEN
+            UPDATE favoirs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE favoirid = p_documentid;
+        WHEN 6 THEN
+            UPDATE fbrs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE fbrid = p_documentid;
         ELSE
             NULL;
     END CASE;
@@ -127,11 +143,19 @@ END $$;
 CREATE FUNCTION galvalia_supplier_credit_used(p_typeid integer, p_creditid bigint, p_amount numeric) RETURNS void
 LANGUAGE plpgsql AS $$
 BEGIN
-    IF p_creditid IS NULL OR p_creditid <= 0 OR p_amount = 0 OR p_typeid <> 0 THEN
+    IF p_creditid IS NULL OR p_creditid <= 0 OR p_amount = 0 THEN
         RETURN;
     END IF;
-    UPDATE favoirs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
-    WHERE favoirid = p_creditid;
+    CASE p_typeid
+        WHEN 0 THEN
+            UPDATE favoirs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE favoirid = p_creditid;
+        WHEN 2 THEN
+            UPDATE fbrs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
+            WHERE fbrid = p_creditid;
+        ELSE
+            NULL;
+    END CASE;
 END $$;
 
 -- ---------------------------------------------------------------------------------------------------

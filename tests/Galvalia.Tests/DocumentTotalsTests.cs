@@ -101,6 +101,33 @@ public class DocumentTotalsTests
     }
 
     /// <summary>
+    /// A credit note of 200 and a return slip of 50 used in a client payment, as the payment window
+    /// writes them (CreglementWindow.8.xaml.cs addrow0: detail rows typeid 5 and 6 naming them), show
+    /// nothing left, so no credit picker offers them again; deleting the payment gives them back.
+    /// </summary>
+    [Fact]
+    public void CreditNoteAndReturnSlipUsedInAPaymentShowNothingLeft()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var (client, _, modepiece, site) = Parents(cn);
+        var avoir = cn.Insert("cavoirs", new() { ["clientid"] = client, ["siteid"] = site, ["modepieceid"] = modepiece,
+            ["etatfactureid"] = cn.Insert("etatfactures", new() { ["libelle"] = "test" }), ["totalttc"] = 200m, ["netapayer"] = 200m });
+        var br = cn.Insert("cbrs", new() { ["clientid"] = client, ["siteid"] = site, ["modepieceid"] = modepiece, ["etatblid"] = 1,
+            ["totalttc"] = 50m, ["netapayer"] = 50m });
+        var payment = cn.Insert("creglements", new() { ["clientid"] = client, ["siteid"] = site, ["modereglementid"] = 1,
+            ["statusreglementid"] = cn.Min("statusreglements"), ["agencebid"] = cn.Min("agencebs") });
+        cn.Insert("creglementdets", new() { ["creglementid"] = payment, ["clientid"] = client, ["typeid"] = 5, ["documentid"] = avoir, ["montant"] = 200m });
+        cn.Insert("creglementdets", new() { ["creglementid"] = payment, ["clientid"] = client, ["typeid"] = 6, ["documentid"] = br, ["montant"] = 50m });
+        decimal[] Credits() => cn.Row("select (select acompte from cavoirs where cavoirid = @p0), (select netapayer from cavoirs where cavoirid = @p0), " +
+            "(select acompte from cbrs where cbrid = @p1), (select netapayer from cbrs where cbrid = @p1)", avoir, br);
+        Assert.Equal(new[] { 200m, 0m, 50m, 0m }, Credits());
+
+        cn.Execute("delete from creglements where creglementid = @p0", payment);
+        Assert.Equal(new[] { 0m, 200m, 0m, 50m }, Credits());
+    }
+
+    /// <summary>
     /// A BL Transport (cblts) of two lines with a 10 % line discount reports their sums on its header,
     /// which its footer, print and Remise window read, and takes its stored acompte off the net to pay.
     /// </summary>
@@ -143,6 +170,35 @@ public class DocumentTotalsTests
             ["agencebid"] = cn.Min("agencebs") });
 
         Assert.Equal(new[] { 300m, 100m, 200m }, cn.Row("select totalttc, acompte, netapayer from fcommandes where fcommandeid = @id", ("id", commande)));
+    }
+
+    /// <summary>
+    /// A supplier credit note of 120 used in a supplier payment (freglementwindow.7.xaml.cs addrow0: a
+    /// detail row typeid 5 naming it) and a return slip of 40 offset on a delivery note's payment
+    /// (documentavid, typeid 2) show nothing left; deleting the payments gives them back.
+    /// </summary>
+    [Fact]
+    public void SupplierCreditNoteAndReturnSlipUsedInPaymentsShowNothingLeft()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var (_, _, modepiece, site) = Parents(cn);
+        var supplier = cn.Supplier();
+        var avoir = cn.Insert("favoirs", new() { ["fournisseurid"] = supplier, ["siteid"] = site, ["modepieceid"] = modepiece,
+            ["etatfactureid"] = cn.Insert("etatfactures", new() { ["libelle"] = "test" }), ["totalttc"] = 120m, ["netapayer"] = 120m });
+        var br = cn.Insert("fbrs", new() { ["fournisseurid"] = supplier, ["siteid"] = site, ["modepieceid"] = modepiece, ["etatblid"] = 1,
+            ["totalttc"] = 40m, ["netapayer"] = 40m });
+        long Payment(Dictionary<string, object> values) => cn.Insert("freglements", new(values) { ["fournisseurid"] = supplier,
+            ["siteid"] = site, ["modereglementid"] = 1, ["statusreglementid"] = cn.Min("statusreglements"), ["agencebid"] = cn.Min("agencebs") });
+        var payment = Payment(new());
+        cn.Insert("freglementdets", new() { ["freglementid"] = payment, ["fournisseurid"] = supplier, ["typeid"] = 5, ["documentid"] = avoir, ["montant"] = 120m });
+        var blPayment = Payment(new() { ["typeid"] = 2, ["documentid"] = cn.Fbl((int)site), ["documentavid"] = br, ["montantav"] = 40m });
+        decimal[] Credits() => cn.Row("select (select acompte from favoirs where favoirid = @p0), (select netapayer from favoirs where favoirid = @p0), " +
+            "(select acompte from fbrs where fbrid = @p1), (select netapayer from fbrs where fbrid = @p1)", avoir, br);
+        Assert.Equal(new[] { 120m, 0m, 40m, 0m }, Credits());
+
+        cn.Execute("delete from freglements where freglementid in (@p0, @p1)", payment, blPayment);
+        Assert.Equal(new[] { 0m, 120m, 0m, 40m }, Credits());
     }
 
     /// <summary>
