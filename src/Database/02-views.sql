@@ -3376,8 +3376,9 @@ FROM detctickets d
 --     7 return, 8 invoice, 9 credit note (purchases).
 --   isstock: the line moves the stock, by the program's stock rule (verifstockViewModel.3 Corriger,
 --     stockbydateViewModel): quotes and orders do not; an invoice line made from a delivery note or a
---     ticket line, a credit-note line made from a return and a supplier invoice/credit-note line made
---     from a reception/return do not (their source line already moved it); an inventory counts its
+--     ticket line, a credit-note line made from a return or the till's voucher for a return ticket
+--     (cavoirs.cticketid) and a supplier invoice/credit-note line made from a reception/return do not
+--     (their source line already moved it); an inventory counts its
 --     validated gap, a follow sheet its confirmed output and use, a costing sheet past state 1 what it
 --     gave out (qteprod).
 --   Quantities: qteentree (into stock) and qtesortie (out of stock), both positive; amounts are
@@ -3422,7 +3423,8 @@ SELECT 5, 3, 'Vente', 'Retour Vente', 'V', true, h.cbrid, d.detcbrid, h.cbrnumer
     d.tva, d.taxe1, d.taxe2, -d.totalht, -d.totalhtnet, -d.totalttc, -d.totalttcnet, -d.htachat * d.qte, -d.ttcachat * d.qte
 FROM detcbrs d JOIN cbrs h ON h.cbrid = d.cbrid
 UNION ALL
-SELECT 6, 5, 'Vente', 'Avoir Vente', 'V', d.detcbrid IS NULL, h.cavoirid, d.detcavoirid, h.cavoirnumero, h.cavoirdate, d.date,
+SELECT 6, 5, 'Vente', 'Avoir Vente', 'V', d.detcbrid IS NULL AND h.cticketid IS NULL, h.cavoirid, d.detcavoirid,
+    h.cavoirnumero, h.cavoirdate, d.date,
     d.siteid, 0, d.produitid, d.produit2id, h.clientid, h.employeeid, d.description, d.qte, 0, d.qtetrans, d.ht, d.ttc, d.remise,
     d.tva, d.taxe1, d.taxe2, -d.totalht, -d.totalhtnet, -d.totalttc, -d.totalttcnet, -d.htachat * d.qte, -d.ttcachat * d.qte
 FROM detcavoirs d JOIN cavoirs h ON h.cavoirid = d.cavoirid
@@ -3504,7 +3506,7 @@ FROM detficheprodchiffrages d JOIN ficheprodchiffrages h ON h.ficheprodchiffrage
 WHERE h.etatficheprodid > 1 AND d.qteprod > 0;
 
 -- The product journal, called with 21 values as parameters (journalproduitViewModel.Consulter,
--- tableaucomparatifView, syntheseventeView): product, tier (the document's client or supplier),
+-- tableaucomparatifView, syntheseventeView): product, client (a purchase line has none),
 -- product supplier, first and last day, sales / purchases / stock kinds wanted, stock display (only
 -- the lines that move the stock), sites, families, sub-families, document kinds (typeid, read when
 -- not all documents), a value every call passes as true, ignore tickets, all documents, rayons
@@ -3556,7 +3558,7 @@ WHERE ((p_isvente AND l.typeid BETWEEN 0 AND 6) OR (p_isachat AND l.typeid BETWE
         OR (p_isstock AND l.typeid >= 13))
     AND (NOT COALESCE(p_modestock, false) OR l.isstock)
     AND (p_produitid IS NULL OR l.produitid = p_produitid)
-    AND (p_tierid IS NULL OR l.tierid = p_tierid)
+    AND (p_tierid IS NULL OR (l.doctype <> 'Achat' AND l.tierid = p_tierid))
     AND (p_fournisseurid IS NULL OR p.fournisseurid = p_fournisseurid)
     AND (p_datedebut IS NULL OR l.docdate >= p_datedebut::date)
     AND (p_datefin IS NULL OR l.docdate < p_datefin::date + 1)
@@ -3695,7 +3697,8 @@ WHERE l.doctype = 'Vente' AND l.isstock;
 -- montant. A till ticket is the till's delivery note and counts under cbl. A delivery note, ticket or
 -- return that has been turned into an invoice or credit note (transfere) is left out, as the
 -- program's turnover of the day leaves it out (clientCollectionViewModel: "an invoice made from one
--- is not counted twice"). Not mapped by the program.
+-- is not counted twice"); so is the till's voucher for a return ticket (cavoirs.cticketid set), the
+-- return ticket already counting, negative, under cbl. Not mapped by the program.
 CREATE VIEW galvalia_report_operations AS
 SELECT h.cbldate AS dateoperation, h.siteid, 'cbl'::text AS tab, 'CAVENTE'::text AS typeop, h.totalttc AS value,
     h.clientid, NULL::integer AS modereglementid
@@ -3707,7 +3710,7 @@ SELECT h.cfacturedate, h.siteid, 'cfacture', 'CAVENTE', h.totalttc, h.clientid, 
 UNION ALL
 SELECT h.cbrdate, h.siteid, 'cbr', 'CAVENTE', h.totalttc, h.clientid, NULL FROM cbrs h WHERE NOT h.transfere
 UNION ALL
-SELECT h.cavoirdate, h.siteid, 'cavoir', 'CAVENTE', h.totalttc, h.clientid, NULL FROM cavoirs h
+SELECT h.cavoirdate, h.siteid, 'cavoir', 'CAVENTE', h.totalttc, h.clientid, NULL FROM cavoirs h WHERE h.cticketid IS NULL
 UNION ALL
 SELECT h.fbldate, h.siteid, 'fbl', 'CAACHAT', h.totalttc, NULL, NULL FROM fbls h WHERE NOT h.transfere
 UNION ALL

@@ -43,6 +43,32 @@ public class ReportViewTests
     }
 
     /// <summary>
+    /// A return ticket of 5 refunded at the till with a voucher (caisseViewModel Genereravoire: a
+    /// credit note of the ticket, cticketid set, with one "Bon d'achat" line) already counts, negative,
+    /// under cbl: the day's turnover as rapportjournalierView computes it, (cbl + cfacture) - (cbr +
+    /// cavoir), is 50 - 5, the voucher not taken off a second time.
+    /// </summary>
+    [Fact]
+    public void ATillVoucherForAReturnTicketIsNotTakenOffTheTurnoverAgain()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var s = Sales(cn);
+        var retour = cn.Insert("ctickets", new() { ["clientid"] = s.client, ["siteid"] = s.site, ["cticketdate"] = Day,
+            ["modepieceid"] = s.modepiece, ["etatblid"] = s.etat });
+        cn.Insert("detctickets", new() { ["cticketid"] = retour, ["produitid"] = s.produit, ["siteid"] = s.site, ["qte"] = 1m,
+            ["totalttc"] = 5m, ["totalttcnet"] = 5m, ["retour"] = true });
+        var bon = cn.Insert("cavoirs", new() { ["clientid"] = s.client, ["siteid"] = s.site, ["cavoirdate"] = Day, ["cticketid"] = retour,
+            ["modepieceid"] = s.modepiece, ["etatfactureid"] = cn.Insert("etatfactures", new() { ["libelle"] = "test" }) });
+        cn.Insert("detcavoirs", new() { ["cavoirid"] = bon, ["produitid"] = cn.Scalar("select produitid from produits " +
+            "where produitlibelle = 'Bon d''achat'"), ["siteid"] = s.site, ["qte"] = 1m, ["totalttc"] = 5m, ["totalttcnet"] = 5m });
+
+        Assert.Equal(45m, Scalar(cn, "select sum(case when tab in ('cbl', 'cfacture') then value else -value end) " +
+            "from rapportjournaliers where dateoperation = @d and site = @site and typeop = 'CAVENTE'",
+            ("d", Day.Date), ("site", (long)s.site)));
+    }
+
+    /// <summary>
     /// The product rotation per zone (rotationarticleparzoneView groups by zoneid) puts the ticket's
     /// and the delivery note's quantities in the zone of their customer.
     /// </summary>
@@ -134,6 +160,33 @@ public class ReportViewTests
         using (var r = cmd.ExecuteReader()) while (r.Read()) rows.Add((r.GetString(0), r.GetDecimal(1)));
         Assert.Equal(2, rows.Count);
         Assert.Equal(50m, rows.Where(x => x.Item1 == "Vente").Sum(x => x.Item2));
+    }
+
+    /// <summary>
+    /// Journal Produit filtered on a client (journalproduitViewModel Consulter passes its id as p_tierid,
+    /// with sales, purchases and stock) lists the client's ticket and delivery note, not the purchases
+    /// of the supplier that has the same id.
+    /// </summary>
+    [Fact]
+    public void TheJournalsClientFilterListsNoPurchase()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var s = Sales(cn);
+        var supplier = cn.Insert("fournisseurs", new() { ["fournisseurid"] = s.client, ["nom"] = "test",
+            ["fournisseurfamilleid"] = cn.Min("fournisseurfamilles") });
+        var fbl = cn.Insert("fbls", new() { ["fournisseurid"] = supplier, ["siteid"] = s.site, ["fbldate"] = Day,
+            ["modepieceid"] = s.modepiece, ["etatblid"] = s.etat });
+        cn.Insert("detfbls", new() { ["fblid"] = fbl, ["produitid"] = s.produit, ["siteid"] = s.site, ["qte"] = 4m });
+
+        using var cmd = new NpgsqlCommand("select vdoctype from getjournalproduit(" +
+            string.Join(", ", Enumerable.Range(0, 21).Select(i => "@p" + i)) + ")", cn);
+        object[] values = { s.produit, s.client, null, Day.Date.AddDays(-1), Day.Date.AddDays(1), true, true, true, false, null, null,
+            null, null, true, false, true, null, null, false, false, false };
+        for (var i = 0; i < values.Length; i++) cmd.Parameters.Add(new NpgsqlParameter("p" + i, values[i] ?? DBNull.Value));
+        var rows = new List<string>();
+        using (var r = cmd.ExecuteReader()) while (r.Read()) rows.Add(r.GetString(0));
+        Assert.Equal(new[] { "Vente", "Vente" }, rows);
     }
 
     /// <summary>
