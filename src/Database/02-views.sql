@@ -995,7 +995,7 @@ SELECT
     (f.famillelibelle)::text AS famillelibelle,
     COALESCE((h.fblnumero)::bigint, 0) AS fblnumero,
     COALESCE((d.taxe2)::numeric, 0) AS fodec,
-    (h.fournisseurid)::bigint AS fournisseurid,
+    (p.fournisseurid)::bigint AS fournisseurid,
     (fh.nom)::text AS fournisseurlibelle,
     COALESCE((d.detfblid)::bigint, 0) AS id,
     false::boolean AS isnewrow,
@@ -1034,7 +1034,7 @@ FROM detfbls d
     LEFT JOIN couleurs co ON co.couleurid = p2.couleurid
     LEFT JOIN stocks st ON st.produitid = d.produitid AND st.siteid = d.siteid AND st.produit2id IS NULL
     LEFT JOIN sites s ON s.siteid = d.siteid
-    LEFT JOIN fournisseurs fh ON fh.fournisseurid = h.fournisseurid
+    LEFT JOIN fournisseurs fh ON fh.fournisseurid = p.fournisseurid
     LEFT JOIN familles f ON f.familleid = p.familleid
     LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid
     LEFT JOIN categories c1 ON c1.categoryid = p.categoryid
@@ -1060,7 +1060,7 @@ SELECT
     (f.famillelibelle)::text AS famillelibelle,
     COALESCE((h.fbrnumero)::bigint, 0) AS fbrnumero,
     COALESCE((d.taxe2)::numeric, 0) AS fodec,
-    (h.fournisseurid)::bigint AS fournisseurid,
+    (p.fournisseurid)::bigint AS fournisseurid,
     (fh.nom)::text AS fournisseurlibelle,
     COALESCE((d.detfbrid)::bigint, 0) AS id,
     false::boolean AS isnewrow,
@@ -1099,7 +1099,7 @@ FROM detfbrs d
     LEFT JOIN couleurs co ON co.couleurid = p2.couleurid
     LEFT JOIN stocks st ON st.produitid = d.produitid AND st.siteid = d.siteid AND st.produit2id IS NULL
     LEFT JOIN sites s ON s.siteid = d.siteid
-    LEFT JOIN fournisseurs fh ON fh.fournisseurid = h.fournisseurid
+    LEFT JOIN fournisseurs fh ON fh.fournisseurid = p.fournisseurid
     LEFT JOIN familles f ON f.familleid = p.familleid
     LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid
     LEFT JOIN categories c1 ON c1.categoryid = p.categoryid
