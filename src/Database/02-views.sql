@@ -114,7 +114,7 @@ SELECT
     COALESCE((d.taxe1)::numeric, 0) AS dc,
     (d.description)::text AS description,
     ''::text AS docorigine,
-    ''::text AS docorigine1,
+    (SELECT b.cbrnumero FROM detcbrs l JOIN cbrs b ON b.cbrid = l.cbrid WHERE l.detcbrid = d.detcbrid)::text AS docorigine1,
     ''::text AS docorigine2,
     ''::text AS docorigine3,
     ''::text AS docorigine4,
@@ -208,8 +208,8 @@ SELECT
     COALESCE((d.taxe1)::numeric, 0) AS dc,
     (d.description)::text AS description,
     ''::text AS docorigine,
-    ''::text AS docorigine1,
-    ''::text AS docorigine2,
+    (SELECT c.ccommandenumero FROM detccs l JOIN ccommandes c ON c.ccommandeid = l.ccommandeid WHERE l.detccid = d.detccid)::text AS docorigine1,
+    (SELECT v.cdevisnumero FROM detcdeviss l JOIN cdeviss v ON v.cdevisid = l.cdevisid WHERE l.detcdevisid = d.detcdevisid)::text AS docorigine2,
     COALESCE((d.cblid)::bigint, 0) AS documentid,
     COALESCE((d.taxe2)::numeric, 0) AS fodec,
     COALESCE((d.htachat)::numeric, 0) AS htachat,
@@ -301,7 +301,7 @@ SELECT
     (d.description)::text AS description,
     (d.descriptiontechnique)::text AS descriptiontechnique,
     ''::text AS docorigine,
-    ''::text AS docorigine1,
+    (SELECT v.cdevisnumero FROM detcdeviss l JOIN cdeviss v ON v.cdevisid = l.cdevisid WHERE l.detcdevisid = d.detcdevisid)::text AS docorigine1,
     ''::text AS docorigine2,
     COALESCE((d.ccommandeid)::bigint, 0) AS documentid,
     COALESCE((d.taxe2)::numeric, 0) AS fodec,
@@ -395,10 +395,10 @@ SELECT
     (d.description)::text AS description,
     NULL::text AS descriptiontechniqque,
     ''::text AS docorigine,
-    ''::text AS docorigine1,
-    ''::text AS docorigine2,
-    ''::text AS docorigine3,
-    ''::text AS docorigine4,
+    (SELECT b.cblnumero FROM detcbls l JOIN cbls b ON b.cblid = l.cblid WHERE l.detcblid = d.detcblid)::text AS docorigine1,
+    (SELECT c.ccommandenumero FROM detccs l JOIN ccommandes c ON c.ccommandeid = l.ccommandeid WHERE l.detccid = d.detccid)::text AS docorigine2,
+    (SELECT v.cdevisnumero FROM detcdeviss l JOIN cdeviss v ON v.cdevisid = l.cdevisid WHERE l.detcdevisid = d.detcdevisid)::text AS docorigine3,
+    (SELECT t.cticketnumero FROM detctickets l JOIN ctickets t ON t.cticketid = l.cticketid WHERE l.detcticketid = d.detcticketid)::text AS docorigine4,
     COALESCE((d.cfactureid)::bigint, 0) AS documentid,
     COALESCE((d.taxe2)::numeric, 0) AS fodec,
     COALESCE((d.htachat)::numeric, 0) AS htachat,
@@ -443,7 +443,7 @@ SELECT
     COALESCE((d.taxe1)::numeric, 0) AS dc,
     (d.description)::text AS description,
     ''::text AS docorigine,
-    ''::text AS docorigine1,
+    (SELECT c.ccommandenumero FROM detccs l JOIN ccommandes c ON c.ccommandeid = l.ccommandeid WHERE l.detccid = d.detccid)::text AS docorigine1,
     ''::text AS docorigine2,
     COALESCE((d.cticketid)::bigint, 0) AS documentid,
     COALESCE((d.taxe2)::numeric, 0) AS fodec,
@@ -995,7 +995,7 @@ SELECT
     (f.famillelibelle)::text AS famillelibelle,
     COALESCE((h.fblnumero)::bigint, 0) AS fblnumero,
     COALESCE((d.taxe2)::numeric, 0) AS fodec,
-    (h.fournisseurid)::bigint AS fournisseurid,
+    (p.fournisseurid)::bigint AS fournisseurid,
     (fh.nom)::text AS fournisseurlibelle,
     COALESCE((d.detfblid)::bigint, 0) AS id,
     false::boolean AS isnewrow,
@@ -1034,7 +1034,7 @@ FROM detfbls d
     LEFT JOIN couleurs co ON co.couleurid = p2.couleurid
     LEFT JOIN stocks st ON st.produitid = d.produitid AND st.siteid = d.siteid AND st.produit2id IS NULL
     LEFT JOIN sites s ON s.siteid = d.siteid
-    LEFT JOIN fournisseurs fh ON fh.fournisseurid = h.fournisseurid
+    LEFT JOIN fournisseurs fh ON fh.fournisseurid = p.fournisseurid
     LEFT JOIN familles f ON f.familleid = p.familleid
     LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid
     LEFT JOIN categories c1 ON c1.categoryid = p.categoryid
@@ -1060,7 +1060,7 @@ SELECT
     (f.famillelibelle)::text AS famillelibelle,
     COALESCE((h.fbrnumero)::bigint, 0) AS fbrnumero,
     COALESCE((d.taxe2)::numeric, 0) AS fodec,
-    (h.fournisseurid)::bigint AS fournisseurid,
+    (p.fournisseurid)::bigint AS fournisseurid,
     (fh.nom)::text AS fournisseurlibelle,
     COALESCE((d.detfbrid)::bigint, 0) AS id,
     false::boolean AS isnewrow,
@@ -1099,7 +1099,7 @@ FROM detfbrs d
     LEFT JOIN couleurs co ON co.couleurid = p2.couleurid
     LEFT JOIN stocks st ON st.produitid = d.produitid AND st.siteid = d.siteid AND st.produit2id IS NULL
     LEFT JOIN sites s ON s.siteid = d.siteid
-    LEFT JOIN fournisseurs fh ON fh.fournisseurid = h.fournisseurid
+    LEFT JOIN fournisseurs fh ON fh.fournisseurid = p.fournisseurid
     LEFT JOIN familles f ON f.familleid = p.familleid
     LEFT JOIN sousfamilles sf ON sf.sousfamilleid = p.sousfamilleid
     LEFT JOIN categories c1 ON c1.categoryid = p.categoryid
@@ -1762,7 +1762,7 @@ SELECT
     COALESCE((p.tvavente)::numeric, 0) AS tvavente,
     COALESCE((p.typeproduitid)::integer, 0) AS typeproduitid,
     COALESCE((st.qtestock * p.dernachat)::numeric, 0) AS valeurstkdernachat,
-    COALESCE((st.qtestock * p.ht_achat)::numeric, 0) AS valeurstkhtachat,
+    COALESCE((st.qtestock * p.ht_achat * (100 - p.remise_achat) / 100)::numeric, 0) AS valeurstkhtachat,
     COALESCE((st.qtestock * p.ht_achat)::numeric, 0) AS valeurstkhtbrutachat,
     COALESCE((st.qtestock * p.ht_vente)::numeric, 0) AS valeurstkhtvente,
     COALESCE((st.qtestock * p.pamp)::numeric, 0) AS valeurstkpmp,
@@ -2075,7 +2075,7 @@ SELECT
     COALESCE((p.tvavente)::numeric, 0) AS tvavente,
     COALESCE((p.typeproduitid)::integer, 0) AS typeproduitid,
     COALESCE((s2.qtestock * p.dernachat)::numeric, 0) AS valeurstkdernachat,
-    COALESCE((s2.qtestock * p.ht_achat)::numeric, 0) AS valeurstkhtachat,
+    COALESCE((s2.qtestock * p.ht_achat * (100 - p.remise_achat) / 100)::numeric, 0) AS valeurstkhtachat,
     COALESCE((s2.qtestock * p.ht_achat)::numeric, 0) AS valeurstkhtbrutachat,
     COALESCE((s2.qtestock * p.ht_vente)::numeric, 0) AS valeurstkhtvente,
     COALESCE((s2.qtestock * p.pamp)::numeric, 0) AS valeurstkpmp,
