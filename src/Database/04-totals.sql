@@ -78,11 +78,9 @@ BEGIN
             UPDATE creglements SET acompteimpaye = acompteimpaye + p_amount
             WHERE creglementid = p_documentid;
         WHEN 5 THEN
-            UPDATE cavoirs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
-            WHERE cavoirid = p_documentid;
+            PERFORM galvalia_customer_credit_used(0, p_documentid, p_amount);
         WHEN 6 THEN
-            UPDATE cbrs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
-            WHERE cbrid = p_documentid;
+            PERFORM galvalia_customer_credit_used(2, p_documentid, p_amount);
         ELSE
             NULL;
     END CASE;
@@ -130,11 +128,9 @@ BEGIN
             UPDATE fcommandes SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
             WHERE fcommandeid = p_documentid AND NOT transfere;
         WHEN 5 THEN
-            UPDATE favoirs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
-            WHERE favoirid = p_documentid;
+            PERFORM galvalia_supplier_credit_used(0, p_documentid, p_amount);
         WHEN 6 THEN
-            UPDATE fbrs SET acompte = acompte + p_amount, netapayer = totalttc - (acompte + p_amount)
-            WHERE fbrid = p_documentid;
+            PERFORM galvalia_supplier_credit_used(2, p_documentid, p_amount);
         ELSE
             NULL;
     END CASE;
