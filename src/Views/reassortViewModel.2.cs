@@ -96,7 +96,7 @@ namespace Galvalia.Views
                     // The stock rows are read into memory first, because def is an in-memory list
                     // and the join with it runs in LINQ to Objects. The ternary in the filter is
                     // always true in this branch.
-                    lstj = (from l1 in mycontext.stocks.AsNoTracking().Where(x=>x.siteid == Mysiteid && (SelectedMode0Index == 0 ? x.qtestock > 0 : true)).ToList()
+                    lstj = (from l1 in mycontext.stocks.AsNoTracking().Where(x=>x.siteid == Mysiteid && x.produit2id == null && (SelectedMode0Index == 0 ? x.qtestock > 0 : true)).ToList()
                             join l2 in def on l1.produitid equals l2.produitid
                             select new journalproduit()
                             {
