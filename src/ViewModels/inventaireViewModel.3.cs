@@ -274,12 +274,13 @@ namespace Galvalia.ViewModels
                            && x.bonsortie.bonsortiedate < dateaffectation).Sum(x => (decimal?)x.qte);
                             decimal Deliveryentree = (decimal)cont.detbonentrees.Where(x => x.produitid == (prodid) && (produit2id > 0 ? x.produit2id == produit2id : true) && x.siteid == Mysiteid
                            && x.bonentree.bonentreedate < dateaffectation).Sum(x => (decimal?)x.qte);
-                            // Only transfers with a state above 1 move stock. Each one is taken
-                            // from the sending site and added to the receiving site.
+                            // In transfer mode 0 every line moves stock; otherwise only lines with a
+                            // state above 1. Each one is taken from the sending site and added to the
+                            // receiving site.
                             decimal Deliverytranfertdep = (decimal)-cont.detbontransferts.Where(x => x.produitid == (prodid) && (produit2id > 0 ? x.produit2id == produit2id : true) && x.siteid == Mysiteid
-                           && x.bontransfert.bontransfertdate < dateaffectation && x.etatbontransfertid > 1).Sum(x => (decimal?)x.qte);
+                           && x.bontransfert.bontransfertdate < dateaffectation && (mydbinit.modebontransfert > 0 ? x.etatbontransfertid > 1 : true)).Sum(x => (decimal?)x.qte);
                             decimal Deliverytranfert = (decimal)cont.detbontransferts.Where(x => x.produitid == (prodid) && (produit2id > 0 ? x.produit2id == produit2id : true) && x.siterecepteurid == Mysiteid
-                           && x.bontransfert.bontransfertdate < dateaffectation && x.etatbontransfertid > 1).Sum(x => (decimal?)x.qte);
+                           && x.bontransfert.bontransfertdate < dateaffectation && (mydbinit.modebontransfert > 0 ? x.etatbontransfertid > 1 : true)).Sum(x => (decimal?)x.qte);
 
                             // Only validated count lines change stock, through their gap. Open
                             // lines from this count, which are saved with validee false, never
