@@ -1070,9 +1070,9 @@ namespace Galvalia.ViewModels
                             mydata.Entry(mymvt).State = EntityState.Modified;
                         }
                             mydata.SaveChanges();
-                        // Every packaging row is set to the actual quantity as is, not divided by
-                        // qteunitaire as it was at creation.
-                        mydata.Database.ExecuteSqlRaw("update  emballages set qte={0} where fichesuiveuseid={1}", Entity.qtereel, Entity.fichesuiveuseid);
+                        // Every packaging row is set to the sheet's quantity in packs, divided by
+                        // qteunitaire as at creation, and its costs are scaled with it.
+                        mydata.Database.ExecuteSqlRaw("update  emballages set qte={0}, cout=cout*{0}/qte, coutttc=coutttc*{0}/qte where fichesuiveuseid={1}", (Entity.qtereel > 0 ? Entity.qtereel : (Entity.qte > 0 ? Entity.qte : 1)) / (Entity.qteunitaire > 0 ? Entity.qteunitaire : 1), Entity.fichesuiveuseid);
 
 
 
