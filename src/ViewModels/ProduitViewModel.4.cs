@@ -353,7 +353,7 @@ namespace Galvalia.ViewModels
                     _Myvremiseachat = value;
                 }
                 this.RaisePropertyChanged(x => x.Myvremiseachat);
-               calcul_taxe("vremiseachat");
+               calcul_taxe("vremise_achat");
             }
         }
 
