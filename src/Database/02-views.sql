@@ -2858,7 +2858,9 @@ SELECT
     (r.description)::text AS description,
     (r.deviseid)::integer AS deviseid,
     COALESCE((r.documentavid)::bigint, 0) AS documentavid,
-    COALESCE((r.documentid)::bigint, 0) AS documentid,
+    COALESCE((CASE WHEN r.typeid = 1 AND r.documentid = 0
+                   THEN (SELECT min(d.documentid) FROM creglementdets d WHERE d.creglementid = r.creglementid AND d.typeid = 1)
+                   ELSE r.documentid END)::bigint, 0) AS documentid,
     COALESCE((r.echeance)::timestamp without time zone, '0001-01-01') AS echeance,
     (e.name)::text AS employee,
     (r.employeeid)::integer AS employeeid,
@@ -3041,16 +3043,18 @@ FROM (
     LEFT JOIN agencebs ag ON ag.agencebid = r.agencebid
     LEFT JOIN users us ON us.userid = r.userid;
 
--- A customer payment and what of it is not yet allocated (releveclientwindowView and
--- releveclientmultipleView allocate diff to open documents; AjustementStockView sums it): a payment
--- that names its document on its header (documentid) is allocated whole, one that names them on its
--- detail rows (creglementdets) is allocated by their montant.
+-- A customer payment and the cash of it not yet allocated (releveclientwindowView and
+-- releveclientmultipleView allocate diff to open documents; AjustementStockView sums it): its
+-- montantnet (a rebate's, typeid 98/99, ristourne), of which a payment that names its document on its
+-- header (documentid) is allocated whole, one that names them on its detail rows (creglementdets) by
+-- their montant; a credit note or return slip an ordinary payment uses (row typeid 5/6) is credit
+-- that those rows also put on documents, not cash (CreglementWindow addrow0, rempliraffectation).
 CREATE VIEW vcreglementgraffect AS
 SELECT
     COALESCE((r.clientid)::bigint, 0) AS clientid,
     COALESCE((r.creglementid)::bigint, 0) AS creglementid,
     COALESCE((r.date)::timestamp without time zone, '0001-01-01') AS date,
-    r.montant - a.totalaffect AS diff,
+    CASE WHEN r.typeid IN (98, 99) THEN r.ristourne ELSE r.montantnet END - a.totalaffect AS diff,
     COALESCE((r.documentid)::bigint, 0) AS documentid,
     COALESCE((r.echeance)::timestamp without time zone, '0001-01-01') AS echeance,
     COALESCE((r.modereglementid)::integer, 0) AS modereglementid,
@@ -3062,7 +3066,8 @@ SELECT
     COALESCE((r.typeid)::integer, 0) AS typeid
 FROM creglements r
     CROSS JOIN LATERAL (SELECT COALESCE(sum(d.montant), 0) AS montantaffect,
-                               CASE WHEN r.documentid > 0 THEN r.montant ELSE 0 END + COALESCE(sum(d.montant), 0) AS totalaffect
+                               CASE WHEN r.documentid > 0 THEN r.montantnet ELSE 0 END
+                               + COALESCE(sum(CASE WHEN d.typeid IN (5, 6) AND r.typeid NOT IN (98, 99) THEN -d.montant ELSE d.montant END), 0) AS totalaffect
                         FROM creglementdets d WHERE d.creglementid = r.creglementid) a;
 
 CREATE VIEW vcfacturegraffect AS

@@ -83,4 +83,61 @@ public class SalesFinanceTests
         Assert.Equal(new[] { 0m, 30m }, cn.Row("select acompte, netapayer from cbls where cblid = @p0", note));
         Assert.Equal(0L, cn.Scalar("select count(*) from creglementdets where creglementid = @p0", onNote));
     }
+
+    /// <summary>
+    /// The till writes a payment as a header with typeid 1 and no documentid, and names the ticket on
+    /// its detail row (creglementcaisseViewModel.ExecuteSavereglementdet); Etat journée, the day
+    /// recalculation and the ticket print find it through creglementsviews.documentid with typeid 1.
+    /// </summary>
+    [Fact]
+    public void ATillPaymentShowsItsTicketInThePaymentsView()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var site = (int)cn.Min("sites");
+        var client = cn.Client();
+        var ticket = cn.Insert("ctickets", new() { ["clientid"] = client, ["siteid"] = site, ["modepieceid"] = cn.Insert("modepieces", new()),
+            ["etatblid"] = 1, ["totalttc"] = 52.95m, ["netapayer"] = 52.95m });
+        var payment = cn.Insert("creglements", new() { ["clientid"] = client, ["siteid"] = site, ["typeid"] = 1, ["montant"] = 52.95m,
+            ["montantnet"] = 52.95m, ["rendu"] = -7.05m, ["modereglementid"] = 1, ["statusreglementid"] = 2, ["agencebid"] = 1 });
+        cn.Insert("creglementdets", new() { ["creglementid"] = payment, ["clientid"] = client, ["typeid"] = 1, ["documentid"] = ticket,
+            ["montant"] = 52.95m, ["statusreglementid"] = 2 });
+
+        Assert.Equal(ticket, Convert.ToInt64(cn.Scalar("select documentid from creglementsviews where creglementid = @p0 and typeid = 1", payment)));
+    }
+
+    /// <summary>
+    /// Affectation automatique allocates vcreglementgraffect.diff, the cash of a payment not yet on a
+    /// document, as the payment window writes it (CreglementWindow.8.xaml.cs addrow0: montant = cash +
+    /// withholding, montantnet = cash; a credit note used is a detail row typeid 5, credit, not cash; a
+    /// rebate, typeid 99, has only its ristourne, spread as typeid 5 rows): 100 in cash with 6 withheld
+    /// on an invoice, a cheque of 200 with 3.75 withheld and a credit of 30 over invoices of 100 and 250,
+    /// 200 in cash with a row of 100 and a credit of 20, and a rebate of 15 spread whole.
+    /// </summary>
+    [Fact]
+    public void APaymentsUnallocatedPartIsItsCashLessWhatItsRowsPutOnDocuments()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var client = cn.Client();
+        var documents = new Dictionary<string, object> { ["clientid"] = client, ["siteid"] = (int)cn.Min("sites"), ["modepieceid"] = 1,
+            ["etatfactureid"] = 1, ["totalttc"] = 1000m, ["netapayer"] = 1000m };
+        long facture = cn.Insert("cfactures", documents), avoir = cn.Insert("cavoirs", documents);
+        long Payment(int typeid, decimal montant, decimal montantnet, decimal ristourne, params (int typeid, decimal montant)[] rows)
+        {
+            var id = cn.Insert("creglements", new() { ["clientid"] = client, ["siteid"] = (int)cn.Min("sites"), ["typeid"] = typeid,
+                ["montant"] = montant, ["montantnet"] = montantnet, ["montantrs"] = montant - montantnet, ["ristourne"] = ristourne,
+                ["modereglementid"] = 1, ["statusreglementid"] = 2, ["agencebid"] = 1 });
+            foreach (var row in rows)
+                cn.Insert("creglementdets", new() { ["creglementid"] = id, ["clientid"] = client, ["typeid"] = row.typeid,
+                    ["documentid"] = row.typeid == 5 ? avoir : facture, ["montant"] = row.montant });
+            return id;
+        }
+        decimal Diff(long payment) => cn.Row("select diff from vcreglementgraffect where creglementid = @p0", payment)[0];
+
+        Assert.Equal(0m, Diff(Payment(0, 106m, 100m, 0m, (0, 100m))));
+        Assert.Equal(0m, Diff(Payment(0, 203.75m, 200m, 0m, (0, 100m), (0, 130m), (5, 30m))));
+        Assert.Equal(120m, Diff(Payment(0, 200m, 200m, 0m, (0, 100m), (5, 20m))));
+        Assert.Equal(0m, Diff(Payment(99, 0m, 0m, 15m, (5, 15m))));
+    }
 }
