@@ -365,7 +365,7 @@ namespace Galvalia
                                     mode = "RS",
                                     typelibelle = "RS",
                                     etat = "Retenue",
-                                    debit = 0,
+                                    debit = item.statusreglementid == 4 ? item.montantrs : 0,
                                     credit = item.montantrs,
                                     solde = mysoldedepart,
                                     echeance = item.date.Date,

@@ -306,7 +306,7 @@ namespace Galvalia
                                 mode = "RS",
                                 typelibelle = "RS",
                                 etat = "Retenue",
-                                debit = 0,
+                                debit = reglement.statusreglementid == 4 ? reglement.montantrs : 0,
                                 credit = reglement.montantrs,
                                 solde = lamontant,
                                 echeance = reglement.date.Date,

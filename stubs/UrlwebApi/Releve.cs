@@ -156,7 +156,7 @@ namespace UrlwebApi
                     if (D(x, "montantrs") > 0)
                         items.Add(new Detreleve { priorite = ++prio, detid = L(x, "creglementid"), docid = S(x, "creglementid"), dateoperation = date.Date,
                             annee = date.Year, designation = "Retenue à la source ", mode = "RS", typelibelle = "RS", etat = "Retenue",
-                            credit = D(x, "montantrs"), solde = mysoldedepart, echeance = date.Date, isvisible = date.Date <= datestock });
+                            debit = status == 4 ? D(x, "montantrs") : 0, credit = D(x, "montantrs"), solde = mysoldedepart, echeance = date.Date, isvisible = date.Date <= datestock });
                 }
             }
             foreach (var (list, type) in new[] { (depenseclients, "Retour Argent"), (depensefamilles, "Credit Client") })
