@@ -223,7 +223,7 @@ namespace Galvalia
         /// add to it, credit notes, return notes and payments subtract from it, and expenses add to
         /// it. Returns whatever was summed before an exception, or 0.
         /// </summary>
-        private decimal calculsoldedepart(long cltid, DateTime fincalcul)
+        private decimal calculsoldedepart(long cltid, DateTime fincalcul, decimal soldeinitial = 0, DateTime? datesoldeinitial = null)
         {
             // combomode index 0 or 1 includes invoices and credit notes; index 0 or 2 includes
             // delivery and return notes. Index 0 therefore includes both groups.
@@ -232,6 +232,9 @@ namespace Galvalia
             decimal sd = 0;
             try
             {
+                // A non-zero initial balance dated strictly before the cut-off day starts the sum.
+                if (datesoldeinitial != null && soldeinitial != 0 && datesoldeinitial.Value.Date < fincalcul.Date)
+                    sd = soldeinitial;
                 // Invoices are left out when the database is set to fictitious invoices.
                 if (bl && !mydbinit.cfacturefictif)
                 {

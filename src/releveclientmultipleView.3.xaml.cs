@@ -61,7 +61,7 @@ namespace Galvalia
                             // When the start date comes after the initial balance date, the
                             // opening amount comes from calculsoldedepart for the client up to
                             // that date.
-                            lamontant = calculsoldedepart(myclient.clientid, ladatereference);
+                            lamontant = calculsoldedepart(myclient.clientid, ladatereference, Selectedclient.soldeinitial, Selectedclient.datesoldeinitial.Date);
                         }
                         else
                         {
