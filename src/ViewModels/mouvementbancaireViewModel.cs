@@ -1283,10 +1283,10 @@ namespace Galvalia.ViewModels
                 var mydatefin = datefin.Date;
                 // Opening balance: the starting balance plus the movements before the period.
                 var soldedep = mybanque.soldedepart
-                    + creglement.GetfichesuivedetInfo(mycontext.creglements.AsNoTracking().Where(x => x.agencebid == bankid && x.statusreglementid != 4 && (parop ? x.date : x.echeance).Date >= datedepart && (parop ? x.date : x.echeance).Date < mydatedebut)).Sum(x => x.montantnet)
+                    + creglement.GetfichesuivedetInfo(mycontext.creglements.AsNoTracking().Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.modereglementid != 7 && (parop ? x.date : x.echeance).Date >= datedepart && (parop ? x.date : x.echeance).Date < mydatedebut)).Sum(x => x.montantnet)
                     - mycontext.freglements.AsNoTracking().Where(x => x.agencebid == bankid && x.statusreglementid != 4 && (parop ? x.date : x.echeance).Date >= datedepart && (parop ? x.date : x.echeance).Date < mydatedebut).Sum(x => x.montantnet)
                     - mycontext.depenses.AsNoTracking().Where(x => x.agencebid == bankid && x.statusreglementid != 4 && (parop ? x.date : x.echeance).Date >= datedepart && (parop ? x.date : x.echeance).Date < mydatedebut).Sum(x => x.montant);
-                var tabcreg = creglement.GetfichesuivedetInfo(mycontext.creglements.Where(x => x.agencebid == bankid && x.statusreglementid != 4 && (parop ? x.date : x.echeance).Date >= mydatedebut && (parop ? x.date : x.echeance).Date <= mydatefin))
+                var tabcreg = creglement.GetfichesuivedetInfo(mycontext.creglements.Where(x => x.agencebid == bankid && x.statusreglementid != 4 && x.modereglementid != 7 && (parop ? x.date : x.echeance).Date >= mydatedebut && (parop ? x.date : x.echeance).Date <= mydatefin))
                     .AsNoTracking().OrderBy(x => x.date).ThenBy(x => x.creglementid).ToList();
                 var tabfreg = freglement.GetfichesuivedetInfo(mycontext.freglements.Where(x => x.agencebid == bankid && x.statusreglementid != 4 && (parop ? x.date : x.echeance).Date >= mydatedebut && (parop ? x.date : x.echeance).Date <= mydatefin))
                     .AsNoTracking().OrderBy(x => x.date).ThenBy(x => x.freglementid).ToList();
