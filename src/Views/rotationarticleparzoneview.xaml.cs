@@ -94,8 +94,7 @@ namespace Galvalia.Views
                    ).ToList();
                     List<rotationzoneproduit> o = new List<rotationzoneproduit>();
                     // The family and subfamily selections are added up, not intersected. A row
-                    // whose family and subfamily are both selected is added once for each match,
-                    // and its quantities are counted each time in the grouped totals.
+                    // whose family and subfamily are both selected is kept once.
                     if (famille.SelectedItems.Count > 0)
                     {
                         foreach (famille item in famille.SelectedItems)
@@ -120,6 +119,7 @@ namespace Galvalia.Views
                             }
                         }
                     }
+                    o = o.Distinct().ToList();
 
                     // If nothing is selected, or the selections match no row in the period, the
                     // unfiltered list is used. An empty filter result therefore shows every zone
@@ -372,6 +372,7 @@ namespace Galvalia.Views
                                 }
                             }
                         }
+                        o = o.Distinct().ToList();
 
                         if (o.Count == 0)
                         {
@@ -567,6 +568,7 @@ namespace Galvalia.Views
                                 }
                             }
                         }
+                        o = o.Distinct().ToList();
 
 
                         if (o.Count == 0)
@@ -631,6 +633,7 @@ namespace Galvalia.Views
                                 }
                             }
                         }
+                        o1 = o1.Distinct().ToList();
 
                         // As on the first tab, an empty filter result falls back to all products.
                         if (o1.Count == 0)
