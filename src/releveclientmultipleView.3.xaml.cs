@@ -61,7 +61,7 @@ namespace Galvalia
                             // When the start date comes after the initial balance date, the
                             // opening amount comes from calculsoldedepart for the client up to
                             // that date.
-                            lamontant = calculsoldedepart(myclient.clientid, ladatereference);
+                            lamontant = calculsoldedepart(myclient.clientid, ladatereference, Selectedclient.soldeinitial, Selectedclient.datesoldeinitial.Date);
                         }
                         else
                         {
@@ -306,7 +306,7 @@ namespace Galvalia
                                 mode = "RS",
                                 typelibelle = "RS",
                                 etat = "Retenue",
-                                debit = 0,
+                                debit = reglement.statusreglementid == 4 ? reglement.montantrs : 0,
                                 credit = reglement.montantrs,
                                 solde = lamontant,
                                 echeance = reglement.date.Date,
