@@ -811,12 +811,12 @@ namespace Galvalia.Views
                 // isinterval is never set to true here, so the "datedepart" lower bound applies to
                 // every movement query whenever an inventory was found.
                 bool isinterval = false;
-                // Takes the latest inventory line for this site and product dated strictly before
+                // Takes the latest validated inventory line for this site and product dated strictly before
                 // datefin as the starting point. Its real count becomes the opening quantity, and
                 // its date becomes the lower bound for every movement query below. With no
                 // inventory, datedepart stays null, every movement up to datefin is counted, and
                 // the start is zero.
-                detinventaire? lastinventaire = detinventaire.GetdetinventaireInfo(mycontext.detinventaires.AsNoTracking().Where(x => x.siteid == Mysiteid && x.produitid == Myproduitid && (Myproduit2id != null ? x.produit2id == Myproduit2id : true) && x.dateaffectaion < datefin)).ToList().OrderByDescending(x => x.dateaffectaion.Date).ThenByDescending(x => x.dateaffectaion.TimeOfDay).FirstOrDefault();
+                detinventaire? lastinventaire = detinventaire.GetdetinventaireInfo(mycontext.detinventaires.AsNoTracking().Where(x => x.siteid == Mysiteid && x.validee == true && x.produitid == Myproduitid && (Myproduit2id != null ? x.produit2id == Myproduit2id : true) && x.dateaffectaion < datefin)).ToList().OrderByDescending(x => x.dateaffectaion.Date).ThenByDescending(x => x.dateaffectaion.TimeOfDay).FirstOrDefault();
                 if (lastinventaire != null)
                 {
                     datedepart = lastinventaire.dateaffectaion;
