@@ -71,13 +71,13 @@ namespace Galvalia.Views
                 // detttjournal is read without a null check even though it defaults to null; if it
                 // is null, the resulting exception is caught and the method returns null, so
                 // purchase rows depend on the caller always passing this list.
-                lstjourproduit.AddRange(detttjournal.Where(x => x.modedocid == 6).ToList().Select(l1 => new journalproduit { qte = l1.qteachat, date = l1.datedocument, totalttcnet = l1.totalttcnet, typeid = 2, doclibelle = "BL Achat", doctype = "Achat", docnumero = l1.documentnumero,tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
-                lstjourproduit.AddRange(detttjournal.Where(x => x.modedocid == 8).ToList().Select(l1 => new journalproduit { qte = l1.qteachat, date = l1.datedocument, totalttcnet = l1.totalttcnet, typeid = 3, doclibelle = "Facture Achat", doctype = "Achat", docnumero = l1.documentnumero, tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
+                lstjourproduit.AddRange(detttjournal.Where(x => x.modedocid == 6).ToList().Select(l1 => new journalproduit { qte = l1.qteachat, date = l1.datedocument, totalttcnet = l1.totalttcnetachat, typeid = 2, doclibelle = "BL Achat", doctype = "Achat", docnumero = l1.documentnumero,tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
+                lstjourproduit.AddRange(detttjournal.Where(x => x.modedocid == 8).ToList().Select(l1 => new journalproduit { qte = l1.qteachat, date = l1.datedocument, totalttcnet = l1.totalttcnetachat, typeid = 3, doclibelle = "Facture Achat", doctype = "Achat", docnumero = l1.documentnumero, tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
                 // Credit notes and returns are recorded as outgoing quantity with the sign
                 // flipped, so a purchase quantity of -4 shows as 4 out and a positive one as a
                 // negative outflow.
-                lstjourproduit.AddRange(detttjournal.Where(x => x.modedocid == 9).ToList().Select(l1 => new journalproduit { qte2 = -l1.qteachat, date = l1.datedocument,totalttcnet = l1.totalttcnet, typeid = 5, doclibelle = "Avoir Achat", doctype = "Achat", docnumero = l1.documentnumero, tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
-                lstjourproduit.AddRange(detttjournal.Where(x => x.modedocid == 7).ToList().Select(l1 => new journalproduit { qte2 =  -l1.qteachat , date = l1.datedocument, totalttcnet = l1.totalttcnet, typeid = 5, doclibelle = "Retour Achat", doctype = "Achat", docnumero = l1.documentnumero, tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
+                lstjourproduit.AddRange(detttjournal.Where(x => x.modedocid == 9).ToList().Select(l1 => new journalproduit { qte2 = -l1.qteachat, date = l1.datedocument,totalttcnet = l1.totalttcnetachat, typeid = 5, doclibelle = "Avoir Achat", doctype = "Achat", docnumero = l1.documentnumero, tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
+                lstjourproduit.AddRange(detttjournal.Where(x => x.modedocid == 7).ToList().Select(l1 => new journalproduit { qte2 =  -l1.qteachat , date = l1.datedocument, totalttcnet = l1.totalttcnetachat, typeid = 5, doclibelle = "Retour Achat", doctype = "Achat", docnumero = l1.documentnumero, tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
 
                 // Production rows are added only when production is enabled; typeid 11 marks
                 // output and typeid 14 marks consumption of raw materials and packaging.

@@ -116,7 +116,7 @@ namespace Galvalia.Views
                 {
                     qte = l1.qteachat,
                     date = l1.datedocument ,
-                    totalttcnet=l1.totalttcnet,
+                    totalttcnet=l1.totalttcnetachat,
                     typeid = 2,
                     doclibelle = "BL Achat",
                     doctype = "Achat",
@@ -136,7 +136,7 @@ namespace Galvalia.Views
                     typeid = 3,
                     doclibelle = "Facture Achat",
                     doctype = "Achat",
-                    totalttcnet=l1.totalttcnet,
+                    totalttcnet=l1.totalttcnetachat,
                     docnumero = l1.documentnumero,
                     tiers = notshowinfoachat ? "" : l1.fournisseurlibelle
                 });
@@ -155,7 +155,7 @@ namespace Galvalia.Views
                     qte2 = -l1.qteachat,
                     date = l1.datedocument,
                     typeid = 5,
-                    totalttcnet=l1.totalttcnet,
+                    totalttcnet=l1.totalttcnetachat,
                     doclibelle = "Avoir Achat",
                     doctype = "Achat",
                     docnumero = l1.documentnumero,
@@ -172,7 +172,7 @@ namespace Galvalia.Views
                     qte2 = -l1.qteachat,
                     date = l1.datedocument,
                     typeid = 5,
-                    totalttcnet=l1.totalttcnet,
+                    totalttcnet=l1.totalttcnetachat,
                     doclibelle = "Retour Achat",
                     doctype = "Achat",
                     docnumero = l1.documentnumero,
