@@ -517,14 +517,14 @@ namespace Galvalia.ViewModels
                 // The printed rows come from the grid's current view records, so they follow the
                 // filtering and sorting on screen, not Listestocks.
                 ObservableCollection<produitclt> _listydetvente = new ObservableCollection<produitclt>(mygrid.View.Records.Select(recordentry => recordentry.Data).Select(x => x as produitclt).ToList());
-                // "0" prints the stock list and "1" prints the preparatory list. Any other value
+                // "0" prints the stock list and "2" prints the preparatory list. Any other value
                 // prints with an empty title, and the value is still passed on as the report type.
                 switch (obj)
                 {
                     case "0":
                         titre = "Stock/Client : " + Selectedclient.nom + "";
                         break;
-                    case "1":
+                    case "2":
                         titre = "Stock Préparatoire/Client : " + Selectedclient.nom + "";
                         break;
 
