@@ -1067,10 +1067,9 @@ namespace Galvalia.ViewModels
                                                             }
                                                             else
                                                             {
-                                                                // Here the new montant is written as diff +
-                                                                // montantrs, which leaves a remaining value of diff
-                                                                // on that line.
-                                                                mctx.Database.ExecuteSqlRaw(@"update freglementdets set montant=" + diff + "+ montantrs where freglementdetid=" + fpdet.freglementdetid.ToString());
+                                                                // Otherwise the line drops by diff, as the loop
+                                                                // below takes the reduction off.
+                                                                mctx.Database.ExecuteSqlRaw(@"update freglementdets set montant=montant-" + diff + " where freglementdetid=" + fpdet.freglementdetid.ToString());
                                                             }
                                                         }
                                                         else
