@@ -180,8 +180,10 @@ INSERT INTO familledepenses (familledepenseid, libelle, paie) VALUES
     (11, 'Credit Client', false), (13, 'Commission PERSONNELS', false);
 
 -- statuscheques: a new cheque book writes its cheques with 4 (carnetchequeCollectionViewModel.cs:576), command
--- Dechirer sets 5 (:797), command Utiliser sets 6 (:854)
-INSERT INTO statuscheques (statuschequeid, libelle) VALUES (4, 'Non utilisé'), (5, 'Déchiré'), (6, 'Utilisé');
+-- Dechirer sets 5 (:797), command Utiliser sets 6 (:854); 1-3 are the states of the payment or expense that took
+-- the cheque (09-cheques.sql), labelled as statusreglements, which Payer, En cours and Impayé act on (:1248, :895, :1308)
+INSERT INTO statuscheques (statuschequeid, libelle) VALUES
+    (1, 'Echéance'), (2, 'Payé'), (3, 'Encaissé'), (4, 'Non utilisé'), (5, 'Déchiré'), (6, 'Utilisé');
 
 -- agencebs: a payment, expense or deposit slip of a user without a bank agency takes agency 1 (creglement.cs:43,
 -- depense.cs:34-36, freglement.cs:33, bordereau.cs:23)

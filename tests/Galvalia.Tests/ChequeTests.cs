@@ -5,9 +5,9 @@ namespace Galvalia.Tests;
 
 /// <summary>
 /// The cheque book's cheques that src/Database/09-cheques.sql links to the expense or supplier payment
-/// taking them (statuschequeid 6 "Utilisé") and frees (back to 4 "Non utilisé", the only status the
-/// pickers offer) when the row lets them go, in the database named by GALVALIA_TEST_DB (skipped when
-/// it is not set), with the program's own delete statements. Each test rolls its rows back.
+/// taking them (the row's status 1-3, else 6 "Utilisé") and frees (back to 4 "Non utilisé", the only
+/// status the pickers offer) when the row lets them go, in the database named by GALVALIA_TEST_DB
+/// (skipped when it is not set), with the program's own delete statements. Each test rolls its rows back.
 /// </summary>
 public class ChequeTests
 {
@@ -23,11 +23,11 @@ public class ChequeTests
         if (cn == null) return;
         var (first, second) = Cheques(cn);
         var expense = cn.Insert("depenses", new(Common(cn)) { ["familledepenseid"] = cn.Min("familledepenses"), ["fchequeid"] = first });
-        Assert.Equal(new[] { 6m, expense }, Cheque(cn, first, "depenseid"));
+        Assert.Equal(new[] { 1m, expense }, Cheque(cn, first, "depenseid"));
 
         cn.Execute("update depenses set fchequeid = @p0 where depenseid = @p1", second, expense);
         Assert.Equal(new[] { 4m, 0m }, Cheque(cn, first, "depenseid"));
-        Assert.Equal(new[] { 6m, expense }, Cheque(cn, second, "depenseid"));
+        Assert.Equal(new[] { 1m, expense }, Cheque(cn, second, "depenseid"));
 
         cn.Execute("update cheques set statuschequeid=4,depenseid=null where chequeid=@p0", second);
         cn.Execute("delete from depenses where depenseid = @p0", expense);
@@ -48,11 +48,11 @@ public class ChequeTests
         if (cn == null) return;
         var (first, second) = Cheques(cn);
         var payment = cn.Insert("freglements", new(Common(cn)) { ["fournisseurid"] = cn.Supplier(), ["fchequeid"] = first });
-        Assert.Equal(new[] { 6m, payment }, Cheque(cn, first, "freglementid"));
+        Assert.Equal(new[] { 1m, payment }, Cheque(cn, first, "freglementid"));
 
         cn.Execute("update freglements set fchequeid = @p0 where freglementid = @p1", second, payment);
         Assert.Equal(new[] { 4m, 0m }, Cheque(cn, first, "freglementid"));
-        Assert.Equal(new[] { 6m, payment }, Cheque(cn, second, "freglementid"));
+        Assert.Equal(new[] { 1m, payment }, Cheque(cn, second, "freglementid"));
 
         cn.Execute("update cheques set freglementid=null where chequeid=@p0", second);
         cn.Execute("delete from freglements where freglementid = @p0", payment);
@@ -62,6 +62,40 @@ public class ChequeTests
         cn.Execute("update cheques set statuschequeid=5,freglementid=null,description=@p0 where chequeid=@p1", "", first);
         cn.Execute("delete from freglements where freglementid = @p0", torn);
         Assert.Equal(new[] { 5m, 0m }, Cheque(cn, first, "freglementid"));
+    }
+
+    /// <summary>
+    /// A cheque taken by a supplier payment in status 1 "Echéance" shows 1, and follows the payment to 2
+    /// on the cheque book's Payer ("update freglements set statusreglementid=2 where fchequeid=...",
+    /// carnetchequeCollectionViewModel.cs:1259), which acts only on a cheque in status 1.
+    /// </summary>
+    [Fact]
+    public void ChequeShowsAndFollowsItsPaymentStatus()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var (cheque, _) = Cheques(cn);
+        var payment = cn.Insert("freglements", new(Common(cn)) { ["fournisseurid"] = cn.Supplier(), ["statusreglementid"] = 1, ["fchequeid"] = cheque });
+        Assert.Equal(new[] { 1m, payment }, Cheque(cn, cheque, "freglementid"));
+
+        cn.Execute("update freglements set statusreglementid=2 where fchequeid=@p0", cheque);
+        Assert.Equal(new[] { 2m, payment }, Cheque(cn, cheque, "freglementid"));
+    }
+
+    /// <summary>
+    /// The cheque book's Enregistrer chèque writes the due date as the program writes a date (fr-FR,
+    /// "echeance='" + dateecheance.ToString() + "'", carnetchequeCollectionViewModel.cs:1060): the
+    /// database reads it day first.
+    /// </summary>
+    [Fact]
+    public void SaveChequeStatementReadsTheDueDateDayFirst()
+    {
+        using var cn = Db.Open();
+        if (cn == null) return;
+        var (cheque, _) = Cheques(cn);
+        var payment = cn.Insert("freglements", new(Common(cn)) { ["fournisseurid"] = cn.Supplier(), ["montant"] = 150m, ["montantnet"] = 150m, ["fchequeid"] = cheque });
+        cn.Execute("update freglements set statusreglementid=2,echeance='14/01/2027 00:00:00',montantnet=120,montant=120+ montantrs,modereglementid=2,fchequeid=@p0 where freglementid=@p1 and fchequeid=@p0", cheque, payment);
+        Assert.Equal(new DateTime(2027, 1, 14), cn.Scalar("select echeance from freglements where freglementid = @p0", payment));
     }
 
     static Dictionary<string, object> Common(NpgsqlConnection cn) => new()
