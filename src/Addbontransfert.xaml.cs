@@ -331,6 +331,9 @@ namespace Galvalia
                 {
                     return;
                 }
+                // A role that is no superuser cannot create roles nor switch the session to them,
+                // so a login after a logout connects again with the built-in account.
+                userconnection = null;
                 using (departmentContext ctx = new departmentContext())
                 {
                     var conn = ctx.Database.GetDbConnection();
@@ -352,8 +355,9 @@ namespace Galvalia
                             ctx.Database.BeginTransaction();
                         
                             ctx.Database.ExecuteSqlRaw(@"CREATE USER " + QuoteIdentifier(user.login.ToLower()) + " WITH PASSWORD 'CHANGE_ME_PASSWORD'");
-                            ctx.Database.ExecuteSqlRaw(@"ALTER ROLE " + QuoteIdentifier(user.login.ToLower()) + " SUPERUSER LOGIN inherit");
+                            ctx.Database.ExecuteSqlRaw(@"ALTER ROLE " + QuoteIdentifier(user.login.ToLower()) + " NOSUPERUSER LOGIN inherit");
                             ctx.Database.ExecuteSqlRaw(@"GRANT ALL PRIVILEGES ON DATABASE " + QuoteIdentifier(conn.Database) + " TO " + QuoteIdentifier(user.login.ToLower()));
+                            ctx.Database.ExecuteSqlRaw(@"GRANT pg_read_all_data, pg_write_all_data TO " + QuoteIdentifier(user.login.ToLower()));
                             ctx.Database.CommitTransaction();
                         }
                         else
