@@ -23,8 +23,8 @@ public class ApiClient
             {
                 url_base = "http://localhost/";
             }
-            // If the base string is not a valid absolute URI, the constructor swallows the error
-            // and _httpClient stays null, so every later call fails.
+            // If the base string is not a valid absolute URI, the constructor throws the error
+            // to the caller.
             _httpClient = new HttpClient
             {
                 BaseAddress =new Uri(url_base)
@@ -32,6 +32,7 @@ public class ApiClient
         }
         catch (Exception)
         {
+            throw;
            
         }
     }
