@@ -213,11 +213,12 @@ namespace Galvalia
                         var DbConnection = dbExt.Database.GetDbConnection();
                         DbConnection.Open();
                         var cmd = DbConnection.CreateCommand();
-                        cmd.CommandText = @"SELECT * FROM pg_stat_activity WHERE state = 'active' ";
+                        cmd.CommandText = @"SELECT * FROM pg_stat_activity WHERE state = 'active' AND pid = pg_backend_pid() ";
                         cmd.ExecuteNonQuery();
 
                         var reader = cmd.ExecuteReader();
                         loggedaction logact = new loggedaction();
+                        bool sessionTrouvee = false;
                         while (reader.Read())
                         {
                             var datname = reader["datname"];
@@ -239,11 +240,15 @@ namespace Galvalia
                             logact.actiondate = Convert.ToDateTime(actiondate);
                             logact.modeaction = "F";
                             logact.modelibelle = "Fermeture Session";
+                            sessionTrouvee = true;
                         }
                         DbConnection.Close();
 
-                        dbExt.loggedactions.Add(logact);
-                        dbExt.SaveChanges();
+                        if (sessionTrouvee)
+                        {
+                            dbExt.loggedactions.Add(logact);
+                            dbExt.SaveChanges();
+                        }
                     }
                     catch (Exception ex)
                     {
