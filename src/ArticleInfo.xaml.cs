@@ -59,9 +59,8 @@ namespace Galvalia
         {
             get
             {
-                // The default is null, and unboxing null to decimal throws. Reading before a
-                // decimal is assigned fails, and a stored non-decimal throws InvalidCastException.
-                return (decimal)GetValue(Qte_articleProperty);
+                // The stored value is returned as is; the default is null.
+                return GetValue(Qte_articleProperty);
             }
 
             set
@@ -83,9 +82,8 @@ namespace Galvalia
         {
             get
             {
-                // Same rule as Qte_article: the getter only works once a boxed decimal has been
-                // stored.
-                return (decimal)GetValue(Fournisseur_articleProperty);
+                // Same rule as Qte_article: the stored value is returned as is.
+                return GetValue(Fournisseur_articleProperty);
             }
 
             set
