@@ -38,22 +38,27 @@ DependencyProperty.Register("IsPopupOpen", typeof(object), typeof(AutoSearchLook
             {
                 // The popup is only opened when the value becomes true. Setting the value to false
                 // does nothing, because no code here closes the popup.
-                if (s != null && s.autoSearchLookUpEdit1 != null && (bool)s.GetValue(e.Property))
+                if (s != null && s.autoSearchLookUpEdit1 != null && IsTrue(s.GetValue(e.Property)))
                 {
                     s.autoSearchLookUpEdit1.ShowPopup();
                 }
             }
             else
             {
-                if (s != null && s.autoSearchLookUpEdit != null && (bool)s.GetValue(e.Property))
+                if (s != null && s.autoSearchLookUpEdit != null && IsTrue(s.GetValue(e.Property)))
                 {
                     s.autoSearchLookUpEdit.ShowPopup();
                 }
             }
         }
+        private static bool IsTrue(object value)
+        {
+            bool result;
+            return bool.TryParse(Convert.ToString(value), out result) && result;
+        }
         public object IsPopupOpen
         {
-            get { return (bool)GetValue(IsPopupOpenProperty); }
+            get { return GetValue(IsPopupOpenProperty); }
             set { SetValue(IsPopupOpenProperty, value); }
         }
 
@@ -145,7 +150,7 @@ DependencyProperty.Register("PopupWidth", typeof(object), typeof(AutoSearchLookU
         }
         public object PopupWidth
         {
-            get { return (int)GetValue(PopupWidthProperty); }
+            get { return GetValue(PopupWidthProperty); }
             set { SetValue(PopupWidthProperty, value); }
         }
         public DevExpress.XtraEditors.GridLookUpEditBase autoSearchLookUpEdit1;
@@ -538,13 +543,13 @@ DependencyProperty.Register("TableName", typeof(string), typeof(AutoSearchLookUp
                         var keysCollection = area.Keys;
                         if (mydbinit.lookup_with_search)
                         {
-                            // The editor's columns are filled from the data source first. The
-                            // preset fields are then added on top with their captions and order.
-                            s.autoSearchLookUpEdit1.Properties.PopulateViewColumns();
+                            // The editor's existing columns are removed first. The preset fields
+                            // are then added with their captions and order.
+                            s.autoSearchLookUpEdit1.Properties.PopupView.Columns.Clear();
                         }
                         else
                         {
-                            s.autoSearchLookUpEdit.Properties.PopulateViewColumns();
+                            s.autoSearchLookUpEdit.Properties.PopupView.Columns.Clear();
 
                         }
                         int i = 0;
