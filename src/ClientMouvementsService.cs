@@ -46,9 +46,8 @@ namespace Galvalia
             var reglements = new ObservableCollection<Mouvement>();
             var avoirs = new ObservableCollection<Mouvement>();
             var br = new ObservableCollection<Mouvement>();
-            // Any exception is swallowed. Every query runs before any list is replaced, so a
-            // failing query returns all seven lists empty. A failing mapper returns the lists
-            // already mapped and leaves the rest empty.
+            // Any exception is passed on to the caller, so no empty or partial lists are returned
+            // when a query or a mapper fails.
             try
             {
    
@@ -98,7 +97,7 @@ namespace Galvalia
             reglements = new ObservableCollection<Mouvement>(regs.Select(MapReglement));
             avoirs = new ObservableCollection<Mouvement>(avs.Select(MapAvoir));
                  br = new ObservableCollection<Mouvement>(bls.Select(MapBr));
-            }catch (Exception) { }
+            }catch (Exception) { throw; }
             return (devis, commandes, bl, factures, reglements, avoirs,br);
         }
 
