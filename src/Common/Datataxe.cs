@@ -147,12 +147,12 @@ namespace Galvalia.Common
             }
         }
         /// <summary>
-        /// Getter returns the inverse of the stored field: setting true reads back false. Bindings
-        /// see the inverted value.
+        /// Getter returns the stored field: setting true reads back true. Bindings
+        /// see the stored value.
         /// </summary>
         public bool Isenabledp
         {
-            get { return !isenabledp; }
+            get { return isenabledp; }
             set
             {
                 if (isenabledp != value) { isenabledp = value; };
@@ -160,11 +160,11 @@ namespace Galvalia.Common
             }
         }
         /// <summary>
-        /// Inverted the same way as Isenabledp.
+        /// Returns the stored field the same way as Isenabledp.
         /// </summary>
         public bool Isenabledv
         {
-            get { return !isenabledv; }
+            get { return isenabledv; }
             set { if (isenabledv != value) { isenabledv = value; }; RaisePropertyChanged("Isenabledv"); }
         }
         public bool Istaxeachat
