@@ -38,9 +38,9 @@ namespace Galvalia.Common
         public string code
         {
             get { return _code; }
-            // Unlike the other properties, this one notifies through BindableBase and only when
-            // the value changes.
-            set { SetProperty(ref _code, value, () => code); }
+            // Unlike the other properties, this one notifies through BindableBase as well, and only
+            // when the value changes.
+            set { if (SetProperty(ref _code, value, () => code)) this.RaisePropertyChanged("code"); }
         }
         public decimal totalbrutht
         {
