@@ -367,10 +367,10 @@ namespace Galvalia
 
                 this.popupDataGrid.SelectedIndex = this.popupDataGrid.ItemContainerGenerator.IndexFromContainer(sender as DataGridRow);
 
-                this.popupDataGrid.SelectedItem = sender as DataGridRow;
+                this.popupDataGrid.SelectedItem = (sender as DataGridRow).Item;
                 ICollectionView collectionView1 = CollectionViewSource.GetDefaultView(popupDataGrid.ItemsSource);
                 if (collectionView1.CurrentPosition < popupDataGrid.Items.Count)
-                    collectionView1.MoveCurrentToNext();
+                    collectionView1.MoveCurrentTo((sender as DataGridRow).Item);
 
                 if (collectionView1.CurrentItem != null)
                     popupDataGrid.ScrollIntoView(collectionView1.CurrentItem);
@@ -609,7 +609,8 @@ namespace Galvalia
                     {
                         DataGridRow g = this.popupDataGrid.ItemContainerGenerator.ContainerFromIndex(0) as DataGridRow;
 
-                        popupDataGrid.SelectedItem = g;
+                        if (g != null)
+                            popupDataGrid.SelectedItem = g.Item;
                         e.Accepted = true;
                     }
                 }
@@ -632,6 +633,7 @@ namespace Galvalia
             var searchStrings = new List<string>();
             try
             {
+                text = text.TrimStart(' ');
                 if (text.StartsWith(Quote, StringComparison.Ordinal) && text.EndsWith(Quote, StringComparison.Ordinal))
                 {
                     var first = searchStrings.FirstOrDefault();
@@ -827,8 +829,11 @@ namespace Galvalia
                 if (!IsDropDownOpen)
                 {
                     SelectedItem = popupDataGrid.SelectedItem;
-                    SelectedValue = popupDataGrid.SelectedValue;
-                    SelectedValuePath = popupDataGrid.SelectedValuePath;
+                    if (SelectedValuePath == popupDataGrid.SelectedValuePath)
+                    {
+                        SelectedValue = popupDataGrid.SelectedValue;
+                        SelectedValuePath = popupDataGrid.SelectedValuePath;
+                    }
                     IsDropDownOpen = false;
                 }
                 isclosesearch = true;
