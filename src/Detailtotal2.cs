@@ -14,9 +14,8 @@ namespace Galvalia
         private decimal _totalbrutht, _totalnetht, _totaltva, _timbre, _remise, _vremise, _totalttc, _acompte, _netapayer,_totalqte, _totalligne,_totalavremise;
         /// <summary>
         /// This event hides BindableBase.PropertyChanged. code and NumTicket notify through
-        /// SetProperty, on the base event and only when the value changes. The decimal setters
-        /// raise this event on every assignment. A listener must subscribe to both events to see
-        /// every change.
+        /// SetProperty, on both events and only when the value changes. The decimal setters
+        /// raise this event on every assignment. A listener on this event sees every change.
         /// </summary>
         public event PropertyChangedEventHandler
             PropertyChanged;
@@ -32,14 +31,14 @@ namespace Galvalia
         public string code
         {
             get { return _code; }
-            set { SetProperty(ref _code, value, "code"); }
+            set { if (SetProperty(ref _code, value, "code")) RaisePropertyChanged("code"); }
         }
 
         public string NumTicket
         {
             get { return _numeroticket; }
             // The backing field is _numeroticket, but the name raised is "NumTicket".
-            set { SetProperty(ref _numeroticket, value, "NumTicket"); }
+            set { if (SetProperty(ref _numeroticket, value, "NumTicket")) RaisePropertyChanged("NumTicket"); }
         }
 
         public decimal totalbrutht
