@@ -78,24 +78,24 @@ namespace Galvalia
         private const string Quote = " ";
         #endregion
 
+        static DsxSearchControl()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(DsxSearchControl), new FrameworkPropertyMetadata(typeof(DsxSearchControl)));
+        }
+
         public DsxSearchControl()
         {
-            // Registers the default style only once, because OverrideMetadata throws if repeated
-            // for the same type.
-            if (DefaultStyleKeyProperty.GetMetadata(typeof(DsxSearchControl)) == null)
-            {
-                DefaultStyleKeyProperty.OverrideMetadata(typeof(DsxSearchControl), new FrameworkPropertyMetadata(typeof(DsxSearchControl)));
-            }
             // Filtering waits 500 ms after the last keystroke; each change restarts the timer.
             _timer.Interval = TimeSpan.FromMilliseconds(500);
             _timer.Tick += _timer_Tick;
         }
 
         /// <summary>
-        /// This overload does not set up the style key or the timer, so typing never triggers the
-        /// timed filter.
+        /// This overload sets up the timer as the parameterless constructor does, then binds the
+        /// given grid.
         /// </summary>
         public DsxSearchControl(DsxDataGrid mylistview)
+            : this()
         {
 
             this.ListView = mylistview;
