@@ -32,11 +32,11 @@ namespace Galvalia
                 // Créer un message
                 var message = new MimeMessage();
                 message.From.Add(MailboxAddress.Parse(fromEmail));
-                // Recipients are separated by ";". With StringSplitOptions.None, empty entries are
-                // kept and nothing is trimmed. If any entry fails to parse as an address, the
+                // Recipients are separated by ";". Empty entries are skipped and nothing is
+                // trimmed. If any entry fails to parse as an address, the
                 // whole send is abandoned in the catch below.
                 string[] stringSeparators = new string[] { ";" };
-                foreach (string email in toEmail.Split(stringSeparators,StringSplitOptions.None))
+                foreach (string email in toEmail.Split(stringSeparators,StringSplitOptions.RemoveEmptyEntries))
                 {
                     message.To.Add(MailboxAddress.Parse(email));
                 }
