@@ -28,13 +28,13 @@ namespace Galvalia
           DependencyProperty.Register("Classename", typeof(string), typeof(MasterViewBehaviour), new PropertyMetadata(null));
 
         /// <summary>
-        /// Registered with PropertyMetadata(null) even though the property type is int, so the
-        /// default value comes from the metadata rather than from the int type.
+        /// Registered with PropertyMetadata(0), so the default value comes from the metadata and
+        /// matches the int type.
         /// </summary>
         public static readonly DependencyProperty MasterviewidProperty =
-          DependencyProperty.Register("Masterviewid", typeof(int), typeof(MasterViewBehaviour), new PropertyMetadata(null));
+          DependencyProperty.Register("Masterviewid", typeof(int), typeof(MasterViewBehaviour), new PropertyMetadata(0));
         public static readonly DependencyProperty MyfirstProperty =
-DependencyProperty.Register("Myfirst", typeof(bool), typeof(MasterViewBehaviour), new PropertyMetadata(null));
+DependencyProperty.Register("Myfirst", typeof(bool), typeof(MasterViewBehaviour), new PropertyMetadata(false));
         /// <summary>
         /// Created on first use by mycontext and kept for the life of this behaviour, so every
         /// refresh reuses the same context.
