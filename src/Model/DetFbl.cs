@@ -67,7 +67,7 @@ namespace Galvalia.Model
                 prodid = x.prodid,
                 taillelibelle = x.produit2 != null ? x.produit2.taille.taillelibelle : "",
                 couleurlibelle = x.produit2 != null ? x.produit2.couleur.couleurlibelle : "",
-                ttcnet = Math.Round(x.totalttcnet / x.qte, 3),
+                ttcnet = x.qte != 0 ? Math.Round(x.totalttcnet / x.qte, 3) : 0,
                 remise3 = x.remise3,
                 remiseglobal = x.totalht > 0 ? ((1 - (x.totalhtnet / x.totalht)) * 100) : 0,
                 qtereste = x.qte - x.qtetrans,
