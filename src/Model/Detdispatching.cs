@@ -31,7 +31,7 @@ namespace Galvalia.Model
         {
             if (mydbinit.Istaillecouleur == true)
             {
-                // typeid is not copied here, so with variants on it reads 0.
+                // typeid is copied here as in the projection below.
                 return query.Select(x => new detdispatching
                 {
                     detdispatchingid = x.detdispatchingid,
@@ -58,6 +58,7 @@ namespace Galvalia.Model
                     prodid = x.prodid,
 
                     modeid = x.modeid
+                    , typeid = x.typeid
                     , etatdispatchingid=x.etatdispatchingid
                     ,etatdispatchinglibelle=x.etatdispatchingid==0?"En cours":"Validé",
 
