@@ -112,7 +112,7 @@ namespace Galvalia.Model
                 produit2 = x.produit2,
                 prodid = x.prodid,
 
-                ttcnet = x.totalttcnet / x.qte,
+                ttcnet = x.qte != 0 ? x.totalttcnet / x.qte : 0,
                 taillelibelle = x.produit2 != null ? (x.produit2.taille != null ? x.produit2.taille.taillelibelle : "") : "",
                 couleurlibelle = x.produit2 != null ? (x.produit2.couleur != null ? x.produit2.couleur.couleurlibelle : "") : ""
             });
