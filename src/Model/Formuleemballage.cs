@@ -64,7 +64,7 @@ namespace Galvalia.Model
                     qte = (decimal)x.qte,
                     pourcentage = (decimal)x.pourcentage,
                     cout = (decimal)(x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat)),
-                    coutunitaire = (decimal)(x.cout / qqq),
+                    coutunitaire = (decimal)(x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / qqq),
                     priorite = (int)(x.priorite),
                 });
             }
@@ -94,6 +94,10 @@ namespace Galvalia.Model
                            (mydbinit.modecout == 1) ? x.qte * ((x.produit.dernachat > 0) ? x.produit.dernachat : Convert.ToDecimal(Math.Round(((decimal)x.produit.ht_achat) * (1 - (x.produit.remise_achat / 100)), 3))) :
                            x.qte * ((Convert.ToDecimal(Math.Round(((decimal)x.produit.ht_achat) * (1 - (x.produit.remise_achat / 100)), 3)) > 0) ? Convert.ToDecimal(Math.Round(((decimal)x.produit.ht_achat) * (1 - (x.produit.remise_achat / 100)), 3)) : x.produit.dernachat),
                         priorite = (int)(x.priorite),
+                        prixu = x.prixu,
+                        prixuttc = x.prixuttc,
+                        coutureel = x.coutureel,
+                        coututtcreel = x.coututtcreel,
                     });
                 // The first projection has to finish before coutunitaire and coutttc can be
                 // computed from its cout. The second projection copies that cout, so cout is only
