@@ -47,7 +47,7 @@ namespace Galvalia.Model
                        typeid = 17,
                        siteid = x.siteid,
                        fournisseurid = x.fbr.fournisseurid,
-                       tiers = cc.Where(v => v.fournisseurid == x.fbr.fournisseurid).FirstOrDefault().nom,
+                       tiers = cc.Where(v => v.fournisseurid == x.fbr.fournisseurid).Select(v => v.nom).FirstOrDefault(),
                        docid = x.fbrid,
                        docnumero = x.fbr.fbrnumero,
                        doclibelle = "Retour",
