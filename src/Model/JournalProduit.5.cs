@@ -48,7 +48,7 @@ namespace Galvalia.Model
                     fournisseurid = x.ffacture.fournisseurid,
                     familleid = x.produit == null ? 0 : x.produit.familleid,
                     sousfamilleid = x.produit == null ? 0 : x.produit.sousfamilleid,
-                    tiers = cc == null ? "" : cc.FirstOrDefault(v => v.fournisseurid == x.ffacture.fournisseurid).nom,
+                    tiers = cc == null ? "" : cc.Where(v => v.fournisseurid == x.ffacture.fournisseurid).Select(v => v.nom).FirstOrDefault(),
                     docid = x.ffactureid,
                     docnumero = x.ffacture.ffacturenumero,
                     doclibelle = "Facture",
