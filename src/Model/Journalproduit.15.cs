@@ -51,7 +51,7 @@ namespace Galvalia.Model
                     typeid = 0,
                     clientid = x.cdevis.clientid,
                     siteid = x.cdevis.siteid,
-                    tiers = cc.Where(v => v.clientid == x.cdevis.clientid).FirstOrDefault().nom,
+                    tiers = cc.Where(v => v.clientid == x.cdevis.clientid).Select(v => v.nom).FirstOrDefault(),
 
                     docid = x.cdevisid,
                     docnumero = x.cdevis.cdevisnumero,
@@ -159,7 +159,7 @@ namespace Galvalia.Model
         public string doclibelle { get; set; }
         /// <summary>
         /// For quote lines this is the name of the first entry in cc with a matching clientid; a
-        /// customer missing from cc gives no entry, so reading its name fails when the query runs.
+        /// customer missing from cc gives no entry, so the name is left null.
         /// </summary>
         [NotMapped]
         public string tiers { get; set; }
