@@ -87,9 +87,9 @@ namespace Galvalia.Model
             catch (Exception)
             {
 
-                // Any failure, such as a missing session site, falls back to the shared year
-                // sequence start and ignores site and type.
-                return Convert.ToInt64(year.ToString().Substring(2, 2) + "0001");
+                // Any failure, such as a missing session site, is passed on to the caller because
+                // no number can be chosen safely without the lookup.
+                throw;
 
             }
         }
