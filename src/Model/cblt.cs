@@ -46,8 +46,9 @@ namespace Galvalia.Model
         public static cblt Getbl(IQueryable<cblt> query, long numm)
         {
             // Projects only the id and number, so the returned object is a lightweight lookup and
-            // other fields keep their defaults; returns null when no document has that number.
-            return query.Select(x => new cblt() { cbltid = x.cbltid, cbltnumero = x.cbltnumero }).Where(x => x.cbltnumero == numm).FirstOrDefault();
+            // other fields keep their defaults; returns null when no document at the current site
+            // has that number.
+            return query.Where(x => x.siteid == mydbinit.mysite.siteid).Select(x => new cblt() { cbltid = x.cbltid, cbltnumero = x.cbltnumero }).Where(x => x.cbltnumero == numm).FirstOrDefault();
         }
 
         public static cblt Getbl2(IQueryable<cblt> query, long myblid)
