@@ -51,14 +51,14 @@ namespace Galvalia.Model
             {
                 currsiteid = mydbinit.mysite.siteid;
             }
-            // Without an order type, or when it has no debutnumero, numbering ignores the order
-            // type entirely.
+            // Without an order type, or when it has no debutnumero, numbering only counts orders
+            // whose type adds no prefix.
             if (typecommande==null || string.IsNullOrEmpty(typecommande.debutnumero))
             {
                 if (mydbinit.ismultisite)
                 {
                     // In multisite mode each site has its own series per year.
-                    var a = query.Where(x => x.ccommandedate.Date.Year == year && x.siteid == currsiteid).OrderByDescending(x => x.ccommandenumero).FirstOrDefault();
+                    var a = query.Where(x => x.ccommandedate.Date.Year == year && x.siteid == currsiteid && (x.typecommande == null || string.IsNullOrEmpty(x.typecommande.debutnumero) || x.typecommande.debutnumero == "0")).OrderByDescending(x => x.ccommandenumero).FirstOrDefault();
                     if (a != null)
                         return a.ccommandenumero + 1;
                     // The first number is the two-digit year, then the site id, then 0001. For
@@ -67,7 +67,7 @@ namespace Galvalia.Model
                     return Convert.ToInt64($"{year.ToString().Substring(2, 2)}{currsiteid}0001");
                 }
                 else {
-                    var a = query.Where(x => x.ccommandedate.Date.Year == year).OrderByDescending(x => x.ccommandenumero).FirstOrDefault();
+                    var a = query.Where(x => x.ccommandedate.Date.Year == year && (x.typecommande == null || string.IsNullOrEmpty(x.typecommande.debutnumero) || x.typecommande.debutnumero == "0")).OrderByDescending(x => x.ccommandenumero).FirstOrDefault();
                     if (a != null)
                         return a.ccommandenumero + 1;
                     // In single-site mode there is no site part. For 2024 this gives 240001.
