@@ -84,9 +84,9 @@ namespace Galvalia.Model
             }
             catch (Exception ex)
             {
-                // On any failure, the method falls back to the first number of the year without a
-                // site part, whatever the site setting is.
-                return Convert.ToInt64(year.ToString().Substring(2, 2) + "0001");
+                // Any failure is passed on to the caller, so no number is handed out without
+                // reading the existing invoices.
+                throw;
             }
           
         }
