@@ -36,7 +36,7 @@ namespace Galvalia.Model
         /// </summary>
         public static string Getnumcardfid(IQueryable<client> query)
         {
-            String result = mydbinit.mysite.siteid+"001";
+            String result = mydbinit.mysite?.siteid+"001";
             try
             {
 
@@ -200,7 +200,7 @@ namespace Galvalia.Model
                         String prefix = new string(xa.clientcode.Where(Char.IsLetter).ToArray());
 
                         var lg = xa.clientcode.Length - prefix.Length;
-                        decimal nummm = Int32.Parse(num) + 1;
+                        decimal nummm = (num.Length > 0 ? Decimal.Parse(num) : 0) + 1;
                         return prefix + (nummm.ToString()).PadLeft(lg, '0');
 
                     }
