@@ -164,7 +164,7 @@ namespace Galvalia.Model
                 remise = x.remise,
                 vremise = x.vremise,
                 totalnetht = (x.retour == false) ? x.totalnetht : -x.totalnetht,
-                totaltva = x.totaltva,
+                totaltva = (x.retour == false) ? x.totaltva : -x.totaltva,
                 totalttc = (x.retour == false) ? x.totalttc : -x.totalttc,
                 acompte = (x.retour == false) ? x.acompte : -x.acompte,
                 netapayer = (x.retour == false) ? x.netapayer : -x.netapayer,
@@ -350,7 +350,7 @@ namespace Galvalia.Model
                 caissierid = x.caissierid,
                 journalcaisseid = x.journalcaisseid,
                 journalcaisse = x.journalcaisse,
-                caissier = (x.caissierid > 0) ? mycaiss.Where(m => m.employeeid == x.caissierid).FirstOrDefault().name : "",
+                caissier = (x.caissierid > 0) ? mycaiss.Where(m => m.employeeid == x.caissierid).Select(m => m.name).FirstOrDefault() : "",
 
 
                 creglements = x.creglements,
