@@ -229,8 +229,8 @@ public class cticketsview
             totalbrutttc = x.totalbrutttc,
             clientcode = x.clientcode,
             statutdocumentid = x.statutdocumentid == 5 ? x.statutdocumentid : (int?)(x.retour ? 4 : (x.totalqte == 0 ? 0 : (decimal.Round(x.acompte, 3) > 0 && decimal.Round(x.netapayer, 3) > 0) ? 3 : (decimal.Round(x.netapayer, 3) > 0) ? 1 : 2)),
-            statutdocumentlibelle = getstatut(x.statutdocumentid == 5 ? x.statutdocumentid : (int?)(x.retour ? 4 : (x.totalqte == 0 ? 0 : (decimal.Round(x.acompte, 3) > 0 && decimal.Round(x.netapayer, 3) > 0) ? 3 : (decimal.Round(x.netapayer, 3) > 0) ? 1 : 2)), query2).libelle,
-            statutdocumentcouleur = getstatut(x.statutdocumentid == 5 ? x.statutdocumentid : (int?)(x.retour ? 4 : (x.totalqte == 0 ? 0 : (decimal.Round(x.acompte, 3) > 0 && decimal.Round(x.netapayer, 3) > 0) ? 3 : (decimal.Round(x.netapayer, 3) > 0) ? 1 : 2)), query2).couleurcode,
+            statutdocumentlibelle = getstatut(x.statutdocumentid == 5 ? x.statutdocumentid : (int?)(x.retour ? 4 : (x.totalqte == 0 ? 0 : (decimal.Round(x.acompte, 3) > 0 && decimal.Round(x.netapayer, 3) > 0) ? 3 : (decimal.Round(x.netapayer, 3) > 0) ? 1 : 2)), query2) == null ? null : getstatut(x.statutdocumentid == 5 ? x.statutdocumentid : (int?)(x.retour ? 4 : (x.totalqte == 0 ? 0 : (decimal.Round(x.acompte, 3) > 0 && decimal.Round(x.netapayer, 3) > 0) ? 3 : (decimal.Round(x.netapayer, 3) > 0) ? 1 : 2)), query2).libelle,
+            statutdocumentcouleur = getstatut(x.statutdocumentid == 5 ? x.statutdocumentid : (int?)(x.retour ? 4 : (x.totalqte == 0 ? 0 : (decimal.Round(x.acompte, 3) > 0 && decimal.Round(x.netapayer, 3) > 0) ? 3 : (decimal.Round(x.netapayer, 3) > 0) ? 1 : 2)), query2) == null ? null : getstatut(x.statutdocumentid == 5 ? x.statutdocumentid : (int?)(x.retour ? 4 : (x.totalqte == 0 ? 0 : (decimal.Round(x.acompte, 3) > 0 && decimal.Round(x.netapayer, 3) > 0) ? 3 : (decimal.Round(x.netapayer, 3) > 0) ? 1 : 2)), query2).couleurcode,
         });
     }
 }
