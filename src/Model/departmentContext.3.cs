@@ -321,7 +321,7 @@ namespace Galvalia.Model
                                  // Entities are matched by comparing this name with the entity's
                                  // CLR type Name. The two strings must agree for a property to be
                                  // rewritten.
-                                 ClassName = prop.DeclaringEntityType.Name,
+                                 ClassName = prop.DeclaringEntityType.ClrType.Name,
                                  PropertyName = prop.Name
                              };
 
