@@ -641,7 +641,7 @@ public partial class departmentContext : DbContext
             mydbinit.initparamscaisse();
 
 
-            if (mydbinit.myfamille != null)
+            if (mydbinit.myfamille != null && mydbinit.mysousfamille != null && mydbinit.mytaxefamille != null && mydbinit.myunite != null && mydbinit.mysociete != null)
             {
                 // The voucher product is found by its label, so renaming it leads to a second one
                 // being created on the next start.
@@ -651,9 +651,8 @@ public partial class departmentContext : DbContext
                     // instead of produit.Getcode.
                     if (mydbinit.mysociete.debutproduitcode != "aleatoire" && mydbinit.mysociete.debutproduitcode != "aleatoire2")
                     {
-                        // Only myfamille is checked above, but mysousfamille, mytaxefamille and
-                        // myunite are dereferenced here too. mysociete is read without a null
-                        // check as well.
+                        // myfamille, mysousfamille, mytaxefamille, myunite and mysociete are all
+                        // checked above before they are dereferenced here.
                         var code = produit.Getcode(produits);
                         produits.Add(new produit
                         {
@@ -697,7 +696,7 @@ public partial class departmentContext : DbContext
                 }
             }
 
-            if (mydbinit.myfamille != null)
+            if (mydbinit.myfamille != null && mydbinit.mysousfamille != null && mydbinit.mytaxefamille != null && mydbinit.myunite != null && mydbinit.mysociete != null)
             {
                 // The special product is found by barcode2 "*99", not by its code, so in either
                 // code mode the check finds it once it exists.
