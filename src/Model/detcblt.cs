@@ -212,7 +212,7 @@ namespace Galvalia.Model
                 ordre=x.ordre,
                 produit2id=x.produit2id,
                 produit2=x.produit2,
-                ttcnet=x.totalttcnet/x.qte,
+                ttcnet=x.qte != 0 ? x.totalttcnet/x.qte : 0m,
                 taillelibelle = x.produit2 != null ? x.produit2.taille.taillelibelle : "",
                 couleurlibelle = x.produit2 != null ? x.produit2.couleur.couleurlibelle : "",
                 unite=mydbinit.getunite(x.produit.uniteid),
@@ -222,11 +222,11 @@ namespace Galvalia.Model
                 margeht = x.totalhtnet-(x.htachat * x.qte),
                 margettc = x.totalttcnet - (x.ttcachat * x.qte),
 
-                margeuht = x.totalhtnet / x.qte - x.htachat,
-                margeuttc = x.totalttcnet / x.qte - x.ttcachat,
+                margeuht = (x.qte != 0 ? x.totalhtnet / x.qte : 0m) - x.htachat,
+                margeuttc = (x.qte != 0 ? x.totalttcnet / x.qte : 0m) - x.ttcachat,
 
-                pmargeht = x.htachat > 0 ? ((x.totalhtnet / x.qte - x.htachat) / x.htachat) * 100 : 100,
-                pmargettc = x.ttcachat > 0 ? ((x.totalttcnet / x.qte - x.ttcachat) / x.ttcachat) * 100 : 100
+                pmargeht = x.htachat > 0 ? (((x.qte != 0 ? x.totalhtnet / x.qte : 0m) - x.htachat) / x.htachat) * 100 : 100,
+                pmargettc = x.ttcachat > 0 ? (((x.qte != 0 ? x.totalttcnet / x.qte : 0m) - x.ttcachat) / x.ttcachat) * 100 : 100
                 
             });
         }
@@ -281,7 +281,7 @@ namespace Galvalia.Model
                 produit2id = x.produit2id,
                 produit2 = x.produit2,
                 prodid = x.prodid,
-                ttcnet = x.totalttcnet / x.qte,
+                ttcnet = x.qte != 0 ? x.totalttcnet / x.qte : 0m,
                 taillelibelle = x.produit2 != null ? x.produit2.taille.taillelibelle : "",
                 couleurlibelle = x.produit2 != null ? x.produit2.couleur.couleurlibelle : "",
                 unite = mydbinit.getunite(x.produit.uniteid),
@@ -289,10 +289,10 @@ namespace Galvalia.Model
                 ttcachat = x.ttcachat,
                 margeht = x.totalhtnet - (x.htachat * x.qte),
                 margettc = x.totalttcnet - (x.ttcachat * x.qte),
-                margeuht = x.totalhtnet / x.qte - x.htachat,
-                margeuttc = x.totalttcnet / x.qte - x.ttcachat,
-                pmargeht = x.htachat > 0 ? ((x.totalhtnet / x.qte - x.htachat) / x.htachat) * 100 : 100,
-                pmargettc = x.ttcachat > 0 ? ((x.totalttcnet / x.qte - x.ttcachat) / x.ttcachat) * 100 : 100
+                margeuht = (x.qte != 0 ? x.totalhtnet / x.qte : 0m) - x.htachat,
+                margeuttc = (x.qte != 0 ? x.totalttcnet / x.qte : 0m) - x.ttcachat,
+                pmargeht = x.htachat > 0 ? (((x.qte != 0 ? x.totalhtnet / x.qte : 0m) - x.htachat) / x.htachat) * 100 : 100,
+                pmargettc = x.ttcachat > 0 ? (((x.qte != 0 ? x.totalttcnet / x.qte : 0m) - x.ttcachat) / x.ttcachat) * 100 : 100
                 
             });
         }
