@@ -60,7 +60,7 @@ namespace Galvalia.Model
                     produit2id = x.produit2id,
                     produit2 = x.produit2,
                     prodid = x.prodid,
-                    ttcnet = x.totalttcnet / x.qte,
+                    ttcnet = x.qte != 0 ? x.totalttcnet / x.qte : 0,
                     qtereste = x.qte - x.qtetrans,
                     taillelibelle = x.produit2 != null ? x.produit2.taille.taillelibelle ?? "":"",
                     couleurlibelle = x.produit2 != null ? x.produit2.couleur.couleurlibelle ?? "" : "",
