@@ -65,7 +65,7 @@ namespace Galvalia.Model
                 produit2id = x.produit2id,
                 produit2 = x.produit2,
                 prodid = x.prodid,
-                ttcnet = x.totalttcnet / x.qte,
+                ttcnet = x.qte != 0 ? x.totalttcnet / x.qte : 0,
                 dlc = x.dlc,
                 lot = x.lot,
                 modestock = x.modestock,
@@ -142,8 +142,8 @@ namespace Galvalia.Model
         public virtual produit2 produit2 { get; set; }
         public int prodid { get; set; }
         /// <summary>
-        /// Net unit price, computed as totalttcnet / qte. A line with qte 0 divides by zero, and
-        /// that query fails. Example: 120 over 4 gives 30.
+        /// Net unit price, computed as totalttcnet / qte. A line with qte 0 gives 0 and avoids
+        /// dividing by zero. Example: 120 over 4 gives 30.
         /// </summary>
         [NotMapped]
         public decimal ttcnet { get; set; }
