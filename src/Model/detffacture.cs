@@ -60,7 +60,7 @@ namespace Galvalia.Model
                 produit2id = x.produit2id,
                 produit2 = x.produit2,
                 prodid = x.prodid,
-                ttcnet = Math.Round(x.totalttcnet / x.qte, 3),
+                ttcnet = x.qte != 0 ? Math.Round(x.totalttcnet / x.qte, 3) : 0,
 
                 taillelibelle = x.produit2 != null ? x.produit2.taille.taillelibelle : "",
                 couleurlibelle = x.produit2 != null ? x.produit2.couleur.couleurlibelle : "",
@@ -177,7 +177,7 @@ namespace Galvalia.Model
         public virtual produit2 produit2 { get; set; }
         public int prodid { get; set; }
         /// <summary>
-        /// Filled only by GetProduitInfo, as totalttcnet / qte.
+        /// Filled only by GetProduitInfo, as totalttcnet / qte, or 0 when qte is 0.
         /// </summary>
         [NotMapped]
         public decimal ttcnet { get; set; }
