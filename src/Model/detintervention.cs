@@ -44,6 +44,7 @@ namespace Galvalia.Model
                site = x.site,
 
                 dateoperation=x.dateoperation,
+                datesaisie=x.datesaisie,
                 typeid=x.typeid,
                 typelibelle=x.typeid==1?"Service" :"Pièce de rechange/Consommable",
                 });
@@ -55,8 +56,8 @@ namespace Galvalia.Model
         }
 
         /// <summary>
-        /// The entry time is taken from the local clock when the object is made, so rows from
-        /// GetInfo also get the current time as datesaisie because it is not in the projection.
+        /// The entry time is taken from the local clock when the object is made; rows from
+        /// GetInfo then get the stored datesaisie, which is in the projection.
         /// </summary>
         public detintervention()
         {
