@@ -61,7 +61,7 @@ namespace Galvalia.Model
                 valeurstockttc = Math.Round(x.stockreel + x.stockreel2, 6) * Math.Round(x.ttcachat, 6),
 
                 dateaffectaion=x.dateaffectaion,
-                datecreation = x.dateaffectaion,
+                datecreation = x.datecreation,
                 qteav=x.qteav,
                 siteid=x.siteid,
                 site=x.site,
@@ -157,8 +157,7 @@ namespace Galvalia.Model
 
         public DateTime dateaffectaion { get; set; }
         /// <summary>
-        /// In the projection, datecreation is copied from dateaffectaion, so the stored creation
-        /// date is not returned there.
+        /// In the projection, datecreation is copied from the stored creation date.
         /// </summary>
         public DateTime datecreation { get; set; }
         public decimal qteav { get; set; }
