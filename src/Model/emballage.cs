@@ -20,11 +20,11 @@ namespace Galvalia.Model
             try
             {
                 var mynomenclature = Galvalia.Model.fichesuiveuse.GetfichesuiveuseInfo(query2);
-                // The divisor is fixed at 1, so coutunitaire equals the stored cout.
+                // The divisor is fixed at 1, so coutunitaire equals the computed cout.
                 decimal qqq = 1;
-                // x.cout here is the stored column, not the cost computed in the same initializer,
-                // so coutunitaire does not follow the new cout.
-                return query.Select(x => new Galvalia.Model.emballage { emballageid = x.emballageid, fichesuiveuseid = x.fichesuiveuseid, fichesuiveuse = mynomenclature.FirstOrDefault(y => y.fichesuiveuseid == x.fichesuiveuseid), produitid = x.produitid, produit = x.produit, qte = x.qte, pourcentage = x.pourcentage, cout = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat), coutunitaire = x.cout / qqq, priorite = x.priorite });
+                // coutunitaire repeats the cost computed in the same initializer,
+                // so coutunitaire follows the new cout.
+                return query.Select(x => new Galvalia.Model.emballage { emballageid = x.emballageid, fichesuiveuseid = x.fichesuiveuseid, fichesuiveuse = mynomenclature.FirstOrDefault(y => y.fichesuiveuseid == x.fichesuiveuseid), produitid = x.produitid, produit = x.produit, qte = x.qte, pourcentage = x.pourcentage, cout = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat), coutunitaire = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / qqq, priorite = x.priorite });
             }catch(System.Exception ex)
             {
                 // Callers get null instead of an exception and must check for it.
@@ -47,8 +47,8 @@ namespace Galvalia.Model
                 {
                     qqq = 1;
                 }
-                // coutunitaire reads the stored cout, not the value computed beside it.
-                return query.Select(x => new Galvalia.Model.emballage { emballageid = x.emballageid, fichesuiveuseid = x.fichesuiveuseid, fichesuiveuse = x.fichesuiveuse, produitid = x.produitid, produit = x.produit, qte = x.qte, pourcentage = x.pourcentage, cout = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat), coutunitaire = x.cout / qqq, priorite = x.priorite });
+                // coutunitaire reads the value computed beside it, not the stored cout.
+                return query.Select(x => new Galvalia.Model.emballage { emballageid = x.emballageid, fichesuiveuseid = x.fichesuiveuseid, fichesuiveuse = x.fichesuiveuse, produitid = x.produitid, produit = x.produit, qte = x.qte, pourcentage = x.pourcentage, cout = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat), coutunitaire = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / qqq, priorite = x.priorite });
             }
             catch (System.Exception ex)
             {
@@ -96,8 +96,8 @@ namespace Galvalia.Model
 
 
             // The filter runs after the projection and keeps only lines of the given sheet;
-            // coutunitaire again uses the stored cout.
-            return query.Select(x => new Galvalia.Model.emballage { emballageid = x.emballageid, fichesuiveuseid = x.fichesuiveuseid, fichesuiveuse = x.fichesuiveuse, produitid = x.produitid, produit = x.produit, qte = x.qte, pourcentage = x.pourcentage, cout = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat), coutunitaire = (x.fichesuiveuse.qtereel > 0 ? x.cout / x.fichesuiveuse.qtereel : (x.fichesuiveuse.qte > 0 ? x.cout / x.fichesuiveuse.qte : x.cout)), priorite = x.priorite }).Where(x => x.fichesuiveuseid == query2.fichesuiveuseid);
+            // coutunitaire uses the computed cout.
+            return query.Select(x => new Galvalia.Model.emballage { emballageid = x.emballageid, fichesuiveuseid = x.fichesuiveuseid, fichesuiveuse = x.fichesuiveuse, produitid = x.produitid, produit = x.produit, qte = x.qte, pourcentage = x.pourcentage, cout = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat), coutunitaire = (x.fichesuiveuse.qtereel > 0 ? x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / x.fichesuiveuse.qtereel : (x.fichesuiveuse.qte > 0 ? x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / x.fichesuiveuse.qte : x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat))), priorite = x.priorite }).Where(x => x.fichesuiveuseid == query2.fichesuiveuseid);
 
         }
 
