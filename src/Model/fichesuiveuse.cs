@@ -26,16 +26,15 @@ namespace Galvalia.Model
             {
                 // Projects only the number and date so the provider fetches one row, the highest
                 // fichesuiveusenumero, rather than whole entities.
-                var data = query.Select(x => new fichesuiveuse
+                var data = query.Where(x => x.fichesuiveusedate.Year == year).Select(x => new fichesuiveuse
                 {
                     fichesuiveusenumero = x.fichesuiveusenumero,
                     fichesuiveusedate = x.fichesuiveusedate,
                 }).OrderByDescending(x => x.fichesuiveusenumero).FirstOrDefault();
                 if (data != null)
                 {
-                    // Continues from the highest stored number across the whole query, so the year
-                    // argument is ignored once any sheet exists and numbering does not restart
-                    // with a new year.
+                    // Continues from the highest stored number among sheets dated in the given year,
+                    // so numbering restarts with each new year.
                     return data.fichesuiveusenumero + 1;
                 }
 
