@@ -39,8 +39,8 @@ namespace Galvalia.Model
                     nomenclatureessaidetid = x.nomenclatureessaidetid,
                     nomenclatureessaidet = x.nomenclatureessaidet,
                     libellefonction = x.libellefonction,
-                    pourcentage = x.nomenclatureessaidet.pourcentage,
-                    libelleproduit = x.nomenclatureessaidet.designation,
+                    pourcentage = x.pourcentage,
+                    libelleproduit = x.libelleproduit,
                     nomchimique = x.nomchimique,
                     ordre = x.ordre,
                     casnumero = x.casnumero
