@@ -17,7 +17,7 @@ namespace Galvalia.Model
             try
             {
                 // ttcnet is the net unit price with tax, e.g. totalttcnet 30 over qte 4 gives 7.5,
-                // rounded to three decimals; a zero qte divides by zero.
+                // rounded to three decimals; a zero qte gives 0.
                 return query.Select(x => new journalproduit()
                 {
                     detid = x.detcavoirid,
@@ -29,7 +29,7 @@ namespace Galvalia.Model
                     transfere = x.qte == x.qtetrans,
                     totalht = x.totalht,
                     ttc = x.ttc,
-                    ttcnet = Math.Round(x.totalttcnet / x.qte, 3),
+                    ttcnet = x.qte == 0 ? 0 : Math.Round(x.totalttcnet / x.qte, 3),
                     remise = x.remise,
                     totalhtnet = x.totalhtnet,
                     totalttc = x.totalttcnet,
@@ -38,7 +38,7 @@ namespace Galvalia.Model
                     typeid = 6,
                     clientid = x.cavoir.clientid,
                     siteid = x.siteid,
-                    tiers = cc.Where(v => v.clientid == x.cavoir.clientid).FirstOrDefault().nom,
+                    tiers = cc == null ? "" : cc.Where(v => v.clientid == x.cavoir.clientid).Select(v => v.nom).FirstOrDefault(),
                     docid = x.cavoirid,
                     docnumero = x.cavoir.cavoirnumero,
                     commercial = x.cavoir.employee.name,
