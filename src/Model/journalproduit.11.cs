@@ -30,7 +30,7 @@ namespace Galvalia.Model
                     transfere = true,
                     totalht = x.totalht,
                     ttc = x.ttc,
-                    ttcnet = Math.Round((x.totalttcnet / x.qte), 3),
+                    ttcnet = x.qte == 0 ? 0 : Math.Round((x.totalttcnet / x.qte), 3),
                     remise = x.remise,
                     totalhtnet = x.totalhtnet,
                     totalttc = x.totalttcnet,
@@ -41,7 +41,7 @@ namespace Galvalia.Model
                     siteid = x.siteid,
                     familleid = x.produit == null ? 0 : x.produit.familleid,
                     sousfamilleid = x.produit == null ? 0 : x.produit.sousfamilleid,
-                    tiers = cc == null ? "" : cc.Where(v => v.clientid == x.cfacture.clientid).FirstOrDefault().nom,
+                    tiers = cc == null ? "" : cc.Where(v => v.clientid == x.cfacture.clientid).Select(v => v.nom).FirstOrDefault() ?? "",
 
                     docid = x.cfactureid,
                     docnumero = x.cfacture.cfacturenumero,
