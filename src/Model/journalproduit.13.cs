@@ -37,8 +37,8 @@ namespace Galvalia.Model
                     totalhtnet = x.retour == false ? x.totalhtnet : -x.totalhtnet,
                     totalttc = x.retour == false ? x.totalttcnet : -x.totalttcnet,
                     totalbrutttc = x.retour == false
-                        ? x.totalttcnet - x.ttc * x.qte * x.remise / 100m
-                        : -(x.totalttcnet - x.ttc * x.qte * x.remise / 100m),
+                        ? x.totalttcnet + x.ttc * x.qte * x.remise / 100m
+                        : -(x.totalttcnet + x.ttc * x.qte * x.remise / 100m),
                     tva = x.vtva,
                     date = x.cticket.cticketdate,
                     typeid = 4,
