@@ -27,7 +27,7 @@ namespace Galvalia.Model
                     qte = x.qtereel > 0 ? x.qtereel : x.qte,
                     qtetrans = 0,
                     ttc = x.coututotal * (x.qtereel > 0 ? x.qtereel : x.qte),
-                    totalttc = (x.qte) * x.produit.ht_vente,
+                    totalttc = (x.qtereel > 0 ? x.qtereel : x.qte) * x.produit.ht_vente,
                     date = x.fichesuiveusedate,
                     totalht = (x.qtereel > 0 ? x.qtereel : x.qte) * (x.produit.ht_vente - x.coututotal),
                     tiers = x.client != null ? x.client.nom : "",
