@@ -7,7 +7,7 @@ namespace Galvalia.Model
     /// <summary>
     /// Product group with a colour code. Each setter notifies listeners through PropertyChanged.
     /// </summary>
-    public class mygroupeproduit
+    public class mygroupeproduit : INotifyPropertyChanged
     {
         private long _id;
         private string _libelle;
