@@ -266,6 +266,7 @@ namespace Galvalia.Model
                     qte = x.qte,
                     pourcentage = x.pourcentage,
                     prixu = x.prixu,
+                    prixuttc = x.prixuttc,
                     coutreel = x.prixu * x.qte,
 
                     cout = (Convert.ToDecimal(Math.Round(x.produit.ht_achat * (1 - (x.produit.remise_achat / 100)), 3)) > 0 ? Convert.ToDecimal(Math.Round(x.produit.ht_achat * (1 - (x.produit.remise_achat / 100)), 3)) : x.produit.dernachat) * x.qte,
@@ -287,6 +288,7 @@ namespace Galvalia.Model
                     qte = x.qte,
                     pourcentage = x.pourcentage,
                     prixu = x.prixu,
+                    prixuttc = x.prixuttc,
                     coutreel = x.prixu * x.qte,
 
                     cout = x.cout,
