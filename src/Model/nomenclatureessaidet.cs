@@ -18,7 +18,7 @@ public class nomenclatureessaidet
             var mysel = query.Select(x => new nomenclatureessaidet{
                                  nomenclatureessaidetid=x.nomenclatureessaidetid ,
                                  nomenclatureessaiid=x.nomenclatureessaiid ,
-                                 nomenclatureessai=mynomenclatureessai.FirstOrDefault(y => y.nomenclatureid==x.nomenclatureessaiid) ,
+                                 nomenclatureessai=mynomenclatureessai.FirstOrDefault(y => y.nomenclatureessaiid==x.nomenclatureessaiid) ,
                                  produitid=x.produitid ,
                                  produit=x.produitid!=null?x.produit:null ,
                                  qte=x.qte , 
