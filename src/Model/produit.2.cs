@@ -112,12 +112,12 @@ namespace Galvalia.Model
                     if (maxproduitcode != null)
                     {
                         // The new code is the numeric successor of the highest match, for example
-                        // "2000000015" gives "2000000016". Leading zeros are lost here, unlike in
-                        // the padded branches. If nothing matches, the pattern itself is returned
+                        // "2000000015" gives "2000000016". Leading zeros are kept, as in the
+                        // padded branches. If nothing matches, the pattern itself is returned
                         // as the code.
                         var numproduitcode = Convert.ToInt64(maxproduitcode.produitcode) + 1;
 
-                        debutproduitcode = numproduitcode.ToString();
+                        debutproduitcode = numproduitcode.ToString().PadLeft(maxproduitcode.produitcode.Length, '0');
                     }
                 }
                 else if (debutproduitcode != null && debutproduitcode.StartsWith("saisonfamille") && saisonid > 0)
