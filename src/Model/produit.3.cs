@@ -28,7 +28,7 @@ namespace Galvalia.Model
                              select new
                              {
                                  produitid = x.produitid,
-                                 qtestock = m.qtestock,
+                                 qtestock = (decimal?)m.qtestock,
                                  produitlibelle = x.produitlibelle,
                                  fournisseurid = x.fournisseurid,
                                  fournisseur = x.fournisseur,
@@ -63,7 +63,7 @@ namespace Galvalia.Model
                                  typeproduitid = x.typeproduitid,
                                  isstock = x.isstock,
                                  pamp = x.pamp,
-                                 qtestock = x.qtestock
+                                 qtestock = x.qtestock ?? 0
                              };
 
                 return query2;
