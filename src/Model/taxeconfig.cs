@@ -23,9 +23,9 @@ namespace Galvalia.Model
         [DefaultValue(0)]
         public int priorite { get; set; }
         [DefaultValue(true)]
-        public bool isachat { get; set; }
+        public bool isachat { get; set; } = true;
         [DefaultValue(true)]
-        public bool isvente { get; set; }
+        public bool isvente { get; set; } = true;
         public decimal taux { get; set; }
     }
 }
