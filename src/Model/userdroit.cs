@@ -16,8 +16,8 @@ namespace Galvalia.Model
         {
             try
             {
-                // notupdatedocregle, notacceptnonaffecte and lettrageauto are not copied, so rows
-                // from this query always hold false for them whatever is stored.
+                // notupdatedocregle, notacceptnonaffecte and lettrageauto are copied as well, so rows
+                // from this query hold the stored values for them.
                 return query.Select(x => new userdroit
                 {
                     userdroitid = x.userdroitid,
@@ -48,6 +48,9 @@ namespace Galvalia.Model
                     docventebysite = x.docventebysite,
                     updatesoldeclient = x.updatesoldeclient,
                     notshowinfovente = x.notshowinfovente,
+                    notupdatedocregle = x.notupdatedocregle,
+                    notacceptnonaffecte = x.notacceptnonaffecte,
+                    lettrageauto = x.lettrageauto,
                     modeupdatetransfert= x.modeupdatetransfert
 
                 });
