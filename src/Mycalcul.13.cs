@@ -57,10 +57,9 @@ namespace Galvalia
                     cval2 = (decimal)item.valeurtaxe2;
 
                     vfodec2 += (decimal)cval2;
-                    // The levy base is rebuilt from the running total, not this rate's own sum, so
-                    // from the second rate on it includes earlier groups' levy too. Division
+                    // The levy base is rebuilt from this rate's own levy sum. Division
                     // throws when the rate is zero.
-                    decimal v1 = (decimal)(vfodec2 * 100 / ctaux2);
+                    decimal v1 = (decimal)(cval2 * 100 / ctaux2);
                     if (v1 != cbaset2)
                     { cbaset2 = v1; }
 
