@@ -124,11 +124,13 @@ namespace Galvalia
                         var rscredvente = mytk.Where(x => x.retour == false && x.netapayer > 0 && x.acompte > 0).Sum(x => x.netapayer);
                         jr.totalcreditacompte = rscredvente;
                         jr.totaloffre = rsoffre;
+                        jr.totalecart = rsecart + mycrgm.Where(x => x.modereglementid == 55).Sum(x => x.montantecart);
                         // Net cash is the cash settlements minus every expense, so it assumes
                         // expenses are paid out of the till.
                         var totalespece = mycrgm.Where(x => x.modereglementid == (int)mydbinit.modereglement.espece).Sum(x => x.montant) - jr.totaldepense;
                         jr.totaldepense = mydp.Sum(x => x.montant);
                         jr.totalespecenet = totalespece;
+                        jr.totalespece = mycrgm.Where(x => x.modereglementid == (int)mydbinit.modereglement.espece).Sum(x => x.montant);
                         var totalchequecollecte = mycrgm.Where(x => x.modereglementid == (int)mydbinit.modereglement.cheque).Sum(x => x.montant);
                         jr.totalcheque = totalchequecollecte;
                         var totalpostecollecte = mycrgm.Where(x => x.modereglementid == (int)mydbinit.modereglement.posmagizon).Sum(x => x.montant);
@@ -174,6 +176,8 @@ namespace Galvalia
                                 myobjtoupdate.totalcreditacompte = jr.totalcreditacompte;
                                 myobjtoupdate.totalbonconvention = jr.totalbonconvention;
                                 myobjtoupdate.totalcommission = jr.totalcommission;
+                                myobjtoupdate.totalcoupon = jr.totalcoupon;
+                                myobjtoupdate.totaloffre = jr.totaloffre;
 
 
                                 dbcontext.journalcaisses.Attach(myobjtoupdate);
