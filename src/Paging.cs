@@ -102,7 +102,7 @@ namespace Galvalia
                     if (prop != null)
                     {
                         // One column per public property of T, typed by the property type.
-                        dataTable.Columns.Add(prop.Name, prop.PropertyType);
+                        dataTable.Columns.Add(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
                     }
                 }
 
@@ -112,7 +112,7 @@ namespace Galvalia
                     DataRow row = dataTable.NewRow();
                     foreach (PropertyInfo prop in myclass.GetProperties())
                     {
-                        row[prop.Name] = prop.GetValue(data);
+                        row[prop.Name] = prop.GetValue(data) ?? DBNull.Value;
                     }
 
 
@@ -125,9 +125,8 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
-                // On any failure the caller receives null, and the ObservableCollection
-                // constructor then throws.
-                myorder = null;
+                // On any failure the caller receives an empty list, so the page is shown empty.
+                myorder = new List<produit2>();
 
                DXMessageBox.Show(ex.Message);
 
