@@ -1044,7 +1044,7 @@ namespace Galvalia
                                         int qtetransfgjgj = 0;
 
                                         var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                        && x.couleurlibelle == currentcouleurlib && (x.taillelibelle == tailll) && x.sitedestid == currentsiteid)
+                                        && x.couleurlibelle == currentcouleurlib && (x.taillelibelle == tailll?.ToString()) && x.sitedestid == currentsiteid)
                                         .FirstOrDefault();
                                         args.NewValue = qtetransfgjgj;
                                         if (currentdatatf != null)
@@ -1092,7 +1092,7 @@ namespace Galvalia
                                         int qtetransfgjgj = 0;
 
                                         var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                        && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll && x.sitedestid == currentsiteid)
+                                        && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll?.ToString() && x.sitedestid == currentsiteid)
                                         .FirstOrDefault();
                                         args.NewValue = qtetransfgjgj;
                                         if (currentdatatf != null)
@@ -1140,7 +1140,7 @@ namespace Galvalia
                                     int qtetransfgjgj = 0;
 
                                     var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                    && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll && x.sitedestid == currentsiteid)
+                                    && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll?.ToString() && x.sitedestid == currentsiteid)
                                     .FirstOrDefault();
                                     args.NewValue = qtetransfgjgj;
                                     if (currentdatatf != null)
@@ -1413,7 +1413,7 @@ namespace Galvalia
                                             int qtetransfgjgj = 0;
 
                                             var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                            && x.couleurlibelle == currentcouleurlib && (x.taillelibelle == tailll) && x.sitedestid == currentsiteid)
+                                            && x.couleurlibelle == currentcouleurlib && (x.taillelibelle == tailll?.ToString()) && x.sitedestid == currentsiteid)
                                             .FirstOrDefault();
                                             args.NewValue = qtetransfgjgj;
                                             if (currentdatatf != null)
@@ -1461,7 +1461,7 @@ namespace Galvalia
                                             int qtetransfgjgj = 0;
 
                                             var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                            && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll && x.sitedestid == currentsiteid)
+                                            && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll?.ToString() && x.sitedestid == currentsiteid)
                                             .FirstOrDefault();
                                             args.NewValue = qtetransfgjgj;
                                             if (currentdatatf != null)
@@ -1513,7 +1513,7 @@ namespace Galvalia
                                         int qtetransfgjgj = 0;
 
                                         var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                        && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll && x.sitedestid == currentsiteid)
+                                        && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll?.ToString() && x.sitedestid == currentsiteid)
                                         .FirstOrDefault();
                                         args.NewValue = qtetransfgjgj;
                                         if (currentdatatf != null)
@@ -1544,8 +1544,8 @@ namespace Galvalia
         public ObservableCollection<dispatchingdata2> Lsdet2s { get; set; }
         /// <summary>
         /// Checks a value typed in a transfer column against the stock shown in the grid. It
-        /// returns null when the column is not a transfer column or an exception was caught, and
-        /// the caller then keeps the typed value. It returns 0 when the value is refused, and
+        /// returns null when the column is not a transfer column, and the caller then keeps the
+        /// typed value. It returns 0 when the value is refused or an exception was caught, and
         /// otherwise the accepted value as a boxed int.
         /// </summary>
         private object getvaluechanged(object newValue, int row1, int col1, PivotCellInfo pi, PivotGridControl _pivotGrid)
@@ -1968,7 +1968,7 @@ namespace Galvalia
             {
                
             }
-            return null;
+            return 0;
         }
 
         /// <summary>
