@@ -321,7 +321,7 @@ namespace Galvalia
                             }
                             j += 1;
                         }
-                        if (j > 0 && barcode1 != null)
+                        if (j == 2 && barcode1 != null)
                         {
                             mypagebarcodeprint.Add(new Galvalia.Views.pagebarcodeprint { pageid = pageid, barcode1 = barcode1, barcode2 = null });
                         }
