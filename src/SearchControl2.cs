@@ -53,9 +53,9 @@ namespace Galvalia
         public SearchControl2()
         {
             // Template parts are looked up in the default style keyed by this type.
-            if (DefaultStyleKeyProperty.GetMetadata(typeof(SearchControl2)) == null)
+            if (DefaultStyleKey as Type != typeof(SearchControl2))
             {
-                DefaultStyleKeyProperty.OverrideMetadata(typeof(SearchControl2), new FrameworkPropertyMetadata(typeof(SearchControl2)));
+                DefaultStyleKey = typeof(SearchControl2);
             }
         }
 
@@ -316,6 +316,7 @@ namespace Galvalia
             {
                 if (text.StartsWith(Quote, StringComparison.Ordinal) && text.EndsWith(Quote, StringComparison.Ordinal))
                 {
+                    strings.AddRange(text.Split(new string[1] { Quote }, StringSplitOptions.RemoveEmptyEntries).Distinct());
                     var val = strings.FirstOrDefault();
                     if (val != null)
                     {
@@ -325,7 +326,7 @@ namespace Galvalia
                 }
                 else if (text.StartsWith(Quote, StringComparison.Ordinal))
                 {
-                    strings[0] = strings.First().Replace(Quote, string.Empty);
+                    strings.AddRange(text.Split(new string[1] { Quote }, StringSplitOptions.RemoveEmptyEntries).Distinct());
                     text = text.Replace(Quote, string.Empty);
                     strings.AddRange(text.Split(new string[1]
                     {
