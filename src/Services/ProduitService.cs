@@ -50,10 +50,9 @@ namespace Galvalia.Services
                     var json = JsonConvert.SerializeObject(filter);
                     var response = await client.PutAsync(fullUri, new StringContent(json, Encoding.UTF8, "application/json"));
 
-                    // Only 200 is read. Any other status (400, 404, 500, even 201 or 204) falls
-                    // through silently and the caller gets the fresh empty model with no
-                    // ErrorMessage, which looks the same as a successful call that returned
-                    // nothing.
+                    // Only 200 is read. Other success statuses (201 or 204) return the fresh empty
+                    // model, while error statuses (400, 404, 500 and the like) set ErrorMessage
+                    // to the status code and reason.
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
                         var jsonContent = await response.Content.ReadAsStringAsync();
@@ -62,6 +61,10 @@ namespace Galvalia.Services
                         // returnResponse.ErrorMessage without a null check would throw.
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
