@@ -60,9 +60,9 @@ namespace Galvalia
         public static readonly DependencyProperty IsRetourProperty = DependencyProperty.Register(nameof(IsRetour), typeof(object), typeof(TicketInfo), new PropertyMetadata(null));
         public object IsRetour
         {
-            // The getter unboxes to bool, so reading it while the value is still the default null
-            // throws.
-            get => (bool)GetValue(IsRetourProperty);
+            // The getter returns the stored value as is, which stays the default null until a
+            // value has been set.
+            get => GetValue(IsRetourProperty);
             set
             {
                 try
