@@ -364,7 +364,7 @@ namespace Galvalia
                 progressPopup.SetValue(2.0 / 100);
 
              
-                string atr = attributes.ToString().Replace('-', ' ');
+                string atr = DateTime.Now.ToString("dd-MM-yyyy-HH-mm-ss");
 
                 ftpReq = (FtpWebRequest)WebRequest.Create(myurl + "/" + myapp);
                 ftpReq.Credentials = new NetworkCredential(myusername, mypassword);
@@ -483,7 +483,7 @@ namespace Galvalia
             MyProgressbar progressPopup = new MyProgressbar();
             try
             {
-                string atr = attributes.ToString().Replace('-', ' ');
+                string atr = attributes.ToString().Replace('-', ' ') + ".part";
 
                 if (File.Exists(mypath + "/" + myapp + atr))
                 {
@@ -518,10 +518,11 @@ namespace Galvalia
                         downloadedByteSize += byteSize;
                         progressPopup.prgTask.Value = (int)((float)downloadedByteSize / (float)existResumeLenght * 100);
                     }
+                    HttpStatusCode status = httpResponse.StatusCode;
                     fileStream.Close();
                     resStream.Close();
                     httpResponse.Close();
-                    if (httpResponse.StatusCode == HttpStatusCode.OK)
+                    if (status == HttpStatusCode.OK || status == HttpStatusCode.PartialContent)
                     {
                         try
                         {
