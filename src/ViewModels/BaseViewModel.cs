@@ -228,14 +228,16 @@ namespace Galvalia.ViewModels
                 {
                     using (var context = new departmentContext())
                     {
-                        context.masterviewclasses.Add(new Model.masterviewclasse
+                        var added = new Model.masterviewclasse
                         {
                             libelle = Selectedclasse.libelle,
                             titre = Selectedclasse.titre,
                             tablename = Selectedclasse.tablename,
                             isvisible=Selectedclasse.isvisible
-                        });
+                        };
+                        context.masterviewclasses.Add(added);
                         context.SaveChanges();
+                        Selectedclasse = added;
                     }
                 }
                 else
