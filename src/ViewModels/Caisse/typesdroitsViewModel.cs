@@ -111,10 +111,10 @@ namespace Galvalia.ViewModels.Caisse
                     }
                     catch (Exception)
                     {
-                        // A failed save is rolled back silently and no message is shown; the list
-                        // is refreshed anyway.
+                        // A failed save is rolled back and the error is passed on to be shown; the
+                        // list is not refreshed.
                         context.Database.RollbackTransaction();
-
+                        throw;
                     }
                 }
                 RaisePropertyChanged("Lookuptypesdroits");
