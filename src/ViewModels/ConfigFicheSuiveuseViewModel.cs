@@ -332,10 +332,11 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception)
                     {
-                        // A failed save is rolled back and not shown to the user. Execution
-                        // continues, the list is refreshed and a new entry is started as if the
-                        // save had worked.
+                        // A failed save is rolled back and the error is passed to the outer
+                        // handler, which shows it. The list is not refreshed and no new entry is
+                        // started.
                         ctx.Database.RollbackTransaction();
+                        throw;
                     }
 
 
@@ -365,7 +366,7 @@ namespace Galvalia.ViewModels
                         ctx.Database.BeginTransaction();
                         // Every row is written with its current ordre, one UPDATE per row, all in
                         // a single transaction. If any row fails, the whole set is rolled back and
-                        // nothing is reported.
+                        // the error is shown.
                         foreach (var item in Listedets)
                         {
                             var order = item.ordre;
@@ -379,6 +380,7 @@ namespace Galvalia.ViewModels
                     catch (Exception)
                     {
                         ctx.Database.RollbackTransaction();
+                        throw;
                     }
                 }
 
