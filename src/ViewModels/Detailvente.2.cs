@@ -106,7 +106,7 @@ namespace Galvalia.ViewModels
                         isnewrow = false,
                         docorigine1 = x.FirstOrDefault().docorigine1,
                         docorigine2 = x.FirstOrDefault().docorigine2,
-                        docorigine = !string.IsNullOrEmpty(x.FirstOrDefault().docorigine1) ? $"BR {x.FirstOrDefault().docorigine1}" : "",
+                        docorigine = x.FirstOrDefault().docorigine,
                         margeht = x.Sum(x => x.margeht),
                         margettc = x.Sum(x => x.margettc),
                         margeuht = x.FirstOrDefault().margeuht,
