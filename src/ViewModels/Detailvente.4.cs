@@ -110,9 +110,9 @@ namespace Galvalia.ViewModels
                 docorigine2 = x.docorigine2,
             });
             // When modeid is 1, lines sharing a produitid collapse into one row. Quantities, stock
-            // and the TTC and net totals are summed, so lines with qte 2 and 3 give one row with
-            // qte 5. Every other field is copied from the first line of the group, in the order
-            // the query yields it.
+            // and the HT, TTC and net totals are summed, so lines with qte 2 and 3 give one row with
+            // qte 5, and remiseg is worked out from the summed HT totals. Every other field is
+            // copied from the first line of the group, in the order the query yields it.
             if (modeid == 1) result = result
                     .GroupBy(x => x.produitid)
                     .Select(x => new Detailvente()
@@ -127,9 +127,11 @@ namespace Galvalia.ViewModels
                         prixttc = x.Select(m => m.prixttc).FirstOrDefault(),
                         qte =  x.Sum(i => i.qte),
                         qtestock = x.Sum(i => i.qtestock),
+                        totalht = x.Sum(i => i.totalht),
                         totalttc = x.Sum(i => i.totalttc),
 
                         totalhtnet = x.Sum(i => i.totalhtnet),
+                        remiseg = x.Sum(i => i.totalht) > 0 ? ((1 - (x.Sum(i => i.totalhtnet) / x.Sum(i => i.totalht))) * 100) : 0,
                         remise = x.Select(i => i.remise).FirstOrDefault(),
                         remise2 = x.Select(i => i.remise2).FirstOrDefault(),
                         totalttcnet = x.Sum(i => i.totalttcnet),
