@@ -49,8 +49,8 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                SaveCore();
-                Close();
+                if (SaveCore())
+                    Close();
             }
             catch (Exception ex)
             {
@@ -58,8 +58,8 @@ namespace Galvalia.ViewModels
             }
         }
         /// <summary>
-        /// Any exception from the base save is swallowed and reported as false, so callers never
-        /// see the cause; SaveEmpAndClose still calls Close after a false result.
+        /// Any exception from the base save is shown to the user and reported as false;
+        /// SaveEmpAndClose closes only after a successful save.
         /// </summary>
         protected override bool SaveCore()
         {
@@ -71,9 +71,9 @@ namespace Galvalia.ViewModels
                 Entity.siteid = 100;
                 success = base.SaveCore();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                DXMessageBox.Show(ex.Message);
             }
             return success;
         }
