@@ -364,6 +364,9 @@ namespace Galvalia.ViewModels
                 Isdeclinaison = false;
                 TitleProduit = null;
                 LookupPageProduits = null;
+                CurrenttcItem = null;
+                MySelectedCouleurid = 0;
+                MySelectedTailleid = 0;
                 if ((value != null)&&(value.declinaison))
                 {
                     TitleProduit = myCurrentItem.produitlibelle;
