@@ -56,14 +56,14 @@ namespace Galvalia.ViewModels
         {
             // A layout flagged as default wins; otherwise the first standard layout is used, and
             // if neither exists Myviewid stays 0.
-            var vvv = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            var vvv = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (vvv != null)
             {
                 Myviewid = vvv.masterviewid;
             }
             else
             {
-                var vvv2 = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                var vvv2 = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (vvv2 != null)
                 {
                     Myviewid = vvv2.masterviewid;
