@@ -122,8 +122,8 @@ namespace Galvalia.ViewModels
                 decimal resultremise2ht = resultremiseht * (1 - remise2 / 100);
                 decimal mytaux = 0;
                 decimal mybaseht = resultremise2ht;
-                // Same layered tax calculation as used when saving, but this one also applies
-                // remise2 and only updates MyNetttc for display, without touching the ticket line.
+                // Same layered tax calculation as used when saving, but this one only updates
+                // MyNetttc for display, without touching the ticket line.
                 var result = mycontext.taxeconfigs.Where(item => item.isvente == true && item.taxefamilleid == MyCurrentArticle.produit.taxefamilleid).OrderBy(item => item.priorite).Select(item => item.priorite).Distinct();
                 var mytaxe = mycontext.taxeconfigs.Where(item => item.taxefamilleid == MyCurrentArticle.produit.taxefamilleid);
                 foreach (var prio in result)
@@ -323,9 +323,9 @@ namespace Galvalia.ViewModels
                 ht = MyCurrentArticle.ht;
                 MyCurrentArticle.totalht = newqte * ht;
                 decimal remise = MyCurrentArticle.remise;
-                // Only the first discount is applied here; totalttcnet is built from totalhtnet,
-                // so the taxed total follows this single-discount net.
-                MyCurrentArticle.totalhtnet = MyCurrentArticle.totalht * (1 - remise / 100);
+                // Both discounts are applied in sequence; totalttcnet is built from totalhtnet,
+                // so the taxed total follows this net.
+                MyCurrentArticle.totalhtnet = MyCurrentArticle.totalht * (1 - remise / 100) * (1 - MyCurrentArticle.remise2 / 100);
                 // Sale tax rates sharing a priority are summed and applied once; each higher
                 // priority compounds on the previous result. Example: net 100 with priority 1
                 // rates 10 and 5, then priority 2 rate 2, gives 100 × 1.15 = 115, then 115 × 1.02
@@ -357,7 +357,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
        
