@@ -652,7 +652,7 @@ public class MyPopupRemiseViewModel
     /// <summary>
     /// Applies one percentage (or, with IsVRemiseG, an amount per line) to every line in
     /// Mydetctickets in memory and returns the sum of the new net TTC values. Lines with zero HT
-    /// are skipped. VAT comes from MyCurrentArticle for every line, not from each row. Nothing is
+    /// are skipped. VAT comes from each row. Nothing is
     /// saved to the database here.
     /// </summary>
     private decimal calculeremiseglobal(decimal MyRemise, bool IsVRemiseG)
@@ -679,9 +679,9 @@ public class MyPopupRemiseViewModel
                 mycurrentrow.totalhtnet = (decimal)_hmligne;
                 decimal _tauxtva = 0;
                 decimal _nvTotalLig = (decimal)_hmligne;
-                if (MyCurrentArticle.tva > 0)
+                if (mycurrentrow.tva > 0)
                 {
-                    _tauxtva = decimal.Divide(MyCurrentArticle.tva, 100);
+                    _tauxtva = decimal.Divide(mycurrentrow.tva, 100);
                     decimal _tva = _nvTotalLig * _tauxtva;
                     _nvTotalLig = _nvTotalLig * (1 + _tauxtva);
                 }
@@ -903,9 +903,11 @@ public class MyPopupRemiseViewModel
                 catch (Exception ex)
                 {
 
-                    // Failures are rolled back without a message, and the caisse is still
-                    // refreshed and the popup closed afterwards.
-                    db.Database.RollbackTransaction();
+                    // Failures are rolled back while a transaction is open, and reported, and the popup stays open.
+                    if (db.Database.CurrentTransaction != null)
+                        db.Database.RollbackTransaction();
+                    DXMessageBox.Show(@"Erreur", ex.Message, MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
                 }
             }
             caisseViewModel.DefaultCaisse.MyrefreshCaisse(@"myrefresh");
@@ -1127,7 +1129,7 @@ public class MyPopupRemiseViewModel
                                 else if (Mytype == @"vremiseglobal")
                                 {
                                     if (this.MyValeur > 0)
-                                        _calcul = decimal.Round(((this.MyCurrentTicket.totalavremise - this.MyValeur) * 100) / _totalttcnotax, 6);
+                                        _calcul = decimal.Round((this.MyValeur * 100) / _totalttcnotax, 6);
                                     else
                                         _calcul = 0;
                                 }
@@ -1403,11 +1405,11 @@ public class MyPopupRemiseViewModel
                 }
                 catch (Exception ex)
                 {
-                    // The rollback runs only while the database is reachable. If no transaction
-                    // has started yet (an early validation failure throws), the rollback itself
-                    // throws and the outer catch filters that message.
-                    if (db.Database.CanConnect() == true)
-                    { db.Database.RollbackTransaction(); DXMessageBox.Show(ex.Message); }
+                    // The rollback runs only while a transaction is open and the database is
+                    // reachable; the error is shown in every case.
+                    if (db.Database.CurrentTransaction != null && db.Database.CanConnect() == true)
+                        db.Database.RollbackTransaction();
+                    DXMessageBox.Show(ex.Message);
                 }
                 finally
                 {
