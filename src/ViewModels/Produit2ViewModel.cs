@@ -418,7 +418,7 @@ namespace Galvalia.ViewModels
                     {
                         try
                         {
-                            var zuserA =(mygriddeclinaisons.View.GetRecordAt(mygriddeclinaisons.SelectedIndex).Data as IDictionary<String, object>).Where(x => x.Key == "couleurid").FirstOrDefault();
+                            var zuserA =(mygriddeclinaisons.SelectedItem as IDictionary<String, object>).Where(x => x.Key == "couleurid").FirstOrDefault();
                               if(verifdeleteproduitcouleur(Convert.ToInt32(zuserA.Value))==true)
                             {
                                 DXMessageBox.Show("Suppression Impossible Couleur déja utilisé");
@@ -428,9 +428,9 @@ namespace Galvalia.ViewModels
                         catch (Exception ex)
                         {
                         }
-                        // The grid index is used directly as the data_set index, which assumes the
-                        // grid view is neither sorted nor filtered.
-                        data_set.RemoveAt(mygriddeclinaisons.SelectedIndex);
+                        // The selected item is removed by reference, so sorting or filtering the
+                        // grid view does not change which row is removed.
+                        data_set.Remove(mygriddeclinaisons.SelectedItem);
                     }
                 }
 
@@ -1070,7 +1070,7 @@ namespace Galvalia.ViewModels
                                             var myrows1 = mydata.produit2s.Where(x => x.produitid == Entity.produitid && x.couleurid.Equals(colid) && x.tailleid.Equals(tailleid)).FirstOrDefault();
                                             if (myrows1 == null)
                                             {
-                                                if (mygriddeclinaisons.Columns.Where(x => x.MappingName == entry.Key).FirstOrDefault() != null)
+                                                if (mygriddeclinaisons.Columns.Where(x => x.MappingName == entry.Key).FirstOrDefault() != null && Convert.ToBoolean(entry.Value))
                                                 {
                                                     // The order of a variant is its grid column index
                                                     // minus 2, plus the order reached by the previous
@@ -1092,9 +1092,10 @@ namespace Galvalia.ViewModels
                                             else
                                             {
                                                 // An existing variant whose size column was removed
-                                                // from the grid is deleted. The loop then moves to
-                                                // the next size without recalculating its order.
-                                                if(mygriddeclinaisons.Columns.Where(x => x.MappingName == entry.Key).FirstOrDefault()==null)
+                                                // from the grid, or whose cell is unchecked, is deleted.
+                                                // The loop then moves to the next size without
+                                                // recalculating its order.
+                                                if(mygriddeclinaisons.Columns.Where(x => x.MappingName == entry.Key).FirstOrDefault()==null || !Convert.ToBoolean(entry.Value))
                                                 {
                                                     mydata.produit2s.Remove( myrows1);
                                                     continue;
@@ -1638,13 +1639,13 @@ namespace Galvalia.ViewModels
 
         /// <summary>
         /// This is the same usage check, applied to every variant of this article in the given
-        /// size. It uses List_produit2, whose getter re-reads the variants from the database.
+        /// size. It reads the cached list_produit2, so the last loaded snapshot is kept.
         /// </summary>
         private bool verifdeleteproduit2(int tailleid)
         {
             try
             {
-                var mmmm = (from c in List_produit2 where c.tailleid == tailleid select c.produit2id).ToList();
+                var mmmm = (from c in list_produit2 where c.tailleid == tailleid select c.produit2id).ToList();
                 if (mmmm == null || mycalcul.Count(mmmm) == 0)
                     return false;
                 // produit2id is nullable on the document lines, so the null test must come before
