@@ -23,11 +23,10 @@ namespace Galvalia.ViewModels
             foreach (T item in enumerable)
                 this.Items.Add(item);
 
-            // The sequence is read a second time here, so it must give the same items in the same
-            // order on each pass, or the event will not match the contents.
+            // A single Reset is raised, as collection views do not accept multi-item Add events.
             OnCollectionChanged
              (new NotifyCollectionChangedEventArgs
-              (NotifyCollectionChangedAction.Add, new List<T>(enumerable), startIndex));
+              (NotifyCollectionChangedAction.Reset));
 
 
 
