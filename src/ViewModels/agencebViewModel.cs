@@ -337,6 +337,8 @@ namespace Galvalia.ViewModels
             }
             catch (Exception e)
             {
+                 System.Windows.MessageBox.Show( e.Message, "", MessageBoxButton.OK,MessageBoxImage.Error);
+                remplir_griddet();
             }
 
         }
