@@ -493,6 +493,17 @@ namespace Galvalia.ViewModels
                     this.RaisePropertyChanged(x => x.Mycoef);
                     EditOrder(0);
                 }
+                else if (Entity != null)
+                {
+                    mymodeid = 0; myagencebid = 0; myfamilledepenseid = 0;
+                    _Mymontant = 0; _Mycoef = 1; _Myagencebsourceid = 0;
+                    this.RaisePropertyChanged(x => x.Mymodeid);
+                    this.RaisePropertyChanged(x => x.Myagencebid);
+                    this.RaisePropertyChanged(x => x.Myagencebsourceid);
+                    this.RaisePropertyChanged(x => x.Mymontant);
+                    this.RaisePropertyChanged(x => x.Mycoef);
+                    this.RaisePropertyChanged(x => x.Myfamilledepenseid);
+                }
             }
             catch (Exception ex)
             {
