@@ -716,10 +716,10 @@ namespace Galvalia.ViewModels
                         {
                             case "Famille":
                                 mywhere = m => m.isvente && m.familleid == SelectedGroupe.id;
-                                mywhere_fav = m => m.isvente && IsFavori && m.familleid == SelectedGroupe.id;
+                                mywhere_fav = m => m.isvente && m.favori && m.familleid == SelectedGroupe.id;
                                 break;
                             case "Sous Famille": mywhere = m => m.isvente && m.sousfamilleid == SelectedGroupe.id;
-                                mywhere_fav = m => m.isvente && IsFavori && m.sousfamilleid == SelectedGroupe.id;
+                                mywhere_fav = m => m.isvente && m.favori && m.sousfamilleid == SelectedGroupe.id;
                                 break;
                             default:
                                 break;
@@ -734,9 +734,9 @@ namespace Galvalia.ViewModels
                     if (mydbinit.AfficherStockProduit)
                     {
                         if(IsFavori)
-                            Listeproduits = new ObservableCollection<produit>(produit.GetProduitstkInfo(mycontext.produits.Where(x => x.favori), mycontext.stocks));
+                            Listeproduits = new ObservableCollection<produit>(produit.GetProduitstkInfo(mycontext.produits.Where(mywhere_fav ?? (x => x.favori)), mycontext.stocks));
                         else 
-                            Listeproduits = new ObservableCollection<produit>(produit.GetProduitstkInfo(mycontext.produits, mycontext.stocks));
+                            Listeproduits = new ObservableCollection<produit>(produit.GetProduitstkInfo(mycontext.produits.Where(mywhere ?? (x => true)), mycontext.stocks));
                     }
                     else
                     {
