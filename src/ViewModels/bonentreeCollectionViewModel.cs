@@ -288,9 +288,10 @@ namespace Galvalia.ViewModels
                         context.bonentrees.Remove(projectionEntity);
                         context.SaveChanges();
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
-
+                        DXMessageBox.Show(e.Message);
+                        return;
                     }
                 }
                 // The base class is notified first, then the list is reloaded from the database.
