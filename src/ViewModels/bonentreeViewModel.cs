@@ -217,7 +217,7 @@ namespace Galvalia.ViewModels
                     // Net TTC uses the same factors as prixttc after the discount: 100 HT, remise
                     // 10, dc+fodec 2, tva 19 gives 90 × 1.02 × 1.19 = 109.242.
                     vv.totalttcnet = (produit.ht_achat * (1 - (produit.remise_achat / 100)) * (1 + (produit.dcachat + produit.fodecachat) / 100) * (1 + (produit.tvaachat / 100)));
-                    vv.prixttcnet = vv.prixttcnet;
+                    vv.prixttcnet = vv.totalttcnet;
                     // Stock is read for the site selected at the moment of the pick.
                     vv.qtestock = getstockbyid(produit.produitid);
 
