@@ -257,7 +257,7 @@ namespace Galvalia.ViewModels
                         // total applies remise_achat as a percent, e.g. 100 with 10 gives 90.
                         vv.qte = 1; vv.totalht = produit.ht_achat; vv.totalhtnet = vv.totalht * (1 - produit.remise_achat / 100);
                         vv.totalttc = vv.prixttc; vv.totalttcnet = produit.ht_achat * (1 - produit.remise_achat / 100) * (1 + (produit.dcachat + produit.fodecachat) / 100) * (1 + produit.tvaachat / 100);
-                        vv.prixttcnet = vv.prixttcnet;
+                        vv.prixttcnet = vv.totalttcnet;
                             vv.qtestock = getstockbyid(produit.produitid);
 
                     }
