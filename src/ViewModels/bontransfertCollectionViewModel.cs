@@ -405,8 +405,8 @@ namespace Galvalia.ViewModels {
                 }
 
                 // The delete runs in its own short-lived context, separate from mycontext.
-                // Failures in this block are swallowed, so the row is still reported deleted and
-                // the list reloads even if nothing was removed.
+                // A failure in this block shows the error and stops before the row is reported
+                // deleted or the list reloads.
                 using (departmentContext ctx = new departmentContext())
                 {
                     try
@@ -417,6 +417,8 @@ namespace Galvalia.ViewModels {
                     }
                     catch(Exception ex)
                     {
+                        DXMessageBox.Show(ex.Message);
+                        return;
                     }
                 }
 
