@@ -208,10 +208,11 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
-                // The deleted-entity notification is raised and the list reloaded even when the
-                // database step threw inside the inner try.
+                // The deleted-entity notification is raised and the list reloaded only when the
+                // database step inside the inner try succeeded.
                 this.OnEntityDeleted(projectionEntity.bontransformationid, projectionEntity);
                 LoadEntities(true);
             }
