@@ -67,11 +67,11 @@ namespace Galvalia.ViewModels
             try
             {
 
-                // The action runs on a thread-pool thread; the timer is stopped afterwards, so the
-                // action runs once, and a failure is caught before Stop is reached.
+                // The timer is stopped first, then the action runs on a thread-pool thread, so the
+                // action runs once, even when it fails.
+                ((DispatcherTimer)sender).Stop();
                 if (ActionToExecuteWhenUiLoaded != null)
                     await Task.Run(ActionToExecuteWhenUiLoaded);
-                dispatchTimer.Stop();
             }
             catch (Exception x)
             {
@@ -201,6 +201,7 @@ namespace Galvalia.ViewModels
                 }
 
             }
+            _is_first = false;
         }
 
 
@@ -263,7 +264,6 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                if (refrechcolumns == true)
                 {
                     // The current view id is kept and written back after the list reload, so the
                     // chosen view stays selected.
@@ -408,7 +408,7 @@ namespace Galvalia.ViewModels
                 bool isselecteditem = false;
                 if (mycalcul.Count(SelecteditemDocumentInfo) > 0)
                 {
-                    distint = SelecteditemDocumentInfo.Select(x => x.id).Distinct().ToList();
+                    distint = SelecteditemDocumentInfo.Where(x => x.typepiece == (_selectedTypedoc.id == 1 ? "BL" : "FAC")).Select(x => x.id).Distinct().ToList();
                     // Once lines are already picked for this slip, their ids are excluded in the
                     // query, so a document picked in an earlier pass is never listed twice.
                     isselecteditem = true;
@@ -470,10 +470,10 @@ namespace Galvalia.ViewModels
                         // already used by any slip hides the invoice from the list.
                         var mybord = mycontext.detbordereaulivraisons.Where(x => x.typepiece == type && x.numeropiece == fact.cfacturenumero).ToList();
 
-                        // This test compares the picked ids with the invoice's cblid rather than
-                        // its cfactureid, while the query above excludes picked invoices by
+                        // This test compares the picked ids with the invoice's cfactureid, as the
+                        // query above excludes picked invoices by
                         // cfactureid.
-                        if (!SelecteditemDocumentInfo.Where(x => (long?)x.id == fact.cblid && x.typepiece == type).Any()
+                        if (!SelecteditemDocumentInfo.Where(x => x.id == fact.cfactureid && x.typepiece == type).Any()
                             && !mybord.Any()
                             )
                         {
@@ -747,12 +747,12 @@ namespace Galvalia.ViewModels
 
                     Entity.bordereaulivraisonnumero = bordereaulivraison.Getnumber(mycontext.bordereaulivraisons.AsNoTracking(), Entity.date.Year);
                 }
-                // Any exception here is swallowed and reported to the caller as a failed save.
+                // Any exception here is shown to the user and reported to the caller as a failed save.
                 mysave = base.SaveCore();
             }
             catch (Exception x)
             {
-
+                DXMessageBox.Show(x.Message);
             }
             return mysave;
         }
@@ -954,7 +954,7 @@ namespace Galvalia.ViewModels
                           );
                         }
                         // All picked documents are saved in one transaction, so a failure stores
-                        // none of them; on failure the rollback runs and no message is shown.
+                        // none of them; on failure the rollback runs and the error is shown.
                         ee.SaveChanges();
                         ee.Database.CommitTransaction();
                         // The grid is refilled and the totals are summed after the commit, so the
@@ -971,7 +971,8 @@ namespace Galvalia.ViewModels
                     catch (Exception e)
                     {
                         ee.Database.RollbackTransaction();
-
+                        DXMessageBox.Show(e.Message);
+                        return;
                     }
                 }
 
