@@ -248,10 +248,11 @@ public partial class caisseViewModel : ViewModelBase
                 catch (Exception )
                 {
                     context.Database.RollbackTransaction();
+                    throw;
                 }
             }
-            // Runs whether or not the transaction committed, so the ticket is saved even after a
-            // rollback.
+            // Reached only after the transaction committed; a failure is passed to the outer
+            // handler, which shows it.
             SaveTicket(0);
             // Printing happens only after a commit, because idfact is set only once
             // CommitTransaction has returned.
