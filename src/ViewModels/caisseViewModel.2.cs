@@ -292,6 +292,7 @@ namespace Galvalia.ViewModels
             catch (Exception ex)
             {
                 DXMessageBox.Show(ex.Message);
+                myprod = null;
             }
 
             return myprod;
