@@ -166,9 +166,10 @@ namespace Galvalia.ViewModels
                             // unpaid deposit on the counter client, any unpaid balance without a
                             // deposit, or a return with a non-zero net. Tickets on hold skip this
                             // check.
-                            if (Selectedclient.bloquercredit)
+                            var clientcredit = Selectedclient ?? mycontext.clients.AsNoTracking().Where(x => x.clientid == CurrentCtickt.clientid).FirstOrDefault();
+                            if (clientcredit != null && clientcredit.bloquercredit)
                             {
-                                if ((decimal.Round(CurrentCtickt.netapayer, 3) > 0 && decimal.Round(CurrentCtickt.acompte, 3) > 0 && CurrentCtickt.clientid == clienttemp.clientid) || (decimal.Round(CurrentCtickt.netapayer, 3) > 0 && decimal.Round(CurrentCtickt.acompte, 3) == 0 && Selectedclient.bloquercredit) || (decimal.Round(CurrentCtickt.netapayer, 3) != 0 && CurrentCtickt.retour))
+                                if ((decimal.Round(CurrentCtickt.netapayer, 3) > 0 && decimal.Round(CurrentCtickt.acompte, 3) > 0 && CurrentCtickt.clientid == clienttemp.clientid) || (decimal.Round(CurrentCtickt.netapayer, 3) > 0 && decimal.Round(CurrentCtickt.acompte, 3) == 0 && clientcredit.bloquercredit) || (decimal.Round(CurrentCtickt.netapayer, 3) != 0 && CurrentCtickt.retour))
                                 {
                                     DXMessageBox.Show(Galvalia.Localization.ViewResources.Confirmation_Caption, "Vérifier le paiement de ce ticket", MessageBoxButton.OK, MessageBoxImage.Error);
 
@@ -252,6 +253,7 @@ namespace Galvalia.ViewModels
                     {
                        context.Database.RollbackTransaction();
                        DXMessageBox.Show(ex.Message);
+                       return;
 
                     }
                 }
@@ -287,9 +289,10 @@ namespace Galvalia.ViewModels
                                 myticket.caisseid = mydbinit.mycaisse.caisseid;
                                 myticket.userid = mydbinit.CurrentUser.userid;
                                 myticket.journalcaisse = CurrentJournalCaisse;
-                                // mycaissier is read here without a null check, although the
-                                // branch above allows it to be null.
-                                myticket.caissierid = mydbinit.mycaissier.employeeid;
+                                // mycaissier is read here only when set; otherwise the ticket
+                                // keeps its cashier.
+                                if (mydbinit.mycaissier != null)
+                                    myticket.caissierid = mydbinit.mycaissier.employeeid;
                                 myticket.cticketdate = System.DateTime.Now;
 
 
@@ -382,7 +385,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
         }
    
@@ -572,6 +575,10 @@ namespace Galvalia.ViewModels
                         if (isgencavoir == false)
                         {
                             Genereravoire();
+                            if (!mycontext.cavoirs.AsNoTracking().Any(x => x.cticketid == CurrentCtickt.cticketid))
+                            {
+                                return;
+                            }
                             isgencavoir = true;
                         }
                     }
