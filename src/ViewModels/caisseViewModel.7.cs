@@ -292,6 +292,7 @@ public partial class caisseViewModel : ViewModelBase
     public void Savereglementdet(object o)
     {
         bool ispaspanierposter = false;
+        bool isouvrircaisse = true;
         try
         {
 
@@ -299,6 +300,7 @@ public partial class caisseViewModel : ViewModelBase
             // payments.
             if (mydbinit.modevalidationvente > 0 && mydbinit.CurrentUser.userdroitid > 1)
             {
+                isouvrircaisse = false;
                 return;
             }
 
@@ -541,9 +543,12 @@ public partial class caisseViewModel : ViewModelBase
         {
             try
             {
-                // The cash drawer opens after every attempt, even when an error occurred. A
-                // failure to open it is ignored so it cannot hide the original error.
-                mydbinit.open_cash();
+                // The cash drawer opens after every attempt of a user allowed to take payments, even
+                // when an error occurred. A failure to open it is ignored so it cannot hide the original error.
+                if (isouvrircaisse)
+                {
+                    mydbinit.open_cash();
+                }
             }
             catch (Exception ex)
             {
@@ -806,6 +811,8 @@ public partial class caisseViewModel : ViewModelBase
             if (!mydbinit.verifdroitcaisse(obj.ToString())) { return; }
             if (Math.Round(CurrentCtickt.netapayer, 3) == 0) { return; }
             if (Math.Round(CurrentCtickt.totalqte, 3) == 0) { return; }
+            var ancienenattente = CurrentCtickt.enattente;
+            var ancienetatblid = CurrentCtickt.etatblid;
             using (var mycontext = new departmentContext())
             {
                 try
@@ -829,7 +836,10 @@ public partial class caisseViewModel : ViewModelBase
                 }
                 catch (Exception ex)
                 {
+                    CurrentCtickt.enattente = ancienenattente;
+                    CurrentCtickt.etatblid = ancienetatblid;
                     mycontext.Database.RollbackTransaction();
+                    MessageBox.Show(ex.Message);
                 }
             }
 
@@ -992,10 +1002,9 @@ public partial class caisseViewModel : ViewModelBase
             }
 
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-
-
+            DXMessageBox.Show(ex.Message);
         }
     }
     #endregion
