@@ -566,7 +566,7 @@ namespace Galvalia.ViewModels
                     return;
                 }
 
-                if (Selecteddetcticket != null || Selecteddetcticket.produitid != SelectedProduct.produitid)
+                if (Selecteddetcticket != null && Selecteddetcticket.produitid == SelectedProduct.produitid)
                 {
                     decimal qte = decimal.Parse(obj.ToString());
                     qte = (qte * 1) / (SelectedProduct.qtecolisage);
@@ -810,6 +810,11 @@ namespace Galvalia.ViewModels
                 {
                     return;
                 }
+                if (CurrentCtickt.journalcaisseid != mydbinit.CurrentJournalCaisse.journalcaisseid)
+                {
+                    DXMessageBox.Show("Information", "Ce ticket est non modifiable !!", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 if (CurrentCtickt.acompte > 0 && CurrentCtickt.netapayer == 0)
                 {
                     DXMessageBox.Show("Information", "Ce ticket est payé!!Merci de supprimer le paiement pour la modifier!!", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -823,7 +828,7 @@ namespace Galvalia.ViewModels
                 var ss = griddet.SelectedIndex;
                 ISADD = false;
                 // The quantity is incremented on the item itself. If the return check fails, the
-                // item keeps the higher value; only Myqte is reset.
+                // item and Myqte are both set back to the previous value.
                 Myqte = MyCurrentItem.qte += 1;
                 if (MyCurrentItem.retour)
                 {
@@ -833,7 +838,7 @@ namespace Galvalia.ViewModels
                     // period.
                     if (Myqte > sum)
                     {
-                        Myqte =MyCurrentItem.qte;
+                        Myqte = MyCurrentItem.qte -= 1;
                         DXMessageBox.Show("Information", "La quantité saisie est supérieure à la  quantité vendues!!", MessageBoxButton.OK, MessageBoxImage.Warning);
                         return;
                     }
