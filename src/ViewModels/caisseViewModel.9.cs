@@ -646,9 +646,9 @@ namespace Galvalia.ViewModels
                         string[] linestxt = File.ReadAllLines(myfile);
                         // The file name minus its four-character extension is the ticket name; its
                         // first two characters are the scale code and the next six the ticket
-                        // number, so a name shorter than eight characters throws and rolls back
-                        // that file alone.
+                        // number, so a name shorter than eight characters is skipped.
                         balanceticketname = mybirthdateinfile.Name.Substring(0, mybirthdateinfile.Name.Length - 4);
+                        if (balanceticketname.Trim().Length < 8) continue;
                         codebalance = balanceticketname.Trim().Substring(0, 2);
                         mynumero = balanceticketname.Trim().Substring(2, 6);
 
