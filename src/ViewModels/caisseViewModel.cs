@@ -202,11 +202,10 @@ namespace Galvalia.ViewModels
 
                         if (vex > 0)
                         {
-                            // Any non-zero amount typed here adds one unit to the line. The typed
-                            // magnitude is not used as the quantity, and a zero asks to delete the
-                            // line. Myqte and the line's qte are set together so the display and
-                            // the stored line stay equal.
-                            Myqte = MyCurrentItem.qte = MyCurrentItem.qte + 1;
+                            // Any non-zero amount typed here becomes the quantity of the line, and
+                            // a zero asks to delete the line. Myqte and the line's qte are set
+                            // together so the display and the stored line stay equal.
+                            Myqte = MyCurrentItem.qte = vex;
                             RaisePropertyChanged("Myqte");
                             MychangePrix("qte");
                             // MychangePrix runs before these copies because it is the step that
