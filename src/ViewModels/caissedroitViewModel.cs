@@ -302,6 +302,7 @@ namespace Galvalia.ViewModels
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
 
@@ -352,10 +353,12 @@ namespace Galvalia.ViewModels
                 RaisePropertyChanged(nameof(Lookupniveaux));
 
 
-                // Selects the level with the highest id. After an insert this is taken as the row
-                // just added. Going through the MyCurrentItem setter reloads SelectedNiveau and
-                // its detail rows.
-                MyCurrentItem = Lookupniveaux.OrderByDescending(x => x.userdroitid).FirstOrDefault();
+                // After an insert, selects the level with the highest id, taken as the row just
+                // added; otherwise keeps the saved level. Going through the MyCurrentItem setter
+                // reloads SelectedNiveau and its detail rows.
+                MyCurrentItem = ISNEW
+                    ? Lookupniveaux.OrderByDescending(x => x.userdroitid).FirstOrDefault()
+                    : Lookupniveaux.FirstOrDefault(x => x.userdroitid == SelectedNiveau.userdroitid);
 
                 RaisePropertyChanged(nameof(MyCurrentItem));
 
@@ -468,6 +471,7 @@ namespace Galvalia.ViewModels
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        throw;
                     }
                 }
 
@@ -660,7 +664,7 @@ namespace Galvalia.ViewModels
 
         /// <summary>
         /// Replaces all detail rows of the selected level with copies of the rows of level
-        /// Myniveauid. When both Myniveauid and MyCaissierid are 0 or below, nothing happens.
+        /// Myniveauid. When Myniveauid is 0, nothing happens.
         /// </summary>
         private void ValiderCopie(object obj)
         {
@@ -677,7 +681,7 @@ namespace Galvalia.ViewModels
                 {
                     var niveaudetailsdroit = new ObservableCollection<userdroitdet>(mycontext.userdroitdets.Where(x => x.userdroitid == Myniveauid));
                 }
-                else if (MyCaissierid <= 0)
+                else
                 {
 
                     return;
@@ -734,6 +738,7 @@ namespace Galvalia.ViewModels
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
             }
