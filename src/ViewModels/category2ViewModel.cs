@@ -363,10 +363,11 @@ namespace Galvalia.ViewModels
                 // next save adds a new row instead of changing the one just saved.
                 Newcategory2(null);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
 
-
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                remplir_griddet();
             }
 
                 
