@@ -280,7 +280,7 @@ public class category4ViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
-            return;
+            Q.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
