@@ -308,7 +308,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
         }
