@@ -416,9 +416,9 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
 
             // When merging of quantities is on and the mode is not 2, adding a product already
             // saved on the note increases the quantity of that line instead of creating a new one.
-            // The match is made on SelectedProduct and not on rr.produitid.
+            // The match is made on rr.produitid.
             if (mydbinit.isregroupeqte && mydbinit.moderegroupeqte != 2) {
-                Detailvente vvd = _Listedets.Where(x => x.produitid==SelectedProduct.produitid && x.id !=null ).FirstOrDefault();
+                Detailvente vvd = _Listedets.Where(x => x.produitid==rr.produitid && x.id !=null ).FirstOrDefault();
                 if (vvd != null) {
                     if (DXMessageBox.Show("Confirmation", "Article existe déja Voulez vous Continuer ?", MessageBoxButton.YesNo) != MessageBoxResult.Yes) {
 
@@ -470,6 +470,7 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
                         totalhtnet = rr.totalhtnet,
                         totalttc = rr.totalttc,
                         totalttcnet = rr.totalttcnet,
+                        ttcnet = rr.prixttcnet,
                         remise = rr.remise,
                         remise2 = rr.remise2,
                         tva = rr.tva,
