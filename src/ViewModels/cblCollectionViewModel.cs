@@ -672,11 +672,12 @@ namespace Galvalia.ViewModels
                 TileClient = "";
                 if (IsGroup == true)
                 {
+                    var selid = Selectedclient.id;
                     switch (TypeGroupe)
                     {
                         case "Client":
                             TileClient = "Client :" + Selectedclient.libelle;
-                            filteruser = m => m.clientid == Selectedclient.id;
+                            filteruser = m => m.clientid == selid;
                             filter = And(filter, filteruser);
                             break;
                         case "Utilisateur":
@@ -685,17 +686,17 @@ namespace Galvalia.ViewModels
                             // An id of 0 or less selects notes that have no user. In the
                             // "Commercial" grouping, the "Vide" entry added with id 0 uses the
                             // same rule to select notes with no employee.
-                            filteruser = m => Selectedclient.id > 0 ? m.userid == Selectedclient.id : m.userid == null;
+                            filteruser = m => selid > 0 ? m.userid == selid : m.userid == null;
                             filter = And(filter, filteruser);
                             break;
                         case "Commercial":
                             TileClient = "Commercial :" + Selectedclient.libelle;
-                            filteruser = m => Selectedclient.id > 0 ? m.employeeid == Selectedclient.id : m.employeeid == null;
+                            filteruser = m => selid > 0 ? m.employeeid == selid : m.employeeid == null;
                             filter = And(filter, filteruser);
                             break;
                         case "Etat":
                             TileClient = "Etat :" + Selectedclient.libelle;
-                            filteruser = m => m.etatblid == Selectedclient.id;
+                            filteruser = m => m.etatblid == selid;
                             filter = And(filter, filteruser);
                             break;
                         case "Mois":
