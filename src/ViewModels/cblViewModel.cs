@@ -537,7 +537,7 @@ namespace Galvalia.ViewModels
                                 totalnet = totalnet * (1 + tva / 100);
 
                                 var tattc = col.totalht + tot_dcf + tot_tva + origine_total;
-                                var ttcu = col.ht * (1 + dcf / 100 + vf / 100) * (1 + tva / 100);
+                                var ttcu = original_amount * (1 + dcf / 100 + vf / 100) * (1 + tva / 100);
 
 
                                 dc.Database.ExecuteSqlRaw(@"update detcbls set ht={0},totalht={1},totalhtnet={2}"
@@ -883,6 +883,8 @@ namespace Galvalia.ViewModels
 
                             mytaxe1 = rr.totalhtnet * rr.taxe1 / 100;
                             decimal mnettaxe = rr.totalhtnet;
+                            mydc = rr.taxe1;
+                            myfodec = rr.taxe2;
                             mytaxe2 = mnettaxe * myfodec / 100;
                             mytva = mnettaxe * (1 + myfodec / 100 + mydc / 100) * (rr.tva / 100);
 
@@ -2673,7 +2675,7 @@ namespace Galvalia.ViewModels
                         }
                         else if(mydbinit.isdernierprixclt)
                         {
-                            var derniervente = mycontext.vdetventeachats.Where(x => x.produitid == Myproduitid && x.cltid == Myclientid && x.remise < 100 && (x.modedocid == 2 || x.modedocid == 4)).OrderByDescending(x => x.datedocument).FirstOrDefault();
+                            var derniervente = mycontext.vdetventeachats.Where(x => x.produitid == mgv.produitid && x.cltid == Myclientid && x.remise < 100 && (x.modedocid == 2 || x.modedocid == 4)).OrderByDescending(x => x.datedocument).FirstOrDefault();
                             if (derniervente != null)
                             {
                                 // The last unit price is its total excl. tax divided by qty, with
@@ -2770,7 +2772,7 @@ namespace Galvalia.ViewModels
                     // purchase price when above 0, else the purchase price after the purchase
                     // discount. Either is raised by dc and fodec. For example, 8 × 0.9 × 1.02 =
                     // 7.344.
-                    decimal hret= mgv.typeproduitid==3?mgv.cout_revient : (mgv.dernachat>0 ? mgv.dernachat :mgv.ht_achat * (1 - mgv.remise_achat / 100)) * (1 + (vv.dc + vv.fodec)/100);
+                    decimal hret= (mgv.typeproduitid==3?mgv.cout_revient : (mgv.dernachat>0 ? mgv.dernachat :mgv.ht_achat * (1 - mgv.remise_achat / 100))) * (1 + (vv.dc + vv.fodec)/100);
                     decimal ttcret = mgv.typeproduitid == 3 ?mgv.cout_revient * (1 + (vv.dc + vv.fodec) / 100) * (1 + vv.tva / 100) : (mgv.dernachat > 0 ? mgv.dernachat : mgv.ht_achat * (1 - mgv.remise_achat / 100))*(1 + (vv.dc + vv.fodec) / 100) * (1 + vv.tva / 100);
                     vv.htachat = hret;
 
