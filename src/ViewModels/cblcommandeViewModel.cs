@@ -321,16 +321,17 @@ namespace Galvalia.ViewModels {
                         db.SaveChanges();
                         // Updates the in-memory entity so it matches the row changed by the next
                         // statement.
-                        Entity.ccommandeid =(long)Selectedbl.ccommandeid;
-                        // Links the note to Selectedbl, the current grid row, which is not
-                        // necessarily one of the checked orders in Selected.
-                        db.Database.ExecuteSqlInterpolated($"update cbls set ccommandeid={Selectedbl.ccommandeid} where cblid={Entity.cblid}");
+                        Entity.ccommandeid = mydets.First().ccommandeid;
+                        // Links the note to the first order whose lines were copied.
+                        db.Database.ExecuteSqlInterpolated($"update cbls set ccommandeid={Entity.ccommandeid} where cblid={Entity.cblid}");
                         if (mydbinit.transfertreglementauto) {
-                            // Deposits of type 3 on the order become type 2 with the same document
-                            // id. The order's acompte is then zeroed so the amount is not counted
-                            // on both documents.
-                            db.Database.ExecuteSqlInterpolated($"update creglements set typeid=2,documentid={Selectedbl.ccommandeid} where typeid=3 and documentid={ Selectedbl.ccommandeid}");
-                            db.Database.ExecuteSqlInterpolated($"update ccommandes set acompte=0 where ccommandeid={Selectedbl.ccommandeid}");
+                            foreach (long item in mydets.Select(x => x.ccommandeid).Distinct()) {
+                            // Deposits of type 3 on each copied order become type 2 with the same
+                            // document id. The order's acompte is then zeroed so the amount is not
+                            // counted on both documents.
+                            db.Database.ExecuteSqlInterpolated($"update creglements set typeid=2,documentid={item} where typeid=3 and documentid={item}");
+                            db.Database.ExecuteSqlInterpolated($"update ccommandes set acompte=0 where ccommandeid={item}");
+                            }
                         }
                         db.SaveChanges();
                         db.Database.CommitTransaction();
