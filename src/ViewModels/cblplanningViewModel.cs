@@ -58,8 +58,8 @@ namespace Galvalia.ViewModels
         #endregion
         #region Constructors
         /// <summary>
-        /// If either load throws, the error is swallowed and the collections that were not assigned
-        /// stay empty.
+        /// If either load throws, the error is shown in a message box and the collections that were
+        /// not assigned stay empty.
         /// </summary>
         public cblplanningViewModel() : base()
         {
@@ -69,8 +69,9 @@ namespace Galvalia.ViewModels
                 // Loaded untracked, so these appointments are not change-tracked by this context.
                 Appts = new ObservableCollection<cbl>(cbl.GetblInfo(mycontext.cbls.AsNoTracking()));
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
         #endregion
