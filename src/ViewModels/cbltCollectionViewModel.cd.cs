@@ -367,6 +367,7 @@ namespace Galvalia.ViewModels
 
 
                         default:
+                            Selectedclient = null;
                             break;
                     }
                     // IsGroup is set only after Listeclients and Selectedclient have been rebuilt,
@@ -958,23 +959,23 @@ namespace Galvalia.ViewModels
 
                 if (IsGroup == true)
                 {
-                    
+                    var _selid = Selectedclient.id;
                     switch (TypeGroupe)
                     {
                         case "Client":
                             TileClient = "Client :" + Selectedclient.libelle;
-                            filterClient = m => m.clientid == Selectedclient.id;
+                            filterClient = m => m.clientid == _selid;
                             filter = And(filter, filterClient);
                             break;
                         case "Utilisateur":
                             TileClient = "User :" + Selectedclient.libelle;
                             // A group id of 0 or less stands for notes with no user.
-                            filterClient = m => (Selectedclient.id > 0) ? m.userid == Selectedclient.id : m.userid == null;
+                            filterClient = m => (_selid > 0) ? m.userid == _selid : m.userid == null;
                             filter = And(filter, filterClient);
                             break;
                         case "Etat":
                             TileClient = "Etat :" + Selectedclient.libelle;
-                            filterClient = m => m.etatblid == Selectedclient.id;
+                            filterClient = m => m.etatblid == _selid;
                             filter = And(filter, filterClient);
                             break;
                         // The id is cut at fixed positions: the first 4 digits give the year and
