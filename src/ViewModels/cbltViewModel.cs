@@ -217,7 +217,7 @@ namespace Galvalia.ViewModels
                 if (Selectedmode != null) Entity.modepieceid = Selectedmode.modepieceid;
                 if (Selecteddevise == null)
                 {
-                    if (Selectedclient.deviseid.HasValue) Entity.deviseid = Selectedclient.deviseid;
+                    if (Selectedclient != null && Selectedclient.deviseid.HasValue) Entity.deviseid = Selectedclient.deviseid;
                 }
                 if (IsNew())
                 {
@@ -230,9 +230,9 @@ namespace Galvalia.ViewModels
                 }
                 return base.SaveCore();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                DXMessageBox.Show(ex.Message);
                 return false;
             }
 
@@ -1187,8 +1187,9 @@ namespace Galvalia.ViewModels
                         ctx.detcblts.Add(new detcblt { cbltid = Entity.cbltid, produitid = rr.produitid.Value, produit2id = rr.produit2id, taxefamilleid = rr.taxefamilleid, qte = rr.qte, ht = rr.prixht, ttc = rr.prixttc, totalht = rr.totalht, totalhtnet = rr.totalhtnet, totalttc = rr.totalttc, totalttcnet = rr.totalttcnet, remise = rr.remise, remise2 = rr.remise2, tva = rr.tva, vtva = mytva, taxe1 = rr.dc, vtaxe1 = mydc, taxe2 = rr.fodec, vtaxe2 = myfodec, siteid = Mysiteid, date = Entity.cbltdate, description = rr.description, ordre = mordr, prodid = rr.prodid, ttcachat = rr.ttcachat, htachat = rr.htachat });
                         ctx.SaveChanges();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
                 remplirgriddet(); myrefresh();
