@@ -169,13 +169,13 @@ namespace Galvalia.ViewModels {
                 // editor's type name, a non-breaking space and ": " before the label. Stripping
                 // that prefix leaves only the group label that the switch statements expect.
                 TypeGroupe = TypeGroupe.Replace("DevExpress.Xpf.Editors.ComboBoxEditItem\u00A0: ", "");
-                if (obj == null || obj.ToString() == "Tous") {
+                if (obj == null || TypeGroupe == "Tous") {
                     IsGroup = false;
                     this.RaisePropertyChanged(x => x.IsGroup);
                     Valider();
                 } else {
                     Listeclients = new ObservableCollection<mygroupeproduit>();
-                    switch (obj.ToString()) {
+                    switch (TypeGroupe) {
                         case "Client":
                             List<long> distclt = mycontext.cbrs.AsNoTracking().Where(x => true
                             && (datedebut.HasValue ? x.cbrdate.Date >= datedebut : true)
@@ -725,29 +725,30 @@ namespace Galvalia.ViewModels {
 
                 TileClient = "";
                 if (IsGroup) {
+                    var selid = Selectedclient.id;
                     switch (TypeGroupe) {
                         case "Client":
                             TileClient = "Client :" + Selectedclient.libelle;
-                            filter2 = (m) => m.clientid == Selectedclient.id;
+                            filter2 = (m) => m.clientid == selid;
                             filter = And(filter, filter2);
                             break;
                         case "Utilisateur":
                             TileClient = "User :" + Selectedclient.libelle;
                             // An id of 0 or less matches slips with no user. Any positive id
                             // matches that user.
-                            filter2 = (m) => Selectedclient.id > 0 ? m.userid == Selectedclient.id : m.userid == null;
+                            filter2 = (m) => selid > 0 ? m.userid == selid : m.userid == null;
                             filter = And(filter, filter2);
                             break;
                         case "Commercial":
                             TileClient = "Commercial :" + Selectedclient.libelle;
                             // An id of 0 (the "Vide" entry) matches slips with no salesperson. Any
                             // positive id matches that employee.
-                            filter2 = (m) => Selectedclient.id > 0 ? m.employeeid == Selectedclient.id : m.employeeid == null;
+                            filter2 = (m) => selid > 0 ? m.employeeid == selid : m.employeeid == null;
                             filter = And(filter, filter2);
                             break;
                         case "Etat":
                             TileClient = "Etat :" + Selectedclient.libelle;
-                            filter2 = (m) => m.etatblid == Selectedclient.id;
+                            filter2 = (m) => m.etatblid == selid;
                             filter = And(filter, filter2);
                             break;
                         case "Mois":
