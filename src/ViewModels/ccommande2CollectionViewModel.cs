@@ -259,10 +259,8 @@ namespace Galvalia.ViewModels
                 else
                 { TypeGroupe = obj.ToString(); }
                 TypeGroupe = TypeGroupe.Replace("DevExpress.Xpf.Editors.ComboBoxEditItem\u00A0: ", "");
-                // This test and the switch below use obj.ToString() without the prefix removed, so
-                // a combo box item never equals "Tous" or any case label and leaves the list
-                // empty.
-                if (obj == null || obj.ToString() == "Tous")
+                // This test and the switch below use TypeGroupe, which has the prefix removed.
+                if (obj == null || TypeGroupe == "Tous")
                 {
 
                     IsGroup = false;
@@ -274,7 +272,7 @@ namespace Galvalia.ViewModels
 
 
                     Listeclients = new ObservableCollection<mygroupeproduit>();
-                    switch (obj.ToString())
+                    switch (TypeGroupe)
                     {
 
                         case "Client":
@@ -923,8 +921,8 @@ namespace Galvalia.ViewModels
             {
 
                 // Grouping with nothing selected would make the group filter read a null
-                // selection, so no filter is applied in that case.
-                if (IsGroup == true && Selectedclient == null) return;
+                // selection, so the list is emptied instead in that case.
+                if (IsGroup == true && Selectedclient == null) { TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false; return; }
 
                 Expression<Func<ccommande, bool>> filterDate = null;
                 Expression<Func<ccommande, bool>> filterclient = null;
