@@ -184,9 +184,9 @@ namespace Galvalia.ViewModels {
                 // carries this prefix, which ends in a non-breaking space. Stripping it leaves
                 // only the group name.
                 TypeGroupe = TypeGroupe.Replace("DevExpress.Xpf.Editors.ComboBoxEditItem\u00A0: ", "");
-                // This tests the raw obj.ToString(), not the stripped TypeGroupe, so a prefixed
-                // "Tous" value does not take this early exit.
-                if (obj == null || obj.ToString() == "Tous")
+                // This tests the stripped TypeGroupe, so a prefixed "Tous" value also takes this
+                // early exit.
+                if (obj == null || TypeGroupe == "Tous")
                 {
                     IsGroup = false;
                     this.RaisePropertyChanged(x => x.IsGroup);
@@ -195,7 +195,7 @@ namespace Galvalia.ViewModels {
                 }
                 
                 Listeclients = new ObservableCollection<mygroupeproduit>();
-                switch (obj.ToString())
+                switch (TypeGroupe)
                 {
                     case "Client":
                         // The list holds only clients with orders in the current date range. It is
