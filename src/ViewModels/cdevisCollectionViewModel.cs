@@ -842,33 +842,34 @@ namespace Galvalia.ViewModels
 
                 if (IsGroup)
                 {
+                    var selectedclientid = Selectedclient.id;
                     switch (TypeGroupe)
                     {
                         case "Client":
                             TileClient = "Client :" + Selectedclient.libelle;
-                            // The lambda captures the Selectedclient property, not its current id.
-                            // Changing the selection later without calling Valider again would
+                            // The lambda captures the current id, not the Selectedclient property.
+                            // Changing the selection later without calling Valider again does not
                             // change what an already-built expression reads when it is evaluated.
-                            predicategroup = m => m.clientid == Selectedclient.id;
+                            predicategroup = m => m.clientid == selectedclientid;
                             predicate = And(predicate, predicategroup);
                             break;
                         case "Utilisateur":
                             TileClient = "User :" + Selectedclient.libelle;
                             // An id of zero or less selects quotes with no user rather than
                             // matching userid 0.
-                            predicategroup = m => Selectedclient.id > 0 ? m.userid == Selectedclient.id : m.userid == null;
+                            predicategroup = m => selectedclientid > 0 ? m.userid == selectedclientid : m.userid == null;
                             predicate = And(predicate, predicategroup);
                             break;
                         case "Commercial":
                             TileClient = "Commercial :" + Selectedclient.libelle;
                             // As for users, an id of zero or less selects quotes with no
                             // salesperson.
-                            predicategroup = m => Selectedclient.id > 0 ? m.employeeid == Selectedclient.id : m.employeeid == null;
+                            predicategroup = m => selectedclientid > 0 ? m.employeeid == selectedclientid : m.employeeid == null;
                             predicate = And(predicate, predicategroup);
                             break;
                         case "Etat":
                             TileClient = "Etat :" + Selectedclient.libelle;
-                            predicategroup = m => m.etatdevisid == Selectedclient.id;
+                            predicategroup = m => m.etatdevisid == selectedclientid;
                             predicate = And(predicate, predicategroup);
                             break;
                         case "Mois":
