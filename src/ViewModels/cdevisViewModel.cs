@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -827,7 +828,7 @@ namespace Galvalia.ViewModels
 
                     catch (Exception e)
                     {
-
+                        DXMessageBox.Show(e.Message);
 
                     }
                 }
@@ -905,7 +906,7 @@ namespace Galvalia.ViewModels
 
                     catch (Exception e)
                     {
-
+                        DXMessageBox.Show(e.Message);
 
                     }
                 }
@@ -1095,10 +1096,10 @@ namespace Galvalia.ViewModels
 
 
                                         // The rates and amounts are built into the SQL text
-                                        // through decimal.ToString(), so the text follows the
-                                        // current culture's number format. Only the line id goes
-                                        // in as a parameter.
-                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString() + ",taxe2=" + taxe2.ToString() + ",tva=0,vtaxe1=" + tva.ToString() + ",vtaxe2=" + totalvhtnetft.ToString() + ",vtva=0,ttc=" + totalvhtnetttc.ToString() + ",totalttc=" + totalvhtttc.ToString() + ",totalttcnet=" + totalvhtnetdc.ToString() + " where detcdevisid={0}", dd.detcdevisid);
+                                        // through decimal.ToString() with the invariant culture,
+                                        // so the text always uses a dot as decimal separator.
+                                        // Only the line id goes in as a parameter.
+                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString(CultureInfo.InvariantCulture) + ",taxe2=" + taxe2.ToString(CultureInfo.InvariantCulture) + ",tva=0,vtaxe1=" + tva.ToString(CultureInfo.InvariantCulture) + ",vtaxe2=" + totalvhtnetft.ToString(CultureInfo.InvariantCulture) + ",vtva=0,ttc=" + totalvhtnetttc.ToString(CultureInfo.InvariantCulture) + ",totalttc=" + totalvhtttc.ToString(CultureInfo.InvariantCulture) + ",totalttcnet=" + totalvhtnetdc.ToString(CultureInfo.InvariantCulture) + " where detcdevisid={0}", dd.detcdevisid);
                                     }
                                     context.Database.CommitTransaction();
                                 }
@@ -1136,7 +1137,7 @@ namespace Galvalia.ViewModels
 
 
 
-                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString() + ",taxe2=" + taxe2.ToString() + ",tva=" + tva.ToString() + ",vtaxe1=0,vtaxe2=0,vtva=" + totalvhtnetva.ToString() + ",ttc=" + totalvhtnetttc.ToString() + ",totalttc=" + totalvhtttc.ToString() + ",totalttcnet=" + totalvhtnetdc.ToString() + " where detcdevisid={0}", dd.detcdevisid);
+                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString(CultureInfo.InvariantCulture) + ",taxe2=" + taxe2.ToString(CultureInfo.InvariantCulture) + ",tva=" + tva.ToString(CultureInfo.InvariantCulture) + ",vtaxe1=0,vtaxe2=0,vtva=" + totalvhtnetva.ToString(CultureInfo.InvariantCulture) + ",ttc=" + totalvhtnetttc.ToString(CultureInfo.InvariantCulture) + ",totalttc=" + totalvhtttc.ToString(CultureInfo.InvariantCulture) + ",totalttcnet=" + totalvhtnetdc.ToString(CultureInfo.InvariantCulture) + " where detcdevisid={0}", dd.detcdevisid);
                                     }
                                     context.Database.CommitTransaction();
                                 }
@@ -1177,7 +1178,7 @@ namespace Galvalia.ViewModels
 
 
 
-                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString() + ",taxe2=" + taxe2.ToString() + ",tva=" + tva.ToString() + ",vtaxe1=" + totalvhtnetdc.ToString() + ",vtaxe2=" + totalvhtnetft.ToString() + ",vtva=" + totalvhtnetva.ToString() + ",ttc=" + totalvhtnetttc.ToString() + ",totalttc=" + totalvhtttc.ToString() + ",totalttcnet=" + totalvhtnet.ToString() + " where detcdevisid={0}", dd.detcdevisid);
+                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString(CultureInfo.InvariantCulture) + ",taxe2=" + taxe2.ToString(CultureInfo.InvariantCulture) + ",tva=" + tva.ToString(CultureInfo.InvariantCulture) + ",vtaxe1=" + totalvhtnetdc.ToString(CultureInfo.InvariantCulture) + ",vtaxe2=" + totalvhtnetft.ToString(CultureInfo.InvariantCulture) + ",vtva=" + totalvhtnetva.ToString(CultureInfo.InvariantCulture) + ",ttc=" + totalvhtnetttc.ToString(CultureInfo.InvariantCulture) + ",totalttc=" + totalvhtttc.ToString(CultureInfo.InvariantCulture) + ",totalttcnet=" + totalvhtnet.ToString(CultureInfo.InvariantCulture) + " where detcdevisid={0}", dd.detcdevisid);
                                     }
                                     context.Database.CommitTransaction();
                                 }
@@ -1446,7 +1447,7 @@ namespace Galvalia.ViewModels
                 return base.SaveCore();
             }
             catch (Exception ex)
-            { return false; }
+            { DXMessageBox.Show(ex.Message); return false; }
         }
         [Command]
         public void ViewLoaded()
