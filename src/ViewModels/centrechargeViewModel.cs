@@ -339,7 +339,9 @@ namespace Galvalia.ViewModels
                 Newcentrecharge(null);
             }
             catch (Exception ex)
-            { }
+            {
+                System.Windows.MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
 		
