@@ -556,15 +556,18 @@ namespace Galvalia.ViewModels
                     prht = rr.ht_vente;
                     prttc = rr.ttc_vente;
                     // This starting discount is the client discount plus the product's sale
-                    // discount. When promotions are enabled, VerifPromo's result replaces it, so a
-                    // promo discount is never added to the client discount.
+                    // discount. When promotions are enabled and one matches, VerifPromo's result
+                    // replaces it, so a promo discount is never added to the client discount.
                     rem = Selectedclient.remise + rr.remise_vente;
 
                     if (mydbinit.ispromotion)
                     {
-                        rem = VerifPromo(rr);
-                        if (rem > 0)
+                        var promorem = VerifPromo(rr);
+                        if (promorem > 0)
+                        {
+                            rem = promorem;
                             vv.ispromo = true;
+                        }
                     }
                     // Tariff rules run only when no promotion matched and no positive discount is
                     // set yet. iscurentpromo is set inside VerifPromo and always cleared in the
@@ -623,9 +626,8 @@ namespace Galvalia.ViewModels
                         {
                             // Looks at the client's most recent sale of this product in document
                             // modes 2 or 4. Fully discounted lines (remise 100) are ignored. It
-                            // filters on Myproduitid, which at this point still holds the
-                            // previously selected product.
-                            var lldcltbyid = mycontext.vdetventeachats.Where(x => x.produitid == this.Myproduitid&& x.cltid==this.Myclientid && x.remise<100 && (x.modedocid==2 || x.modedocid==4)).OrderByDescending(x => x.datedocument).FirstOrDefault();
+                            // filters on the product id being looked up.
+                            var lldcltbyid = mycontext.vdetventeachats.Where(x => x.produitid == id&& x.cltid==this.Myclientid && x.remise<100 && (x.modedocid==2 || x.modedocid==4)).OrderByDescending(x => x.datedocument).FirstOrDefault();
                             if (lldcltbyid != null)
                             {
                                 // This is the unit price of that earlier line, as total HT divided
@@ -1046,7 +1048,7 @@ namespace Galvalia.ViewModels
                             ordre= myordre,prodid = rr.prodid, ttcachat = rr.ttcachat, htachat = rr.htachat
                         });
                         db.SaveChanges();
-                    }catch(Exception ex) { }
+                    }catch(Exception ex) { DXMessageBox.Show(ex.Message); }
                 }
                 remplirgriddet();
                 myrefresh();
@@ -1366,6 +1368,8 @@ namespace Galvalia.ViewModels
                             }
                             dd.totalht = ht * dd.qte;
                             dd.totalhtnet = (ht * dd.qte) * (1 - dd.remise / 100);
+                            dc = dd.taxe1;
+                            fodec = dd.taxe2;
                             dcpart = dd.totalhtnet * dd.taxe1 / 100;
                             var totalhtnet = dd.totalhtnet;
                             fodpart = totalhtnet * fodec / 100;
