@@ -541,10 +541,10 @@ namespace Galvalia.ViewModels
             try
             {
                 if (IsNew()) return;
-                // Revisions share the root id. A root (affaireid 0) lists rows whose affaireid
-                // equals its own id, and the estimate being shown is always left out.
+                // Revisions share the root id. The series is the root plus every row whose
+                // affaireid equals the root id, and the estimate being shown is always left out.
                 var affid = (Entity.affaireid == 0 ? Entity.chiffrageid : Entity.affaireid);
-                Listerevisions = new ObservableCollection<chiffrage>(chiffrage.GetInfo(mycontext.chiffrages.AsNoTracking().Where(x => x.chiffrageid != Entity.chiffrageid && x.affaireid == affid)));
+                Listerevisions = new ObservableCollection<chiffrage>(chiffrage.GetInfo(mycontext.chiffrages.AsNoTracking().Where(x => x.chiffrageid != Entity.chiffrageid && (x.affaireid == affid || x.chiffrageid == affid))));
                 RaisePropertyChanged(x => x.Listerevisions);
 
             }
@@ -1607,6 +1607,8 @@ namespace Galvalia.ViewModels
 
                             });
 
+                            ctx.SaveChanges();
+
                             foreach (var its in ctx.composantchiffrages.Where(x => x.chiffrageid == item.chiffrageid && x.detchiffrageid == item.detchiffrageid))
                             {
                                 ctx.composantchiffrages.Add(new composantchiffrage
@@ -1739,6 +1741,7 @@ namespace Galvalia.ViewModels
                                 {
                                     chiffrageid = mychiffrageid,
                                     detchiffrageid = ss.Entity.detchiffrageid,
+                                    couthtnet = its.couthtnet,
                                     produitid = its.produitid,
                                     produitcmpid = its.produitcmpid,
                                     qte = its.qte,
