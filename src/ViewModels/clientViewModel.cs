@@ -170,10 +170,10 @@ namespace Galvalia.ViewModels
                     // client's row.
                     if (Selectedclient != null) Entity.clientid = Selectedclient.clientid;
 
-                    // This calls the base save directly and skips the name, site and code checks
-                    // in the override. When the screen was opened from the client list, the till
-                    // receives the client straight away.
-                    base.SaveCore();
+                    // This goes through the overridden SaveCore, so the name, site and code checks
+                    // apply and a refused client is not saved. When the screen was opened from the
+                    // client list, the till receives the client straight away.
+                    if (!SaveCore()) return;
                     if (ParentViewModel is clientlistViewModel)
                     {
                         caisseViewModel.DefaultCaisse.ReceptClient(Entity.clientid);
@@ -196,7 +196,7 @@ namespace Galvalia.ViewModels
                 // This goes through the overridden SaveCore, so the name, site and code rules
                 // apply here. Only a successful save updates MyID, sends the client to the till
                 // and closes the host window.
-                bool sv = base.SaveCore();
+                bool sv = SaveCore();
                 if (sv)
                 {
                     MyID = Entity.clientid;
@@ -613,6 +613,7 @@ namespace Galvalia.ViewModels
                     DXMessageBox.Show("Raison Vide !!");
                     return false;
                 }
+                if (!Entity.siteid.HasValue && Mysiteid > 0) Entity.siteid = Mysiteid;
                 if (mydbinit.siteclientobligatoire && Mysiteid <= 0 )
                 {
                     DXMessageBox.Show("Site Obligatoire");
