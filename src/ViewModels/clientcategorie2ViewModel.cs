@@ -325,9 +325,9 @@ namespace Galvalia.ViewModels
                 Newgroupe(null);
 
             }
-            catch
+            catch (System.Exception ex)
             {
-
+                System.Windows.MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         [Command]
