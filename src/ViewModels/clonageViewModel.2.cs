@@ -204,13 +204,16 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception)
                     {
-                        // The exception is swallowed here. IsBusy is not reset on this path, and
-                        // the window is still closed below without a message.
+                        // IsBusy is reset and the exception is passed on to the outer handler,
+                        // which shows its message and leaves the window open.
                         service.Database.RollbackTransaction();
+                        IsBusy = false;
+                        RaisePropertyChanged("IsBusy");
+                        throw;
                     }
                 }
-                // The window closes after both commit and rollback. It stays open only when the
-                // selection is empty or an error escapes the inner handler.
+                // The window closes after a commit. It stays open when the selection is empty or
+                // an error reaches the outer handler.
                 Close(mywindow);
                
             }
