@@ -391,9 +391,13 @@ namespace Galvalia.ViewModels
 
 
                     {
+                        // As in mydbinit.changeuser, the role statements run on the built-in account, which alone may create roles.
+                        var current = mydbinit.userconnection;
+                        mydbinit.userconnection = null;
                         using (var mycontext2 = new departmentContext())
                         {
                             var connection = mycontext2.Database.GetDbConnection();
+                            mydbinit.userconnection = current;
                             try
                             {
                                 connection.Open();
@@ -420,10 +424,11 @@ namespace Galvalia.ViewModels
                                     mycontext2.Database.BeginTransaction();
                                     mycontext2.Database.ExecuteSqlRaw("CREATE USER " + rolename + " WITH PASSWORD '" + pass + "'");
 
-                                    mycontext2.Database.ExecuteSqlRaw("ALTER ROLE " + rolename + " SUPERUSER LOGIN inherit");
+                                    mycontext2.Database.ExecuteSqlRaw("ALTER ROLE " + rolename + " NOSUPERUSER LOGIN inherit");
 
 
                                     mycontext2.Database.ExecuteSqlRaw("GRANT ALL PRIVILEGES ON DATABASE " + databasename + " TO " + rolename);
+                                    mycontext2.Database.ExecuteSqlRaw("GRANT pg_read_all_data, pg_write_all_data TO " + rolename);
 
                                     mycontext2.Database.CommitTransaction();
 
