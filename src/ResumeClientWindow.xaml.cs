@@ -383,8 +383,9 @@ namespace Galvalia
                 // Mettre à jour le journal produit s'il est affiché
                 UpdateJournalProduitView();
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
             }
         }
 
