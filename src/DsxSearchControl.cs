@@ -566,13 +566,14 @@ namespace Galvalia
 
         /// <summary>
         /// Splits the text on spaces into distinct words with duplicates removed, e.g. "ab cd ab"
-        /// gives ["ab","cd"]. Text starting with a space reaches branches that read an empty list.
+        /// gives ["ab","cd"]. Leading spaces are dropped first.
         /// </summary>
         private static IEnumerable<string> GetAllStringVariants(string text)
         {
             var strings = new List<string>();
             try
             {
+                text = text.TrimStart(' ');
                 if (text.StartsWith(Quote, StringComparison.Ordinal)
                   && text.EndsWith(Quote, StringComparison.Ordinal))
                 {
