@@ -152,4 +152,15 @@ public class UrlwebApiTests : WebServiceTest
         await api.DeleteCreglementsAsync(new[] { payment.creglementid });
         Assert.Empty(await api.GetCreglementsAsync(new CreglementFilter { GroupeType = "Client", GroupeId = client }));
     }
+    /// <summary>
+    /// Règlements with a web API address that is no absolute URI (a host name without http://): the
+    /// client fails when it is made, instead of failing later on every call.
+    /// </summary>
+    [Fact]
+    public void Payments_ApiAddressWithoutScheme_FailsWhenTheClientIsMade()
+    {
+        if (app == null) return;
+        mydbinit.UrlwebApi = "serveur/api";
+        Assert.Throws<UriFormatException>(() => new ApiClient());
+    }
 }
