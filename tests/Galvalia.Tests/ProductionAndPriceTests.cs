@@ -41,7 +41,7 @@ public class ProductionJournalTests
         var rows = journalproduit.GetProduitfichesuiveuse(new List<fichesuiveuse> { Sheet(10m, 8m, p), Sheet(10m, 0m, p) });
 
         var made = rows[0];
-        Assert.Equal((8m, 16m, 24m, 50m), (made.qte, made.ttc, made.totalht, made.totalttc)); // cost 8*2, margin 8*(5-2), planned value 10*5
+        Assert.Equal((8m, 16m, 24m, 40m), (made.qte, made.ttc, made.totalht, made.totalttc)); // cost 8*2, margin 8*(5-2), sale value 8*5
         Assert.Equal(("Dupont", "03/2025", 3L, 250003L), (made.tiers, made.doctype, made.docid, made.docnumero));
         Assert.Equal((2m, 5m, 15m), (made.remise, made.tva, made.ht));                       // unit cost, sale price, cost price * sale price
         var planned = rows[1];
