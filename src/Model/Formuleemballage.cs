@@ -18,7 +18,7 @@ namespace Galvalia.Model
         {
             try
             {
-                // The divisor is fixed at 1, so coutunitaire here equals the stored cout of the
+                // The divisor is fixed at 1, so coutunitaire here equals the computed cout of the
                 // row.
                 decimal qqq = 1;
                 // Each row is matched to the first nomenclature with the same id, or null when
@@ -34,7 +34,7 @@ namespace Galvalia.Model
                     qte = (decimal)x.qte,
                     pourcentage = (decimal)x.pourcentage,
                     cout = (decimal)(x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat)),
-                    coutunitaire = (decimal)(x.cout / qqq),
+                    coutunitaire = (decimal)(x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / qqq),
                     priorite =(int)(x.priorite),
                 });
             }
