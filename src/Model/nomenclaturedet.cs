@@ -78,7 +78,7 @@ namespace Galvalia.Model
                     qte = x.qte,
                     pourcentage = x.pourcentage,
                     cout = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat),
-                    coutunitaire = x.cout / qqq,
+                    coutunitaire = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / qqq,
                     phaseproductionid = x.phaseproductionid,
                     phaseproduction = x.phaseproduction,
                     priorite = x.priorite
@@ -113,7 +113,7 @@ namespace Galvalia.Model
                     qte = x.qte,
                     pourcentage = x.pourcentage,
                    cout = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat),
-                    coutunitaire = x.cout / qqq,
+                    coutunitaire = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / qqq,
                     phaseproductionid = x.phaseproductionid,
                     phaseproduction = x.phaseproduction,
                     priorite = x.priorite
