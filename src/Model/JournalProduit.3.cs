@@ -20,8 +20,8 @@ namespace Galvalia.Model
             {
 
 
-                // The supplier name is looked up per row in the in-memory collection cc, so that
-                // collection must hold the line's supplier.
+                // The supplier name is looked up per row in the in-memory collection cc; a supplier
+                // missing from it, or a null cc, gives no name.
                 return
                    from x in query
                    select new journalproduit
@@ -38,7 +38,7 @@ namespace Galvalia.Model
                        transfere = x.qte == x.qtetrans,
                        totalht = x.totalht,
                        ttc = x.ttc,
-                       ttcnet =Math.Round((x.totalttcnet /(x.qte)), 3),
+                       ttcnet = x.qte == 0 ? 0 : Math.Round((x.totalttcnet /(x.qte)), 3),
                        remise = x.remise,
                        totalhtnet = x.totalhtnet,
                        totalttc = x.totalttcnet,
@@ -47,7 +47,7 @@ namespace Galvalia.Model
                        typeid = 17,
                        siteid = x.siteid,
                        fournisseurid = x.fbr.fournisseurid,
-                       tiers = cc.Where(v => v.fournisseurid == x.fbr.fournisseurid).Select(v => v.nom).FirstOrDefault(),
+                       tiers = cc == null ? "" : cc.Where(v => v.fournisseurid == x.fbr.fournisseurid).Select(v => v.nom).FirstOrDefault(),
                        docid = x.fbrid,
                        docnumero = x.fbr.fbrnumero,
                        doclibelle = "Retour",
