@@ -37,7 +37,7 @@ namespace Galvalia.Model
                     transfere = true,
                     totalht = x.totalht,
                     ttc = x.ttc,
-                    ttcnet = Math.Round(x.totalttcnet / x.qte, 3),
+                    ttcnet = x.qte == 0 ? 0 : Math.Round(x.totalttcnet / x.qte, 3),
                     remise = x.remise,
                     totalhtnet = x.totalhtnet,
                     totalttc = x.totalttcnet,
