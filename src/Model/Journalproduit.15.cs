@@ -40,7 +40,7 @@ namespace Galvalia.Model
                     transfere = (x.qte == x.qtetrans),
                     totalht = x.totalht,
                     ttc = x.ttc,
-                    ttcnet = Math.Round(x.totalttcnet / x.qte, 3),
+                    ttcnet = x.qte == 0 ? 0 : Math.Round(x.totalttcnet / x.qte, 3),
 
                     remise = x.remise,
                     totalhtnet = x.totalhtnet,
@@ -51,7 +51,7 @@ namespace Galvalia.Model
                     typeid = 0,
                     clientid = x.cdevis.clientid,
                     siteid = x.cdevis.siteid,
-                    tiers = cc.Where(v => v.clientid == x.cdevis.clientid).Select(v => v.nom).FirstOrDefault(),
+                    tiers = cc == null ? "" : cc.Where(v => v.clientid == x.cdevis.clientid).Select(v => v.nom).FirstOrDefault(),
 
                     docid = x.cdevisid,
                     docnumero = x.cdevis.cdevisnumero,
@@ -174,8 +174,7 @@ namespace Galvalia.Model
         [NotMapped]
         public decimal qteretour { get; set; }
         /// <summary>
-        /// Also the divisor for ttcnet in GetProduitcdevis, so a quote line with qte 0 makes that
-        /// division fail when the query runs.
+        /// Also the divisor for ttcnet in GetProduitcdevis; a quote line with qte 0 gets ttcnet 0.
         /// </summary>
         public decimal qte { get; set; }
         public decimal qtereduction { get; set; }
