@@ -74,7 +74,7 @@ namespace Galvalia.Model
                     siteid=x.siteid,
                     docid = x.inventaireid,
                     fournisseurid = (long)(x.produit.fournisseurid !=null? x.produit.fournisseurid: 0),
-                    tiers = cc.Where(v=>v.fournisseurid == x.produit.fournisseurid).FirstOrDefault().nom,
+                    tiers = cc == null ? "" : cc.Where(v=>v.fournisseurid == x.produit.fournisseurid).Select(v => v.nom).FirstOrDefault(),
                     docnumero = x.inventaire.inventairenumero,
                     description = "Qte Actuelle = " + x.stockactuelle.ToString("0.###") + "  Qte Reel = " + x.stockreel.ToString("0.###"),
                     doclibelle = "Inventaire",
