@@ -39,7 +39,7 @@ namespace Galvalia.Model
                         date = x.bonsortie.bonsortiedate,
                         clientid = (x.bonsortie.clientid != null) ? (long)x.bonsortie.clientid : 0,
                         tiers = ((x.bonsortie.clientid != null)
-                            ? cc.FirstOrDefault(v => v.clientid == x.bonsortie.clientid).nom
+                            ? (cc == null ? "" : cc.Where(v => v.clientid == x.bonsortie.clientid).Select(v => v.nom).FirstOrDefault())
                             : ""),
                         docid=x.bonsortieid,
                         docnumero=x.bonsortie.bonsortienumero,
