@@ -31,7 +31,7 @@ namespace Galvalia.Model
                     transfere = x.qte == x.qtetrans,
                     totalht = x.totalht,
                     ttc = x.ttc,
-                    ttcnet = Math.Round(x.totalttcnet / x.qte, 3),
+                    ttcnet = x.qte == 0 ? 0 : Math.Round(x.totalttcnet / x.qte, 3),
                     remise = x.remise,
                     totalhtnet = x.totalhtnet,
                     totalttc = x.totalttcnet,
@@ -41,7 +41,7 @@ namespace Galvalia.Model
                     fournisseurid = x!.fdevis.fournisseurid,
                     familleid = x.produit == null ? 0 : (int)x.produit.familleid,
                     sousfamilleid = x.produit == null ? 0 : (int)x.produit.sousfamilleid,
-                    tiers = cc == null ? "" : cc.Where(v => v.fournisseurid == x!.fdevis.fournisseurid).FirstOrDefault()!.nom,
+                    tiers = cc == null ? "" : cc.Where(v => v.fournisseurid == x!.fdevis.fournisseurid).Select(v => v.nom).FirstOrDefault(),
 
                     docid = x.fdevisid,
                     docnumero = x.fdevis.fdevisnumero,
