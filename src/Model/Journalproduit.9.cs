@@ -30,7 +30,7 @@ namespace Galvalia.Model
                     transfere = x.qte == x.qtetrans,
                     totalht = x.totalht,
                     ttc = x.ttc,
-                    ttcnet = Math.Round(x.totalttcnet / x.qte, 3),                   
+                    ttcnet = x.qte == 0 ? 0 : Math.Round(x.totalttcnet / x.qte, 3),                   
                     remise = x.remise,
                     totalhtnet = x.totalhtnet,
                     totalttc = x.totalttcnet,
@@ -38,7 +38,7 @@ namespace Galvalia.Model
                     date = x.cbr.cbrdate,
                     typeid = 5,//vente
                     clientid = x.cbr.clientid,
-                    tiers = cc.Where(v => v.clientid == x.cbr.clientid).FirstOrDefault().nom,
+                    tiers = cc == null ? "" : cc.Where(v => v.clientid == x.cbr.clientid).Select(v => v.nom).FirstOrDefault(),
                     siteid = x.siteid,
                     docid = x.cbrid,
                     docnumero = x.cbr.cbrnumero,
