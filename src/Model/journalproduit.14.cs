@@ -19,7 +19,7 @@ namespace Galvalia.Model
             try
             {
                 // Net unit price is the net line total divided by quantity, rounded to 3 decimals:
-                // 10.000 over 3 gives 3.333. A line with zero quantity gives nothing usable here.
+                // 10.000 over 3 gives 3.333. A line with zero quantity gives 0.
                 return query.Select(x => new journalproduit()
                 {
                     detid = x.detccid,
@@ -32,7 +32,7 @@ namespace Galvalia.Model
                     transfere = x.qte == x.qtetrans,
                     totalht = x.totalht,
                     ttc = x.ttc,
-                    ttcnet = Math.Round((x.totalttcnet / x.qte), 3),
+                    ttcnet = x.qte == 0 ? 0 : Math.Round((x.totalttcnet / x.qte), 3),
                     remise = x.remise,
                     totalhtnet = x.totalhtnet,
                     totalttc = x.totalttcnet,
@@ -41,7 +41,7 @@ namespace Galvalia.Model
                     typeid = 1,
                     clientid = x.ccommande.clientid,
                     siteid = x.siteid,
-                    tiers = cc.Where(v => v.clientid == x.ccommande.clientid).FirstOrDefault().nom,
+                    tiers = cc == null ? "" : cc.Where(v => v.clientid == x.ccommande.clientid).Select(v => v.nom).FirstOrDefault(),
                     docid = x.ccommandeid,
                     docnumero = x.ccommande.ccommandenumero,
                     commercial = x.ccommande.employee.name,
