@@ -49,4 +49,16 @@ public class ListQueryTests
         Assert.Equal(2, bontransfert.Getbontransfert(q, 240002).bontransfertid);
         Assert.Null(bontransfert.Getbontransfert(q, 249999));
     }
+
+    [Fact]
+    public void DocumentLines_AZeroQuantityLineIsListedWithoutUnitPrice_BesideTheOthers()
+    {
+        // a comment or free line has quantity 0; the editors list a document's lines through GetProduitInfo
+        var fbl = detfbl.GetProduitInfo(new[] { new detfbl { qte = 0m, totalttcnet = 5m }, new detfbl { qte = 2m, totalttcnet = 5m } }.AsQueryable());
+        Assert.Equal(new[] { 0m, 2.5m }, fbl.Select(x => x.ttcnet));
+        var devis = detfdevis.GetProduitInfo(new[] { new detfdevis { qte = 0m, totalttcnet = 5m }, new detfdevis { qte = 2m, totalttcnet = 5m } }.AsQueryable());
+        Assert.Equal(new[] { 0m, 2.5m }, devis.Select(x => x.ttcnet));
+        var avoir = detcavoir.GetProduitInfo(new[] { new detcavoir { qte = 0m, totalttcnet = 5m, ttcachat = 1m, detcfacture = new detcfacture { cfacture = new cfacture() } } }.AsQueryable()).Single();
+        Assert.Equal((0m, 0m, 0m), (avoir.ttcnet, avoir.margeuttc, avoir.pmargettc));
+    }
 }
