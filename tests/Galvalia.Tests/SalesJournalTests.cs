@@ -48,6 +48,24 @@ public class SalesJournalTests
     }
 
     [Fact]
+    public void AZeroQuantityLineOrACustomerMissingFromTheList_StillGivesItsJournalRow()
+    {
+        var customers = new ObservableCollection<client> { new() { clientid = 3, nom = "Dupont" } };
+        var invoice = new cfacture { cfactureid = 41, clientid = 8, cfacturedate = new DateTime(2025, 3, 5), employee = new employee(), typefacture = new typefacture() };
+        var invoiced = journalproduit.GetProduitcfacture(new[]
+        {
+            new detcfacture { detcfactureid = 1, qte = 0m, totalttcnet = 5m, cfactureid = 41, cfacture = invoice },
+            new detcfacture { detcfactureid = 2, qte = 2m, totalttcnet = 5m, cfactureid = 41, cfacture = invoice },
+        }.AsQueryable(), customers).ToList();
+        Assert.Equal(new[] { 0m, 2.5m }, invoiced.Select(x => x.ttcnet));
+        Assert.Equal("", invoiced[0].tiers);                        // customer 8 is not in the list
+
+        var credited = journalproduit.GetProduitcavoir(new[] { new detcavoir { detcavoirid = 1, qte = 0m, totalttcnet = 5m,
+            cavoir = new cavoir { clientid = 8, cavoirdate = new DateTime(2025, 3, 5), employee = new employee() } } }.AsQueryable(), customers).Single();
+        Assert.Equal((0m, null), (credited.ttcnet, credited.tiers));
+    }
+
+    [Fact]
     public void WeekOfMonth_FollowsTheCulturesFirstDayOfWeek()
     {
         Assert.Equal(1, journalproduit.GetWeekOfMonth(new DateTime(2025, 3, 1)));  // Saturday
