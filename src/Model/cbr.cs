@@ -53,9 +53,9 @@ namespace Galvalia.Model
 
         public static cbr Getbl(IQueryable<cbr> query, long numm)
         {
-            // Projects only id and number for a quick lookup; returns null when no slip has that
-            // number.
-            return query.Select(x => new cbr() { cbrid = x.cbrid, cbrnumero = x.cbrnumero }).Where(x => x.cbrnumero == numm).FirstOrDefault();
+            // Projects only id and number for a quick lookup; returns null when no slip at the
+            // current site has that number.
+            return query.Where(x => x.siteid == mydbinit.mysite.siteid).Select(x => new cbr() { cbrid = x.cbrid, cbrnumero = x.cbrnumero }).Where(x => x.cbrnumero == numm).FirstOrDefault();
         }
 
         public static cbr Getbl2(IQueryable<cbr> query, long myblid)
