@@ -43,12 +43,12 @@ namespace Galvalia.Model
         }
 
         /// <summary>
-        /// Lookup by number that fills in only the id and number. Returns null when there is no
-        /// match; if several sites share a number, which row comes back is not determined.
+        /// Lookup by number at the current site that fills in only the id and number. Returns null
+        /// when there is no match.
         /// </summary>
         public static fbr Getbl(IQueryable<fbr> query, long numm)
         {
-            return query.Select(x => new fbr
+            return query.Where(x => x.siteid == mydbinit.mysite.siteid).Select(x => new fbr
             {
                 fbrid = x.fbrid,
                 fbrnumero = x.fbrnumero,
