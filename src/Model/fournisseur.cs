@@ -124,8 +124,8 @@ namespace Galvalia.Model
 
                     int digit = myunit.fournisseurcode.Length - prefix.Length;
                     // Letters and digits are pulled out separately, so interleaved letters are
-                    // regrouped in front; int.Parse throws if the digits exceed int range.
-                    string newcode = prefix + (int.Parse(cleaned) + 1).ToString().PadLeft(digit, '0');
+                    // regrouped in front.
+                    string newcode = prefix + ((cleaned.Length > 0 ? Decimal.Parse(cleaned) : 0) + 1).ToString().PadLeft(digit, '0');
                     return newcode;
 
                 }
