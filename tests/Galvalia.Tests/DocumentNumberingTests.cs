@@ -88,12 +88,12 @@ public class DocumentNumberingTests
     }
 
     [Fact]
-    public void Invoice_FailedLookupFallsBackToTheYearsFirstNumber()
+    public void Invoice_FailedLookupIsPassedOn_NotTheYearsFirstNumberAgain()
     {
         var q = new[] { Inv(240010, 2024) }.AsQueryable();
         mydbinit.mysite = null; // the current site is read when no site is given
 
-        Assert.Equal(240001, cfacture.Getnumber(q, 2024));
+        Assert.Throws<NullReferenceException>(() => cfacture.Getnumber(q, 2024));
     }
 
     static ccommande Order(long n, int year, int? type, int siteid = 1)
