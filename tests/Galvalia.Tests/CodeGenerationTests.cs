@@ -46,6 +46,14 @@ public class CodeGenerationTests
     }
 
     [Fact]
+    public void CustomerAndSupplierCode_DigitsBeyondIntOrNoneStillGiveTheNextCode()
+    {
+        Assert.Equal("C100000000000", client.GetCode(Clients(("C99999999999", 1, null)), null));
+        Assert.Equal("DIVERS1", client.GetCode(Clients(("DIVERS", 1, null)), null));
+        Assert.Equal("F100000000000", fournisseur.GetCode(new[] { new fournisseur { fournisseurcode = "F99999999999" } }.AsQueryable()));
+    }
+
+    [Fact]
     public void SupplierCode_FromTheLongestThenHighestCode()
     {
         IQueryable<fournisseur> F(params string[] codes) => codes.Select(c => new fournisseur { fournisseurcode = c }).ToList().AsQueryable();

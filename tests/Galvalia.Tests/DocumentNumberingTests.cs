@@ -115,6 +115,20 @@ public class DocumentNumberingTests
         Assert.Equal(92410001, ccommande.Getnumber(q, 2024, other));   // prefix + year + site + 0001
     }
 
+    [Fact]
+    public void CustomerOrder_WithoutATypeKeepsOutOfThePrefixedSequence()
+    {
+        var prefixed = new typecommande { typecommandeid = 2, debutnumero = "7" };
+        var noPrefix = new typecommande { typecommandeid = 3, debutnumero = "0" };
+        var q = new[] { Order(240020, 2024, null), Order(240025, 2024, 3), Order(7240002, 2024, 2) }.AsQueryable();
+        foreach (var o in q) o.typecommande = o.typecommandeid == 2 ? prefixed : o.typecommandeid == 3 ? noPrefix : null;
+
+        Assert.Equal(7240003, ccommande.Getnumber(q, 2024, prefixed));
+        Assert.Equal(240026, ccommande.Getnumber(q, 2024)); // not 7240003, the prefixed type's next number
+        mydbinit.ismultisite = true;
+        Assert.Equal(240026, ccommande.Getnumber(q, 2024));
+    }
+
     static cticket Ticket(long n, int year, int siteid, int? caisseid)
         => new() { cticketnumero = n, cticketdate = D(year), siteid = siteid, caisseid = caisseid };
 

@@ -37,6 +37,18 @@ public class UserRightsTests
     }
 
     [Fact]
+    public void ProfileList_KeepsTheStoredPaymentRights()
+    {
+        var stored = new[] { new userdroit { userdroitid = 2, notupdatedocregle = true, notacceptnonaffecte = true, lettrageauto = true } };
+
+        var row = userdroit.GetInfo(stored.AsQueryable()).Single();
+
+        Assert.True(row.notupdatedocregle);
+        Assert.True(row.notacceptnonaffecte);
+        Assert.True(row.lettrageauto);
+    }
+
+    [Fact]
     public void NoProfileGivesNoRights()
     {
         mydbinit.initypedroits = Defaults("showstock");
