@@ -60,17 +60,17 @@ public class detcavoir
             produit2id = x.produit2id,
             produit2 = x.produit2,
             prodid = x.prodid,
-            ttcnet = x.totalttcnet / x.qte,
+            ttcnet = x.qte != 0 ? x.totalttcnet / x.qte : 0,
             taillelibelle = x.produit2 != null ? x.produit2.taille.taillelibelle : "",
             couleurlibelle = x.produit2 != null ? x.produit2.couleur.couleurlibelle : "",
             htachat = x.htachat,
             ttcachat = x.ttcachat,
             margeht = System.Math.Round((decimal)(x.totalhtnet - (x.htachat * x.qte)), 3),
             margettc = System.Math.Round((decimal)(x.totalttcnet - (x.ttcachat * x.qte)), 3),
-            margeuht = System.Math.Round((decimal)(x.totalhtnet / x.qte - (x.htachat)), 3),
-            margeuttc = System.Math.Round((decimal)(x.totalttcnet / x.qte - (x.ttcachat)), 3),
-            pmargeht = System.Math.Round((decimal)(x.htachat > 0 ? (x.totalhtnet / x.qte - x.htachat) / x.htachat * 100 : 100), 3),
-            pmargettc = System.Math.Round((decimal)(x.ttcachat > 0 ? (x.totalttcnet / x.qte - x.ttcachat) / x.ttcachat * 100 : 100), 3),
+            margeuht = System.Math.Round((decimal)((x.qte != 0 ? x.totalhtnet / x.qte : 0) - (x.htachat)), 3),
+            margeuttc = System.Math.Round((decimal)((x.qte != 0 ? x.totalttcnet / x.qte : 0) - (x.ttcachat)), 3),
+            pmargeht = System.Math.Round((decimal)(x.htachat > 0 ? ((x.qte != 0 ? x.totalhtnet / x.qte : 0) - x.htachat) / x.htachat * 100 : 100), 3),
+            pmargettc = System.Math.Round((decimal)(x.ttcachat > 0 ? ((x.qte != 0 ? x.totalttcnet / x.qte : 0) - x.ttcachat) / x.ttcachat * 100 : 100), 3),
             lotvente = x.lotvente,
             remiseglobal = (decimal)(x.totalht > 0 ? (1 - (x.totalhtnet / x.totalht)) * 100 : 0),
             modestock = x.modestock
@@ -217,8 +217,8 @@ public class detcavoir
     public decimal margettc { get; set; }
 
     /// <summary>
-    /// Per unit margins divide by qte, so a zero quantity fails or yields null depending on how the
-    /// database treats division by zero.
+    /// Per unit margins divide by qte; a zero quantity takes a zero unit price, so the margin is
+    /// minus the cost.
     /// </summary>
     [NotMapped]
     public decimal margeuht { get; set; }
