@@ -187,7 +187,7 @@ namespace Galvalia
                         x.dernierhtnet = showjournal(x.produitid, mycdevis.client.clientid);
                         if (x.dernierhtnet == 0)
                         {
-                            x.dernierhtnet = x.totalhtnet / x.qte;
+                            x.dernierhtnet = x.qte != 0 ? x.totalhtnet / x.qte : 0;
                         }
                     }
                 }
