@@ -59,6 +59,34 @@ public class ListQueryTests
         var devis = detfdevis.GetProduitInfo(new[] { new detfdevis { qte = 0m, totalttcnet = 5m }, new detfdevis { qte = 2m, totalttcnet = 5m } }.AsQueryable());
         Assert.Equal(new[] { 0m, 2.5m }, devis.Select(x => x.ttcnet));
         var avoir = detcavoir.GetProduitInfo(new[] { new detcavoir { qte = 0m, totalttcnet = 5m, ttcachat = 1m, detcfacture = new detcfacture { cfacture = new cfacture() } } }.AsQueryable()).Single();
-        Assert.Equal((0m, 0m, 0m), (avoir.ttcnet, avoir.margeuttc, avoir.pmargettc));
+        Assert.Equal((0m, -1m, -100m), (avoir.ttcnet, avoir.margeuttc, avoir.pmargettc));
+    }
+
+    [Fact]
+    public void DeliveryNoteLines_ListedWithAZeroQuantityLine_ItsUnitPriceAndUnitMarginFromAZeroPrice()
+    {
+        var p = new produit { uniteid = 1 };
+        var note = new cbl { cblid = 40, cblnumero = 250007 };
+        var q = new[]
+        {
+            new detcbl { detcblid = 1, cbl = note, produit = p, qte = 4m, totalhtnet = 100m, totalttcnet = 119m, htachat = 20m, ttcachat = 23.8m },
+            new detcbl { detcblid = 2, cbl = note, produit = p, qte = 0m, htachat = 20m, ttcachat = 23.8m },
+        }.AsQueryable();
+
+        var rows = detcbl.GetProduitInfo(q).ToList();
+        Assert.Equal((29.75m, 20m, 5m, 25m), (rows[0].ttcnet, rows[0].margeht, rows[0].margeuht, rows[0].pmargeht)); // 100 / 4 - 20, over 20
+        Assert.Equal((0m, 0m, -20m, -100m), (rows[1].ttcnet, rows[1].margeht, rows[1].margeuht, rows[1].pmargeht));
+    }
+
+    [Fact]
+    public void InventoryAndInterventionLines_KeepTheirStoredDates()
+    {
+        var p = new produit { fournisseur = new fournisseur(), famille = new famille(), sousfamille = new sousfamille(),
+            category = new category(), category4 = new category4() };
+        var inventaire = new[] { new detinventaire { produit = p, dateaffectaion = D(2025, 3, 10), datecreation = D(2025, 3, 1) } }.AsQueryable();
+        Assert.Equal(D(2025, 3, 1), detinventaire.GetdetinventaireInfo(inventaire).Single().datecreation);
+
+        var intervention = new[] { new detintervention { produit = p, datesaisie = D(2025, 3, 2) } }.AsQueryable();
+        Assert.Equal(D(2025, 3, 2), detintervention.GetInfo(intervention).Single().datesaisie);
     }
 }
