@@ -512,6 +512,7 @@ public partial class etatjourneeView : INotifyPropertyChanged
 				};
 				Caisse.Insert(position, ventesReglees);
 				Myjournalcaisse.ventereglee = totalEncaisse - (acomptesNouvellesVentes + complementsAcompte + ecartBons);
+				Myjournalcaisse.totalecart = ecartBons + creglements.Where((creglementsview x) => x.modereglementid == 55).Sum((creglementsview x) => x.montantecart);
 				journalproduit acomptesNv = new journalproduit
 				{
 					description = "ACOMPTES ( N.V )",
@@ -923,6 +924,8 @@ public partial class etatjourneeView : INotifyPropertyChanged
 			journalcaisse.totalcreditacompte = Myjournalcaisse.totalcreditacompte;
 			journalcaisse.totalbonconvention = Myjournalcaisse.totalbonconvention;
 			journalcaisse.totalcommission = Myjournalcaisse.totalcommission;
+			journalcaisse.totalcoupon = Myjournalcaisse.totalcoupon;
+			journalcaisse.totaloffre = Myjournalcaisse.totaloffre;
 			// Marking the whole entity Modified makes SaveChanges write every mapped column of the
 			// till record, not only the totals copied above.
 			context.journalcaisses.Attach(journalcaisse);
