@@ -103,6 +103,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -135,6 +139,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -169,6 +177,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -201,6 +213,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -235,6 +251,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -271,6 +291,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -302,6 +326,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -336,6 +364,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -366,6 +398,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -399,6 +435,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -430,6 +470,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -463,6 +507,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -492,6 +540,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -524,6 +576,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -554,6 +610,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -588,6 +648,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -619,6 +683,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -655,6 +723,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -685,6 +757,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -714,6 +790,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -746,6 +826,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -776,6 +860,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -808,6 +896,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
