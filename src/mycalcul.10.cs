@@ -95,11 +95,10 @@ namespace Galvalia
                     tauxtaxe2 = v.tauxtaxe2;
                     valeurtaxe2 = v.valeurtaxe2;
                     sum2 += valeurtaxe2;
-                    // Fodec base is recomputed from the running sum, not this group's own value:
-                    // sum2 * 100 / rate. With one group at 1% and tax 2.500 the base is 250.000;
-                    // with a second group the first group's tax is also in sum2. A zero rate
+                    // Fodec base is recomputed from this group's own tax: valeurtaxe2 * 100 /
+                    // rate. With a group at 1% and tax 2.500 the base is 250.000. A zero rate
                     // cannot reach here because of the taxe2 > 0 filter.
-                    decimal basetaxe22 = sum2 * 100 / tauxtaxe2;
+                    decimal basetaxe22 = valeurtaxe2 * 100 / tauxtaxe2;
                     if (basetaxe22 != basetaxe2)
                     {
                         basetaxe2 = basetaxe22;
@@ -231,10 +230,9 @@ namespace Galvalia
                     tauxtaxe2 = v.tauxtaxe2;
                     valeurtaxe2 = v.valeurtaxe2;
                     sum1 += valeurtaxe2;
-                    // Same derivation as in the quote path: base = running Fodec total * 100 /
-                    // rate, so later groups include the tax of earlier ones. sum1 was reset above
-                    // so the DC total does not leak in.
-                    decimal basetaxe22 = sum1 * 100 / tauxtaxe2;
+                    // Same derivation as in the quote path: base = this group's Fodec tax * 100 /
+                    // rate.
+                    decimal basetaxe22 = valeurtaxe2 * 100 / tauxtaxe2;
                     if (basetaxe22 != basetaxe2)
                     {
                         basetaxe2 = basetaxe22;
