@@ -68,11 +68,10 @@ namespace Galvalia
                     tauxtaxe2 = x.tauxtaxe2;
                     valeurtaxe2 = x.valeurtaxe2;
                     vtva = vtva + valeurtaxe2;
-                    // Fodec base is rebuilt from the running total: num = sum of Fodec amounts so
-                    // far * 100 / rate. Example: amounts 1.5 then 0.5 at rate 1 give bases 150
-                    // then 200, so the second group carries both groups' base. A rate of zero
-                    // never reaches here because the filter keeps only taxe2 > 0.
-                    var num = vtva * 100 / tauxtaxe2;
+                    // Fodec base is rebuilt from this group's own amount: num = Fodec amount * 100
+                    // / rate. Example: amounts 1.5 then 0.5 at rate 1 give bases 150 then 50. A
+                    // rate of zero never reaches here because the filter keeps only taxe2 > 0.
+                    var num = valeurtaxe2 * 100 / tauxtaxe2;
                     if (num != basetaxe2)
                     {
                         basetaxe2 = num;
@@ -438,10 +437,9 @@ namespace Galvalia
                     tauxtaxe2 = x.tauxtaxe2;
                     valeurtaxe2 = x.valeurtaxe2;
                     vtva = vtva + valeurtaxe2;
-                    // Same as the credit-note journal: the Fodec base is the cumulative Fodec
-                    // amount so far scaled back by this group's rate, not the group's own net
-                    // total. With a single rate group it equals amount * 100 / rate.
-                    var num = vtva * 100 / tauxtaxe2;
+                    // Same as the credit-note journal: the Fodec base is this group's Fodec
+                    // amount scaled back by its rate, amount * 100 / rate.
+                    var num = valeurtaxe2 * 100 / tauxtaxe2;
                     if (num != basetaxe2)
                     {
                         basetaxe2 = num;
