@@ -84,10 +84,9 @@ public static partial class mycalcul
                 boxtaxe2 = annn.vtaxe2;
                 base_fodec = base_fodec + boxtaxe2;
 
-                // The Fodec base is recomputed from the running total divided by the rate, so with
-                // more than one Fodec rate it uses every group's levy so far. Example: levy 1.000
-                // at rate 1 gives base 100.000.
-                decimal taux = base_fodec * 100 / boxtauxtaxe2;
+                // The Fodec base is recomputed from this group's levy divided by the rate.
+                // Example: levy 1.000 at rate 1 gives base 100.000.
+                decimal taux = boxtaxe2 * 100 / boxtauxtaxe2;
                 if (taux != boxbasetaxe2)
                 {
                     boxbasetaxe2 = taux;
