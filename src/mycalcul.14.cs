@@ -134,12 +134,11 @@ namespace Galvalia
 
                     tva7wt = tva7wt + clt;
 
-                    // The levy base is recomputed from the running levy total (levy × 100 / rate)
+                    // The levy base is recomputed from this rate's own levy (levy × 100 / rate)
                     // and replaces the summed base whenever the two differ at 3 decimals. Example:
-                    // a running total of 1.000 at rate 1 gives a base of 100. The running total
-                    // carries over between rates, so later rows mix earlier rates' amounts. A zero
-                    // rate never reaches here because of the taxe2 > 0 filter.
-                    patchval = (tva7wt * 100) / cin;
+                    // a levy of 1.000 at rate 1 gives a base of 100. A zero rate never reaches
+                    // here because of the taxe2 > 0 filter.
+                    patchval = (clt * 100) / cin;
 
                     if (Math.Round(patchval, 3) != baseht7wt)
                         baseht7wt = patchval;
