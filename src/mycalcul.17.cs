@@ -164,12 +164,10 @@ namespace Galvalia
                         mytauxtaxe2 = x.tauxtaxe2;
                         myvaltaxe2 = x.valeurtaxe2;
                         mytotaltaxe2 += myvaltaxe2;
-                        // The Fodec base is recomputed from the running total, not from this
-                        // rate's own tax. Example: a total of 10 at rate 1 gives a base of 1000.
-                        // With a second Fodec rate the running total includes the first rate's
-                        // tax, so the base differs from a per-rate figure. A rate key is always
-                        // above zero here, so the division cannot fail.
-                        decimal baseht = (mytotaltaxe2 * 100) / mytauxtaxe2;
+                        // The Fodec base is recomputed from this rate's own tax. Example: a tax
+                        // of 10 at rate 1 gives a base of 1000. A rate key is always above zero
+                        // here, so the division cannot fail.
+                        decimal baseht = (myvaltaxe2 * 100) / mytauxtaxe2;
                         if (baseht != mybasetaxe2)
                         {
                             mybasetaxe2 = baseht;
