@@ -62,12 +62,10 @@ namespace Galvalia
                     tauxtaxe2 = v.taux;
                     valeurtaxe2 = v.taxe;
                     TotaltaxeFodec = TotaltaxeFodec + valeurtaxe2;
-                    // The Fodec base is recomputed from the running total, not this group's sum:
-                    // base = total Fodec so far × 100 / rate. Example: with 14 of Fodec already
-                    // summed at rate 1, the base becomes 1400. With several Fodec rates the
-                    // earlier groups' tax is folded into the later base. The rate cannot be zero
-                    // here because the query keeps only taxe2 > 0.
-                    var basefodec2 = TotaltaxeFodec * 100 / tauxtaxe2; if (basefodec2 != basetaxe2) { basetaxe2 = basefodec2; }
+                    // The Fodec base is recomputed from this group's own tax: base = Fodec × 100
+                    // / rate. Example: with 14 of Fodec at rate 1, the base becomes 1400. The
+                    // rate cannot be zero here because the query keeps only taxe2 > 0.
+                    var basefodec2 = valeurtaxe2 * 100 / tauxtaxe2; if (basefodec2 != basetaxe2) { basetaxe2 = basefodec2; }
                     mysoustaxe.Add(new MySousTaxe { libelle = "Fodec", base_taxe = basetaxe2, taux = tauxtaxe2, taxe = valeurtaxe2, priorite = i2 });
 
                 }
