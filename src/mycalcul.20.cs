@@ -114,10 +114,10 @@ namespace Galvalia
 
 
 
-                        // The base shown is derived back from the running Fodec total and this
-                        // rate. For example, a total of 10 at a rate of 1 gives a base of 1000.
+                        // The base shown is derived back from this group's Fodec and its rate.
+                        // For example, a Fodec of 10 at a rate of 1 gives a base of 1000.
                         // taux2 cannot be zero here because only taxe2 > 0 is grouped.
-                        decimal nnn = TotaltValeurTaxe2 * 100 / taux2;
+                        decimal nnn = valeurTaxe2 * 100 / taux2;
                         if (nnn != baseTaxe2)
                         {
                             baseTaxe2 = nnn;
