@@ -117,11 +117,10 @@ namespace Galvalia
                         valeurtaxe2 = item.valeurtaxe2;
                         totaltaxevaleurtaxe2 += valeurtaxe2;
 
-                        // The Fodec base is recomputed from the running Fodec total, not from this
-                        // group's own amount. For example, 5.000 accumulated at rate 1 gives 5.000
-                        // * 100 / 1 = 500. The divisor is never zero, because only lines with
-                        // taxe2 > 0 are grouped.
-                        decimal basefodec = totaltaxevaleurtaxe2 * decimal.Parse("100") / tauxtaxe2;
+                        // The Fodec base is recomputed from this group's own amount. For example,
+                        // 5.000 at rate 1 gives 5.000 * 100 / 1 = 500. The divisor is never zero,
+                        // because only lines with taxe2 > 0 are grouped.
+                        decimal basefodec = valeurtaxe2 * decimal.Parse("100") / tauxtaxe2;
 
                         // Compare the calculated basefodec to the original decimal value
                         if (basefodec != basetaxe2)
@@ -506,11 +505,10 @@ namespace Galvalia
                         valeurtaxe2 = item.valeurtaxe2;
                         totaltaxevaleurtaxe2 += valeurtaxe2;
 
-                        // The Fodec base is recomputed from the running Fodec total, not from this
-                        // group's own amount. For example, 5.000 accumulated at rate 1 gives 5.000
-                        // * 100 / 1 = 500. The divisor is never zero, because only lines with
-                        // taxe2 > 0 are grouped.
-                        decimal basefodec = totaltaxevaleurtaxe2 * decimal.Parse("100") / tauxtaxe2;
+                        // The Fodec base is recomputed from this group's own amount. For example,
+                        // 5.000 at rate 1 gives 5.000 * 100 / 1 = 500. The divisor is never zero,
+                        // because only lines with taxe2 > 0 are grouped.
+                        decimal basefodec = valeurtaxe2 * decimal.Parse("100") / tauxtaxe2;
 
                         // Compare the calculated basefodec to the original decimal value
                         if (basefodec != basetaxe2)
