@@ -68,7 +68,7 @@ namespace Galvalia
                         // the summed line bases. With a single rate, tax 10 at rate 1 gives a base
                         // of 10 * 100 / 1 = 1000. The divisor cannot be zero because groups with
                         // rate 0 are filtered out.
-                        decimal Mybasetaxelocal = (vtaxe2 * 100) / tauxtaxe2;
+                        decimal Mybasetaxelocal = (valeurtaxe2 * 100) / tauxtaxe2;
                         if (Mybasetaxelocal != basetaxe2)
                         {
                             basetaxe2 = Mybasetaxelocal;
