@@ -68,12 +68,10 @@ namespace Galvalia
                     num6 = n2.tauxtaxe2;
                     num7 = n2.valeurtaxe2;
                     num9 += num7;
-                    // The Fodec base is recomputed from the running total num9, not this group's
-                    // own value, so from the second Fodec rate on the base includes earlier
-                    // groups' tax. Example: groups with tax 10 then 20 at rate 1 give bases 1000,
-                    // then 3000. A zero rate is never reached here because the filter keeps taxe2
-                    // > 0.
-                    decimal num10 = (num9 * 100) / num6;
+                    // The Fodec base is recomputed from this group's own tax num7. Example:
+                    // groups with tax 10 then 20 at rate 1 give bases 1000, then 2000. A zero
+                    // rate is never reached here because the filter keeps taxe2 > 0.
+                    decimal num10 = (num7 * 100) / num6;
                     // When the recomputed base differs from the summed totalhtnet, the recomputed
                     // value is the one printed.
                     if (num10 != num5)
@@ -309,10 +307,9 @@ namespace Galvalia
                     num6 = n2.tauxtaxe2;
                     num7 = n2.valeurtaxe2;
                     num9 += num7;
-                    // Same running-total base as in the supplier note: num9 accumulates across
-                    // Fodec groups, so later bases include earlier groups' tax. taxe2 > 0 keeps
-                    // the division away from zero.
-                    decimal num10 = (num9 * 100) / num6;
+                    // Same base as in the supplier note, from this group's own tax num7.
+                    // taxe2 > 0 keeps the division away from zero.
+                    decimal num10 = (num7 * 100) / num6;
                     if (num10 != num5)
                     {
                         num5 = num10;
