@@ -124,11 +124,11 @@ namespace Galvalia
                         valeurf_taxe = item.totaltax;
                         totalf_taxe += valeurf_taxe;
 
-                        // The printed Fodec base is rebuilt from the running Fodec total and the
-                        // group's rate, rather than taken from the summed line bases. For example,
-                        // a total of 10 at rate 1 gives a base of 10 * 100 / 1 = 1000. The rate is
-                        // never zero here because the grouping keeps only taxe2 > 0.
-                        Decimal totalvh = (decimal)(((decimal)totalf_taxe * 100) / (decimal)tauxf_taxe);
+                        // The printed Fodec base is rebuilt from the group's Fodec and rate,
+                        // rather than taken from the summed line bases. For example, a Fodec of
+                        // 10 at rate 1 gives a base of 10 * 100 / 1 = 1000. The rate is never
+                        // zero here because the grouping keeps only taxe2 > 0.
+                        Decimal totalvh = (decimal)(((decimal)valeurf_taxe * 100) / (decimal)tauxf_taxe);
 
                         if (totalvh != bf_taxe)
                         {
