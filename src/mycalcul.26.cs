@@ -289,10 +289,10 @@ namespace Galvalia
                         paramvaleurtaxe2 = item.TotalVAT;
                         paramtotaltaxe2 = paramtotaltaxe2 + paramvaleurtaxe2;
 
-                        // The Fodec base is recomputed from the running Fodec total and this
-                        // group's rate. Example: a total of 1.5 at rate 1 gives a base of 150. The
-                        // filter on taxe2 > 0 keeps the rate from being zero here.
-                        decimal paramttaxe2 = paramtotaltaxe2 * 100 / paramtauxtaxe2;
+                        // The Fodec base is recomputed from this group's Fodec and rate. Example:
+                        // a Fodec of 1.5 at rate 1 gives a base of 150. The filter on taxe2 > 0
+                        // keeps the rate from being zero here.
+                        decimal paramttaxe2 = paramvaleurtaxe2 * 100 / paramtauxtaxe2;
                         if (paramttaxe2 != paramtaxe2)
                         {
                             paramtaxe2 = paramttaxe2;
