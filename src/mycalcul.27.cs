@@ -151,11 +151,9 @@ namespace Galvalia
 
                         fsomme2 += valeurtaxe2;
 
-                        // The printed Fodec base is rebuilt from the running Fodec total, e.g.
-                        // fsomme2 = 1.000 at 1 % gives 100.000. Because fsomme2 accumulates across
-                        // groups, a second rate's base also includes the earlier groups' Fodec
-                        // amounts.
-                        var basefodec = ((fsomme2 * 100) / tauxtaxe2);
+                        // The printed Fodec base is rebuilt from this group's Fodec, e.g.
+                        // valeurtaxe2 = 1.000 at 1 % gives 100.000.
+                        var basefodec = ((valeurtaxe2 * 100) / tauxtaxe2);
                         if (basefodec != basetaxe2)
                         {
                             basetaxe2 = basefodec;
@@ -350,9 +348,9 @@ namespace Galvalia
 
                         fsomme2 += valeurtaxe2;
 
-                        // Same Fodec base rebuild as for invoices, from the running total, e.g.
+                        // Same Fodec base rebuild as for invoices, from this group's Fodec, e.g.
                         // 2.000 at 1 % gives 200.000.
-                        var basefodec = ((fsomme2 * 100) / tauxtaxe2);
+                        var basefodec = ((valeurtaxe2 * 100) / tauxtaxe2);
                         if (basefodec != basetaxe2)
                         {
                             basetaxe2 = basefodec;
