@@ -86,11 +86,11 @@ namespace Galvalia
                         tauxco = item.taux;
                         mtaxeco = item.taxe;
                         sommeco = sommeco + mtaxeco;
-                        // The printed Fodec base is the running total of Fodec amounts so far
-                        // divided by the rate, times 100, not the group's own net base; e.g.
-                        // amounts 10 then 5 at rate 1 give bases 1000 then 1500. A rate of zero
-                        // never reaches here because the filter keeps only rates above zero.
-                        var xr = (sommeco * 100) / tauxco;
+                        // The printed Fodec base is the group's Fodec amount divided by the rate,
+                        // times 100, not the group's own net base; e.g. amounts 10 then 5 at rate
+                        // 1 give bases 1000 then 500. A rate of zero never reaches here because
+                        // the filter keeps only rates above zero.
+                        var xr = (mtaxeco * 100) / tauxco;
                         if (xr != baseco)
                         {
                             baseco = xr;
@@ -382,11 +382,11 @@ namespace Galvalia
                         tauxco = item.taux;
                         mtaxeco = item.taxe;
                         sommeco = sommeco + mtaxeco;
-                        // The printed Fodec base is the running total of Fodec amounts so far
-                        // divided by the rate, times 100, not the group's own net base; e.g.
-                        // amounts 10 then 5 at rate 1 give bases 1000 then 1500. A rate of zero
-                        // never reaches here because the filter keeps only rates above zero.
-                        var xr = (sommeco * 100) / tauxco;
+                        // The printed Fodec base is the group's Fodec amount divided by the rate,
+                        // times 100, not the group's own net base; e.g. amounts 10 then 5 at rate
+                        // 1 give bases 1000 then 500. A rate of zero never reaches here because
+                        // the filter keeps only rates above zero.
+                        var xr = (mtaxeco * 100) / tauxco;
                         if (xr != baseco)
                         {
                             baseco = xr;
