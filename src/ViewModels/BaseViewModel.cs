@@ -348,14 +348,14 @@ namespace Galvalia.ViewModels
             // A view marked isdefault wins, and a standard view is the fallback. If neither
             // exists, Myviewid stays 0. Because _is_first is still true here, setting Myviewid
             // sends no refresh message.
-            var _defaultview = this.Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var _defaultview = this.Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (_defaultview != null)
             {
                 Myviewid = _defaultview.masterviewid;
             }
             else
             {
-                var _standardview = this.Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var _standardview = this.Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (_standardview != null)
                 {
                     Myviewid = _standardview.masterviewid;
