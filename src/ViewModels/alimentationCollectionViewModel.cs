@@ -50,14 +50,14 @@ namespace Galvalia.ViewModels
             // Lookupviews queries the database on every read, so each of these two lookups is a
             // separate call. A layout flagged isdefault wins; the standard layout is only the
             // fallback, and with neither Myviewid stays 0.
-            var viewonstandard = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            var viewonstandard = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (viewonstandard != null)
             {
                 Myviewid = viewonstandard.masterviewid;
             }
             else
             {
-                var standardview = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                var standardview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (standardview != null)
                 {
                     Myviewid = standardview.masterviewid;
