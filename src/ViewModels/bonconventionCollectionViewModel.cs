@@ -35,14 +35,14 @@ namespace Galvalia.ViewModels
             Classename = "bonconventionCollectionView"; RaisePropertyChanged(x=>x.Classename); Showfiltre = false;
             // Reading Lookupviews may create the layout class and a "Standard" layout on first
             // use; a default layout wins, else the standard one.
-            var staut = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var staut = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (staut != null)
             {
                 Myviewid = staut.masterviewid;
             }
             else
             {
-                var staut1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var staut1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (staut1 != null)
                 {
                     Myviewid = staut1.masterviewid;
