@@ -57,14 +57,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // Layout choice order: a view flagged isdefault wins, then one flagged standard; if
             // neither exists Myviewid keeps its field default of 0.
-            var standard_view = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var standard_view = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (standard_view != null)
             {
                 Myviewid = standard_view.masterviewid;
             }
             else
             {
-                var standard_view1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var standard_view1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (standard_view1 != null)
                 {
                     Myviewid = standard_view1.masterviewid;
