@@ -45,14 +45,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
            // The default layout wins; otherwise the standard one is used; if neither exists
            // Myviewid stays 0.
-           masterview vview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+           masterview vview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (vview != null)
             {
                 Myviewid = vview.masterviewid;
             }
             else
             {
-                masterview vview2 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                masterview vview2 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (vview2 != null)
                 {
                     Myviewid = vview2.masterviewid;
