@@ -61,14 +61,14 @@ namespace Galvalia.ViewModels
         {
             Classename = "bordereauLivraisonCollectionView";
             // Reading Lookupviews queries the layout list again on every access.
-            var x = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var x = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (x != null)
             {
                 Myviewid = x.masterviewid;
             }
             else
             {
-                x = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                x = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (x != null)
                 {
                     Myviewid = x.masterviewid;
