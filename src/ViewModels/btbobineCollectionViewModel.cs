@@ -50,13 +50,13 @@ namespace Galvalia.ViewModels {
 
             // A layout flagged isdefault wins; the Standard layout is used only when none is
             // flagged. If neither exists, Myviewid stays 0.
-            var ds = Lookupviews.FirstOrDefault(x => x.isdefault);
+            var ds = Lookupviews?.FirstOrDefault(x => x.isdefault);
             if (ds != null) {
                 Myviewid = ds.masterviewid;
             } else {
                 //si aucune vue est definir par defaut
                 //on prend la vue standard
-                ds = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                ds = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (ds != null) {
                     Myviewid = ds.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
