@@ -53,14 +53,14 @@ namespace Galvalia.ViewModels
 		{
 			Classename = "cfactureCollectionView";
 			this.RaisePropertyChanged(x => x.Classename);
-			var mye = this.Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+			var mye = this.Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
 			if (mye != null)
 			{
 				this.Myviewid = mye.masterviewid;
 			}
 			else
 			{
-				var mye2 = this.Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+				var mye2 = this.Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
 				if (mye2 != null)
 				{
 					this.Myviewid = mye2.masterviewid;
