@@ -48,7 +48,7 @@ public class cfacturedeviseCollectionViewModel : CollectionViewModel<cfacture, l
     {
         Classename = "cfactureCollectionView";
         this.RaisePropertyChanged(x => x.Classename);
-        var speview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+        var speview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
         if (speview != null)
         {
             // A view marked default takes priority. A standard view is used only when no default
@@ -57,7 +57,7 @@ public class cfacturedeviseCollectionViewModel : CollectionViewModel<cfacture, l
         }
         else
         {
-            var myspeview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+            var myspeview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
             if (myspeview != null)
             {
                 Myviewid = myspeview.masterviewid;
