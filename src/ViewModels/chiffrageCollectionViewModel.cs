@@ -66,11 +66,11 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // The user's default layout wins. If there is none, the first layout marked standard
             // is used. If neither exists, Myviewid stays 0.
-            var categ = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var categ = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (categ != null)
                 Myviewid = categ.masterviewid;
             else {
-                var callframework = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var callframework = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (callframework != null) {
                     Myviewid = callframework.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
