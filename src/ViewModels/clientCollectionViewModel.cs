@@ -93,11 +93,11 @@ namespace Galvalia.ViewModels
 
             this.Showfiltre = false;
             // The default view wins over the standard view; if neither exists, Myviewid stays 0.
-            // This dereferences Lookupviews directly, so a failed lookup (null) throws here.
-            masterview y = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            // A failed lookup (null) leaves Myviewid at 0.
+            masterview y = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
 
             if (y != null) { Myviewid = y.masterviewid; return; }
-            masterview y1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+            masterview y1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
 
             if (y1 != null)
             {
