@@ -205,14 +205,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // A layout marked isdefault is preferred. Otherwise the first layout flagged standard
             // is used. If neither exists, Myviewid stays 0.
-            masterview standardview = this.Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            masterview standardview = this.Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (standardview != null)
             {
                 Myviewid = standardview.masterviewid;
             }
             else
             {
-                masterview standardview1 = this.Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                masterview standardview1 = this.Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (standardview1 != null)
                 {
                     Myviewid = standardview1.masterviewid;
