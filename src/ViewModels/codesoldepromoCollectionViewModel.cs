@@ -49,11 +49,11 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // A saved default layout wins over the standard one. _is_first is still true at this
             // point, so setting Myviewid here does not send "Myviewrefrech".
-            var defaultview = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            var defaultview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (defaultview != null) {
                 Myviewid = defaultview.masterviewid;
             } else {
-                var standardview = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                var standardview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (standardview != null) {
                     Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
