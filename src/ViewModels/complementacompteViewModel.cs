@@ -84,14 +84,14 @@ namespace Galvalia.ViewModels
             }
             // The default view is preferred, then the standard one. If neither exists, Myviewid
             // stays 0.
-            var mytmpView = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            var mytmpView = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (mytmpView is not null)
             {
                 Myviewid = mytmpView.masterviewid;
             }
             else
             {
-                var mytmpView2 = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                var mytmpView2 = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (mytmpView2 is not null)
                 {
                     Myviewid = mytmpView2.masterviewid;
