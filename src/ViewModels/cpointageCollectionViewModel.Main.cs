@@ -45,14 +45,14 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // A view marked isdefault wins; otherwise the first standard view is used. If neither
             // exists Myviewid stays 0.
-            masterview v = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            masterview v = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (v!= null)
             {
                 this.Myviewid = v.masterviewid;
             }
             else
             {
-                masterview m = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                masterview m = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (m != null)
                 {
                     Myviewid = m.masterviewid;
