@@ -36,12 +36,12 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // A view marked as default takes precedence. Otherwise the first standard view is
             // used. If neither exists, Myviewid stays 0.
-            var defaultview = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            var defaultview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (defaultview != null) {
                 Myviewid = defaultview.masterviewid;
             }
             else {
-                var standardview = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                var standardview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (standardview != null) {
                     Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
