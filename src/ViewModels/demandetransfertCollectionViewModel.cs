@@ -41,14 +41,14 @@ namespace Galvalia.ViewModels
             // The default layout is chosen first from views flagged isdefault and, failing that,
             // from the first view flagged standard. If neither exists, Myviewid stays 0. Each read
             // of Lookupviews queries the database again and may create the view records.
-            masterview master = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            masterview master = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (master != null)
             {
                 Myviewid = master.masterviewid;
             }
             else
             {
-                var master1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var master1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (master1 != null)
                 {
                     Myviewid = master1.masterviewid;
