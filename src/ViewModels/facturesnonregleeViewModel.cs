@@ -57,7 +57,7 @@ namespace Galvalia.ViewModels
                 // Each read of Lookupviews runs a new query. A view flagged as default wins.
                 // Otherwise the first view flagged standard is used, and if neither exists
                 // Myviewid stays 0.
-                var myview = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                var myview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                 if (myview != null)
                 {
                     // _is_first is still true here, so the Myviewid setter raises the change but
@@ -67,7 +67,7 @@ namespace Galvalia.ViewModels
                 }
                 else
                 {
-                    myview = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    myview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (myview != null)
                     {
                         Myviewid = myview.masterviewid;
