@@ -54,11 +54,11 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // The user's default saved view wins. Otherwise the standard view is used, and if
             // neither exists Myviewid stays 0.
-            var defaultview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (defaultview != null) {
                 Myviewid = defaultview.masterviewid;
             } else {
-                var standard = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var standard = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (standard != null) {
                     Myviewid = standard.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
