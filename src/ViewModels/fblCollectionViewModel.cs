@@ -35,14 +35,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // The user's default saved view wins; the standard view is used only when no default
             // exists, and otherwise the view id stays at zero.
-            var defaultview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (defaultview != null)
             {
                 Myviewid = defaultview.masterviewid;
             }
             else
             {
-                var standardview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (standardview != null)
                 {
                     Myviewid = standardview.masterviewid;
