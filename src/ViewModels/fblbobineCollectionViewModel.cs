@@ -46,14 +46,14 @@ namespace Galvalia.ViewModels
 
             // The view flagged as default wins. The standard view is used only when no default
             // exists. If neither exists, Myviewid stays 0.
-            var mainView = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            var mainView = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (mainView != null)
                 {
                     Myviewid = mainView.masterviewid;
                 }
                 else
                 {
-                    var standardView = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    var standardView = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (standardView != null)
                     {
                         Myviewid = standardView.masterviewid;
