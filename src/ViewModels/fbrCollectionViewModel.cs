@@ -49,14 +49,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // The user's default view is preferred. If there is none, the standard view is used.
             // If neither exists, Myviewid stays 0.
-            var view = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            var view = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (view != null)
             {
                 this.Myviewid = view.masterviewid;
             }
             else
             {
-                var viewstandard = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                var viewstandard = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (viewstandard != null)
                 {
                     this.Myviewid = viewstandard.masterviewid;
