@@ -37,14 +37,14 @@ namespace Galvalia.ViewModels {
         protected fcommandeCollectionViewModel(IUnitOfWorkFactory<IdepartmentContextUnitOfWork> unitOfWorkFactory = null) : base(unitOfWorkFactory ?? UnitOfWorkSource.GetUnitOfWorkFactory(), x => x.fcommandes, query => fcommande.GetcommandeInfo(query)) {
             Classename = "fcommandeCollectionView";
             this.RaisePropertyChanged(x => x.Classename);
-            masterview defaultview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            masterview defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (defaultview != null)
             {
                 Myviewid = defaultview.masterviewid;
             }
             else
             {
-                masterview standard = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                masterview standard = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (standard != null)
                 {
                     Myviewid = standard.masterviewid;
