@@ -55,14 +55,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // A layout flagged isdefault wins over one flagged standard. If neither exists,
             // Myviewid stays 0. Lookupviews reloads the list from the database on every read.
-            var standardformat = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            var standardformat = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (standardformat != null)
             {
                 Myviewid = standardformat.masterviewid;
             }
             else
             {
-                var standard = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                var standard = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (standard != null)
                 {
                     Myviewid = standard.masterviewid;
