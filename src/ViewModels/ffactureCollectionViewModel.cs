@@ -34,14 +34,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // The default view is used first, then the standard one. If neither exists, Myviewid
             // keeps 0.
-            var item = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var item = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (item != null)
             {
                 Myviewid = item.masterviewid;
             }
             else
             {
-                var item1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var item1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (item1 != null)
                 {
                     Myviewid = item1.masterviewid;
