@@ -55,7 +55,7 @@ namespace Galvalia.ViewModels
             // Lookupviews is read here for the first time, so the getter may create the class
             // record and a "Standard" view before this query runs. A view flagged isdefault is
             // used first; otherwise the first view flagged standard is used.
-            var firstview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();  // 查询第一个 isdefault 为 true 的视图
+            var firstview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();  // 查询第一个 isdefault 为 true 的视图
             if (firstview != null)
             {
                 Myviewid = firstview.masterviewid;  // 设置 Myviewid 为 isdefault 为 true 的记录的 masterviewid
@@ -63,7 +63,7 @@ namespace Galvalia.ViewModels
             else
             {
                 // 如果没有找到 isdefault 为 true 的记录，可以在这里处理相应的逻辑
-                var defaultStandardView = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var defaultStandardView = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (defaultStandardView != null)
                 {
                     Myviewid = defaultStandardView.masterviewid;
