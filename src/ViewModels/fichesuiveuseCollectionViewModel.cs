@@ -59,14 +59,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // A layout flagged isdefault wins; otherwise the first standard layout is used; if
             // neither exists Myviewid stays 0.
-            masterview mVUd = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            masterview mVUd = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (mVUd != null)
             {
                 Myviewid = mVUd.masterviewid;
             }
             else
             {
-                masterview mVsD= Lookupviews.Where(x => x.standard).FirstOrDefault();
+                masterview mVsD= Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (mVsD != null)
                 {
                     Myviewid = mVsD.masterviewid;
