@@ -198,14 +198,14 @@ namespace Galvalia.ViewModels
             // A view marked isdefault wins over one marked standard; if neither exists Myviewid
             // stays 0. This runs before loadgrid, so _is_first is still true and the setter sends
             // no refresh message.
-            var mymasterview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var mymasterview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (mymasterview != null)
             {
                 Myviewid = mymasterview.masterviewid;
             }
             else
             {
-                var mymasterview1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var mymasterview1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (mymasterview1 != null)
                 {
                     Myviewid = mymasterview1.masterviewid;
