@@ -60,7 +60,7 @@ namespace Galvalia.ViewModels
 
                 // The view flagged isdefault wins over the standard one. If neither exists,
                 // Myviewid stays 0.
-                masterview defaultview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+                masterview defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
                 if(defaultview!=null)
                 {
                     // Since _is_first is still true here, the Myviewid setter does not send
@@ -68,7 +68,7 @@ namespace Galvalia.ViewModels
                     Myviewid = defaultview.masterviewid;
                 }
                 else { 
-                    masterview standardview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                    masterview standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                     if (standardview != null)
                     {
                         Myviewid = standardview.masterviewid;
