@@ -54,12 +54,12 @@ namespace Galvalia.ViewModels
             Showfiltre = false;
             // A view flagged isdefault takes priority. Otherwise the first standard view is used.
             // If neither exists, Myviewid keeps its initial value of 0.
-            var view = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var view = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (view != null)
                 Myviewid = view.masterviewid;
             else
             {
-                var view2 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var view2 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (view2 != null)
                 {
                     Myviewid = view2.masterviewid;
