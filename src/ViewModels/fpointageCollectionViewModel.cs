@@ -59,7 +59,7 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // The user's default view is preferred. Failing that, the standard view is used. If
             // neither exists, Myviewid stays 0.
-            var defaultview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (defaultview != null)
             {
                 Myviewid = defaultview.masterviewid;
@@ -67,7 +67,7 @@ namespace Galvalia.ViewModels
             }
             else
             {
-                var standardview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (standardview != null)
                 {
                     Myviewid = standardview.masterviewid;
