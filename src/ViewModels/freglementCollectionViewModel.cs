@@ -54,7 +54,7 @@ namespace Galvalia.ViewModels
             // The default view takes precedence; if none is marked as default, the first standard
             // view is used. _is_first is still true here, so setting Myviewid does not send the
             // refresh message.
-            var myviewdefault = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var myviewdefault = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (myviewdefault != null)
             {
                 Myviewid = myviewdefault.masterviewid;
@@ -63,7 +63,7 @@ namespace Galvalia.ViewModels
             {
 
 
-                var mystandardview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var mystandardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (mystandardview != null)
                 {
                     Myviewid = mystandardview.masterviewid;
