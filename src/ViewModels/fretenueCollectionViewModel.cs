@@ -41,12 +41,12 @@ public class fretenueCollectionViewModel : CollectionViewModel<
             this.RaisePropertyChanged(x => x.Classename);
             // The view marked as default wins; otherwise the standard view is used; if neither
             // exists Myviewid stays 0.
-            masterview masterViewDefault = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            masterview masterViewDefault = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (masterViewDefault != null) {
                 Myviewid = masterViewDefault.masterviewid;
             }
             else {
-                masterview myviewDefaut = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                masterview myviewDefaut = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (myviewDefaut != null) {
                     Myviewid = myviewDefaut.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
