@@ -51,14 +51,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // A view flagged as default wins; otherwise the standard view is used. With neither,
             // Myviewid stays 0.
-            var mydefaultview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var mydefaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (mydefaultview != null)
             {
                 Myviewid = mydefaultview.masterviewid;
             }
             else
             {
-                var mystandardview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var mystandardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (mystandardview != null)
                 {
                     Myviewid = mystandardview.masterviewid;
