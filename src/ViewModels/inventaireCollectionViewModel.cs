@@ -57,14 +57,14 @@ namespace Galvalia.ViewModels
             RaisePropertyChanged(x => x.Classename);
             // A view flagged as the default wins over the standard one. If neither exists,
             // Myviewid stays 0.
-            masterview _mydefault = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            masterview _mydefault = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (_mydefault != null)
             {
                 Myviewid = _mydefault.masterviewid;
             }
             else
             {
-                masterview _mystandard = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                masterview _mystandard = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (_mystandard != null)
                 {
                     Myviewid = _mystandard.masterviewid;
