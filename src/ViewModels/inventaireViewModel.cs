@@ -116,7 +116,7 @@ namespace Galvalia.ViewModels
                 this.RaisePropertyChanged(x => x.ListGroup);
                 // Reading Lookupviews may insert the "detailinventaireView" class, its standard
                 // view and its columns into the database the first time this screen is opened.
-                var defaultview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+                var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
                 // Cleared before Myviewid is assigned, so the layout chosen here already passes
                 // the _is_first check in the Myviewid setter and sends "Myviewrefrech" while
                 // refrechcolumns is true.
@@ -127,7 +127,7 @@ namespace Galvalia.ViewModels
                 }
                 else
                 {
-                    var standardview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                    var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                     if (standardview != null)
                     {
                         Myviewid = standardview.masterviewid;
