@@ -69,14 +69,14 @@ namespace Galvalia.ViewModels
                 remplir_griddet();
                 // A view flagged as default wins. Otherwise the first standard view is used. If
                 // neither exists, Myviewid keeps its zero default.
-                var vv1 = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+                var vv1 = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
                 if (vv1 != null)
                 {
                     Myviewid = vv1.masterviewid;
                 }
                 else
                 {
-                    var vv2 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                    var vv2 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                     if (vv2 != null)
                     {
                         Myviewid = vv2.masterviewid;
