@@ -58,14 +58,14 @@ namespace Galvalia.ViewModels
                 remplir_griddet();
                 // The default view is chosen first, falling back to the standard one; if neither
                 // exists Myviewid stays 0.
-                var _curview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+                var _curview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
                 if (_curview != null)
                 {
                     Myviewid = _curview.masterviewid;
                 }
                 else
                 {
-                    var _curview2 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                    var _curview2 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                     if (_curview2 != null)
                     {
                         Myviewid = _curview2.masterviewid;
