@@ -145,14 +145,14 @@ public class journalproductionViewModel : DevExpress.Mvvm.ViewModelBase
 
             // Prefer the view marked default, then the standard one; with neither, Myviewid stays
             // 0. Each read of Lookupviews queries the database again.
-            masterview defaultview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            masterview defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (defaultview != null)
             {
                 Myviewid = defaultview.masterviewid;
             }
             else
             {
-                masterview standardview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                masterview standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (standardview != null)
                 {
                     Myviewid = standardview.masterviewid;
