@@ -100,12 +100,12 @@ namespace Galvalia.ViewModels
                
                 // Uses the view marked default, else the standard one. Lookupviews queries the
                 // database on each access.
-                var defaultview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+                var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
                 if (defaultview != null)
                     Myviewid = defaultview.masterviewid;
                 else
                 {
-                   var viewstandard =  Lookupviews.Where(x => x.standard).FirstOrDefault();
+                   var viewstandard =  Lookupviews?.Where(x => x.standard).FirstOrDefault();
                     if (viewstandard !=null)
                     { Myviewid = viewstandard.masterviewid;RaisePropertyChanged("Myviewid"); }
                 }
