@@ -53,14 +53,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // A view marked isdefault wins over one marked standard. If neither exists, Myviewid
             // keeps its initial value of 0.
-            var viewid = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var viewid = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (viewid != null)
             {
                 Myviewid = viewid.masterviewid;
             }
             else
             {
-                var _viewid = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var _viewid = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (_viewid != null)
                 {
                     Myviewid = _viewid.masterviewid;
@@ -125,14 +125,14 @@ namespace Galvalia.ViewModels
             // covers only the current day.
             datedebut = DateTime.Now.Date;
             datefin = DateTime.Now.Date;
-            var view = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var view = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (view != null)
             {
-                Myviewid = viewid.masterviewid;
+                Myviewid = view.masterviewid;
             }
             else
             {
-                var _viewid = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var _viewid = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (_viewid != null)
                 {
                     Myviewid = _viewid.masterviewid;
