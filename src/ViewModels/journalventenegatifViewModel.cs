@@ -80,7 +80,7 @@ namespace Galvalia.ViewModels
 
                 // A view flagged isdefault wins; otherwise the first view flagged standard is
                 // used. With neither, Myviewid keeps 0.
-                var defview = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                var defview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                 if (defview != null)
                 {
                     // The change is raised by the Myviewid setter itself. _is_first is still true
@@ -89,7 +89,7 @@ namespace Galvalia.ViewModels
                 }
                 else
                 {
-                    defview = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    defview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (defview != null)
                     {
                         Myviewid = defview.masterviewid;
