@@ -39,14 +39,14 @@ namespace Galvalia.ViewModels
         {
             // The layout marked default is preferred. If there is none, the first standard layout
             // is used, and if neither exists Myviewid stays 0.
-            var view = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            var view = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (view != null)
             {
                 Myviewid = view.masterviewid;
             }
             else
             {
-                var view_standard = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                var view_standard = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (view_standard != null)
                 {
                     Myviewid = view_standard.masterviewid;
