@@ -52,7 +52,7 @@ namespace Galvalia.ViewModels
 
             // Layout choice: the user's default layout comes first, then the standard one. If
             // neither exists, Myviewid stays 0.
-            masterview view = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            masterview view = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (view != null)
             {
                 // _is_first is still true at this point, so setting Myviewid here does not send
@@ -61,7 +61,7 @@ namespace Galvalia.ViewModels
             }
             else
             {
-                masterview master = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                masterview master = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (master != null)
                 {
                     Myviewid = master.masterviewid;
