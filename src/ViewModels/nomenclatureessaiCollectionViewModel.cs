@@ -43,7 +43,7 @@ namespace Galvalia.ViewModels
             Classename = "nomenclatureessaiCollectionView";
             // A layout flagged as default wins; a standard layout is used only when no default
             // exists. If neither exists Myviewid stays 0.
-            var gg = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var gg = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (gg!=null)
             {
                 Myviewid = gg.masterviewid;
@@ -51,7 +51,7 @@ namespace Galvalia.ViewModels
             }
             else
             {
-                var oo = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var oo = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (oo!=null)
                 {
                     Myviewid = oo.masterviewid;
