@@ -303,7 +303,7 @@ namespace Galvalia.ViewModels
 
 
 
-            var designview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var designview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
 
             if (designview != null)
             {
@@ -311,7 +311,7 @@ namespace Galvalia.ViewModels
             }
             else
             {
-                var defaultview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var defaultview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
 
                 if (defaultview != null)
                 {
