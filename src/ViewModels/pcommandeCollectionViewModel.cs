@@ -54,14 +54,14 @@ namespace Galvalia.ViewModels
             {
                 // The default saved layout wins. If there is none, the layout flagged standard is
                 // used, and if neither exists Myviewid keeps its initial value.
-                var v_selected = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                var v_selected = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                 if (v_selected != null)
                 {
                     Myviewid = v_selected.masterviewid;
                 }
                 else
                 {
-                    var v_selected2 = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    var v_selected2 = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (v_selected2 != null)
                     {
                         Myviewid = v_selected2.masterviewid;
