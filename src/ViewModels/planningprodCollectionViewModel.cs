@@ -49,14 +49,14 @@ namespace Galvalia.ViewModels
            	this.RaisePropertyChanged (x => x.Classename);
             // A view marked isdefault wins over the standard view. If neither exists, Myviewid
             // keeps its default value.
-            masterview xrt = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            masterview xrt = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (xrt != null)
             {
                 Myviewid = xrt.masterviewid;
             }
             else
             {
-                masterview xrt1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                masterview xrt1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (xrt1 != null)
                 {
                     Myviewid = xrt1.masterviewid;
