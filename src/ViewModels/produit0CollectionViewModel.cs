@@ -113,14 +113,14 @@ namespace Galvalia.ViewModels
             RaisePropertyChanged(x => x.Classename);
             // View selection order: the view marked as default wins; otherwise the standard view
             // is used. If neither exists, Myviewid stays 0.
-            masterview m = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            masterview m = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (m != null)
             {
                 Myviewid = m.masterviewid;
             }
             else
             {
-                m = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                m = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (m != null)
                 {
                     Myviewid = m.masterviewid;
