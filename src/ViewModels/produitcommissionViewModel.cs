@@ -62,7 +62,7 @@ namespace Galvalia.ViewModels
             {
                 // A view flagged as default takes priority. The standard view is used only when no
                 // default exists.
-                var vw = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                var vw = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                 if (vw != null)
                 {
                     Myviewid = vw.masterviewid;
@@ -70,7 +70,7 @@ namespace Galvalia.ViewModels
                 }
                 else
                 {
-                    var vw4 = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    var vw4 = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (vw4 != null)
                     {
                         Myviewid = vw4.masterviewid;
