@@ -33,14 +33,14 @@ using System.Windows.Input;
             this.RaisePropertyChanged(x => x.Classename);
             // Choosing the initial view: the view marked isdefault wins, otherwise the first
             // standard view. If neither exists, Myviewid stays 0.
-            masterview gg = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            masterview gg = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                     if (gg != null)
                     {
                         Myviewid = gg.masterviewid;
                     }
                     else
                     {
-                        masterview ff = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                        masterview ff = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                         if (ff != null)
                         {
                             Myviewid = ff.masterviewid;
