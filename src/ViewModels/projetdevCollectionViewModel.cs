@@ -58,14 +58,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
 
             // A default view wins over the standard one; if neither exists, Myviewid stays 0.
-            var a = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var a = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (a != null)
             {
                 Myviewid = a.masterviewid;
             }
             else
             {
-                var b = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var b = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (b != null)
                 {
                     Myviewid = b.masterviewid;
@@ -239,8 +239,8 @@ namespace Galvalia.ViewModels
                 {
 
                 }
-                // Any failure while loading views yields null, so callers such as the
-                // constructor's Where would throw on it.
+                // Any failure while loading views yields null; a null list leaves the
+                // constructor's Myviewid at 0.
                 return null;
             }
             set
