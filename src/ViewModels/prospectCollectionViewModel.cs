@@ -56,14 +56,14 @@ public class prospectCollectionViewModel : CollectionViewModel<prospect, long, I
 
         // A view marked default wins; a standard view is only the fallback. If neither exists,
         // Myviewid stays 0.
-        var mainview = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+        var mainview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
         if (mainview != null)
         {
             Myviewid = mainview.masterviewid;
         }
         else
         {
-            mainview = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+            mainview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
             if (mainview != null)
             {
                 Myviewid = mainview.masterviewid;
