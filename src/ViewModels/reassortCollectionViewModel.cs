@@ -35,14 +35,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // A view marked as the user's default takes priority. Otherwise the standard view is
             // used. If neither exists, Myviewid keeps its initial value.
-            var defaut = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var defaut = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (defaut != null)
             {
                 Myviewid = defaut.masterviewid;
             }
             else
             {
-                var standard = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var standard = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (standard != null)
                 {
                     Myviewid = standard.masterviewid;
