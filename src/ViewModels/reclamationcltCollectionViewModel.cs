@@ -62,14 +62,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // A layout marked default wins. Otherwise the "Standard" layout is used. If neither
             // exists, Myviewid stays 0.
-            masterview defaultview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            masterview defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (defaultview != null)
             {
                 Myviewid = defaultview.masterviewid;
             }
             else
             {
-                masterview standardview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                masterview standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (standardview != null)
                 {
                     Myviewid = standardview.masterviewid;
