@@ -44,12 +44,12 @@ namespace Galvalia.ViewModels
             {
                 // The layout marked default is preferred. The standard layout is the fallback, and
                 // Myviewid stays 0 when neither exists.
-                var defaultlay = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                var defaultlay = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                 if (defaultlay != null)
                     Myviewid = defaultlay.masterviewid;
                 else
                 {
-                    var standardlay = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    var standardlay = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (standardlay != null)
                     {
                         Myviewid = standardlay.masterviewid;
@@ -134,8 +134,8 @@ namespace Galvalia.ViewModels
 
                 }
 
-                // Null is returned when the lookup throws. Callers such as the constructor then
-                // fail with an exception that is swallowed there.
+                // Null is returned when the lookup throws. A null list leaves the constructor's
+                // Myviewid at 0.
                 return null;
             }
             set
