@@ -61,14 +61,14 @@ namespace Galvalia.ViewModels
             {
                 // The user's default layout wins; otherwise the standard layout is used. If
                 // neither exists, Myviewid stays 0.
-                var xx = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+                var xx = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
                 if (xx != null)
                 {
                     Myviewid = xx.masterviewid;
                 }
                 else
                 {
-                    var xx1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                    var xx1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                     if (xx1 != null)
                     {
                         Myviewid = xx1.masterviewid;
