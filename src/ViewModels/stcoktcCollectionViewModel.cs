@@ -39,14 +39,14 @@ namespace Galvalia.ViewModels
                 RaisePropertyChanged(() => Selectedsites);
                 // A view flagged isdefault takes precedence. The one flagged standard is used only
                 // when no default exists. If neither exists, Myviewid stays 0.
-                var myview = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                var myview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                 if (myview != null)
                 {
                     Myviewid = myview.masterviewid;
                 }
                 else
                 {
-                    var myview2 = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    var myview2 = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (myview2 != null)
                     {
                         Myviewid = myview2.masterviewid;
