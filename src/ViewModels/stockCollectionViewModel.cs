@@ -67,13 +67,13 @@ namespace Galvalia.ViewModels
             this.Classename = "stockCollectionView";
             this.RaisePropertyChanged(x => x.Classename);
             // Lookupviews reloads its list from the database on every read.
-            var view = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var view = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (view != null)
             {
                 this.Myviewid = view.masterviewid;
             }
             else { 
-                var viewTemp = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var viewTemp = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (viewTemp != null)
                 {
                     this.Myviewid = viewTemp.masterviewid;
