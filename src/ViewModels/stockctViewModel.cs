@@ -73,14 +73,14 @@ namespace Galvalia.ViewModels
             this.Classename = "stockctView";
             this.RaisePropertyChanged(x => x.Classename);
 
-            masterview selectedview = this.Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            masterview selectedview = this.Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (selectedview != null)
             {
                 Myviewid = selectedview.masterviewid;
             }
             else
             {
-                masterview newview = this.Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                masterview newview = this.Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (newview != null)
                 {
 
