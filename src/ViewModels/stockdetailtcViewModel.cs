@@ -71,9 +71,9 @@ namespace Galvalia.ViewModels
                 #region Galvalia.Model.masterview Myview
 
                 // The default view is preferred and the standard view is the fallback. Lookupviews
-                // queries again on every read and returns null if the query throws, which makes
-                // the Where throw and skips the rest of the constructor.
-                masterview _Myview = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                // queries again on every read and returns null if the query throws; a null list
+                // leaves Myviewid at 0.
+                masterview _Myview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
 
                 if (_Myview != null)
                 {
@@ -81,7 +81,7 @@ namespace Galvalia.ViewModels
                 }
                 else
                 {
-                    masterview _newmyview = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    masterview _newmyview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (_newmyview != null)
                     {
                         Myviewid = _newmyview.masterviewid;
