@@ -66,10 +66,9 @@ namespace Galvalia.ViewModels
             try
             {
                 // Every read of Lookupviews queries the database again through mydbinit, so this
-                // search and the standard-view search below each make their own call. Each
-                // FirstOrDefault throws if the getter returns null, and the catch then skips the
-                // supplier list as well.
-                var viewdef = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                // search and the standard-view search below each make their own call. A null
+                // list from the getter leaves Myviewid at 0.
+                var viewdef = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
 
                 if (viewdef != null)
                 {
@@ -77,7 +76,7 @@ namespace Galvalia.ViewModels
                 }
                 else
                 {
-                    var viewstanndard = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    var viewstanndard = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (viewstanndard != null)
                     {
                         Myviewid = viewstanndard.masterviewid;
