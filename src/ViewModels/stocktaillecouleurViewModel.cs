@@ -76,12 +76,12 @@ namespace Galvalia.ViewModels
               
                 // Picks the view flagged as default, else the standard one; Lookupviews queries
                 // the database on every read, so each lookup here hits it again.
-                var currentview = Lookupviews.Where(x=>x.isdefault == true).FirstOrDefault();
+                var currentview = Lookupviews?.Where(x=>x.isdefault == true).FirstOrDefault();
                 if (currentview != null)
                     Myviewid = currentview.masterviewid;
                 else
                 {
-                    var standardview = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    var standardview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (standardview != null)
                     {
                         Myviewid = standardview.masterviewid;
@@ -157,8 +157,7 @@ namespace Galvalia.ViewModels
                 try
                 {
                     // Reloads the saved views for this screen each time the property is read; on
-                    // failure it returns null, which makes the Where in the constructor throw into
-                    // its catch.
+                    // failure it returns null, which leaves the constructor's Myviewid at 0.
                     _view = mydbinit.GetListMasterview("stocktaillecouleurView", mycontext);
                     return _view;
                 }
