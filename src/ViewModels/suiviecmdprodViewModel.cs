@@ -89,14 +89,14 @@ namespace Galvalia.ViewModels
                 Valider();
                 // A layout flagged as default wins; otherwise the first standard layout is used.
                 // If neither exists Myviewid stays 0.
-                var masterview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+                var masterview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
                 if (masterview != null)
                 {
                     Myviewid = masterview.masterviewid;
                 }
                 else
                 {
-                    masterview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                    masterview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                     if (masterview != null)
                     {
                         Myviewid = masterview.masterviewid;
