@@ -36,14 +36,14 @@ namespace Galvalia.ViewModels
             Showfiltre = false;
             // A view flagged isdefault is preferred. Otherwise the first standard view is used. If
             // neither exists, Myviewid stays 0.
-            var px = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var px = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (px != null)
             {
                 Myviewid = px.masterviewid;
             }
             else
             {
-                var pxt = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var pxt = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (pxt != null)
                 {
                     Myviewid = pxt.masterviewid;
