@@ -49,14 +49,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // A view marked as the default wins over the standard one. If neither exists, Myviewid
             // stays 0.
-            var pview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var pview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (pview != null)
             {
                 Myviewid = pview.masterviewid;
             }
             else
             {
-                var pview1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var pview1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (pview1 != null)
                 {
                     Myviewid = pview1.masterviewid;
@@ -345,8 +345,8 @@ namespace Galvalia.ViewModels
                 catch (Exception)
                 {
                 }
-                // A null return is reached only when a lookup throws; callers such as the
-                // constructor's Where would then throw.
+                // A null return is reached only when a lookup throws; a null list leaves the
+                // constructor's Myviewid at 0.
                 return null;
 
             }
