@@ -169,14 +169,14 @@ public class vendeurlistViewModel : CollectionViewModel<employee, int, Idepartme
         FilterExpression = m => m.isvendeur == true;
         // The layout marked isdefault wins. If none exists, the first standard layout is used. If
         // neither exists, Myviewid stays 0.
-        var dm = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+        var dm = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
         if (dm != null)
         {
             Myviewid = dm.masterviewid;
         }
         else
         {
-            var dq = Lookupviews.Where(x => x.standard).FirstOrDefault();
+            var dq = Lookupviews?.Where(x => x.standard).FirstOrDefault();
             if (dq != null)
             {
                 Myviewid = dq.masterviewid;
