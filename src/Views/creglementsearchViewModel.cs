@@ -84,11 +84,11 @@ namespace Galvalia.Views
                 Myagenceid = agenceid;
                 // A view flagged default wins; otherwise the first standard view is used; if
                 // neither exists Myviewid stays 0.
-                var items = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                var items = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                 if (items != null) Myviewid = items.masterviewid;
                 else
                 {
-                    var Itemsview = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    var Itemsview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (Itemsview != null)
                     {
                         Myviewid = Itemsview.masterviewid;
