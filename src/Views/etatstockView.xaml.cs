@@ -58,14 +58,14 @@ namespace Galvalia.Views
                 this.DataContext = this;
                 // A view flagged isdefault is used first, then one flagged standard. If neither
                 // exists, Myviewid stays 0.
-                var getdefault = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+                var getdefault = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
                 if (getdefault != null)
                 {
                     Myviewid = getdefault.masterviewid;
                 }
                 else
                 {
-                    var getstandart = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                    var getstandart = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                     if (getstandart != null)
                     {
                         Myviewid = getstandart.masterviewid;
