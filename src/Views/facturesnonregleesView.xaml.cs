@@ -73,7 +73,7 @@ namespace Galvalia.Views
                     // Lookupviews queries the database on every read, so these two lookups each
                     // run a fresh query. The user's default view wins; the standard view is the
                     // fallback, and Myviewid stays 0 when neither exists.
-                    Model.masterview masterview1 = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                    Model.masterview masterview1 = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
 
                     if (masterview1 != null)
                     {
@@ -81,7 +81,7 @@ namespace Galvalia.Views
                     }
                     else
                     {
-                        Model.masterview masterview = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                        Model.masterview masterview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                         if (masterview != null)
                         {
                             Myviewid = masterview.masterviewid;
