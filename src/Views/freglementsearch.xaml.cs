@@ -55,16 +55,16 @@ namespace Galvalia.Views
                 Ispointage = ispointage;
                 Myagenceid = agenceid;
                 // The default view wins; a standard view is the fallback. If neither exists,
-                // Myviewid stays 0. Lookupviews returns null on a failed read, which throws here
-                // and is swallowed by the outer catch, so the first load is skipped too.
-                var masterviewfirst = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                // Myviewid stays 0. Lookupviews returns null on a failed read, which also leaves
+                // Myviewid at 0.
+                var masterviewfirst = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                 if (masterviewfirst != null)
                 {
                     Myviewid = masterviewfirst.masterviewid;
                 }
                 else
                 {
-                    var masterviewfirsts = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    var masterviewfirsts = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (masterviewfirsts != null)
                     {
                         Myviewid = masterviewfirsts.masterviewid;
