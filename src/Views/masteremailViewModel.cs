@@ -67,14 +67,14 @@ namespace Galvalia.Views
                 RaisePropertyChanged("Classename");
                 // The default view wins; the standard view is only a fallback when none is marked
                 // default.
-                var viewrow = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+                var viewrow = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
                 if (viewrow != null)
                 {
                     Myviewid = viewrow.masterviewid;
                 }
                 else
                 {
-                    var viewrow1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                    var viewrow1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                     if (viewrow1 != null)
                     {
                         Myviewid = viewrow1.masterviewid;
