@@ -142,14 +142,14 @@ namespace Galvalia.Views
                 RaisePropertyChanged("Classename");
                 // A view flagged isdefault wins. Otherwise the first standard view is used, and if
                 // neither exists Myviewid stays 0.
-                var myview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+                var myview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
                 if (myview != null)
                 {
                     Myviewid = myview.masterviewid;
                 }
                 else
                 {
-                    var myview2 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                    var myview2 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                     if (myview2 != null)
                     {
                         Myviewid = myview2.masterviewid;
