@@ -177,14 +177,14 @@ namespace Galvalia.Views
                 // The default view is preferred; otherwise the first standard view is used. If
                 // neither exists Myviewid stays 0 and Affectcolumns finds no view, leaving the
                 // grid without generated columns.
-                var item = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+                var item = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
                 if (item != null)
                 {
                     Myviewid = item.masterviewid;
                 }
                 else
                 {
-                    var item1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                    var item1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                     if (item1 != null)
                     {
                         Myviewid = item1.masterviewid;
