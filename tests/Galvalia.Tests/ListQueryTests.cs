@@ -1,5 +1,6 @@
 using Galvalia;
 using Galvalia.Model;
+using Galvalia.ViewModels;
 using Xunit;
 using static Galvalia.Tests.Session;
 
@@ -89,4 +90,37 @@ public class ListQueryTests
         var intervention = new[] { new detintervention { produit = p, datesaisie = D(2025, 3, 2) } }.AsQueryable();
         Assert.Equal(D(2025, 3, 2), detintervention.GetInfo(intervention).Single().datesaisie);
     }
+
+    /// <summary>
+    /// A delivery note's editor lists its lines through Detailvente.GetInfocbl / GetInfocblt
+    /// (cblViewModel, cbltViewModel). A line of quantity zero (a text-only or cancelled line) gets
+    /// no unit margin instead of stopping the whole list; the other lines keep theirs.
+    /// </summary>
+    [Fact]
+    public void DeliveryNoteLines_ALineOfQuantityZeroDoesNotStopTheList()
+    {
+        var cbl = new[]
+        {
+            new detcblview { id = 1, qte = 4, totalhtnet = 120, totalttcnet = 120, htachat = 20, ttcachat = 20 },
+            new detcblview { id = 2, qte = 0, description = "texte" },
+        }.AsQueryable();
+        var cblt = new[]
+        {
+            new detcbltview { id = 1, qte = 4, totalhtnet = 120, totalttcnet = 120, htachat = 20, ttcachat = 20 },
+            new detcbltview { id = 2, qte = 0, description = "texte" },
+        }.AsQueryable();
+
+        foreach (var rows in new[] { Lines("GetInfocbl", cbl), Lines("GetInfocblt", cblt) })
+        {
+            Assert.Equal((10m, 50m), (Value(rows[0], "margeuht"), Value(rows[0], "pmargeht")));
+            Assert.Equal((0m, 0m), (Value(rows[1], "margeuht"), Value(rows[1], "pmargeht")));
+        }
+    }
+
+    // Detailvente derives from the DevExpress.Mvvm stand-in, which this project does not reference,
+    // so its static queries are called and its rows read by name.
+    static List<object> Lines(string query, object lines) => ((IEnumerable<object>)typeof(detcblview).Assembly
+        .GetType("Galvalia.ViewModels.Detailvente").GetMethod(query).Invoke(null, new[] { lines, 0 })).ToList();
+
+    static decimal Value(object row, string name) => (decimal)row.GetType().GetProperty(name).GetValue(row);
 }
