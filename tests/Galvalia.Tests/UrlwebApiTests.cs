@@ -124,6 +124,24 @@ public class UrlwebApiTests : WebServiceTest
     }
 
     /// <summary>
+    /// The service answers with an error status (here 404, on an address under which it serves
+    /// nothing): the caller gets the status in ErrorMessage, as the class contract says, not an
+    /// empty model that looks like a call that returned nothing.
+    /// </summary>
+    [Fact]
+    public async Task AnErrorStatusComesBackInErrorMessage()
+    {
+        if (app == null) return;
+        mydbinit.UrlwebApi = app.Urls.First() + "/absent";
+
+        var stock = await new ProduitService().Getetatdestock(new filterproduit());
+        var mvts = await new ProduitService().Getmvtsproduits(new filterproduit());
+
+        Assert.Equal((false, "404 Not Found"), (stock.IsSuccess, stock.ErrorMessage));
+        Assert.Equal((false, "404 Not Found"), (mvts.IsSuccess, mvts.ErrorMessage));
+    }
+
+    /// <summary>
     /// Règlements (creglementCollectionViewModel, with UrlwebApi set): the lookups and the payments of a
     /// customer (group Client), each with the number of the document it pays; a status set and a
     /// deletion through the service reach the database.
