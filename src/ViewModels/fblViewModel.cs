@@ -978,7 +978,7 @@ namespace Galvalia.ViewModels {
                     vv.totalttc = vv.prixttc;
                     vv.totalttcnet = (decimal)(myproduit.ht_achat * (decimal)(1 - myproduit.remise_achat / 100) * (decimal)(1 + (myproduit.dcachat + myproduit.fodecachat) / 100) * (decimal)(1 + myproduit.tvaachat / 100));
                     vv.qtestock = getstockbyid(myproduit.produitid);
-                    vv.prixttcnet = vv.prixttcnet;
+                    vv.prixttcnet = vv.totalttcnet;
                     // Products sold in packs open the quantity/discount editor so the user can
                     // enter the count.
                     if (myproduit.qtecolisage > 0)
