@@ -1007,7 +1007,7 @@ namespace Galvalia.ViewModels
                         vv.totalhtnet = vv.totalht * (1 - pro.remise_achat / 100);
                         vv.totalttc = vv.prixttc;
                         vv.totalttcnet = pro.ht_achat * (1 - pro.remise_achat / 100) * (1 + (pro.dcachat + pro.fodecachat) / 100) * (1 + (pro.tvaachat / 100));
-                        vv.prixttcnet = vv.prixttcnet;
+                        vv.prixttcnet = vv.totalttcnet;
                         vv.qtestock = getstockbyid(pro.produitid);
 
                     }
