@@ -1469,7 +1469,7 @@ namespace Galvalia.ViewModels
                     vv.totalttc = vv.prixttc;
                     vv.totalttcnet = ddj.ht_achat * (1 - (ddj.remise_achat / 100)) * (1 + (ddj.dcachat + ddj.fodecachat) / 100) * (1 + (ddj.tvaachat / 100));
                     vv.qtestock = getstockbyid(ddj.produitid);
-                    vv.prixttcnet = vv.prixttcnet;
+                    vv.prixttcnet = vv.totalttcnet;
 
                 }
                 else
