@@ -1403,9 +1403,7 @@ namespace Galvalia.ViewModels
                         vv.totalhtnet = (vv.totalht) * (1 - (myprod.remise_achat / 100));
                         vv.totalttc = vv.prixttc;
                         vv.totalttcnet = (myprod.ht_achat * (1 - (myprod.remise_achat / 100)) * (1 + ((myprod.dcachat + myprod.fodecachat) / 100)) * (1 + (myprod.tvaachat / 100)));
-                        // prixttcnet is assigned from itself, so it keeps whatever the row already
-                        // held.
-                        vv.prixttcnet = vv.prixttcnet;
+                        vv.prixttcnet = vv.totalttcnet;
                         vv.qtestock = getstockbyid(myprod.produitid);
                     }
 
