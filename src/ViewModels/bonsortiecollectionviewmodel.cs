@@ -361,8 +361,10 @@ namespace Galvalia.ViewModels
                         ctx.bonsorties.Remove(projectionEntity);
                         ctx.SaveChanges();
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        DXMessageBox.Show(e.Message);
+                        return;
                     }
                 }
                 OnEntityDeleted(projectionEntity.bonsortieid, projectionEntity);
