@@ -339,9 +339,9 @@ namespace Galvalia.ViewModels
                  // After any save, the form returns to new-entry mode.
                  Newcategory3(null);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
         }
