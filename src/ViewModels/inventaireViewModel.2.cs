@@ -268,14 +268,12 @@ namespace Galvalia.ViewModels
         {
             try
             {
+                ((DispatcherTimer)sender).Stop(); // Forget the event for now
                 if (ActionToExecuteWhenUiLoaded != null)
                 {
                     // Run the current action on another Thread.
                     await Task.Run(ActionToExecuteWhenUiLoaded);
                 }
-                // The timer is stopped only after the action finishes, and also when the action is
-                // null.
-                dispatchTimer.Stop(); // Forget the event for now
             }
             catch (Exception ex)
             {
