@@ -145,8 +145,8 @@ namespace Galvalia.ViewModels
                     LaunchThisWhenUiLoaded(() =>
                     {
                        
-                        // Refresh skips reloading the view list while refrechcolumns is false, so
-                        // this call makes no changes.
+                        // refrechcolumns is false during the refresh so that the Myviewid setter
+                        // sends no "Myviewrefrech" message.
                         refrechcolumns = false;
                         Refresh();
                         refrechcolumns = true;
@@ -175,7 +175,6 @@ namespace Galvalia.ViewModels
             {
 
                
-                if (refrechcolumns)
                 {
 
                     // The selected view id is kept and set again after the view list is reloaded,
