@@ -345,8 +345,8 @@ namespace Galvalia.ViewModels
                 }
 
                 // The delete runs on a fresh, short-lived context rather than the view model's own
-                // context. Any exception from Remove or SaveChanges is swallowed, so the grid is
-                // still told about the delete and reloaded even when nothing was removed.
+                // context. Any exception from Remove or SaveChanges is shown and stops before the
+                // grid is told about the delete and reloaded.
                 using (Model.departmentContext mycontext = new Model.departmentContext())
                 {
                     try
@@ -356,7 +356,8 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception ux)
                     {
-                        
+                        DXMessageBox.Show(ux.Message);
+                        return;
                     }
                 }
                 // The parent list is notified before the reload so that open views react to the
