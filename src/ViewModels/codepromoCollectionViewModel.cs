@@ -357,7 +357,7 @@ namespace Galvalia.ViewModels
                     return;
 
                 // The row is removed through a new context instead of the view model's unit of
-                // work. A failure while saving is swallowed here.
+                // work. A failure while saving is shown and stops the delete here.
                 using (departmentContext context = new departmentContext())
                 {
                     try
@@ -366,13 +366,15 @@ namespace Galvalia.ViewModels
 
                         context.SaveChanges();
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        DXMessageBox.Show(ex.Message);
+                        return;
                     }
                 }
 
-                // Other views are notified and the list is reloaded from the database after the
-                // delete attempt.
+                // Other views are notified and the list is reloaded from the database after a
+                // successful delete.
                 OnEntityDeleted(projectionEntity.codepromoid, projectionEntity);
                 LoadEntities(true);
 
