@@ -315,6 +315,11 @@ public partial class caisseViewModel : ViewModelBase
                 if (Myresult == Galvalia.Views.Caisse.MypopupRetourResult.avoir)
                 {
                     Genereravoire();
+                    if (!mycontext.cavoirs.AsNoTracking().Any(x => x.cticketid == CurrentCtickt.cticketid))
+                    {
+                        isouvrircaisse = false;
+                        return;
+                    }
                     ispaspanierposterretour = true;
 
                 }
@@ -544,7 +549,8 @@ public partial class caisseViewModel : ViewModelBase
             try
             {
                 // The cash drawer opens after every attempt of a user allowed to take payments, even
-                // when an error occurred. A failure to open it is ignored so it cannot hide the original error.
+                // when an error occurred, except when a return's credit note failed to be created. A
+                // failure to open it is ignored so it cannot hide the original error.
                 if (isouvrircaisse)
                 {
                     mydbinit.open_cash();
@@ -672,6 +678,10 @@ public partial class caisseViewModel : ViewModelBase
                     if (Myresult == Galvalia.Views.Caisse.MypopupRetourResult.avoir)
                     {
                         Genereravoire();
+                        if (!mycontext.cavoirs.AsNoTracking().Any(x => x.cticketid == CurrentCtickt.cticketid))
+                        {
+                            return;
+                        }
                         ispaspanierposter = true;
 
                     }
