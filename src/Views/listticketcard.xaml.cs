@@ -461,6 +461,10 @@ namespace Galvalia.Views
                     if (rrss == MypopupRetourResult.avoir && succes==false)
                     {
                         Genereravoire(MycurrentTicket);
+                        if (!mycontext.cavoirs.AsNoTracking().Any(x => x.cticketid == MycurrentTicket.cticketid))
+                        {
+                            return;
+                        }
                         succes = true;
 
                     }
