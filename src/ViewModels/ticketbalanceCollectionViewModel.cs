@@ -848,11 +848,12 @@ namespace Galvalia.ViewModels
                                 // Removes the last four characters of the file name, which is the
                                 // ".txt" extension the folder scan matches on.
                                 string balanceticketname = fileInfo.Name.Substring(0, fileInfo.Name.Length - 4);
+                                if (balanceticketname.Trim().Length < 8) continue;
 
                                 // The first two characters of the name are the scale code and the
                                 // next six are the ticket number. For a file named "XY000123.txt"
                                 // this gives codebalance "XY" and number "000123". A name shorter
-                                // than eight characters before the extension throws here.
+                                // than eight characters before the extension is skipped above.
                                 string codebalance = balanceticketname.Trim().Substring(0, 2);
                                 string mynumero = balanceticketname.Trim().Substring(2, 6);
                                 // Skips a file already imported under the same name, number and
@@ -1080,6 +1081,7 @@ namespace Galvalia.ViewModels
                         {
                             string[] lines = System.IO.File.ReadAllLines(filepath);
                             string balanceticketname = fileInfo.Name.Substring(0, fileInfo.Name.Length - 4);
+                            if (balanceticketname.Trim().Length < 8) continue;
 
                             string codebalance = balanceticketname.Trim().Substring(0, 2);
                             string mynumero = balanceticketname.Trim().Substring(2, 6);
