@@ -804,9 +804,8 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
                                 tfoodechtnet = tfoodechtnet * (1 + (mytva / 100));
                             
                             myttc = (dd.totalht + vdc + vfodec + vtva);
-                            // ttcnet is computed from the line's stored ht, which still holds the
-                            // old unit price, and not from the new pvht.
-                            ttcnet = dd.ht * (1 + (mydc / 100) + (myfodec / 100)) * (1 + (mytva / 100));
+                            // ttcnet is computed from the new unit price pvht.
+                            ttcnet = pvht * (1 + (mydc / 100) + (myfodec / 100)) * (1 + (mytva / 100));
                             
                             ctxe.Database.ExecuteSqlRaw("update detcavoirs set ht={0},totalht={1},totalhtnet={2}, taxe1={3},taxe2={4},tva={5},vtaxe1={6},vtaxe2={7},vtva={8},ttc={9},totalttc={10},totalttcnet={11} where detcavoirid={12}", pvht, dd.totalht, dd.totalhtnet, mydc, myfodec, mytva, vdc, vfodec, vtva, ttcnet, myttc, tfoodechtnet, dd.detcavoirid);
                         }
