@@ -994,7 +994,7 @@ namespace Galvalia.ViewModels {
                             v = vt * tva / 100;
                             vt = (vt) * (1 + tva / 100);
                             ttc = dd.totalht + vt1 + vt2 + v;
-                            pttc = dd.ht * (1 + t1 / 100 + t2 / 100) * (1 + tva / 100);
+                            pttc = wht * (1 + t1 / 100 + t2 / 100) * (1 + tva / 100);
                             db.Database.ExecuteSqlRaw("update detccs set ht={0},totalht={1},totalhtnet={2}, taxe1={3},taxe2={4},tva={5},vtaxe1={6},vtaxe2={7},vtva={8},ttc={9},totalttc={10},totalttcnet={11} where detccid={12}",
                                 wht, dd.totalht, dd.totalhtnet, wt1, wt2, wptva, vt1, vt2, v, pttc, ttc, vt, dd.detccid);
                             
