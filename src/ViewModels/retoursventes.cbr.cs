@@ -815,7 +815,7 @@ namespace Galvalia.ViewModels
                             _vtva = (_totalht) * (_vat / 100);
                             _totalht = _totalht * (1 + (_vat / 100));
                             _totalttc = dd.totalht + _vdc + _vfodec + _vtva;
-                            _ttc = dd.ht * (1 + ((_dc / 100) + (_fodec / 100))) * (1 + (_vat / 100));
+                            _ttc = _ht * (1 + ((_dc / 100) + (_fodec / 100))) * (1 + (_vat / 100));
                             ctx.Database.ExecuteSqlRaw(@"update detcbrs set ht={0},totalht={1},totalhtnet={2}, taxe1={3},taxe2={4},tva={5},vtaxe1={6},vtaxe2={7},vtva={8},ttc={9},totalttc={10},totalttcnet={11} where detcbrid={12}", _ht, dd.totalht, dd.totalhtnet, _dc, _fodec, _vat, _vdc, _vfodec, _vtva, _ttc, _totalttc, _totalht, dd.detcbrid);
                         }
                     }
