@@ -2214,7 +2214,7 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
                 // Cost price: type 3 products use cout_revient. Others use the last purchase price
                 // when it is positive, or else the purchase HT less its purchase discount. dc and
                 // fodec are then added to the HT cost, and VAT as well to the TTC cost.
-                vv.htachat = pr.typeproduitid == 3 ? pr.cout_revient : (pr.dernachat > 0 ? pr.dernachat : (pr.ht_achat * (1 - (pr.remise_achat / 100)))) * (1 + ((vv.dc + vv.fodec) / 100m));
+                vv.htachat = (pr.typeproduitid == 3 ? pr.cout_revient : (pr.dernachat > 0 ? pr.dernachat : (pr.ht_achat * (1 - (pr.remise_achat / 100))))) * (1 + ((vv.dc + vv.fodec) / 100m));
                 vv.ttcachat = pr.typeproduitid == 3 ? pr.cout_revient * (1 + ((vv.dc + vv.fodec) / 100m)) * (1 + ((vv.tva / 100m)))
                     : (pr.dernachat > 0 ? pr.dernachat : (pr.ht_achat * (1 - (pr.remise_achat / 100)))) * (1 + ((vv.dc + vv.fodec) / 100m)) * (1 + ((vv.tva / 100m)));
                 // This overwrites the site stock read above with the sum from getstockbyid.
