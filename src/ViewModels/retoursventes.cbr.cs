@@ -512,7 +512,7 @@ namespace Galvalia.ViewModels
                     // purchase price when positive, else the purchase HT less the purchase
                     // discount, plus dc and fodec. TTC also adds VAT. Example: 50 less 10% is 45,
                     // times 1.02 is 45.9, times 1.19 is 54.621.
-                    var htach = prr.typeproduitid == 3 ? prr.cout_revient : ((prr.dernachat > 0 ? prr.dernachat : prr.ht_achat * (1 - (prr.remise_achat / 100))) * (1 + ((vv.dc + vv.fodec) / 100)));
+                    var htach = (prr.typeproduitid == 3 ? prr.cout_revient : (prr.dernachat > 0 ? prr.dernachat : prr.ht_achat * (1 - (prr.remise_achat / 100)))) * (1 + ((vv.dc + vv.fodec) / 100));
                     var ttcach =
                         prr.typeproduitid == 3 ? prr.cout_revient * (1 + ((vv.dc + vv.fodec) / 100))*
                         (1 + ((vv.tva) / 100)) : ((prr.dernachat > 0 ? prr.dernachat : prr.ht_achat * (1 - (prr.remise_achat / 100))) * (1 + ((vv.dc + vv.fodec) / 100))*
