@@ -649,9 +649,10 @@ namespace Galvalia.ViewModels {
             }
         }
         void filtercbr() {
-            // While grouping is on but nothing is selected, the method returns early. The previous
-            // FilterExpression and titles stay as they are.
+            // While grouping is on but nothing is selected, the method returns early and the
+            // list is emptied, since no group of the period is chosen.
             if (IsGroup && Selectedclient == null) {
+                TileClient = ""; RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false;
                 return;
             }
             Expression<Func<cbr, bool>> filter = null;
