@@ -702,10 +702,9 @@ namespace Galvalia.ViewModels {
         {
             try
             {
-                // In group mode nothing is filtered until a group entry is selected, so the
-                // previous FilterExpression stays in place.
+                // In group mode with no group entry selected, the list is emptied instead.
                 if (IsGroup && Selectedclient == null)
-                    return;
+                { TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false; return; }
 
                 Expression<Func<ccommande, Boolean>> dateFilter = null;
                 Expression<Func<ccommande, Boolean>> clientFilter = null;
