@@ -755,10 +755,11 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                // With grouping on but nothing selected, the previous FilterExpression is left as
-                // is rather than being widened to all quotes.
+                // With grouping on but nothing selected, the list is emptied rather than being
+                // widened to all quotes.
                 if (IsGroup && Selectedclient == null)
                 {
+                    TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false;
                     return;
 
                 }
