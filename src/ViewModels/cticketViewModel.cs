@@ -2088,14 +2088,14 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
                 decimal ttc = pr.ttc_vente;
                 decimal remiseproduit = 0;
                 // The starting discount is the client discount plus the product sale discount.
-                // With promotions on, VerifPromo's result replaces this sum, even when that result
-                // is 0.
+                // With promotions on and one matching, VerifPromo's result replaces this sum.
                 remiseproduit = Selectedclient.remise + pr.remise_vente;
                 if (mydbinit.ispromotion )
                 {
-                    remiseproduit = VerifPromo(pr);
-                    if (remiseproduit > 0)
+                    var promoremise = VerifPromo(pr);
+                    if (promoremise > 0)
                     {
+                        remiseproduit = promoremise;
                         vv.ispromo = true;
                     }
                 }
