@@ -1073,6 +1073,8 @@ namespace Galvalia.ViewModels
                         }
                         dd.totalht = (new_ht) * dd.qte;
                         dd.totalhtnet = (new_ht) * dd.qte * (1 - dd.remise / 100);
+                        _dc = dd.taxe1;
+                        _fodec = dd.taxe2;
                         _vdc = dd.totalhtnet * dd.taxe1 / 100;
                         _totalht = dd.totalhtnet;
 
