@@ -572,22 +572,22 @@ namespace Galvalia.Views
                             // Net HT applies the line discount as a percentage. Example: prix 10,
                             // qte 3 and remise 5 give totalht 30 and totalhtnet 28.5.
                             dd.totalhtnet = prix * dd.qte  * (1 - (dd.remise / 100));
+                            R = dd.taxe1;
+                            Tc = dd.taxe2;
                             // vt is the taxe1 amount on the discounted HT; taxe1 keeps whatever
                             // value the line already held.
                             vt = dd.totalhtnet * (dd.taxe1 / 100);
                             decimal bttc = dd.totalhtnet;
                             var gg = bttc * (Tc / 100);
-                            // The markup factor 1 + Tc/100 + R/100 is applied twice here, but Tc
-                            // and R are always 0 in this method, so the factor is 1 and mfodec2
-                            // equals bttc. Example: bttc = 100 and tva = 19 give mfodec2 = 100 and
-                            // mfodec3 = 19.
-                            var mfodec2 = bttc * (1 + (Tc / 100) + (R / 100)) * (1 + (Tc / 100) + (R / 100));
+                            // Tc and R are the line's fodec and dc rates; the TVA base is the net HT
+                            // raised by both. Example: bttc = 100, Tc = 1, R = 1 and tva = 19 give
+                            // mfodec2 = 102 and mfodec3 = 19.38.
+                            var mfodec2 = bttc * (1 + (Tc / 100) + (R / 100));
                             var mfodec3 = mfodec2 * (dd.tva / 100);
                             var totalttc = dd.totalht + vt + gg + mfodec3;
                             dd.totalttcnet = dd.totalhtnet + vt + gg + mfodec3;
                             dd.ht = prix;
-                            // Because Tc and R are 0, the unit TTC reduces to ht * (1 + tva/100).
-                            // Example: ht = 10 and tva = 19 give ttc = 11.9.
+                            // Example: ht = 10, Tc = 0, R = 0 and tva = 19 give ttc = 11.9.
                             ttcnet = dd.ht * (1 + (Tc / 100) + (R / 100)) * (1 + (dd.tva / 100));
                             dd.ttc = ttcnet;
                             // Raw SQL writes the recomputed values straight to the row; the
