@@ -816,9 +816,8 @@ namespace Galvalia.ViewModels
 
 			try
 			{
-				// In grouped mode there is nothing to filter until an entry is selected; the
-				// previous filter expression then stays in effect.
-				if (IsGroup && Selectedclient == null) return;
+				// In grouped mode with no entry selected, the list is emptied instead.
+				if (IsGroup && Selectedclient == null) { TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false; return; }
 				System.Linq.Expressions.Expression<Func<cfacture, bool>> filterdate = null;
 				System.Linq.Expressions.Expression<Func<cfacture, bool>> filterstate = null;
 
