@@ -663,9 +663,9 @@ namespace Galvalia.ViewModels {
 
         void filtercavoir() {
             try {
-                // While grouped with nothing selected, the previous FilterExpression stays in
-                // force.
+                // While grouped with nothing selected, the list is emptied.
                 if (IsGroup && Selectedclient == null) {
+                    TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false;
                     return;
                 }
 
