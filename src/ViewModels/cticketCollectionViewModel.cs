@@ -685,10 +685,10 @@ namespace Galvalia.ViewModels {
         void filtercticket() {
 
             try {
-                if (IsGroup == true && Selectedclient == null) return;
+                if (IsGroup == true && Selectedclient == null) { TileClient = ""; RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false; return; }
                 Expression<Func<cticket, bool>> myfiltertype = null;
-                // Grouping is on but nothing is selected in the group list, so the filter is left
-                // unchanged rather than widened to all tickets.
+                // Grouping is on but nothing is selected in the group list, so the list is
+                // emptied rather than widened to all tickets.
                 Expression<Func<cticket, bool>> myfiltersatus = null;
                
                 MycurrentFilterDate = "";
