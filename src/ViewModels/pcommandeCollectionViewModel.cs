@@ -725,8 +725,8 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                // With grouping on and nothing selected, FilterExpression is left unchanged.
-                if (IsGroup && Selectedclient == null) return;
+                // With grouping on and nothing selected, the list is emptied.
+                if (IsGroup && Selectedclient == null) { TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false; return; }
                 System.Linq.Expressions.Expression<Func<pcommande, bool>> _datefilter = null;
                 System.Linq.Expressions.Expression<Func<pcommande, bool>> _isoldfilter = null;
 
