@@ -642,10 +642,11 @@ namespace Galvalia.ViewModels {
         {
             try
             {
-                // In a grouped mode with nothing selected, the filter is left as it was.
+                // In a grouped mode with nothing selected, the list is emptied.
                 if (IsGroup)
                     if (Selectedclient == null)
                     {
+                        TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false;
                         return;
                     }
                 Expression<Func<chiffrage, bool>> filteryear = i => i.versionnumero == 0;
