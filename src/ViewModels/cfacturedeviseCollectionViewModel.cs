@@ -819,13 +819,12 @@ private int _Myviewid;
     {
         try
         {
-            // While grouping is on and nothing is selected, the method returns before
-            // FilterExpression is assigned. The grid therefore keeps whatever filter it already
-            // had.
+            // While grouping is on and nothing is selected, the method empties the list and
+            // returns.
             if (IsGroup)
             {
                 if (Selectedclient == null)
-                    return;
+                { TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false; return; }
             }
             Expression<Func<cfacture, bool>> expression1 = null;
             Expression<Func<cfacture, bool>> expression4 = null;
