@@ -408,7 +408,7 @@ namespace Galvalia.Views
 
                                 conmat.Open();
                                 var xx = conmat.CreateCommand();
-                                xx.CommandText = "SELECT * FROM pg_stat_activity WHERE state = 'active' ";
+                                xx.CommandText = "SELECT * FROM pg_stat_activity WHERE state = 'active' AND pid = pg_backend_pid() ";
                                 xx.ExecuteNonQuery();
                                 var reader = xx.ExecuteReader();
                                 var mylogex = new loggedaction();
