@@ -110,7 +110,8 @@ public class DocumentNumberingTests
         Assert.Equal(7240003, ccommande.Getnumber(q, 2024, prefixed)); // continues its own type
         Assert.Equal(9240001, ccommande.Getnumber(q, 2024, other));    // prefix + year + 0001
         Assert.Equal(240001, ccommande.Getnumber(q, 2024, noPrefix));  // "0" means no prefix
-        Assert.Equal(7240003, ccommande.Getnumber(q, 2024));           // no type: every order of the year counts
+        q.Last().typecommande = prefixed;
+        Assert.Equal(240021, ccommande.Getnumber(q, 2024));            // no type: a prefixed type's orders don't count
         mydbinit.ismultisite = true;
         Assert.Equal(92410001, ccommande.Getnumber(q, 2024, other));   // prefix + year + site + 0001
     }
@@ -123,8 +124,7 @@ public class DocumentNumberingTests
         var q = new[] { Order(240020, 2024, null), Order(240025, 2024, 3), Order(7240002, 2024, 2) }.AsQueryable();
         foreach (var o in q) o.typecommande = o.typecommandeid == 2 ? prefixed : o.typecommandeid == 3 ? noPrefix : null;
 
-        Assert.Equal(7240003, ccommande.Getnumber(q, 2024, prefixed));
-        Assert.Equal(240026, ccommande.Getnumber(q, 2024)); // not 7240003, the prefixed type's next number
+        Assert.Equal(240026, ccommande.Getnumber(q, 2024)); // a type without prefix counts; not 7240003, the prefixed type's next number
         mydbinit.ismultisite = true;
         Assert.Equal(240026, ccommande.Getnumber(q, 2024));
     }
