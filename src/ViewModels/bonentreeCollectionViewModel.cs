@@ -42,14 +42,14 @@ namespace Galvalia.ViewModels
             
             // A layout flagged isdefault wins over one flagged standard. If neither exists,
             // Myviewid stays 0.
-            var _currentstandard = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var _currentstandard = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (_currentstandard != null)
             {
                 Myviewid = _currentstandard.masterviewid;
             }
             else
             {
-                var _currentview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var _currentview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (_currentview != null)
                 {
                     Myviewid = _currentview.masterviewid;
