@@ -61,7 +61,7 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // Layout pick order: the user's default view first, then the standard view; if neither
             // exists, Myviewid stays 0.
-            var PreView = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var PreView = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (PreView != null)
             {
 
@@ -73,7 +73,7 @@ namespace Galvalia.ViewModels {
             }
             else
             {
-                var Preview2 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var Preview2 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (Preview2 != null)
                 {
                     Myviewid = Preview2.masterviewid;
