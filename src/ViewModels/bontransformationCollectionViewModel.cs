@@ -52,14 +52,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // The view flagged isdefault wins. Otherwise the "Standard" view is used. If neither
             // exists, Myviewid stays 0.
-            var view = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var view = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (view != null)
             {
                 Myviewid = view.masterviewid;
             }
             else
             {
-                var view1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var view1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (view1 != null)
                 {
                     Myviewid = view1.masterviewid;
