@@ -187,12 +187,12 @@ namespace Galvalia.ViewModels
             _MydetbordereauLivraison.CollectionChanged += _MydetbordereauLivraison_CollectionChanged;
             // The default view is chosen first; when none is marked default, the first standard
             // view is used instead.
-            var isdefault = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var isdefault = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (isdefault != null)
                 this.Myviewid = isdefault.masterviewid;
             else
             {
-                var isstandard = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var isstandard = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (isstandard != null)
                 {
                     this.Myviewid = isstandard.masterviewid;
