@@ -152,14 +152,14 @@ namespace Galvalia.ViewModels
         {
             Classename = "cblCollectionView";
             RaisePropertyChanged(x => x.Classename);
-            var ccview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var ccview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (ccview!=null)
             {
                 this.Myviewid =ccview.masterviewid;
             }
             else
             {
-                var ccview1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var ccview1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if(ccview1!=null)
                 {
                     Myviewid=ccview1.masterviewid;
