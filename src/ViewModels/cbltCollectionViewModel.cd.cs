@@ -58,14 +58,14 @@ namespace Galvalia.ViewModels
             #region mesfiltres
             // The default view wins. The standard view is used only when no view is flagged as
             // default. If neither exists, Myviewid stays 0.
-            masterview _sel = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            masterview _sel = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (_sel != null)
             {
                 Myviewid = _sel.masterviewid;
             }
             else
             {
-                _sel = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                _sel = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (_sel != null)
                 {
                     Myviewid = _sel.masterviewid;
