@@ -58,7 +58,7 @@ namespace Galvalia.ViewModels
 
             // A layout flagged isdefault wins; a standard layout is used only when no default
             // exists, and if neither exists Myviewid stays 0.
-            masterview v = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            masterview v = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (v != null)
             {
                 Myviewid = v.masterviewid;
@@ -68,7 +68,7 @@ namespace Galvalia.ViewModels
 
 
 
-                masterview v2 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                masterview v2 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (v2 != null)
                 {
                     Myviewid = v2.masterviewid;
