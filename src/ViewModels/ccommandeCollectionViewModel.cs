@@ -40,12 +40,12 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // A view marked as default wins. Otherwise the first standard view is used, and if
             // there is neither, Myviewid stays 0.
-            var firstview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var firstview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (firstview != null)
                 Myviewid = firstview.masterviewid;
             else
             {
-                var secondview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var secondview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (secondview != null)
                 {
                     Myviewid = secondview.masterviewid;
