@@ -81,14 +81,14 @@ namespace Galvalia.ViewModels
                 this.RaisePropertyChanged(x => x.Classename);
                 // The user's default layout is preferred, then the standard one. If neither
                 // exists, Myviewid stays 0.
-                masterview defaultview = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                masterview defaultview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                 if (defaultview != null)
                 {
                     this.Myviewid = defaultview.masterviewid;
                 }
                 else
                 {
-                    masterview standardview = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    masterview standardview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (standardview != null)
                     {
                         this.Myviewid = standardview.masterviewid;
