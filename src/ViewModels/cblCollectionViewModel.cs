@@ -580,7 +580,7 @@ namespace Galvalia.ViewModels
                 if (IsGroup)
                 {
                     if (Selectedclient == null)
-                        return;
+                    { TileClient = ""; RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false; return; }
                 }
                 Expression<Func<cbl, bool>> filterdate = null;
                 Expression<Func<cbl, bool>> filterstatus = null;
