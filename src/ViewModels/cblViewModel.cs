@@ -2432,6 +2432,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
+                iscurentpromo = false;
                 if (SelectedProduct == null)
                 {
                     return 0;
@@ -2445,8 +2446,8 @@ namespace Galvalia.ViewModels
                     {
                         var r = SelectedProduct.remiseduau;
 
-                        // iscurentpromo is only ever set to true in this code. getproduitbyid
-                        // reads it to skip tariff discounts.
+                        // iscurentpromo is reset on every call. getproduitbyid reads it to skip
+                        // tariff discounts.
                         iscurentpromo = true;
                         return r;
                     }
@@ -2601,14 +2602,16 @@ namespace Galvalia.ViewModels
                     prix = mgv.ht_vente;
                     ttc = mgv.ttc_vente;
                     // The base discount is the client discount plus the product sale discount.
-                    // When promotions are on, the promo result replaces it, even when that result
-                    // is 0.
+                    // When promotions are on and one matches, the promo result replaces it.
                     remise = Selectedclient.remise + mgv.remise_vente;
                     if (mydbinit.ispromotion)
                     {
-                        remise = VerifPromo(mgv);
-                        if (remise > 0)
+                        var promoremise = VerifPromo(mgv);
+                        if (promoremise > 0)
+                        {
+                            remise = promoremise;
                             vv.ispromo = true;
+                        }
                     }
 
                     // Tariff rules run only when no promo is current or the discount is not
