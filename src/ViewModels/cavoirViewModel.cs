@@ -232,6 +232,7 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
     private decimal VerifPromo(produitsview SelectedProduct) {
 
         decimal remisepromo = 0;
+        iscurentpromo = false;
         try {
             if (SelectedProduct == null) {
                 return remisepromo;
@@ -596,18 +597,18 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
                 // The default discount is the client discount plus the product's sale discount;
                 // each step below may replace it.
                 myremise = Selectedclient.remise + pr.remise_vente;
-                // An active promotion replaces the default discount, even with 0, and a positive
-                // promotion marks the line so the discount ceilings do not apply to it.
+                // A matching promotion replaces the default discount and marks the line so the
+                // discount ceilings do not apply to it.
                 if (mydbinit.ispromotion) {
-                    myremise = VerifPromo(pr);
-                    if (myremise > 0) {
+                    var promoremise = VerifPromo(pr);
+                    if (promoremise > 0) {
+                        myremise = promoremise;
                         vv.ispromo = true;
                     }
                 }
 
-                // Tariff rules run only when no promotion applied. iscurentpromo is a field that
-                // is never reset here, so after any earlier promotion a positive discount skips
-                // the tariffs.
+                // Tariff rules run only when no promotion applied. iscurentpromo is reset by
+                // each VerifPromo call.
                 if (!(iscurentpromo && myremise > 0)) {
                     // Multi-tariff mode 2 takes the discount from the client's family grid; mode 1
                     // takes the client's tariff price list, or if the client has none, the
