@@ -125,13 +125,12 @@ namespace Galvalia.ViewModels
                             }
                             else
                             {
-                                // The ternary binds looser than the multiplication, so for
-                                // typeproduitid 3 htachat is cout_revient as is, while the charge
-                                // factor (1 + (dcachat + fodecachat) / 100) applies only to the
-                                // other branch. Example: dernachat 0, ht_achat 100, remise_achat
+                                // For typeproduitid 3 htachat is cout_revient, and the charge
+                                // factor (1 + (dcachat + fodecachat) / 100) applies to both
+                                // branches. Example: dernachat 0, ht_achat 100, remise_achat
                                 // 10, dcachat 1, fodecachat 1 gives 100 * 0.9 * 1.02 = 91.8.
-                                htachat = myprd.typeproduitid == 3 ? myprd.cout_revient : (myprd.dernachat > 0 ? myprd.dernachat : myprd.ht_achat * (1 - myprd.remise_achat / 100)) * (1 + ((myprd.dcachat + myprd.fodecachat) / 100));
-                                // Unlike htachat, the type 3 branch here does apply the charge
+                                htachat = (myprd.typeproduitid == 3 ? myprd.cout_revient : (myprd.dernachat > 0 ? myprd.dernachat : myprd.ht_achat * (1 - myprd.remise_achat / 100))) * (1 + ((myprd.dcachat + myprd.fodecachat) / 100));
+                                // As in htachat, the type 3 branch here applies the charge
                                 // factor before VAT. Continuing the example with tvaachat 19: 91.8
                                 // * 1.19 = 109.242. A non-zero dernachat replaces the discounted
                                 // ht_achat in both prices.
