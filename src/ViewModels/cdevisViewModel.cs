@@ -537,7 +537,7 @@ namespace Galvalia.ViewModels
 
                     //prix achat
 
-                    decimal htachat = Selpr.typeproduitid == 3 ? Selpr.cout_revient : (Selpr.dernachat > 0 ? Selpr.dernachat : Selpr.ht_achat * (1 - Selpr.remise_achat / 100)) * (1 + (Selpr.dcachat + Selpr.fodecachat) / 100);
+                    decimal htachat = (Selpr.typeproduitid == 3 ? Selpr.cout_revient : (Selpr.dernachat > 0 ? Selpr.dernachat : Selpr.ht_achat * (1 - Selpr.remise_achat / 100))) * (1 + (Selpr.dcachat + Selpr.fodecachat) / 100);
                     // The purchase TTC adds VAT on top of the same base. For type 3, dc, fodec and
                     // VAT are all applied to the cost price.
                     decimal ttcachat = Selpr.typeproduitid == 3 ? Selpr.cout_revient * (1 + (Selpr.dcachat + Selpr.fodecachat) / 100) * (1 + Selpr.tvaachat / 100) : (Selpr.dernachat > 0 ? Selpr.dernachat : Selpr.ht_achat * (1 - Selpr.remise_achat / 100)) * (1 + (Selpr.dcachat + Selpr.fodecachat) / 100) * (1 + Selpr.tvaachat / 100);
