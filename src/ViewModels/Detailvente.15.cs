@@ -13,8 +13,8 @@ namespace Galvalia.ViewModels
         /// </summary>
         public static IQueryable<Detailvente> GetInfocbr(IQueryable<detcbrview> query, int modeid=0)
         {
-            // Unit margins divide by qte, so a line with qte 0 or null reaches the provider as a
-            // division by zero or a null. When the purchase cost is 0 or less, the margin
+            // Unit margins divide by qte; a line with qte 0 takes a unit price of 0, and a null qte
+            // gives a null. When the purchase cost is 0 or less, the margin
             // percentage is fixed at 100 instead of dividing by it. Example: totalhtnet 150, qte
             // 3, htachat 40 gives unit margin 10 and pmargeht 25.
             var q = query.Select(x => new Detailvente
@@ -50,10 +50,10 @@ namespace Galvalia.ViewModels
                 ttcachat = x.ttcachat,
                 margeht = x.totalhtnet - (x.htachat * x.qte),
                 margettc = x.totalttcnet - (x.ttcachat * x.qte),
-                margeuht = Math.Round((decimal)(x.totalhtnet / x.qte - x.htachat), 6),
-                margeuttc = Math.Round((decimal)(x.totalttcnet / x.qte - x.ttcachat), 6),
-                pmargeht = Math.Round((decimal)(x.htachat > 0 ? (((x.totalhtnet / x.qte) - x.htachat) / x.htachat) * 100 : 100), 6),
-                pmargettc = Math.Round((decimal)(x.ttcachat > 0 ? (((x.totalttcnet / x.qte) - x.ttcachat) / x.ttcachat) * 100 : 100), 6),
+                margeuht = Math.Round((decimal)((x.qte != 0 ? x.totalhtnet / x.qte : 0) - x.htachat), 6),
+                margeuttc = Math.Round((decimal)((x.qte != 0 ? x.totalttcnet / x.qte : 0) - x.ttcachat), 6),
+                pmargeht = Math.Round((decimal)(x.htachat > 0 ? (((x.qte != 0 ? x.totalhtnet / x.qte : 0) - x.htachat) / x.htachat) * 100 : 100), 6),
+                pmargettc = Math.Round((decimal)(x.ttcachat > 0 ? (((x.qte != 0 ? x.totalttcnet / x.qte : 0) - x.ttcachat) / x.ttcachat) * 100 : 100), 6),
                 isnewrow = false,
                 docorigine1 = x.docorigine1,
                 docorigine2 = x.docorigine2,
@@ -97,10 +97,10 @@ namespace Galvalia.ViewModels
                     ttcachat = x.Select(y => y.ttcachat).FirstOrDefault(),
                     margeht = x.Sum(x => x.totalhtnet) - (x.Select(y => y.htachat).FirstOrDefault() * x.Sum(x => x.qte)),
                     margettc = x.Sum(x => x.totalttcnet) - (x.Select(y => y.ttcachat).FirstOrDefault() * x.Sum(x => x.qte)),
-                    margeuht = Math.Round((decimal)(x.Sum(x => x.totalhtnet) / x.Sum(x => x.qte) - x.Select(y => y.htachat).FirstOrDefault()), 6),
-                    margeuttc = Math.Round((decimal)(x.Sum(x => x.totalttcnet) / x.Sum(x => x.qte) - x.Select(y => y.ttcachat).FirstOrDefault()), 6),
-                    pmargeht = Math.Round((decimal)(x.Select(x => x.htachat).FirstOrDefault() > 0 ? (((x.Sum(x => x.totalhtnet) / x.Sum(x => x.qte)) - x.Select(y => y.htachat).FirstOrDefault()) / x.Select(x => x.htachat).FirstOrDefault()) * 100 : 100), 6),
-                    pmargettc = Math.Round((decimal)(x.Select(x => x.ttcachat).FirstOrDefault() > 0 ? (((x.Sum(x => x.totalttcnet) / x.Sum(x => x.qte)) - x.Select(x => x.ttcachat).FirstOrDefault()) / x.Select(x => x.ttcachat).FirstOrDefault()) * 100 : 100), 6),
+                    margeuht = Math.Round((decimal)((x.Sum(x => x.qte) != 0 ? x.Sum(x => x.totalhtnet) / x.Sum(x => x.qte) : 0) - x.Select(y => y.htachat).FirstOrDefault()), 6),
+                    margeuttc = Math.Round((decimal)((x.Sum(x => x.qte) != 0 ? x.Sum(x => x.totalttcnet) / x.Sum(x => x.qte) : 0) - x.Select(y => y.ttcachat).FirstOrDefault()), 6),
+                    pmargeht = Math.Round((decimal)(x.Select(x => x.htachat).FirstOrDefault() > 0 ? (((x.Sum(x => x.qte) != 0 ? x.Sum(x => x.totalhtnet) / x.Sum(x => x.qte) : 0) - x.Select(y => y.htachat).FirstOrDefault()) / x.Select(x => x.htachat).FirstOrDefault()) * 100 : 100), 6),
+                    pmargettc = Math.Round((decimal)(x.Select(x => x.ttcachat).FirstOrDefault() > 0 ? (((x.Sum(x => x.qte) != 0 ? x.Sum(x => x.totalttcnet) / x.Sum(x => x.qte) : 0) - x.Select(x => x.ttcachat).FirstOrDefault()) / x.Select(x => x.ttcachat).FirstOrDefault()) * 100 : 100), 6),
                     isnewrow = false,
                     docorigine1 = x.Select(x => x.docorigine1).FirstOrDefault(),
                     docorigine2 = x.Select(x => x.docorigine2).FirstOrDefault(),
