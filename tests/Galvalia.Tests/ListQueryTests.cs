@@ -51,32 +51,46 @@ public class ListQueryTests
         Assert.Null(bontransfert.Getbontransfert(q, 249999));
     }
 
+    /// <summary>
+    /// A comment, text-only or cancelled line has quantity 0. The editors list a document's lines
+    /// through GetProduitInfo, and a delivery or return note's lines through Detailvente.GetInfocbl /
+    /// GetInfocblt / GetInfocbr (cblViewModel, cbltViewModel, retoursventes.cbr.cs): the zero line is
+    /// listed without unit price, its unit margin worked from a zero price, instead of stopping the
+    /// whole list; the other lines keep theirs.
+    /// </summary>
     [Fact]
-    public void DocumentLines_AZeroQuantityLineIsListedWithoutUnitPrice_BesideTheOthers()
+    public void DocumentLines_AZeroQuantityLineIsListedWithoutUnitPrice_ItsUnitMarginFromAZeroPrice_BesideTheOthers()
     {
-        // a comment or free line has quantity 0; the editors list a document's lines through GetProduitInfo
         var fbl = detfbl.GetProduitInfo(new[] { new detfbl { qte = 0m, totalttcnet = 5m }, new detfbl { qte = 2m, totalttcnet = 5m } }.AsQueryable());
         Assert.Equal(new[] { 0m, 2.5m }, fbl.Select(x => x.ttcnet));
         var devis = detfdevis.GetProduitInfo(new[] { new detfdevis { qte = 0m, totalttcnet = 5m }, new detfdevis { qte = 2m, totalttcnet = 5m } }.AsQueryable());
         Assert.Equal(new[] { 0m, 2.5m }, devis.Select(x => x.ttcnet));
         var avoir = detcavoir.GetProduitInfo(new[] { new detcavoir { qte = 0m, totalttcnet = 5m, ttcachat = 1m, detcfacture = new detcfacture { cfacture = new cfacture() } } }.AsQueryable()).Single();
         Assert.Equal((0m, -1m, -100m), (avoir.ttcnet, avoir.margeuttc, avoir.pmargettc));
-    }
 
-    [Fact]
-    public void DeliveryNoteLines_ListedWithAZeroQuantityLine_ItsUnitPriceAndUnitMarginFromAZeroPrice()
-    {
         var p = new produit { uniteid = 1 };
         var note = new cbl { cblid = 40, cblnumero = 250007 };
-        var q = new[]
+        var cbl = detcbl.GetProduitInfo(new[]
         {
             new detcbl { detcblid = 1, cbl = note, produit = p, qte = 4m, totalhtnet = 100m, totalttcnet = 119m, htachat = 20m, ttcachat = 23.8m },
             new detcbl { detcblid = 2, cbl = note, produit = p, qte = 0m, htachat = 20m, ttcachat = 23.8m },
-        }.AsQueryable();
+        }.AsQueryable()).ToList();
+        Assert.Equal((29.75m, 20m, 5m, 25m), (cbl[0].ttcnet, cbl[0].margeht, cbl[0].margeuht, cbl[0].pmargeht)); // 100 / 4 - 20, over 20
+        Assert.Equal((0m, 0m, -20m, -100m), (cbl[1].ttcnet, cbl[1].margeht, cbl[1].margeuht, cbl[1].pmargeht));
 
-        var rows = detcbl.GetProduitInfo(q).ToList();
-        Assert.Equal((29.75m, 20m, 5m, 25m), (rows[0].ttcnet, rows[0].margeht, rows[0].margeuht, rows[0].pmargeht)); // 100 / 4 - 20, over 20
-        Assert.Equal((0m, 0m, -20m, -100m), (rows[1].ttcnet, rows[1].margeht, rows[1].margeuht, rows[1].pmargeht));
+        foreach (var rows in new[]
+        {
+            Lines("GetInfocbl", new[] { new detcblview { id = 1, qte = 4, totalhtnet = 120, totalttcnet = 120, htachat = 20, ttcachat = 20 },
+                new detcblview { id = 2, qte = 0, htachat = 20, description = "texte" } }.AsQueryable()),
+            Lines("GetInfocblt", new[] { new detcbltview { id = 1, qte = 4, totalhtnet = 120, totalttcnet = 120, htachat = 20, ttcachat = 20 },
+                new detcbltview { id = 2, qte = 0, htachat = 20, description = "texte" } }.AsQueryable()),
+            Lines("GetInfocbr", new[] { new detcbrview { id = 1, qte = 4, totalhtnet = 120, totalttcnet = 120, htachat = 20, ttcachat = 20 },
+                new detcbrview { id = 2, qte = 0, htachat = 20, description = "texte" } }.AsQueryable()),
+        })
+        {
+            Assert.Equal((10m, 50m), (Value(rows[0], "margeuht"), Value(rows[0], "pmargeht")));
+            Assert.Equal((-20m, -100m), (Value(rows[1], "margeuht"), Value(rows[1], "pmargeht")));
+        }
     }
 
     [Fact]
@@ -89,32 +103,6 @@ public class ListQueryTests
 
         var intervention = new[] { new detintervention { produit = p, datesaisie = D(2025, 3, 2) } }.AsQueryable();
         Assert.Equal(D(2025, 3, 2), detintervention.GetInfo(intervention).Single().datesaisie);
-    }
-
-    /// <summary>
-    /// A delivery note's editor lists its lines through Detailvente.GetInfocbl / GetInfocblt
-    /// (cblViewModel, cbltViewModel). A line of quantity zero (a text-only or cancelled line) gets
-    /// no unit margin instead of stopping the whole list; the other lines keep theirs.
-    /// </summary>
-    [Fact]
-    public void DeliveryNoteLines_ALineOfQuantityZeroDoesNotStopTheList()
-    {
-        var cbl = new[]
-        {
-            new detcblview { id = 1, qte = 4, totalhtnet = 120, totalttcnet = 120, htachat = 20, ttcachat = 20 },
-            new detcblview { id = 2, qte = 0, description = "texte" },
-        }.AsQueryable();
-        var cblt = new[]
-        {
-            new detcbltview { id = 1, qte = 4, totalhtnet = 120, totalttcnet = 120, htachat = 20, ttcachat = 20 },
-            new detcbltview { id = 2, qte = 0, description = "texte" },
-        }.AsQueryable();
-
-        foreach (var rows in new[] { Lines("GetInfocbl", cbl), Lines("GetInfocblt", cblt) })
-        {
-            Assert.Equal((10m, 50m), (Value(rows[0], "margeuht"), Value(rows[0], "pmargeht")));
-            Assert.Equal((0m, 0m), (Value(rows[1], "margeuht"), Value(rows[1], "pmargeht")));
-        }
     }
 
     // Detailvente derives from the DevExpress.Mvvm stand-in, which this project does not reference,
