@@ -164,7 +164,7 @@ namespace Galvalia.Model
                 modelivraison = x.modelivraison,
                 userid = x.userid,
                 user = x.user,
-                beneficiairecom = x.clientcommissionid != null ? cc.Where(vv => vv.clientid == x.clientcommissionid).FirstOrDefault().nom : "",
+                beneficiairecom = x.clientcommissionid != null ? cc.Where(vv => vv.clientid == x.clientcommissionid).Select(vv => vv.nom).FirstOrDefault() : "",
                 raison=x.raison,
                 descriptioncommission=x.descriptioncommission,
                 totalhtachat= x.totalhtachat,
