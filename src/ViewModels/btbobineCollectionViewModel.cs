@@ -267,15 +267,16 @@ namespace Galvalia.ViewModels {
                 if (result == MessageBoxResult.No)
                     return;
                 // The delete uses its own short-lived context, separate from mycontext. An error
-                // while removing or saving is swallowed here, and the row removal notice and
-                // reload below still run.
+                // while removing or saving is shown and stops the delete here, before the row
+                // removal notice and reload below.
                 using (var context = new departmentContext()) {
                     try {
                         var entity = context.bontransferts.Where(x => x.bontransfertid == projectionEntity.bontransfertid).FirstOrDefault();
                         context.bontransferts.Remove(entity);
                         context.SaveChanges();
-                    } catch (Exception) {
-
+                    } catch (Exception e) {
+                        DXMessageBox.Show(e.Message);
+                        return;
                     }
                 }
                 OnEntityDeleted(projectionEntity.bontransfertid, projectionEntity);
