@@ -234,13 +234,15 @@ namespace Galvalia.ViewModels {
                 if (DXMessageBox.Show("Confirmation", Localization.ViewResources.Confirmation_Delete_row, MessageBoxButton.YesNo) == MessageBoxResult.No) {
                     return;
                 }
-                // A separate context performs the delete. Save errors are caught silently, and the
-                // list is still notified and reloaded afterwards.
+                // A separate context performs the delete. A save error is shown and stops the
+                // delete, so the list is notified and reloaded only after a successful delete.
                 using (departmentContext ctx = new departmentContext()) {
                     try {
                         ctx.codesoldepromos.Remove(projectionEntity);
                         ctx.SaveChanges();
-                    } catch (Exception) {
+                    } catch (Exception e) {
+                        DXMessageBox.Show(e.Message);
+                        return;
                     }
                 }
                 OnEntityDeleted(projectionEntity.codesoldepromoid, projectionEntity);
