@@ -316,9 +316,10 @@ namespace Galvalia.ViewModels
                         db.demandetransferts.Remove(p);
                         db.SaveChanges();
                     }
-                    catch(Exception)
+                    catch(Exception e)
                     {
-
+                        DXMessageBox.Show(e.Message);
+                        return;
                     }
                 }
                 // The deleted id is reported to listeners, then the list is reloaded from the
