@@ -283,11 +283,11 @@ namespace Galvalia.ViewModels
                                 context.SaveChanges();
                     }
                     catch (Exception ex)
-                    { }
+                    { DXMessageBox.Show(ex.Message); return; }
                 }
                    
-                        // Notifies the base class and then reloads, so the grid drops the row even
-                        // when the database call above failed silently.
+                        // Reached only after the database call above succeeded. Notifies the base class
+                        // and then reloads, so the grid drops the row.
                         OnEntityDeleted(projectionEntity.ficheprodchiffrageid, projectionEntity);
                 
                 LoadEntities(true);
