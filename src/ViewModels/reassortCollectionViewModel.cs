@@ -323,14 +323,15 @@ namespace Galvalia.ViewModels
                         bnkContext.SaveChanges();
 
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
-
+                        DXMessageBox.Show(e.Message);
+                        return;
                     }
 
                 }
-                // The deleted event is raised and the list is reloaded even when the removal above
-                // failed silently.
+                // The deleted event is raised and the list is reloaded only after the removal above
+                // succeeded.
                 OnEntityDeleted(projectionEntity.reassortid, projectionEntity);
                 this.LoadEntities(true);
             }
