@@ -537,14 +537,15 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception ex)
                     {
-
+                        DXMessageBox.Show(ex.Message);
+                        return;
                     }
 
 
                 }
 
-                // Runs even when the removal or save inside failed, because that exception is
-                // swallowed above.
+                // Runs only when the removal and save inside succeeded; a failure is shown and
+                // stops the delete above.
                 OnEntityDeleted(projectionEntity.interventionid, projectionEntity);
                 LoadEntities(true);
 
