@@ -268,11 +268,12 @@ namespace Galvalia.ViewModels
                     mycontext.Database.ExecuteSqlRaw("delete from employees where employeeid={0}", projectionEntity.employeeid);
                     mycontext.Database.CommitTransaction();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // On any failure the delete is rolled back and the error is swallowed. The
-                    // grid is still refreshed and no message is shown.
+                    // On any failure the delete is rolled back and the error is shown. The
+                    // grid is still refreshed.
                     mycontext.Database.RollbackTransaction();
+                    DXMessageBox.Show(ex.Message);
                 }
             }
             base.Refresh();
