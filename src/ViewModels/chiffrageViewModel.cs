@@ -257,7 +257,7 @@ namespace Galvalia.ViewModels
                 {
 
                     griddet = (GridControl)obj;
-                    masterview view = Lookupviews.FirstOrDefault();
+                    masterview view = Lookupviews?.FirstOrDefault();
                     if (view is not null)
                     {
                         var viewid = view.masterviewid;
