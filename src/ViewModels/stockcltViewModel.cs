@@ -62,7 +62,7 @@ namespace Galvalia.ViewModels
             try
             {
                 ////////Selected view
-                var view = Lookupviews.FirstOrDefault(x => x.isdefault == true);
+                var view = Lookupviews?.FirstOrDefault(x => x.isdefault == true);
                 if (view != null)
                 {
                     Myviewid = view.masterviewid;
@@ -71,7 +71,7 @@ namespace Galvalia.ViewModels
                 {
 
 
-                    var vw = Lookupviews.FirstOrDefault(x => x.standard == true);
+                    var vw = Lookupviews?.FirstOrDefault(x => x.standard == true);
                     if (vw != null)
                     {
                         Myviewid = vw.masterviewid;
