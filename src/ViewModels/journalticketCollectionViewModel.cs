@@ -162,14 +162,14 @@ namespace Galvalia.ViewModels
                     grid_detail = obj as DevExpress.Xpf.Grid.GridControl;
                     // The view marked default wins. The standard view is used only when no view is
                     // marked default.
-                    var m = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                    var m = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                     if (m != null)
                     {
                         Myviewid = m.masterviewid;
                     }
                     else
                     {
-                        var c = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                        var c = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                         if (c != null)
                         {
                             Myviewid = c.masterviewid;
