@@ -321,8 +321,8 @@ namespace Galvalia.ViewModels
             {
                 try
                 {
-                    // Without a class name there is no list of views. Callers that filter the
-                    // result would then hit null, which the surrounding catch swallows.
+                    // Without a class name there is no list of views. Callers read the result
+                    // through ?., so a null list leaves Myviewid unchanged.
                     if (string.IsNullOrEmpty(Classename))
                     {
                         _view = null;
@@ -476,7 +476,7 @@ namespace Galvalia.ViewModels
                     RaisePropertyChanged("Classename");
                     // Classename must already be set here, because Lookupviews reads it. The view
                     // marked default is used first, otherwise the first standard view.
-                    var myview = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                    var myview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                     if (myview != null)
                     {
                         Myviewid = myview.masterviewid;
@@ -484,7 +484,7 @@ namespace Galvalia.ViewModels
                     }
                     else
                     {
-                        var firstv = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                        var firstv = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                         if (firstv != null)
                         {
                             Myviewid = firstv.masterviewid;
