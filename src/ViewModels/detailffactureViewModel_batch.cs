@@ -330,7 +330,7 @@ namespace Galvalia.ViewModels
                 try
                 {
                     // Without a Classename there is no list of views to load, and the property
-                    // returns null. Callers that run LINQ on the result would then throw.
+                    // returns null. Callers read the result through ?., so Myviewid stays unchanged.
                     if ((String.IsNullOrEmpty(Classename)))
                     {
                         _view = null;
@@ -493,7 +493,7 @@ namespace Galvalia.ViewModels
 
                 // The default view is preferred and the standard view is the fallback. If neither
                 // exists, Myviewid stays unchanged.
-                masterview ssq = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+                masterview ssq = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
 
                 // For imports, price updates and product-sheet updates are enabled only when
                 // modeupdateimport is positive. Both flags are set from that one setting.
@@ -506,7 +506,7 @@ namespace Galvalia.ViewModels
                 if (ssq != null) { Myviewid = ssq.masterviewid; }
                 else
                 {
-                    masterview ssq2 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                    masterview ssq2 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                     if (ssq2 != null)
                     {
                         Myviewid = ssq2.masterviewid;
