@@ -215,6 +215,7 @@ namespace Galvalia.ViewModels {
         private decimal VerifPromo(Galvalia.Model.produitsview SelectedProduct)
         {
             decimal remise = 0;
+            iscurentpromo = false;
             try
             {
                 if (SelectedProduct == null)
@@ -335,18 +336,20 @@ namespace Galvalia.ViewModels {
                     SelectedProduct = m;
                     pht = m.ht_vente;
                     pttc = m.ttc_vente;
-                    // This starting discount is client remise plus product remise. The promotion
-                    // check below replaces it, even with 0 when no promotion applies.
+                    // This starting discount is client remise plus product remise. A matching
+                    // promotion below replaces it.
                     remise = Selectedclient.remise+m.remise_vente;
                     if (mydbinit.ispromotion)
                     {
-                        remise=VerifPromo(m);
-                        if (remise > 0)
+                        var promoremise = VerifPromo(m);
+                        if (promoremise > 0)
+                        {
+                            remise = promoremise;
                             vv.ispromo = true;
+                        }
                     }
-                    // iscurentpromo is a field that is never reset in this class. Once any
-                    // promotion has matched, only a positive remise lets the tariff rules be
-                    // skipped.
+                    // iscurentpromo is reset by each VerifPromo call. When a promotion matched,
+                    // only a positive remise lets the tariff rules be skipped.
                     if (!iscurentpromo || remise <= 0)
                     {
                         if (mydbinit.modemultitarif == 2)
