@@ -815,6 +815,7 @@ namespace Galvalia.ViewModels
         decimal VerifPromo(produitsview SelectedProduct)
         {
             decimal rt = 0;
+            iscurentpromo = false;
             try
             {
                 if (SelectedProduct == null) { return rt; }
@@ -823,9 +824,8 @@ namespace Galvalia.ViewModels
                 // falls within its optional start and end dates.
                 if (SelectedProduct.promoactif && SelectedProduct.promoactif && SelectedProduct.remiseduau > 0 && (!SelectedProduct.datedebutremise.HasValue || SelectedProduct.datedebutremise <= DateTime.Now) && (!SelectedProduct.datefinremise.HasValue || SelectedProduct.datefinremise >= DateTime.Now))
                 {
-                    // iscurentpromo is set here and is never reset in this class, so once a
-                    // promotion has been found, later products also skip the tariff branch when
-                    // their discount is above zero.
+                    // iscurentpromo is reset on each call and set here, so a product with a
+                    // promotion skips the tariff branch when its discount is above zero.
                     rt = SelectedProduct.remiseduau; iscurentpromo = true; return rt;
                 }
                 var rrr = mydbinit.mycontext.codepromos.AsNoTracking().Where(x => x.promoactif == true && x.remiseduau > 0 && (x.datedebut == null || x.datedebut <= DateTime.Now) && (x.datefin == null || x.datefin >= DateTime.Now)).ToList();
@@ -916,10 +916,10 @@ namespace Galvalia.ViewModels
                     prht = rr.ht_vente; prttc = rr.ttc_vente; prremise = Selectedclient.remise + rr.remise_vente;
                     if (mydbinit.ispromotion)
                     {
-                        // When promotions are enabled this replaces the client plus product
-                        // discount computed above, even when it returns 0.
-                        prremise = VerifPromo(rr);
-                        if (prremise > 0) vv.ispromo = true;
+                        // When promotions are enabled and one matches, this replaces the client
+                        // plus product discount computed above.
+                        var promoremise = VerifPromo(rr);
+                        if (promoremise > 0) { prremise = promoremise; vv.ispromo = true; }
                     }
                     // A running promotion found by VerifPromo takes priority: tariff, family and
                     // quantity-interval discounts are applied only when no promotion discount is
