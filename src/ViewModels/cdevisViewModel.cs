@@ -240,12 +240,13 @@ namespace Galvalia.ViewModels
         }
 
         /// <summary>
-        /// Returns the promotion discount in percent for a product, or 0. It sets iscurentpromo
-        /// whenever a promotion is found.
+        /// Returns the promotion discount in percent for a product, or 0. It clears iscurentpromo
+        /// and sets it whenever a promotion is found.
         /// </summary>
         private decimal VerifPromo(Galvalia.Model.produitsview SelectedProduct)
         {
             decimal remiseret = 0;
+            iscurentpromo = false;
             try
             {
                 if (SelectedProduct == null) return remiseret;
@@ -392,17 +393,15 @@ namespace Galvalia.ViewModels
                     // Default discount: the client's discount plus the product's sales discount,
                     // both in percent. For example, client 5 + product 3 gives 8.
                     remisetarif = Selectedclient.remise + Selpr.remise_vente;
-                    // With promotions enabled, the promotion result replaces the default discount,
-                    // even when it comes back as 0.
+                    // With promotions enabled and one matching, the promotion result replaces the
+                    // default discount.
                     if (mydbinit.ispromotion)
                     {
-                        remisetarif = VerifPromo(Selpr);
-                        if (remisetarif > 0) vv.ispromo = true;
+                        var promoremise = VerifPromo(Selpr);
+                        if (promoremise > 0) { remisetarif = promoremise; vv.ispromo = true; }
                     }
                     // A running promotion with a positive rate takes precedence over every tariff
-                    // mode below. iscurentpromo is only ever set to true in this class, so once
-                    // one product hits a promotion, later lookups on this view model skip the
-                    // tariff modes whenever the promotion rate is positive.
+                    // mode below. iscurentpromo is reset by each VerifPromo call.
                     if (!(iscurentpromo && remisetarif > 0))
                     {
 
