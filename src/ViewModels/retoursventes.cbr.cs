@@ -377,16 +377,16 @@ namespace Galvalia.ViewModels
                     // The default discount adds the client's and the product's sale discounts.
                     // Example: 5 + 3 = 8%.
                     decimal rem=Selectedclient.remise + prr.remise_vente;
-                    // When promotions are enabled, the promotion result replaces the default
-                    // discount even when it is 0.
+                    // When promotions are enabled and one matches, the promotion result replaces
+                    // the default discount.
                     if (mydbinit.ispromotion)
                     {
-                        rem = VerifPromo(prr);
-                        if (rem > 0) vv.ispromo = true;
+                        var promorem = VerifPromo(prr);
+                        if (promorem > 0) { rem = promorem; vv.ispromo = true; }
                     }
 
                     // A running promotion with a positive discount skips every tariff rule below.
-                    // iscurentpromo is a field set by VerifPromo, not a local.
+                    // iscurentpromo is a field reset and set by VerifPromo, not a local.
                     if (!(iscurentpromo && rem >0))
                     {
                         // Mode 2 takes the discount from the client's family or sub-family rates
@@ -632,12 +632,13 @@ namespace Galvalia.ViewModels
         #region pdet
         private bool iscurentpromo= false;
         /// <summary>
-        /// Returns the first applicable promotional discount, or 0. Any hit also sets
-        /// iscurentpromo, which getproduitbyid reads.
+        /// Returns the first applicable promotional discount, or 0. It clears iscurentpromo and
+        /// any hit sets it; getproduitbyid reads it.
         /// </summary>
         private decimal VerifPromo(produitsview SelectedProduct)
         {
             decimal rem =0;
+            iscurentpromo = false;
             try
             {
                 if (SelectedProduct == null) return 0;
