@@ -122,17 +122,17 @@ namespace Galvalia.Views
                     debase = Selectedclient.remise + f.remise_vente;
                     if (mydbinit.ispromotion)
                     {
-                        // When promotions are on, the promotion result replaces the default
-                        // discount, even when it is zero.
-                        debase = VerifPromo(f);
-                        if (debase > 0)
+                        // When promotions are on and one matches, the promotion result replaces
+                        // the default discount.
+                        var promoremise = VerifPromo(f);
+                        if (promoremise > 0)
                         {
+                            debase = promoremise;
                             vv.ispromo = true;
                         }
                     }
                     // Tariff rules run only when no promotion is active or the promotion gave no
-                    // discount. iscurentpromo is a field set by VerifPromo and is not reset here,
-                    // so a value left from an earlier product also takes part in this test.
+                    // discount. iscurentpromo is a field reset and set by each VerifPromo call.
                     if (!iscurentpromo || debase <= 0)
                     {
                         // Mode 3 uses the second price for tariffs above 1, then the family
@@ -345,12 +345,13 @@ namespace Galvalia.Views
             }
         }
         /// <summary>
-        /// Returns the first matching active promotion rate and sets iscurentpromo; returns 0 when
-        /// none matches. Promotion dates are compared with the local time.
+        /// Returns the first matching active promotion rate and sets iscurentpromo; returns 0 and
+        /// clears it when none matches. Promotion dates are compared with the local time.
         /// </summary>
         decimal VerifPromo(produitsview SelectedProduct)
         {
             decimal remise = 0;
+            iscurentpromo = false;
             try
             {
                 if (SelectedProduct == null)
