@@ -998,7 +998,7 @@ namespace Galvalia.ViewModels
                     // Purchase cost uses cout_revient for product type 3; otherwise it uses the
                     // last purchase price when above zero, or else the purchase HT less its
                     // purchase discount, then adds dc and fodec.
-                    var rtva = rr.typeproduitid == 3 ? (rr.cout_revient) : (rr.dernachat > 0 ? rr.dernachat : (rr.ht_achat * (1 - (rr.remise_achat / 100)))) * (1 + (vv.dc + vv.fodec) / 100);
+                    var rtva = (rr.typeproduitid == 3 ? (rr.cout_revient) : (rr.dernachat > 0 ? rr.dernachat : (rr.ht_achat * (1 - (rr.remise_achat / 100))))) * (1 + (vv.dc + vv.fodec) / 100);
 
                     var rttct = rr.typeproduitid == 3 ? rr.cout_revient * (1 + (vv.dc + vv.fodec) / 100) * (1 + (vv.tva) / 100) : (rr.dernachat > 0 ? rr.dernachat : (rr.ht_achat * (1 - (rr.remise_achat / 100)))) * (1 + (vv.dc + vv.fodec) / 100) * (1 + (vv.tva) / 100);
                     vv.htachat = rtva;
