@@ -170,7 +170,7 @@ namespace Galvalia.ViewModels {
                 TypeGroupe = TypeGroupe.Replace("DevExpress.Xpf.Editors.ComboBoxEditItem\u00A0: ", "");
                 // "Tous" or null turns grouping off and exits early. The group list from the
                 // previous grouping is left as it was.
-                if (obj == null || obj.ToString() == "Tous") {
+                if (obj == null || TypeGroupe == "Tous") {
                     IsGroup = false;
                     this.RaisePropertyChanged(x => x.IsGroup);
                     Valider();
@@ -179,7 +179,7 @@ namespace Galvalia.ViewModels {
 
                     Listeclients = new ObservableCollection<mygroupeproduit>();
 
-                    switch (obj.ToString()) {
+                    switch (TypeGroupe) {
                         case "Client":
                             {
                                 // This only finds which clients have notes in the range. The
