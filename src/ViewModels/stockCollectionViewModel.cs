@@ -314,8 +314,8 @@ namespace Galvalia.ViewModels
                 else
                 { TypeGroupe = obj.ToString(); }
                 // obj may be a ComboBoxEditItem, whose ToString carries this type prefix before
-                // the caption. Stripping it leaves the caption, e.g. "Famille". The comparisons
-                // below still use the raw obj.ToString().
+                // the caption. Stripping it leaves the caption, e.g. "Famille", which the
+                // comparisons below use.
                 TypeGroupe = TypeGroupe.Replace("DevExpress.Xpf.Editors.ComboBoxEditItem\u00A0: ", "");
 
 
@@ -323,7 +323,7 @@ namespace Galvalia.ViewModels
 
                 // With no group, IsGroup is cleared and the filter is rebuilt without a group
                 // criterion.
-                if (obj == null || obj.ToString()=="Tous")
+                if (obj == null || TypeGroupe=="Tous")
                 {
                    
                     this.IsGroup = false;
@@ -342,7 +342,7 @@ namespace Galvalia.ViewModels
 
                  
 
-                    switch (obj.ToString())
+                    switch (TypeGroupe)
                     {
                         case "Famille":
 
@@ -462,7 +462,7 @@ namespace Galvalia.ViewModels
                     }
                     if (ProduitGroupe != null)
                     {
-                        if (obj.ToString() == "Fournisseur")
+                        if (TypeGroupe == "Fournisseur")
                         {
                             // Pseudo-group for products without a supplier. filterProduit maps id
                             // 0 to "fournisseurid == null".
