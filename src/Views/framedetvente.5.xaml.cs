@@ -201,7 +201,7 @@ namespace Galvalia.Views
                             // Last-price mode reuses the newest earlier line for this client and
                             // product in document modes 2 or 4, leaving out lines with a 100%
                             // discount.
-                            var vc = mycontext.vdetventeachats.Where(x=>x.produitid==Myproduitid && x.cltid==Myclientid && x.remise<100 && (x.modedocid==2 || x.modedocid==4)).OrderByDescending(x=>x.datedocument).FirstOrDefault();
+                            var vc = mycontext.vdetventeachats.Where(x=>x.produitid==id && x.cltid==Myclientid && x.remise<100 && (x.modedocid==2 || x.modedocid==4)).OrderByDescending(x=>x.datedocument).FirstOrDefault();
                             if (vc !=null)
                             {
                                 decimal prc = 0;
