@@ -172,8 +172,13 @@ namespace Galvalia.ViewModels
                 }
                 // Reaching this point requires that every reference check above found no row. A
                 // separate context is used for the removal, apart from the shared mycontext.
+                // As in mydbinit.changeuser, it connects with the built-in account, which alone may drop roles.
+                var current = mydbinit.userconnection;
+                mydbinit.userconnection = null;
                 using (var context = new departmentContext() { })
                 {
+                    var con = context.Database.GetDbConnection();
+                    mydbinit.userconnection = current;
                     try
                     {
                         try
@@ -196,7 +201,6 @@ namespace Galvalia.ViewModels
                             return;
                         }
                         // Privileges are revoked before the role is dropped, in that order.
-                        var con = context.Database.GetDbConnection();
                         con.Open();
                         // The role name is the login lowercased, and both it and the database name
                         // pass through QuoteIdentifier because identifiers cannot be sent as SQL
