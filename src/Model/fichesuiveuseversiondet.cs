@@ -110,7 +110,7 @@ namespace Galvalia.Model
                                            phaseproductionid = x.phaseproductionid,
                                            phaseproduction = x.phaseproduction,
                                            priorite = x.priorite,
-                                           coutunitaire = (x.fichesuiveuseversion.qte > 0 ? x.cout / x.fichesuiveuseversion.qte : x.cout),
+                                           coutunitaire = (x.fichesuiveuseversion.qte > 0 ? (x.produitid != null ? x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) : 0) / x.fichesuiveuseversion.qte : (x.produitid != null ? x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) : 0)),
                                            designation = (x.produitid != null ? x.produit.produitlibelle : x.echantillon.libelle),
                                        });
             }
