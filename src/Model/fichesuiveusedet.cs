@@ -224,8 +224,8 @@ namespace Galvalia.Model
             {
                 var mystock = stock.GetstockInfo2(querystock);
                 // qtestock takes the first stock row for the product, or 0 when none exists. cout
-                // is recomputed from pamp or ht_achat without discount. coutunitaire still divides
-                // the stored x.cout, not this new value.
+                // is recomputed from pamp or ht_achat without discount. coutunitaire divides this new
+                // value, not the stored x.cout.
                 return query.Select(x => new fichesuiveusedet
                 {
                     fichesuiveusedetid = x.fichesuiveusedetid,
@@ -242,7 +242,7 @@ namespace Galvalia.Model
                     phaseproduction = x.phaseproduction,
                     priorite = x.priorite,
                     stockclient = x.stockclient,
-                    coutunitaire = x.fichesuiveuse.qtereel > 0 ? (x.cout / x.fichesuiveuse.qtereel) : (x.fichesuiveuse.qte > 0 ? (x.cout / x.fichesuiveuse.qte) : x.cout),
+                    coutunitaire = x.fichesuiveuse.qtereel > 0 ? (x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / x.fichesuiveuse.qtereel) : (x.fichesuiveuse.qte > 0 ? (x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / x.fichesuiveuse.qte) : x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat)),
                     lot=x.lot,
                     confirme=x.confirme,
                 }).OrderBy(x => x.phaseproductionid);
