@@ -90,13 +90,13 @@ namespace Galvalia.Model
             }
         }
         /// <summary>
-        /// Finds a slip by number across all sites and years and returns only its id and number, or
+        /// Finds a slip by number at the current site and returns only its id and number, or
         /// null when none matches.
         /// </summary>
         public static bordereaulivraison Getbl(IQueryable<bordereaulivraison> query,long numm)
 
         {
-            var bl = query.Select(x=> new bordereaulivraison { bordereaulivraisonid=x.bordereaulivraisonid, bordereaulivraisonnumero=x.bordereaulivraisonnumero}).Where(x => x.bordereaulivraisonnumero == numm).FirstOrDefault();
+            var bl = query.Where(x => x.siteid == mydbinit.mysite.siteid).Select(x=> new bordereaulivraison { bordereaulivraisonid=x.bordereaulivraisonid, bordereaulivraisonnumero=x.bordereaulivraisonnumero}).Where(x => x.bordereaulivraisonnumero == numm).FirstOrDefault();
 
             return bl;
         }
