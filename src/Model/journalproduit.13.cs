@@ -16,7 +16,7 @@ namespace Galvalia.Model
             // not errors raised later when the query is enumerated.
             try
             {
-                // Returned lines are negated in quantity and totals, so summing a column nets
+                // Returned lines are negated in quantity, totals and TVA, so summing a column nets
                 // returns against sales. For example, vremise with ttc 10, qte 2 and remise 5
                 // gives 10*2*5/100 = 1.
                 return query.Select(x => new journalproduit
@@ -39,7 +39,7 @@ namespace Galvalia.Model
                     totalbrutttc = x.retour == false
                         ? x.totalttcnet + x.ttc * x.qte * x.remise / 100m
                         : -(x.totalttcnet + x.ttc * x.qte * x.remise / 100m),
-                    tva = x.vtva,
+                    tva = x.retour == false ? x.vtva : -x.vtva,
                     date = x.cticket.cticketdate,
                     typeid = 4,
                     clientid = x.cticket.clientid,
