@@ -16,7 +16,7 @@ namespace Galvalia.Model
             // not errors raised later when the query is enumerated.
             try
             {
-                // Returned lines are negated in quantity and totals, so summing a column nets
+                // Returned lines are negated in quantity, totals and TVA, so summing a column nets
                 // returns against sales. For example, vremise with ttc 10, qte 2 and remise 5
                 // gives 10*2*5/100 = 1.
                 return query.Select(x => new journalproduit
@@ -31,22 +31,22 @@ namespace Galvalia.Model
                     qtetrans = x.qtetrans,
                     totalht = x.retour == false ? x.totalht : -x.totalht,
                     ttc = x.ttc,
-                    ttcnet = Math.Round(x.totalttcnet / x.qte, 3),
+                    ttcnet = x.qte == 0 ? 0 : Math.Round(x.totalttcnet / x.qte, 3),
                     remise = x.remise,
                     vremise = x.ttc * x.qte * x.remise / 100m,
                     totalhtnet = x.retour == false ? x.totalhtnet : -x.totalhtnet,
                     totalttc = x.retour == false ? x.totalttcnet : -x.totalttcnet,
                     totalbrutttc = x.retour == false
-                        ? x.totalttcnet - x.ttc * x.qte * x.remise / 100m
-                        : -(x.totalttcnet - x.ttc * x.qte * x.remise / 100m),
-                    tva = x.vtva,
+                        ? x.totalttcnet + x.ttc * x.qte * x.remise / 100m
+                        : -(x.totalttcnet + x.ttc * x.qte * x.remise / 100m),
+                    tva = x.retour == false ? x.vtva : -x.vtva,
                     date = x.cticket.cticketdate,
                     typeid = 4,
                     clientid = x.cticket.clientid,
                     siteid = x.siteid,
                     familleid = x.produit == null ? 0 : x.produit.familleid,
                     sousfamilleid = x.produit == null ? 0 : x.produit.sousfamilleid,
-                    tiers = cc == null ? "" : cc.Where(v => v.clientid == x.cticket.clientid).FirstOrDefault().nom,
+                    tiers = cc == null ? "" : cc.Where(v => v.clientid == x.cticket.clientid).Select(v => v.nom).FirstOrDefault(),
                     docid = x.cticketid,
                     docnumero = x.cticket.cticketnumero,
                     doclibelle = "Ticket",

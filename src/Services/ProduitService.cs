@@ -50,10 +50,9 @@ namespace Galvalia.Services
                     var json = JsonConvert.SerializeObject(filter);
                     var response = await client.PutAsync(fullUri, new StringContent(json, Encoding.UTF8, "application/json"));
 
-                    // Only 200 is read. Any other status (400, 404, 500, even 201 or 204) falls
-                    // through silently and the caller gets the fresh empty model with no
-                    // ErrorMessage, which looks the same as a successful call that returned
-                    // nothing.
+                    // Only 200 is read. Other success statuses (201 or 204) return the fresh empty
+                    // model, while error statuses (400, 404, 500 and the like) set ErrorMessage
+                    // to the status code and reason.
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
                         var jsonContent = await response.Content.ReadAsStringAsync();
@@ -62,6 +61,10 @@ namespace Galvalia.Services
                         // returnResponse.ErrorMessage without a null check would throw.
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -100,6 +103,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -132,6 +139,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -166,6 +177,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -198,6 +213,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -232,6 +251,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -268,6 +291,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -299,6 +326,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -333,6 +364,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -363,6 +398,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -396,6 +435,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -427,6 +470,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -460,6 +507,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -489,6 +540,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -521,6 +576,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -551,6 +610,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -585,6 +648,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -616,6 +683,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -652,6 +723,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -682,6 +757,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -711,6 +790,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -743,6 +826,10 @@ namespace Galvalia.Services
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
                     }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    }
 
                 }
             }
@@ -773,6 +860,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }
@@ -805,6 +896,10 @@ namespace Galvalia.Services
                         var jsonContent = await response.Content.ReadAsStringAsync();
                         returnResponse = JsonConvert.DeserializeObject<MainResponseModel>(jsonContent);
 
+                    }
+                    else if (!response.IsSuccessStatusCode)
+                    {
+                        returnResponse.ErrorMessage = $"{(int)response.StatusCode} {response.ReasonPhrase}";
                     }
 
                 }

@@ -228,14 +228,16 @@ namespace Galvalia.ViewModels
                 {
                     using (var context = new departmentContext())
                     {
-                        context.masterviewclasses.Add(new Model.masterviewclasse
+                        var added = new Model.masterviewclasse
                         {
                             libelle = Selectedclasse.libelle,
                             titre = Selectedclasse.titre,
                             tablename = Selectedclasse.tablename,
                             isvisible=Selectedclasse.isvisible
-                        });
+                        };
+                        context.masterviewclasses.Add(added);
                         context.SaveChanges();
+                        Selectedclasse = added;
                     }
                 }
                 else
@@ -346,14 +348,14 @@ namespace Galvalia.ViewModels
             // A view marked isdefault wins, and a standard view is the fallback. If neither
             // exists, Myviewid stays 0. Because _is_first is still true here, setting Myviewid
             // sends no refresh message.
-            var _defaultview = this.Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var _defaultview = this.Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (_defaultview != null)
             {
                 Myviewid = _defaultview.masterviewid;
             }
             else
             {
-                var _standardview = this.Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var _standardview = this.Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (_standardview != null)
                 {
                     Myviewid = _standardview.masterviewid;

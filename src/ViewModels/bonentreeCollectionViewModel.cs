@@ -42,14 +42,14 @@ namespace Galvalia.ViewModels
             
             // A layout flagged isdefault wins over one flagged standard. If neither exists,
             // Myviewid stays 0.
-            var _currentstandard = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var _currentstandard = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (_currentstandard != null)
             {
                 Myviewid = _currentstandard.masterviewid;
             }
             else
             {
-                var _currentview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var _currentview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (_currentview != null)
                 {
                     Myviewid = _currentview.masterviewid;
@@ -288,9 +288,10 @@ namespace Galvalia.ViewModels
                         context.bonentrees.Remove(projectionEntity);
                         context.SaveChanges();
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
-
+                        DXMessageBox.Show(e.Message);
+                        return;
                     }
                 }
                 // The base class is notified first, then the list is reloaded from the database.

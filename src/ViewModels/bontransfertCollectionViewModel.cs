@@ -61,7 +61,7 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // Layout pick order: the user's default view first, then the standard view; if neither
             // exists, Myviewid stays 0.
-            var PreView = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var PreView = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (PreView != null)
             {
 
@@ -73,7 +73,7 @@ namespace Galvalia.ViewModels {
             }
             else
             {
-                var Preview2 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var Preview2 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (Preview2 != null)
                 {
                     Myviewid = Preview2.masterviewid;
@@ -405,8 +405,8 @@ namespace Galvalia.ViewModels {
                 }
 
                 // The delete runs in its own short-lived context, separate from mycontext.
-                // Failures in this block are swallowed, so the row is still reported deleted and
-                // the list reloads even if nothing was removed.
+                // A failure in this block shows the error and stops before the row is reported
+                // deleted or the list reloads.
                 using (departmentContext ctx = new departmentContext())
                 {
                     try
@@ -417,6 +417,8 @@ namespace Galvalia.ViewModels {
                     }
                     catch(Exception ex)
                     {
+                        DXMessageBox.Show(ex.Message);
+                        return;
                     }
                 }
 

@@ -52,14 +52,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // The view flagged isdefault wins. Otherwise the "Standard" view is used. If neither
             // exists, Myviewid stays 0.
-            var view = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var view = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (view != null)
             {
                 Myviewid = view.masterviewid;
             }
             else
             {
-                var view1 = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var view1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (view1 != null)
                 {
                     Myviewid = view1.masterviewid;
@@ -208,10 +208,11 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
-                // The deleted-entity notification is raised and the list reloaded even when the
-                // database step threw inside the inner try.
+                // The deleted-entity notification is raised and the list reloaded only when the
+                // database step inside the inner try succeeded.
                 this.OnEntityDeleted(projectionEntity.bontransformationid, projectionEntity);
                 LoadEntities(true);
             }

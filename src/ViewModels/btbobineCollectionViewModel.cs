@@ -50,13 +50,13 @@ namespace Galvalia.ViewModels {
 
             // A layout flagged isdefault wins; the Standard layout is used only when none is
             // flagged. If neither exists, Myviewid stays 0.
-            var ds = Lookupviews.FirstOrDefault(x => x.isdefault);
+            var ds = Lookupviews?.FirstOrDefault(x => x.isdefault);
             if (ds != null) {
                 Myviewid = ds.masterviewid;
             } else {
                 //si aucune vue est definir par defaut
                 //on prend la vue standard
-                ds = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                ds = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (ds != null) {
                     Myviewid = ds.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
@@ -267,15 +267,16 @@ namespace Galvalia.ViewModels {
                 if (result == MessageBoxResult.No)
                     return;
                 // The delete uses its own short-lived context, separate from mycontext. An error
-                // while removing or saving is swallowed here, and the row removal notice and
-                // reload below still run.
+                // while removing or saving is shown and stops the delete here, before the row
+                // removal notice and reload below.
                 using (var context = new departmentContext()) {
                     try {
                         var entity = context.bontransferts.Where(x => x.bontransfertid == projectionEntity.bontransfertid).FirstOrDefault();
                         context.bontransferts.Remove(entity);
                         context.SaveChanges();
-                    } catch (Exception) {
-
+                    } catch (Exception e) {
+                        DXMessageBox.Show(e.Message);
+                        return;
                     }
                 }
                 OnEntityDeleted(projectionEntity.bontransfertid, projectionEntity);

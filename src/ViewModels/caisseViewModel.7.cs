@@ -292,6 +292,7 @@ public partial class caisseViewModel : ViewModelBase
     public void Savereglementdet(object o)
     {
         bool ispaspanierposter = false;
+        bool isouvrircaisse = true;
         try
         {
 
@@ -299,6 +300,7 @@ public partial class caisseViewModel : ViewModelBase
             // payments.
             if (mydbinit.modevalidationvente > 0 && mydbinit.CurrentUser.userdroitid > 1)
             {
+                isouvrircaisse = false;
                 return;
             }
 
@@ -313,6 +315,11 @@ public partial class caisseViewModel : ViewModelBase
                 if (Myresult == Galvalia.Views.Caisse.MypopupRetourResult.avoir)
                 {
                     Genereravoire();
+                    if (!mycontext.cavoirs.AsNoTracking().Any(x => x.cticketid == CurrentCtickt.cticketid))
+                    {
+                        isouvrircaisse = false;
+                        return;
+                    }
                     ispaspanierposterretour = true;
 
                 }
@@ -541,9 +548,13 @@ public partial class caisseViewModel : ViewModelBase
         {
             try
             {
-                // The cash drawer opens after every attempt, even when an error occurred. A
+                // The cash drawer opens after every attempt of a user allowed to take payments, even
+                // when an error occurred, except when a return's credit note failed to be created. A
                 // failure to open it is ignored so it cannot hide the original error.
-                mydbinit.open_cash();
+                if (isouvrircaisse)
+                {
+                    mydbinit.open_cash();
+                }
             }
             catch (Exception ex)
             {
@@ -667,6 +678,10 @@ public partial class caisseViewModel : ViewModelBase
                     if (Myresult == Galvalia.Views.Caisse.MypopupRetourResult.avoir)
                     {
                         Genereravoire();
+                        if (!mycontext.cavoirs.AsNoTracking().Any(x => x.cticketid == CurrentCtickt.cticketid))
+                        {
+                            return;
+                        }
                         ispaspanierposter = true;
 
                     }
@@ -806,6 +821,8 @@ public partial class caisseViewModel : ViewModelBase
             if (!mydbinit.verifdroitcaisse(obj.ToString())) { return; }
             if (Math.Round(CurrentCtickt.netapayer, 3) == 0) { return; }
             if (Math.Round(CurrentCtickt.totalqte, 3) == 0) { return; }
+            var ancienenattente = CurrentCtickt.enattente;
+            var ancienetatblid = CurrentCtickt.etatblid;
             using (var mycontext = new departmentContext())
             {
                 try
@@ -829,7 +846,10 @@ public partial class caisseViewModel : ViewModelBase
                 }
                 catch (Exception ex)
                 {
+                    CurrentCtickt.enattente = ancienenattente;
+                    CurrentCtickt.etatblid = ancienetatblid;
                     mycontext.Database.RollbackTransaction();
+                    MessageBox.Show(ex.Message);
                 }
             }
 
@@ -992,10 +1012,9 @@ public partial class caisseViewModel : ViewModelBase
             }
 
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-
-
+            DXMessageBox.Show(ex.Message);
         }
     }
     #endregion

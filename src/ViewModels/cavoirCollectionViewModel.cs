@@ -48,11 +48,11 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // The saved view marked isdefault wins. If there is none, the first view marked
             // standard is used. If neither exists, Myviewid stays 0.
-            var i = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var i = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (i != null) {
                 Myviewid = i.masterviewid;
             } else {
-                var t = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var t = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (t != null) {
                     Myviewid = t.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
@@ -170,7 +170,7 @@ namespace Galvalia.ViewModels {
                 TypeGroupe = TypeGroupe.Replace("DevExpress.Xpf.Editors.ComboBoxEditItem\u00A0: ", "");
                 // "Tous" or null turns grouping off and exits early. The group list from the
                 // previous grouping is left as it was.
-                if (obj == null || obj.ToString() == "Tous") {
+                if (obj == null || TypeGroupe == "Tous") {
                     IsGroup = false;
                     this.RaisePropertyChanged(x => x.IsGroup);
                     Valider();
@@ -179,7 +179,7 @@ namespace Galvalia.ViewModels {
 
                     Listeclients = new ObservableCollection<mygroupeproduit>();
 
-                    switch (obj.ToString()) {
+                    switch (TypeGroupe) {
                         case "Client":
                             {
                                 // This only finds which clients have notes in the range. The
@@ -663,9 +663,9 @@ namespace Galvalia.ViewModels {
 
         void filtercavoir() {
             try {
-                // While grouped with nothing selected, the previous FilterExpression stays in
-                // force.
+                // While grouped with nothing selected, the list is emptied.
                 if (IsGroup && Selectedclient == null) {
+                    TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false;
                     return;
                 }
 

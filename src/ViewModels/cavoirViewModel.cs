@@ -232,6 +232,7 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
     private decimal VerifPromo(produitsview SelectedProduct) {
 
         decimal remisepromo = 0;
+        iscurentpromo = false;
         try {
             if (SelectedProduct == null) {
                 return remisepromo;
@@ -416,9 +417,9 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
 
             // When merging of quantities is on and the mode is not 2, adding a product already
             // saved on the note increases the quantity of that line instead of creating a new one.
-            // The match is made on SelectedProduct and not on rr.produitid.
+            // The match is made on rr.produitid.
             if (mydbinit.isregroupeqte && mydbinit.moderegroupeqte != 2) {
-                Detailvente vvd = _Listedets.Where(x => x.produitid==SelectedProduct.produitid && x.id !=null ).FirstOrDefault();
+                Detailvente vvd = _Listedets.Where(x => x.produitid==rr.produitid && x.id !=null ).FirstOrDefault();
                 if (vvd != null) {
                     if (DXMessageBox.Show("Confirmation", "Article existe déja Voulez vous Continuer ?", MessageBoxButton.YesNo) != MessageBoxResult.Yes) {
 
@@ -470,6 +471,7 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
                         totalhtnet = rr.totalhtnet,
                         totalttc = rr.totalttc,
                         totalttcnet = rr.totalttcnet,
+                        ttcnet = rr.prixttcnet,
                         remise = rr.remise,
                         remise2 = rr.remise2,
                         tva = rr.tva,
@@ -595,18 +597,18 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
                 // The default discount is the client discount plus the product's sale discount;
                 // each step below may replace it.
                 myremise = Selectedclient.remise + pr.remise_vente;
-                // An active promotion replaces the default discount, even with 0, and a positive
-                // promotion marks the line so the discount ceilings do not apply to it.
+                // A matching promotion replaces the default discount and marks the line so the
+                // discount ceilings do not apply to it.
                 if (mydbinit.ispromotion) {
-                    myremise = VerifPromo(pr);
-                    if (myremise > 0) {
+                    var promoremise = VerifPromo(pr);
+                    if (promoremise > 0) {
+                        myremise = promoremise;
                         vv.ispromo = true;
                     }
                 }
 
-                // Tariff rules run only when no promotion applied. iscurentpromo is a field that
-                // is never reset here, so after any earlier promotion a positive discount skips
-                // the tariffs.
+                // Tariff rules run only when no promotion applied. iscurentpromo is reset by
+                // each VerifPromo call.
                 if (!(iscurentpromo && myremise > 0)) {
                     // Multi-tariff mode 2 takes the discount from the client's family grid; mode 1
                     // takes the client's tariff price list, or if the client has none, the
@@ -803,9 +805,8 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
                                 tfoodechtnet = tfoodechtnet * (1 + (mytva / 100));
                             
                             myttc = (dd.totalht + vdc + vfodec + vtva);
-                            // ttcnet is computed from the line's stored ht, which still holds the
-                            // old unit price, and not from the new pvht.
-                            ttcnet = dd.ht * (1 + (mydc / 100) + (myfodec / 100)) * (1 + (mytva / 100));
+                            // ttcnet is computed from the new unit price pvht.
+                            ttcnet = pvht * (1 + (mydc / 100) + (myfodec / 100)) * (1 + (mytva / 100));
                             
                             ctxe.Database.ExecuteSqlRaw("update detcavoirs set ht={0},totalht={1},totalhtnet={2}, taxe1={3},taxe2={4},tva={5},vtaxe1={6},vtaxe2={7},vtva={8},ttc={9},totalttc={10},totalttcnet={11} where detcavoirid={12}", pvht, dd.totalht, dd.totalhtnet, mydc, myfodec, mytva, vdc, vfodec, vtva, ttcnet, myttc, tfoodechtnet, dd.detcavoirid);
                         }

@@ -217,7 +217,7 @@ namespace Galvalia.ViewModels
                 if (Selectedmode != null) Entity.modepieceid = Selectedmode.modepieceid;
                 if (Selecteddevise == null)
                 {
-                    if (Selectedclient.deviseid.HasValue) Entity.deviseid = Selectedclient.deviseid;
+                    if (Selectedclient != null && Selectedclient.deviseid.HasValue) Entity.deviseid = Selectedclient.deviseid;
                 }
                 if (IsNew())
                 {
@@ -230,9 +230,9 @@ namespace Galvalia.ViewModels
                 }
                 return base.SaveCore();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                DXMessageBox.Show(ex.Message);
                 return false;
             }
 
@@ -815,6 +815,7 @@ namespace Galvalia.ViewModels
         decimal VerifPromo(produitsview SelectedProduct)
         {
             decimal rt = 0;
+            iscurentpromo = false;
             try
             {
                 if (SelectedProduct == null) { return rt; }
@@ -823,9 +824,8 @@ namespace Galvalia.ViewModels
                 // falls within its optional start and end dates.
                 if (SelectedProduct.promoactif && SelectedProduct.promoactif && SelectedProduct.remiseduau > 0 && (!SelectedProduct.datedebutremise.HasValue || SelectedProduct.datedebutremise <= DateTime.Now) && (!SelectedProduct.datefinremise.HasValue || SelectedProduct.datefinremise >= DateTime.Now))
                 {
-                    // iscurentpromo is set here and is never reset in this class, so once a
-                    // promotion has been found, later products also skip the tariff branch when
-                    // their discount is above zero.
+                    // iscurentpromo is reset on each call and set here, so a product with a
+                    // promotion skips the tariff branch when its discount is above zero.
                     rt = SelectedProduct.remiseduau; iscurentpromo = true; return rt;
                 }
                 var rrr = mydbinit.mycontext.codepromos.AsNoTracking().Where(x => x.promoactif == true && x.remiseduau > 0 && (x.datedebut == null || x.datedebut <= DateTime.Now) && (x.datefin == null || x.datefin >= DateTime.Now)).ToList();
@@ -916,10 +916,10 @@ namespace Galvalia.ViewModels
                     prht = rr.ht_vente; prttc = rr.ttc_vente; prremise = Selectedclient.remise + rr.remise_vente;
                     if (mydbinit.ispromotion)
                     {
-                        // When promotions are enabled this replaces the client plus product
-                        // discount computed above, even when it returns 0.
-                        prremise = VerifPromo(rr);
-                        if (prremise > 0) vv.ispromo = true;
+                        // When promotions are enabled and one matches, this replaces the client
+                        // plus product discount computed above.
+                        var promoremise = VerifPromo(rr);
+                        if (promoremise > 0) { prremise = promoremise; vv.ispromo = true; }
                     }
                     // A running promotion found by VerifPromo takes priority: tariff, family and
                     // quantity-interval discounts are applied only when no promotion discount is
@@ -998,7 +998,7 @@ namespace Galvalia.ViewModels
                     // Purchase cost uses cout_revient for product type 3; otherwise it uses the
                     // last purchase price when above zero, or else the purchase HT less its
                     // purchase discount, then adds dc and fodec.
-                    var rtva = rr.typeproduitid == 3 ? (rr.cout_revient) : (rr.dernachat > 0 ? rr.dernachat : (rr.ht_achat * (1 - (rr.remise_achat / 100)))) * (1 + (vv.dc + vv.fodec) / 100);
+                    var rtva = (rr.typeproduitid == 3 ? (rr.cout_revient) : (rr.dernachat > 0 ? rr.dernachat : (rr.ht_achat * (1 - (rr.remise_achat / 100))))) * (1 + (vv.dc + vv.fodec) / 100);
 
                     var rttct = rr.typeproduitid == 3 ? rr.cout_revient * (1 + (vv.dc + vv.fodec) / 100) * (1 + (vv.tva) / 100) : (rr.dernachat > 0 ? rr.dernachat : (rr.ht_achat * (1 - (rr.remise_achat / 100)))) * (1 + (vv.dc + vv.fodec) / 100) * (1 + (vv.tva) / 100);
                     vv.htachat = rtva;
@@ -1187,8 +1187,9 @@ namespace Galvalia.ViewModels
                         ctx.detcblts.Add(new detcblt { cbltid = Entity.cbltid, produitid = rr.produitid.Value, produit2id = rr.produit2id, taxefamilleid = rr.taxefamilleid, qte = rr.qte, ht = rr.prixht, ttc = rr.prixttc, totalht = rr.totalht, totalhtnet = rr.totalhtnet, totalttc = rr.totalttc, totalttcnet = rr.totalttcnet, remise = rr.remise, remise2 = rr.remise2, tva = rr.tva, vtva = mytva, taxe1 = rr.dc, vtaxe1 = mydc, taxe2 = rr.fodec, vtaxe2 = myfodec, siteid = Mysiteid, date = Entity.cbltdate, description = rr.description, ordre = mordr, prodid = rr.prodid, ttcachat = rr.ttcachat, htachat = rr.htachat });
                         ctx.SaveChanges();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
                 remplirgriddet(); myrefresh();

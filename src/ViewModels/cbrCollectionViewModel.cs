@@ -64,12 +64,12 @@ namespace Galvalia.ViewModels {
 
             // A view marked as default wins. Failing that, the first standard view is used. If
             // neither exists, Myviewid stays 0.
-            masterview default_reg1 = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            masterview default_reg1 = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (default_reg1 != null) {
                 Myviewid = default_reg1.masterviewid;
 
             } else {
-                masterview default_reg2 = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                masterview default_reg2 = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (default_reg2 != null) {
                     Myviewid = default_reg2.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
@@ -169,13 +169,13 @@ namespace Galvalia.ViewModels {
                 // editor's type name, a non-breaking space and ": " before the label. Stripping
                 // that prefix leaves only the group label that the switch statements expect.
                 TypeGroupe = TypeGroupe.Replace("DevExpress.Xpf.Editors.ComboBoxEditItem\u00A0: ", "");
-                if (obj == null || obj.ToString() == "Tous") {
+                if (obj == null || TypeGroupe == "Tous") {
                     IsGroup = false;
                     this.RaisePropertyChanged(x => x.IsGroup);
                     Valider();
                 } else {
                     Listeclients = new ObservableCollection<mygroupeproduit>();
-                    switch (obj.ToString()) {
+                    switch (TypeGroupe) {
                         case "Client":
                             List<long> distclt = mycontext.cbrs.AsNoTracking().Where(x => true
                             && (datedebut.HasValue ? x.cbrdate.Date >= datedebut : true)
@@ -649,9 +649,10 @@ namespace Galvalia.ViewModels {
             }
         }
         void filtercbr() {
-            // While grouping is on but nothing is selected, the method returns early. The previous
-            // FilterExpression and titles stay as they are.
+            // While grouping is on but nothing is selected, the method returns early and the
+            // list is emptied, since no group of the period is chosen.
             if (IsGroup && Selectedclient == null) {
+                TileClient = ""; RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false;
                 return;
             }
             Expression<Func<cbr, bool>> filter = null;
@@ -725,29 +726,30 @@ namespace Galvalia.ViewModels {
 
                 TileClient = "";
                 if (IsGroup) {
+                    var selid = Selectedclient.id;
                     switch (TypeGroupe) {
                         case "Client":
                             TileClient = "Client :" + Selectedclient.libelle;
-                            filter2 = (m) => m.clientid == Selectedclient.id;
+                            filter2 = (m) => m.clientid == selid;
                             filter = And(filter, filter2);
                             break;
                         case "Utilisateur":
                             TileClient = "User :" + Selectedclient.libelle;
                             // An id of 0 or less matches slips with no user. Any positive id
                             // matches that user.
-                            filter2 = (m) => Selectedclient.id > 0 ? m.userid == Selectedclient.id : m.userid == null;
+                            filter2 = (m) => selid > 0 ? m.userid == selid : m.userid == null;
                             filter = And(filter, filter2);
                             break;
                         case "Commercial":
                             TileClient = "Commercial :" + Selectedclient.libelle;
                             // An id of 0 (the "Vide" entry) matches slips with no salesperson. Any
                             // positive id matches that employee.
-                            filter2 = (m) => Selectedclient.id > 0 ? m.employeeid == Selectedclient.id : m.employeeid == null;
+                            filter2 = (m) => selid > 0 ? m.employeeid == selid : m.employeeid == null;
                             filter = And(filter, filter2);
                             break;
                         case "Etat":
                             TileClient = "Etat :" + Selectedclient.libelle;
-                            filter2 = (m) => m.etatblid == Selectedclient.id;
+                            filter2 = (m) => m.etatblid == selid;
                             filter = And(filter, filter2);
                             break;
                         case "Mois":

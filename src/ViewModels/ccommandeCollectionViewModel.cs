@@ -40,12 +40,12 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // A view marked as default wins. Otherwise the first standard view is used, and if
             // there is neither, Myviewid stays 0.
-            var firstview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+            var firstview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
             if (firstview != null)
                 Myviewid = firstview.masterviewid;
             else
             {
-                var secondview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+                var secondview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
                 if (secondview != null)
                 {
                     Myviewid = secondview.masterviewid;
@@ -184,9 +184,9 @@ namespace Galvalia.ViewModels {
                 // carries this prefix, which ends in a non-breaking space. Stripping it leaves
                 // only the group name.
                 TypeGroupe = TypeGroupe.Replace("DevExpress.Xpf.Editors.ComboBoxEditItem\u00A0: ", "");
-                // This tests the raw obj.ToString(), not the stripped TypeGroupe, so a prefixed
-                // "Tous" value does not take this early exit.
-                if (obj == null || obj.ToString() == "Tous")
+                // This tests the stripped TypeGroupe, so a prefixed "Tous" value also takes this
+                // early exit.
+                if (obj == null || TypeGroupe == "Tous")
                 {
                     IsGroup = false;
                     this.RaisePropertyChanged(x => x.IsGroup);
@@ -195,7 +195,7 @@ namespace Galvalia.ViewModels {
                 }
                 
                 Listeclients = new ObservableCollection<mygroupeproduit>();
-                switch (obj.ToString())
+                switch (TypeGroupe)
                 {
                     case "Client":
                         // The list holds only clients with orders in the current date range. It is
@@ -702,10 +702,9 @@ namespace Galvalia.ViewModels {
         {
             try
             {
-                // In group mode nothing is filtered until a group entry is selected, so the
-                // previous FilterExpression stays in place.
+                // In group mode with no group entry selected, the list is emptied instead.
                 if (IsGroup && Selectedclient == null)
-                    return;
+                { TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false; return; }
 
                 Expression<Func<ccommande, Boolean>> dateFilter = null;
                 Expression<Func<ccommande, Boolean>> clientFilter = null;

@@ -215,6 +215,7 @@ namespace Galvalia.ViewModels {
         private decimal VerifPromo(Galvalia.Model.produitsview SelectedProduct)
         {
             decimal remise = 0;
+            iscurentpromo = false;
             try
             {
                 if (SelectedProduct == null)
@@ -335,18 +336,20 @@ namespace Galvalia.ViewModels {
                     SelectedProduct = m;
                     pht = m.ht_vente;
                     pttc = m.ttc_vente;
-                    // This starting discount is client remise plus product remise. The promotion
-                    // check below replaces it, even with 0 when no promotion applies.
+                    // This starting discount is client remise plus product remise. A matching
+                    // promotion below replaces it.
                     remise = Selectedclient.remise+m.remise_vente;
                     if (mydbinit.ispromotion)
                     {
-                        remise=VerifPromo(m);
-                        if (remise > 0)
+                        var promoremise = VerifPromo(m);
+                        if (promoremise > 0)
+                        {
+                            remise = promoremise;
                             vv.ispromo = true;
+                        }
                     }
-                    // iscurentpromo is a field that is never reset in this class. Once any
-                    // promotion has matched, only a positive remise lets the tariff rules be
-                    // skipped.
+                    // iscurentpromo is reset by each VerifPromo call. When a promotion matched,
+                    // only a positive remise lets the tariff rules be skipped.
                     if (!iscurentpromo || remise <= 0)
                     {
                         if (mydbinit.modemultitarif == 2)
@@ -439,7 +442,7 @@ namespace Galvalia.ViewModels {
                     // The purchase cost is cout_revient for type 3 products. Otherwise it is the
                     // last purchase price when positive, or else ht_achat less remise_achat, and
                     // in both cases dc and fodec purchase taxes are added.
-                    decimal pht2 = m.typeproduitid==3? m.cout_revient : (m.dernachat > 0 ? m.dernachat : ((m.ht_achat * (1 - m.remise_achat / 100)))) * (1 + (m.dcachat + m.fodecachat) / 100);
+                    decimal pht2 = (m.typeproduitid==3? m.cout_revient : (m.dernachat > 0 ? m.dernachat : ((m.ht_achat * (1 - m.remise_achat / 100))))) * (1 + (m.dcachat + m.fodecachat) / 100);
                     decimal pttc2 = m.typeproduitid == 3 ? m.cout_revient * (1 + (m.dcachat + m.fodecachat) / 100) * (1 + m.tvaachat/ 100) : (m.dernachat > 0 ? m.dernachat : ((decimal)(m.ht_achat * (1 - m.remise_achat / 100)))) * (1 + (m.dcachat + m.fodecachat) / 100) * (1 + m.tvaachat / 100);
                     vv.htachat = pht2;
                 
@@ -994,7 +997,7 @@ namespace Galvalia.ViewModels {
                             v = vt * tva / 100;
                             vt = (vt) * (1 + tva / 100);
                             ttc = dd.totalht + vt1 + vt2 + v;
-                            pttc = dd.ht * (1 + t1 / 100 + t2 / 100) * (1 + tva / 100);
+                            pttc = wht * (1 + t1 / 100 + t2 / 100) * (1 + tva / 100);
                             db.Database.ExecuteSqlRaw("update detccs set ht={0},totalht={1},totalhtnet={2}, taxe1={3},taxe2={4},tva={5},vtaxe1={6},vtaxe2={7},vtva={8},ttc={9},totalttc={10},totalttcnet={11} where detccid={12}",
                                 wht, dd.totalht, dd.totalhtnet, wt1, wt2, wptva, vt1, vt2, v, pttc, ttc, vt, dd.detccid);
                             

@@ -81,14 +81,14 @@ namespace Galvalia.ViewModels
                 this.RaisePropertyChanged(x => x.Classename);
                 // The user's default layout is preferred, then the standard one. If neither
                 // exists, Myviewid stays 0.
-                masterview defaultview = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                masterview defaultview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                 if (defaultview != null)
                 {
                     this.Myviewid = defaultview.masterviewid;
                 }
                 else
                 {
-                    masterview standardview = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    masterview standardview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (standardview != null)
                     {
                         this.Myviewid = standardview.masterviewid;
@@ -755,10 +755,11 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                // With grouping on but nothing selected, the previous FilterExpression is left as
-                // is rather than being widened to all quotes.
+                // With grouping on but nothing selected, the list is emptied rather than being
+                // widened to all quotes.
                 if (IsGroup && Selectedclient == null)
                 {
+                    TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false;
                     return;
 
                 }
@@ -842,33 +843,34 @@ namespace Galvalia.ViewModels
 
                 if (IsGroup)
                 {
+                    var selectedclientid = Selectedclient.id;
                     switch (TypeGroupe)
                     {
                         case "Client":
                             TileClient = "Client :" + Selectedclient.libelle;
-                            // The lambda captures the Selectedclient property, not its current id.
-                            // Changing the selection later without calling Valider again would
+                            // The lambda captures the current id, not the Selectedclient property.
+                            // Changing the selection later without calling Valider again does not
                             // change what an already-built expression reads when it is evaluated.
-                            predicategroup = m => m.clientid == Selectedclient.id;
+                            predicategroup = m => m.clientid == selectedclientid;
                             predicate = And(predicate, predicategroup);
                             break;
                         case "Utilisateur":
                             TileClient = "User :" + Selectedclient.libelle;
                             // An id of zero or less selects quotes with no user rather than
                             // matching userid 0.
-                            predicategroup = m => Selectedclient.id > 0 ? m.userid == Selectedclient.id : m.userid == null;
+                            predicategroup = m => selectedclientid > 0 ? m.userid == selectedclientid : m.userid == null;
                             predicate = And(predicate, predicategroup);
                             break;
                         case "Commercial":
                             TileClient = "Commercial :" + Selectedclient.libelle;
                             // As for users, an id of zero or less selects quotes with no
                             // salesperson.
-                            predicategroup = m => Selectedclient.id > 0 ? m.employeeid == Selectedclient.id : m.employeeid == null;
+                            predicategroup = m => selectedclientid > 0 ? m.employeeid == selectedclientid : m.employeeid == null;
                             predicate = And(predicate, predicategroup);
                             break;
                         case "Etat":
                             TileClient = "Etat :" + Selectedclient.libelle;
-                            predicategroup = m => m.etatdevisid == Selectedclient.id;
+                            predicategroup = m => m.etatdevisid == selectedclientid;
                             predicate = And(predicate, predicategroup);
                             break;
                         case "Mois":

@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -239,12 +240,13 @@ namespace Galvalia.ViewModels
         }
 
         /// <summary>
-        /// Returns the promotion discount in percent for a product, or 0. It sets iscurentpromo
-        /// whenever a promotion is found.
+        /// Returns the promotion discount in percent for a product, or 0. It clears iscurentpromo
+        /// and sets it whenever a promotion is found.
         /// </summary>
         private decimal VerifPromo(Galvalia.Model.produitsview SelectedProduct)
         {
             decimal remiseret = 0;
+            iscurentpromo = false;
             try
             {
                 if (SelectedProduct == null) return remiseret;
@@ -391,17 +393,15 @@ namespace Galvalia.ViewModels
                     // Default discount: the client's discount plus the product's sales discount,
                     // both in percent. For example, client 5 + product 3 gives 8.
                     remisetarif = Selectedclient.remise + Selpr.remise_vente;
-                    // With promotions enabled, the promotion result replaces the default discount,
-                    // even when it comes back as 0.
+                    // With promotions enabled and one matching, the promotion result replaces the
+                    // default discount.
                     if (mydbinit.ispromotion)
                     {
-                        remisetarif = VerifPromo(Selpr);
-                        if (remisetarif > 0) vv.ispromo = true;
+                        var promoremise = VerifPromo(Selpr);
+                        if (promoremise > 0) { remisetarif = promoremise; vv.ispromo = true; }
                     }
                     // A running promotion with a positive rate takes precedence over every tariff
-                    // mode below. iscurentpromo is only ever set to true in this class, so once
-                    // one product hits a promotion, later lookups on this view model skip the
-                    // tariff modes whenever the promotion rate is positive.
+                    // mode below. iscurentpromo is reset by each VerifPromo call.
                     if (!(iscurentpromo && remisetarif > 0))
                     {
 
@@ -536,7 +536,7 @@ namespace Galvalia.ViewModels
 
                     //prix achat
 
-                    decimal htachat = Selpr.typeproduitid == 3 ? Selpr.cout_revient : (Selpr.dernachat > 0 ? Selpr.dernachat : Selpr.ht_achat * (1 - Selpr.remise_achat / 100)) * (1 + (Selpr.dcachat + Selpr.fodecachat) / 100);
+                    decimal htachat = (Selpr.typeproduitid == 3 ? Selpr.cout_revient : (Selpr.dernachat > 0 ? Selpr.dernachat : Selpr.ht_achat * (1 - Selpr.remise_achat / 100))) * (1 + (Selpr.dcachat + Selpr.fodecachat) / 100);
                     // The purchase TTC adds VAT on top of the same base. For type 3, dc, fodec and
                     // VAT are all applied to the cost price.
                     decimal ttcachat = Selpr.typeproduitid == 3 ? Selpr.cout_revient * (1 + (Selpr.dcachat + Selpr.fodecachat) / 100) * (1 + Selpr.tvaachat / 100) : (Selpr.dernachat > 0 ? Selpr.dernachat : Selpr.ht_achat * (1 - Selpr.remise_achat / 100)) * (1 + (Selpr.dcachat + Selpr.fodecachat) / 100) * (1 + Selpr.tvaachat / 100);
@@ -827,7 +827,7 @@ namespace Galvalia.ViewModels
 
                     catch (Exception e)
                     {
-
+                        DXMessageBox.Show(e.Message);
 
                     }
                 }
@@ -905,7 +905,7 @@ namespace Galvalia.ViewModels
 
                     catch (Exception e)
                     {
-
+                        DXMessageBox.Show(e.Message);
 
                     }
                 }
@@ -1095,10 +1095,10 @@ namespace Galvalia.ViewModels
 
 
                                         // The rates and amounts are built into the SQL text
-                                        // through decimal.ToString(), so the text follows the
-                                        // current culture's number format. Only the line id goes
-                                        // in as a parameter.
-                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString() + ",taxe2=" + taxe2.ToString() + ",tva=0,vtaxe1=" + tva.ToString() + ",vtaxe2=" + totalvhtnetft.ToString() + ",vtva=0,ttc=" + totalvhtnetttc.ToString() + ",totalttc=" + totalvhtttc.ToString() + ",totalttcnet=" + totalvhtnetdc.ToString() + " where detcdevisid={0}", dd.detcdevisid);
+                                        // through decimal.ToString() with the invariant culture,
+                                        // so the text always uses a dot as decimal separator.
+                                        // Only the line id goes in as a parameter.
+                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString(CultureInfo.InvariantCulture) + ",taxe2=" + taxe2.ToString(CultureInfo.InvariantCulture) + ",tva=0,vtaxe1=" + tva.ToString(CultureInfo.InvariantCulture) + ",vtaxe2=" + totalvhtnetft.ToString(CultureInfo.InvariantCulture) + ",vtva=0,ttc=" + totalvhtnetttc.ToString(CultureInfo.InvariantCulture) + ",totalttc=" + totalvhtttc.ToString(CultureInfo.InvariantCulture) + ",totalttcnet=" + totalvhtnetdc.ToString(CultureInfo.InvariantCulture) + " where detcdevisid={0}", dd.detcdevisid);
                                     }
                                     context.Database.CommitTransaction();
                                 }
@@ -1136,7 +1136,7 @@ namespace Galvalia.ViewModels
 
 
 
-                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString() + ",taxe2=" + taxe2.ToString() + ",tva=" + tva.ToString() + ",vtaxe1=0,vtaxe2=0,vtva=" + totalvhtnetva.ToString() + ",ttc=" + totalvhtnetttc.ToString() + ",totalttc=" + totalvhtttc.ToString() + ",totalttcnet=" + totalvhtnetdc.ToString() + " where detcdevisid={0}", dd.detcdevisid);
+                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString(CultureInfo.InvariantCulture) + ",taxe2=" + taxe2.ToString(CultureInfo.InvariantCulture) + ",tva=" + tva.ToString(CultureInfo.InvariantCulture) + ",vtaxe1=0,vtaxe2=0,vtva=" + totalvhtnetva.ToString(CultureInfo.InvariantCulture) + ",ttc=" + totalvhtnetttc.ToString(CultureInfo.InvariantCulture) + ",totalttc=" + totalvhtttc.ToString(CultureInfo.InvariantCulture) + ",totalttcnet=" + totalvhtnetdc.ToString(CultureInfo.InvariantCulture) + " where detcdevisid={0}", dd.detcdevisid);
                                     }
                                     context.Database.CommitTransaction();
                                 }
@@ -1177,7 +1177,7 @@ namespace Galvalia.ViewModels
 
 
 
-                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString() + ",taxe2=" + taxe2.ToString() + ",tva=" + tva.ToString() + ",vtaxe1=" + totalvhtnetdc.ToString() + ",vtaxe2=" + totalvhtnetft.ToString() + ",vtva=" + totalvhtnetva.ToString() + ",ttc=" + totalvhtnetttc.ToString() + ",totalttc=" + totalvhtttc.ToString() + ",totalttcnet=" + totalvhtnet.ToString() + " where detcdevisid={0}", dd.detcdevisid);
+                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString(CultureInfo.InvariantCulture) + ",taxe2=" + taxe2.ToString(CultureInfo.InvariantCulture) + ",tva=" + tva.ToString(CultureInfo.InvariantCulture) + ",vtaxe1=" + totalvhtnetdc.ToString(CultureInfo.InvariantCulture) + ",vtaxe2=" + totalvhtnetft.ToString(CultureInfo.InvariantCulture) + ",vtva=" + totalvhtnetva.ToString(CultureInfo.InvariantCulture) + ",ttc=" + totalvhtnetttc.ToString(CultureInfo.InvariantCulture) + ",totalttc=" + totalvhtttc.ToString(CultureInfo.InvariantCulture) + ",totalttcnet=" + totalvhtnet.ToString(CultureInfo.InvariantCulture) + " where detcdevisid={0}", dd.detcdevisid);
                                     }
                                     context.Database.CommitTransaction();
                                 }
@@ -1446,7 +1446,7 @@ namespace Galvalia.ViewModels
                 return base.SaveCore();
             }
             catch (Exception ex)
-            { return false; }
+            { DXMessageBox.Show(ex.Message); return false; }
         }
         [Command]
         public void ViewLoaded()

@@ -53,14 +53,14 @@ namespace Galvalia.ViewModels
 		{
 			Classename = "cfactureCollectionView";
 			this.RaisePropertyChanged(x => x.Classename);
-			var mye = this.Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+			var mye = this.Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
 			if (mye != null)
 			{
 				this.Myviewid = mye.masterviewid;
 			}
 			else
 			{
-				var mye2 = this.Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+				var mye2 = this.Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
 				if (mye2 != null)
 				{
 					this.Myviewid = mye2.masterviewid;
@@ -816,9 +816,8 @@ namespace Galvalia.ViewModels
 
 			try
 			{
-				// In grouped mode there is nothing to filter until an entry is selected; the
-				// previous filter expression then stays in effect.
-				if (IsGroup && Selectedclient == null) return;
+				// In grouped mode with no entry selected, the list is emptied instead.
+				if (IsGroup && Selectedclient == null) { TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false; return; }
 				System.Linq.Expressions.Expression<Func<cfacture, bool>> filterdate = null;
 				System.Linq.Expressions.Expression<Func<cfacture, bool>> filterstate = null;
 

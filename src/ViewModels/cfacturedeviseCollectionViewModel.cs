@@ -48,7 +48,7 @@ public class cfacturedeviseCollectionViewModel : CollectionViewModel<cfacture, l
     {
         Classename = "cfactureCollectionView";
         this.RaisePropertyChanged(x => x.Classename);
-        var speview = Lookupviews.Where(x => x.isdefault).FirstOrDefault();
+        var speview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
         if (speview != null)
         {
             // A view marked default takes priority. A standard view is used only when no default
@@ -57,7 +57,7 @@ public class cfacturedeviseCollectionViewModel : CollectionViewModel<cfacture, l
         }
         else
         {
-            var myspeview = Lookupviews.Where(x => x.standard).FirstOrDefault();
+            var myspeview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
             if (myspeview != null)
             {
                 Myviewid = myspeview.masterviewid;
@@ -819,13 +819,12 @@ private int _Myviewid;
     {
         try
         {
-            // While grouping is on and nothing is selected, the method returns before
-            // FilterExpression is assigned. The grid therefore keeps whatever filter it already
-            // had.
+            // While grouping is on and nothing is selected, the method empties the list and
+            // returns.
             if (IsGroup)
             {
                 if (Selectedclient == null)
-                    return;
+                { TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false; return; }
             }
             Expression<Func<cfacture, bool>> expression1 = null;
             Expression<Func<cfacture, bool>> expression4 = null;

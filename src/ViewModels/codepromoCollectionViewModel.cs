@@ -205,14 +205,14 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // A layout marked isdefault is preferred. Otherwise the first layout flagged standard
             // is used. If neither exists, Myviewid stays 0.
-            masterview standardview = this.Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            masterview standardview = this.Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (standardview != null)
             {
                 Myviewid = standardview.masterviewid;
             }
             else
             {
-                masterview standardview1 = this.Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                masterview standardview1 = this.Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (standardview1 != null)
                 {
                     Myviewid = standardview1.masterviewid;
@@ -357,7 +357,7 @@ namespace Galvalia.ViewModels
                     return;
 
                 // The row is removed through a new context instead of the view model's unit of
-                // work. A failure while saving is swallowed here.
+                // work. A failure while saving is shown and stops the delete here.
                 using (departmentContext context = new departmentContext())
                 {
                     try
@@ -366,13 +366,15 @@ namespace Galvalia.ViewModels
 
                         context.SaveChanges();
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        DXMessageBox.Show(ex.Message);
+                        return;
                     }
                 }
 
-                // Other views are notified and the list is reloaded from the database after the
-                // delete attempt.
+                // Other views are notified and the list is reloaded from the database after a
+                // successful delete.
                 OnEntityDeleted(projectionEntity.codepromoid, projectionEntity);
                 LoadEntities(true);
 

@@ -36,12 +36,12 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // A view marked as default takes precedence. Otherwise the first standard view is
             // used. If neither exists, Myviewid stays 0.
-            var defaultview = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            var defaultview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (defaultview != null) {
                 Myviewid = defaultview.masterviewid;
             }
             else {
-                var standardview = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                var standardview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (standardview != null) {
                     Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
@@ -685,10 +685,10 @@ namespace Galvalia.ViewModels {
         void filtercticket() {
 
             try {
-                if (IsGroup == true && Selectedclient == null) return;
+                if (IsGroup == true && Selectedclient == null) { TileClient = ""; RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false; return; }
                 Expression<Func<cticket, bool>> myfiltertype = null;
-                // Grouping is on but nothing is selected in the group list, so the filter is left
-                // unchanged rather than widened to all tickets.
+                // Grouping is on but nothing is selected in the group list, so the list is
+                // emptied rather than widened to all tickets.
                 Expression<Func<cticket, bool>> myfiltersatus = null;
                
                 MycurrentFilterDate = "";

@@ -39,14 +39,14 @@ namespace Galvalia.ViewModels
         {
             // The layout marked default is preferred. If there is none, the first standard layout
             // is used, and if neither exists Myviewid stays 0.
-            var view = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+            var view = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
             if (view != null)
             {
                 Myviewid = view.masterviewid;
             }
             else
             {
-                var view_standard = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                var view_standard = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                 if (view_standard != null)
                 {
                     Myviewid = view_standard.masterviewid;
@@ -268,11 +268,12 @@ namespace Galvalia.ViewModels
                     mycontext.Database.ExecuteSqlRaw("delete from employees where employeeid={0}", projectionEntity.employeeid);
                     mycontext.Database.CommitTransaction();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // On any failure the delete is rolled back and the error is swallowed. The
-                    // grid is still refreshed and no message is shown.
+                    // On any failure the delete is rolled back and the error is shown. The
+                    // grid is still refreshed.
                     mycontext.Database.RollbackTransaction();
+                    DXMessageBox.Show(ex.Message);
                 }
             }
             base.Refresh();

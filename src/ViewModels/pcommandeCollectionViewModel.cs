@@ -54,14 +54,14 @@ namespace Galvalia.ViewModels
             {
                 // The default saved layout wins. If there is none, the layout flagged standard is
                 // used, and if neither exists Myviewid keeps its initial value.
-                var v_selected = Lookupviews.Where(x => x.isdefault == true).FirstOrDefault();
+                var v_selected = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
                 if (v_selected != null)
                 {
                     Myviewid = v_selected.masterviewid;
                 }
                 else
                 {
-                    var v_selected2 = Lookupviews.Where(x => x.standard == true).FirstOrDefault();
+                    var v_selected2 = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
                     if (v_selected2 != null)
                     {
                         Myviewid = v_selected2.masterviewid;
@@ -725,8 +725,8 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                // With grouping on and nothing selected, FilterExpression is left unchanged.
-                if (IsGroup && Selectedclient == null) return;
+                // With grouping on and nothing selected, the list is emptied.
+                if (IsGroup && Selectedclient == null) { TileClient = ""; this.RaisePropertyChanged(x => x.TileClient); FilterExpression = m => false; return; }
                 System.Linq.Expressions.Expression<Func<pcommande, bool>> _datefilter = null;
                 System.Linq.Expressions.Expression<Func<pcommande, bool>> _isoldfilter = null;
 

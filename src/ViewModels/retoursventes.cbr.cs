@@ -377,16 +377,16 @@ namespace Galvalia.ViewModels
                     // The default discount adds the client's and the product's sale discounts.
                     // Example: 5 + 3 = 8%.
                     decimal rem=Selectedclient.remise + prr.remise_vente;
-                    // When promotions are enabled, the promotion result replaces the default
-                    // discount even when it is 0.
+                    // When promotions are enabled and one matches, the promotion result replaces
+                    // the default discount.
                     if (mydbinit.ispromotion)
                     {
-                        rem = VerifPromo(prr);
-                        if (rem > 0) vv.ispromo = true;
+                        var promorem = VerifPromo(prr);
+                        if (promorem > 0) { rem = promorem; vv.ispromo = true; }
                     }
 
                     // A running promotion with a positive discount skips every tariff rule below.
-                    // iscurentpromo is a field set by VerifPromo, not a local.
+                    // iscurentpromo is a field reset and set by VerifPromo, not a local.
                     if (!(iscurentpromo && rem >0))
                     {
                         // Mode 2 takes the discount from the client's family or sub-family rates
@@ -512,7 +512,7 @@ namespace Galvalia.ViewModels
                     // purchase price when positive, else the purchase HT less the purchase
                     // discount, plus dc and fodec. TTC also adds VAT. Example: 50 less 10% is 45,
                     // times 1.02 is 45.9, times 1.19 is 54.621.
-                    var htach = prr.typeproduitid == 3 ? prr.cout_revient : ((prr.dernachat > 0 ? prr.dernachat : prr.ht_achat * (1 - (prr.remise_achat / 100))) * (1 + ((vv.dc + vv.fodec) / 100)));
+                    var htach = (prr.typeproduitid == 3 ? prr.cout_revient : (prr.dernachat > 0 ? prr.dernachat : prr.ht_achat * (1 - (prr.remise_achat / 100)))) * (1 + ((vv.dc + vv.fodec) / 100));
                     var ttcach =
                         prr.typeproduitid == 3 ? prr.cout_revient * (1 + ((vv.dc + vv.fodec) / 100))*
                         (1 + ((vv.tva) / 100)) : ((prr.dernachat > 0 ? prr.dernachat : prr.ht_achat * (1 - (prr.remise_achat / 100))) * (1 + ((vv.dc + vv.fodec) / 100))*
@@ -632,12 +632,13 @@ namespace Galvalia.ViewModels
         #region pdet
         private bool iscurentpromo= false;
         /// <summary>
-        /// Returns the first applicable promotional discount, or 0. Any hit also sets
-        /// iscurentpromo, which getproduitbyid reads.
+        /// Returns the first applicable promotional discount, or 0. It clears iscurentpromo and
+        /// any hit sets it; getproduitbyid reads it.
         /// </summary>
         private decimal VerifPromo(produitsview SelectedProduct)
         {
             decimal rem =0;
+            iscurentpromo = false;
             try
             {
                 if (SelectedProduct == null) return 0;
@@ -815,7 +816,7 @@ namespace Galvalia.ViewModels
                             _vtva = (_totalht) * (_vat / 100);
                             _totalht = _totalht * (1 + (_vat / 100));
                             _totalttc = dd.totalht + _vdc + _vfodec + _vtva;
-                            _ttc = dd.ht * (1 + ((_dc / 100) + (_fodec / 100))) * (1 + (_vat / 100));
+                            _ttc = _ht * (1 + ((_dc / 100) + (_fodec / 100))) * (1 + (_vat / 100));
                             ctx.Database.ExecuteSqlRaw(@"update detcbrs set ht={0},totalht={1},totalhtnet={2}, taxe1={3},taxe2={4},tva={5},vtaxe1={6},vtaxe2={7},vtva={8},ttc={9},totalttc={10},totalttcnet={11} where detcbrid={12}", _ht, dd.totalht, dd.totalhtnet, _dc, _fodec, _vat, _vdc, _vfodec, _vtva, _ttc, _totalttc, _totalht, dd.detcbrid);
                         }
                     }
@@ -1073,6 +1074,8 @@ namespace Galvalia.ViewModels
                         }
                         dd.totalht = (new_ht) * dd.qte;
                         dd.totalhtnet = (new_ht) * dd.qte * (1 - dd.remise / 100);
+                        _dc = dd.taxe1;
+                        _fodec = dd.taxe2;
                         _vdc = dd.totalhtnet * dd.taxe1 / 100;
                         _totalht = dd.totalhtnet;
 
