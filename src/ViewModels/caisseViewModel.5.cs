@@ -426,8 +426,9 @@ namespace Galvalia.ViewModels
         /// <summary>
         /// Turns a return ticket's amount into a credit note of one line for the product named "bon
         /// d'achat", with no tax. For example, a net of -12.3456 gives a credit note of 12.346.
+        /// Returns whether the credit note was written.
         /// </summary>
-        public void Genereravoire()
+        public bool Genereravoire()
         {
             try
             {
@@ -486,11 +487,13 @@ namespace Galvalia.ViewModels
                       );
                         context.SaveChanges();
                         context.Database.CommitTransaction();
+                        return true;
                     }
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
                         DXMessageBox.Show(ex.Message);
+                        return false;
                     }
 
                 }
@@ -498,7 +501,7 @@ namespace Galvalia.ViewModels
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-
+                return false;
             }
         }
 
@@ -574,8 +577,7 @@ namespace Galvalia.ViewModels
                     {
                         if (isgencavoir == false)
                         {
-                            Genereravoire();
-                            if (!mycontext.cavoirs.AsNoTracking().Any(x => x.cticketid == CurrentCtickt.cticketid))
+                            if (!Genereravoire())
                             {
                                 return;
                             }

@@ -314,8 +314,7 @@ public partial class caisseViewModel : ViewModelBase
 
                 if (Myresult == Galvalia.Views.Caisse.MypopupRetourResult.avoir)
                 {
-                    Genereravoire();
-                    if (!mycontext.cavoirs.AsNoTracking().Any(x => x.cticketid == CurrentCtickt.cticketid))
+                    if (!Genereravoire())
                     {
                         isouvrircaisse = false;
                         return;
@@ -677,8 +676,7 @@ public partial class caisseViewModel : ViewModelBase
 
                     if (Myresult == Galvalia.Views.Caisse.MypopupRetourResult.avoir)
                     {
-                        Genereravoire();
-                        if (!mycontext.cavoirs.AsNoTracking().Any(x => x.cticketid == CurrentCtickt.cticketid))
+                        if (!Genereravoire())
                         {
                             return;
                         }

@@ -328,7 +328,7 @@ namespace Galvalia.Views
             }
         }
 
-        public void Genereravoire(cticket CurrentCtickt)
+        public bool Genereravoire(cticket CurrentCtickt)
         {
             try
             {
@@ -363,7 +363,7 @@ namespace Galvalia.Views
                         // Header and line are committed together. On any error both are rolled
                         // back and the message shown.
                         mymodel.Database.CommitTransaction();
-
+                        return true;
 
                     }
                     catch (Exception ex)
@@ -372,6 +372,7 @@ namespace Galvalia.Views
                         mymodel.Database.RollbackTransaction();
 
                         DXMessageBox.Show(ex.Message);
+                        return false;
                     }
                 }
                
@@ -382,7 +383,7 @@ namespace Galvalia.Views
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-
+                return false;
             }
         }
         public void Genererdepense(cticket CurrentCtickt)
@@ -460,8 +461,7 @@ namespace Galvalia.Views
                     var rrss = MypopupRetour.Show("Ticket Retour N° :" + MycurrentTicket.cticketnumero.ToString() + " Montant :" + decimal.Round( Math.Abs(MycurrentTicket.netapayer),3).ToString());
                     if (rrss == MypopupRetourResult.avoir && succes==false)
                     {
-                        Genereravoire(MycurrentTicket);
-                        if (!mycontext.cavoirs.AsNoTracking().Any(x => x.cticketid == MycurrentTicket.cticketid))
+                        if (!Genereravoire(MycurrentTicket))
                         {
                             return;
                         }
