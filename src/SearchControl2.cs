@@ -53,10 +53,7 @@ namespace Galvalia
         public SearchControl2()
         {
             // Template parts are looked up in the default style keyed by this type.
-            if (DefaultStyleKey as Type != typeof(SearchControl2))
-            {
-                DefaultStyleKey = typeof(SearchControl2);
-            }
+            DefaultStyleKey = typeof(SearchControl2);
         }
 
         /// <summary>
