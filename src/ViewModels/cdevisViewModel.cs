@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -1094,11 +1093,10 @@ namespace Galvalia.ViewModels
 
 
 
-                                        // The rates and amounts are built into the SQL text
-                                        // through decimal.ToString() with the invariant culture,
-                                        // so the text always uses a dot as decimal separator.
-                                        // Only the line id goes in as a parameter.
-                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString(CultureInfo.InvariantCulture) + ",taxe2=" + taxe2.ToString(CultureInfo.InvariantCulture) + ",tva=0,vtaxe1=" + tva.ToString(CultureInfo.InvariantCulture) + ",vtaxe2=" + totalvhtnetft.ToString(CultureInfo.InvariantCulture) + ",vtva=0,ttc=" + totalvhtnetttc.ToString(CultureInfo.InvariantCulture) + ",totalttc=" + totalvhtttc.ToString(CultureInfo.InvariantCulture) + ",totalttcnet=" + totalvhtnetdc.ToString(CultureInfo.InvariantCulture) + " where detcdevisid={0}", dd.detcdevisid);
+                                        // The rates, amounts and line id go in as parameters, so
+                                        // no number is written into the SQL text in the current
+                                        // culture's format.
+                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1={0},taxe2={1},tva=0,vtaxe1={2},vtaxe2={3},vtva=0,ttc={4},totalttc={5},totalttcnet={6} where detcdevisid={7}", taxe1, taxe2, tva, totalvhtnetft, totalvhtnetttc, totalvhtttc, totalvhtnetdc, dd.detcdevisid);
                                     }
                                     context.Database.CommitTransaction();
                                 }
@@ -1136,7 +1134,7 @@ namespace Galvalia.ViewModels
 
 
 
-                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString(CultureInfo.InvariantCulture) + ",taxe2=" + taxe2.ToString(CultureInfo.InvariantCulture) + ",tva=" + tva.ToString(CultureInfo.InvariantCulture) + ",vtaxe1=0,vtaxe2=0,vtva=" + totalvhtnetva.ToString(CultureInfo.InvariantCulture) + ",ttc=" + totalvhtnetttc.ToString(CultureInfo.InvariantCulture) + ",totalttc=" + totalvhtttc.ToString(CultureInfo.InvariantCulture) + ",totalttcnet=" + totalvhtnetdc.ToString(CultureInfo.InvariantCulture) + " where detcdevisid={0}", dd.detcdevisid);
+                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1={0},taxe2={1},tva={2},vtaxe1=0,vtaxe2=0,vtva={3},ttc={4},totalttc={5},totalttcnet={6} where detcdevisid={7}", taxe1, taxe2, tva, totalvhtnetva, totalvhtnetttc, totalvhtttc, totalvhtnetdc, dd.detcdevisid);
                                     }
                                     context.Database.CommitTransaction();
                                 }
@@ -1177,7 +1175,7 @@ namespace Galvalia.ViewModels
 
 
 
-                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1=" + taxe1.ToString(CultureInfo.InvariantCulture) + ",taxe2=" + taxe2.ToString(CultureInfo.InvariantCulture) + ",tva=" + tva.ToString(CultureInfo.InvariantCulture) + ",vtaxe1=" + totalvhtnetdc.ToString(CultureInfo.InvariantCulture) + ",vtaxe2=" + totalvhtnetft.ToString(CultureInfo.InvariantCulture) + ",vtva=" + totalvhtnetva.ToString(CultureInfo.InvariantCulture) + ",ttc=" + totalvhtnetttc.ToString(CultureInfo.InvariantCulture) + ",totalttc=" + totalvhtttc.ToString(CultureInfo.InvariantCulture) + ",totalttcnet=" + totalvhtnet.ToString(CultureInfo.InvariantCulture) + " where detcdevisid={0}", dd.detcdevisid);
+                                        context.Database.ExecuteSqlRaw("update detcdeviss set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},ttc={6},totalttc={7},totalttcnet={8} where detcdevisid={9}", taxe1, taxe2, tva, totalvhtnetdc, totalvhtnetft, totalvhtnetva, totalvhtnetttc, totalvhtttc, totalvhtnet, dd.detcdevisid);
                                     }
                                     context.Database.CommitTransaction();
                                 }
