@@ -143,7 +143,7 @@ namespace Galvalia.ViewModels
                                     // The discount is applied to the pre-tax total. For example,
                                     // totalht 30 with remise 10 gives totalhtnet 27.
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     // Removing and re-adding the same object moves the merged row
                                     // to the end of the list without changing its values. This is
                                     // allowed mid-loop because the loop walks the query result,
@@ -186,7 +186,7 @@ namespace Galvalia.ViewModels
                                     findarticle.totalht = findarticle.ht * findarticle.qte;
                                     findarticle.totalttc = (findarticle.totalht * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100));
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     lstMyDocumentInfodet.Remove(findarticle);
                                     lstMyDocumentInfodet.Add(findarticle);
                                     Console.WriteLine(lstMyDocumentInfodet);
@@ -221,7 +221,7 @@ namespace Galvalia.ViewModels
                                     findarticle.totalht = findarticle.ht * findarticle.qte;
                                     findarticle.totalttc = (findarticle.totalht * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100));
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     lstMyDocumentInfodet.Remove(findarticle);
                                     lstMyDocumentInfodet.Add(findarticle);
                                     Console.WriteLine(lstMyDocumentInfodet);
@@ -256,7 +256,7 @@ namespace Galvalia.ViewModels
                                     findarticle.totalht = findarticle.ht * findarticle.qte;
                                     findarticle.totalttc = (findarticle.totalht * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100));
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     lstMyDocumentInfodet.Remove(findarticle);
                                     lstMyDocumentInfodet.Add(findarticle);
                                     Console.WriteLine(lstMyDocumentInfodet);
@@ -291,7 +291,7 @@ namespace Galvalia.ViewModels
                                     findarticle.totalht = findarticle.ht * findarticle.qte;
                                     findarticle.totalttc = (findarticle.totalht * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100));
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     lstMyDocumentInfodet.Remove(findarticle);
                                     lstMyDocumentInfodet.Add(findarticle);
                                     Console.WriteLine(lstMyDocumentInfodet);
@@ -325,7 +325,7 @@ namespace Galvalia.ViewModels
                                     findarticle.totalht = findarticle.ht * findarticle.qte;
                                     findarticle.totalttc = (findarticle.totalht * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100));
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     lstMyDocumentInfodet.Remove(findarticle);
                                     lstMyDocumentInfodet.Add(findarticle);
                                     Console.WriteLine(lstMyDocumentInfodet);
@@ -358,7 +358,7 @@ namespace Galvalia.ViewModels
                                     findarticle.totalht = findarticle.ht * findarticle.qte;
                                     findarticle.totalttc = (findarticle.totalht * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100));
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     lstMyDocumentInfodet.Remove(findarticle);
                                     lstMyDocumentInfodet.Add(findarticle);
                                     Console.WriteLine(lstMyDocumentInfodet);
@@ -408,7 +408,7 @@ namespace Galvalia.ViewModels
                                     findarticle.totalht = findarticle.ht * findarticle.qte;
                                     findarticle.totalttc = (findarticle.totalht * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100));
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     lstMyDocumentInfodet.Remove(findarticle);
                                     lstMyDocumentInfodet.Add(findarticle);
                                     Console.WriteLine(lstMyDocumentInfodet);
@@ -443,7 +443,7 @@ namespace Galvalia.ViewModels
                                     findarticle.totalht = findarticle.ht * findarticle.qte;
                                     findarticle.totalttc = (findarticle.totalht * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100));
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     lstMyDocumentInfodet.Remove(findarticle);
                                     lstMyDocumentInfodet.Add(findarticle);
                                     Console.WriteLine(lstMyDocumentInfodet);
@@ -478,7 +478,7 @@ namespace Galvalia.ViewModels
                                     findarticle.totalht = findarticle.ht * findarticle.qte;
                                     findarticle.totalttc = (findarticle.totalht * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100));
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     lstMyDocumentInfodet.Remove(findarticle);
                                     lstMyDocumentInfodet.Add(findarticle);
                                     Console.WriteLine(lstMyDocumentInfodet);
@@ -513,7 +513,7 @@ namespace Galvalia.ViewModels
                                     findarticle.totalht = findarticle.ht * findarticle.qte;
                                     findarticle.totalttc = (findarticle.totalht * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100));
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     lstMyDocumentInfodet.Remove(findarticle);
                                     lstMyDocumentInfodet.Add(findarticle);
                                     Console.WriteLine(lstMyDocumentInfodet);
@@ -540,7 +540,7 @@ namespace Galvalia.ViewModels
                                     {
                                         des = fbt.produit.produitlibelle;
                                     }
-                                    lstMyDocumentInfodet.Add(new MyDocumentInfodet { id = (int)fbt.cbltid, typedoc = "BL Transport", numero = doc.numero, produitcode = fbt.produit.produitcode, reference = fbt.produit.reference, qte = fbt.qte, ht = fbt.ht, ttc = fbt.ttc, totalht = fbt.totalht, totalttc = fbt.totalttc, tiers = doc.tiers, produitid = fbt.produit.produitid, produitlibelle = des, taxefamille = fbt.taxefamilleid, remise = fbt.remise, remise2 = fbt.remise2, taxe1 = fbt.taxe1, vtaxe1 = fbt.vtaxe1, taxe2 = fbt.taxe2, vtaxe2 = fbt.vtaxe2, taxe3 = fbt.taxe3, vtaxe3 = fbt.vtaxe3, taxe4 = fbt.taxe4, vtaxe4 = fbt.vtaxe4, tva = fbt.tva, vtva = fbt.vtva, totalhtnet = fbt.totalhtnet, totalttcnet = fbt.totalttcnet, description = fbt.produit.description });
+                                    lstMyDocumentInfodet.Add(new MyDocumentInfodet { id = (int)fbt.detcbltid, typedoc = "BL Transport", numero = doc.numero, produitcode = fbt.produit.produitcode, reference = fbt.produit.reference, qte = fbt.qte, ht = fbt.ht, ttc = fbt.ttc, totalht = fbt.totalht, totalttc = fbt.totalttc, tiers = doc.tiers, produitid = fbt.produit.produitid, produitlibelle = des, taxefamille = fbt.taxefamilleid, remise = fbt.remise, remise2 = fbt.remise2, taxe1 = fbt.taxe1, vtaxe1 = fbt.vtaxe1, taxe2 = fbt.taxe2, vtaxe2 = fbt.vtaxe2, taxe3 = fbt.taxe3, vtaxe3 = fbt.vtaxe3, taxe4 = fbt.taxe4, vtaxe4 = fbt.vtaxe4, tva = fbt.tva, vtva = fbt.vtva, totalhtnet = fbt.totalhtnet, totalttcnet = fbt.totalttcnet, description = fbt.produit.description });
                                 }
                                 else if (ok)
                                 {
@@ -548,7 +548,7 @@ namespace Galvalia.ViewModels
                                     findarticle.totalht = findarticle.ht * findarticle.qte;
                                     findarticle.totalttc = (findarticle.totalht * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100));
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     lstMyDocumentInfodet.Remove(findarticle);
                                     lstMyDocumentInfodet.Add(findarticle);
                                     Console.WriteLine(lstMyDocumentInfodet);
@@ -582,7 +582,7 @@ namespace Galvalia.ViewModels
                                     findarticle.totalht = findarticle.ht * findarticle.qte;
                                     findarticle.totalttc = (findarticle.totalht * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100));
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     lstMyDocumentInfodet.Remove(findarticle);
                                     lstMyDocumentInfodet.Add(findarticle);
                                     Console.WriteLine(lstMyDocumentInfodet);
@@ -615,7 +615,7 @@ namespace Galvalia.ViewModels
                                     findarticle.totalht = findarticle.ht * findarticle.qte;
                                     findarticle.totalttc = (findarticle.totalht * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100));
                                     findarticle.totalhtnet = (findarticle.totalht) * (1 - findarticle.remise / 100);
-                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100) * (1 - findarticle.remise / 100);
+                                    findarticle.totalttcnet = findarticle.totalhtnet * (1 + (findarticle.taxe1 + findarticle.taxe2) / 100) * (1 + findarticle.tva / 100);
                                     lstMyDocumentInfodet.Remove(findarticle);
                                     lstMyDocumentInfodet.Add(findarticle);
                                     Console.WriteLine(lstMyDocumentInfodet);
