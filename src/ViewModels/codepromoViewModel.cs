@@ -94,8 +94,8 @@ namespace Galvalia.ViewModels
 
 
                 // Choices for Mytypeid. The ids are not consecutive: 0 to 4, then 34. The Mytypeid
-                // setter copies a value to Entity.typeid only when it is above 0, so picking id 0
-                // never reaches the entity.
+                // setter copies any value of 0 or above to Entity.typeid, so id 0 reaches the
+                // entity too.
                 this.Litetypes = new List<typeprod>
               {
               new typeprod {typeprodid=0,libelle="Unique"},
@@ -170,7 +170,7 @@ namespace Galvalia.ViewModels
 
                 _Mytypeid = value;
                 this.RaisePropertyChanged(x => x.Mytypeid);
-                if (_Mytypeid > 0)
+                if (_Mytypeid >= 0)
                     Entity.typeid = Mytypeid;
             }
         }
@@ -338,17 +338,19 @@ namespace Galvalia.ViewModels
                                 }
                                 mycontext.Database.CommitTransaction();
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
                                 // The rollback undoes the delete too, so a failed insert leaves
                                 // the previous rows in place.
                                 mycontext.Database.RollbackTransaction();
+                                DXMessageBox.Show(ex.Message);
+                                return;
                             }
 
                         }
 
-                        // Rebuilds the displayed list from the selection, not from the database,
-                        // so it shows the choice even when the transaction was rolled back.
+                        // Rebuilds the displayed list from the selection, not from the database;
+                        // a rolled-back transaction returns before this point.
                         if (Selectedsousfamilles != null && Selectedsousfamilles.Any())
                         {
                             this.Listesousfamilles = this.sousfamilles.Where(x => Selectedsousfamilles.Contains(x.sousfamilleid)).ToList();
@@ -390,9 +392,11 @@ namespace Galvalia.ViewModels
                                 }
                                 mycontext.Database.CommitTransaction();
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
                                 mycontext.Database.RollbackTransaction();
+                                DXMessageBox.Show(ex.Message);
+                                return;
                             }
 
                         }
@@ -439,9 +443,11 @@ namespace Galvalia.ViewModels
                                 }
                                 mycontext.Database.CommitTransaction();
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
                                 mycontext.Database.RollbackTransaction();
+                                DXMessageBox.Show(ex.Message);
+                                return;
                             }
 
                         }
@@ -487,9 +493,11 @@ namespace Galvalia.ViewModels
                                 }
                                 mycontext.Database.CommitTransaction();
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
                                 mycontext.Database.RollbackTransaction();
+                                DXMessageBox.Show(ex.Message);
+                                return;
                             }
 
                         }
