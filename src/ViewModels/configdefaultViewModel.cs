@@ -515,12 +515,15 @@ namespace Galvalia.ViewModels
                         ctx.Database.CommitTransaction();
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        // A failed save is rolled back without a message. The grid is still
+                        // A failed save is rolled back and its message shown. The grid is still
                         // reloaded and the selection cleared afterwards, so the reloaded grid
                         // shows the values that were actually saved.
                         ctx.Database.RollbackTransaction();
+                        if (myedited != null)
+                            mycontext.Entry(myedited).Reload();
+                        DXMessageBox.Show(ex.Message, "Erreur", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                     remplirgrid();
                     // Clearing the selection does not reset the editor flags or myMasterconfig,
