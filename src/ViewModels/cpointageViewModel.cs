@@ -158,6 +158,7 @@ namespace Galvalia.ViewModels
                 // cpointageid only from this save, and the status update below filters on that id.
                 result = base.SaveCore();
 
+                if (result)
                 using (var db = new departmentContext())
                 {
                     try
@@ -180,6 +181,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             return result;
         }
