@@ -216,7 +216,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-
+                DXMessageBox.Show("Erreur lors de la récupération des données: " + ex.Message, "Erreur Réseau");
             }
         }
 
@@ -804,6 +804,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
