@@ -750,7 +750,7 @@ namespace Galvalia.ViewModels
                 if (Entity != null && Repository.HasPrimaryKey(Entity))
                 {
                     EditOrder(0);
-                    Mystate = Listedets.Any();
+                    Mystate = Listedets != null && Listedets.Any();
                     this.RaisePropertyChanged(vm => vm.Mystate);
                     Isedit = !IsNew();
                     this.RaisePropertyChanged(vm => vm.Isedit);
@@ -849,7 +849,7 @@ namespace Galvalia.ViewModels
                 }
                 else if (itemsreglement.Count > 1)
                 {
-                    base.SaveCore();
+                    if (!base.SaveCore()) return;
                     LoadEntityByKey(Repository.GetPrimaryKey(Entity));
                     var creglementid = Entity.creglementid;
                     using (departmentContext ctxx = new())
@@ -857,14 +857,14 @@ namespace Galvalia.ViewModels
                         try
                         {
                             ctxx.Database.BeginTransaction();
-                            foreach (var dd in itemsreglement)
+                            foreach (var dd in itemsreglement.Where(x => x.iselected))
                             {
                                 ctxx.creglementdets.Add(new creglementdet { creglementid = creglementid, typeid = Entity.typeid, documentid = dd.id, montant = dd.montantaffecte });
                             }
                             ctxx.SaveChanges();
                             ctxx.Database.CommitTransaction();
                         }
-                        catch (Exception ex) { ctxx.Database.RollbackTransaction(); }
+                        catch (Exception ex) { ctxx.Database.RollbackTransaction(); MessageBox.Show(ex.Message); }
                     }
                 }
                 else
@@ -872,7 +872,7 @@ namespace Galvalia.ViewModels
                     base.SaveCore();
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
 
         }
         public virtual byte[] Myimage { get; set; }
@@ -1240,6 +1240,8 @@ namespace Galvalia.ViewModels
                                 catch (Exception ex)
                                 {
                                     ctx.Database.RollbackTransaction();
+                                    MessageBox.Show(ex.Message);
+                                    vv = false;
                                 }
                             }
                         }
@@ -1703,6 +1705,7 @@ namespace Galvalia.ViewModels
                     }
                     else
                     {
+                    foreach (var j in itemsreglement.Where(x => x.iselected)) { j.montantaffecte = 0; }
                     foreach (var ddr in itemsreglement.Where(x => x.iselected && x.resteapaye > 0))
                     {
                         somme = totalmontant - totalmontant2;
@@ -2102,6 +2105,7 @@ namespace Galvalia.ViewModels
                 else
                 {
                     itemsreglement.Clear();
+                    itemsavoir.Clear();
                     // An advance-only payment (type 4) has no document lines to rebuild.
                     if (SelectedType.typeid == 4) { return; }
                     var ccdets = mycontext.creglementdets.Where(x => x.creglementid == Entity.creglementid);
@@ -2243,6 +2247,7 @@ namespace Galvalia.ViewModels
                                 var l = mycontext.ctickets.Where(x => x.clientid == Myclientid && (listid).Contains(x.cticketid)).OrderBy(x => x.cticketdate).ThenBy(x => x.cticketnumero);
                                 foreach (var ccdet in ccdets)
                                 {
+                                    if (ccdet.documentid == 0) { Acomptesursolde = ccdet.montant; continue; }
                                     var cticket = l.Where(x => x.cticketid == ccdet.documentid).FirstOrDefault();
                                     itemsreglement.Add(new Detailreglements
                                     {
@@ -2341,6 +2346,7 @@ namespace Galvalia.ViewModels
                                 var l = mycontext.ccommandes.Where(x => x.clientid == Myclientid && (listid).Contains(x.ccommandeid)).OrderBy(x => x.ccommandedate).ThenBy(x => x.ccommandenumero);
                                 foreach (var ccdet in ccdets)
                                 {
+                                    if (ccdet.documentid == 0) { Acomptesursolde = ccdet.montant; continue; }
                                     var cbl = l.Where(x => x.ccommandeid == ccdet.documentid).FirstOrDefault();
                                     itemsreglement.Add(new Detailreglements
                                     {
