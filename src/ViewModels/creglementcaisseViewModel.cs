@@ -961,8 +961,8 @@ namespace Galvalia.ViewModels
 
                                     {
                                         // Only the client and cash journal of the ticket change
-                                        // here. If the save fails it is rolled back without a
-                                        // message and the screen still closes.
+                                        // here. If the save fails it is rolled back and the
+                                        // error is reported.
                                         context.Database.BeginTransaction();
                                         Entity.clientid = Selectedclient.clientid;
                                         Entity.client = Selectedclient;
@@ -979,6 +979,7 @@ namespace Galvalia.ViewModels
 
 
                                         context.Database.RollbackTransaction();
+                                        throw;
                                     }
                                 }
 
@@ -1487,7 +1488,7 @@ namespace Galvalia.ViewModels
                         context.SaveChanges();
 
 
-                        if (Selectedavoir != null)
+                        if (Selectedavoir != null && Selectedmode.modereglementid == 9)
                         {
                             // Partial use of a credit note. The old note is cut down to the amount
                             // used and closed, and a new note is issued for the remainder. For
@@ -1577,7 +1578,7 @@ namespace Galvalia.ViewModels
 
 
                         }
-                        if (Selectedbonachat != null)
+                        if (Selectedbonachat != null && Selectedmode.modereglementid == 10)
                         {
                             // Partial use of a voucher. A counter-voucher holds the rest and
                             // points back to the original through initialbonachatid, while the
@@ -1639,11 +1640,12 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception exp)
                     {
-                        // A failed transaction is rolled back without a message, and isdone still
-                        // becomes true below, so the screen moves on as if saved.
+                        // A failed transaction is rolled back and the error is passed to the
+                        // outer handler, so isdone stays false.
                         context.Database.RollbackTransaction();
+                        throw;
                     }
-                    // The remainder document is printed after commit or rollback; with mode 9 it
+                    // The remainder document is printed after commit; with mode 9 it
                     // prints the new credit note, otherwise the new voucher.
                     if (isfacture)
                     {
@@ -1966,7 +1968,7 @@ namespace Galvalia.ViewModels
                             // is then restored by the deleted payment's net amount, so the note
                             // can be used again.
                             mycntx.Database.BeginTransaction();
-                            if (myavoir != null)
+                            if (myavoir != null && itempp.modereglementid == 9)
                             {
                                 decimal newnetapayer = myavoir.netapayer + itempp.montantnet;
                                 // ExecuteSqlRaw turns {0} and {1} into parameters, so the values
