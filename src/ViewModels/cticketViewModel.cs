@@ -420,7 +420,7 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
                             fodec = pr.fodecvente;
                             ht = pr.ht_vente;
                             itm.totalht = ht * itm.qte;
-                            itm.totalhtnet = itm.totalht * (1M - itm.remise / 100M);
+                            itm.totalhtnet = itm.totalht * (1M - itm.remise / 100M) * (1M - itm.remise2 / 100M);
                             Totaldc = itm.totalhtnet * dc / 100M;
                             Baseg = itm.totalhtnet;
                             Totalfodec = Baseg * fodec / 100M;
@@ -1382,13 +1382,8 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
     {
         try
         {
-            // Grid entry mode must be on, so the navigation branches below run only while that
-            // mode is on.
+            // Outside grid entry mode, nothing runs until the view has loaded.
             if (!Loadedcommande && !mydbinit.saisiegridrow)
-            {
-                return;
-            }
-            if (!mydbinit.saisiegridrow)
             {
                 return;
             }
