@@ -177,12 +177,14 @@ namespace Galvalia.ViewModels
                     using (departmentContext mycontext2 = new departmentContext())
                     {
 
-                        mycontext2.defaultconfigs.Add(new Galvalia.Model.defaultconfig
+                        var added = new Galvalia.Model.defaultconfig
                         {
                             
 paramintname=Selecteddefaultconfig.paramintname,
-paramintvalue=Selecteddefaultconfig.paramintvalue     });
+paramintvalue=Selecteddefaultconfig.paramintvalue     };
+                        mycontext2.defaultconfigs.Add(added);
                         mycontext2.SaveChanges();
+                        Selecteddefaultconfig.defaultconfigid = added.defaultconfigid;
                     }
                 }
                 else
@@ -209,10 +211,14 @@ paramintvalue=Selecteddefaultconfig.paramintvalue     });
             {
                 return;
             }
+            catch (Microsoft.EntityFrameworkCore.DbUpdateException ex)
+            {
+                return;
+            }
             finally
             {
 
-                // Runs after both success and a caught DbException, so the grid always reloads.
+                // Runs after both success and a caught save exception, so the grid always reloads.
                 Refresh();
                 this.SelectedEntity = Selecteddefaultconfig;
             }
