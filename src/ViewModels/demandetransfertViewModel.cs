@@ -751,6 +751,7 @@ namespace Galvalia.ViewModels {
                   }
                }
                catch (Exception ex) {
+                  DXMessageBox.Show(ex.Message);
                }
             }
             myrefresh();
@@ -787,8 +788,9 @@ namespace Galvalia.ViewModels {
                      context.Database.ExecuteSqlRaw(strdemandetransferdetail, Entity.demandetransfertid);
                   }
                   context.Database.CommitTransaction();
-               } catch (Exception)
+               } catch (Exception ex)
                {
+                  DXMessageBox.Show(ex.Message);
                }
             }
             remplirgriddet();
@@ -820,6 +822,7 @@ namespace Galvalia.ViewModels {
                   context.Database.CommitTransaction();
                }
                catch (Exception ex) {
+                  DXMessageBox.Show(ex.Message);
                }
             }
             myrefresh();
@@ -883,6 +886,7 @@ namespace Galvalia.ViewModels {
                   context.Database.CommitTransaction();
                }
                catch (Exception ex) {
+                  DXMessageBox.Show(ex.Message);
                }
             }
             remplirgriddet();
