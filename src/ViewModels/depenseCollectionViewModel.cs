@@ -760,7 +760,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                 _detcheques.Clear();
+                 _detcheques?.Clear();
                 
                 if (ISchequier)
                 {
