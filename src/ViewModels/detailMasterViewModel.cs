@@ -321,15 +321,22 @@ namespace Galvalia.ViewModels
                     // the stored colours of the loaded layout.
                     isNew = true;
                     // When the module already has layouts, its standard one is loaded. If none is
-                    // flagged standard, EntityMasterView is null and reading masterviewid throws.
+                    // flagged standard, EntityMasterView is left null and the screen stays new.
                     if (LookUpmasterviews.Count > 0)
                     {
-                        EntityMasterView = LookUpmasterviews.Where(x => x.standard == true).FirstOrDefault();
-                        MasterviewID = EntityMasterView.masterviewid;
                         isNew = false;
+                        EntityMasterView = LookUpmasterviews.Where(x => x.standard == true).FirstOrDefault();
+                        if (EntityMasterView != null)
+                        {
+                            MasterviewID = EntityMasterView.masterviewid;
 
 
-                        Afficher();
+                            Afficher();
+                        }
+                        else
+                        {
+                            isNew = true;
+                        }
                     }
                     this.RaisePropertyChanged(x => x.isNew);
                 }
@@ -691,10 +698,13 @@ namespace Galvalia.ViewModels
                             catch (Exception ex)
                             {
                                 dcxmode.Database.RollbackTransaction();
+                                IsSplashshowsaved = false;
+                                this.RaisePropertyChanged(x => x.IsSplashshowsaved);
+                                DXMessageBox.Show("Erreur", ex.Message, MessageBoxButton.OK, MessageBoxImage.Error);
+                                return;
                             }
-                            // The new layout is assigned even if its insert was rolled back, in
-                            // which case nmodel may be null or unsaved. Columns are then generated
-                            // for it through createdetails.
+                            // The new layout is assigned once its insert has committed. Columns
+                            // are then generated for it through createdetails.
                             EntityMasterView = nmodel;
                             
                             createdetails(false);
@@ -732,6 +742,7 @@ namespace Galvalia.ViewModels
                             catch (Exception ex)
                             {
                                 dcxmode.Database.RollbackTransaction();
+                                DXMessageBox.Show("Erreur", ex.Message, MessageBoxButton.OK, MessageBoxImage.Error);
                             }
                             mydbinit.UpdateListMasterview(EntityMasterView.classename, dcxmode);
                         }
@@ -745,8 +756,8 @@ namespace Galvalia.ViewModels
                     IsSplashshowsaved = false;
                     this.RaisePropertyChanged(x => x.IsSplashshowsaved);
                 }
-                // isNew is cleared after any save attempt, so the next save of this layout updates
-                // it instead of inserting another.
+                // isNew is cleared after a committed insert or any update attempt, so the next save
+                // of this layout updates it instead of inserting another.
                 isNew = false;
             }
             catch (Exception e)
@@ -902,7 +913,7 @@ namespace Galvalia.ViewModels
                         dcxmode.masterviewtries.Add(newtrie);
                         dcxmode.SaveChanges();
                         dcxmode.Database.CommitTransaction();
-                        ISNEW = false;
+                        ISNEWTrie = false;
                     }
                     catch (Exception e)
                     {
@@ -1453,6 +1464,7 @@ namespace Galvalia.ViewModels
                     try
                     {
                         mymodel.Database.BeginTransaction();
+                        List<masterviewdet> myhiddenrows = new List<masterviewdet>();
                         // Order is rewritten from the current grid position, not from the stored
                         // ordree, so the saved order is always 0..n-1 as displayed. For example,
                         // three rows shown as B, A, C are saved with B=0, A=1, C=2.
@@ -1483,14 +1495,11 @@ namespace Galvalia.ViewModels
                             mymodel.Entry(res).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
 
 
-                            // A row marked hidden in the grid is moved to the hidden list. The
-                            // removal targets MyCurrentItem, not myrow, so it only matches when
-                            // the hidden row is the selected one.
+                            // A row marked hidden in the grid is collected here and moved to the
+                            // hidden list once the save has committed.
                             if (myrow.visible == false)
                             {
-                                int myindex = itemsdetsnonvisible.Count;
-                                itemsdetsnonvisible.Insert(myindex, myrow);
-                                itemsdets.Remove(MyCurrentItem);
+                                myhiddenrows.Add(myrow);
 
                             }
 
@@ -1506,14 +1515,21 @@ namespace Galvalia.ViewModels
                         }
                         mymodel.SaveChanges();
                         mymodel.Database.CommitTransaction();
+                        foreach (var myhiddenrow in myhiddenrows)
+                        {
+                            int myindex = itemsdetsnonvisible.Count;
+                            itemsdetsnonvisible.Insert(myindex, myhiddenrow);
+                            itemsdets.Remove(myhiddenrow);
+                        }
                     }
                     catch (Exception ex)
                     {
                         mymodel.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
+                        return;
 
                     }
-                    // The cached module layouts are refreshed even when the transaction was rolled
-                    // back, so they may reflect an unchanged database.
+                    // The cached module layouts are refreshed once the transaction has committed.
                     mydbinit.UpdateDetMasterview(EntityMasterView.classename, EntityMasterView.masterviewid, mymodel);
 
 
