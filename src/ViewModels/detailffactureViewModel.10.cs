@@ -170,10 +170,9 @@ namespace Galvalia.ViewModels
 
 
 
-                                            // Margin 2 from the second sale price. Unlike margin
-                                            // 1, this expression multiplies by (1 + remise_vente2
-                                            // / 100).
-                                            var marge2 = this.SelectedProduct.ht_vente2 * (1 + this.SelectedProduct.remise_vente2 / 100) - myCUMP;
+                                            // Margin 2 from the second sale price, net of
+                                            // remise_vente2, in the same way as margin 1.
+                                            var marge2 = this.SelectedProduct.ht_vente2 * (1 - this.SelectedProduct.remise_vente2 / 100) - myCUMP;
                                             decimal prixvente2CUMP = 0;
                                             if (myCUMP != 0)
                                             {
@@ -353,15 +352,14 @@ namespace Galvalia.ViewModels
                                             if (myproduit.prixarrondi)
                                             {
                                               
-                                                // Convert.ToInt32 rounds half to even, so myprixv is
-                                                // the nearest multiple of 0.05, which can lie above
+                                                // Math.Floor makes myprixv the multiple of 0.05 at
                                                 // or below the price. The remainder test then either
                                                 // keeps that multiple or adds another 0.05. Example:
-                                                // 12.34 / 0.05 = 246.8, which rounds to 247, so
-                                                // myprixv is 12.35; the remainder 0.04 is above
-                                                // 0.026, so the stored price becomes 12.40.
+                                                // 12.34 / 0.05 = 246.8, which floors to 246, so
+                                                // myprixv is 12.30; the remainder 0.04 is above
+                                                // 0.026, so the stored price becomes 12.35.
                                                 var myremtrouve = myhtvente;
-                                                var myarrondi = Convert.ToInt32(myhtvente / 0.05M);
+                                                var myarrondi = Convert.ToInt32(Math.Floor(myhtvente / 0.05M));
                                                 var myprixv = 0.05M * myarrondi;
 
                                                 if (myhtvente % 0.05M <= 0.026M)
@@ -382,11 +380,11 @@ namespace Galvalia.ViewModels
                                                     mymargeht_ = myhtvente / ((1 - myproduit.remise_vente / 100) * (1 + myproduit.dcvente / 100) * (1 + myproduit.fodecvente / 100) *
                                                               (1 + myproduit.tvavente / 100));
 
-                                                    // The margin recomputation multiplies by (1 +
+                                                    // The margin recomputation multiplies by (1 -
                                                     // remise_vente / 100) and reads SelectedProduct,
                                                     // while the division above used myproduit's
                                                     // discount.
-                                                    var marge1 = mymargeht_ * (1 + SelectedProduct.remise_vente / 100) - myCUMP;
+                                                    var marge1 = mymargeht_ * (1 - SelectedProduct.remise_vente / 100) - myCUMP;
                                                     if (myCUMP > 0)
                                                     {
                                                         // A cost of zero or less leaves the recomputed
@@ -414,7 +412,7 @@ namespace Galvalia.ViewModels
                                             if (myproduit.prixarrondi)
                                             {
                                                               var myremtrouve = myhtvente2;
-                                                var myarrondi = Convert.ToInt32(myhtvente2 / 0.05M);
+                                                var myarrondi = Convert.ToInt32(Math.Floor(myhtvente2 / 0.05M));
                                                 var myprixv = 0.05M * myarrondi;
 
                                                 if (myhtvente2 % 0.05M <= 0.026M)
@@ -429,9 +427,9 @@ namespace Galvalia.ViewModels
                                                 {
                                                  myhtvente2 = Math.Round(myremtrouve,3);
                                                     // The reverse computation for price 2 divides by the
-                                                    // first sale discount (remise_vente), while the
-                                                    // forward formula used remise_vente2.
-                                                    mymargeht_2 = myhtvente2 / ((1 - myproduit.remise_vente / 100) * (1 + myproduit.dcvente / 100) * (1 + myproduit.fodecvente / 100) *
+                                                    // second sale discount (remise_vente2), as the
+                                                    // forward formula used.
+                                                    mymargeht_2 = myhtvente2 / ((1 - myproduit.remise_vente2 / 100) * (1 + myproduit.dcvente / 100) * (1 + myproduit.fodecvente / 100) *
                                                               (1 + myproduit.tvavente / 100));
 
                                                     var marge1 = mymargeht_2 * (1 + SelectedProduct.remise_vente2 / 100) - myCUMP;
@@ -592,10 +590,10 @@ namespace Galvalia.ViewModels
                                             }
                                             else
                                             {
-                                                // Both margins here multiply by (1 + discount /
-                                                // 100), unlike mode 1, which subtracts the first
-                                                // discount.
-                                                var marge1 = this.SelectedProduct.ht_vente * (1 + this.SelectedProduct.remise_vente / 100) - myCUMP;
+                                                // The first margin subtracts the discount as in
+                                                // mode 1; the second multiplies by (1 +
+                                                // remise_vente2 / 100).
+                                                var marge1 = this.SelectedProduct.ht_vente * (1 - this.SelectedProduct.remise_vente / 100) - myCUMP;
                                                 if (myCUMP != 0)
                                                 {
                                                     this.Mymarge = marge1 / myCUMP * 100;
