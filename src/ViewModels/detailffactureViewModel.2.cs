@@ -189,7 +189,7 @@ namespace Galvalia.ViewModels
                         break;
                     // Unit price incl. tax entered: it is multiplied by the quantity, and VAT and
                     // then duty plus fodec are taken off to give gross excl. tax. Example: 5.51565
-                    // × 10 = 55.1565, ÷ 1.19 = 46.35, ÷ 1.03 = 45. Any import coefficient is not
+                    // × 10 = 55.1565, ÷ 1.19 = 46.35, ÷ 1.03 = 45. Any import coefficient is also
                     // divided out here.
                     case "ttc":
                         montanttvaachat = Myttc;
@@ -199,6 +199,10 @@ namespace Galvalia.ViewModels
                         Myvtva = 0;
                         remiseunitaire = remiseunitaire / (1 + (Mytauxtva / 100));
                         remiseunitaire = remiseunitaire / (1 + (Mytauxfodec + Mytauxdc) / 100);
+                        if (Mycoef > 0 && isimport)
+                        {
+                            remiseunitaire = remiseunitaire / Mycoef;
+                        }
                         Myqte = this.Myqte;
                         // With no quantity, the line totals are zeroed and no unit price is
                         // derived.
@@ -223,6 +227,10 @@ namespace Galvalia.ViewModels
                         remiseunitaire = remiseunitaire * (1 + (Mytauxdc + Mytauxfodec) / 100);
                         Myvtva = remiseunitaire * Mytauxtva / 100;
                         remiseunitaire = Mypxht * (1 + (Mytauxfodec + Mytauxdc) / 100) * (1 + (Mytauxtva / 100));
+                        if (Mycoef > 0 && isimport)
+                        {
+                            remiseunitaire = remiseunitaire * Mycoef;
+                        }
                         montanttvaachat = remiseunitaire;
                         Mynetttc = montanttvaachat;
                            
