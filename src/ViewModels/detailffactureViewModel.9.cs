@@ -406,7 +406,7 @@ namespace Galvalia.ViewModels
                 // settings and the tax list is reloaded.
                 if (ISNEWARTICLE)
                 {
-                    if (mydbinit.mytaxefamilleimport != null)
+                    if (mydbinit.mytaxefamille != null)
                     {
                         Mytaxefamilleid = mydbinit.mytaxefamille.taxefamilleid;
                         RaisePropertyChanged(nameof(Mytaxefamilleid));
