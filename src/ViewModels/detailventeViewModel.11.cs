@@ -153,8 +153,8 @@ namespace Galvalia.ViewModels
             }
             catch (Exception e)
             {
-
-
+                MessageBox.Show(e.Message);
+                RaisePropertyChanged(string.Empty);
             }
         }
 
