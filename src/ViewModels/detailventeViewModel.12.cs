@@ -21,7 +21,7 @@ namespace Galvalia.ViewModels
         /// <summary>
         /// Appends one Detailitemsremise per sales tax of the product's tax family to itemsremise,
         /// computing each tier on the base compounded by the earlier tiers; any exception is
-        /// swallowed, so a failure leaves itemsremise only partly filled.
+        /// passed on to the caller.
         /// </summary>
         private void remplir_taxe2(decimal base_ht,bool isadding)
         {
@@ -72,6 +72,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception)
             {
+                throw;
             }
         }
         #region properties
