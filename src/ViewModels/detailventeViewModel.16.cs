@@ -122,7 +122,7 @@ namespace Galvalia.ViewModels
                         // Unit net price is the line's net total divided by its quantity, e.g. a
                         // net total of 150 over a quantity of 3 gives 50; a zero quantity gives no
                         // usable price.
-                        var myttcclnet = myjournauxprod.totalhtnet / myjournauxprod.qte;
+                        var myttcclnet = myjournauxprod.totalttcnet / myjournauxprod.qte;
                         // A fresh context scoped to the insert is used, so the saved price goes
                         // through a context separate from the screen's shared one.
                         using (departmentContext mycontext = new departmentContext())
