@@ -501,10 +501,10 @@ namespace Galvalia.ViewModels
 
                     //affechage du prix suivant le tarif 
                     mytarif=mycontext.tarifclientdets.AsNoTracking().Where(x=>x.clientid==Myclientid).ToList();
-                    // A client id with no matching client leaves SelectedClient null, and the next
-                    // line then throws, which leaves the tier flags unset.
+                    // A client id with no matching client leaves SelectedClient null, and the tier
+                    // is then taken as 0.
                     SelectedClient = mycontext.clients.Where(x => x.clientid == Myclientid).FirstOrDefault();
-                    Mytarifid = SelectedClient.tarifid!=null ? SelectedClient.tarifid.Value : 0;
+                    Mytarifid = SelectedClient?.tarifid!=null ? SelectedClient.tarifid.Value : 0;
                     // A client with tier 0 or 1 sees the first price column, and any higher tier
                     // sees the second one. The second column also needs modemultitarif to be 0.
                     Showtarif1 = Showprixvente & Mytarifid<=1;
