@@ -304,6 +304,7 @@ namespace Galvalia.ViewModels
                         // match the netttc branch.
                         mybrutht = Mynetuttc * myqte;
                         Mynetttc = mybrutht;
+                        IsLockedPrix = true;
 
                         Myvdc = 0;
                         Myvfodec = 0;
