@@ -147,11 +147,11 @@ public partial class detailventeViewModel: ViewModelBase
                     // Purchase cost uses cout_revient for type 3 products. Otherwise it uses the
                     // last purchase price, or, when that is 0 or less, ht_achat less remise_achat.
                     // It then adds dc and fodec, so 100 less 10% plus 3% gives 92.7.
-                    Myhtachat = SelectedProduct.typeproduitid == 3
+                    Myhtachat = (SelectedProduct.typeproduitid == 3
                         ? SelectedProduct.cout_revient
                         : (SelectedProduct.dernachat > 0
                             ? SelectedProduct.dernachat
-                            : SelectedProduct.ht_achat * (1 - SelectedProduct.remise_achat / 100)) *
+                            : SelectedProduct.ht_achat * (1 - SelectedProduct.remise_achat / 100))) *
                           (1 + (SelectedProduct.dcachat + SelectedProduct.fodecachat) / 100);
                     // Same base as Myhtachat, with purchase TVA applied on top. For example, 92.7
                     // with 19% TVA gives about 110.31.
@@ -321,7 +321,11 @@ public partial class detailventeViewModel: ViewModelBase
 
             // Taxes and the tax panel need a product, so the early return leaves the panel in its
             // previous state.
-            if (SelectedProduct == null) return;
+            if (SelectedProduct == null)
+            {
+                IsLockedPrix = false;
+                return;
+            }
 
             itemsremise.Clear();
             // Extra taxes are computed on the net HT, for example gross 200 at 10% gives 180. The
