@@ -416,8 +416,8 @@ namespace Galvalia.ViewModels
                         var existrr = mydde.nomenclatureessaidets.Where(x => x.echantillonid != null && x.echantillonid == Entity.echantillonid).ToList();
                         if (!existrr.Any())
                             return; 
-                        // The header quantity used below is read from the formula of the first
-                        // matching line and is applied to every line in the list.
+                        // The formula of the first matching line is read here; each line below
+                        // then reads its own formula's header quantity.
                         entit = mydde.nomenclatureessais.Where(x => x.nomenclatureessaiid == existrr.FirstOrDefault().nomenclatureessaiid).FirstOrDefault();
                         // All line updates share one transaction, so on any exception the rollback
                         // below leaves every line at its previous price.
@@ -428,6 +428,7 @@ namespace Galvalia.ViewModels
                             // Cost is unit price times quantity, rounded to 3 decimals. For
                             // example, price 2.5 and quantity 4 give 10.000.
                             item.cout = Math.Round(item.prixu * item.qte, 3);
+                            entit = mydde.nomenclatureessais.Where(x => x.nomenclatureessaiid == item.nomenclatureessaiid).FirstOrDefault();
                             // The real cost divides by the formula quantity when it is positive,
                             // and otherwise keeps the line cost. For example, 10.000 / 5 gives 2;
                             // with quantity 0 it stays 10.000.
