@@ -681,6 +681,8 @@ namespace Galvalia.ViewModels
                     // The grid is reloaded and the form reset after every save. The parent sheet
                     // is then refreshed and reloaded so its totals include the new costs. Errors
                     // in that last step are ignored.
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
                     remplir_gridemballage();
                     MyCurrentItem = null;
                     this.SelectedProduct = null;
@@ -690,6 +692,7 @@ namespace Galvalia.ViewModels
                         (this.ParentViewModel as fichesuiveuseViewModel).myrefresh();
                         this.LoadEntityByKey(Entity.fichesuiveuseid);
                     }catch (Exception ex){ }
+                    });
                 }
                 catch (DbException dbex)
                 {
