@@ -73,6 +73,7 @@ namespace Galvalia.ViewModels
             try
             {
                 remplir_griddet();
+                MyCurrentItem = null;
                 if (id > 0)
                 {
                     // The lookup runs on the list just loaded; an id not present leaves the form
@@ -125,6 +126,7 @@ namespace Galvalia.ViewModels
                     RaisePropertyChanged("Myname");
                     RaisePropertyChanged("Mycode");
                     RaisePropertyChanged("Myfunction");
+                    RaisePropertyChanged("Mytauxcommission");
 
                 }
                 // Setting the same non-null item again returns here, so the form fields are not
@@ -273,9 +275,9 @@ namespace Galvalia.ViewModels
                 Newemployee(null);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                System.Windows.MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         [DevExpress.Mvvm.DataAnnotations.Command]
