@@ -279,7 +279,7 @@ namespace Galvalia.ViewModels {
                     if( ISNEW ) {
                         // A new entry takes the entered quantity as its expected quantity too, so
                         // it always starts with a gap of 0; SelectedProduct must be set here or
-                        // the product id read throws and the save is silently dropped.
+                        // the product id read throws and the error is shown in a message box.
                         dc.entreeclts.Add( new entreeclt {
                             clientid = Myclientid,
                             qte = Myqte,
@@ -310,7 +310,8 @@ namespace Galvalia.ViewModels {
                 }
                 remplir_griddet();
                 Newentreeclt( null );
-            } catch( Exception ) {
+            } catch( Exception exp ) {
+                MessageBox.Show( exp.Message, "", MessageBoxButton.OK, MessageBoxImage.Error );
             }
         }
         SfDataGrid mygrid;
