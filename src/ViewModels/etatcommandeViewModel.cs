@@ -380,7 +380,8 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                remplir_griddet();
             }
         }
 
