@@ -265,8 +265,7 @@ namespace Galvalia.ViewModels
                 _ProgressVisibility = true;
                 RaisePropertyChanged("ProgressVisibility");
                 // The loop takes about 100 × 2 ms, roughly 0.2 s, of artificial progress. The real
-                // query runs once, at step 30, on the worker thread, so afficher and the context
-                // it uses are reached off the UI thread.
+                // query runs once, at step 30, on the UI thread, where the context is also used.
                 for (int i = 0; i < 100; i++)
                 {
                     Thread.Sleep(2);
@@ -276,7 +275,7 @@ namespace Galvalia.ViewModels
                     if (i == 30)
                     {
 
-                        afficher();
+                        System.Windows.Application.Current.Dispatcher.Invoke(new Action(afficher));
 
                     }
                 }
@@ -420,9 +419,9 @@ namespace Galvalia.ViewModels
             }
             set
             {
-                // A value is accepted only when mycalcul.Count reports a non-zero count for it.
-                // Otherwise the previous selection is kept.
-                if(mycalcul.Count(value)!=0)
+                // A value is accepted when it is empty or null, or when mycalcul.Count reports a
+                // non-zero count for it. Otherwise the previous selection is kept.
+                if(value == null || value.Count == 0 || mycalcul.Count(value)!=0)
                 {
                     this.selectedsites = value;
                     RaisePropertyChanged(() => Selectedsites);
@@ -510,9 +509,9 @@ namespace Galvalia.ViewModels
 
                 if (datefin != null)
                 {
-                    // Without an end hour the end is midnight at the start of the end day, so
-                    // invoices later that day fall outside the range.
-                    mydatefin = (new DateTime(((DateTime)datefin).Year, ((DateTime)datefin).Month, ((DateTime)datefin).Day));
+                    // Without an end hour the end is the last moment of the end day, so
+                    // invoices later that day fall inside the range.
+                    mydatefin = ((DateTime)datefin).Date.AddDays(1).AddTicks(-1);
 
                     if (heurefin != null)
                     {
@@ -621,6 +620,7 @@ namespace Galvalia.ViewModels
                     {
                         mygrid = (DevExpress.Xpf.Grid.GridControl)obj;
                         Affectcolumns(mygrid, Myviewid, "facturesnonregleesView");
+                        _is_first = false;
                     }
                 }
 
