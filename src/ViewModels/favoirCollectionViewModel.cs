@@ -194,7 +194,7 @@ namespace Galvalia.ViewModels {
                             TypeGroupe = "Tous";
                         } else if (Myafficheid == 0) {
                             IsGroup = true;
-                            TypeGroupe = "fournisseur";
+                            TypeGroupe = "Fournisseur";
                         } else if (Myafficheid == 2) {
                             IsGroup = true;
                             TypeGroupe = "Utilisateur";
