@@ -866,7 +866,7 @@ namespace Galvalia.ViewModels
                 var param2 = new Dictionary<string, object>();
                 param2.Add("documentid", this.Entity.favoirid);
                 param2.Add("Mytitle", "Envoi Email BC Achat N° : " + this.Entity.favoirnumero.ToString());
-                param2.Add("typeid", 13);
+                param2.Add("typeid", 18);
                 param2.Add("Myobjet", "BC N° : " + this.Entity.favoirnumero.ToString());
                 param2.Add("fournisseurid", this.Entity.fournisseurid);
                 vm2.getparams(param2);
