@@ -182,8 +182,10 @@ namespace Galvalia.ViewModels
                         }
                         break;
                     default:
-
-                        break;
+                        IsGroup = false;
+                        this.RaisePropertyChanged(x => x.IsGroup);
+                        Valider();
+                        return;
                 }
                 // Grouping is switched on after the list is built, so filtering sees the new
                 // selection.
@@ -267,7 +269,7 @@ namespace Galvalia.ViewModels
                     else if (Myafficheid == 0)
                     {
                         IsGroup = true;
-                        TypeGroupe = "fournisseur";
+                        TypeGroupe = "Fournisseur";
                     }
                     else if (Myafficheid == 2)
                     {
