@@ -648,9 +648,10 @@ namespace Galvalia.ViewModels {
 									mycontext2.SaveChanges();
 									mycontext2.Database.CommitTransaction();
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
                                     mycontext2.Database.RollbackTransaction();
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
 						}
@@ -935,9 +936,8 @@ namespace Galvalia.ViewModels {
                     // the cached lookup item itself.
                     if (mydbinit.modedernierprixfrs == 1)
                     {
-                        // Filters on Myproduitid, which is the value from before this call, not
-                        // the id passed in.
-                        vdetventeachat mypv = mycontext.vdetventeachats.Where(x => x.produitid == Myproduitid && x.fournisseurid == Myfournisseurid && x.remise < 100 && (x.modedocid == 6 || x.modedocid == 8)).OrderByDescending(x => x.datedocument).FirstOrDefault();
+                        // Filters on the id passed in.
+                        vdetventeachat mypv = mycontext.vdetventeachats.Where(x => x.produitid == id && x.fournisseurid == Myfournisseurid && x.remise < 100 && (x.modedocid == 6 || x.modedocid == 8)).OrderByDescending(x => x.datedocument).FirstOrDefault();
                         if(mypv != null)
                         {
                             decimal oldprix = mypv.qteachat > 0 ? (mypv.totalhtachat / mypv.qteachat) : 0; 
@@ -1557,11 +1557,11 @@ namespace Galvalia.ViewModels {
                                 if (myprod2.prixarrondi)
                                 {
                                     decimal arrond = pvttcp1;
-                                    // Rounding to 0.05: Convert.ToInt32 rounds to the nearest
-                                    // step, half to even, and the remainder then decides whether
-                                    // to add one more step. Example: 12.34 gives 247 steps =
-                                    // 12.35, remainder 0.04 > 0.026, so the result is 12.40.
-                                    var ccount = Convert.ToInt32(pvttcp1 / (decimal)0.05);
+                                    // Rounding to 0.05: the count of whole steps is taken, and
+                                    // the remainder then decides whether to add one more step.
+                                    // Example: 12.34 gives 246 steps = 12.30, remainder 0.04 >
+                                    // 0.026, so the result is 12.35.
+                                    var ccount = Convert.ToInt32(Math.Floor(pvttcp1 / (decimal)0.05));
                                     decimal cval = (decimal)0.05 * ccount;
                                     if ((pvttcp1 % (decimal)0.05) <= (decimal)0.026)
                                     {
@@ -1578,7 +1578,7 @@ namespace Galvalia.ViewModels {
                                         // back out of it, and the margin rate is recomputed so the
                                         // stored rate matches the rounded price.
                                         pv1ht = pvttcp1 / ((decimal)(1 - (myprod2.remise_vente / 100)) * (decimal)(1 + (myprod2.dcvente) / 100) * (decimal)(1 + (myprod2.fodecvente) / 100) * (decimal)(1 + myprod2.tvavente / 100));
-                                        var mytot = pv1ht * (decimal)(1 + myprod.remise_vente / 100) - pmarge;
+                                        var mytot = pv1ht * (decimal)(1 - myprod.remise_vente / 100) - pmarge;
                                         mypco11 = (decimal)((pmarge > 0) ? (mytot / pmarge) * 100 : 0);
                                     }
                                 }
@@ -1588,7 +1588,7 @@ namespace Galvalia.ViewModels {
                                 if (myprod2.prixarrondi)
                                 {
                                     decimal arrond = pvttcp2;
-                                    var ccount = Convert.ToInt32(pvttcp2 / (decimal)0.05);
+                                    var ccount = Convert.ToInt32(Math.Floor(pvttcp2 / (decimal)0.05));
                                     decimal cval = (decimal)0.05 * ccount;
                                     if ((pvttcp2 % (decimal)0.05) <= (decimal)0.026)
                                     {
@@ -1601,8 +1601,8 @@ namespace Galvalia.ViewModels {
                                     if (arrond != pvttcp2)
                                     {
                                         pvttcp2 = Math.Round(arrond, 3);
-                                        pv2ht = pvttcp2 / ((decimal)(1 - (myprod2.remise_vente / 100)) * (decimal)(1 + (myprod2.dcvente) / 100) * (decimal)(1 + (myprod2.fodecvente) / 100) * (decimal)(1 + myprod2.tvavente / 100));
-                                        var mytot = pv2ht * (decimal)(1 + myprod.remise_vente2 / 100) - pmarge;
+                                        pv2ht = pvttcp2 / ((decimal)(1 - (myprod2.remise_vente2 / 100)) * (decimal)(1 + (myprod2.dcvente) / 100) * (decimal)(1 + (myprod2.fodecvente) / 100) * (decimal)(1 + myprod2.tvavente / 100));
+                                        var mytot = pv2ht * (decimal)(1 - myprod.remise_vente2 / 100) - pmarge;
                                         mypco22 = (decimal)((pmarge > 0) ? (mytot / pmarge) * 100 : 0);
                                     }
                                 }
@@ -1666,7 +1666,7 @@ namespace Galvalia.ViewModels {
                                 {
                                     decimal myttct = myht * (decimal)(1 - mybrutperc / 100) * (decimal)(1 + (myprod.dcachat + myprod.fodecachat) / 100) * (decimal)(1 + myprod.tvaachat / 100);
 
-                                    decimal mypprofit = myprod.ht_vente * (decimal)(1 + (myprod.remise_vente / 100)) - prixnet;
+                                    decimal mypprofit = myprod.ht_vente * (decimal)(1 - (myprod.remise_vente / 100)) - prixnet;
                                     decimal mycpmarge;
                                     if (prixnet != 0)
                                     {
@@ -1676,7 +1676,7 @@ namespace Galvalia.ViewModels {
                                     {
                                         mycpmarge = 0;
                                     }
-                                    decimal mypprofit2 = myprod.ht_vente2 * (decimal)(1 + ((myprod.remise_vente2) / 100)) - prixnet;
+                                    decimal mypprofit2 = myprod.ht_vente2 * (decimal)(1 - ((myprod.remise_vente2) / 100)) - prixnet;
                                     decimal mycpmarge2;
                                     if (prixnet != 0)
                                     {
@@ -1753,12 +1753,13 @@ namespace Galvalia.ViewModels {
 
                     // The earlier values are only recorded after these comparisons; if they were
                     // stored first, a change would never be detected.
+                    bool sitechanged = anciensiteid > 0 && anciensiteid != Mysiteid;
                     if (ancienmodeid > 0 && ancienmodeid != Mymodeid)
                     {
 						recalculdet();
 						Loadeddetail = false;
 					}
-					if (anciensiteid > 0 && anciensiteid != Mysiteid)
+					if (sitechanged)
 					{
 						recalculsite();
 						Loadeddetail = false;
@@ -2212,6 +2213,11 @@ namespace Galvalia.ViewModels {
 									    });
 
 									}
+									fbl mysource = rr.fbls.Where(x => x.fblid == Entity.fblid).FirstOrDefault();
+									if (mysource != null)
+									{
+										mysource.transfere = true;
+									}
 									rr.SaveChanges();
 									rr.Database.CommitTransaction();
 									if (myinv.ffactureid >0)
@@ -2236,8 +2242,8 @@ namespace Galvalia.ViewModels {
 											DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new ffactureView() { DataContext = idlm }, $"Facture Achat N° {myinv.ffacturenumero}", documentName));
 										}
 									}
-									// Only the in-memory entity is flagged here; it is stored with
-									// the next save of this receipt.
+									// The stored receipt is flagged in the transaction above; the
+									// loaded entity is flagged here to match.
 									Entity.transfere = true;
 								}
 
