@@ -249,8 +249,8 @@ namespace Galvalia.ViewModels
                 {
                     _isloaded = true;
                     // 1 means no grouping. 0, 2, 3 and 4 group by supplier, user, salesperson and
-                    // month. Captions other than "Mois" and "Tous" do not match the cases in
-                    // RemplirGroupe, so they yield an empty group list.
+                    // month. Captions other than "Fournisseur", "Mois" and "Tous" do not match the
+                    // cases in RemplirGroupe, so they yield an empty group list.
                     if (Myafficheid == 1)
                     {
                         this.IsGroup = false;
@@ -259,7 +259,7 @@ namespace Galvalia.ViewModels
                     else if (Myafficheid == 0)
                     {
                         this.IsGroup = true;
-                        this.TypeGroupe = "fournisseur";
+                        this.TypeGroupe = "Fournisseur";
                     }
                     else if (Myafficheid == 2)
                     {
@@ -876,7 +876,8 @@ namespace Galvalia.ViewModels
                     {
                         case "Fournisseur":
                             Tilefournisseur = "fournisseur :" + Selectedfournisseur.libelle;
-                            exptop = m => m.fournisseurid == Selectedfournisseur.id;
+                            var selectedfournisseurid = Selectedfournisseur.id;
+                            exptop = m => m.fournisseurid == selectedfournisseurid;
                             newfilter = And(newfilter, exptop);
                             break;
                         case "Utilisateur":
