@@ -213,7 +213,11 @@ namespace Galvalia.ViewModels
                             }
                             break;
 
-
+                        default:
+                            this.IsGroup = false;
+                            this.RaisePropertyChanged(x => x.IsGroup);
+                            this.Valider();
+                            return;
                     }
                     this.IsGroup = true;
                     this.RaisePropertyChanged(x => x.IsGroup);
@@ -256,7 +260,7 @@ namespace Galvalia.ViewModels
                     else if (Myafficheid == 0)//fournisseurs
                     {
                         this.IsGroup = true;
-                        this.TypeGroupe = "fournisseur";
+                        this.TypeGroupe = "Fournisseur";
 
                     }
                     else if (Myafficheid == 2)//utilisateurs
