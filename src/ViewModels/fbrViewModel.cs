@@ -368,8 +368,8 @@ namespace Galvalia.ViewModels
                     if(ancienmodeid>0 && ancienmodeid != Mymodeid)
                     {
                         // recalculdet calls myrefresh, which reloads the entity and re-enters this
-                        // method. By then ancienmodeid still holds the old mode, and recalculdet
-                        // updates lines only while the stored mode still differs.
+                        // method. By then ancienmodeid already holds the new mode, so the reload
+                        // does not recalculate again.
                         recalculdet();
                         Loadeddetail = false;
                     }
@@ -642,6 +642,7 @@ namespace Galvalia.ViewModels
 
                 // Runs even when the mode was unchanged or a transaction rolled back, so the
                 // header is reread either way.
+                ancienmodeid = Mymodeid;
                 myrefresh();
             }
             catch (Exception ex)
@@ -697,6 +698,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
                 return false;
             }
         }
@@ -1224,9 +1226,9 @@ namespace Galvalia.ViewModels
                 var Masterformproduccom_ = new Galvalia.Views.masteremailViewModel(Masterw2);
                 var withP1 = new Dictionary<string, object>();
                 withP1.Add("documentid", Entity.fbrid);
-                withP1.Add("Mytitle", "Envoi Email BC Achat N° : " + Entity.fbrnumero);
-                withP1.Add("typeid", 13);
-                withP1.Add("Myobjet", "BC N° : " + Entity.fbrnumero);
+                withP1.Add("Mytitle", "Envoi Email Retour Achat N° : " + Entity.fbrnumero);
+                withP1.Add("typeid", 17);
+                withP1.Add("Myobjet", "Retour Achat N° : " + Entity.fbrnumero);
                 withP1.Add("fournisseurid", Entity.fournisseurid);
                 Masterformproduccom_.getparams(withP1);
                 Masterw2.DataContext = Masterformproduccom_;
