@@ -112,7 +112,7 @@ namespace Galvalia.ViewModels {
                     // The list is replaced before the switch. A group type other than supplier or
                     // month therefore leaves it empty.
                     Listefournisseurs = new ObservableCollection<mygroupeproduit>();
-                    switch (obj.ToString()) {
+                    switch (TypeGroupe) {
                         case "Fournisseur":
                             // Only suppliers that have orders inside the current date range are
                             // listed, with the highest balance first.
@@ -186,7 +186,7 @@ namespace Galvalia.ViewModels {
                         TypeGroupe = "Tous";
                     } else if (Myafficheid == 0) {
                         IsGroup = true;
-                        TypeGroupe = "fournisseur";
+                        TypeGroupe = "Fournisseur";
                     } else if (Myafficheid == 2) {
                         IsGroup = true;
                         TypeGroupe = "Utilisateur";
@@ -391,10 +391,11 @@ namespace Galvalia.ViewModels {
                         dc.fcommandes.Remove(projectionEntity);
                         dc.SaveChanges();
                     } catch (Exception ex) {
-                        dc.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                        return;
                     }
                 }
-                // The deleted notice and the reload happen even if SaveChanges failed above.
+                // The deleted notice and the reload happen only when SaveChanges succeeded above.
                 OnEntityDeleted(projectionEntity.fcommandeid, projectionEntity);
                 this.LoadEntities(true);
             } catch (Exception ex) {
@@ -559,8 +560,8 @@ namespace Galvalia.ViewModels {
                 CultureInfo cultures = CultureInfo.CurrentCulture;
                 var distetatid = new List<int>();
                 if (Selectedetats != null) {
-                    foreach (etatbl gm in Selectedetats) {
-                        distetatid.Add(gm.etatblid);
+                    foreach (etatcommande gm in Selectedetats) {
+                        distetatid.Add(gm.etatcommandeid);
                     }
                 }
                 bool isetat = true;
