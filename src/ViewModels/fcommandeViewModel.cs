@@ -288,7 +288,7 @@ namespace Galvalia.ViewModels
                                                 // + dc% + fodec%) × (1 + tva%).
                                                 restt = item.ht * (1 + (tax / 100) + (taux1 / 100)) * (1 + (vat / 100));
 
-                                                dbx.Database.ExecuteSqlRaw("update detfcs set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},totalttc={6},totalttcnet={7} where detfcid={8}", tax, taux1, vat, vtaxe1, vtaxe2, vtva, ttc, ttcnet, item.detfcid);
+                                                dbx.Database.ExecuteSqlRaw("update detfcs set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},ttc={6},totalttc={7},totalttcnet={8} where detfcid={9}", tax, taux1, vat, vtaxe1, vtaxe2, vtva, restt, ttc, ttcnet, item.detfcid);
                                             }
                                             dbx.Database.CommitTransaction();
                                         }
