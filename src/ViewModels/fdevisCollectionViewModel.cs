@@ -157,10 +157,9 @@ namespace Galvalia.ViewModels
                     return;
                 }
                 Listefournisseurs = new ObservableCollection<mygroupeproduit>();
-                // The switch tests the raw obj.ToString(), not the stripped TypeGroupe. A combo
-                // item therefore matches no case and leaves the list empty with IsGroup true, and
-                // filterfdevis then returns early because nothing is selected.
-                switch (obj.ToString())
+                // The switch tests the stripped TypeGroupe, so a combo item and a plain string
+                // match the same case.
+                switch (TypeGroupe)
                 {
                     // Lists only suppliers that have quotes inside the current date range, highest
                     // balance first. The first one is preselected.
