@@ -193,11 +193,11 @@ namespace Galvalia.ViewModels
                             {
                                 try
                                 {
-                                    // The query is enumerated inside the loop while each iteration
-                                    // also calls ExecuteSqlRaw on the same context, so the line
+                                    // The lines are read into a list before the loop, since each
+                                    // iteration also runs commands on the same context; the line
                                     // set is read from the database and not from the entities
                                     // tracked by this view model.
-                                    var myproduit = mydatacontext.detfdeviss.Where(x => x.fdevisid == this.Entity.fdevisid);
+                                    var myproduit = mydatacontext.detfdeviss.Where(x => x.fdevisid == this.Entity.fdevisid).ToList();
                                     mydatacontext.Database.BeginTransaction();
                                     foreach (var myitem in myproduit)
                                     {
@@ -230,13 +230,14 @@ namespace Galvalia.ViewModels
                                     }
 
                                     // A single commit covers every line, so the lines either all
-                                    // change or none do. A failure is rolled back silently and the
-                                    // user sees no message.
+                                    // change or none do. A failure is rolled back and its message
+                                    // is shown to the user.
                                     mydatacontext.Database.CommitTransaction();
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
                                     mydatacontext.Database.RollbackTransaction();
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                             ;
@@ -256,7 +257,7 @@ namespace Galvalia.ViewModels
                             {
                                 try
                                 {
-                                    var myproduit = mydatacontext.detfdeviss.Where(x => x.fdevisid == this.Entity.fdevisid);
+                                    var myproduit = mydatacontext.detfdeviss.Where(x => x.fdevisid == this.Entity.fdevisid).ToList();
                                     mydatacontext.Database.BeginTransaction();
                                     foreach (var myitem in myproduit)
                                     {
@@ -308,7 +309,7 @@ namespace Galvalia.ViewModels
                             {
                                 try
                                 {
-                                    var myproduit = mydatacontext.detfdeviss.Where(x => x.fdevisid == this.Entity.fdevisid);
+                                    var myproduit = mydatacontext.detfdeviss.Where(x => x.fdevisid == this.Entity.fdevisid).ToList();
                                     mydatacontext.Database.BeginTransaction();
                                     foreach (var myitem in myproduit)
                                     {
@@ -591,6 +592,9 @@ namespace Galvalia.ViewModels
                     }
                     mydatacontext.SaveChanges();
                         mydatacontext.Database.CommitTransaction();
+                        // The flag is set on the in-memory entity only after the commit. It
+                        // reaches the database when this request is saved next.
+                        Entity.transfere = true;
                     }
                     catch (Exception ex)
                     {
@@ -616,9 +620,6 @@ namespace Galvalia.ViewModels
                         DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(view, string.Format("Commande Achat {0}", fcommandeid), key, null));
                     }
                 }
-                // The flag is set on the in-memory entity even when the transaction was rolled
-                // back. It only reaches the database when this request is saved next.
-                Entity.transfere = true;
             }
             catch (DbException ex)
             {
