@@ -322,8 +322,8 @@ namespace Galvalia.ViewModels
                 {
                     Selectedfournisseur = ttt;
                 }
-                // In grouped mode the list always needs a selected entry, or filterffacture leaves
-                // the filter as it is.
+                // In grouped mode the list always needs a selected entry, or filterffacture shows
+                // no rows.
                 if (IsGroup)
                 {
                     if (Selectedfournisseur == null)
@@ -805,12 +805,13 @@ namespace Galvalia.ViewModels
             try
             {
 
-                // In grouped mode with no group entry selected, the filter is left unchanged.
+                // In grouped mode with no group entry selected, the filter matches no rows.
                 // Building it would dereference a null selection in the switch below.
                 if (IsGroup)
                 {
                     if (Selectedfournisseur == null)
                     {
+                        FilterExpression = m => false;
                         return;
                     }
                 }
