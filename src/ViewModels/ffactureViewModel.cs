@@ -460,7 +460,7 @@ namespace Galvalia.ViewModels {
                     // price. This excludes fully discounted lines and only uses document modes 6
                     // and 8.
                     if (mydbinit.modedernierprixfrs == 1) {
-                        var Mydernier = mycontext.vdetventeachats.Where(x => x.produitid == Myproduitid && x.fournisseurid == Myfournisseurid && x.remise < 100 && (x.modedocid == 6 || x.modedocid == 8)).OrderByDescending(x => x.datedocument).FirstOrDefault();
+                        var Mydernier = mycontext.vdetventeachats.Where(x => x.produitid == id && x.fournisseurid == Myfournisseurid && x.remise < 100 && (x.modedocid == 6 || x.modedocid == 8)).OrderByDescending(x => x.datedocument).FirstOrDefault();
                         if (Mydernier != null) {
                             decimal ht = 0, rem = 0;
                             // The unit price is the last total divided by its quantity. A zero
@@ -650,6 +650,7 @@ namespace Galvalia.ViewModels {
                         return;
                     }
                 }
+                bool saved = false;
                 using (departmentContext context = new departmentContext()) {
                     try {
                         // VAT is charged on the net amount after the dc and fodec taxes. Example:
@@ -666,19 +667,23 @@ namespace Galvalia.ViewModels {
                         }
 
                         // rr.produitid.Value throws when no product was chosen, and that exception
-                        // is silently swallowed by the inner catch.
+                        // is reported by the inner catch.
                         context.detffactures.Add(new detffacture() { ffactureid = Entity.ffactureid, produitid = rr.produitid.Value, produit2id = rr.produit2id, taxefamilleid = rr.taxefamilleid, qte = rr.qte, ht = rr.prixht, ttc = rr.prixttc, totalht = rr.totalht, totalhtnet = rr.totalhtnet, totalttc = rr.totalttc, totalttcnet = rr.totalttcnet, remise = (decimal)rr.remise, remise2 = (decimal)rr.remise2, remise3 = (decimal)rr.remise3, tva = rr.tva, vtva = Vtva, taxe1 = rr.dc, vtaxe1 = Vtaxe1, taxe2 = rr.fodec, vtaxe2 = Vtaxe2, siteid = Mysiteid, date = Entity.ffacturedate, description = rr.description, ordre = Mmax, prodid= rr.prodid });
                         context.SaveChanges();
+                        saved = true;
                     }
-                    catch (Exception) {
+                    catch (Exception ex) {
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
 
                 remplirgriddet();
                 myrefresh();
                 // Product prices are updated only after the grid and the header have been
-                // refreshed.
-                updateprixprod(rr);
+                // refreshed, and only when the line was stored.
+                if (saved) {
+                    updateprixprod(rr);
+                }
             } catch (Exception) {
             }
         }
@@ -932,10 +937,9 @@ namespace Galvalia.ViewModels {
                                 // rounded TTC.
                                 if (Lepro.prixarrondi) {
                                     decimal T1 = VT1;
-                                    // Convert.ToInt32 rounds to the nearest integer (banker's
-                                    // rounding), so j1 can already lie above VT1 before the 0.05
-                                    // is added.
-                                    int inb = Convert.ToInt32(VT1 / 0.05m);
+                                    // inb is rounded down, so j1 never lies above VT1 before the
+                                    // 0.05 is added.
+                                    int inb = (int)Math.Floor(VT1 / 0.05m);
 
                                     decimal j1 = 0.05m * inb;
                                     // Example: VT1 10.03 gives remainder 0.03, which is above
@@ -959,7 +963,7 @@ namespace Galvalia.ViewModels {
                                 decimal VT2 = VH2 * (1 - Lepro.remise_vente2 / 100) * (1 + Lepro.dcvente / 100) * (1 + Lepro.fodecvente / 100) * (1 + Lepro.tvavente / 100);
                                 if (Lepro.prixarrondi) {
                                     decimal T1 = VT2;
-                                    int inb = Convert.ToInt32(VT2 / 0.05m);
+                                    int inb = (int)Math.Floor(VT2 / 0.05m);
 
                                     decimal j1 = 0.05m * inb;
                                     if (VT2 % 0.05m <= 0.026m) {
@@ -970,7 +974,7 @@ namespace Galvalia.ViewModels {
 
                                     if (T1 != VT2) {
                                         VT2 = Math.Round(T1, 3);
-                                        VH2 = VT2 / ((1 - Lepro.remise_vente / 100) * (1 + Lepro.dcvente / 100) * (1 + Lepro.fodecvente / 100) * (1 + Lepro.tvavente / 100));
+                                        VH2 = VT2 / ((1 - Lepro.remise_vente2 / 100) * (1 + Lepro.dcvente / 100) * (1 + Lepro.fodecvente / 100) * (1 + Lepro.tvavente / 100));
                                         decimal jj1 = VH2 * (1 + Lepro.remise_vente2 / 100) - Ch2;
                                         p2 = Ch2 > 0 ? jj1 / Ch2 * 100 : 0;
                                     }
