@@ -1543,7 +1543,7 @@ namespace Galvalia.ViewModels
                     int mypriorite = Mypriorite;
                     // A new line gets the next priority within its phase, or 1 if it is the first
                     // line in that phase. The Mypriorite typed in the form is ignored.
-                    var fic = LookUpfichesuiveusedets.Where(x => ((x.phaseproductionid == MyPhaseid))).OrderByDescending(x => x.priorite).FirstOrDefault();
+                    var fic = LookUpfichesuiveusedets?.Where(x => ((x.phaseproductionid == MyPhaseid))).OrderByDescending(x => x.priorite).FirstOrDefault();
                     if (fic != null)
                     {
 
@@ -1559,7 +1559,7 @@ namespace Galvalia.ViewModels
                     // Duplicate products are rejected unless repeated components are allowed.
                     if (!mydbinit.composantprodrepetitif)
                     {
-                        if (LookUpfichesuiveusedets.Where(x => x.produitid == SelectedProduct.produitid).FirstOrDefault() != null)
+                        if (LookUpfichesuiveusedets?.Where(x => x.produitid == SelectedProduct.produitid).FirstOrDefault() != null)
                         {
                             DXMessageBox.Show("Composant Existe déja");
                             return;
@@ -2187,14 +2187,16 @@ namespace Galvalia.ViewModels
 
                         db.Database.CommitTransaction();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
 
                         db.Database.RollbackTransaction();
+                        MessageBox.Show((ex.InnerException ?? ex).Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
                     }
 
                 }
-                // The local flag is set even when the transaction rolled back.
+                // The local flag is set only after the transaction committed.
                 Entity.confirme = true;
                
 
