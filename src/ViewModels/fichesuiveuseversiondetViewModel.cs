@@ -808,12 +808,12 @@ namespace Galvalia.ViewModels {
                     if (sorder == 0) {
                         // With no priority given the line goes last, e.g. a sheet of 4 lines gives
                         // priority 5.
-                        sorder = this.LookUpfichesuiveuseversiondets.Count() + 1;
+                        sorder = (this.LookUpfichesuiveuseversiondets?.Count() ?? 0) + 1;
                     }
 
                     // A product may appear only once per sheet; sample lines are not checked for
                     // duplicates.
-                    if (IsComposant && this.LookUpfichesuiveuseversiondets.Where(x => x.produitid == this.SelectedProduct.produitid).FirstOrDefault() != null) {
+                    if (IsComposant && this.LookUpfichesuiveuseversiondets?.Where(x => x.produitid == this.SelectedProduct.produitid).FirstOrDefault() != null) {
 
                         DXMessageBox.Show("Composant Existe déja");
 
@@ -916,12 +916,14 @@ namespace Galvalia.ViewModels {
                             this.Selectedfichesuiveuseversiondet.phaseproduction = this.SelectedPhase;
                             Selectedfichesuiveuseversiondet.phaseproductionid = this.MyPhaseid;
 
-                            // When an equivalent replaces the component, the line's fields are
-                            // changed in memory with its stock quantity, and no save to the
-                            // database is made in this branch.
+                            // When an equivalent replaces the component, the line also takes its
+                            // stock quantity before being saved.
                             if (ischange) {
 
                                 Selectedfichesuiveuseversiondet.qtestock = this.Selectedequivalent.qtestock;
+                                context.fichesuiveuseversiondets.Attach(Selectedfichesuiveuseversiondet);
+                                context.Entry(Selectedfichesuiveuseversiondet).State = EntityState.Modified;
+                                context.SaveChanges();
                             }
                             else {
                                 // The line comes from another context, so it is attached and
@@ -1035,12 +1037,13 @@ namespace Galvalia.ViewModels {
 
                     catch (Exception e) {
                             context.Database.RollbackTransaction();
+                            MessageBox.Show(e.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                            return;
                     }
 
 
                 }
-                // The in-memory flag is set whatever the transaction outcome, since a rollback is
-                // not reported.
+                // The in-memory flag is cleared only after the transaction has committed.
                 Entity.confirme = false;
                 ParentViewModel = ParentViewModel as fichesuiveuseversionViewModel;
                 (this.ParentViewModel as fichesuiveuseversionViewModel).myrefresh();
@@ -1078,6 +1081,8 @@ namespace Galvalia.ViewModels {
 
                     catch (Exception e) {
                             context.Database.RollbackTransaction();
+                            MessageBox.Show(e.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                            return;
                     }
 
 
@@ -1146,6 +1151,7 @@ namespace Galvalia.ViewModels {
                     catch (Exception e) {
 
                         context.Database.RollbackTransaction();
+                        MessageBox.Show(e.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                     finally {
                         isgenerate = false;
