@@ -380,10 +380,10 @@ namespace Galvalia.ViewModels
                            
                                 var transaction = context.Database.BeginTransaction();
 
-                           // A product code is generated for each product created, from codes this
-                           // transaction's inserts don't reach yet, so a sample's product can share
-                           // the sheet product's code. Each new product is read back as the newest
-                           // row with its code to get its generated id.
+                           // A product code is generated for each product created. A sample's code
+                           // is read through this transaction, so it follows the products already
+                           // inserted here. Each new product is read back as the newest row with its
+                           // code to get its generated id.
                            var NewCode = produit.Getcode(mycontext.produits, "", 0, 0, "", "", 0, "", 0, "");
 
                                 context.produits.Add(new produit
@@ -435,7 +435,7 @@ namespace Galvalia.ViewModels
                                 {
 
                                     echantillon mfg = listechantillon.Where(x=>x.echantillonid==cc.echantillonid).FirstOrDefault();
-                                    var NewCodeprod = produit.Getcode(mycontext.produits, "", 0, 0, "", "", 0, "", 0, "");
+                                    var NewCodeprod = produit.Getcode(context.produits, "", 0, 0, "", "", 0, "", 0, "");
                                     context.produits.Add(new produit
                                     {
                                         produitlibelle = mfg.libelle,
@@ -505,8 +505,14 @@ namespace Galvalia.ViewModels
 
                           
 
-                            // The sheet's own confirmed flag is saved only after the commit. A
+                            // The sheet's own confirmed flag is saved in the same transaction. A
                             // failed transaction therefore leaves the sheet unconfirmed.
+                            var mysheet = context.fichesuiveuseversions.Where(x => x.fichesuiveuseversionid == Entity.fichesuiveuseversionid).FirstOrDefault();
+                            if (mysheet != null)
+                            {
+                                mysheet.confirme = true;
+                                context.SaveChanges();
+                            }
                             context.Database.CommitTransaction();
                             Entity.confirme = true;
                             SaveCore();
