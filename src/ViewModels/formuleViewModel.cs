@@ -87,6 +87,7 @@ namespace Galvalia.ViewModels
             var handler = this.PropertyChanged;
             if (handler != null)
                 handler(this, e);
+            this.RaisePropertyChanged(e.PropertyName);
         }
         protected void OnPropertyChanged(string propertyName)
         {
@@ -139,7 +140,7 @@ namespace Galvalia.ViewModels
             base.OnEntityChanged();
             // A product that has not been saved yet has no id to hang components on, so editing is
             // enabled only for existing products.
-            _isenabled = !IsNew();
+            Isenabled = !IsNew();
         }
         public bool Isenabled
         {
