@@ -536,14 +536,14 @@ namespace Galvalia.ViewModels
         private bool _showpourcentage = true;
         /// <summary>
         /// Busy is cleared first so SaveformuleemballagecltCanExecute returns false and the save
-        /// cannot start twice while the background task runs. It is set back to true both in the
+        /// cannot start twice while the queued save runs. It is set back to true both in the
         /// task's finally block and after the await.
         /// </summary>
         private async void ExecuteSaveformuleemballageclt(object o)
         {  
             Busy = false;
 
-           await Task.Run(() =>
+           await Dispatcher.CurrentDispatcher.InvokeAsync(() =>
             {
                 // The task pauses 100 ms before doing any database work.
                 System.Threading.Thread.Sleep(100);
@@ -592,6 +592,7 @@ namespace Galvalia.ViewModels
                             Selectedformuleemballageclt.produitcltid = MyProductid;
                             Selectedformuleemballageclt.qte = Myqte;
                             Selectedformuleemballageclt.priorite = Mypriorite;
+                            Selectedformuleemballageclt.produitclt = null;
                             // The row comes from an AsNoTracking query, so this context does not
                             // know it. Attaching it and marking it Modified makes SaveChanges
                             // write every column of the row.
