@@ -205,8 +205,8 @@ public class fournisseurViewModel : SingleObjectViewModel<fournisseur, long, Ide
     [CommandAttribute]
     public void SaveClose() {
         try {
-            SaveCore();
-            this.MyClose();
+            if (SaveCore())
+                this.MyClose();
 
         } catch (Exception e) {
             DXMessageBox.Show(e.Message);
@@ -215,7 +215,7 @@ public class fournisseurViewModel : SingleObjectViewModel<fournisseur, long, Ide
     [CommandAttribute]
     public void SaveNew() {
         try {
-            // As with SaveClose, the new-supplier tab opens whatever the save result is.
+            // The new-supplier tab opens whatever the save result is.
             SaveCore();
             this.CreateDocument("fournisseur");
 
