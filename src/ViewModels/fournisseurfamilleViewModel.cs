@@ -85,13 +85,15 @@ namespace Galvalia.ViewModels
             try
             {
                 remplir_griddet();
-                // An id of zero or below leaves nothing selected. An id that is not in the list
-                // sets null, which puts the form in "new" mode.
+                // An id of zero or below, or an id that is not in the list, sets null, which puts
+                // the form in "new" mode.
                 if (id > 0)
                 {
                     var ss = Listefournisseurfamille.Where(x => x.fournisseurfamilleid == id).FirstOrDefault();
                     MyCurrentItem = ss;
                 }
+                else
+                    MyCurrentItem = null;
             }
             catch (Exception)
             {
@@ -340,8 +342,9 @@ namespace Galvalia.ViewModels
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
         }
