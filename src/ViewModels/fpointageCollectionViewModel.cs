@@ -366,6 +366,7 @@ namespace Galvalia.ViewModels
                     {
                         _context.Database.RollbackTransaction();
                         DXMessageBox.Show(ex.Message);
+                        return;
                     }
                 }
 
