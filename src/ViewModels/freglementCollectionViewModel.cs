@@ -892,6 +892,7 @@ namespace Galvalia.ViewModels
 
                 Expression<Func<freglement, bool>> anexpr1 = null;
                 Expression<Func<freglement, bool>> anexpr2 = null;
+                Expression<Func<freglement, bool>> anexpr3 = null;
 
                 MycurrentFilterDate = "";
                 CultureInfo info = System.Globalization.CultureInfo.CurrentCulture;
@@ -995,25 +996,32 @@ namespace Galvalia.ViewModels
                     anexpr1 = m => m.date.Date <= Convert.ToDateTime(datefin).Date;
                     MycurrentFilterDate = "Date  AU :" + Convert.ToDateTime(datefin).ToShortDateString();
                 }
-                // When both payment dates and due dates are set, the due-date condition replaces
-                // the payment-date one because it is assigned to the same expression; only the
-                // due-date range ends up in the filter and in the caption.
+                // When both payment dates and due dates are set, the due-date condition is
+                // combined with the payment-date one; both ranges end up in the filter and in
+                // the caption.
                 if (datedebut2.HasValue && datefin2.HasValue)
                 {
-                    anexpr1 = m => m.echeance.Date >= Convert.ToDateTime(datedebut2).Date && m.echeance.Date <= Convert.ToDateTime(datefin2).Date;
-                    MycurrentFilterDate = "Echéance  DU :" + Convert.ToDateTime(datedebut2).ToShortDateString() + " AU :" + Convert.ToDateTime(datefin2).ToShortDateString();
+                    anexpr3 = m => m.echeance.Date >= Convert.ToDateTime(datedebut2).Date && m.echeance.Date <= Convert.ToDateTime(datefin2).Date;
+                    MycurrentFilterDate = MycurrentFilterDate + "  Echéance  DU :" + Convert.ToDateTime(datedebut2).ToShortDateString() + " AU :" + Convert.ToDateTime(datefin2).ToShortDateString();
                 }
                 else
                 if (datedebut2.HasValue)
                 {
-                    anexpr1 = m => m.echeance.Date >= Convert.ToDateTime(datedebut2).Date;
-                    MycurrentFilterDate = "Echéance  DU :" + Convert.ToDateTime(datedebut2).ToShortDateString();
+                    anexpr3 = m => m.echeance.Date >= Convert.ToDateTime(datedebut2).Date;
+                    MycurrentFilterDate = MycurrentFilterDate + "  Echéance  DU :" + Convert.ToDateTime(datedebut2).ToShortDateString();
                 }
                 else
                 if (datefin2.HasValue)
                 {
-                    anexpr1 = m => m.echeance.Date <= Convert.ToDateTime(datefin2).Date;
-                    MycurrentFilterDate = "Echéance  AU :" + Convert.ToDateTime(datefin2).ToShortDateString();
+                    anexpr3 = m => m.echeance.Date <= Convert.ToDateTime(datefin2).Date;
+                    MycurrentFilterDate = MycurrentFilterDate + "  Echéance  AU :" + Convert.ToDateTime(datefin2).ToShortDateString();
+                }
+                if (anexpr3 != null)
+                {
+                    if (anexpr1 != null)
+                        anexpr1 = And(anexpr1, anexpr3);
+                    else
+                        anexpr1 = anexpr3;
                 }
 
 
@@ -1034,9 +1042,9 @@ namespace Galvalia.ViewModels
 
                 TileFournisseur = "";
                 // The group filter narrows the grid to the item chosen in the side list, and it
-                // needs Selectedfournisseur to be set. If the list is empty, reading libelle
-                // throws and the error is shown in a message box.
-                if (IsGroup)
+                // needs Selectedfournisseur to be set. If the list is empty, no group filter is
+                // applied.
+                if (IsGroup && Selectedfournisseur != null)
                     switch (TypeGroupe)
                     {
 
