@@ -401,7 +401,7 @@ namespace Galvalia.ViewModels {
                 else
                 if (itemsreglement.Count > 1)
                 {
-                    SaveCore();
+                    if (!SaveCore()) return;
                     // The generated key is needed as freglementid on the detail rows.
                     LoadEntityByKey(Repository.GetPrimaryKey(Entity));
                     var id = Entity.freglementid;
@@ -410,7 +410,7 @@ namespace Galvalia.ViewModels {
                         try
                         {
                             contextdb.Database.BeginTransaction();
-                            foreach (var item in itemsreglement)
+                            foreach (var item in itemsreglement.Where(x => x.iselected == true && x.montantaffecte > 0 && Entity.documentid == 0 && !contextdb.freglementdets.Any(d => d.freglementid == id && d.documentid == x.id)))
                             {
                                 contextdb.freglementdets.Add(new Model.freglementdet()
                                 {
@@ -612,7 +612,7 @@ namespace Galvalia.ViewModels {
                 {
                     Entity.documentid = itemsreglement.Where(x => x.iselected == true && x.montantaffecte > 0).FirstOrDefault().id;
                     if (docnumberavoir > 0) {
-                        Entity.documentavid = itemsavoir.FirstOrDefault().id;
+                        Entity.documentavid = itemsavoir.Where(x => x.iselected == true).FirstOrDefault().id;
                     }
                     _myisvalid = base.SaveCore();
                     if (!isnewreglement) {
@@ -765,9 +765,11 @@ namespace Galvalia.ViewModels {
                             contextdb.SaveChanges();
                             contextdb.Database.CommitTransaction();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
                             contextdb.Database.RollbackTransaction();
+                            _myisvalid = false;
+                            DXMessageBox.Show(ex.Message);
                         }
                     }
                 } else {
@@ -798,6 +800,7 @@ namespace Galvalia.ViewModels {
                 }
             }
             } catch (Exception ex) {
+                DXMessageBox.Show(ex.Message);
                 return false;
             }
             return _myisvalid; 
@@ -1406,6 +1409,7 @@ namespace Galvalia.ViewModels {
                     }
                 } else { 
                     itemsreglement.Clear();
+                    itemsavoir.Clear();
                     if (Entity.typeid == 4) {
                         return;
                     }
@@ -1558,6 +1562,10 @@ namespace Galvalia.ViewModels {
                             } else {
                                 var commandes = mycontext.fcommandes.Where(x => x.fournisseurid == Myfournisseurid && listid.Contains(x.fcommandeid)).OrderBy(x => x.fcommandedate).ThenBy(x => x.fcommandenumero);
                                 foreach (var ccdet in cccdets) {
+                                    if (ccdet.documentid == 0) {
+                                        Acomptesursolde = ccdet.montant;
+                                        continue;
+                                    }
                                     var dd = commandes.Where(x => x.fcommandeid == ccdet.documentid).FirstOrDefault();
                                     itemsreglement.Add(new Detailreglements() { 
                                         id = dd.fcommandeid, 
