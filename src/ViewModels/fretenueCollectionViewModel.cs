@@ -136,7 +136,7 @@ public class fretenueCollectionViewModel : CollectionViewModel<
             base.OnInitializeInRuntime();
             // Any saved or deleted supplier payment, not only one tied to a shown retention,
             // reloads this list, since retentions are derived from payments.
-            Messenger.Default.Register<EntityMessage<creglement, long>>(this, (x) => {
+            Messenger.Default.Register<EntityMessage<freglement, long>>(this, (x) => {
                 Refresh();
             });
         }
