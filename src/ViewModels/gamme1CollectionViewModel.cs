@@ -70,13 +70,14 @@ public class gamme1CollectionViewModel : CollectionViewModel<gamme1, int, Idepar
 				
 					try {
 						c.Database.BeginTransaction();
-						// The delete is rolled back without any message if it fails, and Refresh
+						// The delete is rolled back with a message if it fails, and Refresh
 						// below runs in either case.
 						c.Database.ExecuteSqlRaw("delete from gamme1s  where gamme1id={0}", projectionEntity.gamme1id);
 						c.Database.CommitTransaction();
 
-					} catch (Exception) {
+					} catch (Exception ex) {
 						c.Database.RollbackTransaction();
+						MessageBox.Show(ex.Message);
 					}
 				
 				}
