@@ -249,10 +249,11 @@ namespace Galvalia.ViewModels
             }
         }
              /// <summary>
-             /// Backing list for the grid. An empty list is reloaded from the database by the
-             /// getter.
+             /// Backing list for the grid. An empty list is loaded from the database by the
+             /// getter until a load has been done.
              /// </summary>
              ObservableCollection<detgamme1> itemsgamme1 = new ObservableCollection<detgamme1>();
+             bool itemsgamme1charge;
         /// <summary>
         /// get / set Itemsgamme1 property.
         /// </summary>
@@ -262,14 +263,15 @@ namespace Galvalia.ViewModels
             {
                 try
                 {
-                    // The lines are loaded lazily, sorted by ordree, whenever the list is null or
-                    // empty and an entity exists. If every row is deleted in memory, the next read
-                    // brings back the saved lines.
+                    // The lines are loaded lazily, sorted by ordree, when the list is null, or
+                    // empty and not yet loaded, and an entity exists. Rows deleted in memory
+                    // stay deleted.
                     if (this.Entity != null)
                     {
-                        if (itemsgamme1 == null || itemsgamme1.Count == 0 )
+                        if (itemsgamme1 == null || (itemsgamme1.Count == 0 && !itemsgamme1charge))
                         {
                             itemsgamme1 = new ObservableCollection<detgamme1>(detgamme1.Getdetgamme1Info( this.mycontext.detgamme1s.Where(x=>x.gamme1id== this.Entity.gamme1id).OrderBy(x=>x.ordree)).ToList());
+                            itemsgamme1charge = true;
                         }
                     }
                     return itemsgamme1;
@@ -456,7 +458,12 @@ namespace Galvalia.ViewModels
                             // A row is inserted only for a size that has no stored line in this
                             // range. Sizes already stored keep their row, and only their order is
                             // updated afterwards.
-                            if (mytable.Where(x=>x.tailleid.Equals(item.tailleid)).FirstOrDefault()==null)
+                            detgamme1 mystored = mytable.Where(x=>x.tailleid.Equals(item.tailleid)).FirstOrDefault();
+                            if (mystored != null && item.detgamme1id == 0)
+                            {
+                                item.detgamme1id = mystored.detgamme1id;
+                            }
+                            if (mystored==null)
                             {
                                 _context.detgamme1s.Add(new detgamme1
                                 {
@@ -469,7 +476,7 @@ namespace Galvalia.ViewModels
                         foreach (var item in deleteddetgamme1)
                         {
                             detgamme1 mydetgmame10 = mytable.Where(x => x.tailleid.Equals(item.tailleid)).FirstOrDefault();
-                            if (mydetgmame10!=null)
+                            if (mydetgmame10!=null && !itemsgamme1.Any(x => x.tailleid.Equals(item.tailleid)))
                             {
                                 _context.detgamme1s.Remove(mydetgmame10);
                             }
@@ -483,6 +490,10 @@ namespace Galvalia.ViewModels
                               
                             int p_cbmarq = item.ordree;
                             
+                            if (item.detgamme1id == 0)
+                            {
+                                item.detgamme1id = _context.detgamme1s.Local.First(x => x.tailleid.Equals(item.tailleid)).detgamme1id;
+                            }
                             // The update matches rows by detgamme1id and runs as a parameterized
                             // raw SQL statement.
                             _context.Database.ExecuteSqlRaw("update detgamme1s set ordree={0} where detgamme1id={1} ", p_cbmarq, item.detgamme1id);
