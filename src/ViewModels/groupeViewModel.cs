@@ -144,6 +144,7 @@ namespace Galvalia.ViewModels
                     Tilegroupe = "Nouveau Groupe";
 
                     RaisePropertyChanged("Tilegroupe");
+                    RaisePropertyChanged("isbloque");
                     RaisePropertyChanged("Mylibelle");
                     RaisePropertyChanged("Mylibellecourt");
                     RaisePropertyChanged("Mydescription");
@@ -178,6 +179,7 @@ namespace Galvalia.ViewModels
                         Mydatedebut = MyCurrentItem.datedebut;
                         Mydatefin = MyCurrentItem.datefin;
                         RaisePropertyChanged("Tilegroupe");
+                        RaisePropertyChanged("isbloque");
                         RaisePropertyChanged("Mylibellecourt");
                         RaisePropertyChanged("Mylibelle");
                         RaisePropertyChanged("Mydescription");
@@ -325,8 +327,8 @@ namespace Galvalia.ViewModels
                     if (ISNEW == true)
                     {
                         // A new group gets its id from the database on SaveChanges. Start and end
-                        // dates are not passed here.
-                        con.groupes.Add(new groupe { groupelibelle = Mylibelle, description = Mydescription, libellecourt = Mylibellecourt,bloque=isbloque, remisebloque = remisebloque, remise = Myremise });
+                        // dates are passed here.
+                        con.groupes.Add(new groupe { groupelibelle = Mylibelle, description = Mydescription, libellecourt = Mylibellecourt,bloque=isbloque, remisebloque = remisebloque, remise = Myremise, datedebut = Mydatedebut, datefin = Mydatefin });
                         con.SaveChanges();
                     }
                     else
@@ -337,6 +339,8 @@ namespace Galvalia.ViewModels
                         Selectedgroupe.bloque = isbloque;
                         Selectedgroupe.remisebloque = remisebloque;
                         Selectedgroupe.remise = Myremise;
+                        Selectedgroupe.datedebut = Mydatedebut;
+                        Selectedgroupe.datefin = Mydatefin;
                         Selectedgroupe.bloque = isbloque;
                         
                         // Selectedgroupe comes from a no-tracking query, so it is attached to the
@@ -371,6 +375,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         [Command]
