@@ -91,9 +91,10 @@ namespace Galvalia.ViewModels
                             }
                             catch (Exception err)
                             {
-                                // The rollback swallows the error, so the grid is still refilled
-                                // and the user gets no message when the update fails.
+                                // After the rollback the error is shown, and the grid is refilled
+                                // from the saved values.
                                 myc.Database.RollbackTransaction();
+                                DXMessageBox.Show(err.Message);
                             }
                         }
                         remplirgrid();
