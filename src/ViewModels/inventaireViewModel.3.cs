@@ -83,7 +83,7 @@ namespace Galvalia.ViewModels
                 // so movements at or after the scan are left out.
                 DateTime mybdate = System.DateTime.Now;
 
-                stockactuel =getstockactuel(Selectedproduit.produitid,Mysiteid,mybdate, 0, Selectedproduit);
+                stockactuel =getstockactuel(article.produitid,Mysiteid,mybdate, 0, article);
 
 
                 using (departmentContext cont = new departmentContext())
