@@ -333,6 +333,8 @@ public partial class inventaireViewModel : SingleObjectViewModel<inventaire, lon
 			if (DXMessageBox.Show("Confirmation", "Voulez vous valider ce inventaire ?", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.Yes)
 				using (departmentContext dc = new departmentContext())
 				{
+					bool anciennevalidee = Entity.validee;
+					var anciennedatevalidation = Entity.datevalidation;
 					try
 					{
 						dc.Database.BeginTransaction();
@@ -458,6 +460,9 @@ public partial class inventaireViewModel : SingleObjectViewModel<inventaire, lon
 					catch (Exception ex)
 					{
 						dc.Database.RollbackTransaction();
+						Entity.validee = anciennevalidee;
+						Entity.datevalidation = anciennedatevalidation;
+						DXMessageBox.Show(ex.Message);
 					}
 
 					remplirgrid();
@@ -574,12 +579,13 @@ public partial class inventaireViewModel : SingleObjectViewModel<inventaire, lon
                 catch (Exception ex)
                 {
                     dc.Database.RollbackTransaction();
+                    DXMessageBox.Show("Article " + myproduitcode + " : " + ex.Message);
                 }
             }
         }
         catch (Exception ex)
         {
-
+            DXMessageBox.Show("Article " + myproduitcode + " : " + ex.Message);
         }
 
     }
