@@ -202,9 +202,12 @@ namespace Galvalia.ViewModels
 										}
 										catch (Exception exc)
 										{
-											// A failed row is rolled back without any message, and
-											// IsBusy stays true until a later row commits.
+											// A failed row is rolled back and reported, and the
+											// busy state is cleared.
 											dbContext.Database.RollbackTransaction();
+											IsBusy = false;
+											this.RaisePropertyChanged(x => x.IsBusy);
+											DXMessageBox.Show(exc.Message);
 										}
 									}
 									i++;
@@ -241,9 +244,8 @@ namespace Galvalia.ViewModels
 									}
 									else if (LookUpdetinventaires == null || mycalcul.Count(LookUpdetinventaires.Where(x => x.produitid == myprod.produitid)) <= 0)
 									{
-										// This stock lookup has no site filter, so the first stock
-										// row of the product in any site is used.
-										var ST = mycontext.stocks.Where(x => x.produitid == myprod.produitid).FirstOrDefault();
+										// This stock lookup is filtered on the count's site.
+										var ST = mycontext.stocks.Where(x => x.produitid == myprod.produitid && x.siteid == Mysiteid).FirstOrDefault();
 										decimal qtestock = 0;
 										if (ST != null)
 											qtestock = ST.qtestock;
@@ -274,6 +276,9 @@ namespace Galvalia.ViewModels
 											catch (Exception exc)
 											{
 												dbContext.Database.RollbackTransaction();
+												IsBusy = false;
+												this.RaisePropertyChanged(x => x.IsBusy);
+												DXMessageBox.Show(exc.Message);
 											}
 										}
 									}
