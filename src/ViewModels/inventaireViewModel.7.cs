@@ -34,9 +34,8 @@ namespace Galvalia.ViewModels
                 // A combo box item's ToString() carries this type prefix before the caption, so it
                 // is stripped to leave only the caption in TypeGroupe.
                 TypeGroupe = TypeGroupe.Replace("DevExpress.Xpf.Editors.ComboBoxEditItem\u00A0: ", "");
-                // This test uses obj.ToString() with no prefix stripped, while the branch tests
-                // below compare the same unstripped text.
-                if (obj == null || obj.ToString() == "Tous")
+                // This test and the branch tests below compare the stripped caption in TypeGroupe.
+                if (obj == null || TypeGroupe == "Tous")
                 {
                     IsGroup = false;
                     SelectedGroupe = null;
@@ -50,7 +49,7 @@ namespace Galvalia.ViewModels
                     // Each query projects to a different anonymous type, so the results are held
                     // as dynamic and each field is read by name in the loop.
                     dynamic val = null;
-                    string text = obj.ToString();
+                    string text = TypeGroupe;
                     if (text == "Famille")
                     {
                         val = mycontext.familles.Select(x => new
@@ -101,7 +100,7 @@ namespace Galvalia.ViewModels
                             // each branch reads only fields that its projection contains.
                             int id = 0;
                             string text2 = null;
-                            string text3 = obj.ToString();
+                            string text3 = TypeGroupe;
                             if (!(text3 == "Famille"))
                             {
                                 if (!(text3 == "Sous Famille"))
