@@ -677,7 +677,7 @@ namespace Galvalia.ViewModels
             var r = base.SaveCore();
 
 
-            if (isnew)
+            if (isnew && r)
             {
                 System.Collections.Generic.IEnumerable<long> distinctprod;
                 try
@@ -695,13 +695,11 @@ namespace Galvalia.ViewModels
                         foreach (var myprod in mylstprod)
                         {
                             // Only the first stock row of each product is used. A product with no
-                            // stock row makes FirstOrDefault return null, and the resulting
-                            // exception is swallowed by the outer catch, which stops the remaining
-                            // lines from being added.
-                            var mystockactuel=stocklignes.FirstOrDefault(x => x.produitid == myprod.produitid).qtestock;
+                            // stock row is counted with a current stock of 0.
+                            var mystockactuel=stocklignes.FirstOrDefault(x => x.produitid == myprod.produitid)?.qtestock ?? 0;
                             // Each line is written in its own context and transaction, so a
-                            // failure rolls back only that line and the loop moves on to the next
-                            // product.
+                            // failure rolls back only that line and ends the loop through the
+                            // outer catch.
                             using (departmentContext db = new departmentContext())
                             {
                                 try
@@ -739,6 +737,7 @@ namespace Galvalia.ViewModels
                                     // IsBusy was set to true before the failure and is not reset
                                     // on this path.
                                     db.Database.RollbackTransaction();
+                                    throw;
                                 }
                             }
                         }
@@ -747,9 +746,10 @@ namespace Galvalia.ViewModels
                         remplirgrid();
                     }
                 }
-                catch (Exception)
+                catch (Exception ee)
                 {
-
+                    DXMessageBox.Show(ee.Message);
+                    return false;
                 }
             }
             return r;
