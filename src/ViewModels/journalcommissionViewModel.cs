@@ -125,10 +125,9 @@ namespace Galvalia.ViewModels
             }
             set
             {
-                // A value is stored only if mycalcul.Count reports it non-empty; clearing the
-                // selection leaves the previous sites in place and they still filter the next
-                // query.
-                if (mycalcul.Count(value) != 0)
+                // Every new value is stored, including an empty or null selection, so clearing
+                // the selection also clears the site filter for the next query.
+                if (selectedsites != value)
                 {
                     selectedsites = value;
                     RaisePropertyChanged(() => Selectedsites);
