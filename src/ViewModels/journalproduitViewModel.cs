@@ -697,7 +697,7 @@ namespace Galvalia.ViewModels
                             _currentProgress = i;
                             RaisePropertyChanged("CurrentProgress");
                             if (i == 30)
-                                Valider();
+                                Application.Current.Dispatcher.Invoke(new Action(Valider));
                         }
                         this.GridUpdateService.EndUpdate();
                     }
@@ -882,7 +882,7 @@ namespace Galvalia.ViewModels
             {
 
                 // An empty or null value is ignored and the previous sites stay selected. MyReset
-                // clears the list in place instead.
+                // clears the field directly instead.
                 if (mycalcul.Count(value) != 0)
                 {
                     selectedsites = value;
@@ -1844,14 +1844,13 @@ namespace Galvalia.ViewModels
                     return;
                 SelectedClient = null;
                 SelectedProduct = null;
-                if (selectedsites != null)
-                    selectedsites.Clear();
-                if (selectedfamilles != null)
-                    selectedfamilles.Clear();
-                if (selectedsousfamilles != null)
-                    selectedsousfamilles.Clear();   
-                if (selectedcategorys != null)
-                    selectedcategorys.Clear();
+                SelectedFournisseur = null;
+                selectedsites = null;
+                selectedfamilles = null;
+                selectedsousfamilles = null;
+                selectedcategorys = null;
+                selectedcategory4s = null;
+                RaisePropertyChanged("Selectedcategory4s");
                 RaisePropertyChanged("selectedsites");
                 RaisePropertyChanged("Selectedfamilles");
                 RaisePropertyChanged("Selectedsousfamilles");
