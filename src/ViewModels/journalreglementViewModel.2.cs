@@ -29,8 +29,7 @@ namespace Galvalia.ViewModels
 
             var a = obj.SelectedItems;
 
-            // Any exception is swallowed, so a failed query or a null client or supplier stops the
-            // rebuild partway and the list keeps only the rows added so far.
+            // Any exception empties the list, resets the totals and shows the error message.
             try
 
             {
@@ -52,7 +51,7 @@ namespace Galvalia.ViewModels
                    
 
                         // Assumes every selected row is a MyDocumentInfo; any other row type
-                        // throws and ends the rebuild through the empty catch.
+                        // throws and ends the rebuild through the catch.
                         docselect.Add((snap as MyDocumentInfo).id);
 
                 }
@@ -205,8 +204,8 @@ namespace Galvalia.ViewModels
 
 
                 }
-                // The notifications run only when the rebuild finishes without an exception; after
-                // a failure, bound views keep their old totals.
+                // The notifications run here when the rebuild finishes without an exception; after
+                // a failure, the catch empties the list and announces the reset totals.
                 RaisePropertyChanged(()=>itemReglementInfo);
                 // TileDocument is announced together with the list and totals, so its display
                 // stays in step with the selection.
@@ -216,8 +215,19 @@ namespace Galvalia.ViewModels
                 RaisePropertyChanged(()=>TotalTTC);
                 RaisePropertyChanged(()=>Resteapaye);
             }
-            catch (Exception )
-            { }
+            catch (Exception ex)
+            {
+                itemReglementInfo.Clear();
+                TotalHT = itemReglementInfo.Sum(x => x.totalht);
+                TotalTTC = itemReglementInfo.Sum(x => x.totalttc);
+                Resteapaye = itemReglementInfo.Sum(x => x.restapaye);
+                RaisePropertyChanged(()=>itemReglementInfo);
+                RaisePropertyChanged(()=>TileDocument);
+                RaisePropertyChanged(()=>TotalHT);
+                RaisePropertyChanged(()=>TotalTTC);
+                RaisePropertyChanged(()=>Resteapaye);
+                System.Windows.MessageBox.Show(ex.Message);
+            }
 
 
 
