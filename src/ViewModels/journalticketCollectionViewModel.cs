@@ -478,20 +478,20 @@ namespace Galvalia.ViewModels
                 // statutdocumentid is null stay in the list.
                 if (diststatuts.Count == 0 || diststatuts.Count == statuts.Count)
                     isstatut = false;
-                // The chosen dates are cut to midnight, so the end bound keeps only receipts
-                // stamped exactly at midnight on the end day. For example, with datefin at 15/03
-                // 14:30, the bound is 15/03 00:00, and a receipt at 15/03 09:00 is left out.
+                // The chosen dates are cut to midnight, and the end bound is the midnight after
+                // the end day, so the whole end day is kept. For example, with datefin at 15/03
+                // 14:30, the bound is 16/03 00:00, and a receipt at 15/03 09:00 is kept.
                 var datedepart = datedebut;
                 if (datedebut != null)
                     datedepart = datedebut.Value.Date;
                 var mydatefin = datefin;
                 if (datefin != null)
-                    mydatefin = datefin.Value.Date;
+                    mydatefin = datefin.Value.Date.AddDays(1);
                 // Non-admin users see only receipts for the current session, register and cashier;
                 // admins see all of them. A null start or end date leaves that side of the range
                 // open. The status filter runs in memory, after GetblInfo, so it can only act on
                 // statutdocumentid values GetblInfo has filled in.
-                this.Listedets = new ObservableCollection<cticket>(cticket.GetblInfo(mycontext.ctickets.AsNoTracking().Where(x => (isadmin == false ? x.journalcaisseid == mydbinit.CurrentJournalCaisse.journalcaisseid : true) && (isadmin == false ? x.caisseid == mydbinit.mycaisse.caisseid : true) && (isadmin == false ? x.caissierid == mydbinit.mycaissier.employeeid : true) && (datedepart != null ? x.cticketdate >= datedepart : true) && (mydatefin != null ? x.cticketdate <= mydatefin : true)), mycontext.statutdocuments.ToList()).Where(x => isstatut == true ? x.statutdocumentid != null && diststatuts.Contains((int)x.statutdocumentid) : true));
+                this.Listedets = new ObservableCollection<cticket>(cticket.GetblInfo(mycontext.ctickets.AsNoTracking().Where(x => (isadmin == false ? x.journalcaisseid == mydbinit.CurrentJournalCaisse.journalcaisseid : true) && (isadmin == false ? x.caisseid == mydbinit.mycaisse.caisseid : true) && (isadmin == false ? x.caissierid == mydbinit.mycaissier.employeeid : true) && (datedepart != null ? x.cticketdate >= datedepart : true) && (mydatefin != null ? x.cticketdate < mydatefin : true)), mycontext.statutdocuments.ToList()).Where(x => isstatut == true ? x.statutdocumentid != null && diststatuts.Contains((int)x.statutdocumentid) : true));
                 RaisePropertyChanged("Listedets");
 
 
