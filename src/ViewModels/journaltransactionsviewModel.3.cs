@@ -340,8 +340,8 @@ namespace Galvalia.ViewModels
         private void remplir_griddet()
         {
             // The progress dialog is shown only after the database query has finished, so the slow
-            // step runs before it appears. If an exception is thrown after Show, the dialog is
-            // never closed.
+            // step runs before it appears. If an exception is thrown, the error is shown and the
+            // dialog is closed.
             pb = new ProgressDialog();
             try
             {
@@ -382,7 +382,8 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-
+                DXMessageBox.Show(ex.Message);
+                pb?.Close();
             }
         }
 
