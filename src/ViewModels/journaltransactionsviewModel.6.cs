@@ -179,9 +179,8 @@ namespace Galvalia.ViewModels
                         break;
                     case ("detfdeviss"):
                         // On insert the parent is queried twice, here and again just below. This
-                        // first lookup calls .fdevisnumero directly with no null check, so a
-                        // missing parent throws and the method returns null.
-                        if (action == "I") { id = Convert.ToInt64(newolditems.Find(x => x.key == "fdevisid").newdata); refdesc = mycontext.fdeviss.Where(x => x.fdevisid == id).FirstOrDefault().fdevisnumero.ToString(); } else id = Convert.ToInt64(newolditems.Find(x => x.key == "fdevisid").olddata);
+                        // first lookup leaves refdesc empty when the parent is missing.
+                        if (action == "I") { id = Convert.ToInt64(newolditems.Find(x => x.key == "fdevisid").newdata); refdesc = mycontext.fdeviss.Where(x => x.fdevisid == id).FirstOrDefault()?.fdevisnumero.ToString() ?? ""; } else id = Convert.ToInt64(newolditems.Find(x => x.key == "fdevisid").olddata);
                         // For update and delete this is the only lookup. For insert it repeats the
                         // one above and rewrites refdesc with the same number.
                         var fdevis = mycontext.fdeviss.Where(x => x.fdevisid == id).FirstOrDefault();
@@ -225,10 +224,9 @@ namespace Galvalia.ViewModels
                         colvisible = getcolvisible("cbrCollectionView");
                         break;
                     case ("detcbrs"):
-                        // Same pattern as detfdeviss. On insert the parent is dereferenced without
-                        // a null check, so a missing cbr makes the whole call return null instead
-                        // of giving an empty reference.
-                        if (action == "I") {id = Convert.ToInt64(newolditems.Find(x => x.key == "cbrid").newdata);refdesc = mycontext.cbrs.Where(x => x.cbrid == id).FirstOrDefault().cbrnumero.ToString();}  else id = Convert.ToInt64(newolditems.Find(x => x.key == "cbrid").olddata);
+                        // Same pattern as detfdeviss. On insert a missing cbr leaves refdesc
+                        // empty.
+                        if (action == "I") {id = Convert.ToInt64(newolditems.Find(x => x.key == "cbrid").newdata);refdesc = mycontext.cbrs.Where(x => x.cbrid == id).FirstOrDefault()?.cbrnumero.ToString() ?? "";}  else id = Convert.ToInt64(newolditems.Find(x => x.key == "cbrid").olddata);
                         var cbr = mycontext.cbrs.Where(x => x.cbrid == id).FirstOrDefault();
                         if (cbr != null) refdesc = cbr.cbrnumero.ToString();
                         actionname = actionnamediplay + "detail client Bon Retour N° " + refdesc;
@@ -293,6 +291,7 @@ namespace Galvalia.ViewModels
 
                     // Bon Entree
                     case ("bonentree"):
+                    case ("bonentrees"):
                         if (action == "I") refdesc = newolditems.Find(x => x.key == "bonentreenumero").newdata ; else refdesc = newolditems.Find(x => x.key == "bonentreenumero").olddata;                       
                         actionname = actionnamediplay + "Bon Entree N° " + refdesc;
                         colvisible = getcolvisible("bonentreeCollectionView");
@@ -327,9 +326,9 @@ namespace Galvalia.ViewModels
 
                     //depense
                     case ("depenses"):
-                        // This case sets refdesc and the columns but never assigns actionname. The
-                        // raise below then reports whatever actionname already held.
+                        // This case sets refdesc, the caption and the columns.
                         if (action == "I") refdesc = newolditems.Find(x => x.key == "libelle").newdata; else refdesc = newolditems.Find(x => x.key == "libelle").olddata;
+                        actionname = actionnamediplay + "depense " + refdesc;
                         colvisible = getcolvisible("depenseCollectionView");
                         break;
 
