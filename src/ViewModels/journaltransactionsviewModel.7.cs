@@ -17,8 +17,8 @@ namespace Galvalia.ViewModels
 
         /// <summary>
         /// Maps an audit record's table name to the parent document type it belongs to. Both a line
-        /// table and its header table map to the same parent, so "detcfactures" gives "cfactures"
-        /// while "cfactures" gives "cfacture". Returns null for any name not listed.
+        /// table and its header table map to the same parent, so "detcfactures" and "cfactures"
+        /// both give "cfacture". Returns null for any name not listed.
         /// </summary>
         public string parentdetailtablename(String tablename)
         {
@@ -45,22 +45,21 @@ namespace Galvalia.ViewModels
 
 
                     case "detcfactures":
-                        returntable = "cfactures";
+                        returntable = "cfacture";
                         break;
 
                     case "detffactures":
-                        returntable = "ffactures";
+                        returntable = "ffacture";
                         break;
 
                     case "detfcs":
                         returntable = "fcommande";
                         break;
 
-                    // Customer order lines ("detccs") map to "fcommande", the same parent as
-                    // supplier order lines, not to "ccommande". Callers that resolve the parent by
-                    // this name will look in the supplier order set.
+                    // Customer order lines ("detccs") map to "ccommande", the same parent as the
+                    // customer order header.
                     case "detccs":
-                        returntable = "fcommande";
+                        returntable = "ccommande";
                         break;
 
                     case "detcdeviss":
@@ -176,9 +175,10 @@ namespace Galvalia.ViewModels
                         returntable = "bonsortie";
                         break;
 
-                    // This key has no trailing "s", unlike the other header keys, so "bonentrees"
-                    // falls to the default and returns null.
+                    // This key has no trailing "s", unlike the other header keys; the plural
+                    // "bonentrees" is matched as well.
                     case "bonentree":
+                    case "bonentrees":
                         returntable = "bonentree";
                         break;
 
