@@ -54,10 +54,10 @@ namespace Galvalia.ViewModels
 
                  );
 
-                List<journalsaisie> ls5 = (from l1 in ls4 select new journalsaisie() { typeid = 18, siteid = l1.siteid, fourchette = 0, qte=l1.items.Sum(h=>h.qte),clientid = NVconfig.GC.FamclientID, familleid = l1.items.Select(h => h.itemsite).FirstOrDefault().catdoc, site= ctx.sites.Where(l2 => l2.siteid == l1.siteid).FirstOrDefault() }).ToList();
+                List<journalsaisie> ls5 = (from l1 in ls4 where l1.items.Any() select new journalsaisie() { typeid = 18, siteid = l1.siteid, fourchette = 0, qte=l1.items.Sum(h=>h.qte),clientid = NVconfig.GC.FamclientID, familleid = l1.items.Select(h => h.itemsite).FirstOrDefault().catdoc, site= ctx.sites.Where(l2 => l2.siteid == l1.siteid).FirstOrDefault() }).ToList();
                 // Only detail rows whose kitchen sheet falls in the period, and in the site list
                 // when one is set, are kept here. That makes ls5bis the dated set of typeid 18
-                // rows, one per site, summing qtereel times PU over families whose catdoc equals
+                // rows, one per site having such families, summing qtereel times PU over families whose catdoc equals
                 // catdocstock.
                 var ls4bis = ls3.Where(k=>ls1ter.Select(f=>f.fichedecuisineuseid).Contains(k.l1.fichedecuisineuseid)).GroupBy(x => x.siteid).Select((x) =>
                   new
@@ -67,7 +67,7 @@ namespace Galvalia.ViewModels
                   }
 
                  );
-                List<journalsaisie> ls5bis = (from l1 in ls4bis select new journalsaisie() { typeid = 18, siteid = l1.siteid, fourchette = 0, qte = l1.items.Sum(h => h.qte), clientid = NVconfig.GC.FamclientID, familleid = l1.items.Select(h => h.itemsite).FirstOrDefault().catdoc, site = ctx.sites.Where(l2 => l2.siteid == l1.siteid).FirstOrDefault() }).ToList();
+                List<journalsaisie> ls5bis = (from l1 in ls4bis where l1.items.Any() select new journalsaisie() { typeid = 18, siteid = l1.siteid, fourchette = 0, qte = l1.items.Sum(h => h.qte), clientid = NVconfig.GC.FamclientID, familleid = l1.items.Select(h => h.itemsite).FirstOrDefault().catdoc, site = ctx.sites.Where(l2 => l2.siteid == l1.siteid).FirstOrDefault() }).ToList();
 
 
 
@@ -76,9 +76,10 @@ namespace Galvalia.ViewModels
                     if (SelectedSite >= 0)
                     {
                         // The family filter at 76 runs on this site-filtered list, so both filters
-                        // combine. With SelectedFamille at -1, ls3ter keeps every row even when a
-                        // site is chosen.
+                        // combine. With SelectedFamille at -1, ls3ter keeps every row of the
+                        // chosen site.
                         ls3bis = ls3.Where(v => v.l1.siteid == SelectedSite).ToList();
+                        ls3ter = ls3bis;
                     }
                     if (SelectedFamille >= 0)
                     {
@@ -114,7 +115,7 @@ namespace Galvalia.ViewModels
                 }
 
 
-                if (NVconfig.GC.fcsite == 1)
+                else if (NVconfig.GC.fcsite == 1)
                 {
                     // This branch groups ls3ter as it stands at this point. The site and family
                     // selection is applied only in the other branch.
@@ -211,6 +212,10 @@ namespace Galvalia.ViewModels
                 {
                     ls3ter = ls3bis.Where(v => v.l2.familleid == SelectedFamille).ToList();
                 }
+                else
+                {
+                    ls3ter = ls3bis;
+                }
                 NVconfig.GC.DGCProgression = 11 + ls1bis0.Count();
                 var ls4 = (from l3 in ls1ter join l4 in ls3ter on l3.fichesuiveuseid equals l4.l1.fichesuiveuseid select new { fichesuiveuse = l3, l3 = l4 }).GroupBy(u => u.l3.l1.produitid).Select((u) => new { produitid = u.Key, items = u.Select(g => new { fichesuiveuse = g.fichesuiveuse, l3 = g.l3 }) });
                 NVconfig.GC.DGCProgression = 15 + ls1bis0.Count();
@@ -279,6 +284,10 @@ namespace Galvalia.ViewModels
                 {
                     ls12ter = ls12bis.Where(v => v.l2.familleid == SelectedFamille).ToList();
                 }
+                else
+                {
+                    ls12ter = ls12bis;
+                }
                 NVconfig.GC.DGCProgression = 25 + ls1bis0.Count();
                 var ls13 = (from l3 in ctx.inventaires.Where(g => g.inventairedate >= SelectedDateDebut).Where(g => g.inventairedate <= SelectedDateFin).Include(g => g.user) join l4 in ls12ter on l3.inventaireid equals l4.l1.inventaireid select new { inv = l3, l3 = l4 }).GroupBy(u => u.l3.l1.produitid).Select((u) => new { produitid = u.Key, items = u.Select(g => new { inv = g.inv, l3 = g.l3 }) });
                 NVconfig.GC.DGCProgression = 30 + ls1bis0.Count();
@@ -291,7 +300,7 @@ namespace Galvalia.ViewModels
                 // this order decides them.
                 List<journalproduit> ls15 = ls5.Concat(ls10).Concat(ls14).ToList();
                 NVconfig.GC.DGCProgression = 45 + ls1bis0.Count();
-                // There is one row per product. qte2 is the sum of each entry's qte, the totals
+                // There is one row per product. qte2 is the sum of each entry's qte2, the totals
                 // are summed, and every other field comes from the product's first entry.
                 List<journalproduit> ls15bis = ls15.GroupBy(x => x.produitid).Select((x) =>
                    new journalproduit()
@@ -299,7 +308,7 @@ namespace Galvalia.ViewModels
                        produitid = x.Key,
                        produit = x.Select(g => g.produit).FirstOrDefault(),
                        ht = x.Select(g => g.ht).FirstOrDefault(),
-                       qte2 = x.Sum(j => j.qte),
+                       qte2 = x.Sum(j => j.qte2),
                        totalttc = x.Sum(j => j.totalttc),
                        totalhtnet = x.Sum(j => j.totalhtnet),
                        qtetrans = x.Sum(j => j.qtetrans),
@@ -322,6 +331,7 @@ namespace Galvalia.ViewModels
                 // added rows carry the typeid of their first entry, 14 or 17.
                 ctx.journalproduit.RemoveRange(ls0);
                 ctx.journalproduit.AddRange(ls15bis);
+                ctx.SaveChanges();
             }
         }
 
