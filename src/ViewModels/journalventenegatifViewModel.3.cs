@@ -395,7 +395,7 @@ namespace Galvalia.ViewModels
                     pb.Close();
                 }
 
-
+                System.Windows.MessageBox.Show(x.Message);
             }
             finally
             {
