@@ -21,9 +21,9 @@ namespace Galvalia.ViewModels
     {
         #region :::::::: Variables ::::::::
         /// <summary>
-        /// Working buffer that Init fills in steps. Each grouping step reads everything it holds at
-        /// that point, so the order of the AddRange calls below decides which rows feed which
-        /// summary.
+        /// Working buffer that Init fills in steps. Each grouping step reads what it holds at
+        /// that point, less the summary rows in lstResume where that filter is applied, so the
+        /// order of the AddRange calls below decides which rows feed which summary.
         /// </summary>
         public List<journalproduit> m_lstJournal = new List<journalproduit>();
         /// <summary>
@@ -197,7 +197,7 @@ namespace Galvalia.ViewModels
                                 tva = a.l1.vtva,
                                 siteid = a.l1.siteid,
                                 date = l3.cfacturedate,
-                                totalttcnet = (a.l1.totalttcnet - ((a.l1.totalttcnet / a.l1.totalttc) * a.l1.remise)),
+                                totalttcnet = (a.l1.totalttc == 0 ? a.l1.totalttcnet : (a.l1.totalttcnet - ((a.l1.totalttcnet / a.l1.totalttc) * a.l1.remise))),
                                 typeid = 1,
                                 doclibelle = "BON Vente",
                                 doctype = "Vente",
@@ -213,13 +213,13 @@ namespace Galvalia.ViewModels
                     // summary.
                     List<journalproduit> lstG = m_lstJournal.GroupBy(x => x.produitid).Select(x =>
                     {
-                        // qte2 is summed here, while the later summaries sum qte.
+                        // qte is summed here, as in the later summaries.
                         return new journalproduit()
                         {
                             produitid = x.Key,
                             produit = x.Select(j => j.produit).FirstOrDefault(),
                             ht = x.Select(j => j.ht).FirstOrDefault(),
-                            qte2 = x.Sum(j => j.qte2),
+                            qte = x.Sum(j => j.qte),
                             totalttc = x.Sum(j => j.totalttc),
                             totalhtnet = x.Sum(j => j.totalhtnet),
                             qtetrans = x.Sum(j => j.qtetrans),
@@ -241,17 +241,19 @@ namespace Galvalia.ViewModels
                         };
                     }).ToList();
                     
-                    // Summary rows are appended to the same list as the details. Every later
-                    // GroupBy therefore also counts them, together with the rows added after this
-                    // point.
+                    // Summary rows are appended to the same list as the details. They are also
+                    // kept in lstResume so the later groupings that are appended leave them out.
                     m_lstJournal.AddRange(lstG);
-                    // Credit notes over the whole range, with no site condition. They get typeid 6
-                    // and are labelled "Avoir". Only the date, product and excluded-product
-                    // filters apply; there is no status or sign check as there is for invoices.
+                    List<journalproduit> lstResume = new List<journalproduit>(lstG);
+                    // Credit notes over the whole range whose header site differs from _siteid.
+                    // They get typeid 6 and are labelled "Avoir". Only the date, product,
+                    // excluded-product and site filters apply; there is no status or sign check
+                    // as there is for invoices.
                     m_lstJournal.AddRange(
                       ctx.detcavoirs
                          .Where(l1 => l1.cavoir.cavoirdate.Date >= _DateDebut.Date
                                           && l1.cavoir.cavoirdate.Date <= _DateFin.Date
+                                          && l1.cavoir.siteid != _siteid
                                           && (prd == null || l1.produitid != prd))
                          .Join(ctx.produits
                                  .Where(l2 => _prod == null || _prod == "Tout" || l2.description == _prod),
@@ -289,7 +291,7 @@ namespace Galvalia.ViewModels
                          }));
 
                     // Credit notes for the chosen site, filtered on the header's site. This runs
-                    // whatever _siteid is, in addition to the unfiltered query above. With _siteid
+                    // whatever _siteid is, in addition to the query above for the other sites. With _siteid
                     // 0, only headers whose site is 0 match.
                     m_lstJournal.AddRange(
                        ctx.detcavoirs
@@ -369,6 +371,7 @@ namespace Galvalia.ViewModels
                       ctx.detcbrs
                             .Where(l1 => l1.cbr.cbrdate.Date >= _DateDebut.Date
                                              && l1.cbr.cbrdate.Date <= _DateFin.Date
+                                             && l1.cbr.siteid != _siteid
                                              && (prd == null || l1.produitid != prd))
                             .Join(ctx.produits
                                     .Where(l2 => _prod == null || _prod == "Tout" || l2.description == _prod),
@@ -407,7 +410,7 @@ namespace Galvalia.ViewModels
                             }));
 
                     // Orders for the chosen site, filtered on the header's site, appended after
-                    // the unfiltered orders.
+                    // the orders of the other sites.
                     m_lstJournal.AddRange(
                        ctx.detcbrs
                             .Where(l1 => l1.cbr.cbrdate.Date >= _DateDebut.Date
@@ -450,10 +453,9 @@ namespace Galvalia.ViewModels
                                 commercial = l3.employee != null ? l3.employee.name : ""
                             }));
 
-                    // Groups the invoices, the first summaries, the credit notes and the orders
-                    // gathered so far. The new summary rows therefore fold in the totals of the
-                    // earlier summary rows for the same product.
-                    lstG = m_lstJournal.GroupBy(x => x.produitid).Select(x =>
+                    // Groups the invoices, the credit notes and the orders gathered so far. The
+                    // earlier summary rows are left out, so their totals are not counted again.
+                    lstG = m_lstJournal.Where(x => !lstResume.Any(r => ReferenceEquals(r, x))).GroupBy(x => x.produitid).Select(x =>
                     {
                         return new journalproduit()
                         {
@@ -481,8 +483,9 @@ namespace Galvalia.ViewModels
                             doctype = x.Select(j => j.doctype).FirstOrDefault()
                         };
                     }).ToList();
-                    // Appends these summaries, so the quote grouping below counts them again.
+                    // Appends these summaries; the final grouping below leaves them out.
                     m_lstJournal.AddRange(lstG);
+                    lstResume.AddRange(lstG);
 
                     // Quotes use qtedevis as the quantity and get typeid 15. Quote lines whose
                     // product is missing from produits are dropped by the inner join.
@@ -490,6 +493,7 @@ namespace Galvalia.ViewModels
                        ctx.detfdevis
                             .Where(l1 => l1.fdevis.fdevisdate.Date >= _DateDebut.Date
                                              && l1.fdevis.fdevisdate.Date <= _DateFin.Date
+                                             && l1.fdevis.siteid != _siteid
                                              && (prd == null || l1.produitid != prd))
                             .Join(ctx.produits
                                     .Where(l2 => _prod == null || _prod == "Tout" || l2.description == _prod),
@@ -527,7 +531,7 @@ namespace Galvalia.ViewModels
                             }));
 
                     // Quotes for the chosen site, filtered on the header's site, appended after
-                    // the unfiltered quotes.
+                    // the quotes of the other sites.
                     m_lstJournal.AddRange(
                       ctx.detfdevis
                            .Where(l1 => l1.fdevis.fdevisdate.Date >= _DateDebut.Date
@@ -569,9 +573,9 @@ namespace Galvalia.ViewModels
                                commercial = l3.employee != null ? l3.employee.name : ""
                            }));
 
-                    // Final grouping over everything added so far, including all earlier summary
-                    // rows and the quote lines.
-                    lstG = m_lstJournal.GroupBy(x => x.produitid).Select(x =>
+                    // Final grouping over the detail rows added so far, including the quote lines
+                    // but not the earlier summary rows.
+                    lstG = m_lstJournal.Where(x => !lstResume.Any(r => ReferenceEquals(r, x))).GroupBy(x => x.produitid).Select(x =>
                     {
                         return new journalproduit()
                         {
