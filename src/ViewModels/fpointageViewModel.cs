@@ -137,6 +137,7 @@ namespace Galvalia.ViewModels
                 }
                 res = base.SaveCore();
 
+                if (res)
                 using(var mycontextj= new departmentContext())
                 {
                     try
@@ -162,7 +163,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
 
             return res;
