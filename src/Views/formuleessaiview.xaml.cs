@@ -1098,13 +1098,13 @@ namespace Galvalia.Views
                                             return ;
                                         }
                                         // The unit cost of each line is divided by the quantity of
-                                        // the trial that owns the first matched line. Lines from
-                                        // other trials get the same divisor.
+                                        // the trial that owns that line.
                                         myFiche = db.nomenclatureessais.Where(x => x.nomenclatureessaiid == existrr.FirstOrDefault().nomenclatureessaiid).FirstOrDefault();
                                         foreach (var item in existrr)
                                         {
                                             item.prixu = Mycoutureel;
                                             item.cout = Math.Round(item.prixu * item.qte,3);
+                                            myFiche = db.nomenclatureessais.Where(x => x.nomenclatureessaiid == item.nomenclatureessaiid).FirstOrDefault();
                                             // When that trial's quantity is 0, the unit cost falls
                                             // back to the line's full cost instead of dividing.
                                             item.coutureel= myFiche.qte>0 ? item.cout / myFiche.qte:item.cout;
@@ -1208,6 +1208,7 @@ namespace Galvalia.Views
                                     {
                                         item.prixu = Mycoutureel;
                                         item.cout = Math.Round(item.prixu * item.qte, 3);
+                                        myFiche = db.nomenclatureessais.Where(x => x.nomenclatureessaiid == item.nomenclatureessaiid).FirstOrDefault();
                                         item.coutureel = myFiche.qte > 0 ? item.cout / myFiche.qte : item.cout;
                                         db.nomenclatureessaidets.Attach(item);
                                         db.Entry(item).State = EntityState.Modified;
