@@ -340,8 +340,8 @@ namespace Galvalia.ViewModels
                     {
                         // A new exit takes its theoretical quantity from the entered quantity with
                         // zero gap, for example quantity 5 gives qtetheo 5 and ecart 0.
-                        // SelectedProduct must be set here, otherwise the exception is swallowed
-                        // and nothing is saved.
+                        // SelectedProduct must be set here, otherwise the exception is shown in a
+                        // message box and nothing is saved.
                         mydb.sortieclts.Add(new sortieclt() { clientid =Myclientid ,qte=Myqte,description=Mydescription,date=Mydate,produitcltid=SelectedProduct.produitcltid,qtetheo=Myqte,ecart=0 });
                         mydb.SaveChanges();
                     }
@@ -365,8 +365,10 @@ namespace Galvalia.ViewModels
                 Newsortieclt(null);
 
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
 
