@@ -591,12 +591,12 @@ namespace Galvalia.Views
                 }
             }
 
-            // The end bound follows the same rule. Without an hour it is midnight at the start of
-            // the end date, so the bound is compared as that exact instant.
+            // Without an hour the end bound is the last moment of the end date, so documents
+            // timed during that day are inside the range.
             DateTime? mydatefin = datefin;
             if (datefin != null)
             {
-                mydatefin = datefin.Value.Date;
+                mydatefin = datefin.Value.Date.AddDays(1).AddTicks(-1);
                 if (heurefin != null)
                 {
                     mydatefin = datefin.Value.Add(timeto);
