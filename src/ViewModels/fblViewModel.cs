@@ -1169,6 +1169,7 @@ namespace Galvalia.ViewModels {
 
 
 				decimal mytva, mydc, mytaxe;
+                bool saved = false;
                 using (departmentContext wr = new departmentContext())
                 {
                     try
@@ -1227,18 +1228,23 @@ namespace Galvalia.ViewModels {
 							});
 						
                         wr.SaveChanges();
+                        saved = true;
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
                 remplirgriddet();
                 myrefresh();
 
                 // Runs after the grid reload so the product update does not delay the display; it
-                // reads the line values from rr, not from the database.
-                updateprixprod(rr);
+                // reads the line values from rr, not from the database, so only a stored line
+                // updates the product.
+                if (saved)
+                {
+                    updateprixprod(rr);
+                }
             }
             catch (Exception)
             {
