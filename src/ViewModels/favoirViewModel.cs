@@ -866,9 +866,9 @@ namespace Galvalia.ViewModels
                 var vm2 = new Views.masteremailViewModel(rr2);
                 var param2 = new Dictionary<string, object>();
                 param2.Add("documentid", this.Entity.favoirid);
-                param2.Add("Mytitle", "Envoi Email BC Achat N° : " + this.Entity.favoirnumero.ToString());
+                param2.Add("Mytitle", "Envoi Email Avoir Achat N° : " + this.Entity.favoirnumero.ToString());
                 param2.Add("typeid", 18);
-                param2.Add("Myobjet", "BC N° : " + this.Entity.favoirnumero.ToString());
+                param2.Add("Myobjet", "Avoir Achat N° : " + this.Entity.favoirnumero.ToString());
                 param2.Add("fournisseurid", this.Entity.fournisseurid);
                 vm2.getparams(param2);
                 rr2.DataContext = vm2;
