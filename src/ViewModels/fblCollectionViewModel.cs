@@ -898,7 +898,8 @@ namespace Galvalia.ViewModels
                     {
                         case "Fournisseur":
                             Tilefournisseur = "fournisseur :" + Selectedfournisseur.libelle;
-                            filter3 = m => m.fournisseurid == Selectedfournisseur.id;
+                            var selectedfournisseurid = Selectedfournisseur.id;
+                            filter3 = m => m.fournisseurid == selectedfournisseurid;
                             filter = And(filter, filter3);
                             break;
                         case "Utilisateur":
