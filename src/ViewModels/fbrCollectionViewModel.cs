@@ -843,7 +843,8 @@ namespace Galvalia.ViewModels
                     {
                         case "Fournisseur":
                             this.Tilefournisseur = "fournisseur :" + this.Selectedfournisseur.libelle;
-                            filter21 = m => m.fournisseurid == this.Selectedfournisseur.id;
+                            var selectedfournisseurid = this.Selectedfournisseur.id;
+                            filter21 = m => m.fournisseurid == selectedfournisseurid;
                             filterBuild = And(filterBuild, filter21);
                             break;
 
