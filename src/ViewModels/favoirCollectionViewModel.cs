@@ -598,7 +598,8 @@ namespace Galvalia.ViewModels {
                     switch (TypeGroupe) {
                         case "Fournisseur":
                             Tilefournisseur = "fournisseur :"+Selectedfournisseur.libelle;
-                            filtergroup = m => m.fournisseurid == Selectedfournisseur.id;
+                            var selectedfournisseurid = Selectedfournisseur.id;
+                            filtergroup = m => m.fournisseurid == selectedfournisseurid;
                             FilterExpression = And(FilterExpression, filtergroup);
                             break;
                         case "Utilisateur":
