@@ -633,7 +633,8 @@ namespace Galvalia.ViewModels {
                     switch (TypeGroupe) {
                         case "Fournisseur":
                             Tilefournisseur = "fournisseur :" + Selectedfournisseur.libelle;
-                            second1 = m => m.fournisseurid == Selectedfournisseur.id;
+                            var selectedfournisseurid = Selectedfournisseur.id;
+                            second1 = m => m.fournisseurid == selectedfournisseurid;
                             fil = And(fil, second1);
                             break;
                         case "Utilisateur":
