@@ -560,7 +560,8 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        mycontexts.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                        return;
                     }
                 }
                 // The list is told about the deletion and then reloaded, so totals and groups
