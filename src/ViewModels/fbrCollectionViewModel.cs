@@ -521,14 +521,15 @@ namespace Galvalia.ViewModels
                         _context.fbrs.Remove(projectionEntity);
                         _context.SaveChanges();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
 
-                        _context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                        return;
                     }
                 }
-                // Listeners are notified before the list is reloaded. Both steps run even if
-                // SaveChanges failed inside the inner try.
+                // Listeners are notified before the list is reloaded. Both steps run only when
+                // SaveChanges succeeded inside the inner try.
                 OnEntityDeleted(projectionEntity.fbrid, projectionEntity);
                 LoadEntities(true);
             }
