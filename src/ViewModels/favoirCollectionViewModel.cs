@@ -368,8 +368,9 @@ namespace Galvalia.ViewModels {
                         try {
                             context.favoirs.Remove(projectionEntity);
                             context.SaveChanges();
-                        } catch (Exception) {
-                            context.Database.RollbackTransaction();
+                        } catch (Exception ex) {
+                            DXMessageBox.Show(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                            return;
                         }
                     }
                     OnEntityDeleted(projectionEntity.favoirid, projectionEntity);
