@@ -520,12 +520,13 @@ namespace Galvalia.ViewModels
                     catch (Exception ExEx)
                     {
 
-                        mycont.Database.RollbackTransaction();
+                        DXMessageBox.Show(ExEx.InnerException != null ? ExEx.InnerException.Message : ExEx.Message);
+                        return;
                     }
                 }
 
                 // The deleted-entity notification is raised and the list reloaded after the using
-                // block. A failed save inside it does not stop this.
+                // block, only when the save inside it succeeded.
                 OnEntityDeleted(projectionEntity.fblid, projectionEntity);
                 base.LoadEntities(true);
             }
