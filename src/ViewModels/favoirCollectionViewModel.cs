@@ -165,7 +165,10 @@ namespace Galvalia.ViewModels {
                             }
                             break;
                         default:
-                            break;
+                            IsGroup = false;
+                            this.RaisePropertyChanged(x => x.IsGroup);
+                            Valider();
+                            return;
                     }
 
                     IsGroup = true;
