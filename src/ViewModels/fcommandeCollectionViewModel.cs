@@ -157,6 +157,11 @@ namespace Galvalia.ViewModels {
                                 Selectedfournisseur = Listefournisseurs.FirstOrDefault();
                             }
                             break;
+                        default:
+                            IsGroup = false;
+                            this.RaisePropertyChanged(x => x.IsGroup);
+                            Valider();
+                            return;
                     }
                     IsGroup = true;
                     this.RaisePropertyChanged(x => x.IsGroup);
