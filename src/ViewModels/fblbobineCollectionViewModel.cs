@@ -166,8 +166,7 @@ namespace Galvalia.ViewModels
                     return;
                 }
                 // The switch only matches "Fournisseur" and "Mois". Any other caption leaves this
-                // empty list and still sets IsGroup, so filterfbl finds no selection and keeps the
-                // previous filter.
+                // list empty and turns grouping off.
                 Listefournisseurs = new ObservableCollection<mygroupeproduit>();
                 switch (TypeGroupe.Replace("DevExpress.Xpf.Editors.ComboBoxEditItem\u00A0: ", ""))
                 {
@@ -218,6 +217,11 @@ namespace Galvalia.ViewModels
                             Selectedfournisseur = Listefournisseurs.FirstOrDefault();
 
                         break;
+                    default:
+                        this.IsGroup = false;
+                        this.RaisePropertyChanged(x => x.IsGroup);
+                        this.Valider();
+                        return;
                 }
                
                 // IsGroup is set only after the list and selection are filled. This way filterfbl
