@@ -535,9 +535,9 @@ namespace Galvalia.ViewModels
             }
             set
             {
-                // Selections that mycalcul.Count reports as empty are rejected, so the last
-                // non-empty site selection is kept.
-                if (mycalcul.Count(value) != 0)
+                // Every new value is stored, including an empty or null selection, so clearing
+                // the selection also clears the site filter for the next query.
+                if (selectedsites != value)
                 {
                     selectedsites = value;
                     RaisePropertyChanged(() => Selectedsites);
