@@ -217,7 +217,7 @@ namespace Galvalia.ViewModels
                             RaisePropertyChanged("CurrentProgress");
                             if (count == 30)
                             {
-                                Valider();
+                                Application.Current.Dispatcher.Invoke(new Action(Valider));
                             }
                         }
                         this.GridUpdateService.EndUpdate();
