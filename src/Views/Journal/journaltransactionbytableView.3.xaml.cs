@@ -601,6 +601,7 @@ namespace Galvalia.Views.Journal
                          listactvisible = getcolvisible("detailbonsortieView");
                         break;
                     case "bonentree":
+                    case "bonentrees":
                         if (action == "I")
                         {
                             refstr = newolditems.Find(x => x.key == "bonentreenumero").newdata;
