@@ -857,9 +857,10 @@ namespace Galvalia.ViewModels
                     {
                         case "Fournisseur":
                             Tilefournisseur = "fournisseur :" + Selectedfournisseur.libelle;
-                            // The selected value is captured by reference, so the predicate reads
-                            // its id when the query runs.
-                            expr0 = m => m.fournisseurid == Selectedfournisseur.id;
+                            // The selected id is copied first, so the predicate keeps that id when
+                            // the query runs.
+                            var selectedfournisseurid = Selectedfournisseur.id;
+                            expr0 = m => m.fournisseurid == selectedfournisseurid;
                             expr = Galvalia.Common.CollectionViewModel<Galvalia.Model.fdevis, Galvalia.Model.fdevis, Int64, Galvalia.departmentContextDataModel.IdepartmentContextUnitOfWork>.And<fdevis>(expr, expr0);
                             break;
                         case "Utilisateur":
