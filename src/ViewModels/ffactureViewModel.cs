@@ -283,8 +283,9 @@ namespace Galvalia.ViewModels {
                                     }
 
                                     context.Database.CommitTransaction();
-                                } catch (Exception) {
+                                } catch (Exception ex) {
                                     context.Database.RollbackTransaction();
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         } else {
