@@ -2107,10 +2107,12 @@ namespace Galvalia.ViewModels
                         db.SaveChanges();
                         db.Database.CommitTransaction();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
 
                         db.Database.RollbackTransaction();
+                        MessageBox.Show((ex.InnerException ?? ex).Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
                     }
 
                 }
