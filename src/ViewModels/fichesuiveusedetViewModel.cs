@@ -2437,10 +2437,11 @@ namespace Galvalia.ViewModels
 
                         db2.Database.CommitTransaction();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
 
                         db2.Database.RollbackTransaction();
+                        MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                     finally
                     {
