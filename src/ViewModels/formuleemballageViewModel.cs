@@ -563,7 +563,7 @@ namespace Galvalia.ViewModels
             // save while this one runs. The finally block inside the task and the line after the
             // await both set it back.
             Busy=false;
-            await Task.Run(() =>
+            await System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync(() =>
             {
               
                 Thread.Sleep(100);
