@@ -957,9 +957,9 @@ namespace Galvalia.ViewModels
         {
             Busy = false;
              
-            // The save runs off the UI thread. Busy is false meanwhile, and the can-execute check
-            // uses it to disable the save command.
-            await Task.Run(() => { Thread.Sleep(100);
+            // The save is queued on the UI thread. Busy is false meanwhile, and the can-execute
+            // check uses it to disable the save command.
+            await Dispatcher.CurrentDispatcher.InvokeAsync(() => { Thread.Sleep(100);
 
             try
             {
