@@ -590,8 +590,8 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                SaveCore();
-                MyClose();
+                if (SaveCore())
+                    MyClose();
             }
             catch (Exception e)
             {
