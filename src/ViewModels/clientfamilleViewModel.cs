@@ -71,6 +71,8 @@ namespace Galvalia.ViewModels
 
                             MyCurrentItem = obje;
                 }
+                else
+                    MyCurrentItem = null;
                
               
             }
