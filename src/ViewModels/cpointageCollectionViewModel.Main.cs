@@ -346,14 +346,14 @@ namespace Galvalia.ViewModels {
                     {
                         _context.Database.RollbackTransaction();
                         DXMessageBox.Show(ex.Message);
-                        
+                        return;
                     }
                    
                     
                 }
                
-                // Reached even when the transaction was rolled back, because the inner catch
-                // swallows the error after showing it; the list is reloaded either way.
+                // Reached only when the transaction committed, since the inner catch returns
+                // after showing the error; the list is then reloaded.
                 OnEntityDeleted(projectionEntity.cpointageid, projectionEntity);
                 LoadEntities(true);
             }
