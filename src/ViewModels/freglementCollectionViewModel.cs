@@ -599,13 +599,13 @@ namespace Galvalia.ViewModels
 
                         dorvis.Database.RollbackTransaction();
                         MessageBox.Show(ex.Message);
+                        return;
 
                     }
 
                 }
 
-                // The row is reported as deleted and the list reloads even when the delete failed
-                // and was rolled back inside the using block.
+                // The row is reported as deleted and the list reloads once the delete has committed.
                 OnEntityDeleted(projectionEntity.freglementid, projectionEntity);
                 LoadEntities(true);
             }
