@@ -1792,7 +1792,7 @@ namespace Galvalia.ViewModels
             {
                 if (pb != null)
                     pb.Close();
-                return;
+                MessageBox.Show(ex.Message);
             }
 
             finally
