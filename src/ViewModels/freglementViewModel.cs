@@ -1012,6 +1012,7 @@ namespace Galvalia.ViewModels {
                             if (somglobal == _restesolde) break;
                         }
                     } else {
+                        foreach (var item in itemsreglement.Where(x => x.iselected == true)) { item.montantaffecte = 0; }
                         foreach (var item in itemsreglement.Where(x => x.iselected == true && x.resteapaye > 0)) {
                             item_montantaffect = _restesolde - somglobal;
                             // Without withholding, only rows the remaining cash fully covers are
