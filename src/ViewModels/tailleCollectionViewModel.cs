@@ -520,14 +520,16 @@ namespace Galvalia.ViewModels
                         }
                         // Copies only these four fields into a new entity, so the key is left for
                         // the database to generate and the bound instance is never tracked.
-                        mycontext2.tailles.Add(new Galvalia.Model.taille
+                        var added = new Galvalia.Model.taille
                         {
                             taillelibelle = Selectedtaille.taillelibelle,
                             description = Selectedtaille.description,
                             ordre = Selectedtaille.ordre,
                             bloque = Selectedtaille.bloque
-                        });
+                        };
+                        mycontext2.tailles.Add(added);
                         mycontext2.SaveChanges();
+                        Selectedtaille.tailleid = added.tailleid;
                     }
                 }
                 else
