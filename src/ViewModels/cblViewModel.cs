@@ -523,9 +523,9 @@ namespace Galvalia.ViewModels
                                 col.totalht = original_amount * col.qte;
 
 
-                                // Only the first discount is applied here, for example 10 × 5 = 50
-                                // at 10 % gives 45.
-                                col.totalhtnet = col.totalht * (1 - col.remise / 100);
+                                // Both discounts are applied, as in the line totals, for example
+                                // 10 × 5 = 50 at 10 % and 5 % gives 42.75.
+                                col.totalhtnet = col.totalht * (1 - col.remise / 100) * (1 - col.remise2 / 100);
                                 tot_dcf = col.totalhtnet * dcf / 100;
                                 totalnet = col.totalhtnet;
                                 tot_tva = totalnet * vf / 100;
