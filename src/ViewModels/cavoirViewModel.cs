@@ -792,7 +792,7 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
                             myfodec = pr.fodecvente;
                             pvht = pr.ht_vente;
                             dd.totalht = (pvht  )*dd.qte;
-                            dd.totalhtnet = dd.totalht * (1 -(  dd.remise/100));
+                            dd.totalhtnet = dd.totalht * (1 -(  dd.remise/100)) * (1-(dd.remise2/100));
                             vdc = dd.totalhtnet* (mydc / 100);
                             tfoodechtnet = dd.totalhtnet ;
                             vfodec = tfoodechtnet * (myfodec / 100);
