@@ -804,8 +804,8 @@ namespace Galvalia.ViewModels
                             _ht = rr.ht_vente;
 
                             dd.totalht = _ht * dd.qte;
-                            // Only the first discount is applied when the net HT is rebuilt here.
-                            dd.totalhtnet = (dd.totalht) * (1 - dd.remise / 100);
+                            // Both discounts are applied when the net HT is rebuilt here.
+                            dd.totalhtnet = (dd.totalht) * (1 - dd.remise / 100) * (1 - dd.remise2 / 100);
                             _vdc = dd.totalhtnet * _dc / 100;
                             _totalht = dd.totalhtnet;
 
