@@ -467,9 +467,9 @@ namespace Galvalia.ViewModels
         protected override void OnInitializeInRuntime()
         {
             base.OnInitializeInRuntime();
-            // Any message about a customer payment entity reloads this list, because payments
+            // Any message about a supplier payment entity reloads this list, because payments
             // change paid and unpaid status.
-            Messenger.Default.Register<EntityMessage<creglement, Int64>>(this, x =>
+            Messenger.Default.Register<EntityMessage<freglement, Int64>>(this, x =>
             {
                 this.Refresh();
             });
