@@ -580,11 +580,12 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                        return;
                     }
                 }
-                // The list is told about the deletion and reloaded even when the save failed
-                // inside the inner catch.
+                // The list is told about the deletion and reloaded only when the save succeeded
+                // inside the inner try.
                 this.OnEntityDeleted(projectionEntity.ffactureid, projectionEntity);
                 LoadEntities(true);
             }
