@@ -509,11 +509,12 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                        return;
                     }
                 }
-                // This step runs even when SaveChanges failed, because the inner catch swallows
-                // the error.
+                // This step runs only when SaveChanges succeeded, because the inner catch returns
+                // after showing the error.
                 OnEntityDeleted(projectionEntity.fdevisid, projectionEntity);
                 base.LoadEntities(true);
             }
