@@ -428,7 +428,7 @@ namespace Galvalia.ViewModels
             base.OnInitializeInRuntime();
             // The list is reloaded whenever a supplier payment message arrives, because payments
             // change the paid and remaining amounts that the status filters use.
-            Messenger.Default.Register<EntityMessage<creglement, long>>(this, x => { Refresh(); });
+            Messenger.Default.Register<EntityMessage<freglement, long>>(this, x => { Refresh(); });
         }
         /// <summary>
         /// Creates and shows the view for the EntityViewModel
