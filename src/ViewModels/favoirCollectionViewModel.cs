@@ -310,7 +310,7 @@ namespace Galvalia.ViewModels {
             base.OnInitializeInRuntime();
             // Any payment entity message refreshes the list, since payments change the paid and
             // net amounts shown here.
-            Messenger.Default.Register<DevExpress.Mvvm.ViewModel.EntityMessage<creglement, long>>(
+            Messenger.Default.Register<DevExpress.Mvvm.ViewModel.EntityMessage<freglement, long>>(
                     this, Entity => {
                         base.Refresh();
                     });
