@@ -309,9 +309,9 @@ namespace Galvalia.ViewModels {
         public string Tilefournisseur { get; set; }
         protected override void OnInitializeInRuntime() {
             base.OnInitializeInRuntime();
-            // Any message about a customer payment entity reloads this list, since payments change
+            // Any message about a supplier payment entity reloads this list, since payments change
             // balances and statuses.
-            Messenger.Default.Register<EntityMessage<creglement, long>>(this, x => {
+            Messenger.Default.Register<EntityMessage<freglement, long>>(this, x => {
                 Refresh();
             });
         }
