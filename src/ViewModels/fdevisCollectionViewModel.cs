@@ -216,9 +216,12 @@ namespace Galvalia.ViewModels
                             Selectedfournisseur = Listefournisseurs.FirstOrDefault();
                         }
                         break;
+                    default:
+                        IsGroup = false;
+                        this.RaisePropertyChanged(x => x.IsGroup);
+                        this.Valider();
+                        return;
                 }
-                // "Utilisateur" and "Commercial" match no case here, so their list stays empty and
-                // no group value gets selected.
                 IsGroup = true;
                 this.RaisePropertyChanged(x => x.IsGroup);
                 this.Valider();
