@@ -955,7 +955,7 @@ namespace Galvalia.ViewModels {
                                     if (T1 != VT1) {
                                         VT1 = Math.Round(T1, 3);
                                         VH1 = VT1 / ((1 - Lepro.remise_vente / 100) * (1 + Lepro.dcvente / 100) * (1 + Lepro.fodecvente / 100) * (1 + Lepro.tvavente / 100));
-                                        decimal jj1 = VH1 * (1 + Lepro.remise_vente / 100) - Ch2;
+                                        decimal jj1 = VH1 * (1 - Lepro.remise_vente / 100) - Ch2;
                                         p1 = Ch2 > 0 ? jj1 / Ch2 * 100 : 0;
                                     }
                                 }
@@ -976,7 +976,7 @@ namespace Galvalia.ViewModels {
                                     if (T1 != VT2) {
                                         VT2 = Math.Round(T1, 3);
                                         VH2 = VT2 / ((1 - Lepro.remise_vente2 / 100) * (1 + Lepro.dcvente / 100) * (1 + Lepro.fodecvente / 100) * (1 + Lepro.tvavente / 100));
-                                        decimal jj1 = VH2 * (1 + Lepro.remise_vente2 / 100) - Ch2;
+                                        decimal jj1 = VH2 * (1 - Lepro.remise_vente2 / 100) - Ch2;
                                         p2 = Ch2 > 0 ? jj1 / Ch2 * 100 : 0;
                                     }
                                 }
@@ -1023,7 +1023,7 @@ namespace Galvalia.ViewModels {
                             using (departmentContext context = new departmentContext()) {
                                 try {
                                     decimal Chttc = ht * (1 - (decimal)remise / 100) * (1 + (Lepro.dcachat + Lepro.fodecachat) / 100) * (1 + Lepro.tvaachat / 100);
-                                    decimal m1 = (Lepro.ht_vente * (1 + Lepro.remise_vente / 100)) - Ch;
+                                    decimal m1 = (Lepro.ht_vente * (1 - Lepro.remise_vente / 100)) - Ch;
                                     decimal p7 = 0;
                                     if (Ch != 0) {
                                         p7 = m1 / Ch * 100;
@@ -1031,7 +1031,7 @@ namespace Galvalia.ViewModels {
                                         p7 = 0;
                                     }
 
-                                    decimal m2 = (Lepro.ht_vente2 * (1 + Lepro.remise_vente2 / 100)) - Ch;
+                                    decimal m2 = (Lepro.ht_vente2 * (1 - Lepro.remise_vente2 / 100)) - Ch;
                                     decimal p8 = 0;
                                     if (Ch != 0) {
                                         p8 = m2 / Ch * 100;
