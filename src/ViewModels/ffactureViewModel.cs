@@ -1111,12 +1111,13 @@ namespace Galvalia.ViewModels {
                     this.RaisePropertyChanged(vm => vm.ISimport);
                     // The comparison must happen before ancienmodeid and anciensiteid are
                     // overwritten further down. Otherwise a change would never be detected.
+                    bool sitechanged = anciensiteid > 0 && anciensiteid != Mysiteid;
                     if (ancienmodeid > 0 && ancienmodeid != Mymodeid) {
                         recalculdet();
                         Loadeddetail = false;
                     }
 
-                    if (anciensiteid > 0 && anciensiteid != Mysiteid) {
+                    if (sitechanged) {
                         recalculsite();
                         Loadeddetail = false;
                     }
