@@ -432,7 +432,7 @@ namespace Galvalia.ViewModels
                                                     mymargeht_2 = myhtvente2 / ((1 - myproduit.remise_vente2 / 100) * (1 + myproduit.dcvente / 100) * (1 + myproduit.fodecvente / 100) *
                                                               (1 + myproduit.tvavente / 100));
 
-                                                    var marge1 = mymargeht_2 * (1 + SelectedProduct.remise_vente2 / 100) - myCUMP;
+                                                    var marge1 = mymargeht_2 * (1 - SelectedProduct.remise_vente2 / 100) - myCUMP;
                                                     if (myCUMP > 0)
                                                     {
                                                         margeht2 = marge1 / myCUMP * 100;
@@ -590,9 +590,8 @@ namespace Galvalia.ViewModels
                                             }
                                             else
                                             {
-                                                // The first margin subtracts the discount as in
-                                                // mode 1; the second multiplies by (1 +
-                                                // remise_vente2 / 100).
+                                                // Both margins subtract their discount as in
+                                                // mode 1.
                                                 var marge1 = this.SelectedProduct.ht_vente * (1 - this.SelectedProduct.remise_vente / 100) - myCUMP;
                                                 if (myCUMP != 0)
                                                 {
@@ -605,7 +604,7 @@ namespace Galvalia.ViewModels
                                                 }
 
 
-                                                var marge2 = this.SelectedProduct.ht_vente2 * (1 + this.SelectedProduct.remise_vente2 / 100) - myCUMP;
+                                                var marge2 = this.SelectedProduct.ht_vente2 * (1 - this.SelectedProduct.remise_vente2 / 100) - myCUMP;
 
                                                 decimal prixvente2CUMP = 0;
                                                 if (myCUMP != 0)
