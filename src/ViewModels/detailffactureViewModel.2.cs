@@ -328,6 +328,7 @@ namespace Galvalia.ViewModels
                         if (Myqte <= 0) return;
                         remiseunitaire = this.Mynetuttc * Myqte;
                         Mynetttc = remiseunitaire;
+                        IsLockedPrix = true;
                         Myvdc = 0;
                         Myvfodec = 0;
                         Myvtva = 0;
