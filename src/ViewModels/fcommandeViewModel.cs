@@ -251,6 +251,7 @@ namespace Galvalia.ViewModels
                                         catch (Exception ex)
                                         {
                                             dbx.Database.RollbackTransaction();
+                                            DXMessageBox.Show(ex.Message);
 
                                         }
                                     }
