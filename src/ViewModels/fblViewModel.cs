@@ -359,8 +359,8 @@ namespace Galvalia.ViewModels {
         /// <summary>
         /// Runs only after the document's tax mode (modepiece) has changed from a known earlier
         /// value. It rewrites every line's tax rates and amounts in one transaction per branch from
-        /// the product's purchase rates. Any failure rolls that branch back without telling the
-        /// user.
+        /// the product's purchase rates. Any failure rolls that branch back; the tax-only branch
+        /// also shows the error.
         /// </summary>
         public void recalculdet()
         {
@@ -459,9 +459,10 @@ namespace Galvalia.ViewModels {
                                     }
                                     rr.Database.CommitTransaction();
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
                                     rr.Database.RollbackTransaction();
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
