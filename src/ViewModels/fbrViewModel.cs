@@ -568,6 +568,7 @@ namespace Galvalia.ViewModels
                                         catch (Exception exs)
                                         {
                                             db.Database.RollbackTransaction();
+                                            DXMessageBox.Show(exs.Message);
                                         }
                                     }
                                     
