@@ -278,9 +278,10 @@ namespace Galvalia.ViewModels
                                     }
                                     context.Database.CommitTransaction();
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
                                     context.Database.RollbackTransaction();
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
 
