@@ -455,11 +455,12 @@ namespace Galvalia.ViewModels
                 }
                 return base.SaveCore();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
 
-                // Any failure, including one from the numbering step, is reported to the base
-                // class only as a false result, with no message.
+                // Any failure, including one from the numbering step, is shown to the user and
+                // reported to the base class as a false result.
+                DXMessageBox.Show(ex.Message);
                 return false;
             }
         }
