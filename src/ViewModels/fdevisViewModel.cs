@@ -591,10 +591,15 @@ namespace Galvalia.ViewModels
                             date = myorder.fcommandedate
                         });
                     }
+                    fdevis mysource = mydatacontext.fdeviss.Where(x => x.fdevisid == Entity.fdevisid).FirstOrDefault();
+                    if (mysource != null)
+                    {
+                        mysource.transfere = true;
+                    }
                     mydatacontext.SaveChanges();
                         mydatacontext.Database.CommitTransaction();
-                        // The flag is set on the in-memory entity only after the commit. It
-                        // reaches the database when this request is saved next.
+                        // The stored request is flagged in the transaction above; the loaded
+                        // entity is flagged here to match.
                         Entity.transfere = true;
                     }
                     catch (Exception ex)
