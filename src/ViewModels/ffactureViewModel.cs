@@ -1407,6 +1407,7 @@ namespace Galvalia.ViewModels {
                 Entity.coefglobal = (Entity.totalttcdevise) > 0 ? Mymontantglobal / Entity.totalttcdevise : 0;
                 Ok = base.SaveCore();
             } catch (Exception ex) {
+                DXMessageBox.Show(ex.Message);
                 Ok = false;
             }
 
