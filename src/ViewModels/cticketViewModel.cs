@@ -408,7 +408,7 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
             {
                 try
                 {
-                    var itms = dd.detctickets.Where(x => x.cticketid == Entity.cticketid);
+                    var itms = dd.detctickets.Where(x => x.cticketid == Entity.cticketid).ToList();
                     dd.Database.BeginTransaction();
                     foreach (var itm in itms)
                     {
