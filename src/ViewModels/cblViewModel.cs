@@ -506,7 +506,7 @@ namespace Galvalia.ViewModels
                 {
                     try
                     {
-                        var listdetcbl = dc.detcbls.Where(x => x.cblid == Entity.cblid);
+                        var listdetcbl = dc.detcbls.Where(x => x.cblid == Entity.cblid).ToList();
                         dc.Database.BeginTransaction();
 
 
