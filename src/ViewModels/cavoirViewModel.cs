@@ -782,7 +782,7 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
             decimal pvht = 0, vtva = 0, vdc = 0, vfodec = 0, myttc = 0, mytva = 0, mydc = 0, myfodec = 0, tfoodechtnet = 0, ttcnet = 0;
             using (departmentContext ctxe = new departmentContext()) {
                 try {
-                    var dets = ctxe.detcavoirs.Where(x => x.cavoirid == Entity.cavoirid);
+                    var dets = ctxe.detcavoirs.Where(x => x.cavoirid == Entity.cavoirid).ToList();
                     ctxe.Database.BeginTransaction();
                     foreach (detcavoir dd in dets) {
                         produit pr = ctxe.produits.AsNoTracking().Where(x => x.produitid == dd.produitid).FirstOrDefault();
