@@ -791,7 +791,7 @@ namespace Galvalia.ViewModels
                 using var ctx = new departmentContext();
                 try
                 {
-                    var query = ctx.detcbrs.Where(x => x.cbrid == Entity.cbrid);
+                    var query = ctx.detcbrs.Where(x => x.cbrid == Entity.cbrid).ToList();
                     ctx.Database.BeginTransaction();
                     foreach (var dd in query)
                     {
