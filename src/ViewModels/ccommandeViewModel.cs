@@ -967,7 +967,7 @@ namespace Galvalia.ViewModels {
                 {
                     try
                     {
-                        var l = db.detccs.Where(x => x.ccommandeid == (Entity).ccommandeid);
+                        var l = db.detccs.Where(x => x.ccommandeid == (Entity).ccommandeid).ToList();
                         db.Database.BeginTransaction();
                        
                         foreach (var dd in l)
