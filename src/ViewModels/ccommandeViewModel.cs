@@ -987,7 +987,7 @@ namespace Galvalia.ViewModels {
                             pttc = wppht;
 
                             dd.totalht = ht * dd.qte;
-                            dd.totalhtnet = dd.totalht*(1-dd.remise/100);
+                            dd.totalhtnet = dd.totalht*(1-dd.remise/100)*(1-dd.remise2/100);
                             vt1 =dd.totalhtnet* t1 / 100;
                             var vt = dd.totalhtnet;
                             vt2 = vt * t2 / 100;
