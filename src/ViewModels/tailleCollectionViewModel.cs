@@ -564,6 +564,10 @@ namespace Galvalia.ViewModels
             {
                 return;
             }
+            catch (Microsoft.EntityFrameworkCore.DbUpdateException ex)
+            {
+                return;
+            }
             finally
             {
 
