@@ -165,7 +165,10 @@ namespace Galvalia.ViewModels {
                             }
                             break;
                         default:
-                            break;
+                            IsGroup = false;
+                            this.RaisePropertyChanged(x => x.IsGroup);
+                            Valider();
+                            return;
                     }
 
                     IsGroup = true;
@@ -194,7 +197,7 @@ namespace Galvalia.ViewModels {
                             TypeGroupe = "Tous";
                         } else if (Myafficheid == 0) {
                             IsGroup = true;
-                            TypeGroupe = "fournisseur";
+                            TypeGroupe = "Fournisseur";
                         } else if (Myafficheid == 2) {
                             IsGroup = true;
                             TypeGroupe = "Utilisateur";
@@ -307,7 +310,7 @@ namespace Galvalia.ViewModels {
             base.OnInitializeInRuntime();
             // Any payment entity message refreshes the list, since payments change the paid and
             // net amounts shown here.
-            Messenger.Default.Register<DevExpress.Mvvm.ViewModel.EntityMessage<creglement, long>>(
+            Messenger.Default.Register<DevExpress.Mvvm.ViewModel.EntityMessage<freglement, long>>(
                     this, Entity => {
                         base.Refresh();
                     });
@@ -368,8 +371,9 @@ namespace Galvalia.ViewModels {
                         try {
                             context.favoirs.Remove(projectionEntity);
                             context.SaveChanges();
-                        } catch (Exception) {
-                            context.Database.RollbackTransaction();
+                        } catch (Exception ex) {
+                            DXMessageBox.Show(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                            return;
                         }
                     }
                     OnEntityDeleted(projectionEntity.favoirid, projectionEntity);
@@ -598,7 +602,8 @@ namespace Galvalia.ViewModels {
                     switch (TypeGroupe) {
                         case "Fournisseur":
                             Tilefournisseur = "fournisseur :"+Selectedfournisseur.libelle;
-                            filtergroup = m => m.fournisseurid == Selectedfournisseur.id;
+                            var selectedfournisseurid = Selectedfournisseur.id;
+                            filtergroup = m => m.fournisseurid == selectedfournisseurid;
                             FilterExpression = And(FilterExpression, filtergroup);
                             break;
                         case "Utilisateur":

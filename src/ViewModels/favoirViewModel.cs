@@ -278,9 +278,10 @@ namespace Galvalia.ViewModels
                                     }
                                     context.Database.CommitTransaction();
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
                                     context.Database.RollbackTransaction();
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
 
@@ -514,8 +515,9 @@ namespace Galvalia.ViewModels
                 }
                 return base.SaveCore();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
                 return false;
             }
         }
@@ -865,9 +867,9 @@ namespace Galvalia.ViewModels
                 var vm2 = new Views.masteremailViewModel(rr2);
                 var param2 = new Dictionary<string, object>();
                 param2.Add("documentid", this.Entity.favoirid);
-                param2.Add("Mytitle", "Envoi Email BC Achat N° : " + this.Entity.favoirnumero.ToString());
-                param2.Add("typeid", 13);
-                param2.Add("Myobjet", "BC N° : " + this.Entity.favoirnumero.ToString());
+                param2.Add("Mytitle", "Envoi Email Avoir Achat N° : " + this.Entity.favoirnumero.ToString());
+                param2.Add("typeid", 18);
+                param2.Add("Myobjet", "Avoir Achat N° : " + this.Entity.favoirnumero.ToString());
                 param2.Add("fournisseurid", this.Entity.fournisseurid);
                 vm2.getparams(param2);
                 rr2.DataContext = vm2;

@@ -182,8 +182,10 @@ namespace Galvalia.ViewModels
                         }
                         break;
                     default:
-
-                        break;
+                        IsGroup = false;
+                        this.RaisePropertyChanged(x => x.IsGroup);
+                        Valider();
+                        return;
                 }
                 // Grouping is switched on after the list is built, so filtering sees the new
                 // selection.
@@ -267,7 +269,7 @@ namespace Galvalia.ViewModels
                     else if (Myafficheid == 0)
                     {
                         IsGroup = true;
-                        TypeGroupe = "fournisseur";
+                        TypeGroupe = "Fournisseur";
                     }
                     else if (Myafficheid == 2)
                     {
@@ -558,7 +560,8 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        mycontexts.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                        return;
                     }
                 }
                 // The list is told about the deletion and then reloaded, so totals and groups
@@ -896,7 +899,8 @@ namespace Galvalia.ViewModels
                     {
                         case "Fournisseur":
                             Tilefournisseur = "fournisseur :" + Selectedfournisseur.libelle;
-                            filter3 = m => m.fournisseurid == Selectedfournisseur.id;
+                            var selectedfournisseurid = Selectedfournisseur.id;
+                            filter3 = m => m.fournisseurid == selectedfournisseurid;
                             filter = And(filter, filter3);
                             break;
                         case "Utilisateur":

@@ -166,8 +166,7 @@ namespace Galvalia.ViewModels
                     return;
                 }
                 // The switch only matches "Fournisseur" and "Mois". Any other caption leaves this
-                // empty list and still sets IsGroup, so filterfbl finds no selection and keeps the
-                // previous filter.
+                // list empty and turns grouping off.
                 Listefournisseurs = new ObservableCollection<mygroupeproduit>();
                 switch (TypeGroupe.Replace("DevExpress.Xpf.Editors.ComboBoxEditItem\u00A0: ", ""))
                 {
@@ -218,6 +217,11 @@ namespace Galvalia.ViewModels
                             Selectedfournisseur = Listefournisseurs.FirstOrDefault();
 
                         break;
+                    default:
+                        this.IsGroup = false;
+                        this.RaisePropertyChanged(x => x.IsGroup);
+                        this.Valider();
+                        return;
                 }
                
                 // IsGroup is set only after the list and selection are filled. This way filterfbl
@@ -249,8 +253,8 @@ namespace Galvalia.ViewModels
                 {
                     _isloaded = true;
                     // 1 means no grouping. 0, 2, 3 and 4 group by supplier, user, salesperson and
-                    // month. Captions other than "Mois" and "Tous" do not match the cases in
-                    // RemplirGroupe, so they yield an empty group list.
+                    // month. Captions other than "Fournisseur", "Mois" and "Tous" do not match the
+                    // cases in RemplirGroupe, so they yield an empty group list.
                     if (Myafficheid == 1)
                     {
                         this.IsGroup = false;
@@ -259,7 +263,7 @@ namespace Galvalia.ViewModels
                     else if (Myafficheid == 0)
                     {
                         this.IsGroup = true;
-                        this.TypeGroupe = "fournisseur";
+                        this.TypeGroupe = "Fournisseur";
                     }
                     else if (Myafficheid == 2)
                     {
@@ -520,12 +524,13 @@ namespace Galvalia.ViewModels
                     catch (Exception ExEx)
                     {
 
-                        mycont.Database.RollbackTransaction();
+                        DXMessageBox.Show(ExEx.InnerException != null ? ExEx.InnerException.Message : ExEx.Message);
+                        return;
                     }
                 }
 
                 // The deleted-entity notification is raised and the list reloaded after the using
-                // block. A failed save inside it does not stop this.
+                // block, only when the save inside it succeeded.
                 OnEntityDeleted(projectionEntity.fblid, projectionEntity);
                 base.LoadEntities(true);
             }
@@ -876,7 +881,8 @@ namespace Galvalia.ViewModels
                     {
                         case "Fournisseur":
                             Tilefournisseur = "fournisseur :" + Selectedfournisseur.libelle;
-                            exptop = m => m.fournisseurid == Selectedfournisseur.id;
+                            var selectedfournisseurid = Selectedfournisseur.id;
+                            exptop = m => m.fournisseurid == selectedfournisseurid;
                             newfilter = And(newfilter, exptop);
                             break;
                         case "Utilisateur":

@@ -213,7 +213,11 @@ namespace Galvalia.ViewModels
                             }
                             break;
 
-
+                        default:
+                            this.IsGroup = false;
+                            this.RaisePropertyChanged(x => x.IsGroup);
+                            this.Valider();
+                            return;
                     }
                     this.IsGroup = true;
                     this.RaisePropertyChanged(x => x.IsGroup);
@@ -256,7 +260,7 @@ namespace Galvalia.ViewModels
                     else if (Myafficheid == 0)//fournisseurs
                     {
                         this.IsGroup = true;
-                        this.TypeGroupe = "fournisseur";
+                        this.TypeGroupe = "Fournisseur";
 
                     }
                     else if (Myafficheid == 2)//utilisateurs
@@ -424,7 +428,7 @@ namespace Galvalia.ViewModels
             base.OnInitializeInRuntime();
             // The list is reloaded whenever a supplier payment message arrives, because payments
             // change the paid and remaining amounts that the status filters use.
-            Messenger.Default.Register<EntityMessage<creglement, long>>(this, x => { Refresh(); });
+            Messenger.Default.Register<EntityMessage<freglement, long>>(this, x => { Refresh(); });
         }
         /// <summary>
         /// Creates and shows the view for the EntityViewModel
@@ -517,14 +521,15 @@ namespace Galvalia.ViewModels
                         _context.fbrs.Remove(projectionEntity);
                         _context.SaveChanges();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
 
-                        _context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                        return;
                     }
                 }
-                // Listeners are notified before the list is reloaded. Both steps run even if
-                // SaveChanges failed inside the inner try.
+                // Listeners are notified before the list is reloaded. Both steps run only when
+                // SaveChanges succeeded inside the inner try.
                 OnEntityDeleted(projectionEntity.fbrid, projectionEntity);
                 LoadEntities(true);
             }
@@ -839,7 +844,8 @@ namespace Galvalia.ViewModels
                     {
                         case "Fournisseur":
                             this.Tilefournisseur = "fournisseur :" + this.Selectedfournisseur.libelle;
-                            filter21 = m => m.fournisseurid == this.Selectedfournisseur.id;
+                            var selectedfournisseurid = this.Selectedfournisseur.id;
+                            filter21 = m => m.fournisseurid == selectedfournisseurid;
                             filterBuild = And(filterBuild, filter21);
                             break;
 

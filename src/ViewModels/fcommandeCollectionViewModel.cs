@@ -112,7 +112,7 @@ namespace Galvalia.ViewModels {
                     // The list is replaced before the switch. A group type other than supplier or
                     // month therefore leaves it empty.
                     Listefournisseurs = new ObservableCollection<mygroupeproduit>();
-                    switch (obj.ToString()) {
+                    switch (TypeGroupe) {
                         case "Fournisseur":
                             // Only suppliers that have orders inside the current date range are
                             // listed, with the highest balance first.
@@ -157,6 +157,11 @@ namespace Galvalia.ViewModels {
                                 Selectedfournisseur = Listefournisseurs.FirstOrDefault();
                             }
                             break;
+                        default:
+                            IsGroup = false;
+                            this.RaisePropertyChanged(x => x.IsGroup);
+                            Valider();
+                            return;
                     }
                     IsGroup = true;
                     this.RaisePropertyChanged(x => x.IsGroup);
@@ -186,7 +191,7 @@ namespace Galvalia.ViewModels {
                         TypeGroupe = "Tous";
                     } else if (Myafficheid == 0) {
                         IsGroup = true;
-                        TypeGroupe = "fournisseur";
+                        TypeGroupe = "Fournisseur";
                     } else if (Myafficheid == 2) {
                         IsGroup = true;
                         TypeGroupe = "Utilisateur";
@@ -304,9 +309,9 @@ namespace Galvalia.ViewModels {
         public string Tilefournisseur { get; set; }
         protected override void OnInitializeInRuntime() {
             base.OnInitializeInRuntime();
-            // Any message about a customer payment entity reloads this list, since payments change
+            // Any message about a supplier payment entity reloads this list, since payments change
             // balances and statuses.
-            Messenger.Default.Register<EntityMessage<creglement, long>>(this, x => {
+            Messenger.Default.Register<EntityMessage<freglement, long>>(this, x => {
                 Refresh();
             });
         }
@@ -391,10 +396,11 @@ namespace Galvalia.ViewModels {
                         dc.fcommandes.Remove(projectionEntity);
                         dc.SaveChanges();
                     } catch (Exception ex) {
-                        dc.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                        return;
                     }
                 }
-                // The deleted notice and the reload happen even if SaveChanges failed above.
+                // The deleted notice and the reload happen only when SaveChanges succeeded above.
                 OnEntityDeleted(projectionEntity.fcommandeid, projectionEntity);
                 this.LoadEntities(true);
             } catch (Exception ex) {
@@ -559,8 +565,8 @@ namespace Galvalia.ViewModels {
                 CultureInfo cultures = CultureInfo.CurrentCulture;
                 var distetatid = new List<int>();
                 if (Selectedetats != null) {
-                    foreach (etatbl gm in Selectedetats) {
-                        distetatid.Add(gm.etatblid);
+                    foreach (etatcommande gm in Selectedetats) {
+                        distetatid.Add(gm.etatcommandeid);
                     }
                 }
                 bool isetat = true;
@@ -632,7 +638,8 @@ namespace Galvalia.ViewModels {
                     switch (TypeGroupe) {
                         case "Fournisseur":
                             Tilefournisseur = "fournisseur :" + Selectedfournisseur.libelle;
-                            second1 = m => m.fournisseurid == Selectedfournisseur.id;
+                            var selectedfournisseurid = Selectedfournisseur.id;
+                            second1 = m => m.fournisseurid == selectedfournisseurid;
                             fil = And(fil, second1);
                             break;
                         case "Utilisateur":

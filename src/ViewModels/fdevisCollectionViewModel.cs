@@ -157,10 +157,9 @@ namespace Galvalia.ViewModels
                     return;
                 }
                 Listefournisseurs = new ObservableCollection<mygroupeproduit>();
-                // The switch tests the raw obj.ToString(), not the stripped TypeGroupe. A combo
-                // item therefore matches no case and leaves the list empty with IsGroup true, and
-                // filterfdevis then returns early because nothing is selected.
-                switch (obj.ToString())
+                // The switch tests the stripped TypeGroupe, so a combo item and a plain string
+                // match the same case.
+                switch (TypeGroupe)
                 {
                     // Lists only suppliers that have quotes inside the current date range, highest
                     // balance first. The first one is preselected.
@@ -217,9 +216,12 @@ namespace Galvalia.ViewModels
                             Selectedfournisseur = Listefournisseurs.FirstOrDefault();
                         }
                         break;
+                    default:
+                        IsGroup = false;
+                        this.RaisePropertyChanged(x => x.IsGroup);
+                        this.Valider();
+                        return;
                 }
-                // "Utilisateur" and "Commercial" match no case here, so their list stays empty and
-                // no group value gets selected.
                 IsGroup = true;
                 this.RaisePropertyChanged(x => x.IsGroup);
                 this.Valider();
@@ -510,11 +512,12 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                        return;
                     }
                 }
-                // This step runs even when SaveChanges failed, because the inner catch swallows
-                // the error.
+                // This step runs only when SaveChanges succeeded, because the inner catch returns
+                // after showing the error.
                 OnEntityDeleted(projectionEntity.fdevisid, projectionEntity);
                 base.LoadEntities(true);
             }
@@ -858,9 +861,10 @@ namespace Galvalia.ViewModels
                     {
                         case "Fournisseur":
                             Tilefournisseur = "fournisseur :" + Selectedfournisseur.libelle;
-                            // The selected value is captured by reference, so the predicate reads
-                            // its id when the query runs.
-                            expr0 = m => m.fournisseurid == Selectedfournisseur.id;
+                            // The selected id is copied first, so the predicate keeps that id when
+                            // the query runs.
+                            var selectedfournisseurid = Selectedfournisseur.id;
+                            expr0 = m => m.fournisseurid == selectedfournisseurid;
                             expr = Galvalia.Common.CollectionViewModel<Galvalia.Model.fdevis, Galvalia.Model.fdevis, Int64, Galvalia.departmentContextDataModel.IdepartmentContextUnitOfWork>.And<fdevis>(expr, expr0);
                             break;
                         case "Utilisateur":

@@ -322,8 +322,8 @@ namespace Galvalia.ViewModels
                 {
                     Selectedfournisseur = ttt;
                 }
-                // In grouped mode the list always needs a selected entry, or filterffacture leaves
-                // the filter as it is.
+                // In grouped mode the list always needs a selected entry, or filterffacture shows
+                // no rows.
                 if (IsGroup)
                 {
                     if (Selectedfournisseur == null)
@@ -467,9 +467,9 @@ namespace Galvalia.ViewModels
         protected override void OnInitializeInRuntime()
         {
             base.OnInitializeInRuntime();
-            // Any message about a customer payment entity reloads this list, because payments
+            // Any message about a supplier payment entity reloads this list, because payments
             // change paid and unpaid status.
-            Messenger.Default.Register<EntityMessage<creglement, Int64>>(this, x =>
+            Messenger.Default.Register<EntityMessage<freglement, Int64>>(this, x =>
             {
                 this.Refresh();
             });
@@ -580,11 +580,12 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
+                        return;
                     }
                 }
-                // The list is told about the deletion and reloaded even when the save failed
-                // inside the inner catch.
+                // The list is told about the deletion and reloaded only when the save succeeded
+                // inside the inner try.
                 this.OnEntityDeleted(projectionEntity.ffactureid, projectionEntity);
                 LoadEntities(true);
             }
@@ -805,12 +806,13 @@ namespace Galvalia.ViewModels
             try
             {
 
-                // In grouped mode with no group entry selected, the filter is left unchanged.
+                // In grouped mode with no group entry selected, the filter matches no rows.
                 // Building it would dereference a null selection in the switch below.
                 if (IsGroup)
                 {
                     if (Selectedfournisseur == null)
                     {
+                        FilterExpression = m => false;
                         return;
                     }
                 }

@@ -791,7 +791,7 @@ namespace Galvalia.ViewModels
                 using var ctx = new departmentContext();
                 try
                 {
-                    var query = ctx.detcbrs.Where(x => x.cbrid == Entity.cbrid);
+                    var query = ctx.detcbrs.Where(x => x.cbrid == Entity.cbrid).ToList();
                     ctx.Database.BeginTransaction();
                     foreach (var dd in query)
                     {
@@ -804,8 +804,8 @@ namespace Galvalia.ViewModels
                             _ht = rr.ht_vente;
 
                             dd.totalht = _ht * dd.qte;
-                            // Only the first discount is applied when the net HT is rebuilt here.
-                            dd.totalhtnet = (dd.totalht) * (1 - dd.remise / 100);
+                            // Both discounts are applied when the net HT is rebuilt here.
+                            dd.totalhtnet = (dd.totalht) * (1 - dd.remise / 100) * (1 - dd.remise2 / 100);
                             _vdc = dd.totalhtnet * _dc / 100;
                             _totalht = dd.totalhtnet;
 
