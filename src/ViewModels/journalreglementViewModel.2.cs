@@ -218,9 +218,7 @@ namespace Galvalia.ViewModels
             catch (Exception ex)
             {
                 itemReglementInfo.Clear();
-                TotalHT = itemReglementInfo.Sum(x => x.totalht);
-                TotalTTC = itemReglementInfo.Sum(x => x.totalttc);
-                Resteapaye = itemReglementInfo.Sum(x => x.restapaye);
+                TotalHT = TotalTTC = Resteapaye = 0;
                 RaisePropertyChanged(()=>itemReglementInfo);
                 RaisePropertyChanged(()=>TileDocument);
                 RaisePropertyChanged(()=>TotalHT);
