@@ -36,7 +36,7 @@ namespace Galvalia.ViewModels
                 // Invoice lines (movementtypeid 3). The let values category, famille and
                 // sousfamille are computed but nothing in the select reads them. The select
                 // computes its own rounded prices from prixpublic and the product's tva.
-                var reslts = (from l1 in db.detffactures
+                IEnumerable<journalproduit> reslts = (from l1 in db.detffactures
                               join l2 in db.produits
                               on l1.produitid equals l2.produitid
                               join l3 in db.ffactures
@@ -117,8 +117,8 @@ namespace Galvalia.ViewModels
                                    totalhtnet = 0,
                                    qtetrans = 0,
                                });
-                // Concat only composes the query. Nothing runs until ToList, and then the database
-                // executes all of the parts together.
+                // Concat only composes the parts. Nothing runs until ToList, and then the database
+                // executes each part on its own.
                 reslts = reslts.Concat(reslts2);
                 // Invoice-return lines (movementtypeid 4). Their quantity is negated in the same
                 // way as for invoices, so the sign here does not distinguish a return from a sale.
@@ -205,7 +205,7 @@ namespace Galvalia.ViewModels
                                    totalttc = Math.Round((decimal)(-l1.qte * (l1.prixpublic + l1.prixpublic * l2.tva)), 2),
                                    movementtypeid = 14,
                                    remise = Math.Round((decimal)(l3.remise), 2),
-                                   totalhtnet = Math.Round((decimal)(totalht - remise), 2),
+                                   totalhtnet = Math.Round((decimal)(-(totalht - remise)), 2),
                                    qtetrans = 0,
                                });
                 // Exit-slip lines join the query last. No OrderBy is applied, so the order of the
@@ -221,7 +221,7 @@ namespace Galvalia.ViewModels
                 // line whose document has no matching client is dropped. The filter uses the
                 // document's siteid, while siteid and sitelibelle in the result come from the
                 // client.
-                var reslts = (from l1 in db.detffactures
+                IEnumerable<journalproduit> reslts = (from l1 in db.detffactures
                               join l2 in db.produits
                               on l1.produitid equals l2.produitid
                               join l3 in db.ffactures
@@ -394,9 +394,9 @@ namespace Galvalia.ViewModels
                                select new journalproduit()
                                {
                                    // totalhtnet is built from the let value totalht, which uses
-                                   // the quantity before negation, while the totalht field is
-                                   // negated. For example, qte 3, prixpublic 10 and remise 5 give
-                                   // totalht -30.00 and totalhtnet 30 - 5 = 25.00.
+                                   // the quantity before negation, and is then negated like the
+                                   // totalht field. For example, qte 3, prixpublic 10 and remise 5 give
+                                   // totalht -30.00 and totalhtnet -(30 - 5) = -25.00.
                                    siteid = c.siteid,
                                    sitelibelle = c.site,
                                    date = l3.date,
@@ -416,11 +416,11 @@ namespace Galvalia.ViewModels
                                    totalttc = Math.Round((decimal)(-l1.qte * (l1.prixpublic + l1.prixpublic * l2.tva)), 2),
                                    movementtypeid = 14,
                                    remise = Math.Round((decimal)(l3.remise), 2),
-                                   totalhtnet = Math.Round((decimal)(totalht - remise), 2),
+                                   totalhtnet = Math.Round((decimal)(-(totalht - remise)), 2),
                                    qtetrans = 0,
                                });
                 reslts = reslts.Concat(reslts4);
-                // The combined query of this branch runs here.
+                // The parts of this branch are queried here, each on its own.
                 movements = reslts.ToList();
             }
             // The list is never null. When no document matches, it is empty.
