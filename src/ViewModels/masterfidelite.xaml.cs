@@ -132,10 +132,17 @@ namespace Galvalia.ViewModels
                         db.bonachats.Add(newbonachat);
                         db.SaveChanges();
                         // The voucher is printed only after the commit, reading it back by number
-                        // through the other context. A print failure after the commit then
-                        // triggers a rollback on a transaction that is already committed.
+                        // through the other context. A print failure after the commit is
+                        // reported on its own and does not touch the committed transaction.
                         db.Database.CommitTransaction();
-                        mycalcul.PrintMyBonachatFidelite(Galvalia.Model.bonachat.Getfbonachat(mycontext.bonachats, nextnumero), true, false, 2);
+                        try
+                        {
+                            mycalcul.PrintMyBonachatFidelite(Galvalia.Model.bonachat.Getfbonachat(mycontext.bonachats, nextnumero), true, false, 2);
+                        }
+                        catch (Exception printex)
+                        {
+                            DXMessageBox.Show(printex.Message);
+                        }
                     }
                     catch (Exception ex)
                     {
