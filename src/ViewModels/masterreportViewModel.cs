@@ -95,9 +95,10 @@ namespace Galvalia.ViewModels
 
                     m_FReport = new Report();
 
-                    // Config.DesignerSettings is static, so this handler is added again on every
-                    // load and stays attached after the screen closes; repeated loads mean
-                    // repeated saves.
+                    // Config.DesignerSettings is static, so the handler is removed before it is
+                    // added and repeated loads attach it once; it is removed again when the screen
+                    // closes and only writes when the saved report is this designer's report.
+                    Config.DesignerSettings.CustomSaveReport -= DesignerSettings_CustomSaveReport;
                     Config.DesignerSettings.CustomSaveReport += DesignerSettings_CustomSaveReport;
                     ((DesignerCommand)DesignerControl.cmdSave).CustomAction += cmdSave_CustomAction;
 
@@ -174,6 +175,7 @@ namespace Galvalia.ViewModels
                     catch (Exception)
                     {
                         dctx.Database.RollbackTransaction();
+                        throw;
                        
                     }
 
@@ -221,6 +223,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(ex.Message);
 
 
             }
@@ -232,6 +235,8 @@ namespace Galvalia.ViewModels
         {
             try
             {
+                if (DesignerControl == null || e.Report != DesignerControl.Report)
+                    return;
                 // Unlike the save command, this write has no explicit transaction and does not
                 // refresh the shared copies in mycalcul.
                 string r = e.Report.SaveToStringBase64();
@@ -245,8 +250,9 @@ namespace Galvalia.ViewModels
                 this.LoadEntityByKey(this.Entity.masterreportid);
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(ex.Message);
 
 
             }
@@ -254,7 +260,11 @@ namespace Galvalia.ViewModels
             
         }
 
-        
+        protected override void Dispose(bool disposing)
+        {
+            Config.DesignerSettings.CustomSaveReport -= DesignerSettings_CustomSaveReport;
+            base.Dispose(disposing);
+        }
 
         public IEntitiesViewModel <masterreport> Lookuptemplate
         {
@@ -330,11 +340,12 @@ namespace Galvalia.ViewModels
                 isnew = this.IsNew();
                 if (isnew == true)
                 {
-                    // A new record must not reuse any existing libelle; the record itself is
-                    // excluded when it is edited. Both checks only warn and do not stop the save.
+                    // A new record must not reuse any existing libelle and is not saved if it does;
+                    // the record itself is excluded when it is edited, where the check only warns.
                     if (mycontext.masterreports.Where(x => x.libelle == Entity.libelle).FirstOrDefault() != null)
                     {
                         System.Windows.MessageBox.Show("Libelle Existe Déja ", "Erreur");
+                        return false;
                     }
                     
                 }
