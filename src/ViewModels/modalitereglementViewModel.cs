@@ -270,7 +270,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-                // Unlike save, a delete failure is shown to the user.
+                // As with save, a delete failure is shown to the user.
                 MessageBox.Show(ex.Message,"",MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
@@ -315,6 +315,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message,"",MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
