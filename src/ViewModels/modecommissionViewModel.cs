@@ -299,11 +299,13 @@ namespace Galvalia.ViewModels
                     if (ISNEW)
                     {
                         // The new row is built from the entry fields rather than
-                        // Selectedmodecommission. The placeholder object stays unsaved, and the
-                        // new mode appears only through the list reload below.
-                        context.modecommissions.Add(new modecommission { libelle = Mylibelle, description = Mydescription });
+                        // Selectedmodecommission. Once saved it becomes the selected mode, so
+                        // later saves and ranges use its id.
+                        var _nouveau = new modecommission { libelle = Mylibelle, description = Mydescription };
+                        context.modecommissions.Add(_nouveau);
                         context.SaveChanges();
                         ISNEW = false;
+                        Selectedmodecommission = _nouveau;
                     }
                     else
                     {
@@ -318,8 +320,9 @@ namespace Galvalia.ViewModels
                 }
                 remplir_griddet();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(ex.Message, "", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
 
         }
@@ -360,8 +363,9 @@ namespace Galvalia.ViewModels
                 }
                 remplir_det();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(ex.Message, "", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
 
         }
