@@ -322,12 +322,13 @@ namespace Galvalia.ViewModels
                     }
                 }
                 // The grid is reloaded after saving, and the form returns to new-entry mode.
-                // Errors are swallowed, so a failed save gives the user no feedback.
+                // Errors are shown to the user in a message box.
                 remplir_griddet();
                 Newmodereglement(null);
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                MessageBox.Show(err.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         SfDataGrid mygrid;
