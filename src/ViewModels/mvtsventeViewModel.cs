@@ -308,7 +308,7 @@ namespace Galvalia.ViewModels
                 ht = totalht * (1 - (remise / 100));
                 ht = ht * (1 - (remise2 / 100));
                 Total = ht;
-                decimal haatethni = Prix;
+                decimal haatethni = det.ttc;
                 Total = Total * (1 + (det.taxe1 / 100)) * (1 + (det.taxe2 / 100)) * (1 + (det.tva / 100));
 
 
@@ -317,7 +317,7 @@ namespace Galvalia.ViewModels
 
                 det.totalht = totalht;
                 det.totalhtnet = ht;
-                // ttc is overwritten with the unit price before tax here.
+                // ttc keeps the sold line's unit price including tax.
                 det.ttc = haatethni;
                 det.totalttcnet = Total;
 
@@ -817,7 +817,7 @@ namespace Galvalia.ViewModels
                                                 qte = mydet.qte,
                                                 qteretour = mydet.qteretour,
                                                 qtearetour = quantite,
-                                                totalht = mydet.totalht,
+                                                totalht = quantite * mydet.ht,
                                                 remise = mydet.remise,
                                                 remise2 = mydet.remise2,
                                                 taxe1 = mydet.taxe1,
@@ -830,8 +830,8 @@ namespace Galvalia.ViewModels
                                                 vtaxe4 = mydet.vtaxe4,
                                                 tva = mydet.tva,
                                                 vtva = mydet.vtva,
-                                                totalhtnet = mydet.totalhtnet,
-                                                totalttcnet = mydet.totalttcnet,
+                                                totalhtnet = quantite * mydet.ht * (1 - (mydet.remise / 100)) * (1 - (mydet.remise2 / 100)),
+                                                totalttcnet = quantite * mydet.ht * (1 - (mydet.remise / 100)) * (1 - (mydet.remise2 / 100)) * (1 + (mydet.taxe1 / 100)) * (1 + (mydet.taxe2 / 100)) * (1 + (mydet.tva / 100)),
                                                 produit2id = mydet.produit2id,
                                                 produit2 = mydet.produit2
                                             });
@@ -1068,8 +1068,8 @@ namespace Galvalia.ViewModels
 
                     if (deleteditem != null)
                     {
+                        mydata2.RemoveAt(mydata.IndexOf(deleteditem));
                         mydata.Remove(deleteditem);
-                        mydata2.Remove(deleteditem);
                     }
 
 
@@ -1186,6 +1186,9 @@ namespace Galvalia.ViewModels
                     {
                         // On any failure nothing is written and the window stays open.
                         db.Database.RollbackTransaction();
+                        IsBusy = false;
+                        RaisePropertyChanged("IsBusy");
+                        DevExpress.Xpf.Core.DXMessageBox.Show(ex.Message);
 
                     }
 
