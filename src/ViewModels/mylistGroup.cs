@@ -6,7 +6,7 @@ namespace Galvalia.ViewModels;
 /// <summary>
 /// Category entry offered for selection; its libelle is what gets passed to RemplirGroupe.
 /// </summary>
-public class mylistGroup
+public class mylistGroup : INotifyPropertyChanged
 {
     private string _libelle;
     public event PropertyChangedEventHandler PropertyChanged;
@@ -33,7 +33,7 @@ public class mylistGroup
                 _libelle = value;
 
             // The event is raised on every set, even when the value is unchanged.
-            RaisePropertyChanged("produitid");
+            RaisePropertyChanged("libelle");
 
         }
     }
