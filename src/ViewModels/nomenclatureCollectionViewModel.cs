@@ -363,7 +363,9 @@ namespace Galvalia.ViewModels
                         }
                         catch (Exception ex)
                         {
-                            ctx.Database.RollbackTransaction();
+                            if (ctx.Database.CurrentTransaction != null)
+                                ctx.Database.RollbackTransaction();
+                            DXMessageBox.Show(ex.Message);
                         }
 
                     }
