@@ -388,7 +388,7 @@ namespace Galvalia.ViewModels
                 k = base.SaveCore();
                 // The new/existing state is captured before base.SaveCore, because after a
                 // successful insert IsNew() no longer reports the formula as new.
-                if (!isnew)
+                if (!isnew && k)
                 {
                     // Clearing Loadeddetail lets EditOrder(0) navigate the detail frame again, so
                     // the grid shows the rescaled quantities.
