@@ -411,9 +411,9 @@ namespace Galvalia.ViewModels
                         catch (Exception)
                         {
 
-                            // The failure is rolled back without any message, and the parent
-                            // refresh below still runs.
+                            // The failure is rolled back and passed on to the message below.
                             mycontext.Database.RollbackTransaction();
+                            throw;
                         }
 
 
@@ -468,6 +468,7 @@ namespace Galvalia.ViewModels
                         catch (Exception)
                         {
                             mycontext.Database.RollbackTransaction();
+                            throw;
                         }
 
 
@@ -478,6 +479,7 @@ namespace Galvalia.ViewModels
             catch (Exception r)
             {
                 System.Windows.MessageBox.Show(r.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
 
             }
 
