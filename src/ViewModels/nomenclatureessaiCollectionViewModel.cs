@@ -293,6 +293,11 @@ namespace Galvalia.ViewModels
                 }
                 // From here on, a layout change may send the refresh message.
                 _is_first = false;
+                if (!_isloaded)
+                {
+                    _isloaded = true;
+                    Valider();
+                }
             }
             catch (Exception ex)
             {
