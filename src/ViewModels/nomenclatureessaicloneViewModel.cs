@@ -335,9 +335,10 @@ namespace Galvalia.ViewModels
                         }
                         catch (Exception)
                         {
-                            // Any failure during the copy is rolled back silently, with no message
-                            // shown, and the parent is still refreshed afterwards.
+                            // Any failure during the copy is rolled back and reported by the outer
+                            // handler, and the parent is still refreshed afterwards.
                             _context.Database.RollbackTransaction();
+                            throw;
                         }
 
                     }
@@ -377,6 +378,7 @@ namespace Galvalia.ViewModels
                         catch (Exception)
                         {
                             _context.Database.RollbackTransaction();
+                            throw;
                         }
 
                     }
