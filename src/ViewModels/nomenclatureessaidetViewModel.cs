@@ -945,9 +945,15 @@ namespace Galvalia.ViewModels
                         {
                             Selectednomenclatureessaidet.produit = SelectedProduct;
                             Selectednomenclatureessaidet.produitid = SelectedProduct.produitid;
+                            Selectednomenclatureessaidet.echantillon = null;
+                            Selectednomenclatureessaidet.echantillonid = null;
                         }
                         else
+                        {
+                            Selectednomenclatureessaidet.produit = null;
+                            Selectednomenclatureessaidet.produitid = null;
                             Selectednomenclatureessaidet.echantillonid = SelectedEchantillon.echantillonid;
+                        }
                         Selectednomenclatureessaidet.qte = Myqte;
                         Selectednomenclatureessaidet.pourcentage = Mypourcentage;
                             Selectednomenclatureessaidet.prixu = Mycoutureel;
