@@ -429,9 +429,8 @@ namespace Galvalia.ViewModels
                     return;
                 }
 
-                // Removal uses a fresh context rather than mycontext. A save failure is swallowed
-                // after the rollback call, yet the entity is still reported as deleted and the
-                // list is reloaded.
+                // Removal uses a fresh context rather than mycontext. A save failure rolls back any
+                // open transaction and is passed on, so the entity is not reported as deleted.
                 using (var mycontext1 = new departmentContext())
                 {
                     try
@@ -441,7 +440,9 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception)
                     {
-                        mycontext1.Database.RollbackTransaction();
+                        if (mycontext1.Database.CurrentTransaction != null)
+                            mycontext1.Database.RollbackTransaction();
+                        throw;
                     }
                 }
 
