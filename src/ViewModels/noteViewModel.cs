@@ -290,7 +290,7 @@ namespace Galvalia.ViewModels
                  remplir_griddet();
                 this.Newnote(null);
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error); }
            
         }
 
