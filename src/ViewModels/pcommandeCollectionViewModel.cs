@@ -226,7 +226,7 @@ namespace Galvalia.ViewModels
 
                 // A null argument or "Tous" turns grouping off and lists every order that passes
                 // the date and state filters.
-                if (obj == null || obj.ToString() == "Tous")
+                if (obj == null || TypeGroupe == "Tous")
                 {
 
                     IsGroup = false;
@@ -239,7 +239,7 @@ namespace Galvalia.ViewModels
                     // Each grouping rebuilds the list of group entries from the current date
                     // range. That is why ValiderDate calls this method again after a date change.
                     Listeclients = new ObservableCollection<mygroupeproduit>();
-                    switch (obj.ToString())
+                    switch (TypeGroupe)
                     {
                         case "Client":
                             // Only clients who have orders inside the date range are listed. An
