@@ -1591,10 +1591,9 @@ namespace Galvalia.ViewModels
             try
             {
                 // Any document already open for this order is closed before a new one is shown.
-                // When none is found the lookup result is null, and the exception is shown as a
-                // message.
+                // When none is found there is nothing to close.
                 var name = string.Format("Bon de commande{0}", Entity.pcommandeid);
-                DocumentManagerService.FindDocumentById(name).Close();
+                DocumentManagerService.FindDocumentById(name)?.Close();
                 DocumentManagerService.CreateDocument(this).Show();
             }
             catch (Exception ex)
