@@ -393,7 +393,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-
+                System.Windows.MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
         }
