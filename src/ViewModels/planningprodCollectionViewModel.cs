@@ -249,22 +249,23 @@ namespace Galvalia.ViewModels
                     {
                         try
                         {
+                            context.Database.BeginTransaction();
                             context.planningprods.Update(projectionEntity);
                             context.SaveChanges();
                             // Every plan line is saved one at a time after the header has been
-                            // saved. If a line fails, the header and the lines already saved stay
-                            // confirmed.
+                            // saved, all inside one transaction that is rolled back if a line fails.
                             foreach (var det in context.detplanningprods.Where(x => x.planningprodid == projectionEntity.planningprodid).ToList())
                             {
                                 det.confirme = true;
                                 context.detplanningprods.Update(det);
                                 context.SaveChanges();
                             }
+                            context.Database.CommitTransaction();
                         }
-                        catch (Exception )
+                        catch (Exception ex)
                         {
                             context.Database.RollbackTransaction();
-
+                            DXMessageBox.Show(ex.Message);
                         }
                     }
                     LoadEntities(true);
@@ -572,7 +573,7 @@ namespace Galvalia.ViewModels
                 // This list is read from mycontext with the same FilterExpression, apart from the
                 // Entities collection of the base class. Any failure here is swallowed and leaves
                 // the previous list in place.
-                _Listeplannigprod = new ObservableCollection<planningprod>(mycontext.planningprods.Where(FilterExpression).AsQueryable());
+                _Listeplannigprod = new ObservableCollection<planningprod>(FilterExpression == null ? (IQueryable<planningprod>)mycontext.planningprods : mycontext.planningprods.Where(FilterExpression).AsQueryable());
                 this.RaisePropertyChanged(x => x.Listeplannigprod);
 
 
