@@ -197,16 +197,17 @@ namespace Galvalia.ViewModels {
                 if (this.Entity.planningprodid.ToString() != null)
                 {
 
-                    // The flag is set on the bound entity before the write, so the screen shows
-                    // the plan as closed even if the database update below throws.
+                    // The flag is set on the bound entity before the write and put back if the
+                    // database update below throws.
+                    bool oldvalide = this.Entity.valide;
                     this.Entity.valide = true;
                     using (var db = new departmentContext())
                     {
                         try
                         {
                             // The plan header is saved first and its detail lines in a second
-                            // SaveChanges, so a failure between the two leaves a closed header
-                            // over open lines.
+                            // SaveChanges, both in one transaction so a failure undoes both.
+                            db.Database.BeginTransaction();
                             db.planningprods.Update(this.Entity);
                             db.SaveChanges();
                             // Every detail line of the plan is marked valide, which then blocks
@@ -219,10 +220,13 @@ namespace Galvalia.ViewModels {
                                 
                             }
                             db.SaveChanges();
+                            db.Database.CommitTransaction();
                         }
                         catch (Exception)
                         {
-                            db.Database.RollbackTransaction();
+                            if (db.Database.CurrentTransaction != null) { db.Database.RollbackTransaction(); }
+                            this.Entity.valide = oldvalide;
+                            throw;
                         }
 
 
@@ -249,26 +253,30 @@ namespace Galvalia.ViewModels {
                 if (this.Entity.planningprodid.ToString() != null)
                 {
 
+                    bool oldconfirme = this.Entity.confirme;
                     this.Entity.confirme = true;
                     using (var db = new departmentContext())
                     {
                         try
                         {
+                            db.Database.BeginTransaction();
                             db.planningprods.Update(this.Entity);
                             db.SaveChanges();
-                            // Each line here is saved on its own, so lines confirmed before a
-                            // failure stay confirmed.
+                            // Each line here is saved on its own, inside the transaction, so a
+                            // failure undoes every line.
                             foreach (var x in db.detplanningprods.Where(x1 => x1.planningprodid == this.Entity.planningprodid).ToList())
                             {
                                 x.confirme = true;
                                 db.detplanningprods.Update(x);
                                 db.SaveChanges();
                             }
-                            
+                            db.Database.CommitTransaction();
                         }
                         catch (Exception)
                         {
-                            db.Database.RollbackTransaction();
+                            if (db.Database.CurrentTransaction != null) { db.Database.RollbackTransaction(); }
+                            this.Entity.confirme = oldconfirme;
+                            throw;
                         }
 
 
