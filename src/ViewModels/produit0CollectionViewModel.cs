@@ -138,10 +138,11 @@ namespace Galvalia.ViewModels
         [Command]
         public void importerprod()
         {
+            ProgressDialog dlg = null;
             try
             {
                 if (DXMessageBox.Show("Confirmation", "Voulez vous importer les articles non trouvés ?", MessageBoxButton.YesNo) == MessageBoxResult.No) { return; }
-                ProgressDialog dlg = new ProgressDialog();
+                dlg = new ProgressDialog();
                 // Two contexts are used here. The one built with "true" is the source of products
                 // to import, and this.mycontext is the current base, used only to find its highest
                 // id.
@@ -211,8 +212,8 @@ namespace Galvalia.ViewModels
 
                                 });
                                 // Saving after each product means a failure part-way keeps every
-                                // product already copied. The catch then hides the error, and the
-                                // dialog stays open.
+                                // product already copied. The catch then closes the dialog and
+                                // shows the error.
                                 basecontext.SaveChanges();
                             }
                         }
@@ -220,7 +221,11 @@ namespace Galvalia.ViewModels
                     }
                 }
             }
-            catch (Exception exc) { }
+            catch (Exception exc)
+            {
+                if (dlg != null) { dlg.Close(); }
+                DXMessageBox.Show(exc.Message);
+            }
 
         }
         [Command]
