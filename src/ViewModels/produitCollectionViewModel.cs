@@ -428,10 +428,11 @@ namespace Galvalia.ViewModels
         [Command]
         public void importerprod()
         {
+            ProgressDialog mypreoc = null;
             try
             {
                 if (DXMessageBox.Show("Confirmation", "Voulez vous importer les articles non trouvés ?", MessageBoxButton.YesNo) == MessageBoxResult.No) return;
-                var mypreoc = new ProgressDialog();
+                mypreoc = new ProgressDialog();
                 // Context opened with true is read as the source database; newctx below is the
                 // target.
                 var ctx = new departmentContext(true);
@@ -528,6 +529,8 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
+                if (mypreoc != null) mypreoc.Close();
+                DXMessageBox.Show(ex.Message);
             }
 
         }
