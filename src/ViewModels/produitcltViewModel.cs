@@ -374,7 +374,15 @@ namespace Galvalia.ViewModels
                 // Removes the selected row from the shared context and saves at once. The row is
                 // taken out of the grid list only after that save has succeeded.
                 mydbinit.mycontext.Remove(MyCurrentItem);
-                mydbinit.mycontext.SaveChanges();
+                try
+                {
+                    mydbinit.mycontext.SaveChanges();
+                }
+                catch (Exception)
+                {
+                    mydbinit.mycontext.Entry(MyCurrentItem).State = Microsoft.EntityFrameworkCore.EntityState.Detached;
+                    throw;
+                }
                 Listedets.Remove(MyCurrentItem);
 
                 this.RaisePropertyChanged("Listedets");
