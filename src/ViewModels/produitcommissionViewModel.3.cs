@@ -31,9 +31,9 @@ public partial class produitcommissionViewModel : ViewModelBase
             DateTime? mydatefin = datefin;
             if (datefin != null)
             {
-                // Without an hour the end bound is also midnight, and the comparison below
-                // includes that instant.
-                mydatefin = ((DateTime)datefin).Date;
+                // Without an hour the end bound is the last instant of the chosen day, and the
+                // comparison below includes that instant.
+                mydatefin = ((DateTime)datefin).Date.AddDays(1).AddTicks(-1);
                 if (heurefin != null) mydatefin = ((DateTime)datefin).Add(heuref);
             }
 
