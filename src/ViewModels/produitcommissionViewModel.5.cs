@@ -29,7 +29,7 @@ namespace Galvalia.ViewModels
                            && ((issite == true && distsiteid.Contains(l1.siteid)) || (issite == false))
                            && ((isclient == true && disttfactiid.Contains(l1.cfacture.clientid)) || (isclient == false))
                            && ((iszone == true && distzoneid.Contains(l1.cfacture.client.zoneid)) || (iszone == false))
-                           && ((iscommercial == true && l1.cfacture.commercialid != null && l1.cfacture.commercialid == commerciaux.FirstOrDefault()) || (iscommercial == false))
+                           && ((iscommercial == true && l1.cfacture.commercialid != null && commerciaux.Contains(l1.cfacture.commercialid.Value)) || (iscommercial == false))
                            select new cp<Galvalia.Model.detcfacture, Galvalia.Model.produit>(l1, l2)).Join(db.cfacture, a => a.l1.cfactureid, l3 => l3.cfactureid, (a, l3) =>
                     new Galvalia.Model.journalproduit
                     {
@@ -109,7 +109,7 @@ namespace Galvalia.ViewModels
                                   && ((issite == true && distsiteid.Contains(l1.siteid)) || (issite == false))
                                   && ((isclient == true && disttfactiid.Contains(l1.cfacture.clientid)) || (isclient == false))
                                   && ((iszone == true && distzoneid.Contains(l1.cfacture.client.zoneid)) || (iszone == false))
-                                  && ((iscommercial == true && l1.cfacture.commercialid != null && l1.cfacture.commercialid == commerciaux.FirstOrDefault()) || (iscommercial == false))
+                                  && ((iscommercial == true && l1.cfacture.commercialid != null && commerciaux.Contains(l1.cfacture.commercialid.Value)) || (iscommercial == false))
                                   select new cp<Galvalia.Model.detcfacture, Galvalia.Model.produit>(l1, l2)).Join(db.cfacture, a => a.l1.cfactureid, l3 => l3.cfactureid, (a, l3) =>
                                               new Galvalia.Model.journalproduit
                                               {
