@@ -33,9 +33,6 @@ namespace Galvalia.ViewModels
                     dtfin = interval.end;
                 }
 
-                // Stored rows in the period are removed first, so a rerun does not leave older
-                // journal rows next to the rebuilt ones.
-                datasource.DeleteWhere<journalproduit>(x => x.date >= dtdeb && x.date <= dtfin);
                 employee emp;
 
                 List<Model.cbl> lstcbl;
@@ -60,11 +57,14 @@ namespace Galvalia.ViewModels
                     var dtfinn = dtdebut.AddMonths(1).AddDays(-1);
                     index = dtfinn.DayOfWeek == DayOfWeek.Tuesday ? 1 : 1;
                     // Both bounds are inclusive, so the upper bound is the day after the month's
-                    // last day. This period ignores dtdeb and dtfin, even though the delete above
-                    // used them.
+                    // last day. This period ignores dtdeb and dtfin.
                     dtfinn = dtfinn.AddDays(index);
                     lstcbl = datasource.ListSQL<Model.cbl>("select * from CBLs where (cblstatus='VALIDE')and (cbltype='BC' or cbltype='VP') and siteid=@x0 and cbldate>=@x1 and cbldate<=@x2", new SqlParameter("@x0", settings.siteid), new SqlParameter("@x1", dtdebut), new SqlParameter("@x2", dtfinn));
                 }
+                // Stored rows of the documents being rebuilt are removed first, so a rerun does
+                // not leave older journal rows next to the rebuilt ones.
+                var docids = lstcbl.Select(c => c.cblid).ToList();
+                datasource.DeleteWhere<journalproduit>(x => docids.Contains(x.docid));
                 foreach(var l3 in lstcbl)
                 {
 
@@ -181,7 +181,7 @@ namespace Galvalia.ViewModels
                 }
                 // Totals per product and document. The discount is recomputed from the sums:
                 // totalht 100 and totalhtnet 90 give 10. It is 0 when totalht is not positive. The
-                // rate used is the one left from the last line processed.
+                // rate used is the one of the group's own rows.
                 var x1 = commissions.GroupBy(s => new { produitid = s.produitid, docid = s.docid }).Select(x => new journalproduit()
                 {
                     produitid = x.Key.produitid,
@@ -207,8 +207,8 @@ namespace Galvalia.ViewModels
                     date = x.Select(j => j.date).FirstOrDefault(),
                     doclibelle = x.Select(j => j.doclibelle).FirstOrDefault(),
                     doctype = x.Select(j => j.doctype).FirstOrDefault(),
-                    tauxcommission = tauxcommission,
-                    valcommission = x.Sum(j => j.totalhtnet) * tauxcommission / 100
+                    tauxcommission = x.Select(j => j.tauxcommission).FirstOrDefault(),
+                    valcommission = x.Sum(j => j.totalhtnet) * x.Select(j => j.tauxcommission).FirstOrDefault() / 100
                 });
 
                 // Totals go into the same list as the detail rows, so anything grouping
@@ -229,10 +229,6 @@ namespace Galvalia.ViewModels
                     dtdeb = interval.start;
                     dtfin = interval.end;
                 }
-                // The in-memory list is cleared for the same range as the stored rows, so the
-                // duplicate check below does not skip lines that were just deleted.
-                commissions.RemoveRange(commissions.Where(x => x.date >= dtdeb && x.date <= dtfin));
-                datasource.DeleteWhere<journalproduit>(x => x.date >= dtdeb && x.date <= dtfin);
                 employee emp;
 
                 List<Model.cbl> lstcbl;
@@ -255,6 +251,11 @@ namespace Galvalia.ViewModels
                     dtfinn = dtfinn.AddDays(index);
                     lstcbl = datasource.ListSQL<Model.cbl>("select * from CBLs where (cblstatus='VALIDE' or cblstatus='CLOTURE') and (cbltype='BL' or cbltype='FACTURE' or cbltype='FACTUREX' or cbltype='FACTUREA' or cbltype='VI') and siteid=@x0 and cbldate>=@x1 and cbldate<=@x2", new SqlParameter("@x0", settings.siteid), new SqlParameter("@x1", dtdebut), new SqlParameter("@x2", dtfinn));
                 }
+                // The in-memory list is cleared for the same documents as the stored rows, so the
+                // duplicate check below does not skip lines that were just deleted.
+                var docids = lstcbl.Select(c => c.cblid).ToList();
+                commissions.RemoveRange(commissions.Where(x => docids.Contains(x.docid)));
+                datasource.DeleteWhere<journalproduit>(x => docids.Contains(x.docid));
                 foreach (var l3 in lstcbl)
                 {
                 
@@ -316,17 +317,18 @@ namespace Galvalia.ViewModels
                                     tiers = l3.client.nom,
                                     commercial = l3.employee != null ? l3.employee.name : "",
                                     tauxcommission = tauxcommission,
-                                    valcommission = a.l1.totalhtnet * tauxcommission / 100
+                                    valcommission = a.l1.totalhtnet * tauxcommission / 100,
+                                    employeeid = emmmp.employeeid
                                 });
                             // After the loop, emp holds the last team member.
                             emp = emmmp;
                             var lst = detcbls.Where(dd => dd.produitid == a.l1.produitid).ToList();
                             if (_rights == RightsTaken.NotAllowed)
                                 lst = lst.Where(dd => dd.siteid == settings.siteid).ToList();
-                            if (lst != null)
+                            if (lst != null && !detcbls.Contains(a.l1))
                             {
-                                // The stock check runs once for each team member. Each pass
-                                // reduces the same line again and adds it to detcbls again.
+                                // The stock check runs once per line, on the first team member;
+                                // later passes skip a line already in detcbls.
                                 var x = System.Convert.ToInt32(lst.Sum(o => o.qte) + a.l1.qte);
                                 var prdd = productstocks.CommandPattern.CommandInvoker.producttrackdtos.Where(o => o.produitid == a.l1.produitid);
                                 if (settings.modestockages == 2)
@@ -352,8 +354,8 @@ namespace Galvalia.ViewModels
                     }
                     
                 }
-                // Same per-product, per-document totals as the order branch, with the rate left
-                // from the last line.
+                // Same per-product, per-document totals as the order branch, with the rate of the
+                // group's own rows.
                 var x1 = commissions.GroupBy(s => new { produitid = s.produitid, docid = s.docid }).Select(x => new journalproduit()
                 {
                     produitid = x.Key.produitid,
@@ -379,8 +381,8 @@ namespace Galvalia.ViewModels
                     date = x.Select(j => j.date).FirstOrDefault(),
                     doclibelle = x.Select(j => j.doclibelle).FirstOrDefault(),
                     doctype = x.Select(j => j.doctype).FirstOrDefault(),
-                    tauxcommission = tauxcommission,
-                    valcommission = x.Sum(j => j.totalhtnet) * tauxcommission / 100
+                    tauxcommission = x.Select(j => j.tauxcommission).FirstOrDefault(),
+                    valcommission = x.Sum(j => j.totalhtnet) * x.Select(j => j.tauxcommission).FirstOrDefault() / 100
                 });
                 commissions.AddRange(x1);
             }
