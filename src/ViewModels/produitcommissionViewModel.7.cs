@@ -247,7 +247,7 @@ namespace Galvalia.ViewModels
                        tva = a.l1.vtva,
                        siteid = a.l1.siteid,
                        date = credit.cencaissementdate,
-                       totalttcnet = reglement,
+                       totalttcnet = a.l1.totalttcnet * reglement / totalrsitesttcnet,
                        typeid = 4,
                        doclibelle = "Reglement",
                        doctype = "Reglement",
