@@ -155,9 +155,10 @@ namespace Galvalia.ViewModels
                         catch (Exception)
                         {
 
-                            // The rollback swallows the exception, so the message below still
-                            // reports success even when nothing was saved.
+                            // The rollback undoes the partial updates, then the exception is passed
+                            // on so the message below is not shown when nothing was saved.
                             mycontext.Database.RollbackTransaction();
+                            throw;
                         }
 
                     }
