@@ -148,7 +148,7 @@ namespace Galvalia.ViewModels
         }
         /// <summary>
         /// Group id used by the equivalents grid and by Addequivalent. It is taken from Entity when
-        /// grid2 is attached and set from Entity.produitid when the first group is created, because
+        /// grid2 is attached or the entity changes, and set from Entity.produitid when the first group is created, because
         /// Entity keeps its load-time equivalentid after raw SQL updates.
         /// </summary>
         long myequivalent = 0;
@@ -333,6 +333,7 @@ namespace Galvalia.ViewModels
             base.OnEntityChanged();
             // Availability follows the entity: a new product cannot be grouped.
             _isenabled =  !base.IsNew();
+            myequivalent = Entity != null ? Entity.equivalentid : 0;
         }
 
         private void ExecuteViewLoadedCommand()
@@ -405,11 +406,10 @@ namespace Galvalia.ViewModels
         {
             try
             {
-              base.SaveCore();                              
+              return base.SaveCore();
             }
             catch (Exception)
-            { }
-            return base.SaveCore();
+            { throw; }
         }
 
 
