@@ -168,9 +168,9 @@ using System.Windows.Input;
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                DXMessageBox.Show(ex.Message);
             }
         }
 
@@ -604,7 +604,7 @@ using System.Windows.Input;
 
                 // "Tous", or no argument, turns grouping off and filters straight away, without
                 // building a group list.
-                if (obj == null || obj.ToString() == "Tous")
+                if (obj == null || TypeGroupe == "Tous")
                 {
                     IsGroup = false;
                     this.RaisePropertyChanged(x => x.IsGroup);
