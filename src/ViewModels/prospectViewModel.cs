@@ -108,8 +108,9 @@ public class prospectViewModel : SingleObjectViewModel<prospect, long, Idepartme
                 }
 
 
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    DXMessageBox.Show(ex.Message);
 
                 }             
 
@@ -117,8 +118,8 @@ public class prospectViewModel : SingleObjectViewModel<prospect, long, Idepartme
 
 
             // Reload brings back the confirmed flag written by the separate context above. Any
-            // error inside the conversion is swallowed, and in that case myid stays 0 and no
-            // client window opens.
+            // error inside the conversion is shown; if it comes before the client is saved, myid
+            // stays 0 and no client window opens.
             Reload();
             if (myid > 0)
             {
