@@ -103,9 +103,12 @@ namespace Galvalia.ViewModels
                 OnParameterChanged(parametre);
                 
                 // Myccid looks the order up in Lookupcommande. That list is filled only when
-                // Myclientid is set, so without a client chosen first the lookup cannot succeed.
+                // Myclientid is set, so the order's client is set first.
                 if (ccid>0)
                 {
+                   var cmd = mycontext.ccommandes.AsNoTracking().Where(x => x.ccommandeid == ccid).FirstOrDefault();
+                   if (cmd != null)
+                       Myclientid = (long)cmd.clientid;
                    Myccid=ccid;
                     this.RaisePropertyChanged(x => x.Myccid);
                 }    
@@ -172,6 +175,8 @@ namespace Galvalia.ViewModels
                 myclientid = value;
                 this.RaisePropertyChanged(x => x.Myclientid);
                 this.Entity.clientid = Myclientid;
+                Myccid = 0;
+                Selectedcommande = null;
                 try
                 {
                     // Setting zero or a negative id still writes it to Entity. It leaves
@@ -353,7 +358,9 @@ namespace Galvalia.ViewModels
 
                 myccid = value;
                 this.RaisePropertyChanged(x => x.Myccid);
-                this.Entity.ccommandeid = value;
+                this.Entity.ccommandeid = value > 0 ? value : null;
+                Mydetccid = 0;
+                SelectedProduct = null;
                 if (value > 0)
                 {
                     this.Selectedcommande = Lookupcommande.Where(x => x.ccommandeid == value).FirstOrDefault();
@@ -385,7 +392,7 @@ namespace Galvalia.ViewModels
 
                 mydetccid = value;
                 this.RaisePropertyChanged(x => x.Mydetccid);
-                this.Entity.detccid = value;
+                this.Entity.detccid = value > 0 ? value : null;
                 if (value > 0)
                 {
                     // This re-reads LookUpproduits, which runs a fresh query. It would throw if
