@@ -434,6 +434,12 @@ namespace Galvalia.ViewModels {
         }
 
       
+        private decimal Montantaffecte(creglement x)
+        {
+            if (x.documentid == Entity.cblid) { return x.montant; }
+            return mycontext.creglementdets.Where(d => d.creglementid == x.creglementid && d.typeid == 2 && d.documentid == Entity.cblid).AsEnumerable().Sum(d => d.montant);
+        }
+
         async void ExecuteSavereglementdet(object o)
         {
             bool isexec = false;
@@ -467,7 +473,7 @@ namespace Galvalia.ViewModels {
                         // the note's TTC total. Example: total 1000, existing 700, new 500 gives
                         // remain 200, of which 300 is applied to the note and 200 is kept as
                         // credit.
-                        decimal remain = LookUpreglementdets.Sum(x => x.montant) + this.Montantglobal - Entity.totalttc;
+                        decimal remain = LookUpreglementdets.Sum(x => Montantaffecte(x)) + this.Montantglobal - Entity.totalttc;
                         ;
                         using (departmentContext dbContext = new departmentContext())
                         {
@@ -484,18 +490,16 @@ namespace Galvalia.ViewModels {
 
 
 
-                                // The key is read before SaveChanges, so this is whatever value
-                                // the context holds for the new entity at that point, not
-                                // necessarily the stored identity.
-                                var idceg = reg.Entity.creglementid;
+                                // The detail rows point at the new payment itself, so the one
+                                // SaveChanges below stores its key in them.
                                 // After this, Montantglobal holds only the part applied to the
                                 // note; the payment row above keeps the full amount.
                                 Montantglobal = Montantglobal - remain;
 
-                                dbContext.creglementdets.Add(new creglementdet { clientid = reg.Entity.clientid, montant = Montantglobal, creglementid = idceg, documentid = this.Entity.cblid, typeid = 2 });
+                                dbContext.creglementdets.Add(new creglementdet { clientid = reg.Entity.clientid, montant = Montantglobal, creglement = reg.Entity, documentid = this.Entity.cblid, typeid = 2 });
 
 
-                                dbContext.creglementdets.Add(new creglementdet { clientid = reg.Entity.clientid, montant = remain, creglementid = idceg, documentid = 0, typeid = 4 });
+                                dbContext.creglementdets.Add(new creglementdet { clientid = reg.Entity.clientid, montant = remain, creglement = reg.Entity, documentid = 0, typeid = 4 });
 
 
 
@@ -533,7 +537,7 @@ namespace Galvalia.ViewModels {
                             // On edit, the other payments plus the new amount may not exceed the
                             // TTC total; unlike an add, an excess is refused rather than kept as
                             // credit.
-                            if (LookUpreglementdets.Where(x => !x.creglementid.Equals(Selectedreglementdet.creglementid)).Sum(x => x.montant) + this.Montantglobal > Entity.totalttc)
+                            if (LookUpreglementdets.Where(x => !x.creglementid.Equals(Selectedreglementdet.creglementid)).Sum(x => Montantaffecte(x)) + this.Montantglobal > Entity.totalttc)
                             {
                                 DXMessageBox.Show ("Montant non valide");
                                 return;
