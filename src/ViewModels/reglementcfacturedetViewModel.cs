@@ -707,6 +707,7 @@ namespace Galvalia.ViewModels {
 									montantnet=Montantnet,
 									agencebid=Myagencebid,
 									retenuevalide=Myimage!=null,
+									cours=Mycours,
 									deviseid=Mydeviseid
 								});
 								context.SaveChanges();
@@ -882,7 +883,7 @@ namespace Galvalia.ViewModels {
 									telreglement=Selectedreglementdet.telreglement,
 									observation=Selectedreglementdet.observation,
 									description=Selectedreglementdet.description,
-									documentid=0,
+									documentid=Entity.cfactureid,
 									typeid=0,
 									montantrs=Montantrs,
 									montantnet=Montantnet,
@@ -924,6 +925,7 @@ namespace Galvalia.ViewModels {
 						}
 						catch(Exception) {
 							context.Database.RollbackTransaction();
+							throw;
 						}
 					}
 				}
@@ -1032,6 +1034,7 @@ namespace Galvalia.ViewModels {
 					}
 					catch(Exception) {
 						context.Database.RollbackTransaction();
+						throw;
 					}
 				}
 			}
