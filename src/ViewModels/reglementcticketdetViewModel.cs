@@ -491,12 +491,11 @@ namespace Galvalia.ViewModels {
                 if (ISADD)
                 {
 
-                    // The check sums only the payments already stored for this ticket and leaves
-                    // out the amount being added. With a total of 100 and 80 already paid, a new
-                    // payment of 50 still passes, because 80 is not above 100. Once the stored sum
-                    // is above the total, every further addition is refused.
+                    // The check sums the payments already stored for this ticket plus the amount
+                    // being added. With a total of 100 and 80 already paid, a new payment of 50 is
+                    // refused, because 130 is above 100.
                     if (LookUpreglementdets != null)
-                       if(LookUpreglementdets.Sum(x => x.montant) > Entity.totalttc)
+                       if(LookUpreglementdets.Sum(x => x.montant) + Montantglobal > Entity.totalttc)
                         {
                             MessageBox.Show("Montant non valide");
                             return;
@@ -536,12 +535,11 @@ namespace Galvalia.ViewModels {
                 else
                 {
 
-                    // The check replaces the stored row's old amount with
-                    // Selectedreglementdet.montant, but the row is saved with Montantglobal. With
-                    // a total of 100, other payments of 60 and an edited row holding 30, the sum
-                    // tested is 90, whatever Montantglobal holds.
+                    // The check replaces the stored row's old amount with Montantglobal, the
+                    // amount the row is saved with. With a total of 100, other payments of 60 and
+                    // a new amount of 50, the sum tested is 110 and the edit is refused.
                     if (LookUpreglementdets != null)
-                        if (LookUpreglementdets.Where(x => !x.creglementid.Equals(Selectedreglementdet.creglementid)).Sum(x => x.montant) + Selectedreglementdet.montant > Entity.totalttc)
+                        if (LookUpreglementdets.Where(x => !x.creglementid.Equals(Selectedreglementdet.creglementid)).Sum(x => x.montant) + Montantglobal > Entity.totalttc)
                         {
                             MessageBox.Show("Montant non valide");
                             return;
