@@ -170,9 +170,11 @@ namespace Galvalia.ViewModels
                         string ss1 = "#" + (System.Convert.ToDecimal(dd1.FirstOrDefault().montantnet)).ToString("# ### ###.000") + "#";
 
                         // This changes the shared mydbinit.mysociete object in place. Its
-                        // description and activite, and possibly its adresse, keep these print
-                        // values after printing.
+                        // description, activite and adresse are put back after printing.
                         var societe = mydbinit.mysociete;
+                        var olddescription = societe.description;
+                        var oldactivite = societe.activite;
+                        var oldadresse = societe.adresse;
                         societe.description = ss;
                         societe.activite = ss1;
 
@@ -180,6 +182,8 @@ namespace Galvalia.ViewModels
 
                         // When adresse2 is set, it replaces the company address on these forms.
                         if (!string.IsNullOrEmpty(mydbinit.mysociete.adresse2)) societe.adresse = mydbinit.mysociete.adresse2;
+                        try
+                        {
                         // Mode 2 prints the UBCI.frx template directly with FastReport. Every
                         // other mode goes through the shared "traite" report.
                         if (idmode == 2)
@@ -213,6 +217,13 @@ namespace Galvalia.ViewModels
                             dt.freglements = dts;
                             dt.mysociete = societe;
                             mycalcul.ShowReport(dt, "traite");
+                        }
+                        }
+                        finally
+                        {
+                            societe.description = olddescription;
+                            societe.activite = oldactivite;
+                            societe.adresse = oldadresse;
                         }
                         break;
                 }
@@ -762,7 +773,7 @@ namespace Galvalia.ViewModels
             // and a second click cannot start a second save while this one runs.
             Busy = false;
             // The whole save body runs on a worker thread, so it reads the view-model state as it
-            // stands when the task starts and shows its message boxes off the UI thread.
+            // stands when the task starts and shows its DevExpress message boxes through the UI dispatcher.
             await Task.Run(() =>
             {
                 Thread.Sleep(100);
@@ -771,14 +782,14 @@ namespace Galvalia.ViewModels
                
                 if (!ISADD && mydbinit.CurrentUserdroit.notupdatereglement)
                 {
-                    DXMessageBox.Show("Modification non autorisé");
+                    System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show("Modification non autorisé"));
                     return;
                 }
                 // A bank payment (mode 2) needs either a typed number or a chosen cheque. Any
                 // other mode passes this check even with no number.
                 if (this.Selectedmode != null && this.Selectedmode.modereglementid == 2 && string.IsNullOrEmpty(Selectedreglementdet.numero) &&this.Selectedcheque==null)
                 {
-                    DXMessageBox.Show("Numero chèque non valide");
+                    System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show("Numero chèque non valide"));
                     return;
 
                 }
@@ -794,7 +805,7 @@ namespace Galvalia.ViewModels
                         // payments of 400 and 500, the new amount can be at most 100.
                         if ((this.LookUpreglementdets.Sum(x => x.montant) + Montantnet) > Entity.totalttc)
                         {
-                            DXMessageBox.Show("Montant non valide");
+                            System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show("Montant non valide"));
                             return;
                         }
                     }
@@ -855,7 +866,7 @@ namespace Galvalia.ViewModels
                         // added in, so that the old value is not counted twice.
                         if ((this.LookUpreglementdets.Where(x => !x.freglementid.Equals(Selectedreglementdet.freglementid)).Sum(x => x.montant) + Montantnet) > Entity.totalttc)
                         {
-                            DXMessageBox.Show("Montant non valide");
+                            System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show("Montant non valide"));
                             return;
                         }
                     }
