@@ -1057,11 +1057,6 @@ namespace Galvalia.ViewModels
             // Busy false makes SavereglementdetCanExecute refuse, which blocks a second save while
             // this one runs.
             this.Busy = false;
-            if (!mydbinit.verifdroitbyname("deletereglementachat"))
-            {
-                DXMessageBox.Show("Suppression non autorisé");
-                return;
-            }
             await System.Threading.Tasks.Task.Run(() =>
             {
 
@@ -1076,14 +1071,14 @@ namespace Galvalia.ViewModels
                     {
                         if (mydbinit.CurrentUserdroit.notupdatereglement)
                         {
-                            DXMessageBox.Show("Modification non autorisé");
+                            ShowOnUi("Modification non autorisé");
                             return;
                         }
                     }
                     {
                         if (Selectedmode != null && Selectedmode.modereglementid == 2 && string.IsNullOrEmpty(Selectedreglementdet.numero) && Selectedcheque == null)
                         {
-                            DXMessageBox.Show("Numero chèque non valide");
+                            ShowOnUi("Numero chèque non valide");
                             return;
                         }
 
@@ -1100,7 +1095,7 @@ namespace Galvalia.ViewModels
                                     // 1100, which is rejected.
                                     if (LookUpreglementdets.Sum(x => x.montant) + Montantglobal > Entity.totalttc)
                                     {
-                                        DXMessageBox.Show("Montant non valide");
+                                        ShowOnUi("Montant non valide");
                                         return;
                                     }
                                 }
@@ -1169,7 +1164,7 @@ namespace Galvalia.ViewModels
                                     // rejected.
                                     if (LookUpreglementdets.Where(x => x.freglementid != Selectedreglementdet.freglementid).Sum(x => x.montant) + Montantglobal > Entity.totalttc)
                                     {
-                                        DXMessageBox.Show("Montant non valide");
+                                        ShowOnUi("Montant non valide");
                                         return;
                                     }
                                 }
@@ -1234,6 +1229,10 @@ namespace Galvalia.ViewModels
                 this.MyCurrentItem = null;
 
             }
+        }
+        private static void ShowOnUi(string text)
+        {
+            System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show(text));
         }
         bool SavereglementdetCanExecute(object o)
         {
