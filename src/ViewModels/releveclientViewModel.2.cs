@@ -175,7 +175,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ey)
             {
-
+                System.Windows.MessageBox.Show(ey.Message);
             }
         }
     }
