@@ -361,8 +361,8 @@ namespace Galvalia.ViewModels
                             remise = x.remise,
                             punet = x.qte != 0 ? x.totalttcnet / x.qte : 0,
                             qte = x.qte,
-                            debit = x.totalttcnet,
-                            credit = 0,
+                            debit = 0,
+                            credit = x.totalttcnet,
                             typeid = 0,
                             echeance = t.cavoirdate.Date,
                             isvisible = t.cavoirdate.Date <= maxdate ? true : false
@@ -380,7 +380,7 @@ namespace Galvalia.ViewModels
                         detid = t.cavoirid,
                         docid = t.cavoirnumero.ToString(),
                         mode = "Avoir",
-                        debit = t.totalttc,
+                        credit = t.totalttc,
                         date = t.cavoirdate.Date,
                         debit30 = _mydetail.Sum(x => x.qte),
                         Detecheanciers = _mydetail.ToList()
@@ -927,9 +927,10 @@ namespace Galvalia.ViewModels
                 // The documents list is rebuilt only after every total has been published.
                 remplir_doc(selectedclient);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                //ne rien faire
+                //afficher l'erreur
+                MessageBox.Show(ex.Message);
             }
 
             return _detreleves;
