@@ -223,10 +223,9 @@ namespace Galvalia.ViewModels
                     // carries the date range and not the supplier name.
                     x.paramstring = "Journal Fournisseur  " + dateentete;
 
-                    // The printed debit total counts only typeid 0 rows, which are document lines.
-                    // Payment rows are typeid 1 and carry debits only under status 4, so those
-                    // debits are left out. Credits are summed over all rows.
-                    x.paramdecimal = Detreleve2s.Where(x => x.typeid == 0).Sum(x => x.debit);
+                    // The printed debit and credit totals are summed over all rows. Payment rows
+                    // are typeid 1 and carry debits only under status 4.
+                    x.paramdecimal = Detreleve2s.Sum(x => x.debit);
                     x.paramdecimal2 = Detreleve2s.Sum(x => x.credit);
                     x.paramdecimal3 = x.paramdecimal - x.paramdecimal2;
 
@@ -335,7 +334,8 @@ namespace Galvalia.ViewModels
                 decimal SoldeDepart2 = 0;
                 // vdatefin is today or the chosen end date, whichever is earlier. Queries filter
                 // only on the start date, so later documents are still loaded and shown with
-                // isvisible false. They still count in the running balances and the totals.
+                // isvisible false. They still count in the running balances of later rows, but not
+                // in the final balance or the totals.
                 DateTime vdatefin = DateTime.Now.Date;
                 if (datefin != null && vdatefin > datefin.Value)
                 {
@@ -883,6 +883,7 @@ namespace Galvalia.ViewModels
                 }
 
                 decimal xsold2 = 0;
+                decimal xsoldfin = 0;
               
                     // Running balance over the sorted statement. Example: opening 100, invoice
                     // debit 250, payment credit 200 gives 100, 350, 150. The final row carries
@@ -891,6 +892,7 @@ namespace Galvalia.ViewModels
                     {
                     xsold2 = xsold2 + (v1.debit - v1.credit);
                     v1.solde = xsold2;
+                    if (v1.typelibelle == "soldefinal") xsoldfin = xsold2;
 
                     }
 
@@ -898,10 +900,10 @@ namespace Galvalia.ViewModels
                 RaisePropertyChanged("Detreleves");
                 RaisePropertyChanged("Detreleve2s");
 
-                this.Mytotalfacture = myfactures.Sum(x => x.totalttc);
+                this.Mytotalfacture = myfactures.Where(x => x.ffacturedate.Date <= vdatefin).Sum(x => x.totalttc);
                 if (mybls != null)
                 {
-                    this.Mytotalbl = mybls.Sum(x => x.totalttc);
+                    this.Mytotalbl = mybls.Where(x => x.fbldate.Date <= vdatefin).Sum(x => x.totalttc);
                 }
                 else
                 {
@@ -909,11 +911,11 @@ namespace Galvalia.ViewModels
 
                 }
 
-                // This total is the sum of montant over all loaded payments, including those after
-                // vdatefin and status 4. It can differ from the payment credits on the statement.
-                this.Mytotalreglement = myreglements.Sum(x => x.montant);
-                this.Mytotalavoir = myavoirs.Sum(x => x.totalttc);
-                this.Mysoldefinal = xsold2;
+                // This total is the sum of montant over loaded payments up to vdatefin, including
+                // status 4. It can differ from the payment credits on the statement.
+                this.Mytotalreglement = myreglements.Where(x => x.date.Date <= vdatefin).Sum(x => x.montant);
+                this.Mytotalavoir = myavoirs.Where(x => x.favoirdate.Date <= vdatefin).Sum(x => x.totalttc);
+                this.Mysoldefinal = xsoldfin;
                 this.Myecheance = this.Selectedfournisseur.echeance;
                 RaisePropertyChanged("Mytotalfacture");
                 
@@ -923,8 +925,9 @@ namespace Galvalia.ViewModels
                 RaisePropertyChanged("Myecheance");
             }
 
-            catch (Exception)
+            catch (Exception exception)
             {
+                DXMessageBox.Show(exception.Message);
             }
 
             return _detreleves;
@@ -1104,9 +1107,9 @@ namespace Galvalia.ViewModels
                             actualselectitem = newProduct;
                         }
 
-                        // The previously selected supplier is not restored. The refreshed supplier
-                        // becomes the selection.
-                        Selectedfournisseur = newProduct;
+                        // The previously selected supplier is restored, as the refreshed copy when
+                        // it is the supplier that was saved.
+                        Selectedfournisseur = actualselectitem;
 
                         RaisePropertyChanged("Selectedfournisseur");
                         (mylistview.SelectedItem as fournisseur).solde = Selectedfournisseur.solde;
