@@ -316,12 +316,13 @@ namespace Galvalia.ViewModels
                     }
                 }
                 // The grid is reloaded after saving, and the form returns to new-entry mode.
-                // Errors are swallowed without feedback.
+                // Errors are reported in a message box.
                 remplir_griddet();
                 Newstatusreglement(null);
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                MessageBox.Show(err.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         SfDataGrid mygrid;
