@@ -79,6 +79,8 @@ namespace Galvalia.ViewModels
                     }
                 }
 
+                _is_first = false;
+
                 // Only clients that have at least one stock row are listed, so a client without
                 // stock cannot be picked in this screen.
                 var distclt = produitclt.GetProduitInfo(mycontext.produitclts).Select(x => x.clientid).Distinct();
