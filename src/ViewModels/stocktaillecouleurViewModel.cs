@@ -108,6 +108,7 @@ namespace Galvalia.ViewModels
             {
 
             }
+            _is_first = false;
         }
         private int _Myviewid;
 
@@ -122,7 +123,7 @@ namespace Galvalia.ViewModels
             {
                 _Myviewid = value;
                 RaisePropertyChanged("Myviewid");
-                // _is_first is never cleared in this class, so while it stays true the view
+                // _is_first is cleared at the end of the constructor, so while it stays true the view
                 // refresh message is not sent.
                 if (!_is_first)
                 {
