@@ -421,10 +421,10 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                // Closing the filter panel is all this does; the rows are reloaded only by
-                // loadgrid.
+                // Closes the filter panel and reloads the rows with the current date bounds.
                 ISOPEN = false;
                 RaisePropertyChanged(() => ISOPEN);
+                remplir_griddet();
             }
             catch (Exception ex)
             {
