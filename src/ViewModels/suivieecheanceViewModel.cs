@@ -94,19 +94,19 @@ namespace Galvalia.ViewModels
                 Mytitle = "Suivie Echéances ";
                 RaisePropertyChanged("Mytitle");
                 //ventes
-                var libellecvente = mycontext.cfactures.Where(x => datedebut == null || x.cfacturedate.Date >= datedebut).GroupBy(v => v.cfacturedate.Date.Month);
+                var libellecvente = mycontext.cfactures.Where(x => (datedebut == null || x.cfacturedate.Date >= datedebut) && (datefin == null || x.cfacturedate.Date <= datefin)).GroupBy(v => v.cfacturedate.Date.Month);
                 var vente = libellecvente.Select(g => new
                 {
                     total = g.Sum(v => v.totalttc),
                     mois = g.Key
                 });
-                var libelleavente = mycontext.cavoirs.Where(x => datedebut == null || x.cavoirdate.Date >= datedebut).GroupBy(v => v.cavoirdate.Date.Month);
+                var libelleavente = mycontext.cavoirs.Where(x => (datedebut == null || x.cavoirdate.Date >= datedebut) && (datefin == null || x.cavoirdate.Date <= datefin)).GroupBy(v => v.cavoirdate.Date.Month);
                 var avente = libelleavente.Select(g => new
                 {
                     total = g.Sum(v => v.totalttc),
                     mois = g.Key
                 });
-                var libellecachat = mycontext.favoirs.Where(x => datedebut == null || x.favoirdate.Date >= datedebut).GroupBy(v => v.favoirdate.Date.Month);
+                var libellecachat = mycontext.favoirs.Where(x => (datedebut == null || x.favoirdate.Date >= datedebut) && (datefin == null || x.favoirdate.Date <= datefin)).GroupBy(v => v.favoirdate.Date.Month);
                 var achat = libellecachat.Select(g => new
                 {
                     total = g.Sum(v => v.totalttc),
@@ -114,26 +114,26 @@ namespace Galvalia.ViewModels
                 });
                 // Customer receipts are bucketed by the due date (echeance), not by the document
                 // date, and summed on the net amount.
-                var libelleaachat = mycontext.creglements.Where(x => datedebut == null || x.echeance.Date >= datedebut).GroupBy(v => v.echeance.Date.Month);
+                var libelleaachat = mycontext.creglements.Where(x => (datedebut == null || x.echeance.Date >= datedebut) && (datefin == null || x.echeance.Date <= datefin)).GroupBy(v => v.echeance.Date.Month);
                 var aachat = libelleaachat.Select(g => new
                 {
                     total = g.Sum(v => v.montantnet),
                     mois = g.Key
                 });
-                var libelleaeachat = mycontext.ffactures.Where(x => datedebut == null || x.ffacturedate.Date >= datedebut).GroupBy(v => v.ffacturedate.Date.Month);
+                var libelleaeachat = mycontext.ffactures.Where(x => (datedebut == null || x.ffacturedate.Date >= datedebut) && (datefin == null || x.ffacturedate.Date <= datefin)).GroupBy(v => v.ffacturedate.Date.Month);
                 var aeachat = libelleaeachat.Select(g => new
                 {
                     total = g.Sum(v => v.totalttc),
                     mois = g.Key
                 });
                 // Supplier payments are also bucketed by due date and summed on the net amount.
-                var lbellefachat = mycontext.freglements.Where(x => datedebut == null || x.echeance.Date >= datedebut).GroupBy(v => v.echeance.Date.Month);
+                var lbellefachat = mycontext.freglements.Where(x => (datedebut == null || x.echeance.Date >= datedebut) && (datefin == null || x.echeance.Date <= datefin)).GroupBy(v => v.echeance.Date.Month);
                 var fachats = lbellefachat.Select(g => new
                 {
                     total = g.Sum(v => v.montantnet),
                     mois = g.Key
                 });
-                var lbelledepense = mycontext.depenses.Where(x => datedebut == null || x.echeance.Date >= datedebut).GroupBy(v => v.echeance.Date.Month);
+                var lbelledepense = mycontext.depenses.Where(x => (datedebut == null || x.echeance.Date >= datedebut) && (datefin == null || x.echeance.Date <= datefin)).GroupBy(v => v.echeance.Date.Month);
                 var depense = lbelledepense.Select(g => new
                 {
                     total = g.Sum(v => v.montant),
