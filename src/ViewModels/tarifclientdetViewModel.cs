@@ -289,12 +289,11 @@ namespace Galvalia.ViewModels {
                     montantdecimal = ttcnet.valeur;
                     var remisedecimal = itemsprix.Where(item => item.code == "remise").FirstOrDefault();
                     // A net price at or above the TTC price cannot be a discount. The discount is
-                    // reset to 0 and HT is recomputed from TTC. In this case the net value stays
-                    // above TTC.
+                    // reset to 0, TTC takes the net value and HT is recomputed from it.
                     if(montanttdecimalnet >= montantdecimal) {
                         remisedecimal.valeur = 0;
                         ttcnet.valeur = montanttdecimalnet;
-                        prixhtdecimal = montantdecimal;
+                        prixhtdecimal = montanttdecimalnet;
                         if(Entity.modepieceid != 2) {
                             prixhtdecimal = prixhtdecimal / (1 + SelectedProduct.tvavente / 100);
                             prixhtdecimal = prixhtdecimal / (1 + ((SelectedProduct.dcvente + SelectedProduct.fodecvente) / 100));
@@ -632,7 +631,7 @@ namespace Galvalia.ViewModels {
                 var taxes = this.UnitOfWork.taxeconfigs.Where(item => item.taxefamilleid == SelectedProduct.taxefamilleid);
 
                 decimal montanttaxedecimal = 0;
-                decimal mtvente = montantdecimal;
+                decimal mtvente = SelectedProduct.ht_vente;
                 decimal taux = 0;
                 if(Entity.modepieceid != 2) {
                     foreach(var i in mes_taxes_vente) {
