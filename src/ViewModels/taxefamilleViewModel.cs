@@ -114,6 +114,7 @@ namespace Galvalia.ViewModels
                     Mytvavente = 0;
                     Mytvaachat = 0;
                     isbloque = false;
+                    RaisePropertyChanged("isbloque");
                     Tiletaxefamille = "Nouveau taxefamille";
                     RaisePropertyChanged("Mylibelle");
                     RaisePropertyChanged("Mydcachat");
@@ -145,6 +146,7 @@ namespace Galvalia.ViewModels
                         Mytvaachat = MyCurrentItem.tvaachat;
                         Mytvavente = MyCurrentItem.tvavente;
                         isbloque = MyCurrentItem.bloque;
+                        RaisePropertyChanged("isbloque");
                         Tiletaxefamille = "Détail Taxes  " + Mylibelle;
                         RaisePropertyChanged("Mylibelle");
                         RaisePropertyChanged("Mydcachat");
@@ -248,7 +250,7 @@ namespace Galvalia.ViewModels
                     }
                     else
                     {
-                        if (mycontext.produits.Where(x => x.taxefamilleid == MyCurrentItem.taxefamilleid).FirstOrDefault() != null) { DXMessageBox.Show("Modification Impossible"); return;}
+                        if (!mydbinit.isroot && mycontext.produits.Where(x => x.taxefamilleid == MyCurrentItem.taxefamilleid).FirstOrDefault() != null) { DXMessageBox.Show("Modification Impossible"); return;}
                         // Editing an existing family goes on only when mydbinit.isroot is true.
                         // Otherwise it returns silently without saving.
                         if (!mydbinit.isroot) { return; }
