@@ -889,10 +889,10 @@ namespace Galvalia.ViewModels
                                             };
                                             contex.cticketbalances.Add(ticc);
                                             // The header is saved first so that it has a generated
-                                            // id. It is then read back by number, and that id is
-                                            // used as the foreign key for the detail rows.
+                                            // id. That id, set on the saved entity, is used as the
+                                            // foreign key for the detail rows.
                                             contex.SaveChanges();
-                                            cticketbalance tic = cticketbalance.Getticketbalance(contex.cticketbalances.AsNoTracking(), mynumero.Trim().ToString());
+                                            cticketbalance tic = ticc;
 
 
                                             for (int i = 0; i < lines.Count(); i++)
@@ -946,6 +946,7 @@ namespace Galvalia.ViewModels
                                         catch (Exception ex)
                                         {
                                             contex.Database.RollbackTransaction();
+                                            DXMessageBox.Show(balanceticketname + " : " + ex.Message);
 
 
                                         }
