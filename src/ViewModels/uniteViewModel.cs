@@ -203,6 +203,7 @@ namespace Galvalia.ViewModels
                     Mycoefachat = 0M;
                     Mycoefvente = 0M;
                     isbloque = false;
+                    RaisePropertyChanged("isbloque");
 
                     Tileunite = "Nouveau unite";
                     RaisePropertyChanged("Tileunite");
@@ -249,6 +250,7 @@ namespace Galvalia.ViewModels
                         Mycoefachat = (decimal)  MyCurrentItem.coefachat;
                         Mycoefvente = (decimal)  MyCurrentItem.coefvente;
                         isbloque = MyCurrentItem.bloque;
+                        RaisePropertyChanged("isbloque");
                         Tileunite = "Détail Unité  " + Myunitestockage;
                         RaisePropertyChanged("Tileunite");
 
@@ -458,7 +460,7 @@ namespace Galvalia.ViewModels
                     }
 
                     // Dynamic dispatch: ProduitViewModel must expose MyPropertyChanged(string,
-                    // int). Otherwise a runtime error is swallowed by the catch below.
+                    // int). Otherwise the catch below shows the runtime error.
                     Myvm = Myparent;
                     Myvm.MyPropertyChanged("unite", id);
 
@@ -474,9 +476,10 @@ namespace Galvalia.ViewModels
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
 
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
