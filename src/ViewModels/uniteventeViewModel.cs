@@ -51,6 +51,10 @@ namespace Galvalia.ViewModels
                       unitevente temp = Listeuniteventes.Where(x => x.uniteventeid == id).FirstOrDefault();
                        MyCurrentItem = temp;
                     }
+                    else
+                    {
+                        MyCurrentItem = null;
+                    }
                 }
             catch (Exception ex)
             {
@@ -132,6 +136,9 @@ namespace Galvalia.ViewModels
                     Myqtebyunite = 1;
                     Mycoefprod = 1;
                     isbloque = false;
+                    RaisePropertyChanged("Myqtebyunite");
+                    RaisePropertyChanged("Mycoefprod");
+                    RaisePropertyChanged("isbloque");
                     Tileunitevente = "Nouveau unitevente";
                     RaisePropertyChanged("Tileunitevente");
                     RaisePropertyChanged("Mylibelle");
@@ -155,6 +162,9 @@ namespace Galvalia.ViewModels
                         Myqtebyunite = myCurrentItem.qtebyunite;
                         Mycoefprod = myCurrentItem.coefprod;
                         isbloque = MyCurrentItem.bloque;
+                        RaisePropertyChanged("Myqtebyunite");
+                        RaisePropertyChanged("Mycoefprod");
+                        RaisePropertyChanged("isbloque");
                         Tileunitevente = Mylibelle;
                         RaisePropertyChanged("Tileunitevente");
                         RaisePropertyChanged("Mylibelle");
@@ -316,7 +326,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-
+                System.Windows.MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         //-------------------------------griddet
