@@ -183,9 +183,9 @@ namespace Galvalia.ViewModels
                     {
                         try
                         {
-                            // The user row is saved before the link rows are queried. The link
-                            // removals are only marked here and are not passed to a later
-                            // SaveChanges in this method.
+                            // The user row is saved before the link rows are queried. The
+                            // database deletes the link rows with the user (ON DELETE CASCADE),
+                            // so the removals marked here need no later SaveChanges.
                             context.users.Remove(projectionEntity);
                             context.SaveChanges();
                             var tosus = context.userbackgrlinks.Where(x => x.userid == projectionEntity.userid).ToList();
@@ -209,9 +209,9 @@ namespace Galvalia.ViewModels
                         context.Database.ExecuteSqlRaw($"DROP  Role {QuoteIdentifier(projectionEntity.login.ToLower())}");
                         con.Close();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
                 // This runs after the role step whether it succeeded or not, and again after the
