@@ -175,9 +175,10 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        // The exception is swallowed after rollback, so a failed save shows no
+                        // After rollback the exception is rethrown, so the outer handler shows the
                         // message.
                         context.Database.RollbackTransaction();
+                        throw;
 
                     }
                 }
