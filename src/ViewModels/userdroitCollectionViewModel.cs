@@ -211,10 +211,9 @@ namespace Galvalia.ViewModels
                                 }
                                 catch (Exception ex)
                                 {
-                                    // No transaction is begun on this context, and the exception
-                                    // is dropped. A failed delete still falls through to the
-                                    // reload without telling the user.
-                                    context.Database.RollbackTransaction();
+                                    // No transaction is begun on this context. A failed delete
+                                    // shows its error, then falls through to the reload.
+                                    DXMessageBox.Show(ex.Message);
 
                                 }
 
