@@ -103,6 +103,10 @@ namespace Galvalia.ViewModels
                     var x = Listevehicules.Where(z => z.vehiculeid == id).FirstOrDefault();
                     MyCurrentItem = x;
                 }
+                else
+                {
+                    MyCurrentItem = null;
+                }
             }
             catch (Exception)
             {
@@ -285,9 +289,9 @@ namespace Galvalia.ViewModels
                 // After any successful save the form goes back to new mode.
                 Newvehicule(null);
             }
-            catch (Exception)
+            catch (Exception x)
             {
-
+                MessageBox.Show(x.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         [Command]
