@@ -181,14 +181,14 @@ namespace Galvalia.ViewModels
 
                         }
                         catch (Exception ex)
-                        { db.Database.RollbackTransaction(); }
+                        { db.Database.RollbackTransaction(); throw; }
                     }
 
 
 
                 }
-                // Reached after either branch, including after a rollback, because the inner catch
-                // swallows the exception.
+                // Reached after either branch completes; after a rollback the inner catch rethrows
+                // and the exception is shown below.
                 ISNEW = false;
                 RaisePropertyChanged("ISNEW");
                 // Raising this notification re-runs the Lookupemployes getter, so the list
