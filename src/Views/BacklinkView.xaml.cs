@@ -102,7 +102,7 @@ namespace Galvalia.Views
                 }
                 // Stored rows for this group, read through the shared context, used only to
                 // overlay saved settings on the default menu entries.
-                List<backlink> temp = this.mycontext.backlinks.Where(x =>x.backgrlinkid==gr.backgrlinkid).ToList();
+                List<backlink> temp = this.mycontext.backlinks.AsNoTracking().Where(x =>x.backgrlinkid==gr.backgrlinkid).ToList();
                 // Rows come from the default menu, not the database, so a link stored in the
                 // database but absent from Myinitlink is never shown.
                 this.Listelinks = new ObservableCollection<backlink>((from r in DevAVDbViewModel.DefaultMenu.Myinitlink.Where(x => x.backgrlinkid == gr.backgrlinkid) orderby r.ordre select r).ToList());
@@ -208,7 +208,7 @@ namespace Galvalia.Views
                         if ((e.CellValue != null))
                         {
                             int ss = 0;
-                            myres = Int32.TryParse(e.CellValue.ToString(), out ss);
+                            myres = Int32.TryParse(Convert.ToString(e.Value), out ss);
                             // Only access levels 0, 1 and 2 pass.
                             e.IsValid = (((myres) && (ss >= 0)) && (ss < 3));
                             int niveauid = Convert.ToInt32(e.Value);
@@ -223,13 +223,13 @@ namespace Galvalia.Views
                     }
                     if (e.Column.FieldName == "caption")
                     {
-                        if ((e.CellValue != null))
+                        if ((e.Value != null))
                         {
-                            myres = !(string.IsNullOrEmpty(e.CellValue.ToString()));
+                            myres = !(string.IsNullOrEmpty(e.Value.ToString()));
                             e.IsValid = myres;
                             // An empty caption is still written to the row object; only the save
                             // is skipped.
-                            rowobjet.caption = e.CellValue.ToString();
+                            rowobjet.caption = e.Value.ToString();
                         }
                         else
                         {
@@ -296,7 +296,7 @@ namespace Galvalia.Views
                     }
                     catch (Exception es)
                     {
-
+                        DXMessageBox.Show(es.Message);
                     }
                 }
 
@@ -328,7 +328,7 @@ namespace Galvalia.Views
                     }
                     catch (Exception es)
                     {
-
+                        DXMessageBox.Show(es.Message);
                     }
                 }
 
@@ -407,7 +407,7 @@ namespace Galvalia.Views
                         if ((e.CellValue != null))
                         {
                             int ss = 0;
-                            myres = Int32.TryParse(e.CellValue.ToString(), out ss);
+                            myres = Int32.TryParse(Convert.ToString(e.Value), out ss);
                             e.IsValid = (((myres) && (ss >= 0)) && (ss < 3));
                             int niveauid = Convert.ToInt32(e.Value);
                             rowobjet.niveauid = niveauid;
@@ -419,11 +419,11 @@ namespace Galvalia.Views
                     }
                     if (e.Column.FieldName == "caption")
                     {
-                        if ((e.CellValue != null))
+                        if ((e.Value != null))
                         {
-                            myres = !(string.IsNullOrEmpty(e.CellValue.ToString()));
+                            myres = !(string.IsNullOrEmpty(e.Value.ToString()));
                             e.IsValid = myres;
-                            rowobjet.caption = e.CellValue.ToString();
+                            rowobjet.caption = e.Value.ToString();
                         }
                         else
                         {
@@ -498,7 +498,7 @@ namespace Galvalia.Views
                         if ((e.CellValue != null))
                         {
                             int ss = 0;
-                            myres = Int32.TryParse(e.CellValue.ToString(), out ss);
+                            myres = Int32.TryParse(Convert.ToString(e.Value), out ss);
                             e.IsValid = (((myres) && (ss >= 0)) && (ss < 3));
                             int niveauid = Convert.ToInt32(e.Value);
                             rowobjet.niveauid = niveauid;
@@ -510,11 +510,11 @@ namespace Galvalia.Views
                     }
                     if (e.Column.FieldName == "caption")
                     {
-                        if ((e.CellValue != null))
+                        if ((e.Value != null))
                         {
-                            myres = !(string.IsNullOrEmpty(e.CellValue.ToString()));
+                            myres = !(string.IsNullOrEmpty(e.Value.ToString()));
                             e.IsValid = myres;
-                            rowobjet.caption = e.CellValue.ToString();
+                            rowobjet.caption = e.Value.ToString();
                         }
                         else
                         {
