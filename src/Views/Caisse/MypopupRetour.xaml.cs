@@ -39,10 +39,11 @@ namespace Galvalia.Views.Caisse
 		private static MypopupRetourResult _result;
 		/// <summary>
 		/// Shows the dialog modally and returns the user's choice once it closes. Closing by the
-		/// window frame leaves the previous call's result in place.
+		/// window frame counts as No.
 		/// </summary>
 		public static MypopupRetourResult Show(string caption)
 		{
+            _result = MypopupRetourResult.No;
             try
             {
                 _messageBox = new MypopupRetour() { MessageTitle = { Text = caption } };
@@ -50,8 +51,8 @@ namespace Galvalia.Views.Caisse
             }
             catch (Exception ex) { }
 
-            // Returns whatever Button_Click last stored, which is also the earlier value if
-            // ShowDialog failed.
+            // Returns whatever Button_Click stored during this call, or No if nothing was chosen
+            // or ShowDialog failed.
             return _result;
 		}
 
