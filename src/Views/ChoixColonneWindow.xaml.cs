@@ -118,7 +118,7 @@ namespace Galvalia.Views
                   }
 
                   bool editable = item.AllowEditing.Value();
-                  newdb.masterviewdets.Add(new Model.masterviewdet { masterviewid = this.MyViewid, libelle = item.FieldName, caption = item.Header.ToString(), minlargeur = Convert.ToInt32(item.Width.Value), ordree = item.ActualVisibleIndex, isreadonly = !editable, isfocusable = item.TabStop, visible = item.Visible, largeur = (int)item.Width.Value, maxlargeur = (int)item.Width.Value, fontsize = 12, isgras = false, isfixed = item.Fixed != DevExpress.Xpf.Grid.FixedStyle.None, fixedalignement = sens, gerable = !item.ReadOnly });
+                  newdb.masterviewdets.Add(new Model.masterviewdet { masterviewid = this.MyViewid, libelle = item.FieldName, caption = item.Header?.ToString() ?? item.FieldName, minlargeur = Convert.ToInt32(item.Width.Value), ordree = item.ActualVisibleIndex, isreadonly = !editable, isfocusable = item.TabStop, visible = item.Visible, largeur = (int)item.Width.Value, maxlargeur = (int)item.Width.Value, fontsize = 12, isgras = false, isfixed = item.Fixed != DevExpress.Xpf.Grid.FixedStyle.None, fixedalignement = sens, gerable = !item.ReadOnly });
                 }
 
                 newdb.SaveChanges();
