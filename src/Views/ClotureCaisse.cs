@@ -402,7 +402,7 @@ namespace Galvalia.Views
                             }
 
                             // cloture de la caisse en cours avec le cumul des caisses
-                            var clotureinfo = myjournee;
+                            var clotureinfo = mycaisses.FirstOrDefault(x => x.journalcaisseid == myjournee.journalcaisseid) ?? myjournee;
                             idcloture = myjournee.journalcaisseid;
                             var dbjournalcourant = db.journalcaisses.Where(x => x.journalcaisseid == clotureinfo.journalcaisseid).FirstOrDefault();
                             dbjournalcourant.datecloture = clotureinfo.datecloture;
