@@ -137,10 +137,9 @@ namespace Galvalia.Views
                                 if (currentdetail != null)
                                 {
                                     currentdetail.description = txtdescription.Text;
-                                    // Quotes and orders on both sides (0, 1, 12, 13) store the
-                                    // technical description as well; ids 12 and 13 write it from a
-                                    // box that the dialog hid and never filled, so whatever it
-                                    // holds replaces the stored value.
+                                    // Customer quotes and orders (0, 1) store the technical
+                                    // description as well; supplier ones (12, 13) have no such
+                                    // column, so their hidden box is not written.
                                     currentdetail.descriptiontechnique = txtdescriptiontechnique.Text;
                                     // The entity is already tracked by this context, so marking it
                                     // Modified makes EF Core write every column of the row, not
@@ -215,7 +214,6 @@ namespace Galvalia.Views
                                 if (currentdetail != null)
                                 {
                                     currentdetail.description = txtdescription.Text;
-                                    currentdetail.descriptiontechnique = txtdescriptiontechnique.Text;
                                     context.Entry(currentdetail).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
                                     context.SaveChanges();
                                 }
@@ -226,7 +224,6 @@ namespace Galvalia.Views
                                 if (currentdetail != null)
                                 {
                                     currentdetail.description = txtdescription.Text;
-                                    currentdetail.descriptiontechnique = txtdescriptiontechnique.Text;
                                     context.Entry(currentdetail).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
                                     context.SaveChanges();
                                 }
