@@ -119,11 +119,24 @@ namespace Galvalia.Views
                             }
 
 
-                            // Site 101 is accepted as soon as the row's column 4 holds a value,
-                            // without the block loop or any quantity comparison.
+                            // Site 101 is checked against the row's column 4 only, without the
+                            // block loop.
                             if (newTotal == 101)
                             {
-                                base.ChangeValue(oldValue, newTotal, row1, col1, pi);
+                                int.TryParse(_pivotGrid.InternalGrid.Model[row1, col1 - 1].CellValue.ToString(), out int qteexpdemande);
+                                if (qtelivrable <= 0)
+                                {
+                                    base.ChangeValue(oldValue, 0, row1, col1, pi);
+                                }
+                                else if (qteexpdemande <= qtelivrable)
+                                {
+                                    base.ChangeValue(oldValue, newTotal, row1, col1, pi);
+                                }
+                                else
+                                {
+                                    base.ChangeValue(oldValue, 0, row1, col1, pi);
+                                    DXMessageBox.Show("stocknon disponible");
+                                }
                             }
                             else
                             {
@@ -383,11 +396,12 @@ namespace Galvalia.Views
                         }
                         else {
                             // Column ColumnCount-2 holds the quantity already dispatched for the
-                            // row, and a non-numeric value counts as 0. Example: cap 10 and 12
-                            // already dispatched gives -2, so the cell is reset to 0.
+                            // row, this cell's old value included, and a non-numeric value
+                            // counts as 0. Example: cap 10, 8 already dispatched of which this
+                            // cell holds 2, and 5 entered gives -1, so the cell is reset to 0.
                             int.TryParse(_pivotGrid.InternalGrid.Model[row1, _pivotGrid.InternalGrid.Model.ColumnCount - 2].CellValue.ToString(), out int qtealreadysp);
 
-                            if ((qteexp1 - qtealreadysp) < 0)
+                            if ((qteexp1 - qtealreadysp + oldTotal - newTotal) < 0)
                             {
                                 base.ChangeValue(oldValue, 0, row1, col1, pi);
                             }
@@ -672,6 +686,8 @@ namespace Galvalia.Views
                         return;
                     }
                 }
+
+                base.ChangeValue(oldValue, newValue, row1, col1, pi);
 
 
 
