@@ -541,19 +541,20 @@ namespace Galvalia.Views
                             dbcontext.SaveChanges();
                             dbcontext.Database.CommitTransaction();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
                             // On any failure, every database change made during this save is
-                            // rolled back and the window still closes.
+                            // rolled back and the window stays open.
                             dbcontext.Database.RollbackTransaction();
+                            MessageBox.Show(ex.Message);
+                            throw;
                         }
                     }
                 }
                 pb.UpdateProgress(100);
                 if (pb != null)
                     pb.Close();
-                // The window closes after both a successful save and a rolled-back one. Only an
-                // exception outside the transaction leaves it open.
+                // The window closes only after a successful save. Any exception leaves it open.
                 this.Close();
 
             }
@@ -604,11 +605,7 @@ namespace Galvalia.Views
                                     pivotCellInfo22 != null && pivotCellInfo22.DoubleValue > 0
                                      && pivotCellInfo2 != null && pivotCellInfo2.DoubleValue > 0)
                                 {
-                                    object a2 = pivotGrid.InternalGrid.Model[i, 1].CellValue;
-                                    if (a2 != null || a2.ToString() != "")
-                                    {
-                                        currentcouleurlib = getcouleurlib(i);
-                                    }
+                                    currentcouleurlib = getcouleurlib(i);
                                     if (currentcouleurlib != "")
                                     {
                                         currentsite = pivotGrid.InternalGrid.Model[0, i2 - 3].CellValue;
@@ -655,7 +652,7 @@ namespace Galvalia.Views
                                 if (tempdisp == null)
                                 {
                                     EntityEntry<Model.dispatching> tempddd = dbcontext.dispatchings.Add(new Model.dispatching
-                                    { siteid = rr.sitedispid, siterecepteurid = rr.sitedestid });
+                                    { siteid = rr.sitedispid, siterecepteurid = rr.sitedestid, typeid = Modeid });
                                     dbcontext.SaveChanges();
                                     tempdisp = tempddd.Entity;
                                 }
@@ -690,9 +687,11 @@ namespace Galvalia.Views
                             dbcontext.SaveChanges();
                             dbcontext.Database.CommitTransaction();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
                             dbcontext.Database.RollbackTransaction();
+                            MessageBox.Show(ex.Message);
+                            throw;
                         }
                     }
                 }
