@@ -457,16 +457,16 @@ namespace Galvalia.Views.Journal
                             ref1 = Convert.ToInt64(newolditems.Find(x => x.key == "cbrid").newdata);
                             // As with supplier quote details, an insert reads the parent number
                             // without a null check, and the shared lookup below then runs with
-                            // ref1 already holding that number.
-                            ref1 = mycontext.cbrs.Where(x => x.cbrid == ref1).FirstOrDefault().cbrnumero;
-                            refstr = ref1.ToString();
+                            // ref1 still holding the parent id.
+                            long numcbr = mycontext.cbrs.Where(x => x.cbrid == ref1).FirstOrDefault().cbrnumero;
+                            refstr = numcbr.ToString();
                         }
                         else
                         {
                             ref1 = Convert.ToInt64(newolditems.Find(x => x.key == "cbrid").olddata);
                         }
-                        // On insert, ref1 now holds a document number rather than an id, so this
-                        // lookup compares a number against cbrid.
+                        // On both paths ref1 holds the parent id, so this lookup compares it
+                        // against cbrid.
                         cbr selcr = mycontext.cbrs.Where(x => x.cbrid == ref1).FirstOrDefault();
                         if (selcr != null)
                         {
