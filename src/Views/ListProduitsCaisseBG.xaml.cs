@@ -207,10 +207,10 @@ namespace Galvalia.Views
                 {
                     IsGroup = false;
                     RaisePropertyChanged("IsGroup");
-                    // With no grouping, SelectedGroupe is left as it was, and raising
-                    // LookupProduits only rereads the cached collection. Products that an earlier
-                    // group filter hid stay hidden until remplirprod runs again.
-                    RaisePropertyChanged("LookupProduits");
+                    // With no grouping, SelectedGroupe is left as it was, and remplirprod
+                    // rebuilds the full list so that products hidden by an earlier group filter
+                    // are shown again.
+                    remplirprod();
                 }
                 else
                 {
