@@ -36,8 +36,7 @@ public partial class MyPrixEditor2 : Window
 
 
             // Set before seeding the spins so their ValueChanged handlers do not recompute from
-            // half-loaded values; the shown ValueChanged handlers never read this flag, so it
-            // holds back only the TextChanged paths.
+            // half-loaded values; both the ValueChanged and TextChanged paths check this flag.
             bloquerchange = true;
 
             myspin2.Focus();
@@ -146,8 +145,7 @@ public partial class MyPrixEditor2 : Window
             if (valchange == "qte")
             {
                 // Line total is quantity times unit price, e.g. 4 × 7.5 = 30. Setting myspin3
-                // raises its ValueChanged, which re-enters with "totalttc" and writes the price
-                // back.
+                // raises its ValueChanged, which returns early because the flag is set.
                 myspin3.Value = myspin1.Value * myspin2.Value;
             }
             else if (valchange == "puttc")
@@ -264,9 +262,10 @@ public partial class MyPrixEditor2 : Window
     {
         try
         {
-            // This sets the flag but never tests or clears it here; calculertot clears it in its
-            // finally block, so the next edit still recomputes.
-            bloquerchange = true;
+            // Skips the recompute while values are being seeded or recomputed; calculertot clears
+            // the flag in its finally block, so the next edit still recomputes.
+            if (bloquerchange)
+                return;
 
             calculertot("puttc");
         }
@@ -281,7 +280,8 @@ public partial class MyPrixEditor2 : Window
 
         try
         {
-            bloquerchange = true;
+            if (bloquerchange)
+                return;
 
             calculertot("totalttc");
         }
