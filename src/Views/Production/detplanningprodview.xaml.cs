@@ -59,7 +59,7 @@ namespace Galvalia.Views.Production
                 // An empty DisplayText means the date box was left blank; each blank bound drops
                 // that side of the date filter.
                 if (datefin.DisplayText == "" && datedebut.DisplayText == "")
-                    detplanningproductions = new ObservableCollection<suiviecmdprod2>(mycontext.suiviecmdprod2s.AsNoTracking().Where(x => x.qte > x.qteprod && x.qte > x.qteplanning));
+                    detplanningproductions = new ObservableCollection<suiviecmdprod2>(mycontext.suiviecmdprod2s.AsNoTracking().Where(x => x.qte > x.qteprod + x.qteplanning));
                 else if (datedebut.DisplayText == "")
                     detplanningproductions = new ObservableCollection<suiviecmdprod2>(mycontext.suiviecmdprod2s.AsNoTracking().Where(x => x.date <= datefin.DateTime && true && x.qte > x.qteprod + x.qteplanning));
                 else if (datefin.DisplayText == "")
@@ -122,13 +122,13 @@ namespace Galvalia.Views.Production
                         { }
                     }
                     // All selected lines are saved in one SaveChanges; on failure the exception is
-                    // swallowed and the window stays open.
+                    // shown to the user and the window stays open.
                     ct.SaveChanges();
                     Close();
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            { MessageBox.Show(ex.Message); }
 
         }
         private void Close(object sender, RoutedEventArgs e)
