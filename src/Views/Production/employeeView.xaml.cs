@@ -64,7 +64,8 @@ namespace Galvalia.Views.Production
                         }
                         catch (Exception ex)
                         {
-                            x.Database.RollbackTransaction();
+                            if (x.Database.CurrentTransaction != null)
+                                x.Database.RollbackTransaction();
 
                         }
                     }
@@ -126,7 +127,8 @@ namespace Galvalia.Views.Production
                         }
                         catch (Exception ex)
                         {
-                            x.Database.RollbackTransaction();
+                            if (x.Database.CurrentTransaction != null)
+                                x.Database.RollbackTransaction();
 
                         }
                     }
