@@ -56,15 +56,15 @@ namespace Galvalia.Views.Promo
             try
             {
                 InitializeComponent();
-                DataContext = this;
                 this.Entity = _Entity;
 
                 // Dates are assigned before InitializeComponent's bindings read them only if no
-                // notification is needed; here they are set after, without RaisePropertyChanged.
+                // notification is needed; here DataContext is set once they are assigned.
                 datedebut2= this.Entity.datedebut2;
                 datedebut3 = this.Entity.datedebut3;
                 datedebut4= this.Entity.datedebut4;
                 datedebut5 = this.Entity.datedebut5;
+                DataContext = this;
 
                 // Setting IsChecked fires the chk handlers, which enable or disable the matching
                 // date editor to match the stored flag.
@@ -161,15 +161,16 @@ namespace Galvalia.Views.Promo
 
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        DXMessageBox.Show(ex.Message);
+                        return;
                     }
 
 
                 }
-                // The window closes after an attempted save whether or not the save succeeded,
-                // since the inner catch swallows the error.
+                // The window closes after a successful save; on a save error it stays open
+                // after the error is shown.
                 Close();
 
             }
