@@ -162,8 +162,8 @@ namespace Galvalia.Views
 
         /// <summary>
         /// Enter in a filter field runs the search. Up and Down move through results without
-        /// leaving the field. The event is not marked handled, so it also bubbles to
-        /// mywindow_KeyDown.
+        /// leaving the field and are marked handled. Enter is not marked handled, so it also
+        /// bubbles to mywindow_KeyDown.
         /// </summary>
         private void PART_TextBox_KeyDown(object sender, KeyEventArgs e)
         {
@@ -182,9 +182,11 @@ namespace Galvalia.Views
                         itemsview.MoveCurrentToPrevious();
                     if (itemsview.CurrentItem != null)
                         gridControl.View.ScrollIntoView(itemsview.CurrentItem);
+                    e.Handled = true;
                 }
                 else if (e.Key == Key.Down)
                 {
+                    e.Handled = true;
                     try
                     {
                         var itemsview = CollectionViewSource.GetDefaultView(gridControl.ItemsSource);
