@@ -250,8 +250,8 @@ namespace Galvalia.Views
                                && (!string.IsNullOrEmpty(Myfiltercode) ? !string.IsNullOrEmpty(Myfiltercode) && x.produitcode.ToUpper().StartsWith(Myfiltercode.ToUpper()) : true)
                                && (
                                            x.produitlibelle.ToUpper().StartsWith(cond1) &&
-                                           (!string.IsNullOrEmpty(cond2) ? x.produitlibelle.ToUpper().StartsWith(cond2) : true) &&
-                                           (!string.IsNullOrEmpty(cond3) ? x.produitlibelle.ToUpper().StartsWith(cond3) : true)
+                                           (!string.IsNullOrEmpty(cond2) ? x.produitlibelle.ToUpper().Contains(" " + cond2) : true) &&
+                                           (!string.IsNullOrEmpty(cond3) ? x.produitlibelle.ToUpper().Contains(" " + cond3) : true)
                                  ) &&
                                (!string.IsNullOrEmpty(Myfilterreference) ? !string.IsNullOrEmpty(Myfilterreference) && x.reference.ToUpper().StartsWith(Myfilterreference.ToUpper()) : true)
                                ;
