@@ -205,8 +205,6 @@ mutation stagedUploadsCreate($input: [StagedUploadInput!]!) {
                 // Step 2: Upload file to returned URL
                 using (var client = new HttpClient())
                 {
-                    client.DefaultRequestHeaders.Add("X-Shopify-Access-Token", _accessToken);
-
                     using (var form = new MultipartFormDataContent())
                     {
                         // Ajouter les paramètres obtenus de Shopify
@@ -254,9 +252,10 @@ mutation stagedUploadsCreate($input: [StagedUploadInput!]!) {
                 int totalSteps = colors.Sum(c => 1 + c.Images.Count);
                 int currentStep = 0;
 
-                // Returns null when the variant query throws; the Where inside the main-image
-                // branch would then throw, and the catch below ends the whole run silently.
+                // Returns null when the variant query throws; an empty list then stands in, so
+                // images are still uploaded but no variant is linked.
                 var variants = await GetProductVariantsAsync(productId);
+                variants ??= new List<(string variantId, string color)>();
 
                 foreach (var color in colors)
                 {
