@@ -189,8 +189,9 @@ namespace Galvalia.Views.Stock
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
