@@ -161,21 +161,20 @@ namespace Galvalia.Views.Stock
                             decimal dc = item.produit.dcvente;
                             decimal fodec = item.produit.fodecvente;
 
-                            // item.taxe1, taxe2 and tva are percentages read from the grid row,
-                            // while the rates stored on the detail come from the product
-                            // (tvavente, dcvente, fodecvente).
-                            decimal vtaxe1 = myht * qte * (item.taxe1 / 100);
-                            decimal vtaxe2 = item.ht * qte * (item.taxe2 / 100);
+                            // The percentages used below are the product's rates (tvavente,
+                            // dcvente, fodecvente), the same ones stored on the detail.
+                            decimal vtaxe1 = myht * qte * (dc / 100);
+                            decimal vtaxe2 = item.ht * qte * (fodec / 100);
                             // VAT is charged on HT plus both taxes. Example: ht 10, qte 2, taxe1
                             // 1, taxe2 0, tva 19 gives 20 × 1.01 × 0.19 = 3.838.
-                            decimal vtva = item.ht * qte * (1 + (item.taxe1 + item.taxe2) / 100) * (item.tva / 100);
+                            decimal vtva = item.ht * qte * (1 + (dc + fodec) / 100) * (mytva / 100);
                             decimal totalht = item.ht * qte;
 
                             // No discount is applied (remise 0), so net equals gross.
                             decimal totalhtnet = item.ht * qte;
                             // Same base as the VAT: with the numbers above, 20 × 1.01 × 1.19 =
                             // 24.038.
-                            decimal totalttc = item.ht * qte * (1 + (item.taxe1 + item.taxe2) / 100) * (1 + item.tva / 100);
+                            decimal totalttc = item.ht * qte * (1 + (dc + fodec) / 100) * (1 + mytva / 100);
                            
                             context.detbontransferts.Add(new detbontransfert
                             {
