@@ -438,7 +438,7 @@ namespace Galvalia.Views.Stock
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
         }
     }
