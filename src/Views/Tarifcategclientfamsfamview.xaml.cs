@@ -474,7 +474,7 @@ namespace Galvalia.Views
                    tarifclientdet  rr = (tarifclientdet)e.Row;
                     if (e.Column.FieldName== "remise")
                     {
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
                             decimal price;
                             isInt = decimal.TryParse(e.Value.ToString(), out price);
@@ -504,6 +504,8 @@ namespace Galvalia.Views
                                 }
                                 catch (Exception ex)
                                 {
+                                    e.IsValid = false;
+                                    e.ErrorContent = ex.Message;
                                     context.Database.RollbackTransaction();
                                 }
                             }
