@@ -183,7 +183,7 @@ public partial class addeditbobineView : Window, INotifyPropertyChanged
                             sortiecontext.SaveChanges();
                         }
                     }
-                    catch (Exception) { }
+                    catch (Exception ex) { DXMessageBox.Show(ex.Message); return; }
                 }
                 this.Close();
                 return;
@@ -245,8 +245,8 @@ public partial class addeditbobineView : Window, INotifyPropertyChanged
         try
         {
             // With no weight or no HT unit price nothing is computed, so the divisions by txtpoids
-            // below never see zero. The flag is still cleared at the end.
-            if (txtpoids.Value <= 0 || txtpuht.Value <= 0) return;
+            // below never see zero. The flag is still cleared before returning.
+            if (txtpoids.Value <= 0 || txtpuht.Value <= 0) { currentcalc = false; return; }
             switch (champname)
             {
                 case "puht":
