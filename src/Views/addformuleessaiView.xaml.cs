@@ -43,7 +43,7 @@ namespace Galvalia.Views
 
         private List<employee> _LookUpemployees;
 
-        private int? myemployeeid = 0;
+        private int? myemployeeid = null;
 
         /// <summary>
         /// PropertyChanged is raised even when the value is unchanged.
@@ -142,8 +142,8 @@ namespace Galvalia.Views
                     return;
                 }
 
-                // Myemployeeid starts at 0, not null, so this check only fires once the combo has
-                // been cleared.
+                // Myemployeeid starts at null, so this check fires until an operator is chosen in
+                // the combo.
                 if (!Myemployeeid.HasValue)
                 {
                     DXMessageBox.Show("Erreur,opérateur obligatoire");
