@@ -307,9 +307,9 @@ namespace Galvalia.Views
                                     if ( req != null )
                                     {
                                         DXMessageBox.Show("Libelle existe déja");
-                                        // The duplicate message is shown and the event handled,
-                                        // but IsValid is already true, so the grid keeps the
-                                        // edited value while the database keeps the old one.
+                                        // The duplicate message is shown, the cell marked invalid
+                                        // and the event handled, so the edited value is not kept.
+                                        e.IsValid = false;
                                         e.Handled = true;
 
                                         return;
@@ -339,12 +339,15 @@ namespace Galvalia.Views
                                         rr.libelle = reftext;
                                     }
                                 }
-                                catch ( Exception )
+                                catch ( Exception ex )
                                 {
 
                                     // Any failure, including one before BeginTransaction, ends
-                                    // here with no message to the user.
-                                    mycont.Database.RollbackTransaction();
+                                    // here; the cell is marked invalid and the error shown.
+                                    if ( mycont.Database.CurrentTransaction != null )
+                                        mycont.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show( ex.Message );
                                 }
 
 
@@ -395,10 +398,13 @@ namespace Galvalia.Views
                                         rr.description = reftext2;
                                     }
                                 }
-                                catch ( Exception )
+                                catch ( Exception ex )
                                 {
 
-                                    mycont.Database.RollbackTransaction();
+                                    if ( mycont.Database.CurrentTransaction != null )
+                                        mycont.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show( ex.Message );
                                 }
 
 
