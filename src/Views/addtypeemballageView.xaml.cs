@@ -271,6 +271,7 @@ namespace Galvalia.Views
                             // Null or empty text marks the cell invalid; the duplicate test only
                             // runs for non-empty text.
                             e.IsValid = Ctrl_Is_Valid && ( e.Value.ToString() ).Length > 0;
+                            if ( !e.IsValid ) return;
 
                             string reftext = (e.Value.ToString());
 
@@ -289,8 +290,9 @@ namespace Galvalia.Views
                                     if ( req != null )
                                     {
                                         DXMessageBox.Show("Libelle existe déja");
-                                        // The cell was already marked valid, so after this message
-                                        // the grid keeps the value while the database does not.
+                                        // The cell is marked invalid, so after this message the
+                                        // grid does not keep the value.
+                                        e.IsValid = false;
                                         e.Handled = true;
 
                                         return;
@@ -318,11 +320,14 @@ namespace Galvalia.Views
                                         rr.libelle = reftext;
                                     }
                                 }
-                                catch ( Exception )
+                                catch ( Exception ex )
                                 {
 
-                                    // Errors are swallowed here and the user sees no message.
-                                    mycont.Database.RollbackTransaction();
+                                    // The error is shown and the cell is marked invalid.
+                                    if ( mycont.Database.CurrentTransaction != null )
+                                        mycont.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
 
 
@@ -372,10 +377,13 @@ namespace Galvalia.Views
                                         rr.description = reftext2;
                                     }
                                 }
-                                catch ( Exception )
+                                catch ( Exception ex )
                                 {
 
-                                    mycont.Database.RollbackTransaction();
+                                    if ( mycont.Database.CurrentTransaction != null )
+                                        mycont.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
 
 
