@@ -118,6 +118,7 @@ public partial class AdresseClientWindow : UserControl
             RefreshContext();
         }   catch (Exception ex)
         {
+            MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
     private void Valider_Click(object sender, RoutedEventArgs e)
@@ -165,10 +166,12 @@ public partial class AdresseClientWindow : UserControl
 
         }catch (Exception ex)
         {
+            MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+            return;
         }
 
-        // Runs even after a swallowed save error, so the form is reset and the typed values are
-        // lost with no message shown.
+        // Runs only after a successful save; on error the message is shown and the typed values
+        // are kept.
         LoadAdresses(); // 🔁 Recharge
     }
     private void NouvelleAdresse_Click(object sender, RoutedEventArgs e)
