@@ -369,10 +369,10 @@ namespace Galvalia.Views
 				if (Selectedsites != null && Selectedsites.Count > 0)
 					grid = (Selectedsites[0] as site).libelle;
 
-				// Unlike the first print button, a missing second indicator yields a single space,
-				// so IsNullOrEmpty is false and the "prod2nv" layout is chosen whenever indicator
-				// 1 is active.
-				string prodlib = comboindicateur2.EditValue != null ? (comboindicateur2.EditValue as indicateurstat).libelle : " ";
+				// As with the first print button, a missing second indicator yields an empty label,
+				// so the "prodnv" layout is chosen when indicator 1 is active and no second
+				// indicator is selected.
+				string prodlib = comboindicateur2.EditValue != null ? (comboindicateur2.EditValue as indicateurstat).libelle : "";
 				if (indicat == 1)
 				{
 					if (string.IsNullOrEmpty(prodlib))
