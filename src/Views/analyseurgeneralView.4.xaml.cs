@@ -40,6 +40,7 @@ namespace Galvalia.Views
                     // order, and the summaries below are built from this same list.
                     var viewdetails = mycontext.masterviewdets.AsNoTracking().Where(x => x.masterviewid == viewid && x.visible == true).OrderBy(x => x.ordree).ToList();
                     Columns = new ObservableCollection<Column>();
+                    gridControl.Columns.Clear();
                     // These flags are true when verifdroitbyname returns false for the named
                     // right. A true flag hides price or cost data below.
                     bool showinfoachat = !mydbinit.verifdroitbyname("showinfoachat");
@@ -104,7 +105,7 @@ namespace Galvalia.Views
                         {
                             // Every other type filters by prefix on the displayed text. Its editor
                             // is also capped at the saved maximum width.
-                            gridControl.Columns.Add(new GridColumn { FieldName = col.libelle, Header = col.caption, AutoFilterCriteria = DevExpress.Data.Filtering.Helpers.ClauseType.BeginsWith, ColumnFilterMode = DevExpress.Xpf.Grid.ColumnFilterMode.DisplayText, MinWidth = col.minlargeur > 0 ? col.minlargeur : 100, MaxWidth = col.maxlargeur > col.minlargeur ? col.maxlargeur : col.minlargeur, Width = new GridColumnWidth(100, GridColumnUnitType.Star), ShowCriteriaInAutoFilterRow = true, AllowConditionalFormattingMenu = true, EditSettings = new TextEditSettings { MaxWidth = col.maxlargeur, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default } });
+                            gridControl.Columns.Add(new GridColumn { FieldName = col.libelle, Header = col.caption, AutoFilterCriteria = DevExpress.Data.Filtering.Helpers.ClauseType.BeginsWith, ColumnFilterMode = DevExpress.Xpf.Grid.ColumnFilterMode.DisplayText, MinWidth = col.minlargeur > 0 ? col.minlargeur : 100, MaxWidth = col.maxlargeur > col.minlargeur ? col.maxlargeur : col.minlargeur, Width = new GridColumnWidth(100, GridColumnUnitType.Star), ShowCriteriaInAutoFilterRow = true, AllowConditionalFormattingMenu = true, EditSettings = new TextEditSettings { MaxWidth = col.maxlargeur > col.minlargeur ? col.maxlargeur : col.minlargeur, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default } });
 
                         }
                     }
