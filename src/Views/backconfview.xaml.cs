@@ -1139,10 +1139,12 @@ namespace Galvalia.Views
                         context.Database.CommitTransaction();
                         context.SaveChanges();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        // On any failure in this block the transaction is rolled back without a
-                        // message, and err is not set, so the caller still navigates away.
+                        // On any failure in this block the error is shown, err is set so the
+                        // caller stays on the page, and the transaction is rolled back.
+                        err = true;
+                        DXMessageBox.Show(ex.Message);
                         context.Database.RollbackTransaction();
                     }
                 }
