@@ -308,15 +308,12 @@ namespace Galvalia.Views
                 }
                 else if (Ispromo)
                 {
-                    // For promotions the "Promotion" template is used only if no template was
-                    // chosen earlier.
-                    if (Mymodeleid <= 0)
+                    // For promotions the "Promotion" template replaces the earlier choice when it
+                    // exists.
+                    var r = modelebarcode.Where(x => x.libelle == "Promotion").FirstOrDefault();
+                    if (r != null)
                     {
-                        var r = modelebarcode.Where(x => x.libelle == "Promotion").FirstOrDefault();
-                        if (r != null)
-                        {
-                            Mymodeleid = r.masterreportid;
-                        }
+                        Mymodeleid = r.masterreportid;
                     }
                     RaisePropertyChanged("Mymodeleid");
                 }
@@ -362,6 +359,9 @@ namespace Galvalia.Views
                     return;
                 }
                 MyMasterObjectSource myobjsource = new MyMasterObjectSource();
+                myobjsource.mysociete = mydbinit.mysociete;
+                myobjsource.paramstring = Myentetelibellle;
+                myobjsource.paramstring2 = Mylibellesite;
 
 
                 // Promotion labels are paired two per page. With 5 products, pages 1 and 2 hold
