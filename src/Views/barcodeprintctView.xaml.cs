@@ -190,7 +190,7 @@ namespace Galvalia.Views
                                     qte = g.Sum(v => v.qte)
 
                                 }).GroupJoin(lspview, prod => prod.produit2id, detail => detail.produit2id, (prod, Details) => new { prod, Details })
-                                .SelectMany(a => a.Details.DefaultIfEmpty(), (a, m) => new { a.prod, m }).Select(x => new produitctview
+                                .SelectMany(a => a.Details, (a, m) => new { a.prod, m }).Where(x => x.prod.produitid != null).Select(x => new produitctview
                                 {
                                     produitid = (long)x.prod.produitid,
                                     produitcode = x.m.produitcode,
@@ -242,7 +242,7 @@ namespace Galvalia.Views
                                     qte = g.Sum(v => v.qte)
 
                                 }).GroupJoin(lspview, prod => prod.produitid, detail => detail.produitid, (prod, Details) => new { prod, Details })
-                                .SelectMany(a => a.Details.DefaultIfEmpty(), (a, m) => new { a.prod, m }).Select(x => new produitctview
+                                .SelectMany(a => a.Details, (a, m) => new { a.prod, m }).Where(x => x.prod.produitid != null).Select(x => new produitctview
                                 {
                                     produitid = (long)x.prod.produitid,
                                     produitcode = x.m.produitcode,
