@@ -115,11 +115,12 @@ namespace Galvalia.Views
                         lspr.AddRange(lspr0);
 
                    
+                    var lsprsites = mycontext.codesoldepromos.AsNoTracking().Where(x => x.isactif && !string.IsNullOrEmpty(x.collectsite)).ToList();
                     foreach (var ss in sites)
                     {
-                        // Promos with a site list are matched against each shown site by text
-                        // containment on collectsite.
-                        var lspr1 = mycontext.codesoldepromos.AsNoTracking().Where(x => x.isactif && !string.IsNullOrEmpty(x.collectsite) && x.collectsite.Contains(ss.siteid.ToString())).ToList();
+                        // Promos with a site list are matched against each shown site by exact
+                        // id among the semicolon-separated parts of collectsite.
+                        var lspr1 = lsprsites.Where(x => x.collectsite.Split(';').Any(p => p.Trim() == ss.siteid.ToString())).ToList();
                         if (lspr1 != null && lspr1.Any())
                             lspr.AddRange(lspr1);
                     }
@@ -447,13 +448,15 @@ namespace Galvalia.Views
         {
             try
             {
-                if(Mymodeprintid==11 && Lsdatastock==null || Lsdatastock.Count()==0)
+                if(Mymodeprintid==11 && (Lsdatastock==null || Lsdatastock.Count()==0))
                 {
                     Close();
+                    return;
                 }
-                if (Mymodeprintid == 32 && Lsdatatransfert == null || Lsdatatransfert.Count() == 0)
+                if (Mymodeprintid == 32 && (Lsdatatransfert == null || Lsdatatransfert.Count() == 0))
                 {
                     Close();
+                    return;
                 }
 
 
@@ -601,7 +604,7 @@ namespace Galvalia.Views
                                     };
                         // Price after discount is copied from the plain selling price and
                         // remiseduau is 0, so transfer labels carry no markdown.
-                        var mydata = myqry.ToList().Select(x => new produitctview()
+                        var mydata = myqry.ToList().Where(x => x.m != null).Select(x => new produitctview()
                         {
                             produitid = x.prod.produitid.Value,
                             produitcode= x.m.produitcode,
