@@ -65,14 +65,15 @@ namespace Galvalia.Views
                 else if (e.Key == Key.F5)
                 {
                     // The cast yields null when the DataContext is not a bonentreeViewModel, and
-                    // the resulting exception is swallowed below.
+                    // the resulting exception is reported below.
                     if ((this.DataContext == null))
                         return;
                     (this.DataContext as ViewModels.bonentreeViewModel).Save();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
 
         }
