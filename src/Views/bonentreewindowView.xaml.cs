@@ -97,7 +97,15 @@ namespace Galvalia.Views
                 {
                     if ((this.DataContext == null))
                         return;
-                    (this.DataContext as ViewModels.bonentreeViewModel).Save();
+                    try
+                    {
+                        (this.DataContext as ViewModels.bonentreeViewModel).Save();
+                    }
+                    catch (Exception ex)
+                    {
+                        DevExpress.Xpf.Core.DXMessageBox.Show(ex.Message, "Erreur");
+                        return;
+                    }
                     // The detail frame is rebuilt after saving so its lines reflect the saved
                     // entity.
                     loadframe();
