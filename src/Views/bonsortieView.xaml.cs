@@ -63,14 +63,15 @@ namespace Galvalia.Views
                 else if (e.Key == Key.F5)
                 {
                     // The cast yields null when the DataContext is not a bonsortieViewModel, and
-                    // the resulting exception is swallowed below.
+                    // the resulting exception is reported below.
                     if ((this.DataContext == null))
                         return;
                     (this.DataContext as ViewModels.bonsortieViewModel).Save();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
         }
