@@ -120,7 +120,15 @@ namespace Galvalia.Views
                     // Save runs before the frame is rebuilt so the new detail frame is built from
                     // the saved entity.
                     if (this.DataContext == null) return;
-                    (this.DataContext as bonsortieViewModel).Save();
+                    try
+                    {
+                        (this.DataContext as bonsortieViewModel).Save();
+                    }
+                    catch (Exception ex)
+                    {
+                        DXMessageBox.Show(ex.Message, "Erreur");
+                        return;
+                    }
                     loadframe();
                 }
                 else if (e.Key == System.Windows.Input.Key.F1)
