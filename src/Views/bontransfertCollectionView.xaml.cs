@@ -724,6 +724,12 @@ public partial class bontransfertCollectionView : UserControl
                     lis.Add(bl);
                 }
             }
+            if(mydbinit.CurrentUserdroit.userdroitid >1)
+            {
+                // Users with a right id above 1 can cancel sending only for slips that originate
+                // from their current site, as in bsend_Click.
+                lis = lis.Where(x => x.siteid == mydbinit.mysite.siteid ).ToList();
+            }
             if(lis == null || !lis.Any())
             {
                 DXMessageBox.Show("Veuillez selectionner des lignes");
