@@ -635,7 +635,14 @@ namespace Galvalia.Views
                                 var detbt = ctx.detbontransfertsviews.Where(x => x.bontransfertid == MyDataContext.Entity.bontransfertid && x.produitid == item.produitid && (mydbinit.Istaillecouleur ? x.produit2id == item.produit2id : true)).FirstOrDefault();
                                 if (detbt != null)
                                 {
-                                    ctx.Database.ExecuteSqlRaw("update detbontransferts set qte={0} where bontransfertid={1} and produitid={2} and produit2id={3}", item.qte, MyDataContext.Entity.bontransfertid, item.produitid, item.produit2id);
+                                    if (detbt.produit2id == null)
+                                    {
+                                        ctx.Database.ExecuteSqlRaw("update detbontransferts set qte={0} where bontransfertid={1} and produitid={2} and produit2id is null", item.qte, MyDataContext.Entity.bontransfertid, item.produitid);
+                                    }
+                                    else
+                                    {
+                                        ctx.Database.ExecuteSqlRaw("update detbontransferts set qte={0} where bontransfertid={1} and produitid={2} and produit2id={3}", item.qte, MyDataContext.Entity.bontransfertid, item.produitid, detbt.produit2id);
+                                    }
                                 }
                                 else
                                 {
@@ -697,6 +704,7 @@ namespace Galvalia.Views
                         catch (Exception ex)
                         {
                             ctx.Database.RollbackTransaction();
+                            PrettyMessageBox.Show("Problème d'import ", ex.Message, ex);
                         }
                     }
                     // The grid is reloaded whether the transaction was committed or rolled back.
@@ -1043,7 +1051,7 @@ namespace Galvalia.Views
                         var backgroundSetter = ststyle.Setters.OfType<Setter>().FirstOrDefault(setter => setter.Property == Control.BackgroundProperty);
                         if (backgroundSetter?.Value is SolidColorBrush solidColorBrush)
                         {
-                            DXMessageBox.Show(solidColorBrush.Color.A.ToString());
+                            System.Diagnostics.Debug.WriteLine(solidColorBrush.Color.A.ToString());
                         }
                     }
                     // The action column hosts the add button instead of an input box.
