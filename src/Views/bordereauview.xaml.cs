@@ -76,10 +76,10 @@ namespace Galvalia.Views
                         mycontext.Database.ExecuteSqlRaw("update creglements set montantbordereau={0} where creglementid={1}", ccvalue, rr.creglementid);
                         mycontext.Database.CommitTransaction();
                     }
-                    catch (Exception ex) { mycontext.Database.RollbackTransaction(); }
+                    catch (Exception ex) { mycontext.Database.RollbackTransaction(); throw; }
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { throw; }
         }
 
         private void TableView_ValidateCell(object sender, GridCellValidationEventArgs e)
@@ -95,7 +95,7 @@ namespace Galvalia.Views
                     creglement row = (creglement)e.Row;
                     if (row != null && e.Column.FieldName == "montantbordereau")
                     {
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
                             // The typed value must parse as a decimal and be zero or more; null or
                             // negative input marks the cell invalid and nothing is saved.
@@ -110,7 +110,7 @@ namespace Galvalia.Views
                     }
 
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { e.IsValid = false; }
             }
             catch (Exception ex) { }
         }
