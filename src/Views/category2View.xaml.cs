@@ -312,6 +312,7 @@ namespace Galvalia.Views
                         {
                             fll = string.IsNullOrEmpty(e.Value.ToString()) ? false : true;
                             e.IsValid = (!fll || e.Value.ToString().Length == 0) ? false : true;
+                            if (!e.IsValid) return;
                             var reftext=e.Value.ToString();
                             using (var db1 = new Galvalia.Model.departmentContext())
                             {
@@ -326,6 +327,7 @@ namespace Galvalia.Views
                                         DXMessageBox.Show("Libelle existe déja");
                                         // A duplicate keeps the old value in the database and on
                                         // the grid row, and the save below is skipped.
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
@@ -366,6 +368,7 @@ namespace Galvalia.Views
                         {
                             fll = string.IsNullOrEmpty(e.Value.ToString()) ? false : true;
                             e.IsValid = (!fll || e.Value.ToString().Length == 0) ? false : true;
+                            if (!e.IsValid) return;
                             var reftext = e.Value.ToString();
                             using (var db1 = new Galvalia.Model.departmentContext())
                                 {
