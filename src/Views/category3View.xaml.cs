@@ -300,6 +300,7 @@ namespace Galvalia.Views
                             isValueChanged = !String.IsNullOrEmpty(e.Value.ToString());
                             // An empty label marks the cell invalid.
                             e.IsValid = isValueChanged && e.Value.ToString().Length > 0 ;
+                            if (!e.IsValid) { return; }
                             string reftext = e.Value.ToString();
                             using (departmentContext contextLoc = new departmentContext())
                             {
@@ -309,7 +310,7 @@ namespace Galvalia.Views
                                     // edited, so saving a row with its own unchanged label is
                                     // allowed. Setting e.Handled stops the grid from further
                                     // processing of this validation.
-                                    if (contextLoc.categories3.Where(x => x.category3libelle.ToLower() == reftext.ToLower() && x.category3id != rr.category3id).FirstOrDefault() != null) { DXMessageBox.Show("Libelle existe déja"); e.Handled = true; return; }
+                                    if (contextLoc.categories3.Where(x => x.category3libelle.ToLower() == reftext.ToLower() && x.category3id != rr.category3id).FirstOrDefault() != null) { DXMessageBox.Show("Libelle existe déja"); e.IsValid = false; e.Handled = true; return; }
 
 
                                     var taskVar = contextLoc.categories3.Where(x => x.category3id == rr.category3id).FirstOrDefault();
@@ -328,11 +329,13 @@ namespace Galvalia.Views
                                         rr.category3libelle = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    // Rolls back the transaction opened above when the save fails.
-                                    // The error itself is not shown to the user.
-                                    contextLoc.Database.RollbackTransaction();
+                                    // Rolls back the transaction opened above when the save fails,
+                                    // and marks the cell invalid with the error message.
+                                    if (contextLoc.Database.CurrentTransaction != null) { contextLoc.Database.RollbackTransaction(); }
+                                    e.IsValid = false;
+                                    e.ErrorContent = ex.Message;
                                     
                                 }
                             }
@@ -350,6 +353,7 @@ namespace Galvalia.Views
                             // An empty short label marks the cell invalid, the same rule as for
                             // the label.
                             e.IsValid = isValueChanged && e.Value.ToString().Length > 0;
+                            if (!e.IsValid) { return; }
                             
                             string reftext = e.Value.ToString();
                             using (departmentContext contextLoc = new departmentContext())
