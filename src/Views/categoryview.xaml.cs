@@ -321,8 +321,8 @@ namespace Galvalia.Views
                                     {
                                         DXMessageBox.Show("Libelle existe déja");
                                         // After a duplicate is found, the edit is marked handled
-                                        // and nothing is written. IsValid stays true from the
-                                        // check above.
+                                        // and invalid, and nothing is written.
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
@@ -345,9 +345,13 @@ namespace Galvalia.Views
                                 catch (Exception ex)
                                 {
                                     // This also runs when the failure happened before
-                                    // BeginTransaction, and any exception it throws lands in the
-                                    // outer catch. The user sees no message in either case.
-                                    cont.Database.RollbackTransaction();
+                                    // BeginTransaction, so a rollback is made only when a
+                                    // transaction is open. The cell is marked invalid and the
+                                    // error is shown.
+                                    if (cont.Database.CurrentTransaction != null)
+                                        cont.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
