@@ -262,8 +262,9 @@ namespace Galvalia.Views
                     return;
                 if (DXMessageBox.Show("Confirmation", ViewResources.Confirmation_Delete_row, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                     return;
-                // Deletion is refused while any product still references this category id.
-                if (mycontext.produits.Where(x => x.categoriewebid== MyCurrentItem.categoriewebid).FirstOrDefault() !=null)
+                // Deletion is refused while any product or subcategory still references this category id.
+                if (mycontext.produits.Where(x => x.categoriewebid== MyCurrentItem.categoriewebid).FirstOrDefault() !=null
+                    || mycontext.categoriewebs.AsNoTracking().Any(x => x.parentid == MyCurrentItem.categoriewebid))
                 {
                     DXMessageBox.Show("Suppression Impossible catégorie utilisée");
                     return;
@@ -340,6 +341,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
