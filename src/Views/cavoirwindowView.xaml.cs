@@ -330,7 +330,7 @@ namespace Galvalia.Views
                 }
                 // The discount amount including tax leaves the stamp duty out. For example, gross
                 // 1200, total 1010 and stamp 10 give 1200 - 1010 - 10 = 180.
-                decimal vremiseennetto = totalttcbrut - totalttce - droittimbre;
+                decimal vremiseennetto = remiseentete > 0 ? totalttcbrut - totalttce - droittimbre : 0;
                 int doctype = 6;
                 masterremise mstr = new masterremise();
                 var mvm = new masterremiseViewModel(mstr);
