@@ -76,7 +76,7 @@ namespace Galvalia.Views
                 }
 
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
         }
 
         private void lookUpEditDatabase_Loaded(object sender, RoutedEventArgs e)
