@@ -151,7 +151,7 @@ namespace Galvalia.Views
                     if (e.Column.FieldName == "qtereste")
                     {
                         // A null cell value is rejected outright.
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
                             decimal val;
                             isValid = decimal.TryParse(e.Value.ToString(), out val);
