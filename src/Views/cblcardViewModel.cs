@@ -263,12 +263,12 @@ namespace Galvalia.Views
                     if (dd != null)
                     {
                         dd.qte = dd.qte +  1;
-                        // All four totals are set to qte times ttc, so discount and tax
-                        // differences between HT and TTC are not kept for that line.
+                        // Both TTC totals are set to qte times ttc; the HT totals use ht, with
+                        // the line discounts applied to the net HT.
                         dd.totalttc = dd.qte * dd.ttc;
                         dd.totalttcnet = dd.qte * dd.ttc;
-                        dd.totalht = dd.qte * dd.ttc;
-                        dd.totalhtnet = dd.qte * dd.ttc;
+                        dd.totalht = dd.qte * dd.ht;
+                        dd.totalhtnet = dd.totalht * (1 - dd.remise / 100) * (1 - dd.remise2 / 100);
 
 
                         // dd is already tracked by this context, so SaveChanges writes the new
