@@ -19,7 +19,7 @@ namespace Galvalia.Views
             {
                 InitializeComponent();
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
         }
 
         private void TableView_ValidateRow(object sender, DevExpress.Xpf.Grid.GridRowValidationEventArgs e)
