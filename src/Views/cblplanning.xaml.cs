@@ -41,7 +41,7 @@ namespace Galvalia.Views
                 {
                     // The appointment Id holds the note number. A positive number opens an
                     // existing note; zero or a negative number starts a new one.
-                    int mynum = Convert.ToInt32(appointment.Id.ToString());
+                    int mynum = Convert.ToInt32(appointment.Id?.ToString());
                     if(mynum > 0)
                     {
                         // The lookup is untracked and only supplies cblid. The card loads its own
