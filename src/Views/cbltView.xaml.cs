@@ -254,10 +254,9 @@ namespace Galvalia.Views
 
                     if (MyDataContext.Isedit)
                     {
-                        e.Handled = true;
                         if (Keyboard.IsKeyDown(Key.P))
                         {
-
+                            e.Handled = true;
                             MyDataContext.MyPrint("etat_bl");
                             return;
                         }
@@ -266,7 +265,7 @@ namespace Galvalia.Views
 
                             if (Keyboard.IsKeyDown(Key.F))
                             {
-
+                                e.Handled = true;
                               
                                 Search();
                                 return;
@@ -1047,12 +1046,12 @@ namespace Galvalia.Views
                                 DXMessageBox.Show("Suppression impossible ,bl facturé");
                                 return;
                             }
-                    // For a line coming from an order, the confirmation answer does not cancel the
-                    // deletion.
+                    // For a line coming from an order, answering No cancels the deletion.
                     if (!string.IsNullOrEmpty(row.docorigine1))
                     {
                         if (DXMessageBox.Show("Confirmation", "Voulez vous supprimer tous les articles de Commande N° " + row.docorigine1, MessageBoxButton.YesNo) == MessageBoxResult.No)
                         {
+                            return;
                         }
 
 
@@ -2239,8 +2238,8 @@ namespace Galvalia.Views
         }
 
         /// <summary>
-        /// This handler is attached to both KeyDown and PreviewKeyDown. It can therefore run twice
-        /// for one key press, for example adding the row twice on Down arrow.
+        /// This handler is attached to both KeyDown and PreviewKeyDown. Down arrow is marked
+        /// handled in the preview pass, so the row is added only once.
         /// </summary>
         private void Spinedit_KeyDown(object sender, KeyEventArgs e)
         {
@@ -2248,7 +2247,7 @@ namespace Galvalia.Views
             {
                 if (e.Key == Key.Down)
                 {
-
+                    e.Handled = true;
                     addrow0();
                 }
                 else if (e.Key == Key.F2)
