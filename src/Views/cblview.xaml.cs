@@ -70,7 +70,7 @@ namespace Galvalia.Views
                 else if (e.Key == Key.F4) { if (this.DataContext == null) { return; } (this.DataContext as cblViewModel).MyPrint("etat_bl"); }
                 else if (e.Key == Key.F5) { if (this.DataContext == null) { return; } (this.DataContext as cblViewModel).MyPrint("etat_ticket"); }
             }
-            catch (Exception) { }
+            catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
         }
 
         private void lookUpEditDatabase_Loaded(object sender, RoutedEventArgs e)
