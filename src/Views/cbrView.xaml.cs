@@ -93,7 +93,14 @@ namespace Galvalia.Views
                     // null and the call throws into the empty catch, so the key does nothing.
                     if (this.DataContext == null) return;
 
-                    (this.DataContext as cbrViewModel).Save();
+                    try
+                    {
+                        (this.DataContext as cbrViewModel).Save();
+                    }
+                    catch (Exception ex) when (this.DataContext is cbrViewModel)
+                    {
+                        MessageBox.Show(ex.Message, "Save", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
                 else if (e.Key == Key.F1)
                 {
