@@ -133,6 +133,7 @@ namespace Galvalia.Views
 
                         if (Keyboard.IsKeyDown(Key.F2))
                         {
+                            MyDataContext.MyPrint("etat_cbr");
                         }
                     }
                 }
@@ -146,7 +147,15 @@ namespace Galvalia.Views
                         return;
                     }
                     
-                 (base.DataContext as cbrViewModel).Save();
+                    try
+                    {
+                        (base.DataContext as cbrViewModel).Save();
+                    }
+                    catch (Exception ex)
+                    {
+                        DXMessageBox.Show(ex.Message, "Erreur");
+                        return;
+                    }
                     // The frame is rebuilt after saving so the lines show the saved entity.
                     loadframe();
                 }
