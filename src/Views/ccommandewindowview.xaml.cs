@@ -125,6 +125,7 @@ namespace Galvalia.Views {
                         if (MyDataContext.Isedit) {
                             e.Handled = true;
                             if (Keyboard.IsKeyDown(Key.F2)) {
+                                MyDataContext.MyPrint("ccommande");
                             }
                         }
                     } else if (e.Key == Key.F5) {
