@@ -120,11 +120,12 @@ public partial class cdeviswindowView : UserControl
 
     /// <summary>
     /// Validates the entry row and hands it to the view model as a new detail line. The row is
-    /// always reset afterwards in finally, including on rejection, which clears what the user had
-    /// typed.
+    /// reset afterwards in finally, including on rejection, which clears what the user had
+    /// typed; it is kept when adding the line fails with an error.
     /// </summary>
     private void addrow0()
     {
+        bool isfailed = false;
         try
         {
             string myverif = verifaddindoc();
@@ -163,10 +164,12 @@ public partial class cdeviswindowView : UserControl
         }
         catch (Exception ex)
         {
+            isfailed = true;
+            DXMessageBox.Show(ex.Message);
         }
         finally
         {
-            focucednewrow();
+            if (!isfailed) focucednewrow();
         }
     }
     private void btaddrow0Click(object sender, RoutedEventArgs e)
@@ -225,6 +228,9 @@ public partial class cdeviswindowView : UserControl
         }
         catch (Exception ex)
         {
+            e.IsValid = false;
+            voptype = 0;
+            DXMessageBox.Show(ex.Message);
         }
         finally
         {
@@ -251,12 +257,16 @@ public partial class cdeviswindowView : UserControl
             {
                 if (MyDataContext.Isedit)
                 {
-                    e.Handled = true;
                     if (Keyboard.IsKeyDown(Key.P))
                     {
+                        e.Handled = true;
                         MyDataContext.MyPrint("0");
                     }
-                    else if (Keyboard.IsKeyDown(Key.F)) Search();
+                    else if (Keyboard.IsKeyDown(Key.F))
+                    {
+                        e.Handled = true;
+                        Search();
+                    }
                 }
             }
             else if (e.Key == Key.F2)
