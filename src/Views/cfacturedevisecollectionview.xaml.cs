@@ -203,9 +203,9 @@ namespace Galvalia.Views
                 var file = new Microsoft.Win32.SaveFileDialog();
                 file.FileName = "ListeDesFacturesVentes";
                 file.DefaultExt = ".txt";
-                // The dialog result is not checked, so Cancel still leaves the default FileName
-                // and the export goes on with it.
-                file.ShowDialog();
+                // Cancel or closing the dialog ends the export without writing any file.
+                if (file.ShowDialog() != true)
+                    return;
                 var make = file.FileName;
 
                 var mydata = (this.gridControl.ItemsSource as System.Collections.IList);
@@ -323,6 +323,7 @@ namespace Galvalia.Views
                             string esttx5 = "DOS#JAL#";
 
                             decimal simtht;
+                            decimal simtvaa;
                             // Sums only the detail lines with a positive rate. When no such line
                             // exists, SUM returns NULL, and the result goes through
                             // TryConvertToDecimal.
@@ -354,13 +355,12 @@ namespace Galvalia.Views
                                 }
 
                                 simtht = DevExpress.Xpf.Editors.Helpers.ObjectToDecimalConverter.TryConvertToDecimal(simht);
-                                decimal simtvaa = DevExpress.Xpf.Editors.Helpers.ObjectToDecimalConverter.TryConvertToDecimal(simtva);
+                                simtvaa = DevExpress.Xpf.Editors.Helpers.ObjectToDecimalConverter.TryConvertToDecimal(simtva);
                             }
 
                             var myht = string.Format("{0:0.000}", simtht);
-                            // The amount written on the TVA line is TTC minus stamp duty, not the
-                            // VAT sum from the query; simtvaa is computed but never written.
-                            var myhtva = string.Format("{0:0.000}", myf.totalttc - myf.droittimbre);
+                            // The amount written on the TVA line is the VAT sum from the query.
+                            var myhtva = string.Format("{0:0.000}", simtvaa);
                             esttx2 = esttx2 + myann + "#" + mynummm + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + mynummm + "#"
                                        + "HTV" + "#" + "7071000000" + "#" + myht.ToString().Replace(".", ",")
                        + "#" + "C" + "#" + libclient + "#" + "33" + "#" + "FACTURE DE VENTE F" + mynummm + "#" + "015" + "#" + myht.ToString().Replace(".", ",") + "#" + "DT#"
