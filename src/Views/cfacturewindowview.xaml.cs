@@ -218,7 +218,7 @@ namespace Galvalia.Views
         {
             try
             {
-                var MyWindow = new Views.Journal.journaltransactionbytableView() { tablename = "cfactures", detailname = "detcfactures", keyid = MyDataContext.Entity.cblid.ToString(), Title = " Journal Transaction Facture N° " + MyDataContext.Entity.cfacturenumero.ToString() };
+                var MyWindow = new Views.Journal.journaltransactionbytableView() { tablename = "cfactures", detailname = "detcfactures", keyid = MyDataContext.Entity.cfactureid.ToString(), Title = " Journal Transaction Facture N° " + MyDataContext.Entity.cfacturenumero.ToString() };
                 MyWindow.ShowDialog();
             }
             catch (Exception)
@@ -646,9 +646,10 @@ namespace Galvalia.Views
                 }
                 else
                     initmyTotalbrutNet = initmyTotalNet;
-                // The stamp duty is taken out so the TTC discount covers goods only: gross 1,001,
-                // net 901 and stamp 1 give a discount of 99.
-                var vvremise = initmyTotalbrutNet - initmyTotalNet-TIMBRE;
+                // The stamp duty is in the net TTC but not in the line totals, so it is taken out
+                // of the net: lines 1,000, net 901 and stamp 1 give a discount of 100; with no
+                // global discount the discount is zero.
+                var vvremise = initmyTotalbrutNet - initmyTotalNet + (premise > 0 ? TIMBRE : 0);
                 var typeid = 3;
                 var info = new masterremise();
                 var vm = new masterremiseViewModel(info);
