@@ -75,7 +75,8 @@ namespace Galvalia.Views
             {
                 if (isloaded == false)
                 {
-                    if (MyDataContext.Entity != null)
+                    MyDataContext = base.DataContext as Galvalia.ViewModels.chiffrageViewModel;
+                    if (MyDataContext?.Entity != null)
                     {
                         MyDataContext.remplirgriddet();
                         isloaded = true;
