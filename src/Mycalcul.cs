@@ -256,7 +256,14 @@ namespace Galvalia
                         // by number through the shared context and would not see an uncommitted
                         // row.
                         db.Database.CommitTransaction();
-                        PrintMyBonachatFidelite(Model.bonachat.Getfbonachat(mycontext.bonachats, numero), true, false, 2);
+                        try
+                        {
+                            PrintMyBonachatFidelite(Model.bonachat.Getfbonachat(mycontext.bonachats, numero), true, false, 2);
+                        }
+                        catch (Exception printex)
+                        {
+                            DXMessageBox.Show(printex.Message);
+                        }
                     }
                     catch (Exception ex)
                     {
