@@ -774,7 +774,7 @@ namespace Galvalia.ViewModels
                                                 qte = (decimal)mydet.qte,
                                                 qteretour = (decimal)mydet.qteretour,
                                                 qtearetour = (decimal)mycalcul,
-                                                totalht = (decimal)mydet.totalht,
+                                                totalht = mycalcul * mydet.ht,
                                                 remise = (decimal)mydet.remise,
                                                 remise2 = (decimal)mydet.remise2,
                                                 taxe1 = (decimal)mydet.taxe1,
@@ -787,8 +787,8 @@ namespace Galvalia.ViewModels
                                                 vtaxe4 = (decimal)mydet.vtaxe4,
                                                 tva = (decimal)mydet.tva,
                                                 vtva = (decimal)mydet.vtva,
-                                                totalhtnet = (decimal)mydet.totalhtnet,
-                                                totalttcnet = (decimal)mydet.totalttcnet,
+                                                totalhtnet = mycalcul * mydet.ht * (1 - mydet.remise / 100) * (1 - mydet.remise2 / 100),
+                                                totalttcnet = mycalcul * mydet.ht * (1 - mydet.remise / 100) * (1 - mydet.remise2 / 100) * (1 + mydet.taxe1 / 100) * (1 + mydet.taxe2 / 100) * (1 + mydet.tva / 100),
                                                 produit2id = mydet.produit2id,
                                                 produit2 = mydet.produit2
                                             }
