@@ -1007,8 +1007,8 @@ namespace Galvalia.ViewModels
                     }
                     if (myexp != null)
                     {
+                        mydata2.RemoveAt(mydata.IndexOf(myexp));
                         mydata.Remove(myexp);
-                        mydata2.Remove(myexp);
                     }
 
                 }
