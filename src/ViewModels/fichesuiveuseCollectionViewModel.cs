@@ -318,13 +318,14 @@ namespace Galvalia.ViewModels
                         myuwn.fichesuiveuses.Remove(projectionEntity);
                         myuwn.SaveChanges();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        myuwn.Database.RollbackTransaction();
+                        DevExpress.Xpf.Core.DXMessageBox.Show(ex.Message);
+                        return;
                     }                    
                 }                
                 
-                // The deleted event and the reload run whether or not SaveChanges succeeded.
+                // The deleted event and the reload run only when SaveChanges succeeded.
                 OnEntityDeleted(projectionEntity.fichesuiveuseid, projectionEntity);
                 LoadEntities(true);
             }
