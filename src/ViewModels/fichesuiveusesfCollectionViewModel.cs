@@ -323,13 +323,14 @@ namespace Galvalia.ViewModels
                         destinationContext.fichesuiveuses.Remove(projectionEntity);
                         destinationContext.SaveChanges();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        destinationContext.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
+                        return;
                     }
                 }
-                // The deletion notice and the reload run even when SaveChanges failed inside the
-                // inner catch.
+                // The deletion notice and the reload run only when SaveChanges succeeded; the
+                // inner catch shows the error and returns.
                 OnEntityDeleted(projectionEntity.fichesuiveuseid, projectionEntity);
                 LoadEntities(true);
             }
