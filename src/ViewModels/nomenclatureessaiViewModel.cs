@@ -222,7 +222,7 @@ namespace Galvalia.ViewModels {
               
                 // Loadeddetail is reset so that EditOrder(0) navigates the detail frame again and
                 // shows the rescaled quantities.
-                if (!res2) {
+                if (!res2 && res) {
                     Loadeddetail = false;
                     using (departmentContext mycontext = new departmentContext()) {
                         try {
