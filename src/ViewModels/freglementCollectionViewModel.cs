@@ -784,7 +784,7 @@ namespace Galvalia.ViewModels
                 // non-breaking space before the colon. Stripping it leaves the bare group name for
                 // the switch and for filterfreglement.
                 TypeGroupe = TypeGroupe.Replace("DevExpress.Xpf.Editors.ComboBoxEditItem\u00A0: ", "");
-                if (obj == null || obj.ToString() == "Tous")
+                if (obj == null || TypeGroupe == "Tous")
                 {
                     IsGroup = false;
                     RaisePropertyChanged(x => x.IsGroup);
