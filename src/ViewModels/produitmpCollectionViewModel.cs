@@ -69,12 +69,13 @@ using System.Windows.Input;
         [Command]
         public void importerprod()
         {
+            ProgressDialog pd1 = null;
             try
             {
                 System.Windows.MessageBoxResult res = DXMessageBox.Show("Confirmation", "Voulez vous importer les articles non trouvés ?", System.Windows.MessageBoxButton.YesNo);
                 if (res == System.Windows.MessageBoxResult.No) return;
 
-                ProgressDialog pd1 = new ProgressDialog();
+                pd1 = new ProgressDialog();
                 
 
                 departmentContext MyGestioncommercial = new departmentContext(true);
@@ -170,6 +171,7 @@ using System.Windows.Input;
             }
             catch (Exception ex)
             {
+                if (pd1 != null) pd1.Close();
                 DXMessageBox.Show(ex.Message);
             }
         }
