@@ -49,7 +49,7 @@ namespace Galvalia.ViewModels
                 if (datefin != null)
                 {
 
-                    mydatefin = ((DateTime)datefin).Date;
+                    mydatefin = ((DateTime)datefin).Date.AddDays(1).AddTicks(-1);
                     if (heurefin != null)
                     {
                         mydatefin = ((DateTime)datefin).Add(heurefinmin);
