@@ -470,9 +470,8 @@ namespace Galvalia.ViewModels
 
                 }
 
-                // A credit note is a credit on the statement, but its product lines in the journal
-                // are written as debits with typeid 0. The printed journal debit total therefore
-                // includes them.
+                // A credit note is a credit on the statement, and its product lines in the journal
+                // are written as credits with typeid 0.
                 foreach (var myfavoir in myavoirs)
                 {
                     vpriorite = vpriorite + 1;
@@ -514,8 +513,8 @@ namespace Galvalia.ViewModels
                             remise = myffdet.remise,
                             punet = myffdet.qte != 0 ? myffdet.totalttcnet / myffdet.qte : 0,
                             qte = myffdet.qte,
-                            debit = myffdet.totalttcnet,
-                            credit =  0,
+                            debit = 0,
+                            credit =  myffdet.totalttcnet,
                             typeid= 0,
                             echeance = (myfavoir.favoirdate).Date,
                             isvisible = (myfavoir.favoirdate).Date <= vdatefin ? true : false,
@@ -530,7 +529,7 @@ namespace Galvalia.ViewModels
                     xmyechance.detid = myfavoir.favoirid;
                     xmyechance.docid = myfavoir.favoirnumero.ToString();
                     xmyechance.mode = "Avoir";
-                    xmyechance.debit = myfavoir.totalttc;
+                    xmyechance.credit = myfavoir.totalttc;
                     xmyechance.date = (myfavoir.favoirdate).Date;
                     xmyechance.debit30 = calcullist.Sum(x => x.qte);
                     xmyechance.Detecheanciers = calcullist.ToList();
