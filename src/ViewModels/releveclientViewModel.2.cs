@@ -76,10 +76,9 @@ namespace Galvalia.ViewModels
                     // This assignment replaces the title set above, so the printed title carries
                     // the period rather than the customer name.
                     tosource.paramstring = "Journal Client  " + _periode;
-                    // The debit total counts only rows with typeid 0, while the credit total
-                    // counts every row; the third value is debit minus credit, e.g. 1500 - 600 =
-                    // 900.
-                    tosource.paramdecimal = Detreleve2s.Where(x => x.typeid == 0).Sum(x => x.debit);
+                    // The debit and credit totals count every row; the third value is debit minus
+                    // credit, e.g. 1500 - 600 = 900.
+                    tosource.paramdecimal = Detreleve2s.Sum(x => x.debit);
                     tosource.paramdecimal2 = Detreleve2s.Sum(x => x.credit);
                     tosource.paramdecimal3 = tosource.paramdecimal - tosource.paramdecimal2;
                     mycalcul.ShowReport(tosource, "Journalclt");
