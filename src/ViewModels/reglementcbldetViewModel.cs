@@ -456,7 +456,7 @@ namespace Galvalia.ViewModels {
                     // here.
                     if (!ISADD && mydbinit.CurrentUserdroit.notupdatereglement)
                     {
-                        DXMessageBox.Show("Modification non autorisé");
+                        System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show("Modification non autorisé"));
 
                         return;
                     }
@@ -539,7 +539,7 @@ namespace Galvalia.ViewModels {
                             // credit.
                             if (LookUpreglementdets.Where(x => !x.creglementid.Equals(Selectedreglementdet.creglementid)).Sum(x => Montantaffecte(x)) + this.Montantglobal > Entity.totalttc)
                             {
-                                DXMessageBox.Show ("Montant non valide");
+                                System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show ("Montant non valide"));
                                 return;
                             }
                         }
