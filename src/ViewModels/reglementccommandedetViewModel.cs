@@ -573,7 +573,7 @@ namespace Galvalia.ViewModels
                 {
                     if (mydbinit.CurrentUserdroit.notupdatereglement)
                     {
-                        DXMessageBox.Show("Modification non autorisé");
+                        System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show("Modification non autorisé"));
                         return;
                     }
                 }
