@@ -249,9 +249,12 @@ namespace Galvalia.ViewModels
                         string myref = ConvertisseurNombreEnLettre.NumberConverted(Math.Round(myfact.montantnet, 3));
                         var montantnumerique = "#" + Math.Round(myfact.montantnet, 3).ToString("# ### ###.000") + "#";
                         var soc = mydbinit.mysociete;
+                        var olddescription = soc.description;
                         // The amount in words reaches the bill report through the company's
-                        // description field.
+                        // description field; it is put back after printing.
                         soc.description = myref;
+                        try
+                        {
                         // For mode 2 the cheque layout comes from the payment's bank branch.
                         // Nothing is printed if that branch is not found or has no chequemodel.
                         if (idmode == 2)
@@ -298,6 +301,11 @@ namespace Galvalia.ViewModels
 
                             mycalcul.ShowReport(mymainlist, "traite");
 
+                        }
+                        }
+                        finally
+                        {
+                            soc.description = olddescription;
                         }
                         break;
 
