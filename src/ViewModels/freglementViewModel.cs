@@ -1926,11 +1926,15 @@ namespace Galvalia.ViewModels {
                 string montantlettre2 = "#" + Math.Round(myfact.montantnet, 3).ToString("# ### ###.000") + "#";
                 FastReport.Report report = new FastReport.Report();
                 var myssoc = mydbinit.mysociete;
+                var olddescription = myssoc.description;
+                var oldactivite = myssoc.activite;
+                var oldadresse = myssoc.adresse;
                 myssoc.description = montantlettre;
                 myssoc.activite = (montantlettre2);
                 if (!string.IsNullOrEmpty(mydbinit.mysociete.adresse2)) {
                     myssoc.adresse = mydbinit.mysociete.adresse2;
                 }
+                try {
                 if (Mymodeid==2) {
                     var ageneb = mycontext.agencebs.AsNoTracking().Where(x => x.agencebid == myfact.agencebid).FirstOrDefault();
                     if (ageneb!=null) {
@@ -1951,6 +1955,11 @@ namespace Galvalia.ViewModels {
                         }
                     }
                     mycalcul.ShowReport(parametre, "traite");
+                }
+                } finally {
+                    myssoc.description = olddescription;
+                    myssoc.activite = oldactivite;
+                    myssoc.adresse = oldadresse;
                 }
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
