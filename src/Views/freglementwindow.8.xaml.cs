@@ -123,8 +123,11 @@ namespace Galvalia.Views
 
                     // This writes the amount in words and the framed figure into the description
                     // and activite fields of mysociete, so the bill of exchange template reads
-                    // them from the company object.
+                    // them from the company object; they are put back after printing.
                     var mymycomp = mydbinit.mysociete;
+                var olddescription = mymycomp.description;
+                var oldactivite = mymycomp.activite;
+                var oldadresse = mymycomp.adresse;
 
                 mymycomp.description = mymontant;
                 mymycomp.activite = mymtactivite;
@@ -136,6 +139,8 @@ namespace Galvalia.Views
                 }
 
               
+                try
+                {
                 // Mode 2 prints a cheque using the template named by the bank branch; every other
                 // mode prints the bill of exchange.
                 if (myregls.modereglementid ==2)
@@ -194,6 +199,13 @@ namespace Galvalia.Views
                     mycalcul.ShowReport(frmmaster, "traite");
 
 
+                }
+                }
+                finally
+                {
+                    mymycomp.description = olddescription;
+                    mymycomp.activite = oldactivite;
+                    mymycomp.adresse = oldadresse;
                 }
 
 
