@@ -153,12 +153,15 @@ namespace Galvalia.Views
 
                 FastReport.Report report = new FastReport.Report();
                 var mysociete = mydbinit.mysociete;
+                var oldadresse = mysociete.adresse;
                 // When a second address exists it replaces the main address on the object passed
-                // to the report.
+                // to the report until the print ends.
                 if (!string.IsNullOrEmpty(mydbinit.mysociete.adresse2))
                 {
                     mysociete.adresse = mydbinit.mysociete.adresse2;
                 }
+                try
+                {
                 /////clients
                 var obj = new MyMasterObjectSource();
                 var responses = new ObservableCollection<creglement>();
@@ -172,6 +175,11 @@ namespace Galvalia.Views
                 obj.paramstring = x11;
                 obj.paramstring2 = strmontant;
                 mycalcul.ShowReport(obj, "traiteclient");
+                }
+                finally
+                {
+                    mysociete.adresse = oldadresse;
+                }
             }
             catch (Exception ex)
             {
