@@ -1011,9 +1011,12 @@ namespace Galvalia.Views
                 myfact.montantnet = decimal.Round(myfact.montantnet, 3);
                 Report mydoc = new Report();
                 var mydevise = mydbinit.mysociete;
+                var oldadresse = mydevise.adresse;
                 // When a second address exists it replaces the main address on the printed bill.
-                // This assigns to the shared mysociete object itself.
+                // This assigns to the shared mysociete object itself, and is put back after printing.
                 if (!string.IsNullOrEmpty(mydbinit.mysociete.adresse2)) { mydevise.adresse = mydbinit.mysociete.adresse2; }
+                try
+                {
                 var mysource = new MyMasterObjectSource();
                 var listmodel = new System.Collections.ObjectModel.ObservableCollection<creglement>();
                 listmodel.Add(myfact);
@@ -1023,6 +1026,8 @@ namespace Galvalia.Views
                 mysource.paramstring = strmontant;
                 mysource.paramstring2 = strmontant2;
                 mycalcul.ShowReport(mysource, "traiteclient");
+                }
+                finally { mydevise.adresse = oldadresse; }
 
             }
             catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
