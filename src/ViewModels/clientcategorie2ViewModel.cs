@@ -151,6 +151,7 @@ namespace Galvalia.ViewModels
                     Mylibellecourt = "";
                     Mycode= 0;                   
                     isbloque = false;
+                    RaisePropertyChanged("isbloque");
                     Tilegroupe = "Nouveau categorie";
                     RaisePropertyChanged("Tilegroupe");
                     RaisePropertyChanged("Mylibelle");
@@ -174,6 +175,7 @@ namespace Galvalia.ViewModels
                         Mylibelle = MyCurrentItem.libelle;
                         Mydescription = myCurrentItem.description;
                         isbloque = MyCurrentItem.bloque;
+                        RaisePropertyChanged("isbloque");
                         Mycode = MyCurrentItem.code;
                         Tilegroupe = "Détail Zone  " + Mylibelle;
                         RaisePropertyChanged("Tilegroupe");
