@@ -154,6 +154,7 @@ namespace Galvalia.ViewModels
                     Mydescription = "";
                     Mylibellecourt = "";
                     isbloque = false;
+                    RaisePropertyChanged("isbloque");
                     Tilegroupe = "Nouveau Famille";
                     RaisePropertyChanged("Tilegroupe");
                     RaisePropertyChanged("Mylibelle");
@@ -178,6 +179,7 @@ namespace Galvalia.ViewModels
                         Mylibelle = MyCurrentItem.fournisseurfamillelibelle;
                         Mydescription = myCurrentItem.description;
                         isbloque = MyCurrentItem.bloque;
+                        RaisePropertyChanged("isbloque");
                         Tilegroupe = "Détail Zone  " + Mylibelle;
                        
                         RaisePropertyChanged("Tilegroupe");
