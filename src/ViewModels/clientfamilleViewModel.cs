@@ -114,6 +114,7 @@ namespace Galvalia.ViewModels
                         Mydescription = "";
                         Mylibellecourt ="";
                         isbloque = false;
+                        this.RaisePropertyChanged("isbloque");
                     Tilegroupe = "Nouveau Famille";
                     this.RaisePropertyChanged("Tilegroupe");
                     this.RaisePropertyChanged("Mylibelle");
@@ -132,6 +133,7 @@ namespace Galvalia.ViewModels
                             Mylibelle = MyCurrentItem.libelle;
                             Mydescription = myCurrentItem.description;
                             isbloque = MyCurrentItem.bloque;
+                            this.RaisePropertyChanged("isbloque");
                             // Mylibellecourt is not copied from the entity here, but its change is
                             // still raised below.
                             Tilegroupe = "Détail Zone  "+Mylibelle;
