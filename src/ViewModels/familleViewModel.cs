@@ -155,6 +155,7 @@ namespace Galvalia.ViewModels
                    Mydescription2 = "";
                     Mylibellecourt2 = "";
                     isbloque2 = false;
+                    RaisePropertyChanged("isbloque2");
                         TileSousfamille = "Nouveau Sous Famille";
                    
                     RaisePropertyChanged("TileSousfamille");
@@ -176,6 +177,7 @@ namespace Galvalia.ViewModels
                         Mydescription2 = myCurrentItem2.description;
                         Mylibellecourt2 = MyCurrentItem2.libellecourt;
                         isbloque2 = MyCurrentItem2.bloque;
+                        RaisePropertyChanged("isbloque2");
                         TileSousfamille = "Détail Sous Famille  " + Mylibelle2;
                         RaisePropertyChanged("TileSousfamille");
                         RaisePropertyChanged("Mylibellecourt2");
@@ -211,6 +213,7 @@ namespace Galvalia.ViewModels
                     Mylibellecourt = "";
                     Mygroupeid = 0;
                     isbloque = false;
+                    RaisePropertyChanged("isbloque");
                         Tilefamille = "Nouveau Famille";
                    
                     RaisePropertyChanged("Tilefamille");
@@ -237,6 +240,7 @@ namespace Galvalia.ViewModels
                         Mydescription = myCurrentItem.description;
                         Mylibellecourt = MyCurrentItem.libellecourt;
                         isbloque = MyCurrentItem.bloque;
+                        RaisePropertyChanged("isbloque");
                         // A family with no group maps to 0. Savefamille turns 0 back into a null
                         // groupeid, so 0 must stay the "no group" value in the combo.
                         if (Selectedfamille.groupeid.HasValue)
