@@ -305,6 +305,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
+                var previousTypeGroupe = TypeGroupe;
 
                 if (obj == null)
                 {
@@ -430,7 +431,10 @@ namespace Galvalia.ViewModels
                             // method returns early, before IsGroup and SelectedGroupe are updated.
                             var showprixachat = mydbinit.verifdroitbyname("showinfoachat");
                             if (!showprixachat)
+                            {
+                                TypeGroupe = previousTypeGroupe;
                                 return;
+                            }
                             // Only suppliers referenced by at least one stock product are listed.
                             // This query stays deferred and is composed into the supplier query as
                             // a Contains.
