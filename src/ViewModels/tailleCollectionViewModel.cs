@@ -384,8 +384,9 @@ namespace Galvalia.ViewModels
                     }
                     catch (Exception ep)
                     {
-                        // A failed save is rolled back without telling the user.
+                        // A failed save is rolled back and the error is shown to the user.
                         mycontext2.Database.RollbackTransaction();
+                        MessageBox.Show(ep.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
             }
@@ -560,21 +561,19 @@ namespace Galvalia.ViewModels
 
 
             }
-            catch (DevExpress.Mvvm.DataModel.DbException ex)
+            catch (Exception ex)
             {
-                return;
-            }
-            catch (Microsoft.EntityFrameworkCore.DbUpdateException ex)
-            {
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
             finally
             {
 
                 // Runs even when a duplicate made the method return, so the list reloads, then the
-                // selection is set back to the edited instance.
+                // selection is set back to the edited instance once it has an id.
                 Refresh();
-                this.SelectedEntity = Selectedtaille;
+                if (Selectedtaille.tailleid != 0)
+                    this.SelectedEntity = Selectedtaille;
             }
 
 
