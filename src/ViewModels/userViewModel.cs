@@ -63,7 +63,7 @@ namespace Galvalia.ViewModels
             // Do not join with particular services here.
             // Use the IDocumentOwner or POCOViewModelExtensions.GetParameter attributes for Dependency Injection initialization instead.
             Docid = docid;
-            if (parametre.PrimaryKey != null)
+            if (parametre?.PrimaryKey != null)
             {
                 loadtree(PrimaryKey);
             }
@@ -313,6 +313,7 @@ namespace Galvalia.ViewModels
             try
             {
                 var isnew = IsNew();
+                bool saved = false;
                 try
                 {
                     if (Entity.login == "" || Entity.login == null)
@@ -350,10 +351,14 @@ namespace Galvalia.ViewModels
                                 DXMessageBox.Show("utilisateur éronnée");
                                 return false;
                             }
-                            base.SaveCore();
+                            saved = base.SaveCore();
                             myrefresh();
                             loadtree(Entity.userid);
 
+                        }
+                        else
+                        {
+                            return false;
                         }
 
                     }
@@ -382,8 +387,12 @@ namespace Galvalia.ViewModels
                                     var killp = mycontext.users.Where(x => x.userid == Entity.userid).FirstOrDefault();
                                     Entity.password = killp.password;
                                 }
-                                base.SaveCore();
+                                saved = base.SaveCore();
                                 myrefresh();
+                            }
+                            else
+                            {
+                                return false;
                             }
                         }
                     }
@@ -447,7 +456,8 @@ namespace Galvalia.ViewModels
                             }
                             catch (Exception ex)
                             {
-                                mycontext2.Database.RollbackTransaction();
+                                mycontext2.Database.CurrentTransaction?.Rollback();
+                                throw;
                             }
                         }
                     }
@@ -462,7 +472,7 @@ namespace Galvalia.ViewModels
                 ((ReadOnlyCollectionViewModelBase<Galvalia.Model.user, Galvalia.Model.user, IdepartmentContextUnitOfWork>)(((ISupportParentViewModel)this).ParentViewModel as userCollectionViewModel)).Refresh();
 
 
-                return base.SaveCore();
+                return saved || base.SaveCore();
 
             }
             catch (Exception ex)
@@ -822,7 +832,7 @@ namespace Galvalia.ViewModels
                                 }
                                 if (upparent)
                                 {
-                                    var userlink = mycontext.userbacklinks.Where(x => x.backgrlinkid == olditemgrid.ID).ToList();
+                                    var userlink = mycontext.userbacklinks.Where(x => x.backgrlinkid == userback.backgrlinkid && x.userid == userback.userid).ToList();
                                     if (userlink.Count > 0)
                                     {
                                         foreach (var item in userlink)
@@ -842,7 +852,7 @@ namespace Galvalia.ViewModels
                             }
                             else
                             {
-                                var userl = mycontext.userbacklinks.Where(x => x.libelle == olditemgrid.libelle && x.backgrlinkid == olditemgrid.ParentID).FirstOrDefault();
+                                var userl = mycontext.userbacklinks.Where(x => x.libelle == olditemgrid.libelle && x.backgrlinkid == olditemgrid.ParentID && x.userid == Entity.userid).FirstOrDefault();
                                 if (userl != null)
                                 {
                                     if (currentrow == "accorde")
