@@ -431,7 +431,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         [CommandAttribute]
@@ -487,7 +487,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         [CommandAttribute]
