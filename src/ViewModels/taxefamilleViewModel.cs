@@ -316,7 +316,7 @@ namespace Galvalia.ViewModels
                 // After saving, the form always returns to an empty new family.
                 Newtaxefamille(null);
             }
-            catch (Exception) { }
+            catch (Exception err) { System.Windows.MessageBox.Show(err.Message, "", MessageBoxButton.OK, MessageBoxImage.Error); }
         }
         #endregion
         //Load Grid for print
