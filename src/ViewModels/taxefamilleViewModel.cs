@@ -260,8 +260,8 @@ namespace Galvalia.ViewModels
                         {
                             // The family update and the product price rewrite run in one
                             // transaction, so the products never keep the old rates next to a
-                            // changed family. Any failure rolls both back with no message to the
-                            // user.
+                            // changed family. Any failure rolls both back and is rethrown, so the
+                            // outer handler shows the message.
                             context.Database.BeginTransaction();
                             Selectedtaxefamille.taxefamillelibelle = Mylibelle;
                             Selectedtaxefamille.description = Mydescription;
@@ -290,6 +290,7 @@ namespace Galvalia.ViewModels
                         catch (Exception )
                         {
                             context.Database.RollbackTransaction();
+                            throw;
                         }
                         
 
