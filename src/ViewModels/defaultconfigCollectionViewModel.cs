@@ -207,12 +207,9 @@ paramintvalue=Selecteddefaultconfig.paramintvalue     };
 
 
             }
-            catch (DevExpress.Mvvm.DataModel.DbException ex)
+            catch (Exception ex)
             {
-                return;
-            }
-            catch (Microsoft.EntityFrameworkCore.DbUpdateException ex)
-            {
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
             finally
