@@ -1873,7 +1873,8 @@ namespace Galvalia
                                     string copvirtual = _pivotGrid.InternalGrid.Model[TransRowIndex, _pivotGrid.InternalGrid.Model.ColumnCount - 2].CellValue.ToString();
                                     int quantitemax;
                                     bool quantparseResult = int.TryParse(copvirtual, out quantitemax);
-                                    if ((currentquantityfirst - quantitemax) < 0)
+                                    int.TryParse(Convert.ToString(pi.Value), out int quantiteold);
+                                    if ((currentquantityfirst - quantitemax + quantiteold - newTotal) < 0)
                                     {
                                         return 0;
                                     }
