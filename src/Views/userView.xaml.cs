@@ -257,10 +257,10 @@ namespace Galvalia.Views
                     {
                         if (e.CellValue != null)
                         {
-                            err = int.TryParse(e.CellValue.ToString(), out _);
+                            err = int.TryParse(Convert.ToString(e.Value), out _);
                             // niveauid must parse as an integer in the range 0 to 2; 3 or -1 mark
                             // the cell invalid.
-                            e.IsValid = err && Convert.ToInt32(e.CellValue) >= 0 && Convert.ToInt32(e.CellValue) < 3;
+                            e.IsValid = err && Convert.ToInt32(e.Value) >= 0 && Convert.ToInt32(e.Value) < 3;
                             // The row is updated from e.Value even when the check above failed, so
                             // the bound object may hold a value the grid rejected.
                             var niveau = Convert.ToInt32(e.Value);
@@ -273,11 +273,11 @@ namespace Galvalia.Views
                     }
                     else if (e.Column.FieldName == "caption")
                     {
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
-                            err = !string.IsNullOrEmpty(e.CellValue.ToString());
+                            err = !string.IsNullOrEmpty(e.Value.ToString());
                             e.IsValid = err;
-                            rr.caption = (e.CellValue.ToString());
+                            rr.caption = (e.Value.ToString());
                         }
                         else
                         {
@@ -621,8 +621,8 @@ namespace Galvalia.Views
                     {
                         if (e.CellValue != null)
                         {
-                            err = int.TryParse(e.CellValue.ToString(), out _);
-                            e.IsValid = err && Convert.ToInt32(e.CellValue) >= 0 && Convert.ToInt32(e.CellValue) < 3;
+                            err = int.TryParse(Convert.ToString(e.Value), out _);
+                            e.IsValid = err && Convert.ToInt32(e.Value) >= 0 && Convert.ToInt32(e.Value) < 3;
                             var niveau = Convert.ToInt32(e.Value);
                             rr.niveauid = niveau;
                         }
@@ -633,11 +633,11 @@ namespace Galvalia.Views
                     }
                     else if (e.Column.FieldName == "caption")
                     {
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
-                            err = !string.IsNullOrEmpty(e.CellValue.ToString());
+                            err = !string.IsNullOrEmpty(e.Value.ToString());
                             e.IsValid = err;
-                            rr.caption = (e.CellValue.ToString());
+                            rr.caption = (e.Value.ToString());
                         }
                         else
                         {
@@ -710,8 +710,8 @@ namespace Galvalia.Views
                     {
                         if (e.CellValue != null)
                         {
-                            err = int.TryParse(e.CellValue.ToString(), out _);
-                            e.IsValid = err && Convert.ToInt32(e.CellValue) >= 0 && Convert.ToInt32(e.CellValue) < 3;
+                            err = int.TryParse(Convert.ToString(e.Value), out _);
+                            e.IsValid = err && Convert.ToInt32(e.Value) >= 0 && Convert.ToInt32(e.Value) < 3;
                             var niveau = Convert.ToInt32(e.Value);
                             rr.niveauid = niveau;
                         }
@@ -722,11 +722,11 @@ namespace Galvalia.Views
                     }
                     else if (e.Column.FieldName == "caption")
                     {
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
-                            err = !string.IsNullOrEmpty(e.CellValue.ToString());
+                            err = !string.IsNullOrEmpty(e.Value.ToString());
                             e.IsValid = err;
-                            rr.caption = (e.CellValue.ToString());
+                            rr.caption = (e.Value.ToString());
                         }
                         else
                         {
