@@ -349,11 +349,9 @@ namespace Galvalia.Views
                             });
                         }
 
-                        // Save failures are swallowed, so the grid can show a value that was never
-                        // stored.
                         context.SaveChanges();
                     }
-                    catch (Exception) { }
+                    catch (Exception es) { DXMessageBox.Show(es.Message); }
                 }
             }
 
@@ -396,7 +394,7 @@ namespace Galvalia.Views
 
                         context.SaveChanges();
                     }
-                    catch (Exception) { }
+                    catch (Exception es) { DXMessageBox.Show(es.Message); }
                 }
             }
 
