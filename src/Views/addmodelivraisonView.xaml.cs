@@ -288,6 +288,7 @@ namespace Galvalia.Views
                             // A null value or empty text marks the cell invalid; non-empty text is
                             // accepted before the duplicate check runs.
                             e.IsValid = Ctrl_Is_Valid && ( e.Value.ToString() ).Length > 0;
+                            if ( !e.IsValid ) return;
 
                             string reftext = (e.Value.ToString());
 
