@@ -260,9 +260,9 @@ namespace Galvalia.Views
                         if (e.Value != null)
                         {
                             refrence = string.IsNullOrEmpty((e.Value).ToString()) ? true : false;
-                            // Marks the cell invalid for an empty label, yet the save below still
-                            // runs with the empty text.
+                            // Marks the cell invalid for an empty label, and nothing is saved.
                             e.IsValid = !refrence && ((e.Value).ToString()).Length > 0 ? true : false;
+                            if (!e.IsValid) return;
                             string reftext = (e.Value).ToString();
 
                             using (var dbnew = new departmentContext())
@@ -275,6 +275,7 @@ namespace Galvalia.Views
                                     if (dbnew.libelleinterventions.Where(x => x.libelle.ToLower() == reftext.ToLower() && x.libelleinterventionid != rr.libelleinterventionid).FirstOrDefault() != null)
                                     {
                                         DXMessageBox.Show("Libelle existe déja");
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
