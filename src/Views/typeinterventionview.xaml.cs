@@ -289,9 +289,10 @@ namespace Galvalia.Views
                         if (e.Value != null)
                         {
                             isvalid = (!string.IsNullOrEmpty(e.Value.ToString()));
-                            // Sets validity before the duplicate check; a duplicate marks the
-                            // event handled and returns, but does not set IsValid to false.
+                            // Sets validity before the duplicate check; an empty name is not
+                            // saved, and a duplicate marks the cell invalid and returns.
                             e.IsValid = isvalid && (e.Value.ToString().Length > 0);
+                            if (!e.IsValid) return;
 
 
                             var reftext = e.Value.ToString();
@@ -307,6 +308,7 @@ namespace Galvalia.Views
                                     if (typeintervention2 != null)
                                     {
                                         DXMessageBox.Show("Libelle existe déja");
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
