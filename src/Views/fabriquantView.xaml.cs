@@ -233,6 +233,7 @@ public partial class fabriquantView : UserControl, INotifyPropertyChanged
                     {
                         OK = (string.IsNullOrEmpty(e.Value.ToString()) == false);
                         e.IsValid = OK && (e.Value.ToString().Length > 0);
+                        if (!e.IsValid) return;
                         var reftext = (e.Value).ToString();
                         using (var ctx = new departmentContext())
                         {
@@ -243,8 +244,9 @@ public partial class fabriquantView : UserControl, INotifyPropertyChanged
                                 if (ctx.fabriquants.Where(x => x.libelle.ToLower() == reftext.ToLower() &&x.fabriquantid!=rr.fabriquantid).FirstOrDefault() != null)
                                 {
                                     DXMessageBox.Show("Libelle existe déja");
-                                    // On a duplicate the cell is marked handled and nothing is
-                                    // saved.
+                                    // On a duplicate the cell is marked invalid and handled and
+                                    // nothing is saved.
+                                    e.IsValid = false;
                                     e.Handled = true;
                                     return;
                                 }
