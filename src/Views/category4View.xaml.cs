@@ -268,6 +268,7 @@ namespace Galvalia.Views
                         {
                             valok = (!string.IsNullOrEmpty(e.Value.ToString()));
                             e.IsValid = (valok && e.Value.ToString().Length > 0);
+                            if (!e.IsValid) return;
                             string reftext = e.Value.ToString();
                             using (var mycon = new departmentContext())
                             {
@@ -280,10 +281,9 @@ namespace Galvalia.Views
                                     if (existe != null)
                                     {
                                         DXMessageBox.Show("Libelle existe déja");
-                                        // For a duplicate, IsValid is still true from the line
-                                        // above, so the cell takes the new value on screen while
-                                        // the database keeps the old one until the list is
-                                        // reloaded.
+                                        // For a duplicate the cell is marked invalid, so the grid
+                                        // does not keep the new value.
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
