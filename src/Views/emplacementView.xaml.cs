@@ -428,9 +428,9 @@ namespace Galvalia.Views
                         if (e.Value != null)
                         {
                             isValid = !string.IsNullOrEmpty(e.Value.ToString());
-                            // Null or empty text is rejected. Even then the code below still runs
-                            // the duplicate check and the save.
+                            // Null or empty text is rejected and nothing is saved.
                             e.IsValid = isValid ? e.Value.ToString().Length > 0 : false;
+                            if (!e.IsValid) return;
                             var reftext = e.Value.ToString();
                             using (var mycontext = new departmentContext())
                             {
@@ -443,8 +443,9 @@ namespace Galvalia.Views
                                     if (xx != null)
                                     {
                                         // A duplicate name is refused and the row is not saved.
-                                        // e.IsValid has already been set from the emptiness check.
+                                        // The cell is marked invalid.
                                         DXMessageBox.Show("Libelle existe déja");
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
@@ -482,6 +483,7 @@ namespace Galvalia.Views
                         {
                             isValid = !string.IsNullOrEmpty(e.Value.ToString());
                             e.IsValid = isValid ? e.Value.ToString().Length > 0 : false;
+                            if (!e.IsValid) return;
                             var reftext = e.Value.ToString();
                             using (var mycontext = new departmentContext())
                             {
@@ -493,6 +495,7 @@ namespace Galvalia.Views
                                     if (xx != null)
                                     {
                                         DXMessageBox.Show("Code existe déja");
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
@@ -675,6 +678,7 @@ namespace Galvalia.Views
                         {
                             isValid = !string.IsNullOrEmpty(e.Value.ToString());
                             e.IsValid = isValid ? e.Value.ToString().Length > 0 : false;
+                            if (!e.IsValid) return;
                             var reftext = e.Value.ToString();
                             using (var mycontext = new departmentContext())
                             {
@@ -684,6 +688,7 @@ namespace Galvalia.Views
                                     if (xx != null)
                                     {
                                         DXMessageBox.Show("Libelle existe déja");
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
@@ -870,6 +875,7 @@ namespace Galvalia.Views
                         {
                             isValid = !string.IsNullOrEmpty(e.Value.ToString());
                             e.IsValid = isValid ? e.Value.ToString().Length > 0 : false;
+                            if (!e.IsValid) return;
                             var reftext = e.Value.ToString();
                             using (var mycontext = new departmentContext())
                             {
@@ -879,6 +885,7 @@ namespace Galvalia.Views
                                     if (xx != null)
                                     {
                                         DXMessageBox.Show("Libelle existe déja");
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
@@ -1061,6 +1068,7 @@ namespace Galvalia.Views
                         {
                             isValid = !string.IsNullOrEmpty(e.Value.ToString());
                             e.IsValid = isValid ? e.Value.ToString().Length > 0 : false;
+                            if (!e.IsValid) return;
                             var reftext = e.Value.ToString();
                             using (var mycontext = new departmentContext())
                             {
@@ -1070,6 +1078,7 @@ namespace Galvalia.Views
                                     if (xx != null)
                                     {
                                         DXMessageBox.Show("Libelle existe déja");
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
