@@ -622,7 +622,7 @@ namespace Galvalia.Views
                         }
                         else
                         {
-                            gridControl.Columns.Add(new GridColumn { FieldName = col.libelle, Header = col.caption, AutoFilterCriteria = ClauseType.BeginsWith, ColumnFilterMode = ColumnFilterMode.DisplayText, MinWidth = col.minlargeur > 0 ? col.minlargeur : 100, MaxWidth = col.maxlargeur > col.minlargeur ? col.maxlargeur : col.minlargeur, Width = new GridColumnWidth(100, GridColumnUnitType.Star), ShowCriteriaInAutoFilterRow = true, AllowConditionalFormattingMenu = true, EditSettings = new TextEditSettings { MaxWidth = col.maxlargeur, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default } });
+                            gridControl.Columns.Add(new GridColumn { FieldName = col.libelle, Header = col.caption, AutoFilterCriteria = ClauseType.BeginsWith, ColumnFilterMode = ColumnFilterMode.DisplayText, MinWidth = col.minlargeur > 0 ? col.minlargeur : 100, MaxWidth = col.maxlargeur > col.minlargeur ? col.maxlargeur : col.minlargeur, Width = new GridColumnWidth(100, GridColumnUnitType.Star), ShowCriteriaInAutoFilterRow = true, AllowConditionalFormattingMenu = true, EditSettings = new TextEditSettings { MaxWidth = col.maxlargeur > col.minlargeur ? col.maxlargeur : col.minlargeur, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default } });
                         }
                     }
                     gridControl.RefreshData();
