@@ -364,7 +364,7 @@ namespace Galvalia.Views
                                 Width = new GridColumnWidth(100, GridColumnUnitType.Auto),
                                 ShowCriteriaInAutoFilterRow = true,
                                 AllowConditionalFormattingMenu = true,
-                                EditSettings = new TextEditSettings { MaxWidth = (double)col.maxlargeur, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default }
+                                EditSettings = new TextEditSettings { MaxWidth = col.maxlargeur > col.minlargeur ? col.maxlargeur : col.minlargeur, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default }
                             });
                         }
                     }
