@@ -150,7 +150,7 @@ namespace Galvalia
                                 Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star),
                                 ShowCriteriaInAutoFilterRow = true,
                                 AllowConditionalFormattingMenu = true,
-                                EditSettings = new TextEditSettings { MaxWidth = mydet.maxlargeur, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Left },
+                                EditSettings = new TextEditSettings { MaxWidth = (mydet.maxlargeur > mydet.minlargeur) ? mydet.maxlargeur : mydet.minlargeur, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Left },
                             });
 
 
