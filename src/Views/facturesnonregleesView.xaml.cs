@@ -861,7 +861,7 @@ namespace Galvalia.Views
                                 Width = new GridColumnWidth(100, GridColumnUnitType.Star),
                                 ShowCriteriaInAutoFilterRow = true,
                                 AllowConditionalFormattingMenu = true,
-                                EditSettings = new DevExpress.Xpf.Editors.Settings.TextEditSettings() { MaxWidth = item.maxlargeur, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Left }
+                                EditSettings = new DevExpress.Xpf.Editors.Settings.TextEditSettings() { MaxWidth = item.maxlargeur > item.minlargeur ? item.maxlargeur : item.minlargeur, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Left }
 
                             };
 
