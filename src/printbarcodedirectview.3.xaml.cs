@@ -78,7 +78,7 @@ namespace Galvalia
             prod => prod.produit2id,
             detail => detail.produit2id,
             (prod, Details) => new { prod, Details })
-         .SelectMany(m => m.Details.DefaultIfEmpty(), (a, m) => new { a.prod, m })
+         .SelectMany(m => m.Details, (a, m) => new { a.prod, m })
          .Select(x => new Model.produitctview()
          {
              produitid = x.prod.produitid.Value,
@@ -368,7 +368,7 @@ namespace Galvalia
                         prod => prod.produit2id,
                         detail => detail.produit2id,
                         (prod, Details) => new { prod, Details })
-                 .SelectMany(m => m.Details.DefaultIfEmpty(), (a, m) => new { a.prod, m })
+                 .SelectMany(m => m.Details, (a, m) => new { a.prod, m })
                  .Select(x => new Model.produitctview()
                  {
                      produitid = x.prod.produitid.Value,
