@@ -296,7 +296,7 @@ namespace Galvalia.Views
                     }
 
                     // When no stored sale template matches, the one named "barcodesolde" is tried.
-                    if (Mymodeleid <= 0)
+                    if (string.IsNullOrEmpty(mydbinit.mybarcodesolde) || !modelebarcode.Any(x => x.libelle == mydbinit.mybarcodesolde))
                     {
                         var r = modelebarcode.Where(x => x.libelle == "barcodesolde").FirstOrDefault();
                         if (r != null)
