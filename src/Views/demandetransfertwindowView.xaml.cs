@@ -478,12 +478,20 @@ namespace Galvalia.Views
                             foreach (journalproduit item in cc.Mydataimport)
                             {
                                 // When size/colour is off, a match is checked on the product
-                                // alone. The update below still filters on produit2id.
-                                if (dc.detdemandetransfertsviews.Where(x => x.demandetransfertid == MyDataContext.Entity.demandetransfertid&& x.produitid == item.produitid && (mydbinit.Istaillecouleur ? x.produit2id == item.produit2id : true)).FirstOrDefault() != null)
+                                // alone. The update below filters on the matched line's produit2id.
+                                var detdt = dc.detdemandetransfertsviews.Where(x => x.demandetransfertid == MyDataContext.Entity.demandetransfertid&& x.produitid == item.produitid && (mydbinit.Istaillecouleur ? x.produit2id == item.produit2id : true)).FirstOrDefault();
+                                if (detdt != null)
                                 {
                                     // An existing line has its requested quantity replaced by the
                                     // imported one, not added to it.
-                                    dc.Database.ExecuteSqlRaw("update detdemandetransferts set qte={0} where demandetransfertid={1} and produitid={2} and produit2id={3}", item.qte, MyDataContext.Entity.demandetransfertid, item.produitid, item.produit2id);
+                                    if (detdt.produit2id == null)
+                                    {
+                                        dc.Database.ExecuteSqlRaw("update detdemandetransferts set qte={0} where demandetransfertid={1} and produitid={2} and produit2id is null", item.qte, MyDataContext.Entity.demandetransfertid, item.produitid);
+                                    }
+                                    else
+                                    {
+                                        dc.Database.ExecuteSqlRaw("update detdemandetransferts set qte={0} where demandetransfertid={1} and produitid={2} and produit2id={3}", item.qte, MyDataContext.Entity.demandetransfertid, item.produitid, detdt.produit2id);
+                                    }
                                 }
                                 else
                                 {
