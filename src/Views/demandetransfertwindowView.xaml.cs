@@ -554,9 +554,10 @@ namespace Galvalia.Views
                         }
                         catch (Exception ex)
                         {
-                            // A failed import is rolled back and no message is shown here; the
-                            // grid is still reloaded below.
+                            // A failed import is rolled back and its message shown; the grid is
+                            // still reloaded below.
                             dc.Database.RollbackTransaction();
+                            Pretty.PrettyMessageBox.Show("Problème d'import ", ex.Message, ex);
                         }
 
 
