@@ -2640,6 +2640,7 @@ namespace Galvalia.Views
                             // rethrown, so the grid reload below still runs and shows the
                             // unchanged lines.
                             db1.Database.RollbackTransaction();
+                            PrettyMessageBox.Show("Problème d'import ", er.Message, er);
                         }
 
 
