@@ -2334,9 +2334,10 @@ public partial class fbrwindowView : UserControl
                         departmentContext.SaveChanges();
                         departmentContext.Database.CommitTransaction();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
                         departmentContext.Database.RollbackTransaction();
+                        PrettyMessageBox.Show("Problème d'import ", ex.Message, ex);
                     }
                 }
 
