@@ -1656,6 +1656,7 @@ namespace Galvalia.Views {
               mycontext2.SaveChanges(); mycontext2.Database.CommitTransaction();
             } catch (Exception e1) {
               mycontext2.Database.RollbackTransaction();
+              Pretty.PrettyMessageBox.Show("Problème d'import ", e1.Message, e1);
             }
           }
           MyDataContext.remplirgriddet();
