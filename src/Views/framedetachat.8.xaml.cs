@@ -485,7 +485,7 @@ namespace Galvalia.Views
 
                         if (backgroundColor != null)
                         {
-                            DevExpress.Xpf.Core.DXMessageBox.Show(backgroundColor.Color.A.ToString());
+                            System.Diagnostics.Debug.WriteLine(backgroundColor.Color.A.ToString());
                         }
                     }
 
