@@ -1936,7 +1936,7 @@ namespace Galvalia.Views
 
                         if (mydddd != null)
                         {
-                            DXMessageBox.Show(mydddd.Color.A.ToString());
+                            System.Diagnostics.Debug.WriteLine(mydddd.Color.A.ToString());
                         }
 
                     }
