@@ -1768,7 +1768,7 @@ public partial class fbrwindowView : UserControl
                     if (solidBackground != null)
                     {
                         Color color = solidBackground.Color;
-                        DXMessageBox.Show(color.A.ToString());
+                        System.Diagnostics.Debug.WriteLine(color.A.ToString());
                     }
                 }
 
