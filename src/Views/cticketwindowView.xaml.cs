@@ -2308,7 +2308,7 @@ namespace Galvalia.Views
                         System.Windows.Media.SolidColorBrush brush2 = brush as System.Windows.Media.SolidColorBrush;
                         if (brush2 != null)
                         {
-                            MessageBox.Show(brush2.Color.A.ToString());
+                            System.Diagnostics.Debug.WriteLine(brush2.Color.A.ToString());
 
                         }
                     }
