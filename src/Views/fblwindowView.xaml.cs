@@ -1769,7 +1769,7 @@ namespace Galvalia.Views
                             var btn3 = (colstl1.Setters.OfType<Setter>().FirstOrDefault(setter => setter.Property == BackgroundProperty)?.Value as System.Windows.Media.Brush) as System.Windows.Media.SolidColorBrush;
                             if (btn3 != null)
                             {
-                                DXMessageBox.Show(btn3.Color.A.ToString());
+                                System.Diagnostics.Debug.WriteLine(btn3.Color.A.ToString());
                             }
                         }
                         if (col.FieldName == "action")
