@@ -319,7 +319,7 @@ public partial class framedetvente : UserControl, INotifyPropertyChanged
                     var backgroundBrush = backgroundSetter?.Value as Brush;
                     if (backgroundBrush is SolidColorBrush solidBrush)
                     {
-                        DXMessageBox.Show(solidBrush.Color.A.ToString());
+                        System.Diagnostics.Debug.WriteLine(solidBrush.Color.A.ToString());
                     }
                 }
                 if (Mycol.FieldName == "action")
