@@ -1738,7 +1738,7 @@ public partial class ffacturewindowView : UserControl
 					SolidColorBrush brush = actualColumnHeaderContentStyle.Setters.OfType<Setter>().FirstOrDefault((Setter setter) => setter.Property == Control.BackgroundProperty)?.Value as SolidColorBrush;
 					if (brush != null)
 					{
-						DXMessageBox.Show(brush.Color.A.ToString());
+						System.Diagnostics.Debug.WriteLine(brush.Color.A.ToString());
 					}
 				}
 				if (item2.FieldName == "action")
