@@ -1233,9 +1233,7 @@ namespace Galvalia.Views {
                       .FirstOrDefault(setter => setter.Property == BackgroundProperty)?.Value as Brush;
 
             if (background is SolidColorBrush solidColorBrush) {
-              // A message box opens for each visible column whose header style sets a solid
-              // background.
-              DXMessageBox.Show(solidColorBrush.Color.A.ToString());
+              System.Diagnostics.Debug.WriteLine(solidColorBrush.Color.A.ToString());
             }
           }
           if (col.FieldName == "action") {
