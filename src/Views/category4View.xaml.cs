@@ -330,6 +330,7 @@ namespace Galvalia.Views
                         {
                             valok = (!string.IsNullOrEmpty(e.Value.ToString()));
                             e.IsValid = (valok && e.Value.ToString().Length > 0);
+                            if (!e.IsValid) return;
                             string reftext = e.Value.ToString();
                             using (var mycon = new departmentContext())
                             {
