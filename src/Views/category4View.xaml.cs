@@ -309,12 +309,14 @@ namespace Galvalia.Views
                                         rr.category4libelle = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    // A failure before BeginTransaction also lands here, and with
-                                    // no open transaction the rollback call itself can throw; the
-                                    // outer catch blocks take that.
-                                    mycon.Database.RollbackTransaction();
+                                    // A failure before BeginTransaction also lands here, so the
+                                    // rollback is made only when a transaction is open, and the
+                                    // cell is marked invalid with the error message.
+                                    if (mycon.Database.CurrentTransaction != null) { mycon.Database.RollbackTransaction(); }
+                                    e.IsValid = false;
+                                    e.ErrorContent = ex.Message;
                                 }
                             }
 
