@@ -349,9 +349,11 @@ namespace Galvalia.Views
                                         rr.category2libelle = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    db1.Database.RollbackTransaction();
+                                    if (db1.Database.CurrentTransaction != null) { db1.Database.RollbackTransaction(); }
+                                    e.IsValid = false;
+                                    e.ErrorContent = ex.Message;
                                 }
 
                             }
