@@ -495,7 +495,7 @@ namespace Galvalia.Views
                     if (e.Column.FieldName == "qtereste")
                     {
                         // An empty cell is rejected rather than read as zero.
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
                             decimal val;
                             isValid = decimal.TryParse(e.Value.ToString(), out val);
