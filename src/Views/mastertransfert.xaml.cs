@@ -44,11 +44,9 @@ namespace Galvalia.Views
                     var model = (Galvalia.Model.detcc)e.Row;
                     if (e.Column.FieldName == "qtereste")
                     {
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
                             decimal qts;
-                            // The typed value is parsed, while the null check above is made on the
-                            // old cell value.
                             result = decimal.TryParse(e.Value.ToString(), out qts);
                             decimal qte = model.qte;                                            
                             decimal tr = model.qtetrans;
@@ -109,7 +107,7 @@ namespace Galvalia.Views
                     var model = (Galvalia.Model.detcdevis)e.Row;
                     if (e.Column.FieldName == "qtereste")
                     {
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
                             decimal qts;
                             result = decimal.TryParse(e.Value.ToString(), out qts);
