@@ -1610,7 +1610,14 @@ namespace Galvalia.Views
                 else if (e.Key == Key.F5)
                 {
                     if (base.DataContext == null) return;
-                    (base.DataContext as bontransfertViewModel).Save();
+                    try
+                    {
+                        (base.DataContext as bontransfertViewModel).Save();
+                    }
+                    catch (Exception ex)
+                    {
+                        DXMessageBox.Show(ex.Message, "Erreur");
+                    }
                 }
                 else if (e.Key == Key.F1)
                 {
