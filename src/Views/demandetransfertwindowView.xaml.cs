@@ -1046,7 +1046,14 @@ namespace Galvalia.Views
                 else if (e.Key == Key.F5)
                 {
                     if (DataContext == null) { return; }
-                    (DataContext as demandetransfertViewModel).Save();
+                    try
+                    {
+                        (DataContext as demandetransfertViewModel).Save();
+                    }
+                    catch (Exception ex)
+                    {
+                        DXMessageBox.Show(ex.Message, "Erreur");
+                    }
                 }
                 else if (e.Key == Key.F1)
                 {
