@@ -105,6 +105,7 @@ public partial class cdeviswindowView : UserControl
         {
             if (e.Key == Key.Down)
             {
+                e.Handled = true;
                 addrow0();
             }
             else if (e.Key == Key.F2)
@@ -1770,8 +1771,8 @@ public partial class cdeviswindowView : UserControl
                     };
                     myedit.EditValueChanged += Spinedit_EditValueChanged;
                     myedit.KeyDown += Spinedit_KeyDown;
-                    // The same handler is attached to both KeyDown and PreviewKeyDown, so a single
-                    // key press may run it twice.
+                    // The same handler is attached to both KeyDown and PreviewKeyDown; Down arrow
+                    // is marked handled in the preview pass, so the row is added only once.
                     myedit.PreviewKeyDown += Spinedit_KeyDown;
                     // The editor width follows the column width so each input sits above its grid
                     // column.
