@@ -1123,8 +1123,8 @@ namespace Galvalia.Views {
               };
               textBox.EditValueChanged += Spinedit_EditValueChanged;
               textBox.KeyDown += Spinedit_KeyDown;
-              // The same handler is attached to both KeyDown and PreviewKeyDown, so it can run
-              // twice for one key press.
+              // The same handler is attached to both KeyDown and PreviewKeyDown; Down arrow is
+              // marked handled in the preview pass, so the row is added only once.
               textBox.PreviewKeyDown += Spinedit_KeyDown;
 
               // Each editor's width is bound to its column's width, so the panel lines up with the
@@ -1720,6 +1720,7 @@ namespace Galvalia.Views {
     private void Spinedit_KeyDown(object sender, KeyEventArgs e) {
       try {
         if (e.Key == Key.Down) {
+          e.Handled = true;
           addrow0();
         } else if (e.Key == Key.F2) {
           this.Search();
