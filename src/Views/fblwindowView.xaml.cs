@@ -1602,8 +1602,8 @@ namespace Galvalia.Views
                                 };
                                 s1.EditValueChanged += Spinedit_EditValueChanged;
                                 s1.KeyDown += Spinedit_KeyDown;
-                                // The same handler is hooked on KeyDown and PreviewKeyDown, so
-                                // keys that reach both events are handled twice.
+                                // The same handler is hooked on KeyDown and PreviewKeyDown; Down
+                                // arrow is marked handled in the preview pass, so it adds once.
                                 s1.PreviewKeyDown += Spinedit_KeyDown;
                                 // Width follows the grid column's actual width, so the entry line
                                 // stays aligned when columns are resized.
@@ -2684,6 +2684,7 @@ namespace Galvalia.Views
                 {
                     if (e.Key == System.Windows.Input.Key.Down)
                     {
+                        e.Handled = true;
                         addrow0();
                     }
                     else if (e.Key == Key.F2)
