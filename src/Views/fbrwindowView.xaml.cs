@@ -2653,6 +2653,7 @@ public partial class fbrwindowView : UserControl
             // In a numeric field, Down arrow adds the entry row to the document.
             if (e.Key == Key.Down)
             {
+                e.Handled = true;
                 this.addrow0();
                 return;
             }
