@@ -1762,8 +1762,8 @@ namespace Galvalia.Views
                             Myspin.EditValueChanged += Spinedit_EditValueChanged;
 
                             Myspin.KeyDown += Spinedit_KeyDown;
-                            // KeyDown and PreviewKeyDown both use the same handler, so one
-                            // Down-arrow press can reach addrow0 twice.
+                            // KeyDown and PreviewKeyDown both use the same handler; Down arrow is
+                            // marked handled in the preview pass, so addrow0 runs once.
                             Myspin.PreviewKeyDown += Spinedit_KeyDown;
 
                             // The editor's width follows the grid column's ActualWidth, so
@@ -2704,6 +2704,7 @@ namespace Galvalia.Views
 
                 if (e.Key == Key.Down )
                 {
+                    e.Handled = true;
                     addrow0();
                 }
 
