@@ -2516,6 +2516,7 @@ public partial class ffacturewindowView : UserControl
 		{
 			if (e.Key == Key.Down)
 			{
+				e.Handled = true;
 				addrow0();
 			}
 			else if (e.Key == Key.F2)
