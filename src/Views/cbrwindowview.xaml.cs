@@ -114,10 +114,10 @@ namespace Galvalia.Views
                 {
                     if (MyDataContext.Isedit)
                     {
-                        e.Handled = true;
 
                         if (Keyboard.IsKeyDown(Key.P))
                         {
+                            e.Handled = true;
                             MyDataContext.MyPrint("etat_bl");
                         }
                         else if (Keyboard.IsKeyDown(Key.F))
