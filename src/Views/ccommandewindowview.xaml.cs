@@ -112,12 +112,12 @@ namespace Galvalia.Views {
                     }
                     e.Handled = true;
                 } else {
-                    // On a saved document every Ctrl combination is consumed here. Ctrl+P is the
-                    // only one that does anything, printing with the "0" state.
+                    // On a saved document only Ctrl+P is consumed here, printing with the "0"
+                    // state; other Ctrl combinations are left to the focused control.
                     if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control) {
                         if (MyDataContext.Isedit) {
-                            e.Handled = true;
                             if (Keyboard.IsKeyDown(Key.P)) {
+                                e.Handled = true;
                                 MyDataContext.MyPrint("0");
                             }
                         }
