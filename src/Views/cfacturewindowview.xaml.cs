@@ -138,13 +138,13 @@ namespace Galvalia.Views
                 }
                 else if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
                 {
-                    // Any Ctrl combination is swallowed while a document is open; only Ctrl+P does
-                    // something, which is printing.
+                    // While a document is open only Ctrl+P is consumed, for printing; other Ctrl
+                    // combinations are left to the focused control.
                     if (MyDataContext.Isedit)
                     {
-                        e.Handled = true;
                         if (Keyboard.IsKeyDown(Key.P))
                         {
+                            e.Handled = true;
                             MyDataContext.MyPrint("cfacture");
                         }
                     }
