@@ -106,13 +106,13 @@ public partial class cblwindowView : UserControl
             }
             else if ((System.Windows.Input.Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
             {
-                // With Ctrl held on an open document every Ctrl key combination is swallowed; only
-                // Ctrl+P acts, printing the standard layout.
+                // With Ctrl held on an open document only Ctrl+P is consumed, printing the
+                // standard layout; other Ctrl combinations are left to the focused control.
                 if (MyDataContext.Isedit)
                 {
-                    e.Handled = true;
                     if (System.Windows.Input.Keyboard.IsKeyDown(Key.P))
                     {
+                        e.Handled = true;
                         MyDataContext.MyPrint("etat_bl");
                     }
                 }
