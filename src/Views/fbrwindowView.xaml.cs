@@ -361,8 +361,8 @@ public partial class fbrwindowView : UserControl
 
     /// <summary>
     /// Enter acts like Tab throughout the control. Ctrl+P, Ctrl+F and Ctrl+R work only once the
-    /// document exists (Isedit). F5 saves and F1 creates a new fbr document. With any Ctrl chord
-    /// the key is marked handled even when no shortcut matches.
+    /// document exists (Isedit). F5 saves and F1 creates a new fbr document. Only a Ctrl chord
+    /// that runs a shortcut is marked handled.
     /// </summary>
     private void view_PreviewKeyDown(object sender, KeyEventArgs e)
     {
@@ -379,23 +379,25 @@ public partial class fbrwindowView : UserControl
             }
             else if ((System.Windows.Input.Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
             {
-                e.Handled = true;
                 if (MyDataContext.Isedit)
                 {
                     // With Control held, e.Key alone can be the modifier key itself, so the letter
                     // is read from the live keyboard state instead.
                     if (System.Windows.Input.Keyboard.IsKeyDown(Key.P))
                     {
+                        e.Handled = true;
                         MyDataContext.MyPrint("etat_bl");
 
                     }
                     else if (System.Windows.Input.Keyboard.IsKeyDown(Key.F))
                     {
+                        e.Handled = true;
                         Search();
 
                     }
                     else if (System.Windows.Input.Keyboard.IsKeyDown(Key.R))
                     {
+                        e.Handled = true;
                         EditRemise();
 
                     }
