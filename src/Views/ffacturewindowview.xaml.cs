@@ -297,17 +297,19 @@ public partial class ffacturewindowView : UserControl
 			{
 				if (MyDataContext.Isedit)
 				{
-					e.Handled = true;
 					if (Keyboard.IsKeyDown(Key.P))
 					{
+						e.Handled = true;
 						MyDataContext.MyPrint("ffacture");
 					}
 					else if (Keyboard.IsKeyDown(Key.F))
 					{
+						e.Handled = true;
 						Search();
 					}
 					else if (Keyboard.IsKeyDown(Key.R))
 					{
+						e.Handled = true;
 						EditRemise();
 					}
 				}
