@@ -56,11 +56,11 @@ namespace Galvalia.Views
                     if (Isedit)
                     {
 
-                        e.Handled = true;
                         // The letter is tested with Keyboard.IsKeyDown because e.Key here may be
                         // the Ctrl key itself.
                         if (Keyboard.IsKeyDown(Key.P))
                         {
+                            e.Handled = true;
                             switch (Mytypeid)
                             {
                                 // The report name passed to MyPrint depends on the document type.
@@ -77,6 +77,7 @@ namespace Galvalia.Views
                         else
                            if (Keyboard.IsKeyDown(Key.F))
                         {
+                            e.Handled = true;
                             Search();
                         }
 
