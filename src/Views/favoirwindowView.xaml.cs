@@ -276,17 +276,19 @@ namespace Galvalia.Views {
           e.Handled = true;
           return;
         }
-        // Any Ctrl combination is consumed here, even one that has no action. Ctrl+P, Ctrl+F and
-        // Ctrl+R act only on a document in edit mode.
+        // Only a Ctrl combination with an action is consumed here. Ctrl+P, Ctrl+F and Ctrl+R act
+        // only on a document in edit mode.
         if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control) {
-          e.Handled = true;
           if (MyDataContext.Isedit) {
             if (Keyboard.IsKeyDown(Key.P)) {
+              e.Handled = true;
               // The Ctrl+P print uses the "etat_bl" layout.
               MyDataContext.MyPrint("etat_bl");
             } else if (Keyboard.IsKeyDown(Key.F)) {
+              e.Handled = true;
               Search();
             } else if (Keyboard.IsKeyDown(Key.R)) {
+              e.Handled = true;
               EditRemise();
             }
           }
