@@ -1620,8 +1620,9 @@ namespace Galvalia.ViewModels
                
                 return base.SaveCore();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
                 return false;
 
             }
