@@ -834,7 +834,7 @@ namespace Galvalia.ViewModels
                 myrefresh();
             }
             catch (Exception ex)
-            { }
+            { DXMessageBox.Show(ex.Message); }
 
 
 
@@ -911,7 +911,7 @@ namespace Galvalia.ViewModels
                 myrefresh();
             }
             catch (Exception ex)
-            { }
+            { DXMessageBox.Show(ex.Message); }
 
 
 
