@@ -351,7 +351,7 @@ namespace Galvalia.Views
                 {
                     // Appointment ids come from tachenumero; a value of 0 or below is treated as a
                     // new slot drawn in the scheduler rather than an existing task.
-                    var id = Convert.ToInt32( ss.Id.ToString());
+                    var id = Convert.ToInt32( ss.Id?.ToString());
                     if(id > 0)
                     {
                         // This lookup goes through mydbinit.mycontext, not this view's own
