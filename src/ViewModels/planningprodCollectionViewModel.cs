@@ -304,13 +304,13 @@ namespace Galvalia.ViewModels
                         context.planningprods.Remove(projectionEntity);
                         context.SaveChanges();
                     }
-                    catch (Exception )
+                    catch (Exception ex)
                     {
-                        context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
+                        return;
                     }
                 }
-                // OnEntityDeleted and the reload run even when the save above failed, because that
-                // exception is caught inside.
+                // OnEntityDeleted and the reload run only when the save above succeeded.
                 OnEntityDeleted(projectionEntity.planningprodid, projectionEntity);
                 LoadEntities(true);
             }
