@@ -1447,6 +1447,7 @@ namespace Galvalia.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    mydbinit.mycontext.Entry(SelectedCticketBalance).State = Microsoft.EntityFrameworkCore.EntityState.Detached;
                     mydbinit.mycontext.Database.RollbackTransaction();
 
                 }
