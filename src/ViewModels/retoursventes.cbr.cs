@@ -1368,6 +1368,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
                 return false;
 
             }
