@@ -1843,6 +1843,7 @@ namespace Galvalia.ViewModels {
             }
             catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
                 return false;
             }
         }
