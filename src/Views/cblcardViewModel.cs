@@ -1085,8 +1085,9 @@ namespace Galvalia.Views
                 return m;
 
             }
-            catch (Exception )
+            catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
                 return false;
             }
         }
