@@ -1764,7 +1764,7 @@ namespace Galvalia.ViewModels
                     }
                 }                
                 return base.SaveCore();
-            }catch(Exception ex) { return false; }
+            }catch(Exception ex) { DXMessageBox.Show(ex.Message); return false; }
         }
 
 
