@@ -1036,7 +1036,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
-
+                DXMessageBox.Show(ex.Message);
                 return false;
             }
         }
