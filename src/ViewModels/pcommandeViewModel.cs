@@ -787,6 +787,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
                 return false;
             }
         }
