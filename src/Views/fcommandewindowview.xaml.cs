@@ -463,7 +463,14 @@ namespace Galvalia.Views
                 {
                     if (base.DataContext == null) return;
 
-                    (base.DataContext as fcommandeViewModel).Save();
+                    try
+                    {
+                        (base.DataContext as fcommandeViewModel).Save();
+                    }
+                    catch (Exception ex)
+                    {
+                        DXMessageBox.Show(ex.Message, "Erreur");
+                    }
 
                 }
                 else if (e.Key == Key.F1)
