@@ -85,13 +85,13 @@ namespace Galvalia.Views
                 if (e.Key == Key.F5)
                 {
                     // With a DataContext that is not an fcommandeViewModel, the cast yields null
-                    // and the throw is absorbed by the catch below, so F5 does nothing.
+                    // and the throw is reported by the catch below, so F5 saves nothing.
                     if (DataContext == null) { return; }
                     (DataContext as fcommandeViewModel).Save();
                 }
 
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
 
         private void lookUpEditDatabase_Loaded(object sender, RoutedEventArgs e)
