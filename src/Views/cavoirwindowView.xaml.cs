@@ -119,7 +119,7 @@ namespace Galvalia.Views
 
         /// <summary>
         /// Wired to KeyDown in the XAML. Enter moves focus to the next control instead of reaching
-        /// the editor. Ctrl and F2 are swallowed only while a document is being edited, and Ctrl+P
+        /// the editor. Ctrl+P and F2 are swallowed only while a document is being edited, and Ctrl+P
         /// prints it. F5 saves and F1 creates a new document.
         /// </summary>
         private void view_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -139,13 +139,13 @@ namespace Galvalia.Views
                 }
                 else if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
                 {
-                    // Every Ctrl combination is marked handled in edit mode, not only Ctrl+P, so
-                    // the editors never receive Ctrl shortcuts while a document is open.
+                    // In edit mode only Ctrl+P is marked handled, for printing; other Ctrl
+                    // combinations are left to the focused editor.
                     if (MyDataContext.Isedit == true)
                     {
-                        e.Handled = true;
                         if (Keyboard.IsKeyDown(Key.P))
                         {
+                            e.Handled = true;
                             MyDataContext.MyPrint("cavoir");
                         }
                     }
