@@ -76,13 +76,13 @@ namespace Galvalia.Views
                 }
                 else if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
                 {
-                    // Ctrl shortcuts only apply to a note already in edit mode. The key is marked
-                    // handled even when it is not P, so every Ctrl combination is consumed here.
+                    // Ctrl shortcuts only apply to a note already in edit mode. Only Ctrl+P is
+                    // marked handled; other Ctrl combinations are left to the focused control.
                     if (!MyDataContext.Isedit)
                         return;
-                    e.Handled = true;
                     if (Keyboard.IsKeyDown(Key.P))
                     {
+                        e.Handled = true;
                         MyDataContext.MyPrint("etat_bl");
                     }
                 }
