@@ -2681,6 +2681,7 @@ namespace Galvalia.Views
             {
                 if(e.Key==Key.Down)
                 {
+                    e.Handled = true;
                     addrow0();
                 }
                 else if (e.Key == Key.F2)
