@@ -1894,9 +1894,9 @@ public partial class cdeviswindowView : UserControl
                 if (mystyle != null)
                 {
                     var brush=mystyle.Setters.OfType<Setter>().FirstOrDefault(setter => setter.Property == Control.BackgroundProperty)?.Value as Brush;
-                    // Shows a message box with the alpha of any header background brush for every
+                    // Writes the alpha of any header background brush to the debug output for every
                     // visible column that has one, each time the layout is recomputed.
-                    if (brush is SolidColorBrush solidColorBrush) DXMessageBox.Show(solidColorBrush.Color.A.ToString());
+                    if (brush is SolidColorBrush solidColorBrush) System.Diagnostics.Debug.WriteLine(solidColorBrush.Color.A.ToString());
                 }
                 
                 if (col.FieldName == "action")
