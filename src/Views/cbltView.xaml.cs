@@ -2364,7 +2364,7 @@ namespace Galvalia.Views
                         var MyBrush = backgroundBrush as SolidColorBrush;
                         if (MyBrush != null)
                         {
-                            DXMessageBox.Show(MyBrush.Color.A.ToString());
+                            System.Diagnostics.Debug.WriteLine(MyBrush.Color.A.ToString());
                         }
                     }
                     if (colonne_.FieldName == "action")
