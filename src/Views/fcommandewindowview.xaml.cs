@@ -410,23 +410,25 @@ namespace Galvalia.Views
                 }
                 else if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
                 {
-                    // Every Ctrl combination is marked handled, including ones that match nothing
-                    // here, so Ctrl shortcuts do not reach child controls.
-                    e.Handled = true;
+                    // Only a Ctrl combination that matches a shortcut here is marked handled;
+                    // other Ctrl shortcuts reach child controls.
 
                     if (MyDataContext.Isedit)
                     
                     {
                         if (Keyboard.IsKeyDown(Key.P))
                         {
+                            e.Handled = true;
                             MyDataContext.MyPrint("etat_bl");
                         }
                         else if (Keyboard.IsKeyDown(Key.F))
                         {
+                            e.Handled = true;
                             Search();
                         }
                         else if (Keyboard.IsKeyDown(Key.R))
                         {
+                            e.Handled = true;
                             EditRemise();
                         }
 
