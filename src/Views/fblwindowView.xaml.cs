@@ -358,23 +358,24 @@ namespace Galvalia.Views
                 }
                 else if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
                 {
-                    // Every Ctrl combination is swallowed, including copy and paste inside editors
-                    // on this control.
-                    e.Handled = true;
-                    // Print, search and discount shortcuts only act on a document already saved
-                    // (Isedit).
+                    // Only the print, search and discount shortcuts are marked handled, so copy and
+                    // paste still work inside editors on this control. They only act on a document
+                    // already saved (Isedit).
                     if (MyDataContext.Isedit == true)
                     {
                         if (Keyboard.IsKeyDown(Key.P))
                         {
+                            e.Handled = true;
                             MyDataContext.MyPrint("etat_bl");
                         }
                         else if (Keyboard.IsKeyDown(Key.F))
                         {
+                            e.Handled = true;
                             Search();
                         }
                         else if (Keyboard.IsKeyDown(Key.R))
                         {
+                            e.Handled = true;
                             EditRemise();
                         }
                     }
