@@ -450,13 +450,14 @@ namespace Galvalia.Views
                 {
                     if (MyDataContext.Isedit==true)
                     {
-                        e.Handled = true;
                         if (Keyboard.IsKeyDown(Key.P))
                         {
+                            e.Handled = true;
                             MyDataContext.MyPrint("etat_bl");
                         }
                         else if (Keyboard.IsKeyDown(Key.F))
                         {
+                            e.Handled = true;
                             Search();
                         }
 
