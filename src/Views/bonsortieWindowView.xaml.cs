@@ -93,11 +93,11 @@ namespace Galvalia.Views
                 {
                     if (MyDataContext.Isedit)
                     {                      
-                            e.Handled = true;
                             // Checks the physical key state rather than e.Key, so Ctrl+P is
                             // recognized even when e.Key reports the modifier.
                             if (System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.P))
                         {
+                            e.Handled = true;
                             MyDataContext.MyPrint("etat_bl");
                             }
                     }
