@@ -1461,6 +1461,7 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
             return base.SaveCore();
 
         } catch (Exception ex) {
+            DXMessageBox.Show(ex.Message);
             return false;
         }
     }
