@@ -249,9 +249,12 @@ namespace Galvalia.ViewModels
                         string myref = ConvertisseurNombreEnLettre.NumberConverted(Math.Round(myfact.montantnet, 3));
                         var montantnumerique = "#" + Math.Round(myfact.montantnet, 3).ToString("# ### ###.000") + "#";
                         var soc = mydbinit.mysociete;
+                        var olddescription = soc.description;
                         // The amount in words reaches the bill report through the company's
-                        // description field.
+                        // description field; it is put back after printing.
                         soc.description = myref;
+                        try
+                        {
                         // For mode 2 the cheque layout comes from the payment's bank branch.
                         // Nothing is printed if that branch is not found or has no chequemodel.
                         if (idmode == 2)
@@ -298,6 +301,11 @@ namespace Galvalia.ViewModels
 
                             mycalcul.ShowReport(mymainlist, "traite");
 
+                        }
+                        }
+                        finally
+                        {
+                            soc.description = olddescription;
                         }
                         break;
 
@@ -1057,11 +1065,6 @@ namespace Galvalia.ViewModels
             // Busy false makes SavereglementdetCanExecute refuse, which blocks a second save while
             // this one runs.
             this.Busy = false;
-            if (!mydbinit.verifdroitbyname("deletereglementachat"))
-            {
-                DXMessageBox.Show("Suppression non autorisé");
-                return;
-            }
             await System.Threading.Tasks.Task.Run(() =>
             {
 
@@ -1076,14 +1079,14 @@ namespace Galvalia.ViewModels
                     {
                         if (mydbinit.CurrentUserdroit.notupdatereglement)
                         {
-                            DXMessageBox.Show("Modification non autorisé");
+                            ShowOnUi("Modification non autorisé");
                             return;
                         }
                     }
                     {
                         if (Selectedmode != null && Selectedmode.modereglementid == 2 && string.IsNullOrEmpty(Selectedreglementdet.numero) && Selectedcheque == null)
                         {
-                            DXMessageBox.Show("Numero chèque non valide");
+                            ShowOnUi("Numero chèque non valide");
                             return;
                         }
 
@@ -1100,7 +1103,7 @@ namespace Galvalia.ViewModels
                                     // 1100, which is rejected.
                                     if (LookUpreglementdets.Sum(x => x.montant) + Montantglobal > Entity.totalttc)
                                     {
-                                        DXMessageBox.Show("Montant non valide");
+                                        ShowOnUi("Montant non valide");
                                         return;
                                     }
                                 }
@@ -1169,7 +1172,7 @@ namespace Galvalia.ViewModels
                                     // rejected.
                                     if (LookUpreglementdets.Where(x => x.freglementid != Selectedreglementdet.freglementid).Sum(x => x.montant) + Montantglobal > Entity.totalttc)
                                     {
-                                        DXMessageBox.Show("Montant non valide");
+                                        ShowOnUi("Montant non valide");
                                         return;
                                     }
                                 }
@@ -1234,6 +1237,10 @@ namespace Galvalia.ViewModels
                 this.MyCurrentItem = null;
 
             }
+        }
+        private static void ShowOnUi(string text)
+        {
+            System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show(text));
         }
         bool SavereglementdetCanExecute(object o)
         {

@@ -114,6 +114,7 @@ namespace Galvalia.ViewModels
                     Mytvavente = 0;
                     Mytvaachat = 0;
                     isbloque = false;
+                    RaisePropertyChanged("isbloque");
                     Tiletaxefamille = "Nouveau taxefamille";
                     RaisePropertyChanged("Mylibelle");
                     RaisePropertyChanged("Mydcachat");
@@ -145,6 +146,7 @@ namespace Galvalia.ViewModels
                         Mytvaachat = MyCurrentItem.tvaachat;
                         Mytvavente = MyCurrentItem.tvavente;
                         isbloque = MyCurrentItem.bloque;
+                        RaisePropertyChanged("isbloque");
                         Tiletaxefamille = "Détail Taxes  " + Mylibelle;
                         RaisePropertyChanged("Mylibelle");
                         RaisePropertyChanged("Mydcachat");
@@ -248,7 +250,7 @@ namespace Galvalia.ViewModels
                     }
                     else
                     {
-                        if (mycontext.produits.Where(x => x.taxefamilleid == MyCurrentItem.taxefamilleid).FirstOrDefault() != null) { DXMessageBox.Show("Modification Impossible"); return;}
+                        if (!mydbinit.isroot && mycontext.produits.Where(x => x.taxefamilleid == MyCurrentItem.taxefamilleid).FirstOrDefault() != null) { DXMessageBox.Show("Modification Impossible"); return;}
                         // Editing an existing family goes on only when mydbinit.isroot is true.
                         // Otherwise it returns silently without saving.
                         if (!mydbinit.isroot) { return; }
@@ -258,8 +260,8 @@ namespace Galvalia.ViewModels
                         {
                             // The family update and the product price rewrite run in one
                             // transaction, so the products never keep the old rates next to a
-                            // changed family. Any failure rolls both back with no message to the
-                            // user.
+                            // changed family. Any failure rolls both back and is rethrown, so the
+                            // outer handler shows the message.
                             context.Database.BeginTransaction();
                             Selectedtaxefamille.taxefamillelibelle = Mylibelle;
                             Selectedtaxefamille.description = Mydescription;
@@ -288,6 +290,7 @@ namespace Galvalia.ViewModels
                         catch (Exception )
                         {
                             context.Database.RollbackTransaction();
+                            throw;
                         }
                         
 
@@ -314,7 +317,7 @@ namespace Galvalia.ViewModels
                 // After saving, the form always returns to an empty new family.
                 Newtaxefamille(null);
             }
-            catch (Exception) { }
+            catch (Exception err) { System.Windows.MessageBox.Show(err.Message, "", MessageBoxButton.OK, MessageBoxImage.Error); }
         }
         #endregion
         //Load Grid for print

@@ -93,11 +93,11 @@ namespace Galvalia.Views
                 {
                     if (MyDataContext.Isedit)
                     {                      
-                            e.Handled = true;
                             // Checks the physical key state rather than e.Key, so Ctrl+P is
                             // recognized even when e.Key reports the modifier.
                             if (System.Windows.Input.Keyboard.IsKeyDown(System.Windows.Input.Key.P))
                         {
+                            e.Handled = true;
                             MyDataContext.MyPrint("etat_bl");
                             }
                     }
@@ -120,7 +120,15 @@ namespace Galvalia.Views
                     // Save runs before the frame is rebuilt so the new detail frame is built from
                     // the saved entity.
                     if (this.DataContext == null) return;
-                    (this.DataContext as bonsortieViewModel).Save();
+                    try
+                    {
+                        (this.DataContext as bonsortieViewModel).Save();
+                    }
+                    catch (Exception ex)
+                    {
+                        DXMessageBox.Show(ex.Message, "Erreur");
+                        return;
+                    }
                     loadframe();
                 }
                 else if (e.Key == System.Windows.Input.Key.F1)

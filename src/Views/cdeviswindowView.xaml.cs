@@ -105,6 +105,7 @@ public partial class cdeviswindowView : UserControl
         {
             if (e.Key == Key.Down)
             {
+                e.Handled = true;
                 addrow0();
             }
             else if (e.Key == Key.F2)
@@ -120,11 +121,12 @@ public partial class cdeviswindowView : UserControl
 
     /// <summary>
     /// Validates the entry row and hands it to the view model as a new detail line. The row is
-    /// always reset afterwards in finally, including on rejection, which clears what the user had
-    /// typed.
+    /// reset afterwards in finally, including on rejection, which clears what the user had
+    /// typed; it is kept when adding the line fails with an error.
     /// </summary>
     private void addrow0()
     {
+        bool isfailed = false;
         try
         {
             string myverif = verifaddindoc();
@@ -163,10 +165,12 @@ public partial class cdeviswindowView : UserControl
         }
         catch (Exception ex)
         {
+            isfailed = true;
+            DXMessageBox.Show(ex.Message);
         }
         finally
         {
-            focucednewrow();
+            if (!isfailed) focucednewrow();
         }
     }
     private void btaddrow0Click(object sender, RoutedEventArgs e)
@@ -225,6 +229,9 @@ public partial class cdeviswindowView : UserControl
         }
         catch (Exception ex)
         {
+            e.IsValid = false;
+            voptype = 0;
+            DXMessageBox.Show(ex.Message);
         }
         finally
         {
@@ -251,12 +258,16 @@ public partial class cdeviswindowView : UserControl
             {
                 if (MyDataContext.Isedit)
                 {
-                    e.Handled = true;
                     if (Keyboard.IsKeyDown(Key.P))
                     {
+                        e.Handled = true;
                         MyDataContext.MyPrint("0");
                     }
-                    else if (Keyboard.IsKeyDown(Key.F)) Search();
+                    else if (Keyboard.IsKeyDown(Key.F))
+                    {
+                        e.Handled = true;
+                        Search();
+                    }
                 }
             }
             else if (e.Key == Key.F2)
@@ -1760,8 +1771,8 @@ public partial class cdeviswindowView : UserControl
                     };
                     myedit.EditValueChanged += Spinedit_EditValueChanged;
                     myedit.KeyDown += Spinedit_KeyDown;
-                    // The same handler is attached to both KeyDown and PreviewKeyDown, so a single
-                    // key press may run it twice.
+                    // The same handler is attached to both KeyDown and PreviewKeyDown; Down arrow
+                    // is marked handled in the preview pass, so the row is added only once.
                     myedit.PreviewKeyDown += Spinedit_KeyDown;
                     // The editor width follows the column width so each input sits above its grid
                     // column.
@@ -1883,9 +1894,9 @@ public partial class cdeviswindowView : UserControl
                 if (mystyle != null)
                 {
                     var brush=mystyle.Setters.OfType<Setter>().FirstOrDefault(setter => setter.Property == Control.BackgroundProperty)?.Value as Brush;
-                    // Shows a message box with the alpha of any header background brush for every
+                    // Writes the alpha of any header background brush to the debug output for every
                     // visible column that has one, each time the layout is recomputed.
-                    if (brush is SolidColorBrush solidColorBrush) DXMessageBox.Show(solidColorBrush.Color.A.ToString());
+                    if (brush is SolidColorBrush solidColorBrush) System.Diagnostics.Debug.WriteLine(solidColorBrush.Color.A.ToString());
                 }
                 
                 if (col.FieldName == "action")

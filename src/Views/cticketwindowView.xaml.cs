@@ -156,6 +156,7 @@ namespace Galvalia.Views
             {
                 if (e.Key == Key.Down)
                 {
+                    e.Handled = true;
                     addrow0();
                 }
                 else if (e.Key == Key.F2)
@@ -449,13 +450,14 @@ namespace Galvalia.Views
                 {
                     if (MyDataContext.Isedit==true)
                     {
-                        e.Handled = true;
                         if (Keyboard.IsKeyDown(Key.P))
                         {
+                            e.Handled = true;
                             MyDataContext.MyPrint("etat_bl");
                         }
                         else if (Keyboard.IsKeyDown(Key.F))
                         {
+                            e.Handled = true;
                             Search();
                         }
 
@@ -2308,7 +2310,7 @@ namespace Galvalia.Views
                         System.Windows.Media.SolidColorBrush brush2 = brush as System.Windows.Media.SolidColorBrush;
                         if (brush2 != null)
                         {
-                            MessageBox.Show(brush2.Color.A.ToString());
+                            System.Diagnostics.Debug.WriteLine(brush2.Color.A.ToString());
 
                         }
                     }

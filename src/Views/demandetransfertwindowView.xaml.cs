@@ -478,12 +478,20 @@ namespace Galvalia.Views
                             foreach (journalproduit item in cc.Mydataimport)
                             {
                                 // When size/colour is off, a match is checked on the product
-                                // alone. The update below still filters on produit2id.
-                                if (dc.detdemandetransfertsviews.Where(x => x.demandetransfertid == MyDataContext.Entity.demandetransfertid&& x.produitid == item.produitid && (mydbinit.Istaillecouleur ? x.produit2id == item.produit2id : true)).FirstOrDefault() != null)
+                                // alone. The update below filters on the matched line's produit2id.
+                                var detdt = dc.detdemandetransfertsviews.Where(x => x.demandetransfertid == MyDataContext.Entity.demandetransfertid&& x.produitid == item.produitid && (mydbinit.Istaillecouleur ? x.produit2id == item.produit2id : true)).FirstOrDefault();
+                                if (detdt != null)
                                 {
                                     // An existing line has its requested quantity replaced by the
                                     // imported one, not added to it.
-                                    dc.Database.ExecuteSqlRaw("update detdemandetransferts set qte={0} where demandetransfertid={1} and produitid={2} and produit2id={3}", item.qte, MyDataContext.Entity.demandetransfertid, item.produitid, item.produit2id);
+                                    if (detdt.produit2id == null)
+                                    {
+                                        dc.Database.ExecuteSqlRaw("update detdemandetransferts set qte={0} where demandetransfertid={1} and produitid={2} and produit2id is null", item.qte, MyDataContext.Entity.demandetransfertid, item.produitid);
+                                    }
+                                    else
+                                    {
+                                        dc.Database.ExecuteSqlRaw("update detdemandetransferts set qte={0} where demandetransfertid={1} and produitid={2} and produit2id={3}", item.qte, MyDataContext.Entity.demandetransfertid, item.produitid, detdt.produit2id);
+                                    }
                                 }
                                 else
                                 {
@@ -546,9 +554,10 @@ namespace Galvalia.Views
                         }
                         catch (Exception ex)
                         {
-                            // A failed import is rolled back and no message is shown here; the
-                            // grid is still reloaded below.
+                            // A failed import is rolled back and its message shown; the grid is
+                            // still reloaded below.
                             dc.Database.RollbackTransaction();
+                            Pretty.PrettyMessageBox.Show("Problème d'import ", ex.Message, ex);
                         }
 
 
@@ -1037,7 +1046,14 @@ namespace Galvalia.Views
                 else if (e.Key == Key.F5)
                 {
                     if (DataContext == null) { return; }
-                    (DataContext as demandetransfertViewModel).Save();
+                    try
+                    {
+                        (DataContext as demandetransfertViewModel).Save();
+                    }
+                    catch (Exception ex)
+                    {
+                        DXMessageBox.Show(ex.Message, "Erreur");
+                    }
                 }
                 else if (e.Key == Key.F1)
                 {

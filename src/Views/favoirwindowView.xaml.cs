@@ -276,17 +276,19 @@ namespace Galvalia.Views {
           e.Handled = true;
           return;
         }
-        // Any Ctrl combination is consumed here, even one that has no action. Ctrl+P, Ctrl+F and
-        // Ctrl+R act only on a document in edit mode.
+        // Only a Ctrl combination with an action is consumed here. Ctrl+P, Ctrl+F and Ctrl+R act
+        // only on a document in edit mode.
         if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control) {
-          e.Handled = true;
           if (MyDataContext.Isedit) {
             if (Keyboard.IsKeyDown(Key.P)) {
+              e.Handled = true;
               // The Ctrl+P print uses the "etat_bl" layout.
               MyDataContext.MyPrint("etat_bl");
             } else if (Keyboard.IsKeyDown(Key.F)) {
+              e.Handled = true;
               Search();
             } else if (Keyboard.IsKeyDown(Key.R)) {
+              e.Handled = true;
               EditRemise();
             }
           }
@@ -1123,8 +1125,8 @@ namespace Galvalia.Views {
               };
               textBox.EditValueChanged += Spinedit_EditValueChanged;
               textBox.KeyDown += Spinedit_KeyDown;
-              // The same handler is attached to both KeyDown and PreviewKeyDown, so it can run
-              // twice for one key press.
+              // The same handler is attached to both KeyDown and PreviewKeyDown; Down arrow is
+              // marked handled in the preview pass, so the row is added only once.
               textBox.PreviewKeyDown += Spinedit_KeyDown;
 
               // Each editor's width is bound to its column's width, so the panel lines up with the
@@ -1233,9 +1235,7 @@ namespace Galvalia.Views {
                       .FirstOrDefault(setter => setter.Property == BackgroundProperty)?.Value as Brush;
 
             if (background is SolidColorBrush solidColorBrush) {
-              // A message box opens for each visible column whose header style sets a solid
-              // background.
-              DXMessageBox.Show(solidColorBrush.Color.A.ToString());
+              System.Diagnostics.Debug.WriteLine(solidColorBrush.Color.A.ToString());
             }
           }
           if (col.FieldName == "action") {
@@ -1656,6 +1656,7 @@ namespace Galvalia.Views {
               mycontext2.SaveChanges(); mycontext2.Database.CommitTransaction();
             } catch (Exception e1) {
               mycontext2.Database.RollbackTransaction();
+              Pretty.PrettyMessageBox.Show("Problème d'import ", e1.Message, e1);
             }
           }
           MyDataContext.remplirgriddet();
@@ -1721,6 +1722,7 @@ namespace Galvalia.Views {
     private void Spinedit_KeyDown(object sender, KeyEventArgs e) {
       try {
         if (e.Key == Key.Down) {
+          e.Handled = true;
           addrow0();
         } else if (e.Key == Key.F2) {
           this.Search();

@@ -358,23 +358,24 @@ namespace Galvalia.Views
                 }
                 else if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
                 {
-                    // Every Ctrl combination is swallowed, including copy and paste inside editors
-                    // on this control.
-                    e.Handled = true;
-                    // Print, search and discount shortcuts only act on a document already saved
-                    // (Isedit).
+                    // Only the print, search and discount shortcuts are marked handled, so copy and
+                    // paste still work inside editors on this control. They only act on a document
+                    // already saved (Isedit).
                     if (MyDataContext.Isedit == true)
                     {
                         if (Keyboard.IsKeyDown(Key.P))
                         {
+                            e.Handled = true;
                             MyDataContext.MyPrint("etat_bl");
                         }
                         else if (Keyboard.IsKeyDown(Key.F))
                         {
+                            e.Handled = true;
                             Search();
                         }
                         else if (Keyboard.IsKeyDown(Key.R))
                         {
+                            e.Handled = true;
                             EditRemise();
                         }
                     }
@@ -1602,8 +1603,8 @@ namespace Galvalia.Views
                                 };
                                 s1.EditValueChanged += Spinedit_EditValueChanged;
                                 s1.KeyDown += Spinedit_KeyDown;
-                                // The same handler is hooked on KeyDown and PreviewKeyDown, so
-                                // keys that reach both events are handled twice.
+                                // The same handler is hooked on KeyDown and PreviewKeyDown; Down
+                                // arrow is marked handled in the preview pass, so it adds once.
                                 s1.PreviewKeyDown += Spinedit_KeyDown;
                                 // Width follows the grid column's actual width, so the entry line
                                 // stays aligned when columns are resized.
@@ -1769,7 +1770,7 @@ namespace Galvalia.Views
                             var btn3 = (colstl1.Setters.OfType<Setter>().FirstOrDefault(setter => setter.Property == BackgroundProperty)?.Value as System.Windows.Media.Brush) as System.Windows.Media.SolidColorBrush;
                             if (btn3 != null)
                             {
-                                DXMessageBox.Show(btn3.Color.A.ToString());
+                                System.Diagnostics.Debug.WriteLine(btn3.Color.A.ToString());
                             }
                         }
                         if (col.FieldName == "action")
@@ -2684,6 +2685,7 @@ namespace Galvalia.Views
                 {
                     if (e.Key == System.Windows.Input.Key.Down)
                     {
+                        e.Handled = true;
                         addrow0();
                     }
                     else if (e.Key == Key.F2)

@@ -410,23 +410,25 @@ namespace Galvalia.Views
                 }
                 else if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
                 {
-                    // Every Ctrl combination is marked handled, including ones that match nothing
-                    // here, so Ctrl shortcuts do not reach child controls.
-                    e.Handled = true;
+                    // Only a Ctrl combination that matches a shortcut here is marked handled;
+                    // other Ctrl shortcuts reach child controls.
 
                     if (MyDataContext.Isedit)
                     
                     {
                         if (Keyboard.IsKeyDown(Key.P))
                         {
+                            e.Handled = true;
                             MyDataContext.MyPrint("etat_bl");
                         }
                         else if (Keyboard.IsKeyDown(Key.F))
                         {
+                            e.Handled = true;
                             Search();
                         }
                         else if (Keyboard.IsKeyDown(Key.R))
                         {
+                            e.Handled = true;
                             EditRemise();
                         }
 
@@ -463,7 +465,14 @@ namespace Galvalia.Views
                 {
                     if (base.DataContext == null) return;
 
-                    (base.DataContext as fcommandeViewModel).Save();
+                    try
+                    {
+                        (base.DataContext as fcommandeViewModel).Save();
+                    }
+                    catch (Exception ex)
+                    {
+                        DXMessageBox.Show(ex.Message, "Erreur");
+                    }
 
                 }
                 else if (e.Key == Key.F1)
@@ -1762,8 +1771,8 @@ namespace Galvalia.Views
                             Myspin.EditValueChanged += Spinedit_EditValueChanged;
 
                             Myspin.KeyDown += Spinedit_KeyDown;
-                            // KeyDown and PreviewKeyDown both use the same handler, so one
-                            // Down-arrow press can reach addrow0 twice.
+                            // KeyDown and PreviewKeyDown both use the same handler; Down arrow is
+                            // marked handled in the preview pass, so addrow0 runs once.
                             Myspin.PreviewKeyDown += Spinedit_KeyDown;
 
                             // The editor's width follows the grid column's ActualWidth, so
@@ -1936,7 +1945,7 @@ namespace Galvalia.Views
 
                         if (mydddd != null)
                         {
-                            DXMessageBox.Show(mydddd.Color.A.ToString());
+                            System.Diagnostics.Debug.WriteLine(mydddd.Color.A.ToString());
                         }
 
                     }
@@ -2640,6 +2649,7 @@ namespace Galvalia.Views
                             // rethrown, so the grid reload below still runs and shows the
                             // unchanged lines.
                             db1.Database.RollbackTransaction();
+                            PrettyMessageBox.Show("Problème d'import ", er.Message, er);
                         }
 
 
@@ -2703,6 +2713,7 @@ namespace Galvalia.Views
 
                 if (e.Key == Key.Down )
                 {
+                    e.Handled = true;
                     addrow0();
                 }
 

@@ -297,17 +297,19 @@ public partial class ffacturewindowView : UserControl
 			{
 				if (MyDataContext.Isedit)
 				{
-					e.Handled = true;
 					if (Keyboard.IsKeyDown(Key.P))
 					{
+						e.Handled = true;
 						MyDataContext.MyPrint("ffacture");
 					}
 					else if (Keyboard.IsKeyDown(Key.F))
 					{
+						e.Handled = true;
 						Search();
 					}
 					else if (Keyboard.IsKeyDown(Key.R))
 					{
+						e.Handled = true;
 						EditRemise();
 					}
 				}
@@ -1738,7 +1740,7 @@ public partial class ffacturewindowView : UserControl
 					SolidColorBrush brush = actualColumnHeaderContentStyle.Setters.OfType<Setter>().FirstOrDefault((Setter setter) => setter.Property == Control.BackgroundProperty)?.Value as SolidColorBrush;
 					if (brush != null)
 					{
-						DXMessageBox.Show(brush.Color.A.ToString());
+						System.Diagnostics.Debug.WriteLine(brush.Color.A.ToString());
 					}
 				}
 				if (item2.FieldName == "action")
@@ -2516,6 +2518,7 @@ public partial class ffacturewindowView : UserControl
 		{
 			if (e.Key == Key.Down)
 			{
+				e.Handled = true;
 				addrow0();
 			}
 			else if (e.Key == Key.F2)
