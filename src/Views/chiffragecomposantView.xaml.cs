@@ -444,11 +444,12 @@ namespace Galvalia.Views
                         if (e.CellValue != null)
                         {
                             decimal _qte;
-                            // IsValid needs a parsable value greater than 0. The update below
-                            // still runs whatever IsValid ends up being, so a rejected value can
-                            // already have been written.
+                            // IsValid needs a parsable value greater than 0. A rejected value is
+                            // not written.
                             recident = Decimal.TryParse(e.Value.ToString(), out _qte);
                             e.IsValid = (recident && _qte > 0);
+                            if (!e.IsValid)
+                                return;
                             var qte = Convert.ToDecimal(e.Value);
 
                             // Quantity and line cost are written together, so coutht always stays
@@ -615,8 +616,10 @@ namespace Galvalia.Views
                         if (e.CellValue != null)
                         {
                             decimal _prix;
-                            recident = Decimal.TryParse(e.CellValue.ToString(), out _prix);
+                            recident = Decimal.TryParse(e.Value.ToString(), out _prix);
                             e.IsValid = (recident && _prix > 0);
+                            if (!e.IsValid)
+                                return;
 
                             decimal prix = Convert.ToDecimal(e.Value);
                             // The new line cost is computed from the quantity already on the row.
@@ -790,6 +793,8 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         dbcontext.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
+                        return;
                     }
                 }
                 remplirgrid();
@@ -962,6 +967,10 @@ namespace Galvalia.Views
                     }
 
                 }
+                var oldprodid = Myproduitid;
+                var oldprod = myprod;
+                var olddetid = detchiffrageid;
+                var oldisadd = ISADD;
                 using (var dbcontext = new departmentContext())
                 {
                     try
@@ -1097,8 +1106,13 @@ namespace Galvalia.Views
                     }
                     catch (Exception ex)
                     {
+                        this.Myproduitid = oldprodid;
+                        this.myprod = oldprod;
+                        this.detchiffrageid = olddetid;
+                        this.ISADD = oldisadd;
                         dbcontext.Database.RollbackTransaction();
-
+                        DXMessageBox.Show(ex.Message);
+                        return;
                     }
                 }
                 remplirgrid();
@@ -2314,6 +2328,10 @@ namespace Galvalia.Views
                 if (qtepf <= 0)
                     qtepf = 1;
                 int ordreee = (int)this.txtreference.Value;
+                var oldprodid = Myproduitid;
+                var oldprod = myprod;
+                var olddetid = detchiffrageid;
+                var oldisadd = ISADD;
                 using (var dbcontext = new departmentContext())
                 {
                     try
@@ -2442,8 +2460,13 @@ namespace Galvalia.Views
                     }
                     catch (Exception ex)
                     {
+                        this.Myproduitid = oldprodid;
+                        this.myprod = oldprod;
+                        this.detchiffrageid = olddetid;
+                        this.ISADD = oldisadd;
                         dbcontext.Database.RollbackTransaction();
-
+                        DXMessageBox.Show(ex.Message);
+                        return;
                     }
                 }
        
@@ -2458,7 +2481,12 @@ namespace Galvalia.Views
                     this.Close();
                 }
                 else
+                {
+                    this.Myproduitid = null;
+                    this.myprod = null;
+                    this.txtpf.Text = "";
                     loadinit(0,ordreee+1);
+                }
             }
             catch (Exception ex)
             {
