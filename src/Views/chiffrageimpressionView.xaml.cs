@@ -78,6 +78,7 @@ namespace Galvalia.Views
                     _isSLA = value;
                     RaisePropertyChanged(nameof(IsSLA));
                     RaisePropertyChanged(nameof(IsFDM));
+                    Calcultotalmatiere();
                 }
             }
         }
@@ -96,6 +97,8 @@ namespace Galvalia.Views
                     _nbPieces = Math.Max(1, value);
                     RaisePropertyChanged(nameof(NbPieces));
                     RecalcAll();
+                    txtcout.Value = _CoutTotalreelParPiece * NbPieces;
+                    txtcoutttc.Value = (_CoutTotalreelParPiece * NbPieces) * (1 + (myprod.tvavente / 100));
                 }
             }
         }
@@ -156,7 +159,7 @@ namespace Galvalia.Views
         public bool SLA_IncludeCure
         {
             get => _slaIncludeCure;
-            set { if (_slaIncludeCure != value) { _slaIncludeCure = value; RaisePropertyChanged(nameof(SLA_IncludeCure)); } }
+            set { if (_slaIncludeCure != value) { _slaIncludeCure = value; RaisePropertyChanged(nameof(SLA_IncludeCure)); RecalcAll(); } }
         }
         private decimal _slaTempsCureMin = 0; // minutes (ou h) -> on prend minutes à convertir
         public decimal SLA_TempsCureMin
@@ -429,8 +432,8 @@ namespace Galvalia.Views
                 {
                     _CoutTotalreelParPiece = value;
                     RaisePropertyChanged(nameof(CoutTotalreelParPiece));
-                    // The HT and TTC boxes have no binding. They are filled only here and in
-                    // remplirgrid, so they change only when this value actually changes.
+                    // The HT and TTC boxes have no binding. They are filled here, in the NbPieces
+                    // setter and in remplirgrid.
                     txtcout.Value = _CoutTotalreelParPiece * NbPieces;
                     // HT is the per-piece total times the piece count, and TTC adds the sale VAT
                     // of the "3D" product. Example: 22 per piece × 3 pieces = 66 HT, and with 19 %
@@ -672,10 +675,9 @@ namespace Galvalia.Views
                 // Listecomposants is assigned only in remplirgrid. If it has not been filled yet,
                 // the exception thrown here is swallowed and the material cost stays unchanged.
                 var rr = Listecomposants.Sum(x => x.couttotal);
-                // The material cost per piece sums the components with the SLA tank cost and the
-                // two FDM per-piece wear costs. The costs of the mode not shown still count if
-                // they are non-zero.
-                CoutMatiereParPiece = R3(rr + SLA_Couttank + FDM_BuildTakParPce + FDM_BuseParPce);
+                // The material cost per piece sums the components with the SLA tank cost in SLA
+                // mode, or with the two FDM per-piece wear costs in FDM mode.
+                CoutMatiereParPiece = R3(rr + (IsSLA ? SLA_Couttank : FDM_BuildTakParPce + FDM_BuseParPce));
             }
             catch (Exception ex)
             {
@@ -687,10 +689,10 @@ namespace Galvalia.Views
             try
             {
                 if (_currentrecalcul) return;
-                // The per-piece total is materials + machine + cure + fees, all raised by the
+                // The per-piece total is materials + machine + cure (when ticked) + fees, all raised by the
                 // general risk percentage and rounded to 3 decimals. Example: 10 + 5 + 1 + 4 = 20,
                 // and with 10 % risk that gives 22.000.
-                CoutTotalParPiece = R3((CoutMatiereParPiece + CoutMachineParPiece + CoutCureParPiece + TotalFraisParPiece) * (1 + (Myrisquegeneral / 100)));
+                CoutTotalParPiece = R3((CoutMatiereParPiece + CoutMachineParPiece + (SLA_IncludeCure ? CoutCureParPiece : 0) + TotalFraisParPiece) * (1 + (Myrisquegeneral / 100)));
                 // The editable "Total / pièce" field is overwritten by every recalculation. A
                 // value typed by hand lasts only until the next input change. Its setter also
                 // refreshes the HT and TTC boxes.
@@ -826,14 +828,16 @@ namespace Galvalia.Views
                     qtepf = 1;
                 }
                 var ordreee = 0;
+                var wasadd = ISADD;
+                var oldid = detchiffrageid;
                 using (Galvalia.Model.departmentContext dbx = new Galvalia.Model.departmentContext())
                 {
                     try
                     {
 
-                        // The new order number is one more than the highest order already used in
-                        // this quote, or 1 if the quote has no lines yet.
-                        if (ordreee <= 0)
+                        // For a new line, the order number is one more than the highest order
+                        // already used in this quote, or 1 if the quote has no lines yet.
+                        if (ISADD && ordreee <= 0)
                         {
                             var lastline = dbx.detchiffrages.Where(x => x.chiffrageid == chiffrageid).OrderByDescending(x => x.ordre).FirstOrDefault();
                             if (lastline != null)
@@ -977,9 +981,9 @@ namespace Galvalia.Views
                                 rr.totalhtnet = Math.Round(rr.totalht * (1 - (rr.remise / 100)), 3);
                                 rr.totalttc = Math.Round(pricettc * NbPieces, 3);
                                 rr.totalttcnet = Math.Round((rr.totalttc) * (1 - (rr.remise / 100)), 3);
-                                // The line's order is overwritten with the order computed above,
-                                // which is the highest existing order + 1.
-                                rr.ordre = ordreee;
+                                // The line keeps its stored order; a new order is computed only
+                                // when adding a line.
+                                if (ordreee > 0) rr.ordre = ordreee;
                                 rr.typeprint3d = combotype.SelectedIndex;
                                 rr.coutmachineh = SelectedMachine.tarifhorairecomplet;
                                 rr.cure = SLA_IncludeCure;
@@ -1012,11 +1016,15 @@ namespace Galvalia.Views
 
                     catch (Exception ex)
                     {
+                        DXMessageBox.Show(ex.Message);
+                        ISADD = wasadd;
+                        detchiffrageid = oldid;
                         dbx.Database.RollbackTransaction();
+                        return;
                     }
                 }
-                // This is reached on every path that did not return early, including after a
-                // rolled-back save.
+                // This is reached on every path that did not return early; a rolled-back save
+                // returns from the catch above.
                 ISADD = false;
             }
             catch (Exception)
@@ -1425,8 +1433,8 @@ namespace Galvalia.Views
                 detrow = Galvalia.Model.detchiffrage.GetProduitInfo(mycontext.detchiffrages.AsNoTracking().Where(x => x.produitid == Myproduitid && x.detchiffrageid == detchiffrageid && x.chiffrageid == chiffrageid)).FirstOrDefault();
                 if (detrow != null)
                 {
-                    txtcout.Value = detrow.htachat;
-                    txtcoutttc.Value = detrow.ttcachat;
+                    txtcout.Value = detrow.totalht;
+                    txtcoutttc.Value = detrow.totalttc;
                     txtqtepf.Value = detrow.qte;
 
 
@@ -1500,8 +1508,9 @@ namespace Galvalia.Views
                             decimal qteh;
                             checkdecimax = decimal.TryParse(e.Value.ToString(), out qteh);
                             // A quantity is valid only if it parses and is greater than 0. The
-                            // database write below runs regardless of the outcome.
+                            // database write below runs only for a valid quantity.
                             e.IsValid = (checkdecimax == true && qteh>0);
+                            if (!e.IsValid) return;
                             var qteh2 = Convert.ToDecimal(e.Value);
                             // The stored cost includes the row's risk and loss percentages.
                             // Example: quantity 3 × 10 with 5 % + 5 % gives 33.
@@ -1583,9 +1592,9 @@ namespace Galvalia.Views
                                                 rrr.prixuvht = newcomp.ht_vente;
                                                 rrr.prixuvttc = newcomp.ttc_vente;
                                                 // After a component swap the cost is the new price ×
-                                                // quantity, without risk or loss. The row keeps its
-                                                // old risk and loss percentages.
-                                                rrr.coutht = pricevalue * rrr.qte;
+                                                // quantity, raised by the risk and loss percentages
+                                                // the row keeps.
+                                                rrr.coutht = pricevalue * rrr.qte * (1 + ((rrr.tauxrisque + rrr.tauxperte) / 100));
                                                 dbx.composantchiffrages.Attach(rrr);
                                                 dbx.Entry(rrr).State = EntityState.Modified;
                                                 dbx.SaveChanges();
@@ -1683,8 +1692,9 @@ namespace Galvalia.Views
                                         if (e.CellValue != null)
                                         {
                                             decimal qteh;
-                                            checkdecimax = decimal.TryParse(e.CellValue.ToString(), out qteh);
+                                            checkdecimax = decimal.TryParse(e.Value.ToString(), out qteh);
                                             e.IsValid = (checkdecimax == true && qteh > 0);
+                                            if (!e.IsValid) return;
                                             var qteh2 = Convert.ToDecimal(e.Value);
                                             // The cost is recomputed with the new price, the row's
                                             // quantity, and its risk and loss percentages.
