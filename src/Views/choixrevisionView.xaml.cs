@@ -611,7 +611,7 @@ namespace Galvalia.Views
                             celart.vtotalttcnet = celart.vtotalttc;
                             celart.vtva = celart.vtotalhtnet * tvavente / 100;
                             celart.remise = 0;
-                            decimal mpmargeht = celart.htachat > 0 ? (celart.vtotalht - celart.htachat) / celart.htachat * 100 : 0;
+                            decimal mpmargeht = celart.htachat > 0 ? (celart.ht - celart.htachat) / celart.htachat * 100 : 0;
                             celart.pmargeht = mpmargeht;
                         }
                         else
@@ -631,12 +631,14 @@ namespace Galvalia.Views
                             // Line total entry: the unit price is the total divided by quantity. A
                             // quantity of zero throws, and the exception is swallowed below.
                             celart.ht = localprix / celart.qte;
+                            celart.vtotalht = localprix;
+                            celart.vtotalhtnet = celart.vtotalht;
                             celart.ttc = celart.ht * (1 + tvavente / 100);
                             celart.vtotalttc = celart.ttc * celart.qte;
                             celart.vtotalttcnet = celart.vtotalttc;
                             celart.vtva = celart.vtotalhtnet * tvavente / 100;
                             celart.remise = 0;
-                            decimal mpmargeht = celart.htachat > 0 ? (celart.vtotalht - celart.htachat) / celart.htachat * 100 : 0;
+                            decimal mpmargeht = celart.htachat > 0 ? (celart.ht - celart.htachat) / celart.htachat * 100 : 0;
                             celart.pmargeht = mpmargeht;
                         }
                         else
@@ -663,7 +665,7 @@ namespace Galvalia.Views
                             celart.vtotalht = celart.ht * celart.qte;
                             celart.vtotalhtnet = celart.vtotalht;
                             celart.vtva = celart.vtotalhtnet * tvavente / 100;
-                            decimal mpmargeht = celart.htachat > 0 ? (celart.vtotalht - celart.htachat) / celart.htachat * 100 : 0;
+                            decimal mpmargeht = celart.htachat > 0 ? (celart.ht - celart.htachat) / celart.htachat * 100 : 0;
                             celart.pmargeht = mpmargeht;
                         }
                         else
@@ -690,7 +692,7 @@ namespace Galvalia.Views
                             celart.vtotalht = celart.ht * celart.qte;
                             celart.vtotalhtnet = celart.vtotalht;
                             celart.vtva = celart.vtotalhtnet * tvavente / 100;
-                            decimal mpmargeht = celart.htachat > 0 ? (celart.vtotalht - celart.htachat) / celart.htachat * 100 : 0;
+                            decimal mpmargeht = celart.htachat > 0 ? (celart.ht - celart.htachat) / celart.htachat * 100 : 0;
                             celart.pmargeht = mpmargeht;
                         }
                         else
