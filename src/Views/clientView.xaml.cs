@@ -254,7 +254,7 @@ namespace Galvalia.Views
         {
             try
             {
-                string adresse = "";
+                string adresse = txtadresselocalisation.Text ?? "";
                 string url = $"https://maps.googleapis.com/maps/api/geocode/json?address={Uri.EscapeDataString(adresse)}&key={_apiKey}";
 
                 using (HttpClient client = new HttpClient())
