@@ -274,8 +274,8 @@ namespace Galvalia.Views
                     Galvalia.Model.clientcategorie rr = (Model.clientcategorie)e.Row;
 
 
-                    // A name cell is invalid when null or empty, and the duplicate check below
-                    // still runs for an empty value.
+                    // A name cell is invalid when null or empty, and an empty value is rejected
+                    // before the duplicate check below.
                     if (e.Column.FieldName == "libelle")
                     {
                         if (e.Value != null)
@@ -283,6 +283,8 @@ namespace Galvalia.Views
                             isvalide = !String.IsNullOrEmpty(e.Value.ToString());
 
                             e.IsValid = isvalide && ((e.Value.ToString()).Length > 0);
+                            if (!e.IsValid)
+                                return;
                             string reftext = e.Value.ToString();
                             using (var ctx = new departmentContext())
                             {
@@ -294,6 +296,7 @@ namespace Galvalia.Views
                                     if (ctx.clientcategories.Where(x => x.libelle.ToLower() == reftext.ToLower() && x.clientcategorieid != rr.clientcategorieid).FirstOrDefault() != null)
                                     {
                                         DXMessageBox.Show("LIbelle existe déja");
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
@@ -316,11 +319,14 @@ namespace Galvalia.Views
 
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
                                     // Runs for any failure, including ones before
                                     // BeginTransaction, in which case no transaction is open.
-                                    ctx.Database.RollbackTransaction();
+                                    if (ctx.Database.CurrentTransaction != null)
+                                        ctx.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
 
                                 }
                             }
@@ -359,9 +365,12 @@ namespace Galvalia.Views
 
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    ctx.Database.RollbackTransaction();
+                                    if (ctx.Database.CurrentTransaction != null)
+                                        ctx.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
 
                                 }
                             }
