@@ -277,7 +277,11 @@ public partial class clientsmsView : UserControl, INotifyPropertyChanged
             // Closed here and again in finally; both paths close the dialog even when the method
             // returns or throws early.
             if (pb != null) pb.Close();
-            DXMessageBox.Show("Information", "Envoi Terminé avec sussés");
+            int nbErreurs = logs.Count(x => x.Statut == "Erreur");
+            DXMessageBox.Show("Information",
+                nbErreurs == 0
+                    ? "Envoi Terminé avec sussés"
+                    : $"Envoi terminé : {nbErreurs} erreur(s) sur {logs.Count}, voir {logFile}");
         }
         catch (Exception exception)
         {
