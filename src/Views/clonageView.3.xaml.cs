@@ -121,9 +121,9 @@ namespace Galvalia.Views
                                             // With remise 10, totalhtnet becomes 50 × 0.9 = 45.
                                             // remise2 does not take part in any recomputed total.
                                             edti.totalhtnet = edti.totalht * (1 - edti.remise / 100);
-                                            // As written, the example gives 45 × 1.02 × 1.19 × 0.9
-                                            // ≈ 49.16.
-                                            edti.totalttcnet = edti.totalhtnet * (1 + (edti.taxe1 + edti.taxe2) / 100) * (1 + edti.tva / 100) * (1 - edti.remise / 100);
+                                            // As written, the example gives 45 × 1.02 × 1.19
+                                            // ≈ 54.62.
+                                            edti.totalttcnet = edti.totalhtnet * (1 + (edti.taxe1 + edti.taxe2) / 100) * (1 + edti.tva / 100);
                                             // Removing and re-adding the row moves it to the end
                                             // of the list. Displayed order therefore changes as
                                             // merges happen, and the id, typedoc and numero shown
@@ -178,7 +178,7 @@ namespace Galvalia.Views
                                             bbpc.totalht = bbpc.ht * bbpc.qte;
                                             bbpc.totalttc = bbpc.totalht * (1 + (bbpc.taxe1 + bbpc.taxe2) / 100) * (1 + bbpc.tva / 100);
                                             bbpc.totalhtnet = bbpc.totalht * (1 - bbpc.remise / 100);
-                                            bbpc.totalttcnet = bbpc.totalhtnet * (1 + (bbpc.taxe1 + bbpc.taxe2) / 100) * (1 + bbpc.tva / 100) * (1-bbpc.remise / 100);
+                                            bbpc.totalttcnet = bbpc.totalhtnet * (1 + (bbpc.taxe1 + bbpc.taxe2) / 100) * (1 + bbpc.tva / 100);
                                             // The row moves to the end of the list, as in the
                                             // Facture case.
                                             lstMyDocumentInfodet.Remove(bbpc);
@@ -220,7 +220,7 @@ namespace Galvalia.Views
                                             bbpc.totalht = bbpc.ht * bbpc.qte;
                                             bbpc.totalttc = bbpc.totalht * (1 + (bbpc.taxe1 + bbpc.taxe2) / 100) * (1 + bbpc.tva / 100);
                                             bbpc.totalhtnet = bbpc.totalht * (1 - bbpc.remise / 100);
-                                            bbpc.totalttcnet = bbpc.totalhtnet * (1 + (bbpc.taxe1 + bbpc.taxe2) / 100) * (1 + bbpc.tva / 100) * (1 - bbpc.remise / 100);
+                                            bbpc.totalttcnet = bbpc.totalhtnet * (1 + (bbpc.taxe1 + bbpc.taxe2) / 100) * (1 + bbpc.tva / 100);
                                             lstMyDocumentInfodet.Remove(bbpc);
                                             lstMyDocumentInfodet.Add(bbpc);
                                             Console.WriteLine(lstMyDocumentInfodet);
@@ -259,7 +259,7 @@ namespace Galvalia.Views
                                             fcmd.totalht = fcmd.ht * fcmd.qte;
                                             fcmd.totalttc = fcmd.totalht * (1 + (fcmd.taxe1 + fcmd.taxe2) / 100) * (1 + fcmd.tva / 100);
                                             fcmd.totalhtnet = fcmd.totalht * (1 - fcmd.remise / 100);
-                                            fcmd.totalttcnet = fcmd.totalhtnet * (1 + (fcmd.taxe1 + fcmd.taxe2) / 100) * (1 + fcmd.tva / 100) * (1 - fcmd.remise / 100);
+                                            fcmd.totalttcnet = fcmd.totalhtnet * (1 + (fcmd.taxe1 + fcmd.taxe2) / 100) * (1 + fcmd.tva / 100);
                                             lstMyDocumentInfodet.Remove(fcmd);
                                             lstMyDocumentInfodet.Add(fcmd);
                                             Console.WriteLine(lstMyDocumentInfodet);
@@ -297,7 +297,7 @@ namespace Galvalia.Views
                                             fdt.totalht = fdt.ht * fdt.qte;
                                             fdt.totalttc = fdt.totalht * (1 + (fdt.taxe1 + fdt.taxe2) / 100) * (1 + fdt.tva / 100);
                                             fdt.totalhtnet = fdt.totalht * (1 - fdt.remise / 100);
-                                            fdt.totalttcnet = fdt.totalhtnet * (1 + (fdt.taxe1 + fdt.taxe2) / 100) * (1 + fdt.tva / 100) * (1 - fdt.remise / 100);
+                                            fdt.totalttcnet = fdt.totalhtnet * (1 + (fdt.taxe1 + fdt.taxe2) / 100) * (1 + fdt.tva / 100);
                                             lstMyDocumentInfodet.Remove(fdt);
                                             lstMyDocumentInfodet.Add(fdt);
                                             Console.WriteLine(lstMyDocumentInfodet);
@@ -336,7 +336,7 @@ namespace Galvalia.Views
                                             fbr.totalht = fbr.ht * fbr.qte;
                                             fbr.totalttc = fbr.totalht * (1 + (fbr.taxe1 + fbr.taxe2) / 100) * (1 + fbr.tva / 100);
                                             fbr.totalhtnet = fbr.totalht * (1 - fbr.remise / 100);
-                                            fbr.totalttcnet = fbr.totalhtnet * (1 + (fbr.taxe1 + fbr.taxe2) / 100) * (1 + fbr.tva / 100) * (1 - fbr.remise / 100);
+                                            fbr.totalttcnet = fbr.totalhtnet * (1 + (fbr.taxe1 + fbr.taxe2) / 100) * (1 + fbr.tva / 100);
                                             lstMyDocumentInfodet.Remove(fbr);
                                             lstMyDocumentInfodet.Add(fbr);
                                             Console.WriteLine(lstMyDocumentInfodet);
@@ -374,7 +374,7 @@ namespace Galvalia.Views
                                             favoir.totalht = favoir.ht * favoir.qte;
                                             favoir.totalttc = favoir.totalht * (1 + (favoir.taxe1 + favoir.taxe2) / 100) * (1 + favoir.tva / 100);
                                             favoir.totalhtnet = favoir.totalht * (1 - favoir.remise / 100);
-                                            favoir.totalttcnet = favoir.totalhtnet * (1 + (favoir.taxe1 + favoir.taxe2) / 100) * (1 + favoir.tva / 100) * (1 - favoir.remise / 100);
+                                            favoir.totalttcnet = favoir.totalhtnet * (1 + (favoir.taxe1 + favoir.taxe2) / 100) * (1 + favoir.tva / 100);
                                             lstMyDocumentInfodet.Remove(favoir);
                                             lstMyDocumentInfodet.Add(favoir);
                                             Console.WriteLine(lstMyDocumentInfodet);
@@ -425,7 +425,7 @@ namespace Galvalia.Views
                                             cfacture.totalht = cfacture.ht * cfacture.qte;
                                             cfacture.totalttc = cfacture.totalht * (1 + (cfacture.taxe1 + cfacture.taxe2) / 100) * (1 + cfacture.tva / 100);
                                             cfacture.totalhtnet = cfacture.totalht * (1 - cfacture.remise / 100);
-                                            cfacture.totalttcnet = cfacture.totalhtnet * (1 + (cfacture.taxe1 + cfacture.taxe2) / 100) * (1 + cfacture.tva / 100) * (1 - cfacture.remise / 100);
+                                            cfacture.totalttcnet = cfacture.totalhtnet * (1 + (cfacture.taxe1 + cfacture.taxe2) / 100) * (1 + cfacture.tva / 100);
                                             lstMyDocumentInfodet.Remove(cfacture);
                                             lstMyDocumentInfodet.Add(cfacture);
                                             Console.WriteLine(lstMyDocumentInfodet);
@@ -462,7 +462,7 @@ namespace Galvalia.Views
                                             cbl.totalht = cbl.ht * cbl.qte;
                                             cbl.totalttc = cbl.totalht * (1 + (cbl.taxe1 + cbl.taxe2) / 100) * (1 + cbl.tva / 100);
                                             cbl.totalhtnet = cbl.totalht * (1 - cbl.remise / 100);
-                                            cbl.totalttcnet = cbl.totalhtnet * (1 + (cbl.taxe1 + cbl.taxe2) / 100) * (1 + cbl.tva / 100) * (1 - cbl.remise / 100);
+                                            cbl.totalttcnet = cbl.totalhtnet * (1 + (cbl.taxe1 + cbl.taxe2) / 100) * (1 + cbl.tva / 100);
                                             lstMyDocumentInfodet.Remove(cbl);
                                             lstMyDocumentInfodet.Add(cbl);
                                             Console.WriteLine(lstMyDocumentInfodet);
@@ -499,7 +499,7 @@ namespace Galvalia.Views
                                             cbl.totalht = cbl.ht * cbl.qte;
                                             cbl.totalttc = cbl.totalht * (1 + (cbl.taxe1 + cbl.taxe2) / 100) * (1 + cbl.tva / 100);
                                             cbl.totalhtnet = cbl.totalht * (1 - cbl.remise / 100);
-                                            cbl.totalttcnet = cbl.totalhtnet * (1 + (cbl.taxe1 + cbl.taxe2) / 100) * (1 + cbl.tva / 100) * (1 - cbl.remise / 100);
+                                            cbl.totalttcnet = cbl.totalhtnet * (1 + (cbl.taxe1 + cbl.taxe2) / 100) * (1 + cbl.tva / 100);
                                             lstMyDocumentInfodet.Remove(cbl);
                                             lstMyDocumentInfodet.Add(cbl);
                                             Console.WriteLine(lstMyDocumentInfodet);
@@ -536,7 +536,7 @@ namespace Galvalia.Views
                                             cblc.totalht = cblc.ht * cblc.qte;
                                             cblc.totalttc = cblc.totalht * (1 + (cblc.taxe1 + cblc.taxe2) / 100) * (1 + cblc.tva / 100);
                                             cblc.totalhtnet = cblc.totalht * (1 - cblc.remise / 100);
-                                            cblc.totalttcnet = cblc.totalhtnet * (1 + (cblc.taxe1 + cblc.taxe2) / 100) * (1 + cblc.tva / 100) * (1 - cblc.remise / 100);
+                                            cblc.totalttcnet = cblc.totalhtnet * (1 + (cblc.taxe1 + cblc.taxe2) / 100) * (1 + cblc.tva / 100);
                                             lstMyDocumentInfodet.Remove(cblc);
                                             lstMyDocumentInfodet.Add(cblc);
                                             Console.WriteLine(lstMyDocumentInfodet);
@@ -577,7 +577,7 @@ namespace Galvalia.Views
                                             cblt.totalht = cblt.ht * cblt.qte;
                                             cblt.totalttc = cblt.totalht * (1 + (cblt.taxe1 + cblt.taxe2) / 100) * (1 + cblt.tva / 100);
                                             cblt.totalhtnet = cblt.totalht * (1 - cblt.remise / 100);
-                                            cblt.totalttcnet = cblt.totalhtnet * (1 + (cblt.taxe1 + cblt.taxe2) / 100) * (1 + cblt.tva / 100) * (1 - cblt.remise / 100);
+                                            cblt.totalttcnet = cblt.totalhtnet * (1 + (cblt.taxe1 + cblt.taxe2) / 100) * (1 + cblt.tva / 100);
                                             lstMyDocumentInfodet.Remove(cblt);
                                             lstMyDocumentInfodet.Add(cblt);
                                             Console.WriteLine(lstMyDocumentInfodet);
@@ -613,7 +613,7 @@ namespace Galvalia.Views
                                             cbr.totalht = cbr.ht * cbr.qte;
                                             cbr.totalttc = cbr.totalht * (1 + (cbr.taxe1 + cbr.taxe2) / 100) * (1 + cbr.tva / 100);
                                             cbr.totalhtnet = cbr.totalht * (1 - cbr.remise / 100);
-                                            cbr.totalttcnet = cbr.totalhtnet * (1 + (cbr.taxe1 + cbr.taxe2) / 100) * (1 + cbr.tva / 100) * (1 - cbr.remise / 100);
+                                            cbr.totalttcnet = cbr.totalhtnet * (1 + (cbr.taxe1 + cbr.taxe2) / 100) * (1 + cbr.tva / 100);
                                             lstMyDocumentInfodet.Remove(cbr);
                                             lstMyDocumentInfodet.Add(cbr);
                                             Console.WriteLine(lstMyDocumentInfodet);
@@ -650,7 +650,7 @@ namespace Galvalia.Views
                                             cavoir.totalht = cavoir.ht * cavoir.qte;
                                             cavoir.totalttc = cavoir.totalht * (1 + (cavoir.taxe1 + cavoir.taxe2) / 100) * (1 + cavoir.tva / 100);
                                             cavoir.totalhtnet = cavoir.totalht * (1 - cavoir.remise / 100);
-                                            cavoir.totalttcnet = cavoir.totalhtnet * (1 + (cavoir.taxe1 + cavoir.taxe2) / 100) * (1 + cavoir.tva / 100) * (1 - cavoir.remise / 100);
+                                            cavoir.totalttcnet = cavoir.totalhtnet * (1 + (cavoir.taxe1 + cavoir.taxe2) / 100) * (1 + cavoir.tva / 100);
                                             lstMyDocumentInfodet.Remove(cavoir);
                                             lstMyDocumentInfodet.Add(cavoir);
                                             Console.WriteLine(lstMyDocumentInfodet);
