@@ -136,11 +136,8 @@ namespace Galvalia.Views
                     }
                     if (!string.IsNullOrEmpty(this.txtrevision.Text))
                     {                        
-                        // TryParse leaves revisionnumero at 0 on failure, and any value of 0 or
-                        // more filters, so a typed révision that is not a number still restricts
-                        // the search to revision 0. When no révision is typed, revisionnumero is
-                        // also 0, so any search by numéro or référence alone only finds revision
-                        // 0.
+                        // Only a révision that parses (d true) filters; a révision left empty
+                        // or that is not a number does not restrict the search.
                         d = int.TryParse(this.txtrevision.Text, out revisionnumero);
                     }
                     if(!string.IsNullOrEmpty(this.txtreference.Text))
@@ -158,7 +155,7 @@ namespace Galvalia.Views
                         Listedets = new ObservableCollection<detchiffrage>(detchiffrage.GetProduitInfo(mycontext.detchiffrages.AsNoTracking())
                                                 .Where(x => true 
                                                     && (chiffragenumero > 0 ? x.chiffrage.chiffragenumero == chiffragenumero : true)
-                                                     && (revisionnumero >= 0 ? x.chiffrage.versionnumero == revisionnumero : true)
+                                                     && (d ? x.chiffrage.versionnumero == revisionnumero : true)
                                                      && (!string.IsNullOrEmpty(reference) ? x.produit.reference == reference : true)));
                     
                     }
@@ -194,6 +191,8 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                Listedet2s = new ObservableCollection<composantchiffrage>();
+                throw;
             }
         }
         private void TableView_ValidateRow(object sender, DevExpress.Xpf.Grid.GridRowValidationEventArgs e)
