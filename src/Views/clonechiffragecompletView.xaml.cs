@@ -285,6 +285,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                System.Windows.MessageBox.Show("Erreur lors du clonage : " + ex.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
