@@ -93,11 +93,19 @@ public partial class codepromo2View : Window, INotifyPropertyChanged
                         Selectedsites.Add(item);
                 // Type, label, discount and active flag are set only after the four lists load, so
                 // any failure while parsing leaves them at their defaults. The stored dates are
-                // never read back into datedebut and datefin.
+                // read back into datedebut and datefin along with them.
                 Mytypebid = c.typeid;
                 mylib.Text = c.libelle;
                 Myremise = c.remiseduau;
                 promoactif = c.promoactif;
+                datedebut = c.datedebut;
+                datefin = c.datefin;
+                mycombo.SelectedValue = Mytypebid;
+                OnPropertyChanged("Mytypebid");
+                OnPropertyChanged("Myremise");
+                OnPropertyChanged("promoactif");
+                OnPropertyChanged("datedebut");
+                OnPropertyChanged("datefin");
             }
         }
         catch (Exception ce)
@@ -398,8 +406,8 @@ public partial class codepromo2View : Window, INotifyPropertyChanged
                     try
                     {
                         // The update runs in an explicit transaction and is rolled back on any
-                        // failure. That failure is caught here, so the window still closes with no
-                        // message shown.
+                        // failure. That failure is passed on to the outer catch, which shows the
+                        // message and keeps the window open.
                         db.Database.BeginTransaction();
                         // If the row no longer exists, elem is null and the next line throws into
                         // the inner catch.
@@ -424,6 +432,7 @@ public partial class codepromo2View : Window, INotifyPropertyChanged
                     catch (Exception ex)
                     {
                         db.Database.RollbackTransaction();
+                        throw;
                     }
                 }
                 else
@@ -447,8 +456,7 @@ public partial class codepromo2View : Window, INotifyPropertyChanged
                 }
             }
 
-            // Reached only when saving did not throw out of the using block, including after a
-            // rolled-back update.
+            // Reached only when saving did not throw out of the using block.
             Close();
         }
         catch (Exception ex)
