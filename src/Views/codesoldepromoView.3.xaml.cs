@@ -141,8 +141,10 @@ namespace Galvalia.Views
                         catch (Exception ex)
                         {
                             // Rolling back removes the header as well as any lines. The exception
-                            // is not shown to the user here.
+                            // is shown to the user and the screen stays as it was.
                             ctx.Database.RollbackTransaction();
+                            DXMessageBox.Show(ex.Message);
+                            return;
                         }
                     }
                     else
@@ -165,12 +167,13 @@ namespace Galvalia.Views
                                 ctx.SaveChanges();
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-
+                            DXMessageBox.Show(ex.Message);
+                            return;
                         }
                     }
-                    // After either branch the screen treats the campaign as saved, enables the
+                    // After a successful save in either branch the screen treats the campaign as saved, enables the
                     // detail area and reloads the lines from the database.
                     IsNew = false; this.groupdet.IsEnabled = !IsNew;  remplir_grid2();
                 }
