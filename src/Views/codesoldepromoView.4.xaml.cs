@@ -78,7 +78,7 @@ namespace Galvalia.Views
                         }).Join(geprods, a => a.l1.produitid, prrr => prrr.produitid, (a, prrr) => new {a, prrr}).Join(myproduits,
                             gnt => gnt.a.l1.produitid, ss => ss.produitid, (gnt, ss) => new produitctview
                             {
-                                produitid = gnt.a.l3.produit2id,
+                                produitid = gnt.a.l1.produitid,
                                 produit2id = gnt.a.l3.produit2id,
                                 barcode2 = string.IsNullOrEmpty(gnt.a.l3.barcode2)
                                     ? gnt.a.l3.produit2id.ToString()
@@ -330,7 +330,8 @@ namespace Galvalia.Views
                         catch (Exception exc)
                         {
                             mycontext2.Database.RollbackTransaction();
-
+                            progressDialog?.Close();
+                            PrettyMessageBox.Show("Problème d'import ", exc.Message, exc);
                         }
                     }
                 }
