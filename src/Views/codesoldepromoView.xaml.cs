@@ -286,6 +286,9 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
+                                e.IsValid = false;
+                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                                e.ErrorContent = ex.Message;
                                 // On failure the transaction is rolled back, but the in-memory row
                                 // already holds the new values, so the grid and the database can
                                 // differ until the grid is reloaded.
@@ -336,6 +339,9 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
+                                e.IsValid = false;
+                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                                e.ErrorContent = ex.Message;
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -368,6 +374,9 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
+                                e.IsValid = false;
+                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                                e.ErrorContent = ex.Message;
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -399,6 +408,9 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
+                                e.IsValid = false;
+                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                                e.ErrorContent = ex.Message;
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -430,6 +442,9 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
+                                e.IsValid = false;
+                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                                e.ErrorContent = ex.Message;
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -461,6 +476,9 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
+                                e.IsValid = false;
+                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                                e.ErrorContent = ex.Message;
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -504,6 +522,9 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
+                                e.IsValid = false;
+                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                                e.ErrorContent = ex.Message;
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -544,6 +565,9 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
+                                e.IsValid = false;
+                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                                e.ErrorContent = ex.Message;
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -582,6 +606,9 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
+                                e.IsValid = false;
+                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                                e.ErrorContent = ex.Message;
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -621,6 +648,50 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
+                                e.IsValid = false;
+                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                                e.ErrorContent = ex.Message;
+                                context.Database.RollbackTransaction();
+                            }
+                        }
+                    }
+                }
+                else if (e.Column.FieldName == "prixttc5")
+                {
+                    decimal prix = Convert.ToDecimal(e.Value);
+                    decimal ancienprix = _myentity.ancienprix;
+                    if (prix <= 0 || (prix > ancienprix))
+                    {
+                        e.IsValid = false;
+                        e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                        e.ErrorContent = "Prix non valide";
+                    }
+                    else if (ancienprix <= 0)
+                    {
+                        e.IsValid = false;
+                        e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                        e.ErrorContent = "Prix non valide";
+                    }
+                    else
+                    {
+                        decimal remise = 0;
+
+                        remise = (1M - (prix / ancienprix)) * 100;
+                        _myentity.remise5 = remise;
+                        _myentity.prixttc5 = prix;
+                        using (var context = new departmentContext())
+                        {
+                            try
+                            {
+                                context.Database.BeginTransaction();
+                                context.Database.ExecuteSqlRaw("update detcodesoldepromos set remise5={0},prixttc5={1} where produitid={2} and codesoldepromoid = {3}", _myentity.remise5, _myentity.prixttc5, _myentity.produitid, Entity.codesoldepromoid);
+                                context.Database.CommitTransaction();
+                            }
+                            catch (Exception ex)
+                            {
+                                e.IsValid = false;
+                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                                e.ErrorContent = ex.Message;
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -631,6 +702,9 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                e.IsValid = false;
+                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                e.ErrorContent = "Prix non valide";
             }
 
         }
