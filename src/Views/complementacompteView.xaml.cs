@@ -58,6 +58,7 @@ namespace Galvalia.Views
                 // The start date is set before remplirprod so the first load covers only the last
                 // month; datefin stays empty, leaving no upper bound.
                 this.datedebut = DateTime.Now.Date.AddMonths(-1);
+                RaisePropertyChanged(nameof(datedebut));
 
                 remplirprod();
             }
