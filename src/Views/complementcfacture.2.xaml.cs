@@ -77,10 +77,12 @@ namespace Galvalia.Views
 
                 txttrajet.Text = Myviewmodel.Entity.trajet;
                 Myvehiculeid = Myviewmodel.Entity.vehiculeid;
+                lookvehicule.EditValue = Myvehiculeid;
                 
                 try
                 {
                     Mydeviseid = Myviewmodel.Entity.deviseid;
+                    lookdevise.EditValue = Mydeviseid;
    
                 }
                 catch (Exception ex)
@@ -138,6 +140,7 @@ namespace Galvalia.Views
                 try
                 {
                     Mybanqueid = Myviewmodel.Entity.agencebid;
+                    txtbanque.EditValue = Mybanqueid;
                 }
                 catch (Exception ex)
                 {
