@@ -189,12 +189,13 @@ namespace Galvalia.Views
             try
             {
                 MyDetailfabrication = new System.Collections.ObjectModel.ObservableCollection<Galvalia.Model.etapesfabrication>(Galvalia.Model.etapesfabrication.GetInfo(mycontext.etapesfabrications.AsNoTracking().Where(x => x.fichesuiveuseid == Entity.fichesuiveuseid && x.pageimpression == 5 && x.typeid == 4)).OrderBy(x => x.ordre));
+                if (itemdet != null) itemdet.Clear();
                 if (MyDetailfabrication.Any() == false)
                 {
                     if (Lookupconfigfichesuiveuse.Any() == false)
                     {
                         // With no configuration for this page, nothing is seeded, even in static
-                        // mode, and itemdet keeps its previous contents.
+                        // mode, and itemdet stays empty.
                         return;
                     }
                     if (mydbinit.etapefabricationstatique == true)
@@ -281,8 +282,8 @@ namespace Galvalia.Views
                         MyDetailfabrication = new System.Collections.ObjectModel.ObservableCollection<Galvalia.Model.etapesfabrication>(Galvalia.Model.etapesfabrication.GetInfo(mycontext.etapesfabrications.AsNoTracking().Where(x => x.fichesuiveuseid == Entity.fichesuiveuseid && x.pageimpression == 5 && x.typeid == 4)));
                     }
                 }
-                // If the reload is still empty, itemdet is not cleared, so the rows shown before
-                // stay on screen.
+                // itemdet was cleared above, so if the reload is still empty the grid stays
+                // empty.
                 if (MyDetailfabrication.Any())
                 {
                     if (itemdet != null) itemdet.Clear();
@@ -317,6 +318,7 @@ namespace Galvalia.Views
                     catch (Exception ex1)
                     {
                         _ctx.Database.RollbackTransaction();
+                        throw;
                     }
                     DXMessageBox.Show("Opération Effectuée avec succès");
                     remplir_etapes();
