@@ -24,7 +24,8 @@ namespace Galvalia.Views
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.DragMove();
+            if (e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
+                this.DragMove();
         }
 
         /// <summary>
