@@ -106,11 +106,11 @@ namespace Galvalia.Views
                 ISRS = Montantrs > 0;
                 ischangetotal = false;
                 // A snapshot of the loaded rows is kept so that Save can add back what this
-                // payment had already put on each document. The snapshot holds the same row
-                // objects, so later edits also show up in it.
+                // payment had already put on each document. The snapshot holds copies of the
+                // loaded amounts, so later edits do not show up in it.
                 foreach (var det in itemsreglement)
                 {
-                    itemsreglementinit.Add(det);
+                    itemsreglementinit.Add(new Detailreglements() { id = det.id, montantaffecte = det.montantaffecte, rspaye = det.rspaye });
                 }
                
             }
@@ -472,25 +472,28 @@ namespace Galvalia.Views
 
                 var mycalcul = itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Count();
                 // When nothing is ticked and the type is not an advance, the payment is spread
-                // automatically before saving. When the ticked amounts fall short of net plus
-                // withholding, the spread is redone as well, which recomputes the amounts on the
+                // automatically before saving. When the ticked amounts fall short of the net
+                // amount, the spread is redone as well, which recomputes the amounts on the
                 // ticked rows.
                 if (mycalcul == 0 && SelectedType.typeid!=4)
                 {
                     Affectdocument(null);
                     mycalcul = itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Count();
                 }
-                else if (itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Sum(x => x.montantaffecte) < Montantnet+Montantrs)
+                else if (itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Sum(x => x.montantaffecte) < Montantnet)
                 {
                     Affectdocument(null);
                     mycalcul = itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Count();
                 }
-                // Whatever the ticked rows do not absorb becomes the advance. Acomptesursolde is
-                // only ever raised here, never reset to 0, so a value left from loading or from an
-                // earlier spread stays when the rows now cover everything.
+                // Whatever the ticked rows do not absorb becomes the advance. When the rows cover
+                // everything, Acomptesursolde is reset to 0.
                 if (itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Sum(x => x.montantaffecte) < montant)
                 {
                     Acomptesursolde = montant - (itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Sum(x => x.montantaffecte));
+                }
+                else
+                {
+                    Acomptesursolde = 0;
                 }
                 // One allocated document plus a remainder cannot be stored on the header alone,
                 // because the header has room for only one documentid. Forcing mycalcul above 1
@@ -525,10 +528,10 @@ namespace Galvalia.Views
                            
                         }catch (Exception)
                         {
-                            // Rollback errors are swallowed here and the window still closes at
-                            // the end of Save, so the user gets no sign that the allocation was
-                            // not saved.
+                            // The error is passed on after the rollback, so the window stays open
+                            // and the message is shown.
                             _context.Database.RollbackTransaction();
+                            throw;
                         }
                        
                     }
@@ -643,6 +646,7 @@ namespace Galvalia.Views
                         catch (Exception)
                         {
                             _context.Database.RollbackTransaction();
+                            throw;
                         }
                     }
                 }
@@ -666,6 +670,7 @@ namespace Galvalia.Views
                         catch (Exception)
                         {
                             _context.Database.RollbackTransaction();
+                            throw;
                         }
 
                     }
@@ -701,7 +706,7 @@ namespace Galvalia.Views
                 {
                     return;
                 }
-                var listdet = mycontext.creglementdets.Where(x => x.creglementid == Myreglementid && x.typeid==SelectedType.typeid);
+                var listdet = mycontext.creglementdets.Where(x => x.creglementid == Myreglementid && (x.typeid==SelectedType.typeid || (x.documentid==0 && (SelectedType.typeid==0 || SelectedType.typeid==2))));
                 var listid = listdet.Select(p=>p.documentid).Distinct();
                 switch (SelectedType.typeid)
                 {
