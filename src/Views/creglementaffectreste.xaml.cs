@@ -24,12 +24,13 @@ namespace Galvalia.Views
         }      
 
         /// <summary>
-        /// The window has no title bar (WindowStyle None), so a mouse press anywhere on it lets the
+        /// The window has no title bar (WindowStyle None), so a left mouse press anywhere on it lets the
         /// user drag it.
         /// </summary>
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.DragMove();
+            if (e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
+                this.DragMove();
         }
 
         private void UserControl_KeyDown(object sender, KeyEventArgs e)
