@@ -324,11 +324,14 @@ namespace Galvalia.Views
 
                 }
                 // Whatever could not be placed on a document becomes the advance. Acomptesursolde
-                // is only set here, never lowered, so a value from an earlier run stays if this
-                // run places everything.
+                // drops to zero when this run places everything.
                 if (montaffecte < montaffectant)
                 {
                     Acomptesursolde = montaffectant - montaffecte;
+                }
+                else
+                {
+                    Acomptesursolde = 0;
                 }
 
             }
@@ -366,6 +369,10 @@ namespace Galvalia.Views
                 if (itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Sum(x => x.montantaffecte) < Montantnet)
                 {
                     Acomptesursolde = Montantnet - itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Sum(x => x.montantaffecte) ;
+                }
+                else
+                {
+                    Acomptesursolde = 0;
                 }
                 // A single document with a leftover advance is bumped to 5; only myhow >= 1 is
                 // tested afterwards, so this does not change whether the save goes ahead.
@@ -420,9 +427,10 @@ namespace Galvalia.Views
                         }
                         catch (System.Exception)
                         {
-                            // Any failure undoes the whole allocation; the exception is swallowed
-                            // and the window still closes below.
+                            // Any failure undoes the whole allocation; the exception is passed on,
+                            // so the error is shown and the window stays open.
                             cnt.Database.RollbackTransaction();
+                            throw;
                         }
                     }
                 }
