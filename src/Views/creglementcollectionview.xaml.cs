@@ -138,14 +138,13 @@ namespace Galvalia.Views
                     lsdata.Add((gridControl.CurrentItem as Model.creglement).creglementid);
                 }
 
-                // An empty id list yields no rows, so FirstOrDefault below returns null and the
+                // An empty id list yields no rows, so the total below cannot be computed and the
                 // catch hides the failure; nothing is printed.
                 var ssdd = Model.creglement.GetfichesuivedetInfo(mydbinit.mycontext.creglements.AsNoTracking()
                         .Where(x => lsdata.Any(vv=>vv==x.creglementid)))
                     .ToList();
-                // The amount in words comes from the first loaded payment only, not from the total
-                // of the batch.
-                var myttc = Math.Round(ssdd.FirstOrDefault().montantnet, 3);
+                // The amount in words comes from the total of the batch.
+                var myttc = Math.Round(ssdd.Select(x => x.montantnet).Aggregate((a, b) => a + b), 3);
                 var recrucreglementreport = new FastReport.Report();
                 var obj = new Model.MyMasterObjectSource();
 
