@@ -152,7 +152,7 @@ namespace Galvalia.Views
             }
             catch (Exception w)
             {
-
+                DXMessageBox.Show(w.Message);
             }
         }
         private void remplirgrid()
@@ -384,6 +384,7 @@ namespace Galvalia.Views
                         // Any failure inside the transaction undoes both the payment and its
                         // detail row, so a payment is never left without its allocation.
                         _context.Database.RollbackTransaction();
+                        throw;
                     }
                 }
                 // The remaining balance is read again after saving. The window closes once nothing
