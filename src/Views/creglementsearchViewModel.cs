@@ -312,6 +312,7 @@ namespace Galvalia.Views
                         {
 
                             context.Database.RollbackTransaction();
+                            MessageBox.Show(ex.Message);
 
                         }
 
