@@ -128,19 +128,19 @@ namespace Galvalia.Views
                     // Only panels without a Tag have their child images swapped.
                     if (this.flowselected[i].Tag == null)
                     {
-                        IEnumerable<FrameworkElement> childrens = Morph.FindVisualChildrenByType<DevExpress.Xpf.LayoutControl.FlowLayoutControl>(this.flowselected[i]);
+                        IEnumerable<FrameworkElement> childrens = Morph.FindVisualChildrenByType<DevExpress.Xpf.Editors.ImageEdit>(this.flowselected[i]);
                         if (childrens.Count() == 2)
                         { 
                             // The images of the two child editors trade places, along with their
                             // stored indexes.
-                            imgidxrecto = Convert.ToInt32(((DevExpress.Xpf.LayoutControl.FlowLayoutControl)childrens.ElementAt(0)).Tag);
+                            imgidxrecto = Convert.ToInt32(childrens.ElementAt(0).Tag);
                             imgverso = (ImageSource)((DevExpress.Xpf.Editors.ImageEdit)childrens.ElementAt(0)).EditValue;
-                            imgidxverso = Convert.ToInt32(((DevExpress.Xpf.LayoutControl.FlowLayoutControl)childrens.ElementAt(1)).Tag);
+                            imgidxverso = Convert.ToInt32(childrens.ElementAt(1).Tag);
                             imgrecto = (ImageSource)((DevExpress.Xpf.Editors.ImageEdit)childrens.ElementAt(1)).EditValue;
                             ((DevExpress.Xpf.Editors.ImageEdit)childrens.ElementAt(0)).EditValue = imgrecto;
                             ((DevExpress.Xpf.Editors.ImageEdit)childrens.ElementAt(1)).EditValue = imgverso;
-                            childrens.ElementAt(2).Tag = imgidxrecto;                          
-                            childrens.ElementAt(3).Tag = imgidxverso;
+                            childrens.ElementAt(1).Tag = imgidxrecto;
+                            childrens.ElementAt(0).Tag = imgidxverso;
                             // Each editor's new image is written back for slot i, keyed by its own
                             // Tag index.
                             flowselectedTobasestream(i, (ImageSource)((DevExpress.Xpf.Editors.ImageEdit)childrens.ElementAt(0)).EditValue, (int)childrens.ElementAt(0).Tag);
