@@ -312,7 +312,7 @@ namespace Galvalia.Views
         {
             try
             {
-                e.IsValid = false;
+                e.IsValid = true;
 
                 if (e.Row == null) return;
 
