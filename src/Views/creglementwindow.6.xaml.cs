@@ -335,9 +335,9 @@ namespace Galvalia.Views
                                                     m1 = diff1;
                                                 }
                                                 // Each line is stored with documentid taken from
-                                                // x.ccommandeid. The lines use Mytypeid as their
+                                                // x.cavoirid. The lines use Mytypeid as their
                                                 // typeid, not entload.typeid.
-                                                db.creglementdets.Add(new creglementdet { clientid = Myclientid, creglementid = Myentity.creglementid, documentid = x.ccommandeid, montant = m1, typeid = Mytypeid, statusreglementid = entload.statusid.Value });
+                                                db.creglementdets.Add(new creglementdet { clientid = Myclientid, creglementid = Myentity.creglementid, documentid = x.cavoirid, montant = m1, typeid = Mytypeid, statusreglementid = entload.statusid.Value });
                                                 db.SaveChanges();
                                                 diff1 -= m1;
                                                 if (diff1 <= 0.01m) break;
@@ -355,7 +355,7 @@ namespace Galvalia.Views
                                                 {
                                                     m1 = diff1;
                                                 }
-                                                db.creglementdets.Add(new creglementdet { clientid = Myclientid, creglementid = Myentity.creglementid, documentid = x.ccommandeid, montant = m1, typeid = Mytypeid, statusreglementid = entload.statusid.Value });
+                                                db.creglementdets.Add(new creglementdet { clientid = Myclientid, creglementid = Myentity.creglementid, documentid = x.cbrid, montant = m1, typeid = Mytypeid, statusreglementid = entload.statusid.Value });
                                                 db.SaveChanges();
                                                 diff1 -= m1;
                                                 if (diff1 <= 0.01m) break;
