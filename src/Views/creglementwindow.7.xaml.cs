@@ -182,7 +182,7 @@ namespace Galvalia.Views
                     }
                     catch (Exception ex)
                     {
-
+                        DXMessageBox.Show(ex.Message, DXMessageBox.MessageBoxType.Error);
                     }
                 }
 
@@ -245,6 +245,7 @@ namespace Galvalia.Views
                     // out of the assignment when this payment carries withholding, so only the
                     // remainder can be allocated here.
                     if (aregle && mydet.rspaye == 0) restep = restep - mydet.rs;
+                    if (restep <= 0) return;
                     // The amount assigned is capped at what the payment still has free; for
                     // example, a net of 1000 with 700 already assigned leaves 300, so an invoice
                     // with 500 due receives 300.
@@ -307,10 +308,11 @@ namespace Galvalia.Views
                             }
                             context.Database.CommitTransaction();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
 
                             context.Database.RollbackTransaction();
+                            DXMessageBox.Show(ex.Message, DXMessageBox.MessageBoxType.Error);
                         }
                     }
                     rempliraffectation();
@@ -377,10 +379,11 @@ namespace Galvalia.Views
                         }
                         context.Database.CommitTransaction();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
 
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message, DXMessageBox.MessageBoxType.Error);
                     }
                 }
 
