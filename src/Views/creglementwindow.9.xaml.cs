@@ -223,9 +223,8 @@ namespace Galvalia.Views
                     list = creglement.GetfichesuivedetInfo(mycontext.creglements.AsNoTracking().Where(x => x.creglementid == Myentity.creglementid)).ToList();
                 }
 
-                // The amount in words is taken from the first row only, not from the total of the
-                // group.
-                var x11 = ConvertisseurNombreEnLettre.NumberConverted(Math.Round(list.FirstOrDefault().montantnet, 3));
+                // The amount in words is taken from the total of every row in the group.
+                var x11 = ConvertisseurNombreEnLettre.NumberConverted(Math.Round(list.Sum(r => r.montantnet), 3));
                 FastReport.Report report = new FastReport.Report();
 
 
@@ -417,8 +416,16 @@ namespace Galvalia.Views
                         mycalcul.PrintMyCretenue(creglement);
                         break;
                     case "2":
-                        // Printrecu prints the payment in Myentity, not the grid row loaded above.
-                        Printrecu();
+                        // Prints the receipt of the grid row loaded above.
+                        if (creglement == null)
+                        {
+                            return;
+                        }
+                        var listrecu = creglement.GetfichesuivedetInfo(mycontext.creglements.AsNoTracking().Where(x => x.creglementid == creglement.creglementid)).ToList();
+                        var objrecu = new MyMasterObjectSource();
+                        objrecu.creglements = new ObservableCollection<creglement>(listrecu);
+                        objrecu.paramstring = ConvertisseurNombreEnLettre.NumberConverted(Math.Round(listrecu.FirstOrDefault().montantnet, 3));
+                        mycalcul.ShowReport(objrecu, "recucreglement");
 
                         break;
                     default:
