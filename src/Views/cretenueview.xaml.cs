@@ -323,7 +323,7 @@ namespace Galvalia.Views
                             cfactureid = currentitem.id,
                             montant =  restapayer,
                             tauxrs = txttaux.Value,
-                            montantbrut = restapayer / (1 - txttaux.Value / 100),
+                            montantbrut = restapayer / (txttaux.Value / 100),
                             statusreglementid = Myrsentity.statusreglementid,
                             creglementid = Myrsentity.creglementid,
                         };
@@ -424,7 +424,7 @@ namespace Galvalia.Views
                             if (montantrs > 0.010M)
                             {
                                 // Oldest open invoices with a net amount still due get the amount
-                                // first, each taking up to its total withholding until the
+                                // first, each taking up to its unpaid withholding until the
                                 // remainder drops to 0.010 or less.
                                 foreach (var item in ctx.cfactures
                         .Where(x => x.clientid == Myclientid && x.totalrs > 0 && x.netapayer > 0.010M &&
@@ -433,9 +433,8 @@ namespace Galvalia.Views
                         .ThenBy(x => x.cfacturenumero)
                        .ToList())
                                 {
-                                    // Each invoice receives up to its full totalrs, not totalrs
-                                    // minus rspaye.
-                                    if (item.totalrs <= montantrs) mt = item.totalrs; else mt = montantrs;
+                                    // Each invoice receives up to its totalrs minus rspaye.
+                                    if (item.totalrs - item.rspaye <= montantrs) mt = item.totalrs - item.rspaye; else mt = montantrs;
 
                                     var _Myretenue = new detcretenue()
                                     {
@@ -461,11 +460,12 @@ namespace Galvalia.Views
                         }
                       ctx.Database.CommitTransaction();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        // The rollback is silent; the grids below are still reloaded, showing the
+                        // The rollback is reported; the grids below are still reloaded, showing the
                         // unchanged state.
                         ctx.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
                 rempliraffectation();
