@@ -33,14 +33,26 @@ public partial class cticketCollectionView : UserControl
 
     /// <summary>
     /// Detaching the rows when the grid unloads lets the data be released; the field is cleared
-    /// too, so any later use of gridControl here finds null.
+    /// too, and both are restored when the grid is loaded again.
     /// </summary>
     private void gridControl_Unloaded(object sender, RoutedEventArgs e)
     {
         try
         {
+            var grid = sender as GridControl;
+            var binding = System.Windows.Data.BindingOperations.GetBindingBase(grid, GridControl.ItemsSourceProperty);
+            var source = grid.ItemsSource;
             (sender as GridControl).ItemsSource = null;
             gridControl = null;
+            RoutedEventHandler onLoaded = null;
+            onLoaded = (s, a) =>
+            {
+                grid.Loaded -= onLoaded;
+                gridControl = grid;
+                if (binding != null) grid.SetBinding(GridControl.ItemsSourceProperty, binding);
+                else grid.ItemsSource = source;
+            };
+            grid.Loaded += onLoaded;
         }
         catch (Exception ex)
         {
