@@ -166,7 +166,7 @@ namespace Galvalia.Views
                         context.Database.ExecuteSqlRaw("update cfactures set cticketid={0} where cfactureid={1}", tabticket[0], Entity.cfactureid);
                         context.SaveChanges();
                         // This block runs only when automatic payment transfer is on. Otherwise
-                        // the tickets stay with transfere false and keep showing in the list after
+                        // the tickets are only marked transferred, so they leave the list after
                         // their lines are copied.
                         if (mydbinit.transfertreglementauto)
                         {
@@ -193,6 +193,13 @@ namespace Galvalia.Views
                                 }
                             }
                             
+                        }
+                        else
+                        {
+                            foreach (var _cticketid in distcticket)
+                            {
+                                context.Database.ExecuteSqlRaw("update ctickets set transfere=true where cticketid={0}", _cticketid);
+                            }
                         }
                         context.SaveChanges();
                         context.Database.CommitTransaction();
