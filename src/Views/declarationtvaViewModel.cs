@@ -499,13 +499,13 @@ namespace Galvalia.Views
         {
             get { return selectAllItems; }
             // The setter pushes the flag onto every row of Dataff only, the purchase invoice list.
-            // Dataff must already be assigned by Consulter.
+            // Before Consulter assigns Dataff, there are no rows to update.
             set
             {
                 selectAllItems = value;
                 RaisePropertyChanged("SelectAllItems");
 
-                foreach (var item in Dataff)
+                foreach (var item in Dataff ?? Enumerable.Empty<ParentTestData>())
                 {
                     item.IsSelected = value;
                 }
@@ -522,7 +522,7 @@ namespace Galvalia.Views
                 selectbrAllItems = value;
                 RaisePropertyChanged("SelectbrAllItems");
 
-                foreach (var item in Datafa)
+                foreach (var item in Datafa ?? Enumerable.Empty<ParentTestData>())
                 {
                     item.IsSelected = value;
                 }
