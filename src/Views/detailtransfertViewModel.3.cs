@@ -113,7 +113,7 @@ public partial class detailtransfertViewModel : ViewModelBase
                 // Replace removes every occurrence, not only the leading one, so "Facture:F12"
                 // becomes "F12".
                 cnumero = mytag.Replace("Facture:", "");
-                mytags = string.Format("cfacture {0}", Mydocumentid);
+                mytags = string.Format("cfacture {0}", documentid);
                 mytitre = string.Format("Facture CLient {0}", cnumero);
                 mydetail = cfactureViewModel.Create(null, parameter, mytags);
                 // Links the opened document back to this screen as its parent.
