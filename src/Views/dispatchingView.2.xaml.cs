@@ -21,8 +21,8 @@ namespace Galvalia.Views
     {
         public dispatchingView(int _modeid = 0)
         {
-            // Any failure here is swallowed, so the view can open with rates or a promotion id
-            // left only partly set.
+            // Any failure here is shown to the user, and the view can still open with rates or a
+            // promotion id left only partly set.
             try
             {
                 InitializeComponent();
@@ -85,9 +85,9 @@ namespace Galvalia.Views
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                System.Windows.MessageBox.Show(ex.Message, "Erreur", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
