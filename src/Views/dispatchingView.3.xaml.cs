@@ -105,9 +105,9 @@ namespace Galvalia.Views
                 {
                     foreach (var v in Selectedremises)
                     {
-                        // Zero and negative discounts are dropped here, so distremise holds only
+                        // Negative discounts are dropped here, so distremise holds only zero and
                         // positive values.
-                        if(v>0)
+                        if(v>=0)
                         distremise.Add(v);
                     }
                 }
@@ -188,12 +188,11 @@ namespace Galvalia.Views
                 DateTime? vdatefin = datefin == null ? null : datefin;
                 pb.UpdateProgress(20);
                 var detprodpromo = new List<long>();
-                // isremise0 needs a single selected discount equal to zero, but the loop above
-                // keeps only positive values, so this is false as the shown code stands.
+                // isremise0 needs a single selected discount equal to zero.
                 var isremise0 = isremise && distremise.Where(x=>x==0).Any() && distremise.Count==1;
                 if (Mycodepromoid > 0)
                 {
-                    if (isremise)
+                    if (isremise && !isremise0)
                     {
                         // FirstOrDefault can return null; the stage checks below read codepromore
                         // without a null test, so Mycodepromoid must match an existing promotion,
