@@ -123,9 +123,9 @@ namespace Galvalia.Views
                 {
                     foreach (var item in Selectedremises)
                     {
-                        // Zero and negative discounts are dropped here, so distremise never holds
-                        // zero and the zero-only test below cannot be true from this list.
-                        if (item > 0)
+                        // Negative discounts are dropped here; zero is kept so the zero-only
+                        // test below can be true from this list.
+                        if (item >= 0)
                         {
                             distremise.Add(item);
 
@@ -191,7 +191,7 @@ namespace Galvalia.Views
                 if (Mycodepromoid > 0)
                 {
 
-                    if (isremise)
+                    if (isremise && !isremise0)
                     {
 
                         // The promotion is read with FirstOrDefault, and its date fields are read
