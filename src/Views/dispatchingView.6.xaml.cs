@@ -97,9 +97,9 @@ namespace Galvalia.Views
                         var gg = ls2data2
                                 .GroupJoin(LstockDP, d => d.produit2id, sdp => (long?)sdp.produit2id, (d, sdpj) => new { d, sdpj })
                                 .SelectMany(a => a.sdpj.DefaultIfEmpty(), (a, sdp) => new { a, sdp })
-                                .GroupJoin(Lstock, a => new { a1 = a.a.d.siterecepteurid, a2 = (long)a.a.d.produit2id }, sdispo => new { a1 = sdispo.siteid, a2 = sdispo.produit2id }, (a, sdispoj) => new { a, sdispoj })
+                                .GroupJoin(Lstock, a => new { a1 = a.a.d.siterecepteurid, a2 = a.a.d.produit2id }, sdispo => new { a1 = sdispo.siteid, a2 = (long?)sdispo.produit2id }, (a, sdispoj) => new { a, sdispoj })
                                 .SelectMany(a => a.sdispoj.DefaultIfEmpty(), (a, sdispo) => new { a, sdispo })
-                                .GroupJoin(Lventes, a => new { a1 = a.a.a.a.d.siterecepteurid, a2 = (long)a.a.a.a.d.produit2id }, v => new { a1 = v.siteid, a2 = v.produit2id }, (a, vj) => new { a, vj })
+                                .GroupJoin(Lventes, a => new { a1 = a.a.a.a.d.siterecepteurid, a2 = a.a.a.a.d.produit2id }, v => new { a1 = v.siteid, a2 = (long?)v.produit2id }, (a, vj) => new { a, vj })
                                 .SelectMany(a => a.vj.DefaultIfEmpty(),
                                     (a, v) => new Model.detdispatchingsview
                                     {
