@@ -38,7 +38,7 @@ namespace Galvalia.Views
 
                     if (e.Column.FieldName == "qte")
                     {
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
                             decimal x;
                             // TryParse uses the current culture, so the decimal separator follows
@@ -71,7 +71,9 @@ namespace Galvalia.Views
                                 }
                                 catch (Exception)
                                 {
+                                    e.IsValid = false;
                                     context.Database.RollbackTransaction();
+                                    return;
                                 }
 
                                 row.qte = qte;
