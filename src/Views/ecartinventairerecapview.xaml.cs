@@ -68,6 +68,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
             }
         }
 
@@ -131,7 +132,7 @@ namespace Galvalia.Views
                     _Inventaires = value;
 
 
-                    RaisePropertyChanged("_Inventaires");
+                    RaisePropertyChanged("Inventaires");
                 }
 
             }
