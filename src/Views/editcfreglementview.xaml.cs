@@ -280,10 +280,12 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        MessageBox.Show(ex.Message);
+                        return;
                     }
 
                 }
-                // The window closes even after a rollback, and the failure is not reported.
+                // The window closes only once the batch has been committed.
                 this.Close();
             }
             catch (System.Exception)
@@ -323,6 +325,8 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        MessageBox.Show(ex.Message);
+                        return;
                     }
 
                 }
@@ -373,12 +377,13 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        MessageBox.Show(ex.Message);
+                        return;
                     }
 
                 }
                 // Mirrors the saved values onto the bound row objects so the grid shows them
-                // without reloading from the database; this runs even if the transaction rolled
-                // back.
+                // without reloading from the database.
                 if (wwff.gridControl.SelectedItems != null && wwff.gridControl.SelectedItems.Count > 0)
                 {
                     foreach (var item in wwff.gridControl.SelectedItems)
@@ -500,6 +505,8 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        MessageBox.Show(ex.Message);
+                        return;
                     }
 
                 }
