@@ -224,8 +224,9 @@ namespace Galvalia.Views
              
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
                
             }
 
