@@ -65,9 +65,10 @@ namespace Galvalia.Views
                 looktype.IsEnabled = !isadd;
                 Mydateinventaire = DateTime.Now;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
+                if (mybutton != null) mybutton.IsEnabled = false;
             }
 
         }
