@@ -108,7 +108,7 @@ namespace Galvalia.Views
                 rr.remise2 = this.txtremise2 .Value ;
                 rr.remise3 = this.txtremise3.Value;
                 // This value is taken from the two totals, not read from the txtremise4 field.
-                rr.remiseg = (1 - txttotalhtnet.Value / txttotalht.Value) / 100;
+                rr.remiseg = (1 - txttotalhtnet.Value / txttotalht.Value) * 100;
 
                 rr.totalht = txttotalht.Value;
                 rr.totalhtnet = txttotalhtnet.Value;
@@ -167,7 +167,10 @@ namespace Galvalia.Views
                 // branches divide by txtqte, so this check also keeps those divisions away from
                 // zero.
                 if (txtqte.Value <= 0 || txtpuht.Value <= 0)
+                {
+                    currentcalc = false;
                     return;
+                }
 
                 switch (champname)
                 {
@@ -345,8 +348,8 @@ namespace Galvalia.Views
             catch (Exception ex)
             {
             }
-            // This sits outside the try so the guard is cleared even after the early return or an
-            // exception. Otherwise every later edit would be ignored.
+            // This sits outside the try so the guard is cleared even after an exception; the early
+            // return clears it itself. Otherwise every later edit would be ignored.
             currentcalc = false;
         }
 
