@@ -87,10 +87,11 @@ namespace Galvalia.Views
                     foreach (string item in init1)
                     {
                         // An id whose site is now blocked or removed gives null, and that null is
-                        // still added to the selection. A part that is not a number, such as an
+                        // left out of the selection. A part that is not a number, such as an
                         // empty part from "4;;12", throws and stops loading every later list.
                         Galvalia.Model.site _site1 = this.Lookupsites.Where(x => x.siteid == int.Parse(item)).FirstOrDefault();
-                        Selectedsite1s.Add(_site1);
+                        if (_site1 != null)
+                            Selectedsite1s.Add(_site1);
                     }
                 }
 
@@ -100,7 +101,8 @@ namespace Galvalia.Views
                     foreach (string item in init2)
                     {
                         Galvalia.Model.site _site2 = this.Lookupsites.Where(x => x.siteid == int.Parse(item)).FirstOrDefault();
-                        Selectedsite2s.Add(_site2);
+                        if (_site2 != null)
+                            Selectedsite2s.Add(_site2);
                     }
                 }
 
@@ -110,7 +112,8 @@ namespace Galvalia.Views
                     foreach (string item in init3)
                     {
                         Galvalia.Model.site _site3 = this.Lookupsites.Where(x => x.siteid == int.Parse(item)).FirstOrDefault();
-                        Selectedsite3s.Add(_site3);
+                        if (_site3 != null)
+                            Selectedsite3s.Add(_site3);
                     }
                 }
 
@@ -232,8 +235,8 @@ namespace Galvalia.Views
                         if (exclu1 != "")
                             exclu1 += ";";
 
-                        // A null entry, such as one kept for a missing site at load time, throws
-                        // here; the outer catch then skips the save, and the window stays open.
+                        // A null entry throws here; the outer catch then skips the save, and the
+                        // window stays open.
                         exclu1 += (s as site).siteid.ToString();
                     }
                 }
@@ -282,13 +285,14 @@ namespace Galvalia.Views
                         }
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        MessageBox.Show(ex.Message);
+                        return;
                     }
                 }
 
-                // Closes even when the save failed, since the inner catch swallows save errors.
+                // Closes only when no save error occurred; a save error is shown and the window stays open.
                 this.Close();
 
 
