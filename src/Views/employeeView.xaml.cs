@@ -307,6 +307,7 @@ namespace Galvalia.Views
                         {
                             IsnotNull = !string.IsNullOrEmpty(e.Value.ToString());
                             e.IsValid = IsnotNull && e.Value.ToString().Length > 0;
+                            if (!e.IsValid) return;
 
                             string reftext = e.Value.ToString();
 
@@ -321,6 +322,7 @@ namespace Galvalia.Views
                                         DXMessageBox.Show("Nom existe déja");
                                         // A duplicate leaves the database untouched and marks the
                                         // event handled.
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
@@ -343,11 +345,14 @@ namespace Galvalia.Views
                                         rr.name = reftext;
                                     }
                                 }
-                                catch 
+                                catch (Exception ex)
                                 {
                                     // Any failure inside the block, including the lookup before
                                     // the transaction starts, lands here.
-                                    db.Database.RollbackTransaction();
+                                    if (db.Database.CurrentTransaction != null)
+                                        db.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                             
@@ -384,9 +389,12 @@ namespace Galvalia.Views
                                         rr.fonction = reftext;
                                     }
                                 }
-                                catch 
+                                catch (Exception ex)
                                 {
-                                    db.Database.RollbackTransaction();
+                                    if (db.Database.CurrentTransaction != null)
+                                        db.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                            
@@ -424,9 +432,12 @@ namespace Galvalia.Views
                                         rr.email = reftext;
                                     }
                                 }
-                                catch 
+                                catch (Exception ex)
                                 {
-                                    db.Database.RollbackTransaction();
+                                    if (db.Database.CurrentTransaction != null)
+                                        db.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                            
@@ -450,9 +461,10 @@ namespace Galvalia.Views
                             // Only sites in the non-blocked list count as valid choices.
                             Galvalia.Model.site F = Listesites.Where(x => x.siteid == refint).FirstOrDefault();
 
-                            // The save below runs whatever this result is, so the stored siteid
-                            // can be 0 or a site missing from the list.
+                            // An invalid choice stops here, so the stored siteid is never 0 or
+                            // a site missing from the list.
                             e.IsValid = IsnotNull && refint > 0 && F != null;
+                            if (!e.IsValid) return;
                             using (var db = new departmentContext())
                             {
                                 try
@@ -471,9 +483,12 @@ namespace Galvalia.Views
                                         rr.siteid = refint;
                                     }
                                 }
-                                catch 
+                                catch (Exception ex)
                                 {
-                                    db.Database.RollbackTransaction();
+                                    if (db.Database.CurrentTransaction != null)
+                                        db.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                           
