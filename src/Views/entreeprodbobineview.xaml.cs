@@ -192,10 +192,10 @@ namespace Galvalia.Views
                 // rather than the old rows.
                 Listedets = new List<Detailvente>();
                 vdatedeb = datedebut == null ? (DateTime?)null : datedebut.Value;
-                vdatefin = datefin == null ? (DateTime?)null : datefin.Value;
+                vdatefin = datefin == null ? (DateTime?)null : datefin.Value.Date.AddDays(1);
                 // A missing start or end date leaves that side of the range open. With both empty,
                 // every entry is listed, newest first.
-                Listedets = Detailvente.GetInfoentreeprod(mycontext.ventreeprods.AsNoTracking().Where(x => true && (datedebut.HasValue ? x.datedocument >= vdatedeb : true) && (datefin.HasValue ? x.datedocument <= vdatefin : true)).OrderByDescending(x => x.datedocument)).ToList();
+                Listedets = Detailvente.GetInfoentreeprod(mycontext.ventreeprods.AsNoTracking().Where(x => true && (datedebut.HasValue ? x.datedocument >= vdatedeb : true) && (datefin.HasValue ? x.datedocument < vdatefin : true)).OrderByDescending(x => x.datedocument)).ToList();
                 // Clears the entry fields after each reload, which happens after every add, delete
                 // or edit.
                 focusnewrow();
@@ -390,6 +390,7 @@ namespace Galvalia.Views
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
                 remplir_det();
