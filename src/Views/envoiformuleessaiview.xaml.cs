@@ -165,6 +165,7 @@ namespace Galvalia.Views
                                    {
                                           context.Database.RollbackTransaction();
                                           DXMessageBox.Show(ex.Message);
+                                          entitynomenclatureessai = null;
                                    }
                             }
                             // The dialog closes with a true result only when the row was found;
