@@ -94,9 +94,9 @@ public partial class essaicloneView : Window, INotifyPropertyChanged
                     ctx.SaveChanges();
                     foreach (var elt in detfordl)
                     {
-                        // Line cost is unit price times source quantity, rounded to three
+                        // Line cost is unit price times the rescaled row quantity, rounded to three
                         // decimals, e.g. 12.5 × 2.4 = 30.000.
-                        decimal vtotalcost = Math.Round(elt.prixu * elt.qte, 3);
+                        decimal vtotalcost = Math.Round(elt.prixu * ((Entity.qte * elt.pourcentage) / 100), 3);
                         // Cost per unit of the target trial's quantity, e.g. 30.000 / 150 = 0.200;
                         // a target quantity of zero throws and rolls the whole transfer back.
                         decimal vcoutg = Math.Round(vtotalcost / Entity.qte, 3);
