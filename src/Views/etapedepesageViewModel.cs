@@ -345,8 +345,9 @@ namespace Galvalia.Views
                     catch (Exception)
                     {
                         context.Database.RollbackTransaction();
+                        throw;
                     }
-                    // This message is shown after either branch above.
+                    // This message is shown only after a successful commit.
                     DXMessageBox.Show("Opération Effectuée avec succès");
                     // Reloads so the grid shows the stored values.
                     remplir_etapes();
