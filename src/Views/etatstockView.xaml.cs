@@ -754,7 +754,7 @@ namespace Galvalia.Views
                 // check. An id passed in obj alone does not.
                 if ((Selectedfamilles == null || Selectedfamilles.Count == 0) && (Selectedsousfamilles == null || Selectedsousfamilles.Count == 0))
                 {
-                    if (SelectedProduct == null && SelectedFournisseur == null)
+                    if (SelectedProduct == null && SelectedFournisseur == null && (obj is long || myproduitid == 0))
                     {
                         DXMessageBox.Show("Alert", "Filtre Obligatoire");
                         return;
