@@ -224,16 +224,17 @@ namespace Galvalia.Views
 
         // File name is FAC_0, the quarter, an underscore and the last two digits of the year;
         // quarter 2 of 2024 gives FAC_02_24.txt.
-        string fsource = @"\EXPORTSUSPENSION\" + "FAC_0" + Selectedtrimestre.ToString() + "_" + Selectedannee.ToString().Substring(2, 2) + ".txt";
+        string fsource = @"EXPORTSUSPENSION\" + "FAC_0" + Selectedtrimestre.ToString() + "_" + Selectedannee.ToString().Substring(2, 2) + ".txt";
 
         string pfile = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fsource);
-        string psource = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"\EXPORTSUSPENSION");
+        string psource = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"EXPORTSUSPENSION");
+        System.IO.Directory.CreateDirectory(psource);
 
        
         // FileMode.Create replaces any earlier file for the same quarter. The ASCII encoding
         // writes every non-ASCII character as '?', one byte each, so field widths stay fixed in
         // bytes.
-        using (System.IO.FileStream fileStream = new System.IO.FileStream(fsource, System.IO.FileMode.Create))
+        using (System.IO.FileStream fileStream = new System.IO.FileStream(pfile, System.IO.FileMode.Create))
         using (System.IO.StreamWriter writer = new System.IO.StreamWriter(fileStream, System.Text.Encoding.ASCII))
         {
 
@@ -523,7 +524,7 @@ namespace Galvalia.Views
         choofdlog.ShowDialog();
 
       }
-      catch (Exception er) { };
+      catch (Exception er) { DXMessageBox.Show(er.Message); };
 
       }
     [Command]
@@ -555,7 +556,7 @@ namespace Galvalia.Views
           default: break;
         }
 
-            Galvalia.Model.cfacture.GetfactureInfo(mycontext.cfactures.AsNoTracking().Where(x => x.cfacturedate.Year == Selectedannee && x.cfacturedate.Month >= mois1 && x.cfacturedate.Month <= mois2))
+            Data = new ObservableCollection<ParentTestData>(Galvalia.Model.cfacture.GetfactureInfo(mycontext.cfactures.AsNoTracking().Where(x => x.cfacturedate.Year == Selectedannee && x.cfacturedate.Month >= mois1 && x.cfacturedate.Month <= mois2))
             .ToList()
             .Select(l1 => new ParentTestData() {
               id = l1.cfactureid,
@@ -570,7 +571,8 @@ namespace Galvalia.Views
               raison = l1.client.nom,
               clientid = l1.clientid,
               clientcode=l1.client.clientcode
-            });
+            }));
+            RaisePropertyChanged("Data");
       }
       catch (Exception er) { DXMessageBox.Show(er.Message); }
     }
