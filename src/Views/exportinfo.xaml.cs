@@ -66,6 +66,8 @@ namespace Galvalia.Views
                 {
                     var selct = new ObservableCollection<exportdata>((gridControl2.SelectedItems as ObservableCollection<object>).Select(x => x as exportdata)
                    .ToList());
+                    try
+                    {
                     foreach (object obj in items)
                     {
                         var b = (exportdata)obj;
@@ -89,11 +91,15 @@ namespace Galvalia.Views
                         string fn = saveFileDialog.FileName;
                         (gridcontrolfinal.View as DevExpress.Xpf.Grid.TableView).ExportToXlsx(fn);
                     }
+                    }
+                    finally
+                    {
                     // Hidden columns are made visible again whether the save dialog was confirmed
                     // or cancelled.
                     foreach (var str in newcols)
                     {
                         gridcontrolfinal.Columns[str].Visible = true;
+                    }
                     }
                     this.Close();
                 }
@@ -132,6 +138,8 @@ namespace Galvalia.Views
                 {
                     var selct = new ObservableCollection<exportdata>((gridControl2.SelectedItems as ObservableCollection<object>).Select(x => x as exportdata)
                    .ToList());
+                    try
+                    {
                     foreach (object obj in items)
                     {
                         var b = (exportdata)obj; 
@@ -151,9 +159,13 @@ namespace Galvalia.Views
                         string fn = saveFileDialog.FileName;
                         (gridcontrolfinal.View as DevExpress.Xpf.Grid.TableView).ExportToXlsx(fn);
                     }
+                    }
+                    finally
+                    {
                     foreach (var str in newcols)
                     {
                         gridcontrolfinal.Columns[str].Visible = true;
+                    }
                     }
                     this.Close();
                 }
