@@ -258,14 +258,13 @@ namespace Galvalia.Views
                             pb.UpdateProgress(mytotal);
                             List<Model.detcticket> myLsdetail = new List<Model.detcticket>();
                             // The invoice number is computed from the invoices already saved,
-                            // using the current calendar year. Each new invoice is saved before
+                            // using the year of the row's date. Each new invoice is saved before
                             // the next number is taken, so later numbers in the same transaction
                             // take account of it.
-                            var numefacturebr = cfacture.Getnumber(myctx.cfactures.AsNoTracking(), DateTime.Now.Year);
-                            // FirstOrDefault throws here if no detail line is selected. The outer
-                            // catch then rolls back the whole transaction, so no invoice from this
-                            // run is kept.
-                            var mytkid = item.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
+                            var numefacturebr = cfacture.Getnumber(myctx.cfactures.AsNoTracking(), item.date.Year);
+                            // This is null if no detail line is selected. Such a row is skipped
+                            // below.
+                            var mytkid = item.DetData.Where(x => x.IsSelected).FirstOrDefault()?.id;
                             var myctkch = item.DetData.Where(x => x.IsSelected);
                             if (myctkch != null && myctkch.Any())
                             {
@@ -337,11 +336,12 @@ namespace Galvalia.Views
                             Consulter(null);
                         }
                     }
-                    catch (Exception )
+                    catch (Exception exp)
                     {
-                        // The rollback is silent. The user gets no message, and the progress
+                        // The rollback is followed by an error message, and the progress
                         // dialog is still closed in the finally block.
                         myctx.Database.RollbackTransaction();
+                        DXMessageBox.Show(exp.Message);
                     }
                 }
             }
@@ -390,7 +390,7 @@ namespace Galvalia.Views
                             pb.UpdateProgress(mytotal);
                             var myclt = myctx.clients.Where(x => x.clientid == item.clientid).FirstOrDefault();
                             // A credit note is numbered from the saved credit notes of the current
-                            // year, in the same way as invoices.
+                            // year.
                             var numefacturebr = Galvalia.Model.cavoir.Getnumber(myctx.cavoirs.AsNoTracking(), DateTime.Now.Year);
                             // This is the id of the first selected detail line. It becomes cbrid,
                             // the return document linked to the credit note.
@@ -452,9 +452,10 @@ namespace Galvalia.Views
                         // Consulter reloads only Data. Databr is not reloaded here.
                         Consulter(null);
                     }
-                    catch (Exception )
+                    catch (Exception exp)
                     {
                         myctx.Database.RollbackTransaction();
+                        DXMessageBox.Show(exp.Message);
                     }
                 }
             }
@@ -592,9 +593,10 @@ namespace Galvalia.Views
                             Consulter(null);
                         }
                     }
-                    catch (Exception )
+                    catch (Exception exp)
                     {
                         myctx.Database.RollbackTransaction();
+                        DXMessageBox.Show(exp.Message);
                     }
                 }
             }
