@@ -465,7 +465,7 @@ namespace Galvalia.Views
                     }
                         catch (Exception ex)
                     {
-
+                        DXMessageBox.Show(ex.Message, "Error");
 
                     } 
 
@@ -874,6 +874,7 @@ namespace Galvalia.Views
                         {
 
                             icfbl.fbldate = Entity.fbldate;
+                            icfbl.fournisseurid = Entity.fournisseurid;
                             icfbl.numerointerne = Entity.numerointerne;
                             icfbl.description = Entity.description;
                             icfbl.fabriquantid = Entity.fabriquantid;
