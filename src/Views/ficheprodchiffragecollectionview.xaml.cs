@@ -210,9 +210,11 @@ namespace Galvalia.Views
                             }
                             ctx.Database.CommitTransaction();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
                             ctx.Database.RollbackTransaction();
+                            DXMessageBox.Show(ex.Message);
+                            return;
                         }
                     }
                 
