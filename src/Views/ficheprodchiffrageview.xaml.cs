@@ -196,6 +196,8 @@ namespace Galvalia.Views
                         decimal val;
                         test = decimal.TryParse(e.Value.ToString(), out val);
                         e.IsValid = test && val > 0;
+                        if (!e.IsValid)
+                            return;
                         decimal qte = Convert.ToDecimal(e.Value);
                         decimal tot = qte * rr.prixuht;
 
@@ -246,6 +248,8 @@ namespace Galvalia.Views
                         decimal val;
                         test = decimal.TryParse(e.Value.ToString(), out val);
                         e.IsValid = test && val >= 0;
+                        if (!e.IsValid)
+                            return;
                         decimal qte = Convert.ToDecimal(e.Value);
                         decimal tot = qte * rr.prixuht;
                         using (var ctx = new departmentContext())
@@ -286,6 +290,8 @@ namespace Galvalia.Views
                         test = decimal.TryParse(e.Value.ToString(), out val);
                         var max = rr.qtedemande;
                         e.IsValid = test && val >= 0 && max >= 0 && val <= max;
+                        if (!e.IsValid)
+                            return;
                         decimal qte = Convert.ToDecimal(e.Value);
                         using (var ctx = new departmentContext())
                         {
@@ -321,7 +327,7 @@ namespace Galvalia.Views
                     // the sheet date, ficheproddate, so the cell is always accepted.
                     try
                     {
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
 
                             DateTime d = Convert.ToDateTime(e.Value);
@@ -703,7 +709,7 @@ namespace Galvalia.Views
 
                         foreach (var row in Listecomposants) 
                         {
-                            ctx.Database.ExecuteSqlInterpolated($"update composantchiffrages set qtedemande={row.qtechiffre} where composantchiffrageid={row.composantchiffrageid} ");
+                            ctx.Database.ExecuteSqlInterpolated($"update detficheprodchiffrages set qtedemande={row.qtechiffre} where detficheprodchiffrageid={row.detficheprodchiffrageid} ");
 
                         }
 
@@ -777,7 +783,7 @@ namespace Galvalia.Views
 
                         foreach (var row in Listecomposants)
                         {
-                            ctx.Database.ExecuteSqlInterpolated($"update composantchiffrages set qteprod={row.qtedemande} where composantchiffrageid={row.composantchiffrageid} ");
+                            ctx.Database.ExecuteSqlInterpolated($"update detficheprodchiffrages set qteprod={row.qtedemande} where detficheprodchiffrageid={row.detficheprodchiffrageid} ");
 
                         }
 
@@ -886,8 +892,10 @@ namespace Galvalia.Views
                     
 
 
-                        // Listemanques is filled only when the shortages tab is selected. The
-                        // proposals therefore follow that last load.
+                        // Listemanques is filled when the shortages tab is selected, or here if it
+                        // never was. The proposals therefore follow that last load.
+                        if (Listemanques == null)
+                            remplirgridmanque();
                         foreach (var item in Listemanques)
                         {
                             var prop = ctx.propositionachats.Where(x => x.produitid == item.produitcmpid && x.detficheprodchiffrageid == item.detficheprodchiffrageid).FirstOrDefault();
