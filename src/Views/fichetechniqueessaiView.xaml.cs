@@ -1048,6 +1048,7 @@ namespace Galvalia.Views
                             }
 
                             e.IsValid = isnumeric && e.Value.ToString().Length > 0;
+                            if (!e.IsValid) return;
                             using (var context = new departmentContext())
                             {
                                 try
