@@ -196,9 +196,10 @@ namespace Galvalia.Views
 
                     // With size and colour enabled, entry moves to the multi-edit dialog and the
                     // line is not filled here. The client's discount overwrites the product's
-                    // promotion discount before it is handed over.
+                    // promotion discount while the dialog is open, and is put back once it closes.
                     if (mydbinit.Istaillecouleur)
                     {
+                        var remiseorigine = prod.remiseduau;
                         if (Selectedclient != null)
                             prod.remiseduau = Selectedclient.remise;
 
@@ -206,6 +207,7 @@ namespace Galvalia.Views
                         pdet.Closed += Me_Closed;
 
                         pdet.ShowDialog();
+                        prod.remiseduau = remiseorigine;
 
                         return;
                     }
