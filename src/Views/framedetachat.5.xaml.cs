@@ -44,11 +44,11 @@ namespace Galvalia.Views
                 {
                     case "qte":
                         valeur = decimal.TryParse(e.Value.ToString(), out dec2);   // true  si numeric si non false
-                        // IsValid only flags the cell. The code keeps running after that, and
-                        // Convert.ToDecimal throws on non-numeric text, which ends the case before
-                        // the row is touched. A numeric zero or negative quantity is still written
-                        // to the row even though it is marked invalid.
+                        // IsValid only flags the cell, so the case is left as soon as the value is
+                        // flagged invalid, before the row is touched. A numeric zero or negative
+                        // quantity is therefore never written to the row.
                         e.IsValid = (!valeur || (dec2 <= 0)) ? false : true;
+                        if (!e.IsValid) break;
 
                         dec = Convert.ToDecimal(e.Value);
                         ed.qte = dec;
@@ -74,6 +74,7 @@ namespace Galvalia.Views
                         // Discounts are percentages and are accepted only when they lie in the
                         // range 0 to 100 inclusive.
                         e.IsValid = (!valeur || (dec2 < 0) || (dec2 > 100)) ? false : true;
+                        if (!e.IsValid) break;
                         dec = Convert.ToDecimal(e.Value);
                         ed.remise = dec;
                         
@@ -83,6 +84,7 @@ namespace Galvalia.Views
                     case "remise2":
                         valeur = decimal.TryParse(e.Value.ToString(), out dec2);   // true  si numeric si non false
                         e.IsValid = (!valeur || (dec2 < 0) || (dec2 > 100)) ? false : true;
+                        if (!e.IsValid) break;
 
                         dec = Convert.ToDecimal(e.Value);
                         ed.remise2 = dec;
@@ -462,7 +464,7 @@ namespace Galvalia.Views
                         // in the isvente list, even if prodid is nonzero.
                         if (prodid == 0)
                         { return; }
-                        EditProduit(prod.produitid, prod.produitlibelle); break;
+                        EditProduit(prodid, prod?.produitlibelle); break;
                     case "3":
                         if (prod == null)
                         { return; }
