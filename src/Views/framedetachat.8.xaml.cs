@@ -814,7 +814,7 @@ namespace Galvalia.Views
                     var mytable = "";
                     var myid = "";
 
-                    // Only type ids 0 to 6 map to a table. For any other id both names stay empty
+                    // Only type ids 0 to 8 map to a table. For any other id both names stay empty
                     // and the update statement cannot run, which ends in the rollback.
                     switch (Mytypeid)
                     {
@@ -827,8 +827,13 @@ namespace Galvalia.Views
                             myid = "detccid";
                             break;
                         case 2:
+                        case 7:
                             mytable = "detbonsorties";
                             myid = "detbonsortieid";
+                            break;
+                        case 8:
+                            mytable = "detbonentrees";
+                            myid = "detbonentreeid";
                             break;
                         case 3:
                             mytable = "detcfactures";
@@ -917,9 +922,8 @@ namespace Galvalia.Views
                 // holds only while the grid shows the rows in list order.
                 Listedets.Move(currentrowhandle, currentrowhandle - 1);
 
-                // The move is always saved with type id 2, whatever Mytypeid the screen was opened
-                // with.
-                Rorder(2);
+                // The move is saved with the Mytypeid the screen was opened with.
+                Rorder(Mytypeid);
                 griddet.UnselectAll();
                 // The handle is set after Rorder has reloaded the grid, so the focus follows the
                 // moved row to its new position.
