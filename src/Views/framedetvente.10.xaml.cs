@@ -279,6 +279,7 @@ namespace Galvalia.Views
             }
 			catch (Exception ex)
 			{
+                DXMessageBox.Show(ex.Message);
             }
             finally
             {
