@@ -247,19 +247,21 @@ namespace Galvalia.Views
                                 context.detcavoirs.Add(new detcavoir { cavoirid = Mydocumentid, produitid = rr.produitid!.Value, produit2id = rr.produit2id, taxefamilleid = rr.taxefamilleid, qte = rr.qte, ht = rr.prixht, ttc = rr.prixttc, totalht = rr.totalht, totalhtnet = rr.totalhtnet, totalttc = rr.totalttc, totalttcnet = rr.totalttcnet, remise = rr.remise, remise2 = rr.remise2, tva = rr.tva, vtva = vtva, taxe1 = rr.dc, vtaxe1 = vtaxe1, taxe2 = rr.fodec, vtaxe2 = vtaxe2, siteid = Mysiteid, date = Mydocumentdate, description = rr.description, ordre = ordre, prodid = rr.prodid, ttcachat = rr.ttcachat, htachat = rr.htachat });
                                 break;
                         }
-                        // If saving fails, the error is ignored and the grid is reloaded anyway,
+                        // If saving fails, the error is shown and the grid is reloaded anyway,
                         // so the new line simply does not appear.
                         context.SaveChanges();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
                 remplirgriddet();
                 myrefresh();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
             }
         }
     }
