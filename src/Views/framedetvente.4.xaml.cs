@@ -285,14 +285,14 @@ namespace Galvalia.Views
                         }
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        DXMessageBox.Show(ex.Message);
                     }
 
                 }
                 // This refresh runs even when no row matched or the save threw, because the inner
-                // catch swallows the error.
+                // catch shows the error and does not rethrow it.
                 myrefresh();
                 remplirgriddet();
             }
