@@ -342,6 +342,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
