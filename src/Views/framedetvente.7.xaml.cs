@@ -184,9 +184,8 @@ namespace Galvalia.Views
                         // A quantity must be strictly positive. Several other columns divide by
                         // qte, so a zero quantity would make them throw.
                         e.IsValid = valid && result > 0;
-                        // The row is updated even when IsValid was set to false above.
-                        // Convert.ToDecimal throws on text that does not parse, and the catch
-                        // below swallows that exception.
+                        if (!e.IsValid) break;
+                        // The row is updated only when the value is valid.
                         colvalue = Convert.ToDecimal(e.Value);
                         rr.qte = colvalue;
                         rr.totalht = rr.qte * rr.prixht;
@@ -208,6 +207,7 @@ namespace Galvalia.Views
                         valid = decimal.TryParse(e.Value.ToString(), out result);
                         // Each discount is a percentage and must lie between 0 and 100 inclusive.
                         e.IsValid = valid && result >= 0 && result <= 100;
+                        if (!e.IsValid) break;
                         colvalue = Convert.ToDecimal(e.Value);
                         rr.remise = colvalue;
                         calculprix(in rr, e.Column.FieldName, colvalue);
@@ -215,6 +215,7 @@ namespace Galvalia.Views
                     case "remise2":
                         valid = decimal.TryParse(e.Value.ToString(), out result);
                         e.IsValid = valid && result >= 0 && result <= 100;
+                        if (!e.IsValid) break;
                         colvalue = Convert.ToDecimal(e.Value);
                         rr.remise2 = colvalue;
                         calculprix(in rr, e.Column.FieldName, colvalue);
