@@ -32,7 +32,8 @@ namespace Galvalia.Views
 		/// </summary>
 		void Window_MouseDown(object sender, MouseButtonEventArgs e)
 		{
-			this.DragMove();
+			if (e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
+				this.DragMove();
 		}
 
         void UserControl_KeyDown(object sender, KeyEventArgs e)
