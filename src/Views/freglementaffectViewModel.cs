@@ -395,11 +395,14 @@ namespace Galvalia.Views
                     // for type 4, which is a pure advance and has no documents.
                     if (coefficientaffect == 0 && SelectedType.typeid != 4)
                     {
+                        decimal montantnetavant = Montantnet;
                         Affectdocument(null);
+                        Montantnet = montantnetavant;
                         coefficientaffect = itemsreglement.Where(x => x.iselected == true && x.montantaffecte > 0).Count();
                     }
                 // Whatever the selected lines do not cover is kept as Acomptesursolde. That way
                 // montantnet always equals the allocated amount plus the advance.
+                Acomptesursolde = 0;
                 if (itemsreglement.Where(x => x.iselected == true && x.montantaffecte > 0).Sum(x=>x.montantaffecte) < Montantnet)
                 {
                     Acomptesursolde = Montantnet - itemsreglement.Where(x => x.iselected == true && x.montantaffecte > 0).Sum(x => x.montantaffecte);
@@ -434,6 +437,7 @@ namespace Galvalia.Views
                         catch (Exception t)
                         {
                             dbx.Database.RollbackTransaction();
+                            throw;
                         }
                     }
                 }
@@ -511,6 +515,7 @@ namespace Galvalia.Views
                         catch (Exception t)
                         {
                             dbx.Database.RollbackTransaction();
+                            throw;
                         }
                        
                     }
@@ -534,11 +539,12 @@ namespace Galvalia.Views
                         catch (Exception t)
                         {
                             dbx.Database.RollbackTransaction();
+                            throw;
                         }
                     }
                 }
-                // The window closes even if a transaction above was rolled back, because those
-                // inner catches swallow the error.
+                // The window closes only when the save succeeded. A rolled back transaction
+                // passes its error on to the outer catch.
                 CloseWindow();
             }
             catch (Exception t)
@@ -576,6 +582,8 @@ namespace Galvalia.Views
                 // ids decide which documents show up as already selected.
                 var queryht = mycontext.freglementdets.Where(x => x.freglementid == Myreglementid && x.typeid == SelectedType.typeid);
                 var listid = queryht.Select(p => p.documentid).Distinct();
+                var detacompte = mycontext.freglementdets.Where(x => x.freglementid == Myreglementid && x.typeid == 4 && x.documentid == 0).FirstOrDefault();
+                if (detacompte != null) Acomptesursolde = detacompte.montant;
                 switch (SelectedType.typeid)
                 {
                     case 0:
