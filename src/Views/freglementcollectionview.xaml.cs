@@ -106,9 +106,9 @@ namespace Galvalia.Views
 
                             List<long> txx = new List<long>();
 
-                            // With more than one row selected, every selected payment is updated.
+                            // With any row selected, every selected payment is updated.
                             // Otherwise only the current row is updated.
-                            if (this.gridControl.SelectedItems != null && this.gridControl.SelectedItems.Count > 1)
+                            if (this.gridControl.SelectedItems != null && this.gridControl.SelectedItems.Count > 0)
                             {
                             txx = this.gridControl.SelectedItems.Cast<freglement>().ToList().Select(x => x).Select(x => x.freglementid).ToList();
                         }
@@ -140,6 +140,7 @@ namespace Galvalia.Views
                                 catch (Exception)
                                 {
                                     mycontext.Database.RollbackTransaction();
+                                    throw;
                                 }
                             }
 
@@ -181,8 +182,9 @@ namespace Galvalia.Views
                             }
 
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            DXMessageBox.Show(ex.Message);
                         }
 
             }
