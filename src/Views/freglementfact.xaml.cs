@@ -286,9 +286,9 @@ namespace Galvalia.Views
                     montantttc = Montantnet + Montantrs;
                 }
                 decimal rs = 0;
-                // Any part of the net above the remainder known at opening becomes unassigned
-                // credit. With Resteapayer 100 and a net of 120, rs is 20, 100 is assigned to the
-                // document and 20 stays as nonaffecte.
+                // Any part of the net above the remainder known before this save becomes
+                // unassigned credit. With Resteapayer 100 and a net of 120, rs is 20, 100 is
+                // assigned to the document and 20 stays as nonaffecte.
                 if (Montantnet > Resteapayer)
                 {
                     rs = Montantnet - Resteapayer;
@@ -531,6 +531,7 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         dc.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
                // After saving, the dialog stays open for another payment while a balance remains,
@@ -545,6 +546,7 @@ namespace Galvalia.Views
                     this.Montantrs = 0;
                     mymontant.Value = reste;
                     Montantnet = reste;
+                    this.Resteapayer = reste;
                 }
 
                 else
