@@ -288,10 +288,12 @@ namespace Galvalia.Views
                         catch (Exception ex)
                         {
                             _context.Database.RollbackTransaction();
+                            MessageBox.Show(ex.Message);
+                            return;
                         }
                     }
 
-                    // The parent is refreshed even after a rollback.
+                    // The parent is refreshed only after a commit.
                     boncomViewModel.Remplirbord(_Myprodselects);
                 }
             }
