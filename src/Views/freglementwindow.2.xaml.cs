@@ -370,7 +370,8 @@ namespace Galvalia.Views {
                     }
                 }
             }
-            catch (Exception) {
+            catch (Exception ex) {
+                MessageBox.Show(ex.Message, "Erreur", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
     }
