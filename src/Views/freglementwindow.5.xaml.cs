@@ -378,7 +378,7 @@ namespace Galvalia.Views
                                             {
                                                 fournisseurid = Myfournisseurid,
                                                 freglementid = Myentity.freglementid,
-                                                documentid = ltem.fcommandeid,
+                                                documentid = ltem.favoirid,
                                                 montant = amount,
                                                 typeid = Mytypeid,
                                                 statusreglementid = achatr.statusid.Value
@@ -406,7 +406,7 @@ namespace Galvalia.Views
                                             {
                                                 fournisseurid = Myfournisseurid,
                                                 freglementid = Myentity.freglementid,
-                                                documentid = ltem.fcommandeid,
+                                                documentid = ltem.fbrid,
                                                 montant = amount,
                                                 typeid = Mytypeid,
                                                 statusreglementid = achatr.statusid.Value
