@@ -204,8 +204,9 @@ public partial class freglementwindow : System.Windows.Window
 
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    DXMessageBox.Show(ex.Message, DXMessageBox.MessageBoxType.Error);
                 }
             }
 
