@@ -163,6 +163,10 @@ namespace Galvalia.Views
                         qtepf = this.txtqtepf.Value;
                         if (qtepf <= 0)
                             qtepf = 1;
+                        var oldprodid = Myproduitid;
+                        var oldprod = myprod;
+                        var olddetid = detchiffrageid;
+                        var oldisadd = ISADD;
                         using (var dbcontext = new departmentContext())
                         {
                             try
@@ -267,8 +271,13 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
+                                this.Myproduitid = oldprodid;
+                                this.myprod = oldprod;
+                                this.detchiffrageid = olddetid;
+                                this.ISADD = oldisadd;
                                 dbcontext.Database.RollbackTransaction();
-
+                                DXMessageBox.Show(ex.Message);
+                                return;
                             }
                         }
                         remplirgrid();
