@@ -1390,9 +1390,11 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         dbx.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
+                        return;
                     }
                 }
-                // The reload and the entry reset run even when the insert failed.
+                // The reload and the entry reset run only after a successful insert.
                 remplirgrid();
                 lookproduct.SelectedIndex = -1;
                 txtqte.Value = 0;
