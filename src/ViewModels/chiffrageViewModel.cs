@@ -1636,6 +1636,7 @@ namespace Galvalia.ViewModels
                     catch (Exception ex)
                     {
                         ctx.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
 
