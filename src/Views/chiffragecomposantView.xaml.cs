@@ -1985,8 +1985,10 @@ namespace Galvalia.Views
                             {
                                 dbcontext.Database.BeginTransaction();
 
-                                // Works from the list loaded on the shortage tab. If that tab has
-                                // not been opened, there is nothing to propose.
+                                // Works from the list loaded on the shortage tab, or loaded here if
+                                // that tab has not been opened.
+                                if (this.Listemanques == null)
+                                    remplirgridmanque();
                                 foreach (var item in this.Listemanques)
                                 {
                                     var detche = dbcontext.propositionachats.Where(x => x.produitid == item.produitcmpid && x.detficheprodchiffrageid == item.detficheprodchiffrageid).FirstOrDefault();
