@@ -312,7 +312,7 @@ namespace Galvalia.ViewModels
                                 }
 
                                 // Line quantities are rescaled to the target formula's batch size,
-                                // while costs are copied as they are. For example, a target qte of
+                                // and costs with them. For example, a target qte of
                                 // 200 and a line at 15 % gives qte 30. Unit price is cout / qte of
                                 // the source line; a zero source qte makes that division throw or
                                 // give infinity, depending on the numeric type.
@@ -323,7 +323,7 @@ namespace Galvalia.ViewModels
                                     qte = mynomenclature.qte * cc.pourcentage / 100,
                                     pourcentage = cc.pourcentage,
                                     prixu = cc.cout / cc.qte,
-                                    cout = cc.cout,
+                                    cout = Math.Round(cc.cout / cc.qte * (mynomenclature.qte * cc.pourcentage / 100), 3),
                                     coutureel = cc.coutureel,
                                     coutunitaire = cc.cout / cc.qte,
                                     phaseproductionid = cc.phaseproductionid,
@@ -365,7 +365,7 @@ namespace Galvalia.ViewModels
                                     qte = mynomenclatureessai.qte * cc.pourcentage / 100,
                                     pourcentage = cc.pourcentage,
                                     prixu = cc.cout / cc.qte,
-                                    cout = cc.cout,
+                                    cout = Math.Round(cc.cout / cc.qte * (mynomenclatureessai.qte * cc.pourcentage / 100), 3),
                                     coutureel = cc.coutureel,
                                     coutunitaire = cc.cout / cc.qte,
                                     phaseproductionid = cc.phaseproductionid,
