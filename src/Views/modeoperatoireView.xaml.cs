@@ -178,8 +178,9 @@ namespace Galvalia.Views
                 // filter is used when reading, copying and creating steps.
                 MyDetailfabrication = new ObservableCollection<etapesfabrication>(etapesfabrication.GetInfo(mycontext.etapesfabrications.AsNoTracking()
       .Where(x => x.fichesuiveuseid == Entity.fichesuiveuseid && x.pageimpression == 4 && x.typeid == 3)).OrderBy(x => x.ordre));
+                if (itemdet != null) itemdet.Clear();
                 // When the run has no steps yet, they are created once and then read back; if no
-                // configuration rows exist, the method returns with itemdet left unchanged.
+                // configuration rows exist, the method returns with itemdet empty.
                 if (!MyDetailfabrication.Any())
                 {
                     /* V 3.3 refaire le mode operatoire */
@@ -330,10 +331,10 @@ namespace Galvalia.Views
                     catch (Exception)
                     {
                         context.Database.RollbackTransaction();
+                        throw;
                     }
 
-                    // This success message appears even after a rollback, because the catch above
-                    // does not rethrow.
+                    // This success message appears only after a successful commit.
                     DXMessageBox.Show("Opération Effectuée avec succès");
                     remplir_etapes();
                 }
