@@ -238,13 +238,14 @@ namespace Galvalia.Views
         /// Loads the batch's steps. When there are none and configuration rows exist, it seeds them
         /// in one of two ways: copy the newest other batch with the same produitid and
         /// nomenclatureid, or build one step per distinct config ordre. After seeding it reloads,
-        /// then rebuilds itemdet. With no configuration it returns and leaves itemdet as it was.
+        /// then rebuilds itemdet. With no configuration it returns and leaves itemdet empty.
         /// </summary>
         public void remplir_etapes()
         {
             try
             {
                 MyDetailfabrication = new ObservableCollection<etapesfabrication>(etapesfabrication.GetInfo(mycontext.etapesfabrications.AsNoTracking().Where(x => x.fichesuiveuseid == Entity.fichesuiveuseid && x.pageimpression == 5 && x.typeid == 6)).OrderBy(x => x.ordre));
+                if (itemdet != null) itemdet.Clear();
                 if (!MyDetailfabrication.Any())
                 {
                     if (!Lookupconfigfichesuiveuse.Any())
@@ -336,7 +337,6 @@ namespace Galvalia.Views
                     MyDetailfabrication = new ObservableCollection<etapesfabrication>(etapesfabrication.GetInfo(mycontext.etapesfabrications.AsNoTracking().Where(x => x.fichesuiveuseid == Entity.fichesuiveuseid && x.pageimpression == 5 && x.typeid == 6)));
                 }
 
-                // When nothing was loaded, itemdet is not cleared and keeps its previous rows.
                 if (MyDetailfabrication.Any())
                 {
                     if (itemdet != null)
@@ -368,8 +368,7 @@ namespace Galvalia.Views
         #region commands
         /// <summary>
         /// Writes every row of itemdet in one transaction, with a null text written as an empty
-        /// string. On failure the transaction is rolled back, yet the success message still shows
-        /// and the list is reloaded.
+        /// string. On failure the transaction is rolled back and the error is shown.
         /// </summary>
         [Command]
         public void Save()
@@ -393,6 +392,7 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         mycontext.Database.RollbackTransaction();
+                        throw;
                     }
                     DXMessageBox.Show("Opération Effectuée avec succès");
                     remplir_etapes();
