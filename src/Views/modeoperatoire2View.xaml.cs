@@ -243,6 +243,7 @@ namespace Galvalia.Views
                 // Steps are shown in ordre order. Only page 6, type 7 rows of the current sheet
                 // are used.
                 MyDetailfabrication = new ObservableCollection<etapesfabrication>(etapesfabrication.GetInfo(mycontext.etapesfabrications.AsNoTracking().Where(x => x.fichesuiveuseid == Entity.fichesuiveuseid && x.pageimpression == 6 && x.typeid == 7)).OrderBy(x => x.ordre));
+                if (itemdet != null) itemdet.Clear();
 
                 // Steps are created only when the sheet has none. With no configuration rows the
                 // sheet stays empty and nothing is shown.
@@ -418,6 +419,7 @@ namespace Galvalia.Views
                     {
                         
                         context.Database.RollbackTransaction();
+                        throw;
                     }
 
                     DXMessageBox.Show("Opération Effectuée avec succès");
