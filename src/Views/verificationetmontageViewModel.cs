@@ -180,13 +180,14 @@ namespace Galvalia.Views
         /// <summary>
         /// Loads the steps of this sheet. When the sheet has none, it first seeds them, then copies
         /// them into itemdet for the grid. With no steps and no configuration rows, it returns and
-        /// the grid keeps its old content.
+        /// the grid is empty.
         /// </summary>
         public void remplir_etapes()
         {
             try
             {
                 MyDetailfabrication = new ObservableCollection<etapesfabrication>(etapesfabrication.GetInfo(mycontext.etapesfabrications.AsNoTracking().Where(x => x.fichesuiveuseid == Entity.fichesuiveuseid && x.pageimpression == 5 && x.typeid==5)).OrderBy(x => x.ordre));
+                if (itemdet != null) itemdet.Clear();
                 if (!MyDetailfabrication.Any())
                 {
                     if (!Lookupconfigfichesuiveuse.Any())
@@ -323,8 +324,9 @@ namespace Galvalia.Views
                     catch (Exception)
                     {
                         context.Database.RollbackTransaction();
+                        throw;
                     }
-                    // This message and the reload run even when the transaction was rolled back.
+                    // This message and the reload run only after a successful commit.
                     DXMessageBox.Show("Opération Effectuée avec succès");
                     remplir_etapes();
                 }
