@@ -177,6 +177,7 @@ namespace Galvalia.Views
             {
                 // Steps already stored for this sheet, sorted by ordre.
                 MyDetailfabrication = new ObservableCollection<etapesfabrication>(etapesfabrication.GetInfo(mycontext.etapesfabrications.AsNoTracking().Where(x => x.fichesuiveuseid == Entity.fichesuiveuseid && x.pageimpression == 3 && x.typeid == 2)).OrderBy(x => x.ordre));
+                itemdet.Clear();
 
                 // Steps are seeded only when the sheet has none yet. If no defaults are
                 // configured, the grid stays empty.
