@@ -605,6 +605,8 @@ namespace Galvalia.Views
                             // of 0 throws, the inner catch returns, and the row keeps whatever was
                             // assigned before the throw.
                             myrow.ht = _vtotalhtnet / myrow.qte;
+                            myrow.vtotalht = _vtotalhtnet;
+                            myrow.vtotalhtnet = myrow.vtotalht;
                             myrow.ttc = myrow.ht * (1 + tvavente / 100);
                             myrow.vtotalttc = myrow.ttc * myrow.qte;
                             myrow.vtotalttcnet = myrow.vtotalttc;
