@@ -255,7 +255,7 @@ namespace Galvalia.Views
                         ffactureid = currentitem.id,
                         montant = ST1,
                         tauxrs = txttaux.Value,
-                        montantbrut = ST1 / (1 - txttaux.Value / 100),
+                        montantbrut = ST1 / (txttaux.Value / 100),
                         statusreglementid= Myrsentity.statusreglementid,
                         freglementid= Myrsentity.freglementid
                     });
@@ -284,7 +284,7 @@ namespace Galvalia.Views
                     {
                         // Creating the record, updating the payment rate and spreading over
                         // invoices all commit together or roll back together; a failure inside is
-                        // swallowed after the rollback and the grids are refreshed from the
+                        // reported after the rollback and the grids are refreshed from the
                         // database anyway.
                         context.Database.BeginTransaction();
                         // When the payment carries no withholding nothing is written, but the
@@ -338,10 +338,10 @@ namespace Galvalia.Views
                                 // and leaves out credit notes; invoices are filled oldest first.
                                 foreach (var er in ffacture.GetfactureInfo(context.ffactures.Where(x => x.fournisseurid == Myfournisseurid && x.totalrs > 0 && x.netapayer > (decimal).001 && Math.Round(x.rspaye, 3) < Math.Round(x.totalrs, 3))).OrderBy(x => x.ffacturedate).ThenBy(x => x.ffacturenumero))
                                 {
-                                    // Each invoice takes its whole withholding total, not only its
-                                    // unpaid part, or whatever remains if that is smaller.
-                                    if (er.totalrs <= remain_rs)
-                                        remetant = er.totalrs;
+                                    // Each invoice takes its unpaid withholding, or whatever
+                                    // remains if that is smaller.
+                                    if (er.totalrs - er.rspaye <= remain_rs)
+                                        remetant = er.totalrs - er.rspaye;
                                     else
                                         remetant = remain_rs;
 
@@ -367,6 +367,7 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
 
