@@ -340,7 +340,7 @@ namespace Galvalia.Views
                     _currentProgress = count;
                     RaisePropertyChanged("CurrentProgress");
                     // This call is the only real work done inside DoWork.
-                    if (count == 30) { afficher(); }
+                    if (count == 30) { Dispatcher.Invoke(new Action(afficher)); }
                 }
             }
             catch (Exception)
@@ -372,9 +372,7 @@ namespace Galvalia.Views
                 if (selectedclient == value) return;
                 selectedclient = value;
                 RaisePropertyChanged("Selectedclient");
-                // Choosing a client requests that the zone selection be cleared. The Selectedzones
-                // setter keeps its previous value whenever mycalcul.Count reports zero for what it
-                // receives.
+                // Choosing a client clears the zone selection.
                 Selectedzones = null;
                 if (Selectedclient != null)
                 {
@@ -511,9 +509,8 @@ namespace Galvalia.Views
             set
             {
 
-                // A value is stored only when mycalcul.Count reports a non-zero count. Otherwise
-                // the previous selection stays in place.
-                if (mycalcul.Count(value) != 0)
+                // Any new value is stored, including an empty or null selection.
+                if (selectedsites != value)
                 {
                     selectedsites = value;
                     RaisePropertyChanged("Selectedsites");
@@ -553,9 +550,8 @@ namespace Galvalia.Views
             set
             {
 
-                // A value is stored only when mycalcul.Count reports a non-zero count. Otherwise
-                // the previous zones stay selected.
-                if (mycalcul.Count(value) != 0)
+                // Any new value is stored, including an empty or null selection.
+                if (selectedzones != value)
                 {
                     selectedzones = value;
                     RaisePropertyChanged("Selectedzones");
