@@ -316,8 +316,7 @@ namespace Galvalia.ViewModels
                     return;
                 selectedclient = value;
                 RaisePropertyChanged("Selectedclient");
-                // Changing the client sends null to the zone selection. That setter stores a value
-                // only when mycalcul.Count reports a non-zero count for it.
+                // Changing the client clears the zone selection.
                 Selectedzones = null;
                 if (Selectedclient != null)
                 {
@@ -460,7 +459,7 @@ namespace Galvalia.ViewModels
             }
             set
             {
-                if (mycalcul.Count(value) != 0)
+                if (value == null || value.Count == 0 || mycalcul.Count(value) != 0)
                 {
                     this.selectedzones = value;
                     RaisePropertyChanged(() => Selectedzones);
