@@ -640,8 +640,8 @@ namespace Galvalia.Views
       {
         selectAllItems = value;
         RaisePropertyChanged("SelectAllItems");
-        // Data must be set before this is changed, or the loop throws.
-        foreach (var item in Data)
+        // Before Data is set, there are no rows to update.
+        foreach (var item in Data ?? Enumerable.Empty<ParentTestData>())
         {
           item.IsSelected = value;
 
@@ -658,8 +658,8 @@ namespace Galvalia.Views
       {
         selectbrAllItems = value;
         RaisePropertyChanged("SelectbrAllItems");
-        // Databr must be set before this is changed.
-        foreach (var item in Databr)
+        // Before Databr is set, there are no rows to update.
+        foreach (var item in Databr ?? Enumerable.Empty<ParentTestData>())
         {
           item.IsSelected = value;
 
