@@ -22,7 +22,7 @@ namespace Galvalia.Views
 
         /// <summary>
         /// Rebuilds Listedet1s, the rows showing what the focused payment was allocated to, and
-        /// sets which detail-grid columns are visible. Any exception is swallowed, so a failure
+        /// sets which detail-grid columns are visible. Any exception is shown, and a failure
         /// leaves whatever rows were added before it and skips the column settings.
         /// </summary>
         private void rempliraffectation()
@@ -467,7 +467,7 @@ namespace Galvalia.Views
                     griddet2.Columns["numero2"].Visible = false;
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { MessageBox.Show(ex.Message, "Erreur", MessageBoxButton.OK, MessageBoxImage.Error); }
         }
 
 
