@@ -1345,7 +1345,7 @@ namespace Galvalia.Views
                         return "Document Tansferé";
                     }
 
-                    if (mydbinit.verifdroitbyname("updatedocvente") == false)
+                    if (mydbinit.verifdroitbyname("updatedocachat") == false)
                     {
                         return "Modification non autorisé";
                     }
@@ -1604,7 +1604,7 @@ namespace Galvalia.Views
                                 s1.EditValueChanged += Spinedit_EditValueChanged;
                                 s1.KeyDown += Spinedit_KeyDown;
                                 // The same handler is hooked on KeyDown and PreviewKeyDown; Down
-                                // arrow is marked handled in the preview pass, so it adds once.
+                                // arrow and F2 are marked handled in the preview pass, so they act once.
                                 s1.PreviewKeyDown += Spinedit_KeyDown;
                                 // Width follows the grid column's actual width, so the entry line
                                 // stays aligned when columns are resized.
@@ -2367,6 +2367,7 @@ namespace Galvalia.Views
                             catch (Exception ex)
                             {
                                 dd.Database.RollbackTransaction();
+                                throw;
                             }
                         }
                         // The grid is reloaded from the database because the import bypasses the
@@ -2690,6 +2691,7 @@ namespace Galvalia.Views
                     }
                     else if (e.Key == Key.F2)
                     {
+                        e.Handled = true;
                         Search();
                     }
                 }
