@@ -1402,7 +1402,7 @@ public partial class fbrwindowView : UserControl
             {
                 return "Document Tansferé";
             }
-            if (mydbinit.verifdroitbyname("updatedocvente") == false)
+            if (mydbinit.verifdroitbyname("updatedocachat") == false)
             {
                 return "Modification non autorisé";
             }
@@ -2662,6 +2662,7 @@ public partial class fbrwindowView : UserControl
 
             if (e.Key == Key.F2)
             {
+                e.Handled = true;
                 Search();
                 return;
             }
