@@ -1386,7 +1386,7 @@ public partial class ffacturewindowView : UserControl
 			{
 				return "Document Vide";
 			}
-			if (!mydbinit.verifdroitbyname("updatedocvente"))
+			if (!mydbinit.verifdroitbyname("updatedocachat"))
 			{
 				return "Modification non autorisé";
 			}
@@ -2523,6 +2523,7 @@ public partial class ffacturewindowView : UserControl
 			}
 			else if (e.Key == Key.F2)
 			{
+				e.Handled = true;
 				Search();
 			}
 		}
