@@ -1125,8 +1125,8 @@ namespace Galvalia.Views {
               };
               textBox.EditValueChanged += Spinedit_EditValueChanged;
               textBox.KeyDown += Spinedit_KeyDown;
-              // The same handler is attached to both KeyDown and PreviewKeyDown; Down arrow is
-              // marked handled in the preview pass, so the row is added only once.
+              // The same handler is attached to both KeyDown and PreviewKeyDown; Down arrow and F2
+              // are marked handled in the preview pass, so each acts only once.
               textBox.PreviewKeyDown += Spinedit_KeyDown;
 
               // Each editor's width is bound to its column's width, so the panel lines up with the
@@ -1725,6 +1725,7 @@ namespace Galvalia.Views {
           e.Handled = true;
           addrow0();
         } else if (e.Key == Key.F2) {
+          e.Handled = true;
           this.Search();
         }
       } catch (Exception e1) {
