@@ -40,7 +40,7 @@ namespace Galvalia.Views
                 Listedets.Move(current, current + 1);
                 // Renumbers line order after the move so the stored order matches the new
                 // positions.
-                Rorder(2);
+                Rorder(Mytypeid);
 
                 // Mise à jour du focus + sélection
 
