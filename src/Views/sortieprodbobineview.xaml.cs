@@ -180,11 +180,11 @@ namespace Galvalia.Views
                 // Null bounds disable that side of the date filter; with neither set, all
                 // withdrawals are listed, newest first.
                 var vdatedeb = datedebut != null ? datedebut : null;
-                var vdatefin = datefin != null ? datefin : null;
+                var vdatefin = datefin != null ? datefin.Value.Date.AddDays(1) : (DateTime?)null;
                 Listedets = Galvalia.ViewModels.Detailvente
                 .GetInfosortieprod(mycontext.vsortieprods.AsNoTracking().Where(x => true
                 && (datedebut.HasValue ? x.datedocument >= vdatedeb : true)
-                && (datefin.HasValue ? x.datedocument <= vdatefin : true)).OrderByDescending(x => x.datedocument)).ToList();
+                && (datefin.HasValue ? x.datedocument < vdatefin : true)).OrderByDescending(x => x.datedocument)).ToList();
                 // Clears the entry fields after every reload, unless IsNew is true.
                 focusnewrow();
             }
@@ -420,15 +420,13 @@ namespace Galvalia.Views
                     }
                     catch (Exception exp)
                     {
-
+                        throw;
                     }
 
 
                 }
 
 
-                // The list is reloaded even when the insert fails, because that failure is
-                // swallowed inside the using block.
                 remplir_det();
 
                 return;
