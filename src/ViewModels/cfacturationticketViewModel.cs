@@ -367,8 +367,8 @@ namespace Galvalia.ViewModels
 
                         context.Database.ExecuteSqlRaw("update cfactures set cticketid={0} where cfactureid={1}", cticketid, Entity.cfactureid);
                         context.SaveChanges();
-                        // Tickets are flagged transfere=true, with acompte reset to 0, only when
-                        // this setting is on. Their payments are also moved only then: rows with
+                        // Tickets are flagged transfere=true either way; acompte is reset to 0 only
+                        // when this setting is on. Their payments are also moved only then: rows with
                         // typeid 1 pointing at the ticket become typeid 0, pointing at the
                         // invoice.
                         if (mydbinit.transfertreglementauto)
@@ -383,6 +383,11 @@ namespace Galvalia.ViewModels
                                     context.Database.ExecuteSqlRaw("update creglements set typeid=0,documentid={0} where typeid=1 and documentid={1}", Entity.cfactureid, ticketid);
                                 }
                             }
+                        }
+                        else
+                        {
+                            foreach (long ticketid in distcticket)
+                                context.Database.ExecuteSqlRaw("update ctickets set transfere=true where cticketid={0}", ticketid);
                         }
                         context.Database.CommitTransaction();
                     }
@@ -482,6 +487,11 @@ namespace Galvalia.ViewModels
                                     context.Database.ExecuteSqlRaw("update creglements set typeid=0,documentid={0} where typeid=1 and documentid={1}", Entity.cfactureid, ticketid);
                                 }
                             }
+                        }
+                        else
+                        {
+                            foreach (long ticketid in distcticket)
+                                context.Database.ExecuteSqlRaw("update ctickets set transfere=true where cticketid={0}", ticketid);
                         }
                         context.Database.CommitTransaction();
                     }
