@@ -1244,8 +1244,9 @@ namespace Galvalia.Views
         }
 
         /// <summary>
-        /// Refuses a cell change on a transferred document, without the update right, or when a
-        /// deposit exists on a document with a positive quantity.
+        /// Refuses a cell change on a transferred document, without the update right, or, for a
+        /// user with the notupdatedocregle restriction, when a deposit exists on a document with a
+        /// positive quantity.
         /// </summary>
         private void gridview_CellValueChanging(object sender, CellValueChangedEventArgs e)
         {
@@ -1265,7 +1266,7 @@ namespace Galvalia.Views
                     return;
                 }
 
-                if (MyDataContext.Entity.acompte > 0 && MyDataContext.Entity.totalqte > 0)
+                if ((mydbinit.CurrentUserdroit.notupdatedocregle == true) && MyDataContext.Entity.acompte > 0 && MyDataContext.Entity.totalqte > 0)
                 {
                     (e.Source as DevExpress.Xpf.Grid.DataViewBase).CancelRowEdit();
                     MessageBox.Show("Operation Réfusé,Reglement affecté ! ");
