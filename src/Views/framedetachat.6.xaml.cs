@@ -121,6 +121,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
             }
             finally
             {
