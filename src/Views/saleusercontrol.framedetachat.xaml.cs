@@ -185,7 +185,7 @@
                             context.SaveChanges();
                             
                         }
-                        catch (Exception ex) { }
+                        catch (Exception ex) { DXMessageBox.Show(ex.Message); }
                     }
                                       
                     remplirgriddet();
@@ -193,6 +193,7 @@
                 }
                 catch (Exception ex)
                 {
+                    DXMessageBox.Show(ex.Message);
                 }
             }
 
