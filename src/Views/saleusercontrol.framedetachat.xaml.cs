@@ -271,7 +271,7 @@
                            
 
                         }
-                        catch (Exception ex) { }
+                        catch (Exception ex) { DXMessageBox.Show(ex.Message); }
                     }
                     myrefresh();
                 }
