@@ -469,9 +469,12 @@ namespace Galvalia.Views
                                         rr.libelle = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
