@@ -514,9 +514,12 @@ namespace Galvalia.Views
                                         rr.code = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -546,9 +549,12 @@ namespace Galvalia.Views
                                         rr.description = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -707,9 +713,12 @@ namespace Galvalia.Views
                                         rr.libelle = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -743,9 +752,12 @@ namespace Galvalia.Views
                                         rr.numero = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -773,9 +785,12 @@ namespace Galvalia.Views
                                         rr.description = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -904,9 +919,12 @@ namespace Galvalia.Views
                                         rr.libelle = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -937,9 +955,12 @@ namespace Galvalia.Views
                                         rr.numero = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -967,9 +988,12 @@ namespace Galvalia.Views
                                         rr.description = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -1097,9 +1121,12 @@ namespace Galvalia.Views
                                         rr.libelle = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -1130,9 +1157,12 @@ namespace Galvalia.Views
                                         rr.numero = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -1160,9 +1190,12 @@ namespace Galvalia.Views
                                         rr.description = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
