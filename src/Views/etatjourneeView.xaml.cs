@@ -750,6 +750,7 @@ public partial class etatjourneeView : INotifyPropertyChanged
 		}
 		catch (Exception)
 		{
+			throw;
 		}
 	}
 
@@ -902,7 +903,7 @@ public partial class etatjourneeView : INotifyPropertyChanged
 			Consulter();
 			using departmentContext context = new departmentContext();
 			// Myjournalcaisseid must already be set by Afficher, and the record must still exist.
-			// Otherwise the result is null and the exception is swallowed silently.
+			// Otherwise the result is null and the exception is shown.
 			journalcaisse journalcaisse = context.journalcaisses.Where((journalcaisse x) => x.journalcaisseid == Myjournalcaisseid).FirstOrDefault();
 			journalcaisse.ventereglee = Myjournalcaisse.ventereglee;
 			journalcaisse.retourticket = Myjournalcaisse.retourticket;
@@ -932,8 +933,9 @@ public partial class etatjourneeView : INotifyPropertyChanged
 			context.Entry(journalcaisse).State = EntityState.Modified;
 			context.SaveChanges();
 		}
-		catch (Exception)
+		catch (Exception ex)
 		{
+			DXMessageBox.Show(ex.Message);
 		}
 	}
 }
