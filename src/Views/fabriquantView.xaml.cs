@@ -266,7 +266,10 @@ public partial class fabriquantView : UserControl, INotifyPropertyChanged
                             }
                             catch (Exception ex)
                             {
-                                ctx.Database.RollbackTransaction();
+                                if (ctx.Database.CurrentTransaction != null)
+                                    ctx.Database.RollbackTransaction();
+                                e.IsValid = false;
+                                DXMessageBox.Show(ex.Message);
                             }
                         }
                     }
@@ -298,7 +301,10 @@ public partial class fabriquantView : UserControl, INotifyPropertyChanged
                             }
                             catch (Exception ex)
                             {
-                                ctx.Database.RollbackTransaction();
+                                if (ctx.Database.CurrentTransaction != null)
+                                    ctx.Database.RollbackTransaction();
+                                e.IsValid = false;
+                                DXMessageBox.Show(ex.Message);
                             }
                         }
                     }
