@@ -200,7 +200,7 @@ namespace Galvalia.Views
                     try
                     {
                         context.Database.BeginTransaction();
-                        foreach (var ff in Data.Where(x => x.IsSelected && x.totalttc > 0))
+                        foreach (var ff in Data.Where(x => x.IsSelected && x.totalttc > 0 && x.DetData.Any(d => d.IsSelected)))
                         {
 
 
@@ -344,12 +344,11 @@ namespace Galvalia.Views
 
 
                             }
-                            // The invoice number is taken for the current calendar year. The
-                            // walk-in path uses the year of the ticket date instead.
-                            var numfacture = cfacture.Getnumber(context.cfactures.AsNoTracking(), DateTime.Now.Year, 0);
-                            // The first selected ticket becomes the invoice's cticketid. If no
-                            // child ticket is selected, FirstOrDefault returns null, the .id
-                            // access throws, and the whole import is rolled back.
+                            // The invoice number is taken for the year of the row's date, as in
+                            // the walk-in path.
+                            var numfacture = cfacture.Getnumber(context.cfactures.AsNoTracking(), ff.date.Year, 0);
+                            // The first selected ticket becomes the invoice's cticketid. Rows
+                            // with no selected child ticket are skipped by the loop above.
                             var cttt = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
                             var facture = context.cfactures.Add(new cfacture
                             {
@@ -464,7 +463,7 @@ namespace Galvalia.Views
                     try
                     {
                         context.Database.BeginTransaction();
-                        foreach (var ff in Databr.Where(x => x.IsSelected))
+                        foreach (var ff in Databr.Where(x => x.IsSelected && x.DetData.Any(d => d.IsSelected)))
                         {
 
 
@@ -584,8 +583,8 @@ namespace Galvalia.Views
                             // Credit note numbers use their own sequence on cavoirs, for the
                             // current year.
                             var numfacture = cavoir.Getnumber(context.cavoirs.AsNoTracking(), DateTime.Now.Year, 0);
-                            // Same first-selected-ticket rule as the invoices. No selected child
-                            // means an exception and a rollback.
+                            // Same first-selected-ticket rule as the invoices. Rows with no
+                            // selected child are skipped by the loop above.
                             var cttt = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
                             var facture = context.cavoirs.Add(new cavoir()
                             {
