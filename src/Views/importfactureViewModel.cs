@@ -126,7 +126,7 @@ namespace Galvalia.Views
                         qlu.Database.BeginTransaction();
 
 
-                        foreach (var ff in Data.Where(x => x.IsSelected))
+                        foreach (var ff in Data.Where(x => x.IsSelected && x.DetData.Any(d => d.IsSelected)))
                         {
                             pb.UpdateProgress(nbr);
                             // The customer is copied from the central store only when it is
@@ -493,7 +493,7 @@ namespace Galvalia.Views
                     {
                         qlu.Database.BeginTransaction();
 
-                        foreach (var ff in Databr.Where(x => x.IsSelected))
+                        foreach (var ff in Databr.Where(x => x.IsSelected && x.DetData.Any(d => d.IsSelected)))
                         {
                             pb.UpdateProgress(nbr);
                             if (qlu.clients.Where(x => x.clientid == ff.clientid).FirstOrDefault() is null)
