@@ -1469,7 +1469,7 @@ namespace Galvalia.Views
             {
                 selectAllItems = value;
                 RaisePropertyChanged(nameof(SelectAllItems));
-                foreach (var e in Data)
+                foreach (var e in Data ?? Enumerable.Empty<ParentTestData>())
                     e.IsSelected = value;
 
             }
@@ -1484,7 +1484,7 @@ namespace Galvalia.Views
             {
                 selectbrAllItems = value;
                 RaisePropertyChanged(nameof(SelectbrAllItems));
-                foreach (var e in Databr)
+                foreach (var e in Databr ?? Enumerable.Empty<ParentTestData>())
                     e.IsSelected = value;
 
             }
