@@ -867,8 +867,8 @@ namespace Galvalia.Views
             {
                 selectAllItems = value;
                 RaisePropertyChanged(nameof(SelectAllItems));
-                // Throws if Data is null, which is the case before the first Consulter.
-                foreach (ParentTestData i in Data)
+                // Before the first Consulter assigns Data, there are no rows to update.
+                foreach (ParentTestData i in Data ?? Enumerable.Empty<ParentTestData>())
                 {
                     i.IsSelected = value;
                 }
@@ -885,8 +885,8 @@ namespace Galvalia.Views
             {
                 selectbrAllItems = value;
                 RaisePropertyChanged(nameof(SelectbrAllItems));
-                // Throws if Databr is null, which is the case before the first Consulterbr.
-                foreach (ParentTestData i in Databr)
+                // Before the first Consulterbr assigns Databr, there are no rows to update.
+                foreach (ParentTestData i in Databr ?? Enumerable.Empty<ParentTestData>())
                 {
                     i.IsSelected = value;
                 }
