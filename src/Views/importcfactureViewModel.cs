@@ -512,9 +512,9 @@ namespace Galvalia.Views
             {
                 selectAllItems = value;
                 RaisePropertyChanged("SelectAllItems");
-                // Every row in Data is set, whatever grid filter is applied. Data must already be
-                // loaded by a search first.
-                foreach (var item in Data)
+                // Every row in Data is set, whatever grid filter is applied. Before a search loads
+                // Data, there are no rows to update.
+                foreach (var item in Data ?? Enumerable.Empty<ParentTestData>())
                     item.IsSelected = value;
             }
         }
@@ -527,7 +527,7 @@ namespace Galvalia.Views
                 selectbrAllItems = value;
                 RaisePropertyChanged("SelectbrAllItems");
                 // Applies the same rule to every credit note row in Databr.
-                foreach (var item in Databr)
+                foreach (var item in Databr ?? Enumerable.Empty<ParentTestData>())
                     item.IsSelected = value;
             }
         }
