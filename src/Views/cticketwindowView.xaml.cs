@@ -161,6 +161,7 @@ namespace Galvalia.Views
                 }
                 else if (e.Key == Key.F2)
                 {
+                    e.Handled = true;
                     Search();
                 }
 
