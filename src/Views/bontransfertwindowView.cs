@@ -2686,6 +2686,7 @@ namespace Galvalia.Views
                 }
                 else if (e.Key == Key.F2)
                 {
+                    e.Handled = true;
                     Search();
                 }
             }
