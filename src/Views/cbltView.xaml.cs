@@ -2238,8 +2238,8 @@ namespace Galvalia.Views
         }
 
         /// <summary>
-        /// This handler is attached to both KeyDown and PreviewKeyDown. Down arrow is marked
-        /// handled in the preview pass, so the row is added only once.
+        /// This handler is attached to both KeyDown and PreviewKeyDown. Down arrow and F2 are
+        /// marked handled in the preview pass, so they act only once.
         /// </summary>
         private void Spinedit_KeyDown(object sender, KeyEventArgs e)
         {
@@ -2253,6 +2253,7 @@ namespace Galvalia.Views
                 else if (e.Key == Key.F2)
                 {
 
+                    e.Handled = true;
                     Search();
                 }
             }
