@@ -110,6 +110,7 @@ public partial class cdeviswindowView : UserControl
             }
             else if (e.Key == Key.F2)
             {
+                e.Handled = true;
                 Search();
             }
         }
@@ -1772,7 +1773,7 @@ public partial class cdeviswindowView : UserControl
                     myedit.EditValueChanged += Spinedit_EditValueChanged;
                     myedit.KeyDown += Spinedit_KeyDown;
                     // The same handler is attached to both KeyDown and PreviewKeyDown; Down arrow
-                    // is marked handled in the preview pass, so the row is added only once.
+                    // and F2 are marked handled in the preview pass, so they act only once.
                     myedit.PreviewKeyDown += Spinedit_KeyDown;
                     // The editor width follows the column width so each input sits above its grid
                     // column.
