@@ -105,13 +105,15 @@ namespace Galvalia.Views
                     }
                     // In size/colour mode the multi-entry dialog fills the line, so this method
                     // returns before any price is set; the client discount is passed through
-                    // remiseduau.
+                    // remiseduau while the dialog is open, and is put back once it closes.
                     if (mydbinit.Istaillecouleur)
                     {
+                        var remiseorigine = f.remiseduau;
                         f.remiseduau = Selectedclient.remise;
                         editmultiple td = new editmultiple(Mydocumentdate, Mytypeid, f.produitid, Mydocumentid,false,false,Mysiteid, null,0,f);
                         td.Closed += Me_Closed;
                         td.ShowDialog();
+                        f.remiseduau = remiseorigine;
                         return;
                     }
                     SelectedProduct = f;
