@@ -535,8 +535,8 @@ namespace Galvalia.Views
                             return;
                         }
                         // prod can still be null here when the product is not in the sale-only
-                        // lookup list; the catch then swallows the exception.
-                        EditProduit(prod.produitid, prod.produitlibelle);
+                        // lookup list, so the id is taken from the line.
+                        EditProduit(prodid, prod?.produitlibelle);
                         break;
                     case "3":
                         //produits infos
