@@ -369,7 +369,7 @@ namespace Galvalia.Views
             }
             catch(Exception ex)
             {
-
+                DXMessageBox.Show(ex.Message);
 
             }
         }
