@@ -36,14 +36,26 @@ namespace Galvalia.Views
         
         /// <summary>
         /// Clears the grid's source and drops the field so the grid stops holding the bound rows
-        /// after unload; the field stays null if the control is loaded again.
+        /// after unload; both are restored when the grid is loaded again.
         /// </summary>
         private void gridControl_Unloaded(object sender, System.Windows.RoutedEventArgs e)
         {
             try
             {
+                var grid = sender as GridControl;
+                var binding = System.Windows.Data.BindingOperations.GetBindingBase(grid, GridControl.ItemsSourceProperty);
+                var source = grid.ItemsSource;
                 (sender as GridControl).ItemsSource = null;
                 gridControl = null;
+                RoutedEventHandler onLoaded = null;
+                onLoaded = (s, a) =>
+                {
+                    grid.Loaded -= onLoaded;
+                    gridControl = grid;
+                    if (binding != null) grid.SetBinding(GridControl.ItemsSourceProperty, binding);
+                    else grid.ItemsSource = source;
+                };
+                grid.Loaded += onLoaded;
             }
             catch (Exception ex)
             {
