@@ -36,14 +36,26 @@ namespace Galvalia.Views
 
         /// <summary>
         /// Detaching ItemsSource and dropping the field when the grid unloads releases the bound
-        /// rows; after this, gridControl is null for any later handler.
+        /// rows; both are restored when the grid is loaded again.
         /// </summary>
         private void gridControl_Unloaded(object sender, RoutedEventArgs e)
         {
             try
             {
+                var grid = (DevExpress.Xpf.Grid.GridControl)sender;
+                var binding = System.Windows.Data.BindingOperations.GetBindingBase(grid, DevExpress.Xpf.Grid.GridControl.ItemsSourceProperty);
+                var source = grid.ItemsSource;
                 ((DevExpress.Xpf.Grid.GridControl)sender).ItemsSource = null;
                 gridControl = null;
+                RoutedEventHandler onLoaded = null;
+                onLoaded = (s, a) =>
+                {
+                    grid.Loaded -= onLoaded;
+                    gridControl = grid;
+                    if (binding != null) grid.SetBinding(DevExpress.Xpf.Grid.GridControl.ItemsSourceProperty, binding);
+                    else grid.ItemsSource = source;
+                };
+                grid.Loaded += onLoaded;
             }
             catch (Exception)
             {
