@@ -121,16 +121,26 @@ namespace Galvalia.Views
 
         /// <summary>
         /// Clearing ItemsSource and the field detaches the grid from the bound collection when it
-        /// unloads; after this, handlers that use gridControl throw, and most of them catch and
-        /// ignore that.
+        /// unloads; both are restored when the grid is loaded again.
         /// </summary>
         private void gridControl_Unloaded(object sender, RoutedEventArgs e)
         {
             try
             {
                 DevExpress.Xpf.Grid.GridControl objgrid = sender as DevExpress.Xpf.Grid.GridControl;
+                var binding = System.Windows.Data.BindingOperations.GetBindingBase(objgrid, DevExpress.Xpf.Grid.GridControl.ItemsSourceProperty);
+                var source = objgrid.ItemsSource;
                 objgrid.ItemsSource = null;
                 this.gridControl = null;
+                RoutedEventHandler onLoaded = null;
+                onLoaded = (s, a) =>
+                {
+                    objgrid.Loaded -= onLoaded;
+                    this.gridControl = objgrid;
+                    if (binding != null) objgrid.SetBinding(DevExpress.Xpf.Grid.GridControl.ItemsSourceProperty, binding);
+                    else objgrid.ItemsSource = source;
+                };
+                objgrid.Loaded += onLoaded;
                 
             }
             catch (Exception ex)
