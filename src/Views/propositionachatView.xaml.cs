@@ -95,15 +95,26 @@ namespace Galvalia.Views
         }
         /// <summary>
         /// Clearing the items source when the grid unloads drops the loaded rows, and the
-        /// gridControl field is set to null. Any later call to Afficher or Affectcolumns on this
-        /// instance then fails inside its own try block.
+        /// gridControl field is set to null. Both are restored when the grid is loaded again.
         /// </summary>
         private void gridControl_Unloaded(object sender, RoutedEventArgs e)
         {
             try
             {
+                var grid = (GridControl)sender;
+                var binding = System.Windows.Data.BindingOperations.GetBindingBase(grid, GridControl.ItemsSourceProperty);
+                var source = grid.ItemsSource;
                 ((GridControl)sender).ItemsSource = null;
                 gridControl = null;
+                RoutedEventHandler onLoaded = null;
+                onLoaded = (s, a) =>
+                {
+                    grid.Loaded -= onLoaded;
+                    gridControl = grid;
+                    if (binding != null) grid.SetBinding(GridControl.ItemsSourceProperty, binding);
+                    else grid.ItemsSource = source;
+                };
+                grid.Loaded += onLoaded;
             }
             catch (Exception exc)
 
