@@ -53,9 +53,10 @@ namespace Galvalia.Views
                 InitializeComponent();
                 DataContext = this;
                 this.datedebut = DateTime.Now.Date;
-                // The default end of range is 23:59 today. Records stamped in the last minute of
-                // the day fall outside it.
+                RaisePropertyChanged("datedebut");
+                // The default end of range is today; the filters take in the whole end day.
                 this.datefin = DateTime.Now.Date.AddHours(23).AddMinutes(59);
+                RaisePropertyChanged("datefin");
                 RaisePropertyChanged("indicateurs");
                 // Index 1 in the list ordered by priorite is the material type regrouping.
                 comboindicateur2.SelectedIndex = 1;
@@ -245,12 +246,12 @@ namespace Galvalia.Views
                     issite = false;
                 }
                 System.DateTime? vdatedeb = datedebut == null ? (System.DateTime?)null : datedebut.Value;
-                System.DateTime? vdatefin = datefin == null ? (System.DateTime?)null : datefin.Value;
+                System.DateTime? vdatefin = datefin == null ? (System.DateTime?)null : datefin.Value.Date.AddDays(1);
                 pb.UpdateProgress(20);
                 // Only rows with modereceptionid equal to 1 are read, so summing modereceptionid
                 // further down counts one per row. Each date bound applies only when set, and the
                 // site filter applies only when issite is true.
-                var alls = mycontext.vstockbybobines.AsNoTracking().Where(x => x.modereceptionid == 1 && (datedebut.HasValue ? x.datereception >= vdatedeb : true) && (datefin.HasValue ? x.datereception <= vdatefin : true) && (issite ? distsiteid.Contains((int)x.siteid) : true)).OrderBy(x => x.datereception).ToList();
+                var alls = mycontext.vstockbybobines.AsNoTracking().Where(x => x.modereceptionid == 1 && (datedebut.HasValue ? x.datereception >= vdatedeb : true) && (datefin.HasValue ? x.datereception < vdatefin : true) && (issite ? distsiteid.Contains((int)x.siteid) : true)).OrderBy(x => x.datereception).ToList();
 
                 pb.UpdateProgress(30);
                 var af2onnes = new List<synthesevente>();
@@ -283,7 +284,7 @@ namespace Galvalia.Views
 
                 // Consumption is filtered by site label rather than site id, so it depends on
                 // distsitelibelle being filled in step with distsiteid.
-                var afprods = mycontext.vsortieprods.AsNoTracking().Where(x => true && (datedebut.HasValue ? x.datedocument >= vdatedeb : true) && (datefin.HasValue ? x.datedocument <= vdatefin : true) && (issite ? distsitelibelle.Contains(x.sitelibelle) : true)).OrderBy(x => x.datedocument).ToList();
+                var afprods = mycontext.vsortieprods.AsNoTracking().Where(x => true && (datedebut.HasValue ? x.datedocument >= vdatedeb : true) && (datefin.HasValue ? x.datedocument < vdatefin : true) && (issite ? distsitelibelle.Contains(x.sitelibelle) : true)).OrderBy(x => x.datedocument).ToList();
 
                 var totalpoidprods = afprods.Sum(x => x.poids);
                 var totalqte2s = afprods.Sum(x => x.qte);
@@ -905,11 +906,11 @@ namespace Galvalia.Views
                     ssalonid = curcodeprom.codesoldepromoid;
                 var plist = mycontext.produitctviews.AsNoTracking().Where(x => x.produitid == prodid).ToList();
                 var vdatedeb = datedebut == null ? (System.DateTime?)null : datedebut.Value;
-                var vdatefin = datefin == null ? (System.DateTime?)null : datefin.Value;
+                var vdatefin = datefin == null ? (System.DateTime?)null : datefin.Value.Date.AddDays(1);
                 // Sales are grouped per product, variant and site after loading into memory.
                 // Groups whose quantities net to zero are dropped.
                 var mylist = mycontext.statdetcticketviews.AsNoTracking().Where(x => true && (datedebut.HasValue ? x.datedocument >= vdatedeb : true)
-                && (datefin.HasValue ? x.datedocument <= vdatefin : true)).ToList().GroupBy(x => new { x.produitid, x.produit2id, x.siteid }).Where(x => x.Sum(a => a.qte) != 0).Select(x => new Galvalia.Model.statdetcticketview
+                && (datefin.HasValue ? x.datedocument < vdatefin : true)).ToList().GroupBy(x => new { x.produitid, x.produit2id, x.siteid }).Where(x => x.Sum(a => a.qte) != 0).Select(x => new Galvalia.Model.statdetcticketview
                 {
                     produit2id = x.Key.produit2id,
                     produitid = x.Key.produitid,
