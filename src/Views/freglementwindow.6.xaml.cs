@@ -296,6 +296,8 @@ public partial class freglementwindow : System.Windows.Window
             {
                 montantreste = montantreste - item.rs;
             }
+            if (montantreste <= 0)
+                return;
             if (montantreste > montant)
             {
                 montantreste = montant;
@@ -369,9 +371,10 @@ public partial class freglementwindow : System.Windows.Window
 
                     ctx.Database.CommitTransaction();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     ctx.Database.RollbackTransaction();
+                    DXMessageBox.Show(ex.Message, DXMessageBox.MessageBoxType.Error);
                 }
             }
 
@@ -440,9 +443,10 @@ public partial class freglementwindow : System.Windows.Window
 
                     ctx.Database.CommitTransaction();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     ctx.Database.RollbackTransaction();
+                    DXMessageBox.Show(ex.Message, DXMessageBox.MessageBoxType.Error);
                 }
             }
 
