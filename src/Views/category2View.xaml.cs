@@ -383,6 +383,7 @@ namespace Galvalia.Views
                                         if (rs != null)
                                         {
                                             DXMessageBox.Show("Abrégé existe déja");
+                                            e.IsValid = false;
                                             e.Handled = true;
                                             return;
                                         }
@@ -399,9 +400,11 @@ namespace Galvalia.Views
                                             rr.libellecourt = reftext;
                                         }
                                     }
-                                    catch (Exception)
+                                    catch (Exception ex)
                                     {
-                                        db1.Database.RollbackTransaction();
+                                        if (db1.Database.CurrentTransaction != null) { db1.Database.RollbackTransaction(); }
+                                        e.IsValid = false;
+                                        e.ErrorContent = ex.Message;
                                     }
 
                                 }
@@ -438,9 +441,11 @@ namespace Galvalia.Views
                                             rr.description = reftext;
                                         }
                                     }
-                                    catch (Exception)
+                                    catch (Exception ex)
                                     {
-                                        db1.Database.RollbackTransaction();
+                                        if (db1.Database.CurrentTransaction != null) { db1.Database.RollbackTransaction(); }
+                                        e.IsValid = false;
+                                        e.ErrorContent = ex.Message;
                                     }
 
                                 }
