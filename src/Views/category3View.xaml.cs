@@ -362,7 +362,7 @@ namespace Galvalia.Views
                                 {
                                     // Short labels follow the same rule as labels: the check
                                     // ignores case and skips the row itself.
-                                    if (contextLoc.categories3.Where(x => x.libellecourt.ToLower() == reftext.ToLower() && x.category3id != rr.category3id).FirstOrDefault() != null) { DXMessageBox.Show("Abrégé existe déja"); e.Handled = true; return; }
+                                    if (contextLoc.categories3.Where(x => x.libellecourt.ToLower() == reftext.ToLower() && x.category3id != rr.category3id).FirstOrDefault() != null) { DXMessageBox.Show("Abrégé existe déja"); e.IsValid = false; e.Handled = true; return; }
                                     var taskVar = contextLoc.categories3.Where(x=>x.category3id == rr.category3id).FirstOrDefault();
                                     if (taskVar != null)
                                     {
@@ -375,9 +375,11 @@ namespace Galvalia.Views
                                         rr.libellecourt = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    contextLoc.Database.RollbackTransaction();
+                                    if (contextLoc.Database.CurrentTransaction != null) { contextLoc.Database.RollbackTransaction(); }
+                                    e.IsValid = false;
+                                    e.ErrorContent = ex.Message;
 
                                 }
                             }
@@ -412,9 +414,11 @@ namespace Galvalia.Views
                                         rr.description = refinfo;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    contextLoc.Database.RollbackTransaction();
+                                    if (contextLoc.Database.CurrentTransaction != null) { contextLoc.Database.RollbackTransaction(); }
+                                    e.IsValid = false;
+                                    e.ErrorContent = ex.Message;
 
                                 }
                             }
