@@ -344,6 +344,7 @@ namespace Galvalia.Views
                                     if (existe != null)
                                     {
                                         DXMessageBox.Show("Abrégé existe déja");
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
@@ -360,9 +361,11 @@ namespace Galvalia.Views
                                         rr.libellecourt = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycon.Database.RollbackTransaction();
+                                    if (mycon.Database.CurrentTransaction != null) { mycon.Database.RollbackTransaction(); }
+                                    e.IsValid = false;
+                                    e.ErrorContent = ex.Message;
                                 }
                             }
 
@@ -378,7 +381,7 @@ namespace Galvalia.Views
                         {
                             valok = (!string.IsNullOrEmpty(e.Value.ToString()));
                             // An empty description is stored as an empty string rather than
-                            // refused, so only a null value fails validation for this column.
+                            // refused; only a null value or a failed save marks the cell invalid.
                             string reftext = (string.IsNullOrEmpty(e.Value.ToString())) ? "" : e.Value.ToString();
                             using (var mycon = new departmentContext())
                             {
@@ -396,9 +399,11 @@ namespace Galvalia.Views
                                         rr.description = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycon.Database.RollbackTransaction();
+                                    if (mycon.Database.CurrentTransaction != null) { mycon.Database.RollbackTransaction(); }
+                                    e.IsValid = false;
+                                    e.ErrorContent = ex.Message;
                                 }
                             }
 
