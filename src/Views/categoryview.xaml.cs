@@ -379,6 +379,7 @@ namespace Galvalia.Views
                                     if (cont.categories.Where(x => x.libellecourt.ToLower() == reftext.ToLower() && x.categoryid != rr.categoryid).FirstOrDefault() != null)
                                     {
                                         DXMessageBox.Show("Abrégé existe déja");
+                                        e.IsValid = false;
                                         e.Handled = true;
                                         return;
                                     }
@@ -397,7 +398,10 @@ namespace Galvalia.Views
                                 }
                                 catch (Exception ex)
                                 {
-                                    cont.Database.RollbackTransaction();
+                                    if (cont.Database.CurrentTransaction != null)
+                                        cont.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -433,7 +437,10 @@ namespace Galvalia.Views
                                 }
                                 catch (Exception ex)
                                 {
-                                    cont.Database.RollbackTransaction();
+                                    if (cont.Database.CurrentTransaction != null)
+                                        cont.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
