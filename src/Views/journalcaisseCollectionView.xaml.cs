@@ -55,9 +55,11 @@ namespace Galvalia.Views
                 InitializeComponent();
                 this.DataContext = this;
                 this.datedebut = DateTime.Now.Date.AddDays(-5);
+                RaisePropertyChanged(nameof(datedebut));
                 // The end date is set to 23:59 today so the whole current day is inside the range.
                 // The start date is midnight five days back.
                 this.datefin = DateTime.Now.Date.AddHours(23).AddMinutes(59);
+                RaisePropertyChanged(nameof(datefin));
             }
             catch (Exception ex)
             {
