@@ -477,9 +477,8 @@ namespace Galvalia.ViewModels
             }
             set
             {
-                // This setter follows the same rule: a selection that mycalcul.Count reports as
-                // empty is ignored.
-                if (mycalcul.Count(value) != 0)
+                // Any new value is stored, including an empty or null selection.
+                if (selectedmybanques != value)
                 {
                     selectedmybanques = value;
                     RaisePropertyChanged(() => Selectedmybanques);
