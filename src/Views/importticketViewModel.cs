@@ -155,8 +155,8 @@ namespace Galvalia.Views
         /// <summary>
         /// Imports the selected account-customer tickets into the accounting context and creates
         /// one sales invoice per selected client row. All of this runs in a single transaction, so
-        /// any exception rolls back every ticket, product and invoice written so far. The exception
-        /// is swallowed without a message.
+        /// any exception rolls back every ticket, product and invoice written so far, and its
+        /// message is shown.
         /// </summary>
         private void Confirmerclient(object args)
         {
@@ -412,9 +412,10 @@ namespace Galvalia.Views
                             Consulter(null);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception exp)
                     {
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(exp.Message);
                     }
                 }
             }
@@ -634,9 +635,10 @@ namespace Galvalia.Views
                         DXMessageBox.Show("Information", "Import avoir Terminé avec sussés");
                         Consulter(null);
                     }
-                    catch (Exception)
+                    catch (Exception exp)
                     {
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(exp.Message);
                     }
                 }
             }
@@ -903,9 +905,10 @@ namespace Galvalia.Views
                             Consulter(null);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception exp)
                     {
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(exp.Message);
                     }
                 }
 
