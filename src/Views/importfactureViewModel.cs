@@ -121,8 +121,7 @@ namespace Galvalia.Views
                     {
 
                         // All customers, products, notes and invoices for the run share one
-                        // transaction. Any failure rolls everything back, and the outer catch
-                        // swallows the error silently.
+                        // transaction. Any failure rolls everything back and shows the error.
                         qlu.Database.BeginTransaction();
 
 
@@ -281,10 +280,10 @@ namespace Galvalia.Views
                         Consulter(null);
 
                     }
-                    catch (Exception)
+                    catch (Exception exp)
                     {
                         qlu.Database.RollbackTransaction();
-                      
+                        DXMessageBox.Show(exp.Message);
                         
                     }
                 }
@@ -430,14 +429,13 @@ namespace Galvalia.Views
 
                         }
                         // On failure the rollback discards both invoices and credit notes from
-                        // this run. The exception is not shown because the inner catch swallows
-                        // it.
+                        // this run, and the error is shown.
                         qlu.Database.CommitTransaction();
                     }
-                    catch (Exception)
+                    catch (Exception exp)
                     {
                         qlu.Database.RollbackTransaction();
-                        
+                        DXMessageBox.Show(exp.Message);
                     }
                 }
             }
@@ -604,10 +602,10 @@ namespace Galvalia.Views
                         Consulterbr(null);
 
                     }
-                    catch (Exception)
+                    catch (Exception exp)
                     {
                         qlu.Database.RollbackTransaction();
-                        
+                        DXMessageBox.Show(exp.Message);
 
                     }
                 }
