@@ -341,9 +341,9 @@ namespace Galvalia.Views
         {
             try
             {
-                // With more than one row selected every selected id is used; with zero or one the
-                // current row alone is used.
-                if (wwff.gridControl.SelectedItems != null && wwff.gridControl.SelectedItems.Count > 1)
+                // With any row selected every selected id is used; with none the current row
+                // alone is used.
+                if (wwff.gridControl.SelectedItems != null && wwff.gridControl.SelectedItems.Count > 0)
                 {
                     // The cast assumes the grid exposes its selection as
                     // ObservableCollection<object>; a different collection type makes it null and
@@ -472,9 +472,9 @@ namespace Galvalia.Views
                 {
                     return;
                 }
-                // Same rule as validerfrs: several selected rows take all of them, otherwise only
-                // the current row.
-                if (ww.gridControl.SelectedItems != null && ww.gridControl.SelectedItems.Count > 1)
+                // Same rule as validerfrs: selected rows take all of them, otherwise only the
+                // current row.
+                if (ww.gridControl.SelectedItems != null && ww.gridControl.SelectedItems.Count > 0)
                 {
                     var selectedItems = ww.gridControl.SelectedItems as ObservableCollection<object>;
                     items =selectedItems.Select(x => x as creglement).Select(x => x.creglementid).ToList();
