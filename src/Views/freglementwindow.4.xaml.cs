@@ -203,8 +203,7 @@ namespace Galvalia.Views
         {
             try
             {
-                // A row starts out invalid and stays that way when it is null.
-                e.IsValid = false;
+                e.IsValid = true;
                 if (e.Row == null)
                     return;
                 e.Handled = false;
