@@ -686,9 +686,8 @@ namespace Galvalia.Views
                     }
                     catch (Exception ex)
                     {
-                        // Any failure inside the transaction is rolled back silently, and the
-                        // window then continues as if it had finished.
                         mydepartemntcontext.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
                 // refrech le jpournalcaisse
