@@ -280,10 +280,12 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        MessageBox.Show(ex.Message);
+                        return;
                     }
 
                 }
-                // The window closes even after a rollback, and the failure is not reported.
+                // The window closes only once the batch has been committed.
                 this.Close();
             }
             catch (System.Exception)
@@ -323,6 +325,8 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        MessageBox.Show(ex.Message);
+                        return;
                     }
 
                 }
@@ -337,9 +341,9 @@ namespace Galvalia.Views
         {
             try
             {
-                // With more than one row selected every selected id is used; with zero or one the
-                // current row alone is used.
-                if (wwff.gridControl.SelectedItems != null && wwff.gridControl.SelectedItems.Count > 1)
+                // With any row selected every selected id is used; with none the current row
+                // alone is used.
+                if (wwff.gridControl.SelectedItems != null && wwff.gridControl.SelectedItems.Count > 0)
                 {
                     // The cast assumes the grid exposes its selection as
                     // ObservableCollection<object>; a different collection type makes it null and
@@ -373,12 +377,13 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        MessageBox.Show(ex.Message);
+                        return;
                     }
 
                 }
                 // Mirrors the saved values onto the bound row objects so the grid shows them
-                // without reloading from the database; this runs even if the transaction rolled
-                // back.
+                // without reloading from the database.
                 if (wwff.gridControl.SelectedItems != null && wwff.gridControl.SelectedItems.Count > 0)
                 {
                     foreach (var item in wwff.gridControl.SelectedItems)
@@ -467,9 +472,9 @@ namespace Galvalia.Views
                 {
                     return;
                 }
-                // Same rule as validerfrs: several selected rows take all of them, otherwise only
-                // the current row.
-                if (ww.gridControl.SelectedItems != null && ww.gridControl.SelectedItems.Count > 1)
+                // Same rule as validerfrs: selected rows take all of them, otherwise only the
+                // current row.
+                if (ww.gridControl.SelectedItems != null && ww.gridControl.SelectedItems.Count > 0)
                 {
                     var selectedItems = ww.gridControl.SelectedItems as ObservableCollection<object>;
                     items =selectedItems.Select(x => x as creglement).Select(x => x.creglementid).ToList();
@@ -500,6 +505,8 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        MessageBox.Show(ex.Message);
+                        return;
                     }
 
                 }

@@ -469,9 +469,12 @@ namespace Galvalia.Views
                                         rr.libelle = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -511,9 +514,12 @@ namespace Galvalia.Views
                                         rr.code = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -543,9 +549,12 @@ namespace Galvalia.Views
                                         rr.description = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -704,9 +713,12 @@ namespace Galvalia.Views
                                         rr.libelle = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -740,9 +752,12 @@ namespace Galvalia.Views
                                         rr.numero = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -770,9 +785,12 @@ namespace Galvalia.Views
                                         rr.description = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -901,9 +919,12 @@ namespace Galvalia.Views
                                         rr.libelle = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -934,9 +955,12 @@ namespace Galvalia.Views
                                         rr.numero = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -964,9 +988,12 @@ namespace Galvalia.Views
                                         rr.description = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -1094,9 +1121,12 @@ namespace Galvalia.Views
                                         rr.libelle = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -1127,9 +1157,12 @@ namespace Galvalia.Views
                                         rr.numero = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -1157,9 +1190,12 @@ namespace Galvalia.Views
                                         rr.description = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    mycontext.Database.RollbackTransaction();
+                                    if (mycontext.Database.CurrentTransaction != null)
+                                        mycontext.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }

@@ -177,6 +177,7 @@ namespace Galvalia.Views
             {
                 // Steps already stored for this sheet, sorted by ordre.
                 MyDetailfabrication = new ObservableCollection<etapesfabrication>(etapesfabrication.GetInfo(mycontext.etapesfabrications.AsNoTracking().Where(x => x.fichesuiveuseid == Entity.fichesuiveuseid && x.pageimpression == 3 && x.typeid == 2)).OrderBy(x => x.ordre));
+                itemdet.Clear();
 
                 // Steps are seeded only when the sheet has none yet. If no defaults are
                 // configured, the grid stays empty.
@@ -345,8 +346,9 @@ namespace Galvalia.Views
                     catch (Exception)
                     {
                         context.Database.RollbackTransaction();
+                        throw;
                     }
-                    // This message is shown after either branch above.
+                    // This message is shown only after a successful commit.
                     DXMessageBox.Show("Opération Effectuée avec succès");
                     // Reloads so the grid shows the stored values.
                     remplir_etapes();

@@ -288,10 +288,12 @@ namespace Galvalia.Views
                         catch (Exception ex)
                         {
                             _context.Database.RollbackTransaction();
+                            MessageBox.Show(ex.Message);
+                            return;
                         }
                     }
 
-                    // The parent is refreshed even after a rollback.
+                    // The parent is refreshed only after a commit.
                     boncomViewModel.Remplirbord(_Myprodselects);
                 }
             }
@@ -389,7 +391,8 @@ namespace Galvalia.Views
         }
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.DragMove();
+            if (e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
+                this.DragMove();
         }
 
     }

@@ -204,8 +204,9 @@ public partial class freglementwindow : System.Windows.Window
 
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    DXMessageBox.Show(ex.Message, DXMessageBox.MessageBoxType.Error);
                 }
             }
 
@@ -295,6 +296,8 @@ public partial class freglementwindow : System.Windows.Window
             {
                 montantreste = montantreste - item.rs;
             }
+            if (montantreste <= 0)
+                return;
             if (montantreste > montant)
             {
                 montantreste = montant;
@@ -368,9 +371,10 @@ public partial class freglementwindow : System.Windows.Window
 
                     ctx.Database.CommitTransaction();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     ctx.Database.RollbackTransaction();
+                    DXMessageBox.Show(ex.Message, DXMessageBox.MessageBoxType.Error);
                 }
             }
 
@@ -439,9 +443,10 @@ public partial class freglementwindow : System.Windows.Window
 
                     ctx.Database.CommitTransaction();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     ctx.Database.RollbackTransaction();
+                    DXMessageBox.Show(ex.Message, DXMessageBox.MessageBoxType.Error);
                 }
             }
 

@@ -121,12 +121,11 @@ namespace Galvalia.Views
                     {
 
                         // All customers, products, notes and invoices for the run share one
-                        // transaction. Any failure rolls everything back, and the outer catch
-                        // swallows the error silently.
+                        // transaction. Any failure rolls everything back and shows the error.
                         qlu.Database.BeginTransaction();
 
 
-                        foreach (var ff in Data.Where(x => x.IsSelected))
+                        foreach (var ff in Data.Where(x => x.IsSelected && x.DetData.Any(d => d.IsSelected)))
                         {
                             pb.UpdateProgress(nbr);
                             // The customer is copied from the central store only when it is
@@ -281,10 +280,10 @@ namespace Galvalia.Views
                         Consulter(null);
 
                     }
-                    catch (Exception)
+                    catch (Exception exp)
                     {
                         qlu.Database.RollbackTransaction();
-                      
+                        DXMessageBox.Show(exp.Message);
                         
                     }
                 }
@@ -430,14 +429,13 @@ namespace Galvalia.Views
 
                         }
                         // On failure the rollback discards both invoices and credit notes from
-                        // this run. The exception is not shown because the inner catch swallows
-                        // it.
+                        // this run, and the error is shown.
                         qlu.Database.CommitTransaction();
                     }
-                    catch (Exception)
+                    catch (Exception exp)
                     {
                         qlu.Database.RollbackTransaction();
-                        
+                        DXMessageBox.Show(exp.Message);
                     }
                 }
             }
@@ -493,7 +491,7 @@ namespace Galvalia.Views
                     {
                         qlu.Database.BeginTransaction();
 
-                        foreach (var ff in Databr.Where(x => x.IsSelected))
+                        foreach (var ff in Databr.Where(x => x.IsSelected && x.DetData.Any(d => d.IsSelected)))
                         {
                             pb.UpdateProgress(nbr);
                             if (qlu.clients.Where(x => x.clientid == ff.clientid).FirstOrDefault() is null)
@@ -604,10 +602,10 @@ namespace Galvalia.Views
                         Consulterbr(null);
 
                     }
-                    catch (Exception)
+                    catch (Exception exp)
                     {
                         qlu.Database.RollbackTransaction();
-                        
+                        DXMessageBox.Show(exp.Message);
 
                     }
                 }
@@ -867,8 +865,8 @@ namespace Galvalia.Views
             {
                 selectAllItems = value;
                 RaisePropertyChanged(nameof(SelectAllItems));
-                // Throws if Data is null, which is the case before the first Consulter.
-                foreach (ParentTestData i in Data)
+                // Before the first Consulter assigns Data, there are no rows to update.
+                foreach (ParentTestData i in Data ?? Enumerable.Empty<ParentTestData>())
                 {
                     i.IsSelected = value;
                 }
@@ -885,8 +883,8 @@ namespace Galvalia.Views
             {
                 selectbrAllItems = value;
                 RaisePropertyChanged(nameof(SelectbrAllItems));
-                // Throws if Databr is null, which is the case before the first Consulterbr.
-                foreach (ParentTestData i in Databr)
+                // Before the first Consulterbr assigns Databr, there are no rows to update.
+                foreach (ParentTestData i in Databr ?? Enumerable.Empty<ParentTestData>())
                 {
                     i.IsSelected = value;
                 }

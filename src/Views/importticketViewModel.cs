@@ -155,8 +155,8 @@ namespace Galvalia.Views
         /// <summary>
         /// Imports the selected account-customer tickets into the accounting context and creates
         /// one sales invoice per selected client row. All of this runs in a single transaction, so
-        /// any exception rolls back every ticket, product and invoice written so far. The exception
-        /// is swallowed without a message.
+        /// any exception rolls back every ticket, product and invoice written so far, and its
+        /// message is shown.
         /// </summary>
         private void Confirmerclient(object args)
         {
@@ -200,7 +200,7 @@ namespace Galvalia.Views
                     try
                     {
                         context.Database.BeginTransaction();
-                        foreach (var ff in Data.Where(x => x.IsSelected && x.totalttc > 0))
+                        foreach (var ff in Data.Where(x => x.IsSelected && x.totalttc > 0 && x.DetData.Any(d => d.IsSelected)))
                         {
 
 
@@ -344,12 +344,11 @@ namespace Galvalia.Views
 
 
                             }
-                            // The invoice number is taken for the current calendar year. The
-                            // walk-in path uses the year of the ticket date instead.
-                            var numfacture = cfacture.Getnumber(context.cfactures.AsNoTracking(), DateTime.Now.Year, 0);
-                            // The first selected ticket becomes the invoice's cticketid. If no
-                            // child ticket is selected, FirstOrDefault returns null, the .id
-                            // access throws, and the whole import is rolled back.
+                            // The invoice number is taken for the year of the row's date, as in
+                            // the walk-in path.
+                            var numfacture = cfacture.Getnumber(context.cfactures.AsNoTracking(), ff.date.Year, 0);
+                            // The first selected ticket becomes the invoice's cticketid. Rows
+                            // with no selected child ticket are skipped by the loop above.
                             var cttt = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
                             var facture = context.cfactures.Add(new cfacture
                             {
@@ -413,9 +412,10 @@ namespace Galvalia.Views
                             Consulter(null);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception exp)
                     {
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(exp.Message);
                     }
                 }
             }
@@ -464,7 +464,7 @@ namespace Galvalia.Views
                     try
                     {
                         context.Database.BeginTransaction();
-                        foreach (var ff in Databr.Where(x => x.IsSelected))
+                        foreach (var ff in Databr.Where(x => x.IsSelected && x.DetData.Any(d => d.IsSelected)))
                         {
 
 
@@ -584,8 +584,8 @@ namespace Galvalia.Views
                             // Credit note numbers use their own sequence on cavoirs, for the
                             // current year.
                             var numfacture = cavoir.Getnumber(context.cavoirs.AsNoTracking(), DateTime.Now.Year, 0);
-                            // Same first-selected-ticket rule as the invoices. No selected child
-                            // means an exception and a rollback.
+                            // Same first-selected-ticket rule as the invoices. Rows with no
+                            // selected child are skipped by the loop above.
                             var cttt = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
                             var facture = context.cavoirs.Add(new cavoir()
                             {
@@ -635,9 +635,10 @@ namespace Galvalia.Views
                         DXMessageBox.Show("Information", "Import avoir Terminé avec sussés");
                         Consulter(null);
                     }
-                    catch (Exception)
+                    catch (Exception exp)
                     {
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(exp.Message);
                     }
                 }
             }
@@ -904,9 +905,10 @@ namespace Galvalia.Views
                             Consulter(null);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception exp)
                     {
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(exp.Message);
                     }
                 }
 
@@ -1470,7 +1472,7 @@ namespace Galvalia.Views
             {
                 selectAllItems = value;
                 RaisePropertyChanged(nameof(SelectAllItems));
-                foreach (var e in Data)
+                foreach (var e in Data ?? Enumerable.Empty<ParentTestData>())
                     e.IsSelected = value;
 
             }
@@ -1485,7 +1487,7 @@ namespace Galvalia.Views
             {
                 selectbrAllItems = value;
                 RaisePropertyChanged(nameof(SelectbrAllItems));
-                foreach (var e in Databr)
+                foreach (var e in Databr ?? Enumerable.Empty<ParentTestData>())
                     e.IsSelected = value;
 
             }
