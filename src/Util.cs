@@ -13,6 +13,26 @@ namespace Galvalia
     public static class Util
     {
         /// <summary>
+        /// Puts the grid's ItemsSource back on its next Loaded, as the binding it has now or, with
+        /// none, as its current value, and hands the grid to restore. Called from an Unloaded
+        /// handler before it clears ItemsSource, so a tab shown again gets its rows back.
+        /// </summary>
+        public static void RestoreOnNextLoad(DevExpress.Xpf.Grid.GridControl grid, Action<DevExpress.Xpf.Grid.GridControl> restore)
+        {
+            var binding = System.Windows.Data.BindingOperations.GetBindingBase(grid, DevExpress.Xpf.Grid.GridControl.ItemsSourceProperty);
+            var source = grid.ItemsSource;
+            RoutedEventHandler onLoaded = null;
+            onLoaded = (s, a) =>
+            {
+                grid.Loaded -= onLoaded;
+                restore(grid);
+                if (binding != null) grid.SetBinding(DevExpress.Xpf.Grid.GridControl.ItemsSourceProperty, binding);
+                else grid.ItemsSource = source;
+            };
+            grid.Loaded += onLoaded;
+        }
+
+        /// <summary>
         /// Depth-first and lazy. Each match is yielded before its own descendants. A null root
         /// yields nothing.
         /// </summary>

@@ -42,20 +42,9 @@ namespace Galvalia.Views
         {
             try
             {
-                var grid = (DevExpress.Xpf.Grid.GridControl)sender;
-                var binding = System.Windows.Data.BindingOperations.GetBindingBase(grid, DevExpress.Xpf.Grid.GridControl.ItemsSourceProperty);
-                var source = grid.ItemsSource;
+                Util.RestoreOnNextLoad((DevExpress.Xpf.Grid.GridControl)sender, g => gridControl = g);
                 ((DevExpress.Xpf.Grid.GridControl)sender).ItemsSource = null;
                 gridControl = null;
-                RoutedEventHandler onLoaded = null;
-                onLoaded = (s, a) =>
-                {
-                    grid.Loaded -= onLoaded;
-                    gridControl = grid;
-                    if (binding != null) grid.SetBinding(DevExpress.Xpf.Grid.GridControl.ItemsSourceProperty, binding);
-                    else grid.ItemsSource = source;
-                };
-                grid.Loaded += onLoaded;
             }
             catch (Exception)
             {

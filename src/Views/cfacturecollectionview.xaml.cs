@@ -128,19 +128,9 @@ namespace Galvalia.Views
             try
             {
                 DevExpress.Xpf.Grid.GridControl objgrid = sender as DevExpress.Xpf.Grid.GridControl;
-                var binding = System.Windows.Data.BindingOperations.GetBindingBase(objgrid, DevExpress.Xpf.Grid.GridControl.ItemsSourceProperty);
-                var source = objgrid.ItemsSource;
+                Util.RestoreOnNextLoad(objgrid, g => this.gridControl = g);
                 objgrid.ItemsSource = null;
                 this.gridControl = null;
-                RoutedEventHandler onLoaded = null;
-                onLoaded = (s, a) =>
-                {
-                    objgrid.Loaded -= onLoaded;
-                    this.gridControl = objgrid;
-                    if (binding != null) objgrid.SetBinding(DevExpress.Xpf.Grid.GridControl.ItemsSourceProperty, binding);
-                    else objgrid.ItemsSource = source;
-                };
-                objgrid.Loaded += onLoaded;
                 
             }
             catch (Exception ex)

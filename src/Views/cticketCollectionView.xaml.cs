@@ -39,20 +39,9 @@ public partial class cticketCollectionView : UserControl
     {
         try
         {
-            var grid = sender as GridControl;
-            var binding = System.Windows.Data.BindingOperations.GetBindingBase(grid, GridControl.ItemsSourceProperty);
-            var source = grid.ItemsSource;
+            Util.RestoreOnNextLoad(sender as GridControl, g => gridControl = g);
             (sender as GridControl).ItemsSource = null;
             gridControl = null;
-            RoutedEventHandler onLoaded = null;
-            onLoaded = (s, a) =>
-            {
-                grid.Loaded -= onLoaded;
-                gridControl = grid;
-                if (binding != null) grid.SetBinding(GridControl.ItemsSourceProperty, binding);
-                else grid.ItemsSource = source;
-            };
-            grid.Loaded += onLoaded;
         }
         catch (Exception ex)
         {

@@ -101,20 +101,9 @@ namespace Galvalia.Views
         {
             try
             {
-                var grid = (GridControl)sender;
-                var binding = System.Windows.Data.BindingOperations.GetBindingBase(grid, GridControl.ItemsSourceProperty);
-                var source = grid.ItemsSource;
+                Util.RestoreOnNextLoad((GridControl)sender, g => gridControl = g);
                 ((GridControl)sender).ItemsSource = null;
                 gridControl = null;
-                RoutedEventHandler onLoaded = null;
-                onLoaded = (s, a) =>
-                {
-                    grid.Loaded -= onLoaded;
-                    gridControl = grid;
-                    if (binding != null) grid.SetBinding(GridControl.ItemsSourceProperty, binding);
-                    else grid.ItemsSource = source;
-                };
-                grid.Loaded += onLoaded;
             }
             catch (Exception exc)
 
