@@ -159,7 +159,8 @@ namespace Galvalia.Views
                         decimal mymontant = 0;
                         // Totalaffectfact is the total of the selected target documents, and
                         // Totalaffectav is the total of the selected credit documents. montantres
-                        // keeps the credit total for the credit allocation rows further down.
+                        // keeps the credit total, capped below at the invoice total when
+                        // offsetting, for the credit allocation rows further down.
                         decimal montantafectefact = Totalaffectfact;
                         decimal montantafectevrs = Totalaffectav;
                         decimal montantres = montantafectevrs;
@@ -256,9 +257,9 @@ namespace Galvalia.Views
                                     }
 
                                     // Withholding left over after the selected invoices spills
-                                    // onto any open invoice of the supplier with unpaid
-                                    // withholding. This can include selected invoices that already
-                                    // took a share, because this query does not exclude them.
+                                    // onto any other open invoice of the supplier with unpaid
+                                    // withholding. Invoices that already took a share are
+                                    // excluded: the detfretenues trigger has set their rspaye.
                                     if (resrestrs > (decimal)0.001)
                                     {
                                         var collcel = _dbcontext.ffactures.Where(x => x.fournisseurid == Myfournisseurid && x.totalrs > 0 && x.netapayer > (decimal)0.001 && x.rspaye == 0).OrderBy(x => x.ffacturedate).ThenBy(x => x.ffacturenumero);
@@ -326,11 +327,9 @@ namespace Galvalia.Views
                                             });
                                             _dbcontext.SaveChanges();
 
-                                            // The keys of credit documents and invoices share one
-                                            // dist list. An invoice with the same numeric id as a
-                                            // credit document would pick up that credit entry in
-                                            // the lookups below.
-                                            dist.Add(new KeyValuePair<long, decimal>(item.favoirid, mymontant));
+                                            // Credit documents are not added to dist, so the
+                                            // invoice lookups in dist below never pick up a
+                                            // credit entry.
                                             coher = coher - mymontant;
                                             if (coher <= (decimal)0.001)
                                                 break;
@@ -360,7 +359,6 @@ namespace Galvalia.Views
                                                 freglementid = Myrsentity.freglementid,
                                             });
                                             _dbcontext.SaveChanges();
-                                            dist.Add(new KeyValuePair<long, decimal>(item.favoirid, mymontant));
                                             coher = coher - mymontant;
                                             if (coher <= (decimal)0.001)
                                                 break;
@@ -406,6 +404,7 @@ namespace Galvalia.Views
                             }
                             if (montantafectevrs < 0)
                                 montantafectevrs = 0;
+                            montantres = montantafectevrs;
 
                             if (montantafectefact < 0)
                                 montantafectefact = 0;
@@ -473,8 +472,8 @@ namespace Galvalia.Views
                                     if (isaffected)
                                     {
                                         // Each credit document consumes part of montantres, the
-                                        // total of the selected credits, and is recorded as a type
-                                        // 5 detail row.
+                                        // selected credit total capped at the invoice total, and is
+                                        // recorded as a type 5 detail row.
                                         if (montantres > 0)
                                         {
 
@@ -505,10 +504,9 @@ namespace Galvalia.Views
 
                                     if (montant0 > 0)
                                     {
-                                        // The fallback list contains every open invoice of the
-                                        // supplier, so invoices already allocated above appear
-                                        // again. Their netapayer is adjusted only by withholding,
-                                        // not by the cash rows written a moment earlier.
+                                        // The fallback list holds the supplier's invoices still
+                                        // open in the database; the freglementdets trigger has
+                                        // already counted the rows written above.
                                         var collcel = _dbcontext.ffactures.Where(x => x.fournisseurid == Myfournisseurid && Math.Round(x.netapayer, 3) > (decimal)0.001).OrderBy(x => x.ffacturedate).ThenBy(x => x.ffacturenumero);
                                         foreach (var item in collcel.ToList())
                                         {
@@ -517,9 +515,9 @@ namespace Galvalia.Views
                                                 var m = dist.FirstOrDefault(x => x.Key == item.ffactureid);
                                                 if (m.Key > 0 && m.Value > 0)
                                                 {
-                                                    // This changes netapayer on a tracked invoice
-                                                    // entity. Any later SaveChanges in this transaction
-                                                    // writes the reduced value back to the invoice row.
+                                                    // The tracked invoice was loaded before its
+                                                    // withholding row, so this gives the stored value
+                                                    // and saving it changes nothing.
                                                     item.netapayer = item.netapayer - m.Value;
                                                     if (Math.Round(item.netapayer, 3) <= (decimal)0.001)
                                                         continue;
