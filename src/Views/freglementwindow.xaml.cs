@@ -44,8 +44,9 @@ namespace Galvalia.Views
                 }
                 remplir_cheque(null);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
         #endregion
@@ -86,10 +87,9 @@ namespace Galvalia.Views
                     if (Myfournisseurid > 0)
                     {
                         var myf = mycontext.fournisseurs.Where(x => x.fournisseurid == Myfournisseurid).FirstOrDefault();
-                        if (myf != null)
-                        {
-                            Mysoldeclt = myf.solde;
-                        }
+                        if (myf == null)
+                            return;
+                        Mysoldeclt = myf.solde;
                         Myraison0 = myf.nom;
                         // The format groups digits in threes with three decimals, so 1234567.5
                         // shows as "1 234 567.500".
