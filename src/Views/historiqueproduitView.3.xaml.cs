@@ -245,8 +245,8 @@ namespace Galvalia.Views
                     List<fbl> blline = fbl.GetblInfo(mycontext.fbls.AsNoTracking().Where(x => true
                    && (datedepart.HasValue ? x.fbldate.Date >= datedepart : true)
                  && (mydatefin.HasValue ? x.fbldate.Date <= mydatefin : true)
-                 && (myheuredeb.HasValue ? x.fbldate.Date.TimeOfDay >= myheuredeb : true)
-                 && (myheurefin.HasValue ? x.fbldate.Date.TimeOfDay <= myheurefin : true)
+                 && (myheuredeb.HasValue ? x.fbldate.TimeOfDay >= myheuredeb : true)
+                 && (myheurefin.HasValue ? x.fbldate.TimeOfDay <= myheurefin : true)
                  && (issite ? distsiteid.Contains(x.siteid) : true)
                  && (isfournisseur ? x.fournisseurid == Myfournisseurid : true)
                   ), 0).ToList();
@@ -260,8 +260,8 @@ namespace Galvalia.Views
                    && (isdeclinaison ? x.produit2id == Myproduit2id : true)
                    && (datedepart.HasValue ? x.fbl.fbldate.Date >= datedepart : true)
                  && (mydatefin.HasValue ? x.fbl.fbldate.Date <= mydatefin : true)
-                 && (myheuredeb.HasValue ? x.fbl.fbldate.Date.TimeOfDay >= myheuredeb : true)
-                 && (myheurefin.HasValue ? x.fbl.fbldate.Date.TimeOfDay <= myheurefin : true)
+                 && (myheuredeb.HasValue ? x.fbl.fbldate.TimeOfDay >= myheuredeb : true)
+                 && (myheurefin.HasValue ? x.fbl.fbldate.TimeOfDay <= myheurefin : true)
                  && (issite ? distsiteid.Contains(x.fbl.siteid) : true)
                  && (isfournisseur ? x.fbl.fournisseurid == Myfournisseurid : true)
                   ).AsNoTracking().ToList().Join(prods, l1 => l1.produitid, l2 => l2.produitid, (l1, l2) => new cp<detfbl, produit>(l1, l2)).Join(blline, a => a.l1.fblid, l3 => l3.fblid, (a, l3) => new journalproduit()
@@ -306,8 +306,8 @@ namespace Galvalia.Views
                     List<ffacture> facline = ffacture.GetfactureInfo(mycontext.ffactures.AsNoTracking().Where(x => true
                      && (datedepart.HasValue ? x.ffacturedate.Date >= datedepart : true)
                  && (mydatefin.HasValue ? x.ffacturedate.Date <= mydatefin : true)
-                 && (myheuredeb.HasValue ? x.ffacturedate.Date.TimeOfDay >= myheuredeb : true)
-                 && (myheurefin.HasValue ? x.ffacturedate.Date.TimeOfDay <= myheurefin : true)
+                 && (myheuredeb.HasValue ? x.ffacturedate.TimeOfDay >= myheuredeb : true)
+                 && (myheurefin.HasValue ? x.ffacturedate.TimeOfDay <= myheurefin : true)
                  && (issite ? distsiteid.Contains(x.siteid) : true)
                  && (isfournisseur ? x.fournisseurid == Myfournisseurid : true)
                   )).ToList();
@@ -320,8 +320,8 @@ namespace Galvalia.Views
                   && (isdeclinaison ? x.produit2id == Myproduit2id : true)
                    && (datedepart.HasValue ? x.ffacture.ffacturedate.Date >= datedepart : true)
                  && (mydatefin.HasValue ? x.ffacture.ffacturedate.Date <= mydatefin : true)
-                 && (myheuredeb.HasValue ? x.ffacture.ffacturedate.Date.TimeOfDay >= myheuredeb : true)
-                 && (myheurefin.HasValue ? x.ffacture.ffacturedate.Date.TimeOfDay <= myheurefin : true)
+                 && (myheuredeb.HasValue ? x.ffacture.ffacturedate.TimeOfDay >= myheuredeb : true)
+                 && (myheurefin.HasValue ? x.ffacture.ffacturedate.TimeOfDay <= myheurefin : true)
                  && (issite ? distsiteid.Contains(x.ffacture.siteid) : true)
                   && (isfournisseur ? x.ffacture.fournisseurid == Myfournisseurid : true)
                     ).AsNoTracking().ToList().Join(prods, l1 => l1.produitid, l2 => l2.produitid, (l1, l2) => new cp<detffacture, produit>(l1, l2)).Join(facline, a => a.l1.ffactureid, l3 => l3.ffactureid, (a, l3) => new journalproduit()
@@ -367,8 +367,8 @@ namespace Galvalia.Views
                     List<favoir> favline = favoir.GetfactureInfo(mycontext.favoirs.AsNoTracking().Where(x => true
          && (datedepart.HasValue ? x.favoirdate.Date >= datedepart : true)
          && (mydatefin.HasValue ? x.favoirdate.Date <= mydatefin : true)
-         && (myheuredeb.HasValue ? x.favoirdate.Date.TimeOfDay >= myheuredeb : true)
-         && (myheurefin.HasValue ? x.favoirdate.Date.TimeOfDay <= myheurefin : true)
+         && (myheuredeb.HasValue ? x.favoirdate.TimeOfDay >= myheuredeb : true)
+         && (myheurefin.HasValue ? x.favoirdate.TimeOfDay <= myheurefin : true)
          && (issite ? distsiteid.Contains(x.siteid) : true)
          && (isfournisseur ? x.fournisseurid == Myfournisseurid : true)
           )).ToList();
@@ -381,8 +381,8 @@ namespace Galvalia.Views
                    && (isdeclinaison ? x.produit2id == Myproduit2id : true)
                    && (datedepart.HasValue ? x.favoir.favoirdate.Date >= datedepart : true)
                  && (mydatefin.HasValue ? x.favoir.favoirdate.Date <= mydatefin : true)
-                 && (myheuredeb.HasValue ? x.favoir.favoirdate.Date.TimeOfDay >= myheuredeb : true)
-                 && (myheurefin.HasValue ? x.favoir.favoirdate.Date.TimeOfDay <= myheurefin : true)
+                 && (myheuredeb.HasValue ? x.favoir.favoirdate.TimeOfDay >= myheuredeb : true)
+                 && (myheurefin.HasValue ? x.favoir.favoirdate.TimeOfDay <= myheurefin : true)
                  && (issite ? distsiteid.Contains(x.favoir.siteid) : true)
                   && (isfournisseur ? x.favoir.fournisseurid == Myfournisseurid : true)
                     ).AsNoTracking().ToList().Join(prods, l1 => l1.produitid, l2 => l2.produitid, (l1, l2) => new cp<detfavoir, produit>(l1, l2)).Join(favline, a => a.l1.favoirid, l3 => l3.favoirid, (a, l3) => new journalproduit()
@@ -426,8 +426,8 @@ namespace Galvalia.Views
                     List<fbr> retline = fbr.GetblInfo(mycontext.fbrs.AsNoTracking().Where(x => true
                    && (datedepart.HasValue ? x.fbrdate.Date >= datedepart : true)
                  && (mydatefin.HasValue ? x.fbrdate.Date <= mydatefin : true)
-                 && (myheuredeb.HasValue ? x.fbrdate.Date.TimeOfDay >= myheuredeb : true)
-                 && (myheurefin.HasValue ? x.fbrdate.Date.TimeOfDay <= myheurefin : true)
+                 && (myheuredeb.HasValue ? x.fbrdate.TimeOfDay >= myheuredeb : true)
+                 && (myheurefin.HasValue ? x.fbrdate.TimeOfDay <= myheurefin : true)
                  && (issite ? distsiteid.Contains(x.siteid) : true)
                  && (isfournisseur ? x.fournisseurid == Myfournisseurid : true)
                   )).ToList();
@@ -441,8 +441,8 @@ namespace Galvalia.Views
                   && (isdeclinaison ? x.produit2id == Myproduit2id : true)
                   && (datedepart.HasValue ? x.fbr.fbrdate.Date >= datedepart : true)
                  && (mydatefin.HasValue ? x.fbr.fbrdate.Date <= mydatefin : true)
-                 && (myheuredeb.HasValue ? x.fbr.fbrdate.Date.TimeOfDay >= myheuredeb : true)
-                 && (myheurefin.HasValue ? x.fbr.fbrdate.Date.TimeOfDay <= myheurefin : true)
+                 && (myheuredeb.HasValue ? x.fbr.fbrdate.TimeOfDay >= myheuredeb : true)
+                 && (myheurefin.HasValue ? x.fbr.fbrdate.TimeOfDay <= myheurefin : true)
                  && (issite ? distsiteid.Contains(x.fbr.siteid) : true)
                   && (isfournisseur ? x.fbr.fournisseurid == Myfournisseurid : true)
                     ).AsNoTracking().ToList().Join(prods, l1 => l1.produitid, l2 => l2.produitid, (l1, l2) => new cp<detfbr, produit>(l1, l2)).Join(retline, a => a.l1.fbrid, l3 => l3.fbrid, (a, l3) => new journalproduit()
@@ -489,6 +489,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
                 
             }
             finally
