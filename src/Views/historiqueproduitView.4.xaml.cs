@@ -750,8 +750,9 @@ namespace Galvalia.Views
                 // place. The change notification is what makes the grid rebind to it.
                 RaisePropertyChanged("detjournalproduits");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             finally
             {
