@@ -119,7 +119,7 @@ namespace Galvalia.Views
                     {
                         _ventes = new ObservableCollection<TypeDoc>
                             {                             
-                                new TypeDoc(13,Typedocuments.Devis,Mytypeid==(int)TypedocAchat.Devis),
+                                new TypeDoc((int)TypedocAchat.Devis,Typedocuments.Devis,Mytypeid==(int)TypedocAchat.Devis),
                                 new TypeDoc(13,Typedocuments.Commande,Mytypeid==(int)TypedocAchat.Commande),
                                 new TypeDoc(15,Typedocuments.Livraison,Mytypeid==(int)TypedocAchat.Livraison),
                                 new TypeDoc(16,Typedocuments.Facture,Mytypeid==(int)TypedocAchat.Facture),
