@@ -588,8 +588,8 @@ namespace Galvalia.Views
                        && (datedebut.HasValue ? x.fbldate.Date >= datedebut : true)
 
                     && (mydatefin.HasValue ? x.fbldate.Date <= mydatefin : true)
-                    && (myheuredeb.HasValue ? x.fbldate.Date.TimeOfDay >= myheuredeb : true)
-                    && (myheurefin.HasValue ? x.fbldate.Date.TimeOfDay <= myheurefin : true)
+                    && (myheuredeb.HasValue ? x.fbldate.TimeOfDay >= myheuredeb : true)
+                    && (myheurefin.HasValue ? x.fbldate.TimeOfDay <= myheurefin : true)
                     && (issite ? distsiteid.Contains(x.siteid) : true)
                      && (isfournisseur ? x.fournisseurid == Myfournisseurid : true)
                         ), 0).ToList();
@@ -652,8 +652,8 @@ namespace Galvalia.Views
                        && (datedebut.HasValue ? x.ffacturedate.Date >= datedebut : true)
 
                     && (mydatefin.HasValue ? x.ffacturedate.Date <= mydatefin : true)
-                    && (myheuredeb.HasValue ? x.ffacturedate.Date.TimeOfDay >= myheuredeb : true)
-                    && (myheurefin.HasValue ? x.ffacturedate.Date.TimeOfDay <= myheurefin : true)
+                    && (myheuredeb.HasValue ? x.ffacturedate.TimeOfDay >= myheuredeb : true)
+                    && (myheurefin.HasValue ? x.ffacturedate.TimeOfDay <= myheurefin : true)
                     && (issite ? distsiteid.Contains(x.siteid) : true)
                      && (isfournisseur ? x.fournisseurid == Myfournisseurid : true)
                      )).ToList();
@@ -665,8 +665,8 @@ namespace Galvalia.Views
                          && (isdeclinaison ? x.produit2id == Myproduit2id : true)
                          && (datedebut != null ? x.ffacture.ffacturedate.Date >= (datedebut) : true)
                          && (mydatefin != null ? x.ffacture.ffacturedate.Date <= (mydatefin) : true)
-                         && (myheuredeb != null ? x.ffacture.ffacturedate.Date.TimeOfDay >= myheuredeb : true)
-                          && (myheurefin != null ? x.ffacture.ffacturedate.Date.TimeOfDay <= myheurefin : true)
+                         && (myheuredeb != null ? x.ffacture.ffacturedate.TimeOfDay >= myheuredeb : true)
+                          && (myheurefin != null ? x.ffacture.ffacturedate.TimeOfDay <= myheurefin : true)
                           && (issite ? distsiteid.Contains(x.ffacture.siteid) : true)
                           && (isfournisseur ? x.ffacture.fournisseurid == Myfournisseurid : true)
                         ).ToList();
@@ -716,8 +716,8 @@ namespace Galvalia.Views
                        && (datedebut.HasValue ? x.favoirdate.Date >= datedebut : true)
 
                     && (mydatefin.HasValue ? x.favoirdate.Date <= mydatefin : true)
-                    && (myheuredeb.HasValue ? x.favoirdate.Date.TimeOfDay >= myheuredeb : true)
-                    && (myheurefin.HasValue ? x.favoirdate.Date.TimeOfDay <= myheurefin : true)
+                    && (myheuredeb.HasValue ? x.favoirdate.TimeOfDay >= myheuredeb : true)
+                    && (myheurefin.HasValue ? x.favoirdate.TimeOfDay <= myheurefin : true)
                     && (issite ? distsiteid.Contains(x.siteid) : true)
                      && (isfournisseur ? x.fournisseurid == Myfournisseurid : true)
                      )).ToList();
@@ -729,8 +729,8 @@ namespace Galvalia.Views
                          && (isdeclinaison ? x.produit2id == Myproduit2id : true)
                                                   && (datedebut != null ? x.favoir.favoirdate.Date >= (datedebut) : true)
                          && (mydatefin != null ? x.favoir.favoirdate.Date <= (mydatefin) : true)
-                         && (myheuredeb != null ? x.favoir.favoirdate.Date.TimeOfDay >= myheuredeb : true)
-                          && (myheurefin != null ? x.favoir.favoirdate.Date.TimeOfDay <= myheurefin : true)
+                         && (myheuredeb != null ? x.favoir.favoirdate.TimeOfDay >= myheuredeb : true)
+                          && (myheurefin != null ? x.favoir.favoirdate.TimeOfDay <= myheurefin : true)
                           && (issite ? distsiteid.Contains(x.favoir.siteid) : true)
                           && (isfournisseur ? x.favoir.fournisseurid == Myfournisseurid : true)
                         ).ToList();
@@ -780,8 +780,8 @@ namespace Galvalia.Views
                        && (datedebut.HasValue ? x.fbrdate.Date >= datedebut : true)
 
                     && (mydatefin.HasValue ? x.fbrdate.Date <= mydatefin : true)
-                    && (myheuredeb.HasValue ? x.fbrdate.Date.TimeOfDay >= myheuredeb : true)
-                    && (myheurefin.HasValue ? x.fbrdate.Date.TimeOfDay <= myheurefin : true)
+                    && (myheuredeb.HasValue ? x.fbrdate.TimeOfDay >= myheuredeb : true)
+                    && (myheurefin.HasValue ? x.fbrdate.TimeOfDay <= myheurefin : true)
                     && (issite ? distsiteid.Contains(x.siteid) : true)
                      && (isfournisseur ? x.fournisseurid == Myfournisseurid : true)
                      )).ToList();
@@ -1067,8 +1067,8 @@ namespace Galvalia.Views
                        && (datedebut.HasValue ? x.cbldate.Date >= datedebut : true)
 
                     && (mydatefin.HasValue ? x.cbldate.Date <= mydatefin : true)
-                    && (myheuredeb.HasValue ? x.cbldate.Date.TimeOfDay >= myheuredeb : true)
-                    && (myheurefin.HasValue ? x.cbldate.Date.TimeOfDay <= myheurefin : true)
+                    && (myheuredeb.HasValue ? x.cbldate.TimeOfDay >= myheuredeb : true)
+                    && (myheurefin.HasValue ? x.cbldate.TimeOfDay <= myheurefin : true)
                     && (issite ? distsiteid.Contains(x.siteid) : true)
                      && (isclient ? x.clientid == Myclientid : true)
                      )).ToList();
