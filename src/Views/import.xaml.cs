@@ -306,6 +306,7 @@ namespace Galvalia.Views
                                     // read before that point are not shown.
                                     if (!decimal.TryParse(lesvals[idxqteidentif].ToString(), out qte))
                                     {
+                                        Mydataimport.Clear();
                                         Pretty.PrettyMessageBox.Show("Alert", "Le colonne  " + comboBox2.EditValue.ToString() + "  doit être décimal");
                                         return;
                                     }
@@ -438,6 +439,10 @@ namespace Galvalia.Views
                                     tva = prd.tvavente;
                                     ht = prd.ht_vente;
                                     ttc = prd.ttc_vente;
+                                }
+                                if (typeid == 33 && mydbinit.modeprixsolde == 1 && decimal.TryParse(usedRange[r, idxprixttc].Value?.ToString(), out prixttc) && prixttc > 0)
+                                {
+                                    ttc = prixttc;
                                 }
                                 journalproduit j = new journalproduit()
                                 {
