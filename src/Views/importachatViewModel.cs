@@ -111,7 +111,7 @@ namespace Galvalia.Views
                     try
                     {
                         new_context.Database.BeginTransaction();
-                        foreach (var ff in Data.Where(x => x.IsSelected))
+                        foreach (var ff in Data.Where(x => x.IsSelected && x.DetData.Any(d => d.IsSelected)))
                         {
                             pb.UpdateProgress(i);
                             // A supplier is copied into the target before its notes, keeping its
@@ -182,9 +182,8 @@ namespace Galvalia.Views
                             // this same transaction.
                             var tt = ffacture.Getnumber(new_context.ffactures.AsNoTracking(), DateTime.Now.Year, 0);
                             // One invoice is made per supplier, covering all the notes ticked for
-                            // that supplier. Its fblid records only the first ticked note. If no
-                            // child is ticked, FirstOrDefault returns null, the .id access throws,
-                            // and the whole import rolls back.
+                            // that supplier. Its fblid records only the first ticked note.
+                            // Suppliers with no ticked child are skipped by the loop.
                             var fblid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
                             var fff = new_context.ffactures.Add(new ffacture()
                             {
@@ -238,11 +237,12 @@ namespace Galvalia.Views
                         DXMessageBox.Show("Information", "Import Terminé avec sussés");
                         Consulter(null);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        // A failure rolls back with no message to the user. The outer finally
+                        // A failure rolls back and shows the error to the user. The outer finally
                         // still closes the progress dialog.
                         new_context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
             }
@@ -278,7 +278,7 @@ namespace Galvalia.Views
                     try
                     {
                         new_context.Database.BeginTransaction();
-                        foreach (var ff in Databr.Where(x => x.IsSelected))
+                        foreach (var ff in Databr.Where(x => x.IsSelected && x.DetData.Any(d => d.IsSelected)))
                         {
                             // Progress counts processed suppliers, but its range was set from
                             // Data.Count, which includes suppliers that were not selected.
@@ -384,8 +384,8 @@ namespace Galvalia.Views
                             // supplier numbered within the current year, then its lines taken from
                             // the target.
                             var tt = favoir.Getnumber(new_context.favoirs.AsNoTracking(), DateTime.Now.Year);
-                            // The credit note's fbrid is the first ticked return note. If none is
-                            // ticked, this throws and the whole run rolls back.
+                            // The credit note's fbrid is the first ticked return note. Suppliers
+                            // with none ticked are skipped by the loop.
                             var fblid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
                             var fff = new_context.favoirs.Add(new favoir()
                             {
@@ -434,9 +434,10 @@ namespace Galvalia.Views
                         DXMessageBox.Show("Information", "Import avoir Terminé avec sussés");
                         Consulter(null);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
                         new_context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
             }
