@@ -255,8 +255,26 @@ namespace Galvalia.Views
                                     if (prrrorigine != null)
                                     {
                                        
-                                        // Only the product itself is copied here. Its family and
-                                        // sub-family are not looked up on this path.
+                                        if (db.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
+                                        {
+                                            var fam = dbold.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
+                                            if (fam != null)
+                                            {
+                                                db.familles.Add(fam);
+                                            }
+
+                                        }
+                                        if (db.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
+                                        {
+                                            var sousfam = dbold.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
+                                            if (sousfam != null)
+                                            {
+                                                db.sousfamilles.Add(sousfam);
+                                            }
+
+                                        }
+                                        // The product is copied together with its family and
+                                        // sub-family when they are missing.
                                         db.produits.Add(new Model.produit { produitid = prrrorigine.produitid, produitcode = prrrorigine.produitcode, produitlibelle = prrrorigine.produitlibelle, produitlibellecourt = prrrorigine.produitlibellecourt, typeproduitid = prrrorigine.typeproduitid, familleid = prrrorigine.familleid, sousfamilleid = prrrorigine.sousfamilleid, reference = prrrorigine.reference, uniteid = prrrorigine.uniteid, ht_achat = prrrorigine.ht_achat, ttc_achat = prrrorigine.ttc_achat, ht_vente = prrrorigine.ht_vente, ht_vente2 = prrrorigine.ht_vente2, ttc_vente = prrrorigine.ttc_vente, ttc_vente2 = prrrorigine.ttc_vente2, fodecachat = prrrorigine.fodecachat, dcachat = prrrorigine.dcachat, fodecvente = prrrorigine.fodecvente, dcvente = prrrorigine.dcvente, tvaachat = prrrorigine.tvaachat, tvavente = prrrorigine.tvavente, taxefamilleid = prrrorigine.taxefamilleid, barcode2 = prrrorigine.barcode2 });
                                         db.SaveChanges();
 
