@@ -275,11 +275,13 @@ namespace Galvalia.Views
                     catch (Exception ee)
                     {
                         dpc.Database.RollbackTransaction();
+                        DXMessageBox.Show(ee.Message);
                     }
                 }
             }
             catch (Exception ee)
             {
+                DXMessageBox.Show(ee.Message);
             }
             finally
             {
@@ -425,11 +427,13 @@ namespace Galvalia.Views
                     catch (Exception ee)
                     {
                         dpc.Database.RollbackTransaction();
+                        DXMessageBox.Show(ee.Message);
                     }
                 }
             }
             catch (Exception ee)
             {
+                DXMessageBox.Show(ee.Message);
             }
             finally
             {
