@@ -459,12 +459,13 @@ namespace Galvalia.Views
                     // dialog is then cancelled or no table turns out to be selected.
                     Dataaffectationitem.Clear();
                     OpenFileDialog dialog = new OpenFileDialog();
-                    // The dialog's result is not checked, so when it is cancelled FileName stays
-                    // empty and opening the file below throws, which the empty catch hides.
+                    // When the dialog is cancelled FileName stays empty, so the path is cleared
+                    // and the load ends there.
                     dialog.DefaultExt = ".";
                     dialog.ShowDialog();
                     filepath = dialog.FileName;
                     txtcheminxls.EditValue = filepath;
+                    if (filepath == "") return;
 
 
                     // The table must be chosen before the file, because its name selects the model
@@ -482,7 +483,7 @@ namespace Galvalia.Views
                     // The table name is joined to the model namespace to load the matching type,
                     // so it has to match a class name in Galvalia.Model exactly, case included. An
                     // unknown name makes Type.GetType return null and CreateInstance throw, which
-                    // ends the load quietly.
+                    // ends the load with a message.
                     Activator.CreateInstance(Type.GetType("Galvalia.Model." + tablename));
 
                     txtcheminxls.EditValue = filepath;
@@ -518,9 +519,9 @@ namespace Galvalia.Views
                     }
                     my_file.Close();
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    DXMessageBox.Show(ex.Message);
                 }
             }
             if (modelimport == "Model1")
@@ -567,8 +568,8 @@ namespace Galvalia.Views
                             }
                         }
 
-                        // Rejected extensions get a message, but errors during opening or export
-                        // are swallowed by the empty catch below without any notice to the user.
+                        // Rejected extensions get a message, and errors during opening or export
+                        // are reported by the catch below.
                         if (exeltype.Contains(ext.ToUpper()) == false && exeltype.Contains(ext.ToLower()) == false)
                         {
                             DXMessageBox.Show("Impossible de charger ce type de fichier ");
@@ -578,7 +579,7 @@ namespace Galvalia.Views
                 }
                 catch (Exception ex)
                 {
-
+                    DXMessageBox.Show(ex.Message);
                 }
             }
         }
