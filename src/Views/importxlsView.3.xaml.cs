@@ -89,7 +89,7 @@ namespace Galvalia.Views
                     }
                 }
             }
-            catch { }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
 
         }
         private void initlistProduit()
