@@ -328,10 +328,10 @@ namespace Galvalia.Views
                             }
                             else
                             {
-                                // The sale discount is not part of this reverse formula. For
-                                // example, with dc and fodec at 0 and VAT 19, a price of 119
+                                // The sale discount is part of this reverse formula too. For
+                                // example, with dc, fodec and discount at 0 and VAT 19, a price of 119
                                 // including tax gives 100 excluding tax.
-                                sVenteThtFixe = sVentettcFixe / ((1 + (dcvente + fodecvente) / 100) * (1 + tvavente / 100));
+                                sVenteThtFixe = sVentettcFixe / ((1 + (dcvente + fodecvente) / 100) * (1 - remvente / 100) * (1 + tvavente / 100));
                             }
                             //calcule marge
                             pmarge = prixRevientFinal > 0 ? ((sVenteThtFixe - prixRevientFinal) / prixRevientFinal) * 100 : 0;
@@ -352,6 +352,7 @@ namespace Galvalia.Views
                             produittemp1.tvavente = tvavente;
                             // Every row takes the next code, including rows that are later skipped
                             // or that update an existing product.
+                            var produitcodesource = produittemp1.produitcode;
                             produittemp1.produitcode = idproduit;
                             int prod = (int)Convert.ToInt64(idproduit);
                             prod++;
@@ -404,9 +405,9 @@ namespace Galvalia.Views
                                     else if (((DevExpress.Xpf.Editors.BaseEdit)txtchamp).EditValue.ToString() == "Produitcode")
                                     {
                                         // produitcode was just replaced by the generated code, so
-                                        // this lookup compares against that new code, not the
-                                        // spreadsheet value.
-                                        mpro = context.produits.Where(x => x.produitcode == produittemp1.produitcode).AsQueryable().FirstOrDefault();
+                                        // this lookup compares against the spreadsheet value kept
+                                        // before that replacement.
+                                        mpro = context.produits.Where(x => x.produitcode == produitcodesource).AsQueryable().FirstOrDefault();
                                     }
                                     else if (((DevExpress.Xpf.Editors.BaseEdit)txtchamp).EditValue.ToString() == "Codeabare")
                                     {
@@ -465,9 +466,11 @@ namespace Galvalia.Views
                     }
                     catch (Exception e)
                     {
-                        // After a rollback, the summary below is still shown with the counters
-                        // reached so far.
+                        // After a rollback, the error is shown and the summary below is skipped.
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show((e.InnerException ?? e).ToString());
+                        pb.Close();
+                        return;
                     }
                     if (typeopration == "Import")
                     {
