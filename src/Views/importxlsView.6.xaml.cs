@@ -110,9 +110,8 @@ namespace Galvalia.Views
                                     var dt = (List<datacolumn>)gridControl.ItemsSource;
                                     // Walks the header titles in file order. index is the position
                                     // in the split line that the current title reads from. It
-                                    // advances for titles that are absent from the grid and for
-                                    // titles that have a template entry. A title that is in the
-                                    // grid but has no template entry does not advance it.
+                                    // advances once for every title, whether or not the grid or
+                                    // the template has an entry for it.
                                     foreach (var val in titles)
                                     {  var colcode= (List<datacolumn>)gridControl.ItemsSource;
                                         if (dt.Find(x => x.sourcecolumn.ToLower() == val.ToLower()) != null)
@@ -162,8 +161,8 @@ namespace Galvalia.Views
                                                     }
 
                                                 }
-                                                index++;
                                             }
+                                            index++;
 
 
                                         }
@@ -288,16 +287,15 @@ namespace Galvalia.Views
                                         {
 
 
-                                            if (clttemp1.nom != null || clttemp1.nom != "")
+                                            if (clttemp1.nom != null && clttemp1.nom != "")
                                             {
                                                 if (clttemp1.mf != null || clttemp1.mf != "")
                                                 {
-                                                    if (clttemp1.clientcode != null || clttemp1.clientcode != "")
+                                                    if (clttemp1.clientcode != null && clttemp1.clientcode != "")
                                                     {
-                                                        // A client counts as a duplicate only when name, mf
-                                                        // and code all match. The code was just generated
-                                                        // above, so this check is against that new code.
-                                                        if (context1.clients.Where(x => x.nom == clttemp1.nom && x.mf == clttemp1.mf && x.clientcode == clttemp1.clientcode).AsQueryable().FirstOrDefault() == null)
+                                                        // A client counts as a duplicate when name and mf
+                                                        // both match.
+                                                        if (context1.clients.Where(x => x.nom == clttemp1.nom && x.mf == clttemp1.mf).AsQueryable().FirstOrDefault() == null)
                                                         {
 
                                                             cnt = cnt + 1;
@@ -381,7 +379,7 @@ namespace Galvalia.Views
                                         {
 
 
-                                            if (clttemp1.couleurlibelle != null || clttemp1.couleurlibelle != "")
+                                            if (clttemp1.couleurlibelle != null && clttemp1.couleurlibelle != "")
                                             {
                                                 // A colour is a duplicate when its label already
                                                 // exists.
@@ -448,7 +446,7 @@ namespace Galvalia.Views
                                         {
 
 
-                                            if (clttemp1.taillelibelle != null || clttemp1.taillelibelle != "")
+                                            if (clttemp1.taillelibelle != null && clttemp1.taillelibelle != "")
                                             {
                                                 if (context1.tailles.Where(x => x.taillelibelle == clttemp1.taillelibelle).AsQueryable().FirstOrDefault() == null)
                                                 {
@@ -545,15 +543,15 @@ namespace Galvalia.Views
                                         using (var context1 = new departmentContext())
                                         {
 
-                                            if (frstemp1.nom != null || frstemp1.nom != "")
+                                            if (frstemp1.nom != null && frstemp1.nom != "")
                                             {
                                                 if (frstemp1.mf != null || frstemp1.mf != "")
                                                 {
-                                                    if (frstemp1.fournisseurcode != null || frstemp1.fournisseurcode != "")
+                                                    if (frstemp1.fournisseurcode != null && frstemp1.fournisseurcode != "")
                                                     {
-                                                        // A supplier is a duplicate only when name, mf and
-                                                        // the newly generated code all match.
-                                                        if (context1.fournisseurs.Where(x => x.nom == frstemp1.nom && x.mf == frstemp1.mf && x.fournisseurcode == frstemp1.fournisseurcode).AsQueryable().FirstOrDefault() == null)
+                                                        // A supplier is a duplicate when name and mf both
+                                                        // match.
+                                                        if (context1.fournisseurs.Where(x => x.nom == frstemp1.nom && x.mf == frstemp1.mf).AsQueryable().FirstOrDefault() == null)
                                                         {
                                                             cnt = cnt + 1;
                                                             context1.fournisseurs.Add(frstemp1);
@@ -643,9 +641,9 @@ namespace Galvalia.Views
 
                                             if (frs.description != null || frs.description != "")
                                             {
-                                                if (frs.famillelibelle != null || frs.famillelibelle != "")
+                                                if (frs.famillelibelle != null && frs.famillelibelle != "")
                                                 {
-                                                    if (frs.libellecourt != null || frs.libellecourt != "")
+                                                    if (frs.libellecourt != null && frs.libellecourt != "")
                                                     {
                                                         // A family is a duplicate when description, label
                                                         // and short label all match.
@@ -739,9 +737,9 @@ namespace Galvalia.Views
 
                                             if (frs.description != null || frs.description != "")
                                             {
-                                                if (frs.sousfamillelibelle != null || frs.sousfamillelibelle != "")
+                                                if (frs.sousfamillelibelle != null && frs.sousfamillelibelle != "")
                                                 {
-                                                    if (frs.libellecourt != null || frs.libellecourt != "")
+                                                    if (frs.libellecourt != null && frs.libellecourt != "")
                                                     {
                                                         if (context1.sousfamilles.Where(x => x.description == frs.description && x.sousfamillelibelle == frs.sousfamillelibelle && x.libellecourt == frs.libellecourt).AsQueryable().FirstOrDefault() == null)
                                                         {
@@ -945,10 +943,9 @@ namespace Galvalia.Views
                                     }
                                     else
                                     {
-                                        // A non-zero sale TTC gives HT by dividing out only the
-                                        // duties and the sale VAT. The sale discount is not part
-                                        // of this divisor.
-                                        htvt = ttcvt / ((1 + (dcvente + fodecvente) / 100) * (1 + tvavente / 100));
+                                        // A non-zero sale TTC gives HT by dividing out the
+                                        // duties, the sale discount and the sale VAT.
+                                        htvt = ttcvt / ((1 + (dcvente + fodecvente) / 100) * (1 - remisevente / 100) * (1 + tvavente / 100));
                                     }
 
                                     var marge = decimal.Zero;
