@@ -126,12 +126,14 @@ namespace Galvalia.Views
                     default:
                         try
                         {
-                            // Any type not listed is assigned as is. An assignment failure is
-                            // ignored and the method still returns true.
-                            prop.SetValue(myObject, myval, null);
+                            // Any type not listed is converted to the property's type, a
+                            // nullable one to its underlying type. A conversion or assignment
+                            // failure returns false.
+                            Type under = Nullable.GetUnderlyingType(prop.PropertyType);
+                            prop.SetValue(myObject, Convert.ChangeType(myval, under ?? prop.PropertyType), null);
                         }
                         catch (Exception)
-                        { }
+                        { return false; }
 
                         break;
                 }
@@ -186,6 +188,8 @@ namespace Galvalia.Views
                                     if (search_header == 0)
                                     {
                                         search_header = 5;
+                                        list.Clear();
+                                        gridData.Columns.Clear();
                                         // Nous sommes sur la première ligne on l'utilise pour generer les colonnes
                                         foreach (var s in lines)
                                         {
@@ -193,15 +197,14 @@ namespace Galvalia.Views
                                             {
                                                 FieldName = s.ToString(),
                                             };
-                                            // A header already present in list is not added again.
-                                            // This avoids duplicate grid columns when the preview
-                                            // is run more than once, and it also drops repeated
-                                            // headers within one file.
+                                            // A header already present in list gets no second grid
+                                            // column, but list keeps every header so cells stay
+                                            // matched by position.
                                             if (!list.Contains(s))
                                             {
                                                 gridData.Columns.Add(gc);
-                                                list.Add(s.ToString());
                                             }
+                                            list.Add(s.ToString());
                                         }
                                     }
                                     else
@@ -240,9 +243,9 @@ namespace Galvalia.Views
                     }
 
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    DXMessageBox.Show(ex.Message);
                 } 
             }
             if(modelimport=="Model1")
@@ -534,8 +537,8 @@ namespace Galvalia.Views
                                         context.dettemplateimports.Add(det);
                                     }
 
-                                    context.Database.CommitTransaction();
                                     context.SaveChanges();
+                                    context.Database.CommitTransaction();
                                 }
                                 else if (tablename == "client")
                                 {
@@ -554,8 +557,8 @@ namespace Galvalia.Views
                                         context.dettemplateimports.Add(det);
                                     }
 
-                                    context.Database.CommitTransaction();
                                     context.SaveChanges();
+                                    context.Database.CommitTransaction();
 
 
 
@@ -577,8 +580,8 @@ namespace Galvalia.Views
                                         context.dettemplateimports.Add(det);
                                     }
 
-                                    context.Database.CommitTransaction();
                                     context.SaveChanges();
+                                    context.Database.CommitTransaction();
 
                                 }
                                 else if (tablename == "couleur")
@@ -598,8 +601,8 @@ namespace Galvalia.Views
                                         context.dettemplateimports.Add(det);
                                     }
 
-                                    context.Database.CommitTransaction();
                                     context.SaveChanges();
+                                    context.Database.CommitTransaction();
 
                                 }
                                 else if (tablename == "taille")
@@ -619,8 +622,8 @@ namespace Galvalia.Views
                                         context.dettemplateimports.Add(det);
                                     }
 
-                                    context.Database.CommitTransaction();
                                     context.SaveChanges();
+                                    context.Database.CommitTransaction();
 
                                 }
                                 else if (tablename == "famille")
@@ -640,8 +643,8 @@ namespace Galvalia.Views
                                         context.dettemplateimports.Add(det);
                                     }
 
-                                    context.Database.CommitTransaction();
                                     context.SaveChanges();
+                                    context.Database.CommitTransaction();
 
                                 }
                                 else if (tablename == "sousfamille")
@@ -660,8 +663,8 @@ namespace Galvalia.Views
                                         context.dettemplateimports.Add(det);
                                     }
 
-                                    context.Database.CommitTransaction();
                                     context.SaveChanges();
+                                    context.Database.CommitTransaction();
 
                                 }
                         }
