@@ -76,11 +76,16 @@ namespace Galvalia.Views {
 							// The label is "Template " + table + " " + (number of existing
 							// templates for that table + 1). With 2 existing "client" templates,
 							// the new one is "Template client 3". Other handlers find the template
-							// by this label, not by id.
+							// by this label, not by id, so a name already taken is raised until free.
+							int num = doccode.Count + 1;
+							while (dt.templateimports.Any(x => x.libelle == "Template " + tablename + " " + num.ToString()))
+							{
+								num++;
+							}
 							var head = dt.templateimports.Add(new templateimport() 
 							{
 								tablename = tablename , 
-								libelle = "Template " + tablename + " "+ (doccode.Count + 1).ToString()});
+								libelle = "Template " + tablename + " "+ num.ToString()});
 							// The header is saved first so that its generated templateimportid is
 							// set on head.Entity before the detail rows point to it.
 							dt.SaveChanges();
@@ -142,8 +147,14 @@ namespace Galvalia.Views {
 							// The label is "Template " + table + " " + (number of existing
 							// templates for that table + 1). With 2 existing "produit" templates,
 							// the new one is "Template produit 3". Other handlers find the
-							// template by this label, not by id.
-							var head = dt.templateimports.Add(new templateimport() { tablename = tablename, libelle = "Template " + tablename + " " + (doccode.Count + 1).ToString() });
+							// template by this label, not by id, so a name already taken is raised
+							// until free.
+							int num = doccode.Count + 1;
+							while (dt.templateimports.Any(x => x.libelle == "Template " + tablename + " " + num.ToString()))
+							{
+								num++;
+							}
+							var head = dt.templateimports.Add(new templateimport() { tablename = tablename, libelle = "Template " + tablename + " " + num.ToString() });
 							// The header is saved first so that its generated templateimportid is
 							// set on head.Entity before the detail rows point to it.
 							dt.SaveChanges();
@@ -166,9 +177,9 @@ namespace Galvalia.Views {
 									detail.ciblename = colname.cib;
 									dt.dettemplateimports.Add(detail);						
 								}
-								dt.Database.CommitTransaction();
-								
 								dt.SaveChanges();
+								
+								dt.Database.CommitTransaction();
 							}
 							else if (tablename == "client") {
 								foreach (inittable colname in listclt) {
@@ -182,9 +193,9 @@ namespace Galvalia.Views {
 									detail.ciblename = colname.cib;
 									dt.dettemplateimports.Add(detail);
 								}
-								dt.Database.CommitTransaction();
-
 								dt.SaveChanges();
+
+								dt.Database.CommitTransaction();
 							}
 							else if (tablename == "fournisseur") {
 								foreach (inittable colname in listfrs) {
@@ -198,9 +209,9 @@ namespace Galvalia.Views {
 									detail.ciblename = colname.cib;
 									dt.dettemplateimports.Add(detail);
 								}
-								dt.Database.CommitTransaction();
-
 								dt.SaveChanges();
+
+								dt.Database.CommitTransaction();
 							}
 							else if (tablename == "couleur")
 							{
@@ -216,9 +227,9 @@ namespace Galvalia.Views {
 									detail.ciblename = colname.cib;
 									dt.dettemplateimports.Add(detail);
 								}
-								dt.Database.CommitTransaction();
-
 								dt.SaveChanges();
+
+								dt.Database.CommitTransaction();
 							}
 							else if (tablename == "taille")
 							{
@@ -234,9 +245,9 @@ namespace Galvalia.Views {
 									detail.ciblename = colname.cib;
 									dt.dettemplateimports.Add(detail);
 								}
-								dt.Database.CommitTransaction();
-
 								dt.SaveChanges();
+
+								dt.Database.CommitTransaction();
 							}
 							else if (tablename == "famille") {
 								foreach (inittable colname in listfm) {
@@ -250,9 +261,9 @@ namespace Galvalia.Views {
 									detail.ciblename = colname.cib;
 									dt.dettemplateimports.Add(detail);
 								}
-								dt.Database.CommitTransaction();
-
 								dt.SaveChanges();
+
+								dt.Database.CommitTransaction();
 							}
 							else if (tablename == "sousfamille") {
 								foreach (inittable colname in listsousfm) {
@@ -266,9 +277,9 @@ namespace Galvalia.Views {
 									detail.ciblename = colname.cib;
 									dt.dettemplateimports.Add(detail);
 								}
-								dt.Database.CommitTransaction();
-
 								dt.SaveChanges();
+
+								dt.Database.CommitTransaction();
 							}
 
 							Templatename.EditValue = templatehead.libelle;
@@ -538,9 +549,9 @@ namespace Galvalia.Views {
 					var selectedItem = gridControl.SelectedItem as datacolumn;
 					if (selectedItem == null) { return;}
 					using (departmentContext dt = new departmentContext()) {
-						// The selected grid row is matched to its detail row by the target name
-						// shown in ciblecolumn, within the template picked by label.
-						var currentindex = dt.dettemplateimports.Where(x=>x.libelle == Templatename.EditValue.ToString() && x.ciblename == selectedItem.ciblecolumn).FirstOrDefault().priorite;
+						// The selected grid row is matched to its detail row by the source name
+						// shown in sourcecolumn, within the template picked by label.
+						var currentindex = dt.dettemplateimports.Where(x=>x.libelle == Templatename.EditValue.ToString() && x.sourcename == selectedItem.sourcecolumn).FirstOrDefault().priorite;
 						// The row at priorite 0 is already first and cannot move up.
 						if (currentindex == 0) { return; }
 						dettemplateimport currentrow = dt.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString() && x.priorite == currentindex).FirstOrDefault();
@@ -571,9 +582,9 @@ namespace Galvalia.Views {
 					if (selectedItem == null) { return; }
 					using (departmentContext dt = new departmentContext())
 					{
-						// The selected grid row is matched to its detail row by the target name
-						// shown in ciblecolumn, within the template picked by label.
-						var currentindex = dt.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString() && x.ciblename == selectedItem.ciblecolumn).FirstOrDefault().priorite;
+						// The selected grid row is matched to its detail row by the target and
+						// source names, within the template picked by label.
+						var currentindex = dt.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString() && x.ciblename == selectedItem.ciblecolumn && x.sourcename == selectedItem.sourcecolumn).FirstOrDefault().priorite;
 						// The row at priorite 0 is already first and cannot move up.
 						if (currentindex == 0) { return; }
 						dettemplateimport currentrow = dt.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString() && x.priorite == currentindex).FirstOrDefault();
