@@ -123,6 +123,7 @@ namespace Galvalia.Views
                                                     if (famile != "")
                                                     {
                                                         long idsousfamille = itemexisteinDBsousfamille(c2.tablename, c2.colname, property.Value, famile);
+                                                        if (idsousfamille == 0) { continue; }
                                                         setmyvalue(produit, property.Key, idsousfamille);
                                                         continue;
                                                     }
@@ -138,6 +139,7 @@ namespace Galvalia.Views
                                                     if (famile != "")
                                                     {
                                                         long idsousfamille = itemexisteinDBsousfamille(c2.tablename, c2.colname, property.Value, famile);
+                                                        if (idsousfamille == 0) { continue; }
                                                         setmyvalue(produit, property.Key, idsousfamille);
                                                         continue;
                                                     }

@@ -677,9 +677,11 @@ String
                     long id = 0;
                     // The parent family is found by its description, not its libelle, compared
                     // case-insensitively; fam1 must hold the family description text from the
-                    // spreadsheet row. If no family matches, resultfam is null and the next field
-                    // access throws.
+                    // spreadsheet row. If no family matches, no sub-family is created and 0 is
+                    // returned.
                     var resultfam = context.familles.Where(x => x.description.ToLower() == fam1.ToString().ToLower()).FirstOrDefault();
+                    if (resultfam == null)
+                        return id;
                     sousfamille s=new Galvalia.Model.sousfamille();
                     s.sousfamillelibelle = val.ToString();
                     s.familleid = resultfam.familleid;
