@@ -39,9 +39,9 @@ namespace Galvalia.Views
                     using (departmentContext cnx = new departmentContext())
                     {
                         // The template is found by its libelle in Templatename and the row by its
-                        // target column. If no row matches, the exception is swallowed and nothing
-                        // moves.
-                        var prioriteselect = cnx.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString() && x.ciblename == colonne.ciblecolumn).FirstOrDefault().priorite;
+                        // source column, since the grid may show a caption as target. If no row
+                        // matches, the exception is swallowed and nothing moves.
+                        var prioriteselect = cnx.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString() && x.sourcename == colonne.sourcecolumn).FirstOrDefault().priorite;
                         List<dettemplateimport> col = cnx.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString()).ToList();
                         // Priorities are expected to run 0..n-1 with no gaps, so a value of n-1
                         // marks the last row. For example, with 5 rows, priorite 4 cannot move
@@ -84,9 +84,9 @@ namespace Galvalia.Views
                     datacolumn colonne = selectedItem as datacolumn;
                     using (departmentContext cnx = new departmentContext())
                     {
-                        // This works the same way as the Model2 branch above: look the row up by
-                        // target column, then swap its priority with the next row.
-                        var prioriteselect = cnx.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString() && x.ciblename == colonne.ciblecolumn).FirstOrDefault().priorite;
+                        // This works like the Model2 branch above, but looks the row up by
+                        // target and source column, then swaps its priority with the next row.
+                        var prioriteselect = cnx.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString() && x.ciblename == colonne.ciblecolumn && x.sourcename == colonne.sourcecolumn).FirstOrDefault().priorite;
                         List<dettemplateimport> col = cnx.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString()).ToList();
                         if (prioriteselect == col.Count() - 1)
                         {
@@ -192,9 +192,9 @@ namespace Galvalia.Views
                     DXMessageBox.Show("Template enregistrer");
                     remplirgrid();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    return;
+                    DXMessageBox.Show(ex.ToString());
                 }
             }
             if (modelimport == "Model1")
@@ -335,10 +335,10 @@ namespace Galvalia.Views
                                 cnx.Remove(col);
                                 cnx.SaveChanges();
 
-                                // Priorities are rebuilt as 0..n-1 in ascending id order, not in
-                                // the previous priority order. This fills the gap left by the
+                                // Priorities are rebuilt as 0..n-1 in the previous priority
+                                // order. This fills the gap left by the
                                 // deleted row.
-                                var cols = cnx.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString()).ToList().OrderBy(x => x.dettemplateimportid);
+                                var cols = cnx.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString()).ToList().OrderBy(x => x.priorite);
                                 int j = 0;
                                 foreach (var c in cols)
                                 {
@@ -419,7 +419,7 @@ namespace Galvalia.Views
                                 cnx.Remove(col);
                                 cnx.SaveChanges();
 
-                                var cols = cnx.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString()).ToList().OrderBy(x => x.dettemplateimportid);
+                                var cols = cnx.dettemplateimports.Where(x => x.libelle == Templatename.EditValue.ToString()).ToList().OrderBy(x => x.priorite);
                                 int j = 0;
                                 foreach (var c in cols)
                                 {
@@ -497,9 +497,14 @@ namespace Galvalia.Views
                             cnx.Database.BeginTransaction();
                             // The name is made from the count of existing templates for the table.
                             // For example, with 2 "produit" templates this gives "Template produit
-                            // 3". If a template was deleted earlier, the count can produce a name
-                            // that already exists.
-                            var result1 = cnx.templateimports.Add(new templateimport { tablename = tablename, libelle = "Template " + tablename + " " + (temps.Count() + 1).ToString() });
+                            // 3". If that name already exists, the number is raised until the
+                            // name is free.
+                            int num = temps.Count() + 1;
+                            while (cnx.templateimports.Any(x => x.libelle == "Template " + tablename + " " + num.ToString()))
+                            {
+                                num++;
+                            }
+                            var result1 = cnx.templateimports.Add(new templateimport { tablename = tablename, libelle = "Template " + tablename + " " + num.ToString() });
                             // The header is saved first so that its generated templateimportid can
                             // be given to the detail rows.
                             cnx.SaveChanges();
@@ -520,8 +525,8 @@ namespace Galvalia.Views
 
 
                             }
-                            cnx.Database.CommitTransaction();
                             cnx.SaveChanges();
+                            cnx.Database.CommitTransaction();
                             Templatename.EditValue = tempimp.libelle;
                         }
                         catch (Exception)
