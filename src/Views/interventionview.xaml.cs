@@ -2387,10 +2387,11 @@ namespace Galvalia.Views
                         {
                             Decimal num;
                             isValid = Decimal.TryParse(e.Value.ToString(), out num);
-                            // The quantity must parse as a decimal and be greater than 0. The
-                            // write below is still attempted, with the cost recomputed as the new
+                            // The quantity must parse as a decimal and be greater than 0. Only
+                            // then is the write below attempted, with the cost recomputed as the new
                             // quantity times the stored unit price.
                             e.IsValid = isValid && num > 0;
+                            if (!e.IsValid) return;
 
                             decimal qte2 = Convert.ToDecimal(e.Value);
                             decimal coutht = qte2 * rr.prixuht;
@@ -2515,11 +2516,12 @@ namespace Galvalia.Views
                         if (e.CellValue != null)
                         {
                             Decimal num;
-                            // The price is checked from CellValue and converted from Value. It
+                            // The price is checked and converted from Value. It
                             // must be greater than 0 to count as valid, and the cost is the new
                             // price times the row's quantity.
-                            isValid = Decimal.TryParse(e.CellValue.ToString(), out num);
+                            isValid = Decimal.TryParse(e.Value.ToString(), out num);
                             e.IsValid = isValid && num > 0;
+                            if (!e.IsValid) return;
 
                             decimal prixuht2 = Convert.ToDecimal(e.Value);
                             decimal coutht = prixuht2 * rr.qte;
