@@ -322,7 +322,7 @@ namespace Galvalia.Views
                             AllowConditionalFormattingMenu = true,
                             EditSettings = new TextEditSettings
                             {
-                                MaxWidth = det.maxlargeur,
+                                MaxWidth = maxWidth,
                                 HorizontalContentAlignment = EditSettingsHorizontalAlignment.Default
                             }
                         });
@@ -1028,9 +1028,9 @@ namespace Galvalia.Views
                                         foreach (stock dd in missingStocks)
                                         {
                                             produit prod = produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
-                                            // In this branch the added lines are written already
-                                            // validated, while the size-and-colour branch writes
-                                            // them unvalidated and unchecked.
+                                            // In this branch the added lines are written checked
+                                            // but unvalidated, while the size-and-colour branch
+                                            // writes them unvalidated and unchecked.
                                             context.detinventaires.Add(new detinventaire
                                             {
                                                 produitid = dd.produitid,
@@ -1039,7 +1039,7 @@ namespace Galvalia.Views
                                                 stockreel = decimal.Zero,
                                                 ecart = -dd.qtestock,
                                                 pointer = true,
-                                                validee = true,
+                                                validee = false,
                                                 siteid = Mysiteid,
                                                 inventaireid = MyDataContext.Entity.inventaireid,
                                                 dateaffectaion = MyDataContext.Entity.dateouverture,
@@ -1350,7 +1350,7 @@ namespace Galvalia.Views
                                                     stockreel = decimal.Zero,
                                                     ecart = -dd.qtestock,
                                                     pointer = true,
-                                                    validee = true,
+                                                    validee = false,
                                                     siteid = Mysiteid,
                                                     inventaireid = MyDataContext.Entity.inventaireid,
                                                     dateaffectaion = MyDataContext.Entity.dateouverture,
