@@ -123,13 +123,13 @@ namespace Galvalia.Views
         {
             try
             {
-                var info = prodprintGrid2.SelectionController.CurrentCellManager.CurrentRowColumnIndex;
-                var node = Syncfusion.UI.Xaml.Grid.Helpers.SelectionHelper.GetNodeEntry(prodprintGrid2, info.RowIndex);
+                var info = prodprintGrid.SelectionController.CurrentCellManager.CurrentRowColumnIndex;
+                var node = Syncfusion.UI.Xaml.Grid.Helpers.SelectionHelper.GetNodeEntry(prodprintGrid, info.RowIndex);
                 if (!node.IsRecords) return;
 
                 var recordUnderMouse = node as Syncfusion.Data.RecordEntry;
 
-                var g = Syncfusion.UI.Xaml.Grid.Helpers.GridHelper.GetRowGenerator(prodprintGrid2).Items.FirstOrDefault((row) =>
+                var g = Syncfusion.UI.Xaml.Grid.Helpers.GridHelper.GetRowGenerator(prodprintGrid).Items.FirstOrDefault((row) =>
                 {
                     // This matches rows by reference to the MyDocumentInfodet instance under the
                     // current cell, then copies the row's visual selection into the item's
