@@ -167,7 +167,7 @@ namespace Galvalia.Views
                 List<synthesevente> synthesevente = b2.calcul_recapjournal();
 
                 MyProgress.UpdateProgress(50);
-                if (MyProgress != null) MyProgress.Close();
+                if (MyProgress != null) { MyProgress.Close(); MyProgress = null; }
 
                 // mygrid2 is another collapsed grid that holds the summary purely so it can be
                 // exported.
@@ -185,8 +185,10 @@ namespace Galvalia.Views
                 info.Closed += Info2_Closed;
                 info.Show();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                if (MyProgress != null) MyProgress.Close();
+                DXMessageBox.Show(ex.Message);
             }
 
         }
