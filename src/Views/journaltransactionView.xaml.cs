@@ -76,9 +76,9 @@ namespace Galvalia.Views
                         foreach (string pr in properties)
                         {
                             // A field missing from the old JSON makes the indexer return null, and
-                            // Value<string>() on it throws; nothing here catches that exception.
-                            if (jsonString[pr].Value<string>() != jsonStringold[pr].Value<string>())
-                                d.Add(new newolditem() { key = pr, olddata = jsonStringold[pr].Value<string>(), newdata = jsonString[pr].Value<string>() });
+                            // it is then shown with an empty old value.
+                            if (jsonString[pr].Value<string>() != jsonStringold[pr]?.Value<string>())
+                                d.Add(new newolditem() { key = pr, olddata = jsonStringold[pr]?.Value<string>(), newdata = jsonString[pr].Value<string>() });
                         }
                         gridControldetail.ItemsSource = d;
                         Console.WriteLine(d);
