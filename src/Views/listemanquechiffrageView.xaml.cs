@@ -137,7 +137,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-
+                DXMessageBox.Show(ex.Message);
             }
         }
 
