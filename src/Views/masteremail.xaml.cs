@@ -31,9 +31,9 @@ namespace Galvalia.Views
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // DragMove throws unless the left button is down, so a right or middle click on the
-            // window body ends in an exception here.
-            DragMove();
+            // DragMove throws unless the left button is down, so other buttons are ignored here.
+            if (e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
+                DragMove();
         }
 
 
@@ -97,7 +97,7 @@ namespace Galvalia.Views
             // The row generator holds only the rows it has realized; if the record's row is not
             // among them, dataRow is null and the catch swallows the exception.
             DataRowBase dataRow = GridHelper.GetRowGenerator(prodprintGrid2)
-                .Items.FirstOrDefault(row => row.RowType != RowType.DefaultRow && (row.RowData as MyDocumentInfo) == (recordUnderMouse.Data as MyDocumentInfo));
+                .Items.FirstOrDefault(row => row.RowType == RowType.DefaultRow && (row.RowData as MyDocumentInfo) == (recordUnderMouse.Data as MyDocumentInfo));
             bool isSelected = dataRow.IsSelectedRow;
 
                 (dataRow.RowData as MyDocumentInfo).isSelected = isSelected;
