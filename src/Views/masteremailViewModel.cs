@@ -332,7 +332,7 @@ namespace Galvalia.Views
 
                         }
                         else
-                            expression = m => (m.totalqte > 0);
+                            expression = m => (m.totalqte > 0) && ((cltid > 0) ? m.clientid == cltid : true);
 
                         // Only documents whose total quantity is above zero are listed, so empty
                         // ones never appear for selection.
@@ -375,7 +375,7 @@ namespace Galvalia.Views
 
                         }
                         else
-                            expression1 = m => (m.totalqte > 0);
+                            expression1 = m => (m.totalqte > 0) && ((cltid > 0) ? m.clientid == cltid : true);
 
                         foreach (var item in cbl.GetblInfo(mycontext.cbls.Where(expression1)))
                         {
@@ -416,7 +416,7 @@ namespace Galvalia.Views
 
                         }
                         else
-                            expression2 = m => (m.totalqte > 0);
+                            expression2 = m => (m.totalqte > 0) && ((cltid > 0) ? m.clientid == cltid : true);
 
                         foreach (var item in cdevis.GetdevisInfo(mycontext.cdeviss.Where(expression2)))
                         {
@@ -458,7 +458,7 @@ namespace Galvalia.Views
 
                         }
                         else
-                            expression3 = m => (m.totalqte > 0);
+                            expression3 = m => (m.totalqte > 0) && ((cltid > 0) ? m.clientid == cltid : true);
 
                         foreach (var item in ccommande.GetcommandeInfo(mycontext.ccommandes.Where(expression3)))
                         {
