@@ -559,7 +559,8 @@ namespace Galvalia.Views
                     catch (Exception err)
                     {
                         // The error text is shown to the user and the method carries on with
-                        // bontransfertid still zero.
+                        // bontransfertid reset to zero.
+                        bontransfertid = 0;
                         nouveaucontext.Database.RollbackTransaction();
 
                         DXMessageBox.Show(err.Message);
