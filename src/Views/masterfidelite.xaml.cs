@@ -44,11 +44,12 @@ namespace Galvalia.Views
         }
 
         /// <summary>
-        /// The window can be dragged by any mouse press on its surface.
+        /// The window can be dragged by a left mouse press on its surface.
         /// </summary>
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            this.DragMove();
+            if (e.ChangedButton == MouseButton.Left)
+                this.DragMove();
         }
 
         private void Grid_KeyUp(object sender, KeyEventArgs e)
