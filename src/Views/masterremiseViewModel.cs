@@ -642,10 +642,10 @@ namespace Galvalia.Views
                                     DXMessageBox.Show(ex.Message);
                                 }
                             break;
-                        // Filters on detfdevisid with Mydocumentid, not on a parent document id as
-                        // the other types do.
+                        // Filters on the parent document id with Mydocumentid, as the other types
+                        // do.
                         case 12:
-                            IQueryable<detfdevis> detfdeviss = detfdevis.GetProduitInfo(mycontext.detfdeviss.Where(x => x.detfdevisid == Mydocumentid));
+                            IQueryable<detfdevis> detfdeviss = detfdevis.GetProduitInfo(mycontext.detfdeviss.Where(x => x.fdevisid == Mydocumentid));
                             if (detfdeviss is null || detfdeviss.Any() == false) { return; }
                             Myinitnet = detfdeviss.Sum(x => x.totalttc  );
                             if (Myinitnet <= 0) return;
@@ -1274,7 +1274,7 @@ namespace Galvalia.Views
                                 }
                             break;
                         case 12:
-                            IQueryable<detfdevis> detfdeviss = detfdevis.GetProduitInfo(mycontext.detfdeviss.Where(x => x.detfdevisid == Mydocumentid));
+                            IQueryable<detfdevis> detfdeviss = detfdevis.GetProduitInfo(mycontext.detfdeviss.Where(x => x.fdevisid == Mydocumentid));
                             if (detfdeviss is null || detfdeviss.Any() == false) { return; }
                             decimal taux6;
                              taux6 = 0;
@@ -1726,7 +1726,7 @@ namespace Galvalia.Views
                                 }
                             break;
                         case 12:
-                            IQueryable<detfdevis> detfdeviss = detfdevis.GetProduitInfo(mycontext.detfdeviss.Where(x => x.detfdevisid == Mydocumentid));
+                            IQueryable<detfdevis> detfdeviss = detfdevis.GetProduitInfo(mycontext.detfdeviss.Where(x => x.fdevisid == Mydocumentid));
                             if (detfdeviss is null || detfdeviss.Any() == false) { return; }
                             Myinitnet = detfdeviss.Sum(x => x.totalht);
                             // Same as type 3: no sum check, so a zero HT sum ends silently in the
