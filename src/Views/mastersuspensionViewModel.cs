@@ -631,6 +631,7 @@ namespace Galvalia.Views
                             catch (Exception)
                             {
                                 context.Database.RollbackTransaction();
+                                throw;
                             }
                         }
                     }
@@ -676,6 +677,7 @@ namespace Galvalia.Views
                             catch (Exception)
                             {
                                 context.Database.RollbackTransaction();
+                                throw;
                             }
                         }
                     }
@@ -724,12 +726,13 @@ namespace Galvalia.Views
                             catch (Exception)
                             {
                                 context.Database.RollbackTransaction();
+                                throw;
                             }
                         }
                     }
                 }
-                // The window is reached and closed even when a branch rolled back, because those
-                // catches do not rethrow.
+                // The window is still closed when the clearing step or a line of the both-flags
+                // branch rolled back, because those catches do not rethrow.
                 CloseWindow();
             }
             catch (Exception ex)
