@@ -118,8 +118,9 @@ namespace Galvalia.Views
                 // all component products are listed.
                 remplirproduit();
             }
-            catch (Exception)
+            catch (Exception es)
             {
+                DXMessageBox.Show(es.Message);
             }
         }
 
