@@ -102,8 +102,8 @@ namespace Galvalia.Views
                 RaisePropertyChanged(nameof(Selectedemployee));
                 RaisePropertyChanged(nameof(Myemployeeid));
                 RaisePropertyChanged(nameof(MyDate));
-                // IsNew stays true until something else sets it, and Edit does not set it. Save
-                // therefore inserts unless IsNew is cleared from outside.
+                // IsNew stays true until Edit clears it. Save therefore inserts until an
+                // existing row is taken into edit.
                 IsNew = true;
             }
             catch (Exception ex)
@@ -125,6 +125,7 @@ namespace Galvalia.Views
                 // as it was.
                 Myemployeeid = MyCurrentItem.employeeid;
                 MyDate = MyCurrentItem.date;
+                IsNew = false;
                 RaisePropertyChanged(nameof(Myemployeeid));
                 RaisePropertyChanged(nameof(MyDate));
             }
@@ -151,7 +152,7 @@ namespace Galvalia.Views
                 // Rejects an employee already on this sheet. The check runs against Listedets,
                 // which queries the database fresh, so it also catches rows added since the grid
                 // was last shown.
-                if (Listedets.Where(x => x.employeeid == Selectedemployee.employeeid).Any())
+                if (IsNew && Listedets.Where(x => x.employeeid == Selectedemployee.employeeid).Any())
                 {
                     DXMessageBox.Show("Personne Existe Déja");
                     return;
@@ -190,12 +191,13 @@ namespace Galvalia.Views
                         context.Database.CommitTransaction();
 
                     }
-                    catch (Exception )
+                    catch (Exception ex)
                     {
-                        // On failure the transaction is rolled back without showing any message.
+                        // On failure the transaction is rolled back and the error is shown.
                         // Execution then continues to the refresh, so the user sees an unchanged
                         // list.
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
 
 
@@ -244,6 +246,8 @@ namespace Galvalia.Views
 
 
                 }
+
+                RaisePropertyChanged(nameof(Listedets));
             }
             catch (Exception ex)
             {
