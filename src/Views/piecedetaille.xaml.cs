@@ -117,9 +117,10 @@ namespace Galvalia.Views
                 IsLockedPrix = true;
                 mylargeur.Value = (rr.largeur > 0) ? rr.largeur : 0;
                 mylongueur.Value = (rr.longueur > 0) ? rr.longueur : 0;
-                // Only the editor shows 1 for a zero quantity; rr.qte stays 0 until the field is
-                // edited, and confirming then rejects it.
-                myqte.Value = (rr.qte == 0) ? 1 : rr.qte;
+                // A zero quantity is stored as 1 on rr before it is shown, and the totals are
+                // rebuilt from it.
+                if (rr.qte == 0) { rr.qte = 1; calculprix(in rr, "qte", rr.qte); IsLockedPrix = true; }
+                myqte.Value = rr.qte;
                 mypu.Value = rr.prixht;
                 myremise.Value = (rr.remise > 0) ? rr.remise : 0;
                 mytotal.Value = rr.totalttcnet;
@@ -183,7 +184,8 @@ namespace Galvalia.Views
                 IsLockedPrix = true;
                 mylargeur.Value = (rr.largeur > 0) ? rr.largeur : 0;
                 mylongueur.Value = (rr.longueur > 0) ? rr.longueur : 0;
-                myqte.Value = (rr.qte == 0) ? 1 : rr.qte;
+                if (rr.qte == 0) { rr.qte = 1; calculprix(in rr, "qte", rr.qte); IsLockedPrix = true; }
+                myqte.Value = rr.qte;
                 mypu.Value = rr.prixht;
                 myremise.Value = (rr.remise > 0) ? rr.remise : 0;
                 mytotal.Value = rr.totalttcnet;
