@@ -44,8 +44,8 @@ namespace Galvalia.Views
                 if (e.Column.FieldName.StartsWith("qte"))
                 {
                     var rr = (vdetplanningprod)e.Row;
-                    // The cast throws when the cell is empty, and the catch below swallows it, so
-                    // the edit then goes neither validated nor saved.
+                    // The cast throws when the cell is empty, and the catch below then marks the
+                    // cell invalid, so the edit is neither accepted nor saved.
                     decimal b = (decimal)e.Value;
                     decimal c = 0;
                     using (departmentContext d = new departmentContext())
@@ -86,7 +86,9 @@ namespace Galvalia.Views
             }
             catch (Exception )
             {
-
+                e.IsValid = false;
+                e.ErrorType = ErrorType.Critical;
+                e.ErrorContent = "Qte non valide";
             }
         }
 
