@@ -102,6 +102,10 @@ namespace Galvalia.Views
                         // as priority 2.
                         currentposte.priorite = (int)mypriorite.Value;
                         currentposte.capacite = mycapacite.Value;
+                        if (mycombo.SelectedItem is typepostecharge selectedtype)
+                        {
+                            currentposte.typepostechargeid = selectedtype.typepostechargeid;
+                        }
                         // The passed-in entity is attached to a new context and marked Modified,
                         // so every column is written, not only the changed ones.
                         db.postecharges.Attach(currentposte);
@@ -109,9 +113,9 @@ namespace Galvalia.Views
                     }
                     else
                     {
-                        // The type comes from Mytypebid, which is set to 1 in the constructor; on
-                        // edit the type is not copied back from the combo.
-                        db.postecharges.Add(new postecharge { abrege = myabrege.Text, libelle = mylib.Text, typepostechargeid = Mytypebid, priorite = (int)mypriorite.Value, capacite = mycapacite.Value, description = mydescription.Text, centrechargeid = mygroupeid });
+                        // The type comes from the combo, or from Mytypebid (set to 1 in the
+                        // constructor) when nothing is selected.
+                        db.postecharges.Add(new postecharge { abrege = myabrege.Text, libelle = mylib.Text, typepostechargeid = mycombo.SelectedItem is typepostecharge newtype ? newtype.typepostechargeid : Mytypebid, priorite = (int)mypriorite.Value, capacite = mycapacite.Value, description = mydescription.Text, centrechargeid = mygroupeid });
                     }
                     db.SaveChanges();
                 }
