@@ -397,25 +397,25 @@ namespace Galvalia.Views
                         lsdet = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid && distproddid.Any(vv => vv == x.produitid))).ToList();
 
 
-                        // Unlike getremiseactuel, the remiseNactif flags are not checked here,
-                        // only the start dates. A tier that has started but is flagged inactive is
-                        // still sent, so the sent discount can differ from the one displayed.
-                        if (mycodepromo.datedebut5 != null && ((DateTime)mycodepromo.datedebut5) <= now)
+                        // As in getremiseactuel, a tier is used only when its remiseNactif flag
+                        // is set and its start date has passed, so the sent discount matches the
+                        // one displayed.
+                        if (mycodepromo.remise5actif && mycodepromo.datedebut5 != null && ((DateTime)mycodepromo.datedebut5) <= now)
                         {
                             outremiseindex = 5;
 
                         }
-                        else if (mycodepromo.datedebut4 != null && ((DateTime)mycodepromo.datedebut4) <= now)
+                        else if (mycodepromo.remise4actif && mycodepromo.datedebut4 != null && ((DateTime)mycodepromo.datedebut4) <= now)
                         {
                             outremiseindex = 4;
 
                         }
-                        else if (mycodepromo.datedebut3 != null && ((DateTime)mycodepromo.datedebut3) <= now)
+                        else if (mycodepromo.remise3actif && mycodepromo.datedebut3 != null && ((DateTime)mycodepromo.datedebut3) <= now)
                         {
                             outremiseindex = 3;
 
                     }
-                        else if (mycodepromo.datedebut2 != null && ((DateTime)mycodepromo.datedebut2) <= now)
+                        else if (mycodepromo.remise2actif && mycodepromo.datedebut2 != null && ((DateTime)mycodepromo.datedebut2) <= now)
                         {
                             outremiseindex = 2;
 
