@@ -345,9 +345,9 @@ namespace Galvalia.Views
                                     var tailleid_ = Convert.ToInt32(item.Key);
 
                                     var laligne = gridgammes.Columns.Where(x => x.MappingName == item.Key).FirstOrDefault();
-                                    if (laligne!=null) { //il faut toujours vérifier si la colonne existe pour la lignel
-                                        // A variant is added for every size key, whether its cell
-                                        // is true or false.
+                                    if (laligne!=null && Equals(item.Value, true)) { //il faut toujours vérifier si la colonne existe pour la lignel
+                                        // A variant is added only for a size key whose cell is
+                                        // true.
                                         var newPerson = new Galvalia.Model.produit2 { couleurid = couleurid_, tailleid = tailleid_, produitid = myprod.produitid
                                             , produit2code = myprod.produitcode + column_count.ToString().PadLeft(3, '0')
                                             ,ordree=  column_count
@@ -357,18 +357,6 @@ namespace Galvalia.Views
                                         var currentline = list_produit2.Where(x => x.couleurid.Equals(couleurid_) && x.tailleid.Equals(tailleid_)).FirstOrDefault();
                                     }
                                 }
-                            }
-                        }
-                        //on supprime les couleurs
-                        foreach (var item in lescouleurs_grille_declinaison)
-                        {
-                            // Colours of the source grid that got no row here have their source
-                            // variants removed too.
-                            if (!lescouleurs_enregistrees.Contains(item))
-                            {
-                                var currentline2 = list_produit2.Where(x => x.couleurid==item);
-                                dtx1.produit2s.RemoveRange(currentline2);
-
                             }
                         }
                 
