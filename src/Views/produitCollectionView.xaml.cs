@@ -65,9 +65,10 @@ namespace Galvalia.Views
         {
             try
             {
+                // Both come back on the next Loaded, so the grid and the export button work when
+                // the view is shown again.
+                Util.RestoreOnNextLoad((DevExpress.Xpf.Grid.GridControl)sender, g => gridControl = g);
                 ((DevExpress.Xpf.Grid.GridControl)sender).ItemsSource = null;
-                // Clearing the field as well as ItemsSource means any later use of gridControl
-                // here, such as the export button, gets null and fails until the view is rebuilt.
                 gridControl = null;
             }
             catch (Exception )
