@@ -106,13 +106,14 @@ namespace Galvalia.Views
                     composant mycell = (composant)e.Row;
                     if (e.Column.FieldName == "qte")
                     {
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
                             decimal dval;
-                            ok = decimal.TryParse(e.CellValue.ToString(), out dval);
-                            // A quantity must parse as a decimal greater than zero. The update
-                            // below still runs before that check takes effect.
+                            ok = decimal.TryParse(e.Value.ToString(), out dval);
+                            // A quantity must parse as a decimal greater than zero, or nothing is
+                            // updated.
                             e.IsValid = ((ok == true) && (dval > 0));
+                            if (e.IsValid == false) return;
                             decimal newqte = Convert.ToDecimal(e.Value);
                             // Line cost = quantity × unit price. Example: 3 × 12.5 = 37.5.
                             decimal newmtt = newqte * mycell.prixuht;
@@ -135,11 +136,12 @@ namespace Galvalia.Views
                     }
                     else if (e.Column.FieldName == "prixuht")
                     {
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
                             decimal dval;
-                            ok = decimal.TryParse(e.CellValue.ToString(), out dval);
+                            ok = decimal.TryParse(e.Value.ToString(), out dval);
                             e.IsValid = ((ok == true) && (dval > 0));
+                            if (e.IsValid == false) return;
                             decimal newcoutuht = Convert.ToDecimal(e.Value);
                             // Line cost = unit price × quantity, stored together with the new
                             // price.
@@ -305,6 +307,7 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
 
                 }
