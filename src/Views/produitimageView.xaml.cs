@@ -1043,6 +1043,8 @@ namespace Galvalia.Views
                             // colour list, which supplies both the stored web id and the web
                             // label.
                             var ddd = Listecouleurs.Where(x => x.couleurid==e2.couleurwebid).FirstOrDefault();
+                            if (ddd == null)
+                                continue;
                             e1.couleurlibelleweb= ddd.couleurlibelle;
                             e1.couleurwebid = ddd.couleurid;
                             dbcontext.produit2s.AttachRange(e1);
@@ -1063,6 +1065,7 @@ namespace Galvalia.Views
                 catch (Exception er)
                 {
                     dbcontext.Database.RollbackTransaction();
+                    DXMessageBox.Show(er.Message);
                 }
             }
             catch (Exception er)
@@ -1077,7 +1080,7 @@ namespace Galvalia.Views
 
         /// <summary>
         /// Only the new-item row is handled here. Once a URL is entered and the position is still
-        /// empty, the position is set to one more than mycalcul.Count of the gallery, and the name
+        /// empty or 0, the position is set to one more than mycalcul.Count of the gallery, and the name
         /// is set to reference-position. For example, if that count is 3 for reference "AB12", the
         /// values are 4 and "AB12-4". With no gallery loaded, the position is 0, which row
         /// validation then rejects.
@@ -1089,7 +1092,7 @@ namespace Galvalia.Views
                 var myobject = (produitimage)this.griddet.GetRow(gridview.FocusedRowHandle);
 
 
-                if (((GridControl)griddet).GetCellValue(gridview.FocusedRowHandle, "urlimage") != null && ((GridControl)griddet).GetCellValue(gridview.FocusedRowHandle, "position").ToString().Length == 0)
+                if (((GridControl)griddet).GetCellValue(gridview.FocusedRowHandle, "urlimage") != null && new[] { "", "0" }.Contains(Convert.ToString(((GridControl)griddet).GetCellValue(gridview.FocusedRowHandle, "position"))))
                 {
                     var myposition = productsgallery != null
                     ? mycalcul.Count(productsgallery) + 1
@@ -1250,9 +1253,9 @@ namespace Galvalia.Views
        
         /// <summary>
         /// Writes the gallery's current in-memory order back to the database. Positions are
-        /// numbered from 0 in collection order, and each image name is rebuilt as
-        /// reference-position. For example, three images for reference "AB12" become AB12-0, AB12-1
-        /// and AB12-2. All updates share one transaction, so either every row is renumbered or none
+        /// numbered from 1 in collection order, and each image name is rebuilt as
+        /// reference-position. For example, three images for reference "AB12" become AB12-1, AB12-2
+        /// and AB12-3. All updates share one transaction, so either every row is renumbered or none
         /// is. The gallery is then reloaded from the database, even after a rollback.
         /// </summary>
         public async void Rorderproductsgallery()
@@ -1272,7 +1275,7 @@ namespace Galvalia.Views
                         dbcontext.Database.BeginTransaction();
 
 
-                        var oldposition=0;
+                        var oldposition=1;
                         foreach (var myb in productsgallery.ToList())
                         {
                             var imagename = Entity.reference + "-" + oldposition.ToString();
