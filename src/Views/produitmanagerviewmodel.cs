@@ -72,13 +72,11 @@ namespace Galvalia.Views
                 // loaded rows would never get their PropertyChanged subscription and edits would
                 // not recalculate.
                 Listeprods.CollectionChanged +=  ItemDocumentInfodet_CollectionChanged;
-                remplirprod();
-  
-
-                // Save writes second-tier prices under this tarif id, while remplirprod reads the
-                // first produittarif row with any tarifid above 1.
+                // Save writes second-tier prices under this tarif id, and remplirprod reads the
+                // produittarif row with the same tarif id.
                 Mytarifid = 2;
                 RaisePropertyChanged("Mytarifid");
+                remplirprod();
 
             }
             catch (Exception)
@@ -290,10 +288,10 @@ namespace Galvalia.Views
                 var myprodtarifs = mycontext.produittarifs.AsNoTracking();
                 foreach (var item in liste)
                 {
-                    // A product with no tariff row above 1 yields null here; the next line then
-                    // throws, the empty catch ends the loop, and that product and every later one
-                    // are left out of the grid.
-                    Model.produittarif produittarif = myprodtarifs.Where(x => x.tarifid > 1 && x.produitid == item.id).FirstOrDefault();
+                    // A product with no tariff row for this tarif id yields null here and is shown
+                    // with the retail prices that GetTarifInfo put in its second-tier columns.
+                    Model.produittarif produittarif = myprodtarifs.Where(x => x.tarifid == Mytarifid && x.produitid == item.id).FirstOrDefault();
+                    if (produittarif == null) { Listeprods.Add(item); continue; }
                     item.htvente2 = produittarif.ht;
                     item.remisevente2 = produittarif.remise;
                     // Margin for the second tier is derived at load time from the stored HT and
@@ -316,7 +314,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-
+                DXMessageBox.Show(ex.Message);
             }
         }
 
@@ -767,15 +765,14 @@ namespace Galvalia.Views
                                             ttc = pp.ttcvente2
                                         }
                                         );
-                                        // SaveChanges is called for each inserted tariff row, so
-                                        // an insert failure rolls back everything written before
-                                        // it; the loop then carries on and the final commit runs
-                                        // against a transaction that was already rolled back.
+                                        // SaveChanges is called for each inserted tariff row; an
+                                        // insert failure ends the loop and the outer catch rolls
+                                        // back everything written before it.
                                         _context.SaveChanges();
                                     }
                                     catch (Exception)
                                     {
-                                        _context.Database.RollbackTransaction();
+                                        throw;
                                     }
                                 }
                                 else
@@ -787,7 +784,7 @@ namespace Galvalia.Views
                                     }
                                     catch (Exception)
                                     {
-                                        _context.Database.RollbackTransaction();
+                                        throw;
                                     }
                                 }
                             }
@@ -796,7 +793,7 @@ namespace Galvalia.Views
                         catch (Exception)
                         {
                             _context.Database.RollbackTransaction();
-
+                            throw;
                         }
 
 
