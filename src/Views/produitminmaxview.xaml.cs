@@ -943,9 +943,9 @@ namespace Galvalia.Views
                 var crdetail = gridControl.View.SelectedRows.Cast<produitminmaxbysite>().FirstOrDefault();
                 var MyProduitid = Selectedrow.produitid;
                 var Mysiteid = Selectedrow.siteid;
-                // The totals come from CurrentProduit2 as loaded in memory. Values entered only in
-                // Mydata do not change these sums until the variants are reloaded.
-                decimal totalmin = CurrentProduit2.Sum(x => x.stock_min);
+                // The minimum total comes from the variant lines saved for the site. The maximum
+                // total comes from CurrentProduit2 as loaded in memory.
+                decimal totalmin = mydbinit.mycontext.produit2minmaxbysites.Where(x => x.produitid == MyProduitid && x.siteid == Mysiteid).Sum(x => x.stock_min);
                 decimal totalmax = CurrentProduit2.Sum(x => x.stock_max);
                 var rawsql = "update  produitminmaxbysites set stock_min={0},stock_max={1} where produitid={2}  and siteid={3}";
                 // This runs on the window's shared context. Other saves in this window use their
@@ -1132,9 +1132,7 @@ namespace Galvalia.Views
                         // The product comes from Myproduitid and the site from Selectedrow.
                         // Selectedrow must be set, or the null access lands in the outer catch.
                         ddctx.Database.ExecuteSqlRaw(rawsql1, Myproduitid, Selectedrow.siteid);
-                        ddctx.Database.CommitTransaction();
                         decimal num;
-                        ddctx.Database.BeginTransaction();
                         // The query is not run here. It runs once per cell inside the loop below.
                         var pm2coul =ddctx.produit2s.Where(x=>x.produitid==Myproduitid);
                         var modele_last = CurrentProduit2.LastOrDefault();
@@ -1171,6 +1169,7 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         ddctx.Database.RollbackTransaction();
+                        throw;
                     }
                 }
 
@@ -1180,8 +1179,7 @@ namespace Galvalia.Views
                 {
                     RefreshMinMaxProduit(true);
                 }
-                // Cleared even when the inner save was rolled back, since that exception is
-                // handled inside.
+                // Reached only when the save above has been committed.
                 allowSave = false;
             }
 
@@ -1793,6 +1791,8 @@ namespace Galvalia.Views
                                 pivotGridControl1.DataSource = null;
                                 pivotGridControl1.DataSource = CurrentProduit2;
                                 pivotGridControl1.RefreshData();
+                                remplir_declinaisons();
+                                allowSave = true;
                             }
 
                             // The copy is cleared after one paste, so each paste needs a new copy.
@@ -1812,8 +1812,8 @@ namespace Galvalia.Views
         }
 
         /// <summary>
-        /// Writes one site row. An existing row gets only its stock_min updated. A new row is
-        /// inserted with both min and max.
+        /// Writes one site row. An existing row gets its stock_min and stock_max updated. A new
+        /// row is inserted with both min and max.
         /// </summary>
         private void savetproduitminmax(produitminmaxbysite rr)
         {
@@ -1827,8 +1827,8 @@ namespace Galvalia.Views
                     
                         if (ddctx.produitminmaxbysites.Where(x => x.produitid == rr.produitid && x.siteid == rr.siteid).FirstOrDefault() != null)
                         {
-                            string rawsql2 = "update produitminmaxbysites set stock_min={0} where produitid={1} and siteid={2}";
-                            ddctx.Database.ExecuteSqlRaw(rawsql2, rr.stock_min, rr.produitid, rr.siteid);
+                            string rawsql2 = "update produitminmaxbysites set stock_min={0},stock_max={1} where produitid={2} and siteid={3}";
+                            ddctx.Database.ExecuteSqlRaw(rawsql2, rr.stock_min, rr.stock_max, rr.produitid, rr.siteid);
                         }
                         else
                         {
