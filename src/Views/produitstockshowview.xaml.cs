@@ -313,8 +313,9 @@ namespace Galvalia.Views
             {
                 try
                 {
-                    // Every read of this property, like the other lookup lists below, runs a fresh
-                    // database query and returns a new collection; a database error yields null.
+                    // Every read of this property, like the other lookup lists below except
+                    // sousfamilles, runs a fresh database query and returns a new collection; a
+                    // database error yields null.
                     _sites = new ObservableCollection<site>(this.mycontext.sites.AsNoTracking().Where(x => x.siteid != Mysiteid && x.istransfert).OrderBy(x => x.ordre));
                     return _sites;
                 }
@@ -541,7 +542,7 @@ namespace Galvalia.Views
             {
                 try
                 {
-                    _sousfamilles = new ObservableCollection<sousfamille>(this.mycontext.sousfamilles);
+                    _sousfamilles = _sousfamilles ?? new ObservableCollection<sousfamille>(this.mycontext.sousfamilles);
                     return _sousfamilles;
                 }
                 catch (Exception ex)
