@@ -380,10 +380,9 @@ namespace Galvalia.Views
                 {
                     var selectedrows = gridControl.SelectedItems;
                     // If SelectedItems is not an ObservableCollection<object>, rows is null and
-                    // the Select throws before the null check below. That exception goes to the
-                    // outer catch, where myindicator is still null.
+                    // selectedproduits is null too, so the null check below returns.
                     var rows = selectedrows as ObservableCollection<object>;
-                    var selectedproduits = rows.Select(x => x as vproduitsweb).ToList();
+                    var selectedproduits = rows?.Select(x => x as vproduitsweb).ToList();
 
                     if (selectedproduits == null)
                         return;
@@ -417,7 +416,7 @@ namespace Galvalia.Views
 
                             // Each product is sent at least 2 seconds after the previous one,
                             // which spaces out the requests to the shop.
-                            Thread.Sleep(2000);
+                            await System.Threading.Tasks.Task.Delay(2000);
                             info.produittoupdate = pr;
                             createResnap = await produitService.UpdateProduitweb(info);
                             if (createResnap.IsSuccess)
@@ -441,16 +440,18 @@ namespace Galvalia.Views
                             // Vérifier si le compteur est un multiple de 100
                             if (requestCounter % 100 == 0)
                             {
-                                Thread.Sleep(2000);
+                                await System.Threading.Tasks.Task.Delay(2000);
                             }
                         }
                         catch (Exception ex)
                         {
-                            IsBusy = true;
+                            IsBusy = false;
                             RaisePropertyChanged(nameof(IsBusy));
                             myindicator.Close();
                             gridControl.UnselectAll();
                             Afficher(null);
+                            MessageBox.Show(ex.Message);
+                            return;
 
 
                         }
@@ -490,14 +491,13 @@ namespace Galvalia.Views
 
                     if (selectedType.typeid == 1)
                     {
-                        // The ordered copy is not used, because the loop below goes through rows
-                        // in selection order.
+                        // The loop below goes through the ordered copy.
                         listproduittoMAJ = rows.OrderBy(x => ((dynamic)x).ordre).ToList();
                     }
                     int requestCounter = 0;
 
                     // Unlike the product branch, this loop has no pause between requests.
-                    foreach (var orderValue in rows)
+                    foreach (var orderValue in listproduittoMAJ)
                     {
 
                       
@@ -521,7 +521,9 @@ namespace Galvalia.Views
                         catch (Exception ex)
                         {
                             myindicator.Close();
-                                gridControl.UnselectAll();
+                                gridControltype.UnselectAll();
+                            MessageBox.Show(ex.Message);
+                            return;
                         }
                     }
 
@@ -563,7 +565,7 @@ namespace Galvalia.Views
                 {
                     var selectedrows = gridControl.SelectedItems;
                     var rows = selectedrows as ObservableCollection<object>;
-                    var selectedproduits = rows.Select(x => x as vproduitsweb).ToList();
+                    var selectedproduits = rows?.Select(x => x as vproduitsweb).ToList();
 
                     if (selectedproduits == null)
                         return;
@@ -698,9 +700,9 @@ namespace Galvalia.Views
                             // below runs at positions 0, 100, 200 and so on.
                             requestCounter = selectedproduits.IndexOf(pr);
 
-                            // Thread.Sleep here blocks the UI thread, because this async void
-                            // method runs on it up to the first await.
-                            Thread.Sleep(2000);
+                            // The delay here is awaited, so the UI thread stays free while this
+                            // async void method waits.
+                            await System.Threading.Tasks.Task.Delay(2000);
                             var myproduittoupdate = Listprod2.Where(x => x.produitid == pr.produitid).ToList();
                             // Both the full price and the discounted price are sent, along with
                             // the discount itself, so the shop can show both.
@@ -726,7 +728,7 @@ namespace Galvalia.Views
                             // Vérifier si le compteur est un multiple de 100
                             if (requestCounter % 100 == 0)
                             {
-                                Thread.Sleep(2000);
+                                await System.Threading.Tasks.Task.Delay(2000);
                             }
                         }
                         catch (Exception ex)
@@ -736,6 +738,8 @@ namespace Galvalia.Views
                             myindicator.Close();
                             gridControl.UnselectAll();
                             Afficher(null);
+                            MessageBox.Show(ex.Message);
+                            return;
 
 
                         }
@@ -779,7 +783,7 @@ namespace Galvalia.Views
                     }
                     int requestCounter = 0;
 
-                    foreach (var orderValue in rows)
+                    foreach (var orderValue in listproduittoMAJ)
                     {
 
 
@@ -801,7 +805,9 @@ namespace Galvalia.Views
                         catch (Exception ex)
                         {
                             myindicator.Close();
-                            gridControl.UnselectAll();
+                            gridControltype.UnselectAll();
+                            MessageBox.Show(ex.Message);
+                            return;
                         }
                     }
 
