@@ -61,9 +61,9 @@ namespace Galvalia.Views
                                 requestCounter = selectedproduits.IndexOf(myelement);
                             }
 
-                            // Thread.Sleep blocks the UI thread for 2 seconds before every product
-                            // is sent, so the screen does not respond during that time.
-                            System.Threading.Thread.Sleep(2000);
+                            // Each product is sent at least 2 seconds after the previous one; the
+                            // delay is awaited, so the screen stays responsive.
+                            await System.Threading.Tasks.Task.Delay(2000);
                             info.produittoupdate = myelement;
                             MyRS = await produitService.UpdateProdduits(info);
                             if (MyRS.IsSuccess)
@@ -86,7 +86,7 @@ namespace Galvalia.Views
                             // a further 2 seconds at every hundredth product.
                             if (requestCounter % 100 == 0)
                             {
-                                System.Threading.Thread.Sleep(2000);
+                                await System.Threading.Tasks.Task.Delay(2000);
                             }
 
                             // The progress count goes up even when the service reports failure, so
@@ -102,6 +102,8 @@ namespace Galvalia.Views
                             myindicator.Close();
                             gridControl.UnselectAll();
                             Afficher(null);
+                            DXMessageBox.Show(ex.Message + " (" + myelement.produitid + ")");
+                            return;
                         }
                     }
                     myindicator.Close();
@@ -111,7 +113,7 @@ namespace Galvalia.Views
             {
                 IsBusy = true;
                 RaisePropertyChanged("IsBusy");
-                myindicator.Close();
+                myindicator?.Close();
             }
         }
 
@@ -176,6 +178,8 @@ namespace Galvalia.Views
                             myindicator.Close();
                             gridControl.UnselectAll();
                             Afficher(null);
+                            DXMessageBox.Show(ex.Message);
+                            return;
                         }
                     }
                     myindicator.Close();
@@ -313,6 +317,8 @@ namespace Galvalia.Views
                                 myindicator.Close();
                                 gridControl.UnselectAll();
                                 Afficher(null);
+                                DXMessageBox.Show(ex.Message + " (" + myelement.produitid + ")");
+                                return;
                             }
                         }
 
@@ -325,7 +331,7 @@ namespace Galvalia.Views
             {
                 IsBusy = true;
                 RaisePropertyChanged("IsBusy");
-                myindicator.Close();
+                myindicator?.Close();
             }
         }
 
@@ -414,7 +420,7 @@ namespace Galvalia.Views
             {
                 IsBusy = true;
                 RaisePropertyChanged("IsBusy");
-                myindicator.Close();
+                myindicator?.Close();
             }
         }
 
