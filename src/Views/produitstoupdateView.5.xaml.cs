@@ -83,7 +83,7 @@ namespace Galvalia.Views
                     return;
                 }
                 // If SelectedItems is not an ObservableCollection<object>, the null-conditional
-                // gives null and ToList throws, so the catch below closes the window quietly.
+                // gives null and ToList throws, so the catch below closes the window and shows the error.
                 // Items that are not vproduitsweb become null and would throw in the webid filter.
                 List<vproduitsweb> vproduitswebl = ((gridControl.SelectedItems as ObservableCollection<object>)?.Select(x => x as vproduitsweb)).ToList();
                 var observableCollection = vproduitswebl;
@@ -181,7 +181,8 @@ namespace Galvalia.Views
                         // The same info object is reused for every product, and only
                         // produittoupdate is replaced, so each call sees the current product.
                         info.produittoupdate = vv;
-                        await produitService.UpdatePrixbyparentid(info);
+                        var rs = await produitService.UpdatePrixbyparentid(info);
+                        if (rs.ErrorMessage != null) throw new Exception(rs.ErrorMessage);
                     }
                
                     // After every 100 requests the loop pauses for one second, which spaces out
@@ -203,11 +204,12 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-                // On any failure IsBusy is set to true and the progress window is closed. Products
-                // already sent stay updated, because nothing is rolled back.
-                IsBusy = true;
+                // On any failure IsBusy is set to false, the progress window is closed and the error
+                // is shown. Products already sent stay updated, because nothing is rolled back.
+                IsBusy = false;
                 RaisePropertyChanged(nameof(IsBusy));
                 myindicator?.Close();
+                DXMessageBox.Show(ex.Message);
             }
         }
 
@@ -257,9 +259,10 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-                IsBusy = true;
+                IsBusy = false;
                 RaisePropertyChanged(nameof(IsBusy));
                 myindicator?.Close();
+                DXMessageBox.Show(ex.Message);
             }
         }
 
