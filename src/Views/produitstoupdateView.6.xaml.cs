@@ -44,9 +44,8 @@ namespace Galvalia.Views
 
 
         /// <summary>
-        /// Puts one product into the "Outlet" collection on the store. Any failure, including a
-        /// missing product or a rejected request, is swallowed, so the caller cannot tell success
-        /// from failure.
+        /// Puts one product into the "Outlet" collection on the store. A missing product or a
+        /// rejected request is ignored; any exception is passed on to the caller.
         /// </summary>
         public async Task updatetooutlet(Galvalia.Model.vproduitsweb Myproduit)
         {
@@ -119,13 +118,14 @@ namespace Galvalia.Views
             catch (Exception ex)
             {
                 
+                throw;
             }
 
         }
 
         /// <summary>
         /// Puts one product into two collections: its category, and a sub-family collection named
-        /// "subfamily-category". Failures are swallowed as in updatetooutlet.
+        /// "subfamily-category". Failures are handled as in updatetooutlet.
         /// </summary>
         public async Task updatesousfamilles(Galvalia.Model.vproduitsweb Myproduit)
         {//update category 
@@ -214,6 +214,7 @@ namespace Galvalia.Views
             catch (Exception ex)
             {
                 
+                throw;
             }
 
         }
@@ -284,12 +285,13 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-                // On any exception the busy flag is set to true and the progress window is closed;
-                // the error itself is not shown.
-                IsBusy = true;
+                // On any exception the busy flag is cleared, the progress window is closed and the
+                // error is shown.
+                IsBusy = false;
                 RaisePropertyChanged(nameof(IsBusy));
 
                 myindicator?.Close();
+                DXMessageBox.Show(ex.Message);
             }
         }
 
@@ -361,10 +363,11 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-                IsBusy = true;
+                IsBusy = false;
                 RaisePropertyChanged(nameof(IsBusy));
 
                 myindicator?.Close();
+                DXMessageBox.Show(ex.Message);
             }
         }
 
@@ -467,10 +470,11 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-                IsBusy = true;
+                IsBusy = false;
                 RaisePropertyChanged(nameof(IsBusy));
 
                 myindicator?.Close();
+                DXMessageBox.Show(ex.Message);
             }
         }
 
@@ -564,10 +568,11 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-                IsBusy = true;
+                IsBusy = false;
                 RaisePropertyChanged(nameof(IsBusy));
 
                 myindicator?.Close();
+                DXMessageBox.Show(ex.Message);
             }
         }
     }
