@@ -132,6 +132,7 @@ namespace Galvalia.Views
                         // each pass.
                         infoproduittoupdate.produittoupdate = produitprix;
                         var ti = await service.UpdateStockwebbyparentid(infoproduittoupdate);
+                        if (ti.ErrorMessage != null) throw new Exception(ti.ErrorMessage);
                         // Every 50 requests the loop pauses one second and restarts the count,
                         // spacing the calls to the shop. Thread.Sleep runs on the UI thread, so
                         // the screen freezes during the pause.
@@ -159,7 +160,7 @@ namespace Galvalia.Views
             {
                 // On any error the indicator window is closed if it was opened, and a failure
                 // while closing it is ignored.
-                IsBusy = true;
+                IsBusy = false;
                 RaisePropertyChanged("IsBusy");
                 try
                 {
@@ -169,6 +170,7 @@ namespace Galvalia.Views
                 {
 
                 }
+                DXMessageBox.Show(ex.Message);
 
 
             }
