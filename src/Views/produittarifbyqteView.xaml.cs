@@ -88,9 +88,11 @@ namespace Galvalia.Views
                     }
                     catch (Exception ex)
                     {
-                        // Errors roll back and are swallowed, so the grid can show values that
-                        // were never stored.
+                        // Errors roll back, are reported, and the grid is reloaded from the
+                        // database.
                         mycontext.Database.RollbackTransaction();
+                        DevExpress.Xpf.Core.DXMessageBox.Show(ex.Message);
+                        Dispatcher.BeginInvoke(new Action(remplirgrid));
                     }
                 }
             }
