@@ -33,10 +33,6 @@ namespace Galvalia.Views
 				InitializeComponent();
 				this.DataContext = this;
 				var listetarifs= Microsoft.EntityFrameworkCore.EntityFrameworkQueryableExtensions.AsNoTracking(mydbinit.mycontext.tarifs);
-				// Loads only the rows of tariff Mytarifid, ordered by product code so the grid
-				// lists products in a stable order.
-				Listetarifs = Galvalia.Model.produittarif.GetProduitInfo(mydbinit.mycontext.produittarifs.AsNoTracking().Where(x => x.tarifid == Mytarifid)).OrderBy(x => x.produit.produitcode).ToList();
-				gridControl.ItemsSource = Listetarifs;
 				GridColumn mycol=new GridColumn();
                 mycol.FieldName = "column1";
                 mycol.Header = "Test";
@@ -125,13 +121,14 @@ namespace Galvalia.Views
 					catch (Exception ex)
 					{
 						context.Database.RollbackTransaction();
+						DXMessageBox.Show(ex.Message);
 					}
 
 				}
 			}
             catch (Exception ex)
             {
-
+				DXMessageBox.Show(ex.Message);
             }
 		}
 
@@ -154,9 +151,10 @@ namespace Galvalia.Views
 						if (e.CellValue != null)
 						{
 							decimal v;
-							val = decimal.TryParse(e.CellValue.ToString(), out v);
+							val = decimal.TryParse(Convert.ToString(e.Value), out v);
 							// The discount must lie in [0,100), so the net price stays above zero.
 							e.IsValid = val && v >= 0 && v < 100;
+							if (!e.IsValid) return;
 							var remise = Convert.ToDecimal(e.Value);
 							var htnet = rr.ht * (1 - remise / 100);
 							var ttc = (htnet * (1 + (myprod.dcvente + myprod.fodecvente) / 100) * (1 + myprod.tvavente / 100));
@@ -172,8 +170,9 @@ namespace Galvalia.Views
 						if (e.CellValue != null)
 						{
 							decimal v;
-							val = decimal.TryParse(e.CellValue.ToString(), out v);
+							val = decimal.TryParse(Convert.ToString(e.Value), out v);
 							e.IsValid = val && v > 0;
+							if (!e.IsValid) return;
 							var ttc = Convert.ToDecimal(e.Value);
 							rr.remise = 0;
 							// A ttc edit resets the discount to 0 and backs out ht, e.g. ttc
@@ -205,7 +204,17 @@ namespace Galvalia.Views
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            
+			try
+			{
+				// Loads the rows of product Myproduitid here, as the properties are set only after
+				// the constructor has run.
+				Listetarifs = Galvalia.Model.produittarif.GetProduitInfo(mydbinit.mycontext.produittarifs.AsNoTracking().Where(x => x.produitid == Myproduitid)).OrderBy(x => x.produit.produitcode).ToList();
+				gridControl.ItemsSource = Listetarifs;
+			}
+			catch (Exception ex)
+			{
+				DXMessageBox.Show(ex.Message);
+			}
         }
     }
 }
