@@ -151,6 +151,7 @@ namespace Galvalia.Views
 					catch (Exception ex)
 					{
 						context.Database.RollbackTransaction();
+						DXMessageBox.Show(ex.Message);
 					}
 
 				}
@@ -183,8 +184,9 @@ namespace Galvalia.Views
 						if (e.CellValue != null)
 						{
 							decimal v;
-							val = decimal.TryParse(e.CellValue.ToString(), out v);
+							val = decimal.TryParse(e.Value.ToString(), out v);
 							e.IsValid = val && v >= 0 && v < 100;
+							if (!e.IsValid) return;
 							var remise = Convert.ToDecimal(e.Value);
 							var htnet = rr.ht * (1 - remise / 100);
 							var ttc = (htnet * (1 + (myprod.dcvente+myprod.fodecvente) / 100) * (1 + myprod.tvavente / 100));
@@ -202,8 +204,9 @@ namespace Galvalia.Views
 						if (e.CellValue != null)
 						{
 							decimal v;
-							val = decimal.TryParse(e.CellValue.ToString(), out v);
+							val = decimal.TryParse(e.Value.ToString(), out v);
 							e.IsValid = val && v > 0;
+							if (!e.IsValid) return;
 							var ht = Convert.ToDecimal(e.Value);
 							rr.ht = ht;
 							// The current discount is kept, e.g. ht 100 with remise 10 and
@@ -223,8 +226,9 @@ namespace Galvalia.Views
 						if (e.CellValue != null)
 						{
 							decimal v;
-							val = decimal.TryParse(e.CellValue.ToString(), out v);
+							val = decimal.TryParse(e.Value.ToString(), out v);
 							e.IsValid = val && v > 0;
+							if (!e.IsValid) return;
 							var ttc = Convert.ToDecimal(e.Value);
 							rr.ttc = ttc;
 							// A ttc edit keeps the discount: htnet is backed out of the taxes,
