@@ -172,7 +172,7 @@ namespace Galvalia.Views
                         // of the typed reference. A mixed-case variant such as "Ab12" against a
                         // stored "aB12" is not flagged, and an existing "Ab12" is only caught when
                         // typed exactly, since ToUpper and ToLower give "AB12" and "ab12".
-                        if(autrerefs.Contains(myref.Text.ToUpper())|| autrerefs.Contains(myref.Text.ToLower()))
+                        if(autrerefs.Contains(myref.Text)|| autrerefs.Contains(myref.Text.ToUpper())|| autrerefs.Contains(myref.Text.ToLower()))
                         {
                             myref.Foreground = brred;
                         }
@@ -186,7 +186,7 @@ namespace Galvalia.Views
                         // An existing product is excluded from its own check, so reopening a
                         // record does not turn its reference red.
                         List<string> autrerefs = Mydatacontext.mycontext.produits.AsNoTracking().Where(x=>x.produitid!=Mydatacontext.Entity.produitid).Select(x => x.reference).Distinct().ToList();
-                        if (autrerefs.Contains(myref.Text.ToUpper()) || autrerefs.Contains(myref.Text.ToLower()))
+                        if (autrerefs.Contains(myref.Text) || autrerefs.Contains(myref.Text.ToUpper()) || autrerefs.Contains(myref.Text.ToLower()))
                         {
                             myref.Foreground = brred;
                         }
