@@ -942,6 +942,7 @@ namespace Galvalia.Views {
                         cc.Database.CommitTransaction();
                     } catch (Exception ex) {
                         cc.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
 
                     }
                 }
