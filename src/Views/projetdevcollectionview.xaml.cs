@@ -138,6 +138,7 @@ namespace Galvalia.Views
                         catch (Exception ex)
                         {
                             db.Database.RollbackTransaction();
+                            DXMessageBox.Show(ex.Message);
                         }
                     }
                 }
@@ -151,6 +152,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
 
 
             }
