@@ -597,10 +597,12 @@ namespace Galvalia.Views
                                     rr.description = valnom;
                                 }
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
                                 // Any failure in the lookup or the save ends here, and the open
                                 // transaction is rolled back.
+                                e.IsValid = false;
+                                e.ErrorContent = ex.Message;
                                 cont.Database.RollbackTransaction();
                             }
                         }
@@ -663,9 +665,11 @@ namespace Galvalia.Views
                                 cont.Database.CommitTransaction();
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            DXMessageBox.Show(ex.Message);
                             cont.Database.RollbackTransaction();
+                            return;
                         }
                     }
 
