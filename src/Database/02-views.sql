@@ -3730,7 +3730,7 @@ SELECT r.date, r.siteid, 'freglement', 'REGACHAT', r.montant, NULL, r.modereglem
 UNION ALL
 SELECT r.date, r.siteid, 'depense', 'DEPENSE', r.montant, NULL, r.modereglementid FROM depenses r;
 
--- One row per day, site, tab and typeop: the daily report reads the first row of a day for each code.
+-- One row per day, site, tab and typeop: the daily report adds up the rows of a day for each code.
 CREATE VIEW rapportjournaliers AS
 SELECT
     date_trunc('day', o.dateoperation) AS dateoperation,

@@ -61,7 +61,7 @@ namespace Galvalia.Views
         public List<rotationjournalier2> items2 { get; set; } = new List<rotationjournalier2>();
         /// <summary>
         /// Rebuilds the grid, both trend charts and both payment donuts from the current date range
-        /// and site selection. Any error leaves the previous results on screen.
+        /// and site selection. Any error is reported in a message; parts not yet rebuilt keep their previous results.
         /// </summary>
         private void filtertype(object sender, RoutedEventArgs e)
         {
@@ -135,9 +135,8 @@ namespace Galvalia.Views
                         decimal ca32 = 0;
                         decimal ca33 = 0;
 
-                        // Only the first row per date is taken for each tab and type, so the
-                        // source is expected to hold at most one aggregated row per date, tab and
-                        // type; a second row for the same day would be ignored, not added.
+                        // Every row of the date is summed for each tab and type, across the
+                        // sites used. A missing row counts as zero.
                         var ll1 = l1.Where(c => c.dateoperation == item.date).FirstOrDefault();
                         var ll2 = l2.Where(c => c.dateoperation == item.date).FirstOrDefault();
                         var ll3 = l3.Where(c => c.dateoperation == item.date).FirstOrDefault();
@@ -145,19 +144,19 @@ namespace Galvalia.Views
                         
                         if(ll1!=null)
                         {
-                            ca11 = ll1.value;
+                            ca11 = l1.Where(c => c.dateoperation == item.date).Sum(c => c.value);
                         }
                         if (ll2 != null)
                         {
-                            ca12 = ll2.value;
+                            ca12 = l2.Where(c => c.dateoperation == item.date).Sum(c => c.value);
                         }
                         if (ll3 != null)
                         {
-                            ca13 = ll3.value;
+                            ca13 = l3.Where(c => c.dateoperation == item.date).Sum(c => c.value);
                         }
                         if (ll4 != null)
                         {
-                            ca14 = ll4.value;
+                            ca14 = l4.Where(c => c.dateoperation == item.date).Sum(c => c.value);
                         }
 
                         // Sales turnover counts delivery notes and invoices and subtracts returns
@@ -170,19 +169,19 @@ namespace Galvalia.Views
                         var ll8 = l8.Where(c => c.dateoperation == item.date).FirstOrDefault();
                         if (ll5 != null)
                         {
-                            ca21 = ll5.value;
+                            ca21 = l5.Where(c => c.dateoperation == item.date).Sum(c => c.value);
                         }
                         if (ll6 != null)
                         {
-                            ca22 = ll6.value;
+                            ca22 = l6.Where(c => c.dateoperation == item.date).Sum(c => c.value);
                         }
                         if (ll7 != null)
                         {
-                            ca23 = ll7.value;
+                            ca23 = l7.Where(c => c.dateoperation == item.date).Sum(c => c.value);
                         }
                         if (ll8 != null)
                         {
-                            ca24 = ll8.value;
+                            ca24 = l8.Where(c => c.dateoperation == item.date).Sum(c => c.value);
                         }
 
                         // Purchase turnover follows the same rule as sales, using the supplier
@@ -193,21 +192,21 @@ namespace Galvalia.Views
                         
                         if (ll9 != null)
                         {
-                            ca31 = ll9.value;
+                            ca31 = l9.Where(c => c.dateoperation == item.date).Sum(c => c.value);
                         }
 
                         var ll10 = l10.Where(c => c.dateoperation == item.date).FirstOrDefault();
 
                         if (ll10 != null)
                         {
-                            ca32 = ll10.value;
+                            ca32 = l10.Where(c => c.dateoperation == item.date).Sum(c => c.value);
                         }
 
                         var ll11 = l11.Where(c => c.dateoperation == item.date).FirstOrDefault();
 
                         if (ll11 != null)
                         {
-                            ca33 = ll11.value;
+                            ca33 = l11.Where(c => c.dateoperation == item.date).Sum(c => c.value);
                         }
                         // Each date in l011 has exactly one row in items2, built from the same
                         // distinct dates, so First cannot fail here. The row is removed and added
@@ -304,7 +303,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
         }
 
