@@ -208,8 +208,8 @@ namespace Galvalia.Views
                         decimal cav3 = 0;
                         decimal cav4 = 0;
 
-                        // Only the first row for each tab and month is read. A missing row counts
-                        // as zero.
+                        // Every row for each tab and month is summed, across the sites used. A
+                        // missing row counts as zero.
                         rapportmensuel c = cavente.FirstOrDefault(c => c.dateoperation == item.date);
                         rapportmensuel c2 = cavente2.FirstOrDefault(c => c.dateoperation == item.date);
                         rapportmensuel c3 = cavente3.FirstOrDefault(c => c.dateoperation == item.date);
@@ -217,19 +217,19 @@ namespace Galvalia.Views
 
                         if (c != null)
                         {
-                            cav = c.value;
+                            cav = cavente.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         }
                         if (c2 != null)
                         {
-                            cav2 = c2.value;
+                            cav2 = cavente2.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         }
                         if (c3 != null)
                         {
-                            cav3 = c3.value;
+                            cav3 = cavente3.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         }
                         if (c4 != null)
                         {
-                            cav4 = c4.value;
+                            cav4 = Cavente4.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         }
                         // Net sales: cbl and cfacture are added, cbr and cavoir are subtracted.
                         // For example, (1000 + 500) − (200 + 50) = 1250.
@@ -247,19 +247,19 @@ namespace Galvalia.Views
 
                         if (ca != null)
                         {
-                            cach = ca.value;
+                            cach = cachat1.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         }
                         if (ca2 != null)
                         {
-                            cach2 = ca2.value;
+                            cach2 = cachat2.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         }
                         if (ca3 != null)
                         {
-                            cach3 = ca3.value;
+                            cach3 = cachat3.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         }
                         if (ca4 != null)
                         {
-                            cach4 = ca4.value;
+                            cach4 = cachat4.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         }
                         // Same rule for purchases: fbl and ffacture are added, fbr and favoir are
                         // subtracted.
@@ -274,15 +274,15 @@ namespace Galvalia.Views
 
                         if (re != null)
                         {
-                            rev = re.value;
+                            rev = regvente.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         }
                         if (ra != null)
                         {
-                            raa = ra.value;
+                            raa = regachat.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         }
                         if (de != null)
                         {
-                            dep = de.value;
+                            dep = Depense.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         }
                         // The row is removed and then added again, which moves it to the end of
                         // items2. The order does not matter because every consumer sorts by date.
