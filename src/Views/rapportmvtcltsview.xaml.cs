@@ -343,6 +343,7 @@ namespace Galvalia.Views
             catch (Exception ex)
             {
                 if (pb != null) { pb.Close(); }
+                DXMessageBox.Show(ex.Message);
             }
 
         }
@@ -393,8 +394,7 @@ namespace Galvalia.Views
         {
             try
             {
-                // Validation errors are swallowed here and inside Valider, so a failure leaves the
-                // previous grid contents on screen.
+                // Errors inside Valider are shown in a message box; errors here are swallowed.
                 Valider();
             }
             catch (Exception ex)
@@ -411,9 +411,9 @@ namespace Galvalia.Views
         {
             try
             {
-                // The month comes from the end of the period only. December falls through the
-                // switch and keeps all twelve columns.
-                var month = myperiode.End.Value.Month;
+                // The month comes from the end of the period only, or December when no end is set.
+                // December falls through the switch and keeps all twelve columns.
+                var month = myperiode.End != null ? myperiode.End.Value.Month : 12;
                 grid.Columns["M1"].Visible = true;
                 grid.Columns["M2"].Visible = true;
                 grid.Columns["M3"].Visible = true;
