@@ -120,7 +120,7 @@ namespace Galvalia.Views
                .AsNoTracking()
                .Where(x => x.produitid == Selectedrow.produitid && x.sitedestid == Selectedrow.sitedestid && x.reassortid == Selectedrow.reassortid)).OrderBy(x=>x.ordree).ToList();
                     pivotGridControl1.DataSource = null;
-                    pivotGridControl1.DataSource = CurrentProduit2.OrderBy(x=>x.ordree);
+                    pivotGridControl1.DataSource = CurrentProduit2;
                     pivotGridControl1.RefreshData();
                     // selectedSite is the destination used by every later fill, edit and save
                     // until another row is chosen.
@@ -211,6 +211,7 @@ namespace Galvalia.Views
                                 x.produit2id == record.produit2id).FirstOrDefault();
                                 if (dtcupdate != null)
                                 {
+                                    var oldqte = dtcupdate.qtetrans;
                                     dtcupdate.qtetrans = i;
 
                                     // The total runs over every destination site in the loaded
@@ -227,8 +228,10 @@ namespace Galvalia.Views
                                     // pivot is reloaded.
                                     if (viewmodel.SelectedModeIndex ==1 && stockrest< stockmin &&  Pretty.PrettyMessageBox.Show("Alert",
                                         "La Somme de quantité transférée est supérieure au stock minimal d'expéditeur !! Voulez-vous contenir", Pretty.ImageOptions.Warning, Pretty.ButtonOptions.YesNo)==Pretty.MessageBoxResults.No)
-
+                                    {
+                                           dtcupdate.qtetrans = oldqte;
                                            return;
+                                    }
 
                                     var detreassorttclist = viewmodel.detjournalreassorttcs.Where(x => x.produitid == CurrentProduitid && x.sitedestid == selectedSite
                                     ).ToList(); ;
@@ -680,6 +683,7 @@ namespace Galvalia.Views
                                     // carried over from the line already loaded for this variant,
                                     // so only qtetrans comes from the grid.
                                     var detreceptiontc = CurrentProduit2.Where(x => x.produit2id == produitelt.produit2id).FirstOrDefault();
+                                    if (detreceptiontc != null)
                                         context.detreassorttcs.Add(new Model.detreassorttc()
                                         {
                                             reassortid = Selectedrow.reassortid,
@@ -706,6 +710,7 @@ namespace Galvalia.Views
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        throw;
                     }
                 }
                 // A null sender means the save was triggered from code, after a fill or copy. Only
@@ -1889,6 +1894,7 @@ namespace Galvalia.Views
                                 catch (Exception ex)
                                 {
                                     mycontext.Database.RollbackTransaction();
+                                    Pretty.PrettyMessageBox.Show("Erreur ", ex.Message, ex);
                                 }
                             }
                             // The view model's lines are reloaded so that later minimum-stock
@@ -1953,9 +1959,12 @@ namespace Galvalia.Views
                         && x.sitedestid == item.sitedestid).FirstOrDefault();
                         // A variant with no computed figure gets 0, so earlier values do not
                         // remain.
+                        item.qteentree = resultentree.Where(x => x.produit2id == item.produit2id).FirstOrDefault()?.qte ?? 0;
+                        item.qtesortie = resultsortie.Where(x => x.produit2id == item.produit2id).FirstOrDefault()?.qte ?? 0;
                         itemindb.qteentree = resultentree.Where(x => x.produit2id == item.produit2id).FirstOrDefault()?.qte ?? 0;
                         itemindb.qtesortie= resultsortie.Where(x => x.produit2id == item.produit2id).FirstOrDefault()?.qte ?? 0;
                     }
+                    pivotGridControl1.RefreshData();
                 
                 }
                 pb.UpdateProgress(30);
