@@ -26,14 +26,14 @@ namespace Galvalia.Views
         {
             try
             {
-                // Both bounds are cut to midnight. A document dated later on the end day compares
-                // greater than mydatefin and falls outside the range.
+                // The start bound is cut to midnight. The end bound is moved to the last instant of
+                // the end day, so every document dated on that day stays inside the range.
                 DateTime? datedepart = datedebut;
                 if (datedebut != null)
                     datedepart = ((DateTime)datedebut).Date;
                 DateTime? mydatefin = datefin;
                 if(datefin != null)
-                    mydatefin = ((DateTime)datefin).Date;
+                    mydatefin = ((DateTime)datefin).Date.AddDays(1).AddTicks(-1);
 
                 // Returns without a message when no base site is set or no site is selected, so
                 // the grid keeps its previous content.
