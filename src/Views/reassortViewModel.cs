@@ -378,6 +378,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
             }
 
 
