@@ -446,9 +446,10 @@ namespace Galvalia.Views
                                 db.SaveChanges();
                                 db.Database.CommitTransaction();
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
                                 db.Database.RollbackTransaction();
+                                DXMessageBox.Show("Erreur Enregistrement de détail ressort " + ex.Message);
                             }
 
                         }
@@ -479,15 +480,12 @@ namespace Galvalia.Views
 
                 detjournalreassorttcs = new ObservableCollection<detreassorttc>();
 
-                // Min/max rows are loaded only when the stock type is not the first one; they
-                // cover the listed products for the destination sites and the sending site.
-                if (SelectedMode0Index != 0)
-                {
-                    var distinctprod = detjournalreassorts.Select(x => x.produitid).Distinct();
-                    var distinctsite = detjournalreassorts.Select(x => x.sitedestid).Distinct();
-                    this.Lookupproduitminmaxbysite = new ObservableCollection<produit2minmaxbysite>(mycontext.produit2minmaxbysites.AsNoTracking().Where(x => distinctprod.Contains(x.produitid) && (distinctsite.Contains(x.siteid)||x.siteid==Mysiteid )));
-
-                }
+                // Min/max rows are loaded whatever the stock type, as when an existing reassort is
+                // opened; they cover the listed products for the destination sites and the sending
+                // site.
+                var distinctprod = detjournalreassorts.Select(x => x.produitid).Distinct();
+                var distinctsite = detjournalreassorts.Select(x => x.sitedestid).Distinct();
+                this.Lookupproduitminmaxbysite = new ObservableCollection<produit2minmaxbysite>(mycontext.produit2minmaxbysites.AsNoTracking().Where(x => distinctprod.Contains(x.produitid) && (distinctsite.Contains(x.siteid)||x.siteid==Mysiteid )));
 
 
                 pb.UpdateProgress(10);
@@ -680,9 +678,8 @@ namespace Galvalia.Views
 
 
                     this.looksitedest.ItemsSource = this.sites.Where(x => x.siteid != Mysiteid).ToList();
-                    // Destinations are found by substring in the stored comma list, so site 1 also
-                    // matches an entry such as 12.
-                    List<site> mysite = this.sites.Where(x => Myentity.sitedestid.Contains(x.siteid.ToString())).ToList();
+                    // Destinations are matched against the whole ids of the stored comma list.
+                    List<site> mysite = this.sites.Where(x => Myentity.sitedestid.Split(',').Contains(x.siteid.ToString())).ToList();
                     List<object> ll = new List<object>();
                     foreach (site s in mysite)
                     {
@@ -844,6 +841,7 @@ namespace Galvalia.Views
                     }
                     catch (Exception ex)
                     {
+                        DXMessageBox.Show(ex.Message);
 
 
                     }
@@ -1425,12 +1423,13 @@ namespace Galvalia.Views
                         {
 
                             mm.Database.RollbackTransaction();
+                            throw;
 
 
                         }
                     }
-                    // Shown and the entity marked confirmed even after a rollback, since the catch
-                    // above only rolls back.
+                    // Reached only after the commit, since the catch above rethrows after the
+                    // rollback.
                     DXMessageBox.Show("Operation effctuée  avec sussés");
                     Myentity.confirme = true;
                     MyClose(null);
@@ -1621,12 +1620,11 @@ namespace Galvalia.Views
                             try
                             {
                                 var iddetreassorttc = detjournalreassorttcs.ToList();
-                                // Only when both product and site are given is the reinsert
-                                // narrowed; a product-only call deletes that product's rows but
-                                // reinserts every row in memory.
-                                if (produitid != null && sitedestid != null)
+                                // The reinsert is narrowed like the delete: to the product, and
+                                // to the site when one is given too.
+                                if (produitid != null)
                                 {
-                                    iddetreassorttc = detjournalreassorttcs.Where(x => x.produitid == produitid && x.sitedestid == sitedestid).ToList();
+                                    iddetreassorttc = detjournalreassorttcs.Where(x => x.produitid == produitid && (sitedestid == null || x.sitedestid == sitedestid)).ToList();
                                 }
 
 
@@ -1834,7 +1832,7 @@ namespace Galvalia.Views
 
                 // The field is set directly, so no change notification fires here; callers either
                 // raise it themselves or rebuild the grid afterwards.
-                _detjournalreassorttcs = new ObservableCollection<detreassorttc>(ll.OrderBy(x => x.ordree));
+                _detjournalreassorttcs = new ObservableCollection<detreassorttc>((produitid == null || detjournalreassorttcs == null ? ll : detjournalreassorttcs.Where(x => x.produitid != produitid).Concat(ll)).OrderBy(x => x.ordree));
 
                 using (var bb = new departmentContext())
                 {
@@ -1905,13 +1903,14 @@ namespace Galvalia.Views
             try
             {
                 var datedepart = this.datedebut;
-                // Bounds are cut to whole days, so the end date includes only entries stamped at
-                // exactly midnight on that day; a null bound means no limit on that side.
+                // The start is cut to midnight and the end moved to the last instant of its day,
+                // so every entry of the end day is included; a null bound means no limit on that
+                // side.
                 if (datedebut.HasValue)
                     datedepart = datedebut.Value.Date;
                 var mydatefin = this.datefin;
                 if (datefin.HasValue)
-                    mydatefin = datefin.Value.Date;
+                    mydatefin = datefin.Value.Date.AddDays(1).AddTicks(-1);
 
 
 
