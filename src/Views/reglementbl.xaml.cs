@@ -129,6 +129,7 @@ namespace Galvalia.Views
                 decimal Montantapayer = 0;
 
                 using (var db = new Model.departmentContext())
+                using (var tx = db.Database.BeginTransaction())
                 {
 
                     // The overpayment branch is tested first, so a write-off is only booked when
@@ -164,6 +165,7 @@ namespace Galvalia.Views
 
 
                         });
+                        db.SaveChanges();
                         long creglementid = creglement.Entity.creglementid;
                         // Montantapayer equals Montantnet minus the overpayment, so the allocation
                         // to the note never exceeds what was received net.
@@ -216,6 +218,7 @@ namespace Galvalia.Views
                             agencebid = Myagencebid
 
                         });
+                        db.SaveChanges();
                         long creglementid = creglement.Entity.creglementid;
 
 
@@ -256,6 +259,7 @@ namespace Galvalia.Views
                             agencebid = Myagencebid
 
                         });
+                        db.SaveChanges();
                         long Restituteurid = creglementrestituteur.Entity.creglementid;
 
 
@@ -300,6 +304,7 @@ namespace Galvalia.Views
                             agencebid = Myagencebid
 
                         });
+                        db.SaveChanges();
                         long creglementid = creglement.Entity.creglementid;
 
                         db.creglementdets.Add(new Model.creglementdet
@@ -313,9 +318,10 @@ namespace Galvalia.Views
 
 
                     }
-                    // All payment and allocation rows are added before this single SaveChanges
-                    // call. The dialog closes only if that call returns without throwing.
+                    // All payment and allocation rows are written inside one transaction that is
+                    // committed here. The dialog closes only if that call returns without throwing.
                     db.SaveChanges();
+                    tx.Commit();
                 }
                 this.Close();
             }
