@@ -209,6 +209,9 @@ namespace Galvalia.Views
                         }
                         // The ticket is only written back when its customer actually changes; it
                         // is stamped with the current cash journal at the same time.
+                        var oldclientid = Myticket.clientid;
+                        var oldclient = Myticket.client;
+                        var oldjournalcaisseid = Myticket.journalcaisseid;
                         if(Selectedclient.clientid!=Myticket.clientid)
                         {
                             Myticket.clientid = Selectedclient.clientid;
@@ -297,8 +300,12 @@ namespace Galvalia.Views
                             catch (Exception ex)
                             {
                                 context.Database.RollbackTransaction();
+                                Myticket.clientid = oldclientid;
+                                Myticket.client = oldclient;
+                                Myticket.journalcaisseid = oldjournalcaisseid;
                               
                                 DXMessageBox.Show(ex.Message);
+                                return;
                             }
 
 
