@@ -328,7 +328,7 @@ namespace Galvalia.Views
         {
             try
             {
-                if (pagination == 1)
+                if (pagination <= 1)
                     return;
                 valider(null, null);
                 if (!err)
@@ -400,6 +400,7 @@ namespace Galvalia.Views
                                             con.SaveChanges();
                                             con.caisseconfigs.Add(new Model.caisseconfig
                                             {
+                                                caisseid = mydbinit.mycaisse.caisseid,
                                                 libelle = item.libelle,
                                                 caption = item.Title,
                                                 pageid = pagination,
@@ -455,6 +456,8 @@ namespace Galvalia.Views
                             catch (Exception exc)
                             {
                                 transaction.Rollback();
+                                err = true;
+                                DXMessageBox.Show(exc.Message);
                             }
                         }
                     }
@@ -475,6 +478,7 @@ namespace Galvalia.Views
         {
             try
             {
+                err = false;
                 if (pagination == 0)
                 {
                     validerconfigcaisse();
@@ -554,6 +558,8 @@ namespace Galvalia.Views
                         catch (Exception exc)
                         {
                             transaction.Rollback();
+                            err = true;
+                            DXMessageBox.Show(exc.Message);
                         }
                     }
                 }
