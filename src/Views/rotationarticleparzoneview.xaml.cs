@@ -743,7 +743,7 @@ namespace Galvalia.Views
         /// <summary>
         /// The button's CommandParameter picks the report on the first tab. "1" prints every
         /// filtered row, and "2" prints only the products of the selected zone. On the pivot tab,
-        /// the pivot is written to a CSV file at a fixed desktop path.
+        /// the pivot is written to a CSV file on the current user's desktop.
         /// </summary>
         private void Print(object sender, RoutedEventArgs e)
         {
@@ -801,10 +801,11 @@ namespace Galvalia.Views
                 {
                     try
                     {
-                        pivotGridControlOld.ExportToCsv("C://Users//USER//Desktop//pivot.csv");
+                        pivotGridControlOld.ExportToCsv(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "pivot.csv"));
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        MessageBox.Show(ex.Message);
                     }
                 }
             }
