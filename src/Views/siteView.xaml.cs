@@ -200,7 +200,7 @@ namespace Galvalia.Views
                                     // tracked copy. If the row was deleted meanwhile, nothing is
                                     // saved and the grid keeps the new value.
                                     var result = ctx.sites.Where(x => x.siteid == rr.siteid).FirstOrDefault();
-                                    if (result != null)
+                                    if (result != null && e.IsValid)
                                     {
                                         ctx.Database.BeginTransaction();
                                         result.adresse = lb;
@@ -216,6 +216,8 @@ namespace Galvalia.Views
                                 }
                                 catch (Exception ex)
                                 {
+                                    e.IsValid = false;
+                                    e.ErrorContent = ex.Message;
                                     // If the failure happened before BeginTransaction, there is no
                                     // open transaction, and this call can throw into the outer
                                     // catch.
@@ -252,6 +254,8 @@ namespace Galvalia.Views
                                 }
                                 catch (Exception ex)
                                 {
+                                    e.IsValid = false;
+                                    e.ErrorContent = ex.Message;
                                     ctx.Database.RollbackTransaction();
                                 }
                             }
@@ -285,6 +289,8 @@ namespace Galvalia.Views
                                 }
                                 catch (Exception ex)
                                 {
+                                    e.IsValid = false;
+                                    e.ErrorContent = ex.Message;
                                     ctx.Database.RollbackTransaction();
                                 }
                             }
@@ -318,6 +324,8 @@ namespace Galvalia.Views
                                 }
                                 catch (Exception ex)
                                 {
+                                    e.IsValid = false;
+                                    e.ErrorContent = ex.Message;
                                     ctx.Database.RollbackTransaction();
                                 }
                             }
@@ -351,6 +359,8 @@ namespace Galvalia.Views
                                 }
                                 catch (Exception ex)
                                 {
+                                    e.IsValid = false;
+                                    e.ErrorContent = ex.Message;
                                     ctx.Database.RollbackTransaction();
                                 }
                             }
