@@ -59,7 +59,7 @@ namespace Galvalia.Views
                 if (e.Column.FieldName.StartsWith("remise_vente2"))
                 {
 
-                    decimal p = (decimal)e.CellValue;
+                    decimal p = Convert.ToDecimal(e.CellValue);
                     decimal vl = Convert.ToDecimal(e.Value);
                     // A discount is accepted only in the range 0 to below 100, so the derived
                     // price always stays above zero.
@@ -82,7 +82,7 @@ namespace Galvalia.Views
                 }
                 else if (e.Column.FieldName.StartsWith("ttc_vente2"))
                 {
-                    decimal p = (decimal)e.CellValue;
+                    decimal p = Convert.ToDecimal(e.CellValue);
                     decimal vl = Convert.ToDecimal(e.Value);
                     produit pp = e.Row as produit;
                     decimal px = pp.ttc_vente;
@@ -114,6 +114,9 @@ namespace Galvalia.Views
             }
             catch(Exception ex) 
             { 
+                e.IsValid = false;
+                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+                e.ErrorContent = "Valeur non valide";
         }
         }
     }
