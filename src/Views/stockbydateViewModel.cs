@@ -679,7 +679,6 @@ namespace Galvalia.Views
                     // emballages
                     var qtcmembiage = emballage.GetfichesuivedetInfo(mycontext.emballages.AsNoTracking().Where(x => x.siteid == Mysiteid && x.fichesuiveuse.confirme == true && x.produitid == Myproduitid
                                                              && (!isinterval && datedepart.HasValue ? x.fichesuiveuse.fichesuiveusedate >= datedepart : true)
-                                                             && (datedebut != null ? x.fichesuiveuse.fichesuiveusedate >= datedebut : true)
                                                             && (datefin != null ? x.fichesuiveuse.fichesuiveusedate <= datefin : true))).ToList();
 
 
