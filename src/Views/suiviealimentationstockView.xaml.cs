@@ -730,6 +730,7 @@ namespace Galvalia.Views
                 List<decimal> remiselist = new List<decimal>();
                 var distSiteid = new List<int>();
                 List<detdemandetransfertsview> detachats;
+                Func<detdemandetransfertsview, bool> filtreproduit = x => true;
                
                 if (this.Selectedsites != null)
                 {
@@ -755,6 +756,7 @@ namespace Galvalia.Views
                     if (produit != null)
                     {
                         var produitid = produit.produitid;
+                        filtreproduit = x => x.produitid == produitid;
                        
                     }
                 }
@@ -854,7 +856,7 @@ namespace Galvalia.Views
                 // filter or the site selection; it keeps only the sites passed in, ordered by
                 // site, product code, colour and size.
                 detachats = mycontext.detdemandetransfertsviews.AsNoTracking().Where(x => x.siterecepteurid == 101 && (datedebut.HasValue ? x.date >= vdatedeb : true) && (datefin.HasValue ? x.date <= vdatefin : true) && (modeetat == 0 ? ( x.etatdemandetransfertid == 2 || x.etatdemandetransfertid == 5) :   modeetat==1 ? x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4)).ToList();
-                detachats = detachats.Where(x => lsdata.Any(vv => vv.siteid == x.siteid)).OrderBy(x=>x.siteid).ThenBy(x=>x.produitcode).ThenBy(x=>x.couleurlibelle).ThenBy(x=> x.taillelibelle).ToList();
+                detachats = detachats.Where(x => lsdata.Any(vv => vv.siteid == x.siteid) && filtreproduit(x)).OrderBy(x=>x.siteid).ThenBy(x=>x.produitcode).ThenBy(x=>x.couleurlibelle).ThenBy(x=> x.taillelibelle).ToList();
                 
                 Listedet3s = new ObservableCollection<detdemandetransfertsview>(detachats);
                 gridControl3.ItemsSource = Listedet3s;
@@ -1011,13 +1013,15 @@ namespace Galvalia.Views
                         }
                         context.SaveChanges();
                         // The commit is reached only if every SaveChanges in the loop succeeded.
-                        // After a rollback the exception is not rethrown, so the steps below still
-                        // run.
+                        // After a rollback the exception is shown and rethrown, so the steps below
+                        // do not run.
                         context.Database.CommitTransaction();
                     }
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
+                        throw;
                     }
 
                    
