@@ -230,6 +230,7 @@ namespace Galvalia.Views
                 DateTime? vdatedeb = datedebut != null ? datedebut : null;
                 DateTime? vdatefin = datefin != null ? datefin : null;
                 bool issite = true;
+                long? vproduitid = obj as long?;
                 List<int> distsiteid = new List<int>();
                 if (Selectedsites != null)
                 {
@@ -259,6 +260,7 @@ namespace Galvalia.Views
 				&& (datedebut.HasValue ? x.date >= vdatedeb : true)
 				&& (datefin.HasValue ? x.date <= vdatefin : true)
 				&& (issite ? distsiteid.Contains((int)x.siteid) : true)
+				&& (vproduitid.HasValue ? x.produitid == vproduitid : true)
 				&& (modeetat == 0 ? ((x.etatdemandetransfertid == 2) || (x.etatdemandetransfertid == 5)) : modeetat == 1 ?  x.etatdemandetransfertid == 3 :x.etatdemandetransfertid == 4 )).GroupBy(x=>new { x.siteid, x.siterecepteurid }).Select(x=>new demandetransfertsview() {siteid=x.Key.siteid ,siterecepteurid=x.Key.siterecepteurid,totalqte=x.Sum(x=>x.qte),site= x.Select(x=>x.site).FirstOrDefault(),siterecepteur= x.Select(x=>x.siterecepteur).FirstOrDefault() }).ToList());
                 gridControl2.ItemsSource = Listedet2s;
 
@@ -694,7 +696,7 @@ namespace Galvalia.Views
 
 
                         // A product id is passed when the search text matches a reference,
-                        // barcode2 or product code, but Afficher does not use its argument.
+                        // barcode2 or product code, and Afficher limits the rows to that product.
                         Afficher(rfp.produitid);
                     }
                 }
@@ -844,7 +846,7 @@ namespace Galvalia.Views
                  Listedet3s = new ObservableCollection<detdemandetransfertsview>(mycontext.detdemandetransfertsviews.AsNoTracking().Where(x => true
                 && (datedebut.HasValue ? x.date >= vdatedeb : true)
                 && (datefin.HasValue ? x.date <= vdatefin : true)
-                && (modeetat == 0 ? ((x.etatdemandetransfertid == 2) || (x.etatdemandetransfertid == 5)) : modeetat == 1 ? x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4)).ToList().Where(x=>lsdata1.Any(vv=>vv== x.siteid) && lsdata2.Any(vv => vv == x.siterecepteurid)).ToList());
+                && (modeetat == 0 ? ((x.etatdemandetransfertid == 2) || (x.etatdemandetransfertid == 5)) : modeetat == 1 ? x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4)).ToList().Where(x=>Enumerable.Range(0, Math.Min(lsdata1.Count, lsdata2.Count)).Any(i => lsdata1[i] == x.siteid && lsdata2[i] == x.siterecepteurid)).ToList());
 
                 gridControl3.ItemsSource = Listedet3s;
 
@@ -903,7 +905,7 @@ namespace Galvalia.Views
                     try
                     {
                         // All slips and lines share one transaction. Any failure rolls back every
-                        // slip in this run, and the exception is not rethrown.
+                        // slip in this run, and the exception is rethrown.
                         _context.Database.BeginTransaction();
    
                         
@@ -993,6 +995,7 @@ namespace Galvalia.Views
                     catch (Exception )
                     {
                         _context.Database.RollbackTransaction();
+                        throw;
                     }
                   
                 }
@@ -1001,8 +1004,8 @@ namespace Galvalia.Views
                 {
                     pb2.Close();
                 }
-                // This message is shown even when the transaction above was rolled back, because
-                // that inner catch swallows the error.
+                // This message is shown only when the transaction above was committed, because
+                // that inner catch rethrows the error.
                 DXMessageBox.Show("Transferts crées");
                 pb2.UpdateProgress(100);
                 if (pb2 != null)
@@ -1011,12 +1014,13 @@ namespace Galvalia.Views
                 }
 				Afficher(null);
 			}
-			catch (Exception)
+			catch (Exception ex)
             {
                 if (pb2 != null)
                 {
                     pb2.Close();
                 }
+                DXMessageBox.Show(ex.Message);
             }
             finally
             {
