@@ -145,6 +145,7 @@ namespace Galvalia.Views
         {
             try
             {
+                Util.RestoreOnNextLoad((GridControl)sender, g => gridControl = g);
                 ((GridControl)sender).ItemsSource = null;
 
                 this.gridControl = null;
@@ -474,7 +475,7 @@ namespace Galvalia.Views
                     qteprod = x.Sum(j => j.qteprod),
                     poidsprod = x.Sum(j => j.poidsprod),
                     pourcentage = totalpoidprods > 0 ? x.Sum(j => j.poidsprod) / totalpoidprods * 100 : 0
-                }).Take(10).OrderByDescending(x => x.poidsprod).ToList();
+                }).OrderByDescending(x => x.poidsprod).Take(10).ToList();
                 pb.UpdateProgress(80);
                 Listedet2s = new ObservableCollection<synthesevente>(af2onnes6);
                 // The remainder is the grid total minus what the top list holds. It is zero when
@@ -486,8 +487,8 @@ namespace Galvalia.Views
                     indicateurid = 0,
                     indicateurlibelle = "Autres",
                     reference = "Autres",
-                    qte = qtedelautre,
-                    totalttcnet = poidsdelautre
+                    qteprod = qtedelautre,
+                    poidsprod = poidsdelautre
 
                 });
 
