@@ -51,7 +51,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-                
+                MessageBox.Show(ex.Message);
             }
         }
         public bool Isadd { get; set; }        
@@ -98,7 +98,8 @@ namespace Galvalia.Views
                         RaisePropertyChanged("Myemployeeid");
                         Mysoldeclt = client.solde;
                     }
-                    // Runs even when no client matched, so an unknown positive id throws here.
+                    if (client == null)
+                        return;
                     Myraison0 = client.nom;
                     txtsolde = client.solde.ToString("### ### ##0.000");
                     txtecheance = client.echeance.ToString("### ### ##0.000");
