@@ -315,6 +315,7 @@ namespace Galvalia.Views
                                     {
                                         if (!decimal.TryParse(lesvals[idxprixttc].ToString(), out prixttc))
                                         {
+                                            Mydataimport.Clear();
                                             Pretty.PrettyMessageBox.Show("Alert", "Le colonne  " + comboBoxprix.EditValue.ToString() + "  doit être décimal");
                                             return;
                                         }
@@ -410,6 +411,7 @@ namespace Galvalia.Views
                             // stops the load the same way as in the text branch.
                             if (!decimal.TryParse(usedRange[r, idxqteidentif].Value.ToString(), out qte))
                             {
+                                Mydataimport.Clear();
                                 Pretty.PrettyMessageBox.Show("Alert", "Le colonne  " + comboBox2.EditValue.ToString() + "  doit être décimal");
                                 return;
                             }
