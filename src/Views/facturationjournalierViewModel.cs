@@ -394,7 +394,7 @@ namespace Galvalia.Views
                             var numefacturebr = Galvalia.Model.cavoir.Getnumber(myctx.cavoirs.AsNoTracking(), DateTime.Now.Year);
                             // This is the id of the first selected detail line. It becomes cbrid,
                             // the return document linked to the credit note.
-                            var mytkid = item.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
+                            var mytkid = item.DetData.Where(x => x.IsSelected).FirstOrDefault()?.id;
                             var myctkch = item.DetData.Where(x => x.IsSelected);
                             if (myctkch != null && myctkch.Any())
                             {
