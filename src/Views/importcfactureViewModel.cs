@@ -86,8 +86,8 @@ namespace Galvalia.Views
                     try
                     {
                         // All documents selected in this run share one transaction. If one insert
-                        // fails, everything already written in the run is rolled back and nothing
-                        // is shown to the user.
+                        // fails, everything already written in the run is rolled back and the
+                        // error is shown.
                         db.Database.BeginTransaction();
                         foreach (var ff in Data.Where(x => x.IsSelected))
                         {
@@ -181,11 +181,12 @@ namespace Galvalia.Views
                         // Reloads both lists, so the imported documents disappear from them.
                         Consulter(null);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
 
                         // Any exception inside the loop ends here and the whole batch is undone.
                         db.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
 
 
@@ -313,10 +314,11 @@ namespace Galvalia.Views
                         // Reloads both lists, which hides the credit notes just imported.
                         Consulter(null);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
 
                         db.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
 
 
