@@ -537,11 +537,9 @@ namespace Galvalia.Views
 
 
 
-                            // Credit notes are numbered on the current year, not on the year of
-                            // cavoirdate. A note dated in another year still takes a number from
-                            // this year's sequence. Credit notes carry no droittimbre, unlike
-                            // invoices.
-                            var cfresult = qlu.cavoirs.Add(new cavoir() { cbrid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id, clientid = ff.clientid, cavoirnumero = cavoir.Getnumber(qlu.cavoirs.AsNoTracking(), DateTime.Now.Year, 0, 0), cavoirdate = (Mydatelivraison.HasValue ? Mydatelivraison.Value : ff.date), siteid = mydbinit.mysite.siteid });
+                            // Credit notes are numbered on the year of cavoirdate. Credit notes
+                            // carry no droittimbre, unlike invoices.
+                            var cfresult = qlu.cavoirs.Add(new cavoir() { cbrid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id, clientid = ff.clientid, cavoirnumero = cavoir.Getnumber(qlu.cavoirs.AsNoTracking(), (Mydatelivraison.HasValue ? Mydatelivraison.Value : ff.date).Year, 0, 0), cavoirdate = (Mydatelivraison.HasValue ? Mydatelivraison.Value : ff.date), siteid = mydbinit.mysite.siteid });
                             qlu.SaveChanges();
 
 
@@ -681,11 +679,11 @@ namespace Galvalia.Views
                 var lscbls2 = departmentcont.cbls.AsNoTracking().Select(x => x.cblid).ToList();
                 var querycbls = mycontext.cbls.AsNoTracking().Where(x => !lscbls2.Contains(x.cblid) && x.totalttc > 0 && x.totalttc >= Myvalmin && (datedepart != null ? x.cbldate.Date >= datedepart : true) && (mydatefin != null ? x.cbldate.Date <= mydatefin : true) && (isclient ? x.clientid == this.Myclientid : true));
                 var lscbls = querycbls.Select(x => x.cblid).ToList();
-                // Reads line totals from the central context for site 100 only, whatever the
-                // current site is. It keeps notes whose summed net TTC is strictly above Myvalmin,
+                // Reads line totals from the central context for the current site. It keeps
+                // notes whose summed net TTC is strictly above Myvalmin,
                 // while the header filter above used >= on the header total. A note can pass one
                 // test and fail the other.
-                var lsdcbl = mycontext.detcbls.AsNoTracking().Where(x => lscbls.Contains(x.cblid) && x.siteid == 100).GroupBy(v => new { v.cblid }).Select(x => new ParentTestData() { id = x.Key.cblid, totalht = x.Sum(j => j.totalht), totalhtnet = x.Sum(j => j.totalhtnet), totaldc = x.Sum(j => j.vtaxe1), totalfodec = x.Sum(j => j.vtaxe2), totaltva = x.Sum(j => j.vtva), totalttc = x.Sum(j => j.totalttcnet), date = DateTime.Now.Date }).Where(x => x.totalttc > Myvalmin);
+                var lsdcbl = mycontext.detcbls.AsNoTracking().Where(x => lscbls.Contains(x.cblid) && x.siteid == mydbinit.mysite.siteid).GroupBy(v => new { v.cblid }).Select(x => new ParentTestData() { id = x.Key.cblid, totalht = x.Sum(j => j.totalht), totalhtnet = x.Sum(j => j.totalhtnet), totaldc = x.Sum(j => j.vtaxe1), totalfodec = x.Sum(j => j.vtaxe2), totaltva = x.Sum(j => j.vtva), totalttc = x.Sum(j => j.totalttcnet), date = DateTime.Now.Date }).Where(x => x.totalttc > Myvalmin);
 
                 var lsdetail = lsdcbl.Join(querycbls, l1 => l1.id, l2 => l2.cblid, (l1, l2) => new { l1, l2 }).Join(lscientnull, h => h.l2.clientid, l3 => l3.clientid, (h, l3) => new ParentTestData() { id = h.l1.id, totalht = h.l1.totalht, totalhtnet = h.l1.totalhtnet, remise = h.l1.totalht - h.l1.totalhtnet, totaltva = h.l1.totaltva, totalfodec = h.l1.totalfodec, totaldc = h.l1.totaldc, totalttc = h.l1.totalttc, date = h.l2.cbldate, raison = l3.nom, clientid = l3.clientid, clientcode = l3.clientcode, numero = h.l2.cblnumero });
                 // Groups per customer. Name and code come from the first row, and all rows of a
