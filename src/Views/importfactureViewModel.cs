@@ -730,8 +730,8 @@ namespace Galvalia.Views
             }
         }
         /// <summary>
-        /// The same as Consulter for return notes, but with no Myvalmin filter. Lines are still
-        /// read for site 100 only.
+        /// The same as Consulter for return notes, but with no Myvalmin filter. Lines are read
+        /// for the current site.
         /// </summary>
         public void Consulterbr(object args)
         {
@@ -765,7 +765,7 @@ namespace Galvalia.Views
                 var lscbrs2 = departmentcont.cbrs.AsNoTracking().Select(x => x.cbrid).ToList();
                 var querycbrs = mycontext.cbrs.AsNoTracking().Where(x => !lscbrs2.Contains(x.cbrid) && x.totalttc > 0 && (datedepart != null ? x.cbrdate.Date >= datedepart : true) && (mydatefin != null ? x.cbrdate.Date <= mydatefin : true) && (isclient ? x.clientid == this.Myclientid : true));
                 var lscbrs = querycbrs.Select(x => x.cbrid).ToList();
-                var lsdcbl = mycontext.detcbrs.AsNoTracking().Where(x => lscbrs.Contains(x.cbrid) && x.siteid == 100).GroupBy(v => new { v.cbrid }).Select(x => new ParentTestData() { id = x.Key.cbrid, totalht = x.Sum(j => j.totalht), totalhtnet = x.Sum(j => j.totalhtnet), totaldc = x.Sum(j => j.vtaxe1), totalfodec = x.Sum(j => j.vtaxe2), totaltva = x.Sum(j => j.vtva), totalttc = x.Sum(j => j.totalttcnet), date = DateTime.Now.Date });
+                var lsdcbl = mycontext.detcbrs.AsNoTracking().Where(x => lscbrs.Contains(x.cbrid) && x.siteid == mydbinit.mysite.siteid).GroupBy(v => new { v.cbrid }).Select(x => new ParentTestData() { id = x.Key.cbrid, totalht = x.Sum(j => j.totalht), totalhtnet = x.Sum(j => j.totalhtnet), totaldc = x.Sum(j => j.vtaxe1), totalfodec = x.Sum(j => j.vtaxe2), totaltva = x.Sum(j => j.vtva), totalttc = x.Sum(j => j.totalttcnet), date = DateTime.Now.Date });
 
                 var lsdetail = lsdcbl.Join(querycbrs, l1 => l1.id, l2 => l2.cbrid, (l1, l2) => new { l1, l2 }).Join(lscientnull, h => h.l2.clientid, l3 => l3.clientid, (h, l3) => new ParentTestData() { id = h.l1.id, totalht = h.l1.totalht, totalhtnet = h.l1.totalhtnet, remise = h.l1.totalht - h.l1.totalhtnet, totaltva = h.l1.totaltva, totalfodec = h.l1.totalfodec, totaldc = h.l1.totaldc, totalttc = h.l1.totalttc, date = h.l2.cbrdate, raison = l3.nom, clientid = l3.clientid, clientcode = l3.clientcode, numero = h.l2.cbrnumero });
                 var lsf = lsdetail.GroupBy(v => new { v.clientid }).Select(x => new ParentTestData() { clientid = x.Key.clientid, raison = x.FirstOrDefault().raison, clientcode = x.FirstOrDefault().clientcode, totalht = x.Sum(j => j.totalht), remise = x.Sum(j => j.remise), totalhtnet = x.Sum(j => j.totalhtnet), date = DateTime.Now.Date, totaldc = x.Sum(j => j.totaldc), totalfodec = x.Sum(j => j.totalfodec), totaltva = x.Sum(j => j.totaltva), totalttc = x.Sum(j => j.totalttc) });
