@@ -136,8 +136,7 @@ namespace Galvalia.Views
                                 new_context.fbls.Add(new fbl() { fblid = cc.id, fournisseurid = cc.fournisseurid, fblnumero = cc.numero, fbldate = cc.date, totalbrutht = cc.totalht, siteid = mydbinit.mysite.siteid });
                                 new_context.SaveChanges();
                                 // Detail lines are read from the source with the current site id,
-                                // whereas the search counted siteid 100. If the two differ, the
-                                // copied lines and the totals shown will not match.
+                                // as the search counted them.
                                 foreach (var dd in OLD_context.detfbls.Where(x => x.fblid == cc.id && x.siteid == mydbinit.mysite.siteid))
                                 {
                                     // A missing product is copied before the line that uses it,
@@ -554,9 +553,9 @@ namespace Galvalia.Views
                 var lsfbls = lsf.Select(x => x.fblid).ToList();
 
 
-                // Line totals are taken only from detail rows with siteid 100. A note with no such
-                // rows produces no group, so the inner join below removes it from the list.
-                var lstblsp = mycontext.detfbls.AsNoTracking().Where(x => lsfbls.Contains(x.fblid) && x.siteid == 100);
+                // Line totals are taken only from detail rows of the current site. A note with no
+                // such rows produces no group, so the inner join below removes it from the list.
+                var lstblsp = mycontext.detfbls.AsNoTracking().Where(x => lsfbls.Contains(x.fblid) && x.siteid == mydbinit.mysite.siteid);
                 // Per-note totals are built from the detail lines: vtaxe1 goes into totaldc,
                 // vtaxe2 into totalfodec, vtva into totaltva, and totalttcnet into totalttc.
                 var gbp = lstblsp.GroupBy(v => new { v.fblid }).Select(x => new ParentTestData()
@@ -667,9 +666,9 @@ namespace Galvalia.Views
                 var lsfbrs = lsf.Select(x => x.fbrid).ToList();
 
 
-                // As for delivery notes, only siteid 100 detail rows count toward the totals, and
-                // a return note without them is not listed.
-                var lstblsp = mycontext.detfbrs.AsNoTracking().Where(x => lsfbrs.Contains(x.fbrid) && x.siteid == 100);
+                // As for delivery notes, only the current site's detail rows count toward the
+                // totals, and a return note without them is not listed.
+                var lstblsp = mycontext.detfbrs.AsNoTracking().Where(x => lsfbrs.Contains(x.fbrid) && x.siteid == mydbinit.mysite.siteid);
                 var gbp = lstblsp.GroupBy(v => new { v.fbrid }).Select(x => new ParentTestData()
                 {
                     id = x.Key.fbrid,
