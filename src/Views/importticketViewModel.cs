@@ -1052,8 +1052,9 @@ namespace Galvalia.Views
 
                     // Tickets of the walk-in client are pooled with those of clients in family
                     // 100. Returned tickets and tickets with a zero total are left out.
-                    lsctickets = cticket.GetblInfo(mycontext.ctickets.AsNoTracking().Where(x => x.totalttc > 0 && x.retour == false && x.cticketdate.Date == datedepart.Value.Date && (x.clientid == clt.clientid || x.client.clientfamilleid == 100))).ToList();
-                    List<long> lsctickets1 = lsctickets.Select(x => x.cticketid).ToList();
+                    var lsjour = cticket.GetblInfo(mycontext.ctickets.AsNoTracking().Where(x => x.totalttc > 0 && x.retour == false && x.cticketdate.Date == datedepart.Value.Date && (x.clientid == clt.clientid || x.client.clientfamilleid == 100))).ToList();
+                    lsctickets.AddRange(lsjour);
+                    List<long> lsctickets1 = lsjour.Select(x => x.cticketid).ToList();
                     // The sum runs over lines of Mysiteid only, while the ticket list itself is
                     // not filtered by site.
                     var detctikdestocks = detcticket.GetProduitInfo(mycontext.detctickets.AsNoTracking().Where(x => (lsctickets1.Contains(x.cticketid)) && x.siteid == Mysiteid))
@@ -1318,7 +1319,7 @@ namespace Galvalia.Views
                   && (datefn.HasValue ? x.cticketdate.Date <= datefn : true)
                     && (isclient ? x.clientid == Myclientid : true));
 
-                var detctikdestocks = mycontext.detctickets.AsNoTracking().Where(x => x.retour && !lsctickets2.Contains(x.cticketid) && x.siteid == 100 && (datedepart.HasValue ? x.date.Date >= datedepart : true)
+                var detctikdestocks = mycontext.detctickets.AsNoTracking().Where(x => x.retour && !lsctickets2.Contains(x.cticketid) && x.siteid == mydbinit.mysite.siteid && (datedepart.HasValue ? x.date.Date >= datedepart : true)
                   && (datefn.HasValue ? x.date.Date <= datefn : true))
                       .GroupBy(v => new { v.cticketid })
                       .Select(x => new ParentTestData()
