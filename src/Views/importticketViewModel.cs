@@ -582,8 +582,8 @@ namespace Galvalia.Views
 
                             }
                             // Credit note numbers use their own sequence on cavoirs, for the
-                            // current year.
-                            var numfacture = cavoir.Getnumber(context.cavoirs.AsNoTracking(), DateTime.Now.Year, 0);
+                            // year of the credit note's date.
+                            var numfacture = cavoir.Getnumber(context.cavoirs.AsNoTracking(), ff.date.Year, 0);
                             // Same first-selected-ticket rule as the invoices. Rows with no
                             // selected child are skipped by the loop above.
                             var cttt = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
