@@ -389,9 +389,9 @@ namespace Galvalia.Views
                         {
                             pb.UpdateProgress(mytotal);
                             var myclt = myctx.clients.Where(x => x.clientid == item.clientid).FirstOrDefault();
-                            // A credit note is numbered from the saved credit notes of the current
-                            // year.
-                            var numefacturebr = Galvalia.Model.cavoir.Getnumber(myctx.cavoirs.AsNoTracking(), DateTime.Now.Year);
+                            // A credit note is numbered from the saved credit notes of the year of
+                            // the row's date.
+                            var numefacturebr = Galvalia.Model.cavoir.Getnumber(myctx.cavoirs.AsNoTracking(), item.date.Year);
                             // This is the id of the first selected detail line. It becomes cbrid,
                             // the return document linked to the credit note.
                             var mytkid = item.DetData.Where(x => x.IsSelected).FirstOrDefault()?.id;
