@@ -30,7 +30,7 @@ namespace Galvalia.Views
         {
             initlistclient();
             remplir_table<client>(data, "client", c => c.clients, c => string.IsNullOrEmpty(c.nom),
-                (c, x) => c.clients.Any(y => y.nom == x.nom && y.mf == x.mf && y.clientcode == x.clientcode),
+                (c, x) => c.clients.Any(y => y.nom == x.nom && y.mf == x.mf),
                 (c, x) =>
                 {
                     // The next 41100 code, as in the Model2 import: 41100001 when there is none.
@@ -43,7 +43,7 @@ namespace Galvalia.Views
         {
             initlistfournisseur();
             remplir_table<fournisseur>(data, "fournisseur", c => c.fournisseurs, f => string.IsNullOrEmpty(f.nom),
-                (c, x) => c.fournisseurs.Any(y => y.nom == x.nom && y.mf == x.mf && y.fournisseurcode == x.fournisseurcode),
+                (c, x) => c.fournisseurs.Any(y => y.nom == x.nom && y.mf == x.mf),
                 (c, x) =>
                 {
                     // The next 40100 code, as in the Model2 import: 40100001 when there is none.
