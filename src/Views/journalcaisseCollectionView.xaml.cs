@@ -339,7 +339,7 @@ namespace Galvalia.Views
                                 EditSettings = new DevExpress.Xpf.Editors.Settings.TextEditSettings
                                 {
                                     HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Left,
-                                    MaxWidth = col.maxlargeur,
+                                    MaxWidth = col.maxlargeur > col.minlargeur ? col.maxlargeur : col.minlargeur,
                                 },
 
                             });
