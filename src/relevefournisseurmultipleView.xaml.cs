@@ -1377,7 +1377,7 @@ namespace Galvalia
                                 EditSettings = new DevExpress.Xpf.Editors.Settings.TextEditSettings()
                                 {
                                     // the alignment of any cell text inside the column
-                                    MaxWidth = cc.maxlargeur,
+                                    MaxWidth = cc.maxlargeur > cc.minlargeur ? cc.maxlargeur : cc.minlargeur,
                                     HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default
                                 }
 
