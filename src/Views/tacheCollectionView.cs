@@ -798,7 +798,7 @@ namespace Galvalia.Views
                                 AllowConditionalFormattingMenu = true,  
                                 EditSettings = new DevExpress.Xpf.Editors.Settings.TextEditSettings
                                 {
-                                    MaxWidth =  _CurrentItem.maxlargeur,
+                                    MaxWidth =  _CurrentItem.maxlargeur > _CurrentItem.minlargeur ? _CurrentItem.maxlargeur : _CurrentItem.minlargeur,
                                     HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Left
                                 }
                             });
