@@ -486,7 +486,7 @@ namespace Galvalia.Views
                                  AllowConditionalFormattingMenu = true,
                                  EditSettings = new TextEditSettings
                                  {
-                                     MaxWidth = item.maxlargeur,
+                                     MaxWidth = item.maxlargeur > item.minlargeur ? item.maxlargeur : item.minlargeur,
                                      HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default
                                  }
                              });
