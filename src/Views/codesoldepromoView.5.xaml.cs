@@ -415,7 +415,7 @@ public partial class codesoldepromoView : UserControl, INotifyPropertyChanged
                             AllowConditionalFormattingMenu = true,
                             EditSettings = new TextEditSettings()
                             {
-                                MaxWidth = c.maxlargeur,
+                                MaxWidth = c.maxlargeur > c.minlargeur ? c.maxlargeur : c.minlargeur,
                                 HorizontalContentAlignment = EditSettingsHorizontalAlignment.Default
                             },
 
