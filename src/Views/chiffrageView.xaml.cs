@@ -617,7 +617,7 @@ namespace Galvalia.Views
                                 AllowConditionalFormattingMenu = true,
                                 EditSettings = new DevExpress.Xpf.Editors.Settings.TextEditSettings
                                 {
-                                    MaxWidth = col.maxlargeur,
+                                    MaxWidth = col.maxlargeur > col.minlargeur ? col.maxlargeur : col.minlargeur,
                                     HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default
                                 }
                             });
