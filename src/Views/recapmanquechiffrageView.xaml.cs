@@ -475,7 +475,7 @@ namespace Galvalia.Views
                                 EditSettings = new DevExpress.Xpf.Editors.Settings.TextEditSettings
                                 {
 
-                                    MaxWidth = det.maxlargeur,
+                                    MaxWidth = det.maxlargeur > det.minlargeur ? det.maxlargeur : det.minlargeur,
                                     HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default
 
                                 }
