@@ -38,7 +38,8 @@ namespace Galvalia.Views
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Begin dragging the window
-            this.DragMove();
+            if (e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
+                this.DragMove();
         }
     }
 }
