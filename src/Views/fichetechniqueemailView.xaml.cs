@@ -104,7 +104,8 @@ namespace Galvalia.Views
         /// </summary>
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            DragMove();
+            if (e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
+                DragMove();
         }
 
         bool isvalide = false;
