@@ -139,7 +139,8 @@ namespace Galvalia.Views
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            DragMove();
+            if (e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
+                DragMove();
         }
 
         private Window mywindow1 = null;
