@@ -172,7 +172,8 @@ namespace Galvalia.Views
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            DragMove();
+            if (e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Pressed)
+                DragMove();
         }
         private FastReport.Report m_FReport;
         protected FastReport.Report CurrentReport
