@@ -105,9 +105,9 @@ namespace Galvalia.Views
                 // are ignored.
                 if (node.IsRecords == false) return;
                 RecordEntry recordUnderMouse = node as RecordEntry;
-                // DefaultRow entries are skipped, and the visible row whose data is the same
-                // object as the record supplies the grid's own selected state.
-                var rowSet = GridHelper.GetRowGenerator(prodprintGrid2).Items.FirstOrDefault(row => row.RowType != RowType.DefaultRow &&
+                // The visible data row (DefaultRow) whose data is the same object as the record
+                // supplies the grid's own selected state.
+                var rowSet = GridHelper.GetRowGenerator(prodprintGrid2).Items.FirstOrDefault(row => row.RowType == RowType.DefaultRow &&
                                                                                                  (row.RowData as MyDocumentInfo) ==
                                                                                                  (recordUnderMouse.Data as MyDocumentInfo));
                 // The row's selected state is copied onto the data item, so the check-box column
