@@ -69,6 +69,7 @@ namespace Galvalia.Views
                 {
                     btclose.Visibility = Visibility.Hidden;
                 }
+                Loaded += (s, ev) => btclose.Visibility = this.Parent is Window ? Visibility.Visible : Visibility.Hidden;
             }
             catch (Exception ex)
             {
@@ -298,9 +299,11 @@ namespace Galvalia.Views
                                 }
                                 catch (Exception fe)
                                 {
-                                    // Errors are swallowed after rollback; the user sees no
-                                    // message and the cell keeps the typed value.
-                                    dbnew.Database.RollbackTransaction();
+                                    // Errors roll back any open transaction, are shown to the
+                                    // user and mark the cell invalid.
+                                    if (dbnew.Database.CurrentTransaction != null) dbnew.Database.RollbackTransaction();
+                                    DXMessageBox.Show(fe.Message);
+                                    e.IsValid = false;
                                 }
                             }
 
@@ -339,7 +342,9 @@ namespace Galvalia.Views
                                 }
                                 catch (Exception fe)
                                 {
-                                    dbnew.Database.RollbackTransaction();
+                                    if (dbnew.Database.CurrentTransaction != null) dbnew.Database.RollbackTransaction();
+                                    DXMessageBox.Show(fe.Message);
+                                    e.IsValid = false;
                                 }
                             }
 
