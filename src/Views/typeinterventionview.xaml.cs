@@ -76,8 +76,8 @@ namespace Galvalia.Views
 
                 remplir_det();
 
-                // Parent is usually still null inside the constructor, so this test can leave the
-                // close button collapsed even when the view is later shown inside a Window.
+                // Parent is usually still null inside the constructor, so the test is made again
+                // once the view is loaded, when a hosting Window is known.
                 if (Parent is Window)
                 {
                     btclose.Visibility = Visibility.Visible;
@@ -87,6 +87,7 @@ namespace Galvalia.Views
                 {
                     btclose.Visibility = Visibility.Collapsed;
                 }
+                Loaded += (s, ev) => btclose.Visibility = Parent is Window ? Visibility.Visible : Visibility.Collapsed;
 
             }
             catch (Exception ex)
@@ -332,14 +333,16 @@ namespace Galvalia.Views
 
                                         bdcontext.Database.CommitTransaction();
                                         // The grid's row object is updated only after the commit
-                                        // succeeds; if the save fails, the row keeps its old value
-                                        // with no message.
+                                        // succeeds; if the save fails, the error is shown and the
+                                        // cell marked invalid.
                                         p.libelle = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    bdcontext.Database.RollbackTransaction();
+                                    if (bdcontext.Database.CurrentTransaction != null) bdcontext.Database.RollbackTransaction();
+                                    DXMessageBox.Show(ex.Message);
+                                    e.IsValid = false;
                                 }
 
                             }
@@ -387,9 +390,11 @@ namespace Galvalia.Views
                                         p.description = reftext;
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    bdcontext.Database.RollbackTransaction();
+                                    if (bdcontext.Database.CurrentTransaction != null) bdcontext.Database.RollbackTransaction();
+                                    DXMessageBox.Show(ex.Message);
+                                    e.IsValid = false;
                                 }
 
                             }
