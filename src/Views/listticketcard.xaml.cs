@@ -394,13 +394,12 @@ namespace Galvalia.Views
 
                 mycontext.Database.BeginTransaction();
                 decimal vvv = decimal.Round(Math.Abs(CurrentCtickt.netapayer), 3);
-                // If an expense already exists for this ticket, nothing is written, so a cash
-                // refund is recorded at most once per ticket.
+                // If an expense already exists for this ticket, nothing is written and the refund
+                // stops with an error, so a cash refund is recorded at most once per ticket.
                 var dfdf = mycontext.depenses.Where(x => x.cticketid == CurrentCtickt.cticketid).FirstOrDefault();
                 if(dfdf !=null)
                 {
-                    mycontext.Database.RollbackTransaction();
-                    return;
+                    throw new InvalidOperationException("Un retour argent existe déjà pour ce ticket.");
                 }    
                 // The refund is recorded as an expense labelled "Retour Argent" on the ticket's
                 // journal, with its site and branch taken from the current session.
@@ -413,7 +412,7 @@ namespace Galvalia.Views
             catch (Exception ex)
             {
                 mycontext.Database.RollbackTransaction();
-                // The error is rethrown after rollback. The caller's catch discards it, so the
+                // The error is rethrown after rollback. The caller's catch shows it, and the
                 // print and drawer steps are skipped.
                 throw;
             }     
@@ -533,7 +532,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-
+                DXMessageBox.Show(ex.Message);
             }
 
            
