@@ -107,7 +107,7 @@ namespace Galvalia.Views
 
                 // The edited grid row is matched by id, and its database row by that same id;
                 // either lookup coming back empty throws on the next line, which the catch reports
-                // while IsLockedPrix stays true, so later edits are no longer saved.
+                // after releasing IsLockedPrix.
                 var toUpdate = itemdet.Where(item => item.id == MyCurrentItem.id).FirstOrDefault();
                 var myrow = MyDetailfabrication.Where(x => x.etapesfabricationid == toUpdate.id).FirstOrDefault();
 
@@ -128,6 +128,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                IsLockedPrix = false;
                 DXMessageBox.Show(ex.Message);
             }
 
