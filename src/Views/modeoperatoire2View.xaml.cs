@@ -190,7 +190,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-
+                IsLockedPrix = false;
                 DXMessageBox.Show(ex.Message);
             }
 
