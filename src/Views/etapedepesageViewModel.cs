@@ -136,6 +136,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                this.IsLockedPrix = false;
                 DXMessageBox.Show(ex.Message);
             }
         }
