@@ -109,7 +109,7 @@ namespace Galvalia.Views
 
                 // Only the grid's current row is written, whichever row raised the event. If no
                 // row or no matching entity is found, the lookup yields null and the exception is
-                // shown. The flag then stays true, which blocks all later auto-saves.
+                // shown, and the flag is released.
                 var toUpdate = itemdet.Where(item => item.id == MyCurrentItem.id)
                             .FirstOrDefault();
 
@@ -131,6 +131,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                IsLockedPrix = false;
                 DXMessageBox.Show(ex.Message);
             }
 
