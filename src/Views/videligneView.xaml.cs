@@ -155,8 +155,8 @@ namespace Galvalia.Views
         /// <summary>
         /// Writes the current row straight to the database on any property change. IsLockedPrix
         /// blocks re-entry while a save runs. If MyCurrentItem has no match in itemdet or
-        /// MyDetailfabrication, the null value throws, and the catch runs before IsLockedPrix is
-        /// reset, so it stays true and blocks every later autosave.
+        /// MyDetailfabrication, the null value throws, and the catch resets IsLockedPrix and shows
+        /// the error.
         /// </summary>
         private void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -183,6 +183,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                IsLockedPrix = false;
                 DXMessageBox.Show(ex.Message);
             }
         }
