@@ -97,8 +97,7 @@ namespace Galvalia.Views
 
         /// <summary>
         /// Writes the edited row straight to the database. IsLockedPrix stops re-entry while the
-        /// write runs. It is reset only on success, so after an exception every later edit is
-        /// ignored until the view model is rebuilt.
+        /// write runs. It is reset on success and after an exception.
         /// </summary>
         private void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -137,6 +136,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                IsLockedPrix = false;
                 DXMessageBox.Show(ex.Message);
             }
         }
