@@ -432,23 +432,23 @@ namespace Galvalia.Views
                     {
                         Mycodepromoid = codesoldepromo.codesoldepromoid;
                         mylstdetloadpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid && distproddid.Any(vv=>vv==x.produitid))).ToList();
-                        // Tiers are tested from 5 down to 1, so the highest tier whose start date
-                        // has passed wins. With datedebut2 and datedebut3 both in the past and
-                        // datedebut4 in the future, tier 3 is chosen. Without a promotion, or with
-                        // no tier date passed, tier 1 is used.
-                        if (codesoldepromo.datedebut5 is not null && codesoldepromo.datedebut5 <= mystartpromo)
+                        // Tiers are tested from 5 down to 1, so the highest tier that is flagged
+                        // active and whose start date has passed wins. With datedebut2 and
+                        // datedebut3 both in the past and datedebut4 in the future, tier 3 is
+                        // chosen. Without a promotion, or with no such tier, tier 1 is used.
+                        if (codesoldepromo.remise5actif && codesoldepromo.datedebut5 is not null && codesoldepromo.datedebut5 <= mystartpromo)
                         {
                             choicepromo = 5;
                         }
-                        else if (codesoldepromo.datedebut4 is not null && codesoldepromo.datedebut4 <= mystartpromo)
+                        else if (codesoldepromo.remise4actif && codesoldepromo.datedebut4 is not null && codesoldepromo.datedebut4 <= mystartpromo)
                         {
                             choicepromo = 4;
                         }
-                        else if (codesoldepromo.datedebut3 is not null && codesoldepromo.datedebut3 <= mystartpromo)
+                        else if (codesoldepromo.remise3actif && codesoldepromo.datedebut3 is not null && codesoldepromo.datedebut3 <= mystartpromo)
                         {
                             choicepromo = 3;
                         }
-                        else if (codesoldepromo.datedebut2 is not null && codesoldepromo.datedebut2 <= mystartpromo)
+                        else if (codesoldepromo.remise2actif && codesoldepromo.datedebut2 is not null && codesoldepromo.datedebut2 <= mystartpromo)
                         {
                             choicepromo = 2;
                         }
