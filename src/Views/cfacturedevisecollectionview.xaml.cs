@@ -94,9 +94,10 @@ namespace Galvalia.Views
         {
             try
             {
+                Util.RestoreOnNextLoad((GridControl)sender, g => gridControl = g);
                 ((GridControl)sender).ItemsSource = null;
                 // Clearing ItemsSource and the field drops the grid's hold on the entity list once
-                // the view unloads. After this, any handler that reads gridControl gets null.
+                // the view unloads; both come back on the next Loaded.
                 gridControl = null;
             }
             catch (Exception ex)
