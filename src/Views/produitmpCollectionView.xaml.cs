@@ -35,8 +35,10 @@ namespace Galvalia.Views
                 var view = sender as DevExpress.Xpf.Grid.GridControl;
                 if (view != null)
                 {
-                    // Clearing ItemsSource on unload detaches the grid from its rows. The field is
-                    // cleared only when the sender really is a GridControl.
+                    // Clearing ItemsSource on unload detaches the grid from its rows, and both come
+                    // back on the next Loaded. The field is cleared only when the sender really is
+                    // a GridControl.
+                    Util.RestoreOnNextLoad(view, g => gridControl = g);
                     view.ItemsSource = null;
                     gridControl = null;
                 }
