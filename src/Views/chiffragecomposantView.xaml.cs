@@ -596,8 +596,10 @@ namespace Galvalia.Views
                         if (e.CellValue != null)
                         {
                             decimal _qte;
-                            recident = Decimal.TryParse(e.CellValue.ToString(), out _qte);
+                            recident = Decimal.TryParse(e.Value.ToString(), out _qte);
                             e.IsValid = (recident && _qte > 0);
+                            if (!e.IsValid)
+                                return;
                             var qte = Convert.ToDecimal(e.Value);
                             var _sql = "update composantchiffrages set qteteste={0} where composantchiffrageid={1}";
 
