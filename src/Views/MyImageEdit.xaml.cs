@@ -107,9 +107,9 @@ namespace Galvalia.Views
                     try
                     {
                         var myextension = System.IO.Path.GetExtension(ImagePath);
-                        // An empty gallery gives position 0; otherwise mycalcul.Count decides the
-                        // next position from the current gallery.
-                        var myposition = (myvm.productsgallery.Count == 0) ? 0 : mycalcul.Count(myvm.productsgallery);
+                        // Positions start at 1, as row validation requires: an empty gallery gives
+                        // position 1, otherwise one more than mycalcul.Count of the gallery.
+                        var myposition = mycalcul.Count(myvm.productsgallery) + 1;
 
                         // The uploaded file name is the product reference, the position and the
                         // original extension, e.g. reference "AB12", position 3 and ".jpg" give
