@@ -481,8 +481,7 @@ namespace Galvalia.Views
                                 // and stock, is taken from the first row of the group. For
                                 // example, two rows asking 3 and 5 of the same product from one
                                 // supplier become one row asking 8 with the first row's stock.
-                                // qtevalide is not carried into this shape, so it stays at its
-                                // default.
+                                // qtevalide is summed as well.
                                 Listdet = Listdet.GroupBy(x => new { x.produitid, x.fournisseurid })
                                     .Select(x => new vpropositionachat
                                     {
@@ -503,6 +502,7 @@ namespace Galvalia.Views
                                         category3libelle = x.FirstOrDefault().category3libelle,
                                         reference = x.FirstOrDefault().reference,
                                         qtedemande = x.Sum(j => j.qtedemande),
+                                        qtevalide = x.Sum(j => j.qtevalide),
                                         qtestock = x.FirstOrDefault().qtestock
                                     }).ToList();
 
