@@ -73,8 +73,8 @@ namespace Galvalia.Views
                 Mytotalttc = _Mytotalttc;
                 Tauxrs = _tauxrs;
                 // Entity is dereferenced for invoices, so type 0 needs a non-null entity. A null
-                // entity throws here, and the outer catch then leaves the window partly
-                // initialised.
+                // entity throws here, and the outer catch then shows the error and disables the
+                // window so no payment is saved from a partly initialised one.
                 retenuetva = Mytypeid == 0 ? Entity.retenuetva : 0;
                 banques = mydbinit.mycontext.agencebs.ToList();
                 Lookupmodes = mydbinit.mycontext.modereglements.ToList();
@@ -127,7 +127,11 @@ namespace Galvalia.Views
                 }
                 catch (Exception EX) { }
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                DXMessageBox.Show(ex.Message);
+                this.IsEnabled = false;
+            }
 
         }
 
