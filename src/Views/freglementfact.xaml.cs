@@ -128,7 +128,8 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-
+                DXMessageBox.Show(ex.Message);
+                this.IsEnabled = false;
             }
         }
         void remplirgrid()
