@@ -879,11 +879,8 @@ namespace Galvalia.Views
                 //Retour bl client//
                 if (mydbinit.isdbcompta == false)
                 {
-                    // This query alone is also bounded by datedebut when it is set, so customer
-                    // delivery returns before that date are left out of the total.
                     var qtcretourcbr = detcbr.GetProduitInfo(mycontext.detcbrs.AsNoTracking().Where(x => x.siteid == Mysiteid && x.produitid == Myproduitid && (Myproduit2id != null ? x.produit2id == Myproduit2id : true)
                                                                     && (!isinterval && datedepart.HasValue ? x.cbr.cbrdate >= datedepart : true)
-                                                                    && (datedebut != null ? x.cbr.cbrdate >= datedebut : true)
                                                                     && (datefin != null ? x.cbr.cbrdate <= datefin : true))).ToList();
                     Myqtestock += qtcretourcbr.Sum(x => x.qte);
                 }
