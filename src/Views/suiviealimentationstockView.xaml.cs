@@ -241,6 +241,7 @@ namespace Galvalia.Views
                 DateTime? vdatedeb = datedebut;
                 DateTime? vdatefin = datefin;
                 bool issite = true;
+                long? vproduitid = obj as long?;
                 var distsiteid = new List<int>();
                 if (this.Selectedsites != null)
                 {
@@ -263,7 +264,7 @@ namespace Galvalia.Views
                 // Lists the distinct requesting sites with at least one line of positive quantity
                 // that matches the period, the status and the site selection. Combo index 0
                 // accepts status ids 2 or 5, index 1 accepts 3, and any other index accepts 4.
-                var cc = mycontext.detdemandetransfertsviews.Where(x => x.siterecepteurid == 101 && x.qte > 0 && (datedebut.HasValue ? x.date >= vdatedeb : true) && (datefin.HasValue ? x.date <= vdatefin : true) && (issite ? distsiteid.Contains((int)x.siteid) : true) && (modeetat == 0 ? (x.etatdemandetransfertid == 2 || x.etatdemandetransfertid == 5 ) : (modeetat==1 ?  x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4 ))).Select(x => x.siteid).Distinct().ToList();
+                var cc = mycontext.detdemandetransfertsviews.Where(x => x.siterecepteurid == 101 && x.qte > 0 && (datedebut.HasValue ? x.date >= vdatedeb : true) && (datefin.HasValue ? x.date <= vdatefin : true) && (issite ? distsiteid.Contains((int)x.siteid) : true) && (vproduitid.HasValue ? x.produitid == vproduitid : true) && (modeetat == 0 ? (x.etatdemandetransfertid == 2 || x.etatdemandetransfertid == 5 ) : (modeetat==1 ?  x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4 ))).Select(x => x.siteid).Distinct().ToList();
 
                 // The sites table is loaded in full and matched in memory against the ids found
                 // above.
@@ -683,9 +684,8 @@ namespace Galvalia.Views
                   
                     if (lg != null)
                     {
-                        // Passes the product id, but Afficher ignores its argument, so a match
-                        // only reloads the current filter; the reference text itself is read again
-                        // inside remplirdet.
+                        // Passes the product id, and Afficher lists only the sites with lines of
+                        // that product; the reference text itself is read again inside remplirdet.
                         Afficher(lg.produitid);
                     }
                     
