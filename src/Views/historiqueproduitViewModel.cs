@@ -275,7 +275,7 @@ namespace Galvalia.Views
                         _ventes = new ObservableCollection<TypeDoc>()
                         {
 
-                            new TypeDoc(13, Typedocuments.Devis, Mytypeid==12),
+                            new TypeDoc(12, Typedocuments.Devis, Mytypeid==12),
                             new TypeDoc(13, Typedocuments.Commande, Mytypeid==13),
                             new TypeDoc(15, Typedocuments.Livraison, Mytypeid==15),
                             new TypeDoc(16, Typedocuments.Facture, Mytypeid==16),
