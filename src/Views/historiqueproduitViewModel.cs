@@ -849,11 +849,12 @@ namespace Galvalia.Views
                 // one reload.
                 RaisePropertyChanged("detjournalproduits");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
 
-                // Any failure during loading is swallowed. Because detjournalproduits was cleared
-                // at the start, the grid is left empty or partly cleared, with no message.
+                // Any failure during loading is shown. Because detjournalproduits was cleared at
+                // the start, the grid is left empty or partly cleared.
+                System.Windows.MessageBox.Show(ex.Message);
                 return;
             }
             finally
@@ -1396,9 +1397,9 @@ namespace Galvalia.Views
 
                 RaisePropertyChanged("detjournalproduits");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                System.Windows.MessageBox.Show(ex.Message);
                 return;
             }
             finally
