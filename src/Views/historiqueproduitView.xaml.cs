@@ -218,8 +218,8 @@ namespace Galvalia.Views
 
         /// <summary>
         /// Fills the purchase tab with the product's supplier delivery-note lines and supplier
-        /// invoice lines, newest day first. Any exception is swallowed, so a failure shows as an
-        /// empty or unchanged grid with no message.
+        /// invoice lines, newest day first. Any exception is shown in a message box, and the grid
+        /// is left empty or unchanged.
         /// </summary>
         void afficherachat2()
         {
@@ -421,7 +421,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
 
         }
