@@ -209,6 +209,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
 
         }
