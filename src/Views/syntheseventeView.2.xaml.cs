@@ -631,16 +631,15 @@ namespace Galvalia.Views
 
                 List<synthesevente> clt2top = new List<synthesevente>();
 
-                // The top ten keeps only groups whose total quantity is positive. Take(10) runs
-                // before OrderByDescending, so the ten kept are the first ten groups in encounter
-                // order, and only those ten are then sorted.
+                // The top ten keeps only groups whose total quantity is positive. The groups are
+                // sorted first, so the ten kept are the ten best.
                 if (indicid == 6)
                 {
                     clt2top = clt.GroupBy(x => x.produit2id).
                          Where(x => x.Sum(a => a.qte) > 0).
                          Select(epi.BuildProductDetail)
-                         .Take(10)
                          .OrderByDescending(epi.ProductDetailSortValue)
+                         .Take(10)
                          .ToList();
                 }
                 else
@@ -648,8 +647,8 @@ namespace Galvalia.Views
                     clt2top = clt.GroupBy(x => x.produitid).
                          Where(x => x.Sum(a => a.qte) > 0).
                          Select(epi.BuildProduct)
-                         .Take(10)
                          .OrderByDescending(epi.ProductSortValue)
+                         .Take(10)
                          .ToList();
                 }
 
@@ -700,10 +699,9 @@ namespace Galvalia.Views
                 else
                 {
                     // Product views instead fill the two department charts. Departments are ranked
-                    // by performance and only the first two are drawn. Take(5) runs before
-                    // sorting, so each chart shows the first five colours met in that department,
-                    // sorted afterwards. With fewer than two departments, the second chart keeps
-                    // its previous data.
+                    // by performance and only the first two are drawn. Each chart shows the five
+                    // best colours of that department. With fewer than two departments, the second
+                    // chart keeps its previous data.
                     List<synthesevente> clt5 = clt.GroupBy(x => x.categoryid).
                          Select(epi.BuildCategory)
                          .OrderByDescending(epi.CategorySortValue)
@@ -714,7 +712,7 @@ namespace Galvalia.Views
                     foreach (synthesevente item in clt5)
                     {
                         List<synthesevente> clt6 = clt.Where(x => x.categoryid == item.indicateurid).GroupBy(x => x.couleurid).
-                        Select(epi.BuildColor).Take(5).OrderByDescending(epi.ColorSortValue).ToList();
+                        Select(epi.BuildColor).OrderByDescending(epi.ColorSortValue).Take(5).ToList();
 
                         if (i == 1)
                         {
