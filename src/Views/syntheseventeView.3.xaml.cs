@@ -506,8 +506,8 @@ namespace Galvalia.Views
                     top10 = tickets.GroupBy(x => x.produit2id)
                         .Where(x => x.Sum(a => a.qte) > 0)
                         .Select(g => LigneTopArticle(g, totalttc, totalqte))
-                        .Take(10)
                         .OrderByDescending(x => ValeurPerformance(x, libperformance))
+                        .Take(10)
                         .ToList();
                 }
                 else
@@ -516,8 +516,8 @@ namespace Galvalia.Views
                     top10 = tickets.GroupBy(x => x.produitid)
                         .Where(x => x.Sum(a => a.qte) > 0)
                         .Select(g => LigneTopProduit(g, totalttc, totalqte))
-                        .Take(10)
                         .OrderByDescending(x => ValeurPerformance(x, libperformance))
+                        .Take(10)
                         .ToList();
                 }
                 pb.UpdateProgress(80d);
@@ -564,9 +564,8 @@ namespace Galvalia.Views
                         IEnumerable<synthesevente> couleurs = tickets
                             .Where(x => x.categoryid == item.indicateurid)
                             .GroupBy(x => x.couleurid)
-                            .Select(g => LigneCouleurRayon(g, totalttc, totalqte))
-                            .Take(5);
-                        ObservableCollection<synthesevente> topcouleurs = new ObservableCollection<synthesevente>(couleurs.OrderByDescending(x => ValeurPerformance(x, libperformance)).ToList());
+                            .Select(g => LigneCouleurRayon(g, totalttc, totalqte));
+                        ObservableCollection<synthesevente> topcouleurs = new ObservableCollection<synthesevente>(couleurs.OrderByDescending(x => ValeurPerformance(x, libperformance)).Take(5).ToList());
                         if (id == 1)
                         {
                             // Department one gets its own point drawing handler on chart 1.
