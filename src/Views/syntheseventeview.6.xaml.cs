@@ -110,6 +110,7 @@ namespace Galvalia.Views
                     {
                         // A failure anywhere discards every voucher created in this run.
                         db.Database.RollbackTransaction();
+                        throw;
                     }
                 }
                 pBar.UpdateProgress(80);
@@ -117,9 +118,10 @@ namespace Galvalia.Views
                 DXMessageBox.Show("Transferts crées");
                 Afficher(null);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 pBar?.Close();
+                DXMessageBox.Show(ex.Message);
             }
         }
 
