@@ -1474,10 +1474,10 @@ namespace Galvalia.Views
                 bool ais = false;
                 try
                 {
-                    if (e.CellValue != null)
+                    if (e.Value != null)
                     {
                         decimal decValue;
-                        ais = decimal.TryParse(e.CellValue.ToString(), out decValue);
+                        ais = decimal.TryParse(e.Value.ToString(), out decValue);
                         e.IsValid = (ais == true) && decValue >= 0 ? true : false;
                     }
                     else
@@ -1874,15 +1874,14 @@ namespace Galvalia.Views
                     produitminmaxbysite? rr = (produitminmaxbysite?)e.Row;
                     if (e.Column.FieldName == "stock_min")
                     {
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
                             decimal decValue;
-                            ais = decimal.TryParse(e.CellValue.ToString(), out decValue);
+                            ais = decimal.TryParse(e.Value.ToString(), out decValue);
                             // A minimum must be at least 0 and below 100.
                             e.IsValid = (ais == true) && decValue >= 0 && decValue < 100 ? true : false;
+                            if (!e.IsValid) return;
                             decimal mydecValue = Convert.ToDecimal(e.Value);
-                            // The row is updated with the new value before the validity result is
-                            // known.
                             rr.stock_min = mydecValue;
                         }
                         else
@@ -1893,13 +1892,14 @@ namespace Galvalia.Views
                     }
                     if (e.Column.FieldName == "stock_max")
                     {
-                        if (e.CellValue != null)
+                        if (e.Value != null)
                         {
                             decimal decValue;
-                            ais = decimal.TryParse(e.CellValue.ToString(), out decValue);
+                            ais = decimal.TryParse(e.Value.ToString(), out decValue);
                             // A maximum must be greater than 0, so a maximum of 0 cannot be
                             // entered here.
                             e.IsValid = (ais == true) && decValue > 0 ? true : false;
+                            if (!e.IsValid) return;
                             decimal mydecValue = Convert.ToDecimal(e.Value);
                             rr.stock_max = mydecValue;
                         }
@@ -1909,7 +1909,7 @@ namespace Galvalia.Views
 
                         }
                     }
-                    // Only valid edits reach the database; rejected ones stay in the row object.
+                    // Only valid edits reach the row object and the database.
                     if (e.IsValid == true)
                     {
                         savetproduitminmax(rr);
