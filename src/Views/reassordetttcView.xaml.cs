@@ -1494,10 +1494,10 @@ namespace Galvalia.Views
                 bool valid = false;
                 try
                 {
-                    if (e.CellValue != null)
+                    if (e.Value != null)
                     {
                         decimal onh;
-                        valid = decimal.TryParse(e.CellValue.ToString(), out onh);
+                        valid = decimal.TryParse(e.Value.ToString(), out onh);
                         // Only non-negative decimals are accepted in size cells.
                         e.IsValid = valid && onh >= 0;
                     }
