@@ -101,10 +101,10 @@ namespace Galvalia.Views
                 bool result = false;
                 try
                 {
-                    if (e.CellValue != null)
+                    if (e.Value != null)
                     {
                         decimal t = 0;
-                        result = decimal.TryParse(e.CellValue.ToString(), out t);
+                        result = decimal.TryParse(e.Value.ToString(), out t);
                         if (Mytypeid == 99) e.IsValid = result; else e.IsValid = result && t >= 0;
                     }
                     else e.IsValid = false;
