@@ -172,10 +172,10 @@ public partial class editmultiple2 : Window
             bool valid = false;
             try
             {
-                if (e.CellValue != null)
+                if (e.Value != null)
                 {
                     decimal v;
-                    valid = decimal.TryParse(e.CellValue.ToString(), out v);
+                    valid = decimal.TryParse(e.Value.ToString(), out v);
                     e.IsValid = valid && v >= 0;
                 }
                 else
