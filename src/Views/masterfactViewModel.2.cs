@@ -33,9 +33,9 @@ namespace Galvalia.Views {
                
                 long numero = 0;
                // The number is reserved before the transaction from an untracked read on
-               // mycontext. It is taken once for the year and the invoice type, whichever branch
-               // runs.
-               numero = cavoir.Getnumber(mycontext.cavoirs.AsNoTracking(), DateTime.Now.Year, this.Mytypefactureid, 0);
+               // mycontext. It is taken once for the year of Mydate and the invoice type,
+               // whichever branch runs.
+               numero = cavoir.Getnumber(mycontext.cavoirs.AsNoTracking(), this.Mydate.Year, this.Mytypefactureid, 0);
                 switch (   Mytypeid) {
                     case 3: // cclient
                         dynamic factobj = cfacture.GetfactureInfo(mycontext.cfactures.AsNoTracking().Where(x => x.cfactureid == this.Mydocumentid)).FirstOrDefault();
