@@ -481,10 +481,10 @@ namespace Galvalia.Views
                         remiseapply = item.ttc_vente * (1 - outputremise / 100);
 
                             // requestCounter is 50 when checked below, so 50 % 100 is not 0 and
-                            // the second sleep never runs. The 2-second Thread.Sleep here always
-                            // blocks the UI thread before the request.
+                            // the second sleep never runs. The 2-second delay here is awaited, so
+                            // the window stays responsive before the request.
                             requestCounter=requestCounter+50;
-                            Thread.Sleep(2000);
+                            await Task.Delay(2000);
 
                         
 
