@@ -503,10 +503,9 @@ namespace Galvalia.Views
                         prix_remise = item.ttc_vente * (1 - (remisevente / 100));
 
                         requestCounter = 50;
-                        // Thread.Sleep blocks the calling thread, which is the UI thread when
-                        // called from the button, so the screen freezes for two seconds before
-                        // each send.
-                        Thread.Sleep(2000);
+                        // Each send waits two seconds first; the delay is awaited, so the screen
+                        // stays responsive.
+                        await Task.Delay(2000);
                         List<produitctview> ctl = listprodctegorie.Where(x => x.produitid == item.produitid).ToList();
 
 
