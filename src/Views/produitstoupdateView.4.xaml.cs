@@ -209,20 +209,25 @@ namespace Galvalia.Views
                         // Only detail rows of the chosen promotion and of the selected products
                         // are loaded, so the per-product lookup below works on this smaller list.
                         detsolde = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid && distproddid.Any(vv => vv == x.produitid))).ToList();
-                        // The latest promotion phase that has already started wins: datedebut4 is
-                        // checked first, then 3, then 2, and phase 1 applies when none of the
-                        // later start dates has been reached or set.
-                        if (decodepromo!.datedebut4 != null && decodepromo!.datedebut4 <= lastdate)
+                        // The latest promotion phase that is flagged active and has already
+                        // started wins: datedebut5 is checked first, then 4, 3 and 2, and phase 1
+                        // applies when none of the later phases qualifies.
+                        if (decodepromo!.remise5actif && decodepromo!.datedebut5 != null && decodepromo!.datedebut5 <= lastdate)
+                        {
+                            timeselected = 5;
+                        }
+                        else
+                            if (decodepromo!.remise4actif && decodepromo!.datedebut4 != null && decodepromo!.datedebut4 <= lastdate)
                         {
                             timeselected = 4;
                         }
                         else
-                            if (decodepromo!.datedebut3 != null && decodepromo!.datedebut3 <= lastdate)
+                            if (decodepromo!.remise3actif && decodepromo!.datedebut3 != null && decodepromo!.datedebut3 <= lastdate)
                         {
                             timeselected = 3;
                         }
                         else
-                            if (decodepromo!.datedebut2 != null && decodepromo!.datedebut2 <= lastdate)
+                            if (decodepromo!.remise2actif && decodepromo!.datedebut2 != null && decodepromo!.datedebut2 <= lastdate)
                         {
                             timeselected = 2;
                         }
@@ -249,7 +254,7 @@ namespace Galvalia.Views
                             var monpromoelement = detsolde.Where(x => x.produitid == produid).FirstOrDefault();
                             if (monpromoelement!=null)
                             {
-                                // timeselected picks which of the four remise columns of the
+                                // timeselected picks which of the five remise columns of the
                                 // detail row applies, matching the phase chosen above.
                                 switch (timeselected)
                                 {
@@ -264,6 +269,9 @@ namespace Galvalia.Views
                                         break;
                                     case 4:
                                         remiseactuel = monpromoelement.remise4!;
+                                        break;
+                                    case 5:
+                                        remiseactuel = monpromoelement.remise5!;
                                         break;
                                 }
 
