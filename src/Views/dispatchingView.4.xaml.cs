@@ -199,23 +199,23 @@ namespace Galvalia.Views
                         // shown.
                         var mycodepro = mycontext.codesoldepromos.AsNoTracking().FirstOrDefault(x => x.codesoldepromoid == Mycodepromoid);
 
-                        // The tier is chosen by the latest of datedebut5..datedebut2 that is on or
-                        // before the period start; with no period start, or none reached, the base
-                        // remise column applies. Checking from tier 5 down makes the newest
-                        // reached tier win.
-                        if (datedebut != null && mycodepro.datedebut5 != null && mycodepro.datedebut5 <= datedebut)
+                        // The tier is chosen by the latest of datedebut5..datedebut2 whose
+                        // remiseNactif flag is set and that is on or before the period start; with
+                        // no period start, or none reached, the base remise column applies.
+                        // Checking from tier 5 down makes the newest reached tier win.
+                        if (datedebut != null && mycodepro.remise5actif && mycodepro.datedebut5 != null && mycodepro.datedebut5 <= datedebut)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => distremise.Contains(x.remise5)).Select(x => x.produitid).ToList();
                         }
-                        else if (datedebut != null && mycodepro.datedebut4 != null && mycodepro.datedebut4 <= datedebut)
+                        else if (datedebut != null && mycodepro.remise4actif && mycodepro.datedebut4 != null && mycodepro.datedebut4 <= datedebut)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => distremise.Contains(x.remise4)).Select(x => x.produitid).ToList();
                         }
-                        else if (datedebut != null && mycodepro.datedebut3 != null && mycodepro.datedebut3 <= datedebut)
+                        else if (datedebut != null && mycodepro.remise3actif && mycodepro.datedebut3 != null && mycodepro.datedebut3 <= datedebut)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => distremise.Contains(x.remise3)).Select(x => x.produitid).ToList();
                         }
-                        else if (datedebut != null && mycodepro.datedebut2 != null && mycodepro.datedebut2 <= datedebut)
+                        else if (datedebut != null && mycodepro.remise2actif && mycodepro.datedebut2 != null && mycodepro.datedebut2 <= datedebut)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => distremise.Contains(x.remise2)).Select(x => x.produitid).ToList();
                         }
@@ -233,19 +233,19 @@ namespace Galvalia.Views
 
                         var mycodepro = mycontext.codesoldepromos.AsNoTracking().FirstOrDefault(x => x.codesoldepromoid == Mycodepromoid);
 
-                        if (datedebut != null && mycodepro.datedebut5 != null && mycodepro.datedebut5 <= datedebut)
+                        if (datedebut != null && mycodepro.remise5actif && mycodepro.datedebut5 != null && mycodepro.datedebut5 <= datedebut)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => x.remise5 > 0).Select(x => x.produitid).ToList();
                         }
-                        else if (datedebut != null && mycodepro.datedebut4 != null && mycodepro.datedebut4 <= datedebut)
+                        else if (datedebut != null && mycodepro.remise4actif && mycodepro.datedebut4 != null && mycodepro.datedebut4 <= datedebut)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => x.remise4 > 0).Select(x => x.produitid).ToList();
                         }
-                        else if (datedebut != null && mycodepro.datedebut3 != null && mycodepro.datedebut3 <= datedebut)
+                        else if (datedebut != null && mycodepro.remise3actif && mycodepro.datedebut3 != null && mycodepro.datedebut3 <= datedebut)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => x.remise3 > 0).Select(x => x.produitid).ToList();
                         }
-                        else if (datedebut != null && mycodepro.datedebut2 != null && mycodepro.datedebut2 <= datedebut)
+                        else if (datedebut != null && mycodepro.remise2actif && mycodepro.datedebut2 != null && mycodepro.datedebut2 <= datedebut)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => x.remise2 > 0).Select(x => x.produitid).ToList();
                         }
