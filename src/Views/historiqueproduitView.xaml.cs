@@ -119,7 +119,7 @@ namespace Galvalia.Views
                     {
                         _ventes = new ObservableCollection<TypeDoc>
                             {                             
-                                new TypeDoc(13,Typedocuments.Devis,Mytypeid==(int)TypedocAchat.Devis),
+                                new TypeDoc((int)TypedocAchat.Devis,Typedocuments.Devis,Mytypeid==(int)TypedocAchat.Devis),
                                 new TypeDoc(13,Typedocuments.Commande,Mytypeid==(int)TypedocAchat.Commande),
                                 new TypeDoc(15,Typedocuments.Livraison,Mytypeid==(int)TypedocAchat.Livraison),
                                 new TypeDoc(16,Typedocuments.Facture,Mytypeid==(int)TypedocAchat.Facture),
@@ -218,8 +218,8 @@ namespace Galvalia.Views
 
         /// <summary>
         /// Fills the purchase tab with the product's supplier delivery-note lines and supplier
-        /// invoice lines, newest day first. Any exception is swallowed, so a failure shows as an
-        /// empty or unchanged grid with no message.
+        /// invoice lines, newest day first. Any exception is shown in a message box, and the grid
+        /// is left empty or unchanged.
         /// </summary>
         void afficherachat2()
         {
@@ -421,7 +421,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
 
         }

@@ -111,7 +111,7 @@ namespace Galvalia.Views
                     try
                     {
                         new_context.Database.BeginTransaction();
-                        foreach (var ff in Data.Where(x => x.IsSelected))
+                        foreach (var ff in Data.Where(x => x.IsSelected && x.DetData.Any(d => d.IsSelected)))
                         {
                             pb.UpdateProgress(i);
                             // A supplier is copied into the target before its notes, keeping its
@@ -136,8 +136,7 @@ namespace Galvalia.Views
                                 new_context.fbls.Add(new fbl() { fblid = cc.id, fournisseurid = cc.fournisseurid, fblnumero = cc.numero, fbldate = cc.date, totalbrutht = cc.totalht, siteid = mydbinit.mysite.siteid });
                                 new_context.SaveChanges();
                                 // Detail lines are read from the source with the current site id,
-                                // whereas the search counted siteid 100. If the two differ, the
-                                // copied lines and the totals shown will not match.
+                                // as the search counted them.
                                 foreach (var dd in OLD_context.detfbls.Where(x => x.fblid == cc.id && x.siteid == mydbinit.mysite.siteid))
                                 {
                                     // A missing product is copied before the line that uses it,
@@ -182,9 +181,8 @@ namespace Galvalia.Views
                             // this same transaction.
                             var tt = ffacture.Getnumber(new_context.ffactures.AsNoTracking(), DateTime.Now.Year, 0);
                             // One invoice is made per supplier, covering all the notes ticked for
-                            // that supplier. Its fblid records only the first ticked note. If no
-                            // child is ticked, FirstOrDefault returns null, the .id access throws,
-                            // and the whole import rolls back.
+                            // that supplier. Its fblid records only the first ticked note.
+                            // Suppliers with no ticked child are skipped by the loop.
                             var fblid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
                             var fff = new_context.ffactures.Add(new ffacture()
                             {
@@ -238,11 +236,12 @@ namespace Galvalia.Views
                         DXMessageBox.Show("Information", "Import Terminé avec sussés");
                         Consulter(null);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        // A failure rolls back with no message to the user. The outer finally
+                        // A failure rolls back and shows the error to the user. The outer finally
                         // still closes the progress dialog.
                         new_context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
             }
@@ -278,7 +277,7 @@ namespace Galvalia.Views
                     try
                     {
                         new_context.Database.BeginTransaction();
-                        foreach (var ff in Databr.Where(x => x.IsSelected))
+                        foreach (var ff in Databr.Where(x => x.IsSelected && x.DetData.Any(d => d.IsSelected)))
                         {
                             // Progress counts processed suppliers, but its range was set from
                             // Data.Count, which includes suppliers that were not selected.
@@ -384,8 +383,8 @@ namespace Galvalia.Views
                             // supplier numbered within the current year, then its lines taken from
                             // the target.
                             var tt = favoir.Getnumber(new_context.favoirs.AsNoTracking(), DateTime.Now.Year);
-                            // The credit note's fbrid is the first ticked return note. If none is
-                            // ticked, this throws and the whole run rolls back.
+                            // The credit note's fbrid is the first ticked return note. Suppliers
+                            // with none ticked are skipped by the loop.
                             var fblid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
                             var fff = new_context.favoirs.Add(new favoir()
                             {
@@ -434,9 +433,10 @@ namespace Galvalia.Views
                         DXMessageBox.Show("Information", "Import avoir Terminé avec sussés");
                         Consulter(null);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
                         new_context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
                     }
                 }
             }
@@ -553,9 +553,9 @@ namespace Galvalia.Views
                 var lsfbls = lsf.Select(x => x.fblid).ToList();
 
 
-                // Line totals are taken only from detail rows with siteid 100. A note with no such
-                // rows produces no group, so the inner join below removes it from the list.
-                var lstblsp = mycontext.detfbls.AsNoTracking().Where(x => lsfbls.Contains(x.fblid) && x.siteid == 100);
+                // Line totals are taken only from detail rows of the current site. A note with no
+                // such rows produces no group, so the inner join below removes it from the list.
+                var lstblsp = mycontext.detfbls.AsNoTracking().Where(x => lsfbls.Contains(x.fblid) && x.siteid == mydbinit.mysite.siteid);
                 // Per-note totals are built from the detail lines: vtaxe1 goes into totaldc,
                 // vtaxe2 into totalfodec, vtva into totaltva, and totalttcnet into totalttc.
                 var gbp = lstblsp.GroupBy(v => new { v.fblid }).Select(x => new ParentTestData()
@@ -666,9 +666,9 @@ namespace Galvalia.Views
                 var lsfbrs = lsf.Select(x => x.fbrid).ToList();
 
 
-                // As for delivery notes, only siteid 100 detail rows count toward the totals, and
-                // a return note without them is not listed.
-                var lstblsp = mycontext.detfbrs.AsNoTracking().Where(x => lsfbrs.Contains(x.fbrid) && x.siteid == 100);
+                // As for delivery notes, only the current site's detail rows count toward the
+                // totals, and a return note without them is not listed.
+                var lstblsp = mycontext.detfbrs.AsNoTracking().Where(x => lsfbrs.Contains(x.fbrid) && x.siteid == mydbinit.mysite.siteid);
                 var gbp = lstblsp.GroupBy(v => new { v.fbrid }).Select(x => new ParentTestData()
                 {
                     id = x.Key.fbrid,

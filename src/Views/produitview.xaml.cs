@@ -172,7 +172,7 @@ namespace Galvalia.Views
                         // of the typed reference. A mixed-case variant such as "Ab12" against a
                         // stored "aB12" is not flagged, and an existing "Ab12" is only caught when
                         // typed exactly, since ToUpper and ToLower give "AB12" and "ab12".
-                        if(autrerefs.Contains(myref.Text.ToUpper())|| autrerefs.Contains(myref.Text.ToLower()))
+                        if(autrerefs.Contains(myref.Text)|| autrerefs.Contains(myref.Text.ToUpper())|| autrerefs.Contains(myref.Text.ToLower()))
                         {
                             myref.Foreground = brred;
                         }
@@ -186,7 +186,7 @@ namespace Galvalia.Views
                         // An existing product is excluded from its own check, so reopening a
                         // record does not turn its reference red.
                         List<string> autrerefs = Mydatacontext.mycontext.produits.AsNoTracking().Where(x=>x.produitid!=Mydatacontext.Entity.produitid).Select(x => x.reference).Distinct().ToList();
-                        if (autrerefs.Contains(myref.Text.ToUpper()) || autrerefs.Contains(myref.Text.ToLower()))
+                        if (autrerefs.Contains(myref.Text) || autrerefs.Contains(myref.Text.ToUpper()) || autrerefs.Contains(myref.Text.ToLower()))
                         {
                             myref.Foreground = brred;
                         }
@@ -432,23 +432,23 @@ namespace Galvalia.Views
                     {
                         Mycodepromoid = codesoldepromo.codesoldepromoid;
                         mylstdetloadpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid && distproddid.Any(vv=>vv==x.produitid))).ToList();
-                        // Tiers are tested from 5 down to 1, so the highest tier whose start date
-                        // has passed wins. With datedebut2 and datedebut3 both in the past and
-                        // datedebut4 in the future, tier 3 is chosen. Without a promotion, or with
-                        // no tier date passed, tier 1 is used.
-                        if (codesoldepromo.datedebut5 is not null && codesoldepromo.datedebut5 <= mystartpromo)
+                        // Tiers are tested from 5 down to 1, so the highest tier that is flagged
+                        // active and whose start date has passed wins. With datedebut2 and
+                        // datedebut3 both in the past and datedebut4 in the future, tier 3 is
+                        // chosen. Without a promotion, or with no such tier, tier 1 is used.
+                        if (codesoldepromo.remise5actif && codesoldepromo.datedebut5 is not null && codesoldepromo.datedebut5 <= mystartpromo)
                         {
                             choicepromo = 5;
                         }
-                        else if (codesoldepromo.datedebut4 is not null && codesoldepromo.datedebut4 <= mystartpromo)
+                        else if (codesoldepromo.remise4actif && codesoldepromo.datedebut4 is not null && codesoldepromo.datedebut4 <= mystartpromo)
                         {
                             choicepromo = 4;
                         }
-                        else if (codesoldepromo.datedebut3 is not null && codesoldepromo.datedebut3 <= mystartpromo)
+                        else if (codesoldepromo.remise3actif && codesoldepromo.datedebut3 is not null && codesoldepromo.datedebut3 <= mystartpromo)
                         {
                             choicepromo = 3;
                         }
-                        else if (codesoldepromo.datedebut2 is not null && codesoldepromo.datedebut2 <= mystartpromo)
+                        else if (codesoldepromo.remise2actif && codesoldepromo.datedebut2 is not null && codesoldepromo.datedebut2 <= mystartpromo)
                         {
                             choicepromo = 2;
                         }
@@ -503,10 +503,9 @@ namespace Galvalia.Views
                         prix_remise = item.ttc_vente * (1 - (remisevente / 100));
 
                         requestCounter = 50;
-                        // Thread.Sleep blocks the calling thread, which is the UI thread when
-                        // called from the button, so the screen freezes for two seconds before
-                        // each send.
-                        Thread.Sleep(2000);
+                        // Each send waits two seconds first; the delay is awaited, so the screen
+                        // stays responsive.
+                        await Task.Delay(2000);
                         List<produitctview> ctl = listprodctegorie.Where(x => x.produitid == item.produitid).ToList();
 
 

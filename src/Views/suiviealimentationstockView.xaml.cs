@@ -241,6 +241,7 @@ namespace Galvalia.Views
                 DateTime? vdatedeb = datedebut;
                 DateTime? vdatefin = datefin;
                 bool issite = true;
+                long? vproduitid = obj as long?;
                 var distsiteid = new List<int>();
                 if (this.Selectedsites != null)
                 {
@@ -263,7 +264,7 @@ namespace Galvalia.Views
                 // Lists the distinct requesting sites with at least one line of positive quantity
                 // that matches the period, the status and the site selection. Combo index 0
                 // accepts status ids 2 or 5, index 1 accepts 3, and any other index accepts 4.
-                var cc = mycontext.detdemandetransfertsviews.Where(x => x.siterecepteurid == 101 && x.qte > 0 && (datedebut.HasValue ? x.date >= vdatedeb : true) && (datefin.HasValue ? x.date <= vdatefin : true) && (issite ? distsiteid.Contains((int)x.siteid) : true) && (modeetat == 0 ? (x.etatdemandetransfertid == 2 || x.etatdemandetransfertid == 5 ) : (modeetat==1 ?  x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4 ))).Select(x => x.siteid).Distinct().ToList();
+                var cc = mycontext.detdemandetransfertsviews.Where(x => x.siterecepteurid == 101 && x.qte > 0 && (datedebut.HasValue ? x.date >= vdatedeb : true) && (datefin.HasValue ? x.date <= vdatefin : true) && (issite ? distsiteid.Contains((int)x.siteid) : true) && (vproduitid.HasValue ? x.produitid == vproduitid : true) && (modeetat == 0 ? (x.etatdemandetransfertid == 2 || x.etatdemandetransfertid == 5 ) : (modeetat==1 ?  x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4 ))).Select(x => x.siteid).Distinct().ToList();
 
                 // The sites table is loaded in full and matched in memory against the ids found
                 // above.
@@ -683,9 +684,8 @@ namespace Galvalia.Views
                   
                     if (lg != null)
                     {
-                        // Passes the product id, but Afficher ignores its argument, so a match
-                        // only reloads the current filter; the reference text itself is read again
-                        // inside remplirdet.
+                        // Passes the product id, and Afficher lists only the sites with lines of
+                        // that product; the reference text itself is read again inside remplirdet.
                         Afficher(lg.produitid);
                     }
                     
@@ -730,6 +730,7 @@ namespace Galvalia.Views
                 List<decimal> remiselist = new List<decimal>();
                 var distSiteid = new List<int>();
                 List<detdemandetransfertsview> detachats;
+                Func<detdemandetransfertsview, bool> filtreproduit = x => true;
                
                 if (this.Selectedsites != null)
                 {
@@ -755,6 +756,7 @@ namespace Galvalia.Views
                     if (produit != null)
                     {
                         var produitid = produit.produitid;
+                        filtreproduit = x => x.produitid == produitid;
                        
                     }
                 }
@@ -854,7 +856,7 @@ namespace Galvalia.Views
                 // filter or the site selection; it keeps only the sites passed in, ordered by
                 // site, product code, colour and size.
                 detachats = mycontext.detdemandetransfertsviews.AsNoTracking().Where(x => x.siterecepteurid == 101 && (datedebut.HasValue ? x.date >= vdatedeb : true) && (datefin.HasValue ? x.date <= vdatefin : true) && (modeetat == 0 ? ( x.etatdemandetransfertid == 2 || x.etatdemandetransfertid == 5) :   modeetat==1 ? x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4)).ToList();
-                detachats = detachats.Where(x => lsdata.Any(vv => vv.siteid == x.siteid)).OrderBy(x=>x.siteid).ThenBy(x=>x.produitcode).ThenBy(x=>x.couleurlibelle).ThenBy(x=> x.taillelibelle).ToList();
+                detachats = detachats.Where(x => lsdata.Any(vv => vv.siteid == x.siteid) && filtreproduit(x)).OrderBy(x=>x.siteid).ThenBy(x=>x.produitcode).ThenBy(x=>x.couleurlibelle).ThenBy(x=> x.taillelibelle).ToList();
                 
                 Listedet3s = new ObservableCollection<detdemandetransfertsview>(detachats);
                 gridControl3.ItemsSource = Listedet3s;
@@ -1011,13 +1013,15 @@ namespace Galvalia.Views
                         }
                         context.SaveChanges();
                         // The commit is reached only if every SaveChanges in the loop succeeded.
-                        // After a rollback the exception is not rethrown, so the steps below still
-                        // run.
+                        // After a rollback the exception is shown and rethrown, so the steps below
+                        // do not run.
                         context.Database.CommitTransaction();
                     }
                     catch (Exception ex)
                     {
                         context.Database.RollbackTransaction();
+                        DXMessageBox.Show(ex.Message);
+                        throw;
                     }
 
                    
