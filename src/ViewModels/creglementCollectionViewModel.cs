@@ -787,24 +787,17 @@ namespace Galvalia.ViewModels
             if (ids == null || !ids.Any()) return;
             using var ctx = new departmentContext();
             using var transaction = await ctx.Database.BeginTransactionAsync();
-            try
+            var cretenuesList = await ctx.cretenues.Where(x => ids.Contains(x.creglementid)).ToListAsync();
+            var cregs = await ctx.creglements.Where(x => ids.Contains(x.creglementid)).ToListAsync();
+            // When none of the ids match a payment, nothing is saved or committed, and the
+            // transaction is disposed unused.
+            if (cregs.Any())
             {
-                var cretenuesList = await ctx.cretenues.Where(x => ids.Contains(x.creglementid)).ToListAsync();
-                var cregs = await ctx.creglements.Where(x => ids.Contains(x.creglementid)).ToListAsync();
-                // When none of the ids match a payment, nothing is saved or committed, and the
-                // transaction is disposed unused.
-                if (cregs.Any())
-                {
-                    if (cretenuesList.Any())
-                        ctx.cretenues.RemoveRange(cretenuesList);
-                        ctx.creglements.RemoveRange(cregs);
-                    await ctx.SaveChangesAsync();
-                    await transaction.CommitAsync();
-                }
-            }
-            catch (Exception)
-            {
-                throw;
+                if (cretenuesList.Any())
+                    ctx.cretenues.RemoveRange(cretenuesList);
+                    ctx.creglements.RemoveRange(cregs);
+                await ctx.SaveChangesAsync();
+                await transaction.CommitAsync();
             }
         }
 

@@ -404,12 +404,7 @@ namespace Galvalia.ViewModels
 
         protected override bool SaveCore()
         {
-            try
-            {
-              return base.SaveCore();
-            }
-            catch (Exception)
-            { throw; }
+            return base.SaveCore();
         }
 
 

@@ -62,24 +62,20 @@ namespace Galvalia.Views
         //method to save montant bordereau
         private void validermontant(creglement rr, decimal ccvalue)
         {
-            try
+            using (departmentContext mycontext = new departmentContext())
             {
-                using (departmentContext mycontext = new departmentContext())
+                try
                 {
-                    try
-                    {
-                        // The update runs in its own short context and transaction, and a failure
-                        // rolls back only this one row's amount.
-                        mycontext.Database.BeginTransaction();
-                        // The amount and id are passed as parameters, so they never become part of
-                        // the SQL text.
-                        mycontext.Database.ExecuteSqlRaw("update creglements set montantbordereau={0} where creglementid={1}", ccvalue, rr.creglementid);
-                        mycontext.Database.CommitTransaction();
-                    }
-                    catch (Exception ex) { mycontext.Database.RollbackTransaction(); throw; }
+                    // The update runs in its own short context and transaction, and a failure
+                    // rolls back only this one row's amount.
+                    mycontext.Database.BeginTransaction();
+                    // The amount and id are passed as parameters, so they never become part of
+                    // the SQL text.
+                    mycontext.Database.ExecuteSqlRaw("update creglements set montantbordereau={0} where creglementid={1}", ccvalue, rr.creglementid);
+                    mycontext.Database.CommitTransaction();
                 }
+                catch (Exception ex) { mycontext.Database.RollbackTransaction(); throw; }
             }
-            catch (Exception ex) { throw; }
         }
 
         private void TableView_ValidateCell(object sender, GridCellValidationEventArgs e)

@@ -15,11 +15,7 @@ namespace Galvalia.Views
     {
         public cblcardView()
         {
-            try
-            {
-                InitializeComponent();
-            }
-            catch (Exception) { throw; }
+            InitializeComponent();
         }
 
         private void TableView_ValidateRow(object sender, DevExpress.Xpf.Grid.GridRowValidationEventArgs e)

@@ -370,28 +370,21 @@ namespace Galvalia.Views
                 // add row
                 using (var mm = new departmentContext())
                 {
-                    try
+                    // Saved in a separate short-lived context so the shared mycontext, which
+                    // is used for reads and lookups, never tracks new rows. modereceptionid is
+                    // always 5 for entries made on this screen.
+                    mm.entreeprods.Add(new entreeprod()
                     {
-                        // Saved in a separate short-lived context so the shared mycontext, which
-                        // is used for reads and lookups, never tracks new rows. modereceptionid is
-                        // always 5 for entries made on this screen.
-                        mm.entreeprods.Add(new entreeprod()
-                        {
-                            produitid = rr.produitid.Value,
-                            qte = rr.qte,
-                            siteid = Mysiteid,
-                            date = Mydate,
-                             datecreation=DateTime.Now,
-                            description = rr.description,
-                            poids=rr.poids, lot = rr.lot, grammagegr = rr.grammagegr,largeurmm= rr.largeurmm, longueurm = rr.longueurm,typematiereid = rr.typematiereid,
-                             emplacementid = rr.emplacementid,fabriquantid = rr.fabriquantid,modereceptionid=5
-                        });
-                        mm.SaveChanges();
-                    }
-                    catch (Exception)
-                    {
-                        throw;
-                    }
+                        produitid = rr.produitid.Value,
+                        qte = rr.qte,
+                        siteid = Mysiteid,
+                        date = Mydate,
+                         datecreation=DateTime.Now,
+                        description = rr.description,
+                        poids=rr.poids, lot = rr.lot, grammagegr = rr.grammagegr,largeurmm= rr.largeurmm, longueurm = rr.longueurm,typematiereid = rr.typematiereid,
+                         emplacementid = rr.emplacementid,fabriquantid = rr.fabriquantid,modereceptionid=5
+                    });
+                    mm.SaveChanges();
                 }
                 remplir_det();
                 return;

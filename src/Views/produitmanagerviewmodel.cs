@@ -753,39 +753,25 @@ namespace Galvalia.Views
                                 Model.produittarif produittarif = _context.produittarifs.Where(x => x.tarifid == Mytarifid&&x.produitid==pp.id).FirstOrDefault();
                                 if (produittarif == null)
                                 {
-                                    try
+                                    _context.produittarifs.Add(new Model.produittarif
                                     {
-                                        _context.produittarifs.Add(new Model.produittarif
-                                        {
-                                            produitid = pp.id,
-                                            tarifid = Mytarifid,
-                                            ht = pp.htvente2,
-                                            htnet=pp.htnetvente2,
-                                            remise = pp.remisevente2,
-                                            ttc = pp.ttcvente2
-                                        }
-                                        );
-                                        // SaveChanges is called for each inserted tariff row; an
-                                        // insert failure ends the loop and the outer catch rolls
-                                        // back everything written before it.
-                                        _context.SaveChanges();
+                                        produitid = pp.id,
+                                        tarifid = Mytarifid,
+                                        ht = pp.htvente2,
+                                        htnet=pp.htnetvente2,
+                                        remise = pp.remisevente2,
+                                        ttc = pp.ttcvente2
                                     }
-                                    catch (Exception)
-                                    {
-                                        throw;
-                                    }
+                                    );
+                                    // SaveChanges is called for each inserted tariff row; an
+                                    // insert failure ends the loop and the outer catch rolls
+                                    // back everything written before it.
+                                    _context.SaveChanges();
                                 }
                                 else
                                 {
-                                    try
-                                    {
-                                        _context.Database.ExecuteSqlRaw("update produittarifs set htnet={0},ht={1},ttc={2},remise={3} where tarifid={4} and produitid={5}",
-                                            pp.htnetvente2, pp.htvente2, pp.ttcvente2, pp.remisevente2, Mytarifid, pp.id);
-                                    }
-                                    catch (Exception)
-                                    {
-                                        throw;
-                                    }
+                                    _context.Database.ExecuteSqlRaw("update produittarifs set htnet={0},ht={1},ttc={2},remise={3} where tarifid={4} and produitid={5}",
+                                        pp.htnetvente2, pp.htvente2, pp.ttcvente2, pp.remisevente2, Mytarifid, pp.id);
                                 }
                             }
                             _context.Database.CommitTransaction();
