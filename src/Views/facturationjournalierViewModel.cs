@@ -262,9 +262,6 @@ namespace Galvalia.Views
                             // the next number is taken, so later numbers in the same transaction
                             // take account of it.
                             var numefacturebr = cfacture.Getnumber(myctx.cfactures.AsNoTracking(), item.date.Year);
-                            // This is null if no detail line is selected. Such a row is skipped
-                            // below.
-                            var mytkid = item.DetData.Where(x => x.IsSelected).FirstOrDefault()?.id;
                             var myctkch = item.DetData.Where(x => x.IsSelected);
                             if (myctkch != null && myctkch.Any())
                             {
@@ -392,16 +389,15 @@ namespace Galvalia.Views
                             // A credit note is numbered from the saved credit notes of the year of
                             // the row's date.
                             var numefacturebr = Galvalia.Model.cavoir.Getnumber(myctx.cavoirs.AsNoTracking(), item.date.Year);
-                            // This is the id of the first selected detail line. It becomes cbrid,
-                            // the return document linked to the credit note.
-                            var mytkid = item.DetData.Where(x => x.IsSelected).FirstOrDefault()?.id;
                             var myctkch = item.DetData.Where(x => x.IsSelected);
                             if (myctkch != null && myctkch.Any())
                             {
                                 Model.cavoir ff = null;
                                 ff = myctx.cavoirs.Add(new Model.cavoir()
                                 {
-                                    cbrid = mytkid,
+                                    // The id of the first selected detail line becomes cbrid,
+                                    // the return document linked to the credit note.
+                                    cbrid = myctkch.First().id,
                                     clientid = item.clientid,
                                     cavoirnumero = numefacturebr,
                                     cavoirdate = item.date,
