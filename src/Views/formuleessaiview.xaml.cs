@@ -1099,7 +1099,6 @@ namespace Galvalia.Views
                                         }
                                         // The unit cost of each line is divided by the quantity of
                                         // the trial that owns that line.
-                                        myFiche = db.nomenclatureessais.Where(x => x.nomenclatureessaiid == existrr.FirstOrDefault().nomenclatureessaiid).FirstOrDefault();
                                         foreach (var item in existrr)
                                         {
                                             item.prixu = Mycoutureel;
@@ -1203,7 +1202,6 @@ namespace Galvalia.Views
                                         // open without committing, so the row update is lost.
                                         return;
                                     }
-                                    myFiche = db.nomenclatureessais.Where(x => x.nomenclatureessaiid == existrr.FirstOrDefault().nomenclatureessaiid).FirstOrDefault();
                                     foreach (var item in existrr)
                                     {
                                         item.prixu = Mycoutureel;
