@@ -416,9 +416,6 @@ namespace Galvalia.ViewModels
                         var existrr = mydde.nomenclatureessaidets.Where(x => x.echantillonid != null && x.echantillonid == Entity.echantillonid).ToList();
                         if (!existrr.Any())
                             return; 
-                        // The formula of the first matching line is read here; each line below
-                        // then reads its own formula's header quantity.
-                        entit = mydde.nomenclatureessais.Where(x => x.nomenclatureessaiid == existrr.FirstOrDefault().nomenclatureessaiid).FirstOrDefault();
                         // All line updates share one transaction, so on any exception the rollback
                         // below leaves every line at its previous price.
                         mydde.Database.BeginTransaction();
