@@ -287,7 +287,6 @@ namespace Galvalia.Views
                 // empty.
                 if (MyDetailfabrication.Any())
                 {
-                    if (itemdet != null) itemdet.Clear();
                     foreach (var item in MyDetailfabrication)
                     {
                         itemdet.Add(new Detailetapesfabrications() { id = item.etapesfabricationid, etapes = item.etapes, consigne = item.consigne, reel = item.reel, visa_operateur = item.visa_operateur, ordre = item.ordre, pageimpression = item.pageimpression, typeid = item.typeid, typelibelle = item.typelibelle });

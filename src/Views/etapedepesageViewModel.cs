@@ -290,7 +290,6 @@ namespace Galvalia.Views
                 }
                 // The grid list is rebuilt from scratch. Each copy keeps the stored step id in id,
                 // which Save, Deleterow and OnItemPropertyChanged use to find the record.
-                itemdet.Clear();
                 if (MyDetailfabrication.Any())
                 {
                     foreach (var item in MyDetailfabrication)

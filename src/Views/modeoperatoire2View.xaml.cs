@@ -362,8 +362,6 @@ namespace Galvalia.Views
 
                     // The grid rows are rebuilt from scratch on each load, so a reload drops any
                     // edits that were not saved.
-                    if (itemdet != null) itemdet.Clear();
-
                     foreach (var item in MyDetailfabrication)
                     {
 

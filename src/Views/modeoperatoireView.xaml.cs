@@ -277,10 +277,8 @@ namespace Galvalia.Views
 
                 if (MyDetailfabrication.Any())
                 {
-                    // itemdet is cleared and refilled, so the grid always shows a copy of the rows
-                    // just read; its id keeps the database key used by Save and Deleterow.
-                    if (itemdet != null)
-                        itemdet.Clear();
+                    // itemdet, cleared above, is refilled, so the grid always shows a copy of the
+                    // rows just read; its id keeps the database key used by Save and Deleterow.
                     foreach (var item in  MyDetailfabrication)
                     {
                         itemdet.Add(new Detailetapesfabrications()

@@ -277,11 +277,6 @@ namespace Galvalia.Views
 
                 if (MyDetailfabrication.Any())
                 {
-                    if (itemdet != null)
-                    {
-                        itemdet.Clear();
-                    }
-
                     foreach (var item in MyDetailfabrication)
                     {
                         itemdet.Add(new Detailetapesfabrications()

@@ -340,8 +340,6 @@ namespace Galvalia.Views
 
                 if (MyDetailfabrication.Any())
                 {
-                    if (itemdet != null)
-                        itemdet.Clear();
                     foreach (var myelt in MyDetailfabrication)
                     {
                         itemdet.Add(new Common.Detailetapesfabrications()
