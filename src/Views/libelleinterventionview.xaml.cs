@@ -60,15 +60,8 @@ namespace Galvalia.Views
                 this.DataContext = this;
                 remplir_det();
                 // The close button shows only when this control is the direct content of a Window;
-                // hosted inside another container it stays hidden.
-                if (this.Parent is Window window)
-                {
-                    btclose.Visibility = Visibility.Visible;
-                }
-                else
-                {
-                    btclose.Visibility = Visibility.Hidden;
-                }
+                // hosted inside another container it stays hidden. Parent is still null in the
+                // constructor, so the test is made once the view is loaded.
                 Loaded += (s, ev) => btclose.Visibility = this.Parent is Window ? Visibility.Visible : Visibility.Hidden;
             }
             catch (Exception ex)

@@ -76,17 +76,8 @@ namespace Galvalia.Views
 
                 remplir_det();
 
-                // Parent is usually still null inside the constructor, so the test is made again
-                // once the view is loaded, when a hosting Window is known.
-                if (Parent is Window)
-                {
-                    btclose.Visibility = Visibility.Visible;
-
-                }
-                else
-                {
-                    btclose.Visibility = Visibility.Collapsed;
-                }
+                // Parent is still null inside the constructor, so the test is made once the view
+                // is loaded, when a hosting Window is known.
                 Loaded += (s, ev) => btclose.Visibility = Parent is Window ? Visibility.Visible : Visibility.Collapsed;
 
             }
