@@ -202,8 +202,6 @@ namespace Galvalia
                 ObservableCollection<detfavoir> aa = new ObservableCollection<detfavoir>(detfavoir.GetProduitInfo(mycontext.detfavoirs.AsNoTracking().Where(x => mmmmmm.Contains(x.favoirid))));
 
                 var mmessous = new ObservableCollection<MySousTaxe>();
-                decimal sum1 = 0;
-                sum1 = 0;
                 var SousTaxe1 = aa.Where(x => x.taxe1 > 0).GroupBy(v => v.taxe1).Select(g => (basetaxe1 : g.Sum(v => v.totalhtnet), tauxtaxe1 : g.Key, valeurtaxe1 : g.Sum(v => v.vtaxe1)));
                 decimal basetaxe1 = 0, tauxtaxe1 = 0, valeurtaxe1 = 0;
                 int priorite1 = 0;
@@ -214,13 +212,9 @@ namespace Galvalia
                     basetaxe1 = v.basetaxe1;
                     tauxtaxe1 = v.tauxtaxe1;
                     valeurtaxe1 = v.valeurtaxe1;
-                    sum1 += valeurtaxe1;
                     mmessous.Add(new MySousTaxe() { libelle = "DC", base_taxe = basetaxe1, taux = tauxtaxe1, taxe = valeurtaxe1, priorite = priorite1 });
                 }
 
-                // sum1 is reused as the Fodec accumulator; this reset keeps DC amounts out of the
-                // Fodec base derivation.
-                sum1 = 0;
                 var SousTaxe2 = aa.Where(x => x.taxe2 > 0).GroupBy(v => v.taxe2).Select(g => (basetaxe2 : g.Sum(v => v.totalhtnet), tauxtaxe2 : g.Key, valeurtaxe2 : g.Sum(v => v.vtaxe2)));
                 decimal basetaxe2 = 0, tauxtaxe2 = 0, valeurtaxe2 = 0;
                 foreach (var v in SousTaxe2)
@@ -229,7 +223,6 @@ namespace Galvalia
                     basetaxe2 = v.basetaxe2;
                     tauxtaxe2 = v.tauxtaxe2;
                     valeurtaxe2 = v.valeurtaxe2;
-                    sum1 += valeurtaxe2;
                     // Same derivation as in the quote path: base = this group's Fodec tax * 100 /
                     // rate.
                     decimal basetaxe22 = valeurtaxe2 * 100 / tauxtaxe2;

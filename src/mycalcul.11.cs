@@ -27,7 +27,7 @@ namespace Galvalia
         mycontext.detcavoirs.Where(x => myidsite.Contains(x.cavoirid))));
               
                 ObservableCollection<MySousTaxe> MyTaxe = new ObservableCollection<MySousTaxe>();
-                decimal vtaxe1 = 0m, vtva = 0m;
+                decimal vtaxe1 = 0m;
                 // One DC summary row per distinct non-zero taxe1 rate, with the summed net total
                 // as base. Lines with taxe1 = 0 add no row.
                 var tabTaxe1 = mygridprod.Where(x => x.taxe1 > 0)
@@ -67,7 +67,6 @@ namespace Galvalia
                     basetaxe2 = x.basetaxe2;
                     tauxtaxe2 = x.tauxtaxe2;
                     valeurtaxe2 = x.valeurtaxe2;
-                    vtva = vtva + valeurtaxe2;
                     // Fodec base is rebuilt from this group's own amount: num = Fodec amount * 100
                     // / rate. Example: amounts 1.5 then 0.5 at rate 1 give bases 150 then 50. A
                     // rate of zero never reaches here because the filter keeps only taxe2 > 0.
@@ -400,7 +399,7 @@ namespace Galvalia
                 ObservableCollection<detfbr> mygridprod = new ObservableCollection<detfbr>(detfbr.GetProduitInfo(
         mycontext.detfbrs.AsNoTracking().Where(x => myidsite.Contains(x.fbrid))));
                 ObservableCollection<MySousTaxe> MyTaxe = new ObservableCollection<MySousTaxe>();
-                decimal vtaxe1 = 0m, vtva = 0m;
+                decimal vtaxe1 = 0m;
                 var tabTaxe1 = mygridprod.Where(x => x.taxe1 > 0)
                   .GroupBy(v => v.taxe1)
                      .Select(g => new
@@ -436,7 +435,6 @@ namespace Galvalia
                     basetaxe2 = x.basetaxe2;
                     tauxtaxe2 = x.tauxtaxe2;
                     valeurtaxe2 = x.valeurtaxe2;
-                    vtva = vtva + valeurtaxe2;
                     // Same as the credit-note journal: the Fodec base is this group's Fodec
                     // amount scaled back by its rate, amount * 100 / rate.
                     var num = valeurtaxe2 * 100 / tauxtaxe2;

@@ -26,7 +26,6 @@ public static partial class mycalcul
 
 
             decimal base_taxe = 0;
-            decimal base_fodec = 0;
             decimal boxbasetaxe1 = 0;
             decimal boxbasetaxe2 = 0;
             decimal boxbasetva = 0;
@@ -82,7 +81,6 @@ public static partial class mycalcul
                 boxtauxtaxe2 = annn.Key;
 
                 boxtaxe2 = annn.vtaxe2;
-                base_fodec = base_fodec + boxtaxe2;
 
                 // The Fodec base is recomputed from this group's levy divided by the rate.
                 // Example: levy 1.000 at rate 1 gives base 100.000.

@@ -52,7 +52,6 @@ namespace Galvalia
                 decimal tvawt = 0;
 
                 decimal baseht7wt = 0;
-                decimal tva7wt = 0;
 
                 decimal baseht;
                 decimal tauxval;
@@ -112,7 +111,6 @@ namespace Galvalia
 
 
                 baseht7wt = 0;
-                tva7wt = 0;
 
                 patchval = 0;
 
@@ -131,8 +129,6 @@ namespace Galvalia
                     baseht7wt = t.basetaxe2;
                     cin = t.tauxtaxe2;
                     clt = t.valeurtaxe2;
-
-                    tva7wt = tva7wt + clt;
 
                     // The levy base is recomputed from this rate's own levy (levy × 100 / rate)
                     // and replaces the summed base whenever the two differ at 3 decimals. Example:
