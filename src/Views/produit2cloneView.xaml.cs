@@ -315,8 +315,6 @@ namespace Galvalia.Views
                     }
                 }
                 var lestailles_grille_declinaison = list_produit2.OrderBy(x => x.ordree).Select(p => p.tailleid).Distinct();
-                var lescouleurs_grille_declinaison = list_produit2.OrderBy(x => x.ordree).Select(p => p.couleurid).Distinct();
-                List<int> lescouleurs_enregistrees = new List<int>();
                 var column_count = 0;
                 using (departmentContext dtx1 = new departmentContext())
                 {
@@ -328,7 +326,6 @@ namespace Galvalia.Views
                         {
                             var couleurid_ = (int)listds["couleurid"];
                        
-                            lescouleurs_enregistrees.Add(couleurid_);
                             // premolonn is the running column_count from the previous key, so the
                             // ordree and code numbers shift from row to row.
                             var premolonn = column_count;
