@@ -41,8 +41,6 @@ namespace Galvalia.ViewModels
         public bool _is_Refresh;
         private Action ActionToExecuteWhenUiLoaded;
 
-
-        DispatcherTimer dispatchTimer;
         public void LaunchThisWhenUiLoaded(Action toExec)
         {
 
@@ -52,7 +50,7 @@ namespace Galvalia.ViewModels
                 ActionToExecuteWhenUiLoaded = toExec;
                 // The timer is created with a zero interval at ContextIdle priority, so it fires
                 // once the dispatcher has finished layout and input work.
-                dispatchTimer = new DispatcherTimer(TimeSpan.Zero, DispatcherPriority.ContextIdle, UiLoaded,
+                new DispatcherTimer(TimeSpan.Zero, DispatcherPriority.ContextIdle, UiLoaded,
                   App.Current.Dispatcher);
             }
             catch (Exception x)
