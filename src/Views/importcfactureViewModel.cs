@@ -119,24 +119,7 @@ namespace Galvalia.Views
                                     var prrrorigine = dbold.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
                                     if (prrrorigine != null)
                                     {
-                                        if (db.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
-                                        {
-                                            var fam = dbold.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
-                                            if (fam != null)
-                                            {
-                                                db.familles.Add(fam);
-                                            }
-
-                                        }
-                                        if (db.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
-                                        {
-                                            var sousfam = dbold.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
-                                            if (sousfam != null)
-                                            {
-                                                db.sousfamilles.Add(sousfam);
-                                            }
-
-                                        }
+                                        CopierFamilleSousfamille(db, dbold, prrrorigine);
                                         db.produits.Add(new Model.produit { produitid = prrrorigine.produitid, produitcode = prrrorigine.produitcode, produitlibelle = prrrorigine.produitlibelle, produitlibellecourt = prrrorigine.produitlibellecourt, typeproduitid = prrrorigine.typeproduitid, familleid = prrrorigine.familleid, sousfamilleid = prrrorigine.sousfamilleid, reference = prrrorigine.reference, uniteid = prrrorigine.uniteid, ht_achat = prrrorigine.ht_achat, ttc_achat = prrrorigine.ttc_achat, ht_vente = prrrorigine.ht_vente, ht_vente2 = prrrorigine.ht_vente2, ttc_vente = prrrorigine.ttc_vente, ttc_vente2 = prrrorigine.ttc_vente2, fodecachat = prrrorigine.fodecachat, dcachat = prrrorigine.dcachat, fodecvente = prrrorigine.fodecvente, dcvente = prrrorigine.dcvente, tvaachat = prrrorigine.tvaachat, tvavente = prrrorigine.tvavente, taxefamilleid = prrrorigine.taxefamilleid, barcode2 = prrrorigine.barcode2 });
                                         // This save writes the family, sub-family and product
                                         // together, inside the same transaction.
@@ -256,24 +239,7 @@ namespace Galvalia.Views
                                     if (prrrorigine != null)
                                     {
                                        
-                                        if (db.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
-                                        {
-                                            var fam = dbold.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
-                                            if (fam != null)
-                                            {
-                                                db.familles.Add(fam);
-                                            }
-
-                                        }
-                                        if (db.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
-                                        {
-                                            var sousfam = dbold.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
-                                            if (sousfam != null)
-                                            {
-                                                db.sousfamilles.Add(sousfam);
-                                            }
-
-                                        }
+                                        CopierFamilleSousfamille(db, dbold, prrrorigine);
                                         // The product is copied together with its family and
                                         // sub-family when they are missing.
                                         db.produits.Add(new Model.produit { produitid = prrrorigine.produitid, produitcode = prrrorigine.produitcode, produitlibelle = prrrorigine.produitlibelle, produitlibellecourt = prrrorigine.produitlibellecourt, typeproduitid = prrrorigine.typeproduitid, familleid = prrrorigine.familleid, sousfamilleid = prrrorigine.sousfamilleid, reference = prrrorigine.reference, uniteid = prrrorigine.uniteid, ht_achat = prrrorigine.ht_achat, ttc_achat = prrrorigine.ttc_achat, ht_vente = prrrorigine.ht_vente, ht_vente2 = prrrorigine.ht_vente2, ttc_vente = prrrorigine.ttc_vente, ttc_vente2 = prrrorigine.ttc_vente2, fodecachat = prrrorigine.fodecachat, dcachat = prrrorigine.dcachat, fodecvente = prrrorigine.fodecvente, dcvente = prrrorigine.dcvente, tvaachat = prrrorigine.tvaachat, tvavente = prrrorigine.tvavente, taxefamilleid = prrrorigine.taxefamilleid, barcode2 = prrrorigine.barcode2 });
@@ -335,6 +301,29 @@ namespace Galvalia.Views
                 if (pb != null) pb.Close();
             }
 
+        }
+
+        // Copies the product's family and sub-family from dbold into db when db does not have them.
+        private static void CopierFamilleSousfamille(Model.departmentContext db, Model.departmentContext dbold, Model.produit prrrorigine)
+        {
+            if (db.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
+            {
+                var fam = dbold.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
+                if (fam != null)
+                {
+                    db.familles.Add(fam);
+                }
+
+            }
+            if (db.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
+            {
+                var sousfam = dbold.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
+                if (sousfam != null)
+                {
+                    db.sousfamilles.Add(sousfam);
+                }
+
+            }
         }
 
         [Command]
