@@ -11,6 +11,18 @@ namespace Galvalia.Views {
 	/// </summary>
 	public partial class importxlsView : Window {
 		/// <summary>
+		/// Returns "Template " + tablename + " " + num, with num raised until no template has
+		/// that label.
+		/// </summary>
+		private string Libelletemplatelibre(departmentContext dt, int num) {
+			while (dt.templateimports.Any(x => x.libelle == "Template " + tablename + " " + num.ToString()))
+			{
+				num++;
+			}
+			return "Template " + tablename + " " + num.ToString();
+		}
+
+		/// <summary>
 		/// Creates a new template for the selected table and fills in its default columns. The
 		/// import model decides which set of defaults is used.
 		/// </summary>
@@ -77,15 +89,10 @@ namespace Galvalia.Views {
 							// templates for that table + 1). With 2 existing "client" templates,
 							// the new one is "Template client 3". Other handlers find the template
 							// by this label, not by id, so a name already taken is raised until free.
-							int num = doccode.Count + 1;
-							while (dt.templateimports.Any(x => x.libelle == "Template " + tablename + " " + num.ToString()))
-							{
-								num++;
-							}
 							var head = dt.templateimports.Add(new templateimport() 
 							{
 								tablename = tablename , 
-								libelle = "Template " + tablename + " "+ num.ToString()});
+								libelle = Libelletemplatelibre(dt, doccode.Count + 1)});
 							// The header is saved first so that its generated templateimportid is
 							// set on head.Entity before the detail rows point to it.
 							dt.SaveChanges();
@@ -149,12 +156,7 @@ namespace Galvalia.Views {
 							// the new one is "Template produit 3". Other handlers find the
 							// template by this label, not by id, so a name already taken is raised
 							// until free.
-							int num = doccode.Count + 1;
-							while (dt.templateimports.Any(x => x.libelle == "Template " + tablename + " " + num.ToString()))
-							{
-								num++;
-							}
-							var head = dt.templateimports.Add(new templateimport() { tablename = tablename, libelle = "Template " + tablename + " " + num.ToString() });
+							var head = dt.templateimports.Add(new templateimport() { tablename = tablename, libelle = Libelletemplatelibre(dt, doccode.Count + 1) });
 							// The header is saved first so that its generated templateimportid is
 							// set on head.Entity before the detail rows point to it.
 							dt.SaveChanges();

@@ -499,12 +499,7 @@ namespace Galvalia.Views
                             // For example, with 2 "produit" templates this gives "Template produit
                             // 3". If that name already exists, the number is raised until the
                             // name is free.
-                            int num = temps.Count() + 1;
-                            while (cnx.templateimports.Any(x => x.libelle == "Template " + tablename + " " + num.ToString()))
-                            {
-                                num++;
-                            }
-                            var result1 = cnx.templateimports.Add(new templateimport { tablename = tablename, libelle = "Template " + tablename + " " + num.ToString() });
+                            var result1 = cnx.templateimports.Add(new templateimport { tablename = tablename, libelle = Libelletemplatelibre(cnx, temps.Count() + 1) });
                             // The header is saved first so that its generated templateimportid can
                             // be given to the detail rows.
                             cnx.SaveChanges();
