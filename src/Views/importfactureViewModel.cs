@@ -537,9 +537,10 @@ namespace Galvalia.Views
 
 
 
+                            var datetoordeer = (Mydatelivraison.HasValue ? Mydatelivraison.Value : ff.date);
                             // Credit notes are numbered on the year of cavoirdate. Credit notes
                             // carry no droittimbre, unlike invoices.
-                            var cfresult = qlu.cavoirs.Add(new cavoir() { cbrid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id, clientid = ff.clientid, cavoirnumero = cavoir.Getnumber(qlu.cavoirs.AsNoTracking(), (Mydatelivraison.HasValue ? Mydatelivraison.Value : ff.date).Year, 0, 0), cavoirdate = (Mydatelivraison.HasValue ? Mydatelivraison.Value : ff.date), siteid = mydbinit.mysite.siteid });
+                            var cfresult = qlu.cavoirs.Add(new cavoir() { cbrid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id, clientid = ff.clientid, cavoirnumero = cavoir.Getnumber(qlu.cavoirs.AsNoTracking(), datetoordeer.Year, 0, 0), cavoirdate = datetoordeer, siteid = mydbinit.mysite.siteid });
                             qlu.SaveChanges();
 
 
