@@ -121,93 +121,31 @@ namespace Galvalia.Views
 
                     foreach (var item in l011)
                     {
-                        decimal ca11 = 0;
-                        decimal ca12 = 0;
-                        decimal ca13 = 0;
-                        decimal ca14 = 0;
-
-                        decimal ca21 = 0;
-                        decimal ca22 = 0;
-                        decimal ca23 = 0;
-                        decimal ca24 = 0;
-
-                        decimal ca31 = 0;
-                        decimal ca32 = 0;
-                        decimal ca33 = 0;
-
                         // Every row of the date is summed for each tab and type, across the
                         // sites used. A missing row counts as zero.
-                        var ll1 = l1.Where(c => c.dateoperation == item.date).FirstOrDefault();
-                        var ll2 = l2.Where(c => c.dateoperation == item.date).FirstOrDefault();
-                        var ll3 = l3.Where(c => c.dateoperation == item.date).FirstOrDefault();
-                        var ll4 = l4.Where(c => c.dateoperation == item.date).FirstOrDefault();
-                        
-                        if(ll1!=null)
-                        {
-                            ca11 = l1.Where(c => c.dateoperation == item.date).Sum(c => c.value);
-                        }
-                        if (ll2 != null)
-                        {
-                            ca12 = l2.Where(c => c.dateoperation == item.date).Sum(c => c.value);
-                        }
-                        if (ll3 != null)
-                        {
-                            ca13 = l3.Where(c => c.dateoperation == item.date).Sum(c => c.value);
-                        }
-                        if (ll4 != null)
-                        {
-                            ca14 = l4.Where(c => c.dateoperation == item.date).Sum(c => c.value);
-                        }
+                        decimal ca11 = l1.Where(c => c.dateoperation == item.date).Sum(c => c.value);
+                        decimal ca12 = l2.Where(c => c.dateoperation == item.date).Sum(c => c.value);
+                        decimal ca13 = l3.Where(c => c.dateoperation == item.date).Sum(c => c.value);
+                        decimal ca14 = l4.Where(c => c.dateoperation == item.date).Sum(c => c.value);
 
                         // Sales turnover counts delivery notes and invoices and subtracts returns
                         // and credit notes, e.g. 1000 + 500 - (100 + 50) gives 1350.
                         decimal ca1 = (ca11 + ca12) - (ca13 + ca14);
 
-                        var ll5 = l5.Where(c => c.dateoperation == item.date).FirstOrDefault();
-                        var ll6 = l6.Where(c => c.dateoperation == item.date).FirstOrDefault();
-                        var ll7 = l7.Where(c => c.dateoperation == item.date).FirstOrDefault();
-                        var ll8 = l8.Where(c => c.dateoperation == item.date).FirstOrDefault();
-                        if (ll5 != null)
-                        {
-                            ca21 = l5.Where(c => c.dateoperation == item.date).Sum(c => c.value);
-                        }
-                        if (ll6 != null)
-                        {
-                            ca22 = l6.Where(c => c.dateoperation == item.date).Sum(c => c.value);
-                        }
-                        if (ll7 != null)
-                        {
-                            ca23 = l7.Where(c => c.dateoperation == item.date).Sum(c => c.value);
-                        }
-                        if (ll8 != null)
-                        {
-                            ca24 = l8.Where(c => c.dateoperation == item.date).Sum(c => c.value);
-                        }
+                        decimal ca21 = l5.Where(c => c.dateoperation == item.date).Sum(c => c.value);
+                        decimal ca22 = l6.Where(c => c.dateoperation == item.date).Sum(c => c.value);
+                        decimal ca23 = l7.Where(c => c.dateoperation == item.date).Sum(c => c.value);
+                        decimal ca24 = l8.Where(c => c.dateoperation == item.date).Sum(c => c.value);
 
                         // Purchase turnover follows the same rule as sales, using the supplier
                         // tables.
                         decimal ca2 = (ca21 + ca22) - (ca23 + ca24);
 
-                        var ll9 = l9.Where(c => c.dateoperation == item.date).FirstOrDefault();
-                        
-                        if (ll9 != null)
-                        {
-                            ca31 = l9.Where(c => c.dateoperation == item.date).Sum(c => c.value);
-                        }
+                        decimal ca31 = l9.Where(c => c.dateoperation == item.date).Sum(c => c.value);
 
-                        var ll10 = l10.Where(c => c.dateoperation == item.date).FirstOrDefault();
+                        decimal ca32 = l10.Where(c => c.dateoperation == item.date).Sum(c => c.value);
 
-                        if (ll10 != null)
-                        {
-                            ca32 = l10.Where(c => c.dateoperation == item.date).Sum(c => c.value);
-                        }
-
-                        var ll11 = l11.Where(c => c.dateoperation == item.date).FirstOrDefault();
-
-                        if (ll11 != null)
-                        {
-                            ca33 = l11.Where(c => c.dateoperation == item.date).Sum(c => c.value);
-                        }
+                        decimal ca33 = l11.Where(c => c.dateoperation == item.date).Sum(c => c.value);
                         // Each date in l011 has exactly one row in items2, built from the same
                         // distinct dates, so First cannot fail here. The row is removed and added
                         // back, which moves it to the end; order is fixed later by sorting.

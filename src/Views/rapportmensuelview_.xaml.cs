@@ -203,87 +203,27 @@ namespace Galvalia.Views
 
                     foreach (rotationmensuel2 item in bin)
                     {
-                        decimal cav = 0;
-                        decimal cav2 = 0;
-                        decimal cav3 = 0;
-                        decimal cav4 = 0;
-
                         // Every row for each tab and month is summed, across the sites used. A
                         // missing row counts as zero.
-                        rapportmensuel c = cavente.FirstOrDefault(c => c.dateoperation == item.date);
-                        rapportmensuel c2 = cavente2.FirstOrDefault(c => c.dateoperation == item.date);
-                        rapportmensuel c3 = cavente3.FirstOrDefault(c => c.dateoperation == item.date);
-                        rapportmensuel c4 = Cavente4.FirstOrDefault(c => c.dateoperation == item.date);
-
-                        if (c != null)
-                        {
-                            cav = cavente.Where(x => x.dateoperation == item.date).Sum(x => x.value);
-                        }
-                        if (c2 != null)
-                        {
-                            cav2 = cavente2.Where(x => x.dateoperation == item.date).Sum(x => x.value);
-                        }
-                        if (c3 != null)
-                        {
-                            cav3 = cavente3.Where(x => x.dateoperation == item.date).Sum(x => x.value);
-                        }
-                        if (c4 != null)
-                        {
-                            cav4 = Cavente4.Where(x => x.dateoperation == item.date).Sum(x => x.value);
-                        }
+                        decimal cav = cavente.Where(x => x.dateoperation == item.date).Sum(x => x.value);
+                        decimal cav2 = cavente2.Where(x => x.dateoperation == item.date).Sum(x => x.value);
+                        decimal cav3 = cavente3.Where(x => x.dateoperation == item.date).Sum(x => x.value);
+                        decimal cav4 = Cavente4.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         // Net sales: cbl and cfacture are added, cbr and cavoir are subtracted.
                         // For example, (1000 + 500) − (200 + 50) = 1250.
                         decimal val = (cav + cav2) - (cav3 + cav4);
 
-                        decimal cach = 0;
-                        decimal cach2 = 0;
-                        decimal cach3 = 0;
-                        decimal cach4 = 0;
-
-                        rapportmensuel ca = cachat1.FirstOrDefault(c => c.dateoperation == item.date);
-                        rapportmensuel ca2 = cachat2.FirstOrDefault(c => c.dateoperation == item.date);
-                        rapportmensuel ca3 = cachat3.FirstOrDefault(c => c.dateoperation == item.date);
-                        rapportmensuel ca4 = cachat4.FirstOrDefault(c => c.dateoperation == item.date);
-
-                        if (ca != null)
-                        {
-                            cach = cachat1.Where(x => x.dateoperation == item.date).Sum(x => x.value);
-                        }
-                        if (ca2 != null)
-                        {
-                            cach2 = cachat2.Where(x => x.dateoperation == item.date).Sum(x => x.value);
-                        }
-                        if (ca3 != null)
-                        {
-                            cach3 = cachat3.Where(x => x.dateoperation == item.date).Sum(x => x.value);
-                        }
-                        if (ca4 != null)
-                        {
-                            cach4 = cachat4.Where(x => x.dateoperation == item.date).Sum(x => x.value);
-                        }
+                        decimal cach = cachat1.Where(x => x.dateoperation == item.date).Sum(x => x.value);
+                        decimal cach2 = cachat2.Where(x => x.dateoperation == item.date).Sum(x => x.value);
+                        decimal cach3 = cachat3.Where(x => x.dateoperation == item.date).Sum(x => x.value);
+                        decimal cach4 = cachat4.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         // Same rule for purchases: fbl and ffacture are added, fbr and favoir are
                         // subtracted.
                         decimal valca = (cach + cach2) - (cach3 + cach4);
 
-                        decimal rev = 0;
-                        rapportmensuel re = regvente.FirstOrDefault(c => c.dateoperation == item.date);
-                        decimal raa = 0;
-                        rapportmensuel ra = regachat.FirstOrDefault(c => c.dateoperation == item.date);
-                        decimal dep = 0;
-                        rapportmensuel de = Depense.FirstOrDefault(c => c.dateoperation == item.date);
-
-                        if (re != null)
-                        {
-                            rev = regvente.Where(x => x.dateoperation == item.date).Sum(x => x.value);
-                        }
-                        if (ra != null)
-                        {
-                            raa = regachat.Where(x => x.dateoperation == item.date).Sum(x => x.value);
-                        }
-                        if (de != null)
-                        {
-                            dep = Depense.Where(x => x.dateoperation == item.date).Sum(x => x.value);
-                        }
+                        decimal rev = regvente.Where(x => x.dateoperation == item.date).Sum(x => x.value);
+                        decimal raa = regachat.Where(x => x.dateoperation == item.date).Sum(x => x.value);
+                        decimal dep = Depense.Where(x => x.dateoperation == item.date).Sum(x => x.value);
                         // The row is removed and then added again, which moves it to the end of
                         // items2. The order does not matter because every consumer sorts by date.
                         rotationmensuel2 itemobj = items2.First(c => c.date == item.date);
