@@ -1961,8 +1961,8 @@ namespace Galvalia.Views
                         // remain.
                         item.qteentree = resultentree.Where(x => x.produit2id == item.produit2id).FirstOrDefault()?.qte ?? 0;
                         item.qtesortie = resultsortie.Where(x => x.produit2id == item.produit2id).FirstOrDefault()?.qte ?? 0;
-                        itemindb.qteentree = resultentree.Where(x => x.produit2id == item.produit2id).FirstOrDefault()?.qte ?? 0;
-                        itemindb.qtesortie= resultsortie.Where(x => x.produit2id == item.produit2id).FirstOrDefault()?.qte ?? 0;
+                        itemindb.qteentree = item.qteentree;
+                        itemindb.qtesortie= item.qtesortie;
                     }
                     pivotGridControl1.RefreshData();
                 
