@@ -730,7 +730,7 @@ namespace Galvalia.Views
                 List<decimal> remiselist = new List<decimal>();
                 var distSiteid = new List<int>();
                 List<detdemandetransfertsview> detachats;
-                Func<detdemandetransfertsview, bool> filtreproduit = x => true;
+                long? vproduitid = null;
                
                 if (this.Selectedsites != null)
                 {
@@ -755,8 +755,7 @@ namespace Galvalia.Views
                     var produit = mycontext.produits.AsNoTracking().Where(x => x.reference == rftxt || x.barcode2 == rftxt || x.produitcode == rftxt).FirstOrDefault();
                     if (produit != null)
                     {
-                        var produitid = produit.produitid;
-                        filtreproduit = x => x.produitid == produitid;
+                        vproduitid = produit.produitid;
                        
                     }
                 }
@@ -855,8 +854,8 @@ namespace Galvalia.Views
                 // Uses the same period and status rule as the site query but without the quantity
                 // filter or the site selection; it keeps only the sites passed in, ordered by
                 // site, product code, colour and size.
-                detachats = mycontext.detdemandetransfertsviews.AsNoTracking().Where(x => x.siterecepteurid == 101 && (datedebut.HasValue ? x.date >= vdatedeb : true) && (datefin.HasValue ? x.date <= vdatefin : true) && (modeetat == 0 ? ( x.etatdemandetransfertid == 2 || x.etatdemandetransfertid == 5) :   modeetat==1 ? x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4)).ToList();
-                detachats = detachats.Where(x => lsdata.Any(vv => vv.siteid == x.siteid) && filtreproduit(x)).OrderBy(x=>x.siteid).ThenBy(x=>x.produitcode).ThenBy(x=>x.couleurlibelle).ThenBy(x=> x.taillelibelle).ToList();
+                detachats = mycontext.detdemandetransfertsviews.AsNoTracking().Where(x => x.siterecepteurid == 101 && (datedebut.HasValue ? x.date >= vdatedeb : true) && (datefin.HasValue ? x.date <= vdatefin : true) && (vproduitid.HasValue ? x.produitid == vproduitid : true) && (modeetat == 0 ? ( x.etatdemandetransfertid == 2 || x.etatdemandetransfertid == 5) :   modeetat==1 ? x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4)).ToList();
+                detachats = detachats.Where(x => lsdata.Any(vv => vv.siteid == x.siteid)).OrderBy(x=>x.siteid).ThenBy(x=>x.produitcode).ThenBy(x=>x.couleurlibelle).ThenBy(x=> x.taillelibelle).ToList();
                 
                 Listedet3s = new ObservableCollection<detdemandetransfertsview>(detachats);
                 gridControl3.ItemsSource = Listedet3s;
