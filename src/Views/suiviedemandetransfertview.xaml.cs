@@ -846,7 +846,7 @@ namespace Galvalia.Views
                  Listedet3s = new ObservableCollection<detdemandetransfertsview>(mycontext.detdemandetransfertsviews.AsNoTracking().Where(x => true
                 && (datedebut.HasValue ? x.date >= vdatedeb : true)
                 && (datefin.HasValue ? x.date <= vdatefin : true)
-                && (modeetat == 0 ? ((x.etatdemandetransfertid == 2) || (x.etatdemandetransfertid == 5)) : modeetat == 1 ? x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4)).ToList().Where(x=>Enumerable.Range(0, Math.Min(lsdata1.Count, lsdata2.Count)).Any(i => lsdata1[i] == x.siteid && lsdata2[i] == x.siterecepteurid) && (rfp == null || x.produitid == rfp.produitid)).ToList());
+                && (modeetat == 0 ? ((x.etatdemandetransfertid == 2) || (x.etatdemandetransfertid == 5)) : modeetat == 1 ? x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4)).ToList().Where(x=>lsdata1.Zip(lsdata2).Any(p => p.First == x.siteid && p.Second == x.siterecepteurid) && (rfp == null || x.produitid == rfp.produitid)).ToList());
 
                 gridControl3.ItemsSource = Listedet3s;
 
