@@ -84,31 +84,30 @@ namespace Galvalia.Views
                 {
                     return;
                 }
-                // Reloads the payment by id without tracking, so the receipt reflects the stored
-                // row, not unsaved edits in the form.
-                List<creglement> list = creglement.GetfichesuivedetInfo(mycontext.creglements.AsNoTracking().Where(x => x.creglementid == Myentity.creglementid)).ToList();
-                // FirstOrDefault is not null-checked here; if the payment is gone from the
-                // database this throws and the catch shows the message.
-                var x11 = ConvertisseurNombreEnLettre.NumberConverted(Math.Round(list.FirstOrDefault().montantnet, 3));
-                FastReport.Report report = new FastReport.Report();
-
-
-
-                var obj = new MyMasterObjectSource();
-                var responses = new ObservableCollection<creglement>();
-                responses.Add(list.FirstOrDefault());
-
-
-                obj.creglements = responses;
-
-                obj.paramstring = x11;
-                mycalcul.ShowReport(obj, "recucreglement");
+                // If the payment is gone from the database Imprimerrecu throws and the catch
+                // shows the message.
+                Imprimerrecu(Myentity.creglementid);
             }
             catch (Exception ex)
             {
 
                 MessageBox.Show(ex.Message);
             }
+        }
+        // Prints the receipt of payment creglementid. The payment is reloaded by id without
+        // tracking, so the receipt reflects the stored row, not unsaved edits in the form.
+        private void Imprimerrecu(long creglementid)
+        {
+            List<creglement> list = creglement.GetfichesuivedetInfo(mycontext.creglements.AsNoTracking().Where(x => x.creglementid == creglementid)).ToList();
+            // FirstOrDefault is not null-checked here; if the payment is gone from the
+            // database this throws to the caller.
+            var x11 = ConvertisseurNombreEnLettre.NumberConverted(Math.Round(list.FirstOrDefault().montantnet, 3));
+            var obj = new MyMasterObjectSource();
+            var responses = new ObservableCollection<creglement>();
+            responses.Add(list.FirstOrDefault());
+            obj.creglements = responses;
+            obj.paramstring = x11;
+            mycalcul.ShowReport(obj, "recucreglement");
         }
         private void btprint1_Click(object sender, RoutedEventArgs e)
         {
@@ -421,11 +420,7 @@ namespace Galvalia.Views
                         {
                             return;
                         }
-                        var listrecu = creglement.GetfichesuivedetInfo(mycontext.creglements.AsNoTracking().Where(x => x.creglementid == creglement.creglementid)).ToList();
-                        var objrecu = new MyMasterObjectSource();
-                        objrecu.creglements = new ObservableCollection<creglement>(listrecu);
-                        objrecu.paramstring = ConvertisseurNombreEnLettre.NumberConverted(Math.Round(listrecu.FirstOrDefault().montantnet, 3));
-                        mycalcul.ShowReport(objrecu, "recucreglement");
+                        Imprimerrecu(creglement.creglementid);
 
                         break;
                     default:
