@@ -574,36 +574,16 @@ namespace Galvalia
             try
             {
                 text = text.TrimStart(' ');
-                if (text.StartsWith(Quote, StringComparison.Ordinal)
-                  && text.EndsWith(Quote, StringComparison.Ordinal))
-                {
-                    var quoted = strings.FirstOrDefault();
-                    if (quoted != null)
-                    {
-                        quoted = quoted.Replace(Quote, string.Empty);
-                        strings[0] = quoted;
-                    }
-                }
-                else if (text.StartsWith(Quote, StringComparison.Ordinal))
-                {
-                    strings[0] = strings.First().Replace(Quote, string.Empty);
-                    text = text.Replace(Quote, string.Empty);
-                    strings.AddRange(text.Split(new[] { Quote }, StringSplitOptions.RemoveEmptyEntries).ToList());
-                    strings.Remove(text);
-                }
-                else
-                {
-                    var newstr = text.TrimEnd().Split(new[] { Quote }, StringSplitOptions.RemoveEmptyEntries).ToList().Where(a => !strings.Contains(a));
+                var newstr = text.TrimEnd().Split(new[] { Quote }, StringSplitOptions.RemoveEmptyEntries).ToList().Where(a => !strings.Contains(a));
 
-                    foreach (var item in newstr)
+                foreach (var item in newstr)
+                {
+                    if (!strings.Contains(item.TrimEnd()))
                     {
-                        if (!strings.Contains(item.TrimEnd()))
-                        {
-                            strings.Add(item.TrimEnd());
-
-                        }
+                        strings.Add(item.TrimEnd());
 
                     }
+
                 }
             }
             catch (Exception ex) 
