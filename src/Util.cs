@@ -73,6 +73,13 @@ namespace Galvalia
             element.Dispatcher.BeginInvoke(new Action(() => Keyboard.Focus(element)), DispatcherPriority.Render);
         }
         /// <summary>
+        /// Shows the message box on the UI thread and waits until it is closed.
+        /// </summary>
+        public static void ShowOnUi(string text)
+        {
+            Application.Current.Dispatcher.Invoke(() => DevExpress.Xpf.Core.DXMessageBox.Show(text));
+        }
+        /// <summary>
         /// Depth-first search that returns the first match. The root itself is never tested.
         /// Returns null when nothing matches.
         /// </summary>

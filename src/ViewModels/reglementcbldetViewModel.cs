@@ -456,7 +456,7 @@ namespace Galvalia.ViewModels {
                     // here.
                     if (!ISADD && mydbinit.CurrentUserdroit.notupdatereglement)
                     {
-                        System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show("Modification non autorisé"));
+                        Util.ShowOnUi("Modification non autorisé");
 
                         return;
                     }
@@ -539,7 +539,7 @@ namespace Galvalia.ViewModels {
                             // credit.
                             if (LookUpreglementdets.Where(x => !x.creglementid.Equals(Selectedreglementdet.creglementid)).Sum(x => Montantaffecte(x)) + this.Montantglobal > Entity.totalttc)
                             {
-                                System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show ("Montant non valide"));
+                                Util.ShowOnUi("Montant non valide");
                                 return;
                             }
                         }

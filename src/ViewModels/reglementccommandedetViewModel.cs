@@ -573,7 +573,7 @@ namespace Galvalia.ViewModels
                 {
                     if (mydbinit.CurrentUserdroit.notupdatereglement)
                     {
-                        System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show("Modification non autorisé"));
+                        Util.ShowOnUi("Modification non autorisé");
                         return;
                     }
                 }

@@ -485,7 +485,7 @@ namespace Galvalia.ViewModels {
                 // IUpdateDate for the same flag.
                 if (!ISADD && mydbinit.CurrentUserdroit.notupdatereglement)
                 {
-                    System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show("Modification non autorisé"));
+                    Util.ShowOnUi("Modification non autorisé");
                     return;
                 }
                 if (ISADD)

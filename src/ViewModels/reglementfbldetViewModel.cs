@@ -782,14 +782,14 @@ namespace Galvalia.ViewModels
                
                 if (!ISADD && mydbinit.CurrentUserdroit.notupdatereglement)
                 {
-                    System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show("Modification non autorisé"));
+                    Util.ShowOnUi("Modification non autorisé");
                     return;
                 }
                 // A bank payment (mode 2) needs either a typed number or a chosen cheque. Any
                 // other mode passes this check even with no number.
                 if (this.Selectedmode != null && this.Selectedmode.modereglementid == 2 && string.IsNullOrEmpty(Selectedreglementdet.numero) &&this.Selectedcheque==null)
                 {
-                    System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show("Numero chèque non valide"));
+                    Util.ShowOnUi("Numero chèque non valide");
                     return;
 
                 }
@@ -805,7 +805,7 @@ namespace Galvalia.ViewModels
                         // payments of 400 and 500, the new amount can be at most 100.
                         if ((this.LookUpreglementdets.Sum(x => x.montant) + Montantnet) > Entity.totalttc)
                         {
-                            System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show("Montant non valide"));
+                            Util.ShowOnUi("Montant non valide");
                             return;
                         }
                     }
@@ -866,7 +866,7 @@ namespace Galvalia.ViewModels
                         // added in, so that the old value is not counted twice.
                         if ((this.LookUpreglementdets.Where(x => !x.freglementid.Equals(Selectedreglementdet.freglementid)).Sum(x => x.montant) + Montantnet) > Entity.totalttc)
                         {
-                            System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show("Montant non valide"));
+                            Util.ShowOnUi("Montant non valide");
                             return;
                         }
                     }

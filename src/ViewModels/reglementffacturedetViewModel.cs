@@ -1079,14 +1079,14 @@ namespace Galvalia.ViewModels
                     {
                         if (mydbinit.CurrentUserdroit.notupdatereglement)
                         {
-                            ShowOnUi("Modification non autorisé");
+                            Util.ShowOnUi("Modification non autorisé");
                             return;
                         }
                     }
                     {
                         if (Selectedmode != null && Selectedmode.modereglementid == 2 && string.IsNullOrEmpty(Selectedreglementdet.numero) && Selectedcheque == null)
                         {
-                            ShowOnUi("Numero chèque non valide");
+                            Util.ShowOnUi("Numero chèque non valide");
                             return;
                         }
 
@@ -1103,7 +1103,7 @@ namespace Galvalia.ViewModels
                                     // 1100, which is rejected.
                                     if (LookUpreglementdets.Sum(x => x.montant) + Montantglobal > Entity.totalttc)
                                     {
-                                        ShowOnUi("Montant non valide");
+                                        Util.ShowOnUi("Montant non valide");
                                         return;
                                     }
                                 }
@@ -1172,7 +1172,7 @@ namespace Galvalia.ViewModels
                                     // rejected.
                                     if (LookUpreglementdets.Where(x => x.freglementid != Selectedreglementdet.freglementid).Sum(x => x.montant) + Montantglobal > Entity.totalttc)
                                     {
-                                        ShowOnUi("Montant non valide");
+                                        Util.ShowOnUi("Montant non valide");
                                         return;
                                     }
                                 }
@@ -1237,10 +1237,6 @@ namespace Galvalia.ViewModels
                 this.MyCurrentItem = null;
 
             }
-        }
-        private static void ShowOnUi(string text)
-        {
-            System.Windows.Application.Current.Dispatcher.Invoke(() => DXMessageBox.Show(text));
         }
         bool SavereglementdetCanExecute(object o)
         {
