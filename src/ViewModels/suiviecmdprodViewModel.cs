@@ -86,7 +86,6 @@ namespace Galvalia.ViewModels
                 datedebut = datedebutgrid1 = thisWeek;
                 datefin = datefingrid1 = weekStart;
                 Myafficheid = mydbinit.CurrentUser.userdroit.modeblid;
-                Valider();
                 // A layout flagged as default wins; otherwise the first standard layout is used.
                 // If neither exists Myviewid stays 0.
                 var masterview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
