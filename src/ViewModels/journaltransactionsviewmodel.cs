@@ -125,20 +125,6 @@ namespace Galvalia.ViewModels
             // covers only the current day.
             datedebut = DateTime.Now.Date;
             datefin = DateTime.Now.Date;
-            var view = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (view != null)
-            {
-                Myviewid = view.masterviewid;
-            }
-            else
-            {
-                var _viewid = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (_viewid != null)
-                {
-                    Myviewid = _viewid.masterviewid;
-                    RaisePropertyChanged("Myviewid");
-                }
-            }
         }
         /// <summary>
         /// Virtual, so a DevExpress POCO proxy can add change notification to Columns.
