@@ -178,11 +178,7 @@ namespace Galvalia.ViewModels
                         colvisible = getcolvisible("fdevisCollectionView");
                         break;
                     case ("detfdeviss"):
-                        // On insert the parent is queried twice, here and again just below. This
-                        // first lookup leaves refdesc empty when the parent is missing.
-                        if (action == "I") { id = Convert.ToInt64(newolditems.Find(x => x.key == "fdevisid").newdata); refdesc = mycontext.fdeviss.Where(x => x.fdevisid == id).FirstOrDefault()?.fdevisnumero.ToString() ?? ""; } else id = Convert.ToInt64(newolditems.Find(x => x.key == "fdevisid").olddata);
-                        // For update and delete this is the only lookup. For insert it repeats the
-                        // one above and rewrites refdesc with the same number.
+                        if (action == "I") id = Convert.ToInt64(newolditems.Find(x => x.key == "fdevisid").newdata); else id = Convert.ToInt64(newolditems.Find(x => x.key == "fdevisid").olddata);
                         var fdevis = mycontext.fdeviss.Where(x => x.fdevisid == id).FirstOrDefault();
                         if (fdevis != null) refdesc = fdevis.fdevisnumero.ToString();
                         actionname = actionnamediplay + "detail fournisseur devis N° " + refdesc;
@@ -224,9 +220,7 @@ namespace Galvalia.ViewModels
                         colvisible = getcolvisible("cbrCollectionView");
                         break;
                     case ("detcbrs"):
-                        // Same pattern as detfdeviss. On insert a missing cbr leaves refdesc
-                        // empty.
-                        if (action == "I") {id = Convert.ToInt64(newolditems.Find(x => x.key == "cbrid").newdata);refdesc = mycontext.cbrs.Where(x => x.cbrid == id).FirstOrDefault()?.cbrnumero.ToString() ?? "";}  else id = Convert.ToInt64(newolditems.Find(x => x.key == "cbrid").olddata);
+                        if (action == "I") id = Convert.ToInt64(newolditems.Find(x => x.key == "cbrid").newdata); else id = Convert.ToInt64(newolditems.Find(x => x.key == "cbrid").olddata);
                         var cbr = mycontext.cbrs.Where(x => x.cbrid == id).FirstOrDefault();
                         if (cbr != null) refdesc = cbr.cbrnumero.ToString();
                         actionname = actionnamediplay + "detail client Bon Retour N° " + refdesc;
