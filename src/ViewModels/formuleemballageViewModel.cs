@@ -565,8 +565,6 @@ namespace Galvalia.ViewModels
             Busy=false;
             await System.Windows.Threading.Dispatcher.CurrentDispatcher.InvokeAsync(() =>
             {
-              
-                Thread.Sleep(100);
 
                 try
                 {

@@ -545,8 +545,6 @@ namespace Galvalia.ViewModels
 
            await Dispatcher.CurrentDispatcher.InvokeAsync(() =>
             {
-                // The task pauses 100 ms before doing any database work.
-                System.Threading.Thread.Sleep(100);
                 try
                 {
                     if (ISADD)

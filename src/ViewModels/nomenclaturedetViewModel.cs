@@ -959,7 +959,7 @@ namespace Galvalia.ViewModels
              
             // The save is queued on the UI thread. Busy is false meanwhile, and the can-execute
             // check uses it to disable the save command.
-            await Dispatcher.CurrentDispatcher.InvokeAsync(() => { Thread.Sleep(100);
+            await Dispatcher.CurrentDispatcher.InvokeAsync(() => {
 
             try
             {
