@@ -371,22 +371,14 @@ namespace Galvalia.ViewModels
                         // when this setting is on. Their payments are also moved only then: rows with
                         // typeid 1 pointing at the ticket become typeid 0, pointing at the
                         // invoice.
-                        if (mydbinit.transfertreglementauto)
+                        foreach (long ticketid in distcticket)
                         {
-
-
-                            foreach (long ticketid in distcticket)
+                            if (mydbinit.transfertreglementauto)
                             {
-                                if (mydbinit.transfertreglementauto)
-                                {
-                                    context.Database.ExecuteSqlRaw("update ctickets set transfere=true,acompte=0 where cticketid={0}", ticketid);
-                                    context.Database.ExecuteSqlRaw("update creglements set typeid=0,documentid={0} where typeid=1 and documentid={1}", Entity.cfactureid, ticketid);
-                                }
+                                context.Database.ExecuteSqlRaw("update ctickets set transfere=true,acompte=0 where cticketid={0}", ticketid);
+                                context.Database.ExecuteSqlRaw("update creglements set typeid=0,documentid={0} where typeid=1 and documentid={1}", Entity.cfactureid, ticketid);
                             }
-                        }
-                        else
-                        {
-                            foreach (long ticketid in distcticket)
+                            else
                                 context.Database.ExecuteSqlRaw("update ctickets set transfere=true where cticketid={0}", ticketid);
                         }
                         context.Database.CommitTransaction();
@@ -473,24 +465,14 @@ namespace Galvalia.ViewModels
 
                         context.Database.ExecuteSqlRaw("update cfactures set cticketid={0} where cfactureid={1}", ticketids[0], Entity.cfactureid);
                         context.SaveChanges();
-                        if (mydbinit.transfertreglementauto)
+                        foreach (long ticketid in distcticket)
                         {
-
-
-
-                            foreach (long ticketid in distcticket)
+                            if (mydbinit.transfertreglementauto)
                             {
-
-                                if (mydbinit.transfertreglementauto)
-                                {
-                                    context.Database.ExecuteSqlRaw("update ctickets set transfere=true,acompte=0 where cticketid={0}", ticketid);
-                                    context.Database.ExecuteSqlRaw("update creglements set typeid=0,documentid={0} where typeid=1 and documentid={1}", Entity.cfactureid, ticketid);
-                                }
+                                context.Database.ExecuteSqlRaw("update ctickets set transfere=true,acompte=0 where cticketid={0}", ticketid);
+                                context.Database.ExecuteSqlRaw("update creglements set typeid=0,documentid={0} where typeid=1 and documentid={1}", Entity.cfactureid, ticketid);
                             }
-                        }
-                        else
-                        {
-                            foreach (long ticketid in distcticket)
+                            else
                                 context.Database.ExecuteSqlRaw("update ctickets set transfere=true where cticketid={0}", ticketid);
                         }
                         context.Database.CommitTransaction();
