@@ -487,14 +487,7 @@ namespace Galvalia.Views
                 }
                 // Whatever the ticked rows do not absorb becomes the advance. When the rows cover
                 // everything, Acomptesursolde is reset to 0.
-                if (itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Sum(x => x.montantaffecte) < montant)
-                {
-                    Acomptesursolde = montant - (itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Sum(x => x.montantaffecte));
-                }
-                else
-                {
-                    Acomptesursolde = 0;
-                }
+                Acomptesursolde = Math.Max(0, montant - itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Sum(x => x.montantaffecte));
                 // One allocated document plus a remainder cannot be stored on the header alone,
                 // because the header has room for only one documentid. Forcing mycalcul above 1
                 // sends this case down the split path, which writes a detail line for the document

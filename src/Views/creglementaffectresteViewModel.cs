@@ -366,14 +366,7 @@ namespace Galvalia.Views
                     Affectdocument(null);
                     myhow = mycalcul.Count(itemsreglement.Where(x => x.iselected && x.montantaffecte > 0));
                 }
-                if (itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Sum(x => x.montantaffecte) < Montantnet)
-                {
-                    Acomptesursolde = Montantnet - itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Sum(x => x.montantaffecte) ;
-                }
-                else
-                {
-                    Acomptesursolde = 0;
-                }
+                Acomptesursolde = Math.Max(0, Montantnet - itemsreglement.Where(x => x.iselected && x.montantaffecte > 0).Sum(x => x.montantaffecte));
                 // A single document with a leftover advance is bumped to 5; only myhow >= 1 is
                 // tested afterwards, so this does not change whether the save goes ahead.
                 if (myhow == 1 && Acomptesursolde>0) { myhow = 5; }
