@@ -84,11 +84,12 @@ namespace Galvalia.Views
                 Myagenceid = agenceid;
                 // A view flagged default wins; otherwise the first standard view is used; if
                 // neither exists Myviewid stays 0.
-                var items = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
+                var views = Lookupviews;
+                var items = views?.Where(x => x.isdefault == true).FirstOrDefault();
                 if (items != null) Myviewid = items.masterviewid;
                 else
                 {
-                    var Itemsview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
+                    var Itemsview = views?.Where(x => x.standard == true).FirstOrDefault();
                     if (Itemsview != null)
                     {
                         Myviewid = Itemsview.masterviewid;
@@ -140,8 +141,7 @@ namespace Galvalia.Views
             }
         }
         /// <summary>
-        /// Each read queries the database again, so the constructor's two reads are two round
-        /// trips.
+        /// Each read queries the database again, so the constructor reads it once.
         /// </summary>
         public List<masterview> Lookupviews
         {

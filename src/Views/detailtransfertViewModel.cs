@@ -199,10 +199,10 @@ namespace Galvalia.Views
                 }
               
                 RaisePropertyChanged("Classename");
-                // Each read of Lookupviews queries the context again, so this line and the
-                // fallback below can run two queries. A view marked isdefault wins; a standard
-                // view is used only when no default exists.
-                var mainview= Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
+                // Each read of Lookupviews queries the context again, so it is read once here. A
+                // view marked isdefault wins; a standard view is used only when no default exists.
+                var views = Lookupviews;
+                var mainview= views?.Where(x => x.isdefault == true).FirstOrDefault();
                 if (mainview != null)
                 {
                     Myviewid = mainview.masterviewid;
@@ -212,7 +212,7 @@ namespace Galvalia.Views
                 {
                
 
-                    var vew = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
+                    var vew = views?.Where(x => x.standard == true).FirstOrDefault();
                     if (vew != null)
                     {
                         Myviewid = vew.masterviewid;
