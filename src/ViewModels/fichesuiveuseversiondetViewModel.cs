@@ -918,20 +918,13 @@ namespace Galvalia.ViewModels {
 
                             // When an equivalent replaces the component, the line also takes its
                             // stock quantity before being saved.
-                            if (ischange) {
-
+                            if (ischange)
                                 Selectedfichesuiveuseversiondet.qtestock = this.Selectedequivalent.qtestock;
-                                context.fichesuiveuseversiondets.Attach(Selectedfichesuiveuseversiondet);
-                                context.Entry(Selectedfichesuiveuseversiondet).State = EntityState.Modified;
-                                context.SaveChanges();
-                            }
-                            else {
-                                // The line comes from another context, so it is attached and
-                                // marked modified for all its columns to be written.
-                                context.fichesuiveuseversiondets.Attach(Selectedfichesuiveuseversiondet);
-                                context.Entry(Selectedfichesuiveuseversiondet).State = EntityState.Modified;
-                                context.SaveChanges();
-                            }
+                            // The line comes from another context, so it is attached and
+                            // marked modified for all its columns to be written.
+                            context.fichesuiveuseversiondets.Attach(Selectedfichesuiveuseversiondet);
+                            context.Entry(Selectedfichesuiveuseversiondet).State = EntityState.Modified;
+                            context.SaveChanges();
 
 
                         }
