@@ -182,8 +182,7 @@ namespace Galvalia.Views
 
                 }
                 // Type 0 is an order, 1 a delivery note and 2 an invoice. Any other value leaves
-                // Classename as it was, so Lookupviews returns null and the Where call below
-                // throws.
+                // Classename as it was, so Lookupviews returns null and no view is chosen below.
                 switch (Mytypeid)
                 {
                     case 0:

@@ -159,8 +159,8 @@ namespace Galvalia.Views
                         decimal mymontant = 0;
                         // Totalaffectfact is the total of the selected target documents, and
                         // Totalaffectav is the total of the selected credit documents. montantres
-                        // keeps the credit total, capped below at the invoice total when
-                        // offsetting, for the credit allocation rows further down.
+                        // keeps the credit total, capped further down at the invoice total when
+                        // offsetting, for the credit allocation rows.
                         decimal montantafectefact = Totalaffectfact;
                         decimal montantafectevrs = Totalaffectav;
                         decimal montantres = montantafectevrs;
