@@ -109,7 +109,7 @@ namespace Galvalia.Views
             // totals are summed over the group, while labels, price, remise and produitid come
             // from its first line. In quantity mode the share is group qte / totalqte * 100, so 5
             // sold out of 200 gives 2.5. In revenue mode it is group totalttcnet / overall
-            // totalttc * 100.
+            // totalttcnet * 100.
             List<synthesevente> list = lisstatdetcticketviews.GroupBy(x => new { x.siteid, x.produit2id }
                 , (k, g) => new synthesevente
                 {
@@ -137,7 +137,7 @@ namespace Galvalia.Views
                     totalttc = g.Sum(j => j.totalttc),
                     totalttcnet = g.Sum(j => j.totalttcnet),
                     totalhtnet = g.Sum(j => j.totalhtnet),
-                    pourcentage= libperformance=="qte"?g.Sum(j => j.qte) / totalqte * 100: g.Sum(j => j.totalttcnet) / totalttc * 100,
+                    pourcentage= libperformance=="qte"?(totalqte == 0 ? 0 : g.Sum(j => j.qte) / totalqte * 100): ((totalttcnet ?? 0) == 0 ? 0 : g.Sum(j => j.totalttcnet) / (totalttcnet ?? 0) * 100),
                     sitelibelle = g.FirstOrDefault().sitelibelle,
                     siteid = g.FirstOrDefault().siteid
                 }).ToList();
@@ -180,7 +180,7 @@ namespace Galvalia.Views
                    totalttc = g.Sum(j => j.totalttc),
                    totalttcnet = g.Sum(j => j.totalttcnet),
                    totalhtnet = g.Sum(j => j.totalhtnet),
-                   pourcentage = libperformance == "qte" ? g.Sum(j => j.qte) / totalqte * 100 : g.Sum(j => j.totalttcnet) / totalttc * 100,
+                   pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : g.Sum(j => j.qte) / totalqte * 100) : ((totalttcnet ?? 0) == 0 ? 0 : g.Sum(j => j.totalttcnet) / (totalttcnet ?? 0) * 100),
                    sitelibelle = g.FirstOrDefault().sitelibelle
                }).ToList();
 
@@ -215,7 +215,7 @@ namespace Galvalia.Views
                   totalttc = g.Sum(j => j.totalttc),
                   totalttcnet = g.Sum(j => j.totalttcnet),
                   totalhtnet = g.Sum(j => j.totalhtnet),
-                  pourcentage = libperformance == "qte" ? g.Sum(j => j.qte) / totalqte * 100 : g.Sum(j => j.totalttcnet) / totalttc * 100,
+                  pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : g.Sum(j => j.qte) / totalqte * 100) : ((totalttcnet ?? 0) == 0 ? 0 : g.Sum(j => j.totalttcnet) / (totalttcnet ?? 0) * 100),
                   sitelibelle = g.FirstOrDefault().sitelibelle
               }).ToList();
 
@@ -249,7 +249,7 @@ namespace Galvalia.Views
                  totalttc = g.Sum(j => j.totalttc),
                  totalttcnet = g.Sum(j => j.totalttcnet),
                  totalhtnet = g.Sum(j => j.totalhtnet),
-                 pourcentage = libperformance == "qte" ? g.Sum(j => j.qte) / totalqte * 100 : g.Sum(j => j.totalttcnet) / totalttc * 100,
+                 pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : g.Sum(j => j.qte) / totalqte * 100) : ((totalttcnet ?? 0) == 0 ? 0 : g.Sum(j => j.totalttcnet) / (totalttcnet ?? 0) * 100),
                  sitelibelle = g.FirstOrDefault().sitelibelle
              }).ToList();
 
