@@ -195,8 +195,9 @@ namespace Galvalia.Views
                         break;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
     }
