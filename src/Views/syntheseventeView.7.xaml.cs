@@ -126,7 +126,7 @@ namespace Galvalia.Views
                                 indicateurid = g.Key.indicateurid,
                                 remise = 0,
                                 indicateur2id = 0,
-                                indicateurlibelle = App.indicateur.Where(x => x.indicateurid == g.Key.indicateurid).FirstOrDefault().libelle,
+                                indicateurlibelle = App.indicateur.Where(x => x.indicateurid == g.Key.indicateurid).Select(x => x.libelle).FirstOrDefault() ?? "",
                                 indicateur2libelle = "",
                                 fournisseurid = 0,
                                 famillelibelle = "",
@@ -175,9 +175,9 @@ namespace Galvalia.Views
                                                            .Select(x => new getjournalproduit() { ttc_achat = x.ttc_achat, ht_achat = x.ht_achat, ttc_vente = x.ttc_vente, ht_vente = x.ht_vente, mvtype = x.mvtype, barcode2 = x.barcode2, reference = x.reference, vproduitid = x.vproduitid, fournisseurid = x.fournisseurid, fournisseur = x.fournisseur, famillelibelle = x.famillelibelle, sousfamillelibelle = x.sousfamillelibelle, categorylibelle = x.categorylibelle, category4libelle = x.category4libelle, category2libelle = x.category2libelle, category3libelle = x.category3libelle, produitlibelle = x.produitlibelle, barcode = x.barcode, produitcode = x.produitcode, vsiteid = x.vsiteid, vsitelibelle = x.vsitelibelle, vqtesortie = x.vqtesortie, vqteentree = x.vqteentree, vtotalttc = x.vtotalttc, vtotalttcnet = x.vtotalttcnet, vtotalhtnet = x.vtotalhtnet, vtotalht = x.vtotalht })
                         )
                          join det1 in w.requette(w.context.produitsview
-                                                              .Select(x => new produitsview() { produitid = x.produitid, iscomposite1 = x.iscomposite1, fournisseur = x.fournisseur, famillelibelle = x.famillelibelle, sousfamillelibelle = x.sousfamillelibelle, categorylibelle = x.categorylibelle, category4libelle = x.category4libelle, category2libelle = x.category2libelle, category3libelle = x.category3libelle, produitlibelle = x.produitlibelle, reference = x.reference, produitcode = x.produitcode, barcode2 = x.barcode2, ht_achat = x.ht_achat, ttc_achat = x.ttc_achat, ht_vente = x.ht_vente, ttc_vente = x.ttc_vente }))
+                                                              .Select(x => new produitsview() { produitid = x.produitid, iscomposite1 = x.iscomposite1, fournisseur = x.fournisseur, famillelibelle = x.famillelibelle, sousfamillelibelle = x.sousfamillelibelle, categorylibelle = x.categorylibelle, category4libelle = x.category4libelle, category2libelle = x.category2libelle, category3libelle = x.category3libelle, produitlibelle = x.produitlibelle, reference = x.reference, produitcode = x.produitcode, barcode2 = x.barcode2, ht_achat = x.ht_achat, ttc_achat = x.ttc_achat, ht_vente = x.ht_vente, ttc_vente = x.ttc_vente, indicateur2id = x.indicateur2id }))
                                                               on vente.vproduitid equals det1.produitid into s1
-                         from l0 in s1.DefaultIfEmpty()
+                         from l0 in s1.DefaultIfEmpty(new produitsview())
                          join det2 in w.requette(w.context.produitctview
                                                               .Select(x => new produitctview() { produit2id = x.produit2id, siteid = x.siteid, sitelibelle = x.sitelibelle, produitlibelle = x.produitlibelle, produitid = x.produitid, couleurid = x.couleurid, tailleid = x.tailleid, couleurlibelle = x.couleurlibelle, taillelibelle = x.taillelibelle, barcode2 = x.barcode2 }))
                                                               on vente.vproduitid equals det2.produit2id into s2
@@ -189,6 +189,7 @@ namespace Galvalia.Views
                              // fall back to 0 and empty text, and barcode2 falls back to the
                              // product-level barcode.
                              produitid = l0.produitid,
+                             indicateur2id = l0.indicateur2id,
                              produit2id = l2 != null ? l2.produit2id : 0,
                              siteid = vente.vsiteid,
                              sitelibelle = vente.vsitelibelle,
@@ -328,7 +329,7 @@ namespace Galvalia.Views
             // looked up separately in produitsview for every group, with one lookup per field.
             var itemrefseller = w.requette(w.context.statdetcticketview
                                 .Where(x => x.qte != 0)
-                                .Select(x => new statdetcticketview() { siteid = x.siteid, sitelibelle = x.sitelibelle, qte = x.qte, totalttc = x.totalttc, totalttcnet = x.totalttcnet, date = x.date.Date, employeeid = x.employeeid, couleurid = x.couleurid, tailleid = x.tailleid, produitid = x.produitid, categoryid = x.categoryid, category4id = x.category4id, sousfamilleid = x.sousfamilleid, familleid = x.familleid, fournisseurid = x.fournisseurid, produit2id = x.produit2id, couleurlibelle = x.couleurlibelle, taillelibelle = x.taillelibelle, reference = x.reference, barcode2 = x.barcode2 })
+                                .Select(x => new statdetcticketview() { siteid = x.siteid, sitelibelle = x.sitelibelle, qte = x.qte, totalttc = x.totalttc, totalttcnet = x.totalttcnet, date = x.date.Date, employeeid = x.employeeid, couleurid = x.couleurid, tailleid = x.tailleid, produitid = x.produitid, categoryid = x.categoryid, category4id = x.category4id, sousfamilleid = x.sousfamilleid, familleid = x.familleid, fournisseurid = x.fournisseurid, produit2id = x.produit2id, couleurlibelle = x.couleurlibelle, taillelibelle = x.taillelibelle, reference = x.reference, barcode2 = x.barcode2, remise = x.remise, r = x.r, famillelibelle = x.famillelibelle, sousfamillelibelle = x.sousfamillelibelle, categorylibelle = x.categorylibelle, category4libelle = x.category4libelle, fournisseurlibelle = x.fournisseurlibelle, code = x.code })
             .GroupBy(x => new { x.produitid, x.siteid })
               .Select(g => new synthesevente()
               {
@@ -369,7 +370,7 @@ namespace Galvalia.Views
             // passed to CreateGame2 together, which appends them as one row.
             itemrefseller.Add((synthesevente)CreateGame2(w.requette(w.context.statdetcticketview
                    .Where(x => x.qte != 0)
-                        .Select(x => new statdetcticketview() { siteid = x.siteid, sitelibelle = x.sitelibelle, qte = x.qte, totalttc = x.totalttc, totalttcnet = x.totalttcnet, date = x.date.Date, employeeid = x.employeeid, couleurid = x.couleurid, tailleid = x.tailleid, produitid = x.produitid, categoryid = x.categoryid, category4id = x.category4id, sousfamilleid = x.sousfamilleid, familleid = x.familleid, fournisseurid = x.fournisseurid, produit2id = x.produit2id, couleurlibelle = x.couleurlibelle, taillelibelle = x.taillelibelle, reference = x.reference, barcode2 = x.barcode2 })
+                        .Select(x => new statdetcticketview() { siteid = x.siteid, sitelibelle = x.sitelibelle, qte = x.qte, totalttc = x.totalttc, totalttcnet = x.totalttcnet, date = x.date.Date, employeeid = x.employeeid, couleurid = x.couleurid, tailleid = x.tailleid, produitid = x.produitid, categoryid = x.categoryid, category4id = x.category4id, sousfamilleid = x.sousfamilleid, familleid = x.familleid, fournisseurid = x.fournisseurid, produit2id = x.produit2id, couleurlibelle = x.couleurlibelle, taillelibelle = x.taillelibelle, reference = x.reference, barcode2 = x.barcode2, remise = x.remise, r = x.r })
            .GroupBy(x => new { x.siteid })
              .Select(g => new synthesevente()
              {
@@ -408,6 +409,7 @@ w.context.statdetcticketview.Where(x => x.qte != 0)
     indicateurid = x.indicateurid,
     indicateur2id = x.indicateur2id,
     remise = x.remise,
+    r = x.r,
     produit2id = x.produit2id,
     indicateur2libelle = x.indicateur2libelle,
     indicateurlibelle = x.indicateurlibelle,
@@ -466,7 +468,7 @@ w.context.statdetcticketview.Where(x => x.qte != 0)
                           {
                               indicateur2id = 0,
                               indicateurid = g.Key.indicateurid,
-                              indicateurlibelle = App.indicateur.Where(x => x.indicateurid == g.Key.indicateurid).FirstOrDefault().libelle,
+                              indicateurlibelle = App.indicateur.Where(x => x.indicateurid == g.Key.indicateurid).Select(x => x.libelle).FirstOrDefault() ?? "",
                               indicateur2libelle = "",
                               qte = g.Sum(x => x.qte),
                               totalttc = g.Sum(x => x.totalttcnet),
@@ -559,13 +561,12 @@ w.context.statdetcticketview.Where(x => x.qte != 0)
                                                          )
                                        on new { s1.Key.produit2id } equals new { det1.produit2id } into s2
 
-                         from det in s2.DefaultIfEmpty()
+                         from det in s2.OrderByDescending(d => d.siteid == s1.Key.siteid).Take(1).DefaultIfEmpty(new produitctview() { couleurid = 0, tailleid = 0 })
                          select new synthesevente()
                          {
-                             // The variant join matches on produit2id alone and ignores siteid. A
-                             // variant listed under several shops in produitctview therefore
-                             // produces one row per listing for the same group, and each of those
-                             // rows carries the full group sums.
+                             // The variant join matches on produit2id, and a single listing is
+                             // kept per group, preferring the group's own shop. Each group
+                             // therefore produces one row carrying the full group sums.
                              fournisseurid = s1.FirstOrDefault().fournisseurid,
                              fournisseurlibelle = p1.fournisseurlibelle,
                              famillelibelle = p1.famillelibelle,
@@ -660,8 +661,7 @@ w.context.statdetcticketview.Where(x => x.qte != 0)
             // total on the next line skips those rows, so the rows handed to CreateGame2 can
             // include entries that the grand total leaves out.
             var synthese2 = w.requette(query6.ToList().Select(x => (synthesevente)CreateGame5(x)));
-            // The grand total covers the non-zero query6 rows. Any group duplicated by the variant
-            // join is counted once per duplicate.
+            // The grand total covers the non-zero query6 rows, one per variant-and-shop group.
             synthese1.Add((synthesevente)CreateGame(query6.Where(x => x.qte != 0).Sum(x => x.qte), query6.Where(x => x.qte != 0).Sum(x => x.totalttcnet)));
             synthese1.Add((synthesevente)CreateGame2(synthese2));
             return synthese1;
