@@ -96,8 +96,8 @@ namespace Galvalia.Views
                     totalttcnet = lignes.Sum(j => j.totalttcnet),
                     totalhtnet = lignes.Sum(j => j.totalhtnet),
                     pourcentage = libperformance == "qte"
-                        ? lignes.Sum(j => j.qte) / totalqte * 100
-                        : lignes.Sum(j => j.totalttcnet) / totalttc * 100
+                        ? (totalqte == 0 ? 0 : lignes.Sum(j => j.qte) / totalqte * 100)
+                        : (totalttc == 0 ? 0 : lignes.Sum(j => j.totalttcnet) / totalttc * 100)
                 };
             }
         }
