@@ -294,16 +294,20 @@ namespace Galvalia.Views
 
                 // Dates
                 if (du.HasValue) q = q.Where(x => x.datedebut >= du.Value);
-                // The owner filter applies only when Myemployeeid is set, which the constructor
-                // does only for userdroitid 1, yet this condition also requires userdroitid other
-                // than 1, so both can hold only if the current user's rights change after
-                // construction.
-                if ((Myemployeeid > 0) && (mydbinit.CurrentUser.userdroitid != 1))
-                    q = q.Where(x => x.employeeid == Myemployeeid);
-                // The upper bound also compares datedebut to a midnight value, so a task starting
-                // after 00:00 on the "Au" day is excluded; the range filters on start date only,
-                // never on datefin.
-                if (au.HasValue) q = q.Where(x => x.datedebut <= au.Value);
+                // The owner filter applies to users with an employee id whose userdroitid is
+                // other than 1.
+                if ((mydbinit.CurrentUser.employeeid != null) && (mydbinit.CurrentUser.userdroitid != 1))
+                {
+                    var ownerid = (int)mydbinit.CurrentUser.employeeid;
+                    q = q.Where(x => x.employeeid == ownerid);
+                }
+                // The upper bound is the midnight after the "Au" day, so tasks starting during
+                // that day are included; the range filters on start date only, never on datefin.
+                if (au.HasValue)
+                {
+                    var auFin = au.Value.Date.AddDays(1);
+                    q = q.Where(x => x.datedebut < auFin);
+                }
 
                 // Type / Statut / Priorité
                 if (typeId.HasValue) q = q.Where(x => x.typetacheid == typeId.Value);
@@ -484,15 +488,13 @@ namespace Galvalia.Views
             try
             {
                 var now = DateTime.Now;
-                // A task qualifies again only if its last notification is older than now minus 5
-                // minutes; with the 10-minute timer, an open task past its reminder date is mailed
-                // on every pass.
-                var window = now.AddMinutes(-5); // évite qu’un rappel soit sauté si timer tombe juste après
+                // A task qualifies only if it has not been notified since its reminder date, so
+                // each reminder is mailed once.
                 var list = tache.GetInfo(mycontext.taches.AsNoTracking()
                                                  .Where(t => !t.complete &&
                                                              t.daterappel != null &&
                                                              t.daterappel <= now &&                                         // échéance passée ou maintenant
-                                                             (t.lastnotification == null || t.lastnotification < window)   // pas déjà notifiée récemment
+                                                             (t.lastnotification == null || t.lastnotification < t.daterappel)   // pas déjà notifiée récemment
                                                  ).OrderBy(x => x.daterappel).Take(5)).ToList();
                 foreach (var t in list)
                 {
@@ -1067,9 +1069,11 @@ namespace Galvalia.Views
 
                             ctx.Database.CommitTransaction();
                         }
-                        catch
+                        catch (Exception ex)
                         {
                             ctx.Database.RollbackTransaction();
+                            DXMessageBox.Show(ex.Message);
+                            throw;
                         }
                     }
 
@@ -1096,8 +1100,7 @@ namespace Galvalia.Views
                     {
 
                         // The mail body is read through this view's context so employee and
-                        // lookups come from GetInfo; rows already tracked by that context may show
-                        // stale values.
+                        // lookups come from GetInfo.
                         var rrr = tache.GetInfo(mycontext.taches).FirstOrDefault(x => x.tacheid == taskId);
                         if (rrr == null) continue;
                         string maildest = "";
