@@ -339,7 +339,7 @@ namespace Galvalia.Views
                     }
                     catch (Exception ex)
                     {
-
+                        throw;
                     }
                 }
 
@@ -349,7 +349,12 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-
+                DXMessageBox.Show(
+                    ex.Message,
+                    "Erreur",
+                    MessageBoxButton.OK,
+                    MessageBoxImage.Error);
+                return;
             }
 
             // notification aux autres fenêtres
