@@ -223,13 +223,14 @@ namespace Galvalia.Views
                
                 remplirgrid();
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                DXMessageBox.Show(ex.Message);
+            }
         }
 
         /// <summary>
-        /// Copies the selected tier into the form. The remise editor is not filled here, so it
-        /// keeps whatever value it had before.
+        /// Copies the selected tier into the form, including its remise.
         /// </summary>
         private void gridControl_CurrentItemChanged(object sender, CurrentItemChangedEventArgs e)
         {
@@ -243,6 +244,7 @@ namespace Galvalia.Views
                     txtlibelle.Text = MyCurrentItem.libelle;
                    txtdescripton.Text = MyCurrentItem.description;
                     txtbloque.IsChecked = MyCurrentItem.isbloque;
+                    txtremise.Value = Convert.ToDecimal(MyCurrentItem.remise);
                     // The panel header shows the selected tier's name while it is being edited.
                     grpligne.Header = MyCurrentItem.libelle;
 
