@@ -551,7 +551,9 @@ namespace Galvalia.Views
                         }
                         catch (Exception ex)
                         {
-                            ctx.Database.RollbackTransaction();
+                            if (ctx.Database.CurrentTransaction != null)
+                                ctx.Database.RollbackTransaction();
+                            MessageBox.Show("Les remises n'ont pas été enregistrées : " + ex.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                         }
                         // Clearing the family selection also empties the subfamily list and the
                         // product preview through the SelectedItems setter, whether or not the
