@@ -327,9 +327,8 @@ namespace Galvalia.Views
         RR.prixht = txtpuht.Value;
         RR.qte = 1;
 
-        // RR.poids is still at its default here because it is only set from txtpoids further down,
-        // so this total is computed before the weight is assigned. Any change to how the total is
-        // derived has to take that order into account.
+        // The total is derived from the weight, so the weight is taken from txtpoids first.
+        RR.poids = txtpoids.Value;
         RR.totalhtnet = txtpuht.Value * RR.poids;
         RR.totalht = RR.totalhtnet;
         // TTC applies dc and fodec to the net HT first and then applies tva to that result. For
@@ -408,6 +407,7 @@ namespace Galvalia.Views
           }
           catch (Exception)
           {
+            throw;
           }
         }
         remplir_det();
@@ -696,10 +696,11 @@ namespace Galvalia.Views
         {
           using (var mycont = new departmentContext())
           {
-            // The number is computed from vouchers with modereceptionid 1, but the new voucher is
-            // stored with modereceptionid 2. Both values take part in how vouchers are numbered,
-            // so they must stay consistent with each other.
-            var n = bontransfert.Getnumber(mycont.bontransferts.Where(x => x.modereceptionid==1), Mydate.Year, Entity.siteid);
+            // The number is computed from vouchers with modereceptionid 2, the mode the new
+            // voucher is stored with: on multi-site through Getnumber2, as Getnumber then counts
+            // only mode 0 when stock is tracked by reel.
+            var n = mydbinit.ismultisite ? bontransfert.Getnumber2(mycont.bontransferts, Mydate.Year, Entity.siteid)
+                                         : bontransfert.Getnumber(mycont.bontransferts.Where(x => x.modereceptionid==2), Mydate.Year, Entity.siteid);
             Entity.bontransfertnumero = (long)n;
             Entity.modereceptionid = 2;
             mycont.bontransferts.Add(Entity);
