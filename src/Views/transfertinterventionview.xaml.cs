@@ -190,9 +190,9 @@ namespace Galvalia.Views
                 // Only lines with typeid 0 are loaded. They are detached from mycontext
                 // (AsNoTracking), so createbl can read them while writing through its own context.
                 Listedets = detintervention.GetInfo(mycontext.detinterventions.AsNoTracking().Where(x => x.interventionid == Myid && x.typeid==0)).ToList();
-                // This is the parts total at catalogue TTC price. For example, 2 × 30 + 1 × 60
-                // gives 120.
-                Mytotalpiece = Listedets.Sum(x => x.qte * x.produit.ttc_vente);
+                // This is the parts total excluding tax (each line's totalvht), like the fees and
+                // the delivery note's totalht.
+                Mytotalpiece = Listedets.Sum(x => x.totalvht);
 
 
             }
