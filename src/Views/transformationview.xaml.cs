@@ -209,8 +209,8 @@ namespace Galvalia.Views
                     Myproduitid = Entity.produitsourceid;
                     Myproduitcibleid = Entity.produitcibleid;
 
-                    // In edit mode the products are locked, so only the quantities and the date
-                    // can be changed here.
+                    // In edit mode the products are locked, so only the quantities, the date and
+                    // the description can be changed here.
                     leProduitSource.IsReadOnly = true;
                     leProduitCible.IsReadOnly = true;
                 }
@@ -281,6 +281,7 @@ namespace Galvalia.Views
                         p.qtesource = qtesource;
                         p.produitcibleid = produitcibleid;
                         p.qtecible = qtecible;
+                        p.description = txtdescription.Text;
 
                         p.datetransformation = Mydate;
 
@@ -314,13 +315,13 @@ namespace Galvalia.Views
 
                 }
 
-                // DialogResult is set only after a successful save. An exception is swallowed and
+                // DialogResult is set only after a successful save. An exception is reported and
                 // leaves the dialog open with no result.
                 DialogResult = true;
                 Close();
 
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
 
         private void BtnAnnuler_Click(object sender, RoutedEventArgs e)
