@@ -250,9 +250,8 @@ namespace Galvalia.Views
         #endregion
 
         /// <summary>
-        /// Each accepted cell edit is written to the database at once, not on a separate save. The
-        /// write happens even when the value was marked invalid, because IsValid is set first and
-        /// not checked afterward.
+        /// Each accepted cell edit is written to the database at once, not on a separate save. A
+        /// value marked invalid is not written.
         /// </summary>
         private void TableViewdet_ValidateCell(object sender, GridCellValidationEventArgs e)
         {
@@ -280,6 +279,7 @@ namespace Galvalia.Views
                             // The length test adds nothing to IsNullOrEmpty; the result is true
                             // for any non-empty text.
                             e.IsValid = result && e.Value.ToString().Length > 0 ? true : false;
+                            if (!e.IsValid) return;
 
 
                             var reftext = e.Value.ToString();
@@ -311,8 +311,11 @@ namespace Galvalia.Views
                                 catch (Exception SQLex)
                                 {
                                     // Any error, including a failure before BeginTransaction
-                                    // completes, ends up here and is not reported to the user.
-                                    ctx.Database.RollbackTransaction();
+                                    // completes, ends up here and is reported to the user.
+                                    if (ctx.Database.CurrentTransaction != null)
+                                        ctx.Database.RollbackTransaction();
+                                    e.IsValid = false;
+                                    DXMessageBox.Show(SQLex.Message);
                                 }
 
 
@@ -329,6 +332,7 @@ namespace Galvalia.Views
                             {
                                 result = (!string.IsNullOrEmpty(e.Value.ToString()));
                                 e.IsValid = result && e.Value.ToString().Length > 0 ? true : false;
+                                if (!e.IsValid) return;
 
 
                                 var reftext = e.Value.ToString();
@@ -341,9 +345,7 @@ namespace Galvalia.Views
                                 if (ctx.typematieres.Where(x => x.code.ToLower()==reftext.ToLower()&& x.typematiereid!=item.typematiereid).FirstOrDefault()!=null)
                                 {
                                     DXMessageBox.Show("Code existe déja");
-                                    // Handled with IsValid left as computed means the grid may
-                                    // still accept the duplicate text locally even though nothing
-                                    // is saved.
+                                    e.IsValid = false;
                                     e.Handled = true;
                                     return;
                                 }
@@ -365,7 +367,10 @@ namespace Galvalia.Views
                                     }
                                     catch (Exception SQLex)
                                     {
-                                        ctx.Database.RollbackTransaction();
+                                        if (ctx.Database.CurrentTransaction != null)
+                                            ctx.Database.RollbackTransaction();
+                                        e.IsValid = false;
+                                        DXMessageBox.Show(SQLex.Message);
                                     }
 
 
@@ -407,7 +412,10 @@ namespace Galvalia.Views
                                     }
                                     catch (Exception SQLex)
                                     {
-                                        ctx.Database.RollbackTransaction();
+                                        if (ctx.Database.CurrentTransaction != null)
+                                            ctx.Database.RollbackTransaction();
+                                        e.IsValid = false;
+                                        DXMessageBox.Show(SQLex.Message);
                                     }
 
 
