@@ -158,8 +158,8 @@ namespace Galvalia.Views
                     return;
                 }
                 // Editing of the isactif column is switched on only when the signed-in user's id
-                // is above 1; ids 1 and below keep the grid's own setting.
-                if (mydbinit.CurrentUser.userid > 1)
+                // is 1 or less; other ids keep the grid's own setting.
+                if (mydbinit.CurrentUser.userid <= 1)
                 {
                     gridControl.Columns["isactif"].AllowEditing = DevExpress.Utils.DefaultBoolean.True;
                     gridControl2.Columns["isactif"].AllowEditing = DevExpress.Utils.DefaultBoolean.True;
@@ -200,9 +200,9 @@ namespace Galvalia.Views
                     Listealllinks = new ObservableCollection<backlink>(vv);
                     foreach (var dd in Listealllinks)
                     {
-                        // Group caption is taken from the first entry of the same group in lk,
-                        // which holds entries, not groups.
-                        var dg = lk.FirstOrDefault(x => x.backgrlinkid == dd.backgrlinkid);
+                        // Group caption is taken from the group of the same id in the default
+                        // menu.
+                        var dg = DevAVDbViewModel.DefaultMenu.Myinitgroupe.FirstOrDefault(x => x.backgrlinkid == dd.backgrlinkid);
                         if (dg != null)
                         {
                             dd.captiongroupe = dg.caption;
@@ -494,8 +494,12 @@ namespace Galvalia.Views
                         }
                     }
                 }
-                // From here the shared default menu itself is changed to match this user, so every
-                // screen reading DefaultMenu sees these flags.
+                // When this user is the signed-in one, the shared default menu itself is changed to
+                // match this user, so every screen reading DefaultMenu sees these flags.
+                if (Myuserid != mydbinit.CurrentUser.userid)
+                {
+                    return;
+                }
                 var dff1 = mycontext.userbackgrlinks.AsNoTracking().Where(x => x.userid == Myuserid);
                 var df = new ObservableCollection<userbackgrlink>(dff1);
                 var dff2 = mycontext.userbacklinks.AsNoTracking().Where(x => x.userid == Myuserid);
