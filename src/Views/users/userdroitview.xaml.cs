@@ -456,8 +456,9 @@ namespace Galvalia.Views.users
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
             }
         }
 
@@ -586,13 +587,16 @@ namespace Galvalia.Views.users
                         }
                         db.SaveChanges();
                     }
-                    catch (Exception )
+                    catch (Exception ex)
                     {
+                        DXMessageBox.Show(ex.Message);
+                        throw;
                     }
                 }
             }
             catch (Exception)
             {
+                throw;
             }
         }
         private void TableView_ShowingEditor(object sender, ShowingEditorEventArgs e)
