@@ -92,7 +92,8 @@ namespace Galvalia.Views
 					// read.
 					dti = detinventaire.GetdetinventaireInfo(mycontext.detinventaires.AsNoTracking()
 							  .Where(x => x.siteid == Mysiteid && x.validee == true
-							  && x.produitid == Myproduitid && x.produit2id == Myproduit2id)).ToList().OrderByDescending(x => x.dateaffectaion.Date).ThenByDescending(x => x.dateaffectaion.TimeOfDay).FirstOrDefault();
+							  && x.produitid == Myproduitid && x.produit2id == Myproduit2id
+							  && (x.dateaffectaion <= datefin || datefin == null))).ToList().OrderByDescending(x => x.dateaffectaion.Date).ThenByDescending(x => x.dateaffectaion.TimeOfDay).FirstOrDefault();
 					if (dti != null)
 					{
 
