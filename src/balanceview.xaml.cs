@@ -989,13 +989,13 @@ namespace Galvalia
                 var currentstatusid = int.Parse(tagstatus.ToString());
                 // Status click on the receipts grid. Only the status id from the item Tag is used.
                 // The new status is written for each selected receipt, or for the current row when
-                // fewer than two rows are selected.
+                // no row is selected.
                 try
                 {
                     var selectedfactures = new List<long>();
-                    // The threshold is more than one row. A single selected row falls through to
-                    // CurrentItem, which may differ from that selected row.
-                    if ((gridControl.SelectedItems != null) && (gridControl.SelectedItems.Count > 1))
+                    // Any selected row is used. CurrentItem is used only when nothing is
+                    // selected.
+                    if ((gridControl.SelectedItems != null) && (gridControl.SelectedItems.Count > 0))
                     {
                         selectedfactures = gridControl.SelectedItems.Cast<vbalance>().ToList().Select(x => x).Select(x => x.id).ToList();
                     }
@@ -1021,13 +1021,15 @@ namespace Galvalia
                             }
                             abddcontext.Database.CommitTransaction();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
                             abddcontext.Database.RollbackTransaction();
+                            DXMessageBox.Show(ex.Message);
+                            throw;
                         }
                     }
-                    // The in-memory rows are patched here, even when the transaction above rolled
-                    // back. The grid then shows the new status without a reload from the database.
+                    // The in-memory rows are patched here only after the transaction above was
+                    // committed. The grid then shows the new status without a reload from the database.
                     if ((gridControl.SelectedItems != null) && (gridControl.SelectedItems.Count > 0))
                     {
                         // FirstOrDefault returns null when the status id is missing from
@@ -1074,9 +1076,9 @@ namespace Galvalia
                 try
                 {
                     var selectedfactures = new List<long>();
-                    // The rule matches the receipts handler: two or more selected rows use the
+                    // The rule matches the receipts handler: one or more selected rows use the
                     // selection, and otherwise only the current row is updated.
-                    if ((gridControl2.SelectedItems != null) && (gridControl2.SelectedItems.Count > 1))
+                    if ((gridControl2.SelectedItems != null) && (gridControl2.SelectedItems.Count > 0))
                     {
                         selectedfactures = gridControl2.SelectedItems.Cast<vbalance>().ToList().Select(x => x).Select(x => x.id).ToList();
                     }
@@ -1097,12 +1099,14 @@ namespace Galvalia
                             }
                             abddcontext.Database.CommitTransaction();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
                             abddcontext.Database.RollbackTransaction();
+                            DXMessageBox.Show(ex.Message);
+                            throw;
                         }
                     }
-                    // The displayed rows are patched whether or not the commit above succeeded.
+                    // The displayed rows are patched only after the commit above succeeded.
                     if ((gridControl2.SelectedItems != null) && (gridControl2.SelectedItems.Count > 0))
                     {
                         var selstatus = liststatusss.Where(x => x.statusreglementid == currentstatusid).FirstOrDefault();
