@@ -144,7 +144,7 @@ namespace Galvalia
 
                 if (vmm != null)
                 {
-                    vmm.MyPrint("0");
+                    vmm.MyPrint("3");
                 }
 
             }
