@@ -22,7 +22,7 @@ namespace Galvalia
             
             InitializeComponent();
             Entity = entity;
-            if (entity is cdevis && entity.transfere == true)
+            if (entity is cdevis && entity.transfere != true)
             {
                 isDevis = true;
             }
