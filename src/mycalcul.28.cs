@@ -475,16 +475,10 @@ public static partial class mycalcul
                             var image = mydbinit.mysociete.imageback;
                             try
                             {
-                                // The using block already disposes the stream, so the explicit
-                                // Dispose inside it runs a second time on the same stream. Either
-                                // way the stream is closed while the image still depends on it,
-                                // which System.Drawing can report as a generic error when the
-                                // image is later drawn.
-                                using (var ms = new MemoryStream(image))
-                                {
-                                    watermark.Image = System.Drawing.Image.FromStream(ms);
-                                    ms.Dispose();
-                                }
+                                // The stream stays open because System.Drawing.Image.FromStream
+                                // needs its source stream for as long as the image is in use.
+                                var ms = new MemoryStream(image);
+                                watermark.Image = System.Drawing.Image.FromStream(ms);
                             }
                             catch (Exception ex)
                             {
