@@ -60,9 +60,8 @@ namespace Galvalia
                         foreach (var item in temp)
                         {
                             // Per-unit values such as ttc, tax rates, site and date come from the
-                            // first line of the product, even when that line belongs to another
-                            // price or discount group.
-                            var a1 = mylist.Where(x => x.produitid == item.item.produitid).FirstOrDefault();
+                            // first line of the product with the same unit price and discount.
+                            var a1 = mylist.Where(x => x.produitid == item.item.produitid && x.ht == item.item.ht && x.remise == item.item.remise).FirstOrDefault();
                             // Merged lines get sequential ids starting at 1, so they no longer
                             // match stored line ids. remise2 is reset to zero.
                             myObs.Add(new detcfacture { detcfactureid = k, produitid = item.item.produitid, produit = tempploo.Where(v => v.produitid == item.item.produitid).FirstOrDefault(), cfactureid = obj.cfactureid, ht = item.item.ht, qte = item.qte, totalht = item.totalht,totalhtnet=item.totalhtnet, ttc = a1.ttc, remise = item.item.remise,remise2=0, totalttc = item.totalttc , totalttcnet=item.totalttcnet,taxe1=a1.taxe1,taxe2=a1.taxe2,taxe3=a1.taxe3, taxe4=a1.taxe4, tva = a1.tva,vtaxe1=item.vtaxe1,vtaxe2=item.vtaxe2,vtaxe3=item.vtaxe3,vtaxe4=item.vtaxe4,vtva=item.vtva, siteid = a1.siteid, site = a1.site, date = a1.date });
@@ -77,7 +76,7 @@ namespace Galvalia
                         myObs.Clear();
                         int k = 1; foreach (var item in temp)
                         {
-                            var a1 = mylist.Where(x => x.produitid == item.item.produitid).FirstOrDefault();
+                            var a1 = mylist.Where(x => x.produitid == item.item.produitid && x.ht == item.item.ht && x.remise == item.item.remise && x.description == item.item.description).FirstOrDefault();
                             // Delivery-note numbers of the group are joined one per line with
                             // CRLF, skipping empty ones. For example, two lines from notes 12 and
                             // 15 give "12\r\n15".
