@@ -269,7 +269,7 @@ namespace Galvalia
                     {
                         data_context.etapesfabrications1 = new ObservableCollection<etapesfabrication>(p.Where(x => x.typeid == 4));
                         data_context.etapesfabrications2 = new ObservableCollection<etapesfabrication>(p.Where(x => x.typeid == 5));
-                        data_context.etapesfabrications2 = new ObservableCollection<etapesfabrication>(p.Where(x => x.typeid == 6));
+                        data_context.etapesfabrications3 = new ObservableCollection<etapesfabrication>(p.Where(x => x.typeid == 6));
                     }
 
                 }
