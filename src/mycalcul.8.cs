@@ -25,6 +25,10 @@ namespace Galvalia
                     // qtestock are considered, so any other product shows 0.
                     mystock = stock.GetstockInfo2(mycontext.stocks.AsNoTracking().Where(x => x.qtestock > 0));
                 }
+                else
+                {
+                    return llmvt;
+                }
                 // The returned query is deferred. It runs when the caller enumerates it, so errors
                 // raised then are not caught by this method.
                 detailsbons = llmvt
