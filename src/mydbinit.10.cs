@@ -115,7 +115,7 @@ public static partial class mydbinit
                     mycontext.backconfigs.Add(new backconfig() { libelle = "ismultisite", caption = "ismultisite", value = ismultisite.ToString(), typevalueid = 2, typeaffichage = 2, pageid = 2, pagelibelle = "Stock", ordreaffichage = 3 });
                     mycontext.backconfigs.Add(new backconfig() { libelle = "showsite", caption = "showsite", value = showsite.ToString(), typevalueid = 2, typeaffichage = 2, pageid = 2, pagelibelle = "Stock", ordreaffichage = 4 });
                     mycontext.backconfigs.Add(new backconfig() { libelle = "showsitevente", caption = "showsitevente", value = showsitevente.ToString(), typevalueid = 2, typeaffichage = 2, pageid = 2, pagelibelle = "Stock", ordreaffichage =5 });
-                    mycontext.backconfigs.Add(new backconfig() { libelle = "modestockdn", caption = "modestockdn", value = showsitevente.ToString(), typevalueid = 1, typeaffichage = 1, pageid = 2, pagelibelle = "Stock", ordreaffichage = 6 });
+                    mycontext.backconfigs.Add(new backconfig() { libelle = "modestockdn", caption = "modestockdn", value = modestockdn.ToString(), typevalueid = 1, typeaffichage = 1, pageid = 2, pagelibelle = "Stock", ordreaffichage = 6 });
                     mycontext.backconfigs.Add(new backconfig() { libelle = "modestockmin", caption = "modestockmin", value = modestockmin.ToString(), typevalueid = 1, typeaffichage = 1, pageid = 2, pagelibelle = "Stock", ordreaffichage = 7 });
 
                     // front production
