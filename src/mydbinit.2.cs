@@ -11,8 +11,8 @@ namespace Galvalia
         /// <summary>
         /// Rebuilds currenttypedroits and initypedroits for the given user grant record. A null
         /// argument returns at once and leaves both collections as they were. Any exception is
-        /// swallowed, so a failure partway through can leave currenttypedroits partly filled while
-        /// initypedroits still holds the previous user's list.
+        /// shown to the user; a failure partway through can leave currenttypedroits partly filled
+        /// while initypedroits still holds the previous user's list.
         /// </summary>
         public static void remplircurrentdroit(Galvalia.Model.userdroit? uudroit = null)
         {
@@ -567,7 +567,7 @@ namespace Galvalia
 
 
             }
-            catch (Exception) { }
+            catch (Exception ex) { DevExpress.Xpf.Core.DXMessageBox.Show(ex.Message); }
 
         }
     }
