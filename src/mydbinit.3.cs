@@ -131,13 +131,10 @@ namespace Galvalia
                 myd = lsv.Where(x => x.abreviation == "docventebysite").FirstOrDefault();
                 if (myd != null)
                 {
-                    // This right reads the same flag as updateclient.
-                    myd.bloque = uudroit.notupdateclient;
+                    myd.bloque = !uudroit.docventebysite;
                 }
 
-                // This is the second assignment to updateclient and overwrites the one above, so
-                // only updatesoldeclient decides it.
-                myd = lsv.Where(x => x.abreviation == "updateclient").FirstOrDefault();
+                myd = lsv.Where(x => x.abreviation == "updatesoldeclient").FirstOrDefault();
                 if (myd != null)
                 {
                     myd.bloque = !uudroit.updatesoldeclient;

@@ -30,8 +30,8 @@ public class UserRightsTests
 
         Assert.True(rights["deletedocvente"]);   // "not..." flags are copied
         Assert.False(rights["showmargeht"]);     // "show..." flags are negated
-        Assert.False(rights["updateclient"]);    // decided by updatesoldeclient, not notupdateclient
-        Assert.True(rights["docventebysite"]);   // follows notupdateclient
+        Assert.True(rights["updateclient"]);     // decided by notupdateclient, as at login
+        Assert.True(rights["docventebysite"]);   // follows docventebysite, not set here
         Assert.False(rights["autre"]);
         Assert.All(mydbinit.initypedroits, d => Assert.False(d.bloque)); // the defaults are cloned
     }
