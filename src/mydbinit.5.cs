@@ -20,7 +20,7 @@ namespace Galvalia
 		public static bool SendEmail(journalcaisse mycloture)
 		{
 			// Builds and sends the closing of one cash journal, then marks it as sent. Returns
-			// true once the send step has run; any exception outside the PDF block returns false
+			// true once the send step has run; any exception returns false
 			// and leaves the journal unmarked.
 			bool auSend = false;
 
@@ -425,12 +425,12 @@ namespace Galvalia
 						}
 						catch (Exception)
 						{
+							throw;
 						}
 					}
 				}
-				// This line is also reached when the PDF export threw, because the PDF block
-				// swallows its own exceptions. The journal is therefore marked as sent in that
-				// case too.
+				// This line is reached only when the send step completed without an exception,
+				// because the PDF block passes its own exceptions on to the outer handler.
 				auSend = true;
 				// The flag is written only on the first successful pass, so resending an already
 				// sent closing does not touch the database.
