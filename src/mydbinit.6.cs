@@ -281,9 +281,9 @@ namespace Galvalia
         /// </summary>
         public static bool verifdroitcaisse(string typedroitcode)
         {
-            // Starts as true, so if CurrentUser or CurrentUserdroit is null or the lookup throws,
-            // the message is shown and the action is still allowed.
-            bool btn = true;
+            // Starts as false, so if CurrentUser or CurrentUserdroit is null or the lookup throws,
+            // the message is shown and the action is refused.
+            bool btn = false;
             try
             {
                 if (CurrentUser.login == "Admin" || CurrentUserdroit.userdroitid == 1)
