@@ -205,6 +205,11 @@ namespace Galvalia
                         }
                     }
                 }
+                else if (mydbinit.isstockbybobine == true)
+                {
+                    this.stockbobinegroupe.Visibility = Visibility.Visible;
+                    this.stockbobineseparator.Visibility = Visibility.Visible;
+                }
 
             }
             catch (Exception ex)
