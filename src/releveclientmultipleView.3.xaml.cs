@@ -446,6 +446,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             return _detreleves;
         }
