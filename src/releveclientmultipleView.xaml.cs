@@ -382,12 +382,13 @@ namespace Galvalia
                 {
                     Mysolde = selectedclient.solde;
                     Myecheance = (decimal)selectedclient.echeance;
+                    RaisePropertyChanged("Myecheance");
                 }
                 else
                 {
                     Mysolde = 0;
                     Myecheance = 0;
-                    // Myecheance is notified only when it is reset to 0; Mysolde and
+                    // Myecheance is notified in each branch; Mysolde and
                     // Selectedclient are notified in both cases.
                     RaisePropertyChanged("Myecheance");
                 }
