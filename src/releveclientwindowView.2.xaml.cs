@@ -25,7 +25,7 @@ namespace Galvalia
 
         /// <summary>
         /// Returns the customer's balance carried in before fincalcul. Any failure inside the sum
-        /// returns whatever was accumulated so far, not an error.
+        /// is passed on to the caller as an exception.
         /// </summary>
         private decimal calculsoldedepart(long cltid , DateTime fincalcul, decimal soldeinitial = 0, DateTime? datesoldeinitial = null)
         {            
@@ -91,6 +91,7 @@ namespace Galvalia
             }
             catch (Exception)
             {
+                throw;
 
             }
             return soldedepart;
@@ -119,8 +120,8 @@ namespace Galvalia
                 HttpResponseMessage response;
                 MainResponseModel Rmodel = new MainResponseModel();
 
-                // Network, status and parsing failures are swallowed here and fall through to the
-                // null check below.
+                // Network, status and parsing failures fall through to the null check below, which
+                // informs the user.
                 try
                 {
                      string json = JsonConvert.SerializeObject(new customfilters() {clientid=myclient.clientid , modeid = combomode.SelectedIndex , datedebut = datedebut , datefin = datefin });
@@ -142,7 +143,11 @@ namespace Galvalia
                 {
                     
                 }
-                if (Resultreleve == null) return;
+                if (Resultreleve == null)
+                {
+                    DXMessageBox.Show("Impossible de charger le relevé du client.");
+                    return;
+                }
                 this.Detreleves = Resultreleve.Detreleves;
                 this.Mytotalfacture = Resultreleve.totalfacture;
                 this.Mytotalavoir = Resultreleve.totalavoir;
