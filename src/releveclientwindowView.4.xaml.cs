@@ -25,9 +25,9 @@ namespace Galvalia
                 }
 
                 // Only entries with more than 0.1 left are taken, so rounding leftovers are
-                // ignored. Type 4 is left out here because it is handled in the two passes below.
-                var rglaffects = mycontext.vcreglementgraffect.AsNoTracking().Where(x => x.clientid == Selectedclient.clientid && x.diff > (decimal)0.1 &&
-                x.typeid != 4).ToList();
+                // ignored. Type 4 entries are handled in the two passes below.
+                var rglaffects = mycontext.vcreglementgraffect.AsNoTracking().Where(x => x.clientid == Selectedclient.clientid && x.diff > (decimal)0.1
+                ).ToList();
                 if (rglaffects == null || !rglaffects.Any())
                 {
                     DXMessageBox.Show("Aucune donnée à affecter.");
@@ -117,9 +117,10 @@ namespace Galvalia
                         }, 0, $"update creglements set typeid=0 where creglementid=" + item.creglementid.ToString());
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     if (progress != null) { progress.Close(); }
+                    DXMessageBox.Show(ex.Message);
                 }
                 if (progress != null) { progress.Close(); }
                 Remplir_releve(Selectedclient);
