@@ -197,7 +197,7 @@ public partial class releveclientwindowView : Window, INotifyPropertyChanged
                     break;
 
             }
-            if(ret is not null) ret.Closed+=Cc88_Closed;
+            if(ret is not null) Cc88_Closed(ret, EventArgs.Empty);
         }
         catch (Exception ex)
         {
@@ -316,10 +316,11 @@ public partial class releveclientwindowView : Window, INotifyPropertyChanged
                         }
                         catch (Exception ex)
                         {
-                            // Rollback, then rethrow. The outer catch swallows the error, so later
-                            // withholdings are not processed and the statement is not refilled.
-                            ctx.Database.RollbackTransaction();
-                            throw;
+                            // Rollback and show the error, then continue with the next withholding
+                            // so the statement is still refilled.
+                            if (ctx.Database.CurrentTransaction != null)
+                                ctx.Database.RollbackTransaction();
+                            DXMessageBox.Show(ex.Message);
 
                         }
                     }
