@@ -568,6 +568,7 @@ namespace Galvalia
         }
         private ObservableCollection<detreleveclient> remplir_releve(fournisseur myfournisseur)
         {
+            var datedebutsaisie = datedebut;
             try
             {
 
@@ -598,7 +599,7 @@ namespace Galvalia
                 // initial balance is used as-is when its date falls on or after the requested
                 // start, or when there is no start date; in both cases datedebut is moved to that
                 // date so earlier documents are left out. Otherwise the opening balance is
-                // recomputed from all movements dated before datedebut.
+                // the stored initial balance plus all movements dated before datedebut.
                 var echdepart = DateTime.Now;
                 decimal soldedep = 0;
                 if (myfournisseur.soldeinitial != 0)
@@ -616,7 +617,7 @@ namespace Galvalia
                         if (datedebut != null)
                         {
                             echdepart = (DateTime)datedebut;
-                            soldedep = calculsoldedepart(myfournisseur.fournisseurid, echdepart) ;
+                            soldedep = myfournisseur.soldeinitial + calculsoldedepart(myfournisseur.fournisseurid, echdepart) ;
                         }
                         else
                         {
@@ -1113,6 +1114,7 @@ namespace Galvalia
 
             }
             catch (Exception) { }
+            datedebut = datedebutsaisie;
             return _detreleves;
 
         }
