@@ -14,7 +14,7 @@ namespace Galvalia
         /// <summary>
         /// Assigns lots to every line of one follow-up sheet and writes the first two lots back
         /// onto the line. All lines share one transaction. Any failure inside it rolls back the
-        /// whole sheet without a message; only errors outside the transaction are shown.
+        /// whole sheet and is shown.
         /// </summary>
         void Genererlot(long ficheid)
         {
@@ -148,9 +148,10 @@ namespace Galvalia
                         mycontext.SaveChanges();
                         mycontext.Database.CommitTransaction();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
                         mycontext.Database.RollbackTransaction();
+                        MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
 
                 }
@@ -186,10 +187,10 @@ namespace Galvalia
                     Dialog.UpdateProgress(i);
                     Genererlot(f.fichesuiveuseid);
                 }
-                // Any exception ends the loop silently; finally still closes the dialog.
+                // Any exception ends the loop and is shown; finally still closes the dialog.
                 return;
             }
-            catch (Exception) { return; }
+            catch (Exception ex) { MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error); return; }
             finally { Dialog.Close(); }
         }
 
@@ -304,14 +305,15 @@ namespace Galvalia
                         mycontext.SaveChanges();
                         mycontext.Database.CommitTransaction();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
                         mycontext.Database.RollbackTransaction();
+                        MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
 
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error); }
 
         }
         /// <summary>
@@ -349,22 +351,23 @@ namespace Galvalia
                                 var prod = mycontext.produits.Where(x => x.reference == Fields[0].ToString()).FirstOrDefault();
                                 // A price that cannot be converted, or a reference with no
                                 // product, throws. This rolls back every row already updated, and
-                                // nothing is reported.
+                                // the error is shown.
                                 var achat = Convert.ToDecimal(Fields[1].ToString());
                                 mycontext.Database.ExecuteSqlRaw("update produits set ht_achat={0} where produitid={1}", achat, prod.produitid);
                             }
                             mycontext.Database.CommitTransaction();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
                             mycontext.Database.RollbackTransaction();
+                            MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
                         }
 
                     }
                 }
 
             }
-            catch (Exception) { }
+            catch (Exception ex) { MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error); }
 
         }
         /// <summary>
@@ -421,16 +424,17 @@ namespace Galvalia
                             }
                             mycontext.Database.CommitTransaction();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
                             mycontext.Database.RollbackTransaction();
+                            MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
                         }
 
                     }
                 }
 
             }
-            catch (Exception) { }
+            catch (Exception ex) { MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error); }
 
         }
     }
