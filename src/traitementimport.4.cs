@@ -75,16 +75,17 @@ namespace Galvalia
                     }
                     catch (Exception e)
                     {
-                        // Any failure undoes all updates made so far. The exception is then
-                        // swallowed, so the caller is never told the renumbering did not happen.
+                        // Any failure undoes all updates made so far, and the error is shown
+                        // so the user knows the renumbering did not happen.
                         ctx.Database.RollbackTransaction();
+                        DXMessageBox.Show(e.Message);
                     }
 
 
                 }
             }
             catch (Exception e)
-            { }
+            { DXMessageBox.Show(e.Message); }
         }
 
         public void updateart3()
@@ -184,13 +185,14 @@ namespace Galvalia
                         catch (Exception e)
                         {
                             ctx.Database.RollbackTransaction();
+                            DXMessageBox.Show(e.Message);
                         }
 
 
                     }
                 }
             }
-            catch (Exception e) { }
+            catch (Exception e) { DXMessageBox.Show(e.Message); }
         }
         public void updateart2()
         {
@@ -226,14 +228,13 @@ namespace Galvalia
 
 
 
-                                // If no product has this code, prdp is null and the update below
-                                // throws when the reference is non-empty. That rolls back all
-                                // references written so far.
+                                // If no product has this code, prdp is null and the row is
+                                // skipped.
                                 var prdp = ctx.produits.Where(x => x.produitcode == Fields[0].ToString()).FirstOrDefault();
 
                                 // Rows with an empty reference are skipped, so an existing
                                 // reference is never cleared by this import.
-                                if (Fields[8] !=null && Fields[8].ToString() != "")
+                                if (prdp != null && Fields[8] !=null && Fields[8].ToString() != "")
                                 {
                                     string sqlrequette = "update produits set reference={0} where produitid={1}";
 
@@ -254,13 +255,14 @@ namespace Galvalia
                         catch (Exception e)
                         {
                             ctx.Database.RollbackTransaction();
+                            DXMessageBox.Show(e.Message);
                         }
 
 
                     }
                 }
             }
-            catch (Exception e) { }
+            catch (Exception e) { DXMessageBox.Show(e.Message); }
         }
 
         public void importsousfamille()
@@ -294,8 +296,13 @@ namespace Galvalia
                         foreach (DataRow Fields in dataTable1.Rows)
                         {
                             // The family is matched on its short label in column 2. If nothing
-                            // matches, dp1 is null and the row throws.
+                            // matches, the row is reported and skipped.
                             var dp1 = ctx.familles.Where(x => x.libellecourt == Fields[2].ToString()).FirstOrDefault();
+                            if (dp1 == null)
+                            {
+                                DXMessageBox.Show("Famille " + Fields[2].ToString() + " non valide");
+                                continue;
+                            }
 
                             ctx.sousfamilles.Add(
                                     new sousfamille
@@ -321,7 +328,7 @@ namespace Galvalia
 
 
             }
-            catch (Exception e) { }
+            catch (Exception e) { DXMessageBox.Show(e.Message); }
         }
         public void importartsogepa()
         {
@@ -349,8 +356,8 @@ namespace Galvalia
                         foreach (DataRow Fields in dataTable1.Rows)
                         {
 
-                            // Each row has its own try. A row that cannot be converted is dropped
-                            // without notice, and the rest are still saved by the single save
+                            // Each row has its own try. A row that cannot be converted is reported
+                            // and dropped, and the rest are still saved by the single save
                             // below.
                             try
                             {
@@ -424,12 +431,12 @@ namespace Galvalia
                             }
                             catch (Exception e)
                             {
-
+                                DXMessageBox.Show(e.Message);
                             }
                         }
 
                         // One save for the whole sheet. If the database rejects any product, none
-                        // of them are stored, and the outer catch hides the failure.
+                        // of them are stored, and the outer catch reports the failure.
                         ctx.SaveChanges();
                     }
                 }
@@ -437,7 +444,7 @@ namespace Galvalia
 
             }
             catch (Exception e)
-            { }
+            { DXMessageBox.Show(e.Message); }
 
         }
 
@@ -538,12 +545,12 @@ namespace Galvalia
                             }
                             catch (Exception e)
                             {
-
+                                DXMessageBox.Show(e.Message);
                             }
                         }
 
                         // All accepted rows are saved together. A database error loses the whole
-                        // batch without notice.
+                        // batch and is reported.
                         ctx.SaveChanges();
                     }
                 }
@@ -551,7 +558,7 @@ namespace Galvalia
 
             }
             catch (Exception e)
-            { }
+            { DXMessageBox.Show(e.Message); }
 
 
         }
