@@ -167,11 +167,11 @@ namespace Galvalia
                             {
                                 foreach (DataRow item in presidence.Rows)
                                 {
-                                    // The comma is turned into a point before Convert.ToDecimal,
-                                    // which uses the current culture, so the result depends on
-                                    // whether that culture reads '.' as the decimal separator.
-                                    decimal tcttnet = Convert.ToDecimal(item[4].ToString().Replace(",", "."));
-                                    decimal tcht = Convert.ToDecimal(item[3].ToString().Replace(",", "."));
+                                    // The comma is turned into a point and the value is read with
+                                    // the invariant culture, so the result does not depend on the
+                                    // current culture.
+                                    decimal tcttnet = Convert.ToDecimal(item[4].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
+                                    decimal tcht = Convert.ToDecimal(item[3].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
 
 
                                     db.produits.Add(
@@ -433,6 +433,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -542,10 +543,9 @@ namespace Galvalia
                                     string cclib = item[1].ToString();
                                     string prodcode = item[0].ToString();
                                     Model.taille? tailid =mylsttaille.Where(x=>x.taillelibelle== ttlib).FirstOrDefault();
-                                    // The dorvetix branch is the only one that assigns myprod, so
-                                    // rows matched by the barcode, code or id branches still reach
-                                    // the check below with myprod null and are skipped with a
-                                    // message.
+                                    // The dorvetix branch assigns myprod here; for rows matched by
+                                    // the barcode, code or id branches it is taken below from the
+                                    // matched variant's product.
                                     Model.couleur? colid = mylstcouleur.Where(x => x.couleurlibelle== cclib).FirstOrDefault();
                                     myprod = mylstart.Where(x => x.produitcode == prodcode).FirstOrDefault();
                                     if (myprod == null)
@@ -560,6 +560,7 @@ namespace Galvalia
                                     myprod2 = mylstproduit2.Where(x => x.produitid== myprod.produitid && x.tailleid==tailid.tailleid && x.couleurid==colid.couleurid).FirstOrDefault();
                                     if (myprod2 == null) continue;
                                 }
+                                if (myprod == null && myprod2 != null) myprod = mylstart.Where(x => x.produitid == myprod2.produitid).FirstOrDefault();
                                 // This shows one blocking message box for each unmatched row, so a
                                 // file with many unknown codes asks for one click per row before
                                 // the import can go on.
@@ -568,13 +569,11 @@ namespace Galvalia
                                     DXMessageBox.Show("Information", "Article " + myproduitcode + " Inexistant", MessageBoxButton.OK);
                                     continue;
                                 }
-                                lastproduitid = myprod.produitid;
                                         idccdt = idccdt + 1;
-                                        // lastproduitid was assigned from myprod just above, and
-                                        // in the dorvetix branch myprod2 is looked up by that same
-                                        // produitid, so this comparison is false there and nbrclig
-                                        // stays at 0 for every line.
+                                        // lastproduitid still holds the product of the previous
+                                        // added line, so nbrclig steps by one when the product changes.
                                         if (myprod2.produitid != lastproduitid) { nbrclig = nbrclig + 1; };
+                                lastproduitid = myprod.produitid;
                                         decimal mht = qte * myprod.ht_achat;
                                         // Worked example: qte 2, ht_achat 10, dcachat 1,
                                         // fodecachat 1, tvaachat 19 gives mht 20, then 20 × 1.02 =
@@ -621,10 +620,10 @@ namespace Galvalia
                                     }
                                     catch (Exception)
                                     {                        
-                                    // The rollback swallows the exception, so the outer handler
-                                    // never shows a message and the user only sees the progress
-                                    // window close.
+                                    // After the rollback the exception is passed on, so the outer
+                                    // handler shows its message.
                                     ps.Database.RollbackTransaction();
+                                    throw;
                                     }
                             
                             
@@ -725,6 +724,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
             }
         }
 
@@ -760,7 +760,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
-
+                DXMessageBox.Show(ex.Message);
             }
         }
         public void updateartezzi()
@@ -798,7 +798,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
-
+                DXMessageBox.Show(ex.Message);
             }
         }
         #endregion
