@@ -138,17 +138,19 @@ namespace Galvalia
                                                 tva = Convert.ToDecimal(Fields[9]);
                                             }
                                             string pr = "";
-                                            // Codes are numbered only against products built
-                                            // earlier in this same run, not against rows already
-                                            // in the database. So each subfamily starts again at
-                                            // "0001" on every import. The descending order is a
+                                            // Codes are numbered against products built earlier
+                                            // in this same run and, when there are none, against
+                                            // rows already in the database for the subfamily whose
+                                            // code starts with the column 1 label. The
+                                            // descending order is a
                                             // string order, which matches numeric order only while
                                             // the suffixes have the same width.
-                                            var lastpr = _produits.Where(x => x.sousfamilleid == sousfamcode.sousfamilleid).OrderByDescending(x => x.produitcode).FirstOrDefault();
+                                            var lastpr = _produits.Where(x => x.sousfamilleid == sousfamcode.sousfamilleid).OrderByDescending(x => x.produitcode).FirstOrDefault()
+                                                ?? mycontext.produits.Where(x => x.sousfamilleid == sousfamcode.sousfamilleid && x.produitcode.StartsWith(newfamille)).OrderByDescending(x => x.produitcode).FirstOrDefault();
                                             if (lastpr == null)
                                             {
-                                                // This is the first product of this subfamily in the
-                                                // file. Its code is the column 1 label followed by
+                                                // This subfamily has no product yet. Its code is the
+                                                // column 1 label followed by
                                                 // "0001".
                                                 pr = newfamille + "0001";
                                             }
@@ -198,6 +200,7 @@ namespace Galvalia
                                 }
                                 catch (System.Exception ex)
                                 {
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
 
@@ -208,6 +211,7 @@ namespace Galvalia
             }
             catch (System.Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -312,6 +316,7 @@ namespace Galvalia
             }
             catch (System.Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -400,9 +405,9 @@ namespace Galvalia
                                                 }
                                                 else
                                                 {
-                                                    var va = mycontext.familles.Add(new famille() { famillelibelle = Fields[5].ToString(), libellecourt = Fields[5].ToString() });
+                                                    var va = mycontext.familles.Where(x => x.famillelibelle == "").FirstOrDefault() ?? mycontext.familles.Add(new famille() { famillelibelle = Fields[5].ToString(), libellecourt = Fields[5].ToString() }).Entity;
                                                     mycontext.SaveChanges();
-                                                    mycontext.sousfamilles.Add(new sousfamille() { familleid = va.Entity.familleid, sousfamillelibelle = Fields[6].ToString(), libellecourt = Fields[6].ToString() });
+                                                    mycontext.sousfamilles.Add(new sousfamille() { familleid = va.familleid, sousfamillelibelle = Fields[6].ToString(), libellecourt = Fields[6].ToString() });
                                                     mycontext.SaveChanges();
 
                                                 }
@@ -435,7 +440,7 @@ namespace Galvalia
                                                 _famille = mycontext.familles.Where(x => x.famillelibelle == Fields[5].ToString()).FirstOrDefault();
                                                 sousfamcode = mycontext.sousfamilles.Where(x => x.sousfamillelibelle == Fields[5].ToString()).FirstOrDefault();
                                             }
-                                            else
+                                            else if (!mycontext.sousfamilles.Any(x => x.sousfamillelibelle == Fields[5].ToString()))
                                             {
                                                 mycontext.sousfamilles.Add(new sousfamille() { familleid = _famille.familleid, sousfamillelibelle = _famille.famillelibelle, libellecourt = _famille.famillelibelle });
                                                 mycontext.SaveChanges();
@@ -579,8 +584,9 @@ namespace Galvalia
                                 catch (System.Exception ex)
                                 {
                                     // Any failure in the loop or in either save lands here. The
-                                    // whole file is undone, and no message reaches the user.
+                                    // whole file is undone, and the error is shown to the user.
                                     mycontext.Database.RollbackTransaction();
+                                    DXMessageBox.Show(ex.Message);
                                 }
                             }
                         }
@@ -590,6 +596,7 @@ namespace Galvalia
             }
             catch (System.Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
             }
         }
     }
