@@ -137,6 +137,7 @@ namespace Galvalia
                                                             libellecourt = Fields[10].ToString()
                                                         });
                                                         db.SaveChanges();
+                                                        famille = famadded.Entity;
                                                         db.sousfamilles.Add(new sousfamille
                                                         {
                                                             familleid = famadded.Entity.familleid,
@@ -191,15 +192,17 @@ namespace Galvalia
                                                 else
                                                 {
                                                     // The family exists, so a sub-family named after it
-                                                    // is added. A new one is added every time this path
-                                                    // runs, even if such a sub-family already exists.
-                                                    db.sousfamilles.Add(new sousfamille
+                                                    // is added unless one already exists under it.
+                                                    if (!db.sousfamilles.Any(x => x.familleid == famille.familleid && x.sousfamillelibelle == famille.famillelibelle))
                                                     {
-                                                        familleid = famille.familleid,
-                                                        sousfamillelibelle = famille.famillelibelle,
-                                                        libellecourt = famille.famillelibelle
-                                                    });
-                                                    db.SaveChanges();
+                                                        db.sousfamilles.Add(new sousfamille
+                                                        {
+                                                            familleid = famille.familleid,
+                                                            sousfamillelibelle = famille.famillelibelle,
+                                                            libellecourt = famille.famillelibelle
+                                                        });
+                                                        db.SaveChanges();
+                                                    }
                                                 }
                                                 // This lookup matches the first sub-family with the
                                                 // family's label, which is either the one just added
@@ -341,11 +344,12 @@ namespace Galvalia
                                     // and article created during this import.
                                     db.Database.CommitTransaction();
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
                                     // On rollback, the families and sub-families saved earlier in
                                     // this import are discarded along with the articles.
                                     db.Database.RollbackTransaction();
+                                    DXMessageBox.Show("Import annulé : " + ex.Message);
                                 }
                             }
                         }
@@ -354,7 +358,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
-
+                DXMessageBox.Show("Erreur d'import : " + ex.Message);
             }
         }
 
@@ -452,6 +456,7 @@ namespace Galvalia
                                                         libellecourt = Fields[4].ToString()
                                                     });
                                                     db.SaveChanges();
+                                                    famille = famadded.Entity;
                                                     db.sousfamilles.Add(new sousfamille
                                                     {
                                                         familleid = famadded.Entity.familleid,
@@ -497,13 +502,16 @@ namespace Galvalia
                                             }
                                             else
                                             {
-                                                db.sousfamilles.Add(new sousfamille
+                                                if (!db.sousfamilles.Any(x => x.familleid == famille.familleid && x.sousfamillelibelle == famille.famillelibelle))
                                                 {
-                                                    familleid = famille.familleid,
-                                                    sousfamillelibelle = famille.famillelibelle,
-                                                    libellecourt = famille.famillelibelle
-                                                });
-                                                db.SaveChanges();
+                                                    db.sousfamilles.Add(new sousfamille
+                                                    {
+                                                        familleid = famille.familleid,
+                                                        sousfamillelibelle = famille.famillelibelle,
+                                                        libellecourt = famille.famillelibelle
+                                                    });
+                                                    db.SaveChanges();
+                                                }
                                             }
                                             sousfamcode = db.sousfamilles.Where(x => x.sousfamillelibelle == Fields[3].ToString()).FirstOrDefault();
                                         }
@@ -583,9 +591,10 @@ namespace Galvalia
 
                                     db.Database.CommitTransaction();
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
                                     db.Database.RollbackTransaction();
+                                    DXMessageBox.Show("Import annulé : " + ex.Message);
                                 }
                             }
                         }
@@ -594,7 +603,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
-
+                DXMessageBox.Show("Erreur d'import : " + ex.Message);
             }
         }
 
@@ -669,9 +678,10 @@ namespace Galvalia
 
                                     db.Database.CommitTransaction();
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
                                     db.Database.RollbackTransaction();
+                                    DXMessageBox.Show("Mise à jour annulée : " + ex.Message);
                                 }
                             }
                         }
@@ -680,7 +690,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
-
+                DXMessageBox.Show("Erreur d'import : " + ex.Message);
             }
         }
     }
