@@ -119,6 +119,7 @@ namespace Galvalia
                             catch (Exception aa)
                             {
                                 departmentContext13.Database.RollbackTransaction();
+                                DXMessageBox.Show(aa.Message);
                             }
                         }
                     }
@@ -126,6 +127,7 @@ namespace Galvalia
             }
             catch (Exception tt)
             {
+                DXMessageBox.Show(tt.Message);
             }
         }
         /// <summary>
@@ -306,13 +308,14 @@ namespace Galvalia
                             catch (Exception aa)
                             {
                                 departmentContext13.Database.RollbackTransaction();
+                                DXMessageBox.Show(aa.Message);
                             }
                         }
                     }
 
                 }
             }
-            catch (Exception tt) { }
+            catch (Exception tt) { DXMessageBox.Show(tt.Message); }
 
         }
         /// <summary>
@@ -406,12 +409,14 @@ namespace Galvalia
                         catch (Exception dd1)
                         {
                             dd2.Database.RollbackTransaction();
+                            DXMessageBox.Show(dd1.Message);
+                            return;
                         }
                     }
                 }
                 DXMessageBox.Show("Fin");
             }
-            catch (Exception tt) { }
+            catch (Exception tt) { DXMessageBox.Show(tt.Message); }
         }
 
         /// <summary>
@@ -456,6 +461,7 @@ namespace Galvalia
                                         anciencode= Fields[4].ToString(),
                                         adressebancaire= Fields[4].ToString(),
                                     }).Entity;
+                                    dd2.SaveChanges();
                                     if (lclt == null)
                                     {
                                         DXMessageBox.Show("Information", "Client " + Fields[4].ToString() + " Inexistant", MessageBoxButton.OK);
@@ -486,20 +492,21 @@ namespace Galvalia
                                     cblnumero = cccode,
 
                                 });
-                                // The client added above, if any, is saved together with the note
-                                // in this same transaction.
+                                // The client added above, if any, was saved in this same
+                                // transaction, so a failure here rolls it back with the note.
                                 dd2.SaveChanges();
                                 dd2.Database.CommitTransaction();
                             }
                             catch (Exception aa)
                             {
                                 dd2.Database.RollbackTransaction();
+                                DXMessageBox.Show(aa.Message);
                             }
                         }
                     }
                 }
             }
-            catch (Exception tt) { }
+            catch (Exception tt) { DXMessageBox.Show(tt.Message); }
         }
 
         /// <summary>
@@ -560,7 +567,7 @@ namespace Galvalia
                     }
                 }
             }
-            catch (Exception tt) { }
+            catch (Exception tt) { DXMessageBox.Show(tt.Message); }
 
         }
 
@@ -610,7 +617,7 @@ namespace Galvalia
                     }
                 }
             }
-            catch (Exception tt) { }
+            catch (Exception tt) { DXMessageBox.Show(tt.Message); }
 
         }
 
@@ -656,7 +663,7 @@ namespace Galvalia
                     }
                 }
             }
-            catch (Exception tt) { }
+            catch (Exception tt) { DXMessageBox.Show(tt.Message); }
 
         }
 
@@ -703,7 +710,7 @@ namespace Galvalia
                     }
                 }
             }
-            catch (Exception tt) { }
+            catch (Exception tt) { DXMessageBox.Show(tt.Message); }
         }
     }
 }
