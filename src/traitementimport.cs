@@ -70,7 +70,7 @@ namespace Galvalia
                                     // The old code is also used as the new client code. Every
                                     // client is filed under family 100, and the billing address
                                     // doubles as the delivery address.
-                                    context.clients.Add(new client { anciencode = rr[0].ToString(), clientcode = rr[0].ToString(), nom = rr[1].ToString(), clientfamilleid = 100, adressefacturation = rr[2].ToString(), tel = rr[3].ToString(), adresselivraison = rr[2].ToString(), soldeinitial = Convert.ToDecimal(rr[6]) });
+                                    context.clients.Add(new client { anciencode = rr[0].ToString(), clientcode = rr[0].ToString(), nom = rr[1].ToString(), clientfamilleid = 100, adressefacturation = rr[2].ToString(), tel = rr[3].ToString(), adresselivraison = rr[2].ToString(), soldeinitial = string.IsNullOrEmpty(rr[6].ToString()) ? 0 : Convert.ToDecimal(rr[6]) });
 
                                 }
                                 // All clients are saved together at the end. Any failure,
@@ -91,6 +91,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             #endregion
         }
@@ -158,6 +159,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             #endregion
         }
@@ -221,6 +223,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             #endregion
         }
@@ -278,6 +281,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             #endregion
         }
@@ -332,6 +336,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             #endregion
         }
@@ -388,6 +393,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             #endregion
         }
@@ -444,6 +450,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             #endregion
         }
@@ -496,6 +503,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             #endregion
         }
@@ -576,6 +584,7 @@ namespace Galvalia
                                         var taille = context.tailles.Where(x => x.taillelibelle == Fields[3].ToString()).FirstOrDefault();
 
                                         var couleur = context.couleurs.Where(x => x.couleurlibelle.ToLower() == Fields[4].ToString().ToLower()).FirstOrDefault();
+                                        if (taille == null || couleur == null) continue;
 
                                         // lastprodid starts at 0, so the first matched row always
                                         // starts the numbering at 1.
@@ -627,6 +636,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             #endregion
         }
@@ -672,6 +682,7 @@ namespace Galvalia
                                 var taille = context.tailles.Where(x => x.taillelibelle == Fields[1].ToString()).FirstOrDefault();
 
                                 var couleur = context.couleurs.Where(x => x.couleurlibelle.ToLower() == Fields[2].ToString().ToLower()).FirstOrDefault();
+                                if (taille == null || couleur == null) continue;
 
 
                               
@@ -702,6 +713,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             #endregion
         }
@@ -767,6 +779,7 @@ namespace Galvalia
                                         }
                                 catch(Exception e)
                                 {
+                                    MessageBox.Show(e.Message);
                                     // Only the row in progress is rolled back. Earlier commits
                                     // remain.
                                     context.Database.RollbackTransaction();
@@ -783,6 +796,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
 
             #endregion
@@ -903,6 +917,7 @@ namespace Galvalia
                                 }
                                 catch (Exception e)
                                 {
+                                    MessageBox.Show(e.Message);
                                     // This rolls back only the transaction still open when the
                                     // exception occurred. Earlier per-row commits are kept.
                                     context.Database.RollbackTransaction();
@@ -919,6 +934,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
 
             #endregion
