@@ -544,7 +544,7 @@ namespace Galvalia.Views
                     // otherwise every line is already in the top 10.
                     if (lignes.Count > 10)
                     {
-                        Listedet3s.Add(new synthesevente { indicateurid = 0, indicateurlibelle = "Autres", reference = "Autres", qte = autresqte, totalttcnet = autresttc });
+                        Listedet3s.Add(new synthesevente { indicateurid = 0, indicateurlibelle = "Autres", reference = "Autres", qte = lignes.Sum(x => x.qte) - top10indicateur.Sum(x => x.qte), totalttcnet = lignes.Sum(x => x.totalttcnet) - top10indicateur.Sum(x => x.totalttcnet) });
                     }
                     series2.DataSource = Listedet3s;
                     series2.ValueDataMember = libperformance;
