@@ -1020,6 +1020,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
+                DXMessageBox.Show(ex.Message);
             }
         }
     }
