@@ -65,11 +65,10 @@ namespace Galvalia.Views
                 a.totalttcnet = x.Sum(j => j.totalttcnet);
                 a.totalhtnet = x.Sum(j => j.totalhtnet);
                 // With "qte", the share is of total quantity; any other value uses net TTC.
-                // Decimal division throws DivideByZeroException when the divisor is 0. Example:
-                // group qte 5 over totalqte 20 gives 25.
+                // A zero total gives 0. Example: group qte 5 over totalqte 20 gives 25.
                 a.pourcentage = libperformance == "qte"
-                    ? x.Sum(j => j.qte) / totalqte * 100m
-                    : x.Sum(j => j.totalttcnet) / totalttc * 100m;
+                    ? (totalqte != 0m ? x.Sum(j => j.qte) / totalqte * 100m : 0m)
+                    : (totalttc != 0m ? x.Sum(j => j.totalttcnet) / totalttc * 100m : 0m);
                 a.sitelibelle = first.sitelibelle;
                 return a;
             }
@@ -103,10 +102,10 @@ namespace Galvalia.Views
                 a.totalttc = x.Sum(j => j.totalttc);
                 a.totalttcnet = x.Sum(j => j.totalttcnet);
                 a.totalhtnet = x.Sum(j => j.totalhtnet);
-                // Same share rule as BySousFamille: the divisor must be nonzero.
+                // Same share rule as BySousFamille.
                 a.pourcentage = libperformance == "qte"
-                    ? x.Sum(j => j.qte) / totalqte * 100m
-                    : x.Sum(j => j.totalttcnet) / totalttc * 100m;
+                    ? (totalqte != 0m ? x.Sum(j => j.qte) / totalqte * 100m : 0m)
+                    : (totalttc != 0m ? x.Sum(j => j.totalttcnet) / totalttc * 100m : 0m);
                 a.sitelibelle = first.sitelibelle;
                 return a;
             }
@@ -142,10 +141,10 @@ namespace Galvalia.Views
                 c.totalttc = x.Sum(j => j.totalttc);
                 c.totalttcnet = x.Sum(j => j.totalttcnet);
                 c.totalhtnet = x.Sum(j => j.totalhtnet);
-                // Same share rule: the divisor must be nonzero.
+                // Same share rule.
                 c.pourcentage = libperformance == "qte"
-                    ? x.Sum(j => j.qte) / totalqte * 100m
-                    : x.Sum(j => j.totalttcnet) / totalttc * 100m;
+                    ? (totalqte != 0m ? x.Sum(j => j.qte) / totalqte * 100m : 0m)
+                    : (totalttc != 0m ? x.Sum(j => j.totalttcnet) / totalttc * 100m : 0m);
                 c.sitelibelle = first.sitelibelle;
                 return c;
             }
@@ -182,10 +181,10 @@ namespace Galvalia.Views
                 b.totalttc = x.Sum(j => j.totalttc);
                 b.totalttcnet = x.Sum(j => j.totalttcnet);
                 b.totalhtnet = x.Sum(j => j.totalhtnet);
-                // Same share rule: the divisor must be nonzero.
+                // Same share rule.
                 b.pourcentage = libperformance == "qte"
-                    ? x.Sum(j => j.qte) / totalqte * 100m
-                    : x.Sum(j => j.totalttcnet) / totalttc * 100m;
+                    ? (totalqte != 0m ? x.Sum(j => j.qte) / totalqte * 100m : 0m)
+                    : (totalttc != 0m ? x.Sum(j => j.totalttcnet) / totalttc * 100m : 0m);
                 b.sitelibelle = first.sitelibelle;
                 return b;
             }
