@@ -28,11 +28,10 @@ namespace Galvalia.Views
             {
                 // Share of the whole selection as a percentage: quantity when libperformance is
                 // "qte", otherwise net amount incl. tax. Example: a group of 30 out of a totalqte
-                // of 120 gives 25. A zero total throws DivideByZeroException, since these are
-                // decimals.
+                // of 120 gives 25. A zero total gives 0.
                 return libperformance == "qte"
-                    ? lignes.Sum(j => j.qte) / totalqte * 100
-                    : lignes.Sum(j => j.totalttcnet) / totalttc * 100;
+                    ? (totalqte == 0 ? 0 : lignes.Sum(j => j.qte) / totalqte * 100)
+                    : (totalttc == 0 ? 0 : lignes.Sum(j => j.totalttcnet) / totalttc * 100);
             }
 
             /// <summary>
