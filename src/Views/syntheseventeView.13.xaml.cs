@@ -29,8 +29,7 @@ namespace Galvalia.Views
             internal synthesevente BuildWeek(IGrouping<int, statdetcticketview> x)
             {
                 // pourcentage is this group's share of totalqte when libperformance is "qte". Any
-                // other value uses the share of totalttc instead. A zero total throws
-                // DivideByZeroException on decimal division.
+                // other value uses the share of totalttc instead. A zero total gives 0.
                 return new synthesevente()
                 {
                     indicateurid = x.Key,
@@ -40,8 +39,8 @@ namespace Galvalia.Views
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
                     pourcentage = libperformance == "qte"
-                        ? x.Sum(j => j.qte) / totalqte * 100m
-                        : x.Sum(j => j.totalttcnet) / totalttc * 100m
+                        ? (totalqte != 0m ? x.Sum(j => j.qte) / totalqte * 100m : 0m)
+                        : (totalttc != 0m ? x.Sum(j => j.totalttcnet) / totalttc * 100m : 0m)
                 };
             }
 
@@ -60,8 +59,8 @@ namespace Galvalia.Views
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
                     pourcentage = libperformance == "qte"
-                        ? x.Sum(j => j.qte) / totalqte * 100m
-                        : x.Sum(j => j.totalttcnet) / totalttc * 100m
+                        ? (totalqte != 0m ? x.Sum(j => j.qte) / totalqte * 100m : 0m)
+                        : (totalttc != 0m ? x.Sum(j => j.totalttcnet) / totalttc * 100m : 0m)
                 };
             }
 
@@ -80,8 +79,8 @@ namespace Galvalia.Views
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
                     pourcentage = libperformance == "qte"
-                        ? x.Sum(j => j.qte) / totalqte * 100m
-                        : x.Sum(j => j.totalttcnet) / totalttc * 100m
+                        ? (totalqte != 0m ? x.Sum(j => j.qte) / totalqte * 100m : 0m)
+                        : (totalttc != 0m ? x.Sum(j => j.totalttcnet) / totalttc * 100m : 0m)
                 };
             }
 
@@ -123,8 +122,8 @@ namespace Galvalia.Views
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
                     pourcentage = libperformance == "qte"
-                        ? x.Sum(j => j.qte) / totalqte * 100m
-                        : x.Sum(j => j.totalttcnet) / totalttc * 100m
+                        ? (totalqte != 0m ? x.Sum(j => j.qte) / totalqte * 100m : 0m)
+                        : (totalttc != 0m ? x.Sum(j => j.totalttcnet) / totalttc * 100m : 0m)
                 };
             }
 
@@ -149,8 +148,8 @@ namespace Galvalia.Views
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
                     pourcentage = libperformance == "qte"
-                        ? x.Sum(j => j.qte) / totalqte * 100m
-                        : x.Sum(j => j.totalttcnet) / totalttc * 100m
+                        ? (totalqte != 0m ? x.Sum(j => j.qte) / totalqte * 100m : 0m)
+                        : (totalttc != 0m ? x.Sum(j => j.totalttcnet) / totalttc * 100m : 0m)
                 };
             }
 
@@ -181,8 +180,8 @@ namespace Galvalia.Views
                 result.totalttcnet = x.Sum(j => j.totalttcnet);
                 result.totalhtnet = x.Sum(j => j.totalhtnet);
                 result.pourcentage = libperformance == "qte"
-                    ? x.Sum(j => j.qte) / totalqte * 100m
-                    : x.Sum(j => j.totalttcnet) / totalttc * 100m;
+                    ? (totalqte != 0m ? x.Sum(j => j.qte) / totalqte * 100m : 0m)
+                    : (totalttc != 0m ? x.Sum(j => j.totalttcnet) / totalttc * 100m : 0m);
                 return result;
             }
 
@@ -204,8 +203,8 @@ namespace Galvalia.Views
                 result.totalttcnet = x.Sum(j => j.totalttcnet);
                 result.totalhtnet = x.Sum(j => j.totalhtnet);
                 result.pourcentage = libperformance == "qte"
-                    ? x.Sum(j => j.qte) / totalqte * 100m
-                    : x.Sum(j => j.totalttcnet) / totalttc * 100m;
+                    ? (totalqte != 0m ? x.Sum(j => j.qte) / totalqte * 100m : 0m)
+                    : (totalttc != 0m ? x.Sum(j => j.totalttcnet) / totalttc * 100m : 0m);
                 return result;
             }
 
@@ -272,8 +271,8 @@ namespace Galvalia.Views
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
                     pourcentage = libperformance == "qte"
-                        ? x.Sum(j => j.qte) / totalqte * 100m
-                        : x.Sum(j => j.totalttcnet) / totalttc * 100m
+                        ? (totalqte != 0m ? x.Sum(j => j.qte) / totalqte * 100m : 0m)
+                        : (totalttc != 0m ? x.Sum(j => j.totalttcnet) / totalttc * 100m : 0m)
                 };
             }
 
@@ -303,8 +302,8 @@ namespace Galvalia.Views
                 result.totalttcnet = x.Sum(j => j.totalttcnet);
                 result.totalhtnet = x.Sum(j => j.totalhtnet);
                 result.pourcentage = libperformance == "qte"
-                    ? x.Sum(j => j.qte) / totalqte * 100m
-                    : x.Sum(j => j.totalttcnet) / totalttc * 100m;
+                    ? (totalqte != 0m ? x.Sum(j => j.qte) / totalqte * 100m : 0m)
+                    : (totalttc != 0m ? x.Sum(j => j.totalttcnet) / totalttc * 100m : 0m);
                 return result;
             }
         }
