@@ -38,14 +38,13 @@ namespace Galvalia.Views
             /// </summary>
             public string libperformance;
             /// <summary>
-            /// Divisor for the "qte" percentage; zero throws DivideByZeroException. Example: a
+            /// Divisor for the "qte" percentage; zero gives 0. Example: a
             /// group selling 15 out of a totalqte of 60 gives 15 / 60 * 100 = 25.
             /// </summary>
             public decimal totalqte;
             /// <summary>
             /// Divisor for the non-"qte" percentage, compared against each group's totalttcnet sum,
-            /// so it must be the net total for the percentages to add up to 100. Zero throws
-            /// DivideByZeroException, since decimal division does not yield infinity.
+            /// so it must be the net total for the percentages to add up to 100. Zero gives 0.
             /// </summary>
             public decimal totalttc;
 
@@ -77,7 +76,7 @@ namespace Galvalia.Views
                     totalttc = x.Sum(j => j.totalttc),
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
-                    pourcentage = (this.libperformance == "qte" ? (x.Sum(j => j.qte) / this.totalqte) * 100 : (x.Sum(j => j.totalttcnet) / this.totalttc) * 100)
+                    pourcentage = (this.libperformance == "qte" ? (this.totalqte != 0 ? (x.Sum(j => j.qte) / this.totalqte) * 100 : 0) : (this.totalttc != 0 ? (x.Sum(j => j.totalttcnet) / this.totalttc) * 100 : 0))
                 };
             }
             /// <summary>
@@ -86,21 +85,21 @@ namespace Galvalia.Views
             /// </summary>
             internal synthesevente ParProduitFournisseur(IGrouping<ProduitFournisseurKey, statdetcticketview> x)
             {
-                return new synthesevente() { indicateurid = x.Key.produitid, indicateur2id = x.Key.fournisseurid ?? 0, remise = x.FirstOrDefault().remise, indicateurlibelle = x.FirstOrDefault().libelle, indicateur2libelle = x.FirstOrDefault().fournisseurlibelle, fournisseurlibelle = x.FirstOrDefault().fournisseurlibelle, famillelibelle = x.FirstOrDefault().famillelibelle, sousfamillelibelle = x.FirstOrDefault().sousfamillelibelle, categorylibelle = x.FirstOrDefault().categorylibelle, category4libelle = x.FirstOrDefault().category4libelle, reference = x.FirstOrDefault().reference, barcode2 = x.FirstOrDefault().barcode, code = x.FirstOrDefault().code, qte = x.Sum(j => j.qte), prixttc = x.FirstOrDefault().prixttc, totalttc = x.Sum(j => j.totalttc), totalttcnet = x.Sum(j => j.totalttcnet), totalhtnet = x.Sum(j => j.totalhtnet), pourcentage = (this.libperformance == "qte" ? (x.Sum(j => j.qte) / this.totalqte) * 100 : (x.Sum(j => j.totalttcnet) / this.totalttc) * 100) };
+                return new synthesevente() { indicateurid = x.Key.produitid, indicateur2id = x.Key.fournisseurid ?? 0, remise = x.FirstOrDefault().remise, indicateurlibelle = x.FirstOrDefault().libelle, indicateur2libelle = x.FirstOrDefault().fournisseurlibelle, fournisseurlibelle = x.FirstOrDefault().fournisseurlibelle, famillelibelle = x.FirstOrDefault().famillelibelle, sousfamillelibelle = x.FirstOrDefault().sousfamillelibelle, categorylibelle = x.FirstOrDefault().categorylibelle, category4libelle = x.FirstOrDefault().category4libelle, reference = x.FirstOrDefault().reference, barcode2 = x.FirstOrDefault().barcode, code = x.FirstOrDefault().code, qte = x.Sum(j => j.qte), prixttc = x.FirstOrDefault().prixttc, totalttc = x.Sum(j => j.totalttc), totalttcnet = x.Sum(j => j.totalttcnet), totalhtnet = x.Sum(j => j.totalhtnet), pourcentage = (this.libperformance == "qte" ? (this.totalqte != 0 ? (x.Sum(j => j.qte) / this.totalqte) * 100 : 0) : (this.totalttc != 0 ? (x.Sum(j => j.totalttcnet) / this.totalttc) * 100 : 0)) };
             }
             /// <summary>
             /// Keyed on category; a null categoryid becomes 0 in indicateur2id.
             /// </summary>
             internal synthesevente ParProduitCategory(IGrouping<ProduitCategoryKey, statdetcticketview> x)
             {
-                return new synthesevente() { indicateurid = x.Key.produitid, indicateur2id = x.Key.categoryid ?? 0, remise = x.FirstOrDefault().remise, indicateurlibelle = x.FirstOrDefault().libelle, indicateur2libelle = x.FirstOrDefault().categorylibelle, fournisseurlibelle = x.FirstOrDefault().fournisseurlibelle, famillelibelle = x.FirstOrDefault().famillelibelle, sousfamillelibelle = x.FirstOrDefault().sousfamillelibelle, categorylibelle = x.FirstOrDefault().categorylibelle, category4libelle = x.FirstOrDefault().category4libelle, reference = x.FirstOrDefault().reference, barcode2 = x.FirstOrDefault().barcode, code = x.FirstOrDefault().code, qte = x.Sum(j => j.qte), prixttc = x.FirstOrDefault().prixttc, totalttc = x.Sum(j => j.totalttc), totalttcnet = x.Sum(j => j.totalttcnet), totalhtnet = x.Sum(j => j.totalhtnet), pourcentage = (this.libperformance == "qte" ? (x.Sum(j => j.qte) / this.totalqte) * 100 : (x.Sum(j => j.totalttcnet) / this.totalttc) * 100) };
+                return new synthesevente() { indicateurid = x.Key.produitid, indicateur2id = x.Key.categoryid ?? 0, remise = x.FirstOrDefault().remise, indicateurlibelle = x.FirstOrDefault().libelle, indicateur2libelle = x.FirstOrDefault().categorylibelle, fournisseurlibelle = x.FirstOrDefault().fournisseurlibelle, famillelibelle = x.FirstOrDefault().famillelibelle, sousfamillelibelle = x.FirstOrDefault().sousfamillelibelle, categorylibelle = x.FirstOrDefault().categorylibelle, category4libelle = x.FirstOrDefault().category4libelle, reference = x.FirstOrDefault().reference, barcode2 = x.FirstOrDefault().barcode, code = x.FirstOrDefault().code, qte = x.Sum(j => j.qte), prixttc = x.FirstOrDefault().prixttc, totalttc = x.Sum(j => j.totalttc), totalttcnet = x.Sum(j => j.totalttcnet), totalhtnet = x.Sum(j => j.totalhtnet), pourcentage = (this.libperformance == "qte" ? (this.totalqte != 0 ? (x.Sum(j => j.qte) / this.totalqte) * 100 : 0) : (this.totalttc != 0 ? (x.Sum(j => j.totalttcnet) / this.totalttc) * 100 : 0)) };
             }
             /// <summary>
             /// Keyed on category4; a null category4id becomes 0 in indicateur2id.
             /// </summary>
             internal synthesevente ParProduitCategory4(IGrouping<ProduitCategory4Key, statdetcticketview> x)
             {
-                return new synthesevente() { indicateurid = x.Key.produitid, indicateur2id = x.Key.category4id ?? 0, remise = x.FirstOrDefault().remise, indicateurlibelle = x.FirstOrDefault().libelle, indicateur2libelle = x.FirstOrDefault().category4libelle, fournisseurlibelle = x.FirstOrDefault().fournisseurlibelle, famillelibelle = x.FirstOrDefault().famillelibelle, sousfamillelibelle = x.FirstOrDefault().sousfamillelibelle, categorylibelle = x.FirstOrDefault().categorylibelle, category4libelle = x.FirstOrDefault().category4libelle, reference = x.FirstOrDefault().reference, barcode2 = x.FirstOrDefault().barcode, code = x.FirstOrDefault().code, qte = x.Sum(j => j.qte), prixttc = x.FirstOrDefault().prixttc, totalttc = x.Sum(j => j.totalttc), totalttcnet = x.Sum(j => j.totalttcnet), totalhtnet = x.Sum(j => j.totalhtnet), pourcentage = (this.libperformance == "qte" ? (x.Sum(j => j.qte) / this.totalqte) * 100 : (x.Sum(j => j.totalttcnet) / this.totalttc) * 100) };
+                return new synthesevente() { indicateurid = x.Key.produitid, indicateur2id = x.Key.category4id ?? 0, remise = x.FirstOrDefault().remise, indicateurlibelle = x.FirstOrDefault().libelle, indicateur2libelle = x.FirstOrDefault().category4libelle, fournisseurlibelle = x.FirstOrDefault().fournisseurlibelle, famillelibelle = x.FirstOrDefault().famillelibelle, sousfamillelibelle = x.FirstOrDefault().sousfamillelibelle, categorylibelle = x.FirstOrDefault().categorylibelle, category4libelle = x.FirstOrDefault().category4libelle, reference = x.FirstOrDefault().reference, barcode2 = x.FirstOrDefault().barcode, code = x.FirstOrDefault().code, qte = x.Sum(j => j.qte), prixttc = x.FirstOrDefault().prixttc, totalttc = x.Sum(j => j.totalttc), totalttcnet = x.Sum(j => j.totalttcnet), totalhtnet = x.Sum(j => j.totalhtnet), pourcentage = (this.libperformance == "qte" ? (this.totalqte != 0 ? (x.Sum(j => j.qte) / this.totalqte) * 100 : 0) : (this.totalttc != 0 ? (x.Sum(j => j.totalttcnet) / this.totalttc) * 100 : 0)) };
             }
             /// <summary>
             /// Keyed on subfamily, whose id is non-nullable, so it is copied directly.
@@ -127,7 +126,7 @@ namespace Galvalia.Views
                     totalttc = x.Sum(j => j.totalttc),
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
-                    pourcentage = (this.libperformance == "qte" ? (x.Sum(j => j.qte) / this.totalqte) * 100 : (x.Sum(j => j.totalttcnet) / this.totalttc) * 100)
+                    pourcentage = (this.libperformance == "qte" ? (this.totalqte != 0 ? (x.Sum(j => j.qte) / this.totalqte) * 100 : 0) : (this.totalttc != 0 ? (x.Sum(j => j.totalttcnet) / this.totalttc) * 100 : 0))
                 };
             }
             /// <summary>
@@ -156,7 +155,7 @@ namespace Galvalia.Views
                     totalttc = x.Sum(j => j.totalttc),
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
-                    pourcentage = (this.libperformance == "qte" ? (x.Sum(j => j.qte) / this.totalqte) * 100 : (x.Sum(j => j.totalttcnet) / this.totalttc) * 100)
+                    pourcentage = (this.libperformance == "qte" ? (this.totalqte != 0 ? (x.Sum(j => j.qte) / this.totalqte) * 100 : 0) : (this.totalttc != 0 ? (x.Sum(j => j.totalttcnet) / this.totalttc) * 100 : 0))
                 };
             }
         }
