@@ -32,7 +32,7 @@ namespace Galvalia.Views
             // Denominators for every pourcentage below; both sums are taken once over all lines,
             // so each grouping's shares add up against the same totals.
             var totalqte = ListeDetCTicketView.Sum(j => j.qte);
-            var totalttc = ListeDetCTicketView.Sum(j => j.totalttc);
+            var totalttc = ListeDetCTicketView.Sum(j => j.totalttcnet);
             
 
             /// DAY
@@ -65,7 +65,7 @@ namespace Galvalia.Views
                                         totalttc = x.Sum(j => j.totalttc),
                                         totalttcnet = x.Sum(j => j.totalttcnet),
                                         totalhtnet = x.Sum(j => j.totalhtnet),
-                                        pourcentage = (libperformance == "qte" ? (x.Sum(j => j.qte) / totalqte) * 100 : (x.Sum(j => j.totalttcnet) / totalttc) * 100)
+                                        pourcentage = (libperformance == "qte" ? (totalqte != 0 ? (x.Sum(j => j.qte) / totalqte) * 100 : 0) : (totalttc != 0 ? (x.Sum(j => j.totalttcnet) / totalttc) * 100 : 0))
                                     });
                     // The second sort key is the dd/MM/yyyy text, so within a product the days
                     // order by day of month first, not by date.
@@ -98,7 +98,7 @@ namespace Galvalia.Views
                         totalttc = x.Sum(j => j.totalttc),
                         totalttcnet = x.Sum(j => j.totalttcnet),
                         totalhtnet = x.Sum(j => j.totalhtnet),
-                        pourcentage = (libperformance == "qte" ? (x.Sum(j => j.qte) / totalqte) * 100 : (x.Sum(j => j.totalttcnet) / totalttc) * 100)
+                        pourcentage = (libperformance == "qte" ? (totalqte != 0 ? (x.Sum(j => j.qte) / totalqte) * 100 : 0) : (totalttc != 0 ? (x.Sum(j => j.totalttcnet) / totalttc) * 100 : 0))
                     });
 
                     // Sorted by product name, then by the "MM-yyyy" label as text, so within a
@@ -136,7 +136,7 @@ namespace Galvalia.Views
                         totalttc = x.Sum(j => j.totalttc),
                         totalttcnet = x.Sum(j => j.totalttcnet),
                         totalhtnet = x.Sum(j => j.totalhtnet),
-                        pourcentage = (libperformance == "qte" ? (x.Sum(j => j.qte) / totalqte) * 100 : (x.Sum(j => j.totalttcnet) / totalttc) * 100)
+                        pourcentage = (libperformance == "qte" ? (totalqte != 0 ? (x.Sum(j => j.qte) / totalqte) * 100 : 0) : (totalttc != 0 ? (x.Sum(j => j.totalttcnet) / totalttc) * 100 : 0))
                     });
 
 
@@ -163,7 +163,7 @@ namespace Galvalia.Views
                                    totalttc = x.Sum(j => j.totalttc),
                                    totalttcnet = x.Sum(j => j.totalttcnet),
                                    totalhtnet = x.Sum(j => j.totalhtnet),
-                                   pourcentage = (libperformance == "qte" ? (x.Sum(j => j.qte) / totalqte) * 100 : (x.Sum(j => j.totalttcnet) / totalttc) * 100)
+                                   pourcentage = (libperformance == "qte" ? (totalqte != 0 ? (x.Sum(j => j.qte) / totalqte) * 100 : 0) : (totalttc != 0 ? (x.Sum(j => j.totalttcnet) / totalttc) * 100 : 0))
                                });
 
             // Every product is kept, sorted by quantity when libperformance is "qte" and by net
@@ -228,7 +228,7 @@ namespace Galvalia.Views
                 totalttc = x.Sum(j => j.totalttc),
                 totalttcnet = x.Sum(j => j.totalttcnet),
                 totalhtnet = x.Sum(j => j.totalhtnet),
-                pourcentage = libperformance == "qte" ? (x.Sum(j => j.qte) / totalqte) * 100 : (x.Sum(j => j.totalttcnet) / totalttc) * 100,
+                pourcentage = libperformance == "qte" ? (totalqte != 0 ? (x.Sum(j => j.qte) / totalqte) * 100 : 0) : (totalttc != 0 ? (x.Sum(j => j.totalttcnet) / totalttc) * 100 : 0),
             });
 
             Glistedetsite = Glistedetsite.OrderByDescending(x => ((libperformance == "qte" ? x.qte : x.totalttcnet))).ToList();
@@ -248,7 +248,7 @@ namespace Galvalia.Views
                 totalttc = x.Sum(j => j.totalttc),
                 totalttcnet = x.Sum(j => j.totalttcnet),
                 totalhtnet = x.Sum(j => j.totalhtnet),
-                pourcentage = libperformance == "qte" ? (x.Sum(j => j.qte) / totalqte) * 100 : (x.Sum(j => j.totalttcnet) / totalttc) * 100,
+                pourcentage = libperformance == "qte" ? (totalqte != 0 ? (x.Sum(j => j.qte) / totalqte) * 100 : 0) : (totalttc != 0 ? (x.Sum(j => j.totalttcnet) / totalttc) * 100 : 0),
             });
 
             Glistedetcommerciaux = Glistedetcommerciaux.OrderByDescending(x => ((libperformance == "qte" ? x.qte : x.totalttcnet))).ToList();
