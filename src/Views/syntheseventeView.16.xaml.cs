@@ -20,8 +20,7 @@ namespace Galvalia.Views
             // Any value other than "qte" makes every percentage below use totalttcnet instead of
             // quantity.
             string libperformance = sessiondata.libperformance;        
-            // Convert.ToDecimal turns a null object into 0. The percentage divisions below are
-            // decimal, so a zero total throws DivideByZeroException instead of yielding infinity.
+            // Convert.ToDecimal turns a null object into 0, and a zero total gives a percentage of 0.
             decimal totalqte = Convert.ToDecimal(parametres.totalqte);
             // The net-total percentage divides by parametres.totalpa. It holds the overall figure
             // that each group's totalttcnet is compared against.
@@ -60,7 +59,7 @@ namespace Galvalia.Views
                 totalttc = x.Sum(j => j.totalttc),
                 totalttcnet = x.Sum(j => j.totalttcnet),
                 totalhtnet = x.Sum(j => j.totalhtnet),
-                pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100,
+                pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100),
                 sitelibelle = x.FirstOrDefault().sitelibelle
             }).ToList();
 
@@ -100,7 +99,7 @@ namespace Galvalia.Views
                 totalttc = x.Sum(j => j.totalttc),
                 totalttcnet = x.Sum(j => j.totalttcnet),
                 totalhtnet = x.Sum(j => j.totalhtnet),
-                pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100,
+                pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100),
                 sitelibelle = x.FirstOrDefault().sitelibelle
             }).ToList();
 
@@ -137,7 +136,7 @@ namespace Galvalia.Views
                     totalttc = x.Sum(j => j.totalttc),
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
-                    pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100,
+                    pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100),
                     sitelibelle = x.FirstOrDefault().sitelibelle
                 }).ToList();
 
@@ -160,7 +159,7 @@ namespace Galvalia.Views
                     totalttc = x.Sum(j => j.totalttc),
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
-                    pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+                    pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
                 }).ToList();
 
 
@@ -179,7 +178,7 @@ namespace Galvalia.Views
                     totalttc = x.Sum(j => j.totalttc),
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
-                    pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+                    pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
                 }).ToList();
 
 
@@ -199,7 +198,7 @@ namespace Galvalia.Views
                     totalttc = x.Sum(j => j.totalttc),
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
-                    pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+                    pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
                 }).ToList();
 
 
@@ -218,7 +217,7 @@ namespace Galvalia.Views
                     totalttc = x.Sum(j => j.totalttc),
                     totalttcnet = x.Sum(j => j.totalttcnet),
                     totalhtnet = x.Sum(j => j.totalhtnet),
-                    pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+                    pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
                 }).ToList();
 
             }
