@@ -51,7 +51,7 @@
                                                                                        totalttc = x.Sum(j => j.totalttc),
                                                                                        totalttcnet = x.Sum(j => j.totalttcnet),
                                                                                        totalhtnet = x.Sum(j => j.totalhtnet),
-                                                                                       pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+                                                                                       pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
                                                                                    }).ToList();
               // The list is fully built before this point, so the queued update does not see later
               // changes to summarydata. Clear and refill run later on the dispatcher thread, after
@@ -82,7 +82,7 @@
                  totalttc = x.Sum(j => j.totalttc),
                  totalttcnet = x.Sum(j => j.totalttcnet),
                  totalhtnet = x.Sum(j => j.totalhtnet),
-                 pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+                 pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
              }
              ).ToList();
               this.Dispatcher.BeginInvoke(new Action(() =>
@@ -106,7 +106,7 @@
                totalttc = x.Sum(j => j.totalttc),
                totalttcnet = x.Sum(j => j.totalttcnet),
                totalhtnet = x.Sum(j => j.totalhtnet),
-               pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+               pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
            }
            ).ToList();
               this.Dispatcher.BeginInvoke(new Action(() =>
@@ -130,7 +130,7 @@
                             totalttc = x.Sum(j => j.totalttc),
                             totalttcnet = x.Sum(j => j.totalttcnet),
                             totalhtnet = x.Sum(j => j.totalhtnet),
-                            pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+                            pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
                         }
                         ).ToList();
               this.Dispatcher.BeginInvoke(new Action(() =>
@@ -155,7 +155,7 @@
                                  totalttc = x.Sum(j => j.totalttc),
                                  totalttcnet = x.Sum(j => j.totalttcnet),
                                  totalhtnet = x.Sum(j => j.totalhtnet),
-                                 pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+                                 pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
                              }
                              ).ToList();
               this.Dispatcher.BeginInvoke(new Action(() =>
@@ -178,7 +178,7 @@
                               totalttc = x.Sum(j => j.totalttc),
                               totalttcnet = x.Sum(j => j.totalttcnet),
                               totalhtnet = x.Sum(j => j.totalhtnet),
-                              pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+                              pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
                           }
                           ).ToList();
               this.Dispatcher.BeginInvoke(new Action(() =>
@@ -210,7 +210,7 @@
                  totalttc = x.Sum(j => j.totalttc),
                  totalttcnet = x.Sum(j => j.totalttcnet),
                  totalhtnet = x.Sum(j => j.totalhtnet),
-                 pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+                 pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
              }
              ).ToList();
               this.Dispatcher.BeginInvoke(new Action(() =>
@@ -238,7 +238,7 @@
                   totalttc = x.Sum(j => j.totalttc),
                   totalttcnet = x.Sum(j => j.totalttcnet),
                   totalhtnet = x.Sum(j => j.totalhtnet),
-                  pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+                  pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
               }
               ).ToList();
               this.Dispatcher.BeginInvoke(new Action(() =>
@@ -264,7 +264,7 @@
                  totalttc = x.Sum(j => j.totalttc),
                  totalttcnet = x.Sum(j => j.totalttcnet),
                  totalhtnet = x.Sum(j => j.totalhtnet),
-                 pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+                 pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
              }
              ).ToList();
               this.Dispatcher.BeginInvoke(new Action(() =>
@@ -290,7 +290,7 @@
                   totalttc = x.Sum(j => (j.totalttc)),
                   totalttcnet = x.Sum(j => j.totalttcnet),
                   totalhtnet = x.Sum(j => j.totalhtnet),
-                  pourcentage = libperformance == "qte" ? x.Sum(j => j.qte) / totalqte * 100 : x.Sum(j => j.totalttcnet) / totalttc * 100
+                  pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : x.Sum(j => j.qte) / totalqte * 100) : (totalttc == 0 ? 0 : x.Sum(j => j.totalttcnet) / totalttc * 100)
               }
               ).ToList();
               this.Dispatcher.BeginInvoke(new Action(() =>
