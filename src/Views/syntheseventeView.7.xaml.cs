@@ -61,7 +61,7 @@ namespace Galvalia.Views
                                      totalttc = a.Sum(a => a.totalttc),
                                      totalttcnet = a.Sum(a => a.totalttcnet),
                                      totalhtnet = a.Sum(a => a.totalhtnet),
-                                     pourcentage = a.Sum(a => a.totalttcnet) / s.Sum(a => a.totalttcnet) * 100
+                                     pourcentage = (s.Sum(a => a.totalttcnet) == 0 ? 0 : a.Sum(a => a.totalttcnet) / s.Sum(a => a.totalttcnet) * 100)
 
                                  })
                          group i by new { i.indicateur2id } into g
@@ -100,7 +100,7 @@ namespace Galvalia.Views
                              totalttc = g.Sum(x => x.totalttc),
                              totalttcnet = g.Sum(x => x.totalttcnet),
                              totalhtnet = g.Sum(x => x.totalhtnet),
-                             pourcentage = g.Sum(x => x.totalttcnet) / detcticketviewviews.Sum(a => a.totalttcnet) * 100
+                             pourcentage = (detcticketviewviews.Sum(a => a.totalttcnet) == 0 ? 0 : g.Sum(x => x.totalttcnet) / detcticketviewviews.Sum(a => a.totalttcnet) * 100)
 
                          };
 
@@ -357,7 +357,7 @@ namespace Galvalia.Views
                   category4libelle = g.FirstOrDefault().category4libelle,
                   fournisseurlibelle = g.FirstOrDefault().fournisseurlibelle,
                   code = g.FirstOrDefault().code,
-                  pourcentage = g.Sum(x => x.totalttcnet) / detcticketviewviews.Sum(a => a.totalttcnet) * 100
+                  pourcentage = (detcticketviewviews.Sum(a => a.totalttcnet) == 0 ? 0 : g.Sum(x => x.totalttcnet) / detcticketviewviews.Sum(a => a.totalttcnet) * 100)
               }
                 )
             );
@@ -386,7 +386,7 @@ namespace Galvalia.Views
                  r = g.Sum(a => a.r),
                  siteid = g.Key.siteid,
                  sitelibelle = g.FirstOrDefault().sitelibelle,
-                 pourcentage = g.Sum(x => x.totalttcnet) / detcticketviewviews.Sum(a => a.totalttcnet) * 100
+                 pourcentage = (detcticketviewviews.Sum(a => a.totalttcnet) == 0 ? 0 : g.Sum(x => x.totalttcnet) / detcticketviewviews.Sum(a => a.totalttcnet) * 100)
              }
                ))));
             // Order of the result: product-by-shop rows, then the grand total, then the shop
@@ -448,7 +448,7 @@ w.context.statdetcticketview.Where(x => x.qte != 0)
     totalttc = g.Where(x => !x.totalttc.ToString().Contains("-")).Sum(x => x.totalttc),
     totalttcnet = g.Sum(x => x.totalttcnet),
     totalhtnet = g.Sum(x => x.totalttcnet),
-    pourcentage = g.Sum(x => x.totalttcnet) / detcticketviewviews.Sum(a => a.totalttcnet) * 100
+    pourcentage = (detcticketviewviews.Sum(a => a.totalttcnet) == 0 ? 0 : g.Sum(x => x.totalttcnet) / detcticketviewviews.Sum(a => a.totalttcnet) * 100)
 }));
             // The grand total is computed from the in-memory ticket lines, while the rows above
             // come from statdetcticketview.
@@ -601,7 +601,7 @@ w.context.statdetcticketview.Where(x => x.qte != 0)
                              totalttc = s1.Sum(x => x.totalttc),
                              totalttcnet = s1.Sum(x => x.totalttcnet),
                              totalhtnet = s1.Sum(x => x.totalttcnet),
-                             pourcentage = s1.Sum(x => x.totalttcnet) / detcticketviewviews.Sum(a => a.totalttcnet) * 100
+                             pourcentage = (detcticketviewviews.Sum(a => a.totalttcnet) == 0 ? 0 : s1.Sum(x => x.totalttcnet) / detcticketviewviews.Sum(a => a.totalttcnet) * 100)
 
                          };
             // Zero-quantity rows are removed, and the rest are nested into variant-and-shop,
@@ -651,7 +651,7 @@ w.context.statdetcticketview.Where(x => x.qte != 0)
                              totalttc = i2.Sum(x => x.totalttc),
                              totalttcnet = i2.Sum(x => x.totalttcnet),
                              totalhtnet = i2.Sum(x => x.totalhtnet),
-                             pourcentage = i2.Sum(a => a.totalttcnet) / s1.Sum(a => a.totalttcnet) * 100
+                             pourcentage = (s1.Sum(a => a.totalttcnet) == 0 ? 0 : i2.Sum(a => a.totalttcnet) / s1.Sum(a => a.totalttcnet) * 100)
 
                          };
             // The detailed variant rows come first in the result, and the totals are appended
