@@ -113,7 +113,7 @@ namespace Galvalia.Views
                 // back to the product barcode.
                 List<synthesevente> ventes = (from vente1 in journal
                                               join prr in produits on vente1.vproduitid equals prr.produitid into det1
-                                              from l0 in det1.DefaultIfEmpty()
+                                              from l0 in det1.DefaultIfEmpty(new produitsview())
                                               join prr2 in articles on vente1.vproduitid equals prr2.produit2id into det2
                                               from l2 in det2.DefaultIfEmpty()
                                               select new synthesevente
