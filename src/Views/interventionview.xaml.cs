@@ -342,10 +342,10 @@ namespace Galvalia.Views
                 Listedets = new ObservableCollection<detintervention>(contacts);
 
                 focusnewrow();
-                // The parts total is the sum of each product's ttc_vente times its qte. For
-                // example, two lines of 10 × 3 and 4.5 × 2 give 39. Setting the total also
-                // recomputes Mytotalvente.
-                Mytotalpiece = Listedets.Sum(x => x.produit.ttc_vente * x.qte);
+                // The parts total is the sum of each line's totalvht (ht_vente times qte), before
+                // tax like the fees. For example, two lines of 10 × 3 and 4.5 × 2 give 39. Setting
+                // the total also recomputes Mytotalvente.
+                Mytotalpiece = Listedets.Sum(x => x.totalvht);
             }
             catch (Exception)
             {
