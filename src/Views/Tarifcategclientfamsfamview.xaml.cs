@@ -608,7 +608,9 @@ namespace Galvalia.Views
                         catch (Exception ex)
                         {
 
-                            context.Database.RollbackTransaction();
+                            if (context.Database.CurrentTransaction != null)
+                                context.Database.RollbackTransaction();
+                            System.Windows.MessageBox.Show("Les remises n'ont pas été enregistrées : " + ex.Message, "Remise/Categorieclient", MessageBoxButton.OK, MessageBoxImage.Error);
                         }
 
                         // Clearing the family selection also empties the sub-family list and the
