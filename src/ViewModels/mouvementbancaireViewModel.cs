@@ -1382,6 +1382,7 @@ namespace Galvalia.ViewModels
             }
             catch (Exception ex)
             {
+                DevExpress.Xpf.Core.DXMessageBox.Show(ex.Message);
             }
             return _detreleves;
         }
