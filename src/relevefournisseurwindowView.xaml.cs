@@ -508,6 +508,7 @@ namespace Galvalia
         }
         private ObservableCollection<Model.detreleveclient> remplir_releve(Model.fournisseur myfournisseur)
         {
+            var datedebutsaisie = datedebut;
             try
             {
                 Boolean optiontotal = false;
@@ -928,6 +929,7 @@ namespace Galvalia
 
             }
             catch (Exception ex) { }
+            datedebut = datedebutsaisie;
             return _detreleves;
         }
 
