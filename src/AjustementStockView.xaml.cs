@@ -12,6 +12,7 @@ namespace Galvalia
     {
         public void remplir_sansapi(Galvalia.Model.client myclient)
         {
+            var datedebutsaisie = datedebut;
             try
             {
                 // Index 0 or 1 loads invoices and credit notes; 0 or 2 loads delivery and return
@@ -524,6 +525,7 @@ namespace Galvalia
                 // was set before the failure.
                 DXMessageBox.Show(ex.Message);
             }
+            datedebut = datedebutsaisie;
         }
     }
 }
