@@ -221,7 +221,7 @@ namespace Galvalia
         /// <summary>
         /// Opening balance of a client for everything dated strictly before fincalcul's day. Sales
         /// add to it, credit notes, return notes and payments subtract from it, and expenses add to
-        /// it. Returns whatever was summed before an exception, or 0.
+        /// it. An exception is passed on to the caller.
         /// </summary>
         private decimal calculsoldedepart(long cltid, DateTime fincalcul, decimal soldeinitial = 0, DateTime? datesoldeinitial = null)
         {
@@ -269,7 +269,7 @@ namespace Galvalia
                 sd = sd - sc;
                 sd = sd + sdp;
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { throw; }
             return sd;
         }
     }
