@@ -442,7 +442,7 @@ namespace Galvalia
         /// plus untransferred delivery notes minus untransferred return notes, minus payments whose
         /// status is not 4, all dated strictly before fincalcul. It reads combomode so the
         /// documents counted match the ones listed. It returns 0 when modeperiodereleve is 1, and
-        /// on any query error it returns whatever had been summed so far.
+        /// passes any query error on to the caller.
         /// </summary>
         private decimal calculsoldedepart(Int64 cltid, DateTime fincalcul, decimal soldeinitial = 0, DateTime? datesoldeinitial = null)
         {
@@ -503,6 +503,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                throw;
             }
             return Totalsoldefin;
         }
@@ -928,7 +929,7 @@ namespace Galvalia
                 }
 
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { DXMessageBox.Show(ex.Message); }
             datedebut = datedebutsaisie;
             return _detreleves;
         }
