@@ -562,7 +562,7 @@ namespace Galvalia
                                                  .Sum(x => x.montant);
                 ret = ret - myreg;
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
             return ret;
 
         }
@@ -1113,7 +1113,7 @@ namespace Galvalia
 
 
             }
-            catch (Exception) { }
+            catch (Exception ex) { DXMessageBox.Show(ex.Message); }
             datedebut = datedebutsaisie;
             return _detreleves;
 
