@@ -225,6 +225,7 @@ namespace Galvalia
                     if (ismultiple)
                     {
                         MergedReport.RegisterData(new List<MyMasterObjectSource>() { _mymasterobjsource }, "MasterreportDB");
+                        if (sansprix) ss = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "fbr_sansprix").FirstOrDefault();
                         MergedReport.LoadFromString(ss.texteformat);
                         // The background image is applied only when the template asks for it and
                         // the print mode is 0.
