@@ -203,6 +203,7 @@ namespace Galvalia
                 if (ismultiple)
                 {
                     MergedReport.RegisterData(new List<MyMasterObjectSource> { myobjet }, "MasterreportDB");
+                    if (sans_prix) masterreport = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "favoir_sansprix").FirstOrDefault();
                     MergedReport.LoadFromString(masterreport.texteformat);
                     // The background image is applied only when the template asks for it and
                     // modeprint is 0.
