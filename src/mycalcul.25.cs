@@ -292,6 +292,7 @@ namespace Galvalia
 
                         // The layout has to be loaded before Page1 can be looked up to receive the
                         // watermark.
+                        if (is_sansprix == true) masterreport = (Galvalia.Model.masterreport?)mycontext.masterreports.AsNoTracking().FirstOrDefault(x => x.libelle == "fbl_sansprix");
                         MergedReport.LoadFromString(masterreport.texteformat);
 
                         // The background image is added only when the template asks for it and the
