@@ -235,6 +235,7 @@ namespace Galvalia
                     // reloads the layout, and Prepare(true) appends the pages to those already
                     // prepared.
                     MergedReport.RegisterData(new List<MyMasterObjectSource>() { myobject }, "MasterreportDB");
+                    if (sans_prix) currentreport = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "ffacture_sansprix").FirstOrDefault();
                     MergedReport.LoadFromString(currentreport.texteformat);
                     // The company background image is applied as a stretched watermark only when
                     // the layout asks for it and modeprint is 0.
@@ -272,8 +273,7 @@ namespace Galvalia
                 {
                     if (sans_prix)
                     {
-                        // The no-price layout replaces the chosen layout only for a single print;
-                        // combined mode always uses the header layout.
+                        // The no-price layout replaces the chosen layout.
                         currentreport = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "ffacture_sansprix").FirstOrDefault();
                         ShowReport(myobject, currentreport);
                     }
