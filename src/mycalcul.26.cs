@@ -825,7 +825,7 @@ namespace Galvalia
                         // still printed.
                         try
                         {
-                            using MemoryStream stream = new MemoryStream(mybytes);
+                            MemoryStream stream = new MemoryStream(mybytes);
                             watermark.Image = System.Drawing.Image.FromStream(stream); ;
 
                         }
