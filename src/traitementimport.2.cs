@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
+using System.Windows;
 
 namespace Galvalia
 {
@@ -80,6 +81,7 @@ namespace Galvalia
                         }
                         catch (Exception cc)
                         {
+                            MessageBox.Show(cc.Message);
                             dx.Database.RollbackTransaction();
                         }
                     }
@@ -87,6 +89,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -137,6 +140,7 @@ namespace Galvalia
                         catch (Exception cc)
                         {
                             dx.Database.RollbackTransaction();
+                            MessageBox.Show(cc.Message);
                         }
                     }
 
@@ -145,6 +149,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -185,6 +190,7 @@ namespace Galvalia
                         catch (Exception cc)
                         {
                             dx.Database.RollbackTransaction();
+                            MessageBox.Show(cc.Message);
                         }
                     }
 
@@ -193,6 +199,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -242,6 +249,7 @@ namespace Galvalia
                         catch (Exception cc)
                         {
                             dx.Database.RollbackTransaction();
+                            MessageBox.Show(cc.Message);
                         }
                     }
 
@@ -250,6 +258,7 @@ namespace Galvalia
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -362,12 +371,14 @@ namespace Galvalia
                         catch (Exception err)
                         {
                             dx.Database.RollbackTransaction();
+                            MessageBox.Show(err.Message);
                         }
                     }
                 }
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
         public static departmentContext mycontext
