@@ -598,15 +598,14 @@ namespace Galvalia.ViewModels {
                                         }
                                         else
                                         {
-                                            currproduitid = myprod.produitid;
                                             myordre++;
-                                            // currproduitid is set from the product found through
-                                            // myprod2 just above, so this test is never true and
-                                            // mycourant stays 0.
+                                            // currproduitid still holds the product of the previous
+                                            // added line, so mycourant steps by one when the product changes.
                                             if (myprod2.produitid != currproduitid)
                                             {
                                                 mycourant++;
                                             }
+                                            currproduitid = myprod.produitid;
                                             decimal myhttot = 0;
                                             decimal myttc = 0;
                                             myhttot = qte * myprod.ht_achat;
@@ -813,9 +812,10 @@ namespace Galvalia.ViewModels {
 						mycontext2.SaveChanges();
 						mycontext2.Database.CommitTransaction();
 						}
-						catch (Exception)
+						catch (Exception ex)
 						{
 								mycontext2.Database.RollbackTransaction();
+								DXMessageBox.Show(ex.Message);
 						}
                 		}
 						}
