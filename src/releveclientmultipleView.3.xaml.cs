@@ -28,6 +28,7 @@ namespace Galvalia
 
         private ObservableCollection<detreleveclient> remplir_releve(client myclient)
         {
+            var datedebutsaisie = datedebut;
             try
             {
                 // The mode combo chooses the sources. Index 0 takes both invoices and
@@ -448,6 +449,7 @@ namespace Galvalia
             {
                 MessageBox.Show(ex.Message);
             }
+            datedebut = datedebutsaisie;
             return _detreleves;
         }
         #endregion
