@@ -113,7 +113,7 @@ namespace Galvalia.Views
                 // back to the product barcode.
                 List<synthesevente> ventes = (from vente1 in journal
                                               join prr in produits on vente1.vproduitid equals prr.produitid into det1
-                                              from l0 in det1.DefaultIfEmpty()
+                                              from l0 in det1.DefaultIfEmpty(new produitsview())
                                               join prr2 in articles on vente1.vproduitid equals prr2.produit2id into det2
                                               from l2 in det2.DefaultIfEmpty()
                                               select new synthesevente
@@ -544,7 +544,7 @@ namespace Galvalia.Views
                     // otherwise every line is already in the top 10.
                     if (lignes.Count > 10)
                     {
-                        Listedet3s.Add(new synthesevente { indicateurid = 0, indicateurlibelle = "Autres", reference = "Autres", qte = autresqte, totalttcnet = autresttc });
+                        Listedet3s.Add(new synthesevente { indicateurid = 0, indicateurlibelle = "Autres", reference = "Autres", qte = lignes.Sum(x => x.qte) - top10indicateur.Sum(x => x.qte), totalttcnet = lignes.Sum(x => x.totalttcnet) - top10indicateur.Sum(x => x.totalttcnet) });
                     }
                     series2.DataSource = Listedet3s;
                     series2.ValueDataMember = libperformance;
