@@ -294,6 +294,24 @@ namespace Galvalia.ViewModels
             }
             catch (Exception E) { DXMessageBox.Show(E.Message); }
         }
+        /// <summary>
+        /// Tickets are flagged transfere=true either way; acompte is reset to 0 only when
+        /// transfertreglementauto is on. Their payments are also moved only then: rows with typeid 1
+        /// pointing at the ticket become typeid 0, pointing at the invoice.
+        /// </summary>
+        private void marquertickets(departmentContext context, IEnumerable<long> distcticket)
+        {
+            foreach (long ticketid in distcticket)
+            {
+                if (mydbinit.transfertreglementauto)
+                {
+                    context.Database.ExecuteSqlRaw("update ctickets set transfere=true,acompte=0 where cticketid={0}", ticketid);
+                    context.Database.ExecuteSqlRaw("update creglements set typeid=0,documentid={0} where typeid=1 and documentid={1}", Entity.cfactureid, ticketid);
+                }
+                else
+                    context.Database.ExecuteSqlRaw("update ctickets set transfere=true where cticketid={0}", ticketid);
+            }
+        }
         [Command]
         public void Transfererbl()
         {
@@ -367,20 +385,7 @@ namespace Galvalia.ViewModels
 
                         context.Database.ExecuteSqlRaw("update cfactures set cticketid={0} where cfactureid={1}", cticketid, Entity.cfactureid);
                         context.SaveChanges();
-                        // Tickets are flagged transfere=true either way; acompte is reset to 0 only
-                        // when this setting is on. Their payments are also moved only then: rows with
-                        // typeid 1 pointing at the ticket become typeid 0, pointing at the
-                        // invoice.
-                        foreach (long ticketid in distcticket)
-                        {
-                            if (mydbinit.transfertreglementauto)
-                            {
-                                context.Database.ExecuteSqlRaw("update ctickets set transfere=true,acompte=0 where cticketid={0}", ticketid);
-                                context.Database.ExecuteSqlRaw("update creglements set typeid=0,documentid={0} where typeid=1 and documentid={1}", Entity.cfactureid, ticketid);
-                            }
-                            else
-                                context.Database.ExecuteSqlRaw("update ctickets set transfere=true where cticketid={0}", ticketid);
-                        }
+                        marquertickets(context, distcticket);
                         context.Database.CommitTransaction();
                     }
                     catch (Exception E) { context.Database.RollbackTransaction(); System.Windows.MessageBox.Show(E.Message); }
@@ -465,16 +470,7 @@ namespace Galvalia.ViewModels
 
                         context.Database.ExecuteSqlRaw("update cfactures set cticketid={0} where cfactureid={1}", ticketids[0], Entity.cfactureid);
                         context.SaveChanges();
-                        foreach (long ticketid in distcticket)
-                        {
-                            if (mydbinit.transfertreglementauto)
-                            {
-                                context.Database.ExecuteSqlRaw("update ctickets set transfere=true,acompte=0 where cticketid={0}", ticketid);
-                                context.Database.ExecuteSqlRaw("update creglements set typeid=0,documentid={0} where typeid=1 and documentid={1}", Entity.cfactureid, ticketid);
-                            }
-                            else
-                                context.Database.ExecuteSqlRaw("update ctickets set transfere=true where cticketid={0}", ticketid);
-                        }
+                        marquertickets(context, distcticket);
                         context.Database.CommitTransaction();
                     }
                     catch (Exception E) { context.Database.RollbackTransaction();
