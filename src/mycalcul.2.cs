@@ -158,6 +158,29 @@ namespace Galvalia
         }
 
         /// <summary>
+        /// Runs imprimer on the shared mydbinit.mysociete, which it may change for a print (amount
+        /// in description and activite, adresse2 as adresse), then puts those three fields back as
+        /// they were, even if printing fails.
+        /// </summary>
+        public static void imprimeravecsociete(Action<societe> imprimer)
+        {
+            var societe = mydbinit.mysociete;
+            var olddescription = societe.description;
+            var oldactivite = societe.activite;
+            var oldadresse = societe.adresse;
+            try
+            {
+                imprimer(societe);
+            }
+            finally
+            {
+                societe.description = olddescription;
+                societe.activite = oldactivite;
+                societe.adresse = oldadresse;
+            }
+        }
+
+        /// <summary>
         /// Builds the cash-register closing journal from visible, printable sections ordered by
         /// priorite and prints it with the default closing template.
         /// </summary>

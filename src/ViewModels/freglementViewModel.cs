@@ -1925,16 +1925,12 @@ namespace Galvalia.ViewModels {
                 // on the cheque.
                 string montantlettre2 = "#" + Math.Round(myfact.montantnet, 3).ToString("# ### ###.000") + "#";
                 FastReport.Report report = new FastReport.Report();
-                var myssoc = mydbinit.mysociete;
-                var olddescription = myssoc.description;
-                var oldactivite = myssoc.activite;
-                var oldadresse = myssoc.adresse;
+                mycalcul.imprimeravecsociete(myssoc => {
                 myssoc.description = montantlettre;
                 myssoc.activite = (montantlettre2);
                 if (!string.IsNullOrEmpty(mydbinit.mysociete.adresse2)) {
                     myssoc.adresse = mydbinit.mysociete.adresse2;
                 }
-                try {
                 if (Mymodeid==2) {
                     var ageneb = mycontext.agencebs.AsNoTracking().Where(x => x.agencebid == myfact.agencebid).FirstOrDefault();
                     if (ageneb!=null) {
@@ -1956,11 +1952,7 @@ namespace Galvalia.ViewModels {
                     }
                     mycalcul.ShowReport(parametre, "traite");
                 }
-                } finally {
-                    myssoc.description = olddescription;
-                    myssoc.activite = oldactivite;
-                    myssoc.adresse = oldadresse;
-                }
+                });
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
             }

@@ -171,10 +171,8 @@ namespace Galvalia.ViewModels
 
                         // This changes the shared mydbinit.mysociete object in place. Its
                         // description, activite and adresse are put back after printing.
-                        var societe = mydbinit.mysociete;
-                        var olddescription = societe.description;
-                        var oldactivite = societe.activite;
-                        var oldadresse = societe.adresse;
+                        mycalcul.imprimeravecsociete(societe =>
+                        {
                         societe.description = ss;
                         societe.activite = ss1;
 
@@ -182,8 +180,6 @@ namespace Galvalia.ViewModels
 
                         // When adresse2 is set, it replaces the company address on these forms.
                         if (!string.IsNullOrEmpty(mydbinit.mysociete.adresse2)) societe.adresse = mydbinit.mysociete.adresse2;
-                        try
-                        {
                         // Mode 2 prints the UBCI.frx template directly with FastReport. Every
                         // other mode goes through the shared "traite" report.
                         if (idmode == 2)
@@ -218,13 +214,7 @@ namespace Galvalia.ViewModels
                             dt.mysociete = societe;
                             mycalcul.ShowReport(dt, "traite");
                         }
-                        }
-                        finally
-                        {
-                            societe.description = olddescription;
-                            societe.activite = oldactivite;
-                            societe.adresse = oldadresse;
-                        }
+                        });
                         break;
                 }
             }

@@ -248,13 +248,11 @@ namespace Galvalia.ViewModels
                         var report = new FastReport.Report();
                         string myref = ConvertisseurNombreEnLettre.NumberConverted(Math.Round(myfact.montantnet, 3));
                         var montantnumerique = "#" + Math.Round(myfact.montantnet, 3).ToString("# ### ###.000") + "#";
-                        var soc = mydbinit.mysociete;
-                        var olddescription = soc.description;
                         // The amount in words reaches the bill report through the company's
                         // description field; it is put back after printing.
-                        soc.description = myref;
-                        try
+                        mycalcul.imprimeravecsociete(soc =>
                         {
+                        soc.description = myref;
                         // For mode 2 the cheque layout comes from the payment's bank branch.
                         // Nothing is printed if that branch is not found or has no chequemodel.
                         if (idmode == 2)
@@ -302,11 +300,7 @@ namespace Galvalia.ViewModels
                             mycalcul.ShowReport(mymainlist, "traite");
 
                         }
-                        }
-                        finally
-                        {
-                            soc.description = olddescription;
-                        }
+                        });
                         break;
 
 

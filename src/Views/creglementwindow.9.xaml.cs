@@ -151,16 +151,14 @@ namespace Galvalia.Views
                 myfact.montantnet = decimal.Round(myfact.montantnet, 3);
 
                 FastReport.Report report = new FastReport.Report();
-                var mysociete = mydbinit.mysociete;
-                var oldadresse = mysociete.adresse;
                 // When a second address exists it replaces the main address on the object passed
                 // to the report until the print ends.
+                mycalcul.imprimeravecsociete(mysociete =>
+                {
                 if (!string.IsNullOrEmpty(mydbinit.mysociete.adresse2))
                 {
                     mysociete.adresse = mydbinit.mysociete.adresse2;
                 }
-                try
-                {
                 /////clients
                 var obj = new MyMasterObjectSource();
                 var responses = new ObservableCollection<creglement>();
@@ -174,11 +172,7 @@ namespace Galvalia.Views
                 obj.paramstring = x11;
                 obj.paramstring2 = strmontant;
                 mycalcul.ShowReport(obj, "traiteclient");
-                }
-                finally
-                {
-                    mysociete.adresse = oldadresse;
-                }
+                });
             }
             catch (Exception ex)
             {

@@ -925,17 +925,13 @@ namespace Galvalia.Views
 
                myfact.montantnet = Math.Round(myfact.montantnet, 3);
                 FastReport.Report repport = new FastReport.Report();
-                var mys = mydbinit.mysociete;
-                var olddescription = mys.description;
-                var oldactivite = mys.activite;
-                var oldadresse = mys.adresse;
+                mycalcul.imprimeravecsociete(mys =>
+                {
                 mys.description = param;
                 mys.activite = activite;
                 // A second address, when set, replaces the main one on the printed draft.
                 if(!string.IsNullOrEmpty(mydbinit.mysociete.adresse2))
                 mys.adresse = mydbinit.mysociete.adresse2;
-                try
-                {
                 // Mode 2 prints with the cheque model stored on the payment's bank and prints
                 // nothing if that bank has none; other modes print the draft report.
                 if (myfact.modereglementid == 2)
@@ -974,13 +970,7 @@ namespace Galvalia.Views
                   
                     mycalcul.ShowReport(objsources, "traite");
                 }
-                }
-                finally
-                {
-                    mys.description = olddescription;
-                    mys.activite = oldactivite;
-                    mys.adresse = oldadresse;
-                }
+                });
                                
             }
             catch (Exception ex)

@@ -124,11 +124,8 @@ namespace Galvalia.Views
                     // This writes the amount in words and the framed figure into the description
                     // and activite fields of mysociete, so the bill of exchange template reads
                     // them from the company object; they are put back after printing.
-                    var mymycomp = mydbinit.mysociete;
-                var olddescription = mymycomp.description;
-                var oldactivite = mymycomp.activite;
-                var oldadresse = mymycomp.adresse;
-
+                mycalcul.imprimeravecsociete(mymycomp =>
+                {
                 mymycomp.description = mymontant;
                 mymycomp.activite = mymtactivite;
                 
@@ -139,8 +136,6 @@ namespace Galvalia.Views
                 }
 
               
-                try
-                {
                 // Mode 2 prints a cheque using the template named by the bank branch; every other
                 // mode prints the bill of exchange.
                 if (myregls.modereglementid ==2)
@@ -200,13 +195,7 @@ namespace Galvalia.Views
 
 
                 }
-                }
-                finally
-                {
-                    mymycomp.description = olddescription;
-                    mymycomp.activite = oldactivite;
-                    mymycomp.adresse = oldadresse;
-                }
+                });
 
 
             }

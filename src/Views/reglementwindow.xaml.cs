@@ -1013,13 +1013,11 @@ namespace Galvalia.Views
                 string strmontant2 = "#" + decimal.Round(myfact.montantnet, 3).ToString("# ### ###.000") + "#";
                 myfact.montantnet = decimal.Round(myfact.montantnet, 3);
                 Report mydoc = new Report();
-                var mydevise = mydbinit.mysociete;
-                var oldadresse = mydevise.adresse;
                 // When a second address exists it replaces the main address on the printed bill.
                 // This assigns to the shared mysociete object itself, and is put back after printing.
-                if (!string.IsNullOrEmpty(mydbinit.mysociete.adresse2)) { mydevise.adresse = mydbinit.mysociete.adresse2; }
-                try
+                mycalcul.imprimeravecsociete(mydevise =>
                 {
+                if (!string.IsNullOrEmpty(mydbinit.mysociete.adresse2)) { mydevise.adresse = mydbinit.mysociete.adresse2; }
                 var mysource = new MyMasterObjectSource();
                 var listmodel = new System.Collections.ObjectModel.ObservableCollection<creglement>();
                 listmodel.Add(myfact);
@@ -1029,8 +1027,7 @@ namespace Galvalia.Views
                 mysource.paramstring = strmontant;
                 mysource.paramstring2 = strmontant2;
                 mycalcul.ShowReport(mysource, "traiteclient");
-                }
-                finally { mydevise.adresse = oldadresse; }
+                });
 
             }
             catch (Exception ex) { System.Windows.MessageBox.Show(ex.Message); }
