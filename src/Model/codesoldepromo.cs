@@ -103,7 +103,18 @@ namespace Galvalia.Model
         
         public bool isactif { get; set; }
 
-
+        /// <summary>
+        /// The tier in force at d: the highest of 5, 4, 3, 2 that is flagged active and whose start
+        /// date is set and on or before d; 1 when none is.
+        /// </summary>
+        public int Palieractif(DateTime d)
+        {
+            if (remise5actif && datedebut5 != null && datedebut5 <= d) return 5;
+            if (remise4actif && datedebut4 != null && datedebut4 <= d) return 4;
+            if (remise3actif && datedebut3 != null && datedebut3 <= d) return 3;
+            if (remise2actif && datedebut2 != null && datedebut2 <= d) return 2;
+            return 1;
+        }
 
     }
 }

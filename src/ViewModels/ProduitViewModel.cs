@@ -303,26 +303,7 @@ namespace Galvalia.ViewModels
                     // has already started wins. If none has started, tier 1 is used.
                     // getremiseactuel uses the same order, so the value read back matches the tier
                     // that was written.
-                    if (mypromo.remise5actif && mypromo.datedebut5 != null && mypromo.datedebut5 <= datenow)
-                    {
-                        myindex = 5;
-                    }
-                    else if (mypromo.remise4actif && mypromo.datedebut4 != null && mypromo.datedebut4 <= datenow)
-                    {
-                        myindex = 4;
-                    }
-                    else if (mypromo.remise3actif && mypromo.datedebut3 != null && mypromo.datedebut3 <= datenow)
-                    {
-                        myindex = 3;
-                    }
-                    else if (mypromo.remise2actif && mypromo.datedebut2 != null && mypromo.datedebut2 <= datenow)
-                    {
-                        myindex = 2;
-                    }
-                    else
-                    {
-                        myindex = 1;
-                    }
+                    myindex = mypromo.Palieractif(datenow);
 
                     using (var mycontext = new Galvalia.Model.departmentContext())
                     {
@@ -466,32 +447,14 @@ namespace Galvalia.ViewModels
                     var myremise = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid && x.produitid == prodid)).FirstOrDefault();
                     if (myremise != null)
                     {
-                        if (mypromo.remise5actif && mypromo.datedebut5 != null && mypromo.datedebut5 <= datenow)
+                        vremise = mypromo.Palieractif(datenow) switch
                         {
-
-                            vremise = myremise.remise5;
-
-                        }
-                        else if (mypromo.remise4actif && mypromo.datedebut4 != null && mypromo.datedebut4 <= datenow)
-                        {
-                            vremise = myremise.remise4;
-
-                        }
-                        else if (mypromo.remise3actif && mypromo.datedebut3 != null && mypromo.datedebut3 <= datenow)
-                        {
-                            vremise = myremise.remise3;
-
-                        }
-                        else if (mypromo.remise2actif && mypromo.datedebut2 != null && mypromo.datedebut2 <= datenow)
-                        {
-
-                            vremise = myremise.remise2;
-                        }
-                        else
-                        {
-                            vremise = myremise.remise;
-
-                        }
+                            5 => myremise.remise5,
+                            4 => myremise.remise4,
+                            3 => myremise.remise3,
+                            2 => myremise.remise2,
+                            _ => myremise.remise
+                        };
 
                         Myremiseactuel = vremise;
                         Myremiseactuelibelle = mypromo.libelle;

@@ -215,26 +215,7 @@ namespace Galvalia.Views
                             // The highest active tier whose start date has passed wins, checked
                             // from 5 down to 2. Tier 1 is the fallback when no later tier has
                             // started. Tiers 2 to 5 need both their active flag and a start date.
-                            if (promo.remise5actif && promo.datedebut5 != null && promo.datedebut5 <= d)
-                            {
-                                categoryremise = 5;
-                            }
-                            else if (promo.remise4actif && promo.datedebut4 != null && promo.datedebut4 <= d)
-                            {
-                                categoryremise = 4;
-                            }
-                            else if (promo.remise3actif && promo.datedebut3 != null && promo.datedebut3 <= d)
-                            {
-                                categoryremise = 3;
-                            }
-                            else if (promo.remise2actif && promo.datedebut2 != null && promo.datedebut2 <= d)
-                            {
-                                categoryremise = 2;
-                            }
-                            else
-                            {
-                                categoryremise = 1;
-                            }
+                            categoryremise = promo.Palieractif(d);
                         }
 
                         // When there is no active promotion that has not yet ended, every product

@@ -595,48 +595,8 @@ namespace Galvalia.Views
                         // has already started wins, so a later tier takes precedence over earlier
                         // ones. Tier 1 has no start date or active flag and is used when no higher
                         // tier qualifies.
-                        if(mycodepromo.remise5actif == true)
-                        {
-                           // A tier whose start date is null is never chosen, even if it is
-                           // flagged active.
-                           if(mycodepromo.datedebut5 != null && (mycodepromo.datedebut5 <= now))
-                            {
-                                modremise = 5;
-                                // The jump skips the fallback to tier 1 below. Reordering these
-                                // blocks would change which tier wins when several have started.
-                                goto fin;
-                            }
-                        }
-                        if (mycodepromo.remise4actif == true)
-                        {
-                            if (mycodepromo.datedebut4 != null && (mycodepromo.datedebut4 <= now))
-                            {
-                                modremise = 4;
-                                goto fin;
-                            }
-                        }
-                        if (mycodepromo.remise3actif == true)
-                        {
-                            if (mycodepromo.datedebut3 != null && (mycodepromo.datedebut3 <= now))
-                            {
-                                modremise = 3;
-                                goto fin;
-                            }
-                        }
-                        if (mycodepromo.remise2actif == true)
-                        {
-                            if (mycodepromo.datedebut2 != null && (mycodepromo.datedebut2 <= now))
-                            {
-                                modremise = 2;
-                                goto fin;
-                            }
-                        }
-                        modremise = 1;
-                        
+                        modremise = mycodepromo.Palieractif(now);
                     }
-                    // Every path comes here: no promotion (modremise stays 1 but is never read), a
-                    // chosen tier 2 to 5, or the tier 1 fallback.
-                    fin:
 
                     totalproduct = mycalcul.Count(selectedproduits);
                     totalproductadded = 0;

@@ -210,31 +210,8 @@ namespace Galvalia.Views
                         // are loaded, so the per-product lookup below works on this smaller list.
                         detsolde = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid && distproddid.Any(vv => vv == x.produitid))).ToList();
                         // The latest promotion phase that is flagged active and has already
-                        // started wins: datedebut5 is checked first, then 4, 3 and 2, and phase 1
-                        // applies when none of the later phases qualifies.
-                        if (decodepromo!.remise5actif && decodepromo!.datedebut5 != null && decodepromo!.datedebut5 <= lastdate)
-                        {
-                            timeselected = 5;
-                        }
-                        else
-                            if (decodepromo!.remise4actif && decodepromo!.datedebut4 != null && decodepromo!.datedebut4 <= lastdate)
-                        {
-                            timeselected = 4;
-                        }
-                        else
-                            if (decodepromo!.remise3actif && decodepromo!.datedebut3 != null && decodepromo!.datedebut3 <= lastdate)
-                        {
-                            timeselected = 3;
-                        }
-                        else
-                            if (decodepromo!.remise2actif && decodepromo!.datedebut2 != null && decodepromo!.datedebut2 <= lastdate)
-                        {
-                            timeselected = 2;
-                        }
-                        else
-                        {
-                            timeselected = 1;
-                        }
+                        // started wins, phase 1 when none of the later phases qualifies.
+                        timeselected = decodepromo!.Palieractif(lastdate);
                     }
 
 

@@ -115,24 +115,7 @@ namespace Galvalia.Views
                     // The tiers are tested from 5 down to 1, so the highest active tier whose
                     // start date has passed wins. A tier with a null start date is never chosen,
                     // and tier 1 is the fallback with no date check.
-                    if (mycode.remise5actif && mycode.datedebut5 != null && mycode.datedebut5 <= tt)
-                    {
-                        modremise = 5;
-                    }else if(mycode.remise4actif && mycode.datedebut4 != null && mycode.datedebut4 <= tt)
-                    {
-                        modremise = 4;
-                    }else if (mycode.remise3actif && mycode.datedebut3 != null && mycode.datedebut3 <= tt)
-                    {
-                        modremise = 3;
-                    }
-                    else if (mycode.remise2actif && mycode.datedebut2 != null && mycode.datedebut2 <= tt)
-                    {
-                        modremise = 2;
-                    }
-                    else
-                    {
-                        modremise = 1;
-                    }
+                    modremise = mycode.Palieractif(tt);
                 }
                 myindicator = new productupdateIndicator(vproduitswebl.Count);
                 myindicator.Show();

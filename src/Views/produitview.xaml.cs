@@ -436,26 +436,7 @@ namespace Galvalia.Views
                         // active and whose start date has passed wins. With datedebut2 and
                         // datedebut3 both in the past and datedebut4 in the future, tier 3 is
                         // chosen. Without a promotion, or with no such tier, tier 1 is used.
-                        if (codesoldepromo.remise5actif && codesoldepromo.datedebut5 is not null && codesoldepromo.datedebut5 <= mystartpromo)
-                        {
-                            choicepromo = 5;
-                        }
-                        else if (codesoldepromo.remise4actif && codesoldepromo.datedebut4 is not null && codesoldepromo.datedebut4 <= mystartpromo)
-                        {
-                            choicepromo = 4;
-                        }
-                        else if (codesoldepromo.remise3actif && codesoldepromo.datedebut3 is not null && codesoldepromo.datedebut3 <= mystartpromo)
-                        {
-                            choicepromo = 3;
-                        }
-                        else if (codesoldepromo.remise2actif && codesoldepromo.datedebut2 is not null && codesoldepromo.datedebut2 <= mystartpromo)
-                        {
-                            choicepromo = 2;
-                        }
-                        else
-                        {
-                            choicepromo = 1;
-                        }
+                        choicepromo = codesoldepromo.Palieractif(mystartpromo);
                     }
                     List<produitctview> listprodctegorie = mycontext.produitctviews.AsNoTracking().Where(x => distproddid.Any(vv => vv == x.produitid)).ToList();
                     try
