@@ -84,30 +84,7 @@ namespace Galvalia.Views
                         // flagged active and already started wins. If tiers 4 and 5 have both
                         // started, tier 5 is used. When no later tier applies, the base discount
                         // is used.
-                        if (mycodepromo.remise5actif && mycodepromo.datedebut5 != null && ((DateTime)mycodepromo.datedebut5) <= now)
-                        {
-                            outputremise = mydetpromo.remise5;
-
-                        }
-                        else if (mycodepromo.remise4actif && mycodepromo.datedebut4 != null && ((DateTime)mycodepromo.datedebut4) <= now)
-                        {
-                            outputremise = mydetpromo.remise4;
-
-                        }
-                        else if (mycodepromo.remise3actif && mycodepromo.datedebut3 != null && ((DateTime)mycodepromo.datedebut3) <= now)
-                        {
-                            outputremise = mydetpromo.remise3;
-
-                        }
-                        else if (mycodepromo.remise2actif && mycodepromo.datedebut2 != null && ((DateTime)mycodepromo.datedebut2) <= now)
-                        {
-                            outputremise = mydetpromo.remise2;
-
-                        }
-                        else
-                        {
-                            outputremise = mydetpromo.remise;
-                        }
+                        outputremise = remisepalier(mycodepromo, mydetpromo, now);
                         // Myremiseactuel is written only on this path. The reset to 0 above makes
                         // sure a product with no promo detail does not keep the previous product's
                         // discount.
@@ -119,6 +96,21 @@ namespace Galvalia.Views
             }
             catch (Exception)
             { }
+        }
+        /// <summary>
+        /// The discount of the detail row for the tier of the promotion in force at d
+        /// (codesoldepromo.Palieractif): remise5 to remise2, or the base remise for tier 1.
+        /// </summary>
+        private static decimal remisepalier(codesoldepromo promo, detcodesoldepromo det, DateTime d)
+        {
+            return promo.Palieractif(d) switch
+            {
+                5 => det.remise5,
+                4 => det.remise4,
+                3 => det.remise3,
+                2 => det.remise2,
+                _ => det.remise
+            };
         }
         decimal _Myremiseactuel;
         public decimal Myremiseactuel
@@ -390,40 +382,10 @@ namespace Galvalia.Views
                     List<detcodesoldepromo> lsdet = null;
                     var now=DateTime.Now;
                     int Mycodepromoid =0;
-                    int outremiseindex = 1;
                     if (mycodepromo != null)
                     {
                         Mycodepromoid = mycodepromo.codesoldepromoid;
                         lsdet = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid && distproddid.Any(vv => vv == x.produitid))).ToList();
-
-
-                        // As in getremiseactuel, a tier is used only when its remiseNactif flag
-                        // is set and its start date has passed, so the sent discount matches the
-                        // one displayed.
-                        if (mycodepromo.remise5actif && mycodepromo.datedebut5 != null && ((DateTime)mycodepromo.datedebut5) <= now)
-                        {
-                            outremiseindex = 5;
-
-                        }
-                        else if (mycodepromo.remise4actif && mycodepromo.datedebut4 != null && ((DateTime)mycodepromo.datedebut4) <= now)
-                        {
-                            outremiseindex = 4;
-
-                        }
-                        else if (mycodepromo.remise3actif && mycodepromo.datedebut3 != null && ((DateTime)mycodepromo.datedebut3) <= now)
-                        {
-                            outremiseindex = 3;
-
-                    }
-                        else if (mycodepromo.remise2actif && mycodepromo.datedebut2 != null && ((DateTime)mycodepromo.datedebut2) <= now)
-                        {
-                            outremiseindex = 2;
-
-                        }
-                        else
-                        {
-                            outremiseindex = 1;
-                        }
                     }
 
                     var lsdetinv = mycontext.produitctviews.AsNoTracking().Where(x => distproddid.Any(vv => vv == x.produitid)).ToList();
@@ -444,30 +406,9 @@ namespace Galvalia.Views
 
                                 if (detp != null)
                                 {
-
-                                    switch (outremiseindex)
-                                    {
-                                        case 1:
-                                            outputremise = detp.remise;
-                                            break;
-                                        case 2:
-                                            outputremise = detp.remise2;
-                                            break;
-                                        case 3:
-                                            outputremise = detp.remise3;
-                                            break;
-                                        case 4:
-                                            outputremise = detp.remise4;
-                                            break;
-
-                                        case 5:
-                                            outputremise = detp.remise5;
-                                            break;
-
-
-                                        default:
-                                            break;
-                                    }
+                                    // Same tier and discount as getremiseactuel, so the sent
+                                    // discount matches the one displayed.
+                                    outputremise = remisepalier(mycodepromo, detp, now);
                                 }
 
                             }
