@@ -99,41 +99,20 @@ namespace Galvalia.Views
                     && (x.remise > 0 || x.remise2 > 0 || x.remise3 > 0 || x.remise4 > 0))).FirstOrDefault();
                     if (detcodepromo != null)
                     {
-                        if (codepromo.remise5actif && codepromo.datedebut5.HasValue && codepromo.datedebut5 <= datedebut)
+                        // The latest active tier started by today is used, falling back to the
+                        // base discount when that tier has none of its own. Tier 1 also needs
+                        // the promotion itself to have started.
+                        int palier = codepromo.Palieractif(datedebut);
+                        if (palier > 1)
                         {
-                            if (detcodepromo.remise5 > 0)
+                            decimal remisepalier = palier switch
                             {
-                                tempremisepromo = detcodepromo.remise5;
-                            }
-                            else
-                                tempremisepromo = detcodepromo.remise;
-                        }
-                        else if (codepromo.remise4actif && codepromo.datedebut4.HasValue && codepromo.datedebut4 <= datedebut)
-                        {
-                            if (detcodepromo.remise4 > 0)
-                            {
-                                tempremisepromo = detcodepromo.remise4;
-                            }
-                            else
-                                tempremisepromo = detcodepromo.remise;
-                        }
-                        else if (codepromo.remise3actif && codepromo.datedebut3.HasValue && codepromo.datedebut3 <= datedebut)
-                        {
-                            if (detcodepromo.remise3 > 0)
-                            {
-                                tempremisepromo = detcodepromo.remise3;
-                            }
-                            else
-                                tempremisepromo = detcodepromo.remise;
-                        }
-                        else if (codepromo.remise2actif && codepromo.datedebut2.HasValue && codepromo.datedebut2 <= datedebut)
-                        {
-                            if (detcodepromo.remise2 > 0)
-                            {
-                                tempremisepromo = detcodepromo.remise2;
-                            }
-                            else
-                                tempremisepromo = detcodepromo.remise;
+                                5 => detcodepromo.remise5,
+                                4 => detcodepromo.remise4,
+                                3 => detcodepromo.remise3,
+                                _ => detcodepromo.remise2
+                            };
+                            tempremisepromo = remisepalier > 0 ? remisepalier : detcodepromo.remise;
                         }
                         else if (codepromo.isactif && codepromo.datedebut <= datedebut)
                         {
