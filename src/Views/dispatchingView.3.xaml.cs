@@ -202,25 +202,26 @@ namespace Galvalia.Views
                         // stages, checking the latest stage first: if remise5actif is set and the
                         // period start is on or after datedebut5, remise5 is used, and so on down
                         // to remise when no active stage matches or no start date is set. The
-                        // same stage order is repeated in the zero-discount branch below.
-                        if (datedebut!=null && (codepromore.remise5actif && codepromore.datedebut5 != null && codepromore.datedebut5 <= datedebut.Value))
+                        // same stage choice is repeated in the zero-discount branch below.
+                        int palier = datedebut != null ? codepromore.Palieractif(datedebut.Value) : 1;
+                        if (palier == 5)
                         {
                 
                                 detprodpromo = Galvalia.Model.detcodesoldepromo.GetdetInfo( mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x=> distremise.Contains( x.remise5)).Select(x=>x.produitid).ToList();
                         }
-                        else if (datedebut != null && (codepromore.remise4actif && codepromore.datedebut4 != null && codepromore.datedebut4 <= datedebut.Value))
+                        else if (palier == 4)
                         {
                             
                                 detprodpromo = Galvalia.Model.detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => distremise.Contains(x.remise4)).Select(x => x.produitid).ToList();
 
                         }
-                        else if (datedebut != null && (codepromore.remise3actif && codepromore.datedebut3 != null && codepromore.datedebut3 <= datedebut.Value))
+                        else if (palier == 3)
                         {
                            
                                 detprodpromo = Galvalia.Model.detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => distremise.Contains(x.remise3)).Select(x => x.produitid).ToList();
 
                         }
-                        else if (datedebut != null && (codepromore.remise2actif && codepromore.datedebut2 != null && codepromore.datedebut2 <= datedebut.Value))
+                        else if (palier == 2)
                         {
 
                                 detprodpromo = Galvalia.Model.detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => distremise.Contains(x.remise2)).Select(x => x.produitid).ToList();
@@ -234,24 +235,25 @@ namespace Galvalia.Views
                     else if(isremise0)
                     {
                         var codepromore = mycontext.codesoldepromos.AsNoTracking().FirstOrDefault(x => x.codesoldepromoid == Mycodepromoid);
-                        if (datedebut != null && (codepromore.remise5actif && codepromore.datedebut5 != null && codepromore.datedebut5 <= datedebut.Value))
+                        int palier = datedebut != null ? codepromore.Palieractif(datedebut.Value) : 1;
+                        if (palier == 5)
                         {
 
                             detprodpromo = Galvalia.Model.detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => x.remise5>0).Select(x => x.produitid).ToList();
                         }
-                        else if (datedebut != null && (codepromore.remise4actif && codepromore.datedebut4 != null && codepromore.datedebut4 <= datedebut.Value))
+                        else if (palier == 4)
                         {
 
                             detprodpromo = Galvalia.Model.detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => x.remise4 > 0).Select(x => x.produitid).ToList();
 
                         }
-                        else if (datedebut != null && (codepromore.remise3actif && codepromore.datedebut3 != null && codepromore.datedebut3 <= datedebut.Value))
+                        else if (palier == 3)
                         {
 
                             detprodpromo = Galvalia.Model.detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => x.remise3 > 0).Select(x => x.produitid).ToList();
 
                         }
-                        else if (datedebut != null && (codepromore.remise2actif && codepromore.datedebut2 != null && codepromore.datedebut2 <= datedebut.Value))
+                        else if (palier == 2)
                         {
 
                             detprodpromo = Galvalia.Model.detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => x.remise2 > 0).Select(x => x.produitid).ToList();

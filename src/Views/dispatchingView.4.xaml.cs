@@ -203,19 +203,20 @@ namespace Galvalia.Views
                         // remiseNactif flag is set and that is on or before the period start; with
                         // no period start, or none reached, the base remise column applies.
                         // Checking from tier 5 down makes the newest reached tier win.
-                        if (datedebut != null && mycodepro.remise5actif && mycodepro.datedebut5 != null && mycodepro.datedebut5 <= datedebut)
+                        int palier = datedebut != null ? mycodepro.Palieractif(datedebut.Value) : 1;
+                        if (palier == 5)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => distremise.Contains(x.remise5)).Select(x => x.produitid).ToList();
                         }
-                        else if (datedebut != null && mycodepro.remise4actif && mycodepro.datedebut4 != null && mycodepro.datedebut4 <= datedebut)
+                        else if (palier == 4)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => distremise.Contains(x.remise4)).Select(x => x.produitid).ToList();
                         }
-                        else if (datedebut != null && mycodepro.remise3actif && mycodepro.datedebut3 != null && mycodepro.datedebut3 <= datedebut)
+                        else if (palier == 3)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => distremise.Contains(x.remise3)).Select(x => x.produitid).ToList();
                         }
-                        else if (datedebut != null && mycodepro.remise2actif && mycodepro.datedebut2 != null && mycodepro.datedebut2 <= datedebut)
+                        else if (palier == 2)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => distremise.Contains(x.remise2)).Select(x => x.produitid).ToList();
                         }
@@ -233,19 +234,20 @@ namespace Galvalia.Views
 
                         var mycodepro = mycontext.codesoldepromos.AsNoTracking().FirstOrDefault(x => x.codesoldepromoid == Mycodepromoid);
 
-                        if (datedebut != null && mycodepro.remise5actif && mycodepro.datedebut5 != null && mycodepro.datedebut5 <= datedebut)
+                        int palier = datedebut != null ? mycodepro.Palieractif(datedebut.Value) : 1;
+                        if (palier == 5)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => x.remise5 > 0).Select(x => x.produitid).ToList();
                         }
-                        else if (datedebut != null && mycodepro.remise4actif && mycodepro.datedebut4 != null && mycodepro.datedebut4 <= datedebut)
+                        else if (palier == 4)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => x.remise4 > 0).Select(x => x.produitid).ToList();
                         }
-                        else if (datedebut != null && mycodepro.remise3actif && mycodepro.datedebut3 != null && mycodepro.datedebut3 <= datedebut)
+                        else if (palier == 3)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => x.remise3 > 0).Select(x => x.produitid).ToList();
                         }
-                        else if (datedebut != null && mycodepro.remise2actif && mycodepro.datedebut2 != null && mycodepro.datedebut2 <= datedebut)
+                        else if (palier == 2)
                         {
                             detprodpromo = detcodesoldepromo.GetdetInfo(mycontext.detcodesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Mycodepromoid)).Where(x => x.remise2 > 0).Select(x => x.produitid).ToList();
                         }
