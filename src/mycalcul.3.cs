@@ -789,6 +789,18 @@ namespace Galvalia
             }
         }
 
+        /// <summary>
+        /// Rounds a TTC price to a multiple of 0.05 (products flagged prixarrondi): the multiple at
+        /// or below the price, plus 0.05 when the remainder is above 0.026. Example: 12.34 gives
+        /// 246 steps = 12.30, remainder 0.04 > 0.026, so the result is 12.35; 12.32 gives 12.30.
+        /// </summary>
+        public static decimal arrondi005(decimal prix)
+        {
+            int nbpas = (int)Math.Floor(prix / 0.05m);
+            decimal multiple = 0.05m * nbpas;
+            return prix % 0.05m <= 0.026m ? multiple : multiple + 0.05m;
+        }
+
 
 
     }

@@ -351,25 +351,7 @@ namespace Galvalia.ViewModels
                                             // prixarrondi.
                                             if (myproduit.prixarrondi)
                                             {
-                                              
-                                                // Math.Floor makes myprixv the multiple of 0.05 at
-                                                // or below the price. The remainder test then either
-                                                // keeps that multiple or adds another 0.05. Example:
-                                                // 12.34 / 0.05 = 246.8, which floors to 246, so
-                                                // myprixv is 12.30; the remainder 0.04 is above
-                                                // 0.026, so the stored price becomes 12.35.
-                                                var myremtrouve = myhtvente;
-                                                var myarrondi = Convert.ToInt32(Math.Floor(myhtvente / 0.05M));
-                                                var myprixv = 0.05M * myarrondi;
-
-                                                if (myhtvente % 0.05M <= 0.026M)
-                                                {
-                                                    myremtrouve = myprixv;
-                                                }
-                                                else
-                                                {
-                                                    myremtrouve = myprixv + 0.05M;
-                                                }
+                                                var myremtrouve = mycalcul.arrondi005(myhtvente);
                                                 // When rounding changed the TTC, the HT is taken
                                                 // back out of the rounded TTC by dividing by the
                                                 // same factors. The margin is then recomputed from
@@ -411,18 +393,7 @@ namespace Galvalia.ViewModels
                                             // and reverse computation as the first.
                                             if (myproduit.prixarrondi)
                                             {
-                                                              var myremtrouve = myhtvente2;
-                                                var myarrondi = Convert.ToInt32(Math.Floor(myhtvente2 / 0.05M));
-                                                var myprixv = 0.05M * myarrondi;
-
-                                                if (myhtvente2 % 0.05M <= 0.026M)
-                                                {
-                                                    myremtrouve = myprixv;
-                                                }
-                                                else
-                                                {
-                                                    myremtrouve = myprixv + 0.05M;
-                                                }
+                                                var myremtrouve = mycalcul.arrondi005(myhtvente2);
                                                 if (myremtrouve != myhtvente2)
                                                 {
                                                  myhtvente2 = Math.Round(myremtrouve,3);

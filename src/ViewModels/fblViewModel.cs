@@ -1563,21 +1563,9 @@ namespace Galvalia.ViewModels {
 								var pvttcp1 = pv1ht * (decimal)(1 - (myprod2.remise_vente / 100)) * (decimal)(1 + (myprod2.dcvente) / 100) * (decimal)(1 + (myprod2.fodecvente) / 100) * (decimal)(1 + myprod2.tvavente / 100);
                                 if (myprod2.prixarrondi)
                                 {
-                                    decimal arrond = pvttcp1;
                                     // Rounding to 0.05: the count of whole steps is taken, and
                                     // the remainder then decides whether to add one more step.
-                                    // Example: 12.34 gives 246 steps = 12.30, remainder 0.04 >
-                                    // 0.026, so the result is 12.35.
-                                    var ccount = Convert.ToInt32(Math.Floor(pvttcp1 / (decimal)0.05));
-                                    decimal cval = (decimal)0.05 * ccount;
-                                    if ((pvttcp1 % (decimal)0.05) <= (decimal)0.026)
-                                    {
-                                        arrond = cval;
-                                    }
-                                    else
-                                    {
-                                        arrond = cval + (decimal)0.05;
-                                    }
+                                    decimal arrond = mycalcul.arrondi005(pvttcp1);
                                     if (arrond != pvttcp1)
                                     {
                                         pvttcp1 = Math.Round(arrond, 3);
@@ -1594,17 +1582,7 @@ namespace Galvalia.ViewModels {
 								var pvttcp2 = pv2ht * (decimal)(1 - (myprod2.remise_vente2 / 100)) * (decimal)(1 + (myprod2.dcvente) / 100) * (decimal)(1 + (myprod2.fodecvente) / 100) * (decimal)(1 + myprod2.tvavente / 100);
                                 if (myprod2.prixarrondi)
                                 {
-                                    decimal arrond = pvttcp2;
-                                    var ccount = Convert.ToInt32(Math.Floor(pvttcp2 / (decimal)0.05));
-                                    decimal cval = (decimal)0.05 * ccount;
-                                    if ((pvttcp2 % (decimal)0.05) <= (decimal)0.026)
-                                    {
-                                        arrond = cval;
-                                    }
-                                    else
-                                    {
-                                        arrond = cval + (decimal)0.05;
-                                    }
+                                    decimal arrond = mycalcul.arrondi005(pvttcp2);
                                     if (arrond != pvttcp2)
                                     {
                                         pvttcp2 = Math.Round(arrond, 3);

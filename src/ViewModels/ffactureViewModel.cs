@@ -937,20 +937,10 @@ namespace Galvalia.ViewModels {
                                 // The HT price and the margin are then back-computed from the
                                 // rounded TTC.
                                 if (Lepro.prixarrondi) {
-                                    decimal T1 = VT1;
-                                    // inb is rounded down, so j1 never lies above VT1 before the
-                                    // 0.05 is added.
-                                    int inb = (int)Math.Floor(VT1 / 0.05m);
-
-                                    decimal j1 = 0.05m * inb;
                                     // Example: VT1 10.03 gives remainder 0.03, which is above
                                     // 0.026, so the rounded price is 10.05. VT1 10.02 stays at
                                     // 10.00.
-                                    if (VT1 % 0.05m <= 0.026m) {
-                                        T1 = j1;
-                                    } else {
-                                        T1 = j1 + 0.05m;
-                                    }
+                                    decimal T1 = mycalcul.arrondi005(VT1);
 
                                     if (T1 != VT1) {
                                         VT1 = Math.Round(T1, 3);
@@ -963,15 +953,7 @@ namespace Galvalia.ViewModels {
                                 decimal VH2 = Ch2 + pp2;
                                 decimal VT2 = VH2 * (1 - Lepro.remise_vente2 / 100) * (1 + Lepro.dcvente / 100) * (1 + Lepro.fodecvente / 100) * (1 + Lepro.tvavente / 100);
                                 if (Lepro.prixarrondi) {
-                                    decimal T1 = VT2;
-                                    int inb = (int)Math.Floor(VT2 / 0.05m);
-
-                                    decimal j1 = 0.05m * inb;
-                                    if (VT2 % 0.05m <= 0.026m) {
-                                        T1 = j1;
-                                    } else {
-                                        T1 = j1 + 0.05m;
-                                    }
+                                    decimal T1 = mycalcul.arrondi005(VT2);
 
                                     if (T1 != VT2) {
                                         VT2 = Math.Round(T1, 3);
