@@ -418,14 +418,8 @@ namespace Galvalia.ViewModels
             }
             set
             {
-                // A value is accepted when it is empty or null, or when mycalcul.Count reports a
-                // non-zero count for it. Otherwise the previous selection is kept.
-                if(value == null || value.Count == 0 || mycalcul.Count(value)!=0)
-                {
-                    this.selectedsites = value;
-                    RaisePropertyChanged(() => Selectedsites);
-                }    
-                
+                this.selectedsites = value;
+                RaisePropertyChanged(() => Selectedsites);
             }
         }
         private ObservableCollection<object> selectedsites;
@@ -459,12 +453,8 @@ namespace Galvalia.ViewModels
             }
             set
             {
-                if (value == null || value.Count == 0 || mycalcul.Count(value) != 0)
-                {
-                    this.selectedzones = value;
-                    RaisePropertyChanged(() => Selectedzones);
-                }
-
+                this.selectedzones = value;
+                RaisePropertyChanged(() => Selectedzones);
             }
         }
         private ObservableCollection<object> selectedzones;
