@@ -753,6 +753,7 @@ namespace Galvalia.ViewModels
                                                 DXMessageBox.Show("La quantité saisie est supérieure à la  quantité vendues");
                                                 return;
                                             }
+                                            var totalnet = mycalcul * mydet.ht * (1 - mydet.remise / 100) * (1 - mydet.remise2 / 100);
                                             // Unlike the plain path, this adds a copy carrying the
                                             // typed quantity.
                                             itemDetailretour.Add(new MyDetailsInfodet()
@@ -787,8 +788,8 @@ namespace Galvalia.ViewModels
                                                 vtaxe4 = (decimal)mydet.vtaxe4,
                                                 tva = (decimal)mydet.tva,
                                                 vtva = (decimal)mydet.vtva,
-                                                totalhtnet = mycalcul * mydet.ht * (1 - mydet.remise / 100) * (1 - mydet.remise2 / 100),
-                                                totalttcnet = mycalcul * mydet.ht * (1 - mydet.remise / 100) * (1 - mydet.remise2 / 100) * (1 + mydet.taxe1 / 100) * (1 + mydet.taxe2 / 100) * (1 + mydet.tva / 100),
+                                                totalhtnet = totalnet,
+                                                totalttcnet = totalnet * (1 + mydet.taxe1 / 100) * (1 + mydet.taxe2 / 100) * (1 + mydet.tva / 100),
                                                 produit2id = mydet.produit2id,
                                                 produit2 = mydet.produit2
                                             }

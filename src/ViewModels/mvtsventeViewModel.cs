@@ -794,6 +794,7 @@ namespace Galvalia.ViewModels
                                                 DevExpress.Xpf.Core.DXMessageBox.Show("La quantité saisie est supérieure à la  quantité vendues");
                                                 return;
                                             }
+                                            var totalnet = quantite * mydet.ht * (1 - (mydet.remise / 100)) * (1 - (mydet.remise2 / 100));
                                             // A new object is created here, so unlike the plain
                                             // path the return row does not share state with the
                                             // sold row.
@@ -830,8 +831,8 @@ namespace Galvalia.ViewModels
                                                 vtaxe4 = mydet.vtaxe4,
                                                 tva = mydet.tva,
                                                 vtva = mydet.vtva,
-                                                totalhtnet = quantite * mydet.ht * (1 - (mydet.remise / 100)) * (1 - (mydet.remise2 / 100)),
-                                                totalttcnet = quantite * mydet.ht * (1 - (mydet.remise / 100)) * (1 - (mydet.remise2 / 100)) * (1 + (mydet.taxe1 / 100)) * (1 + (mydet.taxe2 / 100)) * (1 + (mydet.tva / 100)),
+                                                totalhtnet = totalnet,
+                                                totalttcnet = totalnet * (1 + (mydet.taxe1 / 100)) * (1 + (mydet.taxe2 / 100)) * (1 + (mydet.tva / 100)),
                                                 produit2id = mydet.produit2id,
                                                 produit2 = mydet.produit2
                                             });
