@@ -247,17 +247,14 @@ public partial class editmultiple2 : Window
                 // with dc+fodec 1 and tva 19 gives 100 × 1.01 × 1.19 = 120.19.
                 txtprixttc.Value = txtprixht.Value * (1 + ((Myproduit.dcachat + Myproduit.fodecachat) / 100)) *
             (1 + (Myproduit.tvaachat / 100));
-                txtprixttcnet.Value = txtprixttc.Value * (1 - (txtremise.Value / 100));
-                currentcalc = false;
             }
             else
             {
                 txtprixttc.Value = txtprixht.Value * (1 + ((Myproduit.dcvente + Myproduit.fodecvente) / 100)) *
           (1 + (Myproduit.tvavente / 100));
-                txtprixttcnet.Value = txtprixttc.Value * (1 - (txtremise.Value / 100));
-
-                currentcalc = false;
             }
+            txtprixttcnet.Value = txtprixttc.Value * (1 - (txtremise.Value / 100));
+            currentcalc = false;
         }
         catch (Exception)
         {
