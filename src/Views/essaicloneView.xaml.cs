@@ -94,9 +94,12 @@ public partial class essaicloneView : Window, INotifyPropertyChanged
                     ctx.SaveChanges();
                     foreach (var elt in detfordl)
                     {
+                        // The row quantity is rescaled to the target trial's quantity by the row's
+                        // percentage.
+                        decimal vqte = (Entity.qte * elt.pourcentage) / 100;
                         // Line cost is unit price times the rescaled row quantity, rounded to three
                         // decimals, e.g. 12.5 × 2.4 = 30.000.
-                        decimal vtotalcost = Math.Round(elt.prixu * ((Entity.qte * elt.pourcentage) / 100), 3);
+                        decimal vtotalcost = Math.Round(elt.prixu * vqte, 3);
                         // Cost per unit of the target trial's quantity, e.g. 30.000 / 150 = 0.200;
                         // a target quantity of zero throws and rolls the whole transfer back.
                         decimal vcoutg = Math.Round(vtotalcost / Entity.qte, 3);
@@ -105,7 +108,7 @@ public partial class essaicloneView : Window, INotifyPropertyChanged
                             nomenclatureessaiid = Entity.nomenclatureessaiid,
                             produitid = elt.produitid,
                             echantillonid = elt.echantillonid,
-                            qte = (Entity.qte * elt.pourcentage)/100,
+                            qte = vqte,
                             pourcentage = elt.pourcentage,
                             prixu = elt.prixu,
                             cout = vtotalcost,
