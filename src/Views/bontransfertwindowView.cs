@@ -1043,17 +1043,6 @@ namespace Galvalia.Views
                 }
                 foreach (GridColumn col in this.griddet.Columns.Where(x => x.Visible && x.FieldName != "ordre").OrderBy(x => x.VisibleIndex))
                 {
-
-                    
-                    var ststyle = col.ActualColumnHeaderContentStyle;
-                    if (ststyle != null)
-                    {
-                        var backgroundSetter = ststyle.Setters.OfType<Setter>().FirstOrDefault(setter => setter.Property == Control.BackgroundProperty);
-                        if (backgroundSetter?.Value is SolidColorBrush solidColorBrush)
-                        {
-                            System.Diagnostics.Debug.WriteLine(solidColorBrush.Color.A.ToString());
-                        }
-                    }
                     // The action column hosts the add button instead of an input box.
                     if (col.FieldName == "action")
                     {

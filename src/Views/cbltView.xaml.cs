@@ -2354,20 +2354,6 @@ namespace Galvalia.Views
                 }
                 foreach (var colonne_ in griddet.Columns.Where(x => x.Visible && x.FieldName != "ordre").OrderBy(x => x.VisibleIndex)) 
                 {
-
-                    var mysrcc = colonne_.ActualColumnHeaderContentStyle;
-                    if (mysrcc != null)
-                    {
-                        var backgroundBrush = mysrcc.Setters
-                              .OfType<Setter>()
-                              .FirstOrDefault(setter => setter.Property == Control.BackgroundProperty)?.Value as Brush;
-
-                        var MyBrush = backgroundBrush as SolidColorBrush;
-                        if (MyBrush != null)
-                        {
-                            System.Diagnostics.Debug.WriteLine(MyBrush.Color.A.ToString());
-                        }
-                    }
                     if (colonne_.FieldName == "action")
                     {
                         var ww = colonne_.ActualWidth;

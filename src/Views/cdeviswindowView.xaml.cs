@@ -1890,16 +1890,6 @@ public partial class cdeviswindowView : UserControl
             }
             foreach (var col in this.griddet.Columns.Where(x => x.Visible == true && x.FieldName!="ordre").OrderBy(x => x.VisibleIndex))
             {
-                var mystyle = col.ActualColumnHeaderContentStyle;
-
-                if (mystyle != null)
-                {
-                    var brush=mystyle.Setters.OfType<Setter>().FirstOrDefault(setter => setter.Property == Control.BackgroundProperty)?.Value as Brush;
-                    // Writes the alpha of any header background brush to the debug output for every
-                    // visible column that has one, each time the layout is recomputed.
-                    if (brush is SolidColorBrush solidColorBrush) System.Diagnostics.Debug.WriteLine(solidColorBrush.Color.A.ToString());
-                }
-                
                 if (col.FieldName == "action")
                 {
                     double myw = col.ActualWidth;

@@ -2300,23 +2300,6 @@ namespace Galvalia.Views
 
                 foreach (DevExpress.Xpf.Grid.GridColumn grcol in griddet.Columns.Where(x => x.Visible == true && x.FieldName != "ordre").OrderBy(x => x.VisibleIndex))
                 {
-                     
-                    var bcolor = grcol.ActualColumnHeaderContentStyle;
-
-                    if (bcolor != null)
-                    {
-                        var brush = bcolor.Setters.OfType<Setter>()
-                       .FirstOrDefault(setter => setter.Property == System.Windows.Controls.Control.BackgroundProperty)
-                       ?.Value as Brush;
-
-                        System.Windows.Media.SolidColorBrush brush2 = brush as System.Windows.Media.SolidColorBrush;
-                        if (brush2 != null)
-                        {
-                            System.Diagnostics.Debug.WriteLine(brush2.Color.A.ToString());
-
-                        }
-                    }
-
                     if (grcol.FieldName == "action")
                     {
                         var myw = grcol.ActualWidth;

@@ -1229,15 +1229,6 @@ namespace Galvalia.Views {
           }
         }
         foreach (GridColumn col in griddet.Columns.Where(x => x.Visible && x.FieldName != "ordre").OrderBy(x => x.VisibleIndex)) {
-          var colstyle = col.ActualColumnHeaderContentStyle;
-          if (colstyle != null) {
-            var background = colstyle.Setters.OfType<Setter>()
-                      .FirstOrDefault(setter => setter.Property == BackgroundProperty)?.Value as Brush;
-
-            if (background is SolidColorBrush solidColorBrush) {
-              System.Diagnostics.Debug.WriteLine(solidColorBrush.Color.A.ToString());
-            }
-          }
           if (col.FieldName == "action") {
             var widthaddbutton = col.ActualWidth;
             btaddrow0.Width = widthaddbutton;

@@ -1763,16 +1763,6 @@ namespace Galvalia.Views
                     var cols = griddet.Columns.Where(x => x.Visible == true && x.FieldName != "ordre").OrderBy(x => x.VisibleIndex);
                     foreach (var col in cols)
                     {
-
-                        var colstl1 = col.ActualColumnHeaderContentStyle;
-                        if (colstl1 != null)
-                        {
-                            var btn3 = (colstl1.Setters.OfType<Setter>().FirstOrDefault(setter => setter.Property == BackgroundProperty)?.Value as System.Windows.Media.Brush) as System.Windows.Media.SolidColorBrush;
-                            if (btn3 != null)
-                            {
-                                System.Diagnostics.Debug.WriteLine(btn3.Color.A.ToString());
-                            }
-                        }
                         if (col.FieldName == "action")
                         {
                             double maxww = col.ActualWidth;

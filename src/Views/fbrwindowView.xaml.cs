@@ -1759,21 +1759,6 @@ public partial class fbrwindowView : UserControl
             foreach (GridColumn col in griddet.Columns.Where(x => x.Visible && x.FieldName != "ordre")
                          .OrderBy(x => x.VisibleIndex))
             {
-                var mystyle = col.ActualColumnHeaderContentStyle;
-                if (mystyle != null)
-                {
-                    var background = mystyle.Setters.OfType<Setter>()
-                        .FirstOrDefault(setter => setter.Property == Control.BackgroundProperty)
-                        ?.Value as Brush;
-
-                    var solidBackground = background as System.Windows.Media.SolidColorBrush;
-                    if (solidBackground != null)
-                    {
-                        Color color = solidBackground.Color;
-                        System.Diagnostics.Debug.WriteLine(color.A.ToString());
-                    }
-                }
-
                 if (col.FieldName == "action")
                 {
                     var newwidth = col.ActualWidth;

@@ -1937,21 +1937,6 @@ namespace Galvalia.Views
 
                 foreach (var cc in griddet.Columns.Where(x => (x.Visible == true && x.FieldName!="ordre")).OrderBy(x => x.VisibleIndex))
                 {
-                    Style st = cc.ActualColumnHeaderContentStyle;
-
-                    if (st != null)
-                    {
-                        SolidColorBrush mydddd = st.Setters.OfType<Setter>().FirstOrDefault(setter => setter.Property == Control.BackgroundProperty)?.Value as Brush as SolidColorBrush;
-
-                        if (mydddd != null)
-                        {
-                            System.Diagnostics.Debug.WriteLine(mydddd.Color.A.ToString());
-                        }
-
-                    }
-
-
-
                     if (cc.FieldName == "action")
                     {
                         double mywidth = cc.ActualWidth;

@@ -1734,15 +1734,6 @@ public partial class ffacturewindowView : UserControl
 										 orderby x.VisibleIndex
 										 select x)
 			{
-				Style actualColumnHeaderContentStyle = item2.ActualColumnHeaderContentStyle;
-				if (actualColumnHeaderContentStyle != null)
-				{
-					SolidColorBrush brush = actualColumnHeaderContentStyle.Setters.OfType<Setter>().FirstOrDefault((Setter setter) => setter.Property == Control.BackgroundProperty)?.Value as SolidColorBrush;
-					if (brush != null)
-					{
-						System.Diagnostics.Debug.WriteLine(brush.Color.A.ToString());
-					}
-				}
 				if (item2.FieldName == "action")
 				{
 					double actualWidth = item2.ActualWidth;

@@ -471,24 +471,6 @@ namespace Galvalia.Views
 
                 foreach (var column in griddet.Columns.Where(x => x.Visible && x.FieldName != "ordre").OrderBy(x => x.VisibleIndex))
                 {
-                    // Récupérer le style de l'en-tête de colonne
-#pragma warning disable CS8602 // Déréférencement d'une éventuelle référence null.
-                    System.Windows.Style headerStyle = column.ActualColumnHeaderContentStyle;
-#pragma warning restore CS8602 // Déréférencement d'une éventuelle référence null.
-
-                    if (headerStyle != null)
-                    {
-                        // Vérifier si le style contient une couleur d'arrière-plan explicitement définie
-                        SolidColorBrush? backgroundColor = (headerStyle.Setters
-                            .OfType<Setter>()
-                             .FirstOrDefault(setter => setter.Property == BackgroundProperty)?.Value as Brush) as SolidColorBrush;
-
-                        if (backgroundColor != null)
-                        {
-                            System.Diagnostics.Debug.WriteLine(backgroundColor.Color.A.ToString());
-                        }
-                    }
-
                     if (column.FieldName == "action")
                     {
                         var mywidth = column.ActualWidth > column.MaxWidth ? column.MaxWidth : column.ActualWidth;

@@ -312,16 +312,6 @@ public partial class framedetvente : UserControl, INotifyPropertyChanged
             foreach (GridColumn Mycol in
                      griddet.Columns.Where(x => x.Visible == true && x.FieldName != "ordre").OrderBy(x => x.VisibleIndex))
             {
-                var mystyle = Mycol.ActualColumnHeaderContentStyle;
-                if (mystyle != null)
-                {
-                    var backgroundSetter = mystyle.Setters.OfType<Setter>().FirstOrDefault(setter => setter.Property == Control.BackgroundProperty);
-                    var backgroundBrush = backgroundSetter?.Value as Brush;
-                    if (backgroundBrush is SolidColorBrush solidBrush)
-                    {
-                        System.Diagnostics.Debug.WriteLine(solidBrush.Color.A.ToString());
-                    }
-                }
                 if (Mycol.FieldName == "action")
                 {
                     // The action column positions the add button instead of an input item.
