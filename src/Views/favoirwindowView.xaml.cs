@@ -1124,9 +1124,6 @@ namespace Galvalia.Views {
                 SelectAllOnMouseUp = true,
               };
               textBox.EditValueChanged += Spinedit_EditValueChanged;
-              textBox.KeyDown += Spinedit_KeyDown;
-              // The same handler is attached to both KeyDown and PreviewKeyDown; Down arrow and F2
-              // are marked handled in the preview pass, so each acts only once.
               textBox.PreviewKeyDown += Spinedit_KeyDown;
 
               // Each editor's width is bound to its column's width, so the panel lines up with the

@@ -1602,9 +1602,6 @@ namespace Galvalia.Views
                                     ValidateOnTextInput=false,
                                 };
                                 s1.EditValueChanged += Spinedit_EditValueChanged;
-                                s1.KeyDown += Spinedit_KeyDown;
-                                // The same handler is hooked on KeyDown and PreviewKeyDown; Down
-                                // arrow and F2 are marked handled in the preview pass, so they act once.
                                 s1.PreviewKeyDown += Spinedit_KeyDown;
                                 // Width follows the grid column's actual width, so the entry line
                                 // stays aligned when columns are resized.

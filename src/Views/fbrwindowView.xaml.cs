@@ -1638,7 +1638,6 @@ public partial class fbrwindowView : UserControl
                     spd.ValidateOnTextInput = false;
                     SpinEdit el = spd;
                     el.EditValueChanged += Spinedit_EditValueChanged;
-                    el.KeyDown += Spinedit_KeyDown;
                     el.PreviewKeyDown += Spinedit_KeyDown;
                     el.SetBinding(TextEdit.WidthProperty,
                         new System.Windows.Data.Binding("ActualWidth") { Source = col });

@@ -1770,9 +1770,6 @@ namespace Galvalia.Views
 
                             Myspin.EditValueChanged += Spinedit_EditValueChanged;
 
-                            Myspin.KeyDown += Spinedit_KeyDown;
-                            // KeyDown and PreviewKeyDown both use the same handler; Down arrow and F2
-                            // are marked handled in the preview pass, so addrow0 and Search run once.
                             Myspin.PreviewKeyDown += Spinedit_KeyDown;
 
                             // The editor's width follows the grid column's ActualWidth, so

@@ -1618,7 +1618,6 @@ public partial class ffacturewindowView : UserControl
 					spinEdit.ValidateOnEnterKeyPressed = true;
 					spinEdit.ValidateOnTextInput = false;
 					spinEdit.EditValueChanged += Spinedit_EditValueChanged;
-					spinEdit.KeyDown += Spinedit_KeyDown;
 					spinEdit.PreviewKeyDown += Spinedit_KeyDown;
 					spinEdit.SetBinding(FrameworkElement.WidthProperty, new Binding("ActualWidth")
 					{
