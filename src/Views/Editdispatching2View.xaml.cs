@@ -119,26 +119,9 @@ namespace Galvalia.Views
                             }
 
 
-                            // Site 101 is checked against the row's column 4 only, without the
-                            // block loop.
-                            if (newTotal == 101)
-                            {
-                                int.TryParse(_pivotGrid.InternalGrid.Model[row1, col1 - 1].CellValue.ToString(), out int qteexpdemande);
-                                if (qtelivrable <= 0)
-                                {
-                                    base.ChangeValue(oldValue, 0, row1, col1, pi);
-                                }
-                                else if (qteexpdemande <= qtelivrable)
-                                {
-                                    base.ChangeValue(oldValue, newTotal, row1, col1, pi);
-                                }
-                                else
-                                {
-                                    base.ChangeValue(oldValue, 0, row1, col1, pi);
-                                    DXMessageBox.Show("stocknon disponible");
-                                }
-                            }
-                            else
+                            // Site 101 is checked against the row's column 4 only; every other
+                            // site runs the block loop first.
+                            if (newTotal != 101)
                             {
 
 
@@ -181,39 +164,39 @@ namespace Galvalia.Views
 
 
                                 }
+                            }
 
 
 
-                                // Nothing deliverable resets the destination to 0 without a
-                                // message. Only a quantity above what is deliverable shows the
-                                // message below.
-                                if (qtelivrable <= 0)
+                            // Nothing deliverable resets the destination to 0 without a
+                            // message. Only a quantity above what is deliverable shows the
+                            // message below.
+                            if (qtelivrable <= 0)
+                            {
+                                base.ChangeValue(oldValue, 0, row1, col1, pi);
+                                return;
+                            }
+                            else
+                            {
+                                int qtestockabour = 0;
+                                // Column col1-1 is this block's quantity. A non-numeric value
+                                // counts as 0 and passes the check.
+                                int.TryParse(_pivotGrid.InternalGrid.Model[row1, col1 - 1].CellValue.ToString(), out qtestockabour);
+
+                                if (qtestockabour <= qtelivrable)
                                 {
-                                    base.ChangeValue(oldValue, 0, row1, col1, pi);
-                                    return;
+                                    base.ChangeValue(oldValue, newTotal, row1, col1, pi);
                                 }
                                 else
                                 {
-                                    int qtestockabour = 0;
-                                    // Column col1-1 is this block's quantity. A non-numeric value
-                                    // counts as 0 and passes the check.
-                                    int.TryParse(_pivotGrid.InternalGrid.Model[row1, col1 - 1].CellValue.ToString(), out qtestockabour);
-
-                                    if (qtestockabour <= qtelivrable)
-                                    {
-                                        base.ChangeValue(oldValue, newTotal, row1, col1, pi);
-                                    }
-                                    else
-                                    {
-                                        base.ChangeValue(oldValue, 0, row1, col1, pi);
-                                        DXMessageBox.Show("stocknon disponible");
-                                    }
-
+                                    base.ChangeValue(oldValue, 0, row1, col1, pi);
+                                    DXMessageBox.Show("stocknon disponible");
                                 }
 
-
-
                             }
+
+
+
 
 
 
