@@ -207,7 +207,7 @@ namespace Galvalia.ViewModels
                 {
                     ls3bis = ls3.Where(v => v.l1.siteid == SelectedSite).ToList();
                 }
-                List<cp<fichesuiveusedet, produit>> ls3ter = (from l1 in ls1bis0 join l2 in ls2 on l1.produitid equals l2.produitid select new cp<fichesuiveusedet, produit> (l1, l2)).ToList();
+                List<cp<fichesuiveusedet, produit>> ls3ter;
                 if (SelectedFamille >= 0)
                 {
                     ls3ter = ls3bis.Where(v => v.l2.familleid == SelectedFamille).ToList();
@@ -275,11 +275,11 @@ namespace Galvalia.ViewModels
                 var ls11 = ctx.detinventaires.Where(l3 => l3.inventaireq == false && ctx.inventaires.Where(g => g.inventairedate >= SelectedDateDebut).Where(g => g.inventairedate <= SelectedDateFin).Select(t => t.inventaireid).Contains(l3.inventaireid)).ToList();
                 var ls12 = (from l1 in ls11 join l2 in ls2 on l1.produitid equals l2.produitid select new cp<detinventaire, produit> (l1, l2)).ToList();
                 var ls12bis = (from l1 in ls11 join l2 in ls2 on l1.produitid equals l2.produitid select new cp<detinventaire, produit> (l1, l2)).ToList();
-                var ls12ter = (from l1 in ls11 join l2 in ls2 on l1.produitid equals l2.produitid select new cp<detinventaire, produit> (l1, l2)).ToList();
                 if (SelectedSite >= 0)
                 {
                     ls12bis = ls12.Where(v => v.l1.siteid == SelectedSite).ToList();
                 }
+                List<cp<detinventaire, produit>> ls12ter;
                 if (SelectedFamille >= 0)
                 {
                     ls12ter = ls12bis.Where(v => v.l2.familleid == SelectedFamille).ToList();
