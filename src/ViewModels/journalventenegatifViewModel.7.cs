@@ -244,7 +244,7 @@ namespace Galvalia.ViewModels
                     // Summary rows are appended to the same list as the details. They are also
                     // kept in lstResume so the later groupings that are appended leave them out.
                     m_lstJournal.AddRange(lstG);
-                    List<journalproduit> lstResume = new List<journalproduit>(lstG);
+                    HashSet<journalproduit> lstResume = new HashSet<journalproduit>(lstG, ReferenceEqualityComparer.Instance);
                     // Credit notes over the whole range whose header site differs from _siteid.
                     // They get typeid 6 and are labelled "Avoir". Only the date, product,
                     // excluded-product and site filters apply; there is no status or sign check
@@ -455,7 +455,7 @@ namespace Galvalia.ViewModels
 
                     // Groups the invoices, the credit notes and the orders gathered so far. The
                     // earlier summary rows are left out, so their totals are not counted again.
-                    lstG = m_lstJournal.Where(x => !lstResume.Any(r => ReferenceEquals(r, x))).GroupBy(x => x.produitid).Select(x =>
+                    lstG = m_lstJournal.Where(x => !lstResume.Contains(x)).GroupBy(x => x.produitid).Select(x =>
                     {
                         return new journalproduit()
                         {
@@ -485,7 +485,7 @@ namespace Galvalia.ViewModels
                     }).ToList();
                     // Appends these summaries; the final grouping below leaves them out.
                     m_lstJournal.AddRange(lstG);
-                    lstResume.AddRange(lstG);
+                    lstResume.UnionWith(lstG);
 
                     // Quotes use qtedevis as the quantity and get typeid 15. Quote lines whose
                     // product is missing from produits are dropped by the inner join.
@@ -575,7 +575,7 @@ namespace Galvalia.ViewModels
 
                     // Final grouping over the detail rows added so far, including the quote lines
                     // but not the earlier summary rows.
-                    lstG = m_lstJournal.Where(x => !lstResume.Any(r => ReferenceEquals(r, x))).GroupBy(x => x.produitid).Select(x =>
+                    lstG = m_lstJournal.Where(x => !lstResume.Contains(x)).GroupBy(x => x.produitid).Select(x =>
                     {
                         return new journalproduit()
                         {
