@@ -49,77 +49,66 @@ namespace Galvalia.Views
         /// </summary>
         public async Task updatetooutlet(Galvalia.Model.vproduitsweb Myproduit)
         {
-            try
+            // The trailing "-" makes the lookup match variant SKUs built as product code
+            // plus a suffix, so code "A12" searches "A12-" and does not pick up "A120-".
+            string variantSku =Myproduit.produitcode+"-";
+            var variants = await GetProductVariantsbyskuAsync(variantSku);
+            // No matching variant means the product is not on the store, so nothing is
+            // linked and the method returns quietly.
+            if (variants == null || variants.Count == 0)
             {
+               
+                return;
+            }
+
+            //get product id
+            string[] parts = variants.FirstOrDefault().Item1.Split('/');
+            // The product id is the last '/'-separated segment of the first variant's
+            // Item1, so an Item1 of the form ".../Product/123" yields "123" for the REST
+            // call; only the first variant is used even when several match.
+            string productIdrest = parts[parts.Length - 1];
+
+
+            string collectionName1 = "Outlet";
+
+
+            // The collection is looked up by name first and created only when missing, so
+            // repeated runs reuse one "Outlet" collection instead of making duplicates.
+            long? collectionId1 = await GetCollectionId(collectionName1);
+
+
+            if (!collectionId1.HasValue)
+            {
+                collectionId1 = await CreateCollectionAsync(collectionName1);
+
+            }
+
+
+            using (var httpClient = new HttpClient())
+            {
+                // Définir les en-têtes requis
+                httpClient.BaseAddress = new Uri($"https://{shopifyDomain}/admin/api/{shopifyversion}/");
+                httpClient.DefaultRequestHeaders.Add("X-Shopify-Access-Token", accessToken);
+                httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+
+                var json = JsonSerializer.Serialize(new
                 {
-                    // The trailing "-" makes the lookup match variant SKUs built as product code
-                    // plus a suffix, so code "A12" searches "A12-" and does not pick up "A120-".
-                    string variantSku =Myproduit.produitcode+"-";
-                    var variants = await GetProductVariantsbyskuAsync(variantSku);
-                    // No matching variant means the product is not on the store, so nothing is
-                    // linked and the method returns quietly.
-                    if (variants == null || variants.Count == 0)
-                    {
-                       
-                        return;
-                    }
+                    collect = new { product_id = productIdrest, collection_id = collectionId1 }
+                });
 
-                    //get product id
-                    string[] parts = variants.FirstOrDefault().Item1.Split('/');
-                    // The product id is the last '/'-separated segment of the first variant's
-                    // Item1, so an Item1 of the form ".../Product/123" yields "123" for the REST
-                    // call; only the first variant is used even when several match.
-                    string productIdrest = parts[parts.Length - 1];
+                var content = new StringContent(json, Encoding.UTF8, "application/json");
+                // A collect links one product to one collection; posting it again for a
+                // product already in the collection is answered with a non-success status,
+                // which is read and then ignored here.
+                var response = await httpClient.PostAsync("collects.json", content);
 
-
-                    string collectionName1 = "Outlet";
-
-
-                    // The collection is looked up by name first and created only when missing, so
-                    // repeated runs reuse one "Outlet" collection instead of making duplicates.
-                    long? collectionId1 = await GetCollectionId(collectionName1);
-
-
-                    if (!collectionId1.HasValue)
-                    {
-                        collectionId1 = await CreateCollectionAsync(collectionName1);
-
-                    }
-
-
-                    using (var httpClient = new HttpClient())
-                    {
-                        // Définir les en-têtes requis
-                        httpClient.BaseAddress = new Uri($"https://{shopifyDomain}/admin/api/{shopifyversion}/");
-                        httpClient.DefaultRequestHeaders.Add("X-Shopify-Access-Token", accessToken);
-                        httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-
-                        var json = JsonSerializer.Serialize(new
-                        {
-                            collect = new { product_id = productIdrest, collection_id = collectionId1 }
-                        });
-
-                        var content = new StringContent(json, Encoding.UTF8, "application/json");
-                        // A collect links one product to one collection; posting it again for a
-                        // product already in the collection is answered with a non-success status,
-                        // which is read and then ignored here.
-                        var response = await httpClient.PostAsync("collects.json", content);
-
-                        if (!response.IsSuccessStatusCode)
-                        {
-                            await response.Content.ReadAsStringAsync();
-
-                        }
-                    }
+                if (!response.IsSuccessStatusCode)
+                {
+                    await response.Content.ReadAsStringAsync();
 
                 }
+            }
 
-            }
-            catch (Exception ex)
-            {
-                
-                throw;
-            }
 
         }
 
@@ -129,93 +118,82 @@ namespace Galvalia.Views
         /// </summary>
         public async Task updatesousfamilles(Galvalia.Model.vproduitsweb Myproduit)
         {//update category 
-            try
+            string variantSku =Myproduit.produitcode+"-";
+            var variants = await GetProductVariantsbyskuAsync(variantSku);
+            if (variants == null || variants.Count == 0)
             {
+               
+                return;
+            }
+
+            //get product id
+            string[] parts = variants.FirstOrDefault().Item1.Split('/');
+            string productIdrest = parts[parts.Length - 1];
+
+
+            string collectionName1 = Myproduit.categorylibelle;
+
+            // Combining sub-family and category keeps sub-families that share a name under
+            // different categories apart, e.g. "Chemises" and "Homme" give
+            // "Chemises-Homme".
+            string collectionName2 = Myproduit.sousfamillelibelle +"-"+ Myproduit.categorylibelle;
+
+
+            // Both ids are resolved before any collect is posted, so a missing collection
+            // is created before the product is linked to it.
+            long? collectionId1 = await GetCollectionId(collectionName1);
+
+            long? collectionId2 = await GetCollectionId(collectionName2);
+
+            if (!collectionId1.HasValue)
+            {
+                collectionId1 = await CreateCollectionAsync(collectionName1);
+
+
+            }
+            if (!collectionId2.HasValue)
+            {
+                collectionId2 = await CreateCollectionAsync(collectionName2);
+
+            }
+
+            using (var httpClient = new HttpClient())
+            {
+                httpClient.BaseAddress = new Uri($"https://{shopifyDomain}/admin/api/{shopifyversion}/");
+                httpClient.DefaultRequestHeaders.Add("X-Shopify-Access-Token", accessToken);
+                httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+
+                var json = JsonSerializer.Serialize(new
                 {
-                    string variantSku =Myproduit.produitcode+"-";
-                    var variants = await GetProductVariantsbyskuAsync(variantSku);
-                    if (variants == null || variants.Count == 0)
-                    {
-                       
-                        return;
-                    }
+                    collect = new { product_id = productIdrest, collection_id = collectionId1 }
+                });
 
-                    //get product id
-                    string[] parts = variants.FirstOrDefault().Item1.Split('/');
-                    string productIdrest = parts[parts.Length - 1];
+                var content = new StringContent(json, Encoding.UTF8, "application/json");
+                var response = await httpClient.PostAsync("collects.json", content);
 
-
-                    string collectionName1 = Myproduit.categorylibelle;
-
-                    // Combining sub-family and category keeps sub-families that share a name under
-                    // different categories apart, e.g. "Chemises" and "Homme" give
-                    // "Chemises-Homme".
-                    string collectionName2 = Myproduit.sousfamillelibelle +"-"+ Myproduit.categorylibelle;
-
-
-                    // Both ids are resolved before any collect is posted, so a missing collection
-                    // is created before the product is linked to it.
-                    long? collectionId1 = await GetCollectionId(collectionName1);
-
-                    long? collectionId2 = await GetCollectionId(collectionName2);
-
-                    if (!collectionId1.HasValue)
-                    {
-                        collectionId1 = await CreateCollectionAsync(collectionName1);
-
-
-                    }
-                    if (!collectionId2.HasValue)
-                    {
-                        collectionId2 = await CreateCollectionAsync(collectionName2);
-
-                    }
-
-                    using (var httpClient = new HttpClient())
-                    {
-                        httpClient.BaseAddress = new Uri($"https://{shopifyDomain}/admin/api/{shopifyversion}/");
-                        httpClient.DefaultRequestHeaders.Add("X-Shopify-Access-Token", accessToken);
-                        httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-
-                        var json = JsonSerializer.Serialize(new
-                        {
-                            collect = new { product_id = productIdrest, collection_id = collectionId1 }
-                        });
-
-                        var content = new StringContent(json, Encoding.UTF8, "application/json");
-                        var response = await httpClient.PostAsync("collects.json", content);
-
-                        if (!response.IsSuccessStatusCode)
-                        {
-                            await response.Content.ReadAsStringAsync();
-
-                        }
-
-                        var json2 = JsonSerializer.Serialize(new
-                        {
-                            collect = new { product_id = productIdrest, collection_id = collectionId2 }
-                        });
-
-                        var content2 = new StringContent(json2, Encoding.UTF8, "application/json");
-                        // The second collect is posted even when the first one failed, so a
-                        // product can end up in only one of the two collections.
-                        var response2 = await httpClient.PostAsync("collects.json", content2);
-
-                        if (!response2.IsSuccessStatusCode)
-                        {
-                            await response2.Content.ReadAsStringAsync();
-
-                        }
-                    }
+                if (!response.IsSuccessStatusCode)
+                {
+                    await response.Content.ReadAsStringAsync();
 
                 }
 
+                var json2 = JsonSerializer.Serialize(new
+                {
+                    collect = new { product_id = productIdrest, collection_id = collectionId2 }
+                });
+
+                var content2 = new StringContent(json2, Encoding.UTF8, "application/json");
+                // The second collect is posted even when the first one failed, so a
+                // product can end up in only one of the two collections.
+                var response2 = await httpClient.PostAsync("collects.json", content2);
+
+                if (!response2.IsSuccessStatusCode)
+                {
+                    await response2.Content.ReadAsStringAsync();
+
+                }
             }
-            catch (Exception ex)
-            {
-                
-                throw;
-            }
+
 
         }
 
