@@ -162,14 +162,10 @@ namespace Galvalia.Views
 
                                                 }
                                             }
-                                            index++;
 
 
                                         }
-                                        else
-                                        {
-                                            index++;
-                                        }
+                                        index++;
 
                                     }
 
