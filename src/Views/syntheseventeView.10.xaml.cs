@@ -82,8 +82,7 @@ namespace Galvalia.Views
 
             decimal totalqte = 0;
             decimal? totalcmp = 0;
-            decimal totalttc = 0;
-            decimal? totalttcnet = 0;
+            decimal totalttcnet = 0;
             decimal? totalhtnet = 0;
             decimal? totalhtnetcmp = 0;
 
@@ -97,7 +96,6 @@ namespace Galvalia.Views
             // stay 0, and in revenue mode totalqte stays 0.
             if (PerformanceCommerciale.Contains("Vente") == true || PerformanceCommerciale.Contains("Chiffre") == true)
             {
-                totalttc = lisstatdetcticketviews.Sum(x => x.totalttc);
                 totalttcnet = lisstatdetcticketviews.Sum(x => x.totalttcnet);
                 totalhtnet = lisstatdetcticketviews.Sum(x => x.totalhtnet);
             }
@@ -137,7 +135,7 @@ namespace Galvalia.Views
                     totalttc = g.Sum(j => j.totalttc),
                     totalttcnet = g.Sum(j => j.totalttcnet),
                     totalhtnet = g.Sum(j => j.totalhtnet),
-                    pourcentage= libperformance=="qte"?(totalqte == 0 ? 0 : g.Sum(j => j.qte) / totalqte * 100): ((totalttcnet ?? 0) == 0 ? 0 : g.Sum(j => j.totalttcnet) / (totalttcnet ?? 0) * 100),
+                    pourcentage= libperformance=="qte"?(totalqte == 0 ? 0 : g.Sum(j => j.qte) / totalqte * 100): (totalttcnet == 0 ? 0 : g.Sum(j => j.totalttcnet) / totalttcnet * 100),
                     sitelibelle = g.FirstOrDefault().sitelibelle,
                     siteid = g.FirstOrDefault().siteid
                 }).ToList();
@@ -180,7 +178,7 @@ namespace Galvalia.Views
                    totalttc = g.Sum(j => j.totalttc),
                    totalttcnet = g.Sum(j => j.totalttcnet),
                    totalhtnet = g.Sum(j => j.totalhtnet),
-                   pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : g.Sum(j => j.qte) / totalqte * 100) : ((totalttcnet ?? 0) == 0 ? 0 : g.Sum(j => j.totalttcnet) / (totalttcnet ?? 0) * 100),
+                   pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : g.Sum(j => j.qte) / totalqte * 100) : (totalttcnet == 0 ? 0 : g.Sum(j => j.totalttcnet) / totalttcnet * 100),
                    sitelibelle = g.FirstOrDefault().sitelibelle
                }).ToList();
 
@@ -215,7 +213,7 @@ namespace Galvalia.Views
                   totalttc = g.Sum(j => j.totalttc),
                   totalttcnet = g.Sum(j => j.totalttcnet),
                   totalhtnet = g.Sum(j => j.totalhtnet),
-                  pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : g.Sum(j => j.qte) / totalqte * 100) : ((totalttcnet ?? 0) == 0 ? 0 : g.Sum(j => j.totalttcnet) / (totalttcnet ?? 0) * 100),
+                  pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : g.Sum(j => j.qte) / totalqte * 100) : (totalttcnet == 0 ? 0 : g.Sum(j => j.totalttcnet) / totalttcnet * 100),
                   sitelibelle = g.FirstOrDefault().sitelibelle
               }).ToList();
 
@@ -249,7 +247,7 @@ namespace Galvalia.Views
                  totalttc = g.Sum(j => j.totalttc),
                  totalttcnet = g.Sum(j => j.totalttcnet),
                  totalhtnet = g.Sum(j => j.totalhtnet),
-                 pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : g.Sum(j => j.qte) / totalqte * 100) : ((totalttcnet ?? 0) == 0 ? 0 : g.Sum(j => j.totalttcnet) / (totalttcnet ?? 0) * 100),
+                 pourcentage = libperformance == "qte" ? (totalqte == 0 ? 0 : g.Sum(j => j.qte) / totalqte * 100) : (totalttcnet == 0 ? 0 : g.Sum(j => j.totalttcnet) / totalttcnet * 100),
                  sitelibelle = g.FirstOrDefault().sitelibelle
              }).ToList();
 
