@@ -515,7 +515,7 @@ namespace Galvalia.Views
         /// an exception occurs, it returns whatever was added to the list before it, which can be
         /// an empty list.
         /// </summary>
-        private List<decimal> getachat(DateTime? datedepart, TimeSpan? myheuredeb, DateTime? datedebut = null, DateTime? datefin = null, bool isinterval = false)
+        private List<decimal> getachat(DateTime? datedepart, TimeSpan? myheuredeb, DateTime? datefin = null, bool isinterval = false)
         {
             decimal Myqtestock = 0;
             List<decimal> listparam = new List<decimal>();
@@ -888,7 +888,7 @@ namespace Galvalia.Views
                 // getachat returns [quantity delta, last unit purchase price, weighted average
                 // cost, last production cost]. Only index 0 is added to the quantity. The other
                 // three are passed through unchanged, in the same order that Consulter reads them.
-                List<decimal> listparam2 = getachat(datedepart, myheuredeb, datedebut, datefin, isinterval);
+                List<decimal> listparam2 = getachat(datedepart, myheuredeb, datefin, isinterval);
                 if (listparam2 != null && listparam2.Count > 0)
                     Myqtestock += listparam2[0];
 
