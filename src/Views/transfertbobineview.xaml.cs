@@ -343,7 +343,6 @@ namespace Galvalia.Views
         RR.largeurmm = txtlargeur.Value;
         RR.longueurm = txtlongueur.Value;
         RR.lot = txtlot.Text;
-        RR.poids = txtpoids.Value;
         //*****Save And Stock*****
         using (var mycont = new departmentContext())
         {
