@@ -191,6 +191,7 @@ namespace Galvalia.Views
                             // when the value is empty.
                             error = !string.IsNullOrEmpty(e.Value.ToString());
                             e.IsValid = error && e.Value.ToString().Length > 0;
+                            if (!e.IsValid) return;
                             var lb = e.Value.ToString();
                             using (departmentContext ctx = new departmentContext())
                             {
@@ -200,7 +201,7 @@ namespace Galvalia.Views
                                     // tracked copy. If the row was deleted meanwhile, nothing is
                                     // saved and the grid keeps the new value.
                                     var result = ctx.sites.Where(x => x.siteid == rr.siteid).FirstOrDefault();
-                                    if (result != null && e.IsValid)
+                                    if (result != null)
                                     {
                                         ctx.Database.BeginTransaction();
                                         result.adresse = lb;
