@@ -64,7 +64,6 @@ namespace Galvalia.Views
             }
         }
 
-        public int Myemployeeid { get; set; }
         protected ObservableCollection<tache> _Taches = new ObservableCollection<tache>();
 
         public ObservableCollection<typetacheView> Types { get; } = new ObservableCollection<typetacheView>();
@@ -104,10 +103,6 @@ namespace Galvalia.Views
                 tacheView.TacheAjouteeOuModifiee += OnTacheAjouteeOuModifiee;
 
                 scheduler.Views.WeekView.AllDayAppointmentMinHeight = 200;
-                // Myemployeeid stays 0 unless the current user has an employee id and userdroitid
-                // equals 1.
-                Myemployeeid = (mydbinit.CurrentUser.employeeid != null) && (mydbinit.CurrentUser.userdroitid == 1)
-                               ? (int)mydbinit.CurrentUser.employeeid : 0;
 
                 // A 200 ms debounce coalesces bursts of filter edits and scheduler scrolling into
                 // one reload; each trigger restarts the timer.
