@@ -198,12 +198,18 @@ namespace Galvalia
                     masterreport = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "favoir_entete").FirstOrDefault();
                 }
 
+                // A no-price print overrides the template chosen above, in batch mode too; the
+                // no-price layout is always read by name.
+                if (sans_prix)
+                {
+                    masterreport = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "favoir_sansprix").FirstOrDefault();
+                }
+
                 // Batch mode loads the template into the shared MergedReport and prepares it with
                 // append = true, so each call adds its pages to the pages already prepared.
                 if (ismultiple)
                 {
                     MergedReport.RegisterData(new List<MyMasterObjectSource> { myobjet }, "MasterreportDB");
-                    if (sans_prix) masterreport = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "favoir_sansprix").FirstOrDefault();
                     MergedReport.LoadFromString(masterreport.texteformat);
                     // The background image is applied only when the template asks for it and
                     // modeprint is 0.
@@ -233,13 +239,6 @@ namespace Galvalia
                     }
 
                     MergedReport.Prepare(true);
-                }
-                else if (sans_prix)
-                {
-                    // This selection overrides the template chosen above; the no-price layout is
-                    // always read by name.
-                    masterreport = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "favoir_sansprix").FirstOrDefault();
-                    ShowReport(myobjet, masterreport);
                 }
                 else
                 {

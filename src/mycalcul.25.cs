@@ -276,6 +276,12 @@ namespace Galvalia
                 // template "fbl_entete" is read without tracking.
                 Model.masterreport masterreport = myetatfbl ?? (Galvalia.Model.masterreport?)mycontext.masterreports.AsNoTracking().FirstOrDefault(x => x.libelle == "fbl_entete");
 
+                // A print without prices swaps in the "fbl_sansprix" template in place of the
+                // header template, for a combined print too.
+                if (is_sansprix == true)
+                {
+                    masterreport = (Galvalia.Model.masterreport?)mycontext.masterreports.AsNoTracking().FirstOrDefault(x => x.libelle == "fbl_sansprix");
+                }
 
                 if (ismultiple)
                 {
@@ -292,7 +298,6 @@ namespace Galvalia
 
                         // The layout has to be loaded before Page1 can be looked up to receive the
                         // watermark.
-                        if (is_sansprix == true) masterreport = (Galvalia.Model.masterreport?)mycontext.masterreports.AsNoTracking().FirstOrDefault(x => x.libelle == "fbl_sansprix");
                         MergedReport.LoadFromString(masterreport.texteformat);
 
                         // The background image is added only when the template asks for it and the
@@ -334,26 +339,7 @@ namespace Galvalia
                 }
                 else
                 {
-                   
-                        if (is_sansprix == true)
-                        {
-
-                            // A print without prices swaps in the "fbl_sansprix" template in place
-                            // of the header template.
-                            masterreport = (Galvalia.Model.masterreport?)mycontext.masterreports.AsNoTracking().FirstOrDefault(x => x.libelle == "fbl_sansprix");
-
-                            ShowReport(mymasterobjectsource, masterreport);
-
-
-                        }
-                        else
-                        {
-                            ShowReport(mymasterobjectsource, masterreport);
-                        
-                        }
-                   
-
-
+                    ShowReport(mymasterobjectsource, masterreport);
                 }
 
 

@@ -227,6 +227,9 @@ namespace Galvalia
                 var currentreport = myetatffacture;
                 if (currentreport == null)
                     currentreport = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "ffacture_entete").FirstOrDefault();
+                // The no-price layout replaces the chosen layout, in combined mode too.
+                if (sans_prix)
+                    currentreport = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "ffacture_sansprix").FirstOrDefault();
                 if(ismultiple)
                 {
                  
@@ -235,7 +238,6 @@ namespace Galvalia
                     // reloads the layout, and Prepare(true) appends the pages to those already
                     // prepared.
                     MergedReport.RegisterData(new List<MyMasterObjectSource>() { myobject }, "MasterreportDB");
-                    if (sans_prix) currentreport = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "ffacture_sansprix").FirstOrDefault();
                     MergedReport.LoadFromString(currentreport.texteformat);
                     // The company background image is applied as a stretched watermark only when
                     // the layout asks for it and modeprint is 0.
@@ -271,16 +273,7 @@ namespace Galvalia
                 }
                 else
                 {
-                    if (sans_prix)
-                    {
-                        // The no-price layout replaces the chosen layout.
-                        currentreport = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "ffacture_sansprix").FirstOrDefault();
-                        ShowReport(myobject, currentreport);
-                    }
-                    else
-                    {
-                        ShowReport(myobject, currentreport);
-                    }
+                    ShowReport(myobject, currentreport);
                 };
                
                 

@@ -217,6 +217,9 @@ namespace Galvalia
                 // "fbr_entete" is used.
                 var ss = myetatfbr;
                 if(ss==null) ss = mycontext.masterreports.AsNoTracking().Where(x=>x.libelle =="fbr_entete").FirstOrDefault();
+                // The no-price printout always uses the "fbr_sansprix" template, replacing the one
+                // chosen above, for multiple printing too.
+                if (sansprix) ss = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "fbr_sansprix").FirstOrDefault();
 
                 // Multiple printing appends this document to the shared MergedReport instead of
                 // showing it, so several documents can be prepared into one output.
@@ -225,7 +228,6 @@ namespace Galvalia
                     if (ismultiple)
                     {
                         MergedReport.RegisterData(new List<MyMasterObjectSource>() { _mymasterobjsource }, "MasterreportDB");
-                        if (sansprix) ss = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "fbr_sansprix").FirstOrDefault();
                         MergedReport.LoadFromString(ss.texteformat);
                         // The background image is applied only when the template asks for it and
                         // the print mode is 0.
@@ -262,19 +264,7 @@ namespace Galvalia
                 }
                 else
                 {
-                    if (sansprix)
-                    {
-                        // The no-price printout always uses the "fbr_sansprix" template, replacing
-                        // the one chosen above.
-                        ss = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "fbr_sansprix").FirstOrDefault();
-                        ShowReport(_mymasterobjsource, ss);
-                    }
-                    else
-                    {
-                        ShowReport(_mymasterobjsource, ss);
-
-                    }
-
+                    ShowReport(_mymasterobjsource, ss);
                 }
 
 
