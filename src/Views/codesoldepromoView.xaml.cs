@@ -286,9 +286,7 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
-                                e.IsValid = false;
-                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                                e.ErrorContent = ex.Message;
+                                marquerinvalide(e, ex.Message);
                                 // On failure the transaction is rolled back, but the in-memory row
                                 // already holds the new values, so the grid and the database can
                                 // differ until the grid is reloaded.
@@ -339,9 +337,7 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
-                                e.IsValid = false;
-                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                                e.ErrorContent = ex.Message;
+                                marquerinvalide(e, ex.Message);
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -374,9 +370,7 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
-                                e.IsValid = false;
-                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                                e.ErrorContent = ex.Message;
+                                marquerinvalide(e, ex.Message);
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -408,9 +402,7 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
-                                e.IsValid = false;
-                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                                e.ErrorContent = ex.Message;
+                                marquerinvalide(e, ex.Message);
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -442,9 +434,7 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
-                                e.IsValid = false;
-                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                                e.ErrorContent = ex.Message;
+                                marquerinvalide(e, ex.Message);
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -476,9 +466,7 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
-                                e.IsValid = false;
-                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                                e.ErrorContent = ex.Message;
+                                marquerinvalide(e, ex.Message);
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -522,9 +510,7 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
-                                e.IsValid = false;
-                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                                e.ErrorContent = ex.Message;
+                                marquerinvalide(e, ex.Message);
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -565,9 +551,7 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
-                                e.IsValid = false;
-                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                                e.ErrorContent = ex.Message;
+                                marquerinvalide(e, ex.Message);
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -606,9 +590,7 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
-                                e.IsValid = false;
-                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                                e.ErrorContent = ex.Message;
+                                marquerinvalide(e, ex.Message);
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -648,9 +630,7 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
-                                e.IsValid = false;
-                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                                e.ErrorContent = ex.Message;
+                                marquerinvalide(e, ex.Message);
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -689,9 +669,7 @@ namespace Galvalia.Views
                             }
                             catch (Exception ex)
                             {
-                                e.IsValid = false;
-                                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                                e.ErrorContent = ex.Message;
+                                marquerinvalide(e, ex.Message);
                                 context.Database.RollbackTransaction();
                             }
                         }
@@ -702,11 +680,19 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-                e.IsValid = false;
-                e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                e.ErrorContent = "Prix non valide";
+                marquerinvalide(e, "Prix non valide");
             }
 
+        }
+
+        /// <summary>
+        /// Marks the edited cell as invalid with a critical error showing <paramref name="message"/>.
+        /// </summary>
+        private void marquerinvalide(GridCellValidationEventArgs e, string message)
+        {
+            e.IsValid = false;
+            e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
+            e.ErrorContent = message;
         }
         public bool promoactif
         {
