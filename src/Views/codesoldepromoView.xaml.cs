@@ -474,206 +474,23 @@ namespace Galvalia.Views
                 }
                 else if (e.Column.FieldName == "prixttc")
                 {
-                    decimal prix = Convert.ToDecimal(e.Value);
-                    decimal ancienprix = _myentity.ancienprix;
-                    // A typed price must be above zero and not above the original price, which
-                    // keeps the derived rate within [0, 100).
-                    if (prix <= 0 || (prix > ancienprix))
-                    {
-                        e.IsValid = false;
-                        e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                        e.ErrorContent = "Prix non valide";
-                    }
-                    else if (ancienprix <= 0)
-                    {
-                        e.IsValid = false;
-                        e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                        e.ErrorContent = "Prix non valide";
-                    }
-                    else
-                    {
-                        decimal remise = 0;
-
-                        // The rate is worked back from the typed price, and the price itself is
-                        // stored unrounded. Example: prix 75 against ancienprix 100 gives (1 −
-                        // 0.75) × 100 = 25.
-                        remise = (1M - (prix / ancienprix)) * 100;
-                        _myentity.remise = remise;
-                        _myentity.prixttc = prix;
-                        using (var context = new departmentContext())
-                        {
-                            try
-                            {
-                                context.Database.BeginTransaction();
-                                context.Database.ExecuteSqlRaw("update detcodesoldepromos set remise={0},prixttc={1} where produitid={2} and codesoldepromoid = {3}", _myentity.remise, _myentity.prixttc, _myentity.produitid, Entity.codesoldepromoid);
-                                context.Database.CommitTransaction();
-                            }
-                            catch (Exception ex)
-                            {
-                                marquerinvalide(e, ex.Message);
-                                context.Database.RollbackTransaction();
-                            }
-                        }
-                    }
+                    enregistrerprix(e, _myentity, "", (remise, prix) => { _myentity.remise = remise; _myentity.prixttc = prix; });
                 }
                 else if (e.Column.FieldName == "prixttc2")
                 {
-                    decimal prix = Convert.ToDecimal(e.Value);
-                    decimal ancienprix = _myentity.ancienprix;
-                    if (prix <= 0 || (prix > ancienprix))
-                    {
-                        e.IsValid = false;
-                        e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                        e.ErrorContent = "Prix non valide";
-                    }
-                    else if (ancienprix <= 0)
-                    {
-                        e.IsValid = false;
-                        e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                        e.ErrorContent = "Prix non valide";
-                    }
-                    else
-                    {
-                        decimal remise = 0;
-                        // Same back-calculation as for the first price, but it writes
-                        // remise2/prixttc2 only; the other rates are left as they are.
-                        remise = (1M - (prix / ancienprix)) * 100;
-
-                        _myentity.remise2 = remise;
-                        _myentity.prixttc2 = prix;
-                        using (var context = new departmentContext())
-                        {
-                            try
-                            {
-                                context.Database.BeginTransaction();
-                                context.Database.ExecuteSqlRaw("update detcodesoldepromos set remise2={0},prixttc2={1} where produitid={2} and codesoldepromoid = {3}", _myentity.remise2, _myentity.prixttc2, _myentity.produitid, Entity.codesoldepromoid);
-                                context.Database.CommitTransaction();
-                            }
-                            catch (Exception ex)
-                            {
-                                marquerinvalide(e, ex.Message);
-                                context.Database.RollbackTransaction();
-                            }
-                        }
-                    }
+                    enregistrerprix(e, _myentity, "2", (remise, prix) => { _myentity.remise2 = remise; _myentity.prixttc2 = prix; });
                 }
                 else if (e.Column.FieldName == "prixttc3")
                 {
-                    decimal prix = Convert.ToDecimal(e.Value);
-                    decimal ancienprix = _myentity.ancienprix;
-                    if (prix <= 0 || (prix > ancienprix))
-                    {
-                        e.IsValid = false;
-                        e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                        e.ErrorContent = "Prix non valide";
-                    }
-                    else if (ancienprix <= 0)
-                    {
-                        e.IsValid = false;
-                        e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                        e.ErrorContent = "Prix non valide";
-                    }
-                    else
-                    {
-                        decimal remise = 0;
-
-                        remise = (1M - (prix / ancienprix)) * 100;
-                        _myentity.remise3 = remise;
-                        _myentity.prixttc3 = prix;
-                        using (var context = new departmentContext())
-                        {
-                            try
-                            {
-                                context.Database.BeginTransaction();
-                                context.Database.ExecuteSqlRaw("update detcodesoldepromos set remise3={0},prixttc3={1} where produitid={2} and codesoldepromoid = {3}", _myentity.remise3, _myentity.prixttc3, _myentity.produitid, Entity.codesoldepromoid);
-                                context.Database.CommitTransaction();
-                            }
-                            catch (Exception ex)
-                            {
-                                marquerinvalide(e, ex.Message);
-                                context.Database.RollbackTransaction();
-                            }
-                        }
-                    }
+                    enregistrerprix(e, _myentity, "3", (remise, prix) => { _myentity.remise3 = remise; _myentity.prixttc3 = prix; });
                 }
                 else if (e.Column.FieldName == "prixttc4")
                 {
-                    decimal prix = Convert.ToDecimal(e.Value);
-                    decimal ancienprix = _myentity.ancienprix;
-                    if (prix <= 0 || (prix > ancienprix))
-                    {
-                        e.IsValid = false;
-                        e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                        e.ErrorContent = "Prix non valide";
-                    }
-                    else if (ancienprix <= 0)
-                    {
-                        e.IsValid = false;
-                        e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                        e.ErrorContent = "Prix non valide";
-                    }
-                    else
-                    {
-                        decimal remise = 0;
-
-
-                        remise = (1M - (prix / ancienprix)) * 100;
-                        _myentity.remise4 = remise;
-                        _myentity.prixttc4 = prix;
-                        using (var context = new departmentContext())
-                        {
-                            try
-                            {
-                                context.Database.BeginTransaction();
-                                context.Database.ExecuteSqlRaw("update detcodesoldepromos set remise4={0},prixttc4={1} where produitid={2} and codesoldepromoid = {3}", _myentity.remise4, _myentity.prixttc4, _myentity.produitid, Entity.codesoldepromoid);
-                                context.Database.CommitTransaction();
-                            }
-                            catch (Exception ex)
-                            {
-                                marquerinvalide(e, ex.Message);
-                                context.Database.RollbackTransaction();
-                            }
-                        }
-                    }
+                    enregistrerprix(e, _myentity, "4", (remise, prix) => { _myentity.remise4 = remise; _myentity.prixttc4 = prix; });
                 }
                 else if (e.Column.FieldName == "prixttc5")
                 {
-                    decimal prix = Convert.ToDecimal(e.Value);
-                    decimal ancienprix = _myentity.ancienprix;
-                    if (prix <= 0 || (prix > ancienprix))
-                    {
-                        e.IsValid = false;
-                        e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                        e.ErrorContent = "Prix non valide";
-                    }
-                    else if (ancienprix <= 0)
-                    {
-                        e.IsValid = false;
-                        e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                        e.ErrorContent = "Prix non valide";
-                    }
-                    else
-                    {
-                        decimal remise = 0;
-
-                        remise = (1M - (prix / ancienprix)) * 100;
-                        _myentity.remise5 = remise;
-                        _myentity.prixttc5 = prix;
-                        using (var context = new departmentContext())
-                        {
-                            try
-                            {
-                                context.Database.BeginTransaction();
-                                context.Database.ExecuteSqlRaw("update detcodesoldepromos set remise5={0},prixttc5={1} where produitid={2} and codesoldepromoid = {3}", _myentity.remise5, _myentity.prixttc5, _myentity.produitid, Entity.codesoldepromoid);
-                                context.Database.CommitTransaction();
-                            }
-                            catch (Exception ex)
-                            {
-                                marquerinvalide(e, ex.Message);
-                                context.Database.RollbackTransaction();
-                            }
-                        }
-                    }
+                    enregistrerprix(e, _myentity, "5", (remise, prix) => { _myentity.remise5 = remise; _myentity.prixttc5 = prix; });
                 }
 
 
@@ -683,6 +500,48 @@ namespace Galvalia.Views
                 marquerinvalide(e, "Prix non valide");
             }
 
+        }
+
+        /// <summary>
+        /// Handles a price typed in one of the five price columns: the rate is worked back from the
+        /// typed price, the row gets both through <paramref name="ecrire"/> (rate, then price), and
+        /// only that pair, remise{numero} and prixttc{numero}, is written to the database; the
+        /// other rates are left as they are. The price itself is stored unrounded. Example: prix
+        /// 75 against ancienprix 100 gives (1 − 0.75) × 100 = 25.
+        /// </summary>
+        private void enregistrerprix(GridCellValidationEventArgs e, Model.vdetcodesoldepromo _myentity, string numero, Action<decimal, decimal> ecrire)
+        {
+            decimal prix = Convert.ToDecimal(e.Value);
+            decimal ancienprix = _myentity.ancienprix;
+            // A typed price must be above zero and not above the original price, which
+            // keeps the derived rate within [0, 100).
+            if (prix <= 0 || (prix > ancienprix))
+            {
+                marquerinvalide(e, "Prix non valide");
+            }
+            else if (ancienprix <= 0)
+            {
+                marquerinvalide(e, "Prix non valide");
+            }
+            else
+            {
+                decimal remise = (1M - (prix / ancienprix)) * 100;
+                ecrire(remise, prix);
+                using (var context = new departmentContext())
+                {
+                    try
+                    {
+                        context.Database.BeginTransaction();
+                        context.Database.ExecuteSqlRaw("update detcodesoldepromos set remise" + numero + "={0},prixttc" + numero + "={1} where produitid={2} and codesoldepromoid = {3}", remise, prix, _myentity.produitid, Entity.codesoldepromoid);
+                        context.Database.CommitTransaction();
+                    }
+                    catch (Exception ex)
+                    {
+                        marquerinvalide(e, ex.Message);
+                        context.Database.RollbackTransaction();
+                    }
+                }
+            }
         }
 
         /// <summary>
