@@ -26,16 +26,16 @@ namespace Galvalia.Model
                 var mynomenclature = Model.nomenclature.GetnomenclatureInfo(query2);
                 return query.Select(x => new formuleemballage
                 {
-                    formuleemballageid = (long)x.formuleemballageid,
-                    nomenclatureid = (int)x.nomenclatureid,
-                    nomenclature = mynomenclature.Where(y => (int)y.nomenclatureid ==(int) x.nomenclatureid).FirstOrDefault(),
+                    formuleemballageid = x.formuleemballageid,
+                    nomenclatureid = x.nomenclatureid,
+                    nomenclature = mynomenclature.Where(y => y.nomenclatureid == x.nomenclatureid).FirstOrDefault(),
                     produitid = x.produitid,
                     produit = x.produit,
-                    qte = (decimal)x.qte,
-                    pourcentage = (decimal)x.pourcentage,
-                    cout = (decimal)(x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat)),
-                    coutunitaire = (decimal)(x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / qqq),
-                    priorite =(int)(x.priorite),
+                    qte = x.qte,
+                    pourcentage = x.pourcentage,
+                    cout = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat),
+                    coutunitaire = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / qqq,
+                    priorite = x.priorite,
                 });
             }
             catch (Exception ex)
@@ -56,16 +56,16 @@ namespace Galvalia.Model
                 if (qqq <= 0) { qqq = 1; }
                 return query.Select(x => new formuleemballage
                 {
-                    formuleemballageid = (long)x.formuleemballageid,
-                    nomenclatureid = (int)x.nomenclatureid,
+                    formuleemballageid = x.formuleemballageid,
+                    nomenclatureid = x.nomenclatureid,
                     nomenclature = x.nomenclature,
                     produitid = x.produitid,
                     produit = x.produit,
-                    qte = (decimal)x.qte,
-                    pourcentage = (decimal)x.pourcentage,
-                    cout = (decimal)(x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat)),
-                    coutunitaire = (decimal)(x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / qqq),
-                    priorite = (int)(x.priorite),
+                    qte = x.qte,
+                    pourcentage = x.pourcentage,
+                    cout = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat),
+                    coutunitaire = x.qte * (x.produit.pamp > 0 ? x.produit.pamp : x.produit.ht_achat) / qqq,
+                    priorite = x.priorite,
                 });
             }
             catch (Exception ex)
@@ -83,17 +83,17 @@ namespace Galvalia.Model
                 query2 = query.Select(x =>
                     new formuleemballage
                     {
-                        formuleemballageid = (long)x.formuleemballageid,
-                        nomenclatureid = (int)x.nomenclatureid,
+                        formuleemballageid = x.formuleemballageid,
+                        nomenclatureid = x.nomenclatureid,
                         nomenclature = x.nomenclature,
                         produitid = x.produitid,
                         produit = x.produit,
-                        qte = (decimal)x.qte,
-                        pourcentage = (decimal)x.pourcentage,
-                        cout = (mydbinit.modecout == 0) ? x.qte * ((x.produit.pamp > 0) ? x.produit.pamp : Convert.ToDecimal(Math.Round(((decimal)x.produit.ht_achat) * (1 - (x.produit.remise_achat / 100)), 3))) :
-                           (mydbinit.modecout == 1) ? x.qte * ((x.produit.dernachat > 0) ? x.produit.dernachat : Convert.ToDecimal(Math.Round(((decimal)x.produit.ht_achat) * (1 - (x.produit.remise_achat / 100)), 3))) :
-                           x.qte * ((Convert.ToDecimal(Math.Round(((decimal)x.produit.ht_achat) * (1 - (x.produit.remise_achat / 100)), 3)) > 0) ? Convert.ToDecimal(Math.Round(((decimal)x.produit.ht_achat) * (1 - (x.produit.remise_achat / 100)), 3)) : x.produit.dernachat),
-                        priorite = (int)(x.priorite),
+                        qte = x.qte,
+                        pourcentage = x.pourcentage,
+                        cout = (mydbinit.modecout == 0) ? x.qte * ((x.produit.pamp > 0) ? x.produit.pamp : Convert.ToDecimal(Math.Round(x.produit.ht_achat * (1 - (x.produit.remise_achat / 100)), 3))) :
+                           (mydbinit.modecout == 1) ? x.qte * ((x.produit.dernachat > 0) ? x.produit.dernachat : Convert.ToDecimal(Math.Round(x.produit.ht_achat * (1 - (x.produit.remise_achat / 100)), 3))) :
+                           x.qte * ((Convert.ToDecimal(Math.Round(x.produit.ht_achat * (1 - (x.produit.remise_achat / 100)), 3)) > 0) ? Convert.ToDecimal(Math.Round(x.produit.ht_achat * (1 - (x.produit.remise_achat / 100)), 3)) : x.produit.dernachat),
+                        priorite = x.priorite,
                         prixu = x.prixu,
                         prixuttc = x.prixuttc,
                         coutureel = x.coutureel,
@@ -105,19 +105,19 @@ namespace Galvalia.Model
                 return query2.Select(x =>
                     new formuleemballage
                     {
-                        formuleemballageid = (long)x.formuleemballageid,
-                        nomenclatureid = (int)x.nomenclatureid,
+                        formuleemballageid = x.formuleemballageid,
+                        nomenclatureid = x.nomenclatureid,
                         nomenclature = x.nomenclature,
                         produitid = x.produitid,
                         produit = x.produit,
-                        qte = (decimal)x.qte,
-                        pourcentage = (decimal)x.pourcentage,
-                        cout = (decimal)x.cout,
-                        coutunitaire = (decimal)(Math.Round(((x.nomenclature.qte > 0) ? (x.cout / x.nomenclature.qte) : x.cout) * ((x.nomenclature.qteunitaire > 0) ? x.nomenclature.qteunitaire : 1), 3)),
-                        priorite = (int)(x.priorite),
-                        coutttc = (decimal)(Math.Round(((x.cout) * (1 + ((x.produit.dcachat + (x.produit.fodecachat)) / 100))) * (1 + (x.produit.tvaachat / 100)), 3)),
-                        prixu = (decimal)(x.prixu),
-                        prixuttc = (decimal)(x.prixuttc),
+                        qte = x.qte,
+                        pourcentage = x.pourcentage,
+                        cout = x.cout,
+                        coutunitaire = Math.Round(((x.nomenclature.qte > 0) ? (x.cout / x.nomenclature.qte) : x.cout) * ((x.nomenclature.qteunitaire > 0) ? x.nomenclature.qteunitaire : 1), 3),
+                        priorite = x.priorite,
+                        coutttc = Math.Round(((x.cout) * (1 + ((x.produit.dcachat + (x.produit.fodecachat)) / 100))) * (1 + (x.produit.tvaachat / 100)), 3),
+                        prixu = x.prixu,
+                        prixuttc = x.prixuttc,
                         coutureel = x.coutureel,
                         coututtcreel = x.coututtcreel,
                     });

@@ -26,8 +26,8 @@ namespace Galvalia.Model
            userid = mydbinit.userid;
          
             employeeid = mydbinit.CurrentUser.employeeid;
-            typefactureid = mydbinit.typefactureid > 0 ? mydbinit.typefactureid : (int?)null;
-            typeimpressionid = mydbinit.typeimpressionid > 0 ? mydbinit.typeimpressionid : (int?)null;
+            typefactureid = mydbinit.typefactureid > 0 ? mydbinit.typefactureid : null;
+            typeimpressionid = mydbinit.typeimpressionid > 0 ? mydbinit.typeimpressionid : null;
             siteid = mydbinit.mysite.siteid;
             modalitereglementid = 1;
             deviseid = 1;

@@ -21,7 +21,7 @@ namespace Galvalia.Model
             {
                 Int32 currsiteid = siteid;
                 // A siteid of 0 means use the current site.
-                if (currsiteid == 0) currsiteid =(Int32) mydbinit.mysite.siteid;
+                if (currsiteid == 0) currsiteid = mydbinit.mysite.siteid;
                 x = query.Where(x => x.chiffragedate.Date.Year == year && x.siteid == currsiteid).OrderByDescending(x => x.chiffragenumero).FirstOrDefault();
                 if (x != null)
                 {

@@ -22,7 +22,7 @@ namespace Galvalia.Model
             datenaissance = DateTime.Now;
             modepieceid = 1;
             clientfamilleid = 100;
-            siteid = mydbinit.mysite != null ? mydbinit.mysite.siteid : (int?)null;
+            siteid = mydbinit.mysite != null ? mydbinit.mysite.siteid : null;
             fidelite = true;
             modalitereglementid = 1;
             tauxrs = mydbinit.mysociete.tauxrs;

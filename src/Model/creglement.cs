@@ -42,7 +42,7 @@ namespace Galvalia.Model
             userid = mydbinit.CurrentUser.userid;
             agencebid = (mydbinit.CurrentUser.agencebid != null) ? mydbinit.CurrentUser.agencebid.Value : 1;
             typeid = 0;
-            cours = (decimal)1;
+            cours = 1;
             tauxrs = mydbinit.mysociete.tauxrs;
 
         }

@@ -65,14 +65,14 @@ public class detcavoir
             couleurlibelle = x.produit2 != null ? x.produit2.couleur.couleurlibelle : "",
             htachat = x.htachat,
             ttcachat = x.ttcachat,
-            margeht = System.Math.Round((decimal)(x.totalhtnet - (x.htachat * x.qte)), 3),
-            margettc = System.Math.Round((decimal)(x.totalttcnet - (x.ttcachat * x.qte)), 3),
-            margeuht = System.Math.Round((decimal)((x.qte != 0 ? x.totalhtnet / x.qte : 0) - (x.htachat)), 3),
-            margeuttc = System.Math.Round((decimal)((x.qte != 0 ? x.totalttcnet / x.qte : 0) - (x.ttcachat)), 3),
-            pmargeht = System.Math.Round((decimal)(x.htachat > 0 ? ((x.qte != 0 ? x.totalhtnet / x.qte : 0) - x.htachat) / x.htachat * 100 : 100), 3),
-            pmargettc = System.Math.Round((decimal)(x.ttcachat > 0 ? ((x.qte != 0 ? x.totalttcnet / x.qte : 0) - x.ttcachat) / x.ttcachat * 100 : 100), 3),
+            margeht = System.Math.Round(x.totalhtnet - (x.htachat * x.qte), 3),
+            margettc = System.Math.Round(x.totalttcnet - (x.ttcachat * x.qte), 3),
+            margeuht = System.Math.Round((x.qte != 0 ? x.totalhtnet / x.qte : 0) - (x.htachat), 3),
+            margeuttc = System.Math.Round((x.qte != 0 ? x.totalttcnet / x.qte : 0) - (x.ttcachat), 3),
+            pmargeht = System.Math.Round(x.htachat > 0 ? ((x.qte != 0 ? x.totalhtnet / x.qte : 0) - x.htachat) / x.htachat * 100 : 100, 3),
+            pmargettc = System.Math.Round(x.ttcachat > 0 ? ((x.qte != 0 ? x.totalttcnet / x.qte : 0) - x.ttcachat) / x.ttcachat * 100 : 100, 3),
             lotvente = x.lotvente,
-            remiseglobal = (decimal)(x.totalht > 0 ? (1 - (x.totalhtnet / x.totalht)) * 100 : 0),
+            remiseglobal = x.totalht > 0 ? (1 - (x.totalhtnet / x.totalht)) * 100 : 0,
             modestock = x.modestock
 
         });

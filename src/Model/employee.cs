@@ -9,7 +9,7 @@ namespace Galvalia.Model {
 
         public employee() {
             // With no current site the employee gets a null siteid rather than throwing.
-            this.siteid = mydbinit.mysite == null ? (Int32?)null : mydbinit.mysite.siteid;
+            this.siteid = mydbinit.mysite == null ? null : mydbinit.mysite.siteid;
         }
 
         /// <summary>

@@ -39,8 +39,8 @@ namespace Galvalia.Model
                     date = x.fdevis.fdevisdate,
                     typeid = 12,
                     fournisseurid = x!.fdevis.fournisseurid,
-                    familleid = x.produit == null ? 0 : (int)x.produit.familleid,
-                    sousfamilleid = x.produit == null ? 0 : (int)x.produit.sousfamilleid,
+                    familleid = x.produit == null ? 0 : x.produit.familleid,
+                    sousfamilleid = x.produit == null ? 0 : x.produit.sousfamilleid,
                     tiers = cc == null ? "" : cc.Where(v => v.fournisseurid == x!.fdevis.fournisseurid).Select(v => v.nom).FirstOrDefault(),
 
                     docid = x.fdevisid,

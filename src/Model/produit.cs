@@ -120,7 +120,7 @@ namespace Galvalia.Model
                             x.dcvente,
                             x.fodecachat,
                             x.fodecvente,
-                            qtestock = m == null ? (decimal)0 : m.qtestock,
+                            qtestock = m == null ? 0 : m.qtestock,
                             x.codebalance,
                             x.dlcbalance,
                             x.declinaison,
