@@ -22,8 +22,8 @@ namespace Galvalia.ViewModels
             // 10 and pmargeht 50.
             var queryres = query.Select(x => new Detailvente()
             {
-                id = (long?)x.id,
-                produitid = (long?)x.produitid,
+                id = x.id,
+                produitid = x.produitid,
                 libelle = x.libelle,
                 code = x.code,
                 reference = x.reference,

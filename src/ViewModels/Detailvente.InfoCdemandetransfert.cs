@@ -17,8 +17,8 @@ namespace Galvalia.ViewModels
                      select new Detailvente
                      {
                          // The casts make the ids nullable to match the target properties.
-                         id = (long?)x.detdemandetransfertid,
-                         produitid = (long?)x.produitid,
+                         id = x.detdemandetransfertid,
+                         produitid = x.produitid,
                          libelle = x.produitlibelle,
                          code = x.produitcode,
                          reference = x.reference,

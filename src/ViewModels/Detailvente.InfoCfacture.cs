@@ -26,8 +26,8 @@ namespace Galvalia.ViewModels
               .Select(
               x => new Galvalia.ViewModels.Detailvente()
               {
-                  id = (long?)x.id,
-                  produitid = (long?)x.produitid,
+                  id = x.id,
+                  produitid = x.produitid,
                   libelle = x.libelle,
                   code = x.code,
                   reference = x.reference,

@@ -16,8 +16,8 @@ public partial class Detailvente: BindableBase
         // value.
         return query.Select(x => new Detailvente
         { 
-            id = (long?)x.id,
-            produitid = (long?)x.produitid,
+            id = x.id,
+            produitid = x.produitid,
             libelle = x.libelle,
             code = x.code,
             reference = x.reference,
@@ -37,7 +37,7 @@ public partial class Detailvente: BindableBase
             tva = x.tva,
             description = x.description,
             ordre = x.ordre,
-            produit2id = (long?)x.produit2id,
+            produit2id = x.produit2id,
             prodid = x.prodid,
             prixttcnet = x.prixttcnet,
             taillelibelle = x.taillelibelle,

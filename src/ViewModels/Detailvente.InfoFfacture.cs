@@ -22,7 +22,7 @@ namespace Galvalia.ViewModels
                              {
                                  // The view's id is narrowed to long, because rows are keyed by
                                  // long.
-                                 id = (long)p.id,
+                                 id = p.id,
                                  produitid = p.produitid,
                                  libelle = p.libelle,
                                  code = p.code,

@@ -1839,7 +1839,7 @@ namespace Galvalia.ViewModels
                         // The docking layout is expected to create a layout item whose Tag is the
                         // TabItem id once the tab is added. If no such item exists yet, activation
                         // is skipped.
-                        var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                        var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                         if (selecteditem == null)
                         {
                             return;
@@ -1901,7 +1901,7 @@ namespace Galvalia.ViewModels
                             if (TabItems.Where(x => x.ID == module.libelle).FirstOrDefault() == null)
                             {
                                 TabItems.Add(new TabItem(Activator.CreateInstance(libelletype), module.caption, module.libelle));
-                                var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                                var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                                 if (selecteditem == null)
                                 {
                                     return;
@@ -1912,7 +1912,7 @@ namespace Galvalia.ViewModels
                             }
                             else
                             {
-                                var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                                var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                                 if (selecteditem == null)
                                 {
                                     return;
@@ -2073,7 +2073,7 @@ namespace Galvalia.ViewModels
                     {
                         TabItems.Add(new TabItem(view, module.caption, module.libelle));
                     }
-                    var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                    var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                     if (selecteditem == null)
                     {
                         return;
@@ -2175,7 +2175,7 @@ namespace Galvalia.ViewModels
                         {
                             Clearmaxitems();
                             TabItems.Add(new TabItem(Activator.CreateInstance(libelletype1), module.caption, module.libelle));
-                            var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                            var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                             if (selecteditem == null)
                             {
                                 return;
@@ -2186,7 +2186,7 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                            var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                             if (selecteditem == null)
                             {
                                 return;
@@ -2245,7 +2245,7 @@ namespace Galvalia.ViewModels
                         Clearmaxitems();
 
                         TabItems.Add(new TabItem(Activator.CreateInstance(libelle1type1), module.caption, module.libelle));
-                        var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                        var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                         if (selecteditem == null)
                         {
                             return;
@@ -2256,7 +2256,7 @@ namespace Galvalia.ViewModels
                     }
                     else
                     {
-                        var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == tabbbb.ID).FirstOrDefault();
+                        var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == tabbbb.ID).FirstOrDefault();
                         if (selecteditem == null)
                         {
                             return;
@@ -2294,14 +2294,14 @@ namespace Galvalia.ViewModels
                     {
                         Clearmaxitems();
                         TabItems.Add(module);
-                        ((LayoutGroup)MyTabItem).SelectedTabIndex = TabItems.IndexOf(module);
+                        MyTabItem.SelectedTabIndex = TabItems.IndexOf(module);
                     }
                     else
                     {
-                        ((LayoutGroup)MyTabItem).SelectedTabIndex = TabItems.IndexOf(yyy);
+                        MyTabItem.SelectedTabIndex = TabItems.IndexOf(yyy);
                     }
 
-                    var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.ID).FirstOrDefault();
+                    var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.ID).FirstOrDefault();
                     if (selecteditem == null)
                     {
                         return;
@@ -2371,7 +2371,7 @@ namespace Galvalia.ViewModels
                         {
                             break;
                         }
-                        if (((LayoutGroup)MyTabItem).SelectedTabIndex != jk)
+                        if (MyTabItem.SelectedTabIndex != jk)
                         {
                             vs.Add(dvc.ID);
                             maxverif = maxverif - 1;
@@ -2418,9 +2418,9 @@ namespace Galvalia.ViewModels
 
                     Clearmaxitems();
                     TabItems.Add(module);
-                    ((LayoutGroup)MyTabItem).SelectedTabIndex = TabItems.IndexOf(module);
+                    MyTabItem.SelectedTabIndex = TabItems.IndexOf(module);
 
-                    var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.ID).FirstOrDefault();
+                    var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.ID).FirstOrDefault();
                     if (selecteditem == null)
                     {
                         return;
@@ -2450,7 +2450,7 @@ namespace Galvalia.ViewModels
 
                 if (module != null)
                 {
-                    var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.ID).FirstOrDefault();
+                    var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.ID).FirstOrDefault();
                     if (selecteditem == null)
                     {
                         return;
@@ -2479,7 +2479,7 @@ namespace Galvalia.ViewModels
 
                 if (module != null)
                 {
-                    var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == itemid).FirstOrDefault();
+                    var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == itemid).FirstOrDefault();
                     // When there is no layout item for the tab, only the list entry is removed and
                     // memory is not cleared.
                     if (selecteditem == null)
@@ -2488,7 +2488,7 @@ namespace Galvalia.ViewModels
                         return;
                     }
 
-                    ((LayoutGroup)MyTabItem).Remove(selecteditem);
+                    MyTabItem.Remove(selecteditem);
                     TabItems.Remove(module);
                     if (module.parentid != null)
                     {
@@ -2496,7 +2496,7 @@ namespace Galvalia.ViewModels
 
                         if (info != null)
                         {
-                            var selecteditem1 = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == info.ID).FirstOrDefault();
+                            var selecteditem1 = MyTabItem.Items.Where(p => p.Tag.ToString() == info.ID).FirstOrDefault();
                             if (selecteditem1 == null)
                             {
                                 return;

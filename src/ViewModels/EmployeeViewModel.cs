@@ -38,7 +38,7 @@ namespace Galvalia.ViewModels
         }
 
         protected EmployeeViewModel(IUnitOfWorkFactory<IdepartmentContextUnitOfWork> unitOfWorkFactory = null, bool iscaissier = false)
-            : base(unitOfWorkFactory ?? UnitOfWorkSource.GetUnitOfWorkFactory(), x => x.employees, x => (object)x.employeeid)
+            : base(unitOfWorkFactory ?? UnitOfWorkSource.GetUnitOfWorkFactory(), x => x.employees, x => x.employeeid)
         {
             IsCaissier = iscaissier;
             // Raised so bindings created before the constructor finishes pick up the cashier flag.

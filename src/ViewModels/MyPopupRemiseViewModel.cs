@@ -548,14 +548,14 @@ public class MyPopupRemiseViewModel
                 // Lines with zero or negative quantity get no preview, which avoids dividing by
                 // qte.
                 if (_qte <= 0) return;
-                decimal _totalht = (decimal)MyCurrentArticle.totalht;
+                decimal _totalht = MyCurrentArticle.totalht;
                 if (IsRemiseArt == true)
                 {
-                    decimal _amontant = (decimal)(MyCurrentArticle.totalttcnet * MyRemise / 100);
+                    decimal _amontant = MyCurrentArticle.totalttcnet * MyRemise / 100;
                 }
-                decimal _totalhtnetligne = (decimal)_totalht;
-                decimal _htvente = (decimal)MyCurrentArticle.produit.ht_vente;
-                decimal _prcremise = (decimal)MyRemise;
+                decimal _totalhtnetligne = _totalht;
+                decimal _htvente = MyCurrentArticle.produit.ht_vente;
+                decimal _prcremise = MyRemise;
                 if (IsVRemiseArt == true)
                 {
                     // An amount discount is shown as a percentage of the current net TTC. Example:
@@ -563,11 +563,11 @@ public class MyPopupRemiseViewModel
                     _prcremise = decimal.Divide(MyRemise, MyCurrentArticle.totalttcnet) * 100;
                 }
                 MyRemise2 = decimal.Round(_prcremise,4);
-                decimal _hm = (decimal)(_totalht * (1 - _prcremise / 100));
+                decimal _hm = _totalht * (1 - _prcremise / 100);
                 mydetcticket.remise = decimal.Round(_prcremise, 4);
-                mydetcticket.totalhtnet = (decimal)_hm;
+                mydetcticket.totalhtnet = _hm;
                 decimal _tauxtva = 0;
-                decimal _nvTotalLig = (decimal)_hm;
+                decimal _nvTotalLig = _hm;
                 if (MyCurrentArticle.tva > 0)
                 {
                     _tauxtva = decimal.Divide(MyCurrentArticle.tva, 100);
@@ -575,7 +575,7 @@ public class MyPopupRemiseViewModel
                     _nvTotalLig = _nvTotalLig * (1 + _tauxtva);
                 }
                 MyNetttc = _nvTotalLig;
-                mydetcticket.totalttcnet = (decimal)MyNetttc;
+                mydetcticket.totalttcnet = MyNetttc;
                 mydetcticket.puttcnet = MyNetttc / _qte;
             }
             else if(IsRemiseGlobal == true || IsVRemiseGlobal == true)
@@ -667,18 +667,18 @@ public class MyPopupRemiseViewModel
             {
                 decimal _totalht = mycurrentrow.totalht;
                 if (_totalht == 0) continue;
-                decimal _prcremise = (decimal)MyRemise;
+                decimal _prcremise = MyRemise;
                 if (IsVRemiseG == true)
                 {
                     // In amount mode, the same amount is turned into a percentage of each line's
                     // HT. Example: 5 on a line with HT 50 gives 10%.
                     _prcremise = decimal.Divide(MyRemise, _totalht) * 100;
                 }
-                decimal _hmligne = (decimal)(_totalht * (1 - _prcremise / 100));
-                mycurrentrow.remise = (decimal)_prcremise;
-                mycurrentrow.totalhtnet = (decimal)_hmligne;
+                decimal _hmligne = _totalht * (1 - _prcremise / 100);
+                mycurrentrow.remise = _prcremise;
+                mycurrentrow.totalhtnet = _hmligne;
                 decimal _tauxtva = 0;
-                decimal _nvTotalLig = (decimal)_hmligne;
+                decimal _nvTotalLig = _hmligne;
                 if (mycurrentrow.tva > 0)
                 {
                     _tauxtva = decimal.Divide(mycurrentrow.tva, 100);
@@ -686,7 +686,7 @@ public class MyPopupRemiseViewModel
                     _nvTotalLig = _nvTotalLig * (1 + _tauxtva);
                 }
                 _prix += _nvTotalLig;
-                mycurrentrow.totalttcnet = (decimal)_nvTotalLig;
+                mycurrentrow.totalttcnet = _nvTotalLig;
                 mycopy.Add(mycurrentrow);
             }
         }
@@ -710,18 +710,18 @@ public class MyPopupRemiseViewModel
             mydetcticket = MyCurrentArticle;
             decimal _totalht = mydetcticket.totalht;
             if (_totalht == 0) return 0;
-            decimal _prcremise = (decimal)MyRemise;
+            decimal _prcremise = MyRemise;
             if (IsVRemiseG == true)
             {
                 _prcremise = decimal.Divide(MyRemise, _totalht) * 100;
             }
             // Example: HT 100 with a 10% discount gives 90; at 20% VAT the net TTC is 108.
-            decimal _hm = (decimal)(_totalht * (1 - _prcremise / 100));
+            decimal _hm = _totalht * (1 - _prcremise / 100);
             mydetcticket.remise = _prcremise;
-            mydetcticket.totalhtnet = (decimal)_hm;
+            mydetcticket.totalhtnet = _hm;
 
             decimal _tauxtva = 0;
-            decimal _nvTotalLig = (decimal)_hm;
+            decimal _nvTotalLig = _hm;
             if (MyCurrentArticle.tva > 0)
             {
                 _tauxtva = decimal.Divide(MyCurrentArticle.tva, 100);
@@ -729,7 +729,7 @@ public class MyPopupRemiseViewModel
                 _nvTotalLig = _nvTotalLig * (1 + _tauxtva);
             }
             _return = _nvTotalLig;
-            mydetcticket.totalttcnet = (decimal)_nvTotalLig;
+            mydetcticket.totalttcnet = _nvTotalLig;
             mydetcticket.puttcnet = _nvTotalLig / mydetcticket.qte;
             if (IsRemisePUTTCNet == true) _return = mydetcticket.puttcnet;
         }
@@ -1026,13 +1026,13 @@ public class MyPopupRemiseViewModel
                                  _calcul = decimal.Round((_prcremise1 * 100) / _myttc, 4);
                             }
                             else
-                                _calcul = this.MyValeur / (decimal)currentrow.totalttc * 100;
+                                _calcul = this.MyValeur / currentrow.totalttc * 100;
                             // A positive cap rejects anything above it. A cap of 0 means no limit.
                             if (plafonremisecasier > 0 && _calcul > plafonremisecasier)
                             {
                                 DXMessageBox.Show(@"Plafon Remise = " + plafonremisecasier.ToString("0.000")); return;
                             }
-                            _netht1 = (decimal)(_nHt * (1 - _calcul / 100));
+                            _netht1 = _nHt * (1 - _calcul / 100);
                             // Net TTC applies taxe1+taxe2 on HT first, then VAT on the taxed
                             // amount. The same order is used when the row is written.
                             _netttc1 = _netht1 * (1 + ((currentrow.taxe1 + currentrow.taxe2) / 100)) * (1 + currentrow.tva / 100);
@@ -1053,7 +1053,7 @@ public class MyPopupRemiseViewModel
                                 else
                                 {
                                     myclt = caisseViewModel.DefaultCaisse.Selectedclient;
-                                    decimal _coef = (decimal)(mydbinit.myconfigfidelite.nbrpoints / mydbinit.myconfigfidelite.montant_achat);
+                                    decimal _coef = mydbinit.myconfigfidelite.nbrpoints / mydbinit.myconfigfidelite.montant_achat;
                                     if (mydbinit.myconfigfidelite.inclue_tarifclient == false)
                                     {
                                         // When client tariffs are excluded, a line whose product
@@ -1179,7 +1179,7 @@ public class MyPopupRemiseViewModel
                                     else
                                     {
                                         myclt = caisseViewModel.DefaultCaisse.Selectedclient;
-                                        decimal _coef = (decimal)(mydbinit.myconfigfidelite.nbrpoints / mydbinit.myconfigfidelite.montant_achat);
+                                        decimal _coef = mydbinit.myconfigfidelite.nbrpoints / mydbinit.myconfigfidelite.montant_achat;
                                         if (mydbinit.myconfigfidelite.inclue_tarifclient == false)
                                         {
                                             if (mycontext.tarifclientdets.Where(x => x.clientid == myclt.clientid
@@ -1276,7 +1276,7 @@ public class MyPopupRemiseViewModel
                                     else
                                     {
                                         myclt = caisseViewModel.DefaultCaisse.Selectedclient;
-                                        decimal _coef = (decimal)(mydbinit.myconfigfidelite.nbrpoints / mydbinit.myconfigfidelite.montant_achat);
+                                        decimal _coef = mydbinit.myconfigfidelite.nbrpoints / mydbinit.myconfigfidelite.montant_achat;
                                         if (mydbinit.myconfigfidelite.inclue_tarifclient == false)
                                         {
                                             if (mycontext.tarifclientdets.Where(x => x.clientid == myclt.clientid
@@ -1356,7 +1356,7 @@ public class MyPopupRemiseViewModel
                                 else
                                 {
                                     myclt = caisseViewModel.DefaultCaisse.Selectedclient;
-                                    decimal _coef = (decimal)(mydbinit.myconfigfidelite.nbrpoints / mydbinit.myconfigfidelite.montant_achat);
+                                    decimal _coef = mydbinit.myconfigfidelite.nbrpoints / mydbinit.myconfigfidelite.montant_achat;
                                     if (mydbinit.myconfigfidelite.inclue_tarifclient == false)
                                     {
                                         if (mycontext.tarifclientdets.Where(x => x.clientid == myclt.clientid

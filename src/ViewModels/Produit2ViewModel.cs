@@ -826,7 +826,7 @@ namespace Galvalia.ViewModels
                             if (resultat != null)
                             {
                                 item.HeaderText = resultat.taillelibelle;
-                                item.CellTemplate = datat as DataTemplate;
+                                item.CellTemplate = datat;
                             }
                         }
                     }
@@ -871,7 +871,7 @@ namespace Galvalia.ViewModels
                 if (myrows1 != null) return;
                 if (data_set.Count == 0)
                 {
-                    IDictionary<string, object> expoo = new ExpandoObject() as IDictionary<string, object>;
+                    IDictionary<string, object> expoo = new ExpandoObject();
                     expoo["couleurid"] = 0;
                     expoo["couleurcode"] = 0;
                     expoo["couleur"] = "Standard";
@@ -886,7 +886,7 @@ namespace Galvalia.ViewModels
                     // A non-empty grid is replaced, not merged. Any colours already added are
                     // lost.
                     data_set = new ObservableCollection<dynamic>();
-                    IDictionary<string, object> expoo = new ExpandoObject() as IDictionary<string, object>;
+                    IDictionary<string, object> expoo = new ExpandoObject();
                     expoo["couleurid"] = 0;
                     expoo["couleurcode"] = 0;
                     expoo["couleur"] = "Standard";
@@ -918,7 +918,7 @@ namespace Galvalia.ViewModels
                     data_set = new ObservableCollection<dynamic>();
                 if (data_set.Count == 0)
                 {
-                    IDictionary<string, object> expoo = new ExpandoObject() as IDictionary<string, object>;
+                    IDictionary<string, object> expoo = new ExpandoObject();
                     expoo["couleurid"] = 0;
                     expoo["couleurcode"] =0;
                     expoo["couleur"] = "Standard";
@@ -973,7 +973,7 @@ namespace Galvalia.ViewModels
                     data_set = new ObservableCollection<dynamic>();
                 if (data_set.Count == 0)
                 {
-                    IDictionary<string, object> expoo = new ExpandoObject() as IDictionary<string, object>;
+                    IDictionary<string, object> expoo = new ExpandoObject();
                     expoo["couleurid"] = selectedcouleur .couleurid;
                     expoo["couleur"] = selectedcouleur.couleurlibelle;
                     expoo["couleurcode"] = selectedcouleur.couleurcode;
@@ -1326,7 +1326,7 @@ namespace Galvalia.ViewModels
                         foreach (var uu in myCoulLs)
                     {
                        
-                            IDictionary<string, object> expo = new ExpandoObject() as IDictionary<string, object>;
+                            IDictionary<string, object> expo = new ExpandoObject();
                             expo["couleurid"] = uu;
                         if (lookupcouleurs.ContainsKey(uu))
                             {

@@ -765,7 +765,7 @@ namespace Galvalia.ViewModels
                             Myremise_vente = 0;
                             Myttc_vente = Myttcnet;
                         }
-                        else Myremise_vente = ((decimal)1 - (Myttcnet / Myttc_vente)) * 100;
+                        else Myremise_vente = (1 - (Myttcnet / Myttc_vente)) * 100;
 
                     }
                 }
@@ -817,7 +817,7 @@ namespace Galvalia.ViewModels
                             Myremise_vente2 = 0;
                             Myttc_vente2 = Myttcnet2;
                         }
-                        else Myremise_vente2 = ((decimal)1 - (Myttcnet2 / Myttc_vente2)) * 100;
+                        else Myremise_vente2 = (1 - (Myttcnet2 / Myttc_vente2)) * 100;
 
                     }
                 }

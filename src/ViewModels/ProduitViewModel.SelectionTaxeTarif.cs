@@ -429,11 +429,11 @@ namespace Galvalia.ViewModels
                             {
                                 {
                                     "typeid",
-                                    (System.Int32)24
+                                    24
                                 },
                                 {
                                     "documentid",
-                                    (System.Int64)Entity.produitid
+                                    Entity.produitid
                                 }
                     }, this);
                                 Loadedpiece = true;

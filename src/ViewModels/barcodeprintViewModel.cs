@@ -177,7 +177,7 @@ namespace Galvalia.ViewModels
                                          l2
                                      })
                                 .Join(myprodfbl,
-                                     h => (long?)h.l1.produit2id,
+                                     h => h.l1.produit2id,
                                      l3 => l3.produit2id,
                                      (h, l3) => new produit()
                                      {
@@ -332,7 +332,7 @@ namespace Galvalia.ViewModels
                                 var disttprod2 = myprodfbl.Where(x => x.produit2id.HasValue).Select(x => x.produit2id).ToList().Distinct();
                                 IQueryable<produit> imyprod1 = produit.GetProduitbarcode(mycontext.produits.AsNoTracking()
                                     .Where(x => disttprod.Contains(x.produitid)));
-                                IQueryable<produit2> imyprod2 = produit2.GetProduit2Info(mycontext.produit2s.AsNoTracking().Where(x => disttprod2.Contains((long?)x.produit2id)));
+                                IQueryable<produit2> imyprod2 = produit2.GetProduit2Info(mycontext.produit2s.AsNoTracking().Where(x => disttprod2.Contains(x.produit2id)));
 
                                 // using join with NEW
                                 var list = imyprod2
@@ -345,7 +345,7 @@ namespace Galvalia.ViewModels
                                          l2
                                      })
                                 .Join(myprodfbl,
-                                     h => (long?)h.l1.produit2id,
+                                     h => h.l1.produit2id,
                                      l3 => l3.produit2id,
                                      (h, l3) => new produit()
                                      {
@@ -675,7 +675,7 @@ namespace Galvalia.ViewModels
                 // Only rows left visible by the grid's filter are touched. Getgridprint must have
                 // stored the grid first, otherwise the null access is caught and its message is
                 // shown.
-                var listeuniqueselect = (mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as produit).ToList();
+                var listeuniqueselect = mygrid.VisibleItems.Select(x => x as produit).ToList();
                 var listeview = listeuniqueselect.Select(x => x.produitid);
                 // Matching is by produitid, so every row sharing an id with a visible row is
                 // updated, including hidden rows from another line of the same product.
@@ -699,7 +699,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                var listeuniqueselect = (mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as produit).ToList();
+                var listeuniqueselect = mygrid.VisibleItems.Select(x => x as produit).ToList();
 
                 var listeview = listeuniqueselect.Select(x => x.produitid);
                 // Only rows that still have a positive count are reset, and the same produitid
@@ -745,7 +745,7 @@ namespace Galvalia.ViewModels
                 }
                 else
                 {
-                    iprintliste = (mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as produit).ToList();
+                    iprintliste = mygrid.VisibleItems.Select(x => x as produit).ToList();
                 }
                 ObservableCollection<barcodeprint> barcodeprints = new ObservableCollection<barcodeprint>();
                 foreach (var itemx in iprintliste)

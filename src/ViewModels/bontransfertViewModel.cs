@@ -739,7 +739,7 @@ namespace Galvalia.ViewModels
                     {
                         if (mydbinit.modesaisiedeclinaison == 0)
                         {
-                            var ndview = new Views.editmultiple(Entity.bontransfertdate, 9, (long)p.produitid, Entity.bontransfertid, true, true, Mysiteid,null, Mysite2id, p);
+                            var ndview = new Views.editmultiple(Entity.bontransfertdate, 9, p.produitid, Entity.bontransfertid, true, true, Mysiteid,null, Mysite2id, p);
                             ndview.Closed += ndview_Closed;
                             mydbinit.Showwindow(ndview);
                         }
@@ -1322,10 +1322,10 @@ namespace Galvalia.ViewModels
                 switch (Mydevdataid.Mymodel)
                 {
                     case "produit":
-                        DocumentManagerService.ShowExistingEntityDocument<produit, long>(this, (long)Mydevdataid.Myid, null);
+                        DocumentManagerService.ShowExistingEntityDocument<produit, long>(this, Mydevdataid.Myid, null);
                         break;
                     case "client":
-                        DocumentManagerService.ShowExistingEntityDocument<client, long>(this, (long)Mydevdataid.Myid, null);
+                        DocumentManagerService.ShowExistingEntityDocument<client, long>(this, Mydevdataid.Myid, null);
                        
                         break;
                 }

@@ -513,7 +513,7 @@ namespace Galvalia.ViewModels
         {
             if (obj != null)
             {
-                var mydatagrid = obj as Syncfusion.UI.Xaml.Grid.SfDataGrid;
+                var mydatagrid = obj;
                 Selected = mydatagrid.SelectedItems;
             }
         }

@@ -579,7 +579,7 @@ namespace Galvalia.ViewModels
                 mymaster.creglements = mypaiedets;
                 // The actual amount is rounded to 3 decimals before being spelled out in words,
                 // for example 1250.4567 becomes 1250.457.
-                mymaster.Totalenlettre = ConvertisseurNombreEnLettre.NumberConverted(Math.Round((decimal)mybor.montantreel, 3));
+                mymaster.Totalenlettre = ConvertisseurNombreEnLettre.NumberConverted(Math.Round(mybor.montantreel, 3));
                 // "1" prints the plain slip and "2" the collection slip; any other value,
                 // including an empty one, prints the discount slip.
                 if (obj.ToString() == "1")

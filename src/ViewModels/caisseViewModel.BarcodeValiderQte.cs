@@ -159,7 +159,7 @@ namespace Galvalia.ViewModels
                                 // Net unit price is net total divided by quantity; this is only
                                 // reached when Myqte > 0. For example, a net total of 12.600 over
                                 // 3 units gives 4.200.
-                                Selecteddetcticket.puttcnet = this.Mynetttc / (decimal)this.Myqte;
+                                Selecteddetcticket.puttcnet = this.Mynetttc / Myqte;
                                 VerifFidelite();
                                 Selecteddetcticket.totalfidelite = this.Mytotalfidelite;
 
@@ -872,7 +872,7 @@ namespace Galvalia.ViewModels
                     Selecteddetcticket.totalttcnet = this.Mynetttc;
                     Selecteddetcticket.totalttc = this.Mytotalttc;
                     // Myqte is at least 1 here after the increment, so the division is defined.
-                    Selecteddetcticket.puttcnet = this.Mynetttc / (decimal)this.Myqte;
+                    Selecteddetcticket.puttcnet = this.Mynetttc / Myqte;
                     VerifFidelite();
                     Selecteddetcticket.totalfidelite = this.Mytotalfidelite;
 

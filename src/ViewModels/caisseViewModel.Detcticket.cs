@@ -26,7 +26,7 @@ namespace Galvalia.ViewModels
                 }
                 // A ticket that already has quantity but rounds to zero net to pay, or a return
                 // ticket at zero net, is treated as settled and takes no new line.
-                if (CurrentCtickt.totalqte > 0 && decimal.Round((decimal)CurrentCtickt.netapayer, 3) == 0 || (CurrentCtickt.retour && decimal.Round((decimal)CurrentCtickt.netapayer, 3) == 0))
+                if (CurrentCtickt.totalqte > 0 && decimal.Round(CurrentCtickt.netapayer, 3) == 0 || (CurrentCtickt.retour && decimal.Round(CurrentCtickt.netapayer, 3) == 0))
                     return;
                 if (SelectedVendeur == null)
                 {
@@ -64,12 +64,12 @@ namespace Galvalia.ViewModels
                         if (Existdetcticket != null)
                         {
                             Selecteddetcticket = Existdetcticket;
-                            decimal oldremise = (decimal)Selecteddetcticket.remise;
+                            decimal oldremise = Selecteddetcticket.remise;
                             // The scanned quantity is added to the existing line, e.g. 2 already
                             // on the ticket plus 1 scanned gives 3, and prices are recomputed from
                             // that total.
                             Selecteddetcticket.qte += this.Myqte;
-                            this.Myqte = (decimal)Selecteddetcticket.qte;
+                            this.Myqte = Selecteddetcticket.qte;
                             RaisePropertyChanged("Myqte");
                             this.Mycalcul_prix("qte");
                             // Switching ISADD off sends the rest of this method down the update
@@ -84,8 +84,8 @@ namespace Galvalia.ViewModels
                 // Loyalty points depend on Mynetttc, so this runs after any quantity merge has
                 // recomputed the line.
                 VerifFidelite();
-                decimal myttc = (decimal)Selecteddetcticket.totalttc;
-                decimal puttc = (decimal)SelectedProduct.ht_vente;
+                decimal myttc = Selecteddetcticket.totalttc;
+                decimal puttc = SelectedProduct.ht_vente;
                 // Each tax is matched by its label; a label other than these three leaves the
                 // line's fields unchanged.
                 foreach (var x in itemsremise)
@@ -118,8 +118,8 @@ namespace Galvalia.ViewModels
                         {
                             src.detctickets.Add(new detcticket()
                             {
-                                cticketid = (long)CurrentCtickt.cticketid,
-                                produitid = (long)SelectedProduct.produitid,
+                                cticketid = CurrentCtickt.cticketid,
+                                produitid = SelectedProduct.produitid,
                                 taxefamilleid = SelectedProduct.taxefamilleid,
 
                                 qte = Myqte,
@@ -227,26 +227,26 @@ namespace Galvalia.ViewModels
                 stocknegatif = false;
                 if (this.SelectedProduct == null) return;
                 // The ticket's site is the default when no alternative sites are configured.
-                Mysiteid = (int)CurrentCtickt.siteid;
+                Mysiteid = CurrentCtickt.siteid;
                 if (mydbinit.site1id > 0 || mydbinit.site2id > 0)
                 {
                     // Only sites holding at least the requested quantity qualify.
                     var myqery = mycontext.stocks.AsNoTracking().Where(x => x.produitid == this.SelectedProduct.produitid && x.qtestock >= Myqte && (x.siteid == mydbinit.site1id || x.siteid == mydbinit.site2id));
                     if (myqery != null && myqery.Any())
                     {
-                        if (myqery.Where(x => x.siteid == mydbinit.site2id).FirstOrDefault() != null) Mysiteid = (int)mydbinit.site2id;
-                        else if (myqery.Where(x => x.siteid == mydbinit.site1id).FirstOrDefault() != null) Mysiteid = (int)mydbinit.site1id;
+                        if (myqery.Where(x => x.siteid == mydbinit.site2id).FirstOrDefault() != null) Mysiteid = mydbinit.site2id;
+                        else if (myqery.Where(x => x.siteid == mydbinit.site1id).FirstOrDefault() != null) Mysiteid = mydbinit.site1id;
                     }
                     else
                     {
                         stocknegatif = true;
                         if (SelectedProduct.siteid.HasValue)
                         {
-                            Mysiteid = (int)SelectedProduct.siteid.Value;
+                            Mysiteid = SelectedProduct.siteid.Value;
                         }
                         else
                         {
-                            Mysiteid = (int)mydbinit.site3id;
+                            Mysiteid = mydbinit.site3id;
                         }
                     }
                 }
@@ -275,7 +275,7 @@ namespace Galvalia.ViewModels
                 }
                 // montant_achat of zero makes this division throw; the catch shows the message and
                 // leaves Mytotalfidelite as it was.
-                decimal msts = (decimal)mydbinit.myconfigfidelite.nbrpoints / mydbinit.myconfigfidelite.montant_achat;
+                decimal msts = mydbinit.myconfigfidelite.nbrpoints / mydbinit.myconfigfidelite.montant_achat;
                 if (!mydbinit.myconfigfidelite.inclue_tarifclient)
                 {
                     // When client tariffs are excluded, a product with a special price for this

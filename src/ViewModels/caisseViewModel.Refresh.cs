@@ -217,7 +217,7 @@ namespace Galvalia.ViewModels
                         return;
                     }
                     SelectedProduct2 = obj as produit2;
-                    SelectedProduct = ((dynamic)SelectedProduct2).produit;
+                    SelectedProduct = SelectedProduct2.produit;
                     RaisePropertyChanged("SelectedProduct");
                     ExecuteDetail();
                 }

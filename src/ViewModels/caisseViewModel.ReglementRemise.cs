@@ -475,7 +475,7 @@ public partial class caisseViewModel : ViewModelBase
                             Selectedclient = mycontext.clients.AsNoTracking().Where(x => x.clientid == Selectedclient.clientid).FirstOrDefault();
                             if (mydbinit.myconfigfidelite.isremise == false)
                             {
-                                if (Selectedclient.pointfidelite >= (decimal)mydbinit.myconfigfidelite.nbrpoints_reduction)
+                                if (Selectedclient.pointfidelite >= mydbinit.myconfigfidelite.nbrpoints_reduction)
                                 {
                                     // Mode 0 creates the voucher without asking. Mode 1 asks the
                                     // cashier first.

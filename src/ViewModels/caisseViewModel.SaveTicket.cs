@@ -105,7 +105,7 @@ namespace Galvalia.ViewModels
                             {
                                 var newvv = new Galvalia.Views.Caisse.SearshClientView();
 
-                                var mydata = (caisseViewModel)this;
+                                var mydata = this;
                                 newvv.DataContext = mydata;
                                 var r = newvv.ShowDialog();
                                 bool sansclient = false;
@@ -850,9 +850,9 @@ namespace Galvalia.ViewModels
                         Selecteddetcticket.totalhtnet = Mynetht;
                         Selecteddetcticket.totalttc = Mytotalttc;
                         Selecteddetcticket.totalttcnet = Mynetttc;
-                        Selecteddetcticket.remise = (decimal)Myremise;
+                        Selecteddetcticket.remise = Myremise;
                         Selecteddetcticket.description = Mydescription;
-                        Selecteddetcticket.totalfidelite = (decimal)Mytotalfidelite;
+                        Selecteddetcticket.totalfidelite = Mytotalfidelite;
                         Selecteddetcticket.htachat = SelectedProduct.dernachat>0? SelectedProduct.dernachat : SelectedProduct.ht_achat *(1 -( SelectedProduct.remise_achat/100));
                         Selecteddetcticket.ttcachat = Selecteddetcticket.htachat * (1 + (SelectedProduct.dcachat / 100)) * (1 + (SelectedProduct.fodecachat / 100)) * (1 + (SelectedProduct.tvaachat / 100));
                         // The edited line is attached as Modified, so all its columns are
@@ -887,8 +887,8 @@ namespace Galvalia.ViewModels
             {
                 // Reduction fields and the description reset even on errors or early returns, so
                 // they never carry into the next line.
-                myqtereduction = (decimal)0;
-                myprixreduction = (decimal)0;
+                myqtereduction = 0;
+                myprixreduction = 0;
                 Mydescription = "";
             }
         }

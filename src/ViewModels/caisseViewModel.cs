@@ -323,7 +323,7 @@ namespace Galvalia.ViewModels
                 selectedclient = value;
                 // A balance is shown only for a named account client. "Passager" and counter-sale
                 // clients get an empty text. The (bool) casts throw if isventecomptoir is null.
-                if (selectedclient is not null && selectedclient.nom != "Passager" && !(bool)selectedclient.isventecomptoir)
+                if (selectedclient is not null && selectedclient.nom != "Passager" && !selectedclient.isventecomptoir)
                 {
                     // The balance is rounded to a whole number before formatting, so the three
                     // decimals always read 000. For example, 1234.56 becomes 1 235.000.
@@ -338,7 +338,7 @@ namespace Galvalia.ViewModels
                 RaisePropertyChanged("Selectedclient");
                 // Isclient is false for no client and for a counter-sale client. It is true for
                 // any other client, including "Passager".
-                Isclient = Selectedclient != null && !(bool)Selectedclient.isventecomptoir;
+                Isclient = Selectedclient != null && !Selectedclient.isventecomptoir;
                 RaisePropertyChanged("Isclient");
 
             }

@@ -473,7 +473,7 @@ namespace Galvalia.ViewModels
                     ISNEW = false;
                     // Myid is set to the book's branch id, not the book id, so bindings on Myid
                     // follow the bank branch.
-                    _Myid = (int)Selectedcarnetcheque.agencebid;
+                    _Myid = Selectedcarnetcheque.agencebid;
                     RaisePropertyChanged("Myid");
                     TileEdit = "";
                     SelectedStatus = null;
@@ -1087,7 +1087,7 @@ namespace Galvalia.ViewModels
                                                                 if ((itemdet.montant - itemdet.montantrs) < diff)
                                                                 {
                                                                     mctx.freglementdets.Remove(itemdet);
-                                                                    diff = diff - ((decimal)itemdet.montant - (decimal)itemdet.montantrs);
+                                                                    diff = diff - (itemdet.montant - itemdet.montantrs);
                                                                 }
                                                                 else
                                                                 {

@@ -191,10 +191,10 @@ namespace Galvalia.ViewModels
                     {
                         ISNEW = false;
                         Selectedcategory3 = MyCurrentItem;
-                        Mylibelle = ((category3)MyCurrentItem).category3libelle;
-                        Mydescription = ((category3)myCurrentItem).description;
-                        Mylibellecourt = ((category3)MyCurrentItem).libellecourt;
-                        this.isbloque = ((category3)MyCurrentItem).bloque;
+                        Mylibelle = MyCurrentItem.category3libelle;
+                        Mydescription = myCurrentItem.description;
+                        Mylibellecourt = MyCurrentItem.libellecourt;
+                        this.isbloque = MyCurrentItem.bloque;
                         Tilecategory3 = "Détail categorie3  " + Mylibelle;
 
 

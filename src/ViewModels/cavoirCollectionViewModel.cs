@@ -708,15 +708,15 @@ namespace Galvalia.ViewModels {
                         break;
 
                     case 1:
-                        filterdata = m => (isetat ? distetatid.Contains(m.etatfactureid) : true) && m.netapayer == (decimal)0  ;
+                        filterdata = m => (isetat ? distetatid.Contains(m.etatfactureid) : true) && m.netapayer == 0;
                         break;
 
                     case 2:
-                        filterdata = m => (isetat ? distetatid.Contains(m.etatfactureid) : true) && m.acompte > (decimal)0 && m.acompte < m.totalttc;
+                        filterdata = m => (isetat ? distetatid.Contains(m.etatfactureid) : true) && m.acompte > 0 && m.acompte < m.totalttc;
                         break;
 
                     case 3:
-                        filterdata = m => (isetat ? distetatid.Contains(m.etatfactureid) : true) && m.netapayer > (decimal)0;
+                        filterdata = m => (isetat ? distetatid.Contains(m.etatfactureid) : true) && m.netapayer > 0;
                         break;
 
                     default:
@@ -860,7 +860,7 @@ namespace Galvalia.ViewModels {
                             mycalcul.PrintMycavoirmultiple(new ObservableCollection<Galvalia.Model.cavoir>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => (x as Galvalia.Model.cavoir)).ToList()));
                         }
                         else {
-                          mycalcul.PrintMycavoirmultiple(new ObservableCollection<Galvalia.Model.cavoir>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => (x as Galvalia.Model.cavoir)).ToList()));
+                          mycalcul.PrintMycavoirmultiple(new ObservableCollection<Galvalia.Model.cavoir>(grid_detail.VisibleItems.Select(x => (x as Galvalia.Model.cavoir)).ToList()));
                         }
 
                         break;
@@ -876,7 +876,7 @@ namespace Galvalia.ViewModels {
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1) {
                             mycalcul.PrintMycavoirliste(new ObservableCollection<Galvalia.Model.cavoir>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => (x as Galvalia.Model.cavoir)).ToList()), datefiltre, false);
                         } else {
-                            mycalcul.PrintMycavoirliste(new ObservableCollection<Galvalia.Model.cavoir>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => (x as Galvalia.Model.cavoir)).ToList()), datefiltre, false);
+                            mycalcul.PrintMycavoirliste(new ObservableCollection<Galvalia.Model.cavoir>(grid_detail.VisibleItems.Select(x => (x as Galvalia.Model.cavoir)).ToList()), datefiltre, false);
                         }
                         break;
                     case "3":
@@ -889,7 +889,7 @@ namespace Galvalia.ViewModels {
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1) {
                             mycalcul.PrintMycavoirliste(new ObservableCollection<Galvalia.Model.cavoir>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => (x as Galvalia.Model.cavoir)).ToList()), datefiltre,true);
                         } else {
-                            mycalcul.PrintMycavoirliste(new ObservableCollection<Galvalia.Model.cavoir>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => (x as Galvalia.Model.cavoir)).ToList()), datefiltre, true);
+                            mycalcul.PrintMycavoirliste(new ObservableCollection<Galvalia.Model.cavoir>(grid_detail.VisibleItems.Select(x => (x as Galvalia.Model.cavoir)).ToList()), datefiltre, true);
                         }
                         break;
                     default:

@@ -214,7 +214,7 @@ namespace Galvalia.ViewModels
                     var prdr = Listedets.FirstOrDefault();
                     int _ordre = 1;
                     if (prdr != null)
-                        _ordre = (int)(prdr.ordre + 1);
+                        _ordre = prdr.ordre + 1;
                     // The line inherits the slip's date and stock mode and the screen's current
                     // site, so those must be set before lines are added.
                     ctx.detcbrs.Add(new Galvalia.Model.detcbr { cbrid = Entity.cbrid, produitid = rr.produitid.Value,produit2id=rr.produit2id, taxefamilleid = rr.taxefamilleid, qte = rr.qte, ht = rr.prixht, ttc = rr.prixttc, totalht = rr.totalht, totalhtnet = rr.totalhtnet, totalttc = rr.totalttc, totalttcnet = rr.totalttcnet, remise = rr.remise, remise2 = rr.remise2, tva = rr.tva, vtva = vtva, taxe1 = rr.dc, vtaxe1 = vtaxe1, taxe2 = rr.fodec, vtaxe2 = vtaxe2, siteid = Mysiteid, date = Entity.cbrdate, description = rr.description, ordre = _ordre, prodid = rr.prodid, ttcachat = rr.ttcachat, htachat = rr.htachat, modestock = Entity.modestock });
@@ -487,7 +487,7 @@ namespace Galvalia.ViewModels
                         vv.dc = 0;
                     }
                     Myproduitid = prr.produitid;
-                    vv.produitid = (long?)Myproduitid;
+                    vv.produitid = Myproduitid;
                     vv.libelle = prr.produitlibelle;
                     vv.code = prr.produitcode;
                     vv.reference = prr.reference;
@@ -519,7 +519,7 @@ namespace Galvalia.ViewModels
                         (1 + ((vv.tva) / 100)));
                     vv.htachat = htach;
                     vv.ttcachat = ttcach;
-                    vv.qtestock = getstockbyid((long)prr.produitid );
+                    vv.qtestock = getstockbyid(prr.produitid);
                 }
                 else
                 {
@@ -1333,10 +1333,10 @@ namespace Galvalia.ViewModels
 
                 }
                 if (Selectedetat != null)
-                    Entity.etatblid = (int)Selectedetat.etatblid;
+                    Entity.etatblid = Selectedetat.etatblid;
                 // The mode from the selector is used only when the entity has none yet.
                 if (Entity.modepieceid <= 0 && Selectedmode != null)
-                    Entity.modepieceid = (int)Selectedmode.modepieceid;
+                    Entity.modepieceid = Selectedmode.modepieceid;
                 if (IsNew())
                 {
                     // A new slip falls back to the user's site, records the user and takes the
@@ -1613,7 +1613,7 @@ namespace Galvalia.ViewModels
                     return;
                 myemployeeid = value;
                 RaisePropertyChanged(x => x.Myemployeeid);
-                Entity.employeeid = (int?) Myemployeeid;
+                Entity.employeeid = Myemployeeid;
             }
         }
         private long myclientid =0;

@@ -443,7 +443,7 @@ namespace Galvalia.ViewModels {
                     // last purchase price when positive, or else ht_achat less remise_achat, and
                     // in both cases dc and fodec purchase taxes are added.
                     decimal pht2 = (m.typeproduitid==3? m.cout_revient : (m.dernachat > 0 ? m.dernachat : ((m.ht_achat * (1 - m.remise_achat / 100))))) * (1 + (m.dcachat + m.fodecachat) / 100);
-                    decimal pttc2 = m.typeproduitid == 3 ? m.cout_revient * (1 + (m.dcachat + m.fodecachat) / 100) * (1 + m.tvaachat/ 100) : (m.dernachat > 0 ? m.dernachat : ((decimal)(m.ht_achat * (1 - m.remise_achat / 100)))) * (1 + (m.dcachat + m.fodecachat) / 100) * (1 + m.tvaachat / 100);
+                    decimal pttc2 = m.typeproduitid == 3 ? m.cout_revient * (1 + (m.dcachat + m.fodecachat) / 100) * (1 + m.tvaachat/ 100) : (m.dernachat > 0 ? m.dernachat : m.ht_achat * (1 - m.remise_achat / 100)) * (1 + (m.dcachat + m.fodecachat) / 100) * (1 + m.tvaachat / 100);
                     vv.htachat = pht2;
                 
                    
@@ -814,7 +814,7 @@ namespace Galvalia.ViewModels {
                 {
                     int? categcltid = null;
                     if (Selectedclient != null && Selectedclient.clientcategorieid != null)
-                        categcltid =(int? )Selectedclient.clientcategorieid;
+                        categcltid = Selectedclient.clientcategorieid;
 
                     Galvalia.Model.tarifclientdet ii = mycontext.tarifclientdets.AsNoTracking().Where(x => x.clientcategorieid == categcltid &&  x.sousfamilleid == prr.sousfamilleid).FirstOrDefault();
                     if (ii != null)

@@ -2132,7 +2132,7 @@ namespace Galvalia.ViewModels
                             .OrderByDescending(x => x.revisionnumero).FirstOrDefault();
                         if (revmax != null)
                         {
-                            revisionnumero = (int)(revmax.revisionnumero + 1);
+                            revisionnumero = revmax.revisionnumero + 1;
                         }
                         var tst = context.cdeviss.Add(new Galvalia.Model.cdevis()
                         {
@@ -2255,7 +2255,7 @@ namespace Galvalia.ViewModels
                             .OrderByDescending(x => x.revisionnumero).FirstOrDefault();
                         if (revmax != null)
                         {
-                            revisionnumero = (int)(revmax.revisionnumero + 1);
+                            revisionnumero = revmax.revisionnumero + 1;
                         }
                         var tst = context.cdeviss.Add(new Galvalia.Model.cdevis()
                         {

@@ -278,7 +278,7 @@ namespace Galvalia.ViewModels
                 this.RaisePropertyChanged(x => x.SelectedIndex);
                 this.myrefresh();
                 Loadeddetail = false;
-                EditOrder((int)0);
+                EditOrder(0);
             }
             catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
@@ -705,7 +705,7 @@ namespace Galvalia.ViewModels
                         prttc = prht * (1 + rr.tvavente / 100);
                         vv.fodec = 0; vv.dc = 0;
                     }                    
-                    this.Myproduitid=(long)rr.produitid;
+                    this.Myproduitid= rr.produitid;
                     vv.produitid = this.Myproduitid;
                     vv.libelle = rr.produitlibelle;
                     vv.code = rr.produitcode;
@@ -797,7 +797,7 @@ namespace Galvalia.ViewModels
 
                 if (rr != null)
                 {
-                    Myproduitid = (long)rr.produitid;
+                    Myproduitid = rr.produitid;
                 }
             }
             catch (Exception ex){}
@@ -1289,7 +1289,7 @@ namespace Galvalia.ViewModels
                         recalcultarif();
                         Loadeddetail = false;
                     }
-                    EditOrder((int)0);
+                    EditOrder(0);
                     // Snapshots are taken after the recalculations, so the next entity change
                     // compares against the values now applied.
                     ancienmodeid = Mymodeid;

@@ -1906,7 +1906,7 @@ namespace Galvalia.ViewModels
                 params1.Add("clientid", Entity.clientid);
                 vmm.getparams(params1);
 
-                ((masteremail)wnd_sendmail_ok).DataContext = vmm;
+                wnd_sendmail_ok.DataContext = vmm;
                
                 wnd_sendmail_ok.Closed += Rr_Closed;
                 mydbinit.Showwindow(wnd_sendmail_ok);

@@ -231,7 +231,7 @@ namespace Galvalia.ViewModels
             {
                 MyCurrentItem = null;
                 ISNEW = true;
-                this.RaisePropertyChanged((Expression<Func<clientcategorie2ViewModel, clientcategorie2>>)(x => x.MyCurrentItem));
+                this.RaisePropertyChanged(x => x.MyCurrentItem);
             }
             catch
             {

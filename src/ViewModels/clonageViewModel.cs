@@ -297,7 +297,7 @@ namespace Galvalia.ViewModels
                         // Only quantity is summed; TotalHT and TotalTTC are reset to zero and
                         // raised but never accumulated. Example: selected lines with qte 2, 3.5
                         // and 1 give TotalQte 6.5.
-                        TotalQte += (decimal)doci.qte;
+                        TotalQte += doci.qte;
                     }
                     // The total properties are plain auto-properties, so the view only sees new
                     // values through these explicit notifications.

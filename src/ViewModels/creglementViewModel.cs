@@ -706,7 +706,7 @@ namespace Galvalia.ViewModels
                     if (ParentViewModel is releveclientViewModel)
                     {
                         dynamic my = null;
-                        my = ((ISupportParentViewModel)this).ParentViewModel as dynamic;
+                        my = ((ISupportParentViewModel)this).ParentViewModel;
                         my.RefreshClient(Entity);
                     }
                 }

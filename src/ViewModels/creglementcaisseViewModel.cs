@@ -341,7 +341,7 @@ namespace Galvalia.ViewModels
                     this.RaisePropertyChanged(x => x.Mytitle);
                     // Panel height grows by 50 per payment mode shown. For example, 6 modes give
                     // 300.
-                    MyheightItemsControl = (decimal)(Lookupmode.Count * 100 / 2);
+                    MyheightItemsControl = Lookupmode.Count * 100 / 2;
                     this.RaisePropertyChanged(x => x.MyheightItemsControl);
                     IsBusy = false;
 
@@ -1448,7 +1448,7 @@ namespace Galvalia.ViewModels
                 {
                     // This sum covers payments already listed before this one is added, so the new
                     // amount is not part of the check.
-                    if ((decimal)LookUpreglementdets.Sum(x => x.montant) > Entity.totalttc)
+                    if (LookUpreglementdets.Sum(x => x.montant) > Entity.totalttc)
                     {
                         DXMessageBox.Show("Information", "Montant non valide", MessageBoxButton.OK,
                           MessageBoxImage.Error);
@@ -1793,7 +1793,7 @@ namespace Galvalia.ViewModels
                             Selectedclient = mycontext.clients.AsNoTracking().Where(x => x.clientid == Selectedclient.clientid).FirstOrDefault();
                             if (mydbinit.myconfigfidelite.isremise == false)
                             {
-                                if (Selectedclient.pointfidelite >= (decimal)mydbinit.myconfigfidelite.nbrpoints_reduction)
+                                if (Selectedclient.pointfidelite >= mydbinit.myconfigfidelite.nbrpoints_reduction)
                                 {
                                     if (mydbinit.Modetransfertfidelite == 0)
                                     {
@@ -1838,7 +1838,7 @@ namespace Galvalia.ViewModels
                 var numeroavoir = Galvalia.Model.bonachat.Getnumber(mycontext.bonachats, DateTime.Now.Year);
                 // Whole blocks of points convert to value. For example, 250 points with blocks of
                 // 100 worth 5 each gives 2 × 5 = 10.
-                decimal montanttransfere = Math.Truncate(Selectedclient.pointfidelite / (decimal)mydbinit.myconfigfidelite.nbrpoints_reduction) * mydbinit.myconfigfidelite.valeur_reduction;
+                decimal montanttransfere = Math.Truncate(Selectedclient.pointfidelite / mydbinit.myconfigfidelite.nbrpoints_reduction) * mydbinit.myconfigfidelite.valeur_reduction;
 
                 using (var context = new departmentContext())
                 {
@@ -1869,7 +1869,7 @@ namespace Galvalia.ViewModels
                         var mybonachat = Galvalia.Model.bonachat.Getfbonachat(mycontext.bonachats, numeroavoir);
                         // Points for the blocks converted; the value is computed here but not
                         // written anywhere.
-                        decimal pointconsumer = Math.Truncate(montanttransfere / mydbinit.myconfigfidelite.valeur_reduction) * (decimal)mydbinit.myconfigfidelite.nbrpoints_reduction;
+                        decimal pointconsumer = Math.Truncate(montanttransfere / mydbinit.myconfigfidelite.valeur_reduction) * mydbinit.myconfigfidelite.nbrpoints_reduction;
 
 
                         mycalcul.PrintMyBonachatFidelite(mybonachat, true, false, 2);

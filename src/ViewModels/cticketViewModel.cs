@@ -2333,11 +2333,11 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
 
                 case "produit":
 
-                    DocumentManagerService.ShowExistingEntityDocument<produit, long>(this, (long)sa.Myid);
+                    DocumentManagerService.ShowExistingEntityDocument<produit, long>(this, sa.Myid);
 
                     break;
                 case "client":
-                    DocumentManagerService.ShowExistingEntityDocument<client, long>(this, (long)sa.Myid);
+                    DocumentManagerService.ShowExistingEntityDocument<client, long>(this, sa.Myid);
 
                     break;
 

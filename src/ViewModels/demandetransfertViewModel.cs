@@ -588,7 +588,7 @@ namespace Galvalia.ViewModels {
             if (selectedproduit != null) {
                var declension = selectedproduit.declinaison;
                if (declension) {
-                  var win = new Galvalia.Views.editmultiple2(Entity.demandetransfertdate, 10, (long)selectedproduit.produitid, Entity.demandetransfertid, true,true,Mysiteid, null, Mysite2id, selectedproduit);
+                  var win = new Galvalia.Views.editmultiple2(Entity.demandetransfertdate, 10, selectedproduit.produitid, Entity.demandetransfertid, true,true,Mysiteid, null, Mysite2id, selectedproduit);
                   win.Closed += Me_Closed;
                   try {
 
@@ -601,8 +601,8 @@ namespace Galvalia.ViewModels {
                   }
                   win.ShowDialog();
                } else {
-                  Myproduitid = (long)selectedproduit.produitid;
-                  vv.produitid = (long)selectedproduit.produitid;
+                  Myproduitid = selectedproduit.produitid;
+                  vv.produitid = selectedproduit.produitid;
                   vv.code = selectedproduit.produitcode;
                   vv.reference = selectedproduit.reference;
                   vv.libelle = selectedproduit.produitlibelle;
@@ -646,7 +646,7 @@ namespace Galvalia.ViewModels {
             // code, reference or barcode2 ignoring case. The first match in code order wins.
             var selectedproduit = LookUpproduits.Where(x => (conversionResult && x.produitid == barcoderesult) || x.produitcode.ToLower() == code.ToLower() || (x.reference != null && x.reference.ToLower() == code.ToLower()) || (x.barcode2 != null && x.barcode2.ToLower() == code.ToLower())).FirstOrDefault();
             if (selectedproduit != null)
-               Myproduitid = (long)selectedproduit.produitid;
+               Myproduitid = selectedproduit.produitid;
          }
          catch (Exception ex) {
          }
@@ -958,10 +958,10 @@ namespace Galvalia.ViewModels {
                 return;
             switch (parm.Mymodel) {
                case "produit":
-                  DocumentManagerService.ShowExistingEntityDocument<Galvalia.Model.produit, System.Int64>(this, (System.Int64)parm.Myid);
+                  DocumentManagerService.ShowExistingEntityDocument<Galvalia.Model.produit, System.Int64>(this, parm.Myid);
                   break;
                case "client":
-                  DocumentManagerService.ShowExistingEntityDocument<Galvalia.Model.client, System.Int64>(this, (System.Int64)parm.Myid);
+                  DocumentManagerService.ShowExistingEntityDocument<Galvalia.Model.client, System.Int64>(this, parm.Myid);
                   break;
                default:
                   break;

@@ -1005,10 +1005,10 @@ namespace Galvalia.ViewModels
                         // The expense is attached to a fresh context and then marked Modified, so
                         // SaveChanges writes every column and not only the ones changed here.
                         cont.depenses.Attach(Selecteddepense);
-                        Selecteddepense.montant = (decimal)Montantnet;
-                        Selecteddepense.modereglementid = (int)Selectedmode.modereglementid;
-                        Selecteddepense.familledepenseid = (int)Selectedfamilledepense.familledepenseid;
-                        Selecteddepense.agencebid = (int)Selectedagence.agencebid;
+                        Selecteddepense.montant = Montantnet;
+                        Selecteddepense.modereglementid = Selectedmode.modereglementid;
+                        Selecteddepense.familledepenseid = Selectedfamilledepense.familledepenseid;
+                        Selecteddepense.agencebid = Selectedagence.agencebid;
                         Selecteddepense.clientid = idclient;
                         Selecteddepense.employeeid = idemployee;
                         cont.Entry(Selecteddepense).State = EntityState.Modified;
@@ -1094,7 +1094,7 @@ namespace Galvalia.ViewModels
                         var vss = grid_detail.VisibleItems;
                         // Printing uses the grid's visible items, so it follows the grid's own
                         // filtering and sorting as well as FilterExpression.
-                        mycalcul.PrintMydepenseliste(new ObservableCollection<depense>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as depense).ToList()), t);
+                        mycalcul.PrintMydepenseliste(new ObservableCollection<depense>(grid_detail.VisibleItems.Select(x => x as depense).ToList()), t);
                         break;
                 }
             }

@@ -111,7 +111,7 @@ namespace Galvalia.ViewModels
 
             set
             {
-                if ((object)selectedclient == (object)value)
+                if (selectedclient == value)
                     return;
                 selectedclient = value;
                 this.RaisePropertyChanged((Expression<Func<depenseViewModel, client?>>)(x => this.Selectedclient));
@@ -337,7 +337,7 @@ namespace Galvalia.ViewModels
 
             set
             {
-                if ((object)selectedmode == (object)value)
+                if (selectedmode == value)
                     return;
                 selectedmode = value;
                 this.RaisePropertyChanged((Expression<Func<depenseViewModel, modereglement?>>)(x => this.Selectedmode));
@@ -419,12 +419,12 @@ namespace Galvalia.ViewModels
                         // The cheque id travels as an object; GetHashCode on a boxed int gives
                         // back the same int, so this filter matches the stored fchequeid. The
                         // query is untracked because the cheque is only displayed here.
-                        _detcheques = new ObservableCollection<cheque>(cheque.GetInfo(mycontext.cheques.AsNoTracking<cheque>().Where<cheque>((System.Linq.Expressions.Expression<Func<cheque, bool>>)(x => x.chequeid == obj.GetHashCode())).OrderBy<cheque, string>((System.Linq.Expressions.Expression<Func<cheque, string>>)(x => x.numero))));
+                        _detcheques = new ObservableCollection<cheque>(cheque.GetInfo(mycontext.cheques.AsNoTracking<cheque>().Where<cheque>(x => x.chequeid == obj.GetHashCode()).OrderBy<cheque, string>(x => x.numero)));
                         Selectedcheque = _detcheques.FirstOrDefault();
                         this.RaisePropertyChanged((Expression<Func<depenseViewModel, cheque>>)(x => this.Selectedcheque));
                     }
                     else if (ISNEW && Selectedagence != null && (Selectedmode != null && Selectedmode.modereglementid == 2))
-                        _detcheques = new ObservableCollection<cheque>(cheque.GetInfo(mycontext.cheques.Where(x => (x.agencebid == Selectedagence.agencebid && x.statuschequeid == 4)).OrderBy<cheque, string>((System.Linq.Expressions.Expression<Func<cheque, string>>)(x => x.numero))));
+                        _detcheques = new ObservableCollection<cheque>(cheque.GetInfo(mycontext.cheques.Where(x => (x.agencebid == Selectedagence.agencebid && x.statuschequeid == 4)).OrderBy<cheque, string>(x => x.numero)));
                 }
                 this.RaisePropertyChanged((Expression<Func<depenseViewModel, ObservableCollection<cheque>>>)(x => this.Detcheques));
             }
@@ -487,7 +487,7 @@ namespace Galvalia.ViewModels
             {
                 // The change notice and the cheque reload run even when the same branch is set
                 // again, which refreshes the list.
-                if ((object)selectedagence != (object)value)
+                if (selectedagence != value)
                     selectedagence = value;
                 this.RaisePropertyChanged((Expression<Func<depenseViewModel, agenceb?>>)(x => this.Selectedagence));
                 if (IsNew())
@@ -508,7 +508,7 @@ namespace Galvalia.ViewModels
 
             set
             {
-                if ((object)selectedfamilledepense != (object)value)
+                if (selectedfamilledepense != value)
                     selectedfamilledepense = value;
                 this.RaisePropertyChanged((Expression<Func<depenseViewModel, familledepense?>>)(x => this.Selectedfamilledepense));
             }
@@ -937,7 +937,7 @@ namespace Galvalia.ViewModels
         }
         protected depenseViewModel(
             IUnitOfWorkFactory<IdepartmentContextUnitOfWork>? unitOfWorkFactory = null, ViewModelInitInfo? parametre = null, string? docid = null )
-          : base(unitOfWorkFactory ?? UnitOfWorkSource.GetUnitOfWorkFactory(), (Func<IdepartmentContextUnitOfWork, IRepository<depense, long>>)(x => x.depenses), (Func<depense, object>)(x => (object)x.depenseid))
+          : base(unitOfWorkFactory ?? UnitOfWorkSource.GetUnitOfWorkFactory(), x => x.depenses, x => x.depenseid)
         {
             try
             {

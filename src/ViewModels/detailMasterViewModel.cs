@@ -434,7 +434,7 @@ namespace Galvalia.ViewModels
                 // supplies the default green selection and black text brushes instead.
                 if (entityMasterView != null && isNew==false)
                 {
-                    var entv = (masterview)value;
+                    var entv = value;
                     MasterviewID = entv.masterviewid; 
                     this.RaisePropertyChanged(x => x.LookUpmasterviewusers);
 
@@ -1213,7 +1213,7 @@ namespace Galvalia.ViewModels
                     {
                         MyCurrentItem.fontfamily = "Times New Roman";
                     }
-                    defaultfontfamily = (FontFamily)fc.ConvertFromString(MyCurrentItem.fontfamily) as FontFamily;
+                    defaultfontfamily = (FontFamily)fc.ConvertFromString(MyCurrentItem.fontfamily);
                     if (MyCurrentItem.backcolor != null)
                     {
                         maselectedcolor = (Color)ColorConverter.ConvertFromString(MyCurrentItem.backcolor);

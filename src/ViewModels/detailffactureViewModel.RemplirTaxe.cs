@@ -85,23 +85,23 @@ namespace Galvalia.ViewModels
                         {
                         // An existing line keeps its own stored rates in taxe1 and taxe2 rather
                         // than the product's current ones.
-                        if (((dynamic)Selecteddet).taxe1>0)
+                        if (Selecteddet.taxe1>0)
                             {
-                            taux = ((dynamic)Selecteddet).taxe1;
+                            taux = Selecteddet.taxe1;
                             vv = prix * taux / 100;
                             Myvdc = vv;
                             itemsremise.Add(new Detailitemsremise() { code = "dc", libelle = "DC", taux = taux, valeur = vv, priorite = 0, isenabled = true });
                             Mytauxdc = taux;
                             }
-                        if (((dynamic)Selecteddet).taxe2 > 0)
+                        if (Selecteddet.taxe2 > 0)
                             {
-                            taux = ((dynamic)Selecteddet).taxe2;
+                            taux = Selecteddet.taxe2;
                             vv = prix * taux / 100;
                             Myvfodec = vv;
                             itemsremise.Add(new Detailitemsremise() { code = "fodec", libelle = "FODEC", taux = taux, valeur = vv, priorite = 1, isenabled = true });
                             Mytauxfodec = taux;
                             }
-                        prix = prix * (1 + (((dynamic)Selecteddet).taxe1 + ((dynamic)Selecteddet).taxe2) / 100);
+                        prix = prix * (1 + (Selecteddet.taxe1 + Selecteddet.taxe2) / 100);
                         }
                     }
                 // VAT rates always come from SelectedProduct, even for an existing line whose DC

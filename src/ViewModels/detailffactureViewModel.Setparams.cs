@@ -134,7 +134,7 @@ namespace Galvalia.ViewModels
                     foreach (dynamic item in _Mydata)
                     {
                         ExpandoObject itemAsDynamic = (ExpandoObject)item;
-                        IDictionary<string, object> newItem = new ExpandoObject() as IDictionary<string, object>;
+                        IDictionary<string, object> newItem = new ExpandoObject();
 
                         IDictionary<string, object> existingProperties = itemAsDynamic;
                         // Every key other than the three colour fields is treated as a size
@@ -169,15 +169,15 @@ namespace Galvalia.ViewModels
                     if (griddeclinaison == null){ return; }
                     foreach (var item in griddeclinaison.Columns)
                     {
-                        if ((item as Syncfusion.UI.Xaml.Grid.GridColumn).MappingName != "couleurid" && (item as Syncfusion.UI.Xaml.Grid.GridColumn).MappingName != "couleur" && (item as Syncfusion.UI.Xaml.Grid.GridColumn).MappingName != "couleurcode")
+                        if (item.MappingName != "couleurid" && item.MappingName != "couleur" && item.MappingName != "couleurcode")
                         {
                             try
                             {
                                 // Size columns use the size id as their mapping name. Parsing that
                                 // name gives the id, which is used to look up the size label for
                                 // the header.
-                                pppp = Convert.ToInt32((item as Syncfusion.UI.Xaml.Grid.GridColumn).MappingName);
-                                (item as Syncfusion.UI.Xaml.Grid.GridColumn).TextAlignment = System.Windows.TextAlignment.Center;
+                                pppp = Convert.ToInt32(item.MappingName);
+                                item.TextAlignment = System.Windows.TextAlignment.Center;
                             }
                             catch (Exception e)
                             {
@@ -191,7 +191,7 @@ namespace Galvalia.ViewModels
 
                                 if (yui != null)
                                 {
-                                    (item as Syncfusion.UI.Xaml.Grid.GridColumn).HeaderText = yui.taillelibelle;
+                                    item.HeaderText = yui.taillelibelle;
                                 }
                             }
                         }

@@ -289,12 +289,12 @@ namespace Galvalia.ViewModels
                 if (Mytypeid == (int)mydbinit.typedocument.bl)
                 {
                     // The "as" cast turns each row of another type into null instead of throwing.
-                    var grid = ((ObservableCollection<object>)(griddet.VisibleItems as ObservableCollection<object>)).Select(x => x as Galvalia.Model.detfbl).ToList();
+                    var grid = griddet.VisibleItems.Select(x => x as Galvalia.Model.detfbl).ToList();
                     parms.Add("myprodfbl", grid);
                 }
                 else if(Mytypeid==(int)mydbinit.typedocument.facture)
                 {
-                    var grid = ((ObservableCollection<object>)(griddet.VisibleItems as ObservableCollection<object>)).Select(x => x as Galvalia.Model.detffacture).ToList();
+                    var grid = griddet.VisibleItems.Select(x => x as Galvalia.Model.detffacture).ToList();
                     parms.Add("myprodffact", grid);
                 }
                 var myviewmodel = new barcodeprintViewModel(parms, viewname, false);
@@ -586,7 +586,7 @@ namespace Galvalia.ViewModels
                         // An ExpandoObject lets the columns match the product's sizes. In the
                         // example above, colour 7 becomes {couleurid: 7, couleur: label,
                         // couleurcode: code, "3": 0, "5": 0}.
-                        IDictionary<string, object> _dropDownSource = new ExpandoObject() as IDictionary<string, object>;
+                        IDictionary<string, object> _dropDownSource = new ExpandoObject();
                         _dropDownSource["couleurid"] = cou;
                         if (mylookupcoleur.ContainsKey(cou))
                         {

@@ -52,7 +52,7 @@ namespace Galvalia.ViewModels
                     // 2 rows with 3 size cells each.
                     foreach (var item in couleurids)
                     {
-                        IDictionary<string, object> MynewRecord = new ExpandoObject() as IDictionary<string, object>;
+                        IDictionary<string, object> MynewRecord = new ExpandoObject();
                         MynewRecord["couleurid"] = item;
 
                         if (mycouleurs.ContainsKey(item))
@@ -649,7 +649,7 @@ namespace Galvalia.ViewModels
                 // for that variant only. In add mode the whole product is shown.
                 if (mydbinit.Istaillecouleur && !ISADD)
                 {
-                    mydcs.Add("produit2id", ((dynamic)Selecteddet).produit2id);
+                    mydcs.Add("produit2id", Selecteddet.produit2id);
                 }
                 mydcs.Add("Mylibelle", string.Format("Stock {0}", SelectedProduct.produitlibelle));
                 mydetailviewmodel.getparams(mydcs);

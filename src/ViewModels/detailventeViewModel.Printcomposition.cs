@@ -22,7 +22,7 @@ namespace Galvalia.ViewModels
                 }
                 // Selecteddet is read dynamically, so the detcdevisid member is resolved only at
                 // runtime.
-                var idddd = (long)((dynamic)Selecteddet).detcdevisid;
+                var idddd = (long)Selecteddet.detcdevisid;
                 // Components are filtered to both this product and this quote line, and kept in
                 // priority order for the report.
                 var mycompo = new ObservableCollection<composantcdevis>(composantcdevis.GetInfo(mycontext.composantcdevis.AsNoTracking().Where(x => x.produitid == Myproduitid && x.detcdevisid == idddd).OrderBy(x => x.priorite)));

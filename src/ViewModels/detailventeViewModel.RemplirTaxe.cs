@@ -41,12 +41,12 @@ namespace Galvalia.ViewModels
                 decimal taux = 0, base_local = base_ht, val = 0;
                 // Reset every amount and rate first, so a tax that is now exempt or has a zero
                 // rate does not keep its earlier value on screen.
-                Myvdc = (decimal)0;
-                Myvfodec = (decimal)0;
-                Myvtva = (decimal)0;
-                Mytauxdc = (decimal)0;
-                Mytauxfodec = (decimal)0;
-                Mytauxtva = (decimal)0;
+                Myvdc = 0;
+                Myvfodec = 0;
+                Myvtva = 0;
+                Mytauxdc = 0;
+                Mytauxfodec = 0;
+                Mytauxtva = 0;
                 // When the line is exempt from taxes, neither DC nor FODEC is added and base_local
                 // stays at base_ht for TVA.
                 if (!Isexoneretaxe)

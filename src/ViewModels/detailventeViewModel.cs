@@ -500,7 +500,7 @@ namespace Galvalia.ViewModels
                     var taille = 0;
                     if (griddeclinaison == null)
                         return;
-                    foreach (var c1 in (griddeclinaison as SfDataGrid).Columns)
+                    foreach (var c1 in griddeclinaison.Columns)
                     {
                         if (c1.MappingName != "couleurid" && c1.MappingName != "couleur" && c1.MappingName != "couleurcode")
                         {

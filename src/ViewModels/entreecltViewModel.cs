@@ -190,8 +190,8 @@ namespace Galvalia.ViewModels {
                         this.Myqte = myCurrentItem.qte;
                         // qtetheo and ecart are cast to decimal; a null stored value throws here
                         // and the catch leaves the remaining fields and notifications unapplied.
-                        this.Myqtetheo = (decimal)myCurrentItem.qtetheo;
-                        this.Myecart = (decimal)myCurrentItem.ecart;
+                        this.Myqtetheo = myCurrentItem.qtetheo;
+                        this.Myecart = myCurrentItem.ecart;
                         SelectedProduct = myCurrentItem.produitclt;
 
                         if( SelectedProduct != null ) {

@@ -564,7 +564,7 @@ namespace Galvalia.ViewModels
                 query = query.Where(x => mydatefin == null || x.cfacturedate <= mydatefin);
                 query = query.Where(x => issite == false || distsiteid.Contains(x.siteid));
                 // The client filter compares against Myclientid, not Selectedclient's own id.
-                query = query.Where(x => isclient == false || (long?)x.clientid == Myclientid);
+                query = query.Where(x => isclient == false || x.clientid == Myclientid);
                 query = query.Where(x => iscommercial == false || x.employeeid == Myemployeeid);
 
                 // The zone filter casts the client's zone id to int, so it relies on that value
@@ -742,7 +742,7 @@ namespace Galvalia.ViewModels
                 MyMasterObjectSource mymodel = new MyMasterObjectSource();
                 // Printing uses the grid's visible rows, so grid-side filtering and sorting carry
                 // into the report.
-                ObservableCollection<cfacture> myselecteditem = new ObservableCollection<cfacture>(((ObservableCollection<object>)mygrid.VisibleItems).Select(x => x as cfacture).ToList());
+                ObservableCollection<cfacture> myselecteditem = new ObservableCollection<cfacture>(mygrid.VisibleItems.Select(x => x as cfacture).ToList());
                 if (datedebut != null)
                 {
                     paramstring = paramstring + "Periode DU : " + ((DateTime)datedebut).ToShortDateString();

@@ -462,7 +462,7 @@ namespace Galvalia.ViewModels
             }
             set
             {
-                if ((object)this.selectedsite == (object)value)
+                if (selectedsite == value)
                     return;
                 this.selectedsite = value;
                 this.RaisePropertyChanged(x => x.Selectedsite);
@@ -707,7 +707,7 @@ namespace Galvalia.ViewModels
             }
             set
             {
-                if ((object)this.selectedfournisseur == (object)value)
+                if (selectedfournisseur == value)
                     return;
                 this.selectedfournisseur = value;
                 this.RaisePropertyChanged(x => x.Selectedfournisseur);
@@ -729,7 +729,7 @@ namespace Galvalia.ViewModels
             }
             set
             {
-                if ((object)this.selectedmode == (object)value)
+                if (selectedmode == value)
                     return;
                 this.selectedmode = value;
                 this.RaisePropertyChanged(x => x.Selectedmode);
@@ -746,7 +746,7 @@ namespace Galvalia.ViewModels
             }
             set
             {
-                if ((object)this.selectedetat == (object)value)
+                if (selectedetat == value)
                     return;
                 this.selectedetat = value;
                 this.RaisePropertyChanged(x => x.Selectedetat);

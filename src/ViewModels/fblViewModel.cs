@@ -414,9 +414,9 @@ namespace Galvalia.ViewModels {
                                         mydcvalue = item.totalhtnet * mydc / 100;
                                         mytotalnet = item.totalhtnet;
                                         mytaxevalue = mytotalnet * mytaxe / 100;
-                                        mytotalnet = mytotalnet * (decimal)(1 + mytaxe / 100 + mydc / 100);
+                                        mytotalnet = mytotalnet * (1 + mytaxe / 100 + mydc / 100);
                                         mytot = item.totalht + mydcvalue + mytaxevalue;
-                                        myttc = item.ht * (decimal)(1 + mydc / 100 + mytaxe / 100);
+                                        myttc = item.ht * (1 + mydc / 100 + mytaxe / 100);
 
                                         rr.Database.ExecuteSqlRaw("update detfbls set taxe1={0},taxe2={1},tva=0,vtaxe1={2},vtaxe2={3},vtva=0,ttc={4},totalttc={5},totalttcnet={6} where detfblid={7}",
                                             mydc, mytaxe, mydcvalue, mytaxevalue, myttc, mytot, mytotalnet, item.detfblid);
@@ -451,9 +451,9 @@ namespace Galvalia.ViewModels {
                                         mytaxevalue = 0;
                                         mytva = myprod.tvaachat;
                                         mytvavalue = mytotalnet * mytva / 100;
-                                        mytotalnet = mytotalnet * (decimal)(1 + mytva / 100);
+                                        mytotalnet = mytotalnet * (1 + mytva / 100);
                                         decimal mytot = item.totalht + mytvavalue;
-                                        myttc = item.ht * (decimal)(1 + mytva / 100);
+                                        myttc = item.ht * (1 + mytva / 100);
                                         rr.Database.ExecuteSqlRaw("update detfbls set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},ttc={6},totalttc={7},totalttcnet={8} where detfblid={9}",
                                             mydc, mytaxe, mytva, mydcvalue, mytaxevalue, mytvavalue, myttc, mytot, mytotalnet, item.detfblid);
                                     }
@@ -486,13 +486,13 @@ namespace Galvalia.ViewModels {
                                         mydcvalue = item.totalhtnet * mydc / 100;
                                         mytotalnet = item.totalhtnet;
                                         mytextealegvalue = mytotalnet * mytextealeg / 100;
-                                        mytotalnet = mytotalnet * (decimal)(1 + mytextealeg / 100 + mydc / 100);
+                                        mytotalnet = mytotalnet * (1 + mytextealeg / 100 + mydc / 100);
 
                                         mytva = myprod.tvaachat;
                                         mytvavalue = mytotalnet * mytva / 100;
-                                        mytotalnet = mytotalnet * (decimal)(1 + mytva / 100);
+                                        mytotalnet = mytotalnet * (1 + mytva / 100);
                                         decimal mytot = item.totalht + mydcvalue + mytextealegvalue + mytvavalue;
-                                        myttc = item.ht * (decimal)(1 + mydc / 100 + mytextealeg / 100) * (decimal)(1 + mytva / 100);
+                                        myttc = item.ht * (1 + mydc / 100 + mytextealeg / 100) * (1 + mytva / 100);
                                         rr.Database.ExecuteSqlRaw("update detfbls set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},ttc={6},totalttc={7},totalttcnet={8} where detfblid={9}",
                                             mydc, mytextealeg, mytva, mydcvalue, mytextealegvalue, mytvavalue, myttc, mytot, mytotalnet, item.detfblid);
                                     }
@@ -609,7 +609,7 @@ namespace Galvalia.ViewModels {
                                             decimal myhttot = 0;
                                             decimal myttc = 0;
                                             myhttot = qte * myprod.ht_achat;
-                                            myttc = myhttot * (decimal)(1 + (myprod.dcachat + myprod.fodecachat) / 100) * (decimal)(1 + myprod.tvaachat / 100);
+                                            myttc = myhttot * (1 + (myprod.dcachat + myprod.fodecachat) / 100) * (1 + myprod.tvaachat / 100);
                                             mycontext2.detfbls.Add(new detfbl
                                             {
                                                 fblid = Entity.fblid,
@@ -624,7 +624,7 @@ namespace Galvalia.ViewModels {
                                                 taxe2 = myprod.fodecachat,
                                                 vtaxe2 = myhttot * myprod.fodecachat / 100,
                                                 tva = myprod.tvaachat,
-                                                vtva = myhttot * (decimal)(1 + (myprod.dcachat + myprod.fodecachat) / 100) * (myprod.tvaachat / 100),
+                                                vtva = myhttot * (1 + (myprod.dcachat + myprod.fodecachat) / 100) * (myprod.tvaachat / 100),
                                                 totalht = myhttot,
                                                 totalhtnet = myhttot,
                                                 totalttc = myttc,
@@ -777,7 +777,7 @@ namespace Galvalia.ViewModels {
 									// Line total including tax is HT x (1 + dc + fodec) x (1 +
 									// VAT). Example: 2 x 50 with 1+1% and 19% gives 121.38.
 									myhttot = qte * myprod.ht_achat;
-									myttc = myhttot * (decimal)(1 + (myprod.dcachat + myprod.fodecachat) / 100) * (decimal)(1 + myprod.tvaachat / 100);
+									myttc = myhttot * (1 + (myprod.dcachat + myprod.fodecachat) / 100) * (1 + myprod.tvaachat / 100);
 									mycontext2.detfbls.Add(new detfbl
 									{
                                     fblid = Entity.fblid,
@@ -792,7 +792,7 @@ namespace Galvalia.ViewModels {
                                     taxe2 = myprod.fodecachat,
                                     vtaxe2 = myhttot * myprod.fodecachat / 100,
                                     tva = myprod.tvaachat,
-                                    vtva = myhttot * (decimal)(1 + (myprod.dcachat + myprod.fodecachat) / 100) * (myprod.tvaachat / 100),
+                                    vtva = myhttot * (1 + (myprod.dcachat + myprod.fodecachat) / 100) * (myprod.tvaachat / 100),
                                     totalht = myhttot,
                                     totalhtnet = myhttot,
                                     totalttc = myttc,
@@ -970,14 +970,14 @@ namespace Galvalia.ViewModels {
                     vv.remise = myproduit.remise_achat;
                     vv.remise2 = 0;
                     vv.remise3 = 0;
-                    vv.prixttc = (decimal)(myproduit.ht_achat * (decimal)(1 + (myproduit.dcachat + myproduit.fodecachat) / 100) * (decimal)(1 + myproduit.tvaachat / 100));
+                    vv.prixttc = myproduit.ht_achat * (1 + (myproduit.dcachat + myproduit.fodecachat) / 100) * (1 + myproduit.tvaachat / 100);
                     vv.taxefamilleid = myproduit.taxefamilleid;
                     vv.qte = 1;
                     vv.totalht = myproduit.ht_achat;
                     // Example: price 100 with remise_achat 10 gives totalhtnet 90.
-                    vv.totalhtnet = (decimal)(vv.totalht * (decimal)(1 - myproduit.remise_achat / 100));
+                    vv.totalhtnet = vv.totalht * (1 - myproduit.remise_achat / 100);
                     vv.totalttc = vv.prixttc;
-                    vv.totalttcnet = (decimal)(myproduit.ht_achat * (decimal)(1 - myproduit.remise_achat / 100) * (decimal)(1 + (myproduit.dcachat + myproduit.fodecachat) / 100) * (decimal)(1 + myproduit.tvaachat / 100));
+                    vv.totalttcnet = myproduit.ht_achat * (1 - myproduit.remise_achat / 100) * (1 + (myproduit.dcachat + myproduit.fodecachat) / 100) * (1 + myproduit.tvaachat / 100);
                     vv.qtestock = getstockbyid(myproduit.produitid);
                     vv.prixttcnet = vv.totalttcnet;
                     // Products sold in packs open the quantity/discount editor so the user can
@@ -1152,10 +1152,10 @@ namespace Galvalia.ViewModels {
 						{
 							exitart.qte = exitart.qte + rr.qte;
 							exitart.totalht = exitart.qte * exitart.prixht;
-							exitart.totalhtnet = exitart.totalht * (decimal)(1 - exitart.remise / 100) * (decimal)(1 - exitart.remise2 / 100) * (decimal)(1 - exitart.remise3 / 100);
+							exitart.totalhtnet = exitart.totalht * (1 - exitart.remise / 100) * (1 - exitart.remise2 / 100) * (1 - exitart.remise3 / 100);
 							exitart.totalttc = exitart.prixttc * exitart.qte;
-							exitart.totalttcnet = exitart.totalttc * (decimal)(1 - exitart.remise / 100) * (decimal)(1 - exitart.remise2 / 100) * (decimal)(1 - exitart.remise3 / 100);
-							exitart.prixttcnet = exitart.prixttc * (decimal)(1 - exitart.remise / 100) * (decimal)(1 - exitart.remise2 / 100) * (decimal)(1 - exitart.remise3 / 100);
+							exitart.totalttcnet = exitart.totalttc * (1 - exitart.remise / 100) * (1 - exitart.remise2 / 100) * (1 - exitart.remise3 / 100);
+							exitart.prixttcnet = exitart.prixttc * (1 - exitart.remise / 100) * (1 - exitart.remise2 / 100) * (1 - exitart.remise3 / 100);
 							editrowdet(exitart);
 							remplirgriddet();
 						}
@@ -1177,9 +1177,9 @@ namespace Galvalia.ViewModels {
                     {
                         // VAT is charged on the net amount plus dc and fodec. Example: net 100, dc
                         // 1, fodec 1, VAT 19 gives vtva 19.38.
-                        mytva = rr.totalhtnet * (decimal)(1 + (rr.dc + rr.fodec) / 100) * (rr.tva / 100);
-                        mydc = (decimal)(rr.totalhtnet * (rr.dc / 100));
-                        mytaxe = (decimal)(rr.totalhtnet * (rr.fodec / 100));
+                        mytva = rr.totalhtnet * (1 + (rr.dc + rr.fodec) / 100) * (rr.tva / 100);
+                        mydc = rr.totalhtnet * (rr.dc / 100);
+                        mytaxe = rr.totalhtnet * (rr.fodec / 100);
                         // Listedets is ordered by ordre descending, so its first line holds the
                         // highest order, and the new line goes after it.
                         Detailvente detplus = Listedets.FirstOrDefault();
@@ -1270,9 +1270,9 @@ namespace Galvalia.ViewModels {
                 {
                     try
                     {
-                        mytva = rr.totalhtnet * (decimal)(1 + (rr.dc + rr.fodec) / 100) * (rr.tva / 100);
-                        mydc = (decimal)(rr.totalhtnet * (rr.dc / 100));
-                        mytaxe = (decimal)(rr.totalhtnet * (rr.fodec / 100));
+                        mytva = rr.totalhtnet * (1 + (rr.dc + rr.fodec) / 100) * (rr.tva / 100);
+                        mydc = rr.totalhtnet * (rr.dc / 100);
+                        mytaxe = rr.totalhtnet * (rr.fodec / 100);
 
                         detfbl wp = wr.detfbls.Where(x => x.detfblid == rr.id && x.fblid== Entity.fblid).FirstOrDefault();
                         if (wp != null)
@@ -1408,8 +1408,8 @@ namespace Galvalia.ViewModels {
                 // Net unit cost after the three cascaded discounts, plus the two purchase taxes
                 // (dc and fodec) but before VAT. Example: prixht 100, remise 10, remise2 5, dc 1,
                 // fodec 1 gives 100 x 0.9 x 0.95 x 1.02 = 87.21.
-                prixnet = rr.prixht * (decimal)(1 - (rr.remise / 100)) * (decimal)(1 - (rr.remise2 / 100)) * (decimal)(1 - (rr.remise3 / 100)) * (decimal)(1 + (rr.dc + rr.fodec) / 100);
-                var priht = rr.prixht * (decimal)(1 - (rr.remise / 100)) * (decimal)(1 - (rr.remise2 / 100)) * (decimal)(1 - (rr.remise3 / 100));
+                prixnet = rr.prixht * (1 - (rr.remise / 100)) * (1 - (rr.remise2 / 100)) * (1 - (rr.remise3 / 100)) * (1 + (rr.dc + rr.fodec) / 100);
+                var priht = rr.prixht * (1 - (rr.remise / 100)) * (1 - (rr.remise2 / 100)) * (1 - (rr.remise3 / 100));
                 var myht = rr.prixht;
                 var myttc = rr.prixttc;
 				// Equivalent single discount, in percent, of the three cascaded ones. Example: 10%
@@ -1440,7 +1440,7 @@ namespace Galvalia.ViewModels {
                                 // combined discount, times (1 + dc + fodec), times (1 + VAT).
                                 // Example: 100, 14.5%, taxes 2%, VAT 19% gives 85.5 x 1.02 x 1.19
                                 // = 103.78.
-                                decimal myttct1 = myht * (decimal)(1 - mybrutperc / 100) * (decimal)(1 + (myprod.dcachat + myprod.fodecachat) / 100) * (decimal)(1 + myprod.tvaachat / 100);
+                                decimal myttct1 = myht * (1 - mybrutperc / 100) * (1 + (myprod.dcachat + myprod.fodecachat) / 100) * (1 + myprod.tvaachat / 100);
                                 // When cost is kept including tax, both the stored cost and the
                                 // margin base switch to the full TTC price.
                                 if (mydbinit.prixrevientttc)
@@ -1452,21 +1452,21 @@ namespace Galvalia.ViewModels {
                                 // Mode 1 keeps the sale prices and recomputes the margin rates
                                 // from them. Example: sale 120 less 0% discount against a base of
                                 // 100 gives a margin of 20%.
-                                decimal mypprofit = myprod.ht_vente * (decimal)(1 - (myprod.remise_vente / 100)) - pmarge;
+                                decimal mypprofit = myprod.ht_vente * (1 - (myprod.remise_vente / 100)) - pmarge;
                                 decimal mycpmarge = 0;
                                 if (pmarge != 0)
                                 {
-                                    mycpmarge = (decimal)((mypprofit / pmarge) * 100);
+                                    mycpmarge = (mypprofit / pmarge) * 100;
                                 }
                                 else
                                 {
                                     mycpmarge = 0;
                                 }
-                                decimal mypprofit2 = myprod.ht_vente2 * (decimal)(1 - (myprod.remise_vente2 / 100)) - pmarge;
+                                decimal mypprofit2 = myprod.ht_vente2 * (1 - (myprod.remise_vente2 / 100)) - pmarge;
                                 decimal mycpmarge2 = 0;
                                 if (prixnet != 0)
                                 {
-                                    mycpmarge2 = (decimal)((mypprofit2 / pmarge) * 100);
+                                    mycpmarge2 = (mypprofit2 / pmarge) * 100;
                                 }
                                 else
                                 {
@@ -1504,7 +1504,7 @@ namespace Galvalia.ViewModels {
 							{
 								// This total carries the combined discount, unlike mode 33, which
 								// uses the gross price.
-								decimal myttct2 = myht * (decimal)(1 - mybrutperc / 100) * (decimal)(1 + (myprod2.dcachat + myprod2.fodecachat) / 100) * (decimal)(1 + myprod2.tvaachat / 100);
+								decimal myttct2 = myht * (1 - mybrutperc / 100) * (1 + (myprod2.dcachat + myprod2.fodecachat) / 100) * (1 + myprod2.tvaachat / 100);
 								if (mydbinit.prixrevientttc)
 								{
 									prixnet = myttct2;
@@ -1521,10 +1521,10 @@ namespace Galvalia.ViewModels {
 								var mymarge2 = prixnet * mypco2 / 100;
 
 								var pv1ht = prixnet + mymarge1;
-								var pvttcp1 = pv1ht * (decimal)(1 - (myprod2.remise_vente / 100)) * (decimal)(1 + (myprod2.dcvente + myprod2.fodecvente) / 100) * (decimal)(1 + myprod2.tvavente / 100);
+								var pvttcp1 = pv1ht * (1 - (myprod2.remise_vente / 100)) * (1 + (myprod2.dcvente + myprod2.fodecvente) / 100) * (1 + myprod2.tvavente / 100);
 
 								var pv2ht = prixnet + mymarge2;
-								var pvttcp2 = pv2ht * (decimal)(1 - (myprod2.remise_vente2 / 100)) * (decimal)(1 + (myprod2.dcvente + myprod2.fodecvente) / 100) * (decimal)(1 + myprod2.tvavente / 100);
+								var pvttcp2 = pv2ht * (1 - (myprod2.remise_vente2 / 100)) * (1 + (myprod2.dcvente + myprod2.fodecvente) / 100) * (1 + myprod2.tvavente / 100);
 
 								rddc.Database.BeginTransaction();
 								rddc.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7},ht_vente={8},ttc_vente={9},ht_vente2={10},ttc_vente2={11} where produitid={12}",
@@ -1545,7 +1545,7 @@ namespace Galvalia.ViewModels {
 							{
 								// No discount is applied here, so ttc_achat reflects the gross
 								// unit price.
-								decimal myttct3 = myht * (decimal)(1 + (myprod2.dcachat + myprod2.fodecachat) / 100) * (decimal)(1 + myprod2.tvaachat / 100);
+								decimal myttct3 = myht * (1 + (myprod2.dcachat + myprod2.fodecachat) / 100) * (1 + myprod2.tvaachat / 100);
 								var mypco11 = myprod2.pmarge;
 								if (mypco11 <= 0)
 								{ mypco11 = 0; }
@@ -1560,7 +1560,7 @@ namespace Galvalia.ViewModels {
 								var pv1ht = pmarge + mymarge1;
 								// Here dc and fodec are compounded one after the other, not added
 								// as in the other modes. Example: 1% and 1% give 1.0201, not 1.02.
-								var pvttcp1 = pv1ht * (decimal)(1 - (myprod2.remise_vente / 100)) * (decimal)(1 + (myprod2.dcvente) / 100) * (decimal)(1 + (myprod2.fodecvente) / 100) * (decimal)(1 + myprod2.tvavente / 100);
+								var pvttcp1 = pv1ht * (1 - (myprod2.remise_vente / 100)) * (1 + (myprod2.dcvente) / 100) * (1 + (myprod2.fodecvente) / 100) * (1 + myprod2.tvavente / 100);
                                 if (myprod2.prixarrondi)
                                 {
                                     // Rounding to 0.05: the count of whole steps is taken, and
@@ -1572,23 +1572,23 @@ namespace Galvalia.ViewModels {
                                         // Once the TTC price is rounded, the HT price is taken
                                         // back out of it, and the margin rate is recomputed so the
                                         // stored rate matches the rounded price.
-                                        pv1ht = pvttcp1 / ((decimal)(1 - (myprod2.remise_vente / 100)) * (decimal)(1 + (myprod2.dcvente) / 100) * (decimal)(1 + (myprod2.fodecvente) / 100) * (decimal)(1 + myprod2.tvavente / 100));
-                                        var mytot = pv1ht * (decimal)(1 - myprod.remise_vente / 100) - pmarge;
-                                        mypco11 = (decimal)((pmarge > 0) ? (mytot / pmarge) * 100 : 0);
+                                        pv1ht = pvttcp1 / ((1 - (myprod2.remise_vente / 100)) * (1 + (myprod2.dcvente) / 100) * (1 + (myprod2.fodecvente) / 100) * (1 + myprod2.tvavente / 100));
+                                        var mytot = pv1ht * (1 - myprod.remise_vente / 100) - pmarge;
+                                        mypco11 = (pmarge > 0) ? (mytot / pmarge) * 100 : 0;
                                     }
                                 }
 
                                 var pv2ht = pmarge + mymarge2;
-								var pvttcp2 = pv2ht * (decimal)(1 - (myprod2.remise_vente2 / 100)) * (decimal)(1 + (myprod2.dcvente) / 100) * (decimal)(1 + (myprod2.fodecvente) / 100) * (decimal)(1 + myprod2.tvavente / 100);
+								var pvttcp2 = pv2ht * (1 - (myprod2.remise_vente2 / 100)) * (1 + (myprod2.dcvente) / 100) * (1 + (myprod2.fodecvente) / 100) * (1 + myprod2.tvavente / 100);
                                 if (myprod2.prixarrondi)
                                 {
                                     decimal arrond = mycalcul.arrondi005(pvttcp2);
                                     if (arrond != pvttcp2)
                                     {
                                         pvttcp2 = Math.Round(arrond, 3);
-                                        pv2ht = pvttcp2 / ((decimal)(1 - (myprod2.remise_vente2 / 100)) * (decimal)(1 + (myprod2.dcvente) / 100) * (decimal)(1 + (myprod2.fodecvente) / 100) * (decimal)(1 + myprod2.tvavente / 100));
-                                        var mytot = pv2ht * (decimal)(1 - myprod.remise_vente2 / 100) - pmarge;
-                                        mypco22 = (decimal)((pmarge > 0) ? (mytot / pmarge) * 100 : 0);
+                                        pv2ht = pvttcp2 / ((1 - (myprod2.remise_vente2 / 100)) * (1 + (myprod2.dcvente) / 100) * (1 + (myprod2.fodecvente) / 100) * (1 + myprod2.tvavente / 100));
+                                        var mytot = pv2ht * (1 - myprod.remise_vente2 / 100) - pmarge;
+                                        mypco22 = (pmarge > 0) ? (mytot / pmarge) * 100 : 0;
                                     }
                                 }
                                 rddc.Database.BeginTransaction();
@@ -1610,7 +1610,7 @@ namespace Galvalia.ViewModels {
                             {
                                 try
                                 {
-                                    decimal myttct4 = myht * (decimal)(1 - mybrutperc / 100) * (decimal)(1 + (myprod2.dcachat + myprod2.fodecachat) / 100) * (decimal)(1 + myprod2.tvaachat / 100);
+                                    decimal myttct4 = myht * (1 - mybrutperc / 100) * (1 + (myprod2.dcachat + myprod2.fodecachat) / 100) * (1 + myprod2.tvaachat / 100);
                                     var mypco11 = myprod2.pmarge;
                                     if (mypco11 <= 0)
                                     { mypco11 = 0; }
@@ -1623,10 +1623,10 @@ namespace Galvalia.ViewModels {
                                     var mymarge2 = prixnet * mypco22 / 100;
 
                                     var pv1ht = prixnet + mymarge1;
-                                    var pvttcp1 = pv1ht * (decimal)(1 - (myprod2.remise_vente / 100)) * (decimal)(1 + (myprod2.dcvente + myprod2.fodecvente) / 100) * (decimal)(1 + myprod2.tvavente / 100);
+                                    var pvttcp1 = pv1ht * (1 - (myprod2.remise_vente / 100)) * (1 + (myprod2.dcvente + myprod2.fodecvente) / 100) * (1 + myprod2.tvavente / 100);
 
                                     var pv2ht = prixnet + mymarge2;
-                                    var pvttcp2 = pv2ht * (decimal)(1 - (myprod2.remise_vente2 / 100)) * (decimal)(1 + (myprod2.dcvente + myprod2.fodecvente) / 100) * (decimal)(1 + myprod2.tvavente / 100);
+                                    var pvttcp2 = pv2ht * (1 - (myprod2.remise_vente2 / 100)) * (1 + (myprod2.dcvente + myprod2.fodecvente) / 100) * (1 + myprod2.tvavente / 100);
 
                                     rddc.Database.BeginTransaction();
                                     rddc.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7},ht_vente={8},ttc_vente={9},ht_vente2={10},ttc_vente2={11} where produitid={12}",
@@ -1649,23 +1649,23 @@ namespace Galvalia.ViewModels {
                             {
                                 try
                                 {
-                                    decimal myttct = myht * (decimal)(1 - mybrutperc / 100) * (decimal)(1 + (myprod.dcachat + myprod.fodecachat) / 100) * (decimal)(1 + myprod.tvaachat / 100);
+                                    decimal myttct = myht * (1 - mybrutperc / 100) * (1 + (myprod.dcachat + myprod.fodecachat) / 100) * (1 + myprod.tvaachat / 100);
 
-                                    decimal mypprofit = myprod.ht_vente * (decimal)(1 - (myprod.remise_vente / 100)) - prixnet;
+                                    decimal mypprofit = myprod.ht_vente * (1 - (myprod.remise_vente / 100)) - prixnet;
                                     decimal mycpmarge;
                                     if (prixnet != 0)
                                     {
-                                        mycpmarge = (decimal)((mypprofit / prixnet) * 100);
+                                        mycpmarge = (mypprofit / prixnet) * 100;
                                     }
                                     else
                                     {
                                         mycpmarge = 0;
                                     }
-                                    decimal mypprofit2 = myprod.ht_vente2 * (decimal)(1 - ((myprod.remise_vente2) / 100)) - prixnet;
+                                    decimal mypprofit2 = myprod.ht_vente2 * (1 - ((myprod.remise_vente2) / 100)) - prixnet;
                                     decimal mycpmarge2;
                                     if (prixnet != 0)
                                     {
-                                        mycpmarge2 = (decimal)((mypprofit2 / prixnet) * 100);
+                                        mycpmarge2 = (mypprofit2 / prixnet) * 100;
                                     }
                                     else
                                     {

@@ -825,7 +825,7 @@ namespace Galvalia.ViewModels
                               // A deposit counts when it is above zero and differs from the total
                               // incl. tax by more than 0.09. A total of 100 with a deposit of
                               // 99.95 is therefore treated as fully paid, not as a deposit.
-                              exp = m => (isetat ? distetatid.Contains(m.etatblid) : true) && m.acompte > (decimal)0 && Math.Abs(m.acompte - m.totalttc) > (decimal)0.09;
+                              exp = m => (isetat ? distetatid.Contains(m.etatblid) : true) && m.acompte > 0 && Math.Abs(m.acompte - m.totalttc) > (decimal)0.09;
                         break;
                     case 3://non soldées
                               exp = m => (isetat ? distetatid.Contains(m.etatblid) : true) && m.netapayer > (decimal)0.09;
@@ -1008,7 +1008,7 @@ namespace Galvalia.ViewModels
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count>1)
                             mycalcul.PrintMyfblmultiple(new ObservableCollection<fbl>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as fbl).ToList()));
                         else
-                            mycalcul.PrintMyfblmultiple(new ObservableCollection<fbl>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as fbl).ToList()));
+                            mycalcul.PrintMyfblmultiple(new ObservableCollection<fbl>(grid_detail.VisibleItems.Select(x => x as fbl).ToList()));
                         break;
                     case "2":
                         if (datedebut != null)
@@ -1023,7 +1023,7 @@ namespace Galvalia.ViewModels
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1)
                             mycalcul.PrintMyfblliste(new ObservableCollection<fbl>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as fbl).ToList()),filterby);
                         else
-                            mycalcul.PrintMyfblliste(new ObservableCollection<fbl>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as fbl).ToList()),filterby);
+                            mycalcul.PrintMyfblliste(new ObservableCollection<fbl>(grid_detail.VisibleItems.Select(x => x as fbl).ToList()),filterby);
 
                         break;
 

@@ -988,7 +988,7 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            mycalcul.PrintMyfbrmultiple(new ObservableCollection<fbr>((this.grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as fbr).ToList()));
+                            mycalcul.PrintMyfbrmultiple(new ObservableCollection<fbr>(grid_detail.VisibleItems.Select(x => x as fbr).ToList()));
                         }
                         break;
                     case "2":
@@ -1007,7 +1007,7 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            mycalcul.PrintMyfbrliste(new ObservableCollection<fbr>((this.grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as fbr).ToList()), xxt);
+                            mycalcul.PrintMyfbrliste(new ObservableCollection<fbr>(grid_detail.VisibleItems.Select(x => x as fbr).ToList()), xxt);
                         }
 
                         break;

@@ -494,20 +494,20 @@ namespace Galvalia.ViewModels
                                             // the rates stored on the line.
                                             var myprodreturn_ = db.produits.Where(x => x.produitid == l.produitid).FirstOrDefault();
 
-                                            dc_ = (decimal)myprodreturn_.dcachat;
-                                            fodec_ = (decimal)myprodreturn_.fodecachat;
+                                            dc_ = myprodreturn_.dcachat;
+                                            fodec_ = myprodreturn_.fodecachat;
                                             // Example: totalhtnet 100, dc 1, fodec 2 gives vdc 1,
                                             // vfodec 2 and totalttcnet (hs_) 100 × 1.03 = 103.
-                                            vdc_ = (decimal)(((decimal)(l.totalhtnet * dc_) / 100)) ;
-                                            vfodec_ = (decimal)(((decimal)(l.totalhtnet * fodec_) / 100)) ;
+                                            vdc_ = (l.totalhtnet * dc_ / 100);
+                                            vfodec_ = (l.totalhtnet * fodec_ / 100);
                                             hs_ = l.totalhtnet ;
-                                            hs_ = (decimal)((decimal)hs_ * (1.00m + (fodec_ / 100) + (dc_ / 100))) ;
+                                            hs_ = hs_ * (1.00m + (fodec_ / 100) + (dc_ / 100));
                                             // totalttc is built on the gross totalht, but the tax
                                             // amounts come from the net totalhtnet. Example:
                                             // totalht 120, net 100, dc 1, fodec 2 gives 120 + 1 +
                                             // 2 = 123.
-                                            totalht_tva_ = (decimal)((decimal)l.totalht + (decimal)vdc_ + vfodec_) ;
-                                            ttc_ = (decimal)((decimal)l.ht * ((decimal)1.00 + (dc_ / 100) + (fodec_ / 100)));
+                                            totalht_tva_ = l.totalht + vdc_ + vfodec_;
+                                            ttc_ = l.ht * ((decimal)1.00 + (dc_ / 100) + (fodec_ / 100));
                                             db.Database.ExecuteSqlRaw("update detfbrs set taxe1={0},taxe2={1},tva=0,vtaxe1={2},vtaxe2={3},vtva=0,ttc={4},totalttc={5},totalttcnet={6} where detfbrid={7}",
                                                 dc_, fodec_, vdc_, vfodec_, ttc_, totalht_tva_, hs_, l.detfbrid);
                                         }
@@ -555,10 +555,10 @@ namespace Galvalia.ViewModels
                                                 hs_ = l.totalhtnet;
                                                 // Example: totalhtnet 100, tvaachat 19 gives vtva
                                                 // 19, totalttcnet 119, and unit ttc = ht × 1.19.
-                                                vtva_ = (decimal)(l.totalhtnet * (decimal)myprodreturn_.tvaachat) / 100;
-                                                hs_ = (decimal)((decimal)hs_ * ((decimal)1.00 + (decimal)myprodreturn_.tvaachat / 100));
-                                                ttc_ = (decimal)l.ht * ((decimal)1.00 + ((decimal)myprodreturn_.tvaachat / 100));
-                                                totalht_tva_ = (decimal)((decimal)l.totalht + (decimal)vtva_);
+                                                vtva_ = l.totalhtnet * myprodreturn_.tvaachat / 100;
+                                                hs_ = hs_ * ((decimal)1.00 + myprodreturn_.tvaachat / 100);
+                                                ttc_ = l.ht * ((decimal)1.00 + (myprodreturn_.tvaachat / 100));
+                                                totalht_tva_ = l.totalht + vtva_;
                                                 
                                                 db.Database.ExecuteSqlRaw("update detfbrs set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},ttc={6},totalttc={7},totalttcnet={8} where detfbrid={9}",
                                                     dc_, fodec_, myprodreturn_.tvaachat, vdc_, vfodec_, vtva_, ttc_, totalht_tva_, hs_, l.detfbrid);
@@ -599,25 +599,25 @@ namespace Galvalia.ViewModels
                                             foreach (var l in lx_)
                                             {
                                                 var myprodreturn_ = db.produits.Where(x => x.produitid == l.produitid).FirstOrDefault();
-                                                dc_ = (decimal)myprodreturn_.dcachat;
-                                                fodec_ = (decimal)myprodreturn_.fodecachat;
-                                                vdc_ = (l.totalhtnet * (decimal)myprodreturn_.dcachat) / 100;
-                                                vfodec_ = (l.totalhtnet * (decimal)myprodreturn_.fodecachat) / 100;
+                                                dc_ = myprodreturn_.dcachat;
+                                                fodec_ = myprodreturn_.fodecachat;
+                                                vdc_ = (l.totalhtnet * myprodreturn_.dcachat) / 100;
+                                                vfodec_ = (l.totalhtnet * myprodreturn_.fodecachat) / 100;
                                                 hs_ = l.totalhtnet;
                                                 // Example: totalhtnet 100, dc 1, fodec 2, tva 19
                                                 // gives hs_ 103, vtva 103 × 19 / 100 = 19.57, and
                                                 // totalttcnet 122.57.
-                                                hs_ = (decimal)((decimal)hs_ * ((decimal)1.00 + ((decimal)myprodreturn_.fodecachat / 100) + ((decimal)myprodreturn_.dcachat / 100)));
-                                                vtva_ = (decimal)(hs_ * (decimal)myprodreturn_.tvaachat) / 100;
-                                                hs_ = (decimal)((decimal)hs_ * ((decimal)1.00 + ((decimal)myprodreturn_.tvaachat / 100)));
+                                                hs_ = hs_ * ((decimal)1.00 + (myprodreturn_.fodecachat / 100) + (myprodreturn_.dcachat / 100));
+                                                vtva_ = hs_ * myprodreturn_.tvaachat / 100;
+                                                hs_ = hs_ * ((decimal)1.00 + (myprodreturn_.tvaachat / 100));
                                                
                                                 // Unit ttc follows the same compounding: ht 10 gives
                                                 // 10 × 1.03 × 1.19 = 12.257.
-                                                ttc_ = (decimal)l.ht * ((decimal)1.00 + ((decimal)myprodreturn_.dcachat / 100) + ((decimal)myprodreturn_.fodecachat / 100)) * ((decimal)1.00 + ((decimal)myprodreturn_.tvaachat / 100));
+                                                ttc_ = l.ht * ((decimal)1.00 + (myprodreturn_.dcachat / 100) + (myprodreturn_.fodecachat / 100)) * ((decimal)1.00 + (myprodreturn_.tvaachat / 100));
                                                 // Uses gross totalht plus amounts computed on the
                                                 // net. Example: totalht 120, net 100 gives 120 + 1 +
                                                 // 2 + 19.57 = 142.57.
-                                                totalht_tva_ = (decimal)((decimal)l.totalht + (decimal)vdc_ + (decimal)vfodec_ + (decimal)vtva_);
+                                                totalht_tva_ = l.totalht + vdc_ + vfodec_ + vtva_;
                                                 db.Database.ExecuteSqlRaw("update detfbrs set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},ttc={6},totalttc={7},totalttcnet={8} where detfbrid={9}",
                                                     dc_, fodec_, myprodreturn_.tvaachat, vdc_, vfodec_, vtva_, ttc_, totalht_tva_, hs_, l.detfbrid);
 
@@ -748,7 +748,7 @@ namespace Galvalia.ViewModels
                             }
                             else
                             {
-                                ((DevExpress.Mvvm.INavigationService)this.GetService<DevExpress.Mvvm.INavigationService>("dxFrameNavigationServicedetail")).Navigate("detailffactureView", new Dictionary<String, object>()
+                                this.GetService<DevExpress.Mvvm.INavigationService>("dxFrameNavigationServicedetail").Navigate("detailffactureView", new Dictionary<String, object>()
                              {
                        { "typeid", 17 }, {"documentid",Entity.fbrid},{"fournisseurid",Entity.fournisseurid},
                          {"date",Entity.fbrdate },
@@ -767,7 +767,7 @@ namespace Galvalia.ViewModels
                         {
                             if (this == null || this.Entity == null || IsNew())
                                 return;
-                            ((DevExpress.Mvvm.INavigationService)this.GetService<DevExpress.Mvvm.INavigationService>("dxFrameNavigationServicecmd")).Navigate("fcommandeblView", Entity.fbrid, this);
+                            this.GetService<DevExpress.Mvvm.INavigationService>("dxFrameNavigationServicecmd").Navigate("fcommandeblView", Entity.fbrid, this);
                             Loadecommandebl = true;
                         }
 
@@ -1347,7 +1347,7 @@ namespace Galvalia.ViewModels
                 && x.siteid == Mysiteid && (id2 != null ? x.produit2id == id2 : true)).FirstOrDefault();
                 if (myprod != null)
                 {
-                    return (decimal)myprod.qtestock + myprod.qtestock2;
+                    return myprod.qtestock + myprod.qtestock2;
                 }
             }
             catch (Exception ex)
@@ -1601,7 +1601,7 @@ namespace Galvalia.ViewModels
                             fbrid = Entity.fbrid,
                             produitid = (long)rr.produitid,
                             produit2id = rr.produit2id,
-                            taxefamilleid = (int)rr.taxefamilleid,
+                            taxefamilleid = rr.taxefamilleid,
                             qte = rr.qte,
                             ht = rr.prixht,
                             ttc = rr.prixttc,

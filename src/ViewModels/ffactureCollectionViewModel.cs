@@ -1047,13 +1047,13 @@ namespace Galvalia.ViewModels
                             sss = sss + " AU : " + datefin.Value.ToShortDateString();
                         }
 
-                        if (((GridControl)grid_detail).SelectedItems != null && ((GridControl)grid_detail).SelectedItems.Count > 1)
+                        if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1)
                         {
-                            mycalcul.PrintMyffacturemultiple(new ObservableCollection<ffacture>((((GridControl)grid_detail).SelectedItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()));
+                            mycalcul.PrintMyffacturemultiple(new ObservableCollection<ffacture>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()));
                         }
                         else
                         {
-                            mycalcul.PrintMyffacturemultiple(new ObservableCollection<ffacture>((((GridControl)grid_detail).VisibleItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()));
+                            mycalcul.PrintMyffacturemultiple(new ObservableCollection<ffacture>(grid_detail.VisibleItems.Select(x => x as ffacture).ToList()));
 
                         }
 
@@ -1067,13 +1067,13 @@ namespace Galvalia.ViewModels
                         {
                             sss = sss + " AU : " + datefin.Value.ToShortDateString();
                         }
-                        if (((GridControl)grid_detail).SelectedItems != null && ((GridControl)grid_detail).SelectedItems.Count > 1)
+                        if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1)
                         {
-                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>((((GridControl)grid_detail).SelectedItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()), sss, false);
+                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()), sss, false);
                         }
                         else
                         {
-                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>((((GridControl)grid_detail).VisibleItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()), sss, false);
+                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>(grid_detail.VisibleItems.Select(x => x as ffacture).ToList()), sss, false);
 
                         }
 
@@ -1087,13 +1087,13 @@ namespace Galvalia.ViewModels
                         {
                             sss = sss + " AU : " + datefin.Value.ToShortDateString();
                         }
-                        if (((GridControl)grid_detail).SelectedItems != null && ((GridControl)grid_detail).SelectedItems.Count > 1)
+                        if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1)
                         {
-                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>((((GridControl)grid_detail).SelectedItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()), sss, true);
+                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()), sss, true);
                         }
                         else
                         {
-                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>((((GridControl)grid_detail).VisibleItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()), sss, true);
+                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>(grid_detail.VisibleItems.Select(x => x as ffacture).ToList()), sss, true);
 
                         }
                         break;

@@ -669,7 +669,7 @@ namespace Galvalia.ViewModels {
 
                         // rr.produitid.Value throws when no product was chosen, and that exception
                         // is reported by the inner catch.
-                        context.detffactures.Add(new detffacture() { ffactureid = Entity.ffactureid, produitid = rr.produitid.Value, produit2id = rr.produit2id, taxefamilleid = rr.taxefamilleid, qte = rr.qte, ht = rr.prixht, ttc = rr.prixttc, totalht = rr.totalht, totalhtnet = rr.totalhtnet, totalttc = rr.totalttc, totalttcnet = rr.totalttcnet, remise = (decimal)rr.remise, remise2 = (decimal)rr.remise2, remise3 = (decimal)rr.remise3, tva = rr.tva, vtva = Vtva, taxe1 = rr.dc, vtaxe1 = Vtaxe1, taxe2 = rr.fodec, vtaxe2 = Vtaxe2, siteid = Mysiteid, date = Entity.ffacturedate, description = rr.description, ordre = Mmax, prodid= rr.prodid });
+                        context.detffactures.Add(new detffacture() { ffactureid = Entity.ffactureid, produitid = rr.produitid.Value, produit2id = rr.produit2id, taxefamilleid = rr.taxefamilleid, qte = rr.qte, ht = rr.prixht, ttc = rr.prixttc, totalht = rr.totalht, totalhtnet = rr.totalhtnet, totalttc = rr.totalttc, totalttcnet = rr.totalttcnet, remise = rr.remise, remise2 = rr.remise2, remise3 = rr.remise3, tva = rr.tva, vtva = Vtva, taxe1 = rr.dc, vtaxe1 = Vtaxe1, taxe2 = rr.fodec, vtaxe2 = Vtaxe2, siteid = Mysiteid, date = Entity.ffacturedate, description = rr.description, ordre = Mmax, prodid= rr.prodid });
                         context.SaveChanges();
                         saved = true;
                     }
@@ -712,10 +712,10 @@ namespace Galvalia.ViewModels {
                             Ldet.totalttc = rr.totalttc;
                             Ldet.totalttcnet = rr.totalttcnet;
                             Ldet.ttcnet = rr.prixttcnet;
-                            Ldet.remise = (decimal)rr.remise;
-                            Ldet.remise2 = (decimal)rr.remise2;
+                            Ldet.remise = rr.remise;
+                            Ldet.remise2 = rr.remise2;
                             Ldet.remise3 = rr.remise3;
-                            Ldet.remiseglobal = (decimal)rr.remiseg;
+                            Ldet.remiseglobal = rr.remiseg;
                             Ldet.description = rr.description;
                             context.detffactures.Attach(Ldet);
                             context.Entry(Ldet).State = EntityState.Modified;
@@ -844,7 +844,7 @@ namespace Galvalia.ViewModels {
                     if (modeupdateproduit == 1) {
                         using (departmentContext context = new departmentContext()) {
                             try {
-                                decimal Chttc = ht * (1 - (decimal)remise / 100) * (1 + (Lepro.dcachat + Lepro.fodecachat) / 100) * (1 + Lepro.tvaachat / 100);
+                                decimal Chttc = ht * (1 - remise / 100) * (1 + (Lepro.dcachat + Lepro.fodecachat) / 100) * (1 + Lepro.tvaachat / 100);
                                 if (mydbinit.prixrevientttc) {
                                     Ch = Chttc;
                                     Ch2 = Chttc;
@@ -883,7 +883,7 @@ namespace Galvalia.ViewModels {
                     } else if (modeupdateproduit == 3) {
                         using (departmentContext context = new departmentContext()) {
                             try {
-                                decimal Chttc = ht * (1 - (decimal)remise / 100) * (1 + (Lepro.dcachat + Lepro.fodecachat) / 100) * (1 + Lepro.tvaachat / 100);
+                                decimal Chttc = ht * (1 - remise / 100) * (1 + (Lepro.dcachat + Lepro.fodecachat) / 100) * (1 + Lepro.tvaachat / 100);
                                 if (mydbinit.prixrevientttc) {
                                     Ch = Chttc;
                                 }
@@ -974,7 +974,7 @@ namespace Galvalia.ViewModels {
                         if (DXMessageBox.Show("Confirmation", "Voulez vous mettre à jour les Prix dans Fiche article ?", MessageBoxButton.YesNo) == MessageBoxResult.Yes) {
                             using (departmentContext context = new departmentContext()) {
                                 try {
-                                    decimal Chttc = ht * (1 - (decimal)remise / 100) * (1 + (Lepro.dcachat + Lepro.fodecachat) / 100) * (1 + Lepro.tvaachat / 100);
+                                    decimal Chttc = ht * (1 - remise / 100) * (1 + (Lepro.dcachat + Lepro.fodecachat) / 100) * (1 + Lepro.tvaachat / 100);
                                     decimal p1 = Lepro.pmarge;
                                     if (p1 <= 0) {
                                         p1 = 0;
@@ -1004,7 +1004,7 @@ namespace Galvalia.ViewModels {
                         if (DXMessageBox.Show("Confirmation", "Voulez vous mettre à jour les Prix dans Fiche article ?", MessageBoxButton.YesNo) == MessageBoxResult.Yes) {
                             using (departmentContext context = new departmentContext()) {
                                 try {
-                                    decimal Chttc = ht * (1 - (decimal)remise / 100) * (1 + (Lepro.dcachat + Lepro.fodecachat) / 100) * (1 + Lepro.tvaachat / 100);
+                                    decimal Chttc = ht * (1 - remise / 100) * (1 + (Lepro.dcachat + Lepro.fodecachat) / 100) * (1 + Lepro.tvaachat / 100);
                                     decimal m1 = (Lepro.ht_vente * (1 - Lepro.remise_vente / 100)) - Ch;
                                     decimal p7 = 0;
                                     if (Ch != 0) {
@@ -1360,7 +1360,7 @@ namespace Galvalia.ViewModels {
                     Entity.userid = mydbinit.userid;
                     // The sequential number is computed per year of the invoice date and invoice
                     // type at save time. It is not reserved beforehand.
-                    Entity.ffacturenumero = (long)ffacture.Getnumber(mycontext.ffactures.AsNoTracking(), Entity.ffacturedate.Year, Mytypefactureid);
+                    Entity.ffacturenumero = ffacture.Getnumber(mycontext.ffactures.AsNoTracking(), Entity.ffacturedate.Year, Mytypefactureid);
                 } else {
                     // An invoice linked to a delivery note (fblid) cannot move to another site.
                     // The entity is reloaded to undo the change.
@@ -1759,10 +1759,10 @@ namespace Galvalia.ViewModels {
 
                 switch (arg11.Mymodel) {
                     case "produit":
-                        this.DocumentManagerService.ShowExistingEntityDocument<produit, long>(this, (long)arg11.Myid, null);
+                        this.DocumentManagerService.ShowExistingEntityDocument<produit, long>(this, arg11.Myid, null);
                         break;
                     case "fournisseur":
-                        this.DocumentManagerService.ShowExistingEntityDocument<fournisseur, long>(this, (long)arg11.Myid, null);
+                        this.DocumentManagerService.ShowExistingEntityDocument<fournisseur, long>(this, arg11.Myid, null);
                         break;
                 }
             } catch (Exception exc) {

@@ -742,7 +742,7 @@ namespace Galvalia.ViewModels
                     if (anciendocvente != null)
                     {
 
-                        ancienqte = (decimal)anciendocvente.qte;
+                        ancienqte = anciendocvente.qte;
 
 
                     }
@@ -755,7 +755,7 @@ namespace Galvalia.ViewModels
                     if (anciendocvente2 != null)
                     {
 
-                        ancienqtereel = (decimal)anciendocvente2.qtereel;
+                        ancienqtereel = anciendocvente2.qtereel;
 
 
                     }
@@ -841,19 +841,19 @@ namespace Galvalia.ViewModels
                                 // always uses the net list price, ht_achat × (1 −
                                 // remise_achat/100). Example: 20 at 10% discount gives 18.
                                 if (mydbinit.modecout == 0)
-                                    coutump = mem.produit.pamp > 0 ? mem.produit.pamp :( (decimal)mem.produit.ht_achat*(1-mem.produit.remise_achat/100));
+                                    coutump = mem.produit.pamp > 0 ? mem.produit.pamp :(mem.produit.ht_achat * (1-mem.produit.remise_achat/100));
                                 else
                                     if (mydbinit.modecout == 1)
-                                    coutump = mem.produit.dernachat > 0 ? mem.produit.dernachat : ((decimal)mem.produit.ht_achat * (1 - mem.produit.remise_achat / 100));
+                                    coutump = mem.produit.dernachat > 0 ? mem.produit.dernachat : (mem.produit.ht_achat * (1 - mem.produit.remise_achat / 100));
                                 else
                                 {
-                                        coutump = ((decimal)mem.produit.ht_achat * (1 - mem.produit.remise_achat / 100));
+                                        coutump = (mem.produit.ht_achat * (1 - mem.produit.remise_achat / 100));
                                 }
 
                                 // Tax-inclusive cost adds the two purchase surcharges, then VAT.
                                 // Example: 18 with 1+1% and 19% VAT gives 18 × 1.02 × 1.19 =
                                 // 21.8484.
-                                coutumpdevise = (decimal)coutump * (1 + (decimal)(mem.produit.fodecachat + mem.produit.dcachat) / 100) * (1 + (decimal)mem.produit.tvaachat / 100);
+                                coutumpdevise = coutump * (1 + (mem.produit.fodecachat + mem.produit.dcachat) / 100) * (1 + mem.produit.tvaachat / 100);
 
                                 decimal myselectedqte = (Entity.qtereel > 0 ? Entity.qtereel : Entity.qte);
                                 if (myselectedqte <= 0)
@@ -872,7 +872,7 @@ namespace Galvalia.ViewModels
                                 // with qteunitaire 250 gives 4 packs.
                                 decimal conv = myselectedqte / mycoefunite;
 
-                                couttotal = (decimal)coutump  * conv;
+                                couttotal = coutump * conv;
 
 
 
@@ -920,16 +920,16 @@ namespace Galvalia.ViewModels
                                     decimal m_coutump = 0;
                                     decimal m_coutumpdevise = 0;
                                     if (mydbinit.modecout == 0)
-                                        m_coutump = mem.produit.pamp > 0 ? mem.produit.pamp :( (decimal)mem.produit.ht_achat * (1 - mem.produit.remise_achat / 100));
+                                        m_coutump = mem.produit.pamp > 0 ? mem.produit.pamp :(mem.produit.ht_achat * (1 - mem.produit.remise_achat / 100));
                                     else
                                         if (mydbinit.modecout == 1)
-                                        m_coutump = mem.produit.dernachat > 0 ? mem.produit.dernachat : ((decimal)mem.produit.ht_achat * (1 - mem.produit.remise_achat / 100));
+                                        m_coutump = mem.produit.dernachat > 0 ? mem.produit.dernachat : (mem.produit.ht_achat * (1 - mem.produit.remise_achat / 100));
                                     else
                                     {
-                                        m_coutump = ((decimal)mem.produit.ht_achat * (1 - mem.produit.remise_achat / 100));
+                                        m_coutump = (mem.produit.ht_achat * (1 - mem.produit.remise_achat / 100));
                                     }
 
-                                    m_coutumpdevise = (decimal)m_coutump * (1 + (decimal)(mem.produit.fodecachat + mem.produit.dcachat) / 100) * (1 + (decimal)mem.produit.tvaachat / 100);
+                                    m_coutumpdevise = m_coutump * (1 + (mem.produit.fodecachat + mem.produit.dcachat) / 100) * (1 + mem.produit.tvaachat / 100);
 
                                     decimal myselectedqte = (Entity.qtereel > 0 ? Entity.qtereel : Entity.qte);
                                     if (myselectedqte <= 0)
@@ -945,7 +945,7 @@ namespace Galvalia.ViewModels
 
                                     decimal conv = myselectedqte / mycoefunite;
 
-                                    couttotal = (decimal)m_coutump  * conv;
+                                    couttotal = m_coutump * conv;
 
 
 
@@ -1051,14 +1051,14 @@ namespace Galvalia.ViewModels
 
                                 r1 = mymvt.prixu;
                                 r1ttc = mymvt.prixuttc;
-                                coutttcreel = (decimal)r1ttc * mymvt.qte;
-                                couttotal = (decimal)r1 * mymvt.qte;
+                                coutttcreel = r1ttc * mymvt.qte;
+                                couttotal = r1 * mymvt.qte;
 
                                 // The per-unit cost is the line cost spread over the produced
                                 // quantity and scaled by units per pack, rounded to 6 decimals.
                                 // Example: cost 90, quantity 500, qteunitaire 1 gives 0.18.
-                                decimal coutureel=decimal.Round((decimal)couttotal /  myselectedqte  * mycoefunite2,6);
-                                decimal coutttc = decimal.Round((decimal)coutttcreel/myselectedqte * mycoefunite2,6);
+                                decimal coutureel=decimal.Round(couttotal /  myselectedqte  * mycoefunite2,6);
+                                decimal coutttc = decimal.Round(coutttcreel / myselectedqte * mycoefunite2,6);
 
 
                                 mymvt.cout = couttotal;
@@ -2128,11 +2128,11 @@ namespace Galvalia.ViewModels
                 switch (arg2.Mymodel)
                 {
                     case "produit":
-                        DocumentManagerService.ShowExistingEntityDocument<produit, long>(this, (long)arg2.Myid);
+                        DocumentManagerService.ShowExistingEntityDocument<produit, long>(this, arg2.Myid);
 
                         break;
                     case "client":
-                        DocumentManagerService.ShowExistingEntityDocument<client, long>(this, (long)arg2.Myid);
+                        DocumentManagerService.ShowExistingEntityDocument<client, long>(this, arg2.Myid);
 
                         break;
                 }

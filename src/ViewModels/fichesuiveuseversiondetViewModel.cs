@@ -212,7 +212,7 @@ namespace Galvalia.ViewModels {
                         if (this.Entity.qte > 0) {
                             // The backing field is written directly instead of Mypourcentage so
                             // the percentage setter does not recompute the quantity again.
-                            this.mypourcentage = value / (decimal)this.Entity.qte * 100;
+                            this.mypourcentage = value / Entity.qte * 100;
                         }
                         else {
 
@@ -610,7 +610,7 @@ namespace Galvalia.ViewModels {
                         // Equivalents are stock rows with positive stock of other products sharing
                         // this product's equivalentid; an equivalentid of 0 or less means no
                         // equivalents list.
-                        this._LookUpequivalents = Galvalia.Model.stock.GetstockInfoequivalence(mycontext.stocks.Where(x => x.qtestock > (decimal)0 && x.produitid != this.SelectedProduct.produitid), (long)this.SelectedProduct.equivalentid);
+                        this._LookUpequivalents = Galvalia.Model.stock.GetstockInfoequivalence(mycontext.stocks.Where(x => x.qtestock > 0 && x.produitid != this.SelectedProduct.produitid), SelectedProduct.equivalentid);
                     }
                     else {
                         this._LookUpequivalents = null;
@@ -830,7 +830,7 @@ namespace Galvalia.ViewModels {
                                 cout = ht, 
                                 qtereel = this.Myqtereel,
                                 phaseproductionid = this.MyPhaseid,
-                                priorite = (int)sorder
+                                priorite = sorder
                             });
 
                         }
@@ -844,7 +844,7 @@ namespace Galvalia.ViewModels {
                                 cout = ht, 
                                 qtereel = this.Myqtereel, 
                                 phaseproductionid = this.MyPhaseid,
-                                priorite = (int)sorder
+                                priorite = sorder
                             });
 
                         }

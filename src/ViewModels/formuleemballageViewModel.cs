@@ -177,7 +177,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                (gridformuleemballage as System.Windows.Threading.DispatcherObject).Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new Action(() => {
+                gridformuleemballage.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle, new Action(() => {
                     gridformuleemballage.ExpandAllDetailsView();
                 }));
             }

@@ -278,7 +278,7 @@ namespace Galvalia.ViewModels
 
                     UnitOfWorkPolicy = UnitOfWorkPolicy.Individual,
 
-                    UnitOfWorkFactory = (IUnitOfWorkFactory<departmentContextDataModel.IdepartmentContextUnitOfWork>)null,
+                    UnitOfWorkFactory = null,
 
                     IsSharedTreeRoot = false,
                 };
@@ -308,7 +308,7 @@ namespace Galvalia.ViewModels
 
                         UnitOfWorkPolicy = UnitOfWorkPolicy.Individual,
                         PrimaryKey = projectionEntity.fpointageid,
-                        UnitOfWorkFactory = (IUnitOfWorkFactory<departmentContextDataModel.IdepartmentContextUnitOfWork>)null,
+                        UnitOfWorkFactory = null,
 
                         IsSharedTreeRoot = false,
                     };

@@ -355,7 +355,7 @@ namespace Galvalia.ViewModels
 
 
                 var det = mycontext.statdetcticketviews.AsNoTracking().Where(x => true && x.typeproduitid == 1 && (datedebut != null ? x.datedocument >= vdatedeb : true) && (datefin != null ? x.datedocument <= vdatefin : true) &&
-                (issite   ? distsiteid.Contains((int)x.siteid) : true) &&
+                (issite   ? distsiteid.Contains(x.siteid) : true) &&
                 (isfournisseur ? x.fournisseurid == ffournisseurid : true) &&
                   (issaison ? x.category4id != null && distsaisons.Contains((int)x.category4id) : true) && (israyon ? x.categoryid != null && distrayons.Contains((int)x.categoryid) : true)
                     && (isfamille ? distfamilleid.Contains(x.familleid) : true) && (issousfamille ? distsousfamilleid.Contains(x.sousfamilleid) : true))
@@ -369,7 +369,7 @@ namespace Galvalia.ViewModels
 
 
                 var detf = mycontext.statdetfblviews.AsNoTracking().Where(x => true && x.typeproduitid == 1 && (datedebut != null ? x.datedocument >= vdatedeb : true) && (datefin != null ? x.datedocument <= vdatefin : true) &&
-                (issite  ? distsiteid.Contains((int)x.siteid) : true) &&
+                (issite  ? distsiteid.Contains(x.siteid) : true) &&
                  (isfournisseur ? x.fournisseurid == ffournisseurid : true) &&
                  (issaison ? x.category4id != null && distsaisons.Contains((int)x.category4id) : true) && (israyon ? x.categoryid != null && distrayons.Contains((int)x.categoryid) : true)
                     && (isfamille ? distfamilleid.Contains(x.familleid) : true) && (issousfamille ? distsousfamilleid.Contains(x.sousfamilleid) : true))
@@ -381,7 +381,7 @@ namespace Galvalia.ViewModels
                     qteachat = l.Sum(j => j.qte)
                 });
                 var detret = mycontext.statdetfbrviews.AsNoTracking().Where(x => true && x.typeproduitid == 1 && (datedebut != null ? x.datedocument >= vdatedeb : true) && (datefin != null ? x.datedocument <= vdatefin : true) &&
-                (issite  ? distsiteid.Contains((int)x.siteid) : true) &&
+                (issite  ? distsiteid.Contains(x.siteid) : true) &&
                 (isfournisseur ? x.fournisseurid == ffournisseurid : true) &&
                  (issaison ? x.category4id != null && distsaisons.Contains((int)x.category4id) : true) && (israyon ? x.categoryid != null && distrayons.Contains((int)x.categoryid) : true)
                     && (isfamille ? distfamilleid.Contains(x.familleid) : true) && (issousfamille ? distsousfamilleid.Contains(x.sousfamilleid) :true) ).ToList()
@@ -1073,7 +1073,7 @@ namespace Galvalia.ViewModels
                 string entete = "";
                 MyMasterObjectSource ds = new MyMasterObjectSource();
                 // Prints the grid's visible rows, so grid filters and sorting apply to the report.
-                ObservableCollection<journalproduit> mylist = new ObservableCollection<journalproduit>((mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as journalproduit).ToList());
+                ObservableCollection<journalproduit> mylist = new ObservableCollection<journalproduit>(mygrid.VisibleItems.Select(x => x as journalproduit).ToList());
                 if (datedebut.HasValue)
                     entete += "Periode DU : " + datedebut.Value.ToShortDateString();
                 else
@@ -1589,7 +1589,7 @@ namespace Galvalia.ViewModels
                     // The interpolated FromSql turns each value into a parameter. Null lists and
                     // ids are passed as nulls, and alldocs is true when no document type was
                     // picked, so every type is included.
-                    List<getjournalproduit> ss = (List<getjournalproduit>)appBL.getjournalproduit.FromSql($"select  vdetid, vtypeid, vfamilleid, vsousfamilleid , vproduitid , vsiteid , vtierid , vproduitcode , vproduitlibelle , vdate, vdocid , vpiecetype , vdoctype , vcommercial , vdescription , vdoclibelle , vtiers , vdocnumero , vqteentree,vqtesortie,vqtediff , vqtetrans , vht , vttc , vtotalht,vremise,vtotalhtnet,vtva,vtaxe1,vtaxe2,vtotalttc,vtotalttcnet,vfamille,vsousfamille,vtaille ,vcouleur,vdocorigin,vsitelibelle,vcategoryid,vcategory4id,vcategorylibelle,vcategory4libelle,vreference,vsiterecepteurid,vsiterecepteurlibelle,vfrsid,vfrslibelle,vtotalcoutht,vtotalcoutttc from getjournalproduit({vprodid},{fclientid},{ffournisseurid},{vmindatedebut},{vmaxdatedebut},{ISVENTE},{ISACHAT},{ISSTOCK},{vside},{distsiteid},{distfamilleid},{distsousfamilleid},{myiddocs},{true},{mydbinit.ignoreticket},{alldocs},{distcategoryid},{distcategory4id},{mydbinit.isproduction},{mydbinit.ignorecfacture},{mydbinit.ischiffrage})").ToList();
+                    List<getjournalproduit> ss = appBL.getjournalproduit.FromSql($"select  vdetid, vtypeid, vfamilleid, vsousfamilleid , vproduitid , vsiteid , vtierid , vproduitcode , vproduitlibelle , vdate, vdocid , vpiecetype , vdoctype , vcommercial , vdescription , vdoclibelle , vtiers , vdocnumero , vqteentree,vqtesortie,vqtediff , vqtetrans , vht , vttc , vtotalht,vremise,vtotalhtnet,vtva,vtaxe1,vtaxe2,vtotalttc,vtotalttcnet,vfamille,vsousfamille,vtaille ,vcouleur,vdocorigin,vsitelibelle,vcategoryid,vcategory4id,vcategorylibelle,vcategory4libelle,vreference,vsiterecepteurid,vsiterecepteurlibelle,vfrsid,vfrslibelle,vtotalcoutht,vtotalcoutttc from getjournalproduit({vprodid},{fclientid},{ffournisseurid},{vmindatedebut},{vmaxdatedebut},{ISVENTE},{ISACHAT},{ISSTOCK},{vside},{distsiteid},{distfamilleid},{distsousfamilleid},{myiddocs},{true},{mydbinit.ignoreticket},{alldocs},{distcategoryid},{distcategory4id},{mydbinit.isproduction},{mydbinit.ignorecfacture},{mydbinit.ischiffrage})").ToList();
                     if (vormode == false)
                     {
                         var cp = appBL.produits.ToList();

@@ -165,7 +165,7 @@ namespace Galvalia.ViewModels
 		{
 			if (obj != null)
 			{
-				var gridView = obj as SfDataGrid;
+				var gridView = obj;
 				Selecteddocumentinfodet = gridView.SelectedItems;
 			}
 		}

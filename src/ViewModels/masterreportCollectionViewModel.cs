@@ -153,7 +153,7 @@ namespace Galvalia.ViewModels
 
             if (projectionEntity != null)
             {
-                masterreport currentmasterreport = projectionEntity as masterreport;
+                masterreport currentmasterreport = projectionEntity;
                 var name = string.Format("MasterReport {0}",currentmasterreport.masterreportid);
                 var newChildViewMode = new DevExpress.Mvvm.ViewModel.ViewModelInitInfo
                 {

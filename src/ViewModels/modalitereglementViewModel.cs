@@ -113,7 +113,7 @@ namespace Galvalia.ViewModels
                 if (id > 0)
                 {
                     var current = Listemodalitereglements.Where(x => x.modalitereglementid == id).FirstOrDefault();
-                    MyCurrentItem = current as modalitereglement;
+                    MyCurrentItem = current;
                 }
             }
             catch (Exception exception)

@@ -46,7 +46,7 @@ namespace Galvalia.ViewModels
             {
                 // A new view is built on every read. Nothing is cached, so sorting or filtering on
                 // one view does not carry over to the next read.
-                return new ListCollectionView((System.Collections.IList)itemDetailvente);
+                return new ListCollectionView(itemDetailvente);
             }
         }
 
@@ -54,14 +54,14 @@ namespace Galvalia.ViewModels
         {
             get
             {
-                return new ListCollectionView((System.Collections.IList)itemDetailretour);
+                return new ListCollectionView(itemDetailretour);
             }
         }
         public ListCollectionView ViewDocumentInfo
         {
             get
             {
-                return new ListCollectionView((System.Collections.IList)itemDocumentInfo);
+                return new ListCollectionView(itemDocumentInfo);
             }
         }
 
@@ -379,7 +379,7 @@ namespace Galvalia.ViewModels
 
             if (obj != null)
             {
-                var myitem = obj as Syncfusion.UI.Xaml.Grid.SfDataGrid;
+                var myitem = obj;
                 Selecteddocumentinfodet = myitem.SelectedItems;
             }
 
@@ -772,22 +772,22 @@ namespace Galvalia.ViewModels
                                                 reference = mydet.reference,
                                                 ht = mydet.ht,
                                                 ttc = mydet.ttc,
-                                                qte = (decimal)mydet.qte,
-                                                qteretour = (decimal)mydet.qteretour,
-                                                qtearetour = (decimal)mycalcul,
+                                                qte = mydet.qte,
+                                                qteretour = mydet.qteretour,
+                                                qtearetour = mycalcul,
                                                 totalht = mycalcul * mydet.ht,
-                                                remise = (decimal)mydet.remise,
-                                                remise2 = (decimal)mydet.remise2,
-                                                taxe1 = (decimal)mydet.taxe1,
-                                                taxe2 = (decimal)mydet.taxe2,
-                                                taxe3 = (decimal)mydet.taxe3,
-                                                taxe4 = (decimal)mydet.taxe4,
-                                                vtaxe1 = (decimal)mydet.vtaxe1,
-                                                vtaxe2 = (decimal)mydet.vtaxe2,
-                                                vtaxe3 = (decimal)mydet.vtaxe3,
-                                                vtaxe4 = (decimal)mydet.vtaxe4,
-                                                tva = (decimal)mydet.tva,
-                                                vtva = (decimal)mydet.vtva,
+                                                remise = mydet.remise,
+                                                remise2 = mydet.remise2,
+                                                taxe1 = mydet.taxe1,
+                                                taxe2 = mydet.taxe2,
+                                                taxe3 = mydet.taxe3,
+                                                taxe4 = mydet.taxe4,
+                                                vtaxe1 = mydet.vtaxe1,
+                                                vtaxe2 = mydet.vtaxe2,
+                                                vtaxe3 = mydet.vtaxe3,
+                                                vtaxe4 = mydet.vtaxe4,
+                                                tva = mydet.tva,
+                                                vtva = mydet.vtva,
                                                 totalhtnet = totalnet,
                                                 totalttcnet = totalnet * (1 + mydet.taxe1 / 100) * (1 + mydet.taxe2 / 100) * (1 + mydet.tva / 100),
                                                 produit2id = mydet.produit2id,

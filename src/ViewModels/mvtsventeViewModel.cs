@@ -427,7 +427,7 @@ namespace Galvalia.ViewModels
         {
             if (obj != null)
             {
-                var d = obj as Syncfusion.UI.Xaml.Grid.SfDataGrid;
+                var d = obj;
                 // Keeps the grid's own SelectedItems collection rather than a copy, so it follows
                 // later selection changes.
                 Selecteddocumentinfodet = d.SelectedItems;
@@ -765,7 +765,7 @@ namespace Galvalia.ViewModels
                     {
                         ExpandoObject x = item;
 
-                        IDictionary<string, object> eoColl = x as IDictionary<string, object>;
+                        IDictionary<string, object> eoColl = x;
 
                         int colid = (int)eoColl["couleurid"];
                         foreach (KeyValuePair<string, object> kvp in eoColl)
@@ -998,8 +998,8 @@ namespace Galvalia.ViewModels
                             var expdo = new ExpandoObject();
                             var expdo2 = new ExpandoObject();
 
-                            IDictionary<string, object> eoColl = (IDictionary<string, object>)expdo;
-                            IDictionary<string, object> eoColl2 = (IDictionary<string, object>)expdo2;
+                            IDictionary<string, object> eoColl = expdo;
+                            IDictionary<string, object> eoColl2 = expdo2;
 
                             eoColl["couleurid"] = x;
                             // A colour with no catalogue row is shown as "inconnu".
@@ -1025,11 +1025,11 @@ namespace Galvalia.ViewModels
                                 // stays empty in both grids.
                                 if (list_produit2.Where(p => p.tailleid == y && p.couleurid == x).FirstOrDefault() != null)
                                 {
-                                    var myproduit2id = (long)list_produit2.Where(p => p.tailleid == y && p.couleurid == x).FirstOrDefault().produit2id;
+                                    var myproduit2id = list_produit2.Where(p => p.tailleid == y && p.couleurid == x).FirstOrDefault().produit2id;
 
                                     // Takes the first sold line with this variant. This is the
                                     // remaining quantity, rounded to a whole number for display.
-                                    var qte = (decimal)itemDetailvente.Where(x => x.produit2id == myproduit2id).FirstOrDefault().qte;
+                                    var qte = itemDetailvente.Where(x => x.produit2id == myproduit2id).FirstOrDefault().qte;
                                     eoColl[y.ToString()] = decimal.Round(qte,0);
                                     eoColl2[y.ToString()] = 0;
                                 }
@@ -1040,8 +1040,8 @@ namespace Galvalia.ViewModels
                             }
 
 
-                            mydata.Add(expdo as ExpandoObject);
-                            mydata2.Add(expdo2 as ExpandoObject);
+                            mydata.Add(expdo);
+                            mydata2.Add(expdo2);
                         }
 
                     }

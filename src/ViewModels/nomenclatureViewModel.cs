@@ -805,10 +805,10 @@ namespace Galvalia.ViewModels
                 switch (p.Mymodel)
                 {
                     case "produit":
-                        DocumentManagerService.ShowExistingEntityDocument<produit, long>(this, (long)p.Myid, null);
+                        DocumentManagerService.ShowExistingEntityDocument<produit, long>(this, p.Myid, null);
                         break;
                     case "client":
-                        DocumentManagerService.ShowExistingEntityDocument<client, long>(this, (long)p.Myid, null);
+                        DocumentManagerService.ShowExistingEntityDocument<client, long>(this, p.Myid, null);
                         break;
                 }
             }

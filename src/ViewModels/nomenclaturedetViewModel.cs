@@ -236,7 +236,7 @@ namespace Galvalia.ViewModels
                             // the recipe's total quantity. With Entity.qte 200 and a quantity of
                             // 50 this gives 25. A recipe total of zero or less yields 0 rather
                             // than dividing by zero.
-                            mypourcentage = Entity.qte > (decimal)0 ? (value / Entity.qte) * (decimal)100 : (decimal)0;
+                            mypourcentage = Entity.qte > 0 ? (value / Entity.qte) * 100 : 0;
                             this.RaisePropertyChanged(x => x.Mypourcentage);
 
                         }
@@ -251,7 +251,7 @@ namespace Galvalia.ViewModels
                 }
             }
         }
-        decimal myqte = (decimal)0;
+        decimal myqte = 0;
         public decimal Myqtereel
         {
             get
@@ -268,7 +268,7 @@ namespace Galvalia.ViewModels
 
             }
         }
-        decimal myqtereel = (decimal)0;
+        decimal myqtereel = 0;
         bool stockclient = false;
         public bool Stockclient
         {
@@ -316,7 +316,7 @@ namespace Galvalia.ViewModels
                             // Reverse of the Myqte conversion: with Entity.qte 200 and 25 percent,
                             // the quantity becomes 50. The backing field is written directly so
                             // the Myqte setter and its percentage recalculation do not run.
-                            myqte = Entity.qte * value / (decimal)100;
+                            myqte = Entity.qte * value / 100;
                             this.RaisePropertyChanged(x => x.Myqte);
                         }
                     }
@@ -329,7 +329,7 @@ namespace Galvalia.ViewModels
                 }
             }
         }
-        decimal mypourcentage = (decimal)0;
+        decimal mypourcentage = 0;
         long myProductid = 0;
         public long MyProductid
         {
@@ -351,7 +351,7 @@ namespace Galvalia.ViewModels
         }
 
 
-        decimal _Myqtestock = (decimal)0;
+        decimal _Myqtestock = 0;
         public decimal Myqtestock
         {
             get { return _Myqtestock; }
@@ -370,7 +370,7 @@ namespace Galvalia.ViewModels
                 this.RaisePropertyChanged(x => x.Myqtestock);
             }
         }
-        decimal _Myqtestocksimilaire = (decimal)0;
+        decimal _Myqtestocksimilaire = 0;
         public decimal Myqtestocksimilaire
         {
             get { return _Myqtestocksimilaire; }
@@ -414,8 +414,8 @@ namespace Galvalia.ViewModels
             try
             {
                 Listestks = new List<Detailvente>();
-                Myqtestock = (decimal)0;
-                Myqtestocksimilaire = (decimal)0;
+                Myqtestock = 0;
+                Myqtestocksimilaire = 0;
                 // Stock values and the lot list are cleared first, so an id of zero leaves them
                 // empty.
                 if (prrid > 0 && prrid != null)
@@ -541,7 +541,7 @@ namespace Galvalia.ViewModels
                 }
                 catch (Exception)
                 {
-                    Mylastprix = (decimal)0;
+                    Mylastprix = 0;
                 }
             }
         }
@@ -616,16 +616,16 @@ namespace Galvalia.ViewModels
                     TileEdit = "Nouvelle Ligne";
 
                     changep = true;
-                    Mypourcentage = (decimal)0;
-                    Myqte = (decimal)0;
-                    Myqtereel = (decimal)0;
+                    Mypourcentage = 0;
+                    Myqte = 0;
+                    Myqtereel = 0;
                     Stockclient = false;
                     MyProductid = 0;
                     // A new line defaults to the phase of the previous save.
                     MyPhaseid = lastphase;
-                    Mycoutureel = (decimal)0;
+                    Mycoutureel = 0;
                     this.RaisePropertyChanged(x => x.Mycoutureel);
-                    Mycout = (decimal)0;
+                    Mycout = 0;
                     this.RaisePropertyChanged(x => x.Mycout);
                 }
                 if (myCurrentItem == value)
@@ -665,7 +665,7 @@ namespace Galvalia.ViewModels
                     this.RaisePropertyChanged(x => x.Mycoutureel);
                     if (!Showpourcentage)
                     {
-                        Myqte = (decimal)Selectednomenclaturedet.qte;
+                        Myqte = Selectednomenclaturedet.qte;
                         this.RaisePropertyChanged(x => x.Myqte);
                     }
                     if (SelectedProduct != null)
@@ -850,7 +850,7 @@ namespace Galvalia.ViewModels
 
             }
         }
-        decimal mylastprix = (decimal)0;
+        decimal mylastprix = 0;
 
         public decimal Mylastprix
         {
@@ -978,15 +978,15 @@ namespace Galvalia.ViewModels
                         }
                     case 2://deviseht ht
                         {
-                            past = (SelectedProduct.ht_achat * ((decimal)1 - SelectedProduct.ht_achat / ((decimal)100))) * Myqte;
+                            past = (SelectedProduct.ht_achat * (1 - SelectedProduct.ht_achat / 100)) * Myqte;
                             break;
                         }
 
                 }
                 // A recipe quantity of zero or less is treated as 1 so the per-unit fabrication
                 // cost never divides by zero.
-                decimal MycoutfabricationSP = Entity.qte > (decimal)0 ? Entity.qte : (decimal)1;
-                decimal MycoutfabricationUnit = Entity.qteunitaire > (decimal)0 ? Entity.qteunitaire : (decimal)1;
+                decimal MycoutfabricationSP = Entity.qte > 0 ? Entity.qte : 1;
+                decimal MycoutfabricationUnit = Entity.qteunitaire > 0 ? Entity.qteunitaire : 1;
 
                 decimal mycoutt = Math.Round((Mycoutureel * Myqte), 3);
                 // Converts the line cost to the cost for one unit of output. With a line cost of

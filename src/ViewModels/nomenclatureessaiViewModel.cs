@@ -601,7 +601,7 @@ namespace Galvalia.ViewModels {
                 this.RaisePropertyChanged(x => x.SelectedProduct2);
 
                 if (value != null) {
-                    SelectedProduct = (produit)value;
+                    SelectedProduct = value;
                 }
                 else {
 

@@ -573,7 +573,7 @@ namespace Galvalia.ViewModels
                 // This list is read from mycontext with the same FilterExpression, apart from the
                 // Entities collection of the base class. Any failure here is swallowed and leaves
                 // the previous list in place.
-                _Listeplannigprod = new ObservableCollection<planningprod>(FilterExpression == null ? (IQueryable<planningprod>)mycontext.planningprods : mycontext.planningprods.Where(FilterExpression).AsQueryable());
+                _Listeplannigprod = new ObservableCollection<planningprod>(FilterExpression == null ? mycontext.planningprods : mycontext.planningprods.Where(FilterExpression).AsQueryable());
                 this.RaisePropertyChanged(x => x.Listeplannigprod);
 
 

@@ -1001,7 +1001,7 @@ namespace Galvalia.ViewModels
                             groupeexpression = m => m.sousfamilleid == SelectedGroupe.id;
                             break;
                         case "Categorie":
-                            groupeexpression = m => (Int64?)m.categoryid == SelectedGroupe.id;
+                            groupeexpression = m => m.categoryid == SelectedGroupe.id;
                             break;
                         case "Type Produit":
                             groupeexpression = m => m.typeproduitid == SelectedGroupe.id;
@@ -1067,7 +1067,7 @@ namespace Galvalia.ViewModels
                 }
                 else
                 {
-                    pv = (grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as produit).ToList();
+                    pv = grid_detail.VisibleItems.Select(x => x as produit).ToList();
                 }
                 ObservableCollection<produit> pe = new ObservableCollection<produit>(pv);
                 MyMasterObjectSource myreport = new MyMasterObjectSource();

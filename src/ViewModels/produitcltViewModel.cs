@@ -187,7 +187,7 @@ namespace Galvalia.ViewModels
                 // The list is rebuilt as a new collection on every call, and only this client's
                 // entries are loaded. If Myclient is null the filter throws, and the catch below
                 // leaves the previous list in place.
-                _Listedets = new ObservableCollection<object>((IEnumerable<object>)produitclt.GetProduitInfo(mydbinit.mycontext.produitclts.AsNoTracking()
+                _Listedets = new ObservableCollection<object>(produitclt.GetProduitInfo(mydbinit.mycontext.produitclts.AsNoTracking()
                  .Where(x => x.clientid == Myclient.clientid)));
 
                 this.RaisePropertyChanged("Listedets");
@@ -422,13 +422,13 @@ namespace Galvalia.ViewModels
                 PropertyInfo pinfo = myObject.GetType().GetProperty(nameproperty);
                 if (pinfo == null)
                 {
-                    return (decimal)0;
+                    return 0;
                 }
                 return Convert.ToDecimal(pinfo.GetValue(myObject, null));
             }
             catch (Exception)
             {
-                return (decimal)0;
+                return 0;
 
             }
         }
@@ -479,7 +479,7 @@ namespace Galvalia.ViewModels
                 }
                 // A null value goes through Convert.ToDateTime, which gives DateTime.MinValue
                 // rather than null.
-                return (DateTime)Convert.ToDateTime(pinfo.GetValue(myObject, null));
+                return Convert.ToDateTime(pinfo.GetValue(myObject, null));
             }
             catch (Exception)
             {
@@ -494,13 +494,13 @@ namespace Galvalia.ViewModels
                 PropertyInfo pinfo = myObject.GetType().GetProperty(nameproperty);
                 if (pinfo == null)
                 {
-                    return (int)0;
+                    return 0;
                 }
-                return (int)Convert.ToInt32(pinfo.GetValue(myObject, null));
+                return Convert.ToInt32(pinfo.GetValue(myObject, null));
             }
             catch (Exception)
             {
-                return (int)0;
+                return 0;
 
             }
         }
@@ -513,7 +513,7 @@ namespace Galvalia.ViewModels
                 {
                     return 0;
                 }
-                return (long)Convert.ToInt64(pinfo.GetValue(myObject, null));
+                return Convert.ToInt64(pinfo.GetValue(myObject, null));
             }
             catch (Exception)
             {

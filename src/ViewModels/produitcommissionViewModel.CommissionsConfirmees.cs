@@ -102,7 +102,7 @@ public partial class produitcommissionViewModel : ViewModelBase
                 // against its own band. The per-line fields take their first value in the group.
                 produitid = l1.produitid,            
 						      produit = l2,
-						      docnumero = (long)l3.cfacturenumero,
+						      docnumero = l3.cfacturenumero,
 						      description = l1.description,                  		            
 						      docid = l3.cfactureid,
 						
@@ -207,7 +207,7 @@ public partial class produitcommissionViewModel : ViewModelBase
                 // whatever the discount.
                 produitid = l1.produitid,            
 						      produit = l2,
-						      docnumero = (long)l3.cfacturenumero,
+						      docnumero = l3.cfacturenumero,
 						      description = l1.description,                  		            
 						      docid = l3.cfactureid,
 						

@@ -661,7 +661,7 @@ using System.Windows.Input;
                         var distclt = mycontext.produits.Select(x => x.fournisseurid).Distinct();
                         if (distclt != null)
                         {
-                            var q5 = mycontext.fournisseurs.Where(x => distclt.Contains((long?)x.fournisseurid)).Select(x => new { fournisseurid = x.fournisseurid, nom = x.nom }).ToList();
+                            var q5 = mycontext.fournisseurs.Where(x => distclt.Contains(x.fournisseurid)).Select(x => new { fournisseurid = x.fournisseurid, nom = x.nom }).ToList();
                             foreach (var item in q5)
                             {
                                 long id = item.fournisseurid;
@@ -1223,7 +1223,7 @@ using System.Windows.Input;
             try
             {
                 // Prints the rows currently visible, after filtering and in grid order.
-                ObservableCollection<produit> articles = new ObservableCollection<produit>((grid_detail.VisibleItems as System.Collections.ObjectModel.ObservableCollection<object>).ToList().Select(x => x as produit));
+                ObservableCollection<produit> articles = new ObservableCollection<produit>(grid_detail.VisibleItems.ToList().Select(x => x as produit));
                 MyMasterObjectSource MyData = new MyMasterObjectSource();
                 MyData.produits = articles;
 

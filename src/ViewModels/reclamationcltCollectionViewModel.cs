@@ -166,7 +166,7 @@ namespace Galvalia.ViewModels
                 string key = "reclamationcltViewNew" + DateTime.Now.ToLongDateString();
                 // Passes the current order id so the new complaint is tied to the filtered order.
                 // An id of 0 means no order.
-                reclamationcltViewModel documentViewModel = (reclamationcltViewModel)reclamationcltViewModel.Create(null, param, key, Myccid);
+                reclamationcltViewModel documentViewModel = reclamationcltViewModel.Create(null, param, key, Myccid);
                 documentViewModel.ParentViewModel = this;
                 var frm = new Galvalia.Views.reclamationcltView(documentViewModel);
                 frm.Title = "Nouveau Reclamation";
@@ -210,7 +210,7 @@ namespace Galvalia.ViewModels
                 // The key is built from the complaint id, so each complaint maps to one document
                 // key.
                 string key = string.Format("reclamationclt {0}", projectionEntity.reclamationcltid);
-                reclamationcltViewModel documentViewModel = (reclamationcltViewModel)reclamationcltViewModel.Create(null, param, key, 0);
+                reclamationcltViewModel documentViewModel = reclamationcltViewModel.Create(null, param, key, 0);
                 documentViewModel.ParentViewModel = this;
                 var frm = new Galvalia.Views.reclamationcltView(documentViewModel);
                 frm.Title = "Reclamation " + projectionEntity.reclamationcltid.ToString();
@@ -511,7 +511,7 @@ namespace Galvalia.ViewModels
 
                         // Assumes VisibleItems is an ObservableCollection of objects. Any other
                         // type causes an exception, which is shown to the user.
-                        mycalcul.PrintMyreclamationcltliste(new ObservableCollection<reclamationclt>((myitems as ObservableCollection<object>).Select(x => x as reclamationclt).ToList()), listcriteria);
+                        mycalcul.PrintMyreclamationcltliste(new ObservableCollection<reclamationclt>(myitems.Select(x => x as reclamationclt).ToList()), listcriteria);
 
                         break;
 

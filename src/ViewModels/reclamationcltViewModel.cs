@@ -108,7 +108,7 @@ namespace Galvalia.ViewModels
                 {
                    var cmd = mycontext.ccommandes.AsNoTracking().Where(x => x.ccommandeid == ccid).FirstOrDefault();
                    if (cmd != null)
-                       Myclientid = (long)cmd.clientid;
+                       Myclientid = cmd.clientid;
                    Myccid=ccid;
                     this.RaisePropertyChanged(x => x.Myccid);
                 }    

@@ -1052,7 +1052,7 @@ namespace Galvalia.ViewModels {
 		// leave r true.
 		if(r) {
 			remplir_gridreglementdet();
-			ParentViewModel=this.ParentViewModel as cfactureViewModel;
+			ParentViewModel= ParentViewModel;
 			(((ISupportParentViewModel)this).ParentViewModel as cfactureViewModel).myrefresh();
 			LoadEntityByKey(Entity.cfactureid);
 		}
@@ -1093,7 +1093,7 @@ namespace Galvalia.ViewModels {
 			}
 			remplir_gridreglementdet();
 			MyCurrentItem=null;
-			ParentViewModel=this.ParentViewModel as cfactureViewModel;
+			ParentViewModel= ParentViewModel;
 			(((ISupportParentViewModel)this).ParentViewModel as cfactureViewModel).myrefresh();
 			LoadEntityByKey(Entity.cfactureid);
 			MyCurrentItem=null;

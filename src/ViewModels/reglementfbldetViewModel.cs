@@ -810,7 +810,7 @@ namespace Galvalia.ViewModels
                     // form is stored and fchequeid stays null.
                     if (ISchequier && Selectedcheque!=null && Showcheque)
                     {
-                        idcheque = (int?)Selectedcheque.chequeid;
+                        idcheque = Selectedcheque.chequeid;
                         Numero = Selectedcheque.numero;
                     }
                     using (departmentContext mycontex = new departmentContext())

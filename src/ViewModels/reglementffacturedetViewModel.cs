@@ -1191,7 +1191,7 @@ namespace Galvalia.ViewModels
 
 
                                     Selectedreglementdet.agencebid = Myagencebid;
-                                    Selectedreglementdet.montant = (decimal)Montantglobal;
+                                    Selectedreglementdet.montant = Montantglobal;
                                     Selectedreglementdet.montantrs = Montantrs;
                                     Selectedreglementdet.montantnet = Montantnet;
                                     Selectedreglementdet.deviseid = Mydeviseid;
@@ -1225,7 +1225,7 @@ namespace Galvalia.ViewModels
 
                 // The parent is reached through ISupportParentViewModel. The field assignment on
                 // this line does not change which parent is refreshed.
-                ParentViewModel = this.ParentViewModel as Galvalia.ViewModels.ffactureViewModel;
+                ParentViewModel = ParentViewModel;
                 (((DevExpress.Mvvm.ISupportParentViewModel)this).ParentViewModel as Galvalia.ViewModels.ffactureViewModel).myrefresh();
                 this.LoadEntityByKey(Entity.ffactureid);
                 this.MyCurrentItem = null;
@@ -1321,7 +1321,7 @@ namespace Galvalia.ViewModels
                 // committed state.
                 remplir_gridreglementdet();
                 MyCurrentItem = null;
-                ParentViewModel = this.ParentViewModel as Galvalia.ViewModels.ffactureViewModel;
+                ParentViewModel = ParentViewModel;
                 (((DevExpress.Mvvm.ISupportParentViewModel)this).ParentViewModel as Galvalia.ViewModels.ffactureViewModel).myrefresh();
                 this.LoadEntityByKey(Entity.ffactureid);
                 this.MyCurrentItem = null;

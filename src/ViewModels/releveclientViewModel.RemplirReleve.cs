@@ -112,7 +112,7 @@ namespace Galvalia.ViewModels
                 // Only expenses of family 11 for this client are selected. They appear as "Credit
                 // Client" debits.
                 IQueryable<depense> mycontrepassA = depense.GetfichesuivedetInfo
-                       (mycontext.depenses.Where(x => x.familledepenseid == 11 && x.clientid == (long)myclient.clientid &&
+                       (mycontext.depenses.Where(x => x.familledepenseid == 11 && x.clientid == myclient.clientid &&
                         (datedebut != null ? x.date.Date >= datedebut : true) && (datefin != null ?
                         x.date.Date <= datefin : true))
                         .OrderBy(x => x.date).ThenBy(x => x.depenseid));

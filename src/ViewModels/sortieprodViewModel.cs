@@ -421,7 +421,7 @@ namespace Galvalia.ViewModels
             }
             set
             {
-                if ((object)mySelectedsortieprod == (object)value) return;
+                if (mySelectedsortieprod == value) return;
                 mySelectedsortieprod = value;
                 this.RaisePropertyChanged(x => x.Selectedsortieprod);
             }
@@ -435,7 +435,7 @@ namespace Galvalia.ViewModels
             {
                 // As with the product id, the notification is raised even when the same product is
                 // assigned again.
-                if ((object)selectedProduct != (object)value)
+                if (selectedProduct != value)
                 {
                     selectedProduct = value;
                 }
@@ -474,7 +474,7 @@ namespace Galvalia.ViewModels
                 }
                 // Setting the same non-null item again does nothing, so the form fields are not
                 // reloaded from the record.
-                if ((object)myCurrentItem == (object)value) return;
+                if (myCurrentItem == value) return;
                 myCurrentItem = value;
                 this.RaisePropertyChanged(x => x.MyCurrentItem);
                 if (myCurrentItem != null)
@@ -761,8 +761,8 @@ namespace Galvalia.ViewModels
                 // Only the rows the grid currently shows are printed, after filtering and sorting.
                 // This depends on VisibleItems being an ObservableCollection<object>; otherwise
                 // the cast yields null and the error is shown in a message.
-                mycalcul.PrintMysortieprodliste(new ObservableCollection<sortieprod>((
-                        mygrid.VisibleItems as ObservableCollection<object>)
+                mycalcul.PrintMysortieprodliste(new ObservableCollection<sortieprod>(
+                        mygrid.VisibleItems
                         .Select(x => x as sortieprod).ToList()), libelle);
 
             }

@@ -967,8 +967,8 @@ namespace Galvalia.ViewModels
                 criteria2 =
 
                    m => (iscategory4 ? distcategory4id.Contains((int)m.produit.category4id) : true) &&
-                    (issfamille ? distsousfamilleid.Contains((int)m.produit.sousfamilleid) : true) &&
-                   (isfamille ? distfamilleid.Contains((int)m.produit.familleid) : true) &&
+                    (issfamille ? distsousfamilleid.Contains(m.produit.sousfamilleid) : true) &&
+                   (isfamille ? distfamilleid.Contains(m.produit.familleid) : true) &&
                    (iscategory ? distcategoryid.Contains((int)m.produit.categoryid) : true) &&
                    (isfournisseur ? distfournisseurid.Contains((long)m.produit.fournisseurid) : true);
 
@@ -1125,7 +1125,7 @@ namespace Galvalia.ViewModels
                 // Prints only the rows currently visible in the grid, so filters and grouping
                 // carry through to the printed list. This assumes grid_detail is set and
                 // VisibleItems is an ObservableCollection<object>.
-                var mylistsouche = new ObservableCollection<stock>(((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as stock).ToList()));
+                var mylistsouche = new ObservableCollection<stock>((grid_detail.VisibleItems.Select(x => x as stock).ToList()));
 
                 switch (obj.ToString())
                 {

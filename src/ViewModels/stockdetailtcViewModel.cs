@@ -223,7 +223,7 @@ namespace Galvalia.ViewModels
 
                     foreach (var uu in listecouleurs)
                     {
-                        IDictionary<string, object> eo = new ExpandoObject() as IDictionary<string, object>;
+                        IDictionary<string, object> eo = new ExpandoObject();
                         eo["couleurid"] = uu;
                         if (lookupcouleurlib.ContainsKey(uu))
                         {
@@ -560,7 +560,7 @@ namespace Galvalia.ViewModels
 
                     foreach (var uu in listecouleurs)
                     {
-                        IDictionary<string, object> eo = new ExpandoObject() as IDictionary<string, object>;
+                        IDictionary<string, object> eo = new ExpandoObject();
                         eo["couleurid"] = uu;
                         if (lookupcouleurlib.ContainsKey(uu))
                         {

@@ -266,7 +266,7 @@ namespace Galvalia.ViewModels
                     var colorcodelist = lookupcolors.ToDictionary(s => s.couleurid, s => s.couleurcode);
                     foreach (var uu in lookupDistinct_colors)
                     {
-                        IDictionary<string, object> mydynamic = new ExpandoObject() as IDictionary<string, object>;
+                        IDictionary<string, object> mydynamic = new ExpandoObject();
                         mydynamic["couleurid"] = uu;
 
                         if (colorlist.ContainsKey(uu)) mydynamic["couleur"] = colorlist[uu]; else mydynamic["couleur"] = @"inconnu";

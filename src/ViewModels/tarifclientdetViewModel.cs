@@ -872,7 +872,7 @@ namespace Galvalia.ViewModels {
                 var variable = itemsprix.Where(item => item.code == "ht").FirstOrDefault();
                 // A line with no HT row, or with HT at zero or below, is not saved. No message is
                 // shown in this case.
-                if(variable == null || (decimal)variable.valeur <= 0) {
+                if(variable == null || variable.valeur <= 0) {
                     return;
 
                 }

@@ -247,8 +247,8 @@ namespace Galvalia.ViewModels
                         // The casts to decimal are required if coefachat and coefvente are
                         // nullable in the model. A null factor would then throw, and the catch
                         // below would leave the form partly filled.
-                        Mycoefachat = (decimal)  MyCurrentItem.coefachat;
-                        Mycoefvente = (decimal)  MyCurrentItem.coefvente;
+                        Mycoefachat = MyCurrentItem.coefachat;
+                        Mycoefvente = MyCurrentItem.coefvente;
                         isbloque = MyCurrentItem.bloque;
                         RaisePropertyChanged("isbloque");
                         Tileunite = "Détail Unité  " + Myunitestockage;
@@ -404,8 +404,8 @@ namespace Galvalia.ViewModels
                             uniteproduction= Myuniteproduction,
                             uniteachat = Myuniteachat,
                             unitevente = Myunitevente,
-                            coefachat = (decimal)Mycoefachat,
-                            coefvente = (decimal)Mycoefvente,
+                            coefachat = Mycoefachat,
+                            coefvente = Mycoefvente,
                             bloque = isbloque
 
                         });
@@ -423,8 +423,8 @@ namespace Galvalia.ViewModels
                         Selectedunite.unitevente = Myunitevente;
                         Selectedunite.uniteproduction=Myuniteproduction;
                         Selectedunite.bloque = isbloque;
-                        Selectedunite.coefachat = (decimal)Mycoefachat;
-                        Selectedunite.coefvente = (decimal)Mycoefvente;
+                        Selectedunite.coefachat = Mycoefachat;
+                        Selectedunite.coefvente = Mycoefvente;
                         // Selectedunite comes from an untracked query, so it is attached to the
                         // new context. Marking it Modified makes SaveChanges write every column.
                         mycontext.unites.Attach(Selectedunite);
@@ -452,7 +452,7 @@ namespace Galvalia.ViewModels
                     // editing, 0 is sent to the parent.
                     if (ISNEW == true)
                     {
-                        var rows = Listeunites.Where(x => x.unitestockage == (string)Myunitestockage).FirstOrDefault();
+                        var rows = Listeunites.Where(x => x.unitestockage == Myunitestockage).FirstOrDefault();
                         if (rows != null)
                         {
                             id = rows.uniteid;

@@ -469,7 +469,7 @@ namespace Galvalia.ViewModels
 
 
 
-                ((ReadOnlyCollectionViewModelBase<Galvalia.Model.user, Galvalia.Model.user, IdepartmentContextUnitOfWork>)(((ISupportParentViewModel)this).ParentViewModel as userCollectionViewModel)).Refresh();
+                (((ISupportParentViewModel)this).ParentViewModel as userCollectionViewModel).Refresh();
 
 
                 return saved || base.SaveCore();
@@ -670,7 +670,7 @@ namespace Galvalia.ViewModels
                                 userb.libelle = item.libelle;
                                 userb.caption = item.caption;
                                 userb.description = item.description;
-                                userb.accorde = (bool)item.isactif;
+                                userb.accorde = item.isactif;
                                 userb.ordre = item.ordre;
                                 mycontext.userbackgrlinks.Add(userb);
                                 mycontext.SaveChanges();
@@ -692,7 +692,7 @@ namespace Galvalia.ViewModels
                                     userb.libelle = item.libelle;
                                     userb.caption = item.caption;
                                     userb.description = item.description;
-                                    userb.accorde = (bool)item.isactif;
+                                    userb.accorde = item.isactif;
                                     userb.ordre = item.ordre;
                                     mycontext.userbacklinks.Add(userb);
                                     mycontext.SaveChanges();

@@ -23,7 +23,7 @@ namespace Galvalia.ViewModels
             return query.Select(x => new Detailvente()
             {
                 id = x.id,
-                produitid =(long)x.produitid,
+                produitid = x.produitid,
                 libelle = x.libelle,
                 code = x.code,
                 reference = x.reference,
