@@ -95,7 +95,7 @@ namespace Galvalia.Views
                         // receiving site and the variant, so they describe the destination shop,
                         // not the sending site.
                         var gg = ls2data2
-                                .GroupJoin(LstockDP, d => d.produit2id, sdp => (long?)sdp.produit2id, (d, sdpj) => new { d, sdpj })
+                                .GroupJoin(LstockDP, d => d.produit2id, sdp => sdp.produit2id, (d, sdpj) => new { d, sdpj })
                                 .SelectMany(a => a.sdpj.DefaultIfEmpty(), (a, sdp) => new { a, sdp })
                                 .GroupJoin(Lstock, a => new { a1 = a.a.d.siterecepteurid, a2 = a.a.d.produit2id }, sdispo => new { a1 = sdispo.siteid, a2 = (long?)sdispo.produit2id }, (a, sdispoj) => new { a, sdispoj })
                                 .SelectMany(a => a.sdispoj.DefaultIfEmpty(), (a, sdispo) => new { a, sdispo })

@@ -23,7 +23,7 @@ namespace Galvalia.Views
 
         int lastRow = 0;
         int lastCol = 0;
-        object lastVal = (int)0;
+        object lastVal = 0;
 
         List<site> listsite = new List<site>();
 
@@ -607,7 +607,7 @@ namespace Galvalia.Views
         private bool _changeValueHandled = false;
         int lastRow = 0;
         int lastCol = 0;
-        object lastVal = (int)0;
+        object lastVal = 0;
 
         public PivotCustomEditManager(PivotGridControl pg)
             : base(pg)

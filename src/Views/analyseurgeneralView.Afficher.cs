@@ -206,12 +206,12 @@ namespace Galvalia.Views
                         // rows into memory.
                         if (mydbinit.Istaillecouleur)
                         {
-                            listedets = mycontext.vstockgeneralcts.Where(x => (issite ? distsiteid.Contains((int)x.siteid) : true) && disprodid.Any(vv => vv == x.produitid)).ToList().GroupBy(x => x.produitid).Select(x => new synthesevente { produitid = x.Key, 
+                            listedets = mycontext.vstockgeneralcts.Where(x => (issite ? distsiteid.Contains(x.siteid) : true) && disprodid.Any(vv => vv == x.produitid)).ToList().GroupBy(x => x.produitid).Select(x => new synthesevente { produitid = x.Key, 
                                 qtedispo = x.Sum(j=>j.qtestock) }).ToList();
                         }
                         else
                         {
-                            listedets = mycontext.stocks.Where(x => (issite ? distsiteid.Contains((int)x.siteid) : true)
+                            listedets = mycontext.stocks.Where(x => (issite ? distsiteid.Contains(x.siteid) : true)
                                 && disprodid.Any(vv => vv == x.produitid)).ToList().GroupBy(x => x.produitid).Select(x => new synthesevente
                             {
                                 produitid = x.Key,

@@ -858,7 +858,7 @@ namespace Galvalia.Views
                         }
                         else
                         {
-                            new PrintbarcodedirectView(modele, Myprint, Lsdets.ToList(), lssites, (long)Mypromoid, this,Mymodeprintid, demarqueid, Lsdatatransfert, combochoix.SelectedIndex, Lsdatastock, myinfo).Show();
+                            new PrintbarcodedirectView(modele, Myprint, Lsdets.ToList(), lssites, Mypromoid, this,Mymodeprintid, demarqueid, Lsdatatransfert, combochoix.SelectedIndex, Lsdatastock, myinfo).Show();
                         }
                     }
                     

@@ -576,7 +576,7 @@ namespace Galvalia.Views
                     MyDataContext.remplirgriddet();
                 }
                 int newhandle = System.Int32.MinValue + 1;
-                var cur_Column = griddet.Columns["reference"] as GridColumn;
+                var cur_Column = griddet.Columns["reference"];
                 griddet.CurrentColumn = cur_Column;
                 var z = gridview.GetCellElementByRowHandleAndColumn(newhandle, cur_Column);
                 gridview.FocusedRowHandle = newhandle; MyDataContext.Myproduitid = null;
@@ -773,7 +773,7 @@ namespace Galvalia.Views
                         // Escape goes back to the new-item row and clears its product, code and
                         // reference. Quantity returns to 1 and price to 0.
                         int curHandle = System.Int32.MinValue + 1;
-                        var cur_Column = griddet.Columns["reference"] as GridColumn;
+                        var cur_Column = griddet.Columns["reference"];
                         griddet.CurrentColumn = cur_Column;
                         
                         var z = gridview.GetCellElementByRowHandleAndColumn(curHandle, cur_Column);
@@ -1131,7 +1131,7 @@ namespace Galvalia.Views
             {
                 // Code and reference can only be typed on the new-item row. On existing lines the
                 // product identity stays fixed, and quantities and prices stay editable.
-                if (((DataViewBase)gridview).FocusedRowHandle != System.Int32.MinValue + 1)
+                if (gridview.FocusedRowHandle != System.Int32.MinValue + 1)
                 {
                     if (e.Column.FieldName == "code" || e.Column.FieldName == "reference")
                     {
@@ -1452,7 +1452,7 @@ namespace Galvalia.Views
             {
                 try
                 {
-                    var focusel = Keyboard.FocusedElement as IInputElement;
+                    var focusel = Keyboard.FocusedElement;
                     bool igonore = false;
                     var currentcol = gridview.FocusedColumn;
                     // Row validation proceeds only when focus is in the action column or inside an
@@ -1464,7 +1464,7 @@ namespace Galvalia.Views
                     }
                     if (!igonore)
                     {
-                        ((DataViewBase)gridview).CancelRowEdit();
+                        gridview.CancelRowEdit();
                         gridview.CancelRowChanges();
                         focucednewrow();
                         // The outer finally still runs after this return, so focucednewrow is

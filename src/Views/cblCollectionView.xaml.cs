@@ -54,7 +54,7 @@ namespace Galvalia.Views
         {
             // The cast assumes the grid always passes the conditional-formatting argument type; a
             // different type throws here.
-            DevExpress.Xpf.Core.ConditionalFormatting.CustomAppearanceEventArgs eH = (DevExpress.Xpf.Core.ConditionalFormatting.CustomAppearanceEventArgs)e;
+            DevExpress.Xpf.Core.ConditionalFormatting.CustomAppearanceEventArgs eH = e;
             // Setting Result to ConditionalValue and marking it handled keeps the appearance that
             // conditional formatting computed.
             eH.Result = eH.ConditionalValue;

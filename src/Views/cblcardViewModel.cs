@@ -927,7 +927,7 @@ namespace Galvalia.Views
                         var mydefa = mydbinit.mydefaultconfigs.Where(x => x.typeid == 100 && x.paramboolvalue == true).FirstOrDefault();
                         if (mydefa != null)
                         {
-                            Myconditionid = (int)mydefa.defaultconfigid;
+                            Myconditionid = mydefa.defaultconfigid;
                             this.RaisePropertyChanged(vm => vm.Myconditionid);
 
                         }

@@ -51,7 +51,7 @@ namespace Galvalia.Views
                         if(entity == null) { return; } 
                         
                        
-                        long id = (long)entity.cblid;
+                        long id = entity.cblid;
                         DevExpress.Mvvm.ViewModel.ViewModelInitInfo modelInitInfo = new DevExpress.Mvvm.ViewModel.ViewModelInitInfo
                         {
                             UnitOfWorkPolicy = DevExpress.Mvvm.ViewModel.UnitOfWorkPolicy.UseSharedUnitOfWork,

@@ -744,7 +744,7 @@ namespace Galvalia.Views
                             // the compounded result in calculprix equals the typed net. For
                             // example, totalttc 200 and a net of 150 give remise (1 − 0.75) × 100
                             // = 25.
-                            rr.remise = (1 - rr.totalttcnet / rr.totalttc) * (decimal)100;
+                            rr.remise = (1 - rr.totalttcnet / rr.totalttc) * 100;
                             rr.remise2 = 0;
 
 
@@ -786,7 +786,7 @@ namespace Galvalia.Views
                         }
                         else
                         {
-                            rr.remise = (1 - rr.totalttcnet / rr.totalttc) * (decimal)100;
+                            rr.remise = (1 - rr.totalttcnet / rr.totalttc) * 100;
                             rr.remise2 = 0;
 
 
@@ -829,7 +829,7 @@ namespace Galvalia.Views
                         {
                             // The discount is taken from the HT ratio. For example, totalht 80
                             // with a net of 60 gives remise 25.
-                            rr.remise = (1 - rr.totalhtnet / rr.totalht) * (decimal)100;
+                            rr.remise = (1 - rr.totalhtnet / rr.totalht) * 100;
                             rr.remise2 = 0;
 
 
@@ -2156,7 +2156,7 @@ namespace Galvalia.Views
                     {
 
                         LabelPosition = DevExpress.Xpf.LayoutControl.LayoutItemLabelPosition.Top,
-                        Label = colonn.Header.ToString() != "" ? colonn.Header : (object)"   ",
+                        Label = colonn.Header.ToString() != "" ? colonn.Header : "   ",
                         Tag = lb_name,
                         Name = lb_name,
                         FontWeight = FontWeights.DemiBold,
@@ -2682,7 +2682,7 @@ namespace Galvalia.Views
                             }
                             else
                             {
-                                Row0.remise = (1 - Row0.totalttcnet / Row0.totalttc) * (decimal)100;
+                                Row0.remise = (1 - Row0.totalttcnet / Row0.totalttc) * 100;
                                 Row0.remise2 = 0;
                                 Row0.remise3 = 0;
 
@@ -2720,7 +2720,7 @@ namespace Galvalia.Views
                             }
                             else
                             {
-                                Row0.remise = (1 - Row0.totalttcnet / Row0.totalttc) * (decimal)100;
+                                Row0.remise = (1 - Row0.totalttcnet / Row0.totalttc) * 100;
                                 Row0.remise2 = 0;
                                 Row0.remise3 = 0;
 
@@ -2759,7 +2759,7 @@ namespace Galvalia.Views
                             }
                             else
                             {
-                                Row0.remise = (1 - Row0.totalhtnet / Row0.totalht) * (decimal)100;
+                                Row0.remise = (1 - Row0.totalhtnet / Row0.totalht) * 100;
                                 Row0.remise2 = 0;
                                 Row0.remise3 = 0;
 

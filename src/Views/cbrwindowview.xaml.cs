@@ -371,9 +371,9 @@ namespace Galvalia.Views
                 parms.Add("Myinitnet", MyDataContext.Entity.totalttc);
                 parms.Add("Myinitbrutnet", totaldetailttc);
                 parms.Add("Myinithtnet", orghtnet);
-                parms.Add("Myinitpremise",(decimal) orgremise);
-                parms.Add("Myinitvremise",(decimal) orgvremise);
-                parms.Add("Myvremisettc", (decimal)(totaldetailttctmp));
+                parms.Add("Myinitpremise", orgremise);
+                parms.Add("Myinitvremise", orgvremise);
+                parms.Add("Myvremisettc", totaldetailttctmp);
                 parms.Add("typeid", typeid);
                 parms.Add("Myinittimbre", totochangettc);
                 parms.Add("Myinitht", org_htt);

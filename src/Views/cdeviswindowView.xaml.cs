@@ -483,7 +483,7 @@ public partial class cdeviswindowView : UserControl
                 Detailvente myitem = (Detailvente)this.griddet.CurrentItem;
                 // The dialog receives the document id and the line id so it can persist the
                 // description itself; the cell values are then set as well so the grid shows them.
-                EditdescriptionView ddd = new EditdescriptionView(myitem, 0,  (long)MyDataContext.Entity.cdevisid, (long)myitem.id);
+                EditdescriptionView ddd = new EditdescriptionView(myitem, 0, MyDataContext.Entity.cdevisid, (long)myitem.id);
                 var w = Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
                 if (w != null)
                 {
@@ -518,7 +518,7 @@ public partial class cdeviswindowView : UserControl
             }
             else if (isrow0)
             {
-                EditdescriptionView ddd = new EditdescriptionView(Row0, 0, (long)MyDataContext.Entity.cdevisid, 0);
+                EditdescriptionView ddd = new EditdescriptionView(Row0, 0, MyDataContext.Entity.cdevisid, 0);
                 var w = Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
                 if (w != null)
                 {

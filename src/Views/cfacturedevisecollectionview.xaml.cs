@@ -188,7 +188,7 @@ namespace Galvalia.Views
                     myli.Add(new exportdata { colonne = k.FieldName, libelle = k.Header.ToString() });
                 }
                 ei.gridControl2.ItemsSource = myli;
-                var mydata = (this.TableView as FrameworkElement).DataContext;
+                var mydata = TableView.DataContext;
                 ei.gridcontrolfinal = myc;
                 ei.Show();
             }

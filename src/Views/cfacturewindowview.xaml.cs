@@ -419,7 +419,7 @@ namespace Galvalia.Views
                                         taxe2 = dd.taxe2,
                                         vtaxe2 = (dd.totalhtnet) * dd.taxe2 / 100,
                                         tva = dd.tva,
-                                        vtva = (dd.totalhtnet) * (1 + (dd.taxe1 + dd.taxe2) / (decimal)100) * (dd.tva/100),
+                                        vtva = (dd.totalhtnet) * (1 + (dd.taxe1 + dd.taxe2) / 100) * (dd.tva/100),
                                         taxefamilleid = dd.taxefamilleid,
                                         totalht = dd.totalht,
                                         totalhtnet = dd.totalhtnet,

@@ -210,7 +210,7 @@ namespace Galvalia.Views
                 if (gridchiffrage.CurrentItem != null)
                 {
                     chiffrage? r = gridchiffrage.CurrentItem as chiffrage;
-                    Selectedchiffrage = (chiffrage)r;
+                    Selectedchiffrage = r;
                 }
                 else
                 {
@@ -286,7 +286,7 @@ namespace Galvalia.Views
                    if (gridchiffrage.CurrentItem != null)
                 {
                     chiffrage? r = gridchiffrage.CurrentItem as chiffrage;
-                    Selectedchiffrage = (chiffrage)r;
+                    Selectedchiffrage = r;
                     // An empty line list closes the window without creating a revision.
                     if (Listedets != null && Listedets.Any())
                     {
@@ -407,7 +407,7 @@ namespace Galvalia.Views
                 txtcoutttc.Value = mym2;
                 txtventeht.Value = mym3;
                 txtventettc.Value = mym6;
-                decimal mm1 = txtcout.Value > 0 ? (txtventeht.Value - txtcout.Value) / txtcout.Value * (decimal)100 : 0;
+                decimal mm1 = txtcout.Value > 0 ? (txtventeht.Value - txtcout.Value) / txtcout.Value * 100 : 0;
                 txtmarge.Value = mm1;
             }
             catch (Exception ex)
@@ -473,7 +473,7 @@ namespace Galvalia.Views
                 currentcalc = true;
 
                 txtventettc.Value = txtventeht.Value * (1 + tvavente / 100);
-                decimal mm1 = txtcout.Value > 0 ? (txtventeht.Value - txtcout.Value) / txtcout.Value * (decimal)100 : 0;
+                decimal mm1 = txtcout.Value > 0 ? (txtventeht.Value - txtcout.Value) / txtcout.Value * 100 : 0;
                 txtmarge.Value = mm1;
                 decimal mpmargeht = mm1;
                 foreach (var ccitem in Listedets)
@@ -512,7 +512,7 @@ namespace Galvalia.Views
                 currentcalc = true;
 
                 txtventeht.Value = txtventettc.Value / (1 + tvavente / 100);
-                decimal mm1 = txtcout.Value > 0 ? (txtventeht.Value - txtcout.Value) / txtcout.Value * (decimal)100 : 0;
+                decimal mm1 = txtcout.Value > 0 ? (txtventeht.Value - txtcout.Value) / txtcout.Value * 100 : 0;
                 txtmarge.Value = mm1;
                 decimal mpmargeht = mm1;
                 foreach (var ccitem in Listedets)

@@ -40,13 +40,13 @@ namespace Galvalia.Views
             try
             {
                 exportinfo myexportinfo = new exportinfo("");
-                TableView view = (TableView) TableView;
+                TableView view = TableView;
                 var getcolonnes = view.VisibleColumns;
                 // Copies the visible columns so the list passed on does not change if the user
                 // rearranges columns afterwards.
                 Collection<DevExpress.Xpf.Grid.GridColumn> mycolonnes = new Collection<DevExpress.Xpf.Grid.GridColumn>(getcolonnes);
 
-                var dataContext = ((FrameworkElement)TableView).DataContext;
+                var dataContext = TableView.DataContext;
                 List<exportdata> listitems = new List<exportdata>();
                 foreach (var item in mycolonnes)
                 {

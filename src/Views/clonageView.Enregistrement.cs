@@ -691,7 +691,7 @@ namespace Galvalia.Views
             {
                 // Compares references, not values. Setting an equal but distinct instance still
                 // raises the change notification.
-                if ((object)_selectedTypeClon == (object)value) return;
+                if (_selectedTypeClon == value) return;
                 _selectedTypeClon = value;
                 RaisePropertyChanged("SelectedTypeClon");
             }

@@ -286,7 +286,7 @@ namespace Galvalia.Views
                 foreach (var truc in columns)
                 {
 
-                    lsgridmodels.Add(new exportdata { colonne = ((GridColumn)truc).FieldName, libelle = ((GridColumn)truc).Header.ToString() });
+                    lsgridmodels.Add(new exportdata { colonne = truc.FieldName, libelle = truc.Header.ToString() });
                 }
                 exportinfo.gridControl2.ItemsSource = lsgridmodels;
                 exportinfo.gridcontrolfinal = grid2;

@@ -560,7 +560,7 @@ namespace Galvalia.Views
             {
                 mygrid.View.Records.Select(recordentry => recordentry.Data).Select(x => x as creglement).ToList();
                 RaisePropertyChanged("Listeproduits");
-                ((ICollectionView)(mygrid.View)).Refresh();
+                mygrid.View.Refresh();
                 mygrid.View.RefreshFilter();
 
             }

@@ -272,7 +272,7 @@ namespace Galvalia.Views
         {
             try
             {
-                var statut = (ObservableCollection<object>)MyComboBox2.SelectedItems;
+                var statut = MyComboBox2.SelectedItems;
                 var dataContext = DataContext as Galvalia.ViewModels.creglementCollectionViewModel;
                 if (dataContext == null)
                 {
@@ -363,7 +363,7 @@ namespace Galvalia.Views
                             // floored at zero, e.g. 100 - 130 gives 0 rather than -30.
                             decimal monregler = reglement.montantnet - reglement.acompteimpaye;
                             if (monregler < 0) monregler = 0;
-                            mydbinit.Showwindow(new creglementimpayeView(77,(decimal)monregler,reglement.creglementid,reglement.clientid,reglement.montantnet,0,reglement));
+                            mydbinit.Showwindow(new creglementimpayeView(77, monregler, reglement.creglementid,reglement.clientid,reglement.montantnet,0,reglement));
                         }
                     }
                         break;
@@ -380,7 +380,7 @@ namespace Galvalia.Views
         {
             try
             {
-                var statut = (ObservableCollection<object>)MyComboBox3.SelectedItems;
+                var statut = MyComboBox3.SelectedItems;
                 var dataContext = DataContext as Galvalia.ViewModels.creglementCollectionViewModel;
                 if (dataContext == null)
                 {

@@ -40,7 +40,7 @@ namespace Galvalia.Views
             
 
             this.InitializeComponent();
-            this.MyDataContext = (cticketViewModel)MyDataContext;
+            this.MyDataContext = MyDataContext;
            
             // The transfer button is hidden whenever a transfer mode is configured.
             bttransfert.Visibility= (mydbinit.modetransfertticket > 0) ? System.Windows.Visibility.Hidden : System.Windows.Visibility.Visible;
@@ -1255,21 +1255,21 @@ namespace Galvalia.Views
             {
                 if (MyDataContext.Entity.transfere==true)
                 {
-                    (e.Source as DevExpress.Xpf.Grid.DataViewBase).CancelRowEdit();
+                    e.Source.CancelRowEdit();
                     MessageBox.Show("Modification impossible ,ligne bl facturé");
                     return;
                 }
 
                 if (!mydbinit.verifdroitbyname("updatedocvente"))
                 {
-                    (e.Source as DevExpress.Xpf.Grid.DataViewBase).CancelRowEdit();
+                    e.Source.CancelRowEdit();
                     MessageBox.Show("Modification non autorisé");
                     return;
                 }
 
                 if ((mydbinit.CurrentUserdroit.notupdatedocregle == true) && MyDataContext.Entity.acompte > 0 && MyDataContext.Entity.totalqte > 0)
                 {
-                    (e.Source as DevExpress.Xpf.Grid.DataViewBase).CancelRowEdit();
+                    e.Source.CancelRowEdit();
                     MessageBox.Show("Operation Réfusé,Reglement affecté ! ");
                     return;
                 }
@@ -2109,8 +2109,8 @@ namespace Galvalia.Views
                     if (layoutitem != null)
                     {
                         layoutItems.Add(layoutitem);
-                        (dynamicInputPanel as Panel).Children.Remove(layoutitem);
-                        (dynamicInputPanel as Panel).Children.Add(layoutitem);
+                        dynamicInputPanel.Children.Remove(layoutitem);
+                        dynamicInputPanel.Children.Add(layoutitem);
 
                     }
                     else

@@ -246,7 +246,7 @@ namespace Galvalia.Views
                 int myrowhandle;
 
                 myrowhandle = GridControl.NewItemRowHandle;
-                GridColumn Column2 = (GridColumn)griddet.Columns["reference"];
+                GridColumn Column2 = griddet.Columns["reference"];
                 griddet.CurrentColumn = Column2;
                 FrameworkElement myelem = gridview.GetCellElementByRowHandleAndColumn(myrowhandle, Column2);
                 gridview.FocusedRowHandle = myrowhandle;
@@ -424,7 +424,7 @@ namespace Galvalia.Views
                 }
                 int myrowhandle;
                 myrowhandle = GridControl.NewItemRowHandle;
-                GridColumn Column2 = (GridColumn)griddet.Columns["reference"];
+                GridColumn Column2 = griddet.Columns["reference"];
                 griddet.CurrentColumn = Column2;
 
                 FrameworkElement myelem = gridview.GetCellElementByRowHandleAndColumn(GridControl.NewItemRowHandle, Column2);
@@ -639,7 +639,7 @@ namespace Galvalia.Views
                     case Key.Escape:
                         int myrowhandle;
                         myrowhandle = GridControl.NewItemRowHandle;
-                        GridColumn Column2 = (GridColumn)griddet.Columns["reference"];
+                        GridColumn Column2 = griddet.Columns["reference"];
                         griddet.CurrentColumn = Column2;
 
                         FrameworkElement myelem = gridview.GetCellElementByRowHandleAndColumn(GridControl.NewItemRowHandle, Column2);
@@ -734,7 +734,7 @@ namespace Galvalia.Views
 
                 int myrowhandle;
                 myrowhandle = GridControl.NewItemRowHandle;
-                GridColumn Column2 = (GridColumn)griddet.Columns["reference"];
+                GridColumn Column2 = griddet.Columns["reference"];
                 griddet.CurrentColumn = Column2;
                 FrameworkElement myelem = gridview.GetCellElementByRowHandleAndColumn(myrowhandle, Column2);
                 gridview.FocusedRowHandle = myrowhandle;
@@ -840,7 +840,7 @@ namespace Galvalia.Views
                     this.gridview.CancelRowChanges();
                     int myrowhandle;
                     myrowhandle = GridControl.NewItemRowHandle;
-                    GridColumn Column2 = (GridColumn)griddet.Columns["reference"];
+                    GridColumn Column2 = griddet.Columns["reference"];
                     griddet.CurrentColumn = Column2;
 
                     FrameworkElement myelem = gridview.GetCellElementByRowHandleAndColumn(myrowhandle, Column2);
@@ -938,7 +938,7 @@ namespace Galvalia.Views
                     griddet.RefreshData();
                     int myrowhandle;
                     myrowhandle = GridControl.NewItemRowHandle;
-                    GridColumn Column2 = (GridColumn)griddet.Columns["reference"];
+                    GridColumn Column2 = griddet.Columns["reference"];
                     griddet.CurrentColumn = Column2;
                     FrameworkElement myelem = gridview.GetCellElementByRowHandleAndColumn(myrowhandle, Column2);
                     gridview.FocusedRowHandle = myrowhandle;
@@ -1085,7 +1085,7 @@ namespace Galvalia.Views
             {
                 int myrowhandle;
                 myrowhandle = GridControl.NewItemRowHandle;
-                GridColumn Column2 = (GridColumn)griddet.Columns["reference"];
+                GridColumn Column2 = griddet.Columns["reference"];
                 griddet.CurrentColumn = Column2;
 
                 FrameworkElement myelem = gridview.GetCellElementByRowHandleAndColumn(GridControl.NewItemRowHandle, Column2);
@@ -1166,7 +1166,7 @@ namespace Galvalia.Views
                 MyDataContext.setproduitbycode(((dynamic)prodselected).produitid.ToString());
                 griddet.SetCellValue(myrowhandle, "qte", 1);
 
-                GridColumn Column2 = (GridColumn)griddet.Columns["qte"];
+                GridColumn Column2 = griddet.Columns["qte"];
                 griddet.CurrentColumn = Column2;
                 FrameworkElement myelem = gridview.GetCellElementByRowHandleAndColumn(myrowhandle, Column2);
                 gridview.FocusedRowHandle = myrowhandle;
@@ -1512,7 +1512,7 @@ namespace Galvalia.Views
                
                 string libelle = "";
                 // Only the visible lines are printed, so grid filters also limit the labels.
-                List<Detailvente> tt = (griddet.VisibleItems as ObservableCollection<Object>).Select(x => x as Detailvente).ToList();
+                List<Detailvente> tt = griddet.VisibleItems.Select(x => x as Detailvente).ToList();
 
                 libelle = "Impression Code à Barre Transfert N° " + MyDataContext.Entity.demandetransfertnumero.ToString();
                 
@@ -1544,7 +1544,7 @@ namespace Galvalia.Views
                 if (Mycodepromo == null) { return; }
                 string libelle = "";
                 remiseduau = Mycodepromo.remiseduau;
-                List<Detailvente> tt = (griddet.VisibleItems as ObservableCollection<Object>).Select(x => x as Detailvente).ToList();
+                List<Detailvente> tt = griddet.VisibleItems.Select(x => x as Detailvente).ToList();
                 libelle = "Impression Promo Vitrine Transfert N° " + MyDataContext.Entity.demandetransfertnumero.ToString();
 
                 site site2 = MyDataContext.mycontext.sites.Where(x => x.siteid == MyDataContext.Entity.siterecepteurid).FirstOrDefault();

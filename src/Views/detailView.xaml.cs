@@ -104,7 +104,7 @@ namespace Galvalia.Views
                     // be picked at once.
                     if (mydbinit.selectbarcode)
                     {
-                        if ((object)DataContext == null)
+                        if (DataContext == null)
                         {
                             return;
                         }
@@ -124,7 +124,7 @@ namespace Galvalia.Views
                     }
                     else
                     {
-                        if ((object)DataContext == null)
+                        if (DataContext == null)
                         {
                             return;
                         }
@@ -145,7 +145,7 @@ namespace Galvalia.Views
                 else
                 if (e.Key == Key.F6)
                 {
-                    if ((object)DataContext == null)
+                    if (DataContext == null)
                     {
                         return;
                     }
@@ -197,7 +197,7 @@ namespace Galvalia.Views
             {
                 // The declinaison grid is built by whichever view model is bound; if the grid
                 // loads before a DataContext exists, no size/colour columns are set up here.
-                if ((object)DataContext == null)
+                if (DataContext == null)
                 {
                     return;
                 }
@@ -341,7 +341,7 @@ namespace Galvalia.Views
                 
                 // With a line selected, focus jumps to the quantity field so it can be edited
                 // straight away; with no selection it goes back to product search.
-                if((object)griddet.SelectedItem !=null)
+                if(griddet.SelectedItem != null)
                 {
                     myqte.Focus();
                 }
@@ -368,7 +368,7 @@ namespace Galvalia.Views
                 {
                     // An empty scan or a missing view model is ignored, so the box keeps focus and
                     // no empty barcode is sent.
-                    if (string.IsNullOrEmpty(txtbarcode.Text) || (object)DataContext == null)
+                    if (string.IsNullOrEmpty(txtbarcode.Text) || DataContext == null)
                     {
                         return;
                     }

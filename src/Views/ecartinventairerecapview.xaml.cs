@@ -212,7 +212,7 @@ namespace Galvalia.Views
                 }
 
 
-                var myinv = ((System.Collections.Generic.List<Galvalia.Model.inventaire>)(this.lookinv.SelectedItems?.Cast<Galvalia.Model.inventaire>().ToList() ?? new List<inventaire>()));
+                var myinv = this.lookinv.SelectedItems?.Cast<Galvalia.Model.inventaire>().ToList() ?? new List<inventaire>();
 
                 var dettt = myinv.Select(x => x.inventaireid).ToList();
 
@@ -253,7 +253,7 @@ namespace Galvalia.Views
                         var resultlist = 
                             (from x in query
                              join p in mycontext.produitctviews.AsNoTracking()
-                               on x.produit2id equals (long?)p.produit2id
+                               on x.produit2id equals p.produit2id
                              join xsite in sites
                                on x.siteid equals xsite.siteid
                              select new DonneesInventaire()

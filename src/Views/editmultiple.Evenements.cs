@@ -79,7 +79,7 @@ namespace Galvalia.Views
         {
             try
             {
-                modeid = (int)looktype.SelectedIndex;
+                modeid = looktype.SelectedIndex;
                 if (isloaded)
                     remplir_declinaisons();
             }

@@ -95,13 +95,13 @@ namespace Galvalia.Views
 
                     foreach (var uu in Mylistcouleur)
                     {
-                        IDictionary<string, object> test1 = new ExpandoObject() as IDictionary<string, object>;
+                        IDictionary<string, object> test1 = new ExpandoObject();
 
                         //ici j'ai ajouté l'ajout de la couleur en premièr                       
                         test1["couleurid"] = uu;
-                        if (Mydiccoul.ContainsKey((int)uu))
+                        if (Mydiccoul.ContainsKey(uu))
                         {
-                            test1["couleur"] = Mydiccoul[(int)uu];
+                            test1["couleur"] = Mydiccoul[uu];
                         }
                         else
                         {
@@ -112,9 +112,9 @@ namespace Galvalia.Views
 
                         // couleurcode is only set when the colour is known, so rows can differ in
                         // this key; the column is hidden anyway.
-                        if (MydictCode.ContainsKey((int)uu))
+                        if (MydictCode.ContainsKey(uu))
                         {
-                            test1["couleurcode"] = MydictCode[(int)uu];
+                            test1["couleurcode"] = MydictCode[uu];
                         }
 
                         //ici on parcourt les tailles

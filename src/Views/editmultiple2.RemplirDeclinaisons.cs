@@ -71,8 +71,8 @@ namespace Galvalia.Views
                                     barcode2 = l1.barcode2 ,
                                     reference = l1.reference ,
                                     ordree = l1.ordree ,
-                                    qtedispo = (stk2  == null) ? 0 : (decimal)stk2.qtestock ,
-                                    qtestock = (stk3 == null) ? 0 : (decimal)stk3.qtestock ,
+                                    qtedispo = (stk2  == null) ? 0 : stk2.qtestock,
+                                    qtestock = (stk3 == null) ? 0 : stk3.qtestock,
                                     qtetrans = (detail == null) ? 0 : ((dynamic)detail).qte ,
                                 });
                     Mydata = new ObservableCollection<declinaisondata>(data.ToList());
@@ -98,8 +98,8 @@ namespace Galvalia.Views
                                     barcode2 = l1.barcode2,
                                     reference = l1.reference,
                                     ordree = l1.ordree,
-                                    qtedispo = (stk2 == null) ? 0 : (decimal)stk2.qtestock,
-                                    qtestock = (stk3 == null) ? 0 : (decimal)stk3.qtestock,
+                                    qtedispo = (stk2 == null) ? 0 : stk2.qtestock,
+                                    qtestock = (stk3 == null) ? 0 : stk3.qtestock,
                                     qtetrans =  0 , 
                                 });
                     Mydata = new ObservableCollection<declinaisondata>(data.ToList());

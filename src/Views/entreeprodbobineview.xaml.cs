@@ -191,8 +191,8 @@ namespace Galvalia.Views
                 // The list is cleared first, so if the query throws, the grid shows an empty list
                 // rather than the old rows.
                 Listedets = new List<Detailvente>();
-                vdatedeb = datedebut == null ? (DateTime?)null : datedebut.Value;
-                vdatefin = datefin == null ? (DateTime?)null : datefin.Value.Date.AddDays(1);
+                vdatedeb = datedebut == null ? null : datedebut.Value;
+                vdatefin = datefin == null ? null : datefin.Value.Date.AddDays(1);
                 // A missing start or end date leaves that side of the range open. With both empty,
                 // every entry is listed, newest first.
                 Listedets = Detailvente.GetInfoentreeprod(mycontext.ventreeprods.AsNoTracking().Where(x => true && (datedebut.HasValue ? x.datedocument >= vdatedeb : true) && (datefin.HasValue ? x.datedocument < vdatefin : true)).OrderByDescending(x => x.datedocument)).ToList();

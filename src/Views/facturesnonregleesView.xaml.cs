@@ -230,7 +230,7 @@ namespace Galvalia.Views
         public bool ISBUSY
         {
             // property
-            get { return (worker == null) ? true : (bool)!worker.IsBusy; }
+            get { return (worker == null) ? true : !worker.IsBusy; }
             set
             {
                 if (_ISBUSY == value)
@@ -293,7 +293,7 @@ namespace Galvalia.Views
         private void ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             // set progress bar value based on e.ProgressPercentage
-            CurrentProgress = (int)e.ProgressPercentage;
+            CurrentProgress = e.ProgressPercentage;
         }
 
         public ICommand InstigateWorkCommand
@@ -1012,9 +1012,9 @@ namespace Galvalia.Views
                 Model.MyMasterObjectSource mymodel = new Model.MyMasterObjectSource();
                 // VisibleItems reflects the grid's current filter and sort, so the report matches
                 // what is on screen.
-                ObservableCollection<cfacture> visibleItems = new ObservableCollection<cfacture>((mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as cfacture).ToList());
+                ObservableCollection<cfacture> visibleItems = new ObservableCollection<cfacture>(mygrid.VisibleItems.Select(x => x as cfacture).ToList());
 
-                ObservableCollection<cavoir> visibleItems2 = new ObservableCollection<cavoir>((mygrid3.VisibleItems as ObservableCollection<object>).Select(x => x as cavoir).ToList());
+                ObservableCollection<cavoir> visibleItems2 = new ObservableCollection<cavoir>(mygrid3.VisibleItems.Select(x => x as cavoir).ToList());
 
 
                 // A missing bound prints as a dotted placeholder, so the period line always has
@@ -1144,10 +1144,10 @@ namespace Galvalia.Views
             {
                 string observation = "";
                 Model.MyMasterObjectSource mymodel = new Model.MyMasterObjectSource();
-                ObservableCollection<object> visibleItems = mygrid.VisibleItems as ObservableCollection<object>;
+                ObservableCollection<object> visibleItems = mygrid.VisibleItems;
                 ObservableCollection<cfacture> mylist = new ObservableCollection<cfacture>(visibleItems.Select(x => x as cfacture).ToList());
 
-                ObservableCollection<object> visibleItems2 = mygrid3.VisibleItems as ObservableCollection<object>;
+                ObservableCollection<object> visibleItems2 = mygrid3.VisibleItems;
                 ObservableCollection<cavoir> mylist2 = new ObservableCollection<cavoir>(visibleItems2.Select(x => x as cavoir).ToList());
 
 

@@ -46,13 +46,13 @@ namespace Galvalia.Views {
         try {
           var focusElement = Keyboard.FocusedElement;
           bool isValidateAllowed = false;
-          var Focucedc = ((GridViewBase)gridview).FocusedColumn;
+          var Focucedc = gridview.FocusedColumn;
           // && binds tighter than ||, so either condition alone is enough to allow validation.
           if (Focucedc != null && Focucedc.FieldName == "action" || focusElement != null && focusElement.ToString() == "DevExpress.Xpf.Editors.InplaceBaseEdit") {
             isValidateAllowed = true;
           }
           if (!isValidateAllowed) {
-            ((DataViewBase)gridview).CancelRowEdit();
+                        gridview.CancelRowEdit();
             gridview.CancelRowChanges();
             focucednewrow();
             return;
@@ -73,7 +73,7 @@ namespace Galvalia.Views {
 
         // action is set to 2 only for a valid row, so only valid rows are passed to editrowdet.
         if (action == 2) {
-          MyDataContext.editrowdet((Detailvente)curr);
+          MyDataContext.editrowdet(curr);
         }
 
       } catch (Exception e1) {
@@ -127,14 +127,14 @@ namespace Galvalia.Views {
           DXMessageBox.Show("Operation Réfusé,Reglement affecté ! ");
           return;
         }
-        var Rcurr = ((DataControlBase)griddet).CurrentItem;
+        var Rcurr = griddet.CurrentItem;
         if (Rcurr != null) {
           // Lines without a product have no discount to edit, so they are skipped.
           Detailvente rr = (Detailvente)Rcurr; if (rr == null || !rr.produitid.HasValue)
             return;
           // The handle value tested here marks the grid's new-item row; the editor is told whether
           // it works on an existing line.
-          bool isnewrow = ((DataViewBase)gridview).FocusedRowHandle == -2147483647;
+          bool isnewrow = gridview.FocusedRowHandle == -2147483647;
           editremiseView crrr = new editremiseView(MyDataContext.Entity, rr, MyDataContext, 13, isnewrow, 0);
           crrr.Closed += Crrr_Closed1;
           mydbinit.Showwindow(crrr);
@@ -378,8 +378,8 @@ namespace Galvalia.Views {
     /// </summary>
     private void editdescription(bool isrow0 = false) {
       try {
-        if (!isrow0 && ((DataControlBase)griddet).CurrentItem != null) {
-          var Rcurr = ((DataControlBase)griddet).CurrentItem;
+        if (!isrow0 && griddet.CurrentItem != null) {
+          var Rcurr = griddet.CurrentItem;
           Detailvente Curr = (Detailvente)Rcurr;
 
           // Curr.id must have a value here; a line that has not been saved has no id.
@@ -395,20 +395,20 @@ namespace Galvalia.Views {
           if (win1 == true) {
             var myGridcolumndescri = griddet.Columns.Where(x => x.FieldName == "description").FirstOrDefault();
             if (myGridcolumndescri != null)
-              griddet.SetCellValue(((DataViewBase)gridview).FocusedRowHandle, myGridcolumndescri, win.txtdescription.Text);
+              griddet.SetCellValue(gridview.FocusedRowHandle, myGridcolumndescri, win.txtdescription.Text);
             var myGridcolumndescritech = griddet.Columns.Where(x => x.FieldName == "descriptiontechnique").FirstOrDefault();
             if (myGridcolumndescritech != null)
-              griddet.SetCellValue(((DataViewBase)gridview).FocusedRowHandle, myGridcolumndescritech, win.txtdescriptiontechnique.Text);
+              griddet.SetCellValue(gridview.FocusedRowHandle, myGridcolumndescritech, win.txtdescriptiontechnique.Text);
             Curr.description = win.txtdescription.Text;
             Curr.descriptiontechnique = win.txtdescriptiontechnique.Text;
             // The current item and the focused handle are saved because focucednewrow moves focus
             // away; they are restored afterwards so the edited line stays selected.
-            var currentSelectedItem = ((DataControlBase)griddet).CurrentItem;
-            int MyFocusedRowHandle = ((DataViewBase)gridview).FocusedRowHandle;
-            ((DataControlBase)griddet).RefreshRow(MyFocusedRowHandle);
+            var currentSelectedItem = griddet.CurrentItem;
+            int MyFocusedRowHandle = gridview.FocusedRowHandle;
+                        griddet.RefreshRow(MyFocusedRowHandle);
             this.focucednewrow();
-            ((DataViewBase)gridview).FocusedRowHandle = MyFocusedRowHandle;
-            ((DataControlBase)griddet).CurrentItem = currentSelectedItem;
+                        gridview.FocusedRowHandle = MyFocusedRowHandle;
+                        griddet.CurrentItem = currentSelectedItem;
           }
         } else if (isrow0) {
           // Id 0 is passed because the entry row is not yet stored.
@@ -711,7 +711,7 @@ namespace Galvalia.Views {
     /// </summary>
     private void btdelete_Click(object sender, RoutedEventArgs e) {
       try {
-        var Rcurr = ((DataControlBase)griddet).CurrentItem;
+        var Rcurr = griddet.CurrentItem;
         if (Rcurr != null) {
           Detailvente row = (Detailvente)Rcurr;
           if (!mydbinit.verifdroitbyname("deletedocachat")) {
@@ -758,10 +758,10 @@ namespace Galvalia.Views {
     /// </summary>
     private void btuprow_Click(object sender, RoutedEventArgs e) {
       try {
-        if (((DataControlBase)griddet).CurrentItem == null)
+        if (griddet.CurrentItem == null)
           return;
-        var Rcurr = ((DataControlBase)griddet).CurrentItem;
-        int currorder = ((DataViewBase)gridview).FocusedRowHandle;
+        var Rcurr = griddet.CurrentItem;
+        int currorder = gridview.FocusedRowHandle;
         // Handle 0 is already the first line; negative handles are special rows, not list
         // positions.
         if (currorder <= 0) {
@@ -783,13 +783,13 @@ namespace Galvalia.Views {
     }
     private void btdownrow_Click(object sender, RoutedEventArgs e) {
       try {
-        if (((DataControlBase)griddet).CurrentItem == null)
+        if (griddet.CurrentItem == null)
           return;
-        var Rcurr = ((DataControlBase)griddet).CurrentItem;
+        var Rcurr = griddet.CurrentItem;
 
-        int currorder = ((DataViewBase)gridview).FocusedRowHandle;
+        int currorder = gridview.FocusedRowHandle;
         // The last visible line cannot move down; special rows with negative handles are ignored.
-        if (currorder < 0 || currorder >= ((DataControlBase)griddet).VisibleRowCount - 1) {
+        if (currorder < 0 || currorder >= griddet.VisibleRowCount - 1) {
           return;
         }
         int newFocuscedrow = currorder + 1;
@@ -1029,9 +1029,9 @@ namespace Galvalia.Views {
         if (MyDataContext.Myproduitid.HasValue) {
           MyDataContext.ShowMyJournal(MyDataContext.Myproduitid);
         } else {
-          if (((DataControlBase)griddet).CurrentItem != null) {
+          if (griddet.CurrentItem != null) {
             txtjournal.Text = "";
-            Detailvente currdet = ((DataControlBase)griddet).CurrentItem as Detailvente;
+            Detailvente currdet = griddet.CurrentItem as Detailvente;
             if (currdet == null)
               return;
             MyDataContext.ShowMyJournal(currdet.produitid);
@@ -1360,7 +1360,7 @@ namespace Galvalia.Views {
         long prodid = 0;
         produitsview prod = null;
         try {
-          Detailvente currd = ((DataControlBase)griddet).CurrentItem as Detailvente;
+          Detailvente currd = griddet.CurrentItem as Detailvente;
           if (currd != null) {
             if (currd.produitid != null) {
               prodid = currd.produitid.Value;
@@ -1411,7 +1411,7 @@ namespace Galvalia.Views {
     private void editdetcolor() {
       try {
         if (mydbinit.Istaillecouleur && !this.isnewrow()) {
-          var Rcurr = ((DataControlBase)griddet).CurrentItem;
+          var Rcurr = griddet.CurrentItem;
           if (Rcurr != null) {
             Detailvente rowdet = (Detailvente)Rcurr;
             var mylinelist = MyDataContext.Listedets.Where(x => x.produitid == rowdet.produitid && x.couleurlibelle == rowdet.couleurlibelle).ToList();
@@ -1523,7 +1523,7 @@ namespace Galvalia.Views {
         string mytitre = "";
         // The visible items are used, so the label print follows the grid's current filter and
         // sort.
-        List<Detailvente> lisrtdetailventes = (griddet.VisibleItems as ObservableCollection<object>).Select(x => x as Detailvente).ToList();
+        List<Detailvente> lisrtdetailventes = griddet.VisibleItems.Select(x => x as Detailvente).ToList();
         mytitre = "Impression Code à Barre Avoir Achat N° " + MyDataContext.Entity.favoirnumero.ToString();
         mydbinit.Showwindow(new barcodeprintctView(lisrtdetailventes, mytitre, 18, false, null, null, false, 0));
       } catch (Exception ex) {
@@ -1539,7 +1539,7 @@ namespace Galvalia.Views {
     }
     private bool isnewrow() {
       try {
-        return ((DataViewBase)gridview).FocusedRowHandle == GridControl.NewItemRowHandle;
+        return gridview.FocusedRowHandle == GridControl.NewItemRowHandle;
       } catch (Exception ex) {
       }
       return false;
@@ -1547,12 +1547,12 @@ namespace Galvalia.Views {
 
     private void griddet_MouseDoubleClick(object sender, MouseButtonEventArgs e) {
       try {
-        if (((DataViewBase)gridview).FocusedRowHandle == GridControl.NewItemRowHandle)
+        if (gridview.FocusedRowHandle == GridControl.NewItemRowHandle)
           return;
 
 
         if (mydbinit.Istaillecouleur && !this.isnewrow()) {
-          var Rcurr = ((DataControlBase)griddet).CurrentItem;
+          var Rcurr = griddet.CurrentItem;
           if (Rcurr != null) {
             Detailvente rowdet = (Detailvente)Rcurr;
               var myprod = this.MyDataContext.LookUpproduits.Where(x => x.produitid == rowdet.produitid).FirstOrDefault();

@@ -188,7 +188,7 @@ namespace Galvalia.Views
                 // receives the net amount to pay, the ids, the total including tax and a zero
                 // final amount.
                 if (!MyDataContext.Isedit) return;
-                freglementfact cmpp = new freglementfact(2,MyDataContext.Entity.netapayer, MyDataContext.Entity.fblid, MyDataContext.Entity.fournisseurid, MyDataContext.Entity.totalttc, (decimal)0);
+                freglementfact cmpp = new freglementfact(2,MyDataContext.Entity.netapayer, MyDataContext.Entity.fblid, MyDataContext.Entity.fournisseurid, MyDataContext.Entity.totalttc, 0);
                 cmpp.Closed += Cmpp_Closed;
                 cmpp.ShowDialog();
             }

@@ -54,7 +54,7 @@ namespace Galvalia.Views
             PropertyChangedEventHandler propertyChanged = PropertyChanged;
             if (propertyChanged != null)
             {
-                ((PropertyChangedEventHandler)propertyChanged).Invoke(this, new PropertyChangedEventArgs(propertyName));
+                propertyChanged.Invoke(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 
@@ -1151,7 +1151,7 @@ namespace Galvalia.Views
                 string Myh = "";
                 // Labels are printed for the rows currently visible in the grid, in their
                 // displayed order and filtering.
-                var newlist = (griddet.VisibleItems as ObservableCollection<object>).Select(x => x as Detailvente).ToList();
+                var newlist = griddet.VisibleItems.Select(x => x as Detailvente).ToList();
 
                 Myh = "Impression Code à Barre Reception Achat N° " + Entity.fblnumero.ToString();
                 barcodeprintctView ss = new barcodeprintctView(newlist, Myh, 15,false);

@@ -270,8 +270,8 @@ namespace Galvalia.Views
             try
             {
                  Tilebls = "BLS Non Facturés";
-                vdatedeb=datedebut==null?(DateTime?)null:datedebut.Value;
-                vdatefin=datefin==null?(DateTime?)null:datefin.Value;
+                vdatedeb=datedebut==null? null : datedebut.Value;
+                vdatefin=datefin==null? null : datefin.Value;
                 _Listebls = new ObservableCollection<fbl>(fbl.GetblInfo(mycontext.fbls.AsNoTracking().Where(x=>x.transfere==false && x.fournisseurid== Entity.fournisseurid &&
                 (datedebut.HasValue ?x.fbldate.Date >= vdatedeb.Value:true) &&
                 (datefin.HasValue ? x.fbldate.Date <= vdatefin.Value : true) &&

@@ -543,7 +543,7 @@ public partial class fbrwindowView : UserControl
                         // The column is looked up by field name because it may be absent. When the
                         // layout does not include the column, only the object properties below are
                         // updated.
-                        List<GridColumn> cols = (griddet.Columns.Where(x => x.FieldName == "description") as IEnumerable<GridColumn>).ToList();
+                        List<GridColumn> cols = griddet.Columns.Where(x => x.FieldName == "description").ToList();
                         GridColumn cc = cols.FirstOrDefault();
                         if (cc != null)
                         {
@@ -551,7 +551,7 @@ public partial class fbrwindowView : UserControl
                         }
                     }
                     {
-                        List<GridColumn> cols = (griddet.Columns.Where(x => x.FieldName == "descriptiontechnique") as IEnumerable<GridColumn>).ToList();
+                        List<GridColumn> cols = griddet.Columns.Where(x => x.FieldName == "descriptiontechnique").ToList();
                         GridColumn cc = cols.FirstOrDefault();
                         if (cc != null)
                         {

@@ -634,7 +634,7 @@ namespace Galvalia.Views
                 }
                 else if (isrow0)
                 {
-                    EditdescriptionView viewsedit = new EditdescriptionView(Row0, 13, MyDataContext.Entity.fcommandeid, (long)0);
+                    EditdescriptionView viewsedit = new EditdescriptionView(Row0, 13, MyDataContext.Entity.fcommandeid, 0);
 
                     var window = System.Windows.Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
 
@@ -2423,7 +2423,7 @@ namespace Galvalia.Views
             {
                 string mycaption = "";
 
-                List<Detailvente> monj = griddet.VisibleItems.OfType<Detailvente>().Select(x => x as Detailvente).ToList();
+                List<Detailvente> monj = griddet.VisibleItems.OfType<Detailvente>().Select(x => x).ToList();
 
                 mycaption = "Impression Code à Barre Reception Achat N° " + MyDataContext.Entity.fcommandenumero.ToString();
 

@@ -116,10 +116,10 @@ namespace Galvalia.Views
                                 mydoc.modalitereglementid = Mymodaliteid;
                                 // The casts throw when a rating editor is empty; the catch shows
                                 // the message, nothing is saved and the window stays open.
-                                mydoc.valodelai = (decimal)txtdelai.Value;
-                                mydoc.valoqte = (decimal)txtqte.Value;
-                                mydoc.valoqualite = (decimal)txtqlt.Value;
-                                mydoc.valomoyenne = (decimal)txtvalorisation.Value;
+                                mydoc.valodelai = txtdelai.Value;
+                                mydoc.valoqte = txtqte.Value;
+                                mydoc.valoqualite = txtqlt.Value;
+                                mydoc.valomoyenne = txtvalorisation.Value;
 
                                 // Marking the whole entity Modified writes every column back, not
                                 // only the fields set above.
@@ -134,10 +134,10 @@ namespace Galvalia.Views
                             {
                                 mydoc.description = txtdescription.Text;
                                 mydoc.modalitereglementid = Mymodaliteid;
-                                mydoc.valodelai = (decimal)txtdelai.Value;
-                                mydoc.valoqte = (decimal)txtqte.Value;
-                                mydoc.valoqualite = (decimal)txtqlt.Value;
-                                mydoc.valomoyenne = (decimal)txtvalorisation.Value;
+                                mydoc.valodelai = txtdelai.Value;
+                                mydoc.valoqte = txtqte.Value;
+                                mydoc.valoqualite = txtqlt.Value;
+                                mydoc.valomoyenne = txtvalorisation.Value;
                                 db.Entry(mydoc).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
                                 db.SaveChanges();
                             }
@@ -251,7 +251,7 @@ namespace Galvalia.Views
                 // Plain mean of the three ratings, e.g. delay 4, quantity 3, quality 5 gives (4 +
                 // 3 + 5) / 3 = 4. An empty spin edit makes the cast throw, the catch swallows it
                 // and the previous average stays.
-                txtvalorisation.Value = ((decimal)txtdelai.Value + (decimal)txtqte.Value + (decimal)txtqlt.Value) /3;
+                txtvalorisation.Value = (txtdelai.Value + txtqte.Value + txtqlt.Value) /3;
                 currentcalc = false;
 
             }

@@ -570,7 +570,7 @@ namespace Galvalia.Views
                 }
 
                 wp.gridControl2.ItemsSource = collist;
-                wp.gridcontrolfinal = (DevExpress.Xpf.Grid.GridControl)gridcontrolPrint;
+                wp.gridcontrolfinal = gridcontrolPrint;
                 wp.Show();
 
 

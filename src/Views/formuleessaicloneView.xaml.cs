@@ -184,9 +184,9 @@ namespace Galvalia.Views
         {
             try
             {
-                DateTime? vdatedeb = (datedebut == null) ? (DateTime?)null : (DateTime)datedebut;
+                DateTime? vdatedeb = (datedebut == null) ? null : (DateTime)datedebut;
 
-                DateTime? vdatefin = (datefin == null) ? (DateTime?)null : (DateTime)datefin;
+                DateTime? vdatefin = (datefin == null) ? null : (DateTime)datefin;
 
 
                 // Each date bound applies only when it is set, and only on the date part, so a

@@ -285,7 +285,7 @@
             {
                 try
                 {
-                    ((dynamic)MyDataContext).myrefresh();
+                MyDataContext.myrefresh();
                 }
                 catch (Exception ex) { }
             }

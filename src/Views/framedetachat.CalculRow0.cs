@@ -66,10 +66,10 @@ namespace Galvalia.Views
                                 // The report name passed to MyPrint depends on the document type.
                                 // Types not listed print nothing.
                                 case (int)Documents_types.Facture:
-                                    ((dynamic)MyDataContext).MyPrint("etat_bl");
+                                        MyDataContext.MyPrint("etat_bl");
                                     break;
                                 case (int)Documents_types.AVOIR:
-                                    ((dynamic)MyDataContext).MyPrint("cfacture");
+                                        MyDataContext.MyPrint("cfacture");
                                     break;
                                 default: break;
                             }
@@ -99,7 +99,7 @@ namespace Galvalia.Views
                 else if (e.Key == Key.F5)
                 {
 
-                    ((dynamic)MyDataContext).Save();
+                        MyDataContext.Save();
                 }
                 else
                     if (e.Key == Key.F6)
@@ -107,7 +107,7 @@ namespace Galvalia.Views
                     switch (Mytypeid)
                     {
                         case (int)Documents_types.Facture:
-                            ((dynamic)MyDataContext).MyPrint("etat_blsortie");
+                                    MyDataContext.MyPrint("etat_blsortie");
                             break;
                         default: break;
                     }
@@ -118,7 +118,7 @@ namespace Galvalia.Views
                     switch (Mytypeid)
                     {
                         case (int)Documents_types.Facture:
-                            ((dynamic)MyDataContext).MyPrint("etat_ticket");
+                                        MyDataContext.MyPrint("etat_ticket");
                             break;
                         default: break;
                     }

@@ -108,28 +108,28 @@ namespace Galvalia.Views
                     // Type 7 reads the bonsortie fields from Entity and type 8 reads the bonentree
                     // fields. Any other type leaves the document id, date and client unchanged.
                     case 7:
-                        Mydocumentid = ((dynamic)Entity).bonsortieid;
-                        Mydocumentdate = ((dynamic)Entity).bonsortiedate;
+                        Mydocumentid = Entity.bonsortieid;
+                        Mydocumentdate = Entity.bonsortiedate;
 
                         // The client is copied only when Entity has one, so Selectedclient comes
                         // from the data context only in that case.
-                        if (((dynamic)Entity).clientid != null)
+                        if (Entity.clientid != null)
                         {
-                            Myclientid = ((dynamic)Entity).clientid;
-                            Selectedclient = ((dynamic)MyDataContext).Selectedclient;
+                            Myclientid = Entity.clientid;
+                            Selectedclient = MyDataContext.Selectedclient;
                         }
 
                         break;
 
                     case 8:
                         //Achat 
-                        Mydocumentid = ((dynamic)Entity).bonentreeid;
-                        Mydocumentdate = ((dynamic)Entity).bonentreedate;
+                        Mydocumentid = Entity.bonentreeid;
+                        Mydocumentdate = Entity.bonentreedate;
 
-                        if (((dynamic)Entity).clientid != null)
+                        if (Entity.clientid != null)
                         {
-                            Myclientid = ((dynamic)Entity).clientid;
-                            Selectedclient = ((dynamic)MyDataContext).Selectedclient;
+                            Myclientid = Entity.clientid;
+                            Selectedclient = MyDataContext.Selectedclient;
                         }
 
                         break;

@@ -44,7 +44,7 @@ namespace Galvalia.Views
                 {
                     // For type ids 1 and 2 an entity already marked as transferred is refused
                     // before the rights check, so even a user with full rights cannot edit it.
-                    if (Mytypeid < 3 && ((dynamic)Entity).transfere)
+                    if (Mytypeid < 3 && Entity.transfere)
                         return "Modification impossible ,ligne bl facturé";
                 }
                 if (!mydbinit.verifdroitbyname("updatedocachat"))
@@ -55,8 +55,8 @@ namespace Galvalia.Views
                 // is recorded, and the total quantity is above zero. With no quantity the document
                 // stays editable even if a payment exists.
                 if (mydbinit.CurrentUserdroit.notupdatedocregle == true
-                   && ((((dynamic)Entity).acompte) > 0)
-                   && ((dynamic)Entity).totalqte > 0) return "Operation Réfusé,Reglement affecté ! ";
+                   && ((Entity.acompte) > 0)
+                   && Entity.totalqte > 0) return "Operation Réfusé,Reglement affecté ! ";
 
 
                 return ("");
@@ -80,7 +80,7 @@ namespace Galvalia.Views
 
                 if (Mytypeid == 3)
                 {
-                    if (((dynamic)MyDataContext).Entity.etatfactureid > 1) e.Cancel = true;
+                    if (MyDataContext.Entity.etatfactureid > 1) e.Cancel = true;
                     if (getisdobonsortie()) e.Cancel = true;
 
 

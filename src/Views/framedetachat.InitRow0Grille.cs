@@ -294,7 +294,7 @@ namespace Galvalia.Views
 
                                     if (ctrlx != null && ctrlx.TabIndex >= 0)
                                     {
-                                        var uiele = ctrlx.Content as UIElement;
+                                        var uiele = ctrlx.Content;
                                         if (uiele != null)
                                         {
                                             uiele.Focus();
@@ -587,7 +587,7 @@ namespace Galvalia.Views
 
                         // Mytypeid 7 is passed as false in the fifth argument; every other type
                         // passes true. The siteid is read dynamically from Entity.
-                        var mypopup = new editmultiple(Mydocumentdate, Mytypeid, row.produitid.Value, Mydocumentid, Mytypeid != 7, true, ((dynamic)Entity).siteid, null, 0, currentprod);
+                        var mypopup = new editmultiple(Mydocumentdate, Mytypeid, row.produitid.Value, Mydocumentid, Mytypeid != 7, true, Entity.siteid, null, 0, currentprod);
                         // When the popup closes, Me_Closed refreshes and reloads the lines so that
                         // size and colour edits show in the grid.
                         mypopup.Closed += Me_Closed;

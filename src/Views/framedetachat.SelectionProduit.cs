@@ -310,7 +310,7 @@ namespace Galvalia.Views
                     vv.remise2 = 0;
                     vv.prixttc = puttc;
                     vv.taxefamilleid = prod.taxefamilleid;
-                    vv.qte = (decimal)1;
+                    vv.qte = 1;
                     vv.totalht = puht;
                     // The line starts at quantity 1, so the totals equal the unit values. Example:
                     // HT 100 with a 10% discount gives 90.

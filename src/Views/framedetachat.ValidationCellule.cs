@@ -438,7 +438,7 @@ namespace Galvalia.Views
             try
             {
                 // The menu action is chosen by the Tag string, "0" to "6", set on each bar item.
-                var tagtoo = ((FrameworkContentElement)e.Item).Tag;
+                var tagtoo = e.Item.Tag;
                 if (tagtoo == null) { return; }
                 Int64 prodid = 0;
                 produitsview prod = null;
@@ -468,7 +468,7 @@ namespace Galvalia.Views
                     case "3":
                         if (prod == null)
                         { return; }
-                        ShowMyJournal(prod, Mydocumentid, ((dynamic)this.Entity).clientid, 2); break;
+                        ShowMyJournal(prod, Mydocumentid, Entity.clientid, 2); break;
                     case "4":
                         btdelete_Click(sender, null); break;
                     case "5":
@@ -502,7 +502,7 @@ namespace Galvalia.Views
             try
             {
                 if (vv == null) { return; }
-                piecedetaille Pdet = new piecedetaille(vv, false, this, (framedetvente)null);
+                piecedetaille Pdet = new piecedetaille(vv, false, this, null);
                 Pdet.Closed += Pdet_Closed; ;
                 Pdet.ShowDialog();
             }

@@ -309,7 +309,7 @@ namespace Galvalia.Views
                                 // The first discount becomes the whole gap between gross and net,
                                 // and the other two are reset. Example: totalttc 200 and
                                 // totalttcnet 150 give remise (1 - 150/200) * 100 = 25.
-                                Row0.remise = (((decimal)1 - Row0.totalttcnet / Row0.totalttc) * 100);
+                                Row0.remise = ((1 - Row0.totalttcnet / Row0.totalttc) * 100);
                                 Row0.remise2 = 0;
                                 Row0.remise3 = 0;
                             }
@@ -345,7 +345,7 @@ namespace Galvalia.Views
                             }
                             else
                             {
-                                Row0.remise = (((decimal)1 - Row0.totalttcnet / Row0.totalttc) * 100);
+                                Row0.remise = ((1 - Row0.totalttcnet / Row0.totalttc) * 100);
                                 Row0.remise2 = 0;
                                 Row0.remise3 = 0;
                             }
@@ -386,7 +386,7 @@ namespace Galvalia.Views
                             else
                             {
                                 // Example: totalht 100 and totalhtnet 80 give remise 20.
-                                Row0.remise = (((decimal)1 - Row0.totalhtnet / Row0.totalht) * 100);
+                                Row0.remise = ((1 - Row0.totalhtnet / Row0.totalht) * 100);
                                 Row0.remise2 = 0;
                                 Row0.remise3 = 0;
                             }

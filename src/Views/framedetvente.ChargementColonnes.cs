@@ -42,7 +42,7 @@ namespace Galvalia.Views
                             // single line.
                             mylist = Listedets.Where(x => x.produitid == Logvente.produitid && x.couleurlibelle == Logvente.couleurlibelle).ToList();
                             var produi = LookUpproduits.Where(x => x.produitid == Logvente.produitid).FirstOrDefault();
-                            editmultiple mec = new editmultiple(Mydocumentdate, 2, Logvente.produitid.Value, Mydocumentid, false, true, ((dynamic)Entity).siteid, null, 0, produi, true, new ObservableCollection<object>(mylist));
+                            editmultiple mec = new editmultiple(Mydocumentdate, 2, Logvente.produitid.Value, Mydocumentid, false, true, Entity.siteid, null, 0, produi, true, new ObservableCollection<object>(mylist));
                             // Me_Closed runs when the editor window closes.
                             mec.Closed += Me_Closed;
                             mec.iseditcolor = true;

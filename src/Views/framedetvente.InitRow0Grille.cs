@@ -68,8 +68,8 @@ public partial class framedetvente : UserControl, INotifyPropertyChanged
                 if (myitem != null)
                 {
                     layoutItems.Add(myitem);
-                    ((Panel)dynamicInputPanel).Children.Remove(myitem);
-                    ((Panel)dynamicInputPanel).Children.Add(myitem);
+                    dynamicInputPanel.Children.Remove(myitem);
+                    dynamicInputPanel.Children.Add(myitem);
                 }
                 else
                 {
@@ -127,15 +127,15 @@ public partial class framedetvente : UserControl, INotifyPropertyChanged
                     // to the editor inside it.
                     myitem2.TabIndex = -1;
                     layoutItems.Add(myitem2);
-                    ((Panel)dynamicInputPanel).Children.Add(myitem2);
+                    dynamicInputPanel.Children.Add(myitem2);
                     if (Mycol.TabStop) { tabIndexCounter++; }
                 }
             }
             // The add button is moved from lgjournal to the end of the input row, after all the
             // column editors.
             btaddrow0.TabIndex = tabIndexCounter;
-            ((Panel)lgjournal).Children.Remove(btaddrow0);
-            ((Panel)dynamicInputPanel).Children.Add(btaddrow0);
+            lgjournal.Children.Remove(btaddrow0);
+            dynamicInputPanel.Children.Add(btaddrow0);
         }
         catch (System.Exception)
         {
@@ -196,7 +196,7 @@ public partial class framedetvente : UserControl, INotifyPropertyChanged
                     var itemleft = TreeHelper.FindChild<LayoutItem>(dynamicInputPanel, MyLeftColHeader);
                     if (itemleft != null)
                     {
-                        int indexleft = ((Panel)dynamicInputPanel).Children.IndexOf(itemleft);
+                        int indexleft = dynamicInputPanel.Children.IndexOf(itemleft);
                         indexleft = indexleft - 1;
                         if (indexleft >= 0)
                         {
@@ -205,7 +205,7 @@ public partial class framedetvente : UserControl, INotifyPropertyChanged
                             {
                                 try
                                 {
-                                    if (((Panel)dynamicInputPanel).Children[indexleft] is LayoutItem layoutItem && layoutItem.TabIndex>=0)
+                                    if (dynamicInputPanel.Children[indexleft] is LayoutItem layoutItem && layoutItem.TabIndex>=0)
                                     {
                                         UIElement element = layoutItem.Content;
                                         if (element != null)
@@ -386,7 +386,7 @@ public partial class framedetvente : UserControl, INotifyPropertyChanged
                 {
                     var myrow = (Detailvente)currentRow;
                     var myprod = LookUpproduits.Where(x => x.produitid == myrow.produitid).FirstOrDefault();
-                    var Me = new editmultiple(Mydocumentdate, Mytypeid, (long)myrow.produitid, Mydocumentid, false, true, ((dynamic)Entity).siteid, null, 0, myprod);
+                    var Me = new editmultiple(Mydocumentdate, Mytypeid, (long)myrow.produitid, Mydocumentid, false, true, Entity.siteid, null, 0, myprod);
                     Me.Closed += Me_Closed;
                     Me.ShowDialog();
                 }

@@ -302,7 +302,7 @@ namespace Galvalia.Views
                     decimal prixreviens2 = f.typeproduitid == 3 ? f.cout_revient * (1 + (vv.dc + vv.fodec) / 100) * (1 + (vv.tva / 100)) : (f.dernachat > 0 ? f.dernachat : (f.ht_achat * (1 - (f.remise_achat / 100)))) * (1 + (vv.dc + vv.fodec) / 100) * (1 + (vv.tva / 100));
                     vv.htachat = prixreviens;
                     vv.ttcachat = prixreviens2;
-                    vv.qtestock = getstockbyid((long)f.produitid, null);
+                    vv.qtestock = getstockbyid(f.produitid, null);
                     vv.qtestockmin = f.qtestockmin;
                     // Area-sold products open the detail dialog to enter dimensions after the line
                     // is filled.

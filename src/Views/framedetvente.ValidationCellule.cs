@@ -546,7 +546,7 @@ namespace Galvalia.Views
                         }
                         // Entity is read dynamically, so a missing clientid member throws at run
                         // time and is swallowed by the catch.
-                        ShowMyJournal(prod, Mydocumentid, ((dynamic)Entity).clientid, 2);
+                        ShowMyJournal(prod, Mydocumentid, Entity.clientid, 2);
                         break;
                     case "4":
                         btdelete_Click(sender, null);

@@ -662,7 +662,7 @@ namespace Galvalia.Views
                                 }
                             }
                            
-                            foreach (var ff in ffacture.GetfactureInfo(mycontext.ffactures.Where(x => x.fournisseurid == Myfournisseurid && !listid.Contains(x.ffactureid) && Math.Round(x.netapayer, 3) > (decimal)0)).OrderBy(x => x.ffacturedate).ThenBy(x => x.ffacturenumero))
+                            foreach (var ff in ffacture.GetfactureInfo(mycontext.ffactures.Where(x => x.fournisseurid == Myfournisseurid && !listid.Contains(x.ffactureid) && Math.Round(x.netapayer, 3) > 0)).OrderBy(x => x.ffacturedate).ThenBy(x => x.ffacturenumero))
                             {
                                 itemsreglement.Add(new Galvalia.Common.Detailreglements
                                 {
@@ -737,7 +737,7 @@ namespace Galvalia.Views
                                 }
                             }
 
-                            foreach (var ff in mycontext.fbls.Where(x => x.fournisseurid == Myfournisseurid && !listid.Contains(x.fblid) && Math.Round(x.netapayer, 3) > (decimal)0 && x.transfere == false).OrderBy(x => x.fbldate).ThenBy(x => x.fbldate))
+                            foreach (var ff in mycontext.fbls.Where(x => x.fournisseurid == Myfournisseurid && !listid.Contains(x.fblid) && Math.Round(x.netapayer, 3) > 0 && x.transfere == false).OrderBy(x => x.fbldate).ThenBy(x => x.fbldate))
                             {
                                 itemsreglement.Add(new Galvalia.Common.Detailreglements
                                 {
@@ -802,7 +802,7 @@ namespace Galvalia.Views
                                     iselected = true
                                 });
                             }
-                            foreach (var ff in mycontext.fcommandes.Where(x => x.fournisseurid == Myfournisseurid && !listid.Contains(x.fcommandeid) && x.fcommandeid != Mydocumentid && Math.Round(x.netapayer, 3) > (decimal)0 && x.transfere == false).OrderBy(x => x.fcommandedate).ThenBy(x => x.fcommandenumero))
+                            foreach (var ff in mycontext.fcommandes.Where(x => x.fournisseurid == Myfournisseurid && !listid.Contains(x.fcommandeid) && x.fcommandeid != Mydocumentid && Math.Round(x.netapayer, 3) > 0 && x.transfere == false).OrderBy(x => x.fcommandedate).ThenBy(x => x.fcommandenumero))
                             {
                                 itemsreglement.Add(new Galvalia.Common.Detailreglements
                                 {
@@ -940,7 +940,7 @@ namespace Galvalia.Views
         {
             try
             {
-                (mygrid.View.Records.Select(recordentry => (object)recordentry.Data)).Select(x => x as freglement).ToList();
+                (mygrid.View.Records.Select(recordentry => recordentry.Data)).Select(x => x as freglement).ToList();
                 RaisePropertyChanged("Listeproduits");
                 mygrid.View.Refresh();
                 mygrid.View.RefreshFilter();
@@ -1003,7 +1003,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    myselfs = new ObservableCollection<freglement>((mygrid.View.Records.Select(recordentry => (object)recordentry.Data)).Select(x => x as freglement).ToList());
+                    myselfs = new ObservableCollection<freglement>((mygrid.View.Records.Select(recordentry => recordentry.Data)).Select(x => x as freglement).ToList());
                 }
                 bordereauViewModel MyParent = (this as ISupportParentViewModel).ParentViewModel as bordereauViewModel;
                 if (MyParent != null)

@@ -76,7 +76,7 @@ namespace Galvalia.Views
                 griddet.SetCellValue(rowHandle, "statusid", item.statusreglementid);
                 griddet.SetCellValue(rowHandle, "banqueid", item.agencebid);
                 griddet.SetCellValue(rowHandle, "echeance", item.echeance);
-                griddet.SetCellValue(rowHandle, "fournisseurid", (object)Myfournisseurid);
+                griddet.SetCellValue(rowHandle, "fournisseurid", Myfournisseurid);
                 // The new line's fields come from a fresh freglement, so they hold that type's
                 // defaults; only the amount and supplier are set explicitly.
                 griddet.SetCellValue(rowHandle, "montant", 500M);
@@ -428,8 +428,8 @@ namespace Galvalia.Views
                 {
                     // With no stored payment, the cached entities are dropped and the allocation
                     // section and its buttons are hidden.
-                    this.Myentity = (freglement)null;
-                    this.Myrsentity = (fretenue)null;
+                    this.Myentity = null;
+                    this.Myrsentity = null;
                     this.grpaffect.Visibility = Visibility.Hidden;
                     this.btadd.Visibility = Visibility.Hidden;
                     this.btdelete.Visibility = Visibility.Hidden;
@@ -449,7 +449,7 @@ namespace Galvalia.Views
                     }
                     else
                     {
-                        this.Myrsentity = (fretenue)null;
+                        this.Myrsentity = null;
                     }
                     this.grpaffect.Visibility = Visibility.Visible;
                     this.btadd.Visibility = Visibility.Visible;

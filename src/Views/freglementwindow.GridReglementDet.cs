@@ -127,7 +127,7 @@ namespace Galvalia.Views
                             // Here the threshold is 0 instead of 0.01, so any receipt whose
                             // rounded netapayer is positive is listed. rs and rspaye are forced to
                             // 0 for receipts.
-                            foreach (var c in mycontext.fbrs.AsNoTracking().Where(x => x.fournisseurid == Myfournisseurid && Math.Round(x.netapayer, 3) > (decimal)(0)).OrderBy(x => x.fbrdate).ThenBy(x => x.fbrnumero).ToList())
+                            foreach (var c in mycontext.fbrs.AsNoTracking().Where(x => x.fournisseurid == Myfournisseurid && Math.Round(x.netapayer, 3) > 0).OrderBy(x => x.fbrdate).ThenBy(x => x.fbrnumero).ToList())
                             {
                                 Listedet2s.Add(new Detailreglements()
                                 {
@@ -168,7 +168,7 @@ namespace Galvalia.Views
 
                         case 6:
                             // This has the same query and the same row shape as case 98.
-                            foreach (var c in mycontext.fbrs.AsNoTracking().Where(x => x.fournisseurid == Myfournisseurid && Math.Round(x.netapayer, 3) > (decimal)(0)).OrderBy(x => x.fbrdate).ThenBy(x => x.fbrnumero).ToList())
+                            foreach (var c in mycontext.fbrs.AsNoTracking().Where(x => x.fournisseurid == Myfournisseurid && Math.Round(x.netapayer, 3) > 0).OrderBy(x => x.fbrdate).ThenBy(x => x.fbrnumero).ToList())
                             {
                                 Listedet2s.Add(new Detailreglements()
                                 {

@@ -705,7 +705,7 @@ namespace Galvalia.Views
                 if (Data != null && Data.Any())
                 {
                     // Line count comes from mycalcul.Count over the groups.
-                    Mytotligne = (decimal)mycalcul.Count(Data);
+                    Mytotligne = Data.Count();
                     Mytotht = Data.Sum(x => x.totalhtnet);
                     Mytotttc = Data.Sum(x => x.totalttc);
                 }
@@ -785,7 +785,7 @@ namespace Galvalia.Views
 
                 if (Databr != null && Databr.Any())
                 {
-                    Mytotlignebr = (decimal)mycalcul.Count(Databr);
+                    Mytotlignebr = Databr.Count();
                     Mytothtbr = Databr.Sum(x => x.totalhtnet);
                     Mytotttcbr = Databr.Sum(x => x.totalttc);
                 }

@@ -444,7 +444,7 @@ namespace Galvalia.Views
                 var mylistcaisse = journalcaisse.GetjournalcaisseInfo3(mycontext.journalcaisses.Where(x => true &&
                   ((modeeeetat == 0 || modeeeetat == 2) && x.isclosed == false && (datefin.HasValue ? x.dateouverture <= vdatefin.Value : true) ||
                    (modeeeetat == 1 || modeeeetat == 2) && x.isclosed == true &&
-                   (datedebut.HasValue? x.datecloture >= vdatedeb.Value:true) && (datefin.HasValue ? x.datecloture <= vdatefin.Value : true)) && (issite ? distsiteid.Contains((int)x.siteid) : true)
+                   (datedebut.HasValue? x.datecloture >= vdatedeb.Value:true) && (datefin.HasValue ? x.datecloture <= vdatefin.Value : true)) && (issite ? distsiteid.Contains(x.siteid) : true)
                 ).AsNoTracking().OrderBy(x => x.dateouverture.Date));
                 pb.UpdateProgress(30);
                 Listedets = new ObservableCollection<journalcaisse>(mylistcaisse);
@@ -674,7 +674,7 @@ namespace Galvalia.Views
                 }
                 // The list print uses VisibleItems, so the current filter and sort of the grid
                 // apply to what is printed.
-                ObservableCollection<journalcaisse> mylistobj = new ObservableCollection<journalcaisse>((gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as journalcaisse).ToList());
+                ObservableCollection<journalcaisse> mylistobj = new ObservableCollection<journalcaisse>(gridControl.VisibleItems.Select(x => x as journalcaisse).ToList());
                 // The current date range is passed along with the rows for the report.
                 mycalcul.printlistjournalcaisse(mylistobj, datedebut, datefin);
             }

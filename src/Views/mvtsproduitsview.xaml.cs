@@ -920,7 +920,7 @@ namespace Galvalia.Views
             try
             {
                 var mykey = "EditMastermvtsproduitsView";
-                var model = detailMasterViewModel.Create(null, "mvtsproduitsView", mykey) as detailMasterViewModel;
+                var model = detailMasterViewModel.Create(null, "mvtsproduitsView", mykey);
                 model.ParentViewModel = this;
                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Views.EditMasterView { DataContext = model }, "MasterViewmvtsproduits", mykey));
             }
@@ -947,7 +947,7 @@ namespace Galvalia.Views
                 // grid's own filters and search. The cast assumes VisibleItems is an
                 // ObservableCollection<object>; otherwise the null result throws and the print is
                 // silently abandoned.
-                var lst = new ObservableCollection<mvtsproduits>((gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as mvtsproduits).ToList());
+                var lst = new ObservableCollection<mvtsproduits>(gridControl.VisibleItems.Select(x => x as mvtsproduits).ToList());
                 if (lst.Count > 0)
                 {
 

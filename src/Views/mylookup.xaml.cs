@@ -49,7 +49,7 @@ namespace Galvalia.Views
         /// value.
         /// </summary>
         public static readonly DependencyProperty LookEditValueProperty =
-       DependencyProperty.Register("LookEditValue", typeof(object), typeof(mylookup), new PropertyMetadata((object)0));
+       DependencyProperty.Register("LookEditValue", typeof(object), typeof(mylookup), new PropertyMetadata(0));
 
         public static readonly DependencyProperty LookSelectedItemProperty =
       DependencyProperty.Register("LookSelectedItem", typeof(object), typeof(mylookup));

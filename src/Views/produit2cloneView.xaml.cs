@@ -109,7 +109,7 @@ namespace Galvalia.Views
                     {
                         // An ExpandoObject lets the grid generate one column per size key at
                         // runtime.
-                        IDictionary<string, object> dto = new System.Dynamic.ExpandoObject() as IDictionary<string, object>;
+                        IDictionary<string, object> dto = new System.Dynamic.ExpandoObject();
                         dto["couleurid"] = uu;
                         if (couleurs.ContainsKey(uu))
                         {
@@ -165,7 +165,7 @@ namespace Galvalia.Views
                         var dict = (IDictionary<string, object>)item;
                         if (dict.Contains(new KeyValuePair<string, object>("couleurid", 0)))
                         {
-                            foundAndRemovedItem = (System.Dynamic.ExpandoObject)(item as System.Dynamic.ExpandoObject);
+                            foundAndRemovedItem = item as System.Dynamic.ExpandoObject;
                             break;
                         }
                     }

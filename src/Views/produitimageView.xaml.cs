@@ -629,7 +629,7 @@ namespace Galvalia.Views
                 {
                     return;
                 }
-                var myprodvariation = ((GridControl)gridcouleur).CurrentItem as produitctview;
+                var myprodvariation = gridcouleur.CurrentItem as produitctview;
                 
                 variationgallery = new ObservableCollection<produitimage>(produitimage.GetproduitimageInfo(mycontext.produitimages.AsNoTracking().Where(x => x.couleurwebid == myprodvariation.couleurwebid && x.produitid == Entity.produitid).OrderBy(x=>x.position)));
                 RaisePropertyChanged(nameof(variationgallery));
@@ -989,7 +989,7 @@ namespace Galvalia.Views
         {
             try
             {
-                var val = ((GridControl)gridControl).CurrentItem as produitsview;
+                var val = gridControl.CurrentItem as produitsview;
                 if (val != null)
                 {
                     this.Entity = val;
@@ -1092,7 +1092,7 @@ namespace Galvalia.Views
                 var myobject = (produitimage)this.griddet.GetRow(gridview.FocusedRowHandle);
 
 
-                if (((GridControl)griddet).GetCellValue(gridview.FocusedRowHandle, "urlimage") != null && new[] { "", "0" }.Contains(Convert.ToString(((GridControl)griddet).GetCellValue(gridview.FocusedRowHandle, "position"))))
+                if (griddet.GetCellValue(gridview.FocusedRowHandle, "urlimage") != null && new[] { "", "0" }.Contains(Convert.ToString(griddet.GetCellValue(gridview.FocusedRowHandle, "position"))))
                 {
                     var myposition = productsgallery != null
                     ? mycalcul.Count(productsgallery) + 1
@@ -1472,7 +1472,7 @@ namespace Galvalia.Views
         {
             try
             {
-                Selectedprodvariation = ((GridControl)gridcouleur).CurrentItem as produitctview;
+                Selectedprodvariation = gridcouleur.CurrentItem as produitctview;
                 if (Selectedprodvariation==null )
                     return;
                 var variationimageView= new variationimageView(DataContext as produitimageView);
@@ -1496,7 +1496,7 @@ namespace Galvalia.Views
                 if (Entity == null)
                     return;
                 var rs = new Services.MainResponseModel();
-                rs = await (new Services.ProduitService().UpdateImageweb((long)Entity.produitid));
+                rs = await (new Services.ProduitService().UpdateImageweb(Entity.produitid));
                 if (rs.IsSuccess)
                 {
                     DXMessageBox.Show("Operation Terminer");

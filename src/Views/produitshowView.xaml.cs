@@ -317,11 +317,11 @@ namespace Galvalia.Views
 				// Focusing the search box is deferred through the dispatcher so that it runs after
 				// the Loaded handling. The window handler has already focused the grid, and this
 				// later call moves focus to the search panel.
-				this.Dispatcher.BeginInvoke((Action)(() =>
-				{
+				this.Dispatcher.BeginInvoke(() =>
+                {
                     ((GridControl)sender).View.SearchControl.Focus();
-                  
-                }), null);
+
+                }, null);
 			}
 			catch (Exception ex)
 			{

@@ -415,7 +415,7 @@ namespace Galvalia.Views
                     }
                     // Picking families restricts the sub-family list to those families; an empty
                     // or null selection shows every sub-family.
-                    this.sousfamilles = new ObservableCollection<sousfamille>(mycontext.sousfamilles.Where(x => distinctfamille.Count > 0 ? distinctfamille.Contains((int)x.familleid) : true));
+                    this.sousfamilles = new ObservableCollection<sousfamille>(mycontext.sousfamilles.Where(x => distinctfamille.Count > 0 ? distinctfamille.Contains(x.familleid) : true));
                     RaisePropertyChanged("Selectedfamilles");
                     RaisePropertyChanged("sousfamilles");
                 }

@@ -548,7 +548,7 @@ namespace Galvalia.Views
                 // waiting for the cell to lose focus.
                 if (e.Column.FieldName == "qtestockweb")
                 {
-                    (e.Source as DataViewBase)?.PostEditor();
+                    e.Source?.PostEditor();
                 }
             }
             catch (Exception)

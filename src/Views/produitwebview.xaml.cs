@@ -32,7 +32,7 @@ namespace Galvalia.Views {
 
         public event PropertyChangedEventHandler PropertyChanged;
         private void RaisePropertyChanged([CallerMemberName] string propertyName = null)
-            => this.PropertyChanged?.Invoke((object)this, new PropertyChangedEventArgs(propertyName));
+            => this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         private ObservableCollection<fournisseur> _LookUpfournisseurs = new ObservableCollection<fournisseur>();
         private ProgressDialog pb;
 

@@ -530,8 +530,8 @@ namespace Galvalia.Views
                 // listed.
                 var listproduit = produit.GetProduitInfo(mycontext.produits.AsNoTracking()).Where(x => true &&
     (isfournisseur == true ? x.fournisseurid == this.Myfournisseurid : true) &&
-    (isfamille == true && distfamilleid.Contains((int)x.familleid)
-    || issousfamille == true && distsousfamilleid.Contains((int)x.sousfamilleid)
+    (isfamille == true && distfamilleid.Contains(x.familleid)
+    || issousfamille == true && distsousfamilleid.Contains(x.sousfamilleid)
     || (isgroupe == true && x.groupeid != null && distgroupe.Contains((int)x.groupeid))
     )).ToList();
 
@@ -544,7 +544,7 @@ namespace Galvalia.Views
                     {
                         // The cast throws if the promotion has no discount, which aborts the
                         // refresh and keeps the previous list.
-                        it.remiseduau = (decimal)gettrptinter.remiseduau;
+                        it.remiseduau = gettrptinter.remiseduau;
                         it.datedebutremise = gettrptinter.datedebut;
                         it.datefinremise = gettrptinter.datefin;
                         it.promoactif = true;

@@ -460,7 +460,7 @@ namespace Galvalia.Views
                 // null start or end date drops that bound and issite false drops the site filter.
                 // The sort key is the calendar day only, so rows from the same day keep no defined
                 // time order.
-                var Listedet1 = mycontext.vpropositionachats.AsNoTracking().Where(x => 1 == 1 && (datedebut != null ? (x.dateproposition >= vdatedeb) : 1 == 1) && (datefin != null ? (x.dateproposition <= vdatefin) : 1 == 1) && (issite ? distsiteid.Contains((int)x.siteid) : 1 == 1)).OrderBy(x => x.dateproposition.Date).ToList();
+                var Listedet1 = mycontext.vpropositionachats.AsNoTracking().Where(x => 1 == 1 && (datedebut != null ? (x.dateproposition >= vdatedeb) : 1 == 1) && (datefin != null ? (x.dateproposition <= vdatefin) : 1 == 1) && (issite ? distsiteid.Contains(x.siteid) : 1 == 1)).OrderBy(x => x.dateproposition.Date).ToList();
                 pb.UpdateProgress(30);
                 var Listdet = Listedet1.ToList();
                 // Grouping only happens when the first choice is Produit (id 1). Any other first

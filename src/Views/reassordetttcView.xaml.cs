@@ -202,7 +202,7 @@ namespace Galvalia.Views
                             // ListSourceRowIndex points into the pivot's data list. The cast gives
                             // null whenever DataSource is not a List<detreassorttc>, and then
                             // nothing is updated.
-                            var record = (pivotGridControl1.DataSource as List<detreassorttc>)?[(int)row.ListSourceRowIndex];
+                            var record = (pivotGridControl1.DataSource as List<detreassorttc>)?[row.ListSourceRowIndex];
                             if (record != null)
                             {
                                 // The line to change is found by product, current destination site
@@ -417,8 +417,8 @@ namespace Galvalia.Views
 
                             foreach (var item in Mydata)
                             {
-                                dynamic dynobject = item as dynamic;
-                                IDictionary<string, object> result = new ExpandoObject() as IDictionary<string, object>;
+                                dynamic dynobject = item;
+                                IDictionary<string, object> result = new ExpandoObject();
 
                                 var obj = dynobject as IDictionary<string, object>;
                                 result["couleurid"] = obj["couleurid"];
@@ -537,8 +537,8 @@ namespace Galvalia.Views
 
                             foreach (var item in Mydata)
                             {
-                                dynamic dynobject = item as dynamic;
-                                IDictionary<string, object> result = new ExpandoObject() as IDictionary<string, object>;
+                                dynamic dynobject = item;
+                                IDictionary<string, object> result = new ExpandoObject();
 
                                 var obj = dynobject as IDictionary<string, object>;
                                 result["couleurid"] = obj["couleurid"];
@@ -662,7 +662,7 @@ namespace Galvalia.Views
                         // 12 and 0 for size 13 of colour 4.
                         foreach (var item in Mydata)
                         {
-                            dynamic dynobject = item as dynamic;
+                            dynamic dynobject = item;
                             var obj = dynobject as IDictionary<string, object>;
                             var couleur = obj["couleurid"];
 
@@ -865,8 +865,8 @@ namespace Galvalia.Views
 
                             foreach (var item in Mydata)
                             {
-                                dynamic dynobject = item as dynamic;
-                                IDictionary<string, object> result = new ExpandoObject() as IDictionary<string, object>;
+                                dynamic dynobject = item;
+                                IDictionary<string, object> result = new ExpandoObject();
 
                                 // obj is the current row and rowobj the row being rebuilt, so
                                 // every colour row gets the current row's size quantities. For
@@ -979,8 +979,8 @@ namespace Galvalia.Views
 
                             foreach (var item in Mydata)
                             {
-                                dynamic dynobject = item as dynamic;
-                                IDictionary<string, object> result = new ExpandoObject() as IDictionary<string, object>;
+                                dynamic dynobject = item;
+                                IDictionary<string, object> result = new ExpandoObject();
 
                                 var obj = currentitem as IDictionary<string, object>;
                                 var rowobj = dynobject as IDictionary<string, object>;
@@ -1090,8 +1090,8 @@ namespace Galvalia.Views
 
                             foreach (var item in Mydata)
                             {
-                                dynamic dynobject = item as dynamic;
-                                IDictionary<string, object> result = new ExpandoObject() as IDictionary<string, object>;
+                                dynamic dynobject = item;
+                                IDictionary<string, object> result = new ExpandoObject();
 
                                 var obj = currentitem as IDictionary<string, object>;
                                 var rowobj = dynobject as IDictionary<string, object>;
@@ -1207,8 +1207,8 @@ namespace Galvalia.Views
 
                             foreach (var item in Mydata)
                             {
-                                dynamic dynobject = item as dynamic;
-                                IDictionary<string, object> result = new ExpandoObject() as IDictionary<string, object>;
+                                dynamic dynobject = item;
+                                IDictionary<string, object> result = new ExpandoObject();
 
                                 var obj = currentitem as IDictionary<string, object>;
                                 var rowobj = dynobject as IDictionary<string, object>;
@@ -1533,8 +1533,8 @@ namespace Galvalia.Views
 
                     foreach (var item in Mydata)
                     {
-                        dynamic dynobject = item as dynamic;
-                        IDictionary<string, object> result = new ExpandoObject() as IDictionary<string, object>;
+                        dynamic dynobject = item;
+                        IDictionary<string, object> result = new ExpandoObject();
 
                         var obj = dynobject as IDictionary<string, object>;
                         result["couleurid"] = obj["couleurid"];
@@ -1617,8 +1617,8 @@ namespace Galvalia.Views
 
                     foreach (var item in Mydata)
                     {
-                        dynamic dynobject = item as dynamic;
-                        IDictionary<string, object> result = new ExpandoObject() as IDictionary<string, object>;
+                        dynamic dynobject = item;
+                        IDictionary<string, object> result = new ExpandoObject();
 
                         var obj = dynobject as IDictionary<string, object>;
                         result["couleurid"] = obj["couleurid"];
@@ -1714,8 +1714,8 @@ namespace Galvalia.Views
 
                     foreach (var item in Mydata)
                     {
-                        dynamic dynobject = item as dynamic;
-                        IDictionary<string, object> result = new ExpandoObject() as IDictionary<string, object>;
+                        dynamic dynobject = item;
+                        IDictionary<string, object> result = new ExpandoObject();
 
                         var obj = dynobject as IDictionary<string, object>;
                         result["couleurid"] = obj["couleurid"];
@@ -1818,7 +1818,7 @@ namespace Galvalia.Views
                         // The progress maximum is 10 per chosen site plus 30. With 3 sites that is
                         // 60, reached by 10 at start, 10 per site, then 10 after the delete and 10
                         // before saving.
-                        pb.SetProgressProprity(1, ((System.Collections.ObjectModel.ObservableCollection<object>)(mpopup.mylistview.SelectedItems)).Count * 10+30, false);
+                        pb.SetProgressProprity(1, mpopup.mylistview.SelectedItems.Count * 10+30, false);
                         pb.Show();
                         pb.UpdateProgress(10);
 

@@ -105,9 +105,9 @@ namespace Galvalia.Views
                                 familleid = l2.familleid,
                                 sousfamilleid = l2.sousfamilleid,
                                 categoryid = l2.categoryid,
-                                fournisseurid = (long)(l2.fournisseurid ?? 0),
-                                qtestock = (decimal)l1.qtestock,
-                                ttc = (decimal)l2.ttc_vente,
+                                fournisseurid = l2.fournisseurid ?? 0,
+                                qtestock = l1.qtestock,
+                                ttc = l2.ttc_vente,
                                 tiers = l2.fournisseur != null ? l2.fournisseur.nom : "",
                                 sousfamillelibelle = l2.sousfamille != null ? l2.sousfamille.sousfamillelibelle : "",
                                 famillelibelle = l2.famille != null ? l2.famille.famillelibelle : ""
@@ -132,9 +132,9 @@ namespace Galvalia.Views
                                 familleid = l2.familleid,
                                 sousfamilleid = l2.sousfamilleid,
                                 categoryid = l2.categoryid,
-                                fournisseurid = (long)(l2.fournisseurid ?? 0),
+                                fournisseurid = l2.fournisseurid ?? 0,
                                 qtestock = 0,
-                                ttc = (decimal)l2.ttc_vente,
+                                ttc = l2.ttc_vente,
                                 tiers = l2.fournisseur != null ? l2.fournisseur.nom : "",
                                 sousfamillelibelle = l2.sousfamille != null ? l2.sousfamille.sousfamillelibelle : "",
                                 famillelibelle = l2.famille != null ? l2.famille.famillelibelle : ""
@@ -265,8 +265,8 @@ namespace Galvalia.Views
                                         familleid = l1.produit.familleid,
                                         sousfamilleid = l1.produit.sousfamilleid,
                                         categoryid = l1.produit.categoryid,
-                                        fournisseurid = (long)(l1.produit.fournisseurid ?? 0),
-                                        qtestock = (decimal)(l1.qtestock),
+                                        fournisseurid = l1.produit.fournisseurid ?? 0,
+                                        qtestock = l1.qtestock,
 
                                         qte = m4?.qte ?? 0,
                                         qtt = ((m4?.qte ?? 0) - l1.qtestock) >= 0 ? ((m4?.qte ?? 0) - l1.qtestock) : 0,
@@ -298,7 +298,7 @@ namespace Galvalia.Views
                                         familleid = l1.produit.familleid,
                                         sousfamilleid = l1.produit.sousfamilleid,
                                         categoryid = l1.produit.categoryid,
-                                        fournisseurid = (long)(l1.produit.fournisseurid ?? 0),
+                                        fournisseurid = l1.produit.fournisseurid ?? 0,
                                         qtestock = l1.qtestock,
 
                                         qte = l1.qte,
@@ -329,7 +329,7 @@ namespace Galvalia.Views
                                         familleid = l1.produit.familleid,
                                         sousfamilleid = l1.produit.sousfamilleid,
                                         categoryid = l1.produit.categoryid,
-                                        fournisseurid = (long)(l1.produit.fournisseurid ?? 0),
+                                        fournisseurid = l1.produit.fournisseurid ?? 0,
                                         qtestock = l1.qtestock,
 
                                         qte = l1.qte,
@@ -360,7 +360,7 @@ namespace Galvalia.Views
                                         familleid = l1.produit.familleid,
                                         sousfamilleid = l1.produit.sousfamilleid,
                                         categoryid = l1.produit.categoryid,
-                                        fournisseurid = (long)(l1.produit.fournisseurid ?? 0),
+                                        fournisseurid = l1.produit.fournisseurid ?? 0,
                                         qtestock = l1.qtestock,
 
                                         qte = l1.qte,
@@ -394,7 +394,7 @@ namespace Galvalia.Views
                 // Counting restarts at 1, so the first selected site maps to band stk2, the second
                 // to stk3, and so on.
                 iitem1 = 1;
-                ((BaseColumn)mygrid.Columns.Where(x => x.FieldName == "qtestock").FirstOrDefault()).Header = Lookupsite.Where(x => x.siteid == Mysiteid).FirstOrDefault().libelle;
+                mygrid.Columns.Where(x => x.FieldName == "qtestock").FirstOrDefault().Header = Lookupsite.Where(x => x.siteid == Mysiteid).FirstOrDefault().libelle;
                 string nnstk = "";
                 // Sites are walked in the same order as in the data loop, so each band lines up
                 // with the pass that filled its figures.

@@ -76,8 +76,8 @@ namespace Galvalia.Views
 
                 // These nullable copies are what the query compares against. A null bound disables
                 // that side of the date range.
-                DateTime? vdatedeb = datedebut == null ? null : (DateTime?)datedebut;
-                DateTime? vdatefin = datefin == null ? null : (DateTime?)datefin;
+                DateTime? vdatedeb = datedebut == null ? null : datedebut;
+                DateTime? vdatefin = datefin == null ? null : datefin;
 
                 // Id 0 stands for the job (affaire) criterion when nothing is chosen in the first
                 // combo. The same holds for the second combo, where 0 also means "no second
@@ -100,7 +100,7 @@ namespace Galvalia.Views
                  && (x.qtepropose)<(x.qtemanque)
                  && (datedebut==null || x.ficheproddate >= vdatedeb)
                  && (datefin==null || x.ficheproddate <= vdatefin)
-                 && (issite == false || distsiteid.Contains((int)x.siteid))
+                 && (issite == false || distsiteid.Contains(x.siteid))
                 ).OrderBy(x => x.ficheproddate.Date).ToList();
 
 

@@ -188,7 +188,7 @@ namespace Galvalia.Views
                 var mygrid = this.gridControl;
                 // Only columns visible at click time are offered for export, in their visible
                 // order; hidden columns never reach the export list.
-                var mycols = ((GridViewBase)this.TableView).VisibleColumns.ToList();
+                var mycols = TableView.VisibleColumns.ToList();
                 List<exportdata> mylist = new List<exportdata>();
 
                 foreach (GridColumn column in mycols)
@@ -199,7 +199,7 @@ namespace Galvalia.Views
                 }
                 myExpo.gridControl2.ItemsSource = mylist;
 
-                var smc = ((FrameworkElement)this.TableView).DataContext;
+                var smc = TableView.DataContext;
 
                 // The export window receives the live grid itself, not a copy of its rows.
                 myExpo.gridcontrolfinal = mygrid;

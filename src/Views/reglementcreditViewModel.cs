@@ -102,7 +102,7 @@ namespace Galvalia.Views
             {
                 // Reference comparison, so only assigning the same instance skips the change
                 // notification.
-                if ((object)selectedclient == (object)value)
+                if (selectedclient == value)
                 {
                     return;
                 }

@@ -601,7 +601,7 @@ namespace Galvalia.Views
                 // This local page hides the page property. The header text is only changed later,
                 // by alllist.
                 var page = ((DevExpress.Xpf.Navigation.NavButton)sender).Content;
-                if (((object)page).Equals("Caisse"))
+                if (page.Equals("Caisse"))
                 {
                     Caissenav.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#1F4788");
                     Général.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#89C4F4");
@@ -611,7 +611,7 @@ namespace Galvalia.Views
                     Impression.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#89C4F4");
                     page = "0";
                 }
-                else if (((object)page).Equals("Général"))
+                else if (page.Equals("Général"))
                 {
                     Général.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#1F4788");
                     Caissenav.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#89C4F4");
@@ -621,7 +621,7 @@ namespace Galvalia.Views
                     Impression.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#89C4F4");
                     page = "1";
                 }
-                else if (((object)page).Equals("Impression"))
+                else if (page.Equals("Impression"))
                 {
                     Impression.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#1F4788");
                     Caissenav.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#89C4F4");
@@ -631,7 +631,7 @@ namespace Galvalia.Views
                     Cloture.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#89C4F4");
                     page = "2";
                 }
-                else if (((object)page).Equals("Cloture"))
+                else if (page.Equals("Cloture"))
                 {
                     Cloture.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#1F4788");
                     Caissenav.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#89C4F4");
@@ -641,7 +641,7 @@ namespace Galvalia.Views
                     Impression.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#89C4F4");
                     page = "3";
                 }
-                else if (((object)page).Equals("Balance"))
+                else if (page.Equals("Balance"))
                 {
                     Balance.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#1F4788");
                     Caissenav.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#89C4F4");
@@ -651,7 +651,7 @@ namespace Galvalia.Views
                     Impression.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#89C4F4");
                     page = "4";
                 }
-                else if (((object)page).Equals("Fidelité"))
+                else if (page.Equals("Fidelité"))
                 {
                     Fidelité.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#1F4788");
                     Caissenav.Background = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFrom("#89C4F4");

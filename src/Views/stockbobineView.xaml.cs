@@ -65,7 +65,7 @@ namespace Galvalia.Views
 
                 // The view is its own data context, so the XAML bindings to datedebut, datefin and
                 // Listedets resolve against this class.
-                base.DataContext = (object)this;
+                base.DataContext = this;
                 this.datedebut = DateTime.Now.Date;
                 // The end date covers the whole current day up to 23:59. The start date is
                 // midnight of the same day.
@@ -393,8 +393,8 @@ namespace Galvalia.Views
                                 Header = obj.caption,
                                 AutoFilterCriteria = ClauseType.Equals,
                                 ColumnFilterMode = DevExpress.Xpf.Grid.ColumnFilterMode.DisplayText,
-                                MinWidth = (double)((obj.minlargeur > 0) ? obj.minlargeur : 100),
-                                MaxWidth = (double)((obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur),
+                                MinWidth = (obj.minlargeur > 0) ? obj.minlargeur : 100,
+                                MaxWidth = (obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur,
                                 Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star),
                                 ShowCriteriaInAutoFilterRow = true,
                                 AllowConditionalFormattingMenu = true,
@@ -409,8 +409,8 @@ namespace Galvalia.Views
                                 Header = obj.caption,
                                 AutoFilterCriteria = ClauseType.Equals,
                                 ColumnFilterMode = DevExpress.Xpf.Grid.ColumnFilterMode.Value,
-                                MinWidth = (double)((obj.minlargeur > 0) ? obj.minlargeur : 100),
-                                MaxWidth = (double)((obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur),
+                                MinWidth = (obj.minlargeur > 0) ? obj.minlargeur : 100,
+                                MaxWidth = (obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur,
                                 Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star),
                                 ShowCriteriaInAutoFilterRow = true,
                                 AllowConditionalFormattingMenu = true,
@@ -426,8 +426,8 @@ namespace Galvalia.Views
                                 FieldName = obj.libelle,
                                 Header = obj.caption,
                                 AutoFilterCriteria = ClauseType.Equals,
-                                MinWidth = (double)((obj.minlargeur > 0) ? obj.minlargeur : 100),
-                                MaxWidth = (double)((obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur),
+                                MinWidth = (obj.minlargeur > 0) ? obj.minlargeur : 100,
+                                MaxWidth = (obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur,
                                 Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star),
                                 ShowCriteriaInAutoFilterRow = true,
                                 AllowConditionalFormattingMenu = true,
@@ -443,8 +443,8 @@ namespace Galvalia.Views
                                 FieldName = obj.libelle,
                                 Header = obj.caption,
                                 ColumnFilterMode = DevExpress.Xpf.Grid.ColumnFilterMode.DisplayText,
-                                MinWidth = (double)((obj.minlargeur > 0) ? obj.minlargeur : 100),
-                                MaxWidth = (double)((obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur),
+                                MinWidth = (obj.minlargeur > 0) ? obj.minlargeur : 100,
+                                MaxWidth = (obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur,
                                 Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star),
                                 ShowCriteriaInAutoFilterRow = true,
                                 AllowConditionalFormattingMenu = true,
@@ -460,12 +460,12 @@ namespace Galvalia.Views
                                 Header = obj.caption,
                                 AutoFilterCriteria = ClauseType.BeginsWith,
                                 ColumnFilterMode = DevExpress.Xpf.Grid.ColumnFilterMode.DisplayText,
-                                MinWidth = (double)((obj.minlargeur > 0) ? obj.minlargeur : 100),
-                                MaxWidth = (double)((obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur),
+                                MinWidth = (obj.minlargeur > 0) ? obj.minlargeur : 100,
+                                MaxWidth = (obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur,
                                 Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star),
                                 ShowCriteriaInAutoFilterRow = true,
                                 AllowConditionalFormattingMenu = true,
-                                EditSettings = new TextEditSettings { MaxWidth = (double)((obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur), HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default },
+                                EditSettings = new TextEditSettings { MaxWidth = (obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default },
                             });
                         }
                     }
@@ -722,7 +722,7 @@ namespace Galvalia.Views
                 // own colour is.
                 Color newcolor = Color.FromRgb(255, 69, 0);
 
-                e.DrawOptions.Color = (System.Windows.Media.Color)newcolor;
+                e.DrawOptions.Color = newcolor;
             }
             catch (Exception ex)
             {

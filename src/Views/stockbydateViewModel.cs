@@ -85,7 +85,7 @@ namespace Galvalia.Views
             {
                 String mytitre = "";
                 MyMasterObjectSource MyDataGrid = new MyMasterObjectSource();
-                ObservableCollection<stock> MyListe = new ObservableCollection<stock>((mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as stock).ToList());
+                ObservableCollection<stock> MyListe = new ObservableCollection<stock>(mygrid.VisibleItems.Select(x => x as stock).ToList());
                 if (obj is string x)
                     switch (x)
                     {
@@ -767,7 +767,7 @@ namespace Galvalia.Views
                                 // The purchase coefficient stacks both duties, then VAT. For
                                 // example, with dcachat 1, fodecachat 1 and tvaachat 19: 1.02 *
                                 // 1.19 = 1.2138.
-                                var coeff = (1 + (((decimal)xx.produit.dcachat + (decimal)xx.produit.fodecachat) / (decimal)100)) * (1 + (xx.produit.tvaachat / (decimal)100));
+                                var coeff = (1 + ((xx.produit.dcachat + xx.produit.fodecachat) / 100)) * (1 + (xx.produit.tvaachat / 100));
                                 xx.valeurstockttc = xx.valeurstockht * coeff; ;
                                 xx.valeurachatht = Math.Round(xx.qtestock * xx.prixht, 3);
                                 xx.valeurachatttc = xx.valeurachatht * coeff;
@@ -820,7 +820,7 @@ namespace Galvalia.Views
                 {
                     datedepart = lastinventaire.dateaffectaion;
                     myheuredeb = lastinventaire.dateaffectaion.TimeOfDay;
-                    Myqtestock = (decimal)lastinventaire.stockreel;
+                    Myqtestock = lastinventaire.stockreel;
                 }
 
                 // correction

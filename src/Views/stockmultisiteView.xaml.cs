@@ -377,7 +377,7 @@ namespace Galvalia.Views
                 var q3 = mycontext.stock2s.AsNoTracking().Where(x => (myproduitid > 0 ? x.produitid == myproduitid : true)
 
 
-                                              && (issite? distsiteid.Contains((int)x.siteid) : true)
+                                              && (issite? distsiteid.Contains(x.siteid) : true)
 
 
               ).ToList();

@@ -264,7 +264,7 @@ namespace Galvalia.Views
                 // Lists the distinct requesting sites with at least one line of positive quantity
                 // that matches the period, the status and the site selection. Combo index 0
                 // accepts status ids 2 or 5, index 1 accepts 3, and any other index accepts 4.
-                var cc = mycontext.detdemandetransfertsviews.Where(x => x.siterecepteurid == 101 && x.qte > 0 && (datedebut.HasValue ? x.date >= vdatedeb : true) && (datefin.HasValue ? x.date <= vdatefin : true) && (issite ? distsiteid.Contains((int)x.siteid) : true) && (vproduitid.HasValue ? x.produitid == vproduitid : true) && (modeetat == 0 ? (x.etatdemandetransfertid == 2 || x.etatdemandetransfertid == 5 ) : (modeetat==1 ?  x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4 ))).Select(x => x.siteid).Distinct().ToList();
+                var cc = mycontext.detdemandetransfertsviews.Where(x => x.siterecepteurid == 101 && x.qte > 0 && (datedebut.HasValue ? x.date >= vdatedeb : true) && (datefin.HasValue ? x.date <= vdatefin : true) && (issite ? distsiteid.Contains(x.siteid) : true) && (vproduitid.HasValue ? x.produitid == vproduitid : true) && (modeetat == 0 ? (x.etatdemandetransfertid == 2 || x.etatdemandetransfertid == 5 ) : (modeetat==1 ?  x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4 ))).Select(x => x.siteid).Distinct().ToList();
 
                 // The sites table is loaded in full and matched in memory against the ids found
                 // above.

@@ -259,7 +259,7 @@ namespace Galvalia.Views
 				Listedet2s = new ObservableCollection<demandetransfertsview>(mycontext.detdemandetransfertsviews.Where(x => true
 				&& (datedebut.HasValue ? x.date >= vdatedeb : true)
 				&& (datefin.HasValue ? x.date <= vdatefin : true)
-				&& (issite ? distsiteid.Contains((int)x.siteid) : true)
+				&& (issite ? distsiteid.Contains(x.siteid) : true)
 				&& (vproduitid.HasValue ? x.produitid == vproduitid : true)
 				&& (modeetat == 0 ? ((x.etatdemandetransfertid == 2) || (x.etatdemandetransfertid == 5)) : modeetat == 1 ?  x.etatdemandetransfertid == 3 :x.etatdemandetransfertid == 4 )).GroupBy(x=>new { x.siteid, x.siterecepteurid }).Select(x=>new demandetransfertsview() {siteid=x.Key.siteid ,siterecepteurid=x.Key.siterecepteurid,totalqte=x.Sum(x=>x.qte),site= x.Select(x=>x.site).FirstOrDefault(),siterecepteur= x.Select(x=>x.siterecepteur).FirstOrDefault() }).ToList());
                 gridControl2.ItemsSource = Listedet2s;

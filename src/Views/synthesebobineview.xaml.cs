@@ -246,13 +246,13 @@ namespace Galvalia.Views
                 {
                     issite = false;
                 }
-                System.DateTime? vdatedeb = datedebut == null ? (System.DateTime?)null : datedebut.Value;
-                System.DateTime? vdatefin = datefin == null ? (System.DateTime?)null : datefin.Value.Date.AddDays(1);
+                System.DateTime? vdatedeb = datedebut == null ? null : datedebut.Value;
+                System.DateTime? vdatefin = datefin == null ? null : datefin.Value.Date.AddDays(1);
                 pb.UpdateProgress(20);
                 // Only rows with modereceptionid equal to 1 are read, so summing modereceptionid
                 // further down counts one per row. Each date bound applies only when set, and the
                 // site filter applies only when issite is true.
-                var alls = mycontext.vstockbybobines.AsNoTracking().Where(x => x.modereceptionid == 1 && (datedebut.HasValue ? x.datereception >= vdatedeb : true) && (datefin.HasValue ? x.datereception < vdatefin : true) && (issite ? distsiteid.Contains((int)x.siteid) : true)).OrderBy(x => x.datereception).ToList();
+                var alls = mycontext.vstockbybobines.AsNoTracking().Where(x => x.modereceptionid == 1 && (datedebut.HasValue ? x.datereception >= vdatedeb : true) && (datefin.HasValue ? x.datereception < vdatefin : true) && (issite ? distsiteid.Contains(x.siteid) : true)).OrderBy(x => x.datereception).ToList();
 
                 pb.UpdateProgress(30);
                 var af2onnes = new List<synthesevente>();
@@ -275,11 +275,11 @@ namespace Galvalia.Views
                     date = x.FirstOrDefault().datereception,
                     indicateurlibelle = x.FirstOrDefault().typematierelibelle,
                     indicateur2libelle = x.FirstOrDefault().datereception.ToString("dd/MM/yyyy"),
-                    qte = (decimal)x.Sum(j => j.modereceptionid),
-                    poids = (decimal)x.Sum(j => j.poids),
+                    qte = x.Sum(j => j.modereceptionid),
+                    poids = x.Sum(j => j.poids),
                     qteprod = 0,
                     poidsprod = 0,
-                    pourcentage = (decimal)x.Sum(j => j.modereceptionid) / (decimal)totalpoids * 100,
+                    pourcentage = x.Sum(j => j.modereceptionid) / totalpoids * 100,
 
                 }).ToList();
 
@@ -300,8 +300,8 @@ namespace Galvalia.Views
                     date = x.FirstOrDefault().datedocument,
                     indicateurlibelle = x.FirstOrDefault().typematierelibelle,
                     indicateur2libelle = x.FirstOrDefault().datedocument.ToString("dd/MM/yyyy"),
-                    qteprod = (decimal)x.Sum(j => j.qte),
-                    poidsprod = (decimal)x.Sum(j => j.poids),
+                    qteprod = x.Sum(j => j.qte),
+                    poidsprod = x.Sum(j => j.poids),
                     pourcentage = x.Sum(j => j.poids) / totalpoidprods * 100,
 
                 }).ToList();
@@ -314,9 +314,9 @@ namespace Galvalia.Views
                 af2onnes = moistock.GroupBy(x => new { x.indicateurid, x.largeurmm, x.grammagegr, x.date }).Select(x => new synthesevente
                 {
 
-                    indicateurid = (long)x.Key.indicateurid,
-                    largeurmm = (int)x.Key.largeurmm,
-                    grammagegr = (int)(x.Key.grammagegr),
+                    indicateurid = x.Key.indicateurid,
+                    largeurmm = x.Key.largeurmm,
+                    grammagegr = x.Key.grammagegr,
                     date = x.Key.date,
                     indicateurlibelle = x.FirstOrDefault().indicateurlibelle,
                     indicateur2libelle = x.FirstOrDefault().date.ToString("dd/MM/yyyy"),
@@ -335,9 +335,9 @@ namespace Galvalia.Views
 
                     af2onnes = af2onnes.GroupBy(x => new { x.indicateurid, x.largeurmm, x.grammagegr }).Select(x => new synthesevente
                     {
-                        indicateurid = (long)x.Key.indicateurid,
-                        largeurmm = (int)x.Key.largeurmm,
-                        grammagegr = (int)(x.Key.grammagegr),
+                        indicateurid = x.Key.indicateurid,
+                        largeurmm = x.Key.largeurmm,
+                        grammagegr = x.Key.grammagegr,
                         indicateurlibelle = x.FirstOrDefault().indicateurlibelle,
                         qte = x.Sum(j => j.qte),
                         poids = x.Sum(j => j.poids),
@@ -352,9 +352,9 @@ namespace Galvalia.Views
 
                     af2onnes = af2onnes.GroupBy(x => new { x.indicateurid, x.largeurmm, x.grammagegr, x.date.Date }).Select(x => new synthesevente
                     {
-                        indicateurid = (long)x.Key.indicateurid,
-                        largeurmm = (int)x.Key.largeurmm,
-                        grammagegr = (int)(x.Key.grammagegr),
+                        indicateurid = x.Key.indicateurid,
+                        largeurmm = x.Key.largeurmm,
+                        grammagegr = x.Key.grammagegr,
                         indicateur2id = Convert.ToInt64(x.Key.Date.Year + (x.Key.Date.Month.ToString("00")) + (x.Key.Date.Day.ToString("00"))),
                         indicateur2libelle = x.Key.Date.ToString("dd/MM/yyyy"),
                         indicateurlibelle = x.FirstOrDefault().indicateurlibelle,
@@ -373,9 +373,9 @@ namespace Galvalia.Views
                     // the key.
                     af2onnes = af2onnes.GroupBy(x => new { x.indicateurid, x.largeurmm, x.grammagegr, x.date.Year, x.date.Month }).Select(x => new synthesevente
                     {
-                        indicateurid = (long)x.Key.indicateurid,
-                        largeurmm = (int)x.Key.largeurmm,
-                        grammagegr = (int)(x.Key.grammagegr),
+                        indicateurid = x.Key.indicateurid,
+                        largeurmm = x.Key.largeurmm,
+                        grammagegr = x.Key.grammagegr,
                         indicateur2id = Convert.ToInt64(x.Key.Month.ToString("00") + x.Key.Year),
                         indicateur2libelle = x.Key.Month.ToString("00") + "-" + x.Key.Year,
                         indicateurlibelle = x.FirstOrDefault().indicateurlibelle,
@@ -395,10 +395,10 @@ namespace Galvalia.Views
                 gridControl.ItemsSource = Listedets;
                 pb.UpdateProgress(60);
 
-                ((GridColumn)this.gridControl.Columns["indicateurlibelle"]).Header = monchampqte;
-                ((GridColumn)this.gridControl.Columns["indicateur2libelle"]).Header = indicateurlibell;
-                ((GridColumn)this.gridControl.Columns["indicateur2libelle"]).Visible = bb > 1 && comboindicateur2.Visibility == Visibility.Visible ? true : false;
-                ((GridColumn)this.gridControl.Columns["date"]).Visible = bb == 0 ? true : false;
+                this.gridControl.Columns["indicateurlibelle"].Header = monchampqte;
+                this.gridControl.Columns["indicateur2libelle"].Header = indicateurlibell;
+                this.gridControl.Columns["indicateur2libelle"].Visible = bb > 1 && comboindicateur2.Visibility == Visibility.Visible ? true : false;
+                this.gridControl.Columns["date"].Visible = bb == 0 ? true : false;
 
                 // Day and month views group the grid by the period column. Group summaries are
                 // rebuilt each time so repeated runs do not stack duplicate items.
@@ -480,8 +480,8 @@ namespace Galvalia.Views
                 Listedet2s = new ObservableCollection<synthesevente>(af2onnes6);
                 // The remainder is the grid total minus what the top list holds. It is zero when
                 // every type fits in that list.
-                var qtedelautre = (decimal)Listedets.Sum(x => x.qteprod) - (decimal)af2onnes6.Sum(x => x.qteprod);
-                var poidsdelautre = (decimal)Listedets.Sum(x => x.poidsprod) - (decimal)af2onnes6.Sum(x => x.poidsprod);
+                var qtedelautre = Listedets.Sum(x => x.qteprod) - af2onnes6.Sum(x => x.qteprod);
+                var poidsdelautre = Listedets.Sum(x => x.poidsprod) - af2onnes6.Sum(x => x.poidsprod);
                 Listedet2s.Add(new synthesevente()
                 {
                     indicateurid = 0,
@@ -963,9 +963,9 @@ namespace Galvalia.Views
                         .SelectMany(a => a.det4.DefaultIfEmpty(), (a, detv) => new { a, detv })
                         .GroupJoin(mystock2, l0 => l0.a.a.a.a.a.l1.produit2id, stk => stk.produit2id, (a, det5) => new { a, det5 })
                         .SelectMany(a => a.det5.DefaultIfEmpty(), (a, detk) => new { a, detk })
-                        .GroupJoin(vdetdispatching, l50 => (long?)l50.a.a.a.a.a.a.a.l1.produit2id, disp => disp.produit2id, (a, det6) => new { a, det6 })
+                        .GroupJoin(vdetdispatching, l50 => l50.a.a.a.a.a.a.a.l1.produit2id, disp => disp.produit2id, (a, det6) => new { a, det6 })
                         .SelectMany(a => a.det6.DefaultIfEmpty(), (a, detd) => new { a, detd })
-                        .GroupJoin(vdetdispatching2, l500 => (long?)l500.a.a.a.a.a.a.a.a.a.l1.produit2id, disp2 => disp2.produit2id, (a, det7) => new { a, det7 })
+                        .GroupJoin(vdetdispatching2, l500 => l500.a.a.a.a.a.a.a.a.a.l1.produit2id, disp2 => disp2.produit2id, (a, det7) => new { a, det7 })
                         .SelectMany(a => a.det7.DefaultIfEmpty(), (a, detd2) => new dispatchingdata
                         {
                             produit2id = a.a.a.a.a.a.a.a.a.a.a.l1.produit2id,

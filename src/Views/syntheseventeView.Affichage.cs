@@ -143,7 +143,7 @@ namespace Galvalia.Views
                      && x.typeproduitid == 1
                      && (this.datedebut.HasValue ? epi.modedate > 0 ? x.datedebutjournee >= epi.vdatedeb : x.datedocument >= epi.vdatedeb : true)
                      && (this.datefin.HasValue ? epi.modedate > 0 ? x.datedebutjournee <= epi.vdatefin : x.datedocument <= epi.vdatefin : true)
-                     && (epi.issite ? epi.distsiteid.Contains((int)x.siteid) : true)
+                     && (epi.issite ? epi.distsiteid.Contains(x.siteid) : true)
                      && (epi.isfournisseur ? x.fournisseurid == this.Myfournisseurid : true)
                      && (epi.issaison ? x.category4id != null && epi.distsaisons.Contains((int)x.category4id) : true)
                      && (epi.israyon ? x.categoryid != null && epi.distrayons.Contains((int)x.categoryid) : true)
@@ -284,7 +284,7 @@ namespace Galvalia.Views
                                         .GroupBy(x => new { x.produit2id, x.siteid })
                                         .Select(x => new Galvalia.Model.stock2 { siteid = x.Key.siteid, produit2id = x.Key.produit2id, stockvirtuel = x.Sum(j => j.stockvirtuel) }).ToList();
                             List<Galvalia.Model.stock2> stk3 =
-                                mycontext.stock2s.AsNoTracking().Where(x => x.stockvirtuel > 0 && (epi.issite ? epi.distsiteid.Contains((int)x.siteid) : true))
+                                mycontext.stock2s.AsNoTracking().Where(x => x.stockvirtuel > 0 && (epi.issite ? epi.distsiteid.Contains(x.siteid) : true))
                                      .GroupBy(x => new { x.produit2id, x.siteid })
                                      .Select(x => new Galvalia.Model.stock2 { siteid = x.Key.siteid, produit2id = x.Key.produit2id, stockvirtuel = x.Sum(j => j.stockvirtuel) }).ToList();
 

@@ -437,7 +437,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    list = (gridControl.VisibleItems as ObservableCollection<Object>).Select(x => x as synthesevente).ToList();
+                    list = gridControl.VisibleItems.Select(x => x as synthesevente).ToList();
                 }
                 ObservableCollection<synthesevente> myList1s = new ObservableCollection<synthesevente>(list);
                 // The subtitle is built from whichever bounds are set. For example, only an end
@@ -486,7 +486,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    list = (gridControl.VisibleItems as ObservableCollection<Object>).Select(x => x as synthesevente).ToList();
+                    list = gridControl.VisibleItems.Select(x => x as synthesevente).ToList();
                 }
                 ObservableCollection<synthesevente> myList1s = new ObservableCollection<synthesevente>(list);
                 string subtitle1 = "";
@@ -545,7 +545,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    list = (gridControl.VisibleItems as ObservableCollection<Object>).Select(x => x as synthesevente).ToList();
+                    list = gridControl.VisibleItems.Select(x => x as synthesevente).ToList();
                 }
                 ObservableCollection<synthesevente> myList1s = new ObservableCollection<synthesevente>(list);
                 string subtitle1 = "";

@@ -617,7 +617,7 @@ namespace Galvalia.Views
                     });
                 }
                 rr.gridControl2.ItemsSource = mydata;
-                string vv = ((FrameworkElement)TableView).DataContext as string;
+                string vv = TableView.DataContext as string;
                 rr.gridcontrolfinal = gr;
                 rr.Show();
             }

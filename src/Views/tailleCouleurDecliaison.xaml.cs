@@ -159,7 +159,7 @@ namespace Galvalia.Views
             get
             {
                 Object result = 0;
-                try { result = (object)GetValue(MyproduitidProperty); } catch (Exception) { }
+                try { result = GetValue(MyproduitidProperty); } catch (Exception) { }
                 return result;
             }
             set

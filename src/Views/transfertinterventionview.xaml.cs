@@ -259,9 +259,9 @@ namespace Galvalia.Views
                             // 1 each, and tva = 100 × 1.02 × 0.19 = 19.38. VAT is charged on the
                             // amount after both taxes.
                             decimal totalttcgc = prixhtgc * (1 + (prod.dcvente + prod.fodecvente) / 100) * (1 + (prod.tvavente) / 100);
-                            decimal taxe = (decimal)Mytotalfrais * ((decimal)(prod.dcvente) / 100);
-                            decimal taxe2 = (decimal)Mytotalfrais * ((decimal)(prod.fodecvente) / 100);
-                            decimal tva = (decimal)Mytotalfrais * (1 + ((decimal)(prod.dcvente + prod.fodecvente) / 100)) * ((decimal)prod.tvavente / 100);
+                            decimal taxe = Mytotalfrais * (prod.dcvente / 100);
+                            decimal taxe2 = Mytotalfrais * (prod.fodecvente / 100);
+                            decimal tva = Mytotalfrais * (1 + ((prod.dcvente + prod.fodecvente) / 100)) * (prod.tvavente / 100);
 
                             ctx.detcbls.Add(new detcbl
                             {
@@ -307,9 +307,9 @@ namespace Galvalia.Views
                             // For example, a unit TTC of 12.138 with qte 3 gives a totalttc of
                             // 36.414.
                             var totalttcc = totalttcgc * det.qte;
-                            decimal taxe = (decimal)totalhtc * ((decimal)(prod.dcvente) / 100);
-                            decimal taxe2 = (decimal)totalhtc * ((decimal)(prod.fodecvente) / 100);
-                            decimal tva = (decimal)totalhtc * (1 + ((decimal)(prod.dcvente + prod.fodecvente) / 100)) * ((decimal)prod.tvavente / 100);
+                            decimal taxe = totalhtc * (prod.dcvente / 100);
+                            decimal taxe2 = totalhtc * (prod.fodecvente / 100);
+                            decimal tva = totalhtc * (1 + ((prod.dcvente + prod.fodecvente) / 100)) * (prod.tvavente / 100);
 
                             ctx.detcbls.Add(new detcbl
                             {

@@ -62,7 +62,7 @@ namespace Galvalia.Views
                     // Finished output is divided by the unit quantity, and a unit quantity of zero
                     // or less counts as 1, so the division never fails; for example, 50 at 10 per
                     // unit adds 5.
-                    var tfsproduction = !mydbinit.isproduction ? 0 : context.fichesuiveuses.Where(x => x.confirme && x.produitid == prodid && x.siteid == Mysiteid && x.fichesuiveusedate < dateaffectation).Sum(x => x.qtereel / (decimal)(x.qteunitaire > 0 ? x.qteunitaire : 1));
+                    var tfsproduction = !mydbinit.isproduction ? 0 : context.fichesuiveuses.Where(x => x.confirme && x.produitid == prodid && x.siteid == Mysiteid && x.fichesuiveusedate < dateaffectation).Sum(x => x.qtereel / (x.qteunitaire > 0 ? x.qteunitaire : 1));
                     var tentreitem = mydbinit.isproduction ? -context.fichesuiveusedets.Where(x => x.confirme && x.produitid == prodid && x.siteid == Mysiteid && x.fichesuiveuse.fichesuiveusedate < dateaffectation).Sum(x => x.qtereel): 0;
                     var temballage = mydbinit.isproduction ? -context.emballages.Where(x => x.confirme && x.produitid == prodid && x.siteid == Mysiteid && x.fichesuiveuse.fichesuiveusedate < dateaffectation).Sum(x => x.qte) : 0;
 

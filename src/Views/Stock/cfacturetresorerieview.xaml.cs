@@ -202,7 +202,7 @@ namespace Galvalia.Views.Stock
         {
             try
             {
-                cfacture myitem = (cfacture)e.Row as cfacture;
+                cfacture myitem = (cfacture)e.Row;
                 switch (e.Column.FieldName.ToString())
                 {
                     case "modereglementtheo":
