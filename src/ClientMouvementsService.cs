@@ -273,7 +273,7 @@ namespace Galvalia
                     if (v is double dd) return (decimal)dd;
                     if (v is float ff) return (decimal)ff;
                     if (v is int ii) return ii;
-                    if (v is long ll) return (long)ll;
+                    if (v is long ll) return ll;
                     // Parsing uses the current culture, so "1,5" and "1.5" may read differently
                     // depending on the machine.
                     if (decimal.TryParse(v.ToString(), out var parsed)) return parsed;

@@ -631,7 +631,7 @@ namespace Galvalia
 
                 {
 
-                    oProps = ((Type)rec.GetType()).GetProperties();
+                    oProps = rec.GetType().GetProperties();
 
                     foreach (PropertyInfo pi in oProps)
 

@@ -128,7 +128,7 @@ namespace Galvalia
                         // rather than taken from the summed line bases. For example, a Fodec of
                         // 10 at rate 1 gives a base of 10 * 100 / 1 = 1000. The rate is never
                         // zero here because the grouping keeps only taxe2 > 0.
-                        Decimal totalvh = (decimal)(((decimal)valeurf_taxe * 100) / (decimal)tauxf_taxe);
+                        Decimal totalvh = (valeurf_taxe * 100) / tauxf_taxe;
 
                         if (totalvh != bf_taxe)
                         {
@@ -274,13 +274,13 @@ namespace Galvalia
 
                 // A template already held in myetatfbl takes precedence. Otherwise the header
                 // template "fbl_entete" is read without tracking.
-                Model.masterreport masterreport = myetatfbl ?? (Galvalia.Model.masterreport?)mycontext.masterreports.AsNoTracking().FirstOrDefault(x => x.libelle == "fbl_entete");
+                Model.masterreport masterreport = myetatfbl ?? mycontext.masterreports.AsNoTracking().FirstOrDefault(x => x.libelle == "fbl_entete");
 
                 // A print without prices swaps in the "fbl_sansprix" template in place of the
                 // header template, for a combined print too.
                 if (is_sansprix == true)
                 {
-                    masterreport = (Galvalia.Model.masterreport?)mycontext.masterreports.AsNoTracking().FirstOrDefault(x => x.libelle == "fbl_sansprix");
+                    masterreport = mycontext.masterreports.AsNoTracking().FirstOrDefault(x => x.libelle == "fbl_sansprix");
                 }
 
                 if (ismultiple)

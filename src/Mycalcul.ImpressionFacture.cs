@@ -63,7 +63,7 @@ namespace Galvalia
                         // The cast assumes GetfactureInfoToPrint stores its lines as an
                         // ObservableCollection; any other collection type throws and ends in the
                         // catch below.
-                        mydetcfacturesp = (ObservableCollection<detcfacture>)mycfacture.detcfactures;
+                        mydetcfacturesp = mycfacture.detcfactures;
                     }
                     else
                     {
@@ -77,7 +77,7 @@ namespace Galvalia
                         else
                         {
                             mycfacture = GetfactureInfoToPrint(mycfacturep, true, out mycbls);
-                            mydetcfacturesp = (ObservableCollection<detcfacture>)mycfacture.detcfactures;
+                            mydetcfacturesp = mycfacture.detcfactures;
                         }
                     }
                 }

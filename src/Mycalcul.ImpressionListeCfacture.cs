@@ -40,9 +40,9 @@ namespace Galvalia
                     // The counter runs on across all three tax groups, so priorities stay unique
                     // and order duty, then levy, then VAT rows.
                     i++;
-                    cbaset1 = (decimal)item.basetaxe1;
-                    ctaux1 = (decimal)item.tauxtaxe1;
-                    cval1 = (decimal)item.valeurtaxe1;
+                    cbaset1 = item.basetaxe1;
+                    ctaux1 = item.tauxtaxe1;
+                    cval1 = item.valeurtaxe1;
                     vfodec1 += cval1;
                     detst.Add(new Model.MySousTaxe { libelle = "DC", base_taxe = cbaset1, taux = ctaux1, taxe = cval1, priorite = i });
                 }
@@ -52,14 +52,14 @@ namespace Galvalia
                 foreach (var item in lestaxes2)
                 {
                     i++;
-                    cbaset2 = (decimal)item.basetaxe2;
-                    ctaux2 = (decimal)item.tauxtaxe2;
-                    cval2 = (decimal)item.valeurtaxe2;
+                    cbaset2 = item.basetaxe2;
+                    ctaux2 = item.tauxtaxe2;
+                    cval2 = item.valeurtaxe2;
 
-                    vfodec2 += (decimal)cval2;
+                    vfodec2 += cval2;
                     // The levy base is rebuilt from this rate's own levy sum. Division
                     // throws when the rate is zero.
-                    decimal v1 = (decimal)(cval2 * 100 / ctaux2);
+                    decimal v1 = cval2 * 100 / ctaux2;
                     if (v1 != cbaset2)
                     { cbaset2 = v1; }
 

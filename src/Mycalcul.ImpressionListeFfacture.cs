@@ -45,7 +45,7 @@ namespace Galvalia
 
                 // This stays a deferred query: every enumeration below, including each per-invoice
                 // sum, runs again against the database.
-                var detffactureadd = mycontext.detffactures.Where(x => mmmmmm.Contains((long)x.ffactureid));
+                var detffactureadd = mycontext.detffactures.Where(x => mmmmmm.Contains(x.ffactureid));
 
                 ObservableCollection<MySousTaxe> CollectionSousTaxe = new ObservableCollection<MySousTaxe>();
 
@@ -89,7 +89,7 @@ namespace Galvalia
 
                     tauxval = t.tauxtaxe1;
                     val = t.valeurtaxe1;
-                    val = Math.Round((decimal)val, 3);
+                    val = Math.Round(val, 3);
                     tvawt = tvawt + val;
 
                     CollectionSousTaxe.Add(new MySousTaxe { libelle = "DC", base_taxe = baseht, taux = tauxval, taxe = val, priorite = i });
@@ -192,17 +192,17 @@ namespace Galvalia
                         // This changes the caller's invoice objects in place, because the
                         // collection holds references.
                         var add = col;
-                        add.baseht0 = Math.Round((decimal)detffactureadd.Where(x => x.ffactureid == add.ffactureid && x.tva == 0).Sum(x => x.totalhtnet * (1 + (x.taxe1 + x.taxe2) / 100)), 3);
-                        add.tva0 = (decimal)0;
+                        add.baseht0 = Math.Round(detffactureadd.Where(x => x.ffactureid == add.ffactureid && x.tva == 0).Sum(x => x.totalhtnet * (1 + (x.taxe1 + x.taxe2) / 100)), 3);
+                        add.tva0 = 0;
 
-                        add.baseht7 = Math.Round((decimal)detffactureadd.Where(x => x.ffactureid == add.ffactureid && x.tva == 7).Sum(x => x.totalhtnet * (1 + (x.taxe1 + x.taxe2) / 100)), 3);
-                        add.tva7 = (decimal)add.baseht7 * (decimal)7 / 100;
+                        add.baseht7 = Math.Round(detffactureadd.Where(x => x.ffactureid == add.ffactureid && x.tva == 7).Sum(x => x.totalhtnet * (1 + (x.taxe1 + x.taxe2) / 100)), 3);
+                        add.tva7 = add.baseht7 * 7 / 100;
 
-                        add.baseht13 = Math.Round((decimal)detffactureadd.Where(x => x.ffactureid == add.ffactureid && x.tva == 13).Sum(x => x.totalhtnet * (1 + (x.taxe1 + x.taxe2) / 100)), 3);
-                        add.tva13 = (decimal)add.baseht13 * (decimal)13 / 100;
+                        add.baseht13 = Math.Round(detffactureadd.Where(x => x.ffactureid == add.ffactureid && x.tva == 13).Sum(x => x.totalhtnet * (1 + (x.taxe1 + x.taxe2) / 100)), 3);
+                        add.tva13 = add.baseht13 * 13 / 100;
 
-                        add.baseht1 = Math.Round((decimal)detffactureadd.Where(x => x.ffactureid == add.ffactureid && x.tva == 19).Sum(x => x.totalhtnet * (1 + (x.taxe1 + x.taxe2) / 100)), 3);
-                        add.tva1 = (decimal)add.baseht1 * (decimal)19 / 100;
+                        add.baseht1 = Math.Round(detffactureadd.Where(x => x.ffactureid == add.ffactureid && x.tva == 19).Sum(x => x.totalhtnet * (1 + (x.taxe1 + x.taxe2) / 100)), 3);
+                        add.tva1 = add.baseht1 * 19 / 100;
 
 
                     }

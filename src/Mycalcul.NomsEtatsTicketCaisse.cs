@@ -296,7 +296,7 @@ namespace Galvalia
                     {
                         // The cash-returned amount is rounded to a whole number, unlike the
                         // 3-decimal amounts elsewhere.
-                        mydoc.paramstring3 = "## Retour Argent :" + Decimal.Round((decimal)depensesview.montant).ToString();
+                        mydoc.paramstring3 = "## Retour Argent :" + Decimal.Round(depensesview.montant).ToString();
 
 
                         ShowReport(mydoc, mydbinit.DefaultTicket, isdirect, dupliquer, nbrcopy);
@@ -436,7 +436,7 @@ namespace Galvalia
                     Galvalia.Model.depense depense = mycontext.depenses.Where(x => x.cticketid == entety.cticketid).FirstOrDefault();
                     if (depense != null)
                     {
-                        mydoc.paramstring3 = "## Retour Argent :" + Decimal.Round((decimal)depense.montant).ToString();
+                        mydoc.paramstring3 = "## Retour Argent :" + Decimal.Round(depense.montant).ToString();
                         ShowReport(mydoc, mydbinit.DefaultTicket, isdirect, dupliquer, nbrcopy);
                         bexiste = true;
                     }

@@ -222,11 +222,11 @@ namespace Galvalia
                 // Only whole blocks of points become value, so the remainder stays with the
                 // client. For example, 250 points with a threshold of 100 points and a value of 5
                 // per block gives Truncate(2.5) = 2 blocks and a voucher of 10.
-                var tot = (Math.Truncate(Selectedclient.pointfidelite / (decimal)(mydbinit.myconfigfidelite.nbrpoints_reduction)) * (mydbinit.myconfigfidelite.valeur_reduction));
+                var tot = (Math.Truncate(Selectedclient.pointfidelite / mydbinit.myconfigfidelite.nbrpoints_reduction) * (mydbinit.myconfigfidelite.valeur_reduction));
                 // Uses the same truncated block count as the amount, so the points recorded as
                 // used always match the value issued. With 250 points and a threshold of 100, this
                 // records 200 points used.
-                var totpointutilise = (Math.Truncate(Selectedclient.pointfidelite / (decimal)(mydbinit.myconfigfidelite.nbrpoints_reduction)) * (mydbinit.myconfigfidelite.nbrpoints_reduction));
+                var totpointutilise = (Math.Truncate(Selectedclient.pointfidelite / mydbinit.myconfigfidelite.nbrpoints_reduction) * (mydbinit.myconfigfidelite.nbrpoints_reduction));
                 using (var db = new Model.departmentContext())
                 {
                     try

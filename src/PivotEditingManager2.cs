@@ -226,7 +226,7 @@ namespace Galvalia
             {
                 // Discrete-value summaries start from an empty string and all others from 0. This
                 // choice decides which branch below handles the edit.
-                pi.Value = pi.Summary.GetType() == typeof(DisplayIfDiscreteValuesEqual) ? "" : (object)0;
+                pi.Value = pi.Summary.GetType() == typeof(DisplayIfDiscreteValuesEqual) ? "" : 0;
             }
 
 

@@ -576,7 +576,7 @@ namespace Galvalia
                 produitlibelle = x.produitlibelle,
                 prixttc = x.ancienprix,
                 remise = demarqueid <= 1 ? x.remise : demarqueid == 2 ? x.remise2 : demarqueid == 3 ? x.remise3 : demarqueid == 4 ? x.remise4 : demarqueid == 5 ? x.remise5 : 0,
-                prixttcapresremise = mydbinit.ArrondirMillimes(Math.Round((x.ancienprix * (1 - ((demarqueid <= 1 ? x.remise : demarqueid == 2 ? x.remise2 : demarqueid == 3 ? x.remise3 : demarqueid == 4 ? x.remise4 : demarqueid == 5 ? x.remise5 : 0) / (decimal)100))), 3), mydbinit.valeurarrondisolde)
+                prixttcapresremise = mydbinit.ArrondirMillimes(Math.Round((x.ancienprix * (1 - ((demarqueid <= 1 ? x.remise : demarqueid == 2 ? x.remise2 : demarqueid == 3 ? x.remise3 : demarqueid == 4 ? x.remise4 : demarqueid == 5 ? x.remise5 : 0) / 100))), 3), mydbinit.valeurarrondisolde)
             };
 
             return xx;

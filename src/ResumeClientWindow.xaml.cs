@@ -364,18 +364,18 @@ namespace Galvalia
                     Mouvements.Add(m);
 
                 // Totaux affichés à l'écran
-                TotalFacturesTTC = Factures.Sum(x => (decimal)x.TTC);
+                TotalFacturesTTC = Factures.Sum(x => x.TTC);
                 // Delivery notes already marked "Facturé" are left out, because their amount is
                 // already counted in an invoice. Counting them here as well would add the same
                 // sale to the balance twice.
-                TotalBLsTTC = BLs.Where(x => x.Statut != "Facturé").Sum(x => (decimal)x.TTC);
+                TotalBLsTTC = BLs.Where(x => x.Statut != "Facturé").Sum(x => x.TTC);
                 // Return notes marked "Transferé" are left out for the same reason, so that a
                 // return already carried over is not subtracted twice.
-                TotalBRsTTC = BRs.Where(x => x.Statut != "Transferé").Sum(x => (decimal)x.TTC);
+                TotalBRsTTC = BRs.Where(x => x.Statut != "Transferé").Sum(x => x.TTC);
                 // Payments and credit notes are summed from Credit, not TTC, so the grids must
                 // fill that column for these two kinds. A row whose Credit is zero adds nothing.
-                TotalReglements = Reglements.Sum(x => (decimal)x.Credit);
-                TotalAvoirsTTC = Avoirs.Sum(x => (decimal)x.Credit);
+                TotalReglements = Reglements.Sum(x => x.Credit);
+                TotalAvoirsTTC = Avoirs.Sum(x => x.Credit);
 
                 // Reste à payer pour le footer : Factures TTC + BLs TTC - BRs TTC - Règlements - Avoirs
                 ResteAPayer = Math.Max(0, TotalFacturesTTC - TotalReglements - TotalAvoirsTTC + TotalBLsTTC - TotalBRsTTC);
@@ -477,7 +477,7 @@ namespace Galvalia
                 // Documentid is cast to long here, so a row with no document id throws. The catch
                 // below swallows that, and the detail grid then keeps the previous document's
                 // lines.
-                long documentid = (long)CurrentRow.Documentid;
+                long documentid = CurrentRow.Documentid;
 
                 // The "# ##0.000" format puts a literal space before the thousands. For example,
                 // 12345.5 shows as "12 345.500" no matter what the culture's group separator is.
@@ -807,7 +807,7 @@ namespace Galvalia
                 if (CurrentRow == null) return;
 
                 string typemvt = CurrentRow.Type;
-                long documentid = (long)CurrentRow.Documentid;
+                long documentid = CurrentRow.Documentid;
 
                 TableName = string.Format("{0} N° {1}  TotalTTC={2}", typemvt, CurrentRow.Numero, CurrentRow.TTC.ToString("# ##0.000"));
                 remplirgriddet(typemvt, documentid);

@@ -516,7 +516,7 @@ namespace Galvalia
                     {
                         fileStream.Write(downBuffer, 0, byteSize);
                         downloadedByteSize += byteSize;
-                        progressPopup.prgTask.Value = (int)((float)downloadedByteSize / (float)existResumeLenght * 100);
+                        progressPopup.prgTask.Value = (int)(downloadedByteSize / (float)existResumeLenght * 100);
                     }
                     HttpStatusCode status = httpResponse.StatusCode;
                     fileStream.Close();

@@ -655,7 +655,7 @@ namespace Galvalia
                 var gridcontrol = this.gridControl;
                 // Only visible columns are offered, so columns hidden by the user are left out of
                 // the export.
-                var libdata = ((IEnumerable<GridColumn>)this.TableView.VisibleColumns).ToList<GridColumn>();
+                var libdata = TableView.VisibleColumns.ToList<GridColumn>();
                 var res = new List<exportdata>();
                 foreach (var dt in libdata)
                 {
@@ -678,7 +678,7 @@ namespace Galvalia
             {
                 var f = new exportinfo(filename: "Decaissement");
                 var gridcontrol = this.gridControl2;
-                var libdata = ((IEnumerable<GridColumn>)this.TableView2.VisibleColumns).ToList<GridColumn>();
+                var libdata = TableView2.VisibleColumns.ToList<GridColumn>();
                 var res = new List<exportdata>();
                 foreach (var dt in libdata)
                 {
@@ -701,7 +701,7 @@ namespace Galvalia
             {
                 var f = new exportinfo(filename: "Balance");
                 var gridcontrol = this.gridControl0;
-                var libdata = ((IEnumerable<GridColumn>)this.TableView0.VisibleColumns).ToList<GridColumn>();
+                var libdata = TableView0.VisibleColumns.ToList<GridColumn>();
                 var res = new List<exportdata>();
                 foreach (var dt in libdata)
                 {

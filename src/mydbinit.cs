@@ -66,7 +66,7 @@ public static partial class mydbinit
 			}
 			exportinfo exportinfo2 = new exportinfo(filename);
 			GridControl gridcontrolfinal = gridControl;
-			IList<GridColumn> visibleColumns = ((GridViewBase)(gridControl.View as TableView)).VisibleColumns;
+			IList<GridColumn> visibleColumns = (gridControl.View as TableView).VisibleColumns;
 			List<exportdata> list = new List<exportdata>();
 			foreach (GridColumn item in visibleColumns)
 			{

@@ -366,7 +366,7 @@ namespace Galvalia
         {
             try
             {
-                var element = e.TargetTabItem as TabItemExt;
+                var element = e.TargetTabItem;
                 if (element.Tag != null && element.Tag.ToString() != "")
                 {
                      DevAVDbViewModel.DefaultMenu.SelectByid(element.Tag.ToString());

@@ -380,10 +380,10 @@ namespace Galvalia
                 {
                     // The opening debit is written again from lamontant. The balance pass below
                     // relies on this row's debit as the starting point.
-                    solde_depart.debit = (decimal)lamontant;
+                    solde_depart.debit = lamontant;
                     if (datedebut == null)
                     {
-                        solde_depart.dateoperation = (DateTime)solde1.dateoperation;
+                        solde_depart.dateoperation = solde1.dateoperation;
                         solde_depart.echeance = solde1.dateoperation;
                     }
                 }

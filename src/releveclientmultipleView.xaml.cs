@@ -381,7 +381,7 @@ namespace Galvalia
                 if (selectedclient != null)
                 {
                     Mysolde = selectedclient.solde;
-                    Myecheance = (decimal)selectedclient.echeance;
+                    Myecheance = selectedclient.echeance;
                     RaisePropertyChanged("Myecheance");
                 }
                 else

@@ -193,7 +193,7 @@ namespace Galvalia
             {
                 // This is a reference comparison. Setting the same instance again does nothing, so
                 // the displayed balance is not reloaded from that object.
-                if ((object)selectedclient == (object)value) return;
+                if (selectedclient == value) return;
                 selectedclient = value;
                 if (selectedclient != null)
                 {

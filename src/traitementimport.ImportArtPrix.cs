@@ -558,7 +558,7 @@ namespace Galvalia
                                             // example, 100 with remise 10 and tva 19 gives 100 ×
                                             // 0.90 × 1.19 = 107.10. The discount is applied before
                                             // tax, and a blank cell in either column counts as 0.
-                                            prixttc = lamlamm2 * ((decimal)1 - remise / 100) * ((decimal)1 + tva / 100);
+                                            prixttc = lamlamm2 * (1 - remise / 100) * (1 + tva / 100);
                                             db.produits.Add(new produit()
                                             {
                                                 produitcode = Fields[0].ToString(),

@@ -17,7 +17,7 @@ namespace DevExpress.Xpf.Native.OrmMeta.EF7
                      select m.m)
                     .First();
 
-                return IEntityTypeRuntimeWrapper.Wrap(findEntityType.Invoke(null, new object[] { ((IWrapper)model).Object, type }));
+                return IEntityTypeRuntimeWrapper.Wrap(findEntityType.Invoke(null, new object[] { model.Object, type }));
             });
         }
     }
