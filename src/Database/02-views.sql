@@ -3375,10 +3375,10 @@ FROM detctickets d
 --     8 commande, 9 reception, 10 facture, 11 retour, 12 avoir (purchases); 13 sortie, 14 entree,
 --     15 transfert, 16 inventaire, 17 production; 44 chiffrage output (verifstockViewModel's
 --     "Sortie Chiffrage").
---   modedocid: the kinds vdetventeachats carries (verifstockViewModel.4/.5, analyseurgeneralView):
+--   modedocid: the kinds vdetventeachats carries (verifstockViewModel.CalculDepart/.5, analyseurgeneralView):
 --     0 ticket, 1 ticket return, 2 BL, 3 return, 4 invoice, 5 credit note (sales); 6 reception,
 --     7 return, 8 invoice, 9 credit note (purchases).
---   isstock: the line moves the stock, by the program's stock rule (verifstockViewModel.3 Corriger,
+--   isstock: the line moves the stock, by the program's stock rule (verifstockViewModel.Correction Corriger,
 --     stockbydateViewModel): quotes and orders do not; an invoice line made from a delivery note or a
 --     ticket line, a credit-note line made from a return or the till's voucher for a return ticket
 --     (cavoirs.cticketid) and a supplier invoice/credit-note line made from a reception/return do not
@@ -3515,7 +3515,7 @@ WHERE h.etatficheprodid > 1 AND d.qteprod > 0;
 -- the lines that move the stock), sites, families, sub-families, document kinds (typeid, read when
 -- not all documents), a value every call passes as true, ignore tickets, all documents, rayons
 -- (categoryid), seasons (category4id), production, ignore customer invoices (and their credit
--- notes, as verifstockViewModel.5 does), costing. A null or empty list does not filter.
+-- notes, as verifstockViewModel.Consulter does), costing. A null or empty list does not filter.
 -- The days are compared by date (a timestamp or timestamptz argument alike). vdoctype is 'Vente',
 -- 'Achat', 'Stock' or 'Chiffrage' (the screens sum vtotalttcnet of 'Vente' or 'Achat'); vqteentree
 -- and vqtesortie are what goes into and out of the stock, amounts are signed (returns and credit

@@ -51,7 +51,7 @@ VALUES ('TVA 0', 0, 0, 0, 0, 0, 0, false);
 INSERT INTO typeproduits (typeproduitlibelle) VALUES ('Article');
 -- the production and essai confirmations create their products with typeproduitid 3 (PF)
 -- (nomenclatureessaiViewModel.cs:304, fichesuiveuseversionviewmodel.cs:391); a stocktake import creates an unknown
--- code's product with 4 (inventaireViewModel.5.cs:155)
+-- code's product with 4 (inventaireViewModel.ImportDeleteFilter.cs:155)
 INSERT INTO typeproduits (typeproduitid, typeproduitlibelle) VALUES (3, 'Produit fini'), (4, 'Article importé');
 SELECT setval(pg_get_serial_sequence('typeproduits', 'typeproduitid'), 4);
 
@@ -93,12 +93,12 @@ VALUES ('1000000001', 'Bon d''achat', (SELECT min(groupeid) FROM groupes), (SELE
 -- etatdemandetransferts and statusfactures itself at login: not repeated here.)
 
 -- etatbls: new tickets/BLs/returns take 1 (Model/cticket.cs:20, cbl.cs:22, cbr.cs:22, fbl.cs:21,
--- caisseViewModel.5.cs:226); a ticket put on hold takes 2 (caisseViewModel.7.cs:817, shown as "tickets En attente"
--- by ClotureCaisse.cs:84); an invoiced ticket takes 3 (caisseViewModel.10.cs:243, message "Ticket facturée" :140)
+-- caisseViewModel.SaveTicket.cs:226); a ticket put on hold takes 2 (caisseViewModel.ReglementRemise.cs:817, shown as "tickets En attente"
+-- by ClotureCaisse.cs:84); an invoiced ticket takes 3 (caisseViewModel.PopupGenererFacture.cs:243, message "Ticket facturée" :140)
 INSERT INTO etatbls (etatblid, libelle) VALUES (1, 'Non facturé'), (2, 'En attente'), (3, 'Facturé');
 
 -- modepieces: 1 for every new sales/purchase document and client (cbl.cs:23, cfacture.cs:23, ccommande.cs:28,
--- client.cs:23, caisseViewModel.5.cs:239); 2 for a ticket made by its constructor (cticket.cs:21), priced without
+-- client.cs:23, caisseViewModel.SaveTicket.cs:239); 2 for a ticket made by its constructor (cticket.cs:21), priced without
 -- taxes by tarifclientdetViewModel.cs:231 (so istva/istaxe strip the taxes as fblViewModel.cs:377 reads them);
 -- 6 for credit notes and returns (cavoir.cs:26, favoir.cs:21, cbr.cs:23, fbr.cs:23), without stamp duty
 -- (fbrViewModel.cs:824, so istimbre as favoirViewModel.cs:505 reads it)
@@ -108,7 +108,7 @@ INSERT INTO modepieces (modepieceid, libelle, istva, istaxe, istimbre, ispoid, i
     (6, 'Avoir', false, false, true, false, false, 0, 0);
 
 -- statutdocuments: the till writes back the status GetblInfo computes, 1 to 4 (Model/cticket.cs:131,
--- caisseViewModel.3.cs:382-391), and 5 is read as cancelled; the same six rows ticketlistViewModel.cs:91-101 adds
+-- caisseViewModel.Refresh.cs:382-391), and 5 is read as cancelled; the same six rows ticketlistViewModel.cs:91-101 adds
 -- when the ticket list first opens (its block then finds the table filled)
 INSERT INTO statutdocuments (statutdocumentid, libelle, couleurcode, priorite) VALUES
     (1, 'Non Payé', '#FFFFFF00', 1),
@@ -118,19 +118,19 @@ INSERT INTO statutdocuments (statutdocumentid, libelle, couleurcode, priorite) V
     (5, 'Annulé', '#FFC0504D', 5),
     (6, 'Vide', '#FF00B0F0', 6);
 
--- statusreglements: 2 for a paid payment (creglement.cs:41, caisseViewModel.7.cs:417/440, caisseViewModel.5.cs:532,
--- creglementcaisseViewModel.cs:436 looks it up; "Payé" in releveclientViewModel.3.cs:546, carnetcheque Payer :1248);
+-- statusreglements: 2 for a paid payment (creglement.cs:41, caisseViewModel.ReglementRemise.cs:417/440, caisseViewModel.SaveTicket.cs:532,
+-- creglementcaisseViewModel.cs:436 looks it up; "Payé" in releveclientViewModel.RemplirReleve.cs:546, carnetcheque Payer :1248);
 -- 1 for cheques/bills waiting for their due date (creglementcaisseViewModel.cs:453, depense.cs:33, ccommande.cs:29,
 -- bordereauViewModel.cs:330; command Echeance carnetchequeCollectionViewModel.cs:893); 3 for payments on a deposit
 -- slip or bank check (bordereau.cs:24, cpointage.cs:22, fpointage.cs:19); 4 is the unpaid status every statement
--- reads ("Impayé", releveclientViewModel.3.cs:546, facturesnonregleesView.xaml.cs:698)
+-- reads ("Impayé", releveclientViewModel.RemplirReleve.cs:546, facturesnonregleesView.xaml.cs:698)
 INSERT INTO statusreglements (statusreglementid, libelle) VALUES
     (1, 'Echéance'), (2, 'Payé'), (3, 'Encaissé'), (4, 'Impayé');
 
--- modereglements: 1 cash is written by every till payment and expense (caisseViewModel.7.cs:416, creglement.cs:39,
+-- modereglements: 1 cash is written by every till payment and expense (caisseViewModel.ReglementRemise.cs:416, creglement.cs:39,
 -- depense.cs:31) and the payment screen selects it (creglementcaisseViewModel.cs:336); 2 by deposit slips and bank
 -- checks (bordereau.cs:21, cpointage.cs:20); 7 for written-off remainders (reglementbl.xaml.cs:246, "Offre" in
--- etatjourneeView.xaml.cs:648); 3 prints a bill of exchange (creglementwindow.9.xaml.cs:140); 4 and 5 are totalled as
+-- etatjourneeView.xaml.cs:648); 3 prints a bill of exchange (creglementwindow.Impressions.cs:140); 4 and 5 are totalled as
 -- "Carte Crédit" and "Chèque Cadeau" (etatjourneeView.xaml.cs:689-710); 6, 9 and 10 open the meal-ticket, credit-note
 -- and voucher panels of the till payment (creglementcaisseViewModel.cs:563-594); labels from etatjourneeView
 -- (1, 2, 4, 5, 7) and from those panels (3, 6, 9, 10)
@@ -146,7 +146,7 @@ INSERT INTO modereglements (modereglementid, libelle, priorite, isvisible, hidev
     (10, 'Bon d''achat', 10, true, false, false, false, 0, 0);
 
 -- devises: 1 is the local currency of every new sales document (cbl.cs:28, cfacture.cs:33, cdevis.cs:26,
--- ccommande.cs:38, cavoir.cs:36); any other id prints as export (mycalcul.26.cs:230); label and precision as
+-- ccommande.cs:38, cavoir.cs:36); any other id prints as export (Mycalcul.ImpressionFacture.cs:230); label and precision as
 -- Model/devise.cs:8-10 and ConvertisseurNombreEnLettre.cs:19 ("Dinars", 3 decimals)
 INSERT INTO devises (deviseid, libelle, partprecision) VALUES (1, 'Dinars', 3);
 
@@ -156,8 +156,8 @@ INSERT INTO etatdeviss (etatdevisid, libelle) VALUES (1, 'En cours');
 INSERT INTO etatcommandes (etatcommandeid, libelle, priorite) VALUES (1, 'En cours', 1);
 
 -- etatfactures: new invoices and credit notes take 1 (cfacture.cs:22, ffacture.cs:23, cavoir.cs:25,
--- caisseViewModel.10.cs:183); 2 once their commission is settled, read as "validated invoices"
--- (produitcommissionViewModel.cs:142, produitcommissionViewModel.3.cs:66-70); 3 once declared to accounting
+-- caisseViewModel.PopupGenererFacture.cs:183); 2 once their commission is settled, read as "validated invoices"
+-- (produitcommissionViewModel.cs:142, produitcommissionViewModel.CommissionsConfirmees.cs:66-70); 3 once declared to accounting
 -- (exportcomptaView.xaml.cs:1117, cfacturewindowview.xaml.cs:459)
 INSERT INTO etatfactures (etatfactureid, libelle) VALUES (1, 'En cours'), (2, 'Validée'), (3, 'Déclarée');
 
@@ -166,15 +166,15 @@ INSERT INTO modelivraisons (modelivraisonid, libelle) VALUES (1, 'Livraison');
 
 -- etatbontranferts: a transfer is 1 when written (bontransfert.cs:24, bontransfertViewModel.cs:106-107 reads its
 -- label), 2 once sent and 3 once received (bontransfertCollectionView.xaml.cs:486, 677); labels as initData gives
--- the same steps of etatdemandetransferts (departmentContext.4.cs:486-502)
+-- the same steps of etatdemandetransferts (departmentcontext.InitData.cs:486-502)
 INSERT INTO etatbontranferts (etatbontransfertid, libelle, priorite) VALUES
     (1, 'En cours de rédaction', 1), (2, 'Envoyé', 2), (3, 'Confirmé', 3);
 
 -- familledepenses: a new expense takes 1 (depense.cs:37, alimentation.cs:31), counted under "DEPENSES DIV"
--- (etatjourneeView.xaml.cs:553); a till refund takes 10 "Retour Argent" (caisseViewModel.5.cs:537,
+-- (etatjourneeView.xaml.cs:553); a till refund takes 10 "Retour Argent" (caisseViewModel.SaveTicket.cs:537,
 -- retourargent.xaml.cs:87, ClotureCaisse.cs:110); the day closing reads 7 as staff advances and 13 as commissions
 -- (ClotureCaisse.cs:259-263, etatjourneeView.xaml.cs:564-575), the client statement 11 as "Credit Client"
--- (releveclientViewModel.3.cs:112-115)
+-- (releveclientViewModel.RemplirReleve.cs:112-115)
 INSERT INTO familledepenses (familledepenseid, libelle, paie) VALUES
     (1, 'DEPENSES DIV', false), (7, 'ACOMPTES PERSONNELS', false), (10, 'Retour Argent', false),
     (11, 'Credit Client', false), (13, 'Commission PERSONNELS', false);
@@ -194,9 +194,9 @@ INSERT INTO agencebs (agencebid, libelle, soldedepart, datedepart, bloque) VALUE
 INSERT INTO clientfamilles (clientfamilleid, libelle, bloque) VALUES (100, 'DIVERS', false);
 INSERT INTO fournisseurfamilles (fournisseurfamilleid, fournisseurfamillelibelle, bloque) VALUES (100, 'DIVERS', false);
 
--- the walk-in client of the till: initData finds it by the name "Passager" (departmentContext.4.cs:637); SaveTicket
--- reads clienttemp.clientid (caisseViewModel.5.cs:50, 74, 99, 171) and gives a new ticket its clientid (:204, 225), and
--- ctickets.clientid is NOT NULL; counter-sale client (isventecomptoir) as caisseViewModel.10.cs:149 and
+-- the walk-in client of the till: initData finds it by the name "Passager" (departmentcontext.InitData.cs:637); SaveTicket
+-- reads clienttemp.clientid (caisseViewModel.SaveTicket.cs:50, 74, 99, 171) and gives a new ticket its clientid (:204, 225), and
+-- ctickets.clientid is NOT NULL; counter-sale client (isventecomptoir) as caisseViewModel.PopupGenererFacture.cs:149 and
 -- ClotureCaisse.cs:90 expect; code as client.GetCode gives the first client (Model/client.cs:212, "411" + "0001")
 INSERT INTO clients (code, clientcode, nom, remise, solde, echeance, impaye, plafonecheance, plafonsolde, bloque,
                      autofacturation, fidelite, clientfamilleid, datecreation, datemodification, soldeinitial,
@@ -205,10 +205,10 @@ INSERT INTO clients (code, clientcode, nom, remise, solde, echeance, impaye, pla
 VALUES (0, '4110001', 'Passager', 0, 0, 0, 0, 0, 0, false, false, false, 100, CURRENT_DATE, CURRENT_DATE, 0,
         CURRENT_DATE, 0, true, 0, false, 0, 0, 0, CURRENT_DATE, false, 0, 0, 0, 0);
 
--- report layouts: every print loads its layout by name from masterreports (mycalcul.28.cs ShowReport; a missing
--- name prints nothing). The document defaults of mydbinit.8.cs (mycalcul.mynameetat*, reports of type 1 as
--- configdefaultViewModel.cs:382 lists them), the BL Transport's (mycalcul.21.cs PrintMycblt, also its e-mail)
--- and the till's ticket and closing (mydbinit.4.cs DefaultTicket, DefaultTicketCloture), each an empty one-page
+-- report layouts: every print loads its layout by name from masterreports (Mycalcul.ShowReport.cs ShowReport; a missing
+-- name prints nothing). The document defaults of mydbinit.InitDefaultConfig.cs (mycalcul.mynameetat*, reports of type 1 as
+-- defaultconfigViewModel.cs:382 lists them), the BL Transport's (Mycalcul.ImpressionBLTransport.cs PrintMycblt, also its e-mail)
+-- and the till's ticket and closing (mydbinit.InitParamsCaisse.cs DefaultTicket, DefaultTicketCloture), each an empty one-page
 -- layout for the report engine; type 4 for the barcode label models
 -- that the label windows list (barcodesearch.xaml.cs:111), made on the Master Report screen
 INSERT INTO reporttypes (reporttypeid, libelle) VALUES (1, 'Document'), (4, 'Code à barre');

@@ -25,7 +25,7 @@
 -- Payments.
 -- A payment names its document either on its header (creglements.typeid/documentid, one document)
 -- or on its detail rows (creglementdets, several documents; the header then has documentid 0), and
--- the program counts both (mycalcul.26.cs, mycalcul.17.cs: "Payments come from two sources").
+-- the program counts both (Mycalcul.ImpressionFacture.cs, Mycalcul.ImpressionBonLivraison.cs: "Payments come from two sources").
 -- montant holds cash plus withholding; a credit note used in the payment is held apart in montantav
 -- (creglementViewModel.cs: "allocated 800, rs 20, credit 100 gives montant 720, montantrs 20,
 -- montantav 100"), so the document is paid montant + montantav. On an invoice (typeid 0) the
@@ -33,16 +33,16 @@
 -- the payment itself adds montant - montantrs + montantav.
 -- typeid: 0 invoice, 1 ticket, 2 delivery note, 3 order, 4 unallocated advance (documentid 0), or
 -- on a detail row naming an invoice, the part of a type-4 payment that the payment window spreads
--- over the client's oldest open invoices (CreglementWindow.8.xaml.cs addrow0, case 4)
+-- over the client's oldest open invoices (creglementwindow.AjoutReglement.cs addrow0, case 4)
 -- (creglementViewModel.cs Typereglements and remplir_gridreglementdet, reglementccommandedetViewModel.cs),
 -- 77 on a detail row, a bounced payment (creglements, statusreglementid 4) that it settles
--- (creglementimpayeView.Xaml.cs bvalider_Click, CreglementWindow.8.xaml.cs case 77): what has been
+-- (creglementimpayeView.xaml.cs bvalider_Click, creglementwindow.AjoutReglement.cs case 77): what has been
 -- settled of it is its acompteimpaye, what is still owed montantnet - acompteimpaye.
 -- The credit note used is named by documentavid: with typeid 0 a customer credit note (cavoirs), with
 -- typeid 2 a customer return (cbrs), on the supplier side likewise (favoirs, fbrs); or by a detail
 -- row's documentid with typeid 5 (cavoirs) or 6 (cbrs), montant the part used, as the payment window
--- writes the credits it uses or refunds (CreglementWindow.8.xaml.cs addrow0, Ristourne AV/BR; on the
--- supplier side favoirs, fbrs: freglementwindow.7.xaml.cs). Its acompte is what has been used of it
+-- writes the credits it uses or refunds (creglementwindow.AjoutReglement.cs addrow0, Ristourne AV/BR; on the
+-- supplier side favoirs, fbrs: freglementwindow.AjoutReglement.cs). Its acompte is what has been used of it
 -- (montantav, or montant) and netapayer what is left
 -- (creglementViewModel.cs/freglementViewModel.cs list them with dejapaye = acompte, resteapaye =
 -- totalttc - acompte, and offer only those with netapayer > 0).
@@ -52,7 +52,7 @@
 -- paid. Tickets, delivery notes and orders once invoiced (transfere) are left alone: the program
 -- zeroes their acompte itself and moves their payments to the invoice ("update cbls set
 -- transfere=true,acompte=0" then "update creglements set typeid=0,documentid=<invoice>";
--- cfacturationblViewModel.cs, cfacturationticketViewModel.cs, masterfactView.xaml.cs).
+-- cfacturationblViewModel.cs, cfacturationticketViewModel.cs, masterfactViewModel.CreationFacture.cs).
 -- An invoice's net to pay also takes off its exceptional discount (editremiseexcepview.xaml.cs:
 -- netapayer = totalttc - vremiseexcep - acompte).
 CREATE FUNCTION galvalia_customer_document_paid(p_typeid integer, p_documentid bigint, p_amount numeric) RETURNS void
@@ -108,7 +108,7 @@ END $$;
 -- Supplier side: typeid 0 invoice (its credit notes: favoirs), 2 delivery note (freglementViewModel.cs,
 -- reglementfbldetViewModel.cs, freglementfact.xaml.cs), 3 order (freglementViewModel.cs Typereglements
 -- case 3, orders not transferred with netapayer > 0), 4 on a detail row naming an invoice as on the
--- customer side (freglementwindow.7.xaml.cs addrow0, case 4), 5 and 6 a credit note and a return
+-- customer side (freglementwindow.AjoutReglement.cs addrow0, case 4), 5 and 6 a credit note and a return
 -- used, as on the customer side; netapayer = totalttc - acompte
 -- (masterremiseViewModel.cs).
 CREATE FUNCTION galvalia_supplier_document_paid(p_typeid integer, p_documentid bigint, p_amount numeric) RETURNS void
@@ -162,14 +162,14 @@ END $$;
 --   * in withholding rows (cretenues/detcretenues, fretenues/detfretenues) naming the invoice or
 --     credit note (cfactureid/cavoirid, ffactureid/favoirid), the payment's rows then holding the cash
 --     alone: the payment windows take the withholding off the invoice's balance before giving it the
---     cash ("item4.netapayer -= keyValuePair2.Value", CreglementWindow.8.xaml.cs:444; creglementwindow.6.xaml.cs,
---     freglementwindow.7.xaml.cs, freglementfact.xaml.cs), the withholding screens spread a payment's
+--     cash ("item4.netapayer -= keyValuePair2.Value", creglementwindow.AjoutReglement.cs:444; creglementwindow.ValidationReglement.cs,
+--     freglementwindow.AjoutReglement.cs, freglementfact.xaml.cs), the withholding screens spread a payment's
 --     withholding over invoices (cretenueview.xaml.cs, fretenueview.xaml.cs).
 -- reglementcfacturedetViewModel.cs does both for one payment; its withholding rows are then not
 -- counted again on the invoice the payment names.
 -- rspaye is the withholding paid on the document: the payment screens offer an invoice's
 -- withholding only while rspaye is 0 (creglementViewModel.cs, freglementViewModel.cs,
--- CreglementWindow.8.xaml.cs), the withholding screens while rspaye < totalrs, and show what is left
+-- creglementwindow.AjoutReglement.cs), the withholding screens while rspaye < totalrs, and show what is left
 -- as totalrs - rspaye (cretenueview.xaml.cs, fretenueview.xaml.cs). The acompte holds it with the
 -- payments: a change of rspaye moves acompte and netapayer by as much.
 -- ---------------------------------------------------------------------------------------------------
@@ -303,8 +303,8 @@ END $$;
 
 -- A return ticket is settled by its refund: the cash refund (depenses.cticketid, montant) or the
 -- credit note issued for it (cavoirs.cticketid, totalttc). The till expects netapayer 0 once either
--- exists and the return open again once it is removed (caisseViewModel.7.cs Savereglementdet and
--- OpenReglemntPanel, caisseViewModel.5.cs Genereravoire/Genererdepense); when a credit note is
+-- exists and the return open again once it is removed (caisseViewModel.ReglementRemise.cs Savereglementdet and
+-- OpenReglemntPanel, caisseViewModel.SaveTicket.cs Genereravoire/Genererdepense); when a credit note is
 -- partly used the till splits it into two notes of the same cticketid whose totals add up to the
 -- first (creglementcaisseViewModel.cs). A refund counts as a negative payment of the ticket.
 CREATE FUNCTION galvalia_depenses_changed() RETURNS trigger
@@ -387,11 +387,11 @@ CREATE TRIGGER cavoirs_ticket_refund_update AFTER UPDATE ON cavoirs
 
 -- ---------------------------------------------------------------------------------------------------
 -- Loyalty points. The till reads the client back after a payment and offers a voucher once its
--- pointfidelite reaches the threshold (caisseViewModel.7.cs, creglementcaisseViewModel.cs,
+-- pointfidelite reaches the threshold (caisseViewModel.ReglementRemise.cs, creglementcaisseViewModel.cs,
 -- Mycalcul.cs Generebonachat); the till's client panel and list show them. The program records
 -- each ticket's points (ctickets.totalfidelite, a return's negative, from its lines above) and
 -- the points a voucher uses (bonachats.totalfidelite: Mycalcul.cs Generebonachat,
--- masterfidelite.xaml.cs). So cumulfidelite = pointfideliteinitial + the points of the client's
+-- masterfideliteViewModel.cs). So cumulfidelite = pointfideliteinitial + the points of the client's
 -- tickets, and pointfidelite = cumulfidelite - the points of its vouchers, recomputed whenever the
 -- client row is written (its initial points, or a save of the whole row) and whenever a ticket or
 -- voucher of it changes.
@@ -409,7 +409,7 @@ END $$;
 
 -- ctickets and bonachats: the client the old and the new row name is written again, which
 -- recomputes its points; a row without points changes none (a new ticket, or the till setting the
--- client of a ticket before its lines: "update ctickets set clientid=...", caisseViewModel.3.cs).
+-- client of a ticket before its lines: "update ctickets set clientid=...", caisseViewModel.Refresh.cs).
 CREATE FUNCTION galvalia_client_points_changed() RETURNS trigger
 LANGUAGE plpgsql AS $$
 BEGIN
@@ -450,8 +450,8 @@ CREATE TRIGGER bonachats_points_update AFTER UPDATE ON bonachats
 --   remise = vremise * 100 / totalbrutht,
 --   totaldc = sum vtaxe1, totalfodec = sum vtaxe2, totaltva = sum vtva,
 --   totalttc = sum totalttcnet, plus droittimbre on quotes, invoices and credit notes ("the stamp
---   is not in the lines": masterremiseViewModel.cs, detailventeViewModel.10.cs, mycalcul.26.cs
---   and mycalcul.24.cs print "Timbre" before "Net a Payer" = totalttc), plus correction on the
+--   is not in the lines": masterremiseViewModel.cs, detailventeViewModel.FichesuiveuseSuspensionRemise.cs, Mycalcul.ImpressionFacture.cs
+--   and Mycalcul.ImpressionAvoirs.cs print "Timbre" before "Net a Payer" = totalttc), plus correction on the
 --   supplier delivery notes, return notes, invoices and credit notes (masterremiseViewModel.cs:
 --   totalttc = sum totalttcnet [+ timbre] + correction, netapayer = totalttc - acompte),
 --   netapayer = totalttc - acompte (acompte as stored),
@@ -463,7 +463,7 @@ CREATE TRIGGER bonachats_points_update AFTER UPDATE ON bonachats
 -- ---------------------------------------------------------------------------------------------------
 
 -- Tickets: a return line (retour) counts negative (detcticket.cs GetProduitInfo: "summing rows nets
--- returns against sales"; a return ticket has netapayer < 0, caisseViewModel.7.cs). The till's global
+-- returns against sales"; a return ticket has netapayer < 0, caisseViewModel.ReglementRemise.cs). The till's global
 -- discount is on TTC: totalavremise is the TTC before discount, vremise = totalavremise - totalttc
 -- (cticket.cs: totalbrutttc = totalttc + vremise; MyPopupRemiseViewModel.cs turns vremise into a
 -- percentage of totalavremise; ClotureCaisse.cs: discount = totalavremise - totalttc). The header is a
@@ -766,7 +766,7 @@ BEGIN
     WHERE h.fcommandeid = p_id;
 END $$;
 
--- Supplier quotes: stamp duty on top of the lines (detailffactureViewModel_batch.cs); nothing to pay
+-- Supplier quotes: stamp duty on top of the lines (detailffactureViewModel.Setparams.cs); nothing to pay
 CREATE FUNCTION galvalia_fdevis_totals(p_id bigint) RETURNS void
 LANGUAGE plpgsql AS $$
 BEGIN

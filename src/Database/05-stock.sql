@@ -12,19 +12,19 @@
 --   * a client's entry or exit (entreeclts, sortieclts) moves its product's produitclts row.
 --
 -- The movements and their direction are the program's own stock rules:
---   Views/recalculstockViewModel.cs getachat and Corriger, Views/verifstockViewModel.3.cs Corriger
+--   Views/recalculstockViewModel.cs getachat and Corriger, Views/verifstockViewModel.Correction.cs Corriger
 --   (the theoretical stock of a product at a site: the signed sum of every movement), and the stock
---   journal that Views/verifstockViewModel checks the stored stock against (verifstockViewModel.5.cs
---   Consulter, verifstockViewModel.2.cs getachat, verifstockViewModel.cs getachat2,
---   verifstockViewModel.4.cs calculdepart), whose settings leave some movements out.
+--   journal that Views/verifstockViewModel checks the stored stock against (verifstockViewModel.Consulter.cs
+--   Consulter, verifstockViewModel.GetAchat.cs getachat, verifstockViewModel.cs getachat2,
+--   verifstockViewModel.CalculDepart.cs calculdepart), whose settings leave some movements out.
 -- The stock is the sum of every movement ever saved; getstockbydateid (06-functions.sql) counts the
 -- same movements up to a date.
 
 -- ---------------------------------------------------------------------------------------------------
--- Settings, read as the program reads them at login (mydbinit.8.cs) from defaultconfigs.
+-- Settings, read as the program reads them at login (mydbinit.InitDefaultConfig.cs) from defaultconfigs.
 -- ---------------------------------------------------------------------------------------------------
 
--- mydbinit Getrowconfigvalue (Mydbinit.7.cs): the paramvalue of the first row named paramname.
+-- mydbinit Getrowconfigvalue (mydbinit.Config.cs): the paramvalue of the first row named paramname.
 CREATE FUNCTION galvalia_setting_value(p_name text) RETURNS text
 LANGUAGE sql STABLE AS $$
     SELECT paramvalue FROM defaultconfigs WHERE paramname = p_name ORDER BY defaultconfigid LIMIT 1
@@ -43,7 +43,7 @@ LANGUAGE sql STABLE AS $$
     FROM (SELECT galvalia_setting_value(p_name) AS v) s
 $$;
 
--- The options read by paramstringname and paramboolvalue (isproduction, ignoreticket: mydbinit.8.cs).
+-- The options read by paramstringname and paramboolvalue (isproduction, ignoreticket: mydbinit.InitDefaultConfig.cs).
 CREATE FUNCTION galvalia_setting_flag(p_name text) RETURNS boolean
 LANGUAGE sql STABLE AS $$
     SELECT COALESCE((SELECT paramboolvalue FROM defaultconfigs WHERE paramstringname = p_name
@@ -53,13 +53,13 @@ $$;
 -- ---------------------------------------------------------------------------------------------------
 -- The stock of one product (and variant: p_produit2id, null for the product itself) at one site.
 -- The product's own stock counts every line of the product, whatever its variant, as the program's
--- does (inventaireViewModel.3.cs: "A variant id of 0 or less matches every variant"; Corriger sums
+-- does (inventaireViewModel.AddproduitStockactuel.cs: "A variant id of 0 or less matches every variant"; Corriger sums
 -- without a variant filter); a variant's counts the lines of that variant.
 -- Each line below cites the rule it follows; "Corriger" names both recalculations
--- (recalculstockViewModel.cs and verifstockViewModel.3.cs), "the journal" verifstockViewModel's.
+-- (recalculstockViewModel.cs and verifstockViewModel.Correction.cs), "the journal" verifstockViewModel's.
 -- Lines without a variant column (production, costing, transformation) count on the product row.
 -- With p_before only the movements dated before it count, each dated as the journal dates it
--- (verifstockViewModel.4.cs calculdepart, verifstockViewModel.cs getachat2): by its document's date,
+-- (verifstockViewModel.CalculDepart.cs calculdepart, verifstockViewModel.cs getachat2): by its document's date,
 -- an inventory line by its dateaffectaion, a production sheet and its lines by the sheet's date, a
 -- costing line by its datesortie, a transformation by its datetransformation.
 -- ---------------------------------------------------------------------------------------------------
@@ -69,7 +69,7 @@ LANGUAGE plpgsql STABLE AS $$
 DECLARE
     q numeric := 0;
     -- the journal leaves tickets out with ignoreticket, customer invoices and credit notes with
-    -- ignorecfacture (verifstockViewModel.5.cs Consulter, verifstockViewModel.4.cs calculdepart)
+    -- ignorecfacture (verifstockViewModel.Consulter.cs Consulter, verifstockViewModel.CalculDepart.cs calculdepart)
     v_tickets boolean := NOT galvalia_setting_flag('ignoreticket');
     v_invoices boolean := NOT galvalia_setting_bool('ignorecfacture');
     v_transfermode integer := galvalia_setting_int('modebontransfert');
@@ -130,7 +130,7 @@ BEGIN
     -- Transfers. Corriger and getachat: out of the sending site (siteid), into the receiving site
     -- (siterecepteurid). With modebontransfert above 0 (transfers validated in steps) the journal
     -- counts a line out once sent (etatbontransfertid above 1) and in once received (state 3)
-    -- (verifstockViewModel.2.cs getachat, verifstockViewModel.cs getachat2); the program moves the
+    -- (verifstockViewModel.GetAchat.cs getachat, verifstockViewModel.cs getachat2); the program moves the
     -- lines' state with their header's (bontransfertViewModel.cs pointerall).
     q := q - COALESCE((SELECT sum(qte) FROM detbontransferts WHERE produitid = p_produitid AND siteid = p_siteid
                        AND (p_produit2id IS NULL OR produit2id = p_produit2id)
@@ -141,8 +141,8 @@ BEGIN
                        AND (v_transfermode <= 0 OR etatbontransfertid = 3)
                        AND (p_before IS NULL OR bontransfertid IN (SELECT bontransfertid FROM bontransferts WHERE bontransfertdate < p_before))), 0);
 
-    -- Inventories. verifstockViewModel.3.cs Corriger: the gap (ecart) of each validated count line
-    -- is a movement; validation writes it (inventaireViewModel.4.cs Confirmer: "update detinventaires
+    -- Inventories. verifstockViewModel.Correction.cs Corriger: the gap (ecart) of each validated count line
+    -- is a movement; validation writes it (inventaireViewModel.AjouterConfirmerImport.cs Confirmer: "update detinventaires
     -- set validee=true, ecart=stockreel-stockactuelle").
     q := q + COALESCE((SELECT sum(ecart) FROM detinventaires WHERE produitid = p_produitid AND siteid = p_siteid
                        AND validee AND (p_produit2id IS NULL OR produit2id = p_produit2id)
@@ -152,7 +152,7 @@ BEGIN
         -- Production, with the production option on, from confirmed sheets only (Corriger, the
         -- journal: x.fichesuiveuse.confirme): output in, divided by qteunitaire (1 when not above
         -- 0); raw material (qtereel) and packaging out; raw material from the sheet's lot rows
-        -- instead with lotprodobligatoire and mpgroupebynomchimique (verifstockViewModel.2.cs).
+        -- instead with lotprodobligatoire and mpgroupebynomchimique (verifstockViewModel.GetAchat.cs).
         IF v_production THEN
             q := q + COALESCE((SELECT sum(round(qtereel / CASE WHEN qteunitaire > 0 THEN qteunitaire ELSE 1 END, 6))
                                FROM fichesuiveuses WHERE produitid = p_produitid AND siteid = p_siteid AND confirme
@@ -176,7 +176,7 @@ BEGIN
 
         -- Costing, with ischiffrage: a component (produitcmpid) produced (qteprod above 0) leaves
         -- the stock unless its sheet is being drafted or cancelled (states 1 and 6: the journal adds
-        -- the quantity back, verifstockViewModel.4.cs and .5.cs).
+        -- the quantity back, verifstockViewModel.CalculDepart.cs and verifstockViewModel.Consulter.cs).
         IF v_costing THEN
             q := q - COALESCE((SELECT sum(d.qteprod) FROM detficheprodchiffrages d
                                JOIN ficheprodchiffrages h ON h.ficheprodchiffrageid = d.ficheprodchiffrageid
@@ -203,8 +203,8 @@ END $$;
 -- stock2s row too (stockid: the variant's stocks row), creating the rows that are missing; a
 -- variant's refresh refreshes its product's row too. The program reads a product's stock from the stocks row of its site with produit2id null (stocksviews,
 -- vstockgeneralcts, the line editors), a variant's from stocks by produit2id (vproduit2stocks,
--- stock.GetstockctInfo, produit2.GetProduit2stk) or from stock2s (stockstcviews, inventaireViewModel.4.cs,
--- verifstockViewModel.5.cs, the dispatching and transfer screens).
+-- stock.GetstockctInfo, produit2.GetProduit2stk) or from stock2s (stockstcviews, inventaireViewModel.AjouterConfirmerImport.cs,
+-- verifstockViewModel.Consulter.cs, the dispatching and transfer screens).
 CREATE FUNCTION galvalia_stock_refresh(p_siteid integer, p_produitid bigint, p_produit2id bigint) RETURNS void
 LANGUAGE plpgsql AS $$
 DECLARE

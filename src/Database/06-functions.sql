@@ -95,8 +95,8 @@ $$;
 
 -- ---------------------------------------------------------------------------------------------------
 -- getstockbydateid(produitid, [produit2id,] siteid, date): the stock of a product at a site before a
--- date, with the usestockdepart setting (inventaireViewModel.3.cs getstockactuel: the stock a count
--- line records when it is scanned; editmultiple.5.xaml.cs getstockactuel). It is the stock of
+-- date, with the usestockdepart setting (inventaireViewModel.AddproduitStockactuel.cs getstockactuel: the stock a count
+-- line records when it is scanned; editmultiple.RemplirGriddet.cs getstockactuel). It is the stock of
 -- 05-stock.sql's rules (galvalia_stock_quantity) counting only the movements dated before the date,
 -- as the callers' own sum does without the setting. The variant form is called in size/colour mode
 -- (Istaillecouleur): a variant above 0 gives that variant's stock; 0 (a count line without a

@@ -42,18 +42,18 @@
 --
 -- Left out, because the program gives them another meaning or never reads them back:
 --   * the qteretour of ticket lines (detctickets) and of detcblts: the till writes a return as a
---     ticket line of its own (retour) naming no sold line (caisseViewModel.5.cs), detctickets.venteid
+--     ticket line of its own (retour) naming no sold line (caisseViewModel.SaveTicket.cs), detctickets.venteid
 --     and detventeid are written by nothing, no return line names a detcblts line, and no screen
 --     reads either qteretour (only the models' projections copy it);
 --   * credit note lines naming an invoice line (detcavoirs.detcfactureid; detfavoirs.detffactureid,
 --     which nothing writes): a credit note cancels the invoice line rather than carrying it on; the
 --     invoice-to-credit-note transfer offers each invoice line's whole qte (detcfacture.cs
---     GetProduitInfo: qtereste = qte; masterfactViewModel.2.cs createavoir case 3), and the product
---     history lists invoice lines with no qtetrans condition (historiqueproduitView.4.xaml.cs); nor
+--     GetProduitInfo: qtereste = qte; masterfactViewModel.CreationAvoir.cs createavoir case 3), and the product
+--     history lists invoice lines with no qtetrans condition (historiqueproduitView.HistoriqueVentes.cs); nor
 --     do they count in the invoice line's qteretour, which the return screens weigh against their
 --     own return lines only;
 --   * quote lines naming a costing line (detcdeviss.detchiffrageid): a costing sheet is copied whole
---     into each new quote (mastertransfertchiffrage.xaml.cs, masterfactViewModel.4.cs createcdevis),
+--     into each new quote (mastertransfertchiffrage.xaml.cs, masterfactViewModel.CreationDevisCommande.cs createcdevis),
 --     and nothing reads detchiffrages.qtetrans;
 --   * detcbls.detinterventionid (interventions have no qtetrans), and detctickets.detccid and
 --     detcblts.detccid, which nothing writes;
@@ -80,10 +80,10 @@ BEGIN
         -- Ajouter_ArticleRetour defaults the quantity to that and refuses one beyond it, as do
         -- OnItemDocumentInfodetPropertyChanged and OnItemitemDetailretourPropertyChanged; save writes
         -- each return line with detcblid or detcfactureid, the line it came from.
-        -- inventaireViewModel.2.cs besides counts the delivery lines after a count as qte - qteretour.
+        -- inventaireViewModel.MiseajourSelections.cs besides counts the delivery lines after a count as qte - qteretour.
         -- The purchase return screen (mvtsachatViewModel.cs) does the same with detfbls and
         -- detffactures, and its save writes detfbrs.detfblid or detffactureid;
-        -- inventaireViewModel.2.cs counts the receipt lines as qte - qteretour.
+        -- inventaireViewModel.MiseajourSelections.cs counts the receipt lines as qte - qteretour.
         CASE p_source
             WHEN 'detcbls' THEN
                 UPDATE detcbls SET qteretour = (SELECT COALESCE(sum(qte), 0) FROM detcbrs WHERE detcblid = p_id)
@@ -119,12 +119,12 @@ BEGIN
     CASE p_source
         -- Read: mastertransfert.xaml.cs TableView2_ValidateCell (quantity to transfer 0 to
         -- qte - qtetrans), detcdevis.cs GetProduitInfo (qtereste = qte - qtetrans), which
-        -- masterfactViewModel.3.cs createbl, masterfactView.xaml.cs createfacture and
-        -- masterfactViewModel.4.cs createcommande (qtereste <= qte - qtetrans) transfer;
+        -- masterfactViewModel.CreationBL.cs createbl, masterfactViewModel.CreationFacture.cs createfacture and
+        -- masterfactViewModel.CreationDevisCommande.cs createcommande (qtereste <= qte - qtetrans) transfer;
         -- cdeviswindowView.xaml.cs (a line with qte = qtetrans is not deleted).
-        -- Written: detccs.detcdevisid (masterfactViewModel.4.cs createcommande), detcbls.detcdevisid
-        -- (masterfactViewModel.3.cs createbl case 0), detcfactures.detcdevisid
-        -- (masterfactView.xaml.cs createfacture case 0); detailtransfertViewModel.2.cs lists these
+        -- Written: detccs.detcdevisid (masterfactViewModel.CreationDevisCommande.cs createcommande), detcbls.detcdevisid
+        -- (masterfactViewModel.CreationBL.cs createbl case 0), detcfactures.detcdevisid
+        -- (masterfactViewModel.CreationFacture.cs createfacture case 0); detailtransfertViewModel.RemplirReglementDet.cs lists these
         -- three as a quote's follow-up lines.
         WHEN 'detcdeviss' THEN
             UPDATE detcdeviss SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detccs WHERE detcdevisid = p_id)
@@ -133,41 +133,41 @@ BEGIN
             WHERE detcdevisid = p_id;
         -- Read: cblcommandeViewModel.cs Transfererbl and Transferer and cblcommandewindow.xaml.cs
         -- (qtereste <= qte - qtetrans), mastertransfert.xaml.cs TableView_ValidateCell and
-        -- detcc.cs GetProduitInfo (qtereste = qte - qtetrans) for masterfactViewModel.3.cs createbl
-        -- and masterfactView.xaml.cs createfacture, affectccprodview.xaml.cs (qtetrans < qte).
+        -- detcc.cs GetProduitInfo (qtereste = qte - qtetrans) for masterfactViewModel.CreationBL.cs createbl
+        -- and masterfactViewModel.CreationFacture.cs createfacture, affectccprodview.xaml.cs (qtetrans < qte).
         -- Written: detcbls.detccid (cblcommandeViewModel.cs, cblcommandewindow.xaml.cs,
-        -- masterfactViewModel.3.cs createbl case 1), detcfactures.detccid (masterfactView.xaml.cs
-        -- createfacture case 1); detailtransfertViewModel.2.cs lists both as an order's follow-up.
+        -- masterfactViewModel.CreationBL.cs createbl case 1), detcfactures.detccid (masterfactViewModel.CreationFacture.cs
+        -- createfacture case 1); detailtransfertViewModel.RemplirReglementDet.cs lists both as an order's follow-up.
         WHEN 'detccs' THEN
             UPDATE detccs SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detcbls WHERE detccid = p_id)
                                        + (SELECT COALESCE(sum(qte), 0) FROM detcfactures WHERE detccid = p_id)
             WHERE detccid = p_id;
         -- Read: cfacturationblViewModel.cs Transfererbl and Transferer, cblfacturewindow.xaml.cs and
         -- cblFacturationView.xaml.cs (qtereste <= qte - qtetrans, detcbl.cs GetProduitInfo
-        -- qtereste = qte - qtetrans), detailventeViewModel.5.cs ("bl facturé": a line with
+        -- qtereste = qte - qtetrans), detailventeViewModel.Deletedetail.cs ("bl facturé": a line with
         -- qte = qtetrans is not deleted), mvtsventeViewModel.cs (qte > qtetrans),
-        -- historiqueproduitView.4.xaml.cs (lines with qtetrans < qte).
+        -- historiqueproduitView.HistoriqueVentes.cs (lines with qtetrans < qte).
         -- Written: detcfactures.detcblid (cfacturationblViewModel.cs, cblfacturewindow.xaml.cs,
-        -- masterfactView.xaml.cs createfacture case 2, importfactureViewModel.cs).
+        -- masterfactViewModel.CreationFacture.cs createfacture case 2, importfactureViewModel.cs).
         WHEN 'detcbls' THEN
             UPDATE detcbls SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detcfactures WHERE detcblid = p_id)
             WHERE detcblid = p_id;
         -- Read: cticketwindowView.xaml.cs (a line with qte = qtetrans is not deleted),
-        -- historiqueproduitView.4.xaml.cs (ticket lines with qtetrans < qte).
+        -- historiqueproduitView.HistoriqueVentes.cs (ticket lines with qtetrans < qte).
         -- Written: detcfactures.detcticketid (cticketViewModel.cs, cfacturationticketViewModel.cs,
-        -- cticketfactureView.xaml.cs, caisseViewModel.10.cs, importticketViewModel.cs).
+        -- cticketfactureView.xaml.cs, caisseViewModel.PopupGenererFacture.cs, importticketViewModel.cs).
         WHEN 'detctickets' THEN
             UPDATE detctickets SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detcfactures WHERE detcticketid = p_id)
             WHERE detcticketid = p_id;
-        -- Read: retoursventes.cbr.cs createfacture (lines with qtetrans < qte), masterfactViewModel.2.cs
-        -- createavoir case 5 (lines with qtetrans <= 0), historiqueproduitView.4.xaml.cs (return lines
+        -- Read: cbrViewModel.cs createfacture (lines with qtetrans < qte), masterfactViewModel.CreationAvoir.cs
+        -- createavoir case 5 (lines with qtetrans <= 0), historiqueproduitView.HistoriqueVentes.cs (return lines
         -- with qtetrans < qte).
         -- Written: detcavoirs.detcbrid (the same two, facturationjournalierViewModel.cs,
         -- importticketViewModel.cs, importfactureViewModel.cs).
         WHEN 'detcbrs' THEN
             UPDATE detcbrs SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detcavoirs WHERE detcbrid = p_id)
             WHERE detcbrid = p_id;
-        -- Read: the quote's lines grid (Detailvente.12.cs GetInfofdevis, from detfdevisviews).
+        -- Read: the quote's lines grid (Detailvente.InfoFdevis.cs GetInfofdevis, from detfdevisviews).
         -- Written: detfcs.detfdevisid (fdevisViewModel.cs createcommande).
         WHEN 'detfdeviss' THEN
             UPDATE detfdeviss SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detfcs WHERE detfdevisid = p_id)
@@ -182,17 +182,17 @@ BEGIN
                                        + (SELECT COALESCE(sum(qte), 0) FROM detffactures WHERE detfcid = p_id)
             WHERE detfcid = p_id;
         -- Read: fblfacturewindow.xaml.cs Transferer (qtereste <= qte - qtetrans, DetFbl.cs
-        -- GetProduitInfo qtereste = qte - qtetrans), detailffactureViewModel.4.cs and
+        -- GetProduitInfo qtereste = qte - qtetrans), detailffactureViewModel.DeleteDetail.cs and
         -- fblwindowView.xaml.cs ("bl facturé": qte = qtetrans is not deleted), mvtsachatViewModel.cs
         -- (qte > qtetrans), reassorttcView.xaml.cs (qte - qtetrans of the lines with qtetrans < qte),
-        -- historiqueproduitView.3.xaml.cs (lines with qtetrans < qte).
+        -- historiqueproduitView.Achats.cs (lines with qtetrans < qte).
         -- Written: detffactures.detfblid (fblfacturewindow.xaml.cs, ffacturationblViewModel.cs,
         -- fblViewModel.cs Transfert "facture", importachatViewModel.cs).
         WHEN 'detfbls' THEN
             UPDATE detfbls SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detffactures WHERE detfblid = p_id)
             WHERE detfblid = p_id;
         -- Read: fbrViewModel.cs Transfert "avoir" (lines with qtetrans < qte), fbrwindowView.xaml.cs
-        -- (qte = qtetrans is not deleted), historiqueproduitView.3.xaml.cs (lines with qtetrans < qte).
+        -- (qte = qtetrans is not deleted), historiqueproduitView.Achats.cs (lines with qtetrans < qte).
         -- Written: detfavoirs.detfbrid (fbrViewModel.cs Transfert "avoir", importachatViewModel.cs).
         WHEN 'detfbrs' THEN
             UPDATE detfbrs SET qtetrans = (SELECT COALESCE(sum(qte), 0) FROM detfavoirs WHERE detfbrid = p_id)
@@ -306,7 +306,7 @@ CREATE TRIGGER detfavoirs_detfbrid_trans_update AFTER UPDATE ON detfavoirs
 
 -- The return links, into the returned line's qteretour: mvtsventeViewModel.cs and
 -- mvtsachatViewModel.cs save write them; the return notes' editors then change or delete their
--- lines (deleting e.g. in detailventeViewModel.5.cs, detailffactureViewModel.4.cs, fbrViewModel.cs).
+-- lines (deleting e.g. in detailventeViewModel.Deletedetail.cs, detailffactureViewModel.DeleteDetail.cs, fbrViewModel.cs).
 CREATE TRIGGER detcbrs_detcblid_retour AFTER INSERT OR DELETE ON detcbrs
     FOR EACH ROW EXECUTE FUNCTION galvalia_transfer_lines_changed('detcblid', 'detcbls', 'qteretour');
 CREATE TRIGGER detcbrs_detcblid_retour_update AFTER UPDATE ON detcbrs

@@ -19,7 +19,7 @@ namespace Galvalia.Views
     /// (siteto), the products with stock in the sending store (ProdBas), the lines of the pending
     /// transfer order of that pair (det, and the transfer list List2), and the save that turns the
     /// lines selected in the transfer list into a transfer note (the first commit's save, moved here
-    /// from dispatchingview.7.xaml.cs).
+    /// from DispatchingView.ListeDispatching.cs).
     /// </summary>
     public partial class dispatchingView : UserControl, INotifyPropertyChanged
     {

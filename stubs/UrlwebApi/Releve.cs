@@ -1,7 +1,7 @@
 // Replacement for the program's back-end web service (mydbinit.UrlwebApi), which is another program
 // that no registry serves. This file: client/Getrelevebyclientid, the customer statement of
 // releveclientwindowView (Remplir_releve), computed as the window's own local path computes it without
-// the service (remplir_sansapi, AjustementStockView.xaml.cs, with calculsoldedepart, getTypeFacture,
+// the service (remplir_sansapi, releveclientwindowView.RemplirSansApi.cs, with calculsoldedepart, getTypeFacture,
 // getdocreglement and getdescription): the same documents, payments and expenses of the customer and
 // period, the same rows, order, running balance and totals, answered as a Resultreleve. The settings
 // are the program's (modeperiodereleve, cfacturefictif, ignoreticket, read from defaultconfigs).

@@ -109,7 +109,7 @@ public class AuditTrailTests
     /// <summary>
     /// The program's loggedaction rows, on the test's connection (inside its transaction). The program
     /// maps DateTime to timestamp without time zone through Npgsql's legacy timestamp switch
-    /// (departmentContext.2.cs), which this test process does not set: the column says it instead.
+    /// (departmentcontext.ConnexionSchema.cs), which this test process does not set: the column says it instead.
     /// </summary>
     sealed class Context(DbConnection cn) : DbContext
     {

@@ -102,7 +102,7 @@ public class DocumentTotalsTests
 
     /// <summary>
     /// A credit note of 200 and a return slip of 50 used in a client payment, as the payment window
-    /// writes them (CreglementWindow.8.xaml.cs addrow0: detail rows typeid 5 and 6 naming them), show
+    /// writes them (creglementwindow.AjoutReglement.cs addrow0: detail rows typeid 5 and 6 naming them), show
     /// nothing left, so no credit picker offers them again; deleting the payment gives them back.
     /// </summary>
     [Fact]
@@ -173,7 +173,7 @@ public class DocumentTotalsTests
     }
 
     /// <summary>
-    /// A supplier credit note of 120 used in a supplier payment (freglementwindow.7.xaml.cs addrow0: a
+    /// A supplier credit note of 120 used in a supplier payment (freglementwindow.AjoutReglement.cs addrow0: a
     /// detail row typeid 5 naming it) and a return slip of 40 offset on a delivery note's payment
     /// (documentavid, typeid 2) show nothing left; deleting the payments gives them back.
     /// </summary>

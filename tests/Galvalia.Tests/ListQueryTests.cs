@@ -54,7 +54,7 @@ public class ListQueryTests
     /// <summary>
     /// A comment, text-only or cancelled line has quantity 0. The editors list a document's lines
     /// through GetProduitInfo, and a delivery or return note's lines through Detailvente.GetInfocbl /
-    /// GetInfocblt / GetInfocbr (cblViewModel, cbltViewModel, retoursventes.cbr.cs): the zero line is
+    /// GetInfocblt / GetInfocbr (cblViewModel, cbltViewModel, cbrViewModel.cs): the zero line is
     /// listed without unit price, its unit margin worked from a zero price, instead of stopping the
     /// whole list; the other lines keep theirs.
     /// </summary>

@@ -9,7 +9,7 @@ namespace Galvalia.Tests;
 /// saves a depenses row on the defaults of a new depense (mode, status and bank 1) and, at the till,
 /// the open day (journalcaisseid), which the day's state reads back through depensesviews
 /// (etatjourneeView: family 7 as staff advances); the till's refund is such an expense naming the
-/// return ticket (caisseViewModel.5.cs Genererdepense). The documents' payment tabs
+/// return ticket (caisseViewModel.SaveTicket.cs Genererdepense). The documents' payment tabs
 /// (reglementccommandedetViewModel, reglementcbldetViewModel) save and delete creglements rows; the
 /// screens are WPF, so they were followed through the code, and the rules they rest on
 /// (02-views.sql, 04-totals.sql) are tested here.
@@ -108,7 +108,7 @@ public class SalesFinanceTests
 
     /// <summary>
     /// Affectation automatique allocates vcreglementgraffect.diff, the cash of a payment not yet on a
-    /// document, as the payment window writes it (CreglementWindow.8.xaml.cs addrow0: montant = cash +
+    /// document, as the payment window writes it (creglementwindow.AjoutReglement.cs addrow0: montant = cash +
     /// withholding, montantnet = cash; a credit note used is a detail row typeid 5, credit, not cash; a
     /// rebate, typeid 99, has only its ristourne, spread as typeid 5 rows): 100 in cash with 6 withheld
     /// on an invoice, a cheque of 200 with 3.75 withheld and a credit of 30 over invoices of 100 and 250,

@@ -62,7 +62,7 @@ public class StockFunctionTests
     }
 
     /// <summary>
-    /// The stock a count line records with usestockdepart (inventaireViewModel.3.cs getstockactuel):
+    /// The stock a count line records with usestockdepart (inventaireViewModel.AddproduitStockactuel.cs getstockactuel):
     /// the movements dated before the count, for the product with its variants or for one variant.
     /// Npgsql sends these values as EF Core does with the program's legacy timestamps: bigint, integer,
     /// timestamp without time zone.

@@ -51,7 +51,7 @@ public class StockMovementTests
     }
 
     /// <summary>
-    /// A ticket invoiced at the till (caisseViewModel.10.cs: the invoice lines keep the ticket lines'
+    /// A ticket invoiced at the till (caisseViewModel.PopupGenererFacture.cs: the invoice lines keep the ticket lines'
     /// detcticketid) leaves the stock once: 10 received, a ticket of 2, invoiced, leave 8.
     /// </summary>
     [Fact]
