@@ -125,7 +125,7 @@ namespace Galvalia.Views
 
 
                     var refdepp = myc2;
-                    var vjdhbe = myc;
+                    var depenseticketmontant = myc;
                     var depcadeau = 0;
 
                     // Modes 7 and 13 get no row for counting. Rows come in mode id order.
@@ -138,7 +138,7 @@ namespace Galvalia.Views
                                 id2 = 0,
                                 libelle = item.libelle,
                                 nbr = 0,
-                                totalcalcule = item.modereglementid == 1 ? ((myrecapnew.Where(x => x.Key == item.modereglementid && x.vmontant > 0).Sum(x => x.vmontant)) - refdepp - vjdhbe - depcadeau) : (item.modereglementid == 8 || item.modereglementid == 13 || item.modereglementid == 5 ? (myrecapnew.Where(x => x.Key == item.modereglementid).Sum(x => x.vmontant) + myrecapnew.Where(x => x.Key == item.modereglementid).Sum(x => x.vecard)) : myrecapnew.Where(x => x.Key == item.modereglementid).Sum(x => x.vmontant)),
+                                totalcalcule = item.modereglementid == 1 ? ((myrecapnew.Where(x => x.Key == item.modereglementid && x.vmontant > 0).Sum(x => x.vmontant)) - refdepp - depenseticketmontant - depcadeau) : (item.modereglementid == 8 || item.modereglementid == 13 || item.modereglementid == 5 ? (myrecapnew.Where(x => x.Key == item.modereglementid).Sum(x => x.vmontant) + myrecapnew.Where(x => x.Key == item.modereglementid).Sum(x => x.vecard)) : myrecapnew.Where(x => x.Key == item.modereglementid).Sum(x => x.vmontant)),
                                 totalcompte = 0,
                                 ecart = 0,
                             });
@@ -244,13 +244,13 @@ namespace Galvalia.Views
                         clotureinfo.isclosed = true;
 
                         var myfcadeaubons = (from cc in myreglements2 where cc.modereglementid != 7 select cc).ToList();
-                        var grpmyfbdfgbdf = myfcadeaubons.GroupBy(x => x.modereglementid).Select(x => new { Key = x.Key, vmontant = x.Sum(j => j.montant), vvmontant = x.Sum(j => j.montantav), vecard = x.Sum(j => j.montantrecu), vecart = x.Sum(j => j.montantecart) });
+                        var totauxparmode = myfcadeaubons.GroupBy(x => x.modereglementid).Select(x => new { Key = x.Key, vmontant = x.Sum(j => j.montant), vvmontant = x.Sum(j => j.montantav), vecard = x.Sum(j => j.montantrecu), vecart = x.Sum(j => j.montantecart) });
                         var totalecartoffre = (from cc in myreglements2.Where(x => x.iscomplement == true) select cc).Sum(x => x.montant);
 
-                        var myvirforet = ((from cc in grpmyfbdfgbdf where cc.Key == 8 select cc).Sum(x => x.vecart));
+                        var myvirforet = ((from cc in totauxparmode where cc.Key == 8 select cc).Sum(x => x.vecart));
                         // Settled sales are all payments minus new deposits, complements and the
                         // mode-8 gap. For example, 1000 - (200 + 30 + 20) = 750.
-                        clotureinfo.ventereglee = grpmyfbdfgbdf.Sum(x => x.vmontant) - (venteacompte + totalecartoffre + myvirforet);
+                        clotureinfo.ventereglee = totauxparmode.Sum(x => x.vmontant) - (venteacompte + totalecartoffre + myvirforet);
                         clotureinfo.totalacompteticket = venteacompte + totalecartoffre;
                         clotureinfo.retourticket = (from cc in mytickets2 where cc.retour == true select cc).Sum(x => x.totalttc);
 
@@ -262,11 +262,11 @@ namespace Galvalia.Views
 
                         var myldepcommission = mydepenses.Where(x => x.familledepenseid == 13).ToList();
                         clotureinfo.totalcommission = myldepcommission.Sum(x => x.montant);
-                        var totalbonconventionx = grpmyfbdfgbdf.Where(x => x.Key == 13).Sum(x => x.vvmontant);
+                        var totalbonconventionx = totauxparmode.Where(x => x.Key == 13).Sum(x => x.vvmontant);
                         // The mode-8 gap is added back to gross takings. Net takings then subtract
                         // every expense, whatever its family.
-                        clotureinfo.recettebrut = grpmyfbdfgbdf.Sum(x => x.vmontant) + myvirforet;
-                        clotureinfo.recettenet = grpmyfbdfgbdf.Sum(x => x.vmontant) + myvirforet - (from cc in mydepenses select cc).Sum(x => x.montant);
+                        clotureinfo.recettebrut = totauxparmode.Sum(x => x.vmontant) + myvirforet;
+                        clotureinfo.recettenet = totauxparmode.Sum(x => x.vmontant) + myvirforet - (from cc in mydepenses select cc).Sum(x => x.montant);
                         // This is the counter-sale discount as a percentage of the pre-discount
                         // total. For example, 1000 before discount and 900 after gives (1000 -
                         // 900) * 100 / 1000 = 10. When that total is not positive the result is 0,
@@ -292,19 +292,19 @@ namespace Galvalia.Views
                         clotureinfo.totalqteretour = (from cc in mydet where cc.retour == true select Math.Abs(cc.qte)).Sum();
                         var totalcreditacompte = (from cc in mytickets2 where decimal.Round(cc.acompte, 3) > 0 && decimal.Round(cc.netapayer, 3) > 0 select cc).Sum(x => x.netapayer);
                         clotureinfo.totalcreditacompte = totalcreditacompte;
-                        var vidspece = grpmyfbdfgbdf.Where(x => x.Key == 1).Sum(x => x.vmontant);
-                        var videchque = grpmyfbdfgbdf.Where(x => x.Key == 2).Sum(x => x.vmontant);
-                        var bonconv = grpmyfbdfgbdf.Where(x => x.Key == 4).Sum(x => x.vmontant);
-                        var totalbonconvention = grpmyfbdfgbdf.Where(x => x.Key == 8).Sum(x => x.vmontant);
-                        var totalbonconvention2 = grpmyfbdfgbdf.Where(x => x.Key == 8).Sum(x => x.vecart);
-                        var totalvirementcheque = grpmyfbdfgbdf.Where(x => x.Key == 55).Sum(x => x.vmontant);
-                        var totaltlkrsto = grpmyfbdfgbdf.Where(x => x.Key == 55).Sum(x => x.vecart);
-                        var coupon = grpmyfbdfgbdf.Where(x => x.Key == 9).Sum(x => x.vmontant);
-                        var virementrestau = grpmyfbdfgbdf.Where(x => x.Key == 13).Sum(x => x.vmontant);
+                        var vidspece = totauxparmode.Where(x => x.Key == 1).Sum(x => x.vmontant);
+                        var videchque = totauxparmode.Where(x => x.Key == 2).Sum(x => x.vmontant);
+                        var bonconv = totauxparmode.Where(x => x.Key == 4).Sum(x => x.vmontant);
+                        var totalbonconvention = totauxparmode.Where(x => x.Key == 8).Sum(x => x.vmontant);
+                        var totalbonconvention2 = totauxparmode.Where(x => x.Key == 8).Sum(x => x.vecart);
+                        var totalvirementcheque = totauxparmode.Where(x => x.Key == 55).Sum(x => x.vmontant);
+                        var totalecartchequecadeau = totauxparmode.Where(x => x.Key == 55).Sum(x => x.vecart);
+                        var coupon = totauxparmode.Where(x => x.Key == 9).Sum(x => x.vmontant);
+                        var virementrestau = totauxparmode.Where(x => x.Key == 13).Sum(x => x.vmontant);
                         // Other payments are whatever remains after removing modes 1, 2, 4, 8, 55
                         // and 13. Mode 9 stays in this remainder, even though it is also reported
                         // as totalregavoir.
-                        var totalregautre = grpmyfbdfgbdf.Sum(x => x.vmontant) - vidspece - videchque - bonconv - totalbonconvention - totalvirementcheque - virementrestau;
+                        var totalregautre = totauxparmode.Sum(x => x.vmontant) - vidspece - videchque - bonconv - totalbonconvention - totalvirementcheque - virementrestau;
                         clotureinfo.totalespece = vidspece;
                         clotureinfo.totaldepense = (from cc in mydepenses select cc).Sum(x => x.montant);
                         // Net cash is cash payments minus all expenses of the journal, not only
@@ -319,8 +319,8 @@ namespace Galvalia.Views
                         clotureinfo.totalregavoir = coupon;
                         clotureinfo.totalregautre = totalregautre;
                         clotureinfo.totalecartbonconvention = totalbonconvention2;
-                        clotureinfo.totalecartchequecadeau = totaltlkrsto;
-                        clotureinfo.totalecart = totalbonconvention2 + totaltlkrsto;
+                        clotureinfo.totalecartchequecadeau = totalecartchequecadeau;
+                        clotureinfo.totalecart = totalbonconvention2 + totalecartchequecadeau;
                         clotureinfo.totaloffre = (from cc in myreglements where cc.modereglementid == 7 select cc).Sum(x => x.montant);
                         clotureinfo.totalcoupon = totalbonconventionx;
                     }
@@ -459,14 +459,14 @@ namespace Galvalia.Views
                             var rgg = 0m;
                             foreach (var rr in recepttejournees.Where(x => x.id == 55).ToList())
                             {
-                                var hdrgg = recepttejournees.Where(x => x.id == 55 && x.id2 == rr.id2).FirstOrDefault().totalcompte;
-                                var ghjgds = myvra.FirstOrDefault(x => x.typechequecadeauid == rr.id2);
-                                var nfbnngb = ghjgds != null ? ghjgds.tauxdeduction : 0;
+                                var montantcompte = recepttejournees.Where(x => x.id == 55 && x.id2 == rr.id2).FirstOrDefault().totalcompte;
+                                var typecheque = myvra.FirstOrDefault(x => x.typechequecadeauid == rr.id2);
+                                var tauxdeduction = typecheque != null ? typecheque.tauxdeduction : 0;
                                 // Each gift-cheque type loses its deduction rate as a percentage
                                 // of the counted amount. For example, 200 counted at a rate of 5
                                 // deducts 200 / 100 * 5 = 10. A type not found in myvra deducts
                                 // nothing.
-                                rgg += hdrgg / 100 * nfbnngb;
+                                rgg += montantcompte / 100 * tauxdeduction;
                             }
                             var recettephysique = recepttejournees.Where(x => x.id > 0).Sum(x => x.totalcompte);
                             // The physical takings are the counted amounts of every row except the
@@ -605,11 +605,11 @@ namespace Galvalia.Views
                     clotureinfo.isclosed = true;
 
                     var myfcadeaubons = (from cc in myreglements2 where cc.modereglementid != 7 select cc).ToList();
-                    var grpmyfbdfgbdf = myfcadeaubons.GroupBy(x => x.modereglementid).Select(x => new { Key = x.Key, vmontant = x.Sum(j => j.montant), vvmontant = x.Sum(j => j.montantav), vecard = x.Sum(j => j.montantrecu), vecart = x.Sum(j => j.montantecart) });
+                    var totauxparmode = myfcadeaubons.GroupBy(x => x.modereglementid).Select(x => new { Key = x.Key, vmontant = x.Sum(j => j.montant), vvmontant = x.Sum(j => j.montantav), vecard = x.Sum(j => j.montantrecu), vecart = x.Sum(j => j.montantecart) });
                     var totalecartoffre = (from cc in myreglements2.Where(x => x.iscomplement == true) select cc).Sum(x => x.montant);
 
-                    var myvirforet = ((from cc in grpmyfbdfgbdf where cc.Key == 8 select cc).Sum(x => x.vecart));
-                    clotureinfo.ventereglee = grpmyfbdfgbdf.Sum(x => x.vmontant) - (venteacompte + totalecartoffre + myvirforet);
+                    var myvirforet = ((from cc in totauxparmode where cc.Key == 8 select cc).Sum(x => x.vecart));
+                    clotureinfo.ventereglee = totauxparmode.Sum(x => x.vmontant) - (venteacompte + totalecartoffre + myvirforet);
                     clotureinfo.totalacompteticket = venteacompte + totalecartoffre;
                     clotureinfo.retourticket = (from cc in mytickets2 where cc.retour == true select cc).Sum(x => x.totalttc);
                     var myldepdivers = mydepenses.Where(x => x.familledepenseid != 7 && x.familledepenseid != 12 && x.familledepenseid != 13).ToList();
@@ -618,18 +618,18 @@ namespace Galvalia.Views
 
                     var myldepcommission = mydepenses.Where(x => x.familledepenseid == 13).ToList();
                     clotureinfo.totalcommission = myldepcommission.Sum(x => x.montant);
-                    var totallabcredit = grpmyfbdfgbdf.Where(x => x.Key == 13).Sum(x => x.vvmontant);
-                    clotureinfo.recettebrut = grpmyfbdfgbdf.Sum(x => x.vmontant) + myvirforet;
-                    clotureinfo.recettenet = grpmyfbdfgbdf.Sum(x => x.vmontant) + myvirforet - (from cc in mydepenses select cc).Sum(x => x.montant);
+                    var totallabcredit = totauxparmode.Where(x => x.Key == 13).Sum(x => x.vvmontant);
+                    clotureinfo.recettebrut = totauxparmode.Sum(x => x.vmontant) + myvirforet;
+                    clotureinfo.recettenet = totauxparmode.Sum(x => x.vmontant) + myvirforet - (from cc in mydepenses select cc).Sum(x => x.montant);
                     var rec9thq = recepttejournees.Where(x => x.id == 55).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 55).Sum(x => x.totalcompte) : 0;
                     //calcul depenses tickets
                     var rgg = 0m;
                     foreach (var rr in recepttejournees.Where(x => x.id == 55).ToList())
                     {
-                        var hdrgg = recepttejournees.Where(x => x.id == 55 && x.id2 == rr.id2).FirstOrDefault().totalcompte;
-                        var ghjgds = myvra.FirstOrDefault(x => x.typechequecadeauid == rr.id2);
-                        var nfbnngb = ghjgds != null ? ghjgds.tauxdeduction : 0;
-                        rgg += hdrgg / 100 * nfbnngb;
+                        var montantcompte = recepttejournees.Where(x => x.id == 55 && x.id2 == rr.id2).FirstOrDefault().totalcompte;
+                        var typecheque = myvra.FirstOrDefault(x => x.typechequecadeauid == rr.id2);
+                        var tauxdeduction = typecheque != null ? typecheque.tauxdeduction : 0;
+                        rgg += montantcompte / 100 * tauxdeduction;
                     }
                     recettephysique = recettephysique - rgg;
                     clotureinfo.montantcloture = recettephysique;
@@ -650,17 +650,17 @@ namespace Galvalia.Views
                     clotureinfo.totalqteretour = (from cc in mydet where cc.retour == true select Math.Abs(cc.qte)).Sum();
                     var totalcreditacompte = (from cc in mytickets2 where decimal.Round(cc.acompte, 3) > 0 && decimal.Round(cc.netapayer, 3) > 0 select cc).Sum(x => x.netapayer);
                     clotureinfo.totalcreditacompte = totalcreditacompte;
-                    var vidspece = grpmyfbdfgbdf.Where(x => x.Key == 1).Sum(x => x.vmontant);
-                    var videchque = grpmyfbdfgbdf.Where(x => x.Key == 2).Sum(x => x.vmontant);
+                    var vidspece = totauxparmode.Where(x => x.Key == 1).Sum(x => x.vmontant);
+                    var videchque = totauxparmode.Where(x => x.Key == 2).Sum(x => x.vmontant);
 
-                    var bonconv = grpmyfbdfgbdf.Where(x => x.Key == 4).Sum(x => x.vmontant);
-                    var totalbonconvention = grpmyfbdfgbdf.Where(x => x.Key == 8).Sum(x => x.vmontant);
-                    var totalbonconvention2 = grpmyfbdfgbdf.Where(x => x.Key == 8).Sum(x => x.vecart);
-                    var totalvirementcheque = grpmyfbdfgbdf.Where(x => x.Key == 55).Sum(x => x.vmontant);
-                    var totaltlkrsto = grpmyfbdfgbdf.Where(x => x.Key == 55).Sum(x => x.vecart);
-                    var coupon = grpmyfbdfgbdf.Where(x => x.Key == 9).Sum(x => x.vmontant);
-                    var virementrestau = grpmyfbdfgbdf.Where(x => x.Key == 13).Sum(x => x.vmontant);
-                    var totalregautre = grpmyfbdfgbdf.Sum(x => x.vmontant) - vidspece - videchque - bonconv - totalbonconvention - totalvirementcheque - virementrestau;
+                    var bonconv = totauxparmode.Where(x => x.Key == 4).Sum(x => x.vmontant);
+                    var totalbonconvention = totauxparmode.Where(x => x.Key == 8).Sum(x => x.vmontant);
+                    var totalbonconvention2 = totauxparmode.Where(x => x.Key == 8).Sum(x => x.vecart);
+                    var totalvirementcheque = totauxparmode.Where(x => x.Key == 55).Sum(x => x.vmontant);
+                    var totalecartchequecadeau = totauxparmode.Where(x => x.Key == 55).Sum(x => x.vecart);
+                    var coupon = totauxparmode.Where(x => x.Key == 9).Sum(x => x.vmontant);
+                    var virementrestau = totauxparmode.Where(x => x.Key == 13).Sum(x => x.vmontant);
+                    var totalregautre = totauxparmode.Sum(x => x.vmontant) - vidspece - videchque - bonconv - totalbonconvention - totalvirementcheque - virementrestau;
                     clotureinfo.totalespece = vidspece;
                     clotureinfo.totaldepense = (from cc in mydepenses select cc).Sum(x => x.montant);
                     clotureinfo.totalespecenet = vidspece - (from cc in mydepenses select cc).Sum(x => x.montant);
@@ -671,8 +671,8 @@ namespace Galvalia.Views
                     clotureinfo.totalregavoir = coupon;
                     clotureinfo.totalregautre = totalregautre;
                     clotureinfo.totalecartbonconvention = totalbonconvention2;
-                    clotureinfo.totalecartchequecadeau = totaltlkrsto;
-                    clotureinfo.totalecart = totalbonconvention2 + totaltlkrsto;
+                    clotureinfo.totalecartchequecadeau = totalecartchequecadeau;
+                    clotureinfo.totalecart = totalbonconvention2 + totalecartchequecadeau;
                     clotureinfo.totaloffre = (from cc in myreglements where cc.modereglementid == 7 select cc).Sum(x => x.montant);
                     clotureinfo.totalespecephys = recepttejournees.Where(x => x.id == 1).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 1).FirstOrDefault().totalcompte : 0;
                     clotureinfo.totalchequephys = recepttejournees.Where(x => x.id == 2).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 2).FirstOrDefault().totalcompte : 0;
