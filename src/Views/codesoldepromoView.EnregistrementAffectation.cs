@@ -129,11 +129,11 @@ namespace Galvalia.Views
                              // get the same value. Example: ttc_vente 100 with remise 20 gives 100
                              // * (1 - 20/100) = 80. Lines whose summed stock is not above 0 are
                              // dropped, so only in-stock products are added.
-                             var giknbgh = Query1.Select(x => new detcodesoldepromo {  produitid = x.prod.produitid, codesoldepromoid=Entity.codesoldepromoid, ancienprix = x.prod.ttc_vente, remise = txtremise.Value,prixttc=x.prod.ttc_vente*(1-txtremise.Value/100),
+                             var nouveauxdetails = Query1.Select(x => new detcodesoldepromo {  produitid = x.prod.produitid, codesoldepromoid=Entity.codesoldepromoid, ancienprix = x.prod.ttc_vente, remise = txtremise.Value,prixttc=x.prod.ttc_vente*(1-txtremise.Value/100),
                                  prixttc2 = x.prod.ttc_vente * (1 - txtremise.Value / 100), prixttc3 = x.prod.ttc_vente * (1 - txtremise.Value / 100), prixttc4 = x.prod.ttc_vente * (1 - txtremise.Value / 100),
                                  qtestock=x.m!=null? x.m.qtestock:0}).Where(x=>x.qtestock> 0).ToList();
 
-                            ctx.detcodesoldepromos.AddRange(giknbgh);
+                            ctx.detcodesoldepromos.AddRange(nouveauxdetails);
                             
                             ctx.SaveChanges();
                             ctx.Database.CommitTransaction();
