@@ -254,17 +254,17 @@ namespace Galvalia.Views
                             libclient = mydd.ToString();
                         }
 
-                        string mynummm = "";
+                        string numerofacture = "";
                         // A seven-character invoice number drops its first two characters and
                         // keeps the last five, so 2400123 becomes 00123. Any other length is used
                         // unchanged.
                         if (myf.cfacturenumero.ToString().Length == 7)
                         {
-                            mynummm = myf.cfacturenumero.ToString().Substring(2, 5);
+                            numerofacture = myf.cfacturenumero.ToString().Substring(2, 5);
                         }
                         else
                         {
-                            mynummm = myf.cfacturenumero.ToString();
+                            numerofacture = myf.cfacturenumero.ToString();
                         }
                         decimal ssjj = myf.totalttc;
                         // Amounts use three decimals, and later the dot is replaced by a comma.
@@ -279,9 +279,9 @@ namespace Galvalia.Views
                         // 100,000 and 1,000.
                         if (myf.totaltva == 0)
                         {
-                            esttx = esttx + myann + "#" + mynummm + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + mynummm + "#"
+                            esttx = esttx + myann + "#" + numerofacture + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + numerofacture + "#"
                    + "MONTANT" + "#" + libclient + "#" + mymacf.ToString().Replace(".", ",")
-                   + "#" + "D" + "#" + "7000000000" + "#" + "33" + "#" + "Facture N f " + mynummm + "#" + "015" + "#" + mymacf + "#" + "DT#" + "01,00000000" + "\n";
+                   + "#" + "D" + "#" + "7000000000" + "#" + "33" + "#" + "Facture N f " + numerofacture + "#" + "015" + "#" + mymacf + "#" + "DT#" + "01,00000000" + "\n";
                             Console.WriteLine(esttx);
                             // new UTF8Encoding(true) only makes GetPreamble return a BOM, and
                             // GetBytes never adds it, so the lines are written without a byte
@@ -290,18 +290,18 @@ namespace Galvalia.Views
                             fs.Write(info, 0, info.Length);
 
                             string esttx2 = "DOS#JAL#";
-                            esttx2 = esttx2 + myann + "#" + mynummm + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + mynummm + "#"
+                            esttx2 = esttx2 + myann + "#" + numerofacture + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + numerofacture + "#"
                                        + "MONTANT" + "#" + "7071000000" + "#" + string.Format("{0:0.000}", (myf.totalttc - myf.droittimbre)).ToString().Replace(".", ",")
-                       + "#" + "C" + "#" + libclient + "#" + "33" + "#" + "Facture N f " + mynummm + "#" + "015" + "#" + string.Format("{0:0.000}", (myf.totalttc - myf.droittimbre)).ToString().Replace(".", ",") + "#" + "DT#"
+                       + "#" + "C" + "#" + libclient + "#" + "33" + "#" + "Facture N f " + numerofacture + "#" + "015" + "#" + string.Format("{0:0.000}", (myf.totalttc - myf.droittimbre)).ToString().Replace(".", ",") + "#" + "DT#"
                        + "01,00000000" + "\n";
 
                             byte[] info2 = new System.Text.UTF8Encoding(true).GetBytes(esttx2);
                             fs.Write(info2, 0, info2.Length);
                             // tbre
                             string esttx3 = "DOS#JAL#";
-                            esttx3 = esttx3 + myann + "#" + mynummm + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + mynummm + "#"
+                            esttx3 = esttx3 + myann + "#" + numerofacture + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + numerofacture + "#"
                                           + "TMBRE" + "#" + "6654000000" + "#" + mymd.ToString().Replace(".", ",")
-                                              + "#" + "C" + "#" + libclient + "#" + "33" + "#" + "Facture N f " + mynummm + "#" + "015" + "#" + mymd.ToString().Replace(".", ",") + "#"
+                                              + "#" + "C" + "#" + libclient + "#" + "33" + "#" + "Facture N f " + numerofacture + "#" + "015" + "#" + mymd.ToString().Replace(".", ",") + "#"
                                               + "DT#" + "01,00000000" + "\n";
 
                             byte[] info3 = new System.Text.UTF8Encoding(true).GetBytes(esttx3);
@@ -311,9 +311,9 @@ namespace Galvalia.Views
                         {
                             // An invoice with VAT writes five lines: the TTC debit, the taxed net,
                             // VAT, stamp duty, and the net of the untaxed lines.
-                            esttx = esttx + myann + "#" + mynummm + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + mynummm + "#"
+                            esttx = esttx + myann + "#" + numerofacture + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + numerofacture + "#"
                    + "MONTANT TTC" + "#" + libclient + "#" + mymacf.ToString().Replace(".", ",")
-                   + "#" + "D" + "#" + "7000000000" + "#" + "33" + "#" + "FACTURE DE VENTE F" + mynummm + "#" + "015" + "#" + mymacf + "#" + "DT#" + "01,00000000" + "\n";
+                   + "#" + "D" + "#" + "7000000000" + "#" + "33" + "#" + "FACTURE DE VENTE F" + numerofacture + "#" + "015" + "#" + mymacf + "#" + "DT#" + "01,00000000" + "\n";
                             Console.WriteLine(esttx);
                             byte[] info = new System.Text.UTF8Encoding(true).GetBytes(esttx);
                             fs.Write(info, 0, info.Length);
@@ -362,25 +362,25 @@ namespace Galvalia.Views
                             var myht = string.Format("{0:0.000}", simtht);
                             // The amount written on the TVA line is the VAT sum from the query.
                             var myhtva = string.Format("{0:0.000}", simtvaa);
-                            esttx2 = esttx2 + myann + "#" + mynummm + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + mynummm + "#"
+                            esttx2 = esttx2 + myann + "#" + numerofacture + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + numerofacture + "#"
                                        + "HTV" + "#" + "7071000000" + "#" + myht.ToString().Replace(".", ",")
-                       + "#" + "C" + "#" + libclient + "#" + "33" + "#" + "FACTURE DE VENTE F" + mynummm + "#" + "015" + "#" + myht.ToString().Replace(".", ",") + "#" + "DT#"
+                       + "#" + "C" + "#" + libclient + "#" + "33" + "#" + "FACTURE DE VENTE F" + numerofacture + "#" + "015" + "#" + myht.ToString().Replace(".", ",") + "#" + "DT#"
                        + "01,00000000" + "\n";
 
                             byte[] info2 = new System.Text.UTF8Encoding(true).GetBytes(esttx2);
                             fs.Write(info2, 0, info2.Length);
                             // tva
-                            esttx3 = esttx3 + myann + "#" + mynummm + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + mynummm + "#"
+                            esttx3 = esttx3 + myann + "#" + numerofacture + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + numerofacture + "#"
                                           + "TVA" + "#" + "4367500000" + "#" + myhtva.ToString().Replace(".", ",")
-                                              + "#" + "C" + "#" + libclient + "#" + "33" + "#" + "FACTURE DE VENTE F" + mynummm + "#" + "015" + "#" + myhtva.ToString().Replace(".", ",") + "#"
+                                              + "#" + "C" + "#" + libclient + "#" + "33" + "#" + "FACTURE DE VENTE F" + numerofacture + "#" + "015" + "#" + myhtva.ToString().Replace(".", ",") + "#"
                                               + "DT#" + "01,00000000" + "\n";
 
                             byte[] info3 = new System.Text.UTF8Encoding(true).GetBytes(esttx3);
                             fs.Write(info3, 0, info3.Length);
                             // tb
-                            esttx4 = esttx4 + myann + "#" + mynummm + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + mynummm + "#"
+                            esttx4 = esttx4 + myann + "#" + numerofacture + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + numerofacture + "#"
                                           + "DT TIMBRE" + "#" + "6654000000" + "#" + mymd.ToString().Replace(".", ",")
-                                              + "#" + "C" + "#" + libclient + "#" + "33" + "#" + "FACTURE DE VENTE F" + mynummm + "#" + "015" + "#" + mymd.ToString().Replace(".", ",") + "#"
+                                              + "#" + "C" + "#" + libclient + "#" + "33" + "#" + "FACTURE DE VENTE F" + numerofacture + "#" + "015" + "#" + mymd.ToString().Replace(".", ",") + "#"
                                               + "DT#" + "01,00000000" + "\n";
 
                             byte[] info4 = new System.Text.UTF8Encoding(true).GetBytes(esttx4);
@@ -418,9 +418,9 @@ namespace Galvalia.Views
 
                             var myht21 = string.Format("{0:0.000}", simht21);
 
-                            esttx5 = esttx5 + myann + "#" + mynummm + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + mynummm + "#"
+                            esttx5 = esttx5 + myann + "#" + numerofacture + "#" + myf.cfacturedate.ToShortDateString() + "##" + "F" + numerofacture + "#"
                        + "MONTANT H TVA" + "#" + "7071000000" + "#" + myht21.ToString().Replace(".", ",")
-                       + "#" + "C" + "#" + libclient + "#" + "33" + "#" + "FACTURE DE VENTE F" + mynummm + "#" + "015" + "#" + myht21.ToString().Replace(".", ",") + "#" + "DT#"
+                       + "#" + "C" + "#" + libclient + "#" + "33" + "#" + "FACTURE DE VENTE F" + numerofacture + "#" + "015" + "#" + myht21.ToString().Replace(".", ",") + "#" + "DT#"
                        + "01,00000000" + "\n";
 
                             byte[] info5 = new System.Text.UTF8Encoding(true).GetBytes(esttx5);
