@@ -150,7 +150,7 @@ namespace Galvalia.Views
                                 decimal rss = Mymontantrs0;
                                 // Withholding is only spread for types 0 and 4, and only when the
                                 // withheld amount is above 0.001.
-                                decimal montanttt = 0m;
+                                decimal montantretenue = 0m;
                                 if (rss > 0.001m)
                                 {
                                     // Selected invoices whose withholding is still unpaid are
@@ -171,11 +171,11 @@ namespace Galvalia.Views
                                             // own withholding total.
                                             if (result2.totalrs <= rss)
                                             {
-                                                montanttt = result2.totalrs;
+                                                montantretenue = result2.totalrs;
                                             }
                                             else
                                             {
-                                                montanttt = rss;
+                                                montantretenue = rss;
                                             }
                                             dc.detcretenues.Add(new detcretenue
                                             {
@@ -183,7 +183,7 @@ namespace Galvalia.Views
                                                 clientid = Myclientid,
                                                 montantbrut = result2.totalttc,
                                                 tauxrs = num,
-                                                montant = montanttt,
+                                                montant = montantretenue,
                                                 cfactureid = result2.cfactureid,
                                                 statusreglementid = Myrsentity.statusreglementid,
                                                 creglementid = Myrsentity.creglementid
@@ -191,8 +191,8 @@ namespace Galvalia.Views
                                             dc.SaveChanges();
                                             // The withholding given to each invoice is recorded
                                             // here so the payment loops can deduct it later.
-                                            list.Add(new KeyValuePair<long, decimal>(result2.cfactureid, montanttt));
-                                            rss -= montanttt;
+                                            list.Add(new KeyValuePair<long, decimal>(result2.cfactureid, montantretenue));
+                                            rss -= montantretenue;
                                             if (rss <= 0.001m)
                                             {
                                                 break;
@@ -210,11 +210,11 @@ namespace Galvalia.Views
                                         {
                                             if (result3.totalrs <= rss)
                                             {
-                                                montanttt = result3.totalrs;
+                                                montantretenue = result3.totalrs;
                                             }
                                             else
                                             {
-                                                montanttt = rss;
+                                                montantretenue = rss;
                                             }
                                             dc.detcretenues.Add(new detcretenue
                                             {
@@ -222,14 +222,14 @@ namespace Galvalia.Views
                                                 clientid = Myclientid,
                                                 montantbrut = result3.totalttc,
                                                 tauxrs = num,
-                                                montant = montanttt,
+                                                montant = montantretenue,
                                                 cfactureid = result3.cfactureid,
                                                 statusreglementid = Myrsentity.statusreglementid,
                                                 creglementid = Myrsentity.creglementid
                                             });
                                             dc.SaveChanges();
-                                            list.Add(new KeyValuePair<long, decimal>(result3.cfactureid, montanttt));
-                                            rss -= montanttt;
+                                            list.Add(new KeyValuePair<long, decimal>(result3.cfactureid, montantretenue));
+                                            rss -= montantretenue;
                                             if (rss <= 0.001m)
                                             {
                                                 break;
