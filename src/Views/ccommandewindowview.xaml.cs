@@ -439,9 +439,9 @@ namespace Galvalia.Views {
                         // The order is re-read without tracking through GetcommandeInfo so related
                         // data such as employee and delivery mode are available. This data is read
                         // only and not attached to the edit context.
-                        var docccc = ccommande.GetcommandeInfo(MyDataContext.mycontext.ccommandes.AsNoTracking().Where(x => x.ccommandeid == MyDataContext.Entity.ccommandeid)).FirstOrDefault();
-                        var clt = MyDataContext.mycontext.clients.Where(x => x.clientid == docccc.clientid).FirstOrDefault();
-                        ss.Mynumero = docccc.ccommandenumero.ToString();
+                        var commandeinfo = ccommande.GetcommandeInfo(MyDataContext.mycontext.ccommandes.AsNoTracking().Where(x => x.ccommandeid == MyDataContext.Entity.ccommandeid)).FirstOrDefault();
+                        var clt = MyDataContext.mycontext.clients.Where(x => x.clientid == commandeinfo.clientid).FirstOrDefault();
+                        ss.Mynumero = commandeinfo.ccommandenumero.ToString();
                         ss.MyProduit = p.libelle;
                         // The product text is the label, followed by the description when one
                         // exists.
@@ -449,19 +449,19 @@ namespace Galvalia.Views {
                             ss.MyProduit = p.libelle + " " + p.description;
                         }
                         ss.Myqte = p.qte;
-                        ss.Mydate = docccc.ccommandedate;
+                        ss.Mydate = commandeinfo.ccommandedate;
                         ss.Myclient = clt.nom;
                         ss.Myclienttel = clt.tel;
-                        ss.Mydateprevu = docccc.datelivraison;
+                        ss.Mydateprevu = commandeinfo.datelivraison;
 
                         // Employee and delivery mode are optional on the order, and the fields are
                         // left unset when absent.
-                        if (docccc.employee != null) {
-                            ss.Myemployee = docccc.employee.name;
+                        if (commandeinfo.employee != null) {
+                            ss.Myemployee = commandeinfo.employee.name;
                         }
                         ss.Mydescription = currentitem.descriptiontechnique;
-                        if (docccc.modelivraison != null) {
-                            ss.Mymoyen = docccc.modelivraison.libelle;
+                        if (commandeinfo.modelivraison != null) {
+                            ss.Mymoyen = commandeinfo.modelivraison.libelle;
                         }
                         var uc = new dossiertravailView() { DataContext = ss };
                         uc.ShowDialog();
@@ -477,24 +477,24 @@ namespace Galvalia.Views {
                         var modelviewid = $"dossiertravail {doctrv.dossiertravailid}";
                         var ss = dossiertravailViewModel.Create(null, initinfo, modelviewid);
                         ss.ParentViewModel = this;
-                        var docccc = ccommande.GetcommandeInfo(MyDataContext.mycontext.ccommandes.AsNoTracking().Where(x => x.ccommandeid == MyDataContext.Entity.ccommandeid)).FirstOrDefault();
-                        var clt = MyDataContext.mycontext.clients.Where(x => x.clientid == docccc.clientid).FirstOrDefault();
-                        ss.Mynumero = docccc.ccommandenumero.ToString();
+                        var commandeinfo = ccommande.GetcommandeInfo(MyDataContext.mycontext.ccommandes.AsNoTracking().Where(x => x.ccommandeid == MyDataContext.Entity.ccommandeid)).FirstOrDefault();
+                        var clt = MyDataContext.mycontext.clients.Where(x => x.clientid == commandeinfo.clientid).FirstOrDefault();
+                        ss.Mynumero = commandeinfo.ccommandenumero.ToString();
                         ss.MyProduit = p.libelle;
                         if (!string.IsNullOrEmpty(p.description)) {
                             ss.MyProduit = p.libelle + " " + p.description;
                         }
                         ss.Myqte = p.qte;
-                        ss.Mydate = docccc.ccommandedate;
+                        ss.Mydate = commandeinfo.ccommandedate;
                         ss.Myclient = clt.nom;
                         ss.Myclienttel = clt.tel;
-                        ss.Mydateprevu = docccc.datelivraison;
+                        ss.Mydateprevu = commandeinfo.datelivraison;
                         ss.Mydescription = currentitem.descriptiontechnique;
-                        if (docccc.employee != null) {
-                            ss.Myemployee = docccc.employee.name;
+                        if (commandeinfo.employee != null) {
+                            ss.Myemployee = commandeinfo.employee.name;
                         }
-                        if (docccc.modelivraison != null) {
-                            ss.Mymoyen = docccc.modelivraison.libelle;
+                        if (commandeinfo.modelivraison != null) {
+                            ss.Mymoyen = commandeinfo.modelivraison.libelle;
                         }
                         var uc = new dossiertravailView() { DataContext = ss };
                         uc.ShowDialog();
