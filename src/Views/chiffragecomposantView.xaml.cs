@@ -90,18 +90,18 @@ namespace Galvalia.Views
 
                     // newordre comes from Save and new, so consecutive cabinets are numbered one
                     // after another without querying again.
-                    int ordreee = newordre > 0 ? newordre : (int)this.txtreference.Value; 
-                     if(ordreee<=0)
+                    int ordreligne = newordre > 0 ? newordre : (int)this.txtreference.Value; 
+                     if(ordreligne<=0)
                     {
                         var dorw = mycontext.detchiffrages.AsNoTracking().Where(x=>x.chiffrageid==chiffrageid).OrderByDescending(x=>x.ordre).FirstOrDefault();
                         if(dorw != null)
                         {
-                            ordreee = dorw.ordre + 1;
+                            ordreligne = dorw.ordre + 1;
                         }
                         else
-                            ordreee = 1;
+                            ordreligne = 1;
                     }
-                    this.txtreference.EditValue = ordreee;
+                    this.txtreference.EditValue = ordreligne;
                     
                 }
                 // The component lookup lists visible products of type 1 only, and leaves out the
@@ -206,14 +206,14 @@ namespace Galvalia.Views
                                     }
                                     if (detchiffrageid <= 0)
                                     {
-                                        var ordreee = 0;
+                                        var ordreligne = 0;
                                         var dorw = dbcontext.detchiffrages.Where(x => x.chiffrageid == chiffrageid).OrderByDescending(x => x.ordre).FirstOrDefault();
                                         if (dorw != null)
                                         {
-                                            ordreee = dorw.ordre + 1;
+                                            ordreligne = dorw.ordre + 1;
                                         }
                                         else
-                                            ordreee = 1;
+                                            ordreligne = 1;
                                         var dt = dbcontext.detchiffrages.Add(new detchiffrage()
                                         {
                                             taxefamilleid = myprod.taxefamilleid,
@@ -223,7 +223,7 @@ namespace Galvalia.Views
                                             taxe2 = myprod.fodecvente,
                                             chiffrageid = chiffrageid,
                                             produitid = myprod.produitid,
-                                            ordre=ordreee
+                                            ordre=ordreligne
                                         });
                                         dbcontext.SaveChanges();
                                         if (dt != null)
@@ -992,26 +992,26 @@ namespace Galvalia.Views
                         var last= dbcontext.composantchiffrages.Where(x => x.chiffrageid==chiffrageid && x.detchiffrageid==detchiffrageid).OrderByDescending(x => x.priorite).ThenBy(x => x.composantchiffrageid).FirstOrDefault();
                         if(last != null)
                         nbre = last.priorite + 1;
-                        int ordreee = (int)this.txtreference.Value;
+                        int ordreligne = (int)this.txtreference.Value;
                         // Only a new cabinet that has no detail line yet picks its number. Zero
                         // means take the highest existing ordre plus one, or 1 for the first
                         // cabinet. A number the user typed must not be in use already.
                         if (ISADD && detchiffrageid <= 0)
                         {
-                            if (ordreee <= 0)
+                            if (ordreligne <= 0)
                             {
                                 var dorw = dbcontext.detchiffrages.Where(x => x.chiffrageid == chiffrageid).OrderByDescending(x => x.ordre).FirstOrDefault();
                                 if (dorw != null)
                                 {
-                                    ordreee = dorw.ordre + 1;
+                                    ordreligne = dorw.ordre + 1;
                                 }
                                 else
-                                    ordreee = 1;
+                                    ordreligne = 1;
 
                             }
                             else
                             {
-                                var rr = dbcontext.detchiffrages.Where(x => x.chiffrageid == chiffrageid && x.ordre == ordreee).FirstOrDefault();
+                                var rr = dbcontext.detchiffrages.Where(x => x.chiffrageid == chiffrageid && x.ordre == ordreligne).FirstOrDefault();
                                 if (rr != null)
                                 {
                                     DXMessageBox.Show("Numero existe déja");
@@ -1026,9 +1026,9 @@ namespace Galvalia.Views
                         dbcontext.Database.BeginTransaction();
                         if (ISADD)
                         {
-                            if (detchiffrageid <= 0 && ordreee <= 0)
+                            if (detchiffrageid <= 0 && ordreligne <= 0)
                             {
-                                ordreee = mycalcul.Count(dbcontext.detchiffrages.Where(x => x.chiffrageid == chiffrageid))+ 1;
+                                ordreligne = mycalcul.Count(dbcontext.detchiffrages.Where(x => x.chiffrageid == chiffrageid))+ 1;
 
                             }
                             // A cabinet without a chosen product gets a new product of type 3,
@@ -1079,7 +1079,7 @@ namespace Galvalia.Views
                                     taxe2 = myprod.fodecvente,
                                     chiffrageid = chiffrageid,
                                     produitid = myprod.produitid,
-                                    ordre = ordreee
+                                    ordre = ordreligne
                                 });
                                 // Saved early for the same reason: the component below needs the
                                 // generated detchiffrageid.
@@ -2340,7 +2340,7 @@ namespace Galvalia.Views
                 qtepf = this.txtqtepf.Value;
                 if (qtepf <= 0)
                     qtepf = 1;
-                int ordreee = (int)this.txtreference.Value;
+                int ordreligne = (int)this.txtreference.Value;
                 var oldprodid = Myproduitid;
                 var oldprod = myprod;
                 var olddetid = detchiffrageid;
@@ -2351,27 +2351,27 @@ namespace Galvalia.Views
                     {
                         // A zero cabinet number means the next free one: highest ordre plus one,
                         // or 1 when the quotation has no cabinet yet.
-                        if (ordreee <= 0)
+                        if (ordreligne <= 0)
                         {
                             var dorw = dbcontext.detchiffrages.Where(x => x.chiffrageid == chiffrageid).OrderByDescending(x => x.ordre).FirstOrDefault();
                             if (dorw != null)
                             {
-                                ordreee = dorw.ordre + 1;
+                                ordreligne = dorw.ordre + 1;
                             }
                             else
-                                ordreee = 1;
+                                ordreligne = 1;
 
                         }
 
                         if (ISADD)
                         {
-                            if (dbcontext.detchiffrages.Where(x => x.chiffrageid == chiffrageid && x.ordre ==ordreee).FirstOrDefault() != null)
+                            if (dbcontext.detchiffrages.Where(x => x.chiffrageid == chiffrageid && x.ordre ==ordreligne).FirstOrDefault() != null)
                             {
                                 DXMessageBox.Show("Numero existe déja");
                                 return;
                             }
                         }
-                        else if (dbcontext.detchiffrages.Where(x => x.chiffrageid == chiffrageid && x.ordre == ordreee && x.detchiffrageid != detchiffrageid).FirstOrDefault() != null)
+                        else if (dbcontext.detchiffrages.Where(x => x.chiffrageid == chiffrageid && x.ordre == ordreligne && x.detchiffrageid != detchiffrageid).FirstOrDefault() != null)
                         {
                             DXMessageBox.Show("Numero existe déja");
                             return;
@@ -2381,9 +2381,9 @@ namespace Galvalia.Views
                         dbcontext.Database.BeginTransaction();
                         if (ISADD)
                         {
-                            if (detchiffrageid <= 0 && ordreee <= 0)
+                            if (detchiffrageid <= 0 && ordreligne <= 0)
                             {
-                                ordreee = mycalcul.Count(dbcontext.detchiffrages.Where(x => x.chiffrageid == chiffrageid))+1;
+                                ordreligne = mycalcul.Count(dbcontext.detchiffrages.Where(x => x.chiffrageid == chiffrageid))+1;
 
                             }
                             if (Myproduitid == null)
@@ -2429,7 +2429,7 @@ namespace Galvalia.Views
                                     taxe2 = myprod.fodecvente,
                                     chiffrageid = chiffrageid,
                                     produitid = myprod.produitid,
-                                    ordre=ordreee
+                                    ordre=ordreligne
                                 });
                                 dbcontext.SaveChanges();
                                 if (dt != null)
@@ -2461,7 +2461,7 @@ namespace Galvalia.Views
 
                                 rr.totalttc = decimal.Round(rr.ttcachat * (qtepf), 3);
                                 rr.totalttcnet = decimal.Round(rr.totalttc * (1 - rr.remise / 100), 3);
-                                rr.ordre = ordreee;
+                                rr.ordre = ordreligne;
                                 dbcontext.detchiffrages.Attach(rr);
                                 dbcontext.Entry(rr).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
 
@@ -2486,7 +2486,7 @@ namespace Galvalia.Views
 
 
 
-                // Save and new reloads with ordreee + 1, so the next cabinet number is offered
+                // Save and new reloads with ordreligne + 1, so the next cabinet number is offered
                 // straight away. loadinit(0, …) clears the detail id, so the next save creates a
                 // new line.
                 if (clodeaftersave)
@@ -2498,7 +2498,7 @@ namespace Galvalia.Views
                     this.Myproduitid = null;
                     this.myprod = null;
                     this.txtpf.Text = "";
-                    loadinit(0,ordreee+1);
+                    loadinit(0,ordreligne+1);
                 }
             }
             catch (Exception ex)

@@ -827,7 +827,7 @@ namespace Galvalia.Views
                 {
                     qtepf = 1;
                 }
-                var ordreee = 0;
+                var ordreligne = 0;
                 var wasadd = ISADD;
                 var oldid = detchiffrageid;
                 using (Galvalia.Model.departmentContext dbx = new Galvalia.Model.departmentContext())
@@ -837,16 +837,16 @@ namespace Galvalia.Views
 
                         // For a new line, the order number is one more than the highest order
                         // already used in this quote, or 1 if the quote has no lines yet.
-                        if (ISADD && ordreee <= 0)
+                        if (ISADD && ordreligne <= 0)
                         {
                             var lastline = dbx.detchiffrages.Where(x => x.chiffrageid == chiffrageid).OrderByDescending(x => x.ordre).FirstOrDefault();
                             if (lastline != null)
                             {
-                                ordreee = lastline.ordre + 1;
+                                ordreligne = lastline.ordre + 1;
                             }
                             else
                             {
-                                ordreee = 1;
+                                ordreligne = 1;
                             }
                         }
                         int? Ptchosenmachineid = SelectedMachine?.machineid;
@@ -856,7 +856,7 @@ namespace Galvalia.Views
                         {
                             // This is checked before the transaction starts. If a line with the
                             // computed order already exists, nothing is saved.
-                            var rowexiste = dbx.detchiffrages.Where(x => x.chiffrageid == chiffrageid && x.ordre == ordreee).FirstOrDefault();
+                            var rowexiste = dbx.detchiffrages.Where(x => x.chiffrageid == chiffrageid && x.ordre == ordreligne).FirstOrDefault();
                             if (rowexiste !=null)
                             {
                                 DXMessageBox.Show("Numero existe déja");
@@ -871,10 +871,10 @@ namespace Galvalia.Views
                             // This branch runs only when no order was found. Since the block above
                             // always sets an order of 1 or more, the count-based numbering is a
                             // fallback.
-                            if (detchiffrageid <= 0 && ordreee <= 0)
+                            if (detchiffrageid <= 0 && ordreligne <= 0)
                             {
-                                ordreee = mycalcul.Count(dbx.detchiffrages.Where(x => x.chiffrageid == chiffrageid));
-                                ordreee++;
+                                ordreligne = mycalcul.Count(dbx.detchiffrages.Where(x => x.chiffrageid == chiffrageid));
+                                ordreligne++;
                             }
                             // The "3D" product is looked up again when the constructor did not
                             // find it. Without it the line cannot be saved, because the product
@@ -919,7 +919,7 @@ namespace Galvalia.Views
                                     produitid = myprod.produitid,
                                     description = txtpf.Text,
                                     descriptiontechnique = txtdescription.Text,
-                                    ordre = ordreee,
+                                    ordre = ordreligne,
                                     typeprint3d = combotype.SelectedIndex,
                                     coutmachineh = SelectedMachine.tarifhorairecomplet,
                                     cure = SLA_IncludeCure,
@@ -983,7 +983,7 @@ namespace Galvalia.Views
                                 rr.totalttcnet = Math.Round((rr.totalttc) * (1 - (rr.remise / 100)), 3);
                                 // The line keeps its stored order; a new order is computed only
                                 // when adding a line.
-                                if (ordreee > 0) rr.ordre = ordreee;
+                                if (ordreligne > 0) rr.ordre = ordreligne;
                                 rr.typeprint3d = combotype.SelectedIndex;
                                 rr.coutmachineh = SelectedMachine.tarifhorairecomplet;
                                 rr.cure = SLA_IncludeCure;
