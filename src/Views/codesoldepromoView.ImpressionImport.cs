@@ -36,7 +36,7 @@ namespace Galvalia.Views
 
                 if (mydbinit.Istaillecouleur)
                 {
-                    List<produitctview> myprod2222 = new List<produitctview>();
+                    List<produitctview> listevariantes = new List<produitctview>();
 
                     var disttprod = myproduits.Select(x => x.produitid).ToList().Distinct();
                     var geprods = mycontext.produits.AsNoTracking().Where(x => disttprod.Contains(x.produitid)).ToList();
@@ -75,7 +75,7 @@ namespace Galvalia.Views
                         {
                             l1,
                             l3
-                        }).Join(geprods, a => a.l1.produitid, prrr => prrr.produitid, (a, prrr) => new {a, prrr}).Join(myproduits,
+                        }).Join(geprods, a => a.l1.produitid, prod => prod.produitid, (a, prod) => new {a, prod}).Join(myproduits,
                             gnt => gnt.a.l1.produitid, ss => ss.produitid, (gnt, ss) => new produitctview
                             {
                                 produitid = gnt.a.l1.produitid,
@@ -83,42 +83,42 @@ namespace Galvalia.Views
                                 barcode2 = string.IsNullOrEmpty(gnt.a.l3.barcode2)
                                     ? gnt.a.l3.produit2id.ToString()
                                     : gnt.a.l3.barcode2,
-                                sousfamilleid = gnt.prrr.sousfamilleid,
+                                sousfamilleid = gnt.prod.sousfamilleid,
                                 sousfamillelibelle = gnt.a.l3.sousfamillelibelle,
-                                familleid = gnt.prrr.familleid,
+                                familleid = gnt.prod.familleid,
                                 famillelibelle = gnt.a.l3.famillelibelle,
-                                categoryid = gnt.prrr.categoryid,
+                                categoryid = gnt.prod.categoryid,
                                 categorylibelle = gnt.a.l3.categorylibelle,
-                                category2id = gnt.prrr.category2id,
+                                category2id = gnt.prod.category2id,
                                 category2libelle = gnt.a.l3.category2libelle,
-                                category4id = gnt.prrr.category4id,
+                                category4id = gnt.prod.category4id,
                                 category4libelle = gnt.a.l3.category4libelle,
                                 fournisseurid = gnt.a.l3.fournisseurid,
                                 fournisseur = gnt.a.l3.fournisseur,
-                                ht_vente = gnt.prrr.ht_vente,
+                                ht_vente = gnt.prod.ht_vente,
                                 ttc_vente = ss.ancienprix,
                                 remiseduau = ss.remise,
                                 ttcapresremise = ss.prixttc,
-                                ht_achat = gnt.prrr.ht_achat,
-                                ttc_achat = gnt.prrr.ht_achat,
-                                tvaachat = gnt.prrr.tvaachat,
-                                tvavente = gnt.prrr.tvavente,
-                                reference = gnt.prrr.reference,
-                                produitcode = gnt.prrr.produitcode,
-                                produitlibelle = gnt.prrr.produitlibelle,
+                                ht_achat = gnt.prod.ht_achat,
+                                ttc_achat = gnt.prod.ht_achat,
+                                tvaachat = gnt.prod.tvaachat,
+                                tvavente = gnt.prod.tvavente,
+                                reference = gnt.prod.reference,
+                                produitcode = gnt.prod.produitcode,
+                                produitlibelle = gnt.prod.produitlibelle,
                                 qtebarcode = gnt.a.l1.qtestock,
                                 ordree = gnt.a.l3.ordree,
                                 taillelibelle = gnt.a.l3.taillelibelle,
                                 couleurlibelle = gnt.a.l3.couleurlibelle,
-                                produitlibellecourt = gnt.prrr.produitlibellecourt
+                                produitlibellecourt = gnt.prod.produitlibellecourt
                             }).ToList();
 
                     if (reslt.Any())
                     {
-                        myprod2222.AddRange(reslt.ToList());
+                        listevariantes.AddRange(reslt.ToList());
                     }
 
-                    var myview = new barcodeprintctView(myprod2222, "Impression Etiquette Solde " + Entity.libelle, 88) { Title = "Impression Etiquette Solde " + Entity.libelle };
+                    var myview = new barcodeprintctView(listevariantes, "Impression Etiquette Solde " + Entity.libelle, 88) { Title = "Impression Etiquette Solde " + Entity.libelle };
                     myview.ShowDialog();
                 }
 
