@@ -73,10 +73,10 @@ namespace Galvalia.Views
             {
                 if (IsNew != true)
                 {
-                    codesoldepromo prrr = mycontext.codesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Entity.codesoldepromoid).FirstOrDefault();
-                    if (prrr != null)
+                    codesoldepromo promorelue = mycontext.codesoldepromos.AsNoTracking().Where(x => x.codesoldepromoid == Entity.codesoldepromoid).FirstOrDefault();
+                    if (promorelue != null)
                     {
-                        this.Entity = prrr;
+                        this.Entity = promorelue;
                     }
                 }
             }
