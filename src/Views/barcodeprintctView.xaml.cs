@@ -591,9 +591,9 @@ namespace Galvalia.Views
                 {
                     // A match on reference, barcode or product code is accepted, and only the
                     // first match is kept when several products share the text.
-                    var prrr = mycontext.produits.AsNoTracking().Where(x => x.reference == rftxt || x.barcode2 == rftxt || x.produitcode==rftxt).FirstOrDefault();
+                    var produittrouve = mycontext.produits.AsNoTracking().Where(x => x.reference == rftxt || x.barcode2 == rftxt || x.produitcode==rftxt).FirstOrDefault();
 
-                    if(prrr!=null)
+                    if(produittrouve!=null)
                     {
                         // Clearing the text raises this handler again with an empty value, which
                         // the empty check ignores.
@@ -602,7 +602,7 @@ namespace Galvalia.Views
                         // The list is replaced by every variant of the found product, without the
                         // previous rows or any promotion pricing, and the quantities are whatever
                         // the view holds.
-                        Listeprintproduits = new ObservableCollection<produitctview>(mycontext.produitctviews.Where(x=>x.produitid==prrr.produitid));
+                        Listeprintproduits = new ObservableCollection<produitctview>(mycontext.produitctviews.Where(x=>x.produitid==produittrouve.produitid));
                         RaisePropertyChanged("Listeprintproduits");
 
                         gridControl.ItemsSource = Listeprintproduits;
