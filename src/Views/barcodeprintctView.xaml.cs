@@ -290,10 +290,10 @@ namespace Galvalia.Views
                         if (ispromo)
                         {
 
-                            var lspppp = mydetails.Where(x => x.produitid != null).Select(x => x.produitid).Distinct().ToList();
+                            var listeproduitid = mydetails.Where(x => x.produitid != null).Select(x => x.produitid).Distinct().ToList();
 
 
-                            List<produitctview> ls = mycontext.produitsviews.AsNoTracking().Where(x => lspppp.Contains(x.produitid)).ToList().Select(x => new produitctview
+                            List<produitctview> ls = mycontext.produitsviews.AsNoTracking().Where(x => listeproduitid.Contains(x.produitid)).ToList().Select(x => new produitctview
                             {
                                 produitid = x.produitid,
                                 produitcode = x.produitcode,
@@ -339,10 +339,10 @@ namespace Galvalia.Views
 
                             // This id list feeds a query whose result lspv is not used below; the
                             // rows come straight from the promotion lines.
-                            var lspppp = mydetails.Where(x => x.produitid != null).Select(x => x.produitid).Distinct().ToList();
+                            var listeproduitid = mydetails.Where(x => x.produitid != null).Select(x => x.produitid).Distinct().ToList();
 
 
-                            var lspv = mycontext.produitsviews.AsNoTracking().Where(x => lspppp.Contains(x.produitid)).ToList();
+                            var lspv = mycontext.produitsviews.AsNoTracking().Where(x => listeproduitid.Contains(x.produitid)).ToList();
 
                          
                             // Each promotion line carries its own old price and rate, so the
