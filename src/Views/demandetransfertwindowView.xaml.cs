@@ -1077,7 +1077,7 @@ namespace Galvalia.Views
 
         /// <summary>
         /// Resets the new-item row, then opens the product picker as a modal window. The chosen
-        /// product is applied in crr_closed.
+        /// product is applied in Produitshow_Closed.
         /// </summary>
         void Search()
         {
@@ -1107,9 +1107,9 @@ namespace Galvalia.Views
                 myelem?.Focus();
 
 
-                produitshowView Crrr = new produitshowView(this, 2, MyDataContext.Mysiteid);
-                Crrr.Closed += new EventHandler(crr_closed);
-                Crrr.ShowDialog();
+                produitshowView produitshow = new produitshowView(this, 2, MyDataContext.Mysiteid);
+                produitshow.Closed += new EventHandler(Produitshow_Closed);
+                produitshow.ShowDialog();
             }
             catch (Exception ex)
             {
@@ -1118,14 +1118,14 @@ namespace Galvalia.Views
             }
         }
 
-        private void crr_closed(object sender, EventArgs e)
+        private void Produitshow_Closed(object sender, EventArgs e)
         {
             try
             {
-                produitshowView crr = sender as produitshowView;
-                if (crr.DialogResult == true)
+                produitshowView produitshow = sender as produitshowView;
+                if (produitshow.DialogResult == true)
                 {
-                    setproduct(crr.SelectedProduct);
+                    setproduct(produitshow.SelectedProduct);
 
 
                 }
@@ -1308,9 +1308,9 @@ namespace Galvalia.Views
         {
             try
             {
-                ChoixColonneWindow crr = new ChoixColonneWindow("demandetransfertwindowView", "Detailvente", griddet);
-                crr.Closed += new EventHandler(cc_Closed);
-                crr.ShowDialog();
+                ChoixColonneWindow choixcolonne = new ChoixColonneWindow("demandetransfertwindowView", "Detailvente", griddet);
+                choixcolonne.Closed += new EventHandler(Choixcolonne_Closed);
+                choixcolonne.ShowDialog();
             }
             catch (Exception ex)
             {
@@ -1318,7 +1318,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void cc_Closed(object sender, EventArgs e)
+        private void Choixcolonne_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -1534,12 +1534,12 @@ namespace Galvalia.Views
             try
             {
                 decimal remiseduau=0;
-                promoshowView Promooo = new promoshowView(this);
-                Promooo.Closed += new EventHandler(Promooo_Closed);
-                // The promo window is modal. Mycodepromo is set by Promooo_Closed before
+                promoshowView promoshow = new promoshowView(this);
+                promoshow.Closed += new EventHandler(Promoshow_Closed);
+                // The promo window is modal. Mycodepromo is set by Promoshow_Closed before
                 // ShowDialog returns, so it keeps a code chosen on an earlier call if this one is
                 // closed without choosing.
-                Promooo.ShowDialog();
+                promoshow.ShowDialog();
 
                 if (Mycodepromo == null) { return; }
                 string libelle = "";
@@ -1559,16 +1559,16 @@ namespace Galvalia.Views
             }
         }
         codepromo Mycodepromo { get; set; }
-        private void Promooo_Closed(object sender, EventArgs e)
+        private void Promoshow_Closed(object sender, EventArgs e)
         {
             try
             {
 
-                promoshowView crr = sender as promoshowView;
-                if (crr.DialogResult == true)
+                promoshowView promoshow = sender as promoshowView;
+                if (promoshow.DialogResult == true)
                 {
                   
-                    Mycodepromo = crr.SelectedProduct;
+                    Mycodepromo = promoshow.SelectedProduct;
 
 
                 }
