@@ -367,7 +367,7 @@ namespace Galvalia.Views
                     // whether it is editing the pending entry row or a saved line.
                     bool isnewrow = gridview.FocusedRowHandle == System.Int32.MinValue + 1;
                     var mm = new editremiseView(MyDataContext.Entity, dv, MyDataContext, 16, isnewrow);
-                    mm.Closed += Crrr_Closed1;
+                    mm.Closed += Editremise_Closed;
                     try
                     {
                         MahApps.Metro.Controls.MetroWindow win = System.Windows.Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
@@ -396,7 +396,7 @@ namespace Galvalia.Views
         {
         }
 
-        private void Crrr_Closed1(object sender, EventArgs e)
+        private void Editremise_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -478,7 +478,7 @@ namespace Galvalia.Views
             {
                 focucednewrow();
                 produitshowView mm = new produitshowView(this,modeliste:1,siteid: MyDataContext.Mysiteid);
-                mm.Closed += Crrr_Closed;
+                mm.Closed += Produitshow_Closed;
                 mydbinit.Showwindow(mm);
                 
             }
@@ -487,7 +487,7 @@ namespace Galvalia.Views
                 DXMessageBox.Show(ex.Message);
             }
         }
-        private void Crrr_Closed(object sender, EventArgs e)
+        private void Produitshow_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -2036,7 +2036,7 @@ namespace Galvalia.Views
                 decimal remdup = 0;
                 promoshowView mm = new promoshowView(this);
                 MyDataContext.myrefresh();
-                mm.Closed += Promooo_Closed;
+                mm.Closed += Promoshow_Closed;
                 try
                 {
                     MahApps.Metro.Controls.MetroWindow win = System.Windows.Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
@@ -2050,7 +2050,7 @@ namespace Galvalia.Views
                 {
                 }
                 mm.ShowDialog();
-                // Mycodepromo is set only by Promooo_Closed on a confirmed choice. If the dialog
+                // Mycodepromo is set only by Promoshow_Closed on a confirmed choice. If the dialog
                 // is cancelled, nothing is printed.
                 if (Mycodepromo == null)
                 {
@@ -2079,7 +2079,7 @@ namespace Galvalia.Views
 
         }
         codepromo Mycodepromo { get; set; }
-        private void Promooo_Closed(object sender, EventArgs e)
+        private void Promoshow_Closed(object sender, EventArgs e)
         {
             try
             {
