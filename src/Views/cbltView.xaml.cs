@@ -206,7 +206,7 @@ namespace Galvalia.Views
                 
                
                 var win = new produitshowView(this,0, MyDataContext.Mysiteid);
-                win.Closed += Crrr_Closed;
+                win.Closed += Produitshow_Closed;
                 mydbinit.Showwindow(win);
                 
             }
@@ -215,7 +215,7 @@ namespace Galvalia.Views
                 DXMessageBox.Show(ex.Message);
             }
         }
-        private void Crrr_Closed(object sender, System.EventArgs e)
+        private void Produitshow_Closed(object sender, System.EventArgs e)
         {
             try
             {

@@ -337,7 +337,7 @@ public partial class cdeviswindowView : UserControl
         {
             focucednewrow();
             produitshowView MyProduitSearch = new produitshowView(this, 0, MyDataContext.Mysiteid);
-            MyProduitSearch.Closed += Crrr_Closed;
+            MyProduitSearch.Closed += Produitshow_Closed;
             mydbinit.Showwindow(MyProduitSearch);
         }
         catch (Exception ex)
@@ -346,7 +346,7 @@ public partial class cdeviswindowView : UserControl
         }
     }
 
-    private void Crrr_Closed(object sender, EventArgs e)
+    private void Produitshow_Closed(object sender, EventArgs e)
     {
         try
         {
@@ -1417,7 +1417,7 @@ public partial class cdeviswindowView : UserControl
         }
     }
 
-    private  void Crrr_Closing(object sender, CancelEventArgs e)
+    private  void Produitshow_Closing(object sender, CancelEventArgs e)
     {
         try
         {

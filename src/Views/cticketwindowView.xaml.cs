@@ -362,7 +362,7 @@ namespace Galvalia.Views
                 focucednewrow();
 
                 var w1 = new produitshowView(this, 0, MyDataContext.Mysiteid);
-                w1.Closed += new EventHandler(Crrr_Closed);
+                w1.Closed += new EventHandler(Produitshow_Closed);
 
                 mydbinit.Showwindow(w1);
 
@@ -373,7 +373,7 @@ namespace Galvalia.Views
             }
 
         }
-        private void Crrr_Closed(object sender, EventArgs e)
+        private void Produitshow_Closed(object sender, EventArgs e)
         {
             try
             {
