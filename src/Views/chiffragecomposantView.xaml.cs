@@ -1624,7 +1624,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Edddd_Closed(object sender, EventArgs e)
+        private void Edition_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -2111,7 +2111,7 @@ namespace Galvalia.Views
             {
 
                 var produit = new produitfindView();
-                produit.Closed += Crrr_Closed;
+                produit.Closed += Produitfind_Closed;
                 mydbinit.Showwindow(produit);
             }
             catch (Exception ex)
@@ -2120,7 +2120,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Crrr_Closed(object sender, EventArgs e)
+        private void Produitfind_Closed(object sender, EventArgs e)
         {
             try
 

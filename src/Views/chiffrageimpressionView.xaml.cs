@@ -1146,7 +1146,7 @@ namespace Galvalia.Views
             {
 
                 produitfindView ccpf = new produitfindView();
-                ccpf.Closed += Crrr_Closed;
+                ccpf.Closed += Produitfind_Closed;
                 mydbinit.Showwindow(ccpf);
             }
             catch (Exception ex)
@@ -1154,7 +1154,7 @@ namespace Galvalia.Views
                 DXMessageBox.Show(ex.Message);
             }
         }
-        private void Crrr_Closed(object sender, EventArgs e)
+        private void Produitfind_Closed(object sender, EventArgs e)
         {
             try
             {
