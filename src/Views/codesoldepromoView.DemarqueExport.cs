@@ -53,7 +53,7 @@ namespace Galvalia.Views
                     }
                     // Subscribe before ShowDialog, which blocks until the editor closes, so the
                     // reload handler is attached in time.
-                    itemview.Closed += Prrr_Closed;
+                    itemview.Closed += Demarquesolde_Closed;
                     itemview.ShowDialog();
                 }
             }
@@ -67,7 +67,7 @@ namespace Galvalia.Views
         /// without tracking, so the context keeps no stale copy of the promotion; if the row is
         /// gone, the current Entity stays.
         /// </summary>
-        private void Prrr_Closed(object? sender, EventArgs e)
+        private void Demarquesolde_Closed(object? sender, EventArgs e)
         {
             try
             {

@@ -179,7 +179,7 @@ namespace Galvalia.Views
 
         codepromo Mycodepromo { get; set; }
 
-        void Promooo_Closed(object sender, EventArgs e)
+        void Promoshow_Closed(object sender, EventArgs e)
         {
             try
             {
