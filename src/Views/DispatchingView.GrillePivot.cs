@@ -415,7 +415,7 @@ namespace Galvalia.Views
                                     {
                                     var mypds = Listedets.Where(x => x.produitid == myitem.produitid).ToList();
                                     EditdispatchingView ett = new EditdispatchingView(myitem.produitid, mypds,this.Mycodepromoid, this ,Modeid );
-                                        ett.Closed += Ettt_Closed;
+                                        ett.Closed += Editdispatching_Closed;
                                         try
                                         {
                                             MahApps.Metro.Controls.MetroWindow parentWindow = Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
@@ -438,7 +438,7 @@ namespace Galvalia.Views
 
         }
 
-        private void Ettt_Closed(object sender, EventArgs e)
+        private void Editdispatching_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -633,7 +633,7 @@ namespace Galvalia.Views
                             EditdispatchingView ett = new EditdispatchingView(myitem.produitid, mypds, this.Mycodepromoid, this,Modeid);
                             // The grid is reloaded after the editor closes so that edited
                             // quantities show up.
-                            ett.Closed += Ettt_Closed;
+                            ett.Closed += Editdispatching_Closed;
                             try
                             {
                                 // The dialog is owned by the first MetroWindow found. If there is
