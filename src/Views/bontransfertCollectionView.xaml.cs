@@ -169,7 +169,7 @@ public partial class bontransfertCollectionView : UserControl
                 {
                     var livraifsonprint = new Views.Stock.livraisonprintbtView(mylivids, this);
                             // The grid data is refreshed once the print dialog closes.
-                            livraifsonprint.Closed += Libbb_Closed;
+                            livraifsonprint.Closed += Livraisonprint_Closed;
                             
                             try
                 {
@@ -192,7 +192,7 @@ public partial class bontransfertCollectionView : UserControl
         }
     }
 
-      private void Libbb_Closed(object sender, EventArgs e)
+      private void Livraisonprint_Closed(object sender, EventArgs e)
       {
                         
                         try
