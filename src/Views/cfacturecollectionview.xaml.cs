@@ -24,7 +24,7 @@ namespace Galvalia.Views
     public partial class cfactureCollectionView : UserControl
     {
 
-        private List<statusfacture> liststatusss = new List<statusfacture>();
+        private List<statusfacture> liststatus = new List<statusfacture>();
 
         public cfactureCollectionView()
         {
@@ -623,10 +623,10 @@ namespace Galvalia.Views
                     mydbinit.statusfactures = mydbinit.mycontext.statusfactures.AsNoTracking().ToList() ;
 
                 }
-                liststatusss = mydbinit.statusfactures;
+                liststatus = mydbinit.statusfactures;
                 // Each status becomes a menu item tagged with its id; the click handler parses
                 // that tag back to an int.
-                foreach (var status in liststatusss)
+                foreach (var status in liststatus)
                 {
                     BarButtonItem myitem = new BarButtonItem
                     {
@@ -718,7 +718,7 @@ namespace Galvalia.Views
                         statusfacture mystatus = null;
                         if (this.gridControl.SelectedItems != null && this.gridControl.SelectedItems.Count > 0)
                         {
-                            mystatus = liststatusss.Where(x => x.statusfactureid == currentstatusid).FirstOrDefault();
+                            mystatus = liststatus.Where(x => x.statusfactureid == currentstatusid).FirstOrDefault();
                             // The in-memory rows are updated so the grid reflects the change
                             // before or without a reload.
                             foreach (var myselectedRecord in this.gridControl.SelectedItems)
@@ -734,7 +734,7 @@ namespace Galvalia.Views
                         {
                             if (this.gridControl.CurrentItem != null)
                             {
-                                mystatus = liststatusss.Where(x => x.statusfactureid == currentstatusid).FirstOrDefault();
+                                mystatus = liststatus.Where(x => x.statusfactureid == currentstatusid).FirstOrDefault();
                                 (this.gridControl.CurrentItem as cfacture).statusfactureid = currentstatusid;
                                 (this.gridControl.CurrentItem as cfacture).statusfacture = mystatus;
                             }

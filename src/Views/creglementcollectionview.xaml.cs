@@ -24,7 +24,7 @@ namespace Galvalia.Views
         private Galvalia.ViewModels.creglementCollectionViewModel ViewModel => DataContext as Galvalia.ViewModels.creglementCollectionViewModel;
 
         private readonly ApiClient _apiClient = new ApiClient();
-        private List<Model.statusreglement> liststatusss = new List<Model.statusreglement>();
+        private List<Model.statusreglement> liststatus = new List<Model.statusreglement>();
         
         
         public creglementCollectionView()
@@ -176,16 +176,16 @@ namespace Galvalia.Views
             {
                 if (!string.IsNullOrEmpty(mydbinit.UrlwebApi))
                 {
-                    liststatusss = await _apiClient.GetStatusReglementAsync();
+                    liststatus = await _apiClient.GetStatusReglementAsync();
                 }
                 else
                 {
-                    liststatusss = mydbinit.mycontext.statusreglements.AsNoTracking().ToList();
+                    liststatus = mydbinit.mycontext.statusreglements.AsNoTracking().ToList();
                 }
                 // Clearing first prevents duplicate entries when Loaded fires again after the
                 // control is re-attached.
                 brStatus.Items.Clear();
-                foreach (var status in liststatusss.OrderBy(x=>x.statusreglementid))
+                foreach (var status in liststatus.OrderBy(x=>x.statusreglementid))
                 {
                     var statusItem = new DevExpress.Xpf.Bars.BarButtonItem
                     {
@@ -193,7 +193,7 @@ namespace Galvalia.Views
                         Tag = status.statusreglementid,
                         Background = getcolor(status.couleur)
                     };
-                    statusItem.ItemClick += Rrrrr_ItemClick;
+                    statusItem.ItemClick += Status_ItemClick;
                     brStatus.Items.Add(statusItem);
                 }
             }
@@ -207,7 +207,7 @@ namespace Galvalia.Views
         /// Applies the clicked status to the selected rows, or to the current row when none are
         /// selected.
         /// </summary>
-        private async void Rrrrr_ItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
+        private async void Status_ItemClick(object sender, DevExpress.Xpf.Bars.ItemClickEventArgs e)
         {
             try
             {
@@ -231,7 +231,7 @@ namespace Galvalia.Views
                 await _apiClient.UpdateStatusAsync(ids, newStatusId);
                 
                 // Update local data (optional if we call API, but good for speed)
-                var newStatus = liststatusss.FirstOrDefault(s => s.statusreglementid == newStatusId);
+                var newStatus = liststatus.FirstOrDefault(s => s.statusreglementid == newStatusId);
                 if (newStatus != null)
                 {
                     foreach (var item in selectedItems)
