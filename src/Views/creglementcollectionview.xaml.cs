@@ -96,12 +96,12 @@ namespace Galvalia.Views
             {
                 if (gridControl.CurrentItem != null)
                 {
-                    var iddd = (gridControl.CurrentItem as Model.creglement).creglementid;
+                    var reglementid = (gridControl.CurrentItem as Model.creglement).creglementid;
 
                     // Reloads the row from the database without tracking, so the receipt shows
                     // stored values rather than unsaved grid edits.
                     var ssdd = Model.creglement.GetfichesuivedetInfo(mydbinit.mycontext.creglements.AsNoTracking()
-                            .Where(x =>x.creglementid==iddd))
+                            .Where(x =>x.creglementid==reglementid))
                         .ToList();
                     // The net amount is rounded to three decimals before it is converted to words,
                     // so the figures and the words agree, e.g. 12.34567 gives 12.346.
