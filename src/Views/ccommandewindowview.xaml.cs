@@ -420,10 +420,10 @@ namespace Galvalia.Views {
                     var p = currentitem;
                     // A line without an id throws here, and the outer catch ends the action. The
                     // line must be saved before it can get a work file.
-                    var idddd = p.id.Value;
+                    var detccid = p.id.Value;
                     // At most one work file per order line is looked up, by detccid. Its absence
                     // decides between creating a new one and editing the existing one.
-                    var doctrv = MyDataContext.mycontext.dossiertravails.Where(x => x.detccid == idddd).FirstOrDefault();
+                    var doctrv = MyDataContext.mycontext.dossiertravails.Where(x => x.detccid == detccid).FirstOrDefault();
                     if (doctrv == null) {
                         var initinfo = new ViewModelInitInfo() {
                             UnitOfWorkPolicy = UnitOfWorkPolicy.RegisterAsCurrent,
@@ -433,7 +433,7 @@ namespace Galvalia.Views {
                         var modelviewid = "dossiertravail";
                         // A new work file is created for the line id, and its header fields are
                         // then filled from the order.
-                        var ss = dossiertravailViewModel.Create(null, initinfo, modelviewid, idddd);
+                        var ss = dossiertravailViewModel.Create(null, initinfo, modelviewid, detccid);
                         ss.ParentViewModel = this;
 
                         // The order is re-read without tracking through GetcommandeInfo so related
