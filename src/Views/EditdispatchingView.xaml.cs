@@ -630,10 +630,10 @@ namespace Galvalia.Views
                                 tempdisp = dbcontext.dispatchings.Where(x => x.etatdispatchingid == 0 && x.typeid == Modeid && x.siteid == rr.sitedispid && x.siterecepteurid == rr.sitedestid && x.datecreation.Date == System.DateTime.Now.Date).FirstOrDefault();
                                 if (tempdisp == null)
                                 {
-                                    EntityEntry<Model.dispatching> tempddd = dbcontext.dispatchings.Add(new Model.dispatching
+                                    EntityEntry<Model.dispatching> entreedispatching = dbcontext.dispatchings.Add(new Model.dispatching
                                     { siteid = rr.sitedispid, siterecepteurid = rr.sitedestid, typeid = Modeid });
                                     dbcontext.SaveChanges();
-                                    tempdisp = tempddd.Entity;
+                                    tempdisp = entreedispatching.Entity;
                                 }
                                 Model.detdispatching detrr = dbcontext.detdispatchings.Where(x => x.dispatchingid == tempdisp.dispatchingid && x.siteid == tempdisp.siteid && x.siterecepteurid == tempdisp.siterecepteurid && x.produitid == rr.produitid && x.produit2id == rr.produit2id).FirstOrDefault();
                                 if (detrr != null)
