@@ -255,10 +255,10 @@ namespace Galvalia.Views
                 {
                     System.Windows.IInputElement myedit = System.Windows.Input.Keyboard.FocusedElement;
                     bool isedit = false;
-                    GridColumn cmmm = gridview.FocusedColumn;
+                    GridColumn colonnecourante = gridview.FocusedColumn;
                     // Matching on the editor's type name is what decides whether the user is
                     // really editing a cell.
-                    if (((cmmm != null && cmmm.FieldName == "action") || (myedit!=null && myedit.ToString()== "DevExpress.Xpf.Editors.InplaceBaseEdit")))
+                    if (((colonnecourante != null && colonnecourante.FieldName == "action") || (myedit!=null && myedit.ToString()== "DevExpress.Xpf.Editors.InplaceBaseEdit")))
                     {
                         isedit = true;
                     }
