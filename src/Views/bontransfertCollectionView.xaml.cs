@@ -484,9 +484,9 @@ public partial class bontransfertCollectionView : UserControl
                                 // concatenated into the text. The header table and the detail
                                 // table must always be set to the same state.
                                 var tt = "update bontransferts set etatbontransfertid=2 where bontransfertid ={0}";
-                                var ttt = "update detbontransferts set etatbontransfertid=2 where bontransfertid ={0}";
+                                var sqlstring = "update detbontransferts set etatbontransfertid=2 where bontransfertid ={0}";
                                 database.Database.ExecuteSqlRaw(tt, pp.bontransfertid);
-                                database.Database.ExecuteSqlRaw(ttt, pp.bontransfertid);
+                                database.Database.ExecuteSqlRaw(sqlstring, pp.bontransfertid);
 
 
                             }
@@ -580,9 +580,9 @@ public partial class bontransfertCollectionView : UserControl
                             {
 
                                 var tt = "update bontransferts set etatbontransfertid=2 where bontransfertid ={0}";
-                                var ttt = "update detbontransferts set etatbontransfertid=2 where bontransfertid ={0}";
+                                var sqlstring = "update detbontransferts set etatbontransfertid=2 where bontransfertid ={0}";
                                 database.Database.ExecuteSqlRaw(tt, pp.bontransfertid);
-                                database.Database.ExecuteSqlRaw(ttt, pp.bontransfertid);
+                                database.Database.ExecuteSqlRaw(sqlstring, pp.bontransfertid);
 
 
                             }
@@ -675,9 +675,9 @@ public partial class bontransfertCollectionView : UserControl
                             {
 
                                 var tt = "update bontransferts set etatbontransfertid=3 where bontransfertid ={0}";
-                                var ttt = "update detbontransferts set etatbontransfertid=3 where bontransfertid ={0}";
+                                var sqlstring = "update detbontransferts set etatbontransfertid=3 where bontransfertid ={0}";
                                 database.Database.ExecuteSqlRaw(tt, pp.bontransfertid);
-                                database.Database.ExecuteSqlRaw(ttt, pp.bontransfertid);
+                                database.Database.ExecuteSqlRaw(sqlstring, pp.bontransfertid);
 
 
                             }
@@ -759,10 +759,10 @@ public partial class bontransfertCollectionView : UserControl
                             {
 
                                 var tt = "update bontransferts set etatbontransfertid=1 where bontransfertid ={0}";
-                                var ttt = "update detbontransferts set etatbontransfertid=1 where bontransfertid ={0}";
+                                var sqlstring = "update detbontransferts set etatbontransfertid=1 where bontransfertid ={0}";
                                 
                                 database.Database.ExecuteSqlRaw(tt, pp.bontransfertid);
-                                database.Database.ExecuteSqlRaw(ttt, pp.bontransfertid);
+                                database.Database.ExecuteSqlRaw(sqlstring, pp.bontransfertid);
 
 
                             }
