@@ -510,12 +510,12 @@ namespace Galvalia.Views
 
             try
             {
-                object tttt = (e.Item as BarButtonItem).Tag;
-                if (tttt == null)
+                object tag = (e.Item as BarButtonItem).Tag;
+                if (tag == null)
                 {
                     return;
                 }
-                switch (tttt.ToString())
+                switch (tag.ToString())
                 {
                     case "1":
                         AddProduit();
