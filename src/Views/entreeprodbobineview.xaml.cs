@@ -807,12 +807,12 @@ namespace Galvalia.Views
                     // visibility, caption and minimum width from the stored layout.
                     if (col.Fixed != DevExpress.Xpf.Grid.FixedStyle.Left && col.Fixed != DevExpress.Xpf.Grid.FixedStyle.Right)
                     {
-                        var uuu = MyListemasterviews.Where(x => x.libelle == col.FieldName).FirstOrDefault();
-                        if (uuu != null)
+                        var configcolonne = MyListemasterviews.Where(x => x.libelle == col.FieldName).FirstOrDefault();
+                        if (configcolonne != null)
                         {
-                            col.Visible = uuu.visible;
-                            col.Header = uuu.caption;
-                            col.MinWidth = uuu.minlargeur;
+                            col.Visible = configcolonne.visible;
+                            col.Header = configcolonne.caption;
+                            col.MinWidth = configcolonne.minlargeur;
                         }
                     }
                 }
