@@ -214,16 +214,16 @@ namespace Galvalia.Views
 
                 var myinv = this.lookinv.SelectedItems?.Cast<Galvalia.Model.inventaire>().ToList() ?? new List<inventaire>();
 
-                var dettt = myinv.Select(x => x.inventaireid).ToList();
+                var listeinventaireid = myinv.Select(x => x.inventaireid).ToList();
 
 
                 // With no inventory selected, nothing is queried.
-                if (dettt.Count > 0)
+                if (listeinventaireid.Count > 0)
                 {
 
                     // The selected ids are checked against the database before the differences are
                     // read.
-                    if (mycontext.inventaires.AsNoTracking().Where(x => dettt.Contains(x.inventaireid)).ToList().Count > 0)
+                    if (mycontext.inventaires.AsNoTracking().Where(x => listeinventaireid.Contains(x.inventaireid)).ToList().Count > 0)
                     {
 
                         // Rows with zero difference are skipped and the product filter applies
@@ -232,7 +232,7 @@ namespace Galvalia.Views
                         // memory.
                         var query = (from x in mycontext.detinventaires.AsNoTracking().Where(x => x.ecart != 0
                                              && (myproduitid > 0 ? x.produitid == myproduitid : true)
-                                             && (dettt.Contains(x.inventaireid)))
+                                             && (listeinventaireid.Contains(x.inventaireid)))
                                      group x by new
                                      {
                                          x.produit2id,
