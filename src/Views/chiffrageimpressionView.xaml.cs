@@ -902,7 +902,7 @@ namespace Galvalia.Views
 
                             if (detchiffrageid <= 0)
                             {
-                                var rrr = dbx.detchiffrages.Add(new Galvalia.Model.detchiffrage
+                                var entreedetail = dbx.detchiffrages.Add(new Galvalia.Model.detchiffrage
                                 {
                                     taxefamilleid = myprod.taxefamilleid,
                                     qte = NbPieces,
@@ -943,9 +943,9 @@ namespace Galvalia.Views
                                 // in. Later saves then take the update branch, and components can
                                 // now be attached to this id.
                                 dbx.SaveChanges();
-                                if (rrr != null)
+                                if (entreedetail != null)
                                 {
-                                    detchiffrageid = rrr.Entity.detchiffrageid;
+                                    detchiffrageid = entreedetail.Entity.detchiffrageid;
                                 }
                                 else
                                 {
@@ -1585,20 +1585,20 @@ namespace Galvalia.Views
                                                 pricevalue = newcomp.ht_achat * (1 - newcomp.remise_achat / 100) * (1 + ((newcomp.fodecachat + newcomp.dcachat) / 100));
                                             }
                                             pricevalue = decimal.Round(pricevalue, 3);
-                                            var rrr = dbx.composantchiffrages.Where(x => x.chiffrageid == chiffrageid && x.detchiffrageid == detchiffrageid && x.composantchiffrageid == rr.composantchiffrageid).FirstOrDefault();
-                                            if (rrr != null)
+                                            var composantexistant = dbx.composantchiffrages.Where(x => x.chiffrageid == chiffrageid && x.detchiffrageid == detchiffrageid && x.composantchiffrageid == rr.composantchiffrageid).FirstOrDefault();
+                                            if (composantexistant != null)
                                             {
                                                 dbx.Database.BeginTransaction();
-                                                rrr.produitcmpid = newcomp.produitid;
-                                                rrr.prixuht = pricevalue;
-                                                rrr.prixuvht = newcomp.ht_vente;
-                                                rrr.prixuvttc = newcomp.ttc_vente;
+                                                composantexistant.produitcmpid = newcomp.produitid;
+                                                composantexistant.prixuht = pricevalue;
+                                                composantexistant.prixuvht = newcomp.ht_vente;
+                                                composantexistant.prixuvttc = newcomp.ttc_vente;
                                                 // After a component swap the cost is the new price ×
                                                 // quantity, raised by the risk and loss percentages
                                                 // the row keeps.
-                                                rrr.coutht = pricevalue * rrr.qte * (1 + ((rrr.tauxrisque + rrr.tauxperte) / 100));
-                                                dbx.composantchiffrages.Attach(rrr);
-                                                dbx.Entry(rrr).State = EntityState.Modified;
+                                                composantexistant.coutht = pricevalue * composantexistant.qte * (1 + ((composantexistant.tauxrisque + composantexistant.tauxperte) / 100));
+                                                dbx.composantchiffrages.Attach(composantexistant);
+                                                dbx.Entry(composantexistant).State = EntityState.Modified;
                                                 dbx.SaveChanges();
                                                 dbx.Database.CommitTransaction();
                                                 rr.produitcmpid = newcomp.produitid;
