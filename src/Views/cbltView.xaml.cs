@@ -2152,7 +2152,7 @@ namespace Galvalia.Views
 
                         continue;
                     }
-                    var bddd = new DevExpress.Xpf.LayoutControl.LayoutItem
+                    var layoutitem = new DevExpress.Xpf.LayoutControl.LayoutItem
                     {
 
                         LabelPosition = DevExpress.Xpf.LayoutControl.LayoutItemLabelPosition.Top,
@@ -2195,7 +2195,7 @@ namespace Galvalia.Views
 
                             sp_edt.SetBinding(DevExpress.Xpf.Editors.TextEditBase.TextProperty, mybind);
                           
-                            bddd.Content = sp_edt;
+                            layoutitem.Content = sp_edt;
                             sp_edt.TabIndex= colonn.TabStop == true ? nbcol : -1;
 
                         }
@@ -2214,13 +2214,13 @@ namespace Galvalia.Views
 
                             var mybind = new Binding("DataRow." + colonn.FieldName);
                             txtedit.SetBinding(DevExpress.Xpf.Editors.TextEditBase.TextProperty, mybind);
-                            bddd.Content = txtedit;
+                            layoutitem.Content = txtedit;
                             txtedit.TabIndex = colonn.TabStop == true ? nbcol : -1;
                         }
                     }
                    
-                    layoutItems.Add(bddd);
-                     dynamicInputPanel.Children.Add(bddd);
+                    layoutItems.Add(layoutitem);
+                     dynamicInputPanel.Children.Add(layoutitem);
                     if(colonn.TabStop== true)
                     {
                          nbcol = nbcol + 1;
@@ -2813,8 +2813,8 @@ namespace Galvalia.Views
 
                             if (((DevExpress.Xpf.Editors.SpinEdit)single_layout_item.Content).Tag.ToString() == fieldname)
                             {
-                                var ccc = Row0.GetValue(fieldname);
-                                ((DevExpress.Xpf.Editors.SpinEdit)single_layout_item.Content).EditValue = ccc;
+                                var valeur = Row0.GetValue(fieldname);
+                                ((DevExpress.Xpf.Editors.SpinEdit)single_layout_item.Content).EditValue = valeur;
                                 
                             }
 
