@@ -70,7 +70,7 @@ namespace Galvalia.Views
 
                     }
                     Mydata = mylistnew;
-                    int iii = 0;
+                    int idtaille = 0;
                     if (griddynamique != null)
                     {
                         griddynamique.ItemsSource = Mydata;
@@ -82,7 +82,7 @@ namespace Galvalia.Views
                             {
                                 try
                                 {
-                                    iii = Convert.ToInt32(item.FieldName);
+                                    idtaille = Convert.ToInt32(item.FieldName);
                                     item.Width = new GridColumnWidth(100, GridColumnUnitType.Star);
                                     item.MinWidth = 50;
                                     item.HorizontalHeaderContentAlignment = System.Windows.HorizontalAlignment.Center;
@@ -92,9 +92,9 @@ namespace Galvalia.Views
                                 {
                                 }
 
-                                if (iii > 0)
+                                if (idtaille > 0)
                                 {
-                                    taille myl = LookUptailles.Where(p => p.tailleid.Equals(iii)).FirstOrDefault();
+                                    taille myl = LookUptailles.Where(p => p.tailleid.Equals(idtaille)).FirstOrDefault();
                                     if (myl != null)
                                     {
                                         item.Header = myl.taillelibelle;
@@ -162,7 +162,7 @@ namespace Galvalia.Views
 
                     }
                     Mydata = mylistnew;
-                    int iii = 0;
+                    int idtaille = 0;
                     if (griddynamique != null)
                     {
                         griddynamique.ItemsSource = Mydata;
@@ -174,7 +174,7 @@ namespace Galvalia.Views
                             {
                                 try
                                 {
-                                    iii = Convert.ToInt32(item.FieldName);
+                                    idtaille = Convert.ToInt32(item.FieldName);
                                     item.Width = new GridColumnWidth(100, GridColumnUnitType.Star);
                                     item.MinWidth = 50;
                                     item.AllowEditing = DevExpress.Utils.DefaultBoolean.True;
@@ -185,9 +185,9 @@ namespace Galvalia.Views
                                 {
                                 }
 
-                                if (iii > 0)
+                                if (idtaille > 0)
                                 {
-                                    taille myl = LookUptailles.Where(p => p.tailleid.Equals(iii)).FirstOrDefault();
+                                    taille myl = LookUptailles.Where(p => p.tailleid.Equals(idtaille)).FirstOrDefault();
                                     if (myl != null)
                                     {
                                         item.Header = myl.taillelibelle;
@@ -248,7 +248,7 @@ namespace Galvalia.Views
 
                     }
                     Mydata = mylistnew;
-                    int iii = 0;
+                    int idtaille = 0;
                     if (griddynamique != null)
                     {
                         griddynamique.ItemsSource = Mydata;
@@ -260,7 +260,7 @@ namespace Galvalia.Views
                             {
                                 try
                                 {
-                                    iii = Convert.ToInt32(item.FieldName);
+                                    idtaille = Convert.ToInt32(item.FieldName);
                                     item.Width = new GridColumnWidth(100, GridColumnUnitType.Star);
                                     item.MinWidth = 50;
                                     item.AllowEditing = DevExpress.Utils.DefaultBoolean.True;
@@ -271,9 +271,9 @@ namespace Galvalia.Views
                                 {
                                 }
 
-                                if (iii > 0)
+                                if (idtaille > 0)
                                 {
-                                    taille myl = LookUptailles.Where(p => p.tailleid.Equals(iii)).FirstOrDefault();
+                                    taille myl = LookUptailles.Where(p => p.tailleid.Equals(idtaille)).FirstOrDefault();
                                     if (myl != null)
                                     {
                                         item.Header = myl.taillelibelle;

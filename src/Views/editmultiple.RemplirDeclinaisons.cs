@@ -190,7 +190,7 @@ namespace Galvalia.Views
 
                 griddynamique.PopulateColumns();               
 
-                int iii = 0;
+                int idtaille = 0;
                 //configurer les colonnes
                 foreach (GridColumn c in griddynamique.Columns)
                 {
@@ -201,9 +201,9 @@ namespace Galvalia.Views
                         {
                             // Size columns are named by the numeric size id, so this conversion
                             // tells size columns apart from any other field. If it throws, that
-                            // column keeps the default settings and iii keeps the value from the
+                            // column keeps the default settings and idtaille keeps the value from the
                             // previous column.
-                            iii = Convert.ToInt32(c.FieldName);
+                            idtaille = Convert.ToInt32(c.FieldName);
                             c.Width = new DevExpress.Xpf.Grid.GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
                             c.MinWidth = 50;
                             c.AllowEditing = DevExpress.Utils.DefaultBoolean.True;
@@ -219,11 +219,11 @@ namespace Galvalia.Views
 
                         }
 
-                        // iii is not reset per column, so a column whose name fails to convert can
+                        // idtaille is not reset per column, so a column whose name fails to convert can
                         // take the header of the previous size.
-                        if (iii > 0)
+                        if (idtaille > 0)
                         {
-                            var myt = LookUptailles.Where(p => p.tailleid.Equals(iii)).FirstOrDefault();
+                            var myt = LookUptailles.Where(p => p.tailleid.Equals(idtaille)).FirstOrDefault();
                             if (myt != null)
                             {
                                 c.Header = myt.taillelibelle;
