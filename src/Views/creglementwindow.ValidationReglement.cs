@@ -121,8 +121,8 @@ namespace Galvalia.Views
                                     // example, 15 withheld at a rate of 1.5 gives 15 / 0.015 =
                                     // 1000. A rate of zero gives a gross of zero instead of
                                     // dividing by zero.
-                                    decimal mtttaxe = tauxrs > 0 ? (entload.montantrs / (tauxrs / 100)) : 0;
-                                    var cretenue = db.cretenues.Add(new Model.cretenue { clientid = Myclientid, agencebid = entload.banqueid.Value, date = Myentity.date, montantbrut = mtttaxe, tauxrs = tauxrs, montant = entload.montantrs, creglementid = Myentity.creglementid, multipleid = Mymultipleid, statusreglementid = Myentity.statusreglementid });
+                                    decimal montantbrutrs = tauxrs > 0 ? (entload.montantrs / (tauxrs / 100)) : 0;
+                                    var cretenue = db.cretenues.Add(new Model.cretenue { clientid = Myclientid, agencebid = entload.banqueid.Value, date = Myentity.date, montantbrut = montantbrutrs, tauxrs = tauxrs, montant = entload.montantrs, creglementid = Myentity.creglementid, multipleid = Mymultipleid, statusreglementid = Myentity.statusreglementid });
                                     db.SaveChanges();
                                     Myrsentity = cretenue.Entity;
                                     decimal rs = entload.montantrs;
