@@ -417,7 +417,7 @@ namespace Galvalia.Views
 
                 if (griddet.SelectedItems !=null)
                 {
-                    var sttt = (griddet.SelectedItems as ObservableCollection<object>).Select(x => x as Model.cfacture).ToList();
+                    var facturesselectionnees = (griddet.SelectedItems as ObservableCollection<object>).Select(x => x as Model.cfacture).ToList();
 
                 }
             }
