@@ -171,12 +171,12 @@ namespace Galvalia.Views
 
                     // Only invoices with typefactureid 1 match. The sheet number must parse as a
                     // long.
-                    Galvalia.Model.cfacture fccc = mycontext.cfactures.Where(x => x.cfacturenumero == Convert.ToInt64(factnum) && x.typefactureid==1).FirstOrDefault();
-                    if (fccc==null)
+                    Galvalia.Model.cfacture facturetrouvee = mycontext.cfactures.Where(x => x.cfacturenumero == Convert.ToInt64(factnum) && x.typefactureid==1).FirstOrDefault();
+                    if (facturetrouvee==null)
                     {
                       DXMessageBox.Show("Facture n'existe pas "+factnum);
                       continue; }
-                    Galvalia.Model.client cl = mycontext.clients.Where(x => x.clientid == fccc.clientid).FirstOrDefault();
+                    Galvalia.Model.client cl = mycontext.clients.Where(x => x.clientid == facturetrouvee.clientid).FirstOrDefault();
                     if (cl==null)
                     {
                       DXMessageBox.Show("client n'existe pas "+factnum);
