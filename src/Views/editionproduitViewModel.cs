@@ -135,10 +135,10 @@ namespace Galvalia.Views
                     {
                         // The alternate-barcode table is searched with the trimmed input, unlike
                         // the lookups above.
-                        Galvalia.Model.produitsimilaire myprodsiieee = Galvalia.Model.produitsimilaire.Getproduitsimilaire(mycontext.produitsimilaires.AsNoTracking().Where(x => x.barcode == (SelectedBarcodeProduit.Trim()))).FirstOrDefault();
-                        if (myprodsiieee != null)
+                        Galvalia.Model.produitsimilaire myprodsimilaire = Galvalia.Model.produitsimilaire.Getproduitsimilaire(mycontext.produitsimilaires.AsNoTracking().Where(x => x.barcode == (SelectedBarcodeProduit.Trim()))).FirstOrDefault();
+                        if (myprodsimilaire != null)
                         {
-                            mypro = mycontext.produits.AsNoTracking().Where(x => x.produitid == myprodsiieee.produitid).FirstOrDefault();
+                            mypro = mycontext.produits.AsNoTracking().Where(x => x.produitid == myprodsimilaire.produitid).FirstOrDefault();
                             if (mypro != null)
                             {
                                 myfound = true;
