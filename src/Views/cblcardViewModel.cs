@@ -347,11 +347,11 @@ namespace Galvalia.Views
         public bool Mywidhrow2 { get; set; }
         
 
-        public void RefreshProduct(produit prodddddd)
+        public void RefreshProduct(produit produitcourant)
         {
             try
             {
-                if (prodddddd == null)
+                if (produitcourant == null)
                 {
                     return;
                 }
@@ -375,7 +375,7 @@ namespace Galvalia.Views
                 }
                 dd.Add("Mymode", m);
                 dd.Add("istransfere", Entity.transfere);
-                dd.Add("produitd", prodddddd.produitid);
+                dd.Add("produitd", produitcourant.produitid);
 
                 cblids.Navigate("detailventeView", dd, this);
             }
@@ -789,20 +789,20 @@ namespace Galvalia.Views
                                                         decimal h = dd.totalhtnet;
                                                         decimal vtc = h * (Tc / 100);
                                                         // Example: net 100 with R 1 and Tc 2 gives vt 1, vtc
-                                                        // 2 and h 103; with VAT 19, fff is 19.57 and h
+                                                        // 2 and h 103; with VAT 19, montanttva is 19.57 and h
                                                         // becomes 122.57.
                                                         h = h * (1 + Tc / 100 + R / 100);
                                                         var tva2 = prod.tvavente;
-                                                        decimal fff = h * (tva2 / 100);
+                                                        decimal montanttva = h * (tva2 / 100);
                                                         h = h * (1 + (tva2 / 100));
-                                                        ttcnet = dd.totalht + vt + vtc + fff;
+                                                        ttcnet = dd.totalht + vt + vtc + montanttva;
                                                         // Unit TTC uses the same cascade. Example: ht 10
                                                         // with the same rates gives 10 * 1.03 * 1.19 =
                                                         // 12.257.
                                                         prix = dd.ht  * (1 + (R / 100) + (Tc / 100)) * (1 + (tva2 / 100));
                                                         var dG = prix;
                                                        
-                                                        var test10 = db.Database.ExecuteSqlRaw("update detcbls set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},ttc={6},totalttc={7},totalttcnet={8} where detcblid={9}", R, Tc, tva2, vt, vtc, fff, dG, ttcnet, h, dd.detcblid);
+                                                        var test10 = db.Database.ExecuteSqlRaw("update detcbls set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},ttc={6},totalttc={7},totalttcnet={8} where detcblid={9}", R, Tc, tva2, vt, vtc, montanttva, dG, ttcnet, h, dd.detcblid);
                                                     }
                                                     db.Database.CommitTransaction();
                                                 }
@@ -1834,9 +1834,9 @@ namespace Galvalia.Views
                 }
                 Selectedfamille.Isselected = true;
                 // Only one family stays marked as selected; the others are cleared.
-                var ddddd = LookUpfamilles.Where(x => x.Isselected == true && x.familleid != Selectedfamille.familleid).ToList();
+                var autresfamilles = LookUpfamilles.Where(x => x.Isselected == true && x.familleid != Selectedfamille.familleid).ToList();
 
-                foreach (var dd in ddddd)
+                foreach (var dd in autresfamilles)
                 {
                     dd.Isselected = false;
                 }
