@@ -971,24 +971,24 @@ namespace Galvalia.Views
                 if (gridview.FocusedRowHandle == GridControl.NewItemRowHandle)
                 {
 
-                    Detailvente ddd = (Detailvente)griddet.GetRow(gridview.FocusedRowHandle);
+                    Detailvente lignecourante = (Detailvente)griddet.GetRow(gridview.FocusedRowHandle);
                     var dd = e.Source;
                     if (e.NewValue != null)
                     {
 
-                        long sss;
-                        if (long.TryParse(e.NewValue.ToString(), out sss))
+                        long produitid;
+                        if (long.TryParse(e.NewValue.ToString(), out produitid))
                         {
-                            MyDataContext.getproduitbyid(sss, in ddd);
+                            MyDataContext.getproduitbyid(produitid, in lignecourante);
                         }
                         else
                         {
-                            MyDataContext.getproduitbyid(null, in ddd);
+                            MyDataContext.getproduitbyid(null, in lignecourante);
                         }
                     }
                     else
                     {
-                        MyDataContext.getproduitbyid(null, in ddd);
+                        MyDataContext.getproduitbyid(null, in lignecourante);
                     }
                 }
             }
