@@ -483,28 +483,28 @@ public partial class cdeviswindowView : UserControl
                 Detailvente myitem = (Detailvente)this.griddet.CurrentItem;
                 // The dialog receives the document id and the line id so it can persist the
                 // description itself; the cell values are then set as well so the grid shows them.
-                EditdescriptionView ddd = new EditdescriptionView(myitem, 0, MyDataContext.Entity.cdevisid, (long)myitem.id);
+                EditdescriptionView fenetredescription = new EditdescriptionView(myitem, 0, MyDataContext.Entity.cdevisid, (long)myitem.id);
                 var w = Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
                 if (w != null)
                 {
-                    ddd.Owner = w;
-                    ddd.Topmost = true;
+                    fenetredescription.Owner = w;
+                    fenetredescription.Topmost = true;
                 }
-                if ((bool)ddd.ShowDialog())
+                if ((bool)fenetredescription.ShowDialog())
                 {
                     GridColumn gg = this.griddet.Columns.Where(x => x.FieldName == "description").FirstOrDefault();
                     if (gg != null)
                     {
-                        this.griddet.SetCellValue(this.griddet.View.FocusedRowHandle, gg, ddd.txtdescription.Text);
+                        this.griddet.SetCellValue(this.griddet.View.FocusedRowHandle, gg, fenetredescription.txtdescription.Text);
                     }
                     GridColumn gg1 = this.griddet.Columns.Where(x => x.FieldName == "descriptiontechnique").FirstOrDefault();
                     if (gg1 != null)
                     {
-                        this.griddet.SetCellValue(this.griddet.View.FocusedRowHandle, gg1, ddd.txtdescriptiontechnique.Text);
+                        this.griddet.SetCellValue(this.griddet.View.FocusedRowHandle, gg1, fenetredescription.txtdescriptiontechnique.Text);
                     }
 
-                    myitem.description = ddd.txtdescription.Text;
-                    myitem.descriptiontechnique = ddd.txtdescriptiontechnique.Text;
+                    myitem.description = fenetredescription.txtdescription.Text;
+                    myitem.descriptiontechnique = fenetredescription.txtdescriptiontechnique.Text;
                     var myc = this.griddet.CurrentItem;
                     // focucednewrow moves focus to the entry row, so the focused row is saved
                     // before and restored after.
@@ -518,18 +518,18 @@ public partial class cdeviswindowView : UserControl
             }
             else if (isrow0)
             {
-                EditdescriptionView ddd = new EditdescriptionView(Row0, 0, MyDataContext.Entity.cdevisid, 0);
+                EditdescriptionView fenetredescription = new EditdescriptionView(Row0, 0, MyDataContext.Entity.cdevisid, 0);
                 var w = Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
                 if (w != null)
                 {
-                    ddd.Owner = w;
-                    ddd.Topmost = true;
+                    fenetredescription.Owner = w;
+                    fenetredescription.Topmost = true;
                 }
-                if ((bool)ddd.ShowDialog())
+                if ((bool)fenetredescription.ShowDialog())
                 {
-                    Row0.description = ddd.txtdescription.Text;
-                    Row0.descriptiontechnique = ddd.txtdescriptiontechnique.Text;
-                    this.txtdescription.Text = ddd.txtdescription.Text;
+                    Row0.description = fenetredescription.txtdescription.Text;
+                    Row0.descriptiontechnique = fenetredescription.txtdescriptiontechnique.Text;
+                    this.txtdescription.Text = fenetredescription.txtdescription.Text;
                 }
             }
         }
