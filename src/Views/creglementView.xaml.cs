@@ -66,11 +66,11 @@ namespace Galvalia.Views
             {
                 if (lookclient.SelectedItem != null)
                 {
-                    client mytoto = lookclient.SelectedItem as client;
+                    client clientselectionne = lookclient.SelectedItem as client;
                     // The custom format groups thousands with spaces and keeps three decimals:
                     // 1234567.5 shows as "1 234 567.500".
-                    xsolde.Text = mytoto.solde.ToString("### ### ##0.000");
-                    xecheance.Text = mytoto.echeance.ToString("### ### ##0.000");
+                    xsolde.Text = clientselectionne.solde.ToString("### ### ##0.000");
+                    xecheance.Text = clientselectionne.echeance.ToString("### ### ##0.000");
 
                     creglementViewModel mdata = DataContext as creglementViewModel;
                     if (mdata != null)
@@ -103,9 +103,9 @@ namespace Galvalia.Views
                 }
                 if (lookclient.SelectedItem != null)
                 {
-                    client mytoto = lookclient.SelectedItem as client;
-                    xsolde.Text = mytoto.solde.ToString("### ### ##0.000");
-                    xecheance.Text = mytoto.echeance.ToString("### ### ##0.000");
+                    client clientselectionne = lookclient.SelectedItem as client;
+                    xsolde.Text = clientselectionne.solde.ToString("### ### ##0.000");
+                    xecheance.Text = clientselectionne.echeance.ToString("### ### ##0.000");
 
                     creglementViewModel mdata = DataContext as creglementViewModel;
                     if (mdata != null)
@@ -124,10 +124,10 @@ namespace Galvalia.Views
                     // The (long) cast only succeeds when EditValue is a boxed long; any other type
                     // throws and the catch leaves the figures unchanged. AsNoTracking keeps the
                     // shared context from tracking this read-only row.
-                    client mytoto = mycontext.clients.AsNoTracking().Where(x => x.clientid == (long)lookclient.EditValue).FirstOrDefault();
+                    client clientselectionne = mycontext.clients.AsNoTracking().Where(x => x.clientid == (long)lookclient.EditValue).FirstOrDefault();
                
-                    xsolde.Text = mytoto.solde.ToString("### ### ##0.000");
-                    xecheance.Text = mytoto.echeance.ToString("### ### ##0.000");
+                    xsolde.Text = clientselectionne.solde.ToString("### ### ##0.000");
+                    xecheance.Text = clientselectionne.echeance.ToString("### ### ##0.000");
 
                    
                     if (mdata != null)
