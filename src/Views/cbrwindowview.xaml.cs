@@ -342,7 +342,7 @@ namespace Galvalia.Views
 
                 decimal totaldetailttc;
                 totaldetailttc = 0;
-                decimal totochangettc = 0;
+                decimal droittimbre = 0;
 
                 // With a discount already applied, the pre-discount TTC is rebuilt from the line
                 // totals. Otherwise the document TTC already is that base.
@@ -359,7 +359,7 @@ namespace Galvalia.Views
                 // This is the TTC amount the existing discount removed. For example, lines
                 // totalling 120 against a document TTC of 108 give 12. It is 0 when there is no
                 // discount.
-                decimal totaldetailttctmp = totaldetailttc - orgttc - totochangettc;
+                decimal totaldetailttctmp = totaldetailttc - orgttc - droittimbre;
                 // Document type 5 is the same code passed to the detail frame, payment, complement
                 // and note windows for this document.
                 int typeid = 5;
@@ -375,7 +375,7 @@ namespace Galvalia.Views
                 parms.Add("Myinitvremise", orgvremise);
                 parms.Add("Myvremisettc", totaldetailttctmp);
                 parms.Add("typeid", typeid);
-                parms.Add("Myinittimbre", totochangettc);
+                parms.Add("Myinittimbre", droittimbre);
                 parms.Add("Myinitht", org_htt);
                 vm.getparams(parms);
                 view.DataContext = vm;
