@@ -517,9 +517,9 @@ namespace Galvalia.Views
                 // sizes by ordree, so rows for one reference and colour stay together.
                 foreach (KeyValuePair<string, string> dd in Listedets.GroupBy(x => new { x.reference, x.couleurlibelle }).Select(x => new KeyValuePair<string, string>(x.Key.reference, x.Key.couleurlibelle)))
                 {
-                    foreach (dispatchingdata qsd in Listedets.Where(x => x.reference == dd.Key && x.couleurlibelle == dd.Value).OrderBy(x => x.ordree))
+                    foreach (dispatchingdata ligne in Listedets.Where(x => x.reference == dd.Key && x.couleurlibelle == dd.Value).OrderBy(x => x.ordree))
                     {
-                        streamvar.Add(new dispatchingdata { reference = dd.Key, couleurid=qsd.couleurid, couleurlibelle = qsd.couleurlibelle, tailleid=qsd.tailleid, taillelibelle = qsd.taillelibelle, qtedispo = qsd.qtedispo, qtestockexp = qsd.qtestockexp });
+                        streamvar.Add(new dispatchingdata { reference = dd.Key, couleurid=ligne.couleurid, couleurlibelle = ligne.couleurlibelle, tailleid=ligne.tailleid, taillelibelle = ligne.taillelibelle, qtedispo = ligne.qtedispo, qtestockexp = ligne.qtestockexp });
                     }
                 }
 
