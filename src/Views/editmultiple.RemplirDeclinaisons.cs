@@ -58,12 +58,12 @@ namespace Galvalia.Views
                 Mydata = new ObservableCollection<dynamic>();
 
                 //recupérer la liste des id des produit2 dans Listedets 
-                var distttppid = Listedets.Select(x => x.produit2id).Distinct();
+                var distproduit2id = Listedets.Select(x => x.produit2id).Distinct();
 
                 // In colour-edit mode only variants already present in Listedets become rows and
                 // columns; otherwise every produit2 of the product is laid out, including ones
                 // with no detail line yet.
-                var temppro2 = LookUpproduit2s.Where(x => x.produitid == Myproduitid && (iseditcolor ? distttppid.Contains(x.produit2id) : true));
+                var temppro2 = LookUpproduit2s.Where(x => x.produitid == Myproduitid && (iseditcolor ? distproduit2id.Contains(x.produit2id) : true));
 
                 if (temppro2 != null && temppro2.Any())
                 {
