@@ -62,9 +62,9 @@ namespace Galvalia.Views
                 return;
             }
 
-                ResumeClientWindow kk = new ResumeClientWindow(MyDataContext?.Myclientid ?? 0, $"{MyDataContext?.Selectedclient.nom ?? "(client)"}   /// (Solde Actuel={(MyDataContext?.Selectedclient.solde.ToString("# ##0.000")) ?? "0"})");
+                ResumeClientWindow resumeclient = new ResumeClientWindow(MyDataContext?.Myclientid ?? 0, $"{MyDataContext?.Selectedclient.nom ?? "(client)"}   /// (Solde Actuel={(MyDataContext?.Selectedclient.solde.ToString("# ##0.000")) ?? "0"})");
                 Window window = new Window();
-                window.Content = kk;
+                window.Content = resumeclient;
                 window.WindowState = WindowState.Maximized;
                 window.Title = "Historique Client";
 
@@ -986,14 +986,14 @@ namespace Galvalia.Views
                 }
 
 
-               var kk= (from x in journals.OrderByDescending(x => x.date.Date).ThenByDescending(x => x.docid) select x).FirstOrDefault();
+               var dernierjournal= (from x in journals.OrderByDescending(x => x.date.Date).ThenByDescending(x => x.docid) select x).FirstOrDefault();
 
-                if (kk != null)
+                if (dernierjournal != null)
                 {
-                    Mylastdate = kk.date.ToString("dd/MM/yyyy");
+                    Mylastdate = dernierjournal.date.ToString("dd/MM/yyyy");
                     // Net HT per unit. A matching line with qte 0 throws here, and the catch
                     // leaves the reset empty values.
-                    Mylastventeht = kk.totalhtnet / kk.qte;
+                    Mylastventeht = dernierjournal.totalhtnet / dernierjournal.qte;
                 }
             }
             catch (Exception ex)
