@@ -53,14 +53,14 @@ namespace Galvalia.Views
                     // Stock is summed across the chosen sites per variant and product, and only
                     // positive quantities count. With no site selected the id list is empty and no
                     // variant qualifies.
-                    var futu = mycontext.stock2s.AsNoTracking().Where(x => x.qtestock > 0 && distsiteid.Contains(x.siteid)).GroupBy(v => new {v.produit2id, v.produitid}).Select(x => new stock
+                    var stockvariantes = mycontext.stock2s.AsNoTracking().Where(x => x.qtestock > 0 && distsiteid.Contains(x.siteid)).GroupBy(v => new {v.produit2id, v.produitid}).Select(x => new stock
                     {
                         produit2id = x.Key.produit2id,
                         produitid = x.Key.produitid,
                         qtestock = x.Sum(j => j.qtestock)
                     }).ToList();
 
-                    var disttprod2 = futu.Select(x => x.produit2id).ToList().Distinct();
+                    var disttprod2 = stockvariantes.Select(x => x.produit2id).ToList().Distinct();
 
 
                     var gepprod2 = mycontext.produitctviews.AsNoTracking().Where(x => disttprod2.Contains(x.produit2id))
@@ -70,7 +70,7 @@ namespace Galvalia.Views
                     // A label row is produced only for a variant that has stock, has a size/colour
                     // view row, belongs to a loaded product and matches a visible grid row with
                     // stock.
-                    var reslt = futu.Join(gepprod2, l1 => l1.produit2id, l3 => l3.produit2id, (l1, l3) =>
+                    var reslt = stockvariantes.Join(gepprod2, l1 => l1.produit2id, l3 => l3.produit2id, (l1, l3) =>
                         new
                         {
                             l1,
