@@ -304,7 +304,7 @@ public partial class codesoldepromoView : UserControl, INotifyPropertyChanged
                 Columns = new ObservableCollection<Column>();
                 foreach (var c in columns)
                 {
-                    #region Colonnnes
+                    #region Colonnes
                     // Changes the width on the loaded row only; that row is not tracked, so
                     // nothing is saved. After this, every MinWidth below is minlargeur itself.
                     if (c.minlargeur <= 0)
