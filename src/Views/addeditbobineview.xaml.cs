@@ -22,7 +22,7 @@ public partial class addeditbobineView : Window, INotifyPropertyChanged
     #region Variables
     object MyDataContext, Entity;
     Detailvente rr;
-    vstockbybobine rrstock;
+    vstockbybobine stockbobine;
     private int? _Myemplacementid;
     private List<emplacement> _LookUpemplacements;
     bool currentcalc;
@@ -81,13 +81,13 @@ public partial class addeditbobineView : Window, INotifyPropertyChanged
         {
             InitializeComponent();
             #region Defaultsetting
-            rrstock = _rr;
+            stockbobine = _rr;
             this.DataContext = this;
             Mytypeid = 100;
             Listetypes = mycontext.typematieres.ToList();
             this.Title = "Modification Bobine";
             txtlot.IsReadOnly = true;
-            txtlot.Text = rrstock.lot;
+            txtlot.Text = stockbobine.lot;
             remplirallitem(txtlot.Text);
             lbdescription.Visibility = Visibility.Collapsed;
             #endregion
@@ -171,7 +171,7 @@ public partial class addeditbobineView : Window, INotifyPropertyChanged
                 {
                     try
                     {
-                        var rrup = sortiecontext.stockbybobines.Where(x => x.stockbybobineid == rrstock.stockbybobineid).FirstOrDefault();
+                        var rrup = sortiecontext.stockbybobines.Where(x => x.stockbybobineid == stockbobine.stockbybobineid).FirstOrDefault();
                         if (rrup != null)
                         {
                             rrup.emplacementid= Myemplacementid;
@@ -462,10 +462,10 @@ public partial class addeditbobineView : Window, INotifyPropertyChanged
             this.Title = "Modification Ligne ";
             if (Mytypeid == 100)
             {
-                if (rrstock != null)
+                if (stockbobine != null)
                 {
-                    txtlibelle.Text = rrstock.produitlibelle;
-                    Myemplacementid = rrstock.emplacementid;
+                    txtlibelle.Text = stockbobine.produitlibelle;
+                    Myemplacementid = stockbobine.emplacementid;
                     this.RaisePropertyChanged("Myemplacementid");
                 }
                 return;
