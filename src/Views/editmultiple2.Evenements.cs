@@ -338,8 +338,8 @@ public partial class editmultiple2 : Window
             if (currentcalc) return;
             currentcalc = true;
             // Net = gross × (1 − discount/100). A gross of 100 with a 10% discount gives 90.
-            decimal prixhttc = txtprixttc.Value * (1 - (txtremise.Value / 100));
-            txtprixttcnet.Value = prixhttc;
+            decimal prixttcnet = txtprixttc.Value * (1 - (txtremise.Value / 100));
+            txtprixttcnet.Value = prixttcnet;
             currentcalc = false;
         }
         catch (Exception)
