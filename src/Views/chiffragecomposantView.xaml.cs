@@ -2075,8 +2075,8 @@ namespace Galvalia.Views
 
                 var searchControl =  (sender as DevExpress.Xpf.Grid.LookUp.LookUpEdit).GetGridControl().View.SearchControl as DevExpress.Xpf.Grid.GridSearchControl;
                 (DevExpress.Xpf.Core.Native.LayoutHelper.FindElementByName(searchControl, "PART_Editor") as TextBox).TextChanged += Tb_TextChanged;
-                if (!string.IsNullOrEmpty(lastsarchtxt))
-                    searchControl.SearchText = lastsarchtxt;
+                if (!string.IsNullOrEmpty(lastsearchtxt))
+                    searchControl.SearchText = lastsearchtxt;
             }
             catch (Exception ex)
             {
@@ -2084,14 +2084,14 @@ namespace Galvalia.Views
             }
         }
 
-        private string lastsarchtxt { get; set; }
+        private string lastsearchtxt { get; set; }
         private void Tb_TextChanged(object sender, TextChangedEventArgs e)
         {
             try
             {
                 var txt = (sender as System.Windows.Controls.TextBox).Text;
                 // Empty text and the "Search" placeholder never overwrite the stored search text.
-                this.lastsarchtxt = (txt != null && !string.IsNullOrEmpty(txt)) && txt != "Search" ? txt : lastsarchtxt;
+                this.lastsearchtxt = (txt != null && !string.IsNullOrEmpty(txt)) && txt != "Search" ? txt : lastsearchtxt;
             }
             catch (Exception ex)
             {
