@@ -592,7 +592,7 @@ namespace Galvalia.Views
                             dd.ttc = ttcnet;
                             // Raw SQL writes the recomputed values straight to the row; the
                             // tracked dd is changed in memory but never saved through the context.
-                            var test10 = db.Database.ExecuteSqlRaw("update detcbls set ht={0},ttc={1},vtaxe1={2},vtaxe2={3},vtva={4},totalttc={5},totalttcnet={6},totalhtnet={7},totalht={8} where detcblid={9}", prix, ttcnet, vt, gg, mfodec3, totalttc, dd.totalttcnet, dd.totalhtnet, dd.totalht, dd.detcblid);
+                            db.Database.ExecuteSqlRaw("update detcbls set ht={0},ttc={1},vtaxe1={2},vtaxe2={3},vtva={4},totalttc={5},totalttcnet={6},totalhtnet={7},totalht={8} where detcblid={9}", prix, ttcnet, vt, gg, mfodec3, totalttc, dd.totalttcnet, dd.totalhtnet, dd.totalht, dd.detcblid);
                         }
 
                         db.Database.CommitTransaction();
@@ -638,7 +638,7 @@ namespace Galvalia.Views
                                     db.Database.BeginTransaction();
                                     // A single set-based update clears taxes on every line of this
                                     // note at once.
-                                    var test31 = db.Database.ExecuteSqlRaw("update detcbls set taxe1=0,taxe2=0,tva=0,vtaxe1=0,vtaxe2=0,vtva=0,ttc=ht,totalttc=totalht,totalttcnet=totalhtnet where cblid={0}", Entity.cblid);
+                                    db.Database.ExecuteSqlRaw("update detcbls set taxe1=0,taxe2=0,tva=0,vtaxe1=0,vtaxe2=0,vtva=0,ttc=ht,totalttc=totalht,totalttcnet=totalhtnet where cblid={0}", Entity.cblid);
                                     db.Database.CommitTransaction();
                                 }
 
@@ -697,7 +697,7 @@ namespace Galvalia.Views
                                                 var dG = prix;
 
 
-                                                var test9 = db.Database.ExecuteSqlRaw("update detcbls set taxe1={0},taxe2={1},tva=0,vtaxe1={2},vtaxe2={3},vtva=0,ttc={4},totalttc={5},totalttcnet={6} where detcblid={7}", R, Tc, vtva, vtc, dG, ttcnet, hff, dd.detcblid);
+                                                db.Database.ExecuteSqlRaw("update detcbls set taxe1={0},taxe2={1},tva=0,vtaxe1={2},vtaxe2={3},vtva=0,ttc={4},totalttc={5},totalttcnet={6} where detcblid={7}", R, Tc, vtva, vtc, dG, ttcnet, hff, dd.detcblid);
                                             }
                                             db.Database.CommitTransaction();
                                         }
@@ -752,7 +752,7 @@ namespace Galvalia.Views
 
                                                     // vtc is written as vtaxe2 and is 0 in this branch,
                                                     // since it is never assigned here.
-                                                    var test8 = db.Database.ExecuteSqlRaw("update detcbls set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},ttc={6},totalttc={7},totalttcnet={8} where detcblid={9}", R, Tc, tva2, vt, vtc, vtva, dG, ttcnet, h, dd.detcblid);
+                                                    db.Database.ExecuteSqlRaw("update detcbls set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},ttc={6},totalttc={7},totalttcnet={8} where detcblid={9}", R, Tc, tva2, vt, vtc, vtva, dG, ttcnet, h, dd.detcblid);
                                                 }
                                                 db.Database.CommitTransaction();
                                             }
@@ -802,7 +802,7 @@ namespace Galvalia.Views
                                                         prix = dd.ht  * (1 + (R / 100) + (Tc / 100)) * (1 + (tva2 / 100));
                                                         var dG = prix;
                                                        
-                                                        var test10 = db.Database.ExecuteSqlRaw("update detcbls set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},ttc={6},totalttc={7},totalttcnet={8} where detcblid={9}", R, Tc, tva2, vt, vtc, montanttva, dG, ttcnet, h, dd.detcblid);
+                                                        db.Database.ExecuteSqlRaw("update detcbls set taxe1={0},taxe2={1},tva={2},vtaxe1={3},vtaxe2={4},vtva={5},ttc={6},totalttc={7},totalttcnet={8} where detcblid={9}", R, Tc, tva2, vt, vtc, montanttva, dG, ttcnet, h, dd.detcblid);
                                                     }
                                                     db.Database.CommitTransaction();
                                                 }
