@@ -115,8 +115,7 @@ namespace Galvalia.Views
                 if (SelectedMachine == null || SelectedMachine.anneesamortissement <= 0 || SelectedMachine.heuresparan <= 0) return 0;
                 // For example, a price of 12000 with a residual value of 2000, over 5 years at
                 // 2000 h per year, gives 10000 / 10000 = 1.00 per hour.
-                decimal valeur = (SelectedMachine.prixmachine - SelectedMachine.valeureresiduelle) / (SelectedMachine.anneesamortissement * SelectedMachine.heuresparan);
-                return valeur;
+                return (SelectedMachine.prixmachine - SelectedMachine.valeureresiduelle) / (SelectedMachine.anneesamortissement * SelectedMachine.heuresparan);
             }
         }
 
@@ -128,8 +127,7 @@ namespace Galvalia.Views
                 // With no yearly hours the division is impossible, so the rate falls back to 0.
                 if (SelectedMachine == null || SelectedMachine.heuresparan <= 0) return 0;
                 // For example, 500 of upkeep per year over 2000 h gives 0.25 per hour.
-                decimal valeur = SelectedMachine.entretienparan / SelectedMachine.heuresparan;
-                return valeur;
+                return SelectedMachine.entretienparan / SelectedMachine.heuresparan;
             }
         }
 
