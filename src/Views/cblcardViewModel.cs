@@ -1079,10 +1079,7 @@ namespace Galvalia.Views
                     Entity.cblnumero = cbl.Getnumber(mycontext.cbls.AsNoTracking(), Entity.cbldate.Year, 0);
                 }
 
-                var m = base.SaveCore();
-             
-
-                return m;
+                return base.SaveCore();
 
             }
             catch (Exception ex)
