@@ -233,11 +233,11 @@ namespace Galvalia.Views
                         var refdep2 = (from cc in venteacompte2 select cc).Sum(x => x.montant);
                         // Only family-10 expenses tied to a ticket are counted here. Expenses with
                         // no ticket are counted in refdep2.
-                        var vfgv = (from cc in myc2 select cc).Sum(x => x.montant);
+                        var depenseticketmontant = (from cc in myc2 select cc).Sum(x => x.montant);
                         // The theoretical amount is payments minus expenses with no ticket and
                         // minus family-10 expenses linked to a ticket. For example, 1500 in
                         // payments, 100 and 50 in expenses gives 1350.
-                        var recetteworkspace = (from cc in myreglements2 where cc.modereglementid != 7 select cc).Sum(x => x.montant) - refdep2 - vfgv;
+                        var recetteworkspace = (from cc in myreglements2 where cc.modereglementid != 7 select cc).Sum(x => x.montant) - refdep2 - depenseticketmontant;
                         clotureinfo.datecloture = DateTime.Now;
                         clotureinfo.montantcloture = 0;
                         clotureinfo.montanttheorique = recetteworkspace;
@@ -456,7 +456,7 @@ namespace Galvalia.Views
                             clotureinfo.totalregavoirphys = recepttejournees.Where(x => x.id == 9).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 9).FirstOrDefault().totalcompte : 0;
                             var rec9thq = recepttejournees.Where(x => x.id == 55).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 55).Sum(x => x.totalcompte) : 0;
                             //calcul depenses tickets
-                            var rgg = 0m;
+                            var totaldeduction = 0m;
                             foreach (var rr in recepttejournees.Where(x => x.id == 55).ToList())
                             {
                                 var montantcompte = recepttejournees.Where(x => x.id == 55 && x.id2 == rr.id2).FirstOrDefault().totalcompte;
@@ -466,13 +466,13 @@ namespace Galvalia.Views
                                 // of the counted amount. For example, 200 counted at a rate of 5
                                 // deducts 200 / 100 * 5 = 10. A type not found in myvra deducts
                                 // nothing.
-                                rgg += montantcompte / 100 * tauxdeduction;
+                                totaldeduction += montantcompte / 100 * tauxdeduction;
                             }
                             var recettephysique = recepttejournees.Where(x => x.id > 0).Sum(x => x.totalcompte);
                             // The physical takings are the counted amounts of every row except the
                             // cash float (id 0), minus the gift-cheque deductions. The result
                             // becomes both montantcloture and recettephysique.
-                            recettephysique = recettephysique - rgg;
+                            recettephysique = recettephysique - totaldeduction;
                             dbjournalcourant.montantcloture = recettephysique;
                             dbjournalcourant.recettephysique = recettephysique;
                             // The gap is counted minus expected net. For example, 980 counted
@@ -480,7 +480,7 @@ namespace Galvalia.Views
                             // over all linked registers, while the counted figure comes from this
                             // screen only.
                             dbjournalcourant.ecart = recettephysique - dbjournalcourant.recettenet;
-                            clotureinfo.totaltkrestophys = rec9thq - rgg;
+                            clotureinfo.totaltkrestophys = rec9thq - totaldeduction;
                             var ggd = (from cc in recepttejournees where cc.id != 0 && cc.id != 1 && cc.id != 2 && cc.id != 4 && cc.id != 8 && cc.id != 55 select cc).Sum(x => x.totalcompte);
                             clotureinfo.totalregautrephys = ggd;
                             dbjournalcourant.totalespecephys = clotureinfo.totalespecephys;
@@ -592,8 +592,8 @@ namespace Galvalia.Views
                     var venteacompte = (from cc in mytickets2 where decimal.Round(cc.acompte, 3) < decimal.Round(cc.totalttc, 3) select cc).Sum(x => x.acompte);
                     var credit = (from cc in mytickets2 where decimal.Round(cc.netapayer, 3) > 0 && decimal.Round(cc.acompte, 3) == 0 && cc.bloquercredit == false select cc).Sum(x => x.totalttc);
                     var refdep2 = (from cc in venteacompte2 select cc).Sum(x => x.montant);
-                    var vfgv = (from cc in myc2 select cc).Sum(x => x.montant);
-                    var recetteworkspace = (from cc in myreglements2 where cc.modereglementid != 7 select cc).Sum(x => x.montant) - refdep2 - vfgv;
+                    var depenseticketmontant = (from cc in myc2 select cc).Sum(x => x.montant);
+                    var recetteworkspace = (from cc in myreglements2 where cc.modereglementid != 7 select cc).Sum(x => x.montant) - refdep2 - depenseticketmontant;
                     // The counted rows are summed before the deduction. The gift-cheque deduction
                     // is subtracted below.
                     var recettephysique = recepttejournees.Where(x => x.id > 0).Sum(x => x.totalcompte);
@@ -623,15 +623,15 @@ namespace Galvalia.Views
                     clotureinfo.recettenet = totauxparmode.Sum(x => x.vmontant) + myvirforet - (from cc in mydepenses select cc).Sum(x => x.montant);
                     var rec9thq = recepttejournees.Where(x => x.id == 55).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 55).Sum(x => x.totalcompte) : 0;
                     //calcul depenses tickets
-                    var rgg = 0m;
+                    var totaldeduction = 0m;
                     foreach (var rr in recepttejournees.Where(x => x.id == 55).ToList())
                     {
                         var montantcompte = recepttejournees.Where(x => x.id == 55 && x.id2 == rr.id2).FirstOrDefault().totalcompte;
                         var typecheque = myvra.FirstOrDefault(x => x.typechequecadeauid == rr.id2);
                         var tauxdeduction = typecheque != null ? typecheque.tauxdeduction : 0;
-                        rgg += montantcompte / 100 * tauxdeduction;
+                        totaldeduction += montantcompte / 100 * tauxdeduction;
                     }
-                    recettephysique = recettephysique - rgg;
+                    recettephysique = recettephysique - totaldeduction;
                     clotureinfo.montantcloture = recettephysique;
                     clotureinfo.recettephysique = recettephysique;
                     clotureinfo.ecart = recettephysique - clotureinfo.recettenet;
@@ -679,7 +679,7 @@ namespace Galvalia.Views
                     clotureinfo.totaltpephys = recepttejournees.Where(x => x.id == 4).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 4).FirstOrDefault().totalcompte : 0;
                     clotureinfo.totalbonconventionphys = recepttejournees.Where(x => x.id == 8).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 8).FirstOrDefault().totalcompte : 0;
                     clotureinfo.totalregavoirphys = recepttejournees.Where(x => x.id == 9).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 9).FirstOrDefault().totalcompte : 0;
-                    clotureinfo.totaltkrestophys = rec9thq - rgg;
+                    clotureinfo.totaltkrestophys = rec9thq - totaldeduction;
                     var ggd = (from cc in recepttejournees where cc.id != 0 && cc.id != 1 && cc.id != 2 && cc.id != 4 && cc.id != 8 && cc.id != 55 select cc).Sum(x => x.totalcompte);
                     clotureinfo.totalregautrephys = ggd;
                     clotureinfo.totalcoupon = totallabcredit;
