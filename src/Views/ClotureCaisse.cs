@@ -481,8 +481,7 @@ namespace Galvalia.Views
                             // screen only.
                             dbjournalcourant.ecart = recettephysique - dbjournalcourant.recettenet;
                             clotureinfo.totaltkrestophys = rec9thq - totaldeduction;
-                            var ggd = (from cc in recepttejournees where cc.id != 0 && cc.id != 1 && cc.id != 2 && cc.id != 4 && cc.id != 8 && cc.id != 55 select cc).Sum(x => x.totalcompte);
-                            clotureinfo.totalregautrephys = ggd;
+                            clotureinfo.totalregautrephys = (from cc in recepttejournees where cc.id != 0 && cc.id != 1 && cc.id != 2 && cc.id != 4 && cc.id != 8 && cc.id != 55 select cc).Sum(x => x.totalcompte);
                             dbjournalcourant.totalespecephys = clotureinfo.totalespecephys;
                             dbjournalcourant.totalchequephys = clotureinfo.totalchequephys;
                             dbjournalcourant.totaltpephys = clotureinfo.totaltpephys;
@@ -680,8 +679,7 @@ namespace Galvalia.Views
                     clotureinfo.totalbonconventionphys = recepttejournees.Where(x => x.id == 8).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 8).FirstOrDefault().totalcompte : 0;
                     clotureinfo.totalregavoirphys = recepttejournees.Where(x => x.id == 9).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 9).FirstOrDefault().totalcompte : 0;
                     clotureinfo.totaltkrestophys = rec9thq - totaldeduction;
-                    var ggd = (from cc in recepttejournees where cc.id != 0 && cc.id != 1 && cc.id != 2 && cc.id != 4 && cc.id != 8 && cc.id != 55 select cc).Sum(x => x.totalcompte);
-                    clotureinfo.totalregautrephys = ggd;
+                    clotureinfo.totalregautrephys = (from cc in recepttejournees where cc.id != 0 && cc.id != 1 && cc.id != 2 && cc.id != 4 && cc.id != 8 && cc.id != 55 select cc).Sum(x => x.totalcompte);
                     clotureinfo.totalcoupon = totallabcredit;
                     using (var db = new departmentContext())
                     {
