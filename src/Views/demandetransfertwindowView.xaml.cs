@@ -195,12 +195,12 @@ namespace Galvalia.Views
                     // the saved layout.
                     if (col.Fixed != FixedStyle.Left && col.Fixed != FixedStyle.Right)
                     {
-                        var dfdf = dets.FirstOrDefault(x => x.libelle == col.FieldName);
-                        if (dfdf != null)
+                        var configcolonne = dets.FirstOrDefault(x => x.libelle == col.FieldName);
+                        if (configcolonne != null)
                         {
-                            col.Visible = dfdf.visible;
-                            col.Header = dfdf.caption;
-                            col.MinWidth = dfdf.minlargeur;
+                            col.Visible = configcolonne.visible;
+                            col.Header = configcolonne.caption;
+                            col.MinWidth = configcolonne.minlargeur;
                         }
                     }
                 }
