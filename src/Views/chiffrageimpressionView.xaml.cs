@@ -1248,7 +1248,7 @@ namespace Galvalia.Views
                         e.Handled = true;
                         // The focused row handle is kept so the focus can be put back at the same
                         // position after the grid is reloaded.
-                        var ddsd = TableView.FocusedRowHandle;
+                        var lignefocus = TableView.FocusedRowHandle;
                         if (mycontext.ficheprodchiffrages.AsNoTracking().Where(x => x.detchiffrageid == detchiffrageid).FirstOrDefault() != null)
                         {
                             DXMessageBox.Show("Suppression impossible production en cours ");
@@ -1264,9 +1264,9 @@ namespace Galvalia.Views
                                 remplirgrid();
                                 // A negative handle means no data row had focus, so none is
                                 // restored.
-                                if (ddsd >= 0)
+                                if (lignefocus >= 0)
                                 {
-                                    TableView.FocusedRowHandle = ddsd;
+                                    TableView.FocusedRowHandle = lignefocus;
                                 }
                             }
 
@@ -1784,7 +1784,7 @@ namespace Galvalia.Views
                         return;
                     }
                     e.Handled = true;
-                    var ddsd = TableView.FocusedRowHandle;
+                    var lignefocus = TableView.FocusedRowHandle;
                     if (mycontext.ficheprodchiffrages.AsNoTracking().Where(x => x.detchiffrageid == detchiffrageid).FirstOrDefault() != null)
                     {
                         DXMessageBox.Show("Suppression impossible production en cours ");
@@ -1798,9 +1798,9 @@ namespace Galvalia.Views
                             dbx.Database.ExecuteSqlRaw("delete from composantchiffrages  where composantchiffrageid={0}", catego.composantchiffrageid);
                             dbx.Database.CommitTransaction();
                             remplirgrid();
-                            if (ddsd >= 0)
+                            if (lignefocus >= 0)
                             {
-                                TableView.FocusedRowHandle = ddsd;
+                                TableView.FocusedRowHandle = lignefocus;
                             }
                         }
 
