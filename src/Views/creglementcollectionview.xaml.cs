@@ -100,16 +100,16 @@ namespace Galvalia.Views
 
                     // Reloads the row from the database without tracking, so the receipt shows
                     // stored values rather than unsaved grid edits.
-                    var ssdd = Model.creglement.GetfichesuivedetInfo(mydbinit.mycontext.creglements.AsNoTracking()
+                    var reglements = Model.creglement.GetfichesuivedetInfo(mydbinit.mycontext.creglements.AsNoTracking()
                             .Where(x =>x.creglementid==reglementid))
                         .ToList();
                     // The net amount is rounded to three decimals before it is converted to words,
                     // so the figures and the words agree, e.g. 12.34567 gives 12.346.
-                    var myttc = Math.Round(ssdd.FirstOrDefault().montantnet, 3);
+                    var myttc = Math.Round(reglements.FirstOrDefault().montantnet, 3);
                     var recrucreglementreport = new FastReport.Report();
                     var obj = new Model.MyMasterObjectSource();
 
-                    obj.creglements = new ObservableCollection<Model.creglement>{ ssdd.FirstOrDefault() };
+                    obj.creglements = new ObservableCollection<Model.creglement>{ reglements.FirstOrDefault() };
                     // The report reads the amount in words from paramstring.
                     obj.paramstring = ConvertisseurNombreEnLettre.NumberConverted(myttc);
                     mycalcul.ShowReport(obj, "recucreglement");
@@ -140,23 +140,23 @@ namespace Galvalia.Views
 
                 // An empty id list yields no rows, so the total below cannot be computed and the
                 // catch hides the failure; nothing is printed.
-                var ssdd = Model.creglement.GetfichesuivedetInfo(mydbinit.mycontext.creglements.AsNoTracking()
+                var reglements = Model.creglement.GetfichesuivedetInfo(mydbinit.mycontext.creglements.AsNoTracking()
                         .Where(x => lsdata.Any(vv=>vv==x.creglementid)))
                     .ToList();
                 // The amount in words comes from the total of the batch.
-                var myttc = Math.Round(ssdd.Select(x => x.montantnet).Aggregate((a, b) => a + b), 3);
+                var myttc = Math.Round(reglements.Select(x => x.montantnet).Aggregate((a, b) => a + b), 3);
                 var recrucreglementreport = new FastReport.Report();
                 var obj = new Model.MyMasterObjectSource();
 
                 var datamultiple = new ObservableCollection<Model.creglement>();
-                foreach (var c in ssdd)
+                foreach (var c in reglements)
                 {
                     // Each payment is passed with in, so GetInfolettrage can read it but cannot
                     // replace the reference.
                     Model.creglement.GetInfolettrage(in c);
                 }
 
-                datamultiple.AddRange(ssdd);
+                datamultiple.AddRange(reglements);
                 obj.creglements = datamultiple;
                 obj.paramstring = ConvertisseurNombreEnLettre.NumberConverted(myttc);
                 mycalcul.ShowReport(obj, "recucreglementmultiple");
