@@ -266,12 +266,12 @@ namespace Galvalia.Views
                         {
                             numerofacture = myf.cfacturenumero.ToString();
                         }
-                        decimal ssjj = myf.totalttc;
+                        decimal montantttc = myf.totalttc;
                         // Amounts use three decimals, and later the dot is replaced by a comma.
                         // The trailing amount field of the first line keeps mymacf without that
                         // replacement, so under an invariant culture it stays 1234.500 while the
                         // earlier field reads 1234,500.
-                        var mymacf = string.Format("{0:0.000}", ssjj);
+                        var mymacf = string.Format("{0:0.000}", montantttc);
                         var mymd = string.Format("{0:0.000}", myf.droittimbre);
                         // An invoice with no VAT writes three lines: the debit for the full TTC on
                         // the client, a credit for TTC minus stamp duty, and a credit for the
