@@ -92,9 +92,9 @@ namespace Galvalia.Views
                                 return ent;
                             }
                             decimal num = 0;
-                            // mmbb keeps the net amount, without withholding. The allocation lines
+                            // montantnetreglement keeps the net amount, without withholding. The allocation lines
                             // must add up to this amount, not to the gross.
-                            decimal mmbb = entload.montant;
+                            decimal montantnetreglement = entload.montant;
                             List<KeyValuePair<long, decimal>> lstfacture1 = new List<KeyValuePair<long, decimal>>();
                             // Withholding tax is only handled for types 0 and 4, which both
                             // allocate against invoices (cfactures).
@@ -160,7 +160,7 @@ namespace Galvalia.Views
                             // amount is allocated again from scratch.
                             var aa = db.creglementdets.Where(x => x.creglementid == entite.creglementid);
                             decimal mtt = aa.Sum(x => x.montant);
-                            decimal diff1 = mmbb - mtt;
+                            decimal diff1 = montantnetreglement - mtt;
                             if (Math.Abs(diff1) > 0.01m)
                             {
                                 db.creglementdets.RemoveRange(aa);
@@ -168,12 +168,12 @@ namespace Galvalia.Views
                                 // When the existing lines already match, diff1 stays near zero and
                                 // the allocation below is skipped. That leaves the old lines in
                                 // place.
-                                diff1 = mmbb;
+                                diff1 = montantnetreglement;
                             }
                             ObservableCollection<object> lst1 = new ObservableCollection<object>();
                             if (diff1 > 0.01m)
                             {
-                                mmbb = diff1;
+                                montantnetreglement = diff1;
                                 // The payment's typeid chooses which document table is allocated
                                 // against. Each branch walks that client's open documents oldest
                                 // first, by date and then number, and gives each one the smaller
