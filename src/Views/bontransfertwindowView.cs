@@ -2260,14 +2260,14 @@ namespace Galvalia.Views
                    var lsite = MyDataContext.mycontext.sites.Where(x => x.siteid == MyDataContext.Entity.siterecepteurid).FirstOrDefault();
                    var fsite = MyDataContext.mycontext.sites.Where(x => x.siteid == MyDataContext.Entity.siteid).FirstOrDefault();
 
-                  var vwwd = new barcodesoldeView(null, null, 3, MyDataContext.Entity.siterecepteurid, prchecked);
-                vwwd.Title = "Impresion Etiquette Transfert Solde";
+                  var fenetreetiquette = new barcodesoldeView(null, null, 3, MyDataContext.Entity.siterecepteurid, prchecked);
+                fenetreetiquette.Title = "Impresion Etiquette Transfert Solde";
                 try
                 {
                     MahApps.Metro.Controls.MetroWindow win = System.Windows.Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
                     if (win != null)
                     {
-                        vwwd.Owner = win;
+                        fenetreetiquette.Owner = win;
                     }
 
                 }
@@ -2276,7 +2276,7 @@ namespace Galvalia.Views
 
                     
                 }
-                vwwd.Show();
+                fenetreetiquette.Show();
             }
             catch (Exception ex)
             {
@@ -2315,14 +2315,14 @@ namespace Galvalia.Views
                 var lsite = MyDataContext.mycontext.sites.Where(x => x.siteid == MyDataContext.Entity.siterecepteurid).FirstOrDefault();
                 var fsite = MyDataContext.mycontext.sites.Where(x => x.siteid == MyDataContext.Entity.siteid).FirstOrDefault();
 
-                var vwwd = new barcodesoldeView(lastcodepromo, vdetcodesoldepromos, 4, MyDataContext.Entity.siterecepteurid, prchecked);
-                vwwd.Title = "Impresion Vitrine Transfert Solde";
+                var fenetreetiquette = new barcodesoldeView(lastcodepromo, vdetcodesoldepromos, 4, MyDataContext.Entity.siterecepteurid, prchecked);
+                fenetreetiquette.Title = "Impresion Vitrine Transfert Solde";
                 try
                 {
                     MahApps.Metro.Controls.MetroWindow win = System.Windows.Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
                     if (win != null)
                     {
-                        vwwd.Owner = win;
+                        fenetreetiquette.Owner = win;
                     }
 
                 }
@@ -2331,7 +2331,7 @@ namespace Galvalia.Views
 
 
                 }
-                vwwd.Show();
+                fenetreetiquette.Show();
             }
             catch (Exception ex)
             {
@@ -2773,22 +2773,22 @@ namespace Galvalia.Views
 
                 // This preview uses the emitting site. The other label prints use the receiving
                 // site.
-                var vwwd = new barcodesoldeView(null, null, 32, fsite.siteid, prchecked);
-                vwwd.Isbarcode = true;
-                vwwd.Title = "Impresion Etiquette Transfert avec Apérçu";
+                var fenetreetiquette = new barcodesoldeView(null, null, 32, fsite.siteid, prchecked);
+                fenetreetiquette.Isbarcode = true;
+                fenetreetiquette.Title = "Impresion Etiquette Transfert avec Apérçu";
                 try
                 {
                     MahApps.Metro.Controls.MetroWindow win = System.Windows.Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
                     if (win != null)
                     {
-                        vwwd.Owner = win;
+                        fenetreetiquette.Owner = win;
                     }
 
                 }
                 catch (Exception)
                 {
                 }
-                vwwd.Show();
+                fenetreetiquette.Show();
             }
             catch (Exception ex)
             {
