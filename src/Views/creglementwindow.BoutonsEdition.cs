@@ -237,8 +237,8 @@ namespace Galvalia.Views
                     if (griddet2.CurrentItem == null) return;
                     Detailreglements mydet = griddet2.CurrentItem as Detailreglements;
                     bool aregle = this.Myentity.montantrs > 0;
-                    decimal ddj = Listedet1s.Sum(x => x.montantaffecte);
-                    var pmontantrs = this.Myentity.montantnet - ddj;
+                    decimal totalaffecte = Listedet1s.Sum(x => x.montantaffecte);
+                    var pmontantrs = this.Myentity.montantnet - totalaffecte;
                     if (pmontantrs <= 0) return;
                     var restep = mydet.resteapaye;
                     // An invoice whose withholding amount (rs) is not yet paid keeps that amount
