@@ -302,7 +302,7 @@ namespace Galvalia.Views
         {
             try
             {
-                bool fll = false;
+                bool estrempli = false;
                 try
                 {
                     var rr = e.Row as category2;
@@ -310,8 +310,8 @@ namespace Galvalia.Views
                     {
                         if (e.Value != null)
                         {
-                            fll = string.IsNullOrEmpty(e.Value.ToString()) ? false : true;
-                            e.IsValid = (!fll || e.Value.ToString().Length == 0) ? false : true;
+                            estrempli = string.IsNullOrEmpty(e.Value.ToString()) ? false : true;
+                            e.IsValid = (!estrempli || e.Value.ToString().Length == 0) ? false : true;
                             if (!e.IsValid) return;
                             var reftext=e.Value.ToString();
                             using (var db1 = new Galvalia.Model.departmentContext())
@@ -368,8 +368,8 @@ namespace Galvalia.Views
                     {
                         if (e.Value != null)
                         {
-                            fll = string.IsNullOrEmpty(e.Value.ToString()) ? false : true;
-                            e.IsValid = (!fll || e.Value.ToString().Length == 0) ? false : true;
+                            estrempli = string.IsNullOrEmpty(e.Value.ToString()) ? false : true;
+                            e.IsValid = (!estrempli || e.Value.ToString().Length == 0) ? false : true;
                             if (!e.IsValid) return;
                             var reftext = e.Value.ToString();
                             using (var db1 = new Galvalia.Model.departmentContext())
@@ -420,7 +420,7 @@ namespace Galvalia.Views
                     {
                         if (e.Value != null)
                         {
-                            fll = string.IsNullOrEmpty(e.Value.ToString()) ? false : true;
+                            estrempli = string.IsNullOrEmpty(e.Value.ToString()) ? false : true;
                             // Unlike label and short name, the description may be empty and has no
                             // uniqueness check.
                             var reftext = string.IsNullOrEmpty(e.Value.ToString()) ? "" : e.Value.ToString();
