@@ -531,7 +531,7 @@ namespace Galvalia.Views
                 }
                 else if(mycalcul>1)
                 {
-                    decimal mymonatantrs = 0;
+                    decimal mymontantrs = 0;
                     mydocumentid = 0;
                     using (Model.departmentContext _context = new Model.departmentContext())
                     {
@@ -564,7 +564,7 @@ namespace Galvalia.Views
                                     // gives cumul = 105.
                                     cumul= doc.resteapaye + det.montantaffecte+det.rspaye ;
                                 }
-                                mymonatantrs = 0;
+                                mymontantrs = 0;
                                 decimal mymontant = doc.montantaffecte;
                                 if (mymontant > mytot)
                                 {
@@ -577,26 +577,26 @@ namespace Galvalia.Views
                                 {
                                     if (ISRS && Montantrs > 0 && doc.rspaye == 0)
                                     {
-                                        mymonatantrs = doc.rs;
+                                        mymontantrs = doc.rs;
                                     }
                                     else
                                     {
-                                        mymonatantrs = 0;
+                                        mymontantrs = 0;
                                     }
                                     // A document's own withholding is capped by what is left of
                                     // the header total. Example: Montantrs = 8 with documents
                                     // whose rs is 5 and 5 gives lines of 5 and 3.
-                                    if (rstomet - mymonatantrs < 0)
+                                    if (rstomet - mymontantrs < 0)
                                     {
-                                        mymonatantrs = rstomet;
+                                        mymontantrs = rstomet;
                                     }
-                                    rstomet = rstomet - mymonatantrs;
+                                    rstomet = rstomet - mymontantrs;
                                     // Net plus withholding for one line may not exceed what the
                                     // document can absorb. The net part is trimmed so that the
                                     // withholding is kept whole.
-                                    if (mymontant + mymonatantrs > cumul)
+                                    if (mymontant + mymontantrs > cumul)
                                     {
-                                        mymontant = cumul - mymonatantrs;
+                                        mymontant = cumul - mymontantrs;
                                     }
                                 }
                     
@@ -604,7 +604,7 @@ namespace Galvalia.Views
                                 // The saved line amount is gross, meaning net plus withholding,
                                 // and montantrs records the withholding part separately. Loading
                                 // the grid reverses this with montant - montantrs.
-                                if (mymontant + mymonatantrs > 0)
+                                if (mymontant + mymontantrs > 0)
                                 { 
                                     _context.creglementdets.Add(new creglementdet()
                                     {
@@ -612,8 +612,8 @@ namespace Galvalia.Views
                                         creglementid = Myreglementid,
                                         typeid = Mytypeid,
                                         documentid = doc.id,
-                                        montant = mymontant + mymonatantrs,
-                                        montantrs = mymonatantrs
+                                        montant = mymontant + mymontantrs,
+                                        montantrs = mymontantrs
                                     });
                                 }
                             }
