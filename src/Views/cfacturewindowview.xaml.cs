@@ -346,16 +346,16 @@ namespace Galvalia.Views
                                 {
                                     if (cexport.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault() == null)
                                     {
-                                        var prrrorigine = tiers_produit.FirstOrDefault(x => x.produitid == dd.produitid);
-                                        if (prrrorigine != null)
+                                        var produitorigine = tiers_produit.FirstOrDefault(x => x.produitid == dd.produitid);
+                                        if (produitorigine != null)
                                         {
                                             // Family and subfamily are copied before the product
                                             // because the product row refers to both ids; if
                                             // either is missing from the source lists the product
                                             // is still added without it.
-                                            if ( cexport.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
+                                            if ( cexport.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault() == null)
                                             {
-                                                var z = tiers_famille.FirstOrDefault(x => x.familleid == prrrorigine.familleid);
+                                                var z = tiers_famille.FirstOrDefault(x => x.familleid == produitorigine.familleid);
                                                 if (z != null)
                                                 {
                                                     // The family and subfamily entities are added to the
@@ -366,9 +366,9 @@ namespace Galvalia.Views
                                                     cexport.SaveChanges();
                                                 }
                                             }
-                                            if (cexport.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
+                                            if (cexport.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault() == null)
                                             {
-                                                var z = tiers_sousfamille.FirstOrDefault(x => x.sousfamilleid == prrrorigine.sousfamilleid);
+                                                var z = tiers_sousfamille.FirstOrDefault(x => x.sousfamilleid == produitorigine.sousfamilleid);
                                                 if (z != null)
                                                 {
                                                     cexport.sousfamilles.Add(z);
@@ -377,29 +377,29 @@ namespace Galvalia.Views
                                             }
                                             cexport.produits.Add(new Galvalia.Model.produit()
                                             {
-                                                produitid = prrrorigine.produitid,
-                                                produitcode = prrrorigine.produitcode,
-                                                produitlibelle = prrrorigine.produitlibelle,
-                                                produitlibellecourt = prrrorigine.produitlibellecourt,
-                                                typeproduitid = prrrorigine.typeproduitid,
-                                                familleid = prrrorigine.familleid,
-                                                sousfamilleid = prrrorigine.sousfamilleid,
-                                                reference = prrrorigine.reference,
-                                                uniteid = prrrorigine.uniteid,
-                                                ht_achat = prrrorigine.ht_achat,
-                                                ttc_achat = prrrorigine.ttc_achat,
-                                                ht_vente = prrrorigine.ht_vente,
-                                                ht_vente2 = prrrorigine.ht_vente2,
-                                                ttc_vente = prrrorigine.ttc_vente,
-                                                ttc_vente2 = prrrorigine.ttc_vente2,
-                                                fodecachat = prrrorigine.fodecachat,
-                                                dcachat = prrrorigine.dcachat,
-                                                fodecvente = prrrorigine.fodecvente,
-                                                dcvente = prrrorigine.dcvente,
-                                                tvaachat = prrrorigine.tvaachat,
-                                                tvavente = prrrorigine.tvavente,
-                                                taxefamilleid = prrrorigine.taxefamilleid,
-                                                barcode2 = prrrorigine.barcode2,
+                                                produitid = produitorigine.produitid,
+                                                produitcode = produitorigine.produitcode,
+                                                produitlibelle = produitorigine.produitlibelle,
+                                                produitlibellecourt = produitorigine.produitlibellecourt,
+                                                typeproduitid = produitorigine.typeproduitid,
+                                                familleid = produitorigine.familleid,
+                                                sousfamilleid = produitorigine.sousfamilleid,
+                                                reference = produitorigine.reference,
+                                                uniteid = produitorigine.uniteid,
+                                                ht_achat = produitorigine.ht_achat,
+                                                ttc_achat = produitorigine.ttc_achat,
+                                                ht_vente = produitorigine.ht_vente,
+                                                ht_vente2 = produitorigine.ht_vente2,
+                                                ttc_vente = produitorigine.ttc_vente,
+                                                ttc_vente2 = produitorigine.ttc_vente2,
+                                                fodecachat = produitorigine.fodecachat,
+                                                dcachat = produitorigine.dcachat,
+                                                fodecvente = produitorigine.fodecvente,
+                                                dcvente = produitorigine.dcvente,
+                                                tvaachat = produitorigine.tvaachat,
+                                                tvavente = produitorigine.tvavente,
+                                                taxefamilleid = produitorigine.taxefamilleid,
+                                                barcode2 = produitorigine.barcode2,
                                             });
                                             cexport.SaveChanges();
                                         }

@@ -606,15 +606,15 @@ namespace Galvalia.Views
                                 // query on later lines, so it is not inserted twice.
                                 if(mbc.produits.Where(x=>x.produitid == dd.produitid).FirstOrDefault() ==null)
                                 {
-                                    var prrrorigine = listprodcts.Where(x => x.produitid == dd.produitid).FirstOrDefault();
-                                    if (prrrorigine!=null)
+                                    var produitorigine = listprodcts.Where(x => x.produitid == dd.produitid).FirstOrDefault();
+                                    if (produitorigine!=null)
                                     {
                                         // Family and subfamily are copied before the product that
                                         // refers to them. A missing source family or subfamily is
                                         // skipped, and the product is still added.
-                                        if (mbc.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
+                                        if (mbc.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault() == null)
                                         {
-                                            var nfm = listfams.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
+                                            var nfm = listfams.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault();
                                             if (nfm!=null)
                                             {
                                                 mbc.familles.Add(nfm);
@@ -622,9 +622,9 @@ namespace Galvalia.Views
                                             }
                                            
                                         }
-                                        if (mbc.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
+                                        if (mbc.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault() == null)
                                         {
-                                            var snfm = listsfams.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
+                                            var snfm = listsfams.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault();
                                             if (snfm != null)
                                             {
                                                 mbc.sousfamilles.Add(snfm);
@@ -634,29 +634,29 @@ namespace Galvalia.Views
                                         mbc.produits.Add(new Model.produit()
 
                                         {
-                                            produitid = prrrorigine.produitid,
-                                            produitcode = prrrorigine.produitcode,
-                                            produitlibelle = prrrorigine.produitlibelle,
-                                            produitlibellecourt = prrrorigine.produitlibellecourt,
-                                            typeproduitid = prrrorigine.typeproduitid,
-                                            familleid = prrrorigine.familleid,
-                                            sousfamilleid = prrrorigine.sousfamilleid,
-                                            reference = prrrorigine.reference,
-                                            uniteid = prrrorigine.uniteid,
-                                            ht_achat = prrrorigine.ht_achat,
-                                            ttc_achat = prrrorigine.ttc_achat,
-                                            ht_vente = prrrorigine.ht_vente,
-                                            ht_vente2 = prrrorigine.ht_vente2,
-                                            ttc_vente = prrrorigine.ttc_vente,
-                                            ttc_vente2 = prrrorigine.ttc_vente2,
-                                            fodecachat = prrrorigine.fodecachat,
-                                            dcachat = prrrorigine.dcachat,
-                                            fodecvente = prrrorigine.fodecvente,
-                                            dcvente = prrrorigine.dcvente,
-                                            tvaachat = prrrorigine.tvaachat,
-                                            tvavente = prrrorigine.tvavente,
-                                            taxefamilleid = prrrorigine.taxefamilleid,
-                                            barcode2 = prrrorigine.barcode2
+                                            produitid = produitorigine.produitid,
+                                            produitcode = produitorigine.produitcode,
+                                            produitlibelle = produitorigine.produitlibelle,
+                                            produitlibellecourt = produitorigine.produitlibellecourt,
+                                            typeproduitid = produitorigine.typeproduitid,
+                                            familleid = produitorigine.familleid,
+                                            sousfamilleid = produitorigine.sousfamilleid,
+                                            reference = produitorigine.reference,
+                                            uniteid = produitorigine.uniteid,
+                                            ht_achat = produitorigine.ht_achat,
+                                            ttc_achat = produitorigine.ttc_achat,
+                                            ht_vente = produitorigine.ht_vente,
+                                            ht_vente2 = produitorigine.ht_vente2,
+                                            ttc_vente = produitorigine.ttc_vente,
+                                            ttc_vente2 = produitorigine.ttc_vente2,
+                                            fodecachat = produitorigine.fodecachat,
+                                            dcachat = produitorigine.dcachat,
+                                            fodecvente = produitorigine.fodecvente,
+                                            dcvente = produitorigine.dcvente,
+                                            tvaachat = produitorigine.tvaachat,
+                                            tvavente = produitorigine.tvavente,
+                                            taxefamilleid = produitorigine.taxefamilleid,
+                                            barcode2 = produitorigine.barcode2
 
                                         });
                                         mbc.SaveChanges();
@@ -741,21 +741,21 @@ namespace Galvalia.Views
                             {
                                 if (mbc.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault() == null)
                                 {
-                                    var prrrorigine = listprodcts.Where(x => x.produitid == dd.produitid).FirstOrDefault();
-                                    if (prrrorigine != null)
+                                    var produitorigine = listprodcts.Where(x => x.produitid == dd.produitid).FirstOrDefault();
+                                    if (produitorigine != null)
                                     {
-                                        if (mbc.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
+                                        if (mbc.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault() == null)
                                         {
-                                            var nfm = listfams.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
+                                            var nfm = listfams.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault();
                                             if (nfm != null)
                                             {
                                                 mbc.familles.Add(nfm);
                                                 mbc.SaveChanges();
                                             }
                                         }
-                                        if (mbc.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
+                                        if (mbc.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault() == null)
                                         {
-                                            var snfm = listsfams.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
+                                            var snfm = listsfams.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault();
                                             if (snfm != null)
                                             {
                                                 mbc.sousfamilles.Add(snfm);
@@ -765,29 +765,29 @@ namespace Galvalia.Views
                                         mbc.produits.Add(new Model.produit()
 
                                         {
-                                            produitid = prrrorigine.produitid,
-                                            produitcode = prrrorigine.produitcode,
-                                            produitlibelle = prrrorigine.produitlibelle,
-                                            produitlibellecourt = prrrorigine.produitlibellecourt,
-                                            typeproduitid = prrrorigine.typeproduitid,
-                                            familleid = prrrorigine.familleid,
-                                            sousfamilleid = prrrorigine.sousfamilleid,
-                                            reference = prrrorigine.reference,
-                                            uniteid = prrrorigine.uniteid,
-                                            ht_achat = prrrorigine.ht_achat,
-                                            ttc_achat = prrrorigine.ttc_achat,
-                                            ht_vente = prrrorigine.ht_vente,
-                                            ht_vente2 = prrrorigine.ht_vente2,
-                                            ttc_vente = prrrorigine.ttc_vente,
-                                            ttc_vente2 = prrrorigine.ttc_vente2,
-                                            fodecachat = prrrorigine.fodecachat,
-                                            dcachat = prrrorigine.dcachat,
-                                            fodecvente = prrrorigine.fodecvente,
-                                            dcvente = prrrorigine.dcvente,
-                                            tvaachat = prrrorigine.tvaachat,
-                                            tvavente = prrrorigine.tvavente,
-                                            taxefamilleid = prrrorigine.taxefamilleid,
-                                            barcode2 = prrrorigine.barcode2
+                                            produitid = produitorigine.produitid,
+                                            produitcode = produitorigine.produitcode,
+                                            produitlibelle = produitorigine.produitlibelle,
+                                            produitlibellecourt = produitorigine.produitlibellecourt,
+                                            typeproduitid = produitorigine.typeproduitid,
+                                            familleid = produitorigine.familleid,
+                                            sousfamilleid = produitorigine.sousfamilleid,
+                                            reference = produitorigine.reference,
+                                            uniteid = produitorigine.uniteid,
+                                            ht_achat = produitorigine.ht_achat,
+                                            ttc_achat = produitorigine.ttc_achat,
+                                            ht_vente = produitorigine.ht_vente,
+                                            ht_vente2 = produitorigine.ht_vente2,
+                                            ttc_vente = produitorigine.ttc_vente,
+                                            ttc_vente2 = produitorigine.ttc_vente2,
+                                            fodecachat = produitorigine.fodecachat,
+                                            dcachat = produitorigine.dcachat,
+                                            fodecvente = produitorigine.fodecvente,
+                                            dcvente = produitorigine.dcvente,
+                                            tvaachat = produitorigine.tvaachat,
+                                            tvavente = produitorigine.tvavente,
+                                            taxefamilleid = produitorigine.taxefamilleid,
+                                            barcode2 = produitorigine.barcode2
 
                                         });
                                         mbc.SaveChanges();
@@ -869,21 +869,21 @@ namespace Galvalia.Views
                             {
                                 if (mbc.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault() == null)
                                 {
-                                    var prrrorigine = listprodcts.Where(x => x.produitid == dd.produitid).FirstOrDefault();
-                                    if (prrrorigine != null)
+                                    var produitorigine = listprodcts.Where(x => x.produitid == dd.produitid).FirstOrDefault();
+                                    if (produitorigine != null)
                                     {
-                                        if (mbc.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
+                                        if (mbc.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault() == null)
                                         {
-                                            var nfm = listfams.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
+                                            var nfm = listfams.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault();
                                             if (nfm != null)
                                             {
                                                 mbc.familles.Add(nfm);
                                                 mbc.SaveChanges();
                                             }
                                         }
-                                        if (mbc.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
+                                        if (mbc.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault() == null)
                                         {
-                                            var snfm = listsfams.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
+                                            var snfm = listsfams.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault();
                                             if (snfm != null)
                                             {
                                                 mbc.sousfamilles.Add(snfm);
@@ -893,29 +893,29 @@ namespace Galvalia.Views
                                         mbc.produits.Add(new Model.produit()
 
                                         {
-                                            produitid = prrrorigine.produitid,
-                                            produitcode = prrrorigine.produitcode,
-                                            produitlibelle = prrrorigine.produitlibelle,
-                                            produitlibellecourt = prrrorigine.produitlibellecourt,
-                                            typeproduitid = prrrorigine.typeproduitid,
-                                            familleid = prrrorigine.familleid,
-                                            sousfamilleid = prrrorigine.sousfamilleid,
-                                            reference = prrrorigine.reference,
-                                            uniteid = prrrorigine.uniteid,
-                                            ht_achat = prrrorigine.ht_achat,
-                                            ttc_achat = prrrorigine.ttc_achat,
-                                            ht_vente = prrrorigine.ht_vente,
-                                            ht_vente2 = prrrorigine.ht_vente2,
-                                            ttc_vente = prrrorigine.ttc_vente,
-                                            ttc_vente2 = prrrorigine.ttc_vente2,
-                                            fodecachat = prrrorigine.fodecachat,
-                                            dcachat = prrrorigine.dcachat,
-                                            fodecvente = prrrorigine.fodecvente,
-                                            dcvente = prrrorigine.dcvente,
-                                            tvaachat = prrrorigine.tvaachat,
-                                            tvavente = prrrorigine.tvavente,
-                                            taxefamilleid = prrrorigine.taxefamilleid,
-                                            barcode2 = prrrorigine.barcode2
+                                            produitid = produitorigine.produitid,
+                                            produitcode = produitorigine.produitcode,
+                                            produitlibelle = produitorigine.produitlibelle,
+                                            produitlibellecourt = produitorigine.produitlibellecourt,
+                                            typeproduitid = produitorigine.typeproduitid,
+                                            familleid = produitorigine.familleid,
+                                            sousfamilleid = produitorigine.sousfamilleid,
+                                            reference = produitorigine.reference,
+                                            uniteid = produitorigine.uniteid,
+                                            ht_achat = produitorigine.ht_achat,
+                                            ttc_achat = produitorigine.ttc_achat,
+                                            ht_vente = produitorigine.ht_vente,
+                                            ht_vente2 = produitorigine.ht_vente2,
+                                            ttc_vente = produitorigine.ttc_vente,
+                                            ttc_vente2 = produitorigine.ttc_vente2,
+                                            fodecachat = produitorigine.fodecachat,
+                                            dcachat = produitorigine.dcachat,
+                                            fodecvente = produitorigine.fodecvente,
+                                            dcvente = produitorigine.dcvente,
+                                            tvaachat = produitorigine.tvaachat,
+                                            tvavente = produitorigine.tvavente,
+                                            taxefamilleid = produitorigine.taxefamilleid,
+                                            barcode2 = produitorigine.barcode2
 
                                         });
                                         mbc.SaveChanges();
@@ -998,21 +998,21 @@ namespace Galvalia.Views
                             {
                                 if (mbc.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault() == null)
                                 {
-                                    var prrrorigine = listprodcts.Where(x => x.produitid == dd.produitid).FirstOrDefault();
-                                    if (prrrorigine != null)
+                                    var produitorigine = listprodcts.Where(x => x.produitid == dd.produitid).FirstOrDefault();
+                                    if (produitorigine != null)
                                     {
-                                        if (mbc.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
+                                        if (mbc.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault() == null)
                                         {
-                                            var nfm = listfams.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
+                                            var nfm = listfams.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault();
                                             if (nfm != null)
                                             {
                                                 mbc.familles.Add(nfm);
                                                 mbc.SaveChanges();
                                             }
                                         }
-                                        if (mbc.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
+                                        if (mbc.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault() == null)
                                         {
-                                            var snfm = listsfams.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
+                                            var snfm = listsfams.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault();
                                             if (snfm != null)
                                             {
                                                 mbc.sousfamilles.Add(snfm);
@@ -1022,29 +1022,29 @@ namespace Galvalia.Views
                                         mbc.produits.Add(new Model.produit()
 
                                         {
-                                            produitid = prrrorigine.produitid,
-                                            produitcode = prrrorigine.produitcode,
-                                            produitlibelle = prrrorigine.produitlibelle,
-                                            produitlibellecourt = prrrorigine.produitlibellecourt,
-                                            typeproduitid = prrrorigine.typeproduitid,
-                                            familleid = prrrorigine.familleid,
-                                            sousfamilleid = prrrorigine.sousfamilleid,
-                                            reference = prrrorigine.reference,
-                                            uniteid = prrrorigine.uniteid,
-                                            ht_achat = prrrorigine.ht_achat,
-                                            ttc_achat = prrrorigine.ttc_achat,
-                                            ht_vente = prrrorigine.ht_vente,
-                                            ht_vente2 = prrrorigine.ht_vente2,
-                                            ttc_vente = prrrorigine.ttc_vente,
-                                            ttc_vente2 = prrrorigine.ttc_vente2,
-                                            fodecachat = prrrorigine.fodecachat,
-                                            dcachat = prrrorigine.dcachat,
-                                            fodecvente = prrrorigine.fodecvente,
-                                            dcvente = prrrorigine.dcvente,
-                                            tvaachat = prrrorigine.tvaachat,
-                                            tvavente = prrrorigine.tvavente,
-                                            taxefamilleid = prrrorigine.taxefamilleid,
-                                            barcode2 = prrrorigine.barcode2
+                                            produitid = produitorigine.produitid,
+                                            produitcode = produitorigine.produitcode,
+                                            produitlibelle = produitorigine.produitlibelle,
+                                            produitlibellecourt = produitorigine.produitlibellecourt,
+                                            typeproduitid = produitorigine.typeproduitid,
+                                            familleid = produitorigine.familleid,
+                                            sousfamilleid = produitorigine.sousfamilleid,
+                                            reference = produitorigine.reference,
+                                            uniteid = produitorigine.uniteid,
+                                            ht_achat = produitorigine.ht_achat,
+                                            ttc_achat = produitorigine.ttc_achat,
+                                            ht_vente = produitorigine.ht_vente,
+                                            ht_vente2 = produitorigine.ht_vente2,
+                                            ttc_vente = produitorigine.ttc_vente,
+                                            ttc_vente2 = produitorigine.ttc_vente2,
+                                            fodecachat = produitorigine.fodecachat,
+                                            dcachat = produitorigine.dcachat,
+                                            fodecvente = produitorigine.fodecvente,
+                                            dcvente = produitorigine.dcvente,
+                                            tvaachat = produitorigine.tvaachat,
+                                            tvavente = produitorigine.tvavente,
+                                            taxefamilleid = produitorigine.taxefamilleid,
+                                            barcode2 = produitorigine.barcode2
 
                                         });
                                         mbc.SaveChanges();
