@@ -113,7 +113,7 @@ namespace Galvalia.Views
                 var myc = mydepenseticket;
                 var myc2 = depenseticket2;
 
-                var myvra = (from cc in mycontext.typechequecadeaus select cc).ToList();
+                var typescheques = (from cc in mycontext.typechequecadeaus select cc).ToList();
 
                 if (true)
                 {
@@ -149,9 +149,9 @@ namespace Galvalia.Views
                             foreach (var myitem in mycven.Where(x => x.modereglementid == 55).GroupBy(x => x.typechequecadeauid).Select(x => new { Key = x.Key, vmontant = x.Sum(j => j.montant), vecard = x.Sum(j => j.montantecart), typechequecadeauid = x.FirstOrDefault().typechequecadeauid }))
                             {
                                 string valt = "";
-                                if (myitem.typechequecadeauid != null && myvra.Where(x=>x.typechequecadeauid == myitem.typechequecadeauid.Value).FirstOrDefault() != null)
+                                if (myitem.typechequecadeauid != null && typescheques.Where(x=>x.typechequecadeauid == myitem.typechequecadeauid.Value).FirstOrDefault() != null)
                                 {
-                                    valt = myvra.Where(x => x.typechequecadeauid == myitem.typechequecadeauid.Value).FirstOrDefault().libelle;
+                                    valt = typescheques.Where(x => x.typechequecadeauid == myitem.typechequecadeauid.Value).FirstOrDefault().libelle;
                                 }
                                 recepttejournees.Add(new recepttejournee() { id = 55,id2 = myitem.typechequecadeauid.HasValue ? myitem.typechequecadeauid.Value : 1 ,libelle = item.libelle+" ("+valt+")", nbr = 0, totalcalcule = myitem.vmontant+myitem.vecard, totalcompte =0, ecart =0 });
                             }
@@ -182,7 +182,7 @@ namespace Galvalia.Views
                     {
                         return;
                     }
-                    var myvra = new List<typechequecadeau>(mycontext.typechequecadeaus.AsNoTracking().ToList());
+                    var typescheques = new List<typechequecadeau>(mycontext.typechequecadeaus.AsNoTracking().ToList());
                     btsave.IsEnabled = false;
                     var myindexes = mycontext.caisseconfigs.AsNoTracking().Where(x => x.libelle == "modevalidationvente" && x.value == "1").ToList().Select(x => x.caisseid).Distinct().ToList();
                     // The registers to close are the open journals of this site that belong either
@@ -454,17 +454,17 @@ namespace Galvalia.Views
                             clotureinfo.totaltpephys = recepttejournees.Where(x => x.id == 4).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 4).FirstOrDefault().totalcompte : 0;
                             clotureinfo.totalbonconventionphys = recepttejournees.Where(x => x.id == 8).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 8).FirstOrDefault().totalcompte : 0;
                             clotureinfo.totalregavoirphys = recepttejournees.Where(x => x.id == 9).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 9).FirstOrDefault().totalcompte : 0;
-                            var rec9thq = recepttejournees.Where(x => x.id == 55).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 55).Sum(x => x.totalcompte) : 0;
+                            var totaltkrestocompte = recepttejournees.Where(x => x.id == 55).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 55).Sum(x => x.totalcompte) : 0;
                             //calcul depenses tickets
                             var totaldeduction = 0m;
                             foreach (var rr in recepttejournees.Where(x => x.id == 55).ToList())
                             {
                                 var montantcompte = recepttejournees.Where(x => x.id == 55 && x.id2 == rr.id2).FirstOrDefault().totalcompte;
-                                var typecheque = myvra.FirstOrDefault(x => x.typechequecadeauid == rr.id2);
+                                var typecheque = typescheques.FirstOrDefault(x => x.typechequecadeauid == rr.id2);
                                 var tauxdeduction = typecheque != null ? typecheque.tauxdeduction : 0;
                                 // Each gift-cheque type loses its deduction rate as a percentage
                                 // of the counted amount. For example, 200 counted at a rate of 5
-                                // deducts 200 / 100 * 5 = 10. A type not found in myvra deducts
+                                // deducts 200 / 100 * 5 = 10. A type not found in typescheques deducts
                                 // nothing.
                                 totaldeduction += montantcompte / 100 * tauxdeduction;
                             }
@@ -480,7 +480,7 @@ namespace Galvalia.Views
                             // over all linked registers, while the counted figure comes from this
                             // screen only.
                             dbjournalcourant.ecart = recettephysique - dbjournalcourant.recettenet;
-                            clotureinfo.totaltkrestophys = rec9thq - totaldeduction;
+                            clotureinfo.totaltkrestophys = totaltkrestocompte - totaldeduction;
                             clotureinfo.totalregautrephys = (from cc in recepttejournees where cc.id != 0 && cc.id != 1 && cc.id != 2 && cc.id != 4 && cc.id != 8 && cc.id != 55 select cc).Sum(x => x.totalcompte);
                             dbjournalcourant.totalespecephys = clotureinfo.totalespecephys;
                             dbjournalcourant.totalchequephys = clotureinfo.totalchequephys;
@@ -558,7 +558,7 @@ namespace Galvalia.Views
                     {
                         return;
                     }
-                    var myvra = new List<typechequecadeau>(mycontext.typechequecadeaus.ToList());
+                    var typescheques = new List<typechequecadeau>(mycontext.typechequecadeaus.ToList());
                     btsave.IsEnabled = false;
                     var mytickets = (from cc in mycontext.cticketsviews.AsNoTracking().Where(x => x.journalcaisseid == idcloture) select cc).ToList();
                     var myreglements = (from cc in mycontext.creglementsviews.AsNoTracking().Where(x => x.journalcaisseid == idcloture) select cc).ToList();
@@ -620,13 +620,13 @@ namespace Galvalia.Views
                     var totallabcredit = totauxparmode.Where(x => x.Key == 13).Sum(x => x.vvmontant);
                     clotureinfo.recettebrut = totauxparmode.Sum(x => x.vmontant) + myvirforet;
                     clotureinfo.recettenet = totauxparmode.Sum(x => x.vmontant) + myvirforet - (from cc in mydepenses select cc).Sum(x => x.montant);
-                    var rec9thq = recepttejournees.Where(x => x.id == 55).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 55).Sum(x => x.totalcompte) : 0;
+                    var totaltkrestocompte = recepttejournees.Where(x => x.id == 55).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 55).Sum(x => x.totalcompte) : 0;
                     //calcul depenses tickets
                     var totaldeduction = 0m;
                     foreach (var rr in recepttejournees.Where(x => x.id == 55).ToList())
                     {
                         var montantcompte = recepttejournees.Where(x => x.id == 55 && x.id2 == rr.id2).FirstOrDefault().totalcompte;
-                        var typecheque = myvra.FirstOrDefault(x => x.typechequecadeauid == rr.id2);
+                        var typecheque = typescheques.FirstOrDefault(x => x.typechequecadeauid == rr.id2);
                         var tauxdeduction = typecheque != null ? typecheque.tauxdeduction : 0;
                         totaldeduction += montantcompte / 100 * tauxdeduction;
                     }
@@ -678,7 +678,7 @@ namespace Galvalia.Views
                     clotureinfo.totaltpephys = recepttejournees.Where(x => x.id == 4).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 4).FirstOrDefault().totalcompte : 0;
                     clotureinfo.totalbonconventionphys = recepttejournees.Where(x => x.id == 8).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 8).FirstOrDefault().totalcompte : 0;
                     clotureinfo.totalregavoirphys = recepttejournees.Where(x => x.id == 9).FirstOrDefault() != null ? recepttejournees.Where(x => x.id == 9).FirstOrDefault().totalcompte : 0;
-                    clotureinfo.totaltkrestophys = rec9thq - totaldeduction;
+                    clotureinfo.totaltkrestophys = totaltkrestocompte - totaldeduction;
                     clotureinfo.totalregautrephys = (from cc in recepttejournees where cc.id != 0 && cc.id != 1 && cc.id != 2 && cc.id != 4 && cc.id != 8 && cc.id != 55 select cc).Sum(x => x.totalcompte);
                     clotureinfo.totalcoupon = totallabcredit;
                     using (var db = new departmentContext())
