@@ -64,7 +64,7 @@ namespace Galvalia.Views
 
                 // The handler is attached after Inventaires is filled, because it looks up
                 // inventories in that collection.
-                this.SelectedIds.CollectionChanged += SelectedIds222_CollectionChanged;
+                this.SelectedIds.CollectionChanged += SelectedIds_CollectionChanged;
             }
             catch (Exception ex)
             {
@@ -72,7 +72,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void SelectedIds222_CollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void SelectedIds_CollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             try
             {
