@@ -180,19 +180,19 @@ namespace Galvalia.Views
                 var lestailles = mycontext.tailles;
                 foreach (var item in gridgammes.Columns)
                 {
-                    int iii = 0;
+                    int tailleidcolonne = 0;
                     if (item.MappingName != "couleurid" && item.MappingName != "couleur" && item.MappingName != "couleurcode")
                     {
                         try
                         {
-                            // A non-numeric column name leaves iii at 0, so the column is skipped.
-                            iii = Convert.ToInt32(item.MappingName);
+                            // A non-numeric column name leaves tailleidcolonne at 0, so the column is skipped.
+                            tailleidcolonne = Convert.ToInt32(item.MappingName);
                         }
                         catch (Exception ex) { }
 
-                        if (iii > 0)
+                        if (tailleidcolonne > 0)
                         {
-                            var x = lestailles.Where(p => p.tailleid.Equals(iii)).FirstOrDefault();
+                            var x = lestailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                             if (x != null)
                             {
                                 item.HeaderText = x.taillelibelle;

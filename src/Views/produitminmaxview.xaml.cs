@@ -307,7 +307,7 @@ namespace Galvalia.Views
                 // Columns are regenerated from the expando keys. Numeric keys are size columns;
                 // the three colour keys are hidden or left unlabelled below.
                 griddynamique.PopulateColumns();
-                int pppp = 0;
+                int tailleidcolonne = 0;
                 foreach (DevExpress.Xpf.Grid.GridColumn col in griddynamique.Columns)
                 {
                     if (col.FieldName != "couleurid" && col.FieldName != "couleur" && col.FieldName != "couleurcode")
@@ -315,9 +315,9 @@ namespace Galvalia.Views
                         try
                         {
                             // The field name is parsed as a tailleid so its label can be used as
-                            // the header. pppp starts at 0, so columns that cannot be parsed and
+                            // the header. tailleidcolonne starts at 0, so columns that cannot be parsed and
                             // have no earlier value get no header lookup.
-                            pppp = System.Convert.ToInt32(col.FieldName);
+                            tailleidcolonne = System.Convert.ToInt32(col.FieldName);
                             col.Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
                             // This fixed width replaces the star width set on the previous line.
                             col.Width = 50;
@@ -332,9 +332,9 @@ namespace Galvalia.Views
                         catch (Exception)
                         {
                         }
-                        if (pppp > 0)
+                        if (tailleidcolonne > 0)
                         {
-                            taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                            taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                             if (tfil != null)
                             {
                                 col.Header = tfil.taillelibelle;
@@ -405,7 +405,7 @@ namespace Galvalia.Views
                     // The save below happens in any case. allowSave only tells
                     // griddet_CurrentItemChanged that there are edits to flush.
                     allowSave = true;
-                    int pppp = 0;
+                    int tailleidcolonne = 0;
                     if (griddynamique == null)
                     {
                         return;
@@ -418,7 +418,7 @@ namespace Galvalia.Views
                         {
                             try
                             {
-                                pppp = System.Convert.ToInt32(col.FieldName);
+                                tailleidcolonne = System.Convert.ToInt32(col.FieldName);
                                 col.Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
                                 col.Width = 50;
                                 col.HorizontalHeaderContentAlignment = HorizontalAlignment.Center;
@@ -431,9 +431,9 @@ namespace Galvalia.Views
                             catch (Exception)
                             {
                             }
-                            if (pppp > 0)
+                            if (tailleidcolonne > 0)
                             {
-                                taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                 if (tfil != null)
                                 {
                                     col.Header = tfil.taillelibelle;
@@ -529,7 +529,7 @@ namespace Galvalia.Views
                             }
 
                             Mydata = temporail;
-                            int pppp = 0;
+                            int tailleidcolonne = 0;
                             if (griddynamique == null)
                             {
                                 return;
@@ -542,7 +542,7 @@ namespace Galvalia.Views
                                 {
                                     try
                                     {
-                                        pppp = System.Convert.ToInt32(col.FieldName);
+                                        tailleidcolonne = System.Convert.ToInt32(col.FieldName);
                                         col.Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
                                         col.Width = 50;
                                         col.HorizontalHeaderContentAlignment = HorizontalAlignment.Center;
@@ -555,9 +555,9 @@ namespace Galvalia.Views
                                     catch (Exception)
                                     {
                                     }
-                                    if (pppp > 0)
+                                    if (tailleidcolonne > 0)
                                     {
-                                        taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                        taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                         if (tfil != null)
                                         {
                                             col.Header = tfil.taillelibelle;
@@ -646,7 +646,7 @@ namespace Galvalia.Views
                                 temporail.Add((ExpandoObject)dedline);
                             }
                             Mydata = temporail;
-                            int pppp = 0;
+                            int tailleidcolonne = 0;
 
                             if (griddynamique == null)
                             {
@@ -659,7 +659,7 @@ namespace Galvalia.Views
                                 {
                                     try
                                     {
-                                        pppp = System.Convert.ToInt32(col.FieldName);
+                                        tailleidcolonne = System.Convert.ToInt32(col.FieldName);
                                         col.Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
                                         col.Width = 50;
                                         col.HorizontalHeaderContentAlignment = HorizontalAlignment.Center;
@@ -671,9 +671,9 @@ namespace Galvalia.Views
                                     }
                                     catch (Exception)
                                     { }
-                                    if (pppp > 0)
+                                    if (tailleidcolonne > 0)
                                     {
-                                        taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                        taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                         if (tfil != null)
                                         {
                                             col.Header = tfil.taillelibelle;
@@ -1297,7 +1297,7 @@ namespace Galvalia.Views
                         temporail.Add((ExpandoObject)dedline);
                     }
                     Mydata = temporail;
-                    int pppp = 0;
+                    int tailleidcolonne = 0;
                     if (griddynamique == null)
                     {
                         return;
@@ -1310,7 +1310,7 @@ namespace Galvalia.Views
                         {
                             try
                             {
-                                pppp = System.Convert.ToInt32(col.FieldName);
+                                tailleidcolonne = System.Convert.ToInt32(col.FieldName);
                                 col.Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
                                 col.Width = 50;
                                 col.HorizontalHeaderContentAlignment = HorizontalAlignment.Center;
@@ -1323,9 +1323,9 @@ namespace Galvalia.Views
                             catch (Exception)
                             {
                             }
-                            if (pppp > 0)
+                            if (tailleidcolonne > 0)
                             {
-                                taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                 if (tfil != null)
                                 {
                                     col.Header = tfil.taillelibelle;
@@ -1396,7 +1396,7 @@ namespace Galvalia.Views
                         temporail.Add((ExpandoObject)dedline);
                     }
                     Mydata = temporail;
-                    int pppp = 0;
+                    int tailleidcolonne = 0;
 
                     if (griddynamique == null)
                     {
@@ -1410,7 +1410,7 @@ namespace Galvalia.Views
                         {
                             try
                             {
-                                pppp = System.Convert.ToInt32(col.FieldName);
+                                tailleidcolonne = System.Convert.ToInt32(col.FieldName);
                                 col.Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
                                 col.Width = 50;
                                 col.HorizontalHeaderContentAlignment = HorizontalAlignment.Center;
@@ -1422,9 +1422,9 @@ namespace Galvalia.Views
                             }
                             catch (Exception)
                             { }
-                            if (pppp > 0)
+                            if (tailleidcolonne > 0)
                             {
-                                taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                 if (tfil != null)
                                 {
                                     col.Header = tfil.taillelibelle;
@@ -1548,7 +1548,7 @@ namespace Galvalia.Views
                         Mydata = temporail;
                         allowSave = true;
 
-                        int pppp = 0;
+                        int tailleidcolonne = 0;
                         if (griddynamique == null)
                         {
                             return;
@@ -1561,7 +1561,7 @@ namespace Galvalia.Views
                             {
                                 try
                                 {
-                                    pppp = System.Convert.ToInt32(col.FieldName);
+                                    tailleidcolonne = System.Convert.ToInt32(col.FieldName);
                                     col.Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
                                     col.Width = 50;
                                     col.HorizontalHeaderContentAlignment = HorizontalAlignment.Center;
@@ -1573,9 +1573,9 @@ namespace Galvalia.Views
                                 }
                                 catch (Exception)
                                 { }
-                                if (pppp > 0)
+                                if (tailleidcolonne > 0)
                                 {
-                                    taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                    taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                     if (tfil != null)
                                     {
                                         col.Header = tfil.taillelibelle;
@@ -1657,7 +1657,7 @@ namespace Galvalia.Views
                         Mydata = temporail;
                         allowSave = true;
 
-                        int pppp = 0;
+                        int tailleidcolonne = 0;
                         if (griddynamique == null)
                         {
                             return;
@@ -1670,7 +1670,7 @@ namespace Galvalia.Views
                             {
                                 try
                                 {
-                                    pppp = System.Convert.ToInt32(col.FieldName);
+                                    tailleidcolonne = System.Convert.ToInt32(col.FieldName);
                                     col.Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
                                     col.Width = 50;
                                     col.HorizontalHeaderContentAlignment = HorizontalAlignment.Center;
@@ -1682,9 +1682,9 @@ namespace Galvalia.Views
                                 }
                                 catch (Exception)
                                 { }
-                                if (pppp > 0)
+                                if (tailleidcolonne > 0)
                                 {
-                                    taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                    taille tfil = this.LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                     if (tfil != null)
                                     {
                                         col.Header = tfil.taillelibelle;

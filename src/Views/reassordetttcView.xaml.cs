@@ -446,7 +446,7 @@ namespace Galvalia.Views
                             // grid shows the new values instead of the old row instances.
                             Mydata = tempdata;
 
-                            int pppp = 0;
+                            int tailleidcolonne = 0;
                             if (griddynamique == null)
                                 return;
 
@@ -459,7 +459,7 @@ namespace Galvalia.Views
                                 {
                                     try
                                     {
-                                        pppp = Convert.ToInt32(col.FieldName);
+                                        tailleidcolonne = Convert.ToInt32(col.FieldName);
                                         col.Width = new DevExpress.Xpf.Grid.GridColumnWidth(100d, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
                                         // The fixed width of 50 set last replaces the star width.
                                         col.Width =50;
@@ -467,9 +467,9 @@ namespace Galvalia.Views
                                         col.EditSettings = new DevExpress.Xpf.Editors.Settings.SpinEditSettings() { DisplayFormat = "0.###", HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Center };
                                     }
                                     catch (Exception ex) { }
-                                    if (pppp > 0)
+                                    if (tailleidcolonne > 0)
                                     {
-                                        var colelt = LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                        var colelt = LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                         if (colelt != null)
                                         {
                                             col.Header = colelt.taillelibelle;
@@ -560,7 +560,7 @@ namespace Galvalia.Views
                                 tempdata.Add(result as ExpandoObject);
                             }
                             Mydata = tempdata;
-                            int pppp = 0;
+                            int tailleidcolonne = 0;
                             if (griddynamique == null)
                                 return;
                             griddynamique.ItemsSource = Mydata;
@@ -570,7 +570,7 @@ namespace Galvalia.Views
                                 {
                                     try
                                     { 
-                                        pppp = Convert.ToInt32(col.FieldName);
+                                        tailleidcolonne = Convert.ToInt32(col.FieldName);
                                         col.Width = new DevExpress.Xpf.Grid.GridColumnWidth(100d, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
                                         col.Width = 50;
                                     col.HorizontalHeaderContentAlignment = System.Windows.HorizontalAlignment.Center;
@@ -578,9 +578,9 @@ namespace Galvalia.Views
                                         col.EditSettings = new DevExpress.Xpf.Editors.Settings.SpinEditSettings() { DisplayFormat = "0.###", HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Center };
                                     }
                                     catch (Exception ex) { }
-                                    if (pppp > 0)
+                                    if (tailleidcolonne > 0)
                                     {
-                                        var colelt = LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                        var colelt = LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                         if (colelt != null)
                                         {
                                             col.Header = colelt.taillelibelle;
@@ -898,7 +898,7 @@ namespace Galvalia.Views
                             // always saved at once.
                             allowSave = true;
 
-                            int pppp = 0;
+                            int tailleidcolonne = 0;
                             if (griddynamique == null)
                                 return;
 
@@ -912,7 +912,7 @@ namespace Galvalia.Views
                                     try
                                     {
 
-                                        pppp = Convert.ToInt32(col.FieldName);
+                                        tailleidcolonne = Convert.ToInt32(col.FieldName);
                                         col.Width = new DevExpress.Xpf.Grid.GridColumnWidth(100d, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
 
                                         col.Width = 50;
@@ -920,9 +920,9 @@ namespace Galvalia.Views
                                         col.EditSettings = new DevExpress.Xpf.Editors.Settings.SpinEditSettings() { DisplayFormat = "0.###", HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Center };
                                     }
                                     catch (Exception ex) { }
-                                    if (pppp > 0)
+                                    if (tailleidcolonne > 0)
                                     {
-                                        var colelt = LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                        var colelt = LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                         if (colelt != null)
                                         {
                                             col.Header = colelt.taillelibelle;
@@ -1010,7 +1010,7 @@ namespace Galvalia.Views
                             }
                             Mydata = tempdata;
 
-                            int pppp = 0;
+                            int tailleidcolonne = 0;
                             if (griddynamique == null)
                                 return;
 
@@ -1024,7 +1024,7 @@ namespace Galvalia.Views
                                     try
                                     {
 
-                                        pppp = Convert.ToInt32(col.FieldName);
+                                        tailleidcolonne = Convert.ToInt32(col.FieldName);
                                         col.Width = new DevExpress.Xpf.Grid.GridColumnWidth(100d, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
 
                                         col.Width = 50;
@@ -1032,9 +1032,9 @@ namespace Galvalia.Views
                                         col.EditSettings = new DevExpress.Xpf.Editors.Settings.SpinEditSettings() { DisplayFormat = "0.###", HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Center };
                                     }
                                     catch (Exception ex) { }
-                                    if (pppp > 0)
+                                    if (tailleidcolonne > 0)
                                     {
-                                        var colelt = LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                        var colelt = LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                         if (colelt != null)
                                         {
                                             col.Header = colelt.taillelibelle;
@@ -1115,7 +1115,7 @@ namespace Galvalia.Views
                             }
                             Mydata = tempdata;
                             allowSave = true;
-                            int pppp = 0;
+                            int tailleidcolonne = 0;
                             if (griddynamique == null)
                                 return;
 
@@ -1128,7 +1128,7 @@ namespace Galvalia.Views
                                 {
                                     try
                                     {
-                                        pppp = Convert.ToInt32(col.FieldName);
+                                        tailleidcolonne = Convert.ToInt32(col.FieldName);
                                         col.Width = new DevExpress.Xpf.Grid.GridColumnWidth(100d, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
 
                                         col.Width = 50;
@@ -1136,9 +1136,9 @@ namespace Galvalia.Views
                                         col.EditSettings = new DevExpress.Xpf.Editors.Settings.SpinEditSettings() { DisplayFormat = "0.###", HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Center };
                                     }
                                     catch (Exception ex) { }
-                                    if (pppp > 0)
+                                    if (tailleidcolonne > 0)
                                     {
-                                        var colelt = LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                        var colelt = LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                         if (colelt != null)
                                         {
                                             col.Header = colelt.taillelibelle;
@@ -1239,7 +1239,7 @@ namespace Galvalia.Views
                           
                             Mydata = tempdata;
                         
-                            int pppp = 0;
+                            int tailleidcolonne = 0;
                             if (griddynamique == null)
                                 return;
 
@@ -1253,7 +1253,7 @@ namespace Galvalia.Views
                                     try
                                     {
 
-                                        pppp = Convert.ToInt32(col.FieldName);
+                                        tailleidcolonne = Convert.ToInt32(col.FieldName);
                                         col.Width = new DevExpress.Xpf.Grid.GridColumnWidth(100d, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
 
                                         col.Width = 50;
@@ -1261,9 +1261,9 @@ namespace Galvalia.Views
                                         col.EditSettings = new DevExpress.Xpf.Editors.Settings.SpinEditSettings() { DisplayFormat = "0.###", HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Center };
                                     }
                                     catch (Exception ex) { }
-                                    if (pppp > 0)
+                                    if (tailleidcolonne > 0)
                                     {
-                                        var colelt = LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                        var colelt = LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                         if (colelt != null)
                                         {
                                             col.Header = colelt.taillelibelle;
@@ -1404,7 +1404,7 @@ namespace Galvalia.Views
                 // columns appear in the order the keys were added above.
                 griddynamique.PopulateColumns();
 
-                int iii = 0;
+                int tailleidcolonne = 0;
                 foreach (GridColumn col in griddynamique.Columns)
                 {
                     if (col.FieldName != "couleurid" && col.FieldName != "couleur" && col.FieldName != "couleurcode")
@@ -1414,7 +1414,7 @@ namespace Galvalia.Views
                         
                             // Only size columns reach this point. Their field name is the size id,
                             // which is used to look up the size label for the header.
-                            iii = Convert.ToInt32(col.FieldName);
+                            tailleidcolonne = Convert.ToInt32(col.FieldName);
                             col.Width = new DevExpress.Xpf.Grid.GridColumnWidth(100d, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
                             
                             // The fixed width of 50 set last replaces the star width set just
@@ -1425,9 +1425,9 @@ namespace Galvalia.Views
                             col.EditSettings = new DevExpress.Xpf.Editors.Settings.SpinEditSettings() { DisplayFormat = "0.###", HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Center };
                         }
                         catch (Exception ex) { }
-                        if (iii > 0)
+                        if (tailleidcolonne > 0)
                         {
-                            var colelt = LookUptailles.Where(p => p.tailleid.Equals(iii)).FirstOrDefault();
+                            var colelt = LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                             if (colelt != null)
                             {
                                 col.Header = colelt.taillelibelle;
@@ -1550,7 +1550,7 @@ namespace Galvalia.Views
                     }
                     Mydata = tempdata;
 
-                    int pppp = 0;
+                    int tailleidcolonne = 0;
                     if (griddynamique == null)
                         return;
                   
@@ -1563,7 +1563,7 @@ namespace Galvalia.Views
                         {
                             try
                             {
-                                pppp = Convert.ToInt32(col.FieldName);
+                                tailleidcolonne = Convert.ToInt32(col.FieldName);
                                 col.Width = new DevExpress.Xpf.Grid.GridColumnWidth(100d, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
 
                                 col.Width = 50;
@@ -1571,9 +1571,9 @@ namespace Galvalia.Views
                                 col.EditSettings = new DevExpress.Xpf.Editors.Settings.SpinEditSettings() { DisplayFormat = "0.###", HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Center };
                             }
                             catch (Exception ex) { }
-                            if (pppp > 0)
+                            if (tailleidcolonne > 0)
                             {
-                                var colelt = LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                var colelt = LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                 if (colelt != null)
                                 {
                                     col.Header = colelt.taillelibelle;
@@ -1643,7 +1643,7 @@ namespace Galvalia.Views
                     }
                     Mydata = tempdata;
 
-                    int pppp = 0;
+                    int tailleidcolonne = 0;
                     if (griddynamique == null)
                         return;
 
@@ -1657,7 +1657,7 @@ namespace Galvalia.Views
                         {
                             try
                             {
-                                pppp = Convert.ToInt32(col.FieldName);
+                                tailleidcolonne = Convert.ToInt32(col.FieldName);
                                 col.Width = new DevExpress.Xpf.Grid.GridColumnWidth(100d, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
 
                                 col.Width = 50;
@@ -1665,9 +1665,9 @@ namespace Galvalia.Views
                                 col.EditSettings = new DevExpress.Xpf.Editors.Settings.SpinEditSettings() { DisplayFormat = "0.###", HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Center };
                             }
                             catch (Exception ex) { }
-                            if (pppp > 0)
+                            if (tailleidcolonne > 0)
                             {
-                                var colelt = LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                var colelt = LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                 if (colelt != null)
                                 {
                                     col.Header = colelt.taillelibelle;
@@ -1736,7 +1736,7 @@ namespace Galvalia.Views
                     }
                     Mydata = tempdata;
 
-                    int pppp = 0;
+                    int tailleidcolonne = 0;
                     if (griddynamique == null)
                         return;
                   
@@ -1749,7 +1749,7 @@ namespace Galvalia.Views
                         {
                             try
                             {
-                                pppp = Convert.ToInt32(col.FieldName);
+                                tailleidcolonne = Convert.ToInt32(col.FieldName);
                                 col.Width = new DevExpress.Xpf.Grid.GridColumnWidth(100d, DevExpress.Xpf.Grid.GridColumnUnitType.Star);
 
                                 col.Width = 50;
@@ -1757,9 +1757,9 @@ namespace Galvalia.Views
                                 col.EditSettings = new DevExpress.Xpf.Editors.Settings.SpinEditSettings() { DisplayFormat = "0.###", HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Center };
                             }
                             catch (Exception ex) { }
-                            if (pppp > 0)
+                            if (tailleidcolonne > 0)
                             {
-                                var colelt = LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                var colelt = LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                                 if (colelt != null)
                                 {
                                     col.Header = colelt.taillelibelle;

@@ -45,22 +45,22 @@ namespace Galvalia.Views
                 // their columns when it fires.
                 foreach (var column in griddynamique.Columns)
                 {
-                    int iii = 0;
+                    int tailleidcolonne = 0;
                     if (column.MappingName != "couleurid" && column.MappingName != "couleur" && column.MappingName != "couleurcode")
                     {
                         try
                         {
-                            // A non-numeric name throws and is swallowed, leaving iii at 0 so the
+                            // A non-numeric name throws and is swallowed, leaving tailleidcolonne at 0 so the
                             // column keeps its header and alignment.
-                            iii = Convert.ToInt32(column.MappingName);
+                            tailleidcolonne = Convert.ToInt32(column.MappingName);
                             column.TextAlignment = TextAlignment.Center;
                         }
                         catch (Exception) { }
                         // Ids of zero or less are never looked up; a numeric id missing from the
                         // lookup keeps its original header.
-                        if (iii > 0)
+                        if (tailleidcolonne > 0)
                         {
-                            var item = LookUptailles.Where(p => p.tailleid.Equals(iii)).FirstOrDefault();
+                            var item = LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                             if (item != null)
                                 column.HeaderText = item.taillelibelle;
                         }
@@ -77,20 +77,20 @@ namespace Galvalia.Views
 
                 foreach (var column in griddynamique2.Columns)
                 {
-                    int iii = 0;
+                    int tailleidcolonne = 0;
                     if (column.MappingName != "couleurid" && column.MappingName != "couleur" && column.MappingName != "couleurcode")
                     {
                         try
                         {
-                            iii = Convert.ToInt32(column.MappingName);
+                            tailleidcolonne = Convert.ToInt32(column.MappingName);
                             column.TextAlignment = TextAlignment.Center;
                             // Only the second grid gets a minimum width of 60 on its size columns.
                             column.MinimumWidth = 60;
                         }
                         catch (Exception) { }
-                        if (iii > 0)
+                        if (tailleidcolonne > 0)
                         {
-                            var item = LookUptailles.Where(p => p.tailleid.Equals(iii)).FirstOrDefault();
+                            var item = LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
                             if (item != null)
                                 column.HeaderText = item.taillelibelle;
                         }

@@ -41,7 +41,7 @@ namespace Galvalia.Views
                 foreach (GridColumn col in griddynamique.Columns)
                 {
                     var iititr = griddynamique.ItemsSource;
-                    int iii=0;
+                    int tailleidcolonne=0;
                     // These three names are compared exactly and case-sensitively. Any other
                     // column is treated as a size column.
                     if (col.MappingName != "couleurid" && col.MappingName != "couleur" && col.MappingName != "couleurcode")
@@ -49,19 +49,19 @@ namespace Galvalia.Views
                         try
                         {
                             // Mapping names that are not numeric make Convert.ToInt32 throw, which
-                            // skips centring and the minimum width and leaves iii at 0.
-                            iii = Convert.ToInt32(col.MappingName);
+                            // skips centring and the minimum width and leaves tailleidcolonne at 0.
+                            tailleidcolonne = Convert.ToInt32(col.MappingName);
                             col.TextAlignment = TextAlignment.Center;
                             col.MinimumWidth = 80;
                         }
                         catch (Exception ex) { }
                         // Only positive ids get a caption lookup, so a size id of 0 or below keeps
                         // its mapping name as the header.
-                        if (iii > 0)
+                        if (tailleidcolonne > 0)
                         {
                             // This queries the size lookup once per size column. When no size
                             // matches, the header stays as the mapping name.
-                            var tailleview = LookUptailles.Where(p => p.tailleid.Equals(iii)).FirstOrDefault();
+                            var tailleview = LookUptailles.Where(p => p.tailleid.Equals(tailleidcolonne)).FirstOrDefault();
 
                             if (tailleview!=null)
                                 col.HeaderText = tailleview.taillelibelle;
