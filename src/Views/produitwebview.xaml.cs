@@ -829,12 +829,12 @@ namespace Galvalia.Views {
 
                 // This query is not AsNoTracking, so rows read through it are tracked by the
                 // long-lived mycontext.
-                var pppp = mycontext.produitctviews.Where(x => x.produitid == Entity.produitid);
+                var declinaisons = mycontext.produitctviews.Where(x => x.produitid == Entity.produitid);
 
                 // One line per product colour. A null couleurwebid becomes 0, so the combo cell
                 // shows no web colour instead of failing on a null value. For example, four size
                 // rows in red and two in blue give two lines.
-                var liste = pppp.GroupBy(x => new { x.couleurid }).Select(x => new { x.Key.couleurid, couleurlibelle = pppp.Where(y => y.couleurid == x.Key.couleurid).FirstOrDefault().couleurlibelle, couleurwebid = pppp.Where(y => y.couleurid == x.Key.couleurid).FirstOrDefault().couleurwebid == null ? 0 : pppp.Where(y => y.couleurid == x.Key.couleurid).FirstOrDefault().couleurwebid }).ToList().
+                var liste = declinaisons.GroupBy(x => new { x.couleurid }).Select(x => new { x.Key.couleurid, couleurlibelle = declinaisons.Where(y => y.couleurid == x.Key.couleurid).FirstOrDefault().couleurlibelle, couleurwebid = declinaisons.Where(y => y.couleurid == x.Key.couleurid).FirstOrDefault().couleurwebid == null ? 0 : declinaisons.Where(y => y.couleurid == x.Key.couleurid).FirstOrDefault().couleurwebid }).ToList().
                     Select(x => new produitctview() { couleurid = x.couleurid, couleurlibelle = x.couleurlibelle, couleurwebid = x.couleurwebid }).ToList();
                 Listedetcouleurs = new ObservableCollection<produitctview>(liste);
                 RaisePropertyChanged("Listedetcouleurs");

@@ -276,10 +276,10 @@ namespace Galvalia.Views
                     string rftxt = txtsearch.Text.ToLower();
                     if (!string.IsNullOrEmpty(rftxt))
                     {
-                        var ppp = mycontext.produits.AsNoTracking().Where(x => x.reference.ToLower() == rftxt || x.barcode2.ToLower() == rftxt || x.produitcode.ToLower() == rftxt).FirstOrDefault();
-                        if (ppp != null)
+                        var produittrouve = mycontext.produits.AsNoTracking().Where(x => x.reference.ToLower() == rftxt || x.barcode2.ToLower() == rftxt || x.produitcode.ToLower() == rftxt).FirstOrDefault();
+                        if (produittrouve != null)
                         {
-                            long pppvv = ppp.produitid;
+                            long produittrouveid = produittrouve.produitid;
                         }
                     }
                 }
@@ -516,11 +516,11 @@ namespace Galvalia.Views
                     // The text is matched against reference, second barcode or product code; the
                     // first matching product is taken, so a value shared by several products picks
                     // one of them with no fixed order.
-                    var ppp = mycontext.produits.AsNoTracking().Where(x => x.reference.ToLower() == rftxt || x.barcode2.ToLower() == rftxt || x.produitcode.ToLower() == rftxt).FirstOrDefault();
-                    if (ppp != null) // check for null first
+                    var produittrouve = mycontext.produits.AsNoTracking().Where(x => x.reference.ToLower() == rftxt || x.barcode2.ToLower() == rftxt || x.produitcode.ToLower() == rftxt).FirstOrDefault();
+                    if (produittrouve != null) // check for null first
                     {
 
-                        this.SelectedProduct = ppp;
+                        this.SelectedProduct = produittrouve;
 
                     }
                     else
@@ -555,13 +555,13 @@ namespace Galvalia.Views
             {
               
                 // Entity must be set; a null Entity throws and the exception is discarded.
-                var pppp = mycontext.produitctviews.Where(x => x.produitid == Entity.produitid);
+                var declinaisons = mycontext.produitctviews.Where(x => x.produitid == Entity.produitid);
                 // Groups the rows by colour ID and takes the label and web fields from the first
                 // row of each group; a missing web ID becomes 0.
-                var dropdownListSource = pppp.GroupBy(x => new { x.couleurid }).Select(x => new { x.Key.couleurid, 
-                    couleurlibelle = pppp.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurlibelle, 
-                    couleurwebid = pppp.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurwebid == null?0:pppp.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurwebid, 
-                    couleurlibelleweb= pppp.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurlibelleweb }).ToList().Select(xx => new produitctview()
+                var dropdownListSource = declinaisons.GroupBy(x => new { x.couleurid }).Select(x => new { x.Key.couleurid, 
+                    couleurlibelle = declinaisons.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurlibelle, 
+                    couleurwebid = declinaisons.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurwebid == null?0:declinaisons.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurwebid, 
+                    couleurlibelleweb= declinaisons.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurlibelleweb }).ToList().Select(xx => new produitctview()
                     {
                        couleurid= xx.couleurid,
                     couleurlibelle= xx.couleurlibelle,
