@@ -80,11 +80,10 @@ namespace Galvalia.Views
                     // Every selected item is cast to famille; an item of another type becomes null
                     // and x.familleid throws.
                     List<int> dd = (SelectedItems.Select(x => x as Galvalia.Model.famille).ToList()).Select(x => x.familleid).ToList();
-                    List<int> lsss = dd;
                     // Subfamilies are loaded for all selected families at once, so the subfamily
                     // list is the union of their subfamilies.
-                    var dsffg = mycontext.sousfamilles.AsNoTracking().Where(x => lsss.Contains(x.familleid));
-                    Listedetaffect2s = new ObservableCollection<Galvalia.Model.sousfamille>(dsffg);
+                    var listesousfamilles = mycontext.sousfamilles.AsNoTracking().Where(x => dd.Contains(x.familleid));
+                    Listedetaffect2s = new ObservableCollection<Galvalia.Model.sousfamille>(listesousfamilles);
                 }
                 else
                 {
@@ -496,11 +495,11 @@ namespace Galvalia.Views
                                 {
                                     foreach (var item2 in (SelectedItem2s.Select(x => x as Galvalia.Model.sousfamille).ToList()))
                                     {
-                                        var rrr = ctx.tarifclientdets.Where(x => x.clientid == Myclient.clientid && x.familleid == item && x.sousfamilleid == item2.sousfamilleid);
+                                        var tarifsexistants = ctx.tarifclientdets.Where(x => x.clientid == Myclient.clientid && x.familleid == item && x.sousfamilleid == item2.sousfamilleid);
 
-                                        if (rrr != null && rrr.Any())
+                                        if (tarifsexistants != null && tarifsexistants.Any())
                                         {
-                                            ctx.tarifclientdets.RemoveRange(rrr);
+                                            ctx.tarifclientdets.RemoveRange(tarifsexistants);
                                         }
                                         ctx.tarifclientdets.Add(new tarifclientdet()
                                         {
@@ -518,10 +517,10 @@ namespace Galvalia.Views
                                     // Without subfamilies, every rule of the family is removed,
                                     // including its subfamily rules, and replaced by one
                                     // family-wide rule.
-                                    var rrr = ctx.tarifclientdets.Where(x => x.clientid == Myclient.clientid && x.familleid == item);
-                                    if (rrr != null && rrr.Any())
+                                    var tarifsexistants = ctx.tarifclientdets.Where(x => x.clientid == Myclient.clientid && x.familleid == item);
+                                    if (tarifsexistants != null && tarifsexistants.Any())
                                     {
-                                        ctx.tarifclientdets.RemoveRange(rrr);
+                                        ctx.tarifclientdets.RemoveRange(tarifsexistants);
                                   
                                         ctx.tarifclientdets.Add(new tarifclientdet()
                                         {
