@@ -489,13 +489,13 @@ namespace Galvalia.Views
                                 {
                                  // The row is found by its category, family and sub-family key
                                  // rather than by its id; the first match is the one updated.
-                                 tarifclientdet ccc = context.tarifclientdets.Where(x => x.clientcategorieid == Mycategorieid && x.familleid == rr.familleid && x.sousfamilleid == rr.sousfamilleid).FirstOrDefault();
-                                    if (ccc != null)
+                                 tarifclientdet tarifexistant = context.tarifclientdets.Where(x => x.clientcategorieid == Mycategorieid && x.familleid == rr.familleid && x.sousfamilleid == rr.sousfamilleid).FirstOrDefault();
+                                    if (tarifexistant != null)
                                     {
                                         context.Database.BeginTransaction();
-                                        ccc.remise = rt;
-                                        context.tarifclientdets.Attach(ccc);
-                                        context.Entry(ccc).State = EntityState.Modified;
+                                        tarifexistant.remise = rt;
+                                        context.tarifclientdets.Attach(tarifexistant);
+                                        context.Entry(tarifexistant).State = EntityState.Modified;
                                         context.SaveChanges();
 
 
@@ -588,11 +588,11 @@ namespace Galvalia.Views
                                     continue;
                                 }
 
-                                var ffff = context.tarifclientdets.Where(x => x.clientcategorieid == Mycategorieid && x.familleid == item);
+                                var tarifsexistants = context.tarifclientdets.Where(x => x.clientcategorieid == Mycategorieid && x.familleid == item);
 
-                                if (ffff != null && ffff.Any())
+                                if (tarifsexistants != null && tarifsexistants.Any())
                                 {
-                                    context.tarifclientdets.RemoveRange(ffff);
+                                    context.tarifclientdets.RemoveRange(tarifsexistants);
 
                                     context.tarifclientdets.Add(new tarifclientdet() { clientcategorieid = Mycategorieid, familleid = item, remise = Myremise });
                                 }
