@@ -371,8 +371,8 @@ namespace Galvalia.Views
 
                             // A product referenced by any sortieclts or entreeclts row cannot be
                             // deleted; the check stops at the first match of either kind.
-                            var rrr = ctx.sortieclts.Where(x => x.produitcltid == monrow.produitcltid).FirstOrDefault();
-                            if(rrr != null)
+                            var sortieexistante = ctx.sortieclts.Where(x => x.produitcltid == monrow.produitcltid).FirstOrDefault();
+                            if(sortieexistante != null)
                                 {
                                 DXMessageBox.Show("Suppression Impossible ,Produit utilisé");
                                 return;
@@ -622,8 +622,8 @@ namespace Galvalia.Views
                 {
                     // The duplicate check goes through mydbinit.mycontext, not this control's
                     // context.
-                    var rrrr = mydbinit.mycontext.produitclts.AsNoTracking().Where(x => x.clientid == Myclient.clientid && x.libelle.ToLower() == Mylibelle.ToLower()).FirstOrDefault();
-                    if(rrrr != null)
+                    var doublon = mydbinit.mycontext.produitclts.AsNoTracking().Where(x => x.clientid == Myclient.clientid && x.libelle.ToLower() == Mylibelle.ToLower()).FirstOrDefault();
+                    if(doublon != null)
                     {
                         DXMessageBox.Show("Libelle existe déja");
                         return;
@@ -649,8 +649,8 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    var rrrr = mydbinit.mycontext.produitclts.AsNoTracking().Where(x => x.clientid == Myclient.clientid && x.produitcltid!= MyCurrentItem.produitcltid && x.libelle.ToLower() == Mylibelle.ToLower()).FirstOrDefault();
-                    if (rrrr != null)
+                    var doublon = mydbinit.mycontext.produitclts.AsNoTracking().Where(x => x.clientid == Myclient.clientid && x.produitcltid!= MyCurrentItem.produitcltid && x.libelle.ToLower() == Mylibelle.ToLower()).FirstOrDefault();
+                    if (doublon != null)
                     {
                         DXMessageBox.Show("Libelle existe déja");
                         return;

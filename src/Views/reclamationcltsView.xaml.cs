@@ -34,9 +34,9 @@ namespace Galvalia.Views
                 {
                     // ToList runs the query before the context is disposed, so the grid receives
                     // data already in memory.
-                    var rrrr = reclamationclt.GetInfo(ctx.reclamationclts.Where(x => x.client.clientcode == code), 0, 0, 0).ToList();
+                    var reclamations = reclamationclt.GetInfo(ctx.reclamationclts.Where(x => x.client.clientcode == code), 0, 0, 0).ToList();
                     Title = ctx.clients.Where(x => x.clientcode == code).FirstOrDefault().nom;
-                    grid.ItemsSource = rrrr;
+                    grid.ItemsSource = reclamations;
                 }
 
 
