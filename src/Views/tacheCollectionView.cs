@@ -1096,12 +1096,12 @@ namespace Galvalia.Views
 
                         // The mail body is read through this view's context so employee and
                         // lookups come from GetInfo.
-                        var rrr = tache.GetInfo(mycontext.taches).FirstOrDefault(x => x.tacheid == taskId);
-                        if (rrr == null) continue;
+                        var tacheinfo = tache.GetInfo(mycontext.taches).FirstOrDefault(x => x.tacheid == taskId);
+                        if (tacheinfo == null) continue;
                         string maildest = "";
-                        if (!string.IsNullOrEmpty(rrr.employee.email))
+                        if (!string.IsNullOrEmpty(tacheinfo.employee.email))
                         {
-                            maildest = rrr.employee.email;
+                            maildest = tacheinfo.employee.email;
                         }
                         if (!string.IsNullOrEmpty(mydbinit.mailadminto))
                         {
@@ -1117,7 +1117,7 @@ namespace Galvalia.Views
 
                         // Each task sends its own mail, awaited in turn, so many selected tasks
                         // mean many sequential sends.
-                        await EmailService.SendEmailAsync(mydbinit.mysociete.emailadresse, maildest, "Statut de la tâche modifié", GenererBodyTache(rrr), mydbinit.mysociete.emailhost, mydbinit.mysociete.emailport, mydbinit.mysociete.emailusername, mydbinit.mysociete.emailpassword);
+                        await EmailService.SendEmailAsync(mydbinit.mysociete.emailadresse, maildest, "Statut de la tâche modifié", GenererBodyTache(tacheinfo), mydbinit.mysociete.emailhost, mydbinit.mysociete.emailport, mydbinit.mysociete.emailusername, mydbinit.mysociete.emailpassword);
                     }
                 }
                 catch { }
