@@ -448,34 +448,34 @@ namespace Galvalia.Views
                 {
                     return;
                 }
-                long? prospppid = tps.Myprospectid;
-                if (prospppid == null)
+                long? prospectid = tps.Myprospectid;
+                if (prospectid == null)
                 {
                     return;
                 }
                 // The prospect is looked up in the list already loaded for the combo so its label
                 // can go in the title. If the id is not in that list, no window opens.
-                prospect uzer = tps.LookUpprospects.Entities.Where(x => x.prospectid == prospppid).FirstOrDefault();
-                if (uzer == null)
+                prospect prospectcourant = tps.LookUpprospects.Entities.Where(x => x.prospectid == prospectid).FirstOrDefault();
+                if (prospectcourant == null)
                 {
                     return;
                 }
 
                 ViewModelInitInfo initInfo = new ViewModelInitInfo
                 {
-                    PrimaryKey = prospppid,
+                    PrimaryKey = prospectid,
                     UnitOfWorkFactory = null,
                     IsSharedTreeRoot = false
                 };
                 // The identifier includes the prospect key, so each prospect gets its own
                 // identifier.
-                prospectViewModel viewModel = prospectViewModel.Create(null, initInfo, "prospectView" + prospppid);
+                prospectViewModel viewModel = prospectViewModel.Create(null, initInfo, "prospectView" + prospectid);
 
                 viewModel.ParentViewModel = this;
                 System.Windows.Window wdd = new Window { DataContext = viewModel };
                 wdd.Content = new prospectView(2) { DataContext = viewModel };
                 wdd.WindowState = WindowState.Maximized;
-                wdd.Title = String.Format("Prospect {0}", uzer.libelle);
+                wdd.Title = String.Format("Prospect {0}", prospectcourant.libelle);
                 wdd.Closed += Wdd_Closed;
                 wdd.ShowDialog();
             }
@@ -493,34 +493,34 @@ namespace Galvalia.Views
                 {
                     return;
                 }
-                long? prospppid = tps.Myclientid;
-                if (prospppid == null)
+                long? clientid = tps.Myclientid;
+                if (clientid == null)
                 {
                     return;
                 }
                 // Same lookup as for prospects, using the client list already loaded for the combo
                 // and its nom for the title.
-                client uzer = tps.LookUpclients.Entities.Where(x => x.clientid == prospppid).FirstOrDefault();
-                if (uzer == null)
+                client clientcourant = tps.LookUpclients.Entities.Where(x => x.clientid == clientid).FirstOrDefault();
+                if (clientcourant == null)
                 {
                     return;
                 }
 
                 ViewModelInitInfo initInfo = new ViewModelInitInfo
                 {
-                    PrimaryKey = prospppid,
+                    PrimaryKey = clientid,
                     UnitOfWorkFactory = null,
                     IsSharedTreeRoot = false
                 };
                 // The identifier includes the client key, so each client gets its own identifier.
-                clientViewModel viewModel = clientViewModel.Create(null, initInfo, "clientView" + prospppid);
+                clientViewModel viewModel = clientViewModel.Create(null, initInfo, "clientView" + clientid);
 
 
                 viewModel.ParentViewModel = this;
                 System.Windows.Window wdd = new Window { DataContext = viewModel };
                 wdd.Content = new clientView(2) { DataContext = viewModel };
                 wdd.WindowState = WindowState.Maximized;
-                wdd.Title = String.Format("Client {0}", uzer.nom);
+                wdd.Title = String.Format("Client {0}", clientcourant.nom);
                 wdd.Closed += Wdd_Closed;
                 wdd.ShowDialog();
             }
@@ -580,18 +580,18 @@ namespace Galvalia.Views
                         {
                             try
                             {
-                                nomenclatureessai ttt = (from ps in cont.nomenclatureessais
+                                nomenclatureessai nomenclatureenbase = (from ps in cont.nomenclatureessais
                                           where ps.nomenclatureessaiid == rr.nomenclatureessaiid
                                           select ps).FirstOrDefault();
-                                if (ttt != null)
+                                if (nomenclatureenbase != null)
                                 {
                                     // The database is written before the grid row. rr.description
                                     // changes only after the commit succeeds, so a failed save
                                     // leaves the row showing the old text.
                                     cont.Database.BeginTransaction();
-                                    ttt.description = valnom;
-                                    cont.nomenclatureessais.Attach(ttt);
-                                    cont.Entry(ttt).State = EntityState.Modified;
+                                    nomenclatureenbase.description = valnom;
+                                    cont.nomenclatureessais.Attach(nomenclatureenbase);
+                                    cont.Entry(nomenclatureenbase).State = EntityState.Modified;
                                     cont.SaveChanges();
                                     cont.Database.CommitTransaction();
                                     rr.description = valnom;
@@ -650,17 +650,17 @@ namespace Galvalia.Views
                     {
                         try
                         {
-                            projetdev ttt = (from ps in cont.projetdevs
+                            projetdev projetenbase = (from ps in cont.projetdevs
                                                    where ps.projetdevid == vm.Entity.projetdevid
                                                    select ps).FirstOrDefault();
-                            if (ttt != null)
+                            if (projetenbase != null)
                             {
                                 cont.Database.BeginTransaction();
                                 // The flag is written to a freshly read row, not to vm.Entity, so
                                 // the view model still holds the old value until myrefresh runs.
-                                ttt.archive = _ok;
-                                cont.projetdevs.Attach(ttt);
-                                cont.Entry(ttt).State = EntityState.Modified;
+                                projetenbase.archive = _ok;
+                                cont.projetdevs.Attach(projetenbase);
+                                cont.Entry(projetenbase).State = EntityState.Modified;
                                 cont.SaveChanges();
                                 cont.Database.CommitTransaction();
                             }
