@@ -218,20 +218,20 @@ namespace Galvalia.Views
                     datasdonut1.Clear();datasdonut2.Clear();
                     foreach(var x in lrtt)
                     {
-                        var kkk = new histo3();
-                        kkk.libelle = x.libelle;
-                        kkk.total = x.montant;
-                        datasdonut1.Add(kkk);
+                        var tranche = new histo3();
+                        tranche.libelle = x.libelle;
+                        tranche.total = x.montant;
+                        datasdonut1.Add(tranche);
                     }
 
                     donut.DataSource = datasdonut1;
 
                     foreach (var x in lrtt1)
                     {
-                        var kkk = new histo3();
-                        kkk.libelle = x.libelle;
-                        kkk.total = x.montant;
-                        datasdonut2.Add(kkk);
+                        var tranche = new histo3();
+                        tranche.libelle = x.libelle;
+                        tranche.total = x.montant;
+                        datasdonut2.Add(tranche);
                     }
 
                     donut.DataSource = datasdonut1;
