@@ -97,7 +97,7 @@ namespace Galvalia.Views
         /// Copies the chosen promo code only when the dialog closed with true; a false or null
         /// result leaves Mycodepromo null, so the caller stops.
         /// </summary>
-        private void Promooo_Closed(object sender, EventArgs e)
+        private void Fenetrepromo_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -138,9 +138,9 @@ namespace Galvalia.Views
                 // Reset before showing the dialog so a code left from an earlier click can never
                 // be reused after a cancel.
                 Mycodepromo = null;
-                promoshowView promooo = new promoshowView(this);
-                promooo.Closed += Promooo_Closed;
-                promooo.ShowDialog();
+                promoshowView fenetrepromo = new promoshowView(this);
+                fenetrepromo.Closed += Fenetrepromo_Closed;
+                fenetrepromo.ShowDialog();
                 if (Mycodepromo == null)
                     return;
                 string titre = "";
@@ -158,8 +158,8 @@ namespace Galvalia.Views
                     var siteid = findsite.siteid;
                     var gf2 = mycontext.sites.Where(x => x.siteid == siteid).FirstOrDefault();
                     var gf = mycontext.sites.Where(x => x.siteid == siteid).FirstOrDefault();
-                    barcodeprintctView kkk = new barcodeprintctView(listsstock, titre, 66, false, gf, gf2,true, deuxpourc);
-                    kkk.ShowDialog();
+                    barcodeprintctView fenetreimpression = new barcodeprintctView(listsstock, titre, 66, false, gf, gf2,true, deuxpourc);
+                    fenetreimpression.ShowDialog();
                 }
 
 
