@@ -1042,11 +1042,11 @@ namespace Galvalia.Views
                             // The web colour id picked in the grid is resolved against the full
                             // colour list, which supplies both the stored web id and the web
                             // label.
-                            var ddd = Listecouleurs.Where(x => x.couleurid==e2.couleurwebid).FirstOrDefault();
-                            if (ddd == null)
+                            var couleurweb = Listecouleurs.Where(x => x.couleurid==e2.couleurwebid).FirstOrDefault();
+                            if (couleurweb == null)
                                 continue;
-                            e1.couleurlibelleweb= ddd.couleurlibelle;
-                            e1.couleurwebid = ddd.couleurid;
+                            e1.couleurlibelleweb= couleurweb.couleurlibelle;
+                            e1.couleurwebid = couleurweb.couleurid;
                             dbcontext.produit2s.AttachRange(e1);
                             dbcontext.Entry(e1).State = EntityState.Modified;
                         }
