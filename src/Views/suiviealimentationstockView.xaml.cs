@@ -743,7 +743,7 @@ namespace Galvalia.Views
                 }
                 if (distSiteid.Count != 0)
                 {
-                    var sss = distSiteid.Count;
+                    var nbsitesselectionnes = distSiteid.Count;
                     var ss1 = sites.Count();
                    
 
