@@ -1801,8 +1801,8 @@ namespace Galvalia.Views
                 // The popup offers every other destination site present in the journal, never the
                 // current one.
                 var mydistinctsiteid= myvm.detjournalreassorts.Where(x=>x.sitedestid!=Selectedrow.sitedestid).Select(x => x.sitedestid).Distinct().ToList();
-                var ssss = myvm.sites.Where(x => mydistinctsiteid.Contains(x.siteid)).ToList();
-                popupgenererminmaxbysite mpopup = new popupgenererminmaxbysite(myvm.mycontext.sites.Where(x=>x.siteid==Selectedrow.sitedestid).FirstOrDefault(), ssss);
+                var autressites = myvm.sites.Where(x => mydistinctsiteid.Contains(x.siteid)).ToList();
+                popupgenererminmaxbysite mpopup = new popupgenererminmaxbysite(myvm.mycontext.sites.Where(x=>x.siteid==Selectedrow.sitedestid).FirstOrDefault(), autressites);
                 // The popup binds to this window and gets the current site plus the other sites
                 // available.
                 mpopup.DataContext = this;
