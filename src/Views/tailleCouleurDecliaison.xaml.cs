@@ -234,7 +234,7 @@ namespace Galvalia.Views
                                 // dynamic rows rather than on a typed property.
                                 griddynamique.View.GetPropertyAccessProvider().SetValue(griddynamique.View.Records[i].Data, s.MappingName, 0);
                             }
-                            catch (Exception eee) { }
+                            catch (Exception) { }
                         }
                     }
                 }
