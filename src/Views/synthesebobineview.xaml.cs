@@ -501,7 +501,6 @@ namespace Galvalia.Views
                 pb.UpdateProgress(90);
 
 
-                var mmm = Listedet2s;
                 // This handler is attached on every run, so after several runs the same handler is
                 // registered several times.
                 chartrayon1.CustomDrawSeriesPoint += Chartrayon1_CustomDrawSeriesPoint;
