@@ -60,9 +60,9 @@ namespace Galvalia.Views
                 lbqte.Visibility = mydbinit.modesaisie == 0 ? Visibility.Collapsed : Visibility.Visible;
 
             }
-            catch (Exception errr)
+            catch (Exception ex)
             {
-                MessageBox.Show(errr.Message);
+                MessageBox.Show(ex.Message);
             }
         }
         
