@@ -446,7 +446,7 @@ namespace Galvalia.Views
                                     creglementid =myentityretenue.Entity.creglementid
                                 });
                             }
-                            long iddddd = entityretenue.Entity.creglementid;
+                            long idcreglement = entityretenue.Entity.creglementid;
                             // This is the portion allocated to the current document, which is the
                             // entered net minus the excess that was carried aside.
                             montantdet = this.Montantnet - restfinal;
@@ -454,7 +454,7 @@ namespace Galvalia.Views
                             {
                                 clientid = entityretenue.Entity.clientid,
                                 montant = montantdet,
-                                creglementid = iddddd,
+                                creglementid = idcreglement,
                                 documentid = Mydocumentid,
                                 typeid = Mytypeid,
                                 journalcaisseid=Myjournalcaisseid
@@ -476,7 +476,7 @@ namespace Galvalia.Views
                                                 {
                                                     clientid = entityretenue.Entity.clientid,
                                                     montant = entity.netapayer,
-                                                    creglementid = iddddd,
+                                                    creglementid = idcreglement,
                                                     documentid = entity.cfactureid,
                                                     typeid = Mytypeid,
                                                     statusreglementid = this.Mystatusid,
@@ -489,7 +489,7 @@ namespace Galvalia.Views
                                                 {
                                                     clientid = entityretenue.Entity.clientid,
                                                     montant = resttotally,
-                                                    creglementid = iddddd,
+                                                    creglementid = idcreglement,
                                                     documentid = entity.cfactureid,
                                                     typeid = Mytypeid,
                                                     statusreglementid = this.Mystatusid,
@@ -509,7 +509,7 @@ namespace Galvalia.Views
                                                 {
                                                     clientid = entityretenue.Entity.clientid,
                                                     montant = entity.netapayer,
-                                                    creglementid = iddddd,
+                                                    creglementid = idcreglement,
                                                     documentid = entity.cticketid,
                                                     typeid = Mytypeid,
                                                     statusreglementid = this.Mystatusid,
@@ -522,7 +522,7 @@ namespace Galvalia.Views
                                                 {
                                                     clientid = entityretenue.Entity.clientid,
                                                     montant = resttotally,
-                                                    creglementid = iddddd,
+                                                    creglementid = idcreglement,
                                                     documentid = entity.cticketid,
                                                     typeid = Mytypeid,
                                                     statusreglementid = this.Mystatusid,
@@ -542,7 +542,7 @@ namespace Galvalia.Views
                                                 {
                                                     clientid = entityretenue.Entity.clientid,
                                                     montant = entity.netapayer,
-                                                    creglementid = iddddd,
+                                                    creglementid = idcreglement,
                                                     documentid = entity.cblid,
                                                     typeid = Mytypeid,
                                                     statusreglementid = this.Mystatusid,
@@ -555,7 +555,7 @@ namespace Galvalia.Views
                                                 {
                                                     clientid = entityretenue.Entity.clientid,
                                                     montant = resttotally,
-                                                    creglementid = iddddd,
+                                                    creglementid = idcreglement,
                                                     documentid = entity.cblid,
                                                     typeid = Mytypeid,
                                                     statusreglementid = this.Mystatusid,
@@ -575,7 +575,7 @@ namespace Galvalia.Views
                                                 {
                                                     clientid = entityretenue.Entity.clientid,
                                                     montant = entity.netapayer,
-                                                    creglementid = iddddd,
+                                                    creglementid = idcreglement,
                                                     documentid = entity.ccommandeid,
                                                     typeid = Mytypeid,
                                                     statusreglementid = this.Mystatusid,
@@ -588,7 +588,7 @@ namespace Galvalia.Views
                                                 {
                                                     clientid = entityretenue.Entity.clientid,
                                                     montant = resttotally,
-                                                    creglementid = iddddd,
+                                                    creglementid = idcreglement,
                                                     documentid = entity.ccommandeid,
                                                     typeid = Mytypeid,
                                                     statusreglementid = this.Mystatusid,
@@ -605,7 +605,7 @@ namespace Galvalia.Views
                                 // auto-allocation could not place. It is 0 when the excess was
                                 // fully spread, or the leftover when the client had too few open
                                 // documents.
-                                creglement Entity = mydepartemntcontext.creglements.Where(x => x.creglementid == iddddd &&
+                                creglement Entity = mydepartemntcontext.creglements.Where(x => x.creglementid == idcreglement &&
                         x.clientid == this.Myclientid).FirstOrDefault();
                                 Entity.nonaffecte = resttotally;
                                 mydepartemntcontext.creglements.Attach(Entity);
@@ -640,7 +640,7 @@ namespace Galvalia.Views
                                 deviseid = Mydeviseid
                             });
                             mydepartemntcontext.SaveChanges();
-                            long iddddd = entityretenue.Entity.creglementid;
+                            long idcreglement = entityretenue.Entity.creglementid;
                             // Without an overpayment the whole net amount is allocated to the
                             // current document.
                             montantdet = this.Montantnet;
@@ -648,7 +648,7 @@ namespace Galvalia.Views
                             {
                                 clientid = entityretenue.Entity.clientid,
                                 montant = montantdet,
-                                creglementid=iddddd,
+                                creglementid=idcreglement,
                                 documentid = Mydocumentid,
                                 typeid = Mytypeid,
                                 journalcaisseid = Myjournalcaisseid,
