@@ -9,7 +9,7 @@ namespace Galvalia.Views
 {
     public partial class verifstockViewModel : ViewModelBase
     {
-        private List<journalproduit> getachat(DateTime? datedepart, TimeSpan? myheuredeb, DateTime? datedebut = null, DateTime? datefin = null, bool isinterval = false, List<vdetventeachat> detttjournal = null)
+        private List<journalproduit> getachat(DateTime? datedepart, TimeSpan? myheuredeb, DateTime? datedebut = null, DateTime? datefin = null, bool isinterval = false, List<vdetventeachat> detventeachats = null)
         {
             // Rows are appended source by source in no date order, and callers must sort them if
             // the journal is to be chronological.
@@ -68,16 +68,16 @@ namespace Galvalia.Views
                 // fr is built as a query but never enumerated, so it causes no database access.
                 var fr = mycontext.fournisseurs.AsNoTracking();
 
-                // detttjournal is read without a null check even though it defaults to null; if it
+                // detventeachats is read without a null check even though it defaults to null; if it
                 // is null, the resulting exception is caught and the method returns null, so
                 // purchase rows depend on the caller always passing this list.
-                lstjourproduit.AddRange(detttjournal.Where(x => x.modedocid == 6).ToList().Select(l1 => new journalproduit { qte = l1.qteachat, date = l1.datedocument, totalttcnet = l1.totalttcnetachat, typeid = 2, doclibelle = "BL Achat", doctype = "Achat", docnumero = l1.documentnumero,tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
-                lstjourproduit.AddRange(detttjournal.Where(x => x.modedocid == 8).ToList().Select(l1 => new journalproduit { qte = l1.qteachat, date = l1.datedocument, totalttcnet = l1.totalttcnetachat, typeid = 3, doclibelle = "Facture Achat", doctype = "Achat", docnumero = l1.documentnumero, tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
+                lstjourproduit.AddRange(detventeachats.Where(x => x.modedocid == 6).ToList().Select(l1 => new journalproduit { qte = l1.qteachat, date = l1.datedocument, totalttcnet = l1.totalttcnetachat, typeid = 2, doclibelle = "BL Achat", doctype = "Achat", docnumero = l1.documentnumero,tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
+                lstjourproduit.AddRange(detventeachats.Where(x => x.modedocid == 8).ToList().Select(l1 => new journalproduit { qte = l1.qteachat, date = l1.datedocument, totalttcnet = l1.totalttcnetachat, typeid = 3, doclibelle = "Facture Achat", doctype = "Achat", docnumero = l1.documentnumero, tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
                 // Credit notes and returns are recorded as outgoing quantity with the sign
                 // flipped, so a purchase quantity of -4 shows as 4 out and a positive one as a
                 // negative outflow.
-                lstjourproduit.AddRange(detttjournal.Where(x => x.modedocid == 9).ToList().Select(l1 => new journalproduit { qte2 = -l1.qteachat, date = l1.datedocument,totalttcnet = l1.totalttcnetachat, typeid = 5, doclibelle = "Avoir Achat", doctype = "Achat", docnumero = l1.documentnumero, tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
-                lstjourproduit.AddRange(detttjournal.Where(x => x.modedocid == 7).ToList().Select(l1 => new journalproduit { qte2 =  -l1.qteachat , date = l1.datedocument, totalttcnet = l1.totalttcnetachat, typeid = 5, doclibelle = "Retour Achat", doctype = "Achat", docnumero = l1.documentnumero, tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
+                lstjourproduit.AddRange(detventeachats.Where(x => x.modedocid == 9).ToList().Select(l1 => new journalproduit { qte2 = -l1.qteachat, date = l1.datedocument,totalttcnet = l1.totalttcnetachat, typeid = 5, doclibelle = "Avoir Achat", doctype = "Achat", docnumero = l1.documentnumero, tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
+                lstjourproduit.AddRange(detventeachats.Where(x => x.modedocid == 7).ToList().Select(l1 => new journalproduit { qte2 =  -l1.qteachat , date = l1.datedocument, totalttcnet = l1.totalttcnetachat, typeid = 5, doclibelle = "Retour Achat", doctype = "Achat", docnumero = l1.documentnumero, tiers = notshowinfoachat  ? "" : l1.fournisseurlibelle }));
 
                 // Production rows are added only when production is enabled; typeid 11 marks
                 // output and typeid 14 marks consumption of raw materials and packaging.

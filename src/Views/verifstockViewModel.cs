@@ -19,9 +19,9 @@ namespace Galvalia.Views
         /// <summary>
         /// Builds the stock journal for one product at the current site. Quantities coming in go in
         /// qte and quantities going out go in qte2. Purchase lines are not queried here; they are
-        /// taken from detttjournal, which must not be null, or the method ends up returning null.
+        /// taken from detventeachats, which must not be null, or the method ends up returning null.
         /// </summary>
-        List<Model.journalproduit> getachat2(DateTime? datedepart, DateTime? datedebut = new DateTime?(), DateTime? datefin = new DateTime?(), bool isinterval = false, List<Model.vdetventeachat> detttjournal = null)
+        List<Model.journalproduit> getachat2(DateTime? datedepart, DateTime? datedebut = new DateTime?(), DateTime? datefin = new DateTime?(), bool isinterval = false, List<Model.vdetventeachat> detventeachats = null)
         {
             var listjournal = new List<Model.journalproduit>();
             try
@@ -105,7 +105,7 @@ namespace Galvalia.Views
                 // modedocid picks the kind of purchase document: 6 is a delivery, 8 an invoice, 9
                 // a credit note and 7 a return. Rows with any other modedocid are left out of the
                 // journal.
-                var detbcsuph = detttjournal.Where(x => x.modedocid == 6).ToList();
+                var detbcsuph = detventeachats.Where(x => x.modedocid == 6).ToList();
 
                 // The permission is checked once per call. Without it, the supplier name is left
                 // blank on every purchase line, but the quantities and amounts are still shown.
@@ -127,7 +127,7 @@ namespace Galvalia.Views
 
 
 
-                var detbcsuph2 = detttjournal.Where(x => x.modedocid == 8).ToList();
+                var detbcsuph2 = detventeachats.Where(x => x.modedocid == 8).ToList();
 
                 var detres6 = detbcsuph2.Select(l1 => new Model.journalproduit()
                 {
@@ -144,7 +144,7 @@ namespace Galvalia.Views
 
 
 
-                var detbcsuph3 = detttjournal.Where(x => x.modedocid == 9).ToList();
+                var detbcsuph3 = detventeachats.Where(x => x.modedocid == 9).ToList();
 
                 // qteachat is negated before being put into the outgoing column. For example, a
                 // credit note row with qteachat of -4 becomes an exit of 4, assuming such rows are
@@ -165,7 +165,7 @@ namespace Galvalia.Views
 
 
 
-                var detbcsuph4 = detttjournal.Where(x => x.modedocid == 7).ToList();
+                var detbcsuph4 = detventeachats.Where(x => x.modedocid == 7).ToList();
 
                 var detres8 = detbcsuph4.Select(l1 => new Model.journalproduit()
                 {
@@ -241,7 +241,7 @@ namespace Galvalia.Views
             }
             catch (Exception ex)
             {
-                // Any exception, including a failed query or a null detttjournal, throws away the
+                // Any exception, including a failed query or a null detventeachats, throws away the
                 // partial list and gives back null rather than an empty list. Callers must handle
                 // null.
                 return null;
