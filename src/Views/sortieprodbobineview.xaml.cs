@@ -666,9 +666,9 @@ namespace Galvalia.Views
                         decimal mypoids = !string.IsNullOrEmpty(lott) && System.Text.RegularExpressions.Regex.IsMatch(lott, @"^\d+$") && lott.Length == 18 ? Convert.ToDecimal(lott.Substring(9, 4)) : 0;
                         decimal mylargeur = !string.IsNullOrEmpty(lott) && System.Text.RegularExpressions.Regex.IsMatch(lott, @"^\d+$") && lott.Length == 18 ? Convert.ToDecimal(lott.Substring(5, 4)) : 0;
                         decimal mylongueur = !string.IsNullOrEmpty(lott) && System.Text.RegularExpressions.Regex.IsMatch(lott, @"^\d+$") && lott.Length == 18 ? Convert.ToDecimal(lott.Substring(13, 5)) : 0;
-                        decimal mygrammmage = !string.IsNullOrEmpty(lott) && System.Text.RegularExpressions.Regex.IsMatch(lott, @"^\d+$") && lott.Length == 18 ? Convert.ToDecimal(lott.Substring(2, 3)) : 0;
+                        decimal grammage = !string.IsNullOrEmpty(lott) && System.Text.RegularExpressions.Regex.IsMatch(lott, @"^\d+$") && lott.Length == 18 ? Convert.ToDecimal(lott.Substring(2, 3)) : 0;
                         txtpoids.EditValue = mypoids;
-                        txtgrammage.EditValue = mygrammmage;
+                        txtgrammage.EditValue = grammage;
                         txtlargeur.EditValue = mylargeur;
                         txtlongueur.EditValue = mylongueur;
                         // The first two digits are matched against typematiere.code; an unknown
