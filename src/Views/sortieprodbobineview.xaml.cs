@@ -777,10 +777,10 @@ namespace Galvalia.Views
                     // it closes.
                     if (Myproduit != null && Myproduit.typeproduitid == 77)
                     {
-                        addeditbobineView crrr = new addeditbobineView(Entity, rr, this, 33);
-                        crrr.Closed += Crrr_Closed;
+                        addeditbobineView editbobine = new addeditbobineView(Entity, rr, this, 33);
+                        editbobine.Closed += Editbobine_Closed;
 
-                        mydbinit.Showwindow(crrr);
+                        mydbinit.Showwindow(editbobine);
 
                     }
 
@@ -792,7 +792,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Crrr_Closed(object sender, EventArgs e)
+        private void Editbobine_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -1025,7 +1025,7 @@ namespace Galvalia.Views
             try
             {
                 var ss=new choixemplacementView();
-                ss.Closed += Emmpp_Closed;
+                ss.Closed += Choixemplacement_Closed;
                 mydbinit.Showwindow(ss);
             }
             catch (Exception exp)
@@ -1034,7 +1034,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Emmpp_Closed(object? sender, EventArgs e)
+        private void Choixemplacement_Closed(object? sender, EventArgs e)
         {
             try
             {

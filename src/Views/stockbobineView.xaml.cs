@@ -1177,7 +1177,7 @@ namespace Galvalia.Views
                         var rr = new addeditbobineView(myobj);
                         // The list is reloaded when the edit window closes, so changes made to the
                         // coil appear in the grid.
-                        rr.Closed += Crrr_Closed;
+                        rr.Closed += Editbobine_Closed;
                         mydbinit.Showwindow(rr);
 
 
@@ -1192,7 +1192,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Crrr_Closed(object sender, EventArgs e)
+        private void Editbobine_Closed(object sender, EventArgs e)
         {
             try
             {

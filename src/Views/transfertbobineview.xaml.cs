@@ -238,11 +238,11 @@ namespace Galvalia.Views
         }
         using (var mycont = new departmentContext())
         {
-          var existtt = mycont.detbontransferts.Where(x => x.detbontransfertid == MyCurrentItem.id).FirstOrDefault();
-          if (existtt != null)
+          var detexistant = mycont.detbontransferts.Where(x => x.detbontransfertid == MyCurrentItem.id).FirstOrDefault();
+          if (detexistant != null)
           {
             //delete detail et stock
-            var s1 = mycont.stockbybobines.Where(x => x.detbontransfertid == existtt.detbontransfertid).FirstOrDefault();
+            var s1 = mycont.stockbybobines.Where(x => x.detbontransfertid == detexistant.detbontransfertid).FirstOrDefault();
             if (s1 != null)
             {
               // A stock row that has already had quantity issued blocks the delete. Otherwise the
@@ -255,7 +255,7 @@ namespace Galvalia.Views
               mycont.stockbybobines.Remove(s1);
               mycont.SaveChanges();
             }
-            mycont.detbontransferts.Remove(existtt);
+            mycont.detbontransferts.Remove(detexistant);
             mycont.SaveChanges();
           }
         }
@@ -813,9 +813,9 @@ namespace Galvalia.Views
           Detailvente rr = (Detailvente)RR;
           if (Myproduit != null && Myproduit.typeproduitid == 77)
           {
-            var crrr = new addeditbobineView(Entity, rr, this, 18, false);
-            crrr.Closed += Crrr_Closed;
-            mydbinit.Showwindow(crrr);
+            var editbobine = new addeditbobineView(Entity, rr, this, 18, false);
+            editbobine.Closed += Editbobine_Closed;
+            mydbinit.Showwindow(editbobine);
           }
 
         }
@@ -825,7 +825,7 @@ namespace Galvalia.Views
       }
     }
 
-    private void Crrr_Closed(object sender, EventArgs e)
+    private void Editbobine_Closed(object sender, EventArgs e)
     {
       try
       {
@@ -1025,16 +1025,16 @@ namespace Galvalia.Views
     {
       try
       {
-        var crrr = new choixemplacementView();
-        crrr.Closed += Emmpp_Closed;
-        mydbinit.Showwindow(crrr);
+        var choixemplacement = new choixemplacementView();
+        choixemplacement.Closed += Choixemplacement_Closed;
+        mydbinit.Showwindow(choixemplacement);
       }
       catch (Exception)
       {
       }
     }
 
-    private void Emmpp_Closed(object sender, EventArgs e)
+    private void Choixemplacement_Closed(object sender, EventArgs e)
     {
       try
       {
