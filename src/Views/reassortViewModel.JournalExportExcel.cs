@@ -516,7 +516,7 @@ namespace Galvalia.Views
                 refproduit
             });
              // Rows from the three connections are concatenated without deduplication.
-             var q6fff =  dettransfert.Concat(qq).Concat(qq2).AsList();
+             var dettransfertsmanuels =  dettransfert.Concat(qq).Concat(qq2).AsList();
 
             //auto
 
@@ -559,23 +559,23 @@ namespace Galvalia.Views
                 origineid = (int)OrigineModeTransaction.reassortimentinterne
                
             });
-             var q7fff =  detauto.Concat(qqa).Concat(qq2a).AsList();
+             var dettransfertsauto =  detauto.Concat(qqa).Concat(qq2a).AsList();
 
 
 
             //achat
 
-            var req8fffu = $"SELECT * FROM detbl WHERE date>=@debut AND date<=@fin";
+            var reqdetbl = $"SELECT * FROM detbl WHERE date>=@debut AND date<=@fin";
 
            
             if (famille != null && famille.Count > 0)
-                req8fffu += $" AND famillearticleid in ({string.Join(',', famille)})";
+                reqdetbl += $" AND famillearticleid in ({string.Join(',', famille)})";
 
 
             if (refproduit != null)
-                req8fffu += $" AND (ref=@refproduit OR code=@refproduit OR CAST(codebarre AS TEXT)=@refproduit)";
+                reqdetbl += $" AND (ref=@refproduit OR code=@refproduit OR CAST(codebarre AS TEXT)=@refproduit)";
 
-            var det8fffu = await DbHelper.QueryAsync<detbl>(req8fffu, new
+            var lignesbl = await DbHelper.QueryAsync<detbl>(reqdetbl, new
             {
                 debut,
                 fin,
@@ -583,57 +583,57 @@ namespace Galvalia.Views
             });
 
 
-            var req9frfff = $"SELECT * FROM facture WHERE date>=@debut AND date<=@fin";
+            var reqfacture = $"SELECT * FROM facture WHERE date>=@debut AND date<=@fin";
 
 
-            var det9frfff = await DbHelper.QueryAsync<facture>(req9frfff, new
+            var factures = await DbHelper.QueryAsync<facture>(reqfacture, new
             {
                 debut,
                 fin
             });
 
-            var finalondfff = det9frfff.Select(v => v.id).AsList();
+            var factureids = factures.Select(v => v.id).AsList();
 
-            var req9blfff = $"SELECT * FROM detbl WHERE codebl in ({String.Join(',', finalondfff)})";
+            var reqdetblfacture = $"SELECT * FROM detbl WHERE codebl in ({String.Join(',', factureids)})";
 
            
             if (famille != null && famille.Count > 0)
-                req9blfff += $" AND famillearticleid in ({string.Join(',', famille)})";
+                reqdetblfacture += $" AND famillearticleid in ({string.Join(',', famille)})";
           
 
             if (refproduit != null)
-                req9blfff += $" AND (ref=@refproduit OR code=@refproduit OR CAST(codebarre AS TEXT)=@refproduit)";
+                reqdetblfacture += $" AND (ref=@refproduit OR code=@refproduit OR CAST(codebarre AS TEXT)=@refproduit)";
 
-            var det9blfff = await DbHelper.QueryAsync<detbl>(req9blfff, new
+            var lignesblfacture = await DbHelper.QueryAsync<detbl>(reqdetblfacture, new
             {
                 debut,
                 fin,
                 refproduit
             });
 
-            var req10rff = $"SELECT * FROM retourachat WHERE date>=@debut AND date<=@fin";
+            var reqretourachat = $"SELECT * FROM retourachat WHERE date>=@debut AND date<=@fin";
 
           
-            var det10rff = await DbHelper.QueryAsync<retourachat>(req10rff, new
+            var retourachats = await DbHelper.QueryAsync<retourachat>(reqretourachat, new
             {
                 debut,
                 fin
             });
 
-            var finalretfff = det10rff.Select(v => v.id).AsList();
+            var retourachatids = retourachats.Select(v => v.id).AsList();
 
-            var req9retff = $"SELECT * FROM detretourachat WHERE codebl in ({String.Join(',', finalretfff)})";
+            var reqdetretourachat = $"SELECT * FROM detretourachat WHERE codebl in ({String.Join(',', retourachatids)})";
 
            
             if (famille != null && famille.Count > 0)
-                req9retff += $" AND famillearticleid in ({string.Join(',', famille)})";
+                reqdetretourachat += $" AND famillearticleid in ({string.Join(',', famille)})";
            
 
 
             if (refproduit != null)
-                req9retff += $" AND (ref=@refproduit OR code=@refproduit OR CAST(codebarre AS TEXT)=@refproduit)";
+                reqdetretourachat += $" AND (ref=@refproduit OR code=@refproduit OR CAST(codebarre AS TEXT)=@refproduit)";
 
-            var det9retfff = await DbHelper.QueryAsync<retourachat>(req9retff, new
+            var lignesretourachat = await DbHelper.QueryAsync<retourachat>(reqdetretourachat, new
             {
                 debut,
                 fin,
@@ -643,33 +643,33 @@ namespace Galvalia.Views
 
 
 
-            var journal = det9blfff.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+            var journal = lignesblfacture.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                     qteachat = l3.Sum(v=>v.qte),
                     produitid = l3.Key
-                }).Concat(det9retfff.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+                }).Concat(lignesretourachat.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                     qteachat = -l3.Sum(v=>v.qte),
                     produitid = l3.Key
-                })).Concat(det8fffu.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+                })).Concat(lignesbl.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                     qteexpediefc = l3.Sum(v=>v.qte),
                     produitid = l3.Key
-                })).Concat(q6fff.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+                })).Concat(dettransfertsmanuels.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                     qteent = l3.Where(v=>v.magasindestinationid==(long)Magasins.magasinentrepot && v.magasinsourceid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte)- l3.Where(v=>v.magasinsourceid==(long)Magasins.magasinentrepot && v.magasindestinationid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte),
                     produitid = l3.Key
-                })).Concat(q6fff.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+                })).Concat(dettransfertsmanuels.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                     qtesor = l3.Where(v=>v.magasinsourceid==(long)Magasins.magasinentrepot && v.magasindestinationid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte)- l3.Where(v=>v.magasindestinationid==(long)Magasins.magasinentrepot && v.magasinsourceid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte),
                     produitid = l3.Key
-                })).Concat(q7fff.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+                })).Concat(dettransfertsauto.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                    
                     qtesor = l3.Where(v=>v.magasinsourceid==(long)Magasins.magasinentrepot && v.magasindestinationid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte)-l3.Where(v=>v.magasindestinationid==(long)Magasins.magasinentrepot && v.magasinsourceid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte),
 
                     produitid = l3.Key
-                })).Concat(q7fff.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+                })).Concat(dettransfertsauto.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                     qteent = l3.Where(v=>v.magasindestinationid==(long)Magasins.magasinentrepot && v.magasinsourceid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte)-l3.Where(v=>v.magasinsourceid==(long)Magasins.magasinentrepot && v.magasindestinationid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte),
 
@@ -1233,7 +1233,7 @@ public static async Task<List<journalproduit>> GetList7(DateTime debut, DateTime
                 fin,
                 refproduit
             });
-            var q6fff = dettransfert.Concat(qq).Concat(qq2).AsList();
+            var dettransfertsmanuels = dettransfert.Concat(qq).Concat(qq2).AsList();
 
             //auto
 
@@ -1276,23 +1276,23 @@ public static async Task<List<journalproduit>> GetList7(DateTime debut, DateTime
                 origineid = (int)OrigineModeTransaction.reassortimentinterne
                
             });
-            var q7fff = detauto.Concat(qqa).Concat(qq2a).AsList();
+            var dettransfertsauto = detauto.Concat(qqa).Concat(qq2a).AsList();
 
 
 
             //achat
 
-            var req8fffu = $"SELECT * FROM detbl WHERE date>=@debut AND date<=@fin";
+            var reqdetbl = $"SELECT * FROM detbl WHERE date>=@debut AND date<=@fin";
 
            
             if (famille != null && famille.Count > 0)
-                req8fffu += $" AND famillearticleid in ({string.Join(',', famille)})";
+                reqdetbl += $" AND famillearticleid in ({string.Join(',', famille)})";
 
 
             if (refproduit != null)
-                req8fffu += $" AND (ref=@refproduit OR code=@refproduit OR CAST(codebarre AS TEXT)=@refproduit)";
+                reqdetbl += $" AND (ref=@refproduit OR code=@refproduit OR CAST(codebarre AS TEXT)=@refproduit)";
 
-            var det8fffu = await DbHelper.QueryAsync<detbl>(req8fffu, new
+            var lignesbl = await DbHelper.QueryAsync<detbl>(reqdetbl, new
             {
                 debut,
                 fin,
@@ -1300,57 +1300,57 @@ public static async Task<List<journalproduit>> GetList7(DateTime debut, DateTime
             });
 
 
-            var req9frfff = $"SELECT * FROM facture WHERE date>=@debut AND date<=@fin";
+            var reqfacture = $"SELECT * FROM facture WHERE date>=@debut AND date<=@fin";
 
 
-            var det9frfff = await DbHelper.QueryAsync<facture>(req9frfff, new
+            var factures = await DbHelper.QueryAsync<facture>(reqfacture, new
             {
                 debut,
                 fin
             });
 
-            var finalondfff = det9frfff.Select(v => v.id).AsList();
+            var factureids = factures.Select(v => v.id).AsList();
 
-            var req9blfff = $"SELECT * FROM detbl WHERE codebl in ({String.Join(',', finalondfff)})";
+            var reqdetblfacture = $"SELECT * FROM detbl WHERE codebl in ({String.Join(',', factureids)})";
 
            
             if (famille != null && famille.Count > 0)
-                req9blfff += $" AND famillearticleid in ({string.Join(',', famille)})";
+                reqdetblfacture += $" AND famillearticleid in ({string.Join(',', famille)})";
           
 
             if (refproduit != null)
-                req9blfff += $" AND (ref=@refproduit OR code=@refproduit OR CAST(codebarre AS TEXT)=@refproduit)";
+                reqdetblfacture += $" AND (ref=@refproduit OR code=@refproduit OR CAST(codebarre AS TEXT)=@refproduit)";
 
-            var det9blfff = await DbHelper.QueryAsync<detbl>(req9blfff, new
+            var lignesblfacture = await DbHelper.QueryAsync<detbl>(reqdetblfacture, new
             {
                 debut,
                 fin,
                 refproduit
             });
 
-            var req10rff = $"SELECT * FROM retourachat WHERE date>=@debut AND date<=@fin";
+            var reqretourachat = $"SELECT * FROM retourachat WHERE date>=@debut AND date<=@fin";
 
           
-            var det10rff = await DbHelper.QueryAsync<retourachat>(req10rff, new
+            var retourachats = await DbHelper.QueryAsync<retourachat>(reqretourachat, new
             {
                 debut,
                 fin
             });
 
-            var finalretfff = det10rff.Select(v => v.id).AsList();
+            var retourachatids = retourachats.Select(v => v.id).AsList();
 
-            var req9retff = $"SELECT * FROM detretourachat WHERE codebl in ({String.Join(',', finalretfff)})";
+            var reqdetretourachat = $"SELECT * FROM detretourachat WHERE codebl in ({String.Join(',', retourachatids)})";
 
            
             if (famille != null && famille.Count > 0)
-                req9retff += $" AND famillearticleid in ({string.Join(',', famille)})";
+                reqdetretourachat += $" AND famillearticleid in ({string.Join(',', famille)})";
            
 
 
             if (refproduit != null)
-                req9retff += $" AND (ref=@refproduit OR code=@refproduit OR CAST(codebarre AS TEXT)=@refproduit)";
+                reqdetretourachat += $" AND (ref=@refproduit OR code=@refproduit OR CAST(codebarre AS TEXT)=@refproduit)";
 
-            var det9retfff = await DbHelper.QueryAsync<retourachat>(req9retff, new
+            var lignesretourachat = await DbHelper.QueryAsync<retourachat>(reqdetretourachat, new
             {
                 debut,
                 fin,
@@ -1360,33 +1360,33 @@ public static async Task<List<journalproduit>> GetList7(DateTime debut, DateTime
 
 
 
-            var journal = det9blfff.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+            var journal = lignesblfacture.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                     qteachat = l3.Sum(v=>v.qte),
                     produitid = l3.Key
-                }).Concat(det9retfff.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+                }).Concat(lignesretourachat.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                     qteachat = -l3.Sum(v=>v.qte),
                     produitid = l3.Key
-                })).Concat(det8fffu.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+                })).Concat(lignesbl.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                     qteexpediefc = l3.Sum(v=>v.qte),
                     produitid = l3.Key
-                })).Concat(q6fff.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+                })).Concat(dettransfertsmanuels.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                     qteent = l3.Where(v=>v.magasindestinationid==(long)Magasins.magasinentrepot && v.magasinsourceid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte)- l3.Where(v=>v.magasinsourceid==(long)Magasins.magasinentrepot && v.magasindestinationid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte),
                     produitid = l3.Key
-                })).Concat(q6fff.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+                })).Concat(dettransfertsmanuels.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                     qtesor = l3.Where(v=>v.magasinsourceid==(long)Magasins.magasinentrepot && v.magasindestinationid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte)- l3.Where(v=>v.magasindestinationid==(long)Magasins.magasinentrepot && v.magasinsourceid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte),
                     produitid = l3.Key
-                })).Concat(q7fff.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+                })).Concat(dettransfertsauto.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                    
                     qtesor = l3.Where(v=>v.magasinsourceid==(long)Magasins.magasinentrepot && v.magasindestinationid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte)-l3.Where(v=>v.magasindestinationid==(long)Magasins.magasinentrepot && v.magasinsourceid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte),
 
                     produitid = l3.Key
-                })).Concat(q7fff.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
+                })).Concat(dettransfertsauto.GroupBy(l1 => l1.produitid).Select(l3 => new journalproduit
                 {
                     qteent = l3.Where(v=>v.magasindestinationid==(long)Magasins.magasinentrepot && v.magasinsourceid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte)-l3.Where(v=>v.magasinsourceid==(long)Magasins.magasinentrepot && v.magasindestinationid!=(long)Magasins.magasinmedicament).Sum(v=>v.qte),
 
