@@ -62,7 +62,7 @@ namespace Galvalia.Views
             // The fallback path is used only when _dataSource is still null. ExportExcelSource5
             // sets _dataSource before calling GetList4, so on that path the second database comes
             // from appsettings.json.
-            var dbhelpe2r = new DbHelper(_dataSource ?? "DATA SOURCE=" + repMed + "galvaliamed2016med.exe.db");
+            var dbhelpermed = new DbHelper(_dataSource ?? "DATA SOURCE=" + repMed + "galvaliamed2016med.exe.db");
 
             // Transfer lines that are not flagged bontransfert=1. Dates are inclusive at both
             // ends, so a line stamped exactly at fin is counted.
@@ -104,7 +104,7 @@ namespace Galvalia.Views
                 fin,
                 refproduit
             });
-             var qq2 = await dbhelpe2r.QueryAsync<detbontransfert>(req, new
+             var qq2 = await dbhelpermed.QueryAsync<detbontransfert>(req, new
             {
                 debut,
                 fin,
@@ -147,7 +147,7 @@ namespace Galvalia.Views
                 origineid = (int)OrigineModeTransaction.reassortimentinterne
 
             });
-             var qq2a = await dbhelpe2r.QueryAsync<detbontransfert>(reqa, new
+             var qq2a = await dbhelpermed.QueryAsync<detbontransfert>(reqa, new
             {
                 debut,
                 fin,
@@ -480,7 +480,7 @@ namespace Galvalia.Views
             
             var repMed = CommonApp.LastMedAppDir;
             var dbhelper = new DbHelper();
-            var dbhelpe2r = new DbHelper(_dataSource ?? "DATA SOURCE=" + repMed + "galvaliamed2016med.exe.db");
+            var dbhelpermed = new DbHelper(_dataSource ?? "DATA SOURCE=" + repMed + "galvaliamed2016med.exe.db");
 
             var req = $"SELECT * FROM detbontransfert WHERE bontransfert!=1 AND date>=@debut AND date<=@fin";
 
@@ -509,7 +509,7 @@ namespace Galvalia.Views
                 fin,
                 refproduit
             });
-             var qq2 = await dbhelpe2r.QueryAsync<detbontransfert>(req, new
+             var qq2 = await dbhelpermed.QueryAsync<detbontransfert>(req, new
             {
                 debut,
                 fin,
@@ -551,7 +551,7 @@ namespace Galvalia.Views
                 origineid = (int)OrigineModeTransaction.reassortimentinterne
 
             });
-             var qq2a = await dbhelpe2r.QueryAsync<detbontransfert>(reqa, new
+             var qq2a = await dbhelpermed.QueryAsync<detbontransfert>(reqa, new
             {
                 debut,
                 fin,
@@ -845,7 +845,7 @@ namespace Galvalia.Views
             
             var repMed = CommonApp.LastMedAppDir;
             var dbhelper = new DbHelper();
-            var dbhelpe2r = new DbHelper(_dataSource ?? "DATA SOURCE=" + repMed + "galvaliamed2016med.exe.db");
+            var dbhelpermed = new DbHelper(_dataSource ?? "DATA SOURCE=" + repMed + "galvaliamed2016med.exe.db");
 
             var req = $"SELECT * FROM detbontransfert WHERE bontransfert!=1 AND date>=@debut AND date<=@fin";
 
@@ -874,7 +874,7 @@ namespace Galvalia.Views
                 fin,
                 refproduit
             });
-             var qq2 = await dbhelpe2r.QueryAsync<detbontransfert>(req, new
+             var qq2 = await dbhelpermed.QueryAsync<detbontransfert>(req, new
             {
                 debut,
                 fin,
@@ -915,7 +915,7 @@ namespace Galvalia.Views
                 origineid = (int)OrigineModeTransaction.reassortimentinterne
 
             });
-             var qq2a = await dbhelpe2r.QueryAsync<detbontransfert>(reqa, new
+             var qq2a = await dbhelpermed.QueryAsync<detbontransfert>(reqa, new
             {
                 debut,
                 fin,
@@ -1198,7 +1198,7 @@ public static async Task<List<journalproduit>> GetList7(DateTime debut, DateTime
             
             var repMed = CommonApp.LastMedAppDir;
             var dbhelper = new DbHelper();
-            var dbhelpe2r = new DbHelper(_dataSource ?? "DATA SOURCE=" + repMed + "galvaliamed2016med.exe.db");
+            var dbhelpermed = new DbHelper(_dataSource ?? "DATA SOURCE=" + repMed + "galvaliamed2016med.exe.db");
 
             var req = $"SELECT * FROM detbontransfert WHERE bontransfert!=1 AND date>=@debut AND date<=@fin";
 
@@ -1227,7 +1227,7 @@ public static async Task<List<journalproduit>> GetList7(DateTime debut, DateTime
                 fin,
                 refproduit
             });
-            var qq2 = await dbhelpe2r.QueryAsync<detbontransfert>(req, new
+            var qq2 = await dbhelpermed.QueryAsync<detbontransfert>(req, new
             {
                 debut,
                 fin,
@@ -1268,7 +1268,7 @@ public static async Task<List<journalproduit>> GetList7(DateTime debut, DateTime
                 origineid = (int)OrigineModeTransaction.reassortimentinterne
 
             });
-            var qq2a = await dbhelpe2r.QueryAsync<detbontransfert>(reqa, new
+            var qq2a = await dbhelpermed.QueryAsync<detbontransfert>(reqa, new
             {
                 debut,
                 fin,
