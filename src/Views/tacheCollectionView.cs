@@ -74,7 +74,7 @@ namespace Galvalia.Views
 
         private System.Windows.Forms.NotifyIcon _tray;
         private System.Windows.Threading.DispatcherTimer _notifTimer;
-        private List<statustache> liststatusss = new List<statustache>();
+        private List<statustache> liststatuts = new List<statustache>();
         private bool _isInitializing = false;
         private bool _isApplying = false;
         private System.Windows.Threading.DispatcherTimer _filterDebounce;
@@ -1005,22 +1005,22 @@ namespace Galvalia.Views
                 grid.Visibility = Visibility.Visible;
                 gragenda.Visibility = Visibility.Collapsed;
 
-                // The status list is kept in liststatusss so the status menu can assign the
+                // The status list is kept in liststatuts so the status menu can assign the
                 // matching statustache object to rows without another query.
-                liststatusss = mydbinit.mycontext.statustaches.AsNoTracking()
+                liststatuts = mydbinit.mycontext.statustaches.AsNoTracking()
                       .OrderBy(x => x.ordre).ToList();
-                foreach (var item in liststatusss)
+                foreach (var item in liststatuts)
                 {
-                    // Tag holds the status id that Rrrrr_ItemClickAsync parses back; getcolor
+                    // Tag holds the status id that Statut_ItemClickAsync parses back; getcolor
                     // returns null for an unreadable colour, leaving the default background.
                     BarButtonItem uu = new BarButtonItem { Content = item.libelle, Tag = item.statustacheid,Background=getcolor(item.couleur) };
-                    uu.ItemClick += Rrrrr_ItemClickAsync;
+                    uu.ItemClick += Statut_ItemClickAsync;
                     brStatus.Items.Add(uu);
                 }
             }
             catch { }
         }
-        private async void Rrrrr_ItemClickAsync(object? sender, ItemClickEventArgs e)
+        private async void Statut_ItemClickAsync(object? sender, ItemClickEventArgs e)
         {
             try
             {
@@ -1076,7 +1076,7 @@ namespace Galvalia.Views
                     // 3 -. Mise à jour UI locale des objets
                     if (grid.SelectedItems != null && grid.SelectedItems.Count > 0)    // multi
                     {
-                        var newStatus = liststatusss.FirstOrDefault(x => x.statustacheid == currentstatusid);
+                        var newStatus = liststatuts.FirstOrDefault(x => x.statustacheid == currentstatusid);
                         foreach (tache selectedItem in grid.SelectedItems)
                         {
                             selectedItem.statustacheid = currentstatusid;
@@ -1085,7 +1085,7 @@ namespace Galvalia.Views
                     }
                     else if (grid.CurrentItem != null)                                  // single
                     {
-                        var newStatus = liststatusss.FirstOrDefault(x => x.statustacheid == currentstatusid);
+                        var newStatus = liststatuts.FirstOrDefault(x => x.statustacheid == currentstatusid);
                         (grid.CurrentItem as tache).statustacheid = currentstatusid;
                         (grid.CurrentItem as tache).statustache = newStatus;
                     }
