@@ -223,26 +223,26 @@ namespace Galvalia.Views
                     .Where(x => x.produitid == Myproduitid));
                 }
                 Mydata = new ObservableCollection<object>();
-                var distttppid = CurrentProduit2.Select(x => x.produit2id).Distinct();
+                var distinctproduit2id = CurrentProduit2.Select(x => x.produit2id).Distinct();
                 // Only variants present in CurrentProduit2 become cells, so variants of the
                 // product without a min/max line for this site are left out.
-                var selectedproduit2 = LookUpproduit2s.Where(x => x.produitid == Myproduitid && distttppid.Contains(x.produit2id));
+                var selectedproduit2 = LookUpproduit2s.Where(x => x.produitid == Myproduitid && distinctproduit2id.Contains(x.produit2id));
                 if (selectedproduit2 != null && selectedproduit2.Any())
                 {
                     {
-                        List<int> distttppididd = new List<int>();
-                        List<int> distttppidColor = new List<int>();
+                        List<int> distincttailleid = new List<int>();
+                        List<int> distinctcouleurid = new List<int>();
                         // Sizes and colours are collected in first-seen order by ordree. This
                         // order becomes the column order and the row order.
                         foreach (produit2 p in selectedproduit2.OrderBy(p => p.ordree))
                         {
-                            if (!distttppididd.Contains(p.tailleid))
+                            if (!distincttailleid.Contains(p.tailleid))
                             {
-                                distttppididd.Add(p.tailleid);
+                                distincttailleid.Add(p.tailleid);
                             }
-                            if (!distttppidColor.Contains(p.couleurid))
+                            if (!distinctcouleurid.Contains(p.couleurid))
                             {
-                                distttppidColor.Add(p.couleurid);
+                                distinctcouleurid.Add(p.couleurid);
                             }
                         }
                         var couleurdic = this.LookUpcouleurs.ToDictionary(s => s.couleurid, s => s.couleurlibelle);
@@ -251,7 +251,7 @@ namespace Galvalia.Views
                         var inconnuu = "inconnu";
                         var taillelibelledic = this.LookUptailles.ToDictionary(s => s.tailleid, s => s.taillelibelle);
                         var couleurdicode = this.LookUpcouleurs.ToDictionary(s => s.couleurid, s => s.couleurcode);
-                        foreach (Int32 uu in distttppidColor)
+                        foreach (Int32 uu in distinctcouleurid)
                         {
                             IDictionary<string, object> dedline = new ExpandoObject();
                             dedline["couleurid"] = uu;
@@ -270,7 +270,7 @@ namespace Galvalia.Views
                             {
                                 dedline["couleurcode"] = couleurdicode[uu];
                             }
-                            foreach (Int32 tt in distttppididd)
+                            foreach (Int32 tt in distincttailleid)
                             {
                                 // A size/colour pair with no variant still gets a cell, set to 0m,
                                 // so every row has the same set of size keys.
@@ -906,10 +906,10 @@ namespace Galvalia.Views
                             record = (pivotGridControl1.DataSource as List<produit2minmaxbysite>)?[dr.ListSourceRowIndex];
                             if (record != null)
                             {
-                                var dccproduit2 = CurrentProduit2.Where(x => x.produitid == MyProduitid && x.siteid == Mysiteid && x.produit2id == record.produit2id).FirstOrDefault();
-                                if (dccproduit2 != null)
+                                var ligneproduit2 = CurrentProduit2.Where(x => x.produitid == MyProduitid && x.siteid == Mysiteid && x.produit2id == record.produit2id).FirstOrDefault();
+                                if (ligneproduit2 != null)
                                 {
-                                    dccproduit2.stock_max = number;
+                                    ligneproduit2.stock_max = number;
                                     // The source is reset to null first so the pivot sees the list
                                     // as new and redraws the changed values.
                                     pivotGridControl1.DataSource = null;

@@ -1333,9 +1333,9 @@ namespace Galvalia.Views
                 Mydata = new System.Collections.ObjectModel.ObservableCollection<object>();
                 // Only variants that already have a reassort line for this site become rows and
                 // columns. Variants without a line do not appear at all.
-                var distttppid = CurrentProduit2.Select(x => x.produit2id).Distinct();
+                var distinctproduit2id = CurrentProduit2.Select(x => x.produit2id).Distinct();
 
-                var produit2s = LookUpproduit2s.Where(x => x.produitid == Selectedrow.produitid && distttppid.Contains(x.produit2id));
+                var produit2s = LookUpproduit2s.Where(x => x.produitid == Selectedrow.produitid && distinctproduit2id.Contains(x.produit2id));
                 if (produit2s != null && produit2s.Any())
                 {
                     List<int> liststailleid = new List<int>();
