@@ -466,9 +466,9 @@ namespace Galvalia.Views
 
                 // The promotion is read untracked, so values copied from it below never get saved
                 // back through the shared context.
-                var gettrptinter = mycontext.codepromos.AsNoTracking().Where(x => x.codepromoid == Mypromoid).FirstOrDefault();
+                var codepromocourant = mycontext.codepromos.AsNoTracking().Where(x => x.codepromoid == Mypromoid).FirstOrDefault();
 
-                string collectsf = gettrptinter.collectsf;
+                string collectsf = codepromocourant.collectsf;
                 if (!string.IsNullOrEmpty(collectsf))
                 {
                     // collectsf, collectf and collectgr hold ids separated by ';'; any piece that
@@ -485,7 +485,7 @@ namespace Galvalia.Views
 
                 }
 
-                string collectf = gettrptinter.collectf;
+                string collectf = codepromocourant.collectf;
                 if (!string.IsNullOrEmpty(collectf))
                 {
                     foreach (string br in collectf.Split(';').ToList())
@@ -499,7 +499,7 @@ namespace Galvalia.Views
                     }
 
                 }
-                string collectgr = gettrptinter.collectgr;
+                string collectgr = codepromocourant.collectgr;
                 if (!string.IsNullOrEmpty(collectgr))
                 {
                     foreach (string br in collectgr.Split(';').ToList())
@@ -516,9 +516,9 @@ namespace Galvalia.Views
 
 
 
-                if (gettrptinter.fournisseurid != null)
+                if (codepromocourant.fournisseurid != null)
                 {
-                    this.Myfournisseurid = (long)gettrptinter.fournisseurid;
+                    this.Myfournisseurid = (long)codepromocourant.fournisseurid;
                     isfournisseur = true;
 
                 }
@@ -544,9 +544,9 @@ namespace Galvalia.Views
                     {
                         // The cast throws if the promotion has no discount, which aborts the
                         // refresh and keeps the previous list.
-                        it.remiseduau = gettrptinter.remiseduau;
-                        it.datedebutremise = gettrptinter.datedebut;
-                        it.datefinremise = gettrptinter.datefin;
+                        it.remiseduau = codepromocourant.remiseduau;
+                        it.datedebutremise = codepromocourant.datedebut;
+                        it.datefinremise = codepromocourant.datefin;
                         it.promoactif = true;
                     }
                 }
