@@ -84,11 +84,11 @@ namespace Galvalia.Views.Production
                 {
                     List<detplanningprod> myItems = new List<detplanningprod>();
                     // Priorities continue after the lines already in the plan. For an empty plan
-                    // czz becomes -1, so the first pre-increment gives 0. With 3 existing lines,
+                    // prioritecourante becomes -1, so the first pre-increment gives 0. With 3 existing lines,
                     // the first new line gets 4.
-                    var czz = mycalcul.Count(ct.detplanningprods.Where(x => x.planningprodid == planningid));
-                    if (czz == 0)
-                        czz = -1;
+                    var prioritecourante = mycalcul.Count(ct.detplanningprods.Where(x => x.planningprodid == planningid));
+                    if (prioritecourante == 0)
+                        prioritecourante = -1;
                     // Only selected rows are added, in selection order, and each is taken with its
                     // current qtereste.
                     foreach (suiviecmdprod2 ff in mm)
@@ -107,8 +107,8 @@ namespace Galvalia.Views.Production
                         // priority number.
                         if (ff.qtereste > 0)
                         {
-                            czz++;
-                            z.priorite = czz;
+                            prioritecourante++;
+                            z.priorite = prioritecourante;
                             myItems.Add(z);
                         }
                     }
