@@ -384,8 +384,8 @@ namespace Galvalia.Views
                 #region  reassortViewModel.mygrid.Bands where Name startsWith 'stk' visible=false
                 // Every per-site band named with the stk prefix is hidden first, so bands left
                 // from a previous run with more sites do not stay visible.
-                IEnumerable<GridControlBand> ggbz__ = from l in mygrid.Bands where l.Name.StartsWith("stk") select l;
-                foreach (var item in ggbz__)
+                IEnumerable<GridControlBand> bandesstock = from l in mygrid.Bands where l.Name.StartsWith("stk") select l;
+                foreach (var item in bandesstock)
                 {
                     item.Visible = false;
                 }
