@@ -894,15 +894,15 @@ namespace Galvalia.Views {
                         // The product is reloaded in this short-lived context rather than saved
                         // from Entity, because Entity comes from the read-only produitsview list
                         // and is not tracked by any context.
-                        var mylovv = cc.produits.Where(x => x.produitid == Entity.produitid).FirstOrDefault();
-                        mylovv.categoriewebid = Entity.categoriewebid;
-                        mylovv.produitlibelle = Entity.produitlibelle;
+                        var produitenbase = cc.produits.Where(x => x.produitid == Entity.produitid).FirstOrDefault();
+                        produitenbase.categoriewebid = Entity.categoriewebid;
+                        produitenbase.produitlibelle = Entity.produitlibelle;
                         
                         // The row was just loaded by this context and is already tracked, so
                         // Attach leaves it in place; marking it Modified writes every column, not
                         // only the two set above.
-                        cc.produits.Attach(mylovv);
-                        cc.Entry(mylovv).State = EntityState.Modified;
+                        cc.produits.Attach(produitenbase);
+                        cc.Entry(produitenbase).State = EntityState.Modified;
                         cc.SaveChanges();
 
 
