@@ -965,13 +965,13 @@ namespace Galvalia.Views
             }
             catch { }
         }
-        private void Editrow(tache roww)
+        private void Editrow(tache tacheselectionnee)
         {
             try
             {
-                if (roww != null)
+                if (tacheselectionnee != null)
                 {
-                    var newtache = new tacheView(roww);
+                    var newtache = new tacheView(tacheselectionnee);
                     newtache.Closed += Uu_Closed;
                     mydbinit.Showwindow(newtache);
                 }
@@ -983,8 +983,8 @@ namespace Galvalia.Views
         {
             try
             {
-                var roww = grid.CurrentItem as tache;
-                Editrow(roww);
+                var tacheselectionnee = grid.CurrentItem as tache;
+                Editrow(tacheselectionnee);
             }
             catch { }
         }
