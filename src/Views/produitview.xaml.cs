@@ -536,14 +536,14 @@ namespace Galvalia.Views
             try
             {
                 
-                var ctxx = this.DataContext as ProduitViewModel;
-                if (ctxx is null || ctxx.IsNew())
+                var vm = this.DataContext as ProduitViewModel;
+                if (vm is null || vm.IsNew())
                 {
                     return;
                 }
-                long produitid = ctxx.Entity.produitid;
+                long produitid = vm.Entity.produitid;
                 // A product that already has a web id is never resent from here.
-                if (ctxx.Entity.webid>0)
+                if (vm.Entity.webid>0)
                 {
                     return;
                 }
@@ -555,7 +555,7 @@ namespace Galvalia.Views
                 }
                 // The reload runs after the send, so any web id written by the service can show up
                 // on screen.
-                ctxx.myrefresh();
+                vm.myrefresh();
             }
             catch (Exception)
             {
