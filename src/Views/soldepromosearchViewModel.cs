@@ -32,7 +32,7 @@ namespace Galvalia.Views
             }
         }
 
-        codesoldepromoView Soldevvmm;
+        codesoldepromoView Vuecodesoldepromo;
         private Window _wd;
         private static ProgressDialog pb;
         private ObservableCollection<fournisseur> _LookUpfournisseurs = new ();
@@ -42,14 +42,14 @@ namespace Galvalia.Views
         /// <summary>
         /// The window is optional. Without it, generer leaves the screen open.
         /// </summary>
-        public soldepromosearchViewModel(codesoldepromoView vvmm, Window wd = null)
+        public soldepromosearchViewModel(codesoldepromoView vuecodesoldepromo, Window wd = null)
         {
             // Any failure during setup is swallowed, so the view model can start with default
             // values.
             try
             {
                 _wd = wd;
-                Soldevvmm = vvmm;
+                Vuecodesoldepromo = vuecodesoldepromo;
                 // The current site comes from the shared database setup. Setting it through the
                 // property also fills the site list.
                 Mysiteid = mydbinit.mysite.siteid;
@@ -57,7 +57,7 @@ namespace Galvalia.Views
                 stockactif = true;
                 RaisePropertyChanged("stockactif");
                 // The site selection starts from the one held by the calling view.
-                Selectedsites = Soldevvmm.Selectedsites;
+                Selectedsites = Vuecodesoldepromo.Selectedsites;
                 RaisePropertyChanged("Selectedsites");
             }
             catch (Exception)

@@ -16,12 +16,12 @@ namespace Galvalia.Views
     /// </summary>
     public partial class soldepromosearchView : Window
     {
-        public soldepromosearchView(codesoldepromoView vvmm)
+        public soldepromosearchView(codesoldepromoView vuecodesoldepromo)
         {
             try
             {
                 InitializeComponent();
-                DataContext = new soldepromosearchViewModel(vvmm,this);
+                DataContext = new soldepromosearchViewModel(vuecodesoldepromo,this);
 
             }
             catch (Exception ex)
