@@ -514,8 +514,7 @@ mutation ($variantMedia: [ProductVariantAppendMediaInput!]!) {
                     var collections = doc.RootElement.GetProperty("custom_collections");
                     if (collections.GetArrayLength() > 0)
                     {
-                        var id = collections[0].GetProperty("id").GetInt64();
-                        return id;
+                        return collections[0].GetProperty("id").GetInt64();
                     }
                 }
             }
