@@ -468,8 +468,7 @@ namespace Galvalia.Views
         {
             try
             {
-                var cl= System.Windows.Media.Color.FromRgb(255, 69, 0);
-                e.DrawOptions.Color =cl;
+                e.DrawOptions.Color = System.Windows.Media.Color.FromRgb(255, 69, 0);
 
             }
             catch (Exception)

@@ -334,8 +334,7 @@ namespace Galvalia.Views {
 
         private void Chartrayon1_CustomDrawSeriesPoint(object sender, DevExpress.Xpf.Charts.CustomDrawSeriesPointEventArgs e) {
             try {
-                System.Windows.Media.Color color = System.Windows.Media.Color.FromRgb(255, 69, 0);
-                e.DrawOptions.Color = color;
+                e.DrawOptions.Color = System.Windows.Media.Color.FromRgb(255, 69, 0);
             } catch (Exception ex) {
             }
 

@@ -300,9 +300,7 @@ namespace Galvalia.Views
         {
             try
             {
-                System.Windows.Media.Color myco = System.Windows.Media.Color.FromRgb(255, 69, 0);
-
-                e.DrawOptions.Color = myco;
+                e.DrawOptions.Color = System.Windows.Media.Color.FromRgb(255, 69, 0);
             }
             catch (Exception ex)
             {

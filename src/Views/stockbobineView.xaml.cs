@@ -720,9 +720,7 @@ namespace Galvalia.Views
             {
                 // Every series point is drawn in the same fixed orange-red colour, whatever its
                 // own colour is.
-                Color newcolor = Color.FromRgb(255, 69, 0);
-
-                e.DrawOptions.Color = newcolor;
+                e.DrawOptions.Color = Color.FromRgb(255, 69, 0);
             }
             catch (Exception ex)
             {

@@ -819,8 +819,7 @@ namespace Galvalia.Views
 
             try
             {
-                System.Windows.Media.Color colorcouleur1 = System.Windows.Media.Color.FromRgb(255, 69, 0);
-                e.DrawOptions.Color = colorcouleur1;
+                e.DrawOptions.Color = System.Windows.Media.Color.FromRgb(255, 69, 0);
 
 
             }

@@ -480,8 +480,7 @@ pb.UpdateProgress(100);
         {
             try
             {
-                System.Windows.Media.Color i = System.Windows.Media.Color.FromRgb(255, 69, 0);
-                e.DrawOptions.Color = i;
+                e.DrawOptions.Color = System.Windows.Media.Color.FromRgb(255, 69, 0);
                
             }
             catch (Exception)

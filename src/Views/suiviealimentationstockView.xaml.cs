@@ -291,8 +291,7 @@ namespace Galvalia.Views
         {
             try
             {
-                Color mycol = Color.FromRgb(255, 69, 0);
-                e.DrawOptions.Color = mycol;
+                e.DrawOptions.Color = Color.FromRgb(255, 69, 0);
             }
             catch (Exception ex)
             {

@@ -297,8 +297,7 @@ namespace Galvalia.Views
         {
             try
             {
-                Color c = Color.FromRgb(255, 69, 0);
-                e.DrawOptions.Color = c;
+                e.DrawOptions.Color = Color.FromRgb(255, 69, 0);
             }
             catch (Exception)
             {

@@ -530,8 +530,7 @@ namespace Galvalia.Views
             try
             {
 
-                Color mycolordef1 = Color.FromRgb(255, 69, 0);
-                e.DrawOptions.Color = mycolordef1;
+                e.DrawOptions.Color = Color.FromRgb(255, 69, 0);
             }
             catch (Exception ex)
             {

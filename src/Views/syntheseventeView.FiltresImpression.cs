@@ -28,8 +28,7 @@ namespace Galvalia.Views
             {
                 // Every series point is drawn in the same fixed orange-red, overriding any palette
                 // colour.
-                Color mycolor = Color.FromRgb(255, 69, 00);
-                e.DrawOptions.Color = mycolor;
+                e.DrawOptions.Color = Color.FromRgb(255, 69, 00);
             }
             catch (Exception ex)
             {

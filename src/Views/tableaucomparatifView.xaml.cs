@@ -1739,8 +1739,7 @@ namespace Galvalia.Views
         {
             try
             {
-                Color mycolor = Color.FromRgb(255, 69, 0);
-                e.DrawOptions.Color = mycolor;
+                e.DrawOptions.Color = Color.FromRgb(255, 69, 0);
             }
             catch (Exception) { }
         }
