@@ -830,13 +830,13 @@ namespace Galvalia.Views
                     if (col.Fixed != DevExpress.Xpf.Grid.FixedStyle.Left && col.Fixed != DevExpress.Xpf.Grid.FixedStyle.Right)
                     {
 
-                        var ccc = detailitems.Where(x => x.libelle == col.FieldName).FirstOrDefault();
-                        if (ccc != null)
+                        var configcolonne = detailitems.Where(x => x.libelle == col.FieldName).FirstOrDefault();
+                        if (configcolonne != null)
                         {
 
-                            col.Visible = ccc.visible;
-                            col.Header = ccc.caption;
-                            col.MinWidth = ccc.minlargeur;
+                            col.Visible = configcolonne.visible;
+                            col.Header = configcolonne.caption;
+                            col.MinWidth = configcolonne.minlargeur;
                         }
 
 
