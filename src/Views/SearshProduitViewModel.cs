@@ -176,10 +176,10 @@ namespace Galvalia.Views
             try
             {
             
-                System.Linq.Expressions.Expression<Func<Model.produit, bool>> expreession;
+                System.Linq.Expressions.Expression<Func<Model.produit, bool>> expression;
 
                 // Hidden products (ismasque) are always excluded, in every branch below.
-                expreession = x => x.ismasque == false && (true);
+                expression = x => x.ismasque == false && (true);
                 long codbarre = 0;
                 if (!string.IsNullOrEmpty(Myfiltercode)
                     || !string.IsNullOrEmpty(Myfilterbarcode)
@@ -237,7 +237,7 @@ namespace Galvalia.Views
                         // result.
                         if (string.IsNullOrEmpty(cond1))
                         {
-                            expreession = x => x.ismasque == false && (!string.IsNullOrEmpty(Myfilterbarcode) ? !string.IsNullOrEmpty(Myfilterbarcode) && x.barcode2.ToUpper().StartsWith(Myfilterbarcode.ToUpper()) : true)
+                            expression = x => x.ismasque == false && (!string.IsNullOrEmpty(Myfilterbarcode) ? !string.IsNullOrEmpty(Myfilterbarcode) && x.barcode2.ToUpper().StartsWith(Myfilterbarcode.ToUpper()) : true)
                                 && (canConvertlong == true ? x.produitid.ToString().StartsWith(Myfilterbarcode) : true)
                                 && (!string.IsNullOrEmpty(Myfiltercode) ? !string.IsNullOrEmpty(Myfiltercode) && x.produitcode.ToUpper().StartsWith(Myfiltercode.ToUpper()) : true)
                                 && (!string.IsNullOrEmpty(Myfilterreference) ? !string.IsNullOrEmpty(Myfilterreference) && x.reference.ToUpper().StartsWith(Myfilterreference.ToUpper()) : true);
@@ -245,7 +245,7 @@ namespace Galvalia.Views
                         }
                         else
 
-                            expreession = x => x.ismasque == false && (!string.IsNullOrEmpty(Myfilterbarcode) ? !string.IsNullOrEmpty(Myfilterbarcode) && x.barcode2.ToUpper().StartsWith(Myfilterbarcode.ToUpper()) : true)
+                            expression = x => x.ismasque == false && (!string.IsNullOrEmpty(Myfilterbarcode) ? !string.IsNullOrEmpty(Myfilterbarcode) && x.barcode2.ToUpper().StartsWith(Myfilterbarcode.ToUpper()) : true)
                            && (canConvertlong == true ? x.produitid.ToString().StartsWith(Myfilterbarcode) : true)
                                && (!string.IsNullOrEmpty(Myfiltercode) ? !string.IsNullOrEmpty(Myfiltercode) && x.produitcode.ToUpper().StartsWith(Myfiltercode.ToUpper()) : true)
                                && (
@@ -266,7 +266,7 @@ namespace Galvalia.Views
                         if (string.IsNullOrEmpty(cond1))
                         {
 
-                            expreession = x => x.ismasque == false && (!string.IsNullOrEmpty(Myfilterbarcode) ? !string.IsNullOrEmpty(Myfilterbarcode) && x.barcode2.ToUpper().Contains(Myfilterbarcode.ToUpper()) : true)
+                            expression = x => x.ismasque == false && (!string.IsNullOrEmpty(Myfilterbarcode) ? !string.IsNullOrEmpty(Myfilterbarcode) && x.barcode2.ToUpper().Contains(Myfilterbarcode.ToUpper()) : true)
                                 && (canConvertlong == true ? x.produitid.ToString().Contains(Myfilterbarcode) : true)
                                 && (!string.IsNullOrEmpty(Myfiltercode) ? !string.IsNullOrEmpty(Myfiltercode) && x.produitcode.ToUpper().Contains(Myfiltercode.ToUpper()) : true)
                                 && (!string.IsNullOrEmpty(Myfilterreference) ? !string.IsNullOrEmpty(Myfilterreference) && x.reference.ToUpper().Contains(Myfilterreference.ToUpper()) : true);
@@ -274,7 +274,7 @@ namespace Galvalia.Views
                         }
                         else
 
-                            expreession = x => x.ismasque == false && (!string.IsNullOrEmpty(Myfilterbarcode) ? !string.IsNullOrEmpty(Myfilterbarcode) && x.barcode2.ToUpper().Contains(Myfilterbarcode.ToUpper()) : true)
+                            expression = x => x.ismasque == false && (!string.IsNullOrEmpty(Myfilterbarcode) ? !string.IsNullOrEmpty(Myfilterbarcode) && x.barcode2.ToUpper().Contains(Myfilterbarcode.ToUpper()) : true)
                                && (canConvertlong == true ? x.produitid.ToString().Contains(Myfilterbarcode) : true)
                                && (!string.IsNullOrEmpty(Myfiltercode) ? !string.IsNullOrEmpty(Myfiltercode) && x.produitcode.ToUpper().Contains(Myfiltercode.ToUpper()) : true)
                                && (
@@ -289,9 +289,9 @@ namespace Galvalia.Views
                     // The stock view is limited to the current site's stocks, read without change
                     // tracking. Both branches sort the results by product name.
                     if (mydbinit.AfficherStockProduit)
-                        _Listeproduits = new ObservableCollection<Model.produit>(Model.produit.GetProduitstkInfo(mycontext.produits.Where(expreession), mycontext.stocks.AsNoTracking().Where(x => x.siteid == mydbinit.mysite.siteid)).OrderBy(x => x.produitlibelle));
+                        _Listeproduits = new ObservableCollection<Model.produit>(Model.produit.GetProduitstkInfo(mycontext.produits.Where(expression), mycontext.stocks.AsNoTracking().Where(x => x.siteid == mydbinit.mysite.siteid)).OrderBy(x => x.produitlibelle));
                     else
-                        _Listeproduits = new ObservableCollection<Model.produit>(Model.produit.GetProduitInfo(mycontext.produits.Where(expreession)).OrderBy(x => x.produitlibelle));
+                        _Listeproduits = new ObservableCollection<Model.produit>(Model.produit.GetProduitInfo(mycontext.produits.Where(expression)).OrderBy(x => x.produitlibelle));
                 }
                 else
                 {
