@@ -248,7 +248,7 @@ namespace Galvalia.Views
                         var couleurdic = this.LookUpcouleurs.ToDictionary(s => s.couleurid, s => s.couleurlibelle);
                         // A colour id with no label in the lookup is shown as "inconnu" instead of
                         // failing.
-                        var inconnuu = "inconnu";
+                        var libelleinconnu = "inconnu";
                         var taillelibelledic = this.LookUptailles.ToDictionary(s => s.tailleid, s => s.taillelibelle);
                         var couleurdicode = this.LookUpcouleurs.ToDictionary(s => s.couleurid, s => s.couleurcode);
                         foreach (Int32 uu in distinctcouleurid)
@@ -262,7 +262,7 @@ namespace Galvalia.Views
                             }
                             else
                             {
-                                dedline["couleur"] = inconnuu;
+                                dedline["couleur"] = libelleinconnu;
                             }
                             // couleurcode is set only when the colour has a lookup entry. Code
                             // that reads dedline["couleurcode"] relies on that key being present.
