@@ -893,9 +893,9 @@ namespace Galvalia.Views
                 // With no current row, prodid stays 0 and every product query below is made for
                 // product id 0.
                 long prodid = 0;
-                var hff = gridControl.CurrentItem as synthesevente;
-                if (hff != null)
-                    prodid = hff.produitid;
+                var lignecourante = gridControl.CurrentItem as synthesevente;
+                if (lignecourante != null)
+                    prodid = lignecourante.produitid;
                 int ssalonid = 0;
                 // The active promo with the latest end date that is not before the range start is
                 // used. ssalonid stays 0 when none matches.
