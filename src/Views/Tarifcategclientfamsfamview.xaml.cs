@@ -438,10 +438,10 @@ namespace Galvalia.Views
                 {
                     try
                     {
-                        tarifclientdet flp = context.tarifclientdets.Where(x => x.tarifclientdetid == item.tarifclientdetid).FirstOrDefault();
-                        if(flp != null)
+                        tarifclientdet tarifasupprimer = context.tarifclientdets.Where(x => x.tarifclientdetid == item.tarifclientdetid).FirstOrDefault();
+                        if(tarifasupprimer != null)
                         {
-                            context.tarifclientdets.Remove(flp);
+                            context.tarifclientdets.Remove(tarifasupprimer);
                             context.SaveChanges();
                         }
                     }
