@@ -42,7 +42,7 @@ namespace Galvalia.Views
                 // The cast yields null for rows that are not stock, and the next line then throws;
                 // that exception is rethrown to the caller unchanged.
                 var current = gridControl.CurrentItem as stock;
-                verifstockView ssg = new verifstockView();
+                verifstockView fenetreverifstock = new verifstockView();
                 // The dictionary keys siteid and produitid are read by getparams, so both must be
                 // added before that call.
                 verifstockViewModel dd1 = new verifstockViewModel(false);
@@ -51,10 +51,10 @@ namespace Galvalia.Views
                 values.Add("produitid", current.produitid);
                 // The title reads current.produit, so the product navigation must be loaded for
                 // the menu to work.
-                ssg.Title = "Verification Stock " + current.produit.produitlibelle;
+                fenetreverifstock.Title = "Verification Stock " + current.produit.produitlibelle;
                 dd1.getparams(values);
-                ssg.DataContext = dd1;
-                ssg.ShowDialog();
+                fenetreverifstock.DataContext = dd1;
+                fenetreverifstock.ShowDialog();
 
             }
             catch (Exception ex)
