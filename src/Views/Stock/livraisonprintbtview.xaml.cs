@@ -47,8 +47,8 @@ namespace Galvalia.Views.Stock
         /// </summary>
         private List<long> items = new List<long>();
         private object  Windowparent;
-        private bontransfertCollectionView ww;
-        public livraisonprintbtView(List<long> lsdata, bontransfertCollectionView _ww)
+        private bontransfertCollectionView vuebontransferts;
+        public livraisonprintbtView(List<long> lsdata, bontransfertCollectionView _vuebontransferts)
         {
             try
             {
@@ -57,7 +57,7 @@ namespace Galvalia.Views.Stock
                
                
                 items = lsdata;
-                ww = _ww;
+                vuebontransferts = _vuebontransferts;
 
                 
 
@@ -72,9 +72,9 @@ namespace Galvalia.Views.Stock
                 // Shows the first selected row's current values, or the focused row's values when
                 // nothing is selected; the dialog does not try to merge values that differ across
                 // rows.
-                if (ww.gridControl.SelectedItems != null && ww.gridControl.SelectedItems.Count > 0)
+                if (vuebontransferts.gridControl.SelectedItems != null && vuebontransferts.gridControl.SelectedItems.Count > 0)
                 {
-                    foreach (var item in ww.gridControl.SelectedItems)
+                    foreach (var item in vuebontransferts.gridControl.SelectedItems)
                     {
                         txtdescription.Text = (item as vcollbontransfertsview).description;
                         looklivraison.Text = (item as vcollbontransfertsview).libellelivraison;
@@ -82,11 +82,11 @@ namespace Galvalia.Views.Stock
                         break;
                     }
                 }
-                else if (ww.gridControl.CurrentItem != null)
+                else if (vuebontransferts.gridControl.CurrentItem != null)
                 {
-                    txtdescription.Text = (ww.gridControl.CurrentItem as vcollbontransfertsview).description ;
-                    looklivraison.Text = (ww.gridControl.CurrentItem as vcollbontransfertsview).libellelivraison;
-                    lookprint.Text = (ww.gridControl.CurrentItem as vcollbontransfertsview).libelleprint;
+                    txtdescription.Text = (vuebontransferts.gridControl.CurrentItem as vcollbontransfertsview).description ;
+                    looklivraison.Text = (vuebontransferts.gridControl.CurrentItem as vcollbontransfertsview).libellelivraison;
+                    lookprint.Text = (vuebontransferts.gridControl.CurrentItem as vcollbontransfertsview).libelleprint;
 
                 }
             }
@@ -133,20 +133,20 @@ namespace Galvalia.Views.Stock
 
                 // Updates the grid rows in memory instead of reloading them. This matches the
                 // database only when the selection is the same set the caller put in items.
-                if (ww.gridControl.SelectedItems != null && ww.gridControl.SelectedItems.Count > 0)
+                if (vuebontransferts.gridControl.SelectedItems != null && vuebontransferts.gridControl.SelectedItems.Count > 0)
                 {
-                    foreach(var item in ww.gridControl.SelectedItems)
+                    foreach(var item in vuebontransferts.gridControl.SelectedItems)
                     {
                         (item as vcollbontransfertsview).description = txtdescription.Text;
                         (item as vcollbontransfertsview).libellelivraison = looklivraison.Text;
                         (item as vcollbontransfertsview).libelleprint = lookprint.Text;
                     }
                 }
-                else if (ww.gridControl.CurrentItem != null)
+                else if (vuebontransferts.gridControl.CurrentItem != null)
                 {
-                    (ww.gridControl.CurrentItem as vcollbontransfertsview).description = txtdescription.Text;
-                    (ww.gridControl.CurrentItem as vcollbontransfertsview).libellelivraison = looklivraison.Text;
-                    (ww.gridControl.CurrentItem as vcollbontransfertsview).libelleprint= lookprint.Text;
+                    (vuebontransferts.gridControl.CurrentItem as vcollbontransfertsview).description = txtdescription.Text;
+                    (vuebontransferts.gridControl.CurrentItem as vcollbontransfertsview).libellelivraison = looklivraison.Text;
+                    (vuebontransferts.gridControl.CurrentItem as vcollbontransfertsview).libelleprint= lookprint.Text;
                 }
 
 
