@@ -1706,11 +1706,11 @@ namespace Galvalia.ViewModels
                             // Related-type columns are keyed as "DeclaringType.Property", for
                             // example "client.nom", matching how createmasterviewdet names them
                             // when isFK is true, so existing rows are found by that same key.
-                            string pppp = prop.ReflectedType.Name + "." + prop.Name;
+                            string libellecolonne = prop.ReflectedType.Name + "." + prop.Name;
 
                            
-                            var fff = mydetslist.Where(x => x.libelle == pppp).OrderBy(x => x.masterviewdetid);
-                            if(fff.FirstOrDefault()==null)
+                            var detailsexistants = mydetslist.Where(x => x.libelle == libellecolonne).OrderBy(x => x.masterviewdetid);
+                            if(detailsexistants.FirstOrDefault()==null)
                             {
                                 var md = createmasterviewdet(prop, true, currentorder);
                                 currentorder++;
@@ -1722,12 +1722,12 @@ namespace Galvalia.ViewModels
                                 // duplicate whose fixedalignement is null is queued for deletion.
                                 // A row with fixedalignement set is kept, since its value can only
                                 // have been stored by a save from this screen.
-                                if(fff.Count()>1)
+                                if(detailsexistants.Count()>1)
                                 {
-                                    var baeidddd = fff.Where(x=>x.fixedalignement==null).Select(x=>x.masterviewdetid);
-                                    if(baeidddd!=null && baeidddd.Any())
+                                    var idsdoublons = detailsexistants.Where(x=>x.fixedalignement==null).Select(x=>x.masterviewdetid);
+                                    if(idsdoublons!=null && idsdoublons.Any())
                                     {
-                                        lldeldet.AddRange(baeidddd.ToList());
+                                        lldeldet.AddRange(idsdoublons.ToList());
                                     }           
                                 }
                                 
@@ -1743,8 +1743,8 @@ namespace Galvalia.ViewModels
                             {
                                 if(lldeldet.Count > 0)
                                 {
-                                    var ttttt = ndc.masterviewdets.Where(x => lldeldet.Contains(x.masterviewdetid));
-                                    ndc.RemoveRange(ttttt);
+                                    var detailsasupprimer = ndc.masterviewdets.Where(x => lldeldet.Contains(x.masterviewdetid));
+                                    ndc.RemoveRange(detailsasupprimer);
                                 }
                                 
                                 foreach (var mymasterviewdet in LsMasterviewdetByTable)
