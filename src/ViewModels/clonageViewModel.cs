@@ -185,14 +185,14 @@ namespace Galvalia.ViewModels
         }
 
 
-        public void Setparams(Dictionary<string, object> pppp)
+        public void Setparams(Dictionary<string, object> parametres)
         {
             try
             {
                 // Default site comes from mydbinit.mysite; a "siteid" entry in the dictionary
                 // overrides it, while Mysite2id keeps its prior value unless "site2id" is passed.
                 Mysiteid = mydbinit.mysite.siteid;
-                foreach (KeyValuePair<string, object> entry in pppp)
+                foreach (KeyValuePair<string, object> entry in parametres)
                 {
                     if (entry.Key == "siteid")
                     {
