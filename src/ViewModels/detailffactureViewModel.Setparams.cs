@@ -34,14 +34,14 @@ namespace Galvalia.ViewModels
 
                     // A numeric code matches either a product id or the second barcode. The first
                     // product that matches either one is used.
-                    produit fff = LookUpproduits.Where(x => x.produitid == idprod || x.barcode2==brcode).FirstOrDefault();
-                    if (fff != null)
+                    produit produittrouve = LookUpproduits.Where(x => x.produitid == idprod || x.barcode2==brcode).FirstOrDefault();
+                    if (produittrouve != null)
                     {
                         // Add mode is set whether or not a product is found. When nothing matches,
                         // Myproduitid becomes null and the current selection is cleared.
                         ISADD = true;
                         RaisePropertyChanged("ISADD");
-                        Myproduitid = fff.produitid;
+                        Myproduitid = produittrouve.produitid;
                         RaisePropertyChanged("Myproduitid");
 
                     }
@@ -59,12 +59,12 @@ namespace Galvalia.ViewModels
 
                     // A non-numeric code, or a number that is zero or negative, is matched only
                     // against the second barcode.
-                    produit fff = LookUpproduits.Where(x => x.barcode2 == brcode).FirstOrDefault();
-                    if (fff != null)
+                    produit produittrouve = LookUpproduits.Where(x => x.barcode2 == brcode).FirstOrDefault();
+                    if (produittrouve != null)
                     {
                         ISADD = true;
                         RaisePropertyChanged("ISADD");
-                        Myproduitid = fff.produitid;
+                        Myproduitid = produittrouve.produitid;
                         RaisePropertyChanged("Myproduitid");
 
                     }
@@ -162,10 +162,10 @@ namespace Galvalia.ViewModels
                     // rows that contain the new quantities.
                     _Mydata = ss;
                     RaisePropertyChanged("Mydata");
-                    // pppp is not reset inside the loop. When a column name fails to parse, it
+                    // idtaille is not reset inside the loop. When a column name fails to parse, it
                     // keeps the size id from the previous column. That id is still checked with
-                    // pppp > 0 below.
-                    int pppp = 0;
+                    // idtaille > 0 below.
+                    int idtaille = 0;
                     if (griddeclinaison == null){ return; }
                     foreach (var item in griddeclinaison.Columns)
                     {
@@ -176,7 +176,7 @@ namespace Galvalia.ViewModels
                                 // Size columns use the size id as their mapping name. Parsing that
                                 // name gives the id, which is used to look up the size label for
                                 // the header.
-                                pppp = Convert.ToInt32(item.MappingName);
+                                idtaille = Convert.ToInt32(item.MappingName);
                                 item.TextAlignment = System.Windows.TextAlignment.Center;
                             }
                             catch (Exception e)
@@ -185,13 +185,13 @@ namespace Galvalia.ViewModels
                             }
                             // Only a positive parsed id is looked up. The three colour columns
                             // were already skipped above.
-                            if (pppp > 0)
+                            if (idtaille > 0)
                             {
-                                taille yui = LookUptailles.Where(p => p.tailleid.Equals(pppp)).FirstOrDefault();
+                                taille tailletrouvee = LookUptailles.Where(p => p.tailleid.Equals(idtaille)).FirstOrDefault();
 
-                                if (yui != null)
+                                if (tailletrouvee != null)
                                 {
-                                    item.HeaderText = yui.taillelibelle;
+                                    item.HeaderText = tailletrouvee.taillelibelle;
                                 }
                             }
                         }
@@ -232,27 +232,27 @@ namespace Galvalia.ViewModels
                 // The line quantity is recomputed only while a new line is being added.
                 if (ISADD)
                 {
-                    Int32 qqq = 0;
+                    Int32 qtetotale = 0;
                     foreach (dynamic item in Mydata)
                     {
                         IDictionary<string, object> f1 = (ExpandoObject)item;
                         // The colour fields are excluded so that only the size cells are summed.
-                        var oooo = f1.Where(x => (!x.Key.Equals("couleurid") && !x.Key.Equals("couleur") && !x.Key.Equals("couleurcode")));
-                        foreach (var ei in oooo)
+                        var cellulestailles = f1.Where(x => (!x.Key.Equals("couleurid") && !x.Key.Equals("couleur") && !x.Key.Equals("couleurcode")));
+                        foreach (var ei in cellulestailles)
                         {
                             // Null and empty cells are skipped because Convert.ToInt32 would throw
                             // on an empty string. Any other non-numeric text throws, and the catch
                             // below then leaves Myqte unchanged.
                             if ((ei.Value != null) && (ei.Value.ToString() != ""))
                             {
-                                qqq += Convert.ToInt32(ei.Value);
+                                qtetotale += Convert.ToInt32(ei.Value);
                             }
 
                         }
                     }
                     // Myqte becomes the sum of all size cells on all rows. For example, two
                     // colours with 3 and 2 in sizes S and M give a quantity of 10.
-                    Myqte = Convert.ToDecimal(qqq);
+                    Myqte = Convert.ToDecimal(qtetotale);
                     RaisePropertyChanged("Myqte");
                 }
             }
