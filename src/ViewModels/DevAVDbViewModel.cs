@@ -1435,14 +1435,14 @@ namespace Galvalia.ViewModels
 
                                     foreach (var dd in ok)
                                     {
-                                        var kkk = useradmin.FirstOrDefault(x => x.libelle == dd.libelle);
+                                        var droitadmin = useradmin.FirstOrDefault(x => x.libelle == dd.libelle);
 
-                                        if (kkk != null)
+                                        if (droitadmin != null)
                                         {
                                             // An entry stays active only if it was active and user
                                             // 1 has it visible. An entry with no matching rights
                                             // row keeps its default.
-                                            visibleinfo = kkk.isvisible && dd.isactif;
+                                            visibleinfo = droitadmin.isvisible && dd.isactif;
                                             dd.isactif = visibleinfo;
                                             ctx.backgrlinks.Attach(dd);
                                             ctx.Entry(dd).State = EntityState.Modified;
@@ -1455,11 +1455,11 @@ namespace Galvalia.ViewModels
 
                                     foreach (var dd in link)
                                     {
-                                        var kkk = useradmin1.FirstOrDefault(x => x.libelle == dd.libelle);
+                                        var droitadmin = useradmin1.FirstOrDefault(x => x.libelle == dd.libelle);
 
-                                        if (kkk != null)
+                                        if (droitadmin != null)
                                         {
-                                            visibleinfo = kkk.isvisible && dd.isactif;
+                                            visibleinfo = droitadmin.isvisible && dd.isactif;
                                             dd.isactif = visibleinfo;
                                             ctx.backlinks.Attach(dd);
                                             ctx.Entry(dd).State = EntityState.Modified;
@@ -1689,10 +1689,10 @@ namespace Galvalia.ViewModels
                             {
                                 // The stored link's flag overrides the default. This lets an
                                 // administrator disable a screen for everyone from the database.
-                                var lll = listlink.FirstOrDefault(x => x.backlinkid == jj.backlinkid && x.backgrlinkid == jj.backgrlinkid);
-                                if (lll != null)
+                                var lienstocke = listlink.FirstOrDefault(x => x.backlinkid == jj.backlinkid && x.backgrlinkid == jj.backgrlinkid);
+                                if (lienstocke != null)
                                 {
-                                    jj.isactif = lll.isactif;
+                                    jj.isactif = lienstocke.isactif;
                                 }
 
                                 if (mydbinit.userid == 1)
@@ -2238,9 +2238,9 @@ namespace Galvalia.ViewModels
                     {
                         libelle1type1 = Type.GetType("LorraFen.Views." + module.libelle);
                     }
-                    object fgg = Activator.CreateInstance(libelle1type1);
-                    TabItem tabbbb = TabItems.Where(x => x.ID == module.libelle).FirstOrDefault();
-                    if (tabbbb == null)
+                    object instancevue = Activator.CreateInstance(libelle1type1);
+                    TabItem ongletexistant = TabItems.Where(x => x.ID == module.libelle).FirstOrDefault();
+                    if (ongletexistant == null)
                     {
                         Clearmaxitems();
 
@@ -2256,7 +2256,7 @@ namespace Galvalia.ViewModels
                     }
                     else
                     {
-                        var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == tabbbb.ID).FirstOrDefault();
+                        var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == ongletexistant.ID).FirstOrDefault();
                         if (selecteditem == null)
                         {
                             return;
