@@ -779,15 +779,15 @@ namespace Galvalia.ViewModels {
                             bFilter = And(bFilter, testexpression);
                             break;
                         case "Mois":
-                            int yyy = 0;
-                            int mmm = 0;
+                            int annee = 0;
+                            int mois = 0;
                             // This relies on the year-then-two-digit-month id built by
                             // RemplirGroupe. For example, 200007 splits into 2000 and 07.
                             var t = Selectedclient.id.ToString();
-                            yyy = Convert.ToInt32(t.Substring(0, 4));
-                            mmm = Convert.ToInt32(t.Substring(4, 2));
+                            annee = Convert.ToInt32(t.Substring(0, 4));
+                            mois = Convert.ToInt32(t.Substring(4, 2));
                             TileClient = "Mois :" + Selectedclient.libelle;
-                            testexpression = m => m.cavoirdate.Year == yyy && m.cavoirdate.Month == mmm;
+                            testexpression = m => m.cavoirdate.Year == annee && m.cavoirdate.Month == mois;
                             bFilter = And(bFilter, testexpression);
                             break;
                         default:

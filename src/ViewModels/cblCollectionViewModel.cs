@@ -700,16 +700,16 @@ namespace Galvalia.ViewModels
                             filter = And(filter, filteruser);
                             break;
                         case "Mois":
-                            int yyy = 0;
-                            int mmm = 0;
+                            int annee = 0;
+                            int mois = 0;
                             var xc = Selectedclient.id.ToString();
                             // This relies on the yyyyMM key built in RemplirGroupe. An id with
                             // fewer than six digits makes Substring throw, and the catch below
                             // shows the exception message to the user.
-                            yyy = Convert.ToInt32(xc.Substring(0, 4));
-                            mmm = Convert.ToInt32(xc.Substring(4, 2));
+                            annee = Convert.ToInt32(xc.Substring(0, 4));
+                            mois = Convert.ToInt32(xc.Substring(4, 2));
                             TileClient = "Mois :" + Selectedclient.libelle;
-                            filteruser = m => m.cbldate.Year == yyy && m.cbldate.Month == mmm;
+                            filteruser = m => m.cbldate.Year == annee && m.cbldate.Month == mois;
                             filter = And(filter, filteruser);
                             break;
 

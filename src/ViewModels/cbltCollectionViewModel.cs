@@ -981,13 +981,13 @@ namespace Galvalia.ViewModels
                         // The id is cut at fixed positions: the first 4 digits give the year and
                         // the next 2 give the month, as in YYYY03 giving month 3.
                         case "Mois":
-                            int yyy = 0;
-                            int mmm = 0;
+                            int annee = 0;
+                            int mois = 0;
                             string filtmax = Selectedclient.id.ToString();
-                            yyy = Convert.ToInt32(filtmax.Substring(0, 4));
-                            mmm = Convert.ToInt32(filtmax.Substring(4, 2));
+                            annee = Convert.ToInt32(filtmax.Substring(0, 4));
+                            mois = Convert.ToInt32(filtmax.Substring(4, 2));
                             TileClient = "Mois :" + Selectedclient.libelle;
-                            filterClient = m => m.cbltdate.Year == yyy && m.cbltdate.Month == mmm;
+                            filterClient = m => m.cbltdate.Year == annee && m.cbltdate.Month == mois;
                             filter = And(filter, filterClient);
 
                             break;

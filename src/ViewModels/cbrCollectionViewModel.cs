@@ -753,15 +753,15 @@ namespace Galvalia.ViewModels {
                             filter = And(filter, filter2);
                             break;
                         case "Mois":
-                            int yyy = 0, mmm = 0;
+                            int annee = 0, mois = 0;
                             // This takes apart the id built in RemplirGroupe's "Mois" branch: the
                             // first four characters are the year and the next two the month. It
                             // only works while years have four digits.
                             string q = Selectedclient.id.ToString();
-                            yyy = Convert.ToInt32(q.Substring(0, 4));
-                            mmm = Convert.ToInt32(q.Substring(4, 2));
+                            annee = Convert.ToInt32(q.Substring(0, 4));
+                            mois = Convert.ToInt32(q.Substring(4, 2));
                             TileClient = "Mois :" + Selectedclient.libelle;
-                            filter2 = (m) => m.cbrdate.Year == yyy && m.cbrdate.Month == mmm;
+                            filter2 = (m) => m.cbrdate.Year == annee && m.cbrdate.Month == mois;
                             filter = And(filter, filter2);
                             break;
                         default:

@@ -808,16 +808,16 @@ namespace Galvalia.ViewModels {
                             oneCustomFilter = And(oneCustomFilter, anotherCustomFilter);
                             break;
                         case "Mois":
-                            int yyy = 0;
-                            int mmm = 0;
-                            var aaddd = Selectedclient.id.ToString();
+                            int annee = 0;
+                            int mois = 0;
+                            var idmois = Selectedclient.id.ToString();
                             // This undoes the month id built in RemplirGroupe. The first four
                             // digits are the year and the next two are the month, so it relies on
                             // the six-digit form made there.
-                            yyy = Convert.ToInt32(aaddd.Substring(0, 4));
-                            mmm = Convert.ToInt32(aaddd.Substring(4, 2));
+                            annee = Convert.ToInt32(idmois.Substring(0, 4));
+                            mois = Convert.ToInt32(idmois.Substring(4, 2));
                             TileClient = "Mois :" + Selectedclient.libelle;
-                             anotherCustomFilter = m => m.ccommandedate.Year == yyy && m.ccommandedate.Month == mmm;
+                             anotherCustomFilter = m => m.ccommandedate.Year == annee && m.ccommandedate.Month == mois;
                             oneCustomFilter = And(oneCustomFilter, anotherCustomFilter);
                             break;
                     }

@@ -874,16 +874,16 @@ namespace Galvalia.ViewModels
                             predicate = And(predicate, predicategroup);
                             break;
                         case "Mois":
-                            int yyy = 0; int mmm = 0;
+                            int annee = 0; int mois = 0;
 
                             // This reverses the id built in RemplirGroupe: 202403 gives a year of
                             // 2024 and a month of 3. It relies on the year being exactly four
                             // digits.
                             string chaine = Selectedclient.id.ToString();
-                            yyy = Convert.ToInt32(chaine.Substring(0, 4));
-                            mmm = Convert.ToInt32(chaine.Substring(4, 2));
+                            annee = Convert.ToInt32(chaine.Substring(0, 4));
+                            mois = Convert.ToInt32(chaine.Substring(4, 2));
                             TileClient = "Mois :" + Selectedclient.libelle;
-                            predicategroup = m => m.cdevisdate.Year == yyy && m.cdevisdate.Month == mmm;
+                            predicategroup = m => m.cdevisdate.Year == annee && m.cdevisdate.Month == mois;
                             predicate = And(predicate, predicategroup);
                             break;
                         default:

@@ -939,13 +939,13 @@ namespace Galvalia.ViewModels
 							// 202403 splits into year 2024 and month 3. This parsing only holds
 							// for four-digit years, which is why the grouping list and this filter
 							// have to use the same format.
-							int yyy = 222;
-							int mmm = 44;
-							var strtest = Selectedclient.id.ToString();
-							yyy = Convert.ToInt32(strtest.Substring(0, 4));
-							mmm = Convert.ToInt32(strtest.Substring(4, 2));
+							int annee = 222;
+							int mois = 44;
+							var idmois = Selectedclient.id.ToString();
+							annee = Convert.ToInt32(idmois.Substring(0, 4));
+							mois = Convert.ToInt32(idmois.Substring(4, 2));
 							TileClient = "Mois :" + Selectedclient.libelle;
-							filterclient = m => m.cfacturedate.Year == yyy && m.cfacturedate.Month == mmm;
+							filterclient = m => m.cfacturedate.Year == annee && m.cfacturedate.Month == mois;
 							fullFilter = And(fullFilter, filterclient);
 							break;
 					}

@@ -725,14 +725,14 @@ namespace Galvalia.ViewModels {
                             filterex = CollectionViewModel<chiffrage, chiffrage, long, IdepartmentContextUnitOfWork>.And(filterex, filterclient);
                             break;
                         case "Mois":
-                            int yyy = 0, mmm = 0;
+                            int annee = 0, mois = 0;
                                 // Splits a month id such as 202403 into year 2024 and month 3. It
                                 // assumes a 4-digit year.
                                 var ii = Selectedclient.id.ToString();
-                                yyy = Convert.ToInt32(ii.Substring(0, 4));
-                                mmm= Convert.ToInt32(ii.Substring(4, 2));
+                                annee = Convert.ToInt32(ii.Substring(0, 4));
+                                mois= Convert.ToInt32(ii.Substring(4, 2));
                             TileClient ="Mois :"+ Selectedclient.libelle;
-                            filterclient = m => m.chiffragedate.Year== yyy && m.chiffragedate.Month==mmm;
+                            filterclient = m => m.chiffragedate.Year== annee && m.chiffragedate.Month==mois;
                             filterex = CollectionViewModel<chiffrage, chiffrage, long, IdepartmentContextUnitOfWork>.And(filterex, filterclient);
                             break;
                         default:

@@ -770,16 +770,16 @@ namespace Galvalia.ViewModels {
                         case "Mois":
                             {
                                 // These starting values are always overwritten by the parse below.
-                                int yyy = 222;
-                                int mmm = 44;
+                                int annee = 222;
+                                int mois = 44;
                                 // The month group id is built as year times 100 plus month, so
                                 // 202403 stands for March 2024: the first four digits are the year
                                 // and the next two the month.
                                 string dte = Selectedclient.id.ToString();
-                                yyy = Convert.ToInt32(dte.Substring(0, 4));
-                                mmm = Convert.ToInt32(dte.Substring(4, 2));
+                                annee = Convert.ToInt32(dte.Substring(0, 4));
+                                mois = Convert.ToInt32(dte.Substring(4, 2));
                                 TileClient = "Mois :" + Selectedclient.libelle;
-                                myfilterclient = m => m.cticketdate.Year == yyy && m.cticketdate.Month == mmm;
+                                myfilterclient = m => m.cticketdate.Year == annee && m.cticketdate.Month == mois;
                                 expression = And(expression, myfilterclient);
                             }
                             break;
