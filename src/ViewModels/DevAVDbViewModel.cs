@@ -2289,8 +2289,8 @@ namespace Galvalia.ViewModels
 
                     var module = item as TabItem;
 
-                    TabItem yyy = TabItems.Where(x => x.ID == module.ID).FirstOrDefault();
-                    if (yyy == null)
+                    TabItem ongletexistant = TabItems.Where(x => x.ID == module.ID).FirstOrDefault();
+                    if (ongletexistant == null)
                     {
                         Clearmaxitems();
                         TabItems.Add(module);
@@ -2298,7 +2298,7 @@ namespace Galvalia.ViewModels
                     }
                     else
                     {
-                        MyTabItem.SelectedTabIndex = TabItems.IndexOf(yyy);
+                        MyTabItem.SelectedTabIndex = TabItems.IndexOf(ongletexistant);
                     }
 
                     var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.ID).FirstOrDefault();

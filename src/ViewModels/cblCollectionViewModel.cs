@@ -399,11 +399,11 @@ namespace Galvalia.ViewModels
                             // March 2024 gives 202403. Keys therefore sort in date order, and
                             // filtercbl reads the year back from characters 0 to 3 and the month
                             // from characters 4 and 5.
-                            var mmm = gg.Select(x => new { moisannee = System.Globalization.DateTimeFormatInfo.CurrentInfo.GetMonthName(x.Key.Month) + " " + x.Key.Year.ToString(), id = Convert.ToInt32(x.Key.Year.ToString() + x.Key.Month.ToString("00")) }).ToList();
-                            if (mmm != null)
+                            var listemois = gg.Select(x => new { moisannee = System.Globalization.DateTimeFormatInfo.CurrentInfo.GetMonthName(x.Key.Month) + " " + x.Key.Year.ToString(), id = Convert.ToInt32(x.Key.Year.ToString() + x.Key.Month.ToString("00")) }).ToList();
+                            if (listemois != null)
                             {
                                 _Listeclients = new ObservableCollection<mygroupeproduit>(
-                                  mmm.Select(x => new mygroupeproduit
+                                  listemois.Select(x => new mygroupeproduit
                                   {
                                       id = x.id,
                                       libelle = x.moisannee,
