@@ -351,20 +351,20 @@ namespace Galvalia.ViewModels
                 var mtailles = mycontext.tailles;
                 foreach (GridColumn vk in mygriddeclinaisons.Columns)
                 {
-                    int iii = 0;
+                    int idtaille = 0;
                     // Only columns whose mapping name is a number are treated as size ids. They
                     // get the size label as header and the shared cell template.
                     if (vk.MappingName != "couleurid" && vk.MappingName != "couleur" && vk.MappingName != "couleurcode")
                     {
                         try
                         {
-                        // A non-numeric name throws here and leaves iii at 0, so that column is
+                        // A non-numeric name throws here and leaves idtaille at 0, so that column is
                         // left unchanged.
-                        iii = Convert.ToInt32(vk.MappingName); }
+                        idtaille = Convert.ToInt32(vk.MappingName); }
                         catch (Exception ex) { }
-                        if (iii > 0)
+                        if (idtaille > 0)
                         {
-                            var m_tailles = mtailles.Where(p => p.tailleid.Equals(iii)).FirstOrDefault();
+                            var m_tailles = mtailles.Where(p => p.tailleid.Equals(idtaille)).FirstOrDefault();
                             if (m_tailles != null)
                             {
                                 vk.HeaderText = m_tailles.taillelibelle;

@@ -614,7 +614,7 @@ namespace Galvalia.ViewModels
                 }
                 RaisePropertyChanged("Mydata");
 
-                int iii = 0;
+                int idtaille = 0;
                 foreach (var a in griddeclinaison.Columns)
                 {
 
@@ -623,15 +623,15 @@ namespace Galvalia.ViewModels
                     {
                         try
                         {
-                            iii = Convert.ToInt32(a.MappingName);
+                            idtaille = Convert.ToInt32(a.MappingName);
                             a.TextAlignment = System.Windows.TextAlignment.Center;
                         }
                         catch (Exception ex) { }
                         // The size label from the lookup becomes the header; the column keeps its
                         // key as its mapping name.
-                        if (iii > 0)
+                        if (idtaille > 0)
                         {
-                            var mytaille = LookUptailles.Where(p => p.tailleid.Equals(iii)).FirstOrDefault();
+                            var mytaille = LookUptailles.Where(p => p.tailleid.Equals(idtaille)).FirstOrDefault();
                             if (mytaille != null) a.HeaderText = mytaille.taillelibelle;
                         }
                     }

@@ -83,7 +83,7 @@ namespace Galvalia.ViewModels
                 // The new collection is announced before the columns are looped over, because the
                 // grid makes its columns from the new rows' keys.
                 RaisePropertyChanged("Mydata");
-                int iii = 0;
+                int idtaille = 0;
 
                 // Each size column's MappingName is a size id turned to text, so only a column
                 // whose name parses as an integer gets centred and retitled with the size label;
@@ -94,18 +94,18 @@ namespace Galvalia.ViewModels
                     {
                         try
                         {
-                            iii = System.Convert.ToInt32(item.MappingName);
+                            idtaille = System.Convert.ToInt32(item.MappingName);
                             item.TextAlignment = TextAlignment.Center;
                         }
                         catch (Exception)
                         {
 
                         }
-                        // iii is not reset between columns, so a column whose name fails to parse
+                        // idtaille is not reset between columns, so a column whose name fails to parse
                         // keeps the id from the previous column and gets that size's header.
-                        if (iii > 0)
+                        if (idtaille > 0)
                         {
-                            taille mytaille = LookUptailles.Where(p => p.tailleid.Equals(iii)).FirstOrDefault();
+                            taille mytaille = LookUptailles.Where(p => p.tailleid.Equals(idtaille)).FirstOrDefault();
                             if (mytaille != null)
                             {
                                 item.HeaderText = mytaille.taillelibelle;
@@ -247,7 +247,7 @@ namespace Galvalia.ViewModels
             {
                 if (ISADD)
                 {
-                    int iii = 0;
+                    int qtetotale = 0;
                     foreach (dynamic item in Mydata)
                     {
                         // The three colour keys are left out so that only the size cells are added
@@ -257,11 +257,11 @@ namespace Galvalia.ViewModels
                         {
                             if (yitem.Value != null && yitem.Value.ToString() != "")
                             {
-                                iii += System.Convert.ToInt32(yitem.Value);
+                                qtetotale += System.Convert.ToInt32(yitem.Value);
                             }
                         }
                     }
-                    Myqte = iii;
+                    Myqte = qtetotale;
                     RaisePropertyChanged("Myqte");
                 }
             }
