@@ -642,11 +642,11 @@ namespace Galvalia.ViewModels
 
         public bool Mywidhrow2 { get; set; }
 
-        public void RefreshProduct(produit prodddddd)
+        public void RefreshProduct(produit produitenregistre)
         {
             try
             {
-                if (prodddddd == null)
+                if (produitenregistre == null)
                 {
                     return ;
                 }
@@ -666,7 +666,7 @@ namespace Galvalia.ViewModels
                 }
                 mapars.Add("Mymode", myodepieced);
                 mapars.Add("istransfere", Entity.transfere);
-                mapars.Add("produitd", prodddddd.produitid);
+                mapars.Add("produitd", produitenregistre.produitid);
                 frame.Navigate("detailventeView", mapars, this);
 
 

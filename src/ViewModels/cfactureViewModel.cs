@@ -202,11 +202,11 @@ namespace Galvalia.ViewModels
         }
 
 
-        public void RefreshProduct(produit? prodddddd)
+        public void RefreshProduct(produit? produitenregistre)
         {
             try
             {
-                if (prodddddd == null)
+                if (produitenregistre == null)
                     return;
                 var nav = this.GetService<INavigationService>("dxFrameNavigationServicedetail");
                 Dictionary<string, object> sp = new Dictionary<string, object>();
@@ -223,7 +223,7 @@ namespace Galvalia.ViewModels
                 sp.Add("Mymode", md);
                 if (this.Entity.cblid.HasValue)
                     sp.Add("cblid", this.Entity.cblid);
-                sp.Add("produitid", prodddddd.produitid);                
+                sp.Add("produitid", produitenregistre.produitid);                
                 nav.Navigate("detailventeView", sp, this);
             }
             catch (Exception ex) { }

@@ -45,17 +45,17 @@ namespace Galvalia.ViewModels
 
             }
         }
-        public void RefreshProduct(produit prodddddd)
+        public void RefreshProduct(produit produitenregistre)
         {
             try
             {
-                if (prodddddd == null || LookUpproduits == null) return;
+                if (produitenregistre == null || LookUpproduits == null) return;
                 // The product is read again with AsNoTracking, so the instance put in the list is
                 // not tracked by mycontext.
-                produit prd = produit.GetProduitInfo(mycontext.produits.AsNoTracking().Where(x => x.produitid == prodddddd.produitid), false, 0).FirstOrDefault();
+                produit prd = produit.GetProduitInfo(mycontext.produits.AsNoTracking().Where(x => x.produitid == produitenregistre.produitid), false, 0).FirstOrDefault();
                 produit my = SelectedProduct;
                 dynamic mydevcur = MyCurrentItem;
-                produit prd2 = LookUpproduits.FirstOrDefault(i => i.produitid == prodddddd.produitid);
+                produit prd2 = LookUpproduits.FirstOrDefault(i => i.produitid == produitenregistre.produitid);
                 // IndexOf returns -1 when no entry has this produitid, which sends the product
                 // down the add branch below.
                 int myindex = LookUpproduits.IndexOf(prd2);
@@ -77,7 +77,7 @@ namespace Galvalia.ViewModels
                         // Only when the selected product is the one just reloaded does the
                         // selection move to the fresh instance; any other selection is restored as
                         // it was.
-                        if (Myproduitid == prodddddd.produitid)
+                        if (Myproduitid == produitenregistre.produitid)
                         {
                             my = prd;
                         }

@@ -85,11 +85,11 @@ namespace Galvalia.ViewModels
         /// product is not in the list yet. A null product or a null list leaves everything
         /// untouched.
         /// </summary>
-        public void RefreshProduct(produit prodddddd)
+        public void RefreshProduct(produit produitenregistre)
         {
             try
             {
-                if (prodddddd == null)
+                if (produitenregistre == null)
                 {
                     return;
                 }
@@ -100,11 +100,11 @@ namespace Galvalia.ViewModels
                 }
                 // If the product no longer exists, newprodd is null. In that case a null goes into
                 // the list, or the next steps throw, and the throw is swallowed by the catch.
-                produit newprodd = produit.GetProduitInfo(mycontext.produits.AsNoTracking().Where(x => x.produitid == prodddddd.produitid), false).FirstOrDefault();
+                produit newprodd = produit.GetProduitInfo(mycontext.produits.AsNoTracking().Where(x => x.produitid == produitenregistre.produitid), false).FirstOrDefault();
                 produit oldselectedproduit = this.SelectedProduct;
                 object oldcurmyselectedProduct = MyCurrentItem;
 
-                var oldpro = LookUpproduits.FirstOrDefault(i => i.produitid == prodddddd.produitid);
+                var oldpro = LookUpproduits.FirstOrDefault(i => i.produitid == produitenregistre.produitid);
                 int myind = LookUpproduits.IndexOf(oldpro);
                 if (myind >= 0)
                 {
@@ -119,7 +119,7 @@ namespace Galvalia.ViewModels
                         RaisePropertyChanged(nameof(Myproduitid));
                         // If the reloaded product was the one selected, the fresh instance is
                         // selected in place of the stale object that was removed from the list.
-                        if (Myproduitid == prodddddd.produitid)
+                        if (Myproduitid == produitenregistre.produitid)
                         {
                             oldselectedproduit = newprodd;
                         }
