@@ -1753,10 +1753,10 @@ namespace Galvalia.ViewModels
 
 
 
-                                Views.detailView rrr = new Views.detailView() { DataContext = rr };
+                                Views.detailView vuedetail = new Views.detailView() { DataContext = rr };
                                 if (myfram != null)
                                 {
-                                    myfram.Navigate(rrr);
+                                    myfram.Navigate(vuedetail);
                                     Loadeddetail = true;
                                 }
                             }
@@ -1914,15 +1914,15 @@ namespace Galvalia.ViewModels
                 }
                 // The transfer flag is re-read from the database, so a transfer made elsewhere
                 // since this note loaded is also caught.
-                var rrr = mycontext.cbls.AsNoTracking().Where(x => x.cblid == Entity.cblid).FirstOrDefault();
-                if (rrr != null)
+                var cblstocke = mycontext.cbls.AsNoTracking().Where(x => x.cblid == Entity.cblid).FirstOrDefault();
+                if (cblstocke != null)
                 {
-                    if (rrr.transfere)
+                    if (cblstocke.transfere)
                     {
                         DXMessageBox.Show("Document transferé déja ");
                         return;
                     }
-                    else if(mydbinit.modestock>0 && rrr.modestock>0)
+                    else if(mydbinit.modestock>0 && cblstocke.modestock>0)
                     {
                         return;
                     }
