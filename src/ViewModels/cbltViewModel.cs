@@ -828,8 +828,8 @@ namespace Galvalia.ViewModels
                     // promotion skips the tariff branch when its discount is above zero.
                     rt = SelectedProduct.remiseduau; iscurentpromo = true; return rt;
                 }
-                var rrr = mydbinit.mycontext.codepromos.AsNoTracking().Where(x => x.promoactif == true && x.remiseduau > 0 && (x.datedebut == null || x.datedebut <= DateTime.Now) && (x.datefin == null || x.datefin >= DateTime.Now)).ToList();
-                foreach (var pp in rrr)
+                var promosactives = mydbinit.mycontext.codepromos.AsNoTracking().Where(x => x.promoactif == true && x.remiseduau > 0 && (x.datedebut == null || x.datedebut <= DateTime.Now) && (x.datefin == null || x.datefin >= DateTime.Now)).ToList();
+                foreach (var pp in promosactives)
                 {
                     // Promotions are tried in query order. A public one, or one whose mode-0
                     // details match the product group, family or sub-family, sets the discount and
@@ -963,8 +963,8 @@ namespace Galvalia.ViewModels
                     vv.tva = rr.tvavente;
                     if (Selectedmode == null)
                     {
-                        var rrr = mycontext.modepieces.AsNoTracking().Where(x => x.modepieceid == Mymodeid).FirstOrDefault();
-                        if (rrr != null) { this.Selectedmode = rrr; }
+                        var modetrouve = mycontext.modepieces.AsNoTracking().Where(x => x.modepieceid == Mymodeid).FirstOrDefault();
+                        if (modetrouve != null) { this.Selectedmode = modetrouve; }
                         else { this.Selectedmode = null; }
                     }
                     bool tva = Selectedmode != null && Selectedmode.istva;
@@ -998,11 +998,11 @@ namespace Galvalia.ViewModels
                     // Purchase cost uses cout_revient for product type 3; otherwise it uses the
                     // last purchase price when above zero, or else the purchase HT less its
                     // purchase discount, then adds dc and fodec.
-                    var rtva = (rr.typeproduitid == 3 ? (rr.cout_revient) : (rr.dernachat > 0 ? rr.dernachat : (rr.ht_achat * (1 - (rr.remise_achat / 100))))) * (1 + (vv.dc + vv.fodec) / 100);
+                    var htachat = (rr.typeproduitid == 3 ? (rr.cout_revient) : (rr.dernachat > 0 ? rr.dernachat : (rr.ht_achat * (1 - (rr.remise_achat / 100))))) * (1 + (vv.dc + vv.fodec) / 100);
 
-                    var rttct = rr.typeproduitid == 3 ? rr.cout_revient * (1 + (vv.dc + vv.fodec) / 100) * (1 + (vv.tva) / 100) : (rr.dernachat > 0 ? rr.dernachat : (rr.ht_achat * (1 - (rr.remise_achat / 100)))) * (1 + (vv.dc + vv.fodec) / 100) * (1 + (vv.tva) / 100);
-                    vv.htachat = rtva;
-                    vv.ttcachat = rttct;
+                    var ttcachat = rr.typeproduitid == 3 ? rr.cout_revient * (1 + (vv.dc + vv.fodec) / 100) * (1 + (vv.tva) / 100) : (rr.dernachat > 0 ? rr.dernachat : (rr.ht_achat * (1 - (rr.remise_achat / 100)))) * (1 + (vv.dc + vv.fodec) / 100) * (1 + (vv.tva) / 100);
+                    vv.htachat = htachat;
+                    vv.ttcachat = ttcachat;
                     vv.qtestock = getstockbyid(rr.produitid);
                     vv.qtestockmin = rr.qtestockmin;
                 }
@@ -1139,8 +1139,8 @@ namespace Galvalia.ViewModels
                 // and a ceiling of 0 means no limit.
                 if (!rr.ispromo && rr.remise > 0 && rr.remise < 100)
                 {
-                    var rrr = LookUpproduits.Where(x => x.produitid == rr.produitid).FirstOrDefault();
-                    if (rrr.remise_max > 0 && rrr.remise_max < rr.remise) { DXMessageBox.Show("Attention ,Plafon Remise = " + rrr.remise_max.ToString("0.###")); return; }
+                    var produitligne = LookUpproduits.Where(x => x.produitid == rr.produitid).FirstOrDefault();
+                    if (produitligne.remise_max > 0 && produitligne.remise_max < rr.remise) { DXMessageBox.Show("Attention ,Plafon Remise = " + produitligne.remise_max.ToString("0.###")); return; }
                     if (Selectedclient.plafonremise > 0 && Selectedclient.plafonremise < rr.remise)
                     { DXMessageBox.Show("Attention ,Plafon Remise = " + Selectedclient.plafonremise.ToString("0.###")); return; }
                     if (mydbinit.CurrentUser.plafonremise > 0 && mydbinit.CurrentUser.plafonremise < rr.remise)
@@ -1209,8 +1209,8 @@ namespace Galvalia.ViewModels
                 // database write.
                 if (!rr.ispromo && rr.remise > 0 && rr.remise < 100)
                 {
-                    var rrr = LookUpproduits.Where(x => x.produitid == rr.produitid).FirstOrDefault();
-                    if (rrr.remise_max > 0 && rrr.remise_max < rr.remise) { DXMessageBox.Show("Attention ,Plafon Remise = " + rrr.remise_max.ToString("0.###")); return; }
+                    var produitligne = LookUpproduits.Where(x => x.produitid == rr.produitid).FirstOrDefault();
+                    if (produitligne.remise_max > 0 && produitligne.remise_max < rr.remise) { DXMessageBox.Show("Attention ,Plafon Remise = " + produitligne.remise_max.ToString("0.###")); return; }
                     if (Selectedclient.plafonremise > 0 && Selectedclient.plafonremise < rr.remise)
                     { DXMessageBox.Show("Attention ,Plafon Remise = " + Selectedclient.plafonremise.ToString("0.###")); return; }
                     if (mydbinit.CurrentUser.plafonremise > 0 && mydbinit.CurrentUser.plafonremise < rr.remise)
