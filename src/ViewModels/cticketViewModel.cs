@@ -97,7 +97,7 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
             {
                 return;
             }
-            var frmtst = new historiqueproduitView(null);
+            var vuehistorique = new historiqueproduitView(null);
             var dict = new Dictionary<string, object>
         {
             { "documentid", Entity.cticketid },
@@ -106,8 +106,8 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
             {"prodid",prid },
             {"clientid",Myclientid}
         };
-            frmtst.getparams(dict);
-            frmtst.ShowDialog();
+            vuehistorique.getparams(dict);
+            vuehistorique.ShowDialog();
         }
         catch (Exception ex) { }
     }
@@ -334,27 +334,27 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
 
                     // The line is matched on both its id and this ticket, so no other ticket's
                     // line can be updated here.
-                    var eee = dd.detctickets.Where(x => x.detcticketid == rr.id && x.cticketid == Entity.cticketid).FirstOrDefault();
-                    if (eee != null)
+                    var lignestockee = dd.detctickets.Where(x => x.detcticketid == rr.id && x.cticketid == Entity.cticketid).FirstOrDefault();
+                    if (lignestockee != null)
                     {
-                        eee.vtva = vtva;
-                        eee.vtaxe1 = vtaxe1;
-                        eee.vtaxe2 = vtaxe2;
-                        eee.qte = rr.qte;
-                        eee.ht = rr.prixht;
-                        eee.ttc = rr.prixttc;
-                        eee.totalht = rr.totalht;
-                        eee.totalhtnet = rr.totalhtnet;
-                        eee.totalttc = rr.totalttc;
-                        eee.totalttcnet = rr.totalttcnet;
-                        eee.puttcnet = rr.prixttcnet;
-                        eee.remise = rr.remise;
-                        eee.remise2 = rr.remise2;
-                        eee.description = rr.description;
-                        eee.largeur = rr.largeur;
-                        eee.longueur = rr.longueur;
-                        dd.detctickets.Attach(eee);
-                        dd.Entry(eee).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+                        lignestockee.vtva = vtva;
+                        lignestockee.vtaxe1 = vtaxe1;
+                        lignestockee.vtaxe2 = vtaxe2;
+                        lignestockee.qte = rr.qte;
+                        lignestockee.ht = rr.prixht;
+                        lignestockee.ttc = rr.prixttc;
+                        lignestockee.totalht = rr.totalht;
+                        lignestockee.totalhtnet = rr.totalhtnet;
+                        lignestockee.totalttc = rr.totalttc;
+                        lignestockee.totalttcnet = rr.totalttcnet;
+                        lignestockee.puttcnet = rr.prixttcnet;
+                        lignestockee.remise = rr.remise;
+                        lignestockee.remise2 = rr.remise2;
+                        lignestockee.description = rr.description;
+                        lignestockee.largeur = rr.largeur;
+                        lignestockee.longueur = rr.longueur;
+                        dd.detctickets.Attach(lignestockee);
+                        dd.Entry(lignestockee).State = Microsoft.EntityFrameworkCore.EntityState.Modified;
                         dd.SaveChanges();
                     }
                 }
@@ -1967,10 +1967,10 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
             // The first tier whose quantity range holds Myqte applies. Otherwise the tier with the
             // highest lower bound below the quantity applies. For example, with tiers 1–9 at 5%
             // and 10–49 at 10%, a quantity of 60 gives 10%. No tier gives 0.
-            var vsss = mycontext.tarifproduitdets.AsNoTracking().Where(x => x.produitid == SelectedProduct.produitid && x.qte1 <= Myqte && x.qte2 >= Myqte).FirstOrDefault();
-            if (vsss != null)
+            var paliertarif = mycontext.tarifproduitdets.AsNoTracking().Where(x => x.produitid == SelectedProduct.produitid && x.qte1 <= Myqte && x.qte2 >= Myqte).FirstOrDefault();
+            if (paliertarif != null)
             {
-                    return vsss.remise;
+                    return paliertarif.remise;
             }
             else
             {
@@ -2013,10 +2013,10 @@ public class cticketViewModel : SingleObjectViewModel<cticket, long, Idepartment
             // Without a product promotion, the first active code promo applies when it is public
             // or when one of its mode-0 details matches the product's group, family or sub-family.
             // These are checked in that order.
-            var vsss = mycontext.codepromos.AsNoTracking().Where(x=>x.promoactif==true && x.remiseduau>0
+            var promosactives = mycontext.codepromos.AsNoTracking().Where(x=>x.promoactif==true && x.remiseduau>0
             && (x.datedebut==null || x.datedebut <= DateTime.Now)
             && (x.datefin == null || x.datefin >= DateTime.Now)).ToList();
-            foreach (var sz in vsss)
+            foreach (var sz in promosactives)
             {
                 if (sz.promopublic)
                 {
