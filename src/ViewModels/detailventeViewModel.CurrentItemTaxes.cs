@@ -30,7 +30,7 @@ namespace Galvalia.ViewModels
 
                 List<int> taxelist = new List<int>();               
                 List<taxeconfig> taxemylistconfig = new List<taxeconfig>();
-                int tttaxefamilleid = getmyvalueint(Selecteddet, "taxefamilleid");
+                int idtaxefamille = getmyvalueint(Selecteddet, "taxefamilleid");
                 if (isadding)
                 {
                     taxelist = (from item in mycontext.taxeconfigs where item.isvente == true && item.taxefamilleid == SelectedProduct.taxefamilleid
@@ -42,11 +42,11 @@ namespace Galvalia.ViewModels
                     // Editing reads the family from SelectedProduct, replacing the value read from
                     // Selecteddet; adding also uses SelectedProduct, so a null product throws and
                     // adds nothing.
-                    tttaxefamilleid = SelectedProduct.taxefamilleid;
+                    idtaxefamille = SelectedProduct.taxefamilleid;
 
-                    taxelist = (from item in mycontext.taxeconfigs where item.isvente == true && item.taxefamilleid == tttaxefamilleid
+                    taxelist = (from item in mycontext.taxeconfigs where item.isvente == true && item.taxefamilleid == idtaxefamille
                                 orderby item.priorite select item).Select(p => p.priorite).Distinct().ToList();
-                    taxemylistconfig = (from item in mycontext.taxeconfigs where item.taxefamilleid == tttaxefamilleid && item.isvente == true select item).ToList();
+                    taxemylistconfig = (from item in mycontext.taxeconfigs where item.taxefamilleid == idtaxefamille && item.isvente == true select item).ToList();
                 }
                 decimal myvaleur = 0;
                 decimal MHT = base_ht;
@@ -189,22 +189,22 @@ namespace Galvalia.ViewModels
                     Selecteddet = myCurrentItem;
                     ISADD = false;
                     RaisePropertyChanged("ISADD");
-                    var prodddd = Selecteddet.produit as produit;
+                    var produitligne = Selecteddet.produit as produit;
                     // With modestockdn set to 1 the line's product may be absent from the lookup;
                     // it is added with stock 0 so the product can still be shown and selected.
                     if (mydbinit.modestockdn == 1)
                     {
-                        if (_LookUpproduits.Where(x => x.produitid == prodddd.produitid).FirstOrDefault() == null)
+                        if (_LookUpproduits.Where(x => x.produitid == produitligne.produitid).FirstOrDefault() == null)
                         {
-                            prodddd.qtestock = 0;
-                            _LookUpproduits.Add(prodddd);
+                            produitligne.qtestock = 0;
+                            _LookUpproduits.Add(produitligne);
                         }
 
                     }
 
                     // Assigned before Myproduitid so that Remplirprix runs with the loaded
                     // product.
-                    SelectedProduct = prodddd;
+                    SelectedProduct = produitligne;
 
                     Myproduitid = Selecteddet.produitid;
                     TileEdit = "Ligne N°: " + Selecteddet.ordre;
