@@ -59,8 +59,8 @@ namespace Galvalia.ViewModels
                         // The bulk delete filters on myCurrentItem's produitid, not
                         // SelectedProduct's, so the two can differ if the selection is out of
                         // step.
-                        long objjjj = (long)((dynamic)myCurrentItem).produitid;
-                        foreach (var element2 in dbcontext.detcbrs.Where(x => x.produitid == objjjj))
+                        long idproduit = (long)((dynamic)myCurrentItem).produitid;
+                        foreach (var element2 in dbcontext.detcbrs.Where(x => x.produitid == idproduit))
                         {
                             dbcontext.detcbrs.Remove(element2);
                         }
@@ -69,8 +69,8 @@ namespace Galvalia.ViewModels
                     }
                     else
                     {
-                        long deeee = (long)((dynamic)myCurrentItem).detcbrid;
-                        detcbr kk = dbcontext.detcbrs.Where(x => x.detcbrid == deeee).FirstOrDefault();
+                        long iddetcbr = (long)((dynamic)myCurrentItem).detcbrid;
+                        detcbr kk = dbcontext.detcbrs.Where(x => x.detcbrid == iddetcbr).FirstOrDefault();
                         // The line may already be gone from the database; in that case nothing is
                         // removed and no error is raised.
                         if (kk is not null)
