@@ -29,11 +29,11 @@ public partial class detailventeViewModel : ViewModelBase
             // A line must be selected, and the screen must not be in add mode.
             if (Selecteddet == null || this.ISADD == true)
                 return;
-            var idddd = (long) Selecteddet.detccid;
+            var iddetcc = (long) Selecteddet.detccid;
             // The order line id is the link to its work order; when several match, the first one
             // found is opened.
             var croisi =
-                this.mycontext.dossiertravails.Where(x => x.detccid == idddd).FirstOrDefault();
+                this.mycontext.dossiertravails.Where(x => x.detccid == iddetcc).FirstOrDefault();
             if (croisi == null)
             {
                 // No PrimaryKey is given, so the view model starts a new work order; the line id
@@ -47,7 +47,7 @@ public partial class detailventeViewModel : ViewModelBase
                 string myView = string.Format("dossiertravail");
                 var viewModel = dossiertravailViewModel.Create(
                     null,
-                    info, myView, idddd);
+                    info, myView, iddetcc);
                 viewModel.ParentViewModel = this;
                 // The order is read without tracking, so nothing here is saved back through
                 // mycontext.

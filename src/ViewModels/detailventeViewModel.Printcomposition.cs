@@ -22,10 +22,10 @@ namespace Galvalia.ViewModels
                 }
                 // Selecteddet is read dynamically, so the detcdevisid member is resolved only at
                 // runtime.
-                var idddd = (long)Selecteddet.detcdevisid;
+                var iddetcdevis = (long)Selecteddet.detcdevisid;
                 // Components are filtered to both this product and this quote line, and kept in
                 // priority order for the report.
-                var mycompo = new ObservableCollection<composantcdevis>(composantcdevis.GetInfo(mycontext.composantcdevis.AsNoTracking().Where(x => x.produitid == Myproduitid && x.detcdevisid == idddd).OrderBy(x => x.priorite)));
+                var mycompo = new ObservableCollection<composantcdevis>(composantcdevis.GetInfo(mycontext.composantcdevis.AsNoTracking().Where(x => x.produitid == Myproduitid && x.detcdevisid == iddetcdevis).OrderBy(x => x.priorite)));
 
                 // Line totals are divided by quantity to get unit prices, e.g. a net of 300 over a
                 // quantity of 3 gives 100 per unit.
@@ -37,7 +37,7 @@ namespace Galvalia.ViewModels
                                                                 .Where(x => x.cdevisid == Mydocumentid))
                                                                 );
 
-                mycalcul.Printcompositioncdevis(SelectedProduct, mycompo, Mytypeid, netht, nettc,  SelectedProduct.cout_revient, devisobj, idddd, Mydocumentid);
+                mycalcul.Printcompositioncdevis(SelectedProduct, mycompo, Mytypeid, netht, nettc,  SelectedProduct.cout_revient, devisobj, iddetcdevis, Mydocumentid);
             }
             catch (Exception)
             { 
