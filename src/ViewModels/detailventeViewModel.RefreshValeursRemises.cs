@@ -360,10 +360,10 @@ namespace Galvalia.ViewModels
 
                         // Fallback for quantities past every tier's qte2. Ordering by qte1
                         // descending picks the closest lower tier.
-                        var mytariteByInterhhh = mycontext.tarifproduitdets.AsNoTracking().Where(x => (x.produitid == this.SelectedProduct.produitid && x.qte1 <= this.Myqte)).OrderByDescending(x => x.qte1).FirstOrDefault();
-                        if (mytariteByInterhhh != null)
+                        var tarifpalier = mycontext.tarifproduitdets.AsNoTracking().Where(x => (x.produitid == this.SelectedProduct.produitid && x.qte1 <= this.Myqte)).OrderByDescending(x => x.qte1).FirstOrDefault();
+                        if (tarifpalier != null)
                         {
-                            this.Myremise = mytariteByInterhhh.remise;
+                            this.Myremise = tarifpalier.remise;
                         }
                     }
                 }
@@ -413,25 +413,25 @@ namespace Galvalia.ViewModels
                     {
                         // This is still a query at this point. Each check below runs its own
                         // database round trip.
-                        var detpppggg = mycontext.detcodepromos.AsNoTracking().Where(x => x.codepromoid == pp.codepromoid && x.modeid == 0);
+                        var detailspromo = mycontext.detcodepromos.AsNoTracking().Where(x => x.codepromoid == pp.codepromoid && x.modeid == 0);
 
                         {
 
                             // The groupeid match requires the product to have a group. The famille
                             // and sousfamille checks only skip null ids on the promo rows.
-                            if (SelectedProduct.groupeid != null && detpppggg.Where(x => x.groupeid != null && x.groupeid == SelectedProduct.groupeid).FirstOrDefault() != null)
+                            if (SelectedProduct.groupeid != null && detailspromo.Where(x => x.groupeid != null && x.groupeid == SelectedProduct.groupeid).FirstOrDefault() != null)
                             {
                                 this.Myremise = pp.remiseduau;
                                 iscurentpromo = true;
                                 break;
                             }
-                            else if (detpppggg.Where(x => x.familleid != null && x.familleid == SelectedProduct.familleid).FirstOrDefault() != null)
+                            else if (detailspromo.Where(x => x.familleid != null && x.familleid == SelectedProduct.familleid).FirstOrDefault() != null)
                             {
                                 this.Myremise = pp.remiseduau;
                                 iscurentpromo = true;
                                 break;
                             }
-                            else if (detpppggg.Where(x => x.sousfamilleid != null && x.sousfamilleid == SelectedProduct.sousfamilleid).FirstOrDefault() != null)
+                            else if (detailspromo.Where(x => x.sousfamilleid != null && x.sousfamilleid == SelectedProduct.sousfamilleid).FirstOrDefault() != null)
                             {
                                 this.Myremise = pp.remiseduau;
                                 iscurentpromo = true;
