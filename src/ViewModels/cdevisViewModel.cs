@@ -2103,12 +2103,12 @@ namespace Galvalia.ViewModels
         /// Creates a new revision of this quote from costing lines. It then closes this tab and
         /// opens the revision in its place.
         /// </summary>
-        public void Addrevision(List<Galvalia.Model.detchiffrage> dettt, long chiffrageid)
+        public void Addrevision(List<Galvalia.Model.detchiffrage> detailschiffrage, long chiffrageid)
         {
             try
             {
                 if (IsNew()) return;
-                if (dettt == null || dettt.Count == 0 || chiffrageid <= 0) return;
+                if (detailschiffrage == null || detailschiffrage.Count == 0 || chiffrageid <= 0) return;
                 long Mydevisid = 0;
                 long Mydevisnumero = 0;
                 using (Galvalia.Model.departmentContext context = new Galvalia.Model.departmentContext())
@@ -2167,7 +2167,7 @@ namespace Galvalia.ViewModels
                         }
                         // The lines come from the costing lines passed in, using their computed v*
                         // totals and keeping their ordre.
-                        foreach (var dd in dettt)
+                        foreach (var dd in detailschiffrage)
                         {
                             context.detcdeviss.Add(new detcdevis()
                             {

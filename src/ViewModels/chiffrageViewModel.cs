@@ -1567,7 +1567,7 @@ namespace Galvalia.ViewModels
 
 
 
-        public async Task clonerchiffrage(ObservableCollection<detchiffrage> dettt)
+        public async Task clonerchiffrage(ObservableCollection<detchiffrage> detailschiffrage)
         {
             try
             {
@@ -1580,7 +1580,7 @@ namespace Galvalia.ViewModels
                         ctx.Database.BeginTransaction();
                         // Appends copies of the given lines to this estimate with today's date,
                         // carrying amounts and taxes as they were.
-                        foreach (var item in dettt)
+                        foreach (var item in detailschiffrage)
                         {
                             var ss = ctx.detchiffrages.Add(new detchiffrage
                             {
@@ -1789,19 +1789,19 @@ namespace Galvalia.ViewModels
             }
         }
 
-        public void setrevision(chiffrage chhh)
+        public void setrevision(chiffrage chiffragechoisi)
         {
             try
             {
                 if (IsNew()) return;
                 // The current tab closes before the chosen revision opens.
                 MyClose();
-                var aff = string.Format("chiffrage {0}", chhh.chiffrageid);
+                var aff = string.Format("chiffrage {0}", chiffragechoisi.chiffrageid);
                 MyClose();
-                var mview = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Individual, UnitOfWorkFactory = null, PrimaryKey = chhh.chiffrageid, IsSharedTreeRoot = false };
+                var mview = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Individual, UnitOfWorkFactory = null, PrimaryKey = chiffragechoisi.chiffrageid, IsSharedTreeRoot = false };
                 var vm = Create(null, mview, aff);
                 vm.ParentViewModel = ParentViewModel;
-                DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new chiffrageView() { DataContext = vm }, string.Format("Chiffrage {0}", chhh.chiffragenumero), aff));
+                DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new chiffrageView() { DataContext = vm }, string.Format("Chiffrage {0}", chiffragechoisi.chiffragenumero), aff));
 
             }
             catch (Exception ex)
@@ -1854,26 +1854,26 @@ namespace Galvalia.ViewModels
                         // Estimate numbers run per year and per site. Neighbours are therefore
                         // found by number ±1 within the same year and site, and nothing happens at
                         // either end of the sequence.
-                        var chch = mycontext.chiffrages.AsNoTracking().Where(x => x.chiffragedate.Date.Year == Entity.chiffragedate.Date.Year && x.siteid == Entity.siteid && x.chiffragenumero == Entity.chiffragenumero + 1).FirstOrDefault();
-                        if (chch == null) return;
-                        key = string.Format("chiffrage {0}", chch.chiffrageid);
+                        var chiffragesuivant = mycontext.chiffrages.AsNoTracking().Where(x => x.chiffragedate.Date.Year == Entity.chiffragedate.Date.Year && x.siteid == Entity.siteid && x.chiffragenumero == Entity.chiffragenumero + 1).FirstOrDefault();
+                        if (chiffragesuivant == null) return;
+                        key = string.Format("chiffrage {0}", chiffragesuivant.chiffrageid);
                         MyClose();
-                        mview = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Individual, UnitOfWorkFactory = null, PrimaryKey = chch.chiffrageid, IsSharedTreeRoot = false };
-                        var vyy = Create(null, mview, key);
-                        vyy.ParentViewModel = ParentViewModel;
-                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new chiffrageView() { DataContext = vyy }, string.Format("Chiffrage {0}", chch.chiffragenumero), key));
+                        mview = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Individual, UnitOfWorkFactory = null, PrimaryKey = chiffragesuivant.chiffrageid, IsSharedTreeRoot = false };
+                        var vmsuivant = Create(null, mview, key);
+                        vmsuivant.ParentViewModel = ParentViewModel;
+                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new chiffrageView() { DataContext = vmsuivant }, string.Format("Chiffrage {0}", chiffragesuivant.chiffragenumero), key));
                         break;
                     case "previous":
                         if (IsNew()) return;
                         // Same rule as "next", searching one number lower.
-                        var chcht = mycontext.chiffrages.AsNoTracking().Where(x => x.chiffragedate.Year == Entity.chiffragedate.Year && x.siteid == Entity.siteid && x.chiffragenumero == Entity.chiffragenumero - 1).FirstOrDefault();
-                        if (chcht == null) return;
-                        key = string.Format("chiffrage {0}", chcht.chiffrageid);
+                        var chiffrageprecedent = mycontext.chiffrages.AsNoTracking().Where(x => x.chiffragedate.Year == Entity.chiffragedate.Year && x.siteid == Entity.siteid && x.chiffragenumero == Entity.chiffragenumero - 1).FirstOrDefault();
+                        if (chiffrageprecedent == null) return;
+                        key = string.Format("chiffrage {0}", chiffrageprecedent.chiffrageid);
                         MyClose();
-                        mview = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Individual, UnitOfWorkFactory = null, PrimaryKey = chcht.chiffrageid, IsSharedTreeRoot = false };
-                        var vty = Create(null, mview, key);
-                        vty.ParentViewModel = ParentViewModel;
-                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new chiffrageView() { DataContext = vty }, string.Format("Chiffrage {0}", chcht.chiffragenumero), key));
+                        mview = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Individual, UnitOfWorkFactory = null, PrimaryKey = chiffrageprecedent.chiffrageid, IsSharedTreeRoot = false };
+                        var vmprecedent = Create(null, mview, key);
+                        vmprecedent.ParentViewModel = ParentViewModel;
+                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new chiffrageView() { DataContext = vmprecedent }, string.Format("Chiffrage {0}", chiffrageprecedent.chiffragenumero), key));
                         break;
                     default:
 
