@@ -321,20 +321,20 @@ namespace Galvalia.ViewModels
 
                 if (Myparent is ProduitViewModel)
                 {
-                    int vvv = 0;
+                    int idcategory3 = 0;
                     if (isnew)
                     {
                         // The list was just reloaded, so the new row's generated id is found by
                         // matching the label. If several rows share the label, the first one is
                         // used; if none matches, the id stays 0.
-                        category3 abgt = Listedets.Where(x => x.category3libelle == libelle).FirstOrDefault();
-                        if(abgt!=null)
+                        category3 nouvellecategorie = Listedets.Where(x => x.category3libelle == libelle).FirstOrDefault();
+                        if(nouvellecategorie!=null)
                         {
-                            vvv = abgt.category3id;
+                            idcategory3 = nouvellecategorie.category3id;
                         }
                     }
 
-                   ((dynamic)Myparent).MyPropertyChanged("category3", vvv);
+                   ((dynamic)Myparent).MyPropertyChanged("category3", idcategory3);
                 }
                  // After any save, the form returns to new-entry mode.
                  Newcategory3(null);
