@@ -470,23 +470,23 @@ namespace Galvalia.ViewModels
                     }
                     // Only code details with modeid 0 are considered. A code matches by groupe,
                     // then famille, then sous-famille, and the first match wins.
-                    var cptprt = mycontext.detcodepromos.AsNoTracking().Where(x => x.codepromoid == pp.codepromoid && x.modeid==0);
+                    var detailspromo = mycontext.detcodepromos.AsNoTracking().Where(x => x.codepromoid == pp.codepromoid && x.modeid==0);
                     if (SelectedProduct.groupeid!=null)
                     {
-                        if(cptprt.Where(x => x.groupeid != null && x.groupeid == SelectedProduct.groupeid).FirstOrDefault()!=null)
+                        if(detailspromo.Where(x => x.groupeid != null && x.groupeid == SelectedProduct.groupeid).FirstOrDefault()!=null)
                         {
                             Myqte = pp.remiseduau;
                             iscurentpromo = true;
                             break;
                         }
                     }
-                    if (cptprt.Where(x => x.familleid != null && x.familleid == SelectedProduct.familleid).FirstOrDefault() != null)
+                    if (detailspromo.Where(x => x.familleid != null && x.familleid == SelectedProduct.familleid).FirstOrDefault() != null)
                     {
                         Myqte = pp.remiseduau;
                         iscurentpromo = true;
                         break;
                     }
-                    if (cptprt.Where(x => x.sousfamilleid != null && x.sousfamilleid == SelectedProduct.sousfamilleid).FirstOrDefault() != null)
+                    if (detailspromo.Where(x => x.sousfamilleid != null && x.sousfamilleid == SelectedProduct.sousfamilleid).FirstOrDefault() != null)
                     {
                         Myqte = pp.remiseduau;
                         iscurentpromo = true;
@@ -547,9 +547,9 @@ namespace Galvalia.ViewModels
                     {
                         // With size/colour management the line is filled by the multi-entry dialog
                         // instead, and this method stops without touching vv.
-                        var vvv = new editmultiple(Entity.cfacturedate, 3, rr.produitid, Entity.cfactureid, false, false, Mysiteid,null,0,rr);
-                        vvv.Closed += new System.EventHandler(Me_Closed);
-                        vvv.ShowDialog();
+                        var fenetremultiple = new editmultiple(Entity.cfacturedate, 3, rr.produitid, Entity.cfactureid, false, false, Mysiteid,null,0,rr);
+                        fenetremultiple.Closed += new System.EventHandler(Me_Closed);
+                        fenetremultiple.ShowDialog();
                         return;
                     }                
                     this.SelectedProduct = rr;
