@@ -36,7 +36,7 @@ namespace Galvalia.ViewModels {
 							/// The list is ordered by couleurid. When no factory is passed, the
 							/// default from UnitOfWorkSource is used.
 							/// </summary>
-							protected couleurCollectionViewModel(IUnitOfWorkFactory<IdepartmentContextUnitOfWork> unitOfWorkFactory = null) : base(unitOfWorkFactory ?? UnitOfWorkSource.GetUnitOfWorkFactory(), x => x.couleurs, query => query.OrderBy(vvv => vvv.couleurid)) {
+							protected couleurCollectionViewModel(IUnitOfWorkFactory<IdepartmentContextUnitOfWork> unitOfWorkFactory = null) : base(unitOfWorkFactory ?? UnitOfWorkSource.GetUnitOfWorkFactory(), x => x.couleurs, query => query.OrderBy(x => x.couleurid)) {
 									if(this is INotifyPropertyChanged){
 										(this as INotifyPropertyChanged).PropertyChanged += Inpc_PropertyChanged;
 									}
