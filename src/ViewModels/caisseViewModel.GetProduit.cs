@@ -333,9 +333,9 @@ namespace Galvalia.ViewModels
                     {
                         // The cast throws if produitid is null. The catch then reports it and
                         // returns null.
-                        long prrr2id = (long)SelectedProduct2.produitid;
+                        long idproduit = (long)SelectedProduct2.produitid;
 
-                        myprod = mycontext.produits.AsNoTracking().Where(x => x.ismasque == false && x.produitid == prrr2id).FirstOrDefault();
+                        myprod = mycontext.produits.AsNoTracking().Where(x => x.ismasque == false && x.produitid == idproduit).FirstOrDefault();
 
                     }
                     else

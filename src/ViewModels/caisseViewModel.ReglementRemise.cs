@@ -595,9 +595,9 @@ public partial class caisseViewModel : ViewModelBase
             // removed if there is one, otherwise the credit note.
             if (CurrentCtickt.retour && Math.Round(CurrentCtickt.netapayer, 3) == 0)
             {
-                var myresultordinnnace = DXMessageBox.Show("Confirmation", "Voulez vous Annuler le Règlement ce ticket  ?", MessageBoxButton.YesNo,
+                var reponse = DXMessageBox.Show("Confirmation", "Voulez vous Annuler le Règlement ce ticket  ?", MessageBoxButton.YesNo,
                     MessageBoxImage.Question);
-                if (myresultordinnnace != MessageBoxResult.Yes)
+                if (reponse != MessageBoxResult.Yes)
                 {
                     return;
                 }
