@@ -716,32 +716,32 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                Int64 dable = 0;
-                decimal yomuni = 0;
-                decimal womuni = 0;
+                Int64 numerodocument = 0;
+                decimal totalttcdoc = 0;
+                decimal totalnethtdoc = 0;
                 decimal ddroittimbre = 0;
                 decimal remisepourcent = 0;
                 decimal remisevaleur = 0;
                 decimal rettcvaleur = 0;
                 decimal remisettc = 0;
-                decimal xomuni = 0;
-                string dommoo = null;
+                decimal totalbruthtdoc = 0;
+                string libelledocument = null;
                 switch (Mytypeid)
                 {
                     case 12:
-                        fdevis oo = mycontext.fdeviss
+                        fdevis devisachat = mycontext.fdeviss
                                .AsNoTracking().Where(x => x.fdevisid == Mydocumentid).FirstOrDefault();
                         // The query returns null if the document does not exist, and reading its
                         // fields then throws. The catch below ends the command without opening a
                         // dialog.
-                        dable = oo.fdevisnumero;
-                        yomuni = oo.totalttc;
-                        ddroittimbre = oo.droittimbre;
-                        womuni = oo.totalnetht;
-                        remisepourcent = oo.remise;
-                        remisevaleur = oo.vremise;
+                        numerodocument = devisachat.fdevisnumero;
+                        totalttcdoc = devisachat.totalttc;
+                        ddroittimbre = devisachat.droittimbre;
+                        totalnethtdoc = devisachat.totalnetht;
+                        remisepourcent = devisachat.remise;
+                        remisevaleur = devisachat.vremise;
 
-                        xomuni = oo.totalbrutht;
+                        totalbruthtdoc = devisachat.totalbrutht;
                         // When a percentage discount applies, the pre-discount total is rebuilt
                         // from the line totals. For types 12 and 16 it also adds the stamp duty.
                         // For example, lines totalling 1000 plus a stamp duty of 10 give 1010.
@@ -751,21 +751,21 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            rettcvaleur = yomuni;
+                            rettcvaleur = totalttcdoc;
                         }
-                        dommoo = "Devis";
+                        libelledocument = "Devis";
                         break;
                     case 13:
-                        fcommande yow = mycontext.fcommandes
+                        fcommande commandeachat = mycontext.fcommandes
                                .AsNoTracking().Where(x => x.fcommandeid == Mydocumentid).FirstOrDefault();
-                        dable = yow.fcommandenumero;
-                        yomuni = yow.totalttc;
-                        womuni = yow.totalnetht;
-                        remisepourcent = yow.remise;
-                        remisevaleur = yow.vremise;
+                        numerodocument = commandeachat.fcommandenumero;
+                        totalttcdoc = commandeachat.totalttc;
+                        totalnethtdoc = commandeachat.totalnetht;
+                        remisepourcent = commandeachat.remise;
+                        remisevaleur = commandeachat.vremise;
 
-                        xomuni = yow.totalbrutht;
-                        dommoo = "Commande";
+                        totalbruthtdoc = commandeachat.totalbrutht;
+                        libelledocument = "Commande";
                         if (remisepourcent > 0)
                         {
                             // The sum uses the lines' own class. A Listedets item of a different
@@ -774,61 +774,61 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            rettcvaleur = yomuni;
+                            rettcvaleur = totalttcdoc;
                         }
                         
                         break;
                     case 15:
-                        fbl oog = mycontext.fbls
+                        fbl blachat = mycontext.fbls
                               .AsNoTracking().Where(x => x.fblid == Mydocumentid).FirstOrDefault();
-                        dable = oog.fblnumero;
-                        yomuni = oog.totalttc;
-                        womuni = oog.totalnetht;
-                        remisepourcent = oog.remise;
-                        remisevaleur = oog.vremise;
+                        numerodocument = blachat.fblnumero;
+                        totalttcdoc = blachat.totalttc;
+                        totalnethtdoc = blachat.totalnetht;
+                        remisepourcent = blachat.remise;
+                        remisevaleur = blachat.vremise;
 
-                        xomuni = oog.totalbrutht;
+                        totalbruthtdoc = blachat.totalbrutht;
                         if (remisepourcent > 0)
                         {
                             rettcvaleur = Listedets.Select(s => s as detfbl).ToList().Sum(x => x.totalttc);
                         }
                         else
                         {
-                            rettcvaleur = yomuni;
+                            rettcvaleur = totalttcdoc;
                         }
                         // The discount in TTC is the rebuilt total minus the document total and
                         // minus the stamp duty. For example, 1010 - 900 - 10 = 100. Only types 15
                         // and 16 compute this value, and for type 15 the stamp duty is always 0
                         // here.
-                        remisettc = rettcvaleur - yomuni - ddroittimbre;
-                        dommoo = "Bon de Livraison";
+                        remisettc = rettcvaleur - totalttcdoc - ddroittimbre;
+                        libelledocument = "Bon de Livraison";
                         break;
                     case 16:
-                        ffacture yoo = mycontext.ffactures
+                        ffacture factureachat = mycontext.ffactures
                                .AsNoTracking().Where(x => x.ffactureid == Mydocumentid).FirstOrDefault();
-                        dable = yoo.ffacturenumero;
-                        yomuni = yoo.totalttc;
-                        womuni = yoo.totalnetht;
-                        ddroittimbre = yoo.droittimbre;
-                        remisepourcent = yoo.remise;
-                        remisevaleur = yoo.vremise;
+                        numerodocument = factureachat.ffacturenumero;
+                        totalttcdoc = factureachat.totalttc;
+                        totalnethtdoc = factureachat.totalnetht;
+                        ddroittimbre = factureachat.droittimbre;
+                        remisepourcent = factureachat.remise;
+                        remisevaleur = factureachat.vremise;
 
-                        xomuni = yoo.totalbrutht;
+                        totalbruthtdoc = factureachat.totalbrutht;
                         if (remisepourcent > 0)
                         {
                             rettcvaleur = Listedets.Select(s => s as detffacture).ToList().Sum(x => x.totalttc) + ddroittimbre;
                         }
                         else
                         {
-                            rettcvaleur = yomuni;
+                            rettcvaleur = totalttcdoc;
                         }
-                        remisettc = rettcvaleur - yomuni - ddroittimbre;
-                        dommoo = "Facture";
+                        remisettc = rettcvaleur - totalttcdoc - ddroittimbre;
+                        libelledocument = "Facture";
                         break;
                 }
                 // A document number of 0 means no matching type was handled, so no dialog is
                 // opened.
-                if (dable == 0)
+                if (numerodocument == 0)
                 {
                     return;
                 }
@@ -842,16 +842,16 @@ namespace Galvalia.ViewModels
                 Dictionary<string, Object> dictionary = new Dictionary<string, object>();
                 
                 dictionary.Add("documentid", Mydocumentid);
-                dictionary.Add("Mytitle", dommoo + " Achat N° : " + dable.ToString());
-                dictionary.Add("Myinitnet", yomuni);
+                dictionary.Add("Mytitle", libelledocument + " Achat N° : " + numerodocument.ToString());
+                dictionary.Add("Myinitnet", totalttcdoc);
                 dictionary.Add("Myinitbrutnet", rettcvaleur);
-                dictionary.Add("Myinithtnet", womuni);
+                dictionary.Add("Myinithtnet", totalnethtdoc);
                 dictionary.Add("Myinitpremise", remisepourcent);
                 dictionary.Add("Myinitvremise", remisevaleur);
                 dictionary.Add("Myvremisettc", remisettc);
                 dictionary.Add("typeid", Mytypeid);
                 dictionary.Add("Myinittimbre", ddroittimbre);
-                dictionary.Add("Myinitht", xomuni);
+                dictionary.Add("Myinitht", totalbruthtdoc);
                 detailsref.getparams(dictionary);
 
 
