@@ -330,9 +330,9 @@ namespace Galvalia.ViewModels
                         // This reloads the customers from the database rather than using the grid
                         // rows, so the balances are current; only rows visible in the grid, with a
                         // positive balance and not a counter-sale customer, are kept.
-                        var znt = new ObservableCollection<client>(mycontext.clients.AsNoTracking().Where(x => x.solde > 0 && x.isventecomptoir == false
+                        var clientsdebiteurs = new ObservableCollection<client>(mycontext.clients.AsNoTracking().Where(x => x.solde > 0 && x.isventecomptoir == false
                        && distclt.Contains(x.clientid)).OrderByDescending(x => x.solde));
-                        foreach (var cc in znt)
+                        foreach (var cc in clientsdebiteurs)
                         {
                             cc.cajournalier = vtc.Where(x => x.clientid == cc.clientid).Sum(x => x.netapayer) + bllist.Where(x => x.clientid == cc.clientid).Sum(x => x.netapayer);
                             // The opening balance is derived by subtracting today's turnover from
@@ -340,7 +340,7 @@ namespace Galvalia.ViewModels
                             // gives 380.
                             cc.anciensolde = cc.solde - cc.cajournalier;
                         }
-                        mycalcul.Printsuivieclient(znt);
+                        mycalcul.Printsuivieclient(clientsdebiteurs);
                         break;
                 }
             }
