@@ -211,24 +211,24 @@ namespace Galvalia.ViewModels {
 				 Selectedcouleur.couleurcode = SelectedColor.ToString();
 				this.RaisePropertyChanged(x => x.Selectedcouleur);
 				if (ISNEW) {
-					using (departmentContext nevyo = new departmentContext()) {
+					using (departmentContext context = new departmentContext()) {
 						 // Names must be unique. On create, any existing row with the same
 						 // couleurlibelle blocks the insert.
-						 var queryx=nevyo.couleurs.Where(x=>x.couleurlibelle==Selectedcouleur.couleurlibelle).FirstOrDefault();
+						 var queryx=context.couleurs.Where(x=>x.couleurlibelle==Selectedcouleur.couleurlibelle).FirstOrDefault();
 						 if (queryx!=null){
 						 DXMessageBox.Show("Couleur Existe Déja");
 						 return;
 						 }
 						// A new couleur instance is added instead of Selectedcouleur, so only
 						// these four fields are copied and the key is assigned by the database.
-						nevyo.couleurs.Add(new couleur {
+						context.couleurs.Add(new couleur {
 							couleurlibelle = Selectedcouleur.couleurlibelle,
 							description = Selectedcouleur.description,
                             couleurcode = Selectedcouleur.couleurcode,
 							bloque = Selectedcouleur.bloque
 
 						});
-						nevyo.SaveChanges();
+						context.SaveChanges();
 					}
 				} else {
 					using (departmentContext d = new departmentContext()) {
