@@ -377,10 +377,10 @@ namespace Galvalia.ViewModels
                         // month, so March 2024 becomes "2024" + "03" = 202403. Sorting by this id
                         // therefore gives chronological order, and filtercdevis splits it back
                         // apart with Substring(0, 4) and Substring(4, 2).
-                        var huhh = hh.Select(x => new { moisannee = System.Globalization.DateTimeFormatInfo.CurrentInfo.GetMonthName(x.Key.Month) + " " + x.Key.Year, id = Convert.ToInt32(x.Key.Year.ToString() + x.Key.Month.ToString("00")) }).ToList();
-                        if (huhh != null)
+                        var listemois = hh.Select(x => new { moisannee = System.Globalization.DateTimeFormatInfo.CurrentInfo.GetMonthName(x.Key.Month) + " " + x.Key.Year, id = Convert.ToInt32(x.Key.Year.ToString() + x.Key.Month.ToString("00")) }).ToList();
+                        if (listemois != null)
                         {
-                            Listeclients = new ObservableCollection<mygroupeproduit>(huhh.Select(x=> new mygroupeproduit { id = x.id, libelle = x.moisannee }).OrderBy(x => x.id));
+                            Listeclients = new ObservableCollection<mygroupeproduit>(listemois.Select(x=> new mygroupeproduit { id = x.id, libelle = x.moisannee }).OrderBy(x => x.id));
                         }
                         else
                         {
