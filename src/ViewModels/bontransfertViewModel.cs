@@ -1338,7 +1338,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                string nuemey = "produitViewNew";
+                string cleonglet = "produitViewNew";
                 ViewModelInitInfo parametre = new ViewModelInitInfo()
                 {
                     UnitOfWorkPolicy = UnitOfWorkPolicy.CreateOwn,
@@ -1356,10 +1356,10 @@ namespace Galvalia.ViewModels
                             IsSharedTreeRoot = false,
 
                         };
-                        nuemey = "produitViewNew" + DateTime.Now.ToLongDateString();
-                        ProduitViewModel ProduitViewModel = Galvalia.ViewModels.ProduitViewModel.Create(null, parametre, nuemey, null, 1);
+                        cleonglet = "produitViewNew" + DateTime.Now.ToLongDateString();
+                        ProduitViewModel ProduitViewModel = Galvalia.ViewModels.ProduitViewModel.Create(null, parametre, cleonglet, null, 1);
                         ProduitViewModel.ParentViewModel = this;
-                        DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.produitView(0) { DataContext = ProduitViewModel }, "Nouveau Produit", nuemey));
+                        DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.produitView(0) { DataContext = ProduitViewModel }, "Nouveau Produit", cleonglet));
                         break;
                     case "bontransfert":
                         // The current tab is closed before the new empty transfer tab is opened.
@@ -1373,10 +1373,10 @@ namespace Galvalia.ViewModels
                             IsSharedTreeRoot = false,
 
                         };
-                        nuemey = "bontransfertViewNew" + DateTime.Now.ToLongDateString();
-                        var bontransfertViewModel = Galvalia.ViewModels.bontransfertViewModel.Create(null, parametre, nuemey);
+                        cleonglet = "bontransfertViewNew" + DateTime.Now.ToLongDateString();
+                        var bontransfertViewModel = Galvalia.ViewModels.bontransfertViewModel.Create(null, parametre, cleonglet);
                         bontransfertViewModel.ParentViewModel = this;
-                      DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.bontransfertwindowView(bontransfertViewModel) { DataContext = bontransfertViewModel }, "Nouveau Bon Transfert", nuemey));
+                      DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.bontransfertwindowView(bontransfertViewModel) { DataContext = bontransfertViewModel }, "Nouveau Bon Transfert", cleonglet));
 
                         break;
 

@@ -1798,7 +1798,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                string frontal = "produitViewNew";
+                string cleonglet = "produitViewNew";
                 var par = new ViewModelInitInfo { UnitOfWorkPolicy = UnitOfWorkPolicy.UseAncestorOrCreate, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                 cbrViewModel _vm;
                 if (arg is string)
@@ -1814,26 +1814,26 @@ namespace Galvalia.ViewModels
                             par = new ViewModelInitInfo { UnitOfWorkPolicy = UnitOfWorkPolicy.UseAncestorOrCreate, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                             // The current date in the tab key keeps new-record tabs distinct from
                             // existing ones.
-                            frontal = "produitViewNew" + DateTime.Now.ToLongDateString();
-                            var _vmproduit = ProduitViewModel.Create(null, par, frontal,null,1);
+                            cleonglet = "produitViewNew" + DateTime.Now.ToLongDateString();
+                            var _vmproduit = ProduitViewModel.Create(null, par, cleonglet,null,1);
                             _vmproduit.ParentViewModel =this;
-                           DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.produitView(0) { DataContext = _vmproduit }, "Nouveau Produit", frontal,null));
+                           DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.produitView(0) { DataContext = _vmproduit }, "Nouveau Produit", cleonglet,null));
                             break;
                         case "client":
                             par = new ViewModelInitInfo { UnitOfWorkPolicy = UnitOfWorkPolicy.UseAncestorOrCreate, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
-                            frontal = "clientViewNew" + DateTime.Now.ToLongDateString();
-                            var _vmclient = clientViewModel.Create(null, par, frontal);
+                            cleonglet = "clientViewNew" + DateTime.Now.ToLongDateString();
+                            var _vmclient = clientViewModel.Create(null, par, cleonglet);
                             _vmclient.ParentViewModel =this;
-                           DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.clientView(0) { DataContext = _vmclient }, "Nouveau Client", frontal,null));
+                           DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.clientView(0) { DataContext = _vmclient }, "Nouveau Client", cleonglet,null));
                             break;
                         case "cbr":
                             // The current tab is closed before a new return slip opens.
                             MyClose();
                             par = new ViewModelInitInfo { UnitOfWorkPolicy = UnitOfWorkPolicy.UseAncestorOrCreate, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
-                            frontal = "cbrViewNew" + DateTime.Now.ToLongDateString();
-                            _vm = Create(null, par, frontal);
+                            cleonglet = "cbrViewNew" + DateTime.Now.ToLongDateString();
+                            _vm = Create(null, par, cleonglet);
                             _vm.ParentViewModel =this;
-                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.cbrView() { DataContext = _vm }, "Nouveau Retour Vente", frontal,null));
+                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Views.cbrView() { DataContext = _vm }, "Nouveau Retour Vente", cleonglet,null));
                             break;
                     }
                 }

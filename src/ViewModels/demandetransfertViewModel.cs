@@ -973,29 +973,29 @@ namespace Galvalia.ViewModels {
       }
       public void CreateDocument(object arg) {
          try {
-            string myearg = "produitViewNew";
+            string cleonglet = "produitViewNew";
             var parameterd = new DevExpress.Mvvm.ViewModel.ViewModelInitInfo() { UnitOfWorkPolicy = default(DevExpress.Mvvm.ViewModel.UnitOfWorkPolicy), UnitOfWorkFactory = null, IsSharedTreeRoot = false };
             switch (arg as string) {
                case "produit":
                   parameterd = new DevExpress.Mvvm.ViewModel.ViewModelInitInfo() { UnitOfWorkPolicy = default(DevExpress.Mvvm.ViewModel.UnitOfWorkPolicy), UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                   // The long date is appended to the tab key, so keys differ between days, not
                   // between clicks on the same day.
-                  myearg = "produitViewNew" + DateTime.Now.ToLongDateString();
-                  var dnoauvProduit = ProduitViewModel.Create(null, parameterd, myearg, null, 1, false);
-                  dnoauvProduit.ParentViewModel = this;
-                  var deimprimeProduit = new TabItem(new Galvalia.Views.produitView(0) { DataContext = dnoauvProduit }, "Nouveau Produit", myearg, null);
-                  DevAVDbViewModel.DefaultMenu.Adddetail(deimprimeProduit);
+                  cleonglet = "produitViewNew" + DateTime.Now.ToLongDateString();
+                  var vmproduit = ProduitViewModel.Create(null, parameterd, cleonglet, null, 1, false);
+                  vmproduit.ParentViewModel = this;
+                  var ongletproduit = new TabItem(new Galvalia.Views.produitView(0) { DataContext = vmproduit }, "Nouveau Produit", cleonglet, null);
+                  DevAVDbViewModel.DefaultMenu.Adddetail(ongletproduit);
 
                   break;
                case "demandetransfert":
                   // Closes this order before opening a fresh one in a new tab.
                   MyClose();
                   parameterd = new DevExpress.Mvvm.ViewModel.ViewModelInitInfo() { UnitOfWorkPolicy = default(DevExpress.Mvvm.ViewModel.UnitOfWorkPolicy), UnitOfWorkFactory = null, IsSharedTreeRoot = false };
-                  myearg = "demandetransfertViewNew" + DateTime.Now.ToLongDateString();
-                  var dnoauveau = Create(parametre: parameterd, docid: myearg);
-                  dnoauveau.ParentViewModel = this;
-                  var deimprime = new TabItem(new Galvalia.Views.demandetransfertwindowView(dnoauveau) { DataContext = dnoauveau }, "Nouveau Demande Transfert", myearg, null);
-                  DevAVDbViewModel.DefaultMenu.Adddetail(deimprime);
+                  cleonglet = "demandetransfertViewNew" + DateTime.Now.ToLongDateString();
+                  var vmdemande = Create(parametre: parameterd, docid: cleonglet);
+                  vmdemande.ParentViewModel = this;
+                  var ongletdemande = new TabItem(new Galvalia.Views.demandetransfertwindowView(vmdemande) { DataContext = vmdemande }, "Nouveau Demande Transfert", cleonglet, null);
+                  DevAVDbViewModel.DefaultMenu.Adddetail(ongletdemande);
 
                   break;
                default:
