@@ -273,18 +273,14 @@ namespace Galvalia.ViewModels
                 System.Reflection.PropertyInfo propertyInfo = myObject.GetType().GetProperty(nameproperty);
                 if (propertyInfo == null)
                 {
-                    DateTime? nulclite = null;
-
-                    return nulclite;
+                    return null;
                 }
 
                 return Convert.ToDateTime(propertyInfo.GetValue(myObject, null));
             }
             catch (Exception ex)
             {
-                DateTime? nulclite = null;
-
-                return nulclite;
+                return null;
             }
 
 
