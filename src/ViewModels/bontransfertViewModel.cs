@@ -965,8 +965,8 @@ namespace Galvalia.ViewModels
                 // reloads the grid.
                 if (mydbinit.isregroupeqte && mydbinit.moderegroupeqte != 1)
                 {
-                    Detailvente soumeta = _Listedets.Where(x => x.produitid == p.produitid && x.id != null).FirstOrDefault();
-                    if (soumeta != null)
+                    Detailvente ligneexistante = _Listedets.Where(x => x.produitid == p.produitid && x.id != null).FirstOrDefault();
+                    if (ligneexistante != null)
                     {
                         var rest = DXMessageBox.Show("Confirmation", "Article existe déja Voulez vous Continuer ?", MessageBoxButton.YesNo);
                         if (rest != MessageBoxResult.Yes)
@@ -978,13 +978,13 @@ namespace Galvalia.ViewModels
                         // 100 with remise 10 and remise2 5 gives totalht 1000 and totalhtnet 1000
                         // × 0.9 × 0.95 = 855. editrowdet saves only the quantity columns, so these
                         // totals are not written to the database.
-                        soumeta.qte = soumeta.qte + rr.qte;
-                        soumeta.totalht = soumeta.qte * soumeta.prixht;
-                        soumeta.totalhtnet = soumeta.totalht * (1 - soumeta.remise / 100) * (1 - soumeta.remise2 / 100) * (1 - soumeta.remise3 / 100);
-                        soumeta.totalttc = soumeta.prixttc * soumeta.qte;
-                        soumeta.totalttcnet = soumeta.totalttc * (1 - soumeta.remise / 100) * (1 - soumeta.remise2 / 100) * (1 - soumeta.remise3 / 100);
-                        soumeta.prixttcnet = soumeta.prixttc * (1 - soumeta.remise / 100) * (1 - soumeta.remise2 / 100) * (1 - soumeta.remise3 / 100);
-                        editrowdet(soumeta);
+                        ligneexistante.qte = ligneexistante.qte + rr.qte;
+                        ligneexistante.totalht = ligneexistante.qte * ligneexistante.prixht;
+                        ligneexistante.totalhtnet = ligneexistante.totalht * (1 - ligneexistante.remise / 100) * (1 - ligneexistante.remise2 / 100) * (1 - ligneexistante.remise3 / 100);
+                        ligneexistante.totalttc = ligneexistante.prixttc * ligneexistante.qte;
+                        ligneexistante.totalttcnet = ligneexistante.totalttc * (1 - ligneexistante.remise / 100) * (1 - ligneexistante.remise2 / 100) * (1 - ligneexistante.remise3 / 100);
+                        ligneexistante.prixttcnet = ligneexistante.prixttc * (1 - ligneexistante.remise / 100) * (1 - ligneexistante.remise2 / 100) * (1 - ligneexistante.remise3 / 100);
+                        editrowdet(ligneexistante);
                         remplirgriddet();
                         return;
                     }
