@@ -620,10 +620,10 @@ public partial class caisseViewModel : ViewModelBase
                         {
                             givecontext.Database.BeginTransaction();
 
-                            var victimes = givecontext.depenses.Where(x => x.cticketid == CurrentCtickt.cticketid).FirstOrDefault();
-                            if (victimes != null)
+                            var depenseticket = givecontext.depenses.Where(x => x.cticketid == CurrentCtickt.cticketid).FirstOrDefault();
+                            if (depenseticket != null)
                             {
-                                givecontext.depenses.Remove(victimes);
+                                givecontext.depenses.Remove(depenseticket);
                                 givecontext.SaveChanges();
                             }
 
