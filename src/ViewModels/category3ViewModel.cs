@@ -245,8 +245,8 @@ namespace Galvalia.ViewModels
 
                 // The usage check runs against the shared context before the delete, which uses
                 // its own context. Any product pointing at the category blocks the deletion.
-                produit vfcsel = mycontext.produits.Where(x => x.category3id == MyCurrentItem.category3id).FirstOrDefault();
-                if (vfcsel != null)
+                produit produitlie = mycontext.produits.Where(x => x.category3id == MyCurrentItem.category3id).FirstOrDefault();
+                if (produitlie != null)
                 {
                     DXMessageBox.Show("Suppression Impossible Ligne utilisée");
                     return;
@@ -256,10 +256,10 @@ namespace Galvalia.ViewModels
                 {
                     // The row is read again in a new context so that Remove works on a tracked
                     // entity instead of the untracked list item.
-                    category3 vladel = context.categories3.Where(x => x.category3id == myCurrentItem.category3id).FirstOrDefault();
-                    if (vladel != null)
+                    category3 categorieasupprimer = context.categories3.Where(x => x.category3id == myCurrentItem.category3id).FirstOrDefault();
+                    if (categorieasupprimer != null)
                     {
-                        context.categories3.Remove(vladel);
+                        context.categories3.Remove(categorieasupprimer);
 
                         context.SaveChanges();
                     }
