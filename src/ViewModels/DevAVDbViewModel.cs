@@ -1400,14 +1400,14 @@ namespace Galvalia.ViewModels
             try
             {
                 initgroupelink();
-                var klinklist = mycontext.backgrlinks.AsNoTracking().ToList();
+                var listegroupes = mycontext.backgrlinks.AsNoTracking().ToList();
                 var dlk = mycontext.backlinks.AsNoTracking().ToList();
                 
                 #region "old init config"
                 // First run on an empty database: all groups and links are written, then the
                 // active flags are narrowed by the rights of user 1 (userlinks rows with isgroupe
                 // true for groups, false for links).
-                if (klinklist == null || !klinklist.Any())
+                if (listegroupes == null || !listegroupes.Any())
                 {
                     try
                     {
@@ -1473,7 +1473,7 @@ namespace Galvalia.ViewModels
                                 ctx.Database.CommitTransaction();
                                 // The lists are reloaded so that complementlink compares against
                                 // what was just stored, not the empty lists read before seeding.
-                                klinklist = ctx.backgrlinks.ToList();
+                                listegroupes = ctx.backgrlinks.ToList();
                                 dlk = ctx.backlinks.ToList();
                             }
                             catch (Exception dsg)
@@ -1490,16 +1490,16 @@ namespace Galvalia.ViewModels
                 complementlink(dlk);
                 // Read again after complementlink so that the rights below also see the rows it
                 // just inserted.
-                klinklist = mycontext.backgrlinks.AsNoTracking().ToList();
+                listegroupes = mycontext.backgrlinks.AsNoTracking().ToList();
                 var listlink = mycontext.backlinks.AsNoTracking().ToList();
 
                 if (!mydbinit.isroot)
                 {
                     // If the tables are still empty (for example, seeding rolled back), the
                     // in-memory catalogue is used as the stored state.
-                    if (klinklist == null || !klinklist.Any())
+                    if (listegroupes == null || !listegroupes.Any())
                     {
-                        klinklist = Myinitgroupe.ToList();
+                        listegroupes = Myinitgroupe.ToList();
                     }
                     if (listlink == null || !listlink.Any())
                     {
@@ -1515,13 +1515,13 @@ namespace Galvalia.ViewModels
                    
                         try
                         {
-                            var loargr = mycontext.userbackgrlinks.AsNoTracking().Where(x => x.userid == mydbinit.userid);
+                            var groupesutilisateur = mycontext.userbackgrlinks.AsNoTracking().Where(x => x.userid == mydbinit.userid);
                             // The per-user group and link rows are created once, on this user's
                             // first start. After that the stored rows are used as they are, so
                             // later changes to the catalogue do not add rows here.
-                            if(loargr==null || !loargr.Any())
+                            if(groupesutilisateur==null || !groupesutilisateur.Any())
                             {
-                                var mesoinlink = mycontext.userlinks.AsNoTracking().Where(x => x.userid == mydbinit.userid && x.isgroupe == true);
+                                var droitsgroupes = mycontext.userlinks.AsNoTracking().Where(x => x.userid == mydbinit.userid && x.isgroupe == true);
                                 using (var ctx = new departmentContext())
                                 {
                                     try
@@ -1531,10 +1531,10 @@ namespace Galvalia.ViewModels
                                         // copied from the group's ordre.
                                         int i = 1;
                                        
-                                        foreach (var dd in klinklist.OrderBy(x => x.ordre))
+                                        foreach (var dd in listegroupes.OrderBy(x => x.ordre))
                                         {
                                             
-                                            var dm = mesoinlink.FirstOrDefault(x => x.libelle == dd.libelle);
+                                            var dm = droitsgroupes.FirstOrDefault(x => x.libelle == dd.libelle);
                                             if(dm!=null)
                                             {
                                                 // Granted only when the entry is active and the
@@ -1574,11 +1574,11 @@ namespace Galvalia.ViewModels
                                         // Level-2 links get no per-user row, so they stay out of
                                         // the user's rights.
                                         var liste = ctx.backlinks.Where(x => x.niveauid < 2).OrderBy(x => x.ordre).ToList();
-                                        var mesoinlink1 = ctx.userlinks.Where(x => x.userid == mydbinit.userid && x.isgroupe == false);
+                                        var droitsliens = ctx.userlinks.Where(x => x.userid == mydbinit.userid && x.isgroupe == false);
                                         foreach (var dd in liste)
                                         {
                                           
-                                            var dm = mesoinlink1.FirstOrDefault(x => x.libelle == dd.libelle);
+                                            var dm = droitsliens.FirstOrDefault(x => x.libelle == dd.libelle);
                                             if (dm != null)
                                             {
 
@@ -1648,7 +1648,7 @@ namespace Galvalia.ViewModels
                         foreach (var ii in Myinitgroupe)
                         {
                             // Falls back to the in-memory group when no stored row matches its id.
-                            var g1 = klinklist.FirstOrDefault(x => x.backgrlinkid == ii.backgrlinkid);
+                            var g1 = listegroupes.FirstOrDefault(x => x.backgrlinkid == ii.backgrlinkid);
                             if (mydbinit.userid == 1)
                             {
                                 if (g1 != null)
