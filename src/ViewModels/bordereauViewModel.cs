@@ -198,12 +198,12 @@ namespace Galvalia.ViewModels
                     // Site and number are set only for new slips; an edited slip keeps the site it
                     // was created with.
                     Entity.siteid = mydbinit.mysite.siteid;
-                    var contbv = mycontext.bordereaus.AsNoTracking();
+                    var bordereaux = mycontext.bordereaus.AsNoTracking();
 
                     // The number is derived from existing slips of the slip date's year, so
                     // changing the date before the first save changes which yearly sequence is
                     // used. It is assigned only on creation and kept on later saves.
-                    Entity.numero = bordereau.Getnumber(contbv, Entity.date.Year);
+                    Entity.numero = bordereau.Getnumber(bordereaux, Entity.date.Year);
                 }
                 else
                 {
