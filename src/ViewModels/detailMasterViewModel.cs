@@ -1167,21 +1167,21 @@ namespace Galvalia.ViewModels
                 }
 
 
-                masterviewdet mydowntem = (((Syncfusion.Data.RecordsListBase)griddet.View.Records)[myselectedindex + 1].Data as masterviewdet);
+                masterviewdet mydownitem = (((Syncfusion.Data.RecordsListBase)griddet.View.Records)[myselectedindex + 1].Data as masterviewdet);
                 masterviewdet myselecteditem = ((Syncfusion.Data.RecordsListBase)griddet.View.Records)[myselectedindex].Data as masterviewdet;
                 griddet.View.GetPropertyAccessProvider().SetValue(((Syncfusion.Data.RecordsListBase)griddet.View.Records)[myselectedindex + 1].Data, "ordree", myselectedindex);
                 griddet.View.GetPropertyAccessProvider().SetValue(((Syncfusion.Data.RecordsListBase)griddet.View.Records)[myselectedindex].Data, "ordree", (myselectedindex + 1));
 
-                int mydetailsindex1 = itemsdets.IndexOf(mydowntem);
+                int mydetailsindex1 = itemsdets.IndexOf(mydownitem);
 
-                itemsdets.Remove(mydowntem);
+                itemsdets.Remove(mydownitem);
                 itemsdets.Remove(myselecteditem);
                 // Both inserts use mydetailsindex1-1 because removing the selected item, which sat
                 // above, shifts the lower item's old index down by one. For example, [A,B,C] with
                 // B selected: B and C are removed, B is inserted at 1, then C at 1, giving
                 // [A,C,B].
                 itemsdets.Insert(mydetailsindex1 - 1, myselecteditem);
-                itemsdets.Insert(mydetailsindex1 - 1, mydowntem);
+                itemsdets.Insert(mydetailsindex1 - 1, mydownitem);
                 
                 griddet.View.MoveCurrentTo(myCurrentItem);
                 MyCurrentItem = myvisibleMasterviewdet;
