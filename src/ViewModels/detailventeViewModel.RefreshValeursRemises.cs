@@ -245,14 +245,14 @@ namespace Galvalia.ViewModels
                 {
                     return "";
                 }
-                object myobvv = propertyInfo.GetValue(myObject, null);
-                if (myobvv == null)
+                object valeurpropriete = propertyInfo.GetValue(myObject, null);
+                if (valeurpropriete == null)
                 {
                     return null;
                 }
                 else
                 {
-                    return (myobvv.ToString());
+                    return (valeurpropriete.ToString());
                 }
 
             }
