@@ -287,9 +287,9 @@ namespace Galvalia.ViewModels {
       /// instance is the same.
       /// </summary>
       private void ChildViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
-         var eclairage = Entity;
+         var entitecourante = Entity;
          Entity = null;
-         Entity = eclairage;
+         Entity = entitecourante;
          this.RaisePropertiesChanged();
       }
       /// <summary>
