@@ -32,9 +32,9 @@ public partial class detailventeViewModel : ViewModelBase
             var iddetcc = (long) Selecteddet.detccid;
             // The order line id is the link to its work order; when several match, the first one
             // found is opened.
-            var croisi =
+            var dossierexistant =
                 this.mycontext.dossiertravails.Where(x => x.detccid == iddetcc).FirstOrDefault();
-            if (croisi == null)
+            if (dossierexistant == null)
             {
                 // No PrimaryKey is given, so the view model starts a new work order; the line id
                 // passed to Create ties it to this line.
@@ -85,12 +85,12 @@ public partial class detailventeViewModel : ViewModelBase
                 var info = new ViewModelInitInfo
                 {
                     UnitOfWorkPolicy = UnitOfWorkPolicy.Auto,
-                    PrimaryKey = croisi.dossiertravailid,
+                    PrimaryKey = dossierexistant.dossiertravailid,
                     UnitOfWorkFactory = null,
                     IsSharedTreeRoot = false
                 };
                 // The view name includes the record id, for example "dossiertravail 42".
-                string myView = string.Format("dossiertravail {0}",croisi.dossiertravailid);
+                string myView = string.Format("dossiertravail {0}",dossierexistant.dossiertravailid);
                 var viewModel = dossiertravailViewModel.Create(
                     null,
                     info, myView, 0);
