@@ -819,11 +819,11 @@ namespace Galvalia.ViewModels
 
 
                         int tarifancien = 1;
-                        var anciento = dc.clients.FirstOrDefault(x => x.clientid == ancienclientid);
-                        if(anciento!=null)
+                        var ancienclient = dc.clients.FirstOrDefault(x => x.clientid == ancienclientid);
+                        if(ancienclient!=null)
                         {
-                            if (anciento.tarifid != null)
-                                tarifancien = anciento.tarifid.Value;
+                            if (ancienclient.tarifid != null)
+                                tarifancien = ancienclient.tarifid.Value;
                         }
 
                         if (tarifancien == tarif)
