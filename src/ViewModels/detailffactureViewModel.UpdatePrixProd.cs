@@ -62,10 +62,10 @@ namespace Galvalia.ViewModels
 
                 // Imported lines follow their own configured update mode instead of the one chosen
                 // on the form.
-                int cumpmg = modeupdateproduit;
+                int modemiseajour = modeupdateproduit;
                 if (isimport)
                 {
-                    cumpmg = mydbinit.modeupdateimport;
+                    modemiseajour = mydbinit.modeupdateimport;
                 }
                 // The card is only updated for the two purchase document types 15 and 16, only
                 // when the update option is shown, and only when a product was passed in.
@@ -77,7 +77,7 @@ namespace Galvalia.ViewModels
                         {
                             // Mode 1 recomputes cost and margins from the existing sale prices and
                             // keeps those prices; it asks no confirmation.
-                            if (cumpmg == 1)
+                            if (modemiseajour == 1)
                             {
                                 using (var context = new departmentContext())
                                 {
@@ -208,7 +208,7 @@ namespace Galvalia.ViewModels
                                     }
                                 }
                             }
-                            else if (cumpmg == 3)
+                            else if (modemiseajour == 3)
                             {
                                 // Mode 3 keeps the card's margin percentages and recomputes both
                                 // sale prices from the new cost.
@@ -297,7 +297,7 @@ namespace Galvalia.ViewModels
                                     }
                                 }
                             }
-                            else if(cumpmg == 33)
+                            else if(modemiseajour == 33)
                             {
                                 // Mode 33 is mode 3 with the sale TTC rounded to 0.05, and in the
                                 // import case it stores remise_achat as 0.
@@ -450,7 +450,7 @@ namespace Galvalia.ViewModels
                                         context.Database.RollbackTransaction();
                                     }
                                 }
-                            }else  if (cumpmg == 4)
+                            }else  if (modemiseajour == 4)
                             {
                                 // Mode 4 performs the mode 3 recomputation only after the user
                                 // confirms. Answering No leaves the card unchanged.
@@ -531,7 +531,7 @@ namespace Galvalia.ViewModels
                                     }
                                 }
                             }
-                            else if (cumpmg == 2)
+                            else if (modemiseajour == 2)
                             {
                                 // Mode 2 is mode 1 behind a confirmation prompt, but without the
                                 // prixrevientttc switch.
