@@ -275,7 +275,7 @@ namespace Galvalia.ViewModels
                             var products =
     from prod in mycontext.produits.Where(x => x.isachat == true && x.ismasque == false).ToList()// Table des produits
     join st in mylst on prod.produitid equals st.produitid into Details
-    from subpet in Details.DefaultIfEmpty()
+    from stockligne in Details.DefaultIfEmpty()
     select new produit
     {
         // A product with no stock row in mylst gets qtestock 0. If the stock query failed, mylst
@@ -312,7 +312,7 @@ namespace Galvalia.ViewModels
         remise_vente = prod.remise_vente,
         remise_vente2 = prod.remise_vente2,
         remise_achat = prod.remise_achat,
-        qtestock = subpet == null ? 0 : subpet.qtestock, // Assigner la quantité en stock
+        qtestock = stockligne == null ? 0 : stockligne.qtestock, // Assigner la quantité en stock
         declinaison = prod.declinaison,
         pmarge = prod.pmarge,
         pmarge2 = prod.pmarge2,
