@@ -146,12 +146,12 @@ namespace Galvalia.ViewModels
                 // Deletes through a fresh context rather than the unit of work, attaching the
                 // grid's entity to it for removal. A failed save is only reported here, and
                 // execution still continues to the notification and reload below.
-                using (var contextqq = new departmentContext())
+                using (var context = new departmentContext())
                 {
                     try
                     {
-                        contextqq.alimentations.Remove(projectionEntity);
-                        contextqq.SaveChanges();
+                        context.alimentations.Remove(projectionEntity);
+                        context.SaveChanges();
                     }
                     catch (Exception ex)
                     {
