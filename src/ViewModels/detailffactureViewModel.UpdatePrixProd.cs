@@ -351,14 +351,14 @@ namespace Galvalia.ViewModels
                                             // prixarrondi.
                                             if (myproduit.prixarrondi)
                                             {
-                                                var myremtrouve = mycalcul.arrondi005(myhtvente);
+                                                var htarrondi = mycalcul.arrondi005(myhtvente);
                                                 // When rounding changed the TTC, the HT is taken
                                                 // back out of the rounded TTC by dividing by the
                                                 // same factors. The margin is then recomputed from
                                                 // that HT, keeping margin and price consistent.
-                                                if (myremtrouve != myhtvente)
+                                                if (htarrondi != myhtvente)
                                                 {
-                                                 myhtvente = Math.Round(myremtrouve,3);
+                                                 myhtvente = Math.Round(htarrondi,3);
                                                     mymargeht_ = myhtvente / ((1 - myproduit.remise_vente / 100) * (1 + myproduit.dcvente / 100) * (1 + myproduit.fodecvente / 100) *
                                                               (1 + myproduit.tvavente / 100));
 
@@ -393,10 +393,10 @@ namespace Galvalia.ViewModels
                                             // and reverse computation as the first.
                                             if (myproduit.prixarrondi)
                                             {
-                                                var myremtrouve = mycalcul.arrondi005(myhtvente2);
-                                                if (myremtrouve != myhtvente2)
+                                                var htarrondi = mycalcul.arrondi005(myhtvente2);
+                                                if (htarrondi != myhtvente2)
                                                 {
-                                                 myhtvente2 = Math.Round(myremtrouve,3);
+                                                 myhtvente2 = Math.Round(htarrondi,3);
                                                     // The reverse computation for price 2 divides by the
                                                     // second sale discount (remise_vente2), as the
                                                     // forward formula used.
