@@ -455,14 +455,14 @@ namespace Galvalia.ViewModels
                         // applies them.
                         if (mytarif != null && mycalcul.Count(mytarif) > 0)
                         {
-                            var MyprodTraife = mytarif.Where(x => x.produitid == SelectedProduct.produitid).FirstOrDefault();
-                            if (MyprodTraife != null)
+                            var tarifproduit = mytarif.Where(x => x.produitid == SelectedProduct.produitid).FirstOrDefault();
+                            if (tarifproduit != null)
                             {
                                 if (mydbinit.TarifClient_en_Remise)
                                 {
                                     Myht = SelectedProduct.ht_vente;
                                     Myttc = SelectedProduct.ttc_vente;
-                                    decimal v = (Myht - MyprodTraife.ht);
+                                    decimal v = (Myht - tarifproduit.ht);
                                     // A customer price above the catalogue price is clamped to a
                                     // zero discount, so the line never carries a negative
                                     // discount.
@@ -479,8 +479,8 @@ namespace Galvalia.ViewModels
                                 }
                                 else
                                 {
-                                    Myht = MyprodTraife.ht;
-                                    Myttc = MyprodTraife.ttc;
+                                    Myht = tarifproduit.ht;
+                                    Myttc = tarifproduit.ttc;
                                     Myremise = SelectedProduct.remise_vente;
                                 }
                             }
