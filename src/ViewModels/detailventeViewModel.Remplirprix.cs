@@ -263,14 +263,14 @@ public partial class detailventeViewModel: ViewModelBase
                     {
                         if (mydbinit.usetarifunitevente && Myuniteventeid != null)
                         {
-                            var mypricedelc = mytarif.Where(x => (x.produitid == SelectedProduct.produitid)
+                            var tarifunite = mytarif.Where(x => (x.produitid == SelectedProduct.produitid)
                                                                            && (x.uniteventeid == Myuniteventeid))
                                     .FirstOrDefault();
-                            if (mypricedelc != null && mypricedelc.ht > 0)
+                            if (tarifunite != null && tarifunite.ht > 0)
                             {
-                                Myht =  mypricedelc.ht ;
-                                Myttc =  mypricedelc.ttc ;
-                                Myremise =  mypricedelc.remise ;
+                                Myht =  tarifunite.ht ;
+                                Myttc =  tarifunite.ttc ;
+                                Myremise =  tarifunite.remise ;
                                 Mycalcul_prix("ht");
                             }
                             else
@@ -291,14 +291,14 @@ public partial class detailventeViewModel: ViewModelBase
                         {
                             if (Myuniteventeid!= null)
                             {
-                                var mypricedelc = mytarif.Where(x => (x.produitid == SelectedProduct.produitid)
+                                var tarifunite = mytarif.Where(x => (x.produitid == SelectedProduct.produitid)
                                                                                && (x.uniteventeid == Myuniteventeid))
                                         .FirstOrDefault();
-                                if (mypricedelc != null && mypricedelc.ht > 0)
+                                if (tarifunite != null && tarifunite.ht > 0)
                                 {
-                                    Myht =  mypricedelc.ht ;
-                                    Myttc =  mypricedelc.ttc ;
-                                    Myremise =  mypricedelc.remise ;
+                                    Myht =  tarifunite.ht ;
+                                    Myttc =  tarifunite.ttc ;
+                                    Myremise =  tarifunite.remise ;
                                     Mycalcul_prix("ht");
                                 }
                                 else
