@@ -170,7 +170,7 @@ namespace Galvalia.ViewModels
                 if (!ISADD)
                 {
                     var wdial = new Galvalia.Views.editmultiple(Mydate, Mytypeid, SelectedProduct.produitid, Mydocumentid, true);
-                    wdial.Closed += Wwpp_Closed;
+                    wdial.Closed += Editmultiple_Closed;
                     wdial.ShowDialog();
                 }
             }
@@ -187,7 +187,7 @@ namespace Galvalia.ViewModels
             {
                 if (MyCurrentItem == null) return;
                 var wdial = new Galvalia.Views.editmultiple(Mydate, Mytypeid, SelectedProduct.produitid, Mydocumentid, true, false);
-                wdial.Closed += Wwpp_Closed;
+                wdial.Closed += Editmultiple_Closed;
                 wdial.ShowDialog();
             }
             catch (Exception ex)

@@ -13,7 +13,7 @@ namespace Galvalia.ViewModels
         /// Handler for a window's Closed event; the parent is refreshed once that window is gone,
         /// and any failure during the refresh is swallowed so closing never raises.
         /// </summary>
-        private void Wwpp_Closed(object sender, EventArgs e)
+        private void Editmultiple_Closed(object sender, EventArgs e)
         {
             try
             {

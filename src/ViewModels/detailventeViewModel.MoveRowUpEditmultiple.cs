@@ -47,12 +47,12 @@ namespace Galvalia.ViewModels
                 // The dialog opens only outside add mode. In add mode the command does nothing.
                 if (ISADD == false)
                 {
-                    editmultiple wwpp = new editmultiple(Mydate, Mytypeid, SelectedProduct.produitid, Mydocumentid, false, false, 0, null, 0, null, false, null);
+                    editmultiple fenetremultiple = new editmultiple(Mydate, Mytypeid, SelectedProduct.produitid, Mydocumentid, false, false, 0, null, 0, null, false, null);
 
                     // Subscribed before ShowDialog, which blocks until the dialog closes.
-                    wwpp.Closed += Wwpp_Closed;
+                    fenetremultiple.Closed += Editmultiple_Closed;
 
-                    wwpp.ShowDialog();
+                    fenetremultiple.ShowDialog();
                 }
 
 
@@ -68,11 +68,11 @@ namespace Galvalia.ViewModels
             {
                 if (MyCurrentItem == null) { return; }
 
-                editmultiple wwpp = new editmultiple(Mydate, Mytypeid, SelectedProduct.produitid, Mydocumentid, false, false, 0, null, 0, null, false, null);
+                editmultiple fenetremultiple = new editmultiple(Mydate, Mytypeid, SelectedProduct.produitid, Mydocumentid, false, false, 0, null, 0, null, false, null);
 
-                wwpp.Closed += Wwpp_Closed;
+                fenetremultiple.Closed += Editmultiple_Closed;
 
-                wwpp.ShowDialog();
+                fenetremultiple.ShowDialog();
                
             }
           

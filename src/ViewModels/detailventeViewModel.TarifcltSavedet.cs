@@ -146,7 +146,7 @@ namespace Galvalia.ViewModels
             catch (Exception) { }
         }
 
-        private void Wwpp_Closed(object sender, EventArgs e)
+        private void Editmultiple_Closed(object sender, EventArgs e)
         {
             try
             {
