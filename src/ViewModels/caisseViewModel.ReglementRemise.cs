@@ -172,7 +172,7 @@ public partial class caisseViewModel : ViewModelBase
         try
         {
             if (obj == null) { return; }
-            // The selected grid row is remembered so Myprixedior_Closed can put the selection back
+            // The selected grid row is remembered so MyPrixEditor_Closed can put the selection back
             // after the editor closes.
             focuserowgrid = griddet.SelectedIndex;
             if (mypopupremise != null) { mypopupremise.IsOpen = false; }
@@ -254,7 +254,7 @@ public partial class caisseViewModel : ViewModelBase
             {
                 DataContext = mycontext
             };
-            f.Closed += Myprixedior_Closed;
+            f.Closed += MyPrixEditor_Closed;
             f.ShowDialog();
 
         }
@@ -265,7 +265,7 @@ public partial class caisseViewModel : ViewModelBase
         }
     }
 
-    private void Myprixedior_Closed(object? sender, EventArgs e)
+    private void MyPrixEditor_Closed(object? sender, EventArgs e)
     {
         try
         {
