@@ -203,51 +203,37 @@ namespace Galvalia.ViewModels
                 // 137, and complementlink starts at 138 to continue the sequence.
                 var k = 1;
                 var lseldes = new ObservableCollection<backlink>();
-                var dd = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "accueilview", caption = "Accueil", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dd);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "accueilview", caption = "Accueil", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var de = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "produitCollectionView", caption = "Produits", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(de);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "produitCollectionView", caption = "Produits", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var dh = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cdevisCollectionView", caption = "Devis", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dh);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cdevisCollectionView", caption = "Devis", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var di = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "ccommandeCollectionView", caption = "Commande Client", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(di);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "ccommandeCollectionView", caption = "Commande Client", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var dj = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cblCollectionView", caption = "Bons de livraison", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dj);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cblCollectionView", caption = "Bons de livraison", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var dk = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cticketCollectionView", caption = "Tickets", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dk);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cticketCollectionView", caption = "Tickets", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var dl = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cfactureCollectionView", caption = "Factures Vente", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dl);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cfactureCollectionView", caption = "Factures Vente", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var dm = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cavoirCollectionView", caption = "Avoirs Vente", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dm);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cavoirCollectionView", caption = "Avoirs Vente", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var dn = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fdevisCollectionView", caption = "Demande Prix", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dn);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fdevisCollectionView", caption = "Demande Prix", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var dev = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fcommandeCollectionView", caption = "Commande Achat", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dev);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fcommandeCollectionView", caption = "Commande Achat", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var dep = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fblCollectionView", caption = "Bons de reception", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dep);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fblCollectionView", caption = "Bons de reception", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var deq = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "ffactureCollectionView", caption = "Factures Achat", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(deq);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "ffactureCollectionView", caption = "Factures Achat", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
                 // Hidden when size/colour or multi-site is on, because those setups use their own
                 // stock screens, added as ids 149 and 150 in complementlink.
-                var der = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "stockCollectionView", caption = "Stock",niveauid = 0, ordre = k,isactif = !mydbinit.Istaillecouleur && !mydbinit.ismultisite };
-                lseldes.Add(der);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "stockCollectionView", caption = "Stock",niveauid = 0, ordre = k,isactif = !mydbinit.Istaillecouleur && !mydbinit.ismultisite });
                 k = k + 1;
                
                 // Replaced by the size/colour barcode screen (id 143) when Istaillecouleur is set.
-                var barlist = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "barcodeprintView", caption = "Code à barre", niveauid = 0, ordre = k, isactif = !mydbinit.Istaillecouleur };
-                lseldes.Add(barlist);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "barcodeprintView", caption = "Code à barre", niveauid = 0, ordre = k, isactif = !mydbinit.Istaillecouleur });
                 k = k + 1;
                 mylink.lsbacklink = lseldes;
 
@@ -265,21 +251,16 @@ namespace Galvalia.ViewModels
 
                 lseldes = new ObservableCollection<backlink>();
 
-                var dc = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "produitCollectionView", caption = "Produits", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dc);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "produitCollectionView", caption = "Produits", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var db = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "clientCollectionView", caption = "Clients", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(db);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "clientCollectionView", caption = "Clients", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var da = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fournisseurCollectionView", caption = "Fournisseurs", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(da);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fournisseurCollectionView", caption = "Fournisseurs", niveauid = 0, ordre = k, isactif = true });
                
                 k = k + 1;
-                var ct = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "reclamationcltCollectionView", caption = "Réclamations Clients", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ct);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "reclamationcltCollectionView", caption = "Réclamations Clients", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var cs = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "importxlsView", caption = "Import XLS", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(cs);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "importxlsView", caption = "Import XLS", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
 
 
@@ -299,36 +280,27 @@ namespace Galvalia.ViewModels
 
                 lseldes = new ObservableCollection<backlink>();
                
-                var dg = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cblplanning", caption = "Planning Vente", niveauid = 0, ordre = k, isactif = false };
-                lseldes.Add(dg);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cblplanning", caption = "Planning Vente", niveauid = 0, ordre = k, isactif = false });
                 // k is advanced twice here, so id 21 is never used. The "Devis" link below gets id
                 // 22, and every later id depends on this skip.
                 k = k + 1;
                 k = k + 1;
-                var one = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cdevisCollectionView", caption = "Devis", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(one);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cdevisCollectionView", caption = "Devis", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
                 // Shown only when a second order type is configured (typecommande2id > 0).
-                var di1 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "ccommande2CollectionView", caption = "Commande PF", niveauid = 0, ordre = k, isactif = mydbinit.typecommande2id > 0 };
-                lseldes.Add(di1);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "ccommande2CollectionView", caption = "Commande PF", niveauid = 0, ordre = k, isactif = mydbinit.typecommande2id > 0 });
                 k = k + 1;
-                var df = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "ccommandeCollectionView", caption = "Bons de commande", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(df);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "ccommandeCollectionView", caption = "Bons de commande", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var di2 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cblCollectionView", caption = "Bons de livraison", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(di2);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cblCollectionView", caption = "Bons de livraison", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var dj2 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cticketCollectionView", caption = "Tickets de vente", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dj2);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cticketCollectionView", caption = "Tickets de vente", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var dl2 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cfactureCollectionView", caption = "Factures Vente", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dl2);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cfactureCollectionView", caption = "Factures Vente", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var cpb = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cbrCollectionView", caption = "Bons de retour", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(cpb);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cbrCollectionView", caption = "Bons de retour", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var dm2 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cavoirCollectionView", caption = "Avoirs", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dm2);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cavoirCollectionView", caption = "Avoirs", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
 
                 mylink.lsbacklink = lseldes;
@@ -350,20 +322,15 @@ namespace Galvalia.ViewModels
 
                 lseldes = new ObservableCollection<backlink>();
 
-                var dre = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "importcfactureView", caption = "Import Factures Vente", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dre);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "importcfactureView", caption = "Import Factures Vente", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var drf = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "importfactureView", caption = "Import Bls Vente", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(drf);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "importfactureView", caption = "Import Bls Vente", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var drg = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "importticketView", caption = "Import Tickets Vente", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(drg);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "importticketView", caption = "Import Tickets Vente", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var dri = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "importachatView", caption = "Import BL Achats", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(dri);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "importachatView", caption = "Import BL Achats", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var drh = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "importffactureView", caption = "Import Factures Achats", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(drh);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "importffactureView", caption = "Import Factures Achats", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
 
                 mylink.lsbacklink = lseldes;
@@ -382,23 +349,17 @@ namespace Galvalia.ViewModels
 
                 lseldes = new ObservableCollection<backlink>();
 
-                var ca = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fdevisCollectionView", caption = "Demande de prix", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ca);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fdevisCollectionView", caption = "Demande de prix", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var cb = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fcommandeCollectionView", caption = "Bons de commande", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(cb);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fcommandeCollectionView", caption = "Bons de commande", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var cd = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fblCollectionView", caption = "Bons de reception", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(cd);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fblCollectionView", caption = "Bons de reception", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ce = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "ffactureCollectionView", caption = "Factures Achat", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ce);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "ffactureCollectionView", caption = "Factures Achat", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var cf = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fbrCollectionView", caption = "Retours Achat", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(cf);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fbrCollectionView", caption = "Retours Achat", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var cw = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "favoirCollectionView", caption = "Avoirs Achat", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(cw);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "favoirCollectionView", caption = "Avoirs Achat", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
                 mylink.lsbacklink = lseldes;
 
@@ -415,43 +376,31 @@ namespace Galvalia.ViewModels
 
                 lseldes = new ObservableCollection<backlink>();
 
-                var eb1 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "produitCollectionView", caption = "Produits", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eb1);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "produitCollectionView", caption = "Produits", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eb = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "produitmpCollectionView", caption = "Matières Premières", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eb);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "produitmpCollectionView", caption = "Matières Premières", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eb3 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "nomenclatureCollectionView", caption = "Formules PF", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eb3);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "nomenclatureCollectionView", caption = "Formules PF", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eba = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "nomenclaturesfCollectionView", caption = "Formules SF", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eba);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "nomenclaturesfCollectionView", caption = "Formules SF", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
                 // The caption is built from the configured label for the production sheet, so it
                 // changes with that setting.
-                var eb31 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fichesuiveuseCollectionView", caption = mydbinit.libellefichesuiveuse + " PF", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eb31);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fichesuiveuseCollectionView", caption = mydbinit.libellefichesuiveuse + " PF", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eb4 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fichesuiveusesfCollectionView", caption = mydbinit.libellefichesuiveuse+" SF", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eb4);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fichesuiveusesfCollectionView", caption = mydbinit.libellefichesuiveuse+" SF", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eb5 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "nomenclatureessaiCollectionView", caption = "Formules Essais", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eb5);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "nomenclatureessaiCollectionView", caption = "Formules Essais", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eb6 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fichesuiveuseversionCollectionView", caption = "FicheSuiveuse Essais", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eb6);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fichesuiveuseversionCollectionView", caption = "FicheSuiveuse Essais", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eb7 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "echantillonCollectionView", caption = "Echantillons", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eb7);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "echantillonCollectionView", caption = "Echantillons", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eb8 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "suiviecmdprodView", caption = "Suivie Production", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eb8);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "suiviecmdprodView", caption = "Suivie Production", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eb9 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "planningprodCollectionView", caption = "Planning journalier", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eb9);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "planningprodCollectionView", caption = "Planning journalier", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eb10 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "configfichesuiveuseView", caption = "Paramétres Ordre de fabrication", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eb10);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "configfichesuiveuseView", caption = "Paramétres Ordre de fabrication", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
 
                 mylink.lsbacklink = lseldes;
@@ -469,44 +418,31 @@ namespace Galvalia.ViewModels
 
                 lseldes = new ObservableCollection<backlink>();
                
-                var ec = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "creglementCollectionView", caption = "Reglements Client", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ec);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "creglementCollectionView", caption = "Reglements Client", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ed = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "freglementCollectionView", caption = "Reglement Fournisseur", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ed);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "freglementCollectionView", caption = "Reglement Fournisseur", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ee = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cretenueCollectionView", caption = "Retenues Client", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ee);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cretenueCollectionView", caption = "Retenues Client", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ef = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fretenueCollectionView", caption = "Retenues Fournisseur", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ef);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fretenueCollectionView", caption = "Retenues Fournisseur", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eg = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "depenseCollectionView", caption = "Depenses", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eg);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "depenseCollectionView", caption = "Depenses", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eh = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "alimentationCollectionView", caption = "Alimentations", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eh);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "alimentationCollectionView", caption = "Alimentations", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ei = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "releveclientwindowView", caption = "Relevé Clients", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ei);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "releveclientwindowView", caption = "Relevé Clients", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ej = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "releveclientmultipleView", caption = "Liste Relevés Clients", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ej);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "releveclientmultipleView", caption = "Liste Relevés Clients", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ek = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "relevefournisseurwindowView", caption = "Relevé Fournisseurs", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ek);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "relevefournisseurwindowView", caption = "Relevé Fournisseurs", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var el = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "relevefournisseurmultipleView", caption = "Liste Relevés Fournisseurs", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(el);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "relevefournisseurmultipleView", caption = "Liste Relevés Fournisseurs", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var em = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "echeanceView", caption = "Suivie écheancier", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(em);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "echeanceView", caption = "Suivie écheancier", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var en = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "balanceView", caption = "Balance", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(en);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "balanceView", caption = "Balance", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eo = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "chargefixeprevCollectionView", caption = "Charges fixes", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eo);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "chargefixeprevCollectionView", caption = "Charges fixes", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
                 mylink.lsbacklink = lseldes;
 
@@ -526,11 +462,9 @@ namespace Galvalia.ViewModels
                 lseldes = new ObservableCollection<backlink>();
 
                 
-                var jk = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "codesoldepromoCollectionView", caption = "SoldePromos", niveauid = 0, ordre = k, isactif = mydbinit.issoldepromo };
-                lseldes.Add(jk);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "codesoldepromoCollectionView", caption = "SoldePromos", niveauid = 0, ordre = k, isactif = mydbinit.issoldepromo });
                 k = k + 1;
-                var jl = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "codepromoCollectionView", caption = "Promotions", niveauid = 0, ordre = k, isactif = mydbinit.ispromotion };
-                lseldes.Add(jl);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "codepromoCollectionView", caption = "Promotions", niveauid = 0, ordre = k, isactif = mydbinit.ispromotion });
                 k = k + 1;
 
                 mylink.lsbacklink = lseldes;
@@ -547,23 +481,17 @@ namespace Galvalia.ViewModels
                 #region "Module Link"
                 lseldes = new ObservableCollection<backlink>();
 
-                var fa = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "mouvementbancaireView", caption = "Mouvements bancaires", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fa);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "mouvementbancaireView", caption = "Mouvements bancaires", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var fb0 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "agencebCollectionView", caption = "Banques", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fb0);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "agencebCollectionView", caption = "Banques", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var fb = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "carnetchequeCollectionView", caption = "Chéquiers", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fb);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "carnetchequeCollectionView", caption = "Chéquiers", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var fc = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "bordereauCollectionView", caption = "Bordereaux", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fc);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "bordereauCollectionView", caption = "Bordereaux", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var fd = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cpointageCollectionView", caption = "Pointages Vente", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fd);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cpointageCollectionView", caption = "Pointages Vente", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var fe = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fpointageCollectionView", caption = "Pointages Achat", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fe);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "fpointageCollectionView", caption = "Pointages Achat", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
                 mylink.lsbacklink = lseldes;
 
@@ -580,29 +508,21 @@ namespace Galvalia.ViewModels
                 #region "Module Link"
 
                 lseldes = new ObservableCollection<backlink>();
-                var fg = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journalproduitView", caption = "Journal Produit", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fg);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journalproduitView", caption = "Journal Produit", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var zab = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journalventenegatifView", caption = "Journal Stock Négatif", niveauid = 0, ordre = k, isactif = mydbinit.isjournalnegatif };
-                lseldes.Add(zab);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journalventenegatifView", caption = "Journal Stock Négatif", niveauid = 0, ordre = k, isactif = mydbinit.isjournalnegatif });
                 k = k + 1;
-                var fh = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "verifstockView", caption = "Journal Stock", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fh);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "verifstockView", caption = "Journal Stock", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var fi = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journaldocumentView", caption = "Journal Document", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fi);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journaldocumentView", caption = "Journal Document", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var fjcom = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "produitcommissionView", caption = "Commission/Produit", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fjcom);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "produitcommissionView", caption = "Commission/Produit", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var fj1 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journalcommissionView", caption = "Journal Commission", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fj1);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journalcommissionView", caption = "Journal Commission", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var fj = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journalreglementView", caption = "Journal Reglement", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fj);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journalreglementView", caption = "Journal Reglement", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var fk = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journaltransactionView", caption = "Journal Transactions", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fk);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journaltransactionView", caption = "Journal Transactions", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
 
                 mylink.lsbacklink = lseldes;
@@ -621,44 +541,31 @@ namespace Galvalia.ViewModels
 
                 lseldes = new ObservableCollection<backlink>();
 
-                var ep12 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "stockCollectionView", caption = "Stock general", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ep12);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "stockCollectionView", caption = "Stock general", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ep13 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "stockbydateView", caption = "Stock/Date", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ep13);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "stockbydateView", caption = "Stock/Date", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ep3 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "stockctView", caption = "Stock Couleur-Taille", niveauid = 0, ordre = k, isactif = mydbinit.Istaillecouleur };
-                lseldes.Add(ep3);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "stockctView", caption = "Stock Couleur-Taille", niveauid = 0, ordre = k, isactif = mydbinit.Istaillecouleur });
                 k = k + 1;
-                var ep4 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "stocktcCollectionView", caption = "Stock C/T", niveauid = 0, ordre = k, isactif = mydbinit.Istaillecouleur };
-                lseldes.Add(ep4);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "stocktcCollectionView", caption = "Stock C/T", niveauid = 0, ordre = k, isactif = mydbinit.Istaillecouleur });
                 k = k + 1;
-                var ep5 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "sortieprodView", caption = "Sortie Production", niveauid = 0, ordre = k, isactif = mydbinit.isproduction };
-                lseldes.Add(ep5);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "sortieprodView", caption = "Sortie Production", niveauid = 0, ordre = k, isactif = mydbinit.isproduction });
                 k = k + 1;
-                var ep55 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "retourprodView", caption = "Retour Production", niveauid = 0, ordre = k, isactif = mydbinit.isproduction };
-                lseldes.Add(ep55);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "retourprodView", caption = "Retour Production", niveauid = 0, ordre = k, isactif = mydbinit.isproduction });
                 k = k + 1;
-                var ep6 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "stockcltView", caption = "Stock/CLient", niveauid = 0, ordre = k, isactif = mydbinit.isproduction };
-                lseldes.Add(ep6);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "stockcltView", caption = "Stock/CLient", niveauid = 0, ordre = k, isactif = mydbinit.isproduction });
                 k = k + 1;
-                var ep7 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cbltCollectionView", caption = "BL Transport", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ep7);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "cbltCollectionView", caption = "BL Transport", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ep8 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "bontransfertCollectionView", caption = "Transferts", niveauid = 0, ordre = k, isactif = mydbinit.ismultisite };
-                lseldes.Add(ep8);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "bontransfertCollectionView", caption = "Transferts", niveauid = 0, ordre = k, isactif = mydbinit.ismultisite });
                 k = k + 1;
-                var ep9 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "reassortView", caption = "Réassort Stock", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ep9);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "reassortView", caption = "Réassort Stock", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ep10 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "inventaireCollectionView", caption = "Inventaires", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ep10);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "inventaireCollectionView", caption = "Inventaires", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ep11 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "bonsortieCollectionView", caption = "Bons de Sortie", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ep11);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "bonsortieCollectionView", caption = "Bons de Sortie", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ep14 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "bonentreeCollectionView", caption = "Bons Entrées", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ep14);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "bonentreeCollectionView", caption = "Bons Entrées", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
 
                 mylink.lsbacklink = lseldes;
@@ -676,29 +583,21 @@ namespace Galvalia.ViewModels
 
                 lseldes = new ObservableCollection<backlink>();
 
-                var egf = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "rotationarticleparzoneView", caption = "Rotation Article/Zone", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(egf);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "rotationarticleparzoneView", caption = "Rotation Article/Zone", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var egw = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "venterubriqueView", caption = "Vente Par Rubrique", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(egw);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "venterubriqueView", caption = "Vente Par Rubrique", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ege = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "margeproduitView", caption = "Marge Bénéficiaire", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ege);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "margeproduitView", caption = "Marge Bénéficiaire", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var egr = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "achatrubriqueView", caption = "Achat Par Rubrique", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(egr);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "achatrubriqueView", caption = "Achat Par Rubrique", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ebaf = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journalproductionView", caption = "Synthése Production", niveauid = 0, ordre = k, isactif = mydbinit.isproduction };
-                lseldes.Add(ebaf);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "journalproductionView", caption = "Synthése Production", niveauid = 0, ordre = k, isactif = mydbinit.isproduction });
                 k = k + 1;
-                var eba1 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "suiviecheanceView", caption = "Synthése géneral", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eba1);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "suiviecheanceView", caption = "Synthése géneral", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eba2 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "facturesnonregleesView", caption = "Factures non règlées", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eba2);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "facturesnonregleesView", caption = "Factures non règlées", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var eba3 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "bordereauLivraisonCollectionView", caption = "Bordereaux Livraison", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(eba3);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "bordereauLivraisonCollectionView", caption = "Bordereaux Livraison", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
                 mylink.lsbacklink = lseldes;
                 Myinitlink.AddRange(lseldes);
@@ -715,50 +614,35 @@ namespace Galvalia.ViewModels
 
                 lseldes = new ObservableCollection<backlink>();
 
-                var fy = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "uniteView", caption = "Unites", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fy);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "uniteView", caption = "Unites", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var frs = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "uniteventeView", caption = "Unites Vente", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(frs);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "uniteventeView", caption = "Unites Vente", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var gen = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "centrechargeView", caption = "Centres des charges", niveauid = 0, ordre = k, isactif = mydbinit.isproduction };
-                lseldes.Add(gen);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "centrechargeView", caption = "Centres des charges", niveauid = 0, ordre = k, isactif = mydbinit.isproduction });
                 k = k + 1;
-                var get = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "etatcommandeView", caption = "Etats Commande", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(get);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "etatcommandeView", caption = "Etats Commande", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ggg = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "tarifView", caption = "Tarifs", niveauid = 0, ordre = k, isactif = mydbinit.ismultitarif };
-                lseldes.Add(ggg);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "tarifView", caption = "Tarifs", niveauid = 0, ordre = k, isactif = mydbinit.ismultitarif });
                 k = k + 1;
-                var hex = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "statusreglementView", caption = "Status Reglement", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(hex);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "statusreglementView", caption = "Status Reglement", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var hhh = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "modalitereglementView", caption = "Modalité Reglement", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(hhh);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "modalitereglementView", caption = "Modalité Reglement", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ids = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "taxefamilleView", caption = "Taxes familles", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ids);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "taxefamilleView", caption = "Taxes familles", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var iii = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "agencebCollectionView", caption = "Banques", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(iii);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "agencebCollectionView", caption = "Banques", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var img = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "vehiculeView", caption = "Véhicules", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(img);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "vehiculeView", caption = "Véhicules", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ins = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "tailleCollectionView", caption = "Tailles", niveauid = 0, ordre = k, isactif = mydbinit.Istaillecouleur };
-                lseldes.Add(ins);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "tailleCollectionView", caption = "Tailles", niveauid = 0, ordre = k, isactif = mydbinit.Istaillecouleur });
                 k = k + 1;
-                var int1 = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "couleurCollectionView", caption = "Couleurs", niveauid = 0, ordre = k, isactif = mydbinit.Istaillecouleur };
-                lseldes.Add(int1);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "couleurCollectionView", caption = "Couleurs", niveauid = 0, ordre = k, isactif = mydbinit.Istaillecouleur });
                 k = k + 1;
-                var key = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "gamme1CollectionView", caption = "Gammes", niveauid = 0, ordre = k, isactif = mydbinit.Istaillecouleur };
-                lseldes.Add(key);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "gamme1CollectionView", caption = "Gammes", niveauid = 0, ordre = k, isactif = mydbinit.Istaillecouleur });
                 k = k + 1;
-                var lat = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "phaseproductionCollectionView", caption = "Phase Production", niveauid = 0, ordre = k, isactif = mydbinit.isproduction };
-                lseldes.Add(lat);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "phaseproductionCollectionView", caption = "Phase Production", niveauid = 0, ordre = k, isactif = mydbinit.isproduction });
                 k = k + 1;
-                var let = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "modecommissionView", caption = "Mode Commission", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(let);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "modecommissionView", caption = "Mode Commission", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
 
                 mylink.lsbacklink = lseldes;
@@ -778,41 +662,29 @@ namespace Galvalia.ViewModels
 
                 // niveauid 2 keeps this link away from every non-root user. User 1 sees levels 0
                 // and 1, and other users see level 0 only (see CreateModules).
-                var lng = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "backlinkView", caption = "Backoffice links", niveauid = 2, ordre = k, isactif = true };
-                lseldes.Add(lng);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "backlinkView", caption = "Backoffice links", niveauid = 2, ordre = k, isactif = true });
                 k = k + 1;
-                var lot = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "userdroitCollectionView", caption = "Users droits", niveauid = 1, ordre = k, isactif = true };
-                lseldes.Add(lot);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "userdroitCollectionView", caption = "Users droits", niveauid = 1, ordre = k, isactif = true });
                 k = k + 1;
-                var mmm = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "typedroitCollectionView", caption = "Types droits", niveauid = 2, ordre = k, isactif = true };
-                lseldes.Add(mmm);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "typedroitCollectionView", caption = "Types droits", niveauid = 2, ordre = k, isactif = true });
                 k = k + 1;
-                var msg = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "recalculstockView", caption = "Recalcul Stock", niveauid = 2, ordre = k, isactif = true };
-                lseldes.Add(msg);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "recalculstockView", caption = "Recalcul Stock", niveauid = 2, ordre = k, isactif = true });
                 k = k + 1;
-                var nbr = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "MybackupView", caption = "Sauvegarde", niveauid = 1, ordre = k, isactif = true };
-                lseldes.Add(nbr);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "MybackupView", caption = "Sauvegarde", niveauid = 1, ordre = k, isactif = true });
                 k = k + 1;
-                var nmb = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "societeView", caption = "Identification", niveauid = 1, ordre = k, isactif = true };
-                lseldes.Add(nmb);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "societeView", caption = "Identification", niveauid = 1, ordre = k, isactif = true });
                 k = k + 1;
-                var niv = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "employeeView", caption = "Employées", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(niv);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "employeeView", caption = "Employées", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var nom = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "siteCollectionView", caption = "Sites", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(nom);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "siteCollectionView", caption = "Sites", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var non = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "userCollectionView", caption = "Utilisateurs", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(non);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "userCollectionView", caption = "Utilisateurs", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var not = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "defaultConfigView", caption = "Configuration Initiale", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(not);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "defaultConfigView", caption = "Configuration Initiale", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var now = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "masterreportCollectionView", caption = "Master Report", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(now);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "masterreportCollectionView", caption = "Master Report", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var obj = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "exportcfactureView", caption = "Export FACTSUSPENSION", niveauid = 2, ordre = k, isactif = true };
-                lseldes.Add(obj);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "exportcfactureView", caption = "Export FACTSUSPENSION", niveauid = 2, ordre = k, isactif = true });
                 k = k + 1;
 
                 mylink.lsbacklink = lseldes;
@@ -830,29 +702,21 @@ namespace Galvalia.ViewModels
 
                 lseldes = new ObservableCollection<backlink>();
 
-                var oui = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "groupeView", caption = "Groupes", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(oui);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "groupeView", caption = "Groupes", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var fml = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "familleView", caption = "Familles", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(fml);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "familleView", caption = "Familles", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var pao = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "categoryView", caption = "Rayons", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(pao);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "categoryView", caption = "Rayons", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var pmp = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "category2View", caption = "Marques", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(pmp);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "category2View", caption = "Marques", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var ppp = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "category4View", caption = "Saisons", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(ppp);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "category4View", caption = "Saisons", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var prr = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "familleclientCollectionView", caption = "Familles client", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(prr);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "familleclientCollectionView", caption = "Familles client", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var qqq = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "famillefournisseurCollectionView", caption = "Familles fournisseur", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(qqq);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "famillefournisseurCollectionView", caption = "Familles fournisseur", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
-                var qte = new backlink { backlinkid = k, backgrlinkid = ii, libelle = "clientcategorie2CollectionView", caption = "Zone", niveauid = 0, ordre = k, isactif = true };
-                lseldes.Add(qte);
+                lseldes.Add(new backlink { backlinkid = k, backgrlinkid = ii, libelle = "clientcategorie2CollectionView", caption = "Zone", niveauid = 0, ordre = k, isactif = true });
                 k = k + 1;
                 mylink.lsbacklink = lseldes;
                 Myinitlink.AddRange(lseldes);
