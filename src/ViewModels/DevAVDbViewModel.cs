@@ -786,239 +786,239 @@ namespace Galvalia.ViewModels
                 // Continues the id sequence where initgroupelink stops (137). Ids are fixed per
                 // screen, so never renumber an existing entry here.
                 var k = 138;
-                var dmk = new List<backlink>();
-                var dek  = createlink(k, 12, "rapportmvtcltsView", "Mouvements Clients", 0, k, true);
+                var liensmanquants = new List<backlink>();
+                var lien  = createlink(k, 12, "rapportmvtcltsView", "Mouvements Clients", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
                
 
                 k = 139;
-                dek = createlink(k, 12, "rapportmensuelView", "Rapport Mensuel", 0, k, true);
+                lien = createlink(k, 12, "rapportmensuelView", "Rapport Mensuel", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k =140;
-                dek = createlink(k, 12, "rapportjournalierView", "Rapport Journalier", 0, k, true);
+                lien = createlink(k, 12, "rapportjournalierView", "Rapport Journalier", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 142;
-                dek = createlink(k, 11, "reassortCollectionView", "Réassort Stock T/C", 0, k, mydbinit.Istaillecouleur);
+                lien = createlink(k, 11, "reassortCollectionView", "Réassort Stock T/C", 0, k, mydbinit.Istaillecouleur);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
                 
 
                 k = 143;
-                dek = createlink(k, 1, "barcodeprintctView", "Code à Barre", 0, k, mydbinit.Istaillecouleur);
+                lien = createlink(k, 1, "barcodeprintctView", "Code à Barre", 0, k, mydbinit.Istaillecouleur);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 144;
-                dek = createlink(k, 12, "syntheseventeView", "Synthèse Vente", 0, k, mydbinit.Istaillecouleur);
+                lien = createlink(k, 12, "syntheseventeView", "Synthèse Vente", 0, k, mydbinit.Istaillecouleur);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 145;
-                dek = createlink(k, 11, "dispatchingView", "Dispatching", 0, k, mydbinit.Istaillecouleur);
+                lien = createlink(k, 11, "dispatchingView", "Dispatching", 0, k, mydbinit.Istaillecouleur);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 146;
-                dek = createlink(k, 11, "demandetransfertCollectionView", "Demande Transfert", 0, k, mydbinit.ismultisite);
+                lien = createlink(k, 11, "demandetransfertCollectionView", "Demande Transfert", 0, k, mydbinit.ismultisite);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 147;
-                dek = createlink(k, 2, "bonconventionCollectionView", "Bons de convention", 0, k, mydbinit.Istaillecouleur);
+                lien = createlink(k, 2, "bonconventionCollectionView", "Bons de convention", 0, k, mydbinit.Istaillecouleur);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 148;                         
-                dek = createlink(k, 3, "journalcaisseCollectionView", "Journal Caisse", 0, k, mydbinit.Istaillecouleur);
+                lien = createlink(k, 3, "journalcaisseCollectionView", "Journal Caisse", 0, k, mydbinit.Istaillecouleur);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 149;
-                dek = createlink(k, 11, "stockmultisiteView", "Stock Multi-site", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite);
+                lien = createlink(k, 11, "stockmultisiteView", "Stock Multi-site", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 150;
-                dek = createlink(k, 11, "stockgeneralctView", "Stock Géneral", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite);
+                lien = createlink(k, 11, "stockgeneralctView", "Stock Géneral", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
 
                 k = 151;
-                dek = createlink(k, 11, "alimentationstockView", "Alimentation Stock", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite);
+                lien = createlink(k, 11, "alimentationstockView", "Alimentation Stock", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 152;
-                dek = createlink(k, 16, "produitwebView", "Produits Web", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite && (mydbinit.modewebid > 0));
+                lien = createlink(k, 16, "produitwebView", "Produits Web", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite && (mydbinit.modewebid > 0));
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 153;
-                dek = createlink(k, 16, "categorywebView", "Categories Web", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite && (mydbinit.modewebid > 0));
+                lien = createlink(k, 16, "categorywebView", "Categories Web", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite && (mydbinit.modewebid > 0));
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 154;
-                dek = createlink(k, 3, "facturationjournalierView", "Facturation Journalier", 0, k, (mydbinit.site1id > 0));
+                lien = createlink(k, 3, "facturationjournalierView", "Facturation Journalier", 0, k, (mydbinit.site1id > 0));
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 155;
-                dek = createlink(k, 16, "produitstoupdateView", "Mise à jour Web", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite && (mydbinit.modewebid > 0));
+                lien = createlink(k, 16, "produitstoupdateView", "Mise à jour Web", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite && (mydbinit.modewebid > 0));
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
 
                 k = 156;
-                dek = createlink(k, 10, "mvtsproduitsView", "Mouvement des Produits", 0, k, mydbinit.Istaillecouleur);
+                lien = createlink(k, 10, "mvtsproduitsView", "Mouvement des Produits", 0, k, mydbinit.Istaillecouleur);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 157;
-                dek = createlink(k, 10, "etatstockView", "Etat de Stock", 0, k, mydbinit.Istaillecouleur);
+                lien = createlink(k, 10, "etatstockView", "Etat de Stock", 0, k, mydbinit.Istaillecouleur);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 158;
-                dek = createlink(k, 2, "exportcomptaView", "Export Comptabilité", 0, k, mydbinit.isbaseexport);
+                lien = createlink(k, 2, "exportcomptaView", "Export Comptabilité", 0, k, mydbinit.isbaseexport);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 159;
-                dek = createlink(k, 17, "ficheprodchiffrageCollectionView", "Fiche Production", 0, k, mydbinit.ischiffrage);
+                lien = createlink(k, 17, "ficheprodchiffrageCollectionView", "Fiche Production", 0, k, mydbinit.ischiffrage);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 160;
-                dek = createlink(k, 17, "propositionachatView", "Propositions Achat", 0, k, mydbinit.ischiffrage);
+                lien = createlink(k, 17, "propositionachatView", "Propositions Achat", 0, k, mydbinit.ischiffrage);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 161;
-                dek = createlink(k, 17, "chiffrageCollectionView", "Chiffrages", 0, k, mydbinit.ischiffrage);
+                lien = createlink(k, 17, "chiffrageCollectionView", "Chiffrages", 0, k, mydbinit.ischiffrage);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 162;
-                dek = createlink(k, 17, "recapmanquechiffrageView", "Liste matières manquants", 0, k, mydbinit.ischiffrage);
+                lien = createlink(k, 17, "recapmanquechiffrageView", "Liste matières manquants", 0, k, mydbinit.ischiffrage);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 163;
-                dek = createlink(k, 12, "tableaucomparatifView", "Tableaux Comparatifs", 0, k, true);
+                lien = createlink(k, 12, "tableaucomparatifView", "Tableaux Comparatifs", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 164;
-                dek = createlink(k, 12, "analyseurgeneralView", "Analyseur Général", 0, k, true);
+                lien = createlink(k, 12, "analyseurgeneralView", "Analyseur Général", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 165;
-                dek = createlink(k, 18, "projetdevCollectionView", "Projets Développement", 0, k, true);
+                lien = createlink(k, 18, "projetdevCollectionView", "Projets Développement", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 166;
-                dek = createlink(k, 2, "prospectCollectionView", "Prospects", 0, k, true);
+                lien = createlink(k, 2, "prospectCollectionView", "Prospects", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 167;
-                dek = createlink(k, 18, "echantillonCollectionView", "Echantillons", 0, k, true);
+                lien = createlink(k, 18, "echantillonCollectionView", "Echantillons", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 168;
-                dek = createlink(k, 18, "prospectCollectionView", "Prospects", 0, k, true);
+                lien = createlink(k, 18, "prospectCollectionView", "Prospects", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 169;
-                dek = createlink(k, 13, "typematiereView", "Type matières", 0, k, true);
+                lien = createlink(k, 13, "typematiereView", "Type matières", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 170;
-                dek = createlink(k, 13, "emplacementView", "Emplacements", 0, k, true);
+                lien = createlink(k, 13, "emplacementView", "Emplacements", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 172;
-                dek = createlink(k, 13, "fabriquantView", "Fabriquants", 0, k, true);
+                lien = createlink(k, 13, "fabriquantView", "Fabriquants", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 // The cash-desk entry uses the separate id 888. It is created only when iscaisse
@@ -1026,154 +1026,154 @@ namespace Galvalia.ViewModels
                 if (mydbinit.iscaisse) 
                 {
                     k = 888;
-                    dek = createlink(k, 1, "menuView", "Caisse", 0, k, true);
+                    lien = createlink(k, 1, "menuView", "Caisse", 0, k, true);
                     if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                     {
-                        dmk.Add(dek);
+                        liensmanquants.Add(lien);
                     }
                 }
 
                 k = 173;
-                dek = createlink(k, 19, "fblbobineCollectionView", "Bons Reception Bobines", 0, k, mydbinit.isstockbybobine);
+                lien = createlink(k, 19, "fblbobineCollectionView", "Bons Reception Bobines", 0, k, mydbinit.isstockbybobine);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 174;
-                dek = createlink(k, 19, "stockbobineView", "Stock/Bobine", 0, k, mydbinit.isstockbybobine);
+                lien = createlink(k, 19, "stockbobineView", "Stock/Bobine", 0, k, mydbinit.isstockbybobine);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 175;
-                dek = createlink(k, 19, "btbobineCollectionView", "Transfert Bobines", 0, k, mydbinit.isstockbybobine);
+                lien = createlink(k, 19, "btbobineCollectionView", "Transfert Bobines", 0, k, mydbinit.isstockbybobine);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 176;
-                dek = createlink(k, 19, "sortieprodbobineView", "Sortie Bobines", 0, k, mydbinit.isstockbybobine);
+                lien = createlink(k, 19, "sortieprodbobineView", "Sortie Bobines", 0, k, mydbinit.isstockbybobine);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 177;
-                dek = createlink(k, 19, "entreeprodbobineView", "Entree Bobines", 0, k, mydbinit.isstockbybobine);
+                lien = createlink(k, 19, "entreeprodbobineView", "Entree Bobines", 0, k, mydbinit.isstockbybobine);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 178;
-                dek = createlink(k, 2, "interventionCollectionView", "Interventions", 0, k, mydbinit.isstockbybobine);
+                lien = createlink(k, 2, "interventionCollectionView", "Interventions", 0, k, mydbinit.isstockbybobine);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 179;
-                dek = createlink(k, 11, "suiviealimentationstockView", "Suivie Alimentation", 0, k, mydbinit.Istaillecouleur);
+                lien = createlink(k, 11, "suiviealimentationstockView", "Suivie Alimentation", 0, k, mydbinit.Istaillecouleur);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 180;
-                dek = createlink(k, 11, "suiviedemandetransfertView", "Suivie Demandes Transferts", 0, k, mydbinit.Istaillecouleur);
+                lien = createlink(k, 11, "suiviedemandetransfertView", "Suivie Demandes Transferts", 0, k, mydbinit.Istaillecouleur);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 181;
-                dek = createlink(k, 10, "cticketacompteView", "Journal Tickets", 0, k, true);
+                lien = createlink(k, 10, "cticketacompteView", "Journal Tickets", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 182;
-                dek = createlink(k, 15, "category3View", "Modeles", 0, k, true);
+                lien = createlink(k, 15, "category3View", "Modeles", 0, k, true);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 183;
-                dek = createlink(k, 16, "shopifyimageView", "Images/Gallery", 0, k, mydbinit.Istaillecouleur && (mydbinit.modewebid > 0) && (mydbinit.modewebApi > 2));
+                lien = createlink(k, 16, "shopifyimageView", "Images/Gallery", 0, k, mydbinit.Istaillecouleur && (mydbinit.modewebid > 0) && (mydbinit.modewebApi > 2));
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 184;
-                dek = createlink(k, 2, "tarifcategclientfamsfamView", "Remise/Categorieclient", 0, k, mydbinit.modemultitarif == 3);
+                lien = createlink(k, 2, "tarifcategclientfamsfamView", "Remise/Categorieclient", 0, k, mydbinit.modemultitarif == 3);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 185;
-                dek = createlink(k, 19, "synthesebobineView", "Suivie Bobines", 0, k, mydbinit.isstockbybobine);
+                lien = createlink(k, 19, "synthesebobineView", "Suivie Bobines", 0, k, mydbinit.isstockbybobine);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 186;
-                dek = createlink(k, 14, "siteView", "Sites", 0, k, mydbinit.ismultisite);
+                lien = createlink(k, 14, "siteView", "Sites", 0, k, mydbinit.ismultisite);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 187;
                 // Stored as inactive (false), so the screen stays hidden until the flag is changed
                 // in the database.
-                dek = createlink(k, 2, "tacheCollectionView", "Gestion des taches", 0, k, false);
+                lien = createlink(k, 2, "tacheCollectionView", "Gestion des taches", 0, k, false);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 188;
-                dek = createlink(k, 17, "configchiffrageView", "Config chiffrage", 0, k, mydbinit.modechiffrage == 1);
+                lien = createlink(k, 17, "configchiffrageView", "Config chiffrage", 0, k, mydbinit.modechiffrage == 1);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 189;
-                dek = createlink(k, 2, "clientsmsView", "Envoi SMS", 0, k, false);
+                lien = createlink(k, 2, "clientsmsView", "Envoi SMS", 0, k, false);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 k = 190;
-                dek = createlink(k, 11, "ecartinventairerecapView", "Comparatif Ecart", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite);
+                lien = createlink(k, 11, "ecartinventairerecapView", "Comparatif Ecart", 0, k, mydbinit.Istaillecouleur && mydbinit.ismultisite);
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
 
                 k = 191;
-                dek = createlink(k, 11, "bontransformationCollectionView", "Transformations", 0, k, (mydbinit.modetransformation > 0));
+                lien = createlink(k, 11, "bontransformationCollectionView", "Transformations", 0, k, (mydbinit.modetransformation > 0));
                 if (lsinit.Where(x => x.backlinkid == k).FirstOrDefault() == null)
                 {
-                    dmk.Add(dek);
+                    liensmanquants.Add(lien);
                 }
 
                 // All inserts share one transaction, so a failure rolls back the missing groups
                 // and links together and no partial set is left behind.
-                if (dmk != null)
+                if (liensmanquants != null)
                 {
-                    if (dmk.Any())
+                    if (liensmanquants.Any())
                     {
                         using (var ctx = new departmentContext())
                         {
@@ -1216,7 +1216,7 @@ namespace Galvalia.ViewModels
                                 // Only the links whose id was not found in lsinit are inserted, so
                                 // running this at each start adds nothing once the table is
                                 // complete.
-                                ctx.backlinks.AddRange(dmk);
+                                ctx.backlinks.AddRange(liensmanquants);
                                 ctx.SaveChanges();
 
                                 ctx.Database.CommitTransaction();
