@@ -381,8 +381,8 @@ namespace Galvalia.ViewModels
                 {
                     // Otherwise the dose is tied to the last type-11 line on the ticket. Without
                     // such a line the input is ignored.
-                    var eauD = LookUpdetctickets.LastOrDefault(x => x.produit.typeproduitid == 11);
-                    if (eauD != null)
+                    var lignebase = LookUpdetctickets.LastOrDefault(x => x.produit.typeproduitid == 11);
+                    if (lignebase != null)
                     {
                         var lignesdoses = LookUpdetctickets.Where(x => x.produit.typeproduitid == 10);
                         if (lignesdoses.Any())
@@ -415,8 +415,8 @@ namespace Galvalia.ViewModels
                                 {
                                     if (Selecteddetcticket.produit.typeproduitid == 11)
                                     {
-                                        eauD = Selecteddetcticket;
-                                        var refbase = eauD.produit.barcode2;
+                                        lignebase = Selecteddetcticket;
+                                        var refbase = lignebase.produit.barcode2;
                                         // The dose product's barcode2 is derived from the type-11
                                         // product's code: "e" becomes "b", then "t" becomes "bt",
                                         // both in lower case. The replacement order matters,
@@ -468,7 +468,7 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            var refbase = eauD.produit.barcode2;
+                            var refbase = lignebase.produit.barcode2;
                             refbase = refbase.ToLower().Replace("e", "b");
                             refbase = refbase.ToLower().Replace("t", "bt");
                             this.SelectedProduct = this.mycontext.produits.AsNoTracking().Where(x => x.typeproduitid == 10 && x.barcode2 != null && x.barcode2.ToLower() == refbase).FirstOrDefault();
@@ -605,15 +605,15 @@ namespace Galvalia.ViewModels
                 {
                     return;
                 }
-                var eauD = LookUpdetctickets.LastOrDefault(x => x.produit.typeproduitid == 11);
-                if (eauD != null)
+                var lignebase = LookUpdetctickets.LastOrDefault(x => x.produit.typeproduitid == 11);
+                if (lignebase != null)
                 {
                     // If the selected line is not type 11, the last type-11 line on the ticket
                     // becomes the selected line and receives the quantity.
                     if (Selecteddetcticket.produit.typeproduitid == 11)
                     {
-                        eauD = Selecteddetcticket;
-                        MyCurrentItem = eauD;
+                        lignebase = Selecteddetcticket;
+                        MyCurrentItem = lignebase;
                         decimal mqte = decimal.Parse(obj.ToString());
                         mqte = mqte / 1000;
                         Myqte = mqte;
@@ -628,8 +628,8 @@ namespace Galvalia.ViewModels
                     else
                     {
 
-                        Selecteddetcticket = eauD;
-                        MyCurrentItem = eauD;
+                        Selecteddetcticket = lignebase;
+                        MyCurrentItem = lignebase;
                         decimal mqte = decimal.Parse(obj.ToString());
                         mqte = mqte / 1000;
                         Myqte = mqte;
