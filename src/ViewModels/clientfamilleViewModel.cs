@@ -230,8 +230,8 @@ namespace Galvalia.ViewModels
                 // Deletion is refused while any client still references this family; the check
                 // uses the long-lived context, so it sees the database at query time, not cached
                 // rows.
-                var ihave = mycontext.clients.Where(x => x.clientfamilleid == MyCurrentItem.clientfamilleid).FirstOrDefault();
-                if (ihave != null)
+                var clientlie = mycontext.clients.Where(x => x.clientfamilleid == MyCurrentItem.clientfamilleid).FirstOrDefault();
+                if (clientlie != null)
                 {
                     DXMessageBox.Show("Suppression Impossible Zone utilisée");
                     return;
