@@ -413,12 +413,12 @@ namespace Galvalia.ViewModels
                 Expression<Func<Model.bontransformation, bool>> searchfilter = e => true;
                 MycurrentFilterDate = "";
                 CultureInfo provider = CultureInfo.CurrentCulture;
-                List<int> lette = new List<int>();
+                List<int> idsetats = new List<int>();
                 if (Selectedetats != null)
                 {
                     foreach (etatbl i in Selectedetats)
                     {
-                        lette.Add(i.etatblid);
+                        idsetats.Add(i.etatblid);
                     }
                 }
 
