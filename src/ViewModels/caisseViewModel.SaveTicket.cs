@@ -103,11 +103,11 @@ namespace Galvalia.ViewModels
 
                             if (DXMessageBox.Show("Acompte impossible pour passager", "Veuillez choisir  un client ", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                             {
-                                var newvv = new Galvalia.Views.Caisse.SearshClientView();
+                                var fenetreclient = new Galvalia.Views.Caisse.SearshClientView();
 
                                 var mydata = this;
-                                newvv.DataContext = mydata;
-                                var r = newvv.ShowDialog();
+                                fenetreclient.DataContext = mydata;
+                                var r = fenetreclient.ShowDialog();
                                 bool sansclient = false;
 
                                 if ((r != null))
