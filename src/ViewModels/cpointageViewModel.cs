@@ -77,10 +77,9 @@ namespace Galvalia.ViewModels
             try
             {
 
-                var xmade = obj;
-                if ((xmade != null) && (grid_detail2 == null))
+                if ((obj != null) && (grid_detail2 == null))
                 {
-                    grid_detail2 = (GridControl)xmade;
+                    grid_detail2 = (GridControl)obj;
 
                     Remplirbord(null);
 
