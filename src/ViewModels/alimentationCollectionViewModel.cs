@@ -50,10 +50,10 @@ namespace Galvalia.ViewModels
             // Lookupviews queries the database on every read, so each of these two lookups is a
             // separate call. A layout flagged isdefault wins; the standard layout is only the
             // fallback, and with neither Myviewid stays 0.
-            var viewonstandard = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
-            if (viewonstandard != null)
+            var defaultview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
+            if (defaultview != null)
             {
-                Myviewid = viewonstandard.masterviewid;
+                Myviewid = defaultview.masterviewid;
             }
             else
             {

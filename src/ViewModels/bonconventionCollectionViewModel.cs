@@ -35,17 +35,17 @@ namespace Galvalia.ViewModels
             Classename = "bonconventionCollectionView"; RaisePropertyChanged(x=>x.Classename); Showfiltre = false;
             // Reading Lookupviews may create the layout class and a "Standard" layout on first
             // use; a default layout wins, else the standard one.
-            var staut = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (staut != null)
+            var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview != null)
             {
-                Myviewid = staut.masterviewid;
+                Myviewid = defaultview.masterviewid;
             }
             else
             {
-                var staut1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (staut1 != null)
+                var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (standardview != null)
                 {
-                    Myviewid = staut1.masterviewid;
+                    Myviewid = standardview.masterviewid;
                     RaisePropertyChanged(x => x.Myviewid);
                 }
             }

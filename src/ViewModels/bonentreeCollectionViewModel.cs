@@ -42,17 +42,17 @@ namespace Galvalia.ViewModels
             
             // A layout flagged isdefault wins over one flagged standard. If neither exists,
             // Myviewid stays 0.
-            var _currentstandard = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (_currentstandard != null)
+            var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview != null)
             {
-                Myviewid = _currentstandard.masterviewid;
+                Myviewid = defaultview.masterviewid;
             }
             else
             {
-                var _currentview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (_currentview != null)
+                var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (standardview != null)
                 {
-                    Myviewid = _currentview.masterviewid;
+                    Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
             }

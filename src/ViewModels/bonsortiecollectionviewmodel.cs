@@ -57,17 +57,17 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // Layout choice order: a view flagged isdefault wins, then one flagged standard; if
             // neither exists Myviewid keeps its field default of 0.
-            var standard_view = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (standard_view != null)
+            var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview != null)
             {
-                Myviewid = standard_view.masterviewid;
+                Myviewid = defaultview.masterviewid;
             }
             else
             {
-                var standard_view1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (standard_view1 != null)
+                var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (standardview != null)
                 {
-                    Myviewid = standard_view1.masterviewid;
+                    Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
             }

@@ -61,22 +61,22 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // Layout pick order: the user's default view first, then the standard view; if neither
             // exists, Myviewid stays 0.
-            var PreView = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (PreView != null)
+            var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview != null)
             {
 
                 // _is_first is still true here, so setting Myviewid only stores the id and does
                 // not send the "Myviewrefrech" message.
-                Myviewid = PreView.masterviewid;
+                Myviewid = defaultview.masterviewid;
 
 
             }
             else
             {
-                var Preview2 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (Preview2 != null)
+                var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (standardview != null)
                 {
-                    Myviewid = Preview2.masterviewid;
+                    Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
             }

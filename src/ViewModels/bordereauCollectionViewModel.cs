@@ -45,17 +45,17 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
            // The default layout wins; otherwise the standard one is used; if neither exists
            // Myviewid stays 0.
-           masterview vview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (vview != null)
+           masterview defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview != null)
             {
-                Myviewid = vview.masterviewid;
+                Myviewid = defaultview.masterviewid;
             }
             else
             {
-                masterview vview2 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (vview2 != null)
+                masterview standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (standardview != null)
                 {
-                    Myviewid = vview2.masterviewid;
+                    Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
 

@@ -185,15 +185,15 @@ namespace Galvalia.ViewModels
             _MydetbordereauLivraison.CollectionChanged += _MydetbordereauLivraison_CollectionChanged;
             // The default view is chosen first; when none is marked default, the first standard
             // view is used instead.
-            var isdefault = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (isdefault != null)
-                this.Myviewid = isdefault.masterviewid;
+            var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview != null)
+                this.Myviewid = defaultview.masterviewid;
             else
             {
-                var isstandard = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (isstandard != null)
+                var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (standardview != null)
                 {
-                    this.Myviewid = isstandard.masterviewid;
+                    this.Myviewid = standardview.masterviewid;
 
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }

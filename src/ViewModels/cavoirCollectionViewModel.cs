@@ -48,13 +48,13 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // The saved view marked isdefault wins. If there is none, the first view marked
             // standard is used. If neither exists, Myviewid stays 0.
-            var i = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (i != null) {
-                Myviewid = i.masterviewid;
+            var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview != null) {
+                Myviewid = defaultview.masterviewid;
             } else {
-                var t = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (t != null) {
-                    Myviewid = t.masterviewid;
+                var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (standardview != null) {
+                    Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
             }

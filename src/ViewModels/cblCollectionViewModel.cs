@@ -152,17 +152,17 @@ namespace Galvalia.ViewModels
         {
             Classename = "cblCollectionView";
             RaisePropertyChanged(x => x.Classename);
-            var ccview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (ccview!=null)
+            var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview!=null)
             {
-                this.Myviewid =ccview.masterviewid;
+                this.Myviewid =defaultview.masterviewid;
             }
             else
             {
-                var ccview1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if(ccview1!=null)
+                var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if(standardview!=null)
                 {
-                    Myviewid=ccview1.masterviewid;
+                    Myviewid=standardview.masterviewid;
                     RaisePropertyChanged(x => x.Myviewid);
                 }
             }

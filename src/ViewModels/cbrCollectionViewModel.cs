@@ -64,14 +64,14 @@ namespace Galvalia.ViewModels {
 
             // A view marked as default wins. Failing that, the first standard view is used. If
             // neither exists, Myviewid stays 0.
-            masterview default_reg1 = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
-            if (default_reg1 != null) {
-                Myviewid = default_reg1.masterviewid;
+            masterview defaultview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
+            if (defaultview != null) {
+                Myviewid = defaultview.masterviewid;
 
             } else {
-                masterview default_reg2 = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
-                if (default_reg2 != null) {
-                    Myviewid = default_reg2.masterviewid;
+                masterview standardview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
+                if (standardview != null) {
+                    Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
             }

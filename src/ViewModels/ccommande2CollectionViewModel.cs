@@ -58,20 +58,20 @@ namespace Galvalia.ViewModels
 
             // A layout flagged isdefault wins; a standard layout is used only when no default
             // exists, and if neither exists Myviewid stays 0.
-            masterview v = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (v != null)
+            masterview defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview != null)
             {
-                Myviewid = v.masterviewid;
+                Myviewid = defaultview.masterviewid;
             }
             else
             {
 
 
 
-                masterview v2 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (v2 != null)
+                masterview standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (standardview != null)
                 {
-                    Myviewid = v2.masterviewid;
+                    Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
 
                 }

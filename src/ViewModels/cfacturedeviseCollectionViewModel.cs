@@ -48,19 +48,19 @@ public class cfacturedeviseCollectionViewModel : CollectionViewModel<cfacture, l
     {
         Classename = "cfactureCollectionView";
         this.RaisePropertyChanged(x => x.Classename);
-        var speview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-        if (speview != null)
+        var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+        if (defaultview != null)
         {
             // A view marked default takes priority. A standard view is used only when no default
             // view exists.
-            Myviewid = speview.masterviewid;
+            Myviewid = defaultview.masterviewid;
         }
         else
         {
-            var myspeview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-            if (myspeview != null)
+            var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+            if (standardview != null)
             {
-                Myviewid = myspeview.masterviewid;
+                Myviewid = standardview.masterviewid;
                 this.RaisePropertyChanged(x => x.Myviewid);
             }
         }

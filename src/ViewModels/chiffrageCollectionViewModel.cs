@@ -66,13 +66,13 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // The user's default layout wins. If there is none, the first layout marked standard
             // is used. If neither exists, Myviewid stays 0.
-            var categ = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (categ != null)
-                Myviewid = categ.masterviewid;
+            var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview != null)
+                Myviewid = defaultview.masterviewid;
             else {
-                var callframework = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (callframework != null) {
-                    Myviewid = callframework.masterviewid;
+                var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (standardview != null) {
+                    Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
             }

@@ -94,14 +94,14 @@ namespace Galvalia.ViewModels
             this.Showfiltre = false;
             // The default view wins over the standard view; if neither exists, Myviewid stays 0.
             // A failed lookup (null) leaves Myviewid at 0.
-            masterview y = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            masterview defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
 
-            if (y != null) { Myviewid = y.masterviewid; return; }
-            masterview y1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+            if (defaultview != null) { Myviewid = defaultview.masterviewid; return; }
+            masterview standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
 
-            if (y1 != null)
+            if (standardview != null)
             {
-                Myviewid = y1.masterviewid;
+                Myviewid = standardview.masterviewid;
                 this.RaisePropertyChanged(x => x.Myviewid);
                 return;
             }

@@ -84,17 +84,17 @@ namespace Galvalia.ViewModels
             }
             // The default view is preferred, then the standard one. If neither exists, Myviewid
             // stays 0.
-            var mytmpView = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
-            if (mytmpView is not null)
+            var defaultview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
+            if (defaultview is not null)
             {
-                Myviewid = mytmpView.masterviewid;
+                Myviewid = defaultview.masterviewid;
             }
             else
             {
-                var mytmpView2 = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
-                if (mytmpView2 is not null)
+                var standardview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
+                if (standardview is not null)
                 {
-                    Myviewid = mytmpView2.masterviewid;
+                    Myviewid = standardview.masterviewid;
                     RaisePropertyChanged(x => Myviewid);
 
                 }

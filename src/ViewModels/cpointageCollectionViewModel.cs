@@ -45,17 +45,17 @@ namespace Galvalia.ViewModels {
             this.RaisePropertyChanged(x => x.Classename);
             // A view marked isdefault wins; otherwise the first standard view is used. If neither
             // exists Myviewid stays 0.
-            masterview v = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (v!= null)
+            masterview defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview!= null)
             {
-                this.Myviewid = v.masterviewid;
+                this.Myviewid = defaultview.masterviewid;
             }
             else
             {
-                masterview m = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (m != null)
+                masterview standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (standardview != null)
                 {
-                    Myviewid = m.masterviewid;
+                    Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
             }

@@ -41,17 +41,17 @@ namespace Galvalia.ViewModels
             // The default layout is chosen first from views flagged isdefault and, failing that,
             // from the first view flagged standard. If neither exists, Myviewid stays 0. Each read
             // of Lookupviews queries the database again and may create the view records.
-            masterview master = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (master != null)
+            masterview defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview != null)
             {
-                Myviewid = master.masterviewid;
+                Myviewid = defaultview.masterviewid;
             }
             else
             {
-                var master1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (master1 != null)
+                var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (standardview != null)
                 {
-                    Myviewid = master1.masterviewid;
+                    Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
             }

@@ -493,7 +493,7 @@ namespace Galvalia.ViewModels
 
                 // The default view is preferred and the standard view is the fallback. If neither
                 // exists, Myviewid stays unchanged.
-                masterview ssq = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+                masterview defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
 
                 // For imports, price updates and product-sheet updates are enabled only when
                 // modeupdateimport is positive. Both flags are set from that one setting.
@@ -503,13 +503,13 @@ namespace Galvalia.ViewModels
                     Showupdateficheproduit = (mydbinit.modeupdateimport> 0);
 
                 }
-                if (ssq != null) { Myviewid = ssq.masterviewid; }
+                if (defaultview != null) { Myviewid = defaultview.masterviewid; }
                 else
                 {
-                    masterview ssq2 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                    if (ssq2 != null)
+                    masterview standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                    if (standardview != null)
                     {
-                        Myviewid = ssq2.masterviewid;
+                        Myviewid = standardview.masterviewid;
                         RaisePropertyChanged("Myviewid");
                     }
                 }

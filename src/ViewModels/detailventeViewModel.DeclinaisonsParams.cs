@@ -476,18 +476,18 @@ namespace Galvalia.ViewModels
                     RaisePropertyChanged("Classename");
                     // Classename must already be set here, because Lookupviews reads it. The view
                     // marked default is used first, otherwise the first standard view.
-                    var myview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
-                    if (myview != null)
+                    var defaultview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
+                    if (defaultview != null)
                     {
-                        Myviewid = myview.masterviewid;
+                        Myviewid = defaultview.masterviewid;
 
                     }
                     else
                     {
-                        var firstv = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
-                        if (firstv != null)
+                        var standardview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
+                        if (standardview != null)
                         {
-                            Myviewid = firstv.masterviewid;
+                            Myviewid = standardview.masterviewid;
 
                             RaisePropertyChanged("Myviewid");
                         }
