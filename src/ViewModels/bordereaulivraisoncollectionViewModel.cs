@@ -61,17 +61,17 @@ namespace Galvalia.ViewModels
         {
             Classename = "bordereauLivraisonCollectionView";
             // Reading Lookupviews queries the layout list again on every access.
-            var x = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (x != null)
+            var vue = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (vue != null)
             {
-                Myviewid = x.masterviewid;
+                Myviewid = vue.masterviewid;
             }
             else
             {
-                x = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (x != null)
+                vue = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (vue != null)
                 {
-                    Myviewid = x.masterviewid;
+                    Myviewid = vue.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
             }
