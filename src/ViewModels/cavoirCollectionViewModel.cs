@@ -783,9 +783,9 @@ namespace Galvalia.ViewModels {
                             int mois = 0;
                             // This relies on the year-then-two-digit-month id built by
                             // RemplirGroupe. For example, 200007 splits into 2000 and 07.
-                            var t = Selectedclient.id.ToString();
-                            annee = Convert.ToInt32(t.Substring(0, 4));
-                            mois = Convert.ToInt32(t.Substring(4, 2));
+                            var idmois = Selectedclient.id.ToString();
+                            annee = Convert.ToInt32(idmois.Substring(0, 4));
+                            mois = Convert.ToInt32(idmois.Substring(4, 2));
                             TileClient = "Mois :" + Selectedclient.libelle;
                             testexpression = m => m.cavoirdate.Year == annee && m.cavoirdate.Month == mois;
                             bFilter = And(bFilter, testexpression);

@@ -702,12 +702,12 @@ namespace Galvalia.ViewModels
                         case "Mois":
                             int annee = 0;
                             int mois = 0;
-                            var xc = Selectedclient.id.ToString();
+                            var idmois = Selectedclient.id.ToString();
                             // This relies on the yyyyMM key built in RemplirGroupe. An id with
                             // fewer than six digits makes Substring throw, and the catch below
                             // shows the exception message to the user.
-                            annee = Convert.ToInt32(xc.Substring(0, 4));
-                            mois = Convert.ToInt32(xc.Substring(4, 2));
+                            annee = Convert.ToInt32(idmois.Substring(0, 4));
+                            mois = Convert.ToInt32(idmois.Substring(4, 2));
                             TileClient = "Mois :" + Selectedclient.libelle;
                             filteruser = m => m.cbldate.Year == annee && m.cbldate.Month == mois;
                             filter = And(filter, filteruser);

@@ -983,9 +983,9 @@ namespace Galvalia.ViewModels
                         case "Mois":
                             int annee = 0;
                             int mois = 0;
-                            string filtmax = Selectedclient.id.ToString();
-                            annee = Convert.ToInt32(filtmax.Substring(0, 4));
-                            mois = Convert.ToInt32(filtmax.Substring(4, 2));
+                            string idmois = Selectedclient.id.ToString();
+                            annee = Convert.ToInt32(idmois.Substring(0, 4));
+                            mois = Convert.ToInt32(idmois.Substring(4, 2));
                             TileClient = "Mois :" + Selectedclient.libelle;
                             filterClient = m => m.cbltdate.Year == annee && m.cbltdate.Month == mois;
                             filter = And(filter, filterClient);

@@ -757,9 +757,9 @@ namespace Galvalia.ViewModels {
                             // This takes apart the id built in RemplirGroupe's "Mois" branch: the
                             // first four characters are the year and the next two the month. It
                             // only works while years have four digits.
-                            string q = Selectedclient.id.ToString();
-                            annee = Convert.ToInt32(q.Substring(0, 4));
-                            mois = Convert.ToInt32(q.Substring(4, 2));
+                            string idmois = Selectedclient.id.ToString();
+                            annee = Convert.ToInt32(idmois.Substring(0, 4));
+                            mois = Convert.ToInt32(idmois.Substring(4, 2));
                             TileClient = "Mois :" + Selectedclient.libelle;
                             filter2 = (m) => m.cbrdate.Year == annee && m.cbrdate.Month == mois;
                             filter = And(filter, filter2);

@@ -1077,9 +1077,9 @@ namespace Galvalia.ViewModels
                             int mm = 0;
                             // The month id is split back into year and month, for example 200007
                             // gives "2000" and "07". This relies on a four-digit year.
-                            string temp = Selectedclient.id.ToString();
-                            yyyy = Convert.ToInt32(temp.Substring(0, 4));
-                            mm = Convert.ToInt32(temp.Substring(4, 2));
+                            string idmois = Selectedclient.id.ToString();
+                            yyyy = Convert.ToInt32(idmois.Substring(0, 4));
+                            mm = Convert.ToInt32(idmois.Substring(4, 2));
                             TileClient = "Mois :" + Selectedclient.libelle;
                             filterclt = m => m.ccommandedate.Year == yyyy && m.ccommandedate.Month == mm;
 

@@ -879,9 +879,9 @@ namespace Galvalia.ViewModels
                             // This reverses the id built in RemplirGroupe: 202403 gives a year of
                             // 2024 and a month of 3. It relies on the year being exactly four
                             // digits.
-                            string chaine = Selectedclient.id.ToString();
-                            annee = Convert.ToInt32(chaine.Substring(0, 4));
-                            mois = Convert.ToInt32(chaine.Substring(4, 2));
+                            string idmois = Selectedclient.id.ToString();
+                            annee = Convert.ToInt32(idmois.Substring(0, 4));
+                            mois = Convert.ToInt32(idmois.Substring(4, 2));
                             TileClient = "Mois :" + Selectedclient.libelle;
                             predicategroup = m => m.cdevisdate.Year == annee && m.cdevisdate.Month == mois;
                             predicate = And(predicate, predicategroup);

@@ -960,14 +960,14 @@ private int _Myviewid;
                     case "Mois":
                         int annee=222;
                         int mois=44; 
-                        string myx=Convert.ToString(Selectedclient.id);
+                        string idmois=Convert.ToString(Selectedclient.id);
                         
                          // The month key is read back by position: the first four digits are the
                          // year and the next two the month, so 202403 gives year 2024 and month 3.
                          // This relies on the id being built in RemplirGroupe as year followed by
                          // a two-digit month.
-                         annee=Convert.ToInt32(myx.Substring(0,4));
-                         mois=Convert.ToInt32(myx.Substring(4,2));
+                         annee=Convert.ToInt32(idmois.Substring(0,4));
+                         mois=Convert.ToInt32(idmois.Substring(4,2));
                         TileClient = "Mois :" + Selectedclient.libelle;
                         expression6 = m =>  (m.cfacturedate.Year==annee &&  m.cfacturedate.Month==mois);
                         expression5 = And(expression5, expression6);

@@ -728,9 +728,9 @@ namespace Galvalia.ViewModels {
                             int annee = 0, mois = 0;
                                 // Splits a month id such as 202403 into year 2024 and month 3. It
                                 // assumes a 4-digit year.
-                                var ii = Selectedclient.id.ToString();
-                                annee = Convert.ToInt32(ii.Substring(0, 4));
-                                mois= Convert.ToInt32(ii.Substring(4, 2));
+                                var idmois = Selectedclient.id.ToString();
+                                annee = Convert.ToInt32(idmois.Substring(0, 4));
+                                mois= Convert.ToInt32(idmois.Substring(4, 2));
                             TileClient ="Mois :"+ Selectedclient.libelle;
                             filterclient = m => m.chiffragedate.Year== annee && m.chiffragedate.Month==mois;
                             filterex = CollectionViewModel<chiffrage, chiffrage, long, IdepartmentContextUnitOfWork>.And(filterex, filterclient);

@@ -775,9 +775,9 @@ namespace Galvalia.ViewModels {
                                 // The month group id is built as year times 100 plus month, so
                                 // 202403 stands for March 2024: the first four digits are the year
                                 // and the next two the month.
-                                string dte = Selectedclient.id.ToString();
-                                annee = Convert.ToInt32(dte.Substring(0, 4));
-                                mois = Convert.ToInt32(dte.Substring(4, 2));
+                                string idmois = Selectedclient.id.ToString();
+                                annee = Convert.ToInt32(idmois.Substring(0, 4));
+                                mois = Convert.ToInt32(idmois.Substring(4, 2));
                                 TileClient = "Mois :" + Selectedclient.libelle;
                                 myfilterclient = m => m.cticketdate.Year == annee && m.cticketdate.Month == mois;
                                 expression = And(expression, myfilterclient);
