@@ -362,9 +362,9 @@ namespace Galvalia
                         string currentcouleurlib = "";
                         string currentreferencelib = "";
 
-                        object reffff = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                        object couleurlll = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                        object tailll = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                        object referencecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                        object couleurcellule = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                        object taillecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                         object transft = pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                         object transfs = pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                         var f = pivotGrid.InternalGrid.PivotEngine.DataSourceList;
@@ -373,9 +373,9 @@ namespace Galvalia
                         // left, on row 0.
                         object currentsite = pivotGrid.InternalGrid.Model[0, TransColIndex - 3].CellValue;
                         //get the current couleur
-                        if (couleurlll != null && couleurlll.ToString() != "")
+                        if (couleurcellule != null && couleurcellule.ToString() != "")
                         {
-                            currentcouleurlib = couleurlll.ToString();
+                            currentcouleurlib = couleurcellule.ToString();
                         }
                         else
                         {
@@ -383,9 +383,9 @@ namespace Galvalia
                             currentcouleurlib = getcouleurlib(TransRowIndex);
                         }
                         //get the current reference
-                        if (reffff != null && reffff.ToString() != "")
+                        if (referencecellule != null && referencecellule.ToString() != "")
                         {
-                            currentreferencelib = reffff.ToString();
+                            currentreferencelib = referencecellule.ToString();
                         }
                         else
                         {
@@ -400,7 +400,7 @@ namespace Galvalia
                             // The size cell must not be null, or ToString throws and the outer
                             // catch ends the key handling silently.
                             var selectededitingdata = Listedata.Where(x => x.reference == currentreferencelib
-                             && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll.ToString() && x.sitedestid == currentsiteid)
+                             && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule.ToString() && x.sitedestid == currentsiteid)
                             .FirstOrDefault();
 
                             if (selectededitingdata != null)
@@ -420,9 +420,9 @@ namespace Galvalia
                         string currentcouleurlib = "";
                         string currentreferencelib = "";
 
-                        object reffff = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                        object couleurlll = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                        object tailll = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                        object referencecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                        object couleurcellule = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                        object taillecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                         object transft = pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                         object transfs = pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                         var f = pivotGrid.InternalGrid.PivotEngine.DataSourceList;
@@ -431,9 +431,9 @@ namespace Galvalia
                         // column 11 reads column 9.
                         object currentsite = pivotGrid.InternalGrid.Model[0, TransColIndex - 2].CellValue;
                         //get the current couleur
-                        if (couleurlll != null && couleurlll.ToString() != "")
+                        if (couleurcellule != null && couleurcellule.ToString() != "")
                         {
-                            currentcouleurlib = couleurlll.ToString();
+                            currentcouleurlib = couleurcellule.ToString();
                         }
                         else
                         {
@@ -441,9 +441,9 @@ namespace Galvalia
                             currentcouleurlib = getcouleurlib(TransRowIndex);
                         }
                         //get the current reference
-                        if (reffff != null && reffff.ToString() != "")
+                        if (referencecellule != null && referencecellule.ToString() != "")
                         {
-                            currentreferencelib = reffff.ToString();
+                            currentreferencelib = referencecellule.ToString();
                         }
                         else
                         {
@@ -456,7 +456,7 @@ namespace Galvalia
                                 return;
                             int currentsiteid = site.siteid;
                             var selectededitingdata = Listedata.Where(x => x.reference == currentreferencelib
-                             && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll.ToString() && x.sitedestid == currentsiteid)
+                             && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule.ToString() && x.sitedestid == currentsiteid)
                             .FirstOrDefault();
 
                             if (selectededitingdata != null)
@@ -819,19 +819,19 @@ namespace Galvalia
             try
             {
 
-                object couleurlll = pivotGrid.InternalGrid.Model[row, 1].CellValue;
+                object couleurcellule = pivotGrid.InternalGrid.Model[row, 1].CellValue;
                 //search the line and col countain the couleur
-                if (couleurlll != null && couleurlll.ToString() != "")
+                if (couleurcellule != null && couleurcellule.ToString() != "")
                 {
-                    return couleurlll.ToString();
+                    return couleurcellule.ToString();
                 }
                 int i;
                 for (i = row; i >= 2; i--)
                 {
-                    object couleurlll2 = pivotGrid.InternalGrid.Model[i, 1].CellValue;
-                    if (couleurlll2 != null && couleurlll2.ToString() != "")
+                    object couleurprecedente = pivotGrid.InternalGrid.Model[i, 1].CellValue;
+                    if (couleurprecedente != null && couleurprecedente.ToString() != "")
                     {
-                        return couleurlll2.ToString();
+                        return couleurprecedente.ToString();
                     }
                 }
 
@@ -851,18 +851,18 @@ namespace Galvalia
             try
             {
 
-                object reffff = pivotGrid.InternalGrid.Model[row, 0].CellValue;
-                if (reffff != null && reffff.ToString() != "")
+                object referencecellule = pivotGrid.InternalGrid.Model[row, 0].CellValue;
+                if (referencecellule != null && referencecellule.ToString() != "")
                 {
-                    return reffff.ToString();
+                    return referencecellule.ToString();
                 }
                 int i;
                 for (i = row; i >= 2; i--)
                 {
-                    object reffff2 = pivotGrid.InternalGrid.Model[i, 0].CellValue;
-                    if (reffff2 != null && reffff2.ToString() != "")
+                    object referenceprecedente = pivotGrid.InternalGrid.Model[i, 0].CellValue;
+                    if (referenceprecedente != null && referenceprecedente.ToString() != "")
                     {
-                        return reffff2.ToString();
+                        return referenceprecedente.ToString();
                     }
                 }
 
@@ -1008,18 +1008,18 @@ namespace Galvalia
                                 {
                                     int TransRowIndex = e.Cell.RowIndex;
                                     int TransColIndex = e.Cell.ColumnIndex;
-                                    object reffff = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                                    object couleurlll = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                                    object tailll = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                                    object referencecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                                    object couleurcellule = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                                    object taillecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                                     object transft = pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                                     object transfs = pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                                     var f = pivotGrid.InternalGrid.PivotEngine.DataSourceList;
 
                                     object currentsite = pivotGrid.InternalGrid.Model[0, TransColIndex - 3].CellValue;
                                     //get the current couleur
-                                    if (couleurlll != null && couleurlll.ToString() != "")
+                                    if (couleurcellule != null && couleurcellule.ToString() != "")
                                     {
-                                        currentcouleurlib = couleurlll.ToString();
+                                        currentcouleurlib = couleurcellule.ToString();
                                     }
                                     else
                                     {
@@ -1027,9 +1027,9 @@ namespace Galvalia
                                         currentcouleurlib = getcouleurlib(TransRowIndex);
                                     }
                                     //get the current reference
-                                    if (reffff != null && reffff.ToString() != "")
+                                    if (referencecellule != null && referencecellule.ToString() != "")
                                     {
-                                        currentreferencelib = reffff.ToString();
+                                        currentreferencelib = referencecellule.ToString();
                                     }
                                     else
                                     {
@@ -1044,7 +1044,7 @@ namespace Galvalia
                                         int qtetransfgjgj = 0;
 
                                         var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                        && x.couleurlibelle == currentcouleurlib && (x.taillelibelle == tailll?.ToString()) && x.sitedestid == currentsiteid)
+                                        && x.couleurlibelle == currentcouleurlib && (x.taillelibelle == taillecellule?.ToString()) && x.sitedestid == currentsiteid)
                                         .FirstOrDefault();
                                         args.NewValue = qtetransfgjgj;
                                         if (currentdatatf != null)
@@ -1056,18 +1056,18 @@ namespace Galvalia
                                 {
                                     int TransRowIndex = e.Cell.RowIndex;
                                     int TransColIndex = e.Cell.ColumnIndex;
-                                    object reffff = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                                    object couleurlll = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                                    object tailll = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                                    object referencecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                                    object couleurcellule = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                                    object taillecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                                     object transft = pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                                     object transfs = pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                                     var f = pivotGrid.InternalGrid.PivotEngine.DataSourceList;
 
                                     object currentsite = pivotGrid.InternalGrid.Model[0, TransColIndex - 2].CellValue;
                                     //get the current couleur
-                                    if (couleurlll != null && couleurlll.ToString() != "")
+                                    if (couleurcellule != null && couleurcellule.ToString() != "")
                                     {
-                                        currentcouleurlib = couleurlll.ToString();
+                                        currentcouleurlib = couleurcellule.ToString();
                                     }
                                     else
                                     {
@@ -1075,9 +1075,9 @@ namespace Galvalia
                                         currentcouleurlib = getcouleurlib(TransRowIndex);
                                     }
                                     //get the current reference
-                                    if (reffff != null && reffff.ToString() != "")
+                                    if (referencecellule != null && referencecellule.ToString() != "")
                                     {
-                                        currentreferencelib = reffff.ToString();
+                                        currentreferencelib = referencecellule.ToString();
                                     }
                                     else
                                     {
@@ -1092,7 +1092,7 @@ namespace Galvalia
                                         int qtetransfgjgj = 0;
 
                                         var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                        && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll?.ToString() && x.sitedestid == currentsiteid)
+                                        && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule?.ToString() && x.sitedestid == currentsiteid)
                                         .FirstOrDefault();
                                         args.NewValue = qtetransfgjgj;
                                         if (currentdatatf != null)
@@ -1104,18 +1104,18 @@ namespace Galvalia
                             {
                                 int TransRowIndex = e.Cell.RowIndex;
                                 int TransColIndex = e.Cell.ColumnIndex;
-                                object reffff = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                                object couleurlll = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                                object tailll = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                                object referencecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                                object couleurcellule = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                                object taillecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                                 object transft = pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                                 object transfs = pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                                 var f = pivotGrid.InternalGrid.PivotEngine.DataSourceList;
 
                                 object currentsite = pivotGrid.InternalGrid.Model[0, TransColIndex - 2].CellValue;
                                 //get the current couleur
-                                if (couleurlll != null && couleurlll.ToString() != "")
+                                if (couleurcellule != null && couleurcellule.ToString() != "")
                                 {
-                                    currentcouleurlib = couleurlll.ToString();
+                                    currentcouleurlib = couleurcellule.ToString();
                                 }
                                 else
                                 {
@@ -1123,9 +1123,9 @@ namespace Galvalia
                                     currentcouleurlib = getcouleurlib(TransRowIndex);
                                 }
                                 //get the current reference
-                                if (reffff != null && reffff.ToString() != "")
+                                if (referencecellule != null && referencecellule.ToString() != "")
                                 {
-                                    currentreferencelib = reffff.ToString();
+                                    currentreferencelib = referencecellule.ToString();
                                 }
                                 else
                                 {
@@ -1140,7 +1140,7 @@ namespace Galvalia
                                     int qtetransfgjgj = 0;
 
                                     var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                    && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll?.ToString() && x.sitedestid == currentsiteid)
+                                    && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule?.ToString() && x.sitedestid == currentsiteid)
                                     .FirstOrDefault();
                                     args.NewValue = qtetransfgjgj;
                                     if (currentdatatf != null)
@@ -1167,18 +1167,18 @@ namespace Galvalia
                                     {
                                         int TransRowIndex = e.Cell.RowIndex;
                                         int TransColIndex = e.Cell.ColumnIndex;
-                                        object reffff = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                                        object couleurlll = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                                        object tailll = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                                        object referencecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                                        object couleurcellule = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                                        object taillecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                                         object transft = pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                                         object transfs = pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                                         var f = pivotGrid.InternalGrid.PivotEngine.DataSourceList;
 
                                         object currentsite = pivotGrid.InternalGrid.Model[0, TransColIndex - 3].CellValue;
                                         //get the current couleur
-                                        if (couleurlll != null && couleurlll.ToString() != "")
+                                        if (couleurcellule != null && couleurcellule.ToString() != "")
                                         {
-                                            currentcouleurlib = couleurlll.ToString();
+                                            currentcouleurlib = couleurcellule.ToString();
                                         }
                                         else
                                         {
@@ -1186,9 +1186,9 @@ namespace Galvalia
                                             currentcouleurlib = getcouleurlib(TransRowIndex);
                                         }
                                         //get the current reference
-                                        if (reffff != null && reffff.ToString() != "")
+                                        if (referencecellule != null && referencecellule.ToString() != "")
                                         {
-                                            currentreferencelib = reffff.ToString();
+                                            currentreferencelib = referencecellule.ToString();
                                         }
                                         else
                                         {
@@ -1206,7 +1206,7 @@ namespace Galvalia
                                             if (newTotal == 100)
                                             {
                                                 var selectededitingdata = Listedata.Where(x => x.reference == currentreferencelib
-                                                 && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll.ToString() && x.sitedestid == currentsiteid)
+                                                 && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule.ToString() && x.sitedestid == currentsiteid)
                                                 .FirstOrDefault();
                                                 if (selectededitingdata != null)
                                                 {
@@ -1222,7 +1222,7 @@ namespace Galvalia
                                             {
                                                 object valuechanged = getvaluechanged(newTotal, e.Cell.RowIndex, e.Cell.ColumnIndex, pi, pivotGrid);
                                                 var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                                && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll.ToString() && x.sitedestid == currentsiteid)
+                                                && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule.ToString() && x.sitedestid == currentsiteid)
                                                 .FirstOrDefault();
                                                 if (valuechanged != null)
                                                 {
@@ -1249,18 +1249,18 @@ namespace Galvalia
                                     {
                                         int TransRowIndex = e.Cell.RowIndex;
                                         int TransColIndex = e.Cell.ColumnIndex;
-                                        object reffff = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                                        object couleurlll = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                                        object tailll = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                                        object referencecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                                        object couleurcellule = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                                        object taillecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                                         object transft = pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                                         object transfs = pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                                         var f = pivotGrid.InternalGrid.PivotEngine.DataSourceList;
 
                                         object currentsite = pivotGrid.InternalGrid.Model[0, TransColIndex - 2].CellValue;
                                         //get the current couleur
-                                        if (couleurlll != null && couleurlll.ToString() != "")
+                                        if (couleurcellule != null && couleurcellule.ToString() != "")
                                         {
-                                            currentcouleurlib = couleurlll.ToString();
+                                            currentcouleurlib = couleurcellule.ToString();
                                         }
                                         else
                                         {
@@ -1268,9 +1268,9 @@ namespace Galvalia
                                             currentcouleurlib = getcouleurlib(TransRowIndex);
                                         }
                                         //get the current reference
-                                        if (reffff != null && reffff.ToString() != "")
+                                        if (referencecellule != null && referencecellule.ToString() != "")
                                         {
-                                            currentreferencelib = reffff.ToString();
+                                            currentreferencelib = referencecellule.ToString();
                                         }
                                         else
                                         {
@@ -1283,7 +1283,7 @@ namespace Galvalia
                                                 return;
                                             int currentsiteid = site.siteid;
                                             object valuechanged = getvaluechanged(newTotal, e.Cell.RowIndex, e.Cell.ColumnIndex, pi, pivotGrid);
-                                            var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll.ToString() && x.sitedestid == currentsiteid)
+                                            var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule.ToString() && x.sitedestid == currentsiteid)
                                             .FirstOrDefault();
                                             if (valuechanged != null)
                                             {
@@ -1310,18 +1310,18 @@ namespace Galvalia
                                 {
                                     int TransRowIndex = e.Cell.RowIndex;
                                     int TransColIndex = e.Cell.ColumnIndex;
-                                    object reffff = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                                    object couleurlll = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                                    object tailll = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                                    object referencecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                                    object couleurcellule = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                                    object taillecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                                     object transft = pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                                     object transfs = pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                                     var f = pivotGrid.InternalGrid.PivotEngine.DataSourceList;
 
                                     object currentsite = pivotGrid.InternalGrid.Model[0, TransColIndex - 2].CellValue;
                                     //get the current couleur
-                                    if (couleurlll != null && couleurlll.ToString() != "")
+                                    if (couleurcellule != null && couleurcellule.ToString() != "")
                                     {
-                                        currentcouleurlib = couleurlll.ToString();
+                                        currentcouleurlib = couleurcellule.ToString();
                                     }
                                     else
                                     {
@@ -1329,9 +1329,9 @@ namespace Galvalia
                                         currentcouleurlib = getcouleurlib(TransRowIndex);
                                     }
                                     //get the current reference
-                                    if (reffff != null && reffff.ToString() != "")
+                                    if (referencecellule != null && referencecellule.ToString() != "")
                                     {
-                                        currentreferencelib = reffff.ToString();
+                                        currentreferencelib = referencecellule.ToString();
                                     }
                                     else
                                     {
@@ -1345,7 +1345,7 @@ namespace Galvalia
                                         int currentsiteid = site.siteid;
                                         object valuechanged = getvaluechanged(newTotal, e.Cell.RowIndex, e.Cell.ColumnIndex, pi, pivotGrid);
                                         var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                        && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll.ToString() && x.sitedestid == currentsiteid)
+                                        && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule.ToString() && x.sitedestid == currentsiteid)
                                         .FirstOrDefault();
                                         if (valuechanged != null)
                                         {
@@ -1377,18 +1377,18 @@ namespace Galvalia
                                     {
                                         int TransRowIndex = e.Cell.RowIndex;
                                         int TransColIndex = e.Cell.ColumnIndex;
-                                        object reffff = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                                        object couleurlll = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                                        object tailll = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                                        object referencecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                                        object couleurcellule = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                                        object taillecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                                         object transft = pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                                         object transfs = pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                                         var f = pivotGrid.InternalGrid.PivotEngine.DataSourceList;
 
                                         object currentsite = pivotGrid.InternalGrid.Model[0, TransColIndex - 3].CellValue;
                                         //get the current couleur
-                                        if (couleurlll != null && couleurlll.ToString() != "")
+                                        if (couleurcellule != null && couleurcellule.ToString() != "")
                                         {
-                                            currentcouleurlib = couleurlll.ToString();
+                                            currentcouleurlib = couleurcellule.ToString();
                                         }
                                         else
                                         {
@@ -1396,9 +1396,9 @@ namespace Galvalia
                                             currentcouleurlib = getcouleurlib(TransRowIndex);
                                         }
                                         //get the current reference
-                                        if (reffff != null && reffff.ToString() != "")
+                                        if (referencecellule != null && referencecellule.ToString() != "")
                                         {
-                                            currentreferencelib = reffff.ToString();
+                                            currentreferencelib = referencecellule.ToString();
                                         }
                                         else
                                         {
@@ -1413,7 +1413,7 @@ namespace Galvalia
                                             int qtetransfgjgj = 0;
 
                                             var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                            && x.couleurlibelle == currentcouleurlib && (x.taillelibelle == tailll?.ToString()) && x.sitedestid == currentsiteid)
+                                            && x.couleurlibelle == currentcouleurlib && (x.taillelibelle == taillecellule?.ToString()) && x.sitedestid == currentsiteid)
                                             .FirstOrDefault();
                                             args.NewValue = qtetransfgjgj;
                                             if (currentdatatf != null)
@@ -1425,18 +1425,18 @@ namespace Galvalia
                                     {
                                         int TransRowIndex = e.Cell.RowIndex;
                                         int TransColIndex = e.Cell.ColumnIndex;
-                                        object reffff = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                                        object couleurlll = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                                        object tailll = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                                        object referencecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                                        object couleurcellule = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                                        object taillecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                                         object transft = pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                                         object transfs = pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                                         var f = pivotGrid.InternalGrid.PivotEngine.DataSourceList;
 
                                         object currentsite = pivotGrid.InternalGrid.Model[0, TransColIndex - 2].CellValue;
                                         //get the current couleur
-                                        if (couleurlll != null && couleurlll.ToString() != "")
+                                        if (couleurcellule != null && couleurcellule.ToString() != "")
                                         {
-                                            currentcouleurlib = couleurlll.ToString();
+                                            currentcouleurlib = couleurcellule.ToString();
                                         }
                                         else
                                         {
@@ -1444,9 +1444,9 @@ namespace Galvalia
                                             currentcouleurlib = getcouleurlib(TransRowIndex);
                                         }
                                         //get the current reference
-                                        if (reffff != null && reffff.ToString() != "")
+                                        if (referencecellule != null && referencecellule.ToString() != "")
                                         {
-                                            currentreferencelib = reffff.ToString();
+                                            currentreferencelib = referencecellule.ToString();
                                         }
                                         else
                                         {
@@ -1461,7 +1461,7 @@ namespace Galvalia
                                             int qtetransfgjgj = 0;
 
                                             var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                            && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll?.ToString() && x.sitedestid == currentsiteid)
+                                            && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule?.ToString() && x.sitedestid == currentsiteid)
                                             .FirstOrDefault();
                                             args.NewValue = qtetransfgjgj;
                                             if (currentdatatf != null)
@@ -1477,18 +1477,18 @@ namespace Galvalia
                                 {
                                     int TransRowIndex = e.Cell.RowIndex;
                                     int TransColIndex = e.Cell.ColumnIndex;
-                                    object reffff = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                                    object couleurlll = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                                    object tailll = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                                    object referencecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                                    object couleurcellule = pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                                    object taillecellule = pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                                     object transft = pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                                     object transfs = pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                                     var f = pivotGrid.InternalGrid.PivotEngine.DataSourceList;
 
                                     object currentsite = pivotGrid.InternalGrid.Model[0, TransColIndex - 2].CellValue;
                                     //get the current couleur
-                                    if (couleurlll != null && couleurlll.ToString() != "")
+                                    if (couleurcellule != null && couleurcellule.ToString() != "")
                                     {
-                                        currentcouleurlib = couleurlll.ToString();
+                                        currentcouleurlib = couleurcellule.ToString();
                                     }
                                     else
                                     {
@@ -1496,9 +1496,9 @@ namespace Galvalia
                                         currentcouleurlib = getcouleurlib(TransRowIndex);
                                     }
                                     //get the current reference
-                                    if (reffff != null && reffff.ToString() != "")
+                                    if (referencecellule != null && referencecellule.ToString() != "")
                                     {
-                                        currentreferencelib = reffff.ToString();
+                                        currentreferencelib = referencecellule.ToString();
                                     }
                                     else
                                     {
@@ -1513,7 +1513,7 @@ namespace Galvalia
                                         int qtetransfgjgj = 0;
 
                                         var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                        && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll?.ToString() && x.sitedestid == currentsiteid)
+                                        && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule?.ToString() && x.sitedestid == currentsiteid)
                                         .FirstOrDefault();
                                         args.NewValue = qtetransfgjgj;
                                         if (currentdatatf != null)
@@ -1575,18 +1575,18 @@ namespace Galvalia
                         {
                             int TransRowIndex = row1;
                             int TransColIndex = col1;
-                            object reffff = _pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                            object couleurlll = _pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                            object tailll = _pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                            object referencecellule = _pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                            object couleurcellule = _pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                            object taillecellule = _pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                             object transft = _pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                             object transfs = _pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                             var f = _pivotGrid.InternalGrid.PivotEngine.DataSourceList;
 
                             object currentsite = _pivotGrid.InternalGrid.Model[0, TransColIndex - 3].CellValue;
                             //get the current couleur
-                            if (couleurlll != null && couleurlll.ToString() != "")
+                            if (couleurcellule != null && couleurcellule.ToString() != "")
                             {
-                                currentcouleurlib = couleurlll.ToString();
+                                currentcouleurlib = couleurcellule.ToString();
                             }
                             else
                             {
@@ -1594,9 +1594,9 @@ namespace Galvalia
                                 currentcouleurlib = getcouleurlib(TransRowIndex);
                             }
                             //get the current reference
-                            if (reffff != null && reffff.ToString() != "")
+                            if (referencecellule != null && referencecellule.ToString() != "")
                             {
-                                currentreferencelib = reffff.ToString();
+                                currentreferencelib = referencecellule.ToString();
                             }
                             else
                             {
@@ -1626,7 +1626,7 @@ namespace Galvalia
                                     else
                                     {
                                         var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                        && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll.ToString() && x.sitedestid == currentsiteid)
+                                        && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule.ToString() && x.sitedestid == currentsiteid)
                                         .FirstOrDefault();
                                         var Listedetailstempo = new List<detdispatching>();
                                         if (currentdatatf != null) //get all details of ligne without details
@@ -1729,18 +1729,18 @@ namespace Galvalia
 
                             int TransRowIndex = row1;
                             int TransColIndex = col1;
-                            object reffff = _pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                            object couleurlll = _pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                            object tailll = _pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                            object referencecellule = _pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                            object couleurcellule = _pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                            object taillecellule = _pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                             object transft = _pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                             object transfs = _pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                             var f = _pivotGrid.InternalGrid.PivotEngine.DataSourceList;
 
                             object currentsite = _pivotGrid.InternalGrid.Model[0, TransColIndex - 2].CellValue;
                             //get the current couleur
-                            if (couleurlll != null && couleurlll.ToString() != "")
+                            if (couleurcellule != null && couleurcellule.ToString() != "")
                             {
-                                currentcouleurlib = couleurlll.ToString();
+                                currentcouleurlib = couleurcellule.ToString();
                             }
                             else
                             {
@@ -1748,9 +1748,9 @@ namespace Galvalia
                                 currentcouleurlib = getcouleurlib(TransRowIndex);
                             }
                             //get the current reference
-                            if (reffff != null && reffff.ToString() != "")
+                            if (referencecellule != null && referencecellule.ToString() != "")
                             {
-                                currentreferencelib = reffff.ToString();
+                                currentreferencelib = referencecellule.ToString();
                             }
                             else
                             {
@@ -1789,7 +1789,7 @@ namespace Galvalia
                                     else
                                     {
                                         var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
-                                         && x.couleurlibelle == currentcouleurlib && x.taillelibelle == tailll.ToString() && x.sitedestid == currentsiteid)
+                                         && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule.ToString() && x.sitedestid == currentsiteid)
                                         .FirstOrDefault();
 
 
@@ -1906,18 +1906,18 @@ namespace Galvalia
 
                     int TransRowIndex = row1;
                     int TransColIndex = col1;
-                    object reffff = _pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
-                    object couleurlll = _pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
-                    object tailll = _pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
+                    object referencecellule = _pivotGrid.InternalGrid.Model[TransRowIndex, 0].CellValue;
+                    object couleurcellule = _pivotGrid.InternalGrid.Model[TransRowIndex, 1].CellValue;
+                    object taillecellule = _pivotGrid.InternalGrid.Model[TransRowIndex, 2].CellValue;
                     object transft = _pivotGrid.InternalGrid.Model[TransRowIndex, 3].CellValue;
                     object transfs = _pivotGrid.InternalGrid.Model[TransRowIndex, 4].CellValue;
                     var f = _pivotGrid.InternalGrid.PivotEngine.DataSourceList;
 
                     object currentsite = _pivotGrid.InternalGrid.Model[0, TransColIndex - 2].CellValue;
                     //get the current couleur
-                    if (couleurlll != null && couleurlll.ToString() != "")
+                    if (couleurcellule != null && couleurcellule.ToString() != "")
                     {
-                        currentcouleurlib = couleurlll.ToString();
+                        currentcouleurlib = couleurcellule.ToString();
                     }
                     else
                     {
@@ -1925,9 +1925,9 @@ namespace Galvalia
                         currentcouleurlib = getcouleurlib(TransRowIndex);
                     }
                     //get the current reference
-                    if (reffff != null && reffff.ToString() != "")
+                    if (referencecellule != null && referencecellule.ToString() != "")
                     {
-                        currentreferencelib = reffff.ToString();
+                        currentreferencelib = referencecellule.ToString();
                     }
                     else
                     {
