@@ -124,15 +124,13 @@ namespace Galvalia
                     ShowReport(f, myetatcticketsansprix);
                 }
                 else if (ismultiple) {
-                    var myassocationbissssss= myetatcticket;
-
                     MergedReport.RegisterData(new List<MyMasterObjectSource> { f }, "MasterreportDB");
-                    MergedReport.LoadFromString(myassocationbissssss.texteformat);
+                    MergedReport.LoadFromString(myetatcticket.texteformat);
 
                     // The background is added only when the template asks for it and modeprint is
                     // 0. The watermark goes on the page named "Page1", so a template without that
                     // page fails on the cast or null.
-                    if (myassocationbissssss.arriereplan && mydbinit.modeprint == 0)
+                    if (myetatcticket.arriereplan && mydbinit.modeprint == 0)
                     {
                         ReportPage image = (ReportPage)MergedReport.FindObject("Page1");
                         FastReport.Watermark watermark = new () { Enabled = true };
