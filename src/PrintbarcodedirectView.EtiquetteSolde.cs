@@ -23,7 +23,7 @@ namespace Galvalia
             try
             {
 
-                if (WPPP != null) { WPPP.Close(); }
+                if (fenetreappelante != null) { fenetreappelante.Close(); }
                 // Close() here does not leave the method, so execution carries on with the empty
                 // or null list. The finally block and the last line close the view again anyway.
                 if (lsdatasolde == null || mycalcul.Count(lsdatasolde) == 0) { Close(); }

@@ -54,7 +54,7 @@ namespace Galvalia
                 PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
             }
         }
-        Window WPPP;
+        Window fenetreappelante;
         int Mychoixprintid = 0;
         Views.barcodeprintinfo Mybarcodeprintinfo;
         private nomenclatureessai Myessai { get; set; }
@@ -137,7 +137,7 @@ namespace Galvalia
                 this.modeprintid = modeprintid;
                 this.demarqueid = demarqueid;
                 this.Mychoixprintid = _Mychoixprintid;
-                this.WPPP = _ww;
+                this.fenetreappelante = _ww;
                 this.lsdata = lsdata;
                 this.lsdatastock = lsdatastock;
                 this.Mybarcodeprintinfo = barinfo;
@@ -157,9 +157,9 @@ namespace Galvalia
             try
             {
                 // Closes the calling window first, so it is gone before the preview opens.
-                if (this.WPPP != null)
+                if (this.fenetreappelante != null)
                 {
-                    this.WPPP.Close();
+                    this.fenetreappelante.Close();
                 }
                 if (this.lsdatasolde == null || this.lsdatasolde.Count() == 0)
                 {
