@@ -417,7 +417,7 @@ namespace Galvalia
                 if (rsite1 != null) { mmm.sites = new ObservableCollection<site>() { rsite1 }; }
                 if (rsite2 != null) { mmm.site2s = new ObservableCollection<site>() { rsite2 }; }
 
-                ObservableCollection<Views.barcodeprint> lsbarcodeprinttt = new ObservableCollection<Views.barcodeprint>();
+                ObservableCollection<Views.barcodeprint> lsbarcodes = new ObservableCollection<Views.barcodeprint>();
                 foreach (var x in lsprodo)
                 {
                     {
@@ -442,12 +442,12 @@ namespace Galvalia
 
                             }; 
                                
-                            lsbarcodeprinttt.Add(xx);
+                            lsbarcodes.Add(xx);
                         }
                     }
                 }
 
-                mmm.barcodeprints = lsbarcodeprinttt;
+                mmm.barcodeprints = lsbarcodes;
                 System.Threading.Thread.Sleep(500);
                 Hide();
 
