@@ -459,11 +459,11 @@ namespace Galvalia
 
                                         IList<PropertyInfo> lste = o.GetType().GetProperties().Where(x => x.Name.Contains(mfild)).ToList();
 
-                                        foreach (var propertyInfosss in lste)
+                                        foreach (var proprieteparent in lste)
                                         {
 
 
-                                            var oRes = propertyInfosss.GetValue(o);
+                                            var oRes = proprieteparent.GetValue(o);
                                             if (oRes != null)
                                             {
                                                 ddpp = myname.Substring(endPos + 1);
