@@ -56,7 +56,7 @@ namespace Galvalia
 
                 decimal totalDC = 0;
 
-                var tttaxe = new ObservableCollection<MySousTaxe>();
+                var sousTaxes = new ObservableCollection<MySousTaxe>();
                 if (!sansprix)
                 {
                     // One counter runs across the DC, Fodec and TVA loops, so priorite keeps the
@@ -84,7 +84,7 @@ namespace Galvalia
                         // total.
                         totalDC += valeurTaxe1;
 
-                        tttaxe.Add(new MySousTaxe
+                        sousTaxes.Add(new MySousTaxe
                         {
                             libelle = "DC",
                             base_taxe = baseTaxe1,
@@ -122,7 +122,7 @@ namespace Galvalia
                         {
                             baseTaxe2 = nnn;
                         }
-                        tttaxe.Add(new MySousTaxe
+                        sousTaxes.Add(new MySousTaxe
                         {
                             libelle = "Fodec",
                             base_taxe = baseTaxe2,
@@ -146,7 +146,7 @@ namespace Galvalia
                     foreach (var valueTaxe in valueTaxes)
                     {
                         i++;
-                        tttaxe.Add(new MySousTaxe
+                        sousTaxes.Add(new MySousTaxe
                         {
                             libelle = "TVA",
                             base_taxe = valueTaxe.basetva,
@@ -268,7 +268,7 @@ namespace Galvalia
                 src.ccommandes = ccommandes;
                 src.detccommandes = mydet;
                 src.SousTotal = sousToatal;
-                src.SousTaxe = tttaxe;
+                src.SousTaxe = sousTaxes;
                 src.mysociete = mydbinit.mysociete;
                 // parambool tells the report to use the pro-forma form.
                 src.parambool = isproforma;
