@@ -117,10 +117,10 @@ namespace Galvalia
                         // The base shown is derived back from this group's Fodec and its rate.
                         // For example, a Fodec of 10 at a rate of 1 gives a base of 1000.
                         // taux2 cannot be zero here because only taxe2 > 0 is grouped.
-                        decimal nnn = valeurTaxe2 * 100 / taux2;
-                        if (nnn != baseTaxe2)
+                        decimal baseCalculee = valeurTaxe2 * 100 / taux2;
+                        if (baseCalculee != baseTaxe2)
                         {
-                            baseTaxe2 = nnn;
+                            baseTaxe2 = baseCalculee;
                         }
                         sousTaxes.Add(new MySousTaxe
                         {
