@@ -340,7 +340,7 @@ public partial class releveclientwindowView : Window, INotifyPropertyChanged
     {
         try
         {
-            var nnn = new exportinfo("releveclient");
+            var fenetreexport = new exportinfo("releveclient");
             // Only the columns currently visible are offered for export, keyed by field name with
             // their header as the label.
             var lst = TableView0.VisibleColumns.Select(item2 => new exportdata
@@ -348,11 +348,11 @@ public partial class releveclientwindowView : Window, INotifyPropertyChanged
                 colonne = item2.FieldName,
                 libelle = item2.Header.ToString()
             }).ToList();
-            nnn.gridControl2.ItemsSource = lst;
+            fenetreexport.gridControl2.ItemsSource = lst;
             // The export window reads rows from the live grid, so the current filtering and
             // sorting apply.
-            nnn.gridcontrolfinal = gridControl0;
-            nnn.Show();
+            fenetreexport.gridcontrolfinal = gridControl0;
+            fenetreexport.Show();
         }
         catch (Exception ex)
         {
