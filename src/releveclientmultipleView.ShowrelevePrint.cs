@@ -53,9 +53,9 @@ namespace Galvalia
             {
               
                 // The current grid row drives the statement. With no row, nothing opens.
-                verifsoldeclt clttt = gridControl0.CurrentItem as verifsoldeclt;
+                verifsoldeclt clientcourant = gridControl0.CurrentItem as verifsoldeclt;
 
-                if (clttt == null)
+                if (clientcourant == null)
                 {
                     return;
                 }
@@ -63,7 +63,7 @@ namespace Galvalia
 
                 // The client is read again without tracking, so the statement window gets a fresh
                 // copy rather than the grid's row object.
-                releveclientwindowView d = new releveclientwindowView(mycontext.clients.AsNoTracking().Where(x => x.clientid == clttt.clientid).FirstOrDefault());
+                releveclientwindowView d = new releveclientwindowView(mycontext.clients.AsNoTracking().Where(x => x.clientid == clientcourant.clientid).FirstOrDefault());
            // The handler is attached before ShowDialog, because ShowDialog blocks until the window
            // closes. Closing refreshes the list and reselects the same client.
            d.Closed += Relevv_Closed;

@@ -1525,12 +1525,12 @@ namespace Galvalia
             try
             {
 
-                var clttt = gridControl0.CurrentItem as fournisseur;
-                if (clttt == null)
+                var fournisseurcourant = gridControl0.CurrentItem as fournisseur;
+                if (fournisseurcourant == null)
                     return;
                 // The supplier is read again from the database by id, untracked, so the dialog
                 // gets current stored data rather than the grid row with its computed totals.
-                relevefournisseurwindowView mdlg = new relevefournisseurwindowView(mycontext.fournisseurs.AsNoTracking().Where(x => x.fournisseurid == clttt.fournisseurid).FirstOrDefault());
+                relevefournisseurwindowView mdlg = new relevefournisseurwindowView(mycontext.fournisseurs.AsNoTracking().Where(x => x.fournisseurid == fournisseurcourant.fournisseurid).FirstOrDefault());
                 // When the dialog closes, the list reloads and the same supplier is reselected.
                 mdlg.Closed += Relevv_Closed;
 
