@@ -85,18 +85,18 @@ namespace Galvalia
 
                 // The selection is captured before remplirclt reloads the list, because the reload
                 // replaces the items and the old object would no longer be in the grid.
-                var currenttt = gridControl0.SelectedItem;
+                var ancienneselection = gridControl0.SelectedItem;
 
                 remplirclt();
 
 
-                if (currenttt != null)
+                if (ancienneselection != null)
                 {
 
 
                     // The client is matched by clientid rather than by reference, since the
                     // reloaded list holds new objects.
-                    var item = Listeclients.Where(x => x.clientid == (currenttt as verifsoldeclt).clientid).FirstOrDefault();
+                    var item = Listeclients.Where(x => x.clientid == (ancienneselection as verifsoldeclt).clientid).FirstOrDefault();
 
                     if (item != null)
                     {

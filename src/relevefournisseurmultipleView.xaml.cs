@@ -1492,11 +1492,11 @@ namespace Galvalia
             {
                 // The selection is captured before reloading, because remplirclt replaces the list
                 // with new instances and the old item no longer matches.
-                var currenttt = gridControl0.SelectedItem;
+                var ancienneselection = gridControl0.SelectedItem;
                 remplirclt();
-                if (currenttt != null)
+                if (ancienneselection != null)
                 {
-                    var myselect = Listefournisseurs.Where(x => x.fournisseurid == (currenttt as fournisseur).fournisseurid).FirstOrDefault();
+                    var myselect = Listefournisseurs.Where(x => x.fournisseurid == (ancienneselection as fournisseur).fournisseurid).FirstOrDefault();
                     if (myselect != null)
                     {
                         this.gridControl0.SelectedItem = myselect;
