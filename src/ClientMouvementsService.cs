@@ -65,12 +65,12 @@ namespace Galvalia
                        (to.HasValue ? x.ccommandedate.Date <= to : true)).OrderByDescending(x => x.ccommandedate).ToList();
 
             // This list holds return documents (cbrs) and feeds br through MapBr. The delivery
-            // notes are read into cblss and feed bl.
-            var bls = ctx.cbrs.AsNoTracking().Where(x => x.clientid == clientId &&
+            // notes are read into bls and feed bl.
+            var brs = ctx.cbrs.AsNoTracking().Where(x => x.clientid == clientId &&
                        (from.HasValue ? x.cbrdate.Date >= from : true) &&
                        (to.HasValue ? x.cbrdate.Date <= to : true)).OrderByDescending(x => x.cbrdate).ToList();
 
-            var cblss = ctx.cbls.AsNoTracking().Where(x => x.clientid == clientId &&
+            var bls = ctx.cbls.AsNoTracking().Where(x => x.clientid == clientId &&
                      (from.HasValue ? x.cbldate.Date >= from : true) &&
                      (to.HasValue ? x.cbldate.Date <= to : true)).OrderByDescending(x => x.cbldate).ToList();
 
@@ -92,11 +92,11 @@ namespace Galvalia
             // instead of an error.
             devis = new ObservableCollection<Mouvement>(dvs.Select(MapDevis));
             commandes = new ObservableCollection<Mouvement>(cmds.Select(MapCommande));
-            bl = new ObservableCollection<Mouvement>(cblss.Select(MapBL));
+            bl = new ObservableCollection<Mouvement>(bls.Select(MapBL));
             factures = new ObservableCollection<Mouvement>(fcts.Select(MapFacture));
             reglements = new ObservableCollection<Mouvement>(regs.Select(MapReglement));
             avoirs = new ObservableCollection<Mouvement>(avs.Select(MapAvoir));
-                 br = new ObservableCollection<Mouvement>(bls.Select(MapBr));
+                 br = new ObservableCollection<Mouvement>(brs.Select(MapBr));
             }catch (Exception) { throw; }
             return (devis, commandes, bl, factures, reglements, avoirs,br);
         }
