@@ -73,14 +73,14 @@ public static partial class mycalcul
                     Key = g.Key,
                     vtaxe2 = g.Sum(v => v.vtaxe2)
                 });
-            foreach (var annn in taxe2List)
+            foreach (var groupetaxe2 in taxe2List)
             {
                 l = l + 1;
-                boxbasetaxe2 = annn.totalhtnet;
+                boxbasetaxe2 = groupetaxe2.totalhtnet;
 
-                boxtauxtaxe2 = annn.Key;
+                boxtauxtaxe2 = groupetaxe2.Key;
 
-                boxtaxe2 = annn.vtaxe2;
+                boxtaxe2 = groupetaxe2.vtaxe2;
 
                 // The Fodec base is recomputed from this group's levy divided by the rate.
                 // Example: levy 1.000 at rate 1 gives base 100.000.
