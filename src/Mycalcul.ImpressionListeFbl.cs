@@ -84,10 +84,10 @@ public static partial class mycalcul
 
                 // The Fodec base is recomputed from this group's levy divided by the rate.
                 // Example: levy 1.000 at rate 1 gives base 100.000.
-                decimal taux = boxtaxe2 * 100 / boxtauxtaxe2;
-                if (taux != boxbasetaxe2)
+                decimal basecalculee = boxtaxe2 * 100 / boxtauxtaxe2;
+                if (basecalculee != boxbasetaxe2)
                 {
-                    boxbasetaxe2 = taux;
+                    boxbasetaxe2 = basecalculee;
                 }
                 SousTaxs.Add(new Galvalia.Model.MySousTaxe { libelle = "Fodec", base_taxe = boxbasetaxe2, taux = boxtauxtaxe2, taxe = boxtaxe2, priorite = l });
 
