@@ -171,9 +171,9 @@ namespace Galvalia
                 {
                     // A caller-supplied template name is tried first, and an empty or null one
                     // falls back to the default priced template.
-                    string libbb = libelle;
-                    if (string.IsNullOrEmpty(libbb)) libbb = "bonsortie_entete";
-                    var mygtasksvc = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == libbb).FirstOrDefault();
+                    string libelleetat = libelle;
+                    if (string.IsNullOrEmpty(libelleetat)) libelleetat = "bonsortie_entete";
+                    var mygtasksvc = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == libelleetat).FirstOrDefault();
                     if (mygtasksvc != null)  ShowReport(mynewmaster, mygtasksvc);
                     else
                     {
