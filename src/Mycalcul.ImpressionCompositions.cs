@@ -16,10 +16,10 @@ namespace Galvalia
             IQueryable<fichesuiveusedet> detailsbons = null;
             try
             {
-                IQueryable<fichesuiveusedet> llmvt = mycontext.fichesuiveusedets.AsNoTracking()
+                IQueryable<fichesuiveusedet> lignesfiche = mycontext.fichesuiveusedets.AsNoTracking()
                     .Where(x => x.fichesuiveuseid == fiche.fichesuiveuseid);
                 IQueryable<stock>? mystock = null;
-                if (llmvt != null && llmvt.Any())
+                if (lignesfiche != null && lignesfiche.Any())
                 {
                     // Stock is loaded only when the sheet has lines. Only products with positive
                     // qtestock are considered, so any other product shows 0.
@@ -27,11 +27,11 @@ namespace Galvalia
                 }
                 else
                 {
-                    return llmvt;
+                    return lignesfiche;
                 }
                 // The returned query is deferred. It runs when the caller enumerates it, so errors
                 // raised then are not caught by this method.
-                detailsbons = llmvt
+                detailsbons = lignesfiche
                    .Select(x => new fichesuiveusedet
                    {
                        fichesuiveusedetid = x.fichesuiveusedetid,
