@@ -476,7 +476,7 @@ namespace Galvalia
                                 int jj = Convert.ToInt32(Fields[1].ToString().Replace("BL","").Replace("/2022",""));
                                 string ss = jj.ToString().PadLeft(4, '0');
                                 ss = "22" + ss;
-                                int cccode = Convert.ToInt32(ss);
+                                int numerobl = Convert.ToInt32(ss);
 
                                 dd2.cbls.Add(new cbl
                                 {
@@ -489,7 +489,7 @@ namespace Galvalia
                                     userid=mydbinit.userid,
                                     cbldate = Convert.ToDateTime(Fields[0]),
                                     numerointerne= Fields[1].ToString(),
-                                    cblnumero = cccode,
+                                    cblnumero = numerobl,
 
                                 });
                                 // The client added above, if any, was saved in this same
