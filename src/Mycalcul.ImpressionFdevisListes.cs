@@ -198,8 +198,8 @@ namespace Galvalia
             {
                 // Details for all listed credit notes are loaded in one query. Distinct keeps the
                 // IN list short when ids repeat.
-                var mmmmmm = prod.Select(x => x.favoirid).Distinct();
-                ObservableCollection<detfavoir> aa = new ObservableCollection<detfavoir>(detfavoir.GetProduitInfo(mycontext.detfavoirs.AsNoTracking().Where(x => mmmmmm.Contains(x.favoirid))));
+                var favoirids = prod.Select(x => x.favoirid).Distinct();
+                ObservableCollection<detfavoir> aa = new ObservableCollection<detfavoir>(detfavoir.GetProduitInfo(mycontext.detfavoirs.AsNoTracking().Where(x => favoirids.Contains(x.favoirid))));
 
                 var mmessous = new ObservableCollection<MySousTaxe>();
                 var SousTaxe1 = aa.Where(x => x.taxe1 > 0).GroupBy(v => v.taxe1).Select(g => (basetaxe1 : g.Sum(v => v.totalhtnet), tauxtaxe1 : g.Key, valeurtaxe1 : g.Sum(v => v.vtaxe1)));

@@ -41,11 +41,11 @@ namespace Galvalia
 
 
 
-                var mmmmmm = prod.Select(x => x.ffactureid).Distinct();
+                var ffactureids = prod.Select(x => x.ffactureid).Distinct();
 
                 // This stays a deferred query: every enumeration below, including each per-invoice
                 // sum, runs again against the database.
-                var detffactureadd = mycontext.detffactures.Where(x => mmmmmm.Contains(x.ffactureid));
+                var detffactureadd = mycontext.detffactures.Where(x => ffactureids.Contains(x.ffactureid));
 
                 ObservableCollection<MySousTaxe> CollectionSousTaxe = new ObservableCollection<MySousTaxe>();
 
