@@ -393,7 +393,7 @@ namespace Galvalia
 
                             famille famille = null;
                             sousfamille sousfamcode = null;
-                            decimal lamlamm2, prixttc;
+                            decimal prixhtachat, prixttc;
                             int count = 100001;
                             using (departmentContext db = new departmentContext())
                             {
@@ -531,9 +531,9 @@ namespace Galvalia
                                             // A blank list price counts as 0, which makes the
                                             // computed TTC 0 as well.
                                             if (string.IsNullOrEmpty(Fields[5].ToString()))
-                                                lamlamm2 = 0;
+                                                prixhtachat = 0;
                                             else
-                                                lamlamm2 = Convert.ToDecimal(Fields[5]);
+                                                prixhtachat = Convert.ToDecimal(Fields[5]);
 
                                             decimal remise = 0;
                                             if (string.IsNullOrEmpty(Fields[6].ToString()))
@@ -558,7 +558,7 @@ namespace Galvalia
                                             // example, 100 with remise 10 and tva 19 gives 100 ×
                                             // 0.90 × 1.19 = 107.10. The discount is applied before
                                             // tax, and a blank cell in either column counts as 0.
-                                            prixttc = lamlamm2 * (1 - remise / 100) * (1 + tva / 100);
+                                            prixttc = prixhtachat * (1 - remise / 100) * (1 + tva / 100);
                                             db.produits.Add(new produit()
                                             {
                                                 produitcode = Fields[0].ToString(),
@@ -572,7 +572,7 @@ namespace Galvalia
                                                 ismasque = false,
                                                 tvavente = tva,
                                                 tvaachat = tva,
-                                                ht_achat = lamlamm2,
+                                                ht_achat = prixhtachat,
                                                 ttc_achat = prixttc,
                                                 remise_achat = remise,
                                                 ht_vente = htprice,
