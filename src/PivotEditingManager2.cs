@@ -1998,12 +1998,12 @@ namespace Galvalia
                         // EditColumnList, compared through ToString.
                         if ((pivotGrid.EnableSpecificColumnEditing && pivotGrid.EditColumnList != null && pivotGrid.EditColumnList.Count > 0 && pivotGrid.EditColumnList.Any(o => o.ToString() == pivotGrid.PivotEngine.GetFieldNameAtIndex(e.Cell.ColumnIndex).ToString())) || pivotGrid.EnableValueEditing)
                         {
-                            var ppivotCellInfo = pivotGrid.PivotEngine[e.Cell.RowIndex, e.Cell.ColumnIndex];
-                            if (ppivotCellInfo != null && (((int)ppivotCellInfo.CellType & (int)PivotCellType.ValueCell) != 0))
+                            var pivotCellInfo = pivotGrid.PivotEngine[e.Cell.RowIndex, e.Cell.ColumnIndex];
+                            if (pivotCellInfo != null && (((int)pivotCellInfo.CellType & (int)PivotCellType.ValueCell) != 0))
                             {
                                 // Only value cells become TextBox editors. Totals and grand totals
                                 // need AllowEditingOfTotalCells.
-                                if (AllowEditingOfTotalCells || !(((int)ppivotCellInfo.CellType & (int)PivotCellType.TotalCell) != 0) && !(((int)ppivotCellInfo.CellType & (int)PivotCellType.GrandTotalCell) != 0))
+                                if (AllowEditingOfTotalCells || !(((int)pivotCellInfo.CellType & (int)PivotCellType.TotalCell) != 0) && !(((int)pivotCellInfo.CellType & (int)PivotCellType.GrandTotalCell) != 0))
                                     e.Style.CellType = "TextBox";
                             }
                         }
