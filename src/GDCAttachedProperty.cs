@@ -11,7 +11,7 @@ namespace Galvalia
                                                                 typeof(List<GridColumn>),
                                                                 typeof(GDCAttachedProperty),
                                                                 new FrameworkPropertyMetadata(null,
-                                                                 new PropertyChangedCallback(OnDynamicColumnssChanged)));
+                                                                 new PropertyChangedCallback(OnDynamicColumnsChanged)));
  
         public static void SetDynamicColumns(UIElement element, List<GridColumn> value)
         {
@@ -23,7 +23,7 @@ namespace Galvalia
             return (List<GridColumn>)element.GetValue(DynamicColumnsProperty);
         }
         
-        static void OnDynamicColumnssChanged(DependencyObject d, DependencyPropertyChangedEventArgs args)
+        static void OnDynamicColumnsChanged(DependencyObject d, DependencyPropertyChangedEventArgs args)
         {  
             var sfgrid = d as SfDataGrid;
 
