@@ -66,7 +66,7 @@ namespace Galvalia
                 releveclientwindowView d = new releveclientwindowView(mycontext.clients.AsNoTracking().Where(x => x.clientid == clientcourant.clientid).FirstOrDefault());
            // The handler is attached before ShowDialog, because ShowDialog blocks until the window
            // closes. Closing refreshes the list and reselects the same client.
-           d.Closed += Relevv_Closed;
+           d.Closed += Releve_Closed;
                 d.ShowDialog();
                 return;
     
@@ -123,7 +123,7 @@ namespace Galvalia
         }
 
 
-        private void Relevv_Closed(object sender, EventArgs e)
+        private void Releve_Closed(object sender, EventArgs e)
         {
             try
             {

@@ -1511,7 +1511,7 @@ namespace Galvalia
             catch (Exception) { }
         }
 
-        private void Relevv_Closed(object sender, EventArgs e)
+        private void Releve_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -1532,7 +1532,7 @@ namespace Galvalia
                 // gets current stored data rather than the grid row with its computed totals.
                 relevefournisseurwindowView mdlg = new relevefournisseurwindowView(mycontext.fournisseurs.AsNoTracking().Where(x => x.fournisseurid == fournisseurcourant.fournisseurid).FirstOrDefault());
                 // When the dialog closes, the list reloads and the same supplier is reselected.
-                mdlg.Closed += Relevv_Closed;
+                mdlg.Closed += Releve_Closed;
 
                 mdlg.ShowDialog();
 
