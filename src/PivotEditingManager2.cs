@@ -1041,14 +1041,14 @@ namespace Galvalia
                                         if (site == null)
                                             return;
                                         int currentsiteid = site.siteid;
-                                        int qtetransfgjgj = 0;
+                                        int valeurnulle = 0;
 
                                         var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
                                         && x.couleurlibelle == currentcouleurlib && (x.taillelibelle == taillecellule?.ToString()) && x.sitedestid == currentsiteid)
                                         .FirstOrDefault();
-                                        args.NewValue = qtetransfgjgj;
+                                        args.NewValue = valeurnulle;
                                         if (currentdatatf != null)
-                                            currentdatatf.sitedispid = qtetransfgjgj;
+                                            currentdatatf.sitedispid = valeurnulle;
                                     }
 
                                 }
@@ -1089,14 +1089,14 @@ namespace Galvalia
                                         if (site == null)
                                             return;
                                         int currentsiteid = site.siteid;
-                                        int qtetransfgjgj = 0;
+                                        int valeurnulle = 0;
 
                                         var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
                                         && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule?.ToString() && x.sitedestid == currentsiteid)
                                         .FirstOrDefault();
-                                        args.NewValue = qtetransfgjgj;
+                                        args.NewValue = valeurnulle;
                                         if (currentdatatf != null)
-                                            currentdatatf.qtetrans = qtetransfgjgj;
+                                            currentdatatf.qtetrans = valeurnulle;
                                     }
                                 }
                             }
@@ -1137,14 +1137,14 @@ namespace Galvalia
                                     if (site == null)
                                         return;
                                     int currentsiteid = site.siteid;
-                                    int qtetransfgjgj = 0;
+                                    int valeurnulle = 0;
 
                                     var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
                                     && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule?.ToString() && x.sitedestid == currentsiteid)
                                     .FirstOrDefault();
-                                    args.NewValue = qtetransfgjgj;
+                                    args.NewValue = valeurnulle;
                                     if (currentdatatf != null)
-                                        currentdatatf.qtetrans = qtetransfgjgj;
+                                        currentdatatf.qtetrans = valeurnulle;
                                 }
                             }
                         }
@@ -1410,14 +1410,14 @@ namespace Galvalia
                                             if (site == null)
                                                 return;
                                             int currentsiteid = site.siteid;
-                                            int qtetransfgjgj = 0;
+                                            int valeurnulle = 0;
 
                                             var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
                                             && x.couleurlibelle == currentcouleurlib && (x.taillelibelle == taillecellule?.ToString()) && x.sitedestid == currentsiteid)
                                             .FirstOrDefault();
-                                            args.NewValue = qtetransfgjgj;
+                                            args.NewValue = valeurnulle;
                                             if (currentdatatf != null)
-                                                currentdatatf.sitedispid = qtetransfgjgj;
+                                                currentdatatf.sitedispid = valeurnulle;
                                         }
 
                                     }
@@ -1458,14 +1458,14 @@ namespace Galvalia
                                             if (site == null)
                                                 return;
                                             int currentsiteid = site.siteid;
-                                            int qtetransfgjgj = 0;
+                                            int valeurnulle = 0;
 
                                             var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
                                             && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule?.ToString() && x.sitedestid == currentsiteid)
                                             .FirstOrDefault();
-                                            args.NewValue = qtetransfgjgj;
+                                            args.NewValue = valeurnulle;
                                             if (currentdatatf != null)
-                                                currentdatatf.qtetrans = qtetransfgjgj;
+                                                currentdatatf.qtetrans = valeurnulle;
                                         }
                                     }
                                     else
@@ -1510,14 +1510,14 @@ namespace Galvalia
                                         if (site == null)
                                             return;
                                         int currentsiteid = site.siteid;
-                                        int qtetransfgjgj = 0;
+                                        int valeurnulle = 0;
 
                                         var currentdatatf = Listedata.Where(x => x.reference == currentreferencelib
                                         && x.couleurlibelle == currentcouleurlib && x.taillelibelle == taillecellule?.ToString() && x.sitedestid == currentsiteid)
                                         .FirstOrDefault();
-                                        args.NewValue = qtetransfgjgj;
+                                        args.NewValue = valeurnulle;
                                         if (currentdatatf != null)
-                                            currentdatatf.qtetrans = qtetransfgjgj;
+                                            currentdatatf.qtetrans = valeurnulle;
                                     }
                                 }
                                 else
