@@ -33,8 +33,8 @@ namespace Galvalia
                 };
 
                 // A missing template is skipped silently, with no message shown.
-                var mygtasksvc = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bontransfert_ticket").FirstOrDefault() ;
-                if (mygtasksvc != null) ShowReport(mynewmaster, mygtasksvc);
+                var myetat = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bontransfert_ticket").FirstOrDefault() ;
+                if (myetat != null) ShowReport(mynewmaster, myetat);
             }
             catch (Exception ex)
             {
@@ -67,13 +67,13 @@ namespace Galvalia
                 // sansprix picks the template without prices; the one ending in 2 prints prices.
                 if (sansprix)
                 {
-                    var mygtasksvc = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bontransfert_groupe").FirstOrDefault();
-                    if (mygtasksvc != null) ShowReport(mynewmaster, mygtasksvc);
+                    var myetat = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bontransfert_groupe").FirstOrDefault();
+                    if (myetat != null) ShowReport(mynewmaster, myetat);
                 }
                 else
                 {
-                    var mygtasksvc = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bontransfert_groupe2").FirstOrDefault();
-                    if (mygtasksvc != null) ShowReport(mynewmaster, mygtasksvc);
+                    var myetat = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bontransfert_groupe2").FirstOrDefault();
+                    if (myetat != null) ShowReport(mynewmaster, myetat);
                 }
             }
             catch (Exception ex)
@@ -119,13 +119,13 @@ namespace Galvalia
                 };
                 if (sansprix)
                 {
-                    var mygtasksvc = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bontransfert_entete").FirstOrDefault();
-                    if (mygtasksvc != null) ShowReport(mynewmaster, mygtasksvc);
+                    var myetat = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bontransfert_entete").FirstOrDefault();
+                    if (myetat != null) ShowReport(mynewmaster, myetat);
                 }
                 else
                 {
-                    var mygtasksvc = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bontransfert_entete2").FirstOrDefault();
-                    if (mygtasksvc != null) ShowReport(mynewmaster, mygtasksvc);
+                    var myetat = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bontransfert_entete2").FirstOrDefault();
+                    if (myetat != null) ShowReport(mynewmaster, myetat);
                 }
             }
             catch (Exception ex)
@@ -164,8 +164,8 @@ namespace Galvalia
                 // name without the suffix when sansprix is set.
                 if (sansprix)
                 {
-                    var mygtasksvc = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bonsortie_entete2").FirstOrDefault();
-                    if (mygtasksvc != null) ShowReport(mynewmaster, mygtasksvc);
+                    var myetat = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bonsortie_entete2").FirstOrDefault();
+                    if (myetat != null) ShowReport(mynewmaster, myetat);
                 }
                 else
                 {
@@ -173,14 +173,14 @@ namespace Galvalia
                     // falls back to the default priced template.
                     string libelleetat = libelle;
                     if (string.IsNullOrEmpty(libelleetat)) libelleetat = "bonsortie_entete";
-                    var mygtasksvc = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == libelleetat).FirstOrDefault();
-                    if (mygtasksvc != null)  ShowReport(mynewmaster, mygtasksvc);
+                    var myetat = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == libelleetat).FirstOrDefault();
+                    if (myetat != null)  ShowReport(mynewmaster, myetat);
                     else
                     {
                         // An unknown caller template name also falls back to the default priced
                         // template rather than printing nothing.
-                        mygtasksvc = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bonsortie_entete").FirstOrDefault();
-                        if (mygtasksvc != null) ShowReport(mynewmaster, mygtasksvc);
+                        myetat = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bonsortie_entete").FirstOrDefault();
+                        if (myetat != null) ShowReport(mynewmaster, myetat);
                     }
 
                 }
@@ -205,8 +205,8 @@ namespace Galvalia
                     bontransformations = new ObservableCollection<bontransformation> { mybs },
 
                 };
-                var mygtasksvc = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "transformation_entete").FirstOrDefault();
-                if (mygtasksvc != null) ShowReport(mynewmaster, mygtasksvc);
+                var myetat = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "transformation_entete").FirstOrDefault();
+                if (myetat != null) ShowReport(mynewmaster, myetat);
             }
             catch (Exception ex)
             {
@@ -232,8 +232,8 @@ namespace Galvalia
 
                 };
                 mynewmaster.mysociete = mydbinit.mysociete;
-                var mygtasksvc = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bonentree_entete").FirstOrDefault();
-                if (mygtasksvc != null) ShowReport(mynewmaster, mygtasksvc);
+                var myetat = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "bonentree_entete").FirstOrDefault();
+                if (myetat != null) ShowReport(mynewmaster, myetat);
             }
             catch (Exception ex)
             {
