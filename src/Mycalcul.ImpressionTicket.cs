@@ -171,13 +171,13 @@ namespace Galvalia
                 f.mysociete = mydbinit.mysociete;
 
 
-                var myassociationcycle = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == libelle).FirstOrDefault(); if (myassociationcycle == null) { return; }
+                var myetat = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == libelle).FirstOrDefault(); if (myetat == null) { return; }
                 Report report = new Report();
                 var list = new List<MyMasterObjectSource>() { f };
                 report.RegisterData(list, "MasterreportDB");
-                report.LoadFromString(myassociationcycle.texteformat);
+                report.LoadFromString(myetat.texteformat);
 
-                if (myassociationcycle.arriereplan) {
+                if (myetat.arriereplan) {
 
                     ReportPage image2 = (ReportPage)report.FindObject("Page1");
                     FastReport.Watermark watermark = new () { Enabled = true };                   
@@ -353,13 +353,13 @@ namespace Galvalia
                     // and no message is shown.
                     if (sansprix)
                     {
-                        var myasociationn = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "demandetransfert_entete").FirstOrDefault();
-                        if (myasociationn != null) { ShowReport(f,myasociationn); }
+                        var myetat = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "demandetransfert_entete").FirstOrDefault();
+                        if (myetat != null) { ShowReport(f,myetat); }
                     }
                     else
                     {
-                        var myasociationn = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "demandetransfert_entete2").FirstOrDefault();
-                        if (myasociationn != null) { ShowReport(f, myasociationn); }
+                        var myetat = mycontext.masterreports.AsNoTracking().Where(x => x.libelle == "demandetransfert_entete2").FirstOrDefault();
+                        if (myetat != null) { ShowReport(f, myetat); }
                     }
                 }
             }
