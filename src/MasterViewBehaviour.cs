@@ -228,20 +228,20 @@ DependencyProperty.Register("Myfirst", typeof(bool), typeof(MasterViewBehaviour)
                     Brush colorbrach = new SolidColorBrush(mycolor);
                     if (maview.selectedrowcolor != null && maview.selectedrowcolor != "")
                     {
-                        var mywtf = new BrushConverter().ConvertFrom(maview.selectedrowcolor) as Brush;
+                        var brushselection = new BrushConverter().ConvertFrom(maview.selectedrowcolor) as Brush;
                         // The newly converted brush is compared by reference with the current one.
-                        if (mywtf != this.AssociatedObject.RowSelectionBrush)
+                        if (brushselection != this.AssociatedObject.RowSelectionBrush)
                         {
-                            this.AssociatedObject.RowSelectionBrush = mywtf;
+                            this.AssociatedObject.RowSelectionBrush = brushselection;
                         }
                     }
                     if (maview.selectedcontentrowcolor != null && maview.selectedcontentrowcolor != "")
                     {
-                        var mywtf = new BrushConverter().ConvertFrom(maview.selectedcontentrowcolor) as Brush;
-                        if (mywtf != this.AssociatedObject.SelectionForegroundBrush)
+                        var brushselection = new BrushConverter().ConvertFrom(maview.selectedcontentrowcolor) as Brush;
+                        if (brushselection != this.AssociatedObject.SelectionForegroundBrush)
                         {
 
-                            this.AssociatedObject.SelectionForegroundBrush = mywtf;
+                            this.AssociatedObject.SelectionForegroundBrush = brushselection;
                         }
                     }
 
