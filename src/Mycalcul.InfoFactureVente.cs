@@ -47,7 +47,7 @@ namespace Galvalia
                     myObs = mylist;
                 else
                 {
-                    var tempploo = produit.GetProduitInfo(mycontext.produits, false);
+                    var lesproduits = produit.GetProduitInfo(mycontext.produits, false);
                     
                     if (mydbinit.modegroupebl == 2)
                     {
@@ -64,7 +64,7 @@ namespace Galvalia
                             var a1 = mylist.Where(x => x.produitid == item.item.produitid && x.ht == item.item.ht && x.remise == item.item.remise).FirstOrDefault();
                             // Merged lines get sequential ids starting at 1, so they no longer
                             // match stored line ids. remise2 is reset to zero.
-                            myObs.Add(new detcfacture { detcfactureid = k, produitid = item.item.produitid, produit = tempploo.Where(v => v.produitid == item.item.produitid).FirstOrDefault(), cfactureid = obj.cfactureid, ht = item.item.ht, qte = item.qte, totalht = item.totalht,totalhtnet=item.totalhtnet, ttc = a1.ttc, remise = item.item.remise,remise2=0, totalttc = item.totalttc , totalttcnet=item.totalttcnet,taxe1=a1.taxe1,taxe2=a1.taxe2,taxe3=a1.taxe3, taxe4=a1.taxe4, tva = a1.tva,vtaxe1=item.vtaxe1,vtaxe2=item.vtaxe2,vtaxe3=item.vtaxe3,vtaxe4=item.vtaxe4,vtva=item.vtva, siteid = a1.siteid, site = a1.site, date = a1.date });
+                            myObs.Add(new detcfacture { detcfactureid = k, produitid = item.item.produitid, produit = lesproduits.Where(v => v.produitid == item.item.produitid).FirstOrDefault(), cfactureid = obj.cfactureid, ht = item.item.ht, qte = item.qte, totalht = item.totalht,totalhtnet=item.totalhtnet, ttc = a1.ttc, remise = item.item.remise,remise2=0, totalttc = item.totalttc , totalttcnet=item.totalttcnet,taxe1=a1.taxe1,taxe2=a1.taxe2,taxe3=a1.taxe3, taxe4=a1.taxe4, tva = a1.tva,vtaxe1=item.vtaxe1,vtaxe2=item.vtaxe2,vtaxe3=item.vtaxe3,vtaxe4=item.vtaxe4,vtva=item.vtva, siteid = a1.siteid, site = a1.site, date = a1.date });
                             k++;
                         }
                     }
@@ -92,7 +92,7 @@ namespace Galvalia
                             }
                             // ttcnet is taken from the first line of the product as net total
                             // divided by its quantity, for example 120 / 4 = 30.
-                            myObs.Add(new detcfacture { detcfactureid = k, produitid = item.item.produitid, produit = tempploo.Where(v => v.produitid == item.item.produitid).FirstOrDefault(), cfactureid = obj.cfactureid, ht = item.item.ht, qte = item.qte, totalht = item.totalht, totalhtnet = item.totalhtnet, ttc =a1.ttc, remise =item.item.remise,remise2=0, totalttc = item.totalttc ,totalttcnet=item.totalttcnet , taxe1=a1.taxe1,taxe2=a1.taxe2,taxe3=a1.taxe3,taxe4=a1.taxe4, tva = a1.tva, vtaxe1 = item.vtaxe1, vtaxe2 = item.vtaxe2, vtaxe3 = item.vtaxe3, vtaxe4 = item.vtaxe4, vtva = item.vtva, siteid = a1.siteid, site = a1.site, date = a1.date, description = modgr == 2 ? "" : item.description,ttcnet=a1.totalttcnet/a1.qte, cblnumero = blnumeros });
+                            myObs.Add(new detcfacture { detcfactureid = k, produitid = item.item.produitid, produit = lesproduits.Where(v => v.produitid == item.item.produitid).FirstOrDefault(), cfactureid = obj.cfactureid, ht = item.item.ht, qte = item.qte, totalht = item.totalht, totalhtnet = item.totalhtnet, ttc =a1.ttc, remise =item.item.remise,remise2=0, totalttc = item.totalttc ,totalttcnet=item.totalttcnet , taxe1=a1.taxe1,taxe2=a1.taxe2,taxe3=a1.taxe3,taxe4=a1.taxe4, tva = a1.tva, vtaxe1 = item.vtaxe1, vtaxe2 = item.vtaxe2, vtaxe3 = item.vtaxe3, vtaxe4 = item.vtaxe4, vtva = item.vtva, siteid = a1.siteid, site = a1.site, date = a1.date, description = modgr == 2 ? "" : item.description,ttcnet=a1.totalttcnet/a1.qte, cblnumero = blnumeros });
                             k++;
                         }
                     }
