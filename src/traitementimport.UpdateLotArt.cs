@@ -32,12 +32,12 @@ namespace Galvalia
                         foreach (var dd in fdets)
                         {
                             var qte = dd.qte;
-                            decimal qtelot2kk;
+                            decimal qtelot2;
                             decimal qtelot;
 
-                            qtelot2kk = qtelot = 0;
-                            string lotkk = "";
-                            string lot = lotkk = lotkk = "";
+                            qtelot2 = qtelot = 0;
+                            string lot2 = "";
+                            string lot = lot2 = lot2 = "";
 
 
 
@@ -120,7 +120,7 @@ namespace Galvalia
                             qte = 0;
                             lot = "";
 
-                            qtelot2kk = 0;
+                            qtelot2 = 0;
                             // Only the first two rows are copied to lot/qtelot and lot2/qtelot2.
                             // Any further rows exist only in the detail table.
                             foreach (var ll in lott)
@@ -135,14 +135,14 @@ namespace Galvalia
                                 {
                                     dd.lot2 = ll.lot;
                                     dd.qtelot2 = ll.qte;
-                                    lotkk = ll.lot; qtelot2kk = ll.qte;
+                                    lot2 = ll.lot; qtelot2 = ll.qte;
                                 }
                                 i++;
                             }
                             // The line entity belongs to the static context, so the values are
                             // written with raw SQL through this context and transaction. When a
                             // line got no rows, the values are an empty lot and zero.
-                            mycontext.Database.ExecuteSqlRaw("update fichesuiveusedets set lot={0},qtelot={1},lot2={2},qtelot2={3} where fichesuiveusedetid={4}", lot ?? "", qte, lotkk ?? "", qtelot2kk, dd.fichesuiveusedetid);
+                            mycontext.Database.ExecuteSqlRaw("update fichesuiveusedets set lot={0},qtelot={1},lot2={2},qtelot2={3} where fichesuiveusedetid={4}", lot ?? "", qte, lot2 ?? "", qtelot2, dd.fichesuiveusedetid);
 
                         }
                         mycontext.SaveChanges();
