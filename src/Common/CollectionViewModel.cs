@@ -204,11 +204,11 @@ namespace Galvalia.Common
                 // Tab id is derived from the class name, e.g. "EditMasterView" plus
                 // "clientCollectionView".
                 string vid = "EditMasterView" + Classename;
-                var mydas = detailMasterViewModel.Create(null, Classename, vid);
-                mydas.ParentViewModel = this;
+                var detailmastervm = detailMasterViewModel.Create(null, Classename, vid);
+                detailmastervm.ParentViewModel = this;
                 var pcls = new EditMasterView(null)
                 {
-                    DataContext = mydas
+                    DataContext = detailmastervm
                 };
                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(pcls, "MasterView" + Classename, vid, null));
             }
