@@ -212,12 +212,12 @@ namespace Galvalia
                                 foreach (var item in searchStrings)
                                 {
                                     string myname = atCol.FieldName;
-                                    string ddpp = Convert.ToString(myname);
+                                    string nomchamp = Convert.ToString(myname);
 
                                     // Property lookup is by substring of the column FieldName, so
                                     // the first property whose name contains it wins.
                                     PropertyInfo propertyInfo = o.GetType().GetProperties()
-                                          .Where(x => x.Name.Contains(ddpp)).FirstOrDefault();
+                                          .Where(x => x.Name.Contains(nomchamp)).FirstOrDefault();
 
 
 
@@ -444,10 +444,10 @@ namespace Galvalia
                                 foreach (var item in searchStrings)
                                 {
                                     string myname = atCol.FieldName;
-                                    string ddpp = Convert.ToString(myname);
+                                    string nomchamp = Convert.ToString(myname);
 
                                     PropertyInfo propertyInfo = o.GetType().GetProperties()
-                                          .Where(x => x.Name.Contains(ddpp)).FirstOrDefault();
+                                          .Where(x => x.Name.Contains(nomchamp)).FirstOrDefault();
 
                                     // A dotted FieldName such as "a.b" is resolved one level deep:
                                     // properties whose names contain "a" are read, then a property
@@ -466,10 +466,10 @@ namespace Galvalia
                                             var oRes = proprieteparent.GetValue(o);
                                             if (oRes != null)
                                             {
-                                                ddpp = myname.Substring(endPos + 1);
+                                                nomchamp = myname.Substring(endPos + 1);
 
                                                 propertyInfo = oRes.GetType().GetProperties()
-                                                          .Where(x => x.Name.Contains(ddpp)).FirstOrDefault();
+                                                          .Where(x => x.Name.Contains(nomchamp)).FirstOrDefault();
 
                                                 if (propertyInfo != null)
                                                 {
