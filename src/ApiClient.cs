@@ -113,8 +113,7 @@ public class ApiClient
             var json = await resp.Content.ReadAsStringAsync();
 
             var result = JsonConvert.DeserializeObject<Galvalia.Services.MainResponseModel>(json);
-            var liste = JsonConvert.DeserializeObject<List<modereglement>>(result.Content.ToString());
-            return liste;
+            return JsonConvert.DeserializeObject<List<modereglement>>(result.Content.ToString());
         }
         catch (Exception )
         {
@@ -130,8 +129,7 @@ public class ApiClient
             var json = await resp.Content.ReadAsStringAsync();
 
             var result = JsonConvert.DeserializeObject<Galvalia.Services.MainResponseModel>(json);
-            var liste = JsonConvert.DeserializeObject<List<statusreglement>>(result.Content.ToString());
-            return liste;
+            return JsonConvert.DeserializeObject<List<statusreglement>>(result.Content.ToString());
         }
         catch (Exception)
         {

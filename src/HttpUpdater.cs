@@ -76,8 +76,7 @@ namespace Galvalia
                 {
                     string url = serverUrl + "/files.txt";
                     string content = await client.GetStringAsync(url);
-                    string[] files = content.Split(new[] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-                    return files;
+                    return content.Split(new[] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 }
             }
             catch (Exception ex)

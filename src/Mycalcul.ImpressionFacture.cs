@@ -852,8 +852,7 @@ namespace Galvalia
                     {
 
 
-                       var report= PreviewReport(x, usereport);
-                        return report;
+                        return PreviewReport(x, usereport);
 
                     }
                     else
