@@ -20,11 +20,11 @@ namespace Galvalia
                 // In printetatjournee, family ids 7 and 12 are treated as staff advances and
                 // everything else as sundry expenses, so the two queries below split one day's
                 // expenses without overlap.
-                var depaccompte = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == journalcaisse.journalcaisseid && x.familledepenseid != 7 && x.familledepenseid != 12));
+                var depaccompte = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == journalcaisse.journalcaisseid && x.familledepenseid != (int)mydbinit.familledep.acomptepersonnel && x.familledepenseid != (int)mydbinit.familledep.commissioncredit));
 
                 // The variable names are swapped: this list holds the 7/12 advances and goes to
                 // listeacomptepersonnels, while depaccompte feeds listedepensedivers.
-                var depense = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == journalcaisse.journalcaisseid && (x.familledepenseid == 7 || x.familledepenseid == 12)));
+                var depense = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == journalcaisse.journalcaisseid && (x.familledepenseid == (int)mydbinit.familledep.acomptepersonnel || x.familledepenseid == (int)mydbinit.familledep.commissioncredit)));
 
 
                 allprintresult.etatjourneeventes = new ObservableCollection<Model.detcticketsview>(etatjourneeventes);
@@ -89,10 +89,10 @@ namespace Galvalia
                 // Unlike printetatjournee, family 13 is also excluded here because it gets its own
                 // commissions list; together the three queries cover every expense of the day
                 // exactly once.
-                var depaccompte = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == id && x.familledepenseid != 7 && x.familledepenseid != 12 && x.familledepenseid != 13));
+                var depaccompte = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == id && x.familledepenseid != (int)mydbinit.familledep.acomptepersonnel && x.familledepenseid != (int)mydbinit.familledep.commissioncredit && x.familledepenseid != (int)mydbinit.familledep.commission));
 
-                var depense = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == id && (x.familledepenseid == 7 || x.familledepenseid == 12)));
-                var depensecom = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == id && x.familledepenseid == 13));
+                var depense = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == id && (x.familledepenseid == (int)mydbinit.familledep.acomptepersonnel || x.familledepenseid == (int)mydbinit.familledep.commissioncredit)));
+                var depensecom = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == id && x.familledepenseid == (int)mydbinit.familledep.commission));
                 allprintresult.listeacomptepersonnels = new ObservableCollection<Model.depense>(depense);
                 allprintresult.listedepensedivers = new ObservableCollection<Model.depense>(depaccompte);
                 allprintresult.listedepensecommissions = new ObservableCollection<Model.depense>(depensecom);
