@@ -20,18 +20,18 @@ namespace Galvalia
                 // In printetatjournee, family ids 7 and 12 are treated as staff advances and
                 // everything else as sundry expenses, so the two queries below split one day's
                 // expenses without overlap.
-                var depaccompte = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == journalcaisse.journalcaisseid && x.familledepenseid != (int)mydbinit.familledep.acomptepersonnel && x.familledepenseid != (int)mydbinit.familledep.commissioncredit));
+                var depensedivers = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == journalcaisse.journalcaisseid && x.familledepenseid != (int)mydbinit.familledep.acomptepersonnel && x.familledepenseid != (int)mydbinit.familledep.commissioncredit));
 
-                // The variable names are swapped: this list holds the 7/12 advances and goes to
-                // listeacomptepersonnels, while depaccompte feeds listedepensedivers.
-                var depense = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == journalcaisse.journalcaisseid && (x.familledepenseid == (int)mydbinit.familledep.acomptepersonnel || x.familledepenseid == (int)mydbinit.familledep.commissioncredit)));
+                // This list holds the 7/12 advances and goes to listeacomptepersonnels, while
+                // depensedivers feeds listedepensedivers.
+                var depaccompte = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == journalcaisse.journalcaisseid && (x.familledepenseid == (int)mydbinit.familledep.acomptepersonnel || x.familledepenseid == (int)mydbinit.familledep.commissioncredit)));
 
 
                 allprintresult.etatjourneeventes = new ObservableCollection<Model.detcticketsview>(etatjourneeventes);
                 allprintresult.etatjourneeventebysf = new ObservableCollection<Model.detcticketsview>(etatjourneeventebysf);
                 allprintresult.etatjourneeventebyvendeur = new ObservableCollection<Model.detcticketsview>(etatjourneeventebyvendeur);
-                allprintresult.listeacomptepersonnels = new ObservableCollection<Model.depense>(depense);
-                allprintresult.listedepensedivers = new ObservableCollection<Model.depense>(depaccompte);
+                allprintresult.listeacomptepersonnels = new ObservableCollection<Model.depense>(depaccompte);
+                allprintresult.listedepensedivers = new ObservableCollection<Model.depense>(depensedivers);
                 ShowReport(allprintresult, "etatjournee");
             }
             catch (Exception)
@@ -89,12 +89,12 @@ namespace Galvalia
                 // Unlike printetatjournee, family 13 is also excluded here because it gets its own
                 // commissions list; together the three queries cover every expense of the day
                 // exactly once.
-                var depaccompte = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == id && x.familledepenseid != (int)mydbinit.familledep.acomptepersonnel && x.familledepenseid != (int)mydbinit.familledep.commissioncredit && x.familledepenseid != (int)mydbinit.familledep.commission));
+                var depensedivers = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == id && x.familledepenseid != (int)mydbinit.familledep.acomptepersonnel && x.familledepenseid != (int)mydbinit.familledep.commissioncredit && x.familledepenseid != (int)mydbinit.familledep.commission));
 
-                var depense = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == id && (x.familledepenseid == (int)mydbinit.familledep.acomptepersonnel || x.familledepenseid == (int)mydbinit.familledep.commissioncredit)));
+                var depaccompte = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == id && (x.familledepenseid == (int)mydbinit.familledep.acomptepersonnel || x.familledepenseid == (int)mydbinit.familledep.commissioncredit)));
                 var depensecom = Model.depense.GetfichesuivedetInfo(mycontext.depenses.AsNoTracking().Where(x => x.journalcaisseid == id && x.familledepenseid == (int)mydbinit.familledep.commission));
-                allprintresult.listeacomptepersonnels = new ObservableCollection<Model.depense>(depense);
-                allprintresult.listedepensedivers = new ObservableCollection<Model.depense>(depaccompte);
+                allprintresult.listeacomptepersonnels = new ObservableCollection<Model.depense>(depaccompte);
+                allprintresult.listedepensedivers = new ObservableCollection<Model.depense>(depensedivers);
                 allprintresult.listedepensecommissions = new ObservableCollection<Model.depense>(depensecom);
                 if (isdirectprint == false)
                 {
