@@ -51,7 +51,7 @@ namespace Galvalia
 
         bool isfirst = false;
         ICollectionView DisplaySource = null;
-        private const string Quote = " ";
+        private const string Separateur = " ";
 
         static CustComboBox()
         {
@@ -634,28 +634,28 @@ namespace Galvalia
             try
             {
                 text = text.TrimStart(' ');
-                if (text.StartsWith(Quote, StringComparison.Ordinal) && text.EndsWith(Quote, StringComparison.Ordinal))
+                if (text.StartsWith(Separateur, StringComparison.Ordinal) && text.EndsWith(Separateur, StringComparison.Ordinal))
                 {
                     var first = searchStrings.FirstOrDefault();
                     if (first != null)
                     {
-                        first = first.Replace(Quote, string.Empty);
+                        first = first.Replace(Separateur, string.Empty);
                         searchStrings[0] = first;
                     }
                 }
-                else if (text.StartsWith(Quote, StringComparison.Ordinal))
+                else if (text.StartsWith(Separateur, StringComparison.Ordinal))
                 {
-                    searchStrings[0] = searchStrings.First().Replace(Quote, string.Empty);
+                    searchStrings[0] = searchStrings.First().Replace(Separateur, string.Empty);
 
-                    text = text.Replace(Quote, string.Empty);
-                    searchStrings.AddRange(text.Split(new string[] { Quote }, // " "
+                    text = text.Replace(Separateur, string.Empty);
+                    searchStrings.AddRange(text.Split(new string[] { Separateur }, // " "
                         StringSplitOptions.RemoveEmptyEntries).ToList());
                     searchStrings.Remove(text);
 
                 }
                 else
                 {
-                    var words = text.TrimEnd().Split(new string[] { Quote }, StringSplitOptions.RemoveEmptyEntries).ToList().Where(a => !(searchStrings).Contains(a));
+                    var words = text.TrimEnd().Split(new string[] { Separateur }, StringSplitOptions.RemoveEmptyEntries).ToList().Where(a => !(searchStrings).Contains(a));
 
                     {
                         var sss = words.Count();

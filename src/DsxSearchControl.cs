@@ -72,10 +72,9 @@ namespace Galvalia
         #region Private constants
 
         /// <summary>
-        /// Separator for splitting the search text into words; despite the name it is a single
-        /// space.
+        /// Separator for splitting the search text into words: a single space.
         /// </summary>
-        private const string Quote = " ";
+        private const string Separateur = " ";
         #endregion
 
         static DsxSearchControl()
@@ -574,7 +573,7 @@ namespace Galvalia
             try
             {
                 text = text.TrimStart(' ');
-                var newstr = text.TrimEnd().Split(new[] { Quote }, StringSplitOptions.RemoveEmptyEntries).ToList().Where(a => !strings.Contains(a));
+                var newstr = text.TrimEnd().Split(new[] { Separateur }, StringSplitOptions.RemoveEmptyEntries).ToList().Where(a => !strings.Contains(a));
 
                 foreach (var item in newstr)
                 {

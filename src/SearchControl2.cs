@@ -48,7 +48,7 @@ namespace Galvalia
         /// <summary>
         ///     Word separator.
         /// </summary>
-        private const string Quote = " ";
+        private const string Separateur = " ";
 
         public SearchControl2()
         {
@@ -311,23 +311,23 @@ namespace Galvalia
             List<string> strings = new List<string>();
             try
             {
-                if (text.StartsWith(Quote, StringComparison.Ordinal) && text.EndsWith(Quote, StringComparison.Ordinal))
+                if (text.StartsWith(Separateur, StringComparison.Ordinal) && text.EndsWith(Separateur, StringComparison.Ordinal))
                 {
-                    strings.AddRange(text.Split(new string[1] { Quote }, StringSplitOptions.RemoveEmptyEntries).Distinct());
+                    strings.AddRange(text.Split(new string[1] { Separateur }, StringSplitOptions.RemoveEmptyEntries).Distinct());
                     var val = strings.FirstOrDefault();
                     if (val != null)
                     {
-                        val = val.Replace(Quote, string.Empty);
+                        val = val.Replace(Separateur, string.Empty);
                         strings[0] = val;
                     }
                 }
-                else if (text.StartsWith(Quote, StringComparison.Ordinal))
+                else if (text.StartsWith(Separateur, StringComparison.Ordinal))
                 {
-                    strings.AddRange(text.Split(new string[1] { Quote }, StringSplitOptions.RemoveEmptyEntries).Distinct());
-                    text = text.Replace(Quote, string.Empty);
+                    strings.AddRange(text.Split(new string[1] { Separateur }, StringSplitOptions.RemoveEmptyEntries).Distinct());
+                    text = text.Replace(Separateur, string.Empty);
                     strings.AddRange(text.Split(new string[1]
                     {
-                        Quote
+                        Separateur
                     }, StringSplitOptions.RemoveEmptyEntries).ToList());
                     strings.Remove(text);
                 }
@@ -337,7 +337,7 @@ namespace Galvalia
                     // of a repeated word is kept. Example: "ab  cd ab " gives "ab", "cd".
                     IEnumerable<string> strings1 = text.TrimEnd().Split(new string[1]
                     {
-                        Quote
+                        Separateur
                     }, StringSplitOptions.RemoveEmptyEntries).ToList().Where(a => !strings.Contains(a));
                     var mynum = strings1.Count();
 
