@@ -150,7 +150,7 @@ namespace Galvalia
 										if (mydetaillTheo != null) { mytheorique = mydetaillTheo.valeur; }
 										// Example: theoretical 500.000 plus money returned 20.000
 										// gives 520.000 for mode 1.
-										if (mode.modereglementid == 1) { mytheorique = mytheorique + myretourargent; }
+										if (mode.modereglementid == (int)mydbinit.modereglement.espece) { mytheorique = mytheorique + myretourargent; }
 
 										journalcaissedet mydetaillReel = mydetaillcloture.Where(x => x.sectionclotureid == 4 && x.libelle.Contains(mode.libelle)).FirstOrDefault();
 										if (mydetaillReel != null) { myreal = mydetaillReel.valeur; }
