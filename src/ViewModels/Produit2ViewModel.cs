@@ -583,8 +583,8 @@ namespace Galvalia.ViewModels
                             return;
                         }
                        
-                        GridColumn ssss = mygriddeclinaisons.Columns[mynomcol];
-                        mygriddeclinaisons.Columns.Remove(ssss);
+                        GridColumn colonne = mygriddeclinaisons.Columns[mynomcol];
+                        mygriddeclinaisons.Columns.Remove(colonne);
                         // The cast only succeeds when ItemsSource is an
                         // ObservableCollection<object>. data_set is declared as
                         // ObservableCollection<dynamic>, which is the same runtime type.
@@ -808,21 +808,21 @@ namespace Galvalia.ViewModels
                 var query = (from p in mycontext.tailles select p);
                 foreach (GridColumn item in mygriddeclinaisons.Columns)
                 {
-                    int iiii = 0;
+                    int idtaille = 0;
                     if (item.MappingName != "couleurid" && item.MappingName != "couleur" && item.MappingName != "couleurcode")
                     {
                         try
                         {
-                            iiii = Convert.ToInt32(item.MappingName);
+                            idtaille = Convert.ToInt32(item.MappingName);
                         }
                         catch (Exception ex)
                         {
                         }
                         // Mapping names that are not numeric parse to 0 and keep their default
                         // header. So do ids that match no size.
-                        if ((iiii > 0))
+                        if ((idtaille > 0))
                         {
-                            var resultat = query.Where(p => p.tailleid.Equals(iiii)).FirstOrDefault();
+                            var resultat = query.Where(p => p.tailleid.Equals(idtaille)).FirstOrDefault();
                             if (resultat != null)
                             {
                                 item.HeaderText = resultat.taillelibelle;
@@ -929,19 +929,19 @@ namespace Galvalia.ViewModels
                 {
                     if(mygriddeclinaisons.Columns[selectedtaille.tailleid.ToString()]==null)
                     {
-                        ObservableCollection<IDictionary<string, object>> xxxx = new ObservableCollection<IDictionary<string, object>>();
+                        ObservableCollection<IDictionary<string, object>> lignes = new ObservableCollection<IDictionary<string, object>>();
                         foreach (ExpandoObject itemd in data_set)
                         {
                            
                             IDictionary<string, object> x = itemd;
                           
-                            xxxx.Add(x);
+                            lignes.Add(x);
                         }
                         // data_set is assigned a new collection instead of being changed in place,
                         // so the grid is rebound in remplir_griddeclinaisons and picks up the new
                         // column.
                         data_set = new ObservableCollection<dynamic>();
-                        foreach (IDictionary<string, object> itemd in xxxx)
+                        foreach (IDictionary<string, object> itemd in lignes)
 
                         {
                             itemd[selectedtaille.tailleid.ToString()] = true;
@@ -1531,12 +1531,12 @@ namespace Galvalia.ViewModels
                         }
                         // The row is read through mycontext and removed through a short-lived
                         // context, which attaches it there as Deleted.
-                        var mmmm = (from p in mycontext.produit2s select p).Where(x => x.produit2id == MyCurrentItem.produit2id).FirstOrDefault();
-                        if (mmmm != null)
+                        var produit2asupprimer = (from p in mycontext.produit2s select p).Where(x => x.produit2id == MyCurrentItem.produit2id).FirstOrDefault();
+                        if (produit2asupprimer != null)
                         {
                             using (departmentContext mydata = new departmentContext())
                             {
-                                mydata.produit2s.Remove(mmmm);
+                                mydata.produit2s.Remove(produit2asupprimer);
                                 mydata.SaveChanges();
                             }
                         }
@@ -1574,12 +1574,12 @@ namespace Galvalia.ViewModels
                         }
                         // The row comes from tracking mycontext but is removed through a new
                         // context. Each deletion is committed on its own, not in one transaction.
-                        var mmmm = (from p in mycontext.produit2s select p).Where(x => x.produit2id == item.produit2id).FirstOrDefault();
-                        if (mmmm != null)
+                        var produit2asupprimer = (from p in mycontext.produit2s select p).Where(x => x.produit2id == item.produit2id).FirstOrDefault();
+                        if (produit2asupprimer != null)
                         {
                             using (departmentContext mydata = new departmentContext())
                             {
-                                mydata.produit2s.Remove(mmmm);
+                                mydata.produit2s.Remove(produit2asupprimer);
                                 mydata.SaveChanges();
                             }
                         }
@@ -1608,8 +1608,8 @@ namespace Galvalia.ViewModels
             {
                 // A variant not found in the database counts as unused, so it can be deleted even
                 // if other checks would match.
-                var mmmm = (from p in mycontext.produit2s where p.produit2id == MyCurrentItem.produit2id select p.produit2id).ToList();
-                if (mmmm == null || mycalcul.Count(mmmm) == 0)
+                var produit2ids = (from p in mycontext.produit2s where p.produit2id == MyCurrentItem.produit2id select p.produit2id).ToList();
+                if (produit2ids == null || mycalcul.Count(produit2ids) == 0)
                     return false;
                 if (mycontext.detcdeviss.Where(x => x.produit2id == MyCurrentItem.produit2id).FirstOrDefault() != null)
                     return true;
@@ -1645,28 +1645,28 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                var mmmm = (from c in list_produit2 where c.tailleid == tailleid select c.produit2id).ToList();
-                if (mmmm == null || mycalcul.Count(mmmm) == 0)
+                var produit2ids = (from c in list_produit2 where c.tailleid == tailleid select c.produit2id).ToList();
+                if (produit2ids == null || mycalcul.Count(produit2ids) == 0)
                     return false;
                 // produit2id is nullable on the document lines, so the null test must come before
                 // the cast to long.
-                if (mycontext.detcdeviss.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)               
+                if (mycontext.detcdeviss.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)               
                     return true;
-                if (mycontext.detccs.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detccs.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detcbls.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detcbls.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detcfactures.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detcfactures.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detfdeviss.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detfdeviss.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detfcs.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detfcs.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detfbls.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detfbls.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detffactures.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detffactures.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detctickets.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detctickets.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
             }
             catch (Exception ex)
@@ -1684,26 +1684,26 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                var mmmm = (from c in list_produit2 where c.couleurid == couleurid select c.produit2id).ToList();
-                if (mmmm == null || mycalcul.Count(mmmm) == 0)
+                var produit2ids = (from c in list_produit2 where c.couleurid == couleurid select c.produit2id).ToList();
+                if (produit2ids == null || mycalcul.Count(produit2ids) == 0)
                     return false;
-                if (mycontext.detcdeviss.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detcdeviss.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detccs.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detccs.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detcbls.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detcbls.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detcfactures.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detcfactures.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detfdeviss.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detfdeviss.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detfcs.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detfcs.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detfbls.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detfbls.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detffactures.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detffactures.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
-                if (mycontext.detctickets.Where(x => x.produit2id != null && mmmm.Contains((long)x.produit2id)).FirstOrDefault() != null)
+                if (mycontext.detctickets.Where(x => x.produit2id != null && produit2ids.Contains((long)x.produit2id)).FirstOrDefault() != null)
                     return true;
             }
             catch (Exception ex)
