@@ -1432,7 +1432,7 @@ namespace Galvalia.ViewModels {
                 {
                     if(modeupdateproduit == 1)
                     {
-                        using (departmentContext rddc = new departmentContext())
+                        using (departmentContext contexte = new departmentContext())
                         {
                             try
                             {
@@ -1472,25 +1472,25 @@ namespace Galvalia.ViewModels {
                                 {
                                     mycpmarge2 = 0;
                                 }
-                                rddc.Database.BeginTransaction();
+                                contexte.Database.BeginTransaction();
                                 // The product's supplier is overwritten only when
                                 // modeupdatefrsproduit is set.
                                 if (mydbinit.modeupdatefrsproduit > 0)
                                 {
-                                    rddc.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge2={4},pmarge={5},remise_achat={6},ttc_achat={7} where produitid={8}",
+                                    contexte.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge2={4},pmarge={5},remise_achat={6},ttc_achat={7} where produitid={8}",
                                         Myfournisseurid, prixnet, prixnet, myht, mycpmarge2, mycpmarge, mybrutperc, myttct1, myprod.produitid);
                                 }
                                 else
                                 {
-                                    rddc.Database.ExecuteSqlRaw("update produits set cout_revient={0},prix_revient={1},ht_achat={2},pmarge2={3},pmarge={4},remise_achat={5},ttc_achat={6} where produitid={7}",
+                                    contexte.Database.ExecuteSqlRaw("update produits set cout_revient={0},prix_revient={1},ht_achat={2},pmarge2={3},pmarge={4},remise_achat={5},ttc_achat={6} where produitid={7}",
                                         prixnet, prixnet, myht, mycpmarge2, mycpmarge, mybrutperc, myttct1, myprod.produitid);
                                 }
 
-                                rddc.Database.CommitTransaction();
+                                contexte.Database.CommitTransaction();
                             }
                             catch (Exception)
                             {
-                                rddc.Database.RollbackTransaction();
+                                contexte.Database.RollbackTransaction();
                             }
                         }
                     }
@@ -1498,7 +1498,7 @@ namespace Galvalia.ViewModels {
 
 					else if (modeupdateproduit == 3)
 					{
-						using (departmentContext rddc = new departmentContext())
+						using (departmentContext contexte = new departmentContext())
 						{
 							try
 							{
@@ -1526,20 +1526,20 @@ namespace Galvalia.ViewModels {
 								var pv2ht = prixnet + mymarge2;
 								var pvttcp2 = pv2ht * (1 - (myprod2.remise_vente2 / 100)) * (1 + (myprod2.dcvente + myprod2.fodecvente) / 100) * (1 + myprod2.tvavente / 100);
 
-								rddc.Database.BeginTransaction();
-								rddc.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7},ht_vente={8},ttc_vente={9},ht_vente2={10},ttc_vente2={11} where produitid={12}",
+								contexte.Database.BeginTransaction();
+								contexte.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7},ht_vente={8},ttc_vente={9},ht_vente2={10},ttc_vente2={11} where produitid={12}",
 									Myfournisseurid, prixnet, prixnet, myht, mypco1, mypco2, mybrutperc, myttct2, pv1ht, pvttcp1, pv2ht, pvttcp2, myprod2.produitid);
-								rddc.Database.CommitTransaction();
+								contexte.Database.CommitTransaction();
 							}
 							catch (Exception)
 							{
-								rddc.Database.RollbackTransaction();
+								contexte.Database.RollbackTransaction();
 							}
 						}
 					}
 					else if (modeupdateproduit == 33)
 					{
-						using (departmentContext rddc = new departmentContext())
+						using (departmentContext contexte = new departmentContext())
 						{
 							try
 							{
@@ -1591,14 +1591,14 @@ namespace Galvalia.ViewModels {
                                         mypco22 = (pmarge > 0) ? (mytot / pmarge) * 100 : 0;
                                     }
                                 }
-                                rddc.Database.BeginTransaction();
-								rddc.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat=0,ttc_achat={6},ht_vente={7},ttc_vente={8},ht_vente2={9},ttc_vente2={10} where produitid={11}",
+                                contexte.Database.BeginTransaction();
+								contexte.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat=0,ttc_achat={6},ht_vente={7},ttc_vente={8},ht_vente2={9},ttc_vente2={10} where produitid={11}",
 									Myfournisseurid, prixnet, prixnet, myht, mypco11, mypco22, myttct3, pv1ht, pvttcp1, pv2ht, pvttcp2, myprod2.produitid);
-								rddc.Database.CommitTransaction();
+								contexte.Database.CommitTransaction();
 							}
 							catch (Exception)
 							{
-								rddc.Database.RollbackTransaction();
+								contexte.Database.RollbackTransaction();
 							}
 						}
 					}
@@ -1606,7 +1606,7 @@ namespace Galvalia.ViewModels {
                     {
                         if (DXMessageBox.Show("Confirmation", "Voulez vous mettre à jour les Prix dans Fiche article ?", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                         {
-                            using (departmentContext rddc = new departmentContext())
+                            using (departmentContext contexte = new departmentContext())
                             {
                                 try
                                 {
@@ -1628,14 +1628,14 @@ namespace Galvalia.ViewModels {
                                     var pv2ht = prixnet + mymarge2;
                                     var pvttcp2 = pv2ht * (1 - (myprod2.remise_vente2 / 100)) * (1 + (myprod2.dcvente + myprod2.fodecvente) / 100) * (1 + myprod2.tvavente / 100);
 
-                                    rddc.Database.BeginTransaction();
-                                    rddc.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7},ht_vente={8},ttc_vente={9},ht_vente2={10},ttc_vente2={11} where produitid={12}",
+                                    contexte.Database.BeginTransaction();
+                                    contexte.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7},ht_vente={8},ttc_vente={9},ht_vente2={10},ttc_vente2={11} where produitid={12}",
                                         Myfournisseurid, prixnet, prixnet, myht, mypco11, mypco22, mybrutperc, myttct4, pv1ht, pvttcp1, pv2ht, pvttcp2, myprod2.produitid);
-                                    rddc.Database.CommitTransaction();
+                                    contexte.Database.CommitTransaction();
                                 }
                                 catch (Exception)
                                 {
-                                    rddc.Database.RollbackTransaction();
+                                    contexte.Database.RollbackTransaction();
                                 }
                             }
                         }
@@ -1645,7 +1645,7 @@ namespace Galvalia.ViewModels {
                     {
                         if (DXMessageBox.Show("Confirmation", "Voulez vous mettre à jour les Prix dans Fiche article ?", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                         {
-                            using (departmentContext rddc = new departmentContext())
+                            using (departmentContext contexte = new departmentContext())
                             {
                                 try
                                 {
@@ -1673,14 +1673,14 @@ namespace Galvalia.ViewModels {
                                     }
 
 
-                                    rddc.Database.BeginTransaction();
-                                    rddc.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7} where produitid={8}",
+                                    contexte.Database.BeginTransaction();
+                                    contexte.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7} where produitid={8}",
                                         Myfournisseurid, prixnet, prixnet, myht, mycpmarge, mycpmarge2, mybrutperc, myttct, myprod.produitid);
-                                    rddc.Database.CommitTransaction();
+                                    contexte.Database.CommitTransaction();
                                 }
                                 catch (Exception)
                                 {
-                                    rddc.Database.RollbackTransaction();
+                                    contexte.Database.RollbackTransaction();
                                 }
                             }
                         }
@@ -2656,9 +2656,9 @@ namespace Galvalia.ViewModels {
 						IsSharedTreeRoot = false
 					};
 					documentName = "produitViewNew" + DateTime.Now.ToLongDateString();
-					ProduitViewModel vssl = ProduitViewModel.Create(null, parametre, documentName,null,1);
-					vssl.ParentViewModel = this;
-					DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new produitView(0) { DataContext = vssl}, "Nouveau Produit", documentName));
+					ProduitViewModel viewmodel = ProduitViewModel.Create(null, parametre, documentName,null,1);
+					viewmodel.ParentViewModel = this;
+					DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new produitView(0) { DataContext = viewmodel}, "Nouveau Produit", documentName));
 				}
 				else if (arg as string == "fournisseur")
 				{
@@ -2669,9 +2669,9 @@ namespace Galvalia.ViewModels {
 						IsSharedTreeRoot = false
 					};
 					documentName = "fournisseurViewNew" + DateTime.Now.ToLongDateString();
-					fournisseurViewModel vssl = fournisseurViewModel.Create(null, parametre, documentName);
-					vssl.ParentViewModel = this;
-					DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new fournisseurView(0) { DataContext = vssl }, "Nouveau Fournisseur", documentName));
+					fournisseurViewModel viewmodel = fournisseurViewModel.Create(null, parametre, documentName);
+					viewmodel.ParentViewModel = this;
+					DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new fournisseurView(0) { DataContext = viewmodel }, "Nouveau Fournisseur", documentName));
 				}
 				else if (arg as string == "fbl")
 				{
@@ -2683,15 +2683,15 @@ namespace Galvalia.ViewModels {
 						IsSharedTreeRoot = false
 					};
 					documentName = "fblViewNew" + DateTime.Now.ToLongDateString();
-					fblViewModel vssl = fblViewModel.Create(null, parametre, documentName);
-					vssl.ParentViewModel = this;
+					fblViewModel viewmodel = fblViewModel.Create(null, parametre, documentName);
+					viewmodel.ParentViewModel = this;
                     if (mydbinit.saisiegridrow)
                     {
-						DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new fblwindowView(vssl) { DataContext = vssl }, "Nouveau Bon Reception", documentName));
+						DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new fblwindowView(viewmodel) { DataContext = viewmodel }, "Nouveau Bon Reception", documentName));
 					}
                     else
                     {
-						DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new fblView() { DataContext = vssl }, "Nouveau Bon Reception", documentName));
+						DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new fblView() { DataContext = viewmodel }, "Nouveau Bon Reception", documentName));
 					}
 				}
 				else if (arg as string == "next")
@@ -2714,15 +2714,15 @@ namespace Galvalia.ViewModels {
 						UnitOfWorkFactory = null,
 						IsSharedTreeRoot = false
 					};
-					fblViewModel vssl = fblViewModel.Create(null, parametre, documentName);
-					vssl.ParentViewModel = this.ParentViewModel;
+					fblViewModel viewmodel = fblViewModel.Create(null, parametre, documentName);
+					viewmodel.ParentViewModel = this.ParentViewModel;
 					if (mydbinit.saisiegridrow)
 					{
-						DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fblwindowView(vssl) { DataContext = vssl },$"Bon de Reception {nextobj.fblnumero}", documentName));
+						DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fblwindowView(viewmodel) { DataContext = viewmodel },$"Bon de Reception {nextobj.fblnumero}", documentName));
 					}
 					else
                     {
-						DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fblView() { DataContext = vssl }, $"Bon de Reception {nextobj.fblnumero}", documentName));
+						DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fblView() { DataContext = viewmodel }, $"Bon de Reception {nextobj.fblnumero}", documentName));
 					}
 				}
 				else if (arg as string == "previous")
@@ -2744,15 +2744,15 @@ namespace Galvalia.ViewModels {
 						UnitOfWorkFactory = null,
 						IsSharedTreeRoot = false
 					};
-					fblViewModel vssl = fblViewModel.Create(null, parametre, documentName);
-					vssl.ParentViewModel = this.ParentViewModel;
+					fblViewModel viewmodel = fblViewModel.Create(null, parametre, documentName);
+					viewmodel.ParentViewModel = this.ParentViewModel;
 					if (mydbinit.saisiegridrow)
                     {
-						DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fblwindowView(vssl) { DataContext = vssl }, $"Bon de Reception {previousobj.fblnumero}", documentName));
+						DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fblwindowView(viewmodel) { DataContext = viewmodel }, $"Bon de Reception {previousobj.fblnumero}", documentName));
 					}
                     else
                     {
-						DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fblView() { DataContext = vssl }, $"Bon de Reception {previousobj.fblnumero}", documentName));
+						DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fblView() { DataContext = viewmodel }, $"Bon de Reception {previousobj.fblnumero}", documentName));
 					}
 				}
 			}
