@@ -415,19 +415,19 @@ namespace Galvalia.ViewModels
         /// Swaps in freshly computed figures for the customer of the given payment while keeping
         /// the current selection. Customers not already in the list are ignored.
         /// </summary>
-        public void RefreshClient(Galvalia.Model.creglement prodddddd)
+        public void RefreshClient(Galvalia.Model.creglement reglement)
         {
             try
             {
-                if (prodddddd == null || LookUpclients == null)
+                if (reglement == null || LookUpclients == null)
                     return;
 
                 // This query is only composed here and runs inside GetclientInfo, untracked, so
                 // cached entities do not mask the new balance.
-                var myitem = mycontext.clients.AsNoTracking().Where(x => x.clientid == prodddddd.clientid);
+                var myitem = mycontext.clients.AsNoTracking().Where(x => x.clientid == reglement.clientid);
                 var myitem1 = client.GetclientInfo(myitem, false).FirstOrDefault();
                 var IsSelected = this.Selectedclient;
-                var entity = LookUpclients.FirstOrDefault(i => i.clientid == prodddddd.clientid);
+                var entity = LookUpclients.FirstOrDefault(i => i.clientid == reglement.clientid);
                 int index = LookUpclients.IndexOf(entity);
                 if (index >= 0)
                 {
@@ -442,7 +442,7 @@ namespace Galvalia.ViewModels
                         // The refreshed object takes the place of the selection only when the
                         // selected customer is the one that was paid. Otherwise the old selection
                         // is restored.
-                        if (this.Myclientid == prodddddd.clientid)
+                        if (this.Myclientid == reglement.clientid)
                             IsSelected = myitem1;
                         Selectedclient = IsSelected;
                         RaisePropertyChanged("Selectedclient");

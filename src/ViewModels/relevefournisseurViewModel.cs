@@ -1074,36 +1074,36 @@ namespace Galvalia.ViewModels
         /// untracked copy. Resetting the selection to null and back forces the setter to run and
         /// rebuild the statement.
         /// </summary>
-        public void Refreshfournisseur(freglement prodddddd)
+        public void Refreshfournisseur(freglement reglement)
         {
             try
             {
-                if (prodddddd is null || LookUpfournisseurs is null)
+                if (reglement is null || LookUpfournisseurs is null)
                 {
                     return;
                 }
-                var newProduct =
-                    fournisseur.GetfournisseurInfo(mycontext.fournisseurs.AsNoTracking().Where(x => x.fournisseurid == prodddddd.fournisseurid))
+                var nouveaufournisseur =
+                    fournisseur.GetfournisseurInfo(mycontext.fournisseurs.AsNoTracking().Where(x => x.fournisseurid == reglement.fournisseurid))
                      .FirstOrDefault();
 
                 var actualselectitem = Selectedfournisseur;
-                var oldProduct =
-                    LookUpfournisseurs.FirstOrDefault(i => i.fournisseurid == prodddddd.fournisseurid);
+                var ancienfournisseur =
+                    LookUpfournisseurs.FirstOrDefault(i => i.fournisseurid == reglement.fournisseurid);
 
-                var wx1 = LookUpfournisseurs.IndexOf(oldProduct);
+                var wx1 = LookUpfournisseurs.IndexOf(ancienfournisseur);
                 // The supplier must already be in the lookup list. Otherwise nothing is refreshed.
                 if (wx1 >= 0)
                 {
-                    LookUpfournisseurs[wx1] = newProduct;
+                    LookUpfournisseurs[wx1] = nouveaufournisseur;
 
                     Selectedfournisseur = null;
                     if (actualselectitem != null)
                     {
                         Myfournisseurid = actualselectitem.fournisseurid;
                         RaisePropertyChanged("Myfournisseurid");
-                        if (Myfournisseurid == prodddddd.fournisseurid)
+                        if (Myfournisseurid == reglement.fournisseurid)
                         {
-                            actualselectitem = newProduct;
+                            actualselectitem = nouveaufournisseur;
                         }
 
                         // The previously selected supplier is restored, as the refreshed copy when
