@@ -108,11 +108,11 @@ namespace Galvalia.ViewModels
             }
         }
          
-        public void Setparams(Dictionary<string, object> pppp)
+        public void Setparams(Dictionary<string, object> parametres)
         {
             try
             {
-                foreach (var item in pppp)
+                foreach (var item in parametres)
                 {
                     // Each entry overwrites the previous one, so with several entries only the
                     // last key and value remain. A value that is not a boxed long makes the cast
