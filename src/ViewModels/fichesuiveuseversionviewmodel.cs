@@ -395,8 +395,8 @@ namespace Galvalia.ViewModels
 
                                 });
                                 context.SaveChanges();
-                                produit mypppp = context.produits.Where(x => x.produitcode == NewCode).FirstOrDefault();
-                            if (mypppp == null)
+                                produit produitcree = context.produits.Where(x => x.produitcode == NewCode).FirstOrDefault();
+                            if (produitcree == null)
                             {
                                 context.Database.RollbackTransaction();
                                 return;
@@ -405,7 +405,7 @@ namespace Galvalia.ViewModels
                             var mynomenext = "version1";
                             context.nomenclatures.Add(new nomenclature
                                 {
-                                    produitid = mypppp.produitid,
+                                    produitid = produitcree.produitid,
                                     qte = Entity.qte,
                                     libelle= mynomenext,
                                     ph= Entity.ph,
@@ -417,8 +417,8 @@ namespace Galvalia.ViewModels
                             context.SaveChanges();
                             // The bill of materials is found again by product id. The product was
                             // created just above, so this is the only bill it has.
-                            nomenclature myeofri = context.nomenclatures.Where(x => x.produitid == mypppp.produitid).FirstOrDefault();
-                            if (myeofri == null)
+                            nomenclature mynom = context.nomenclatures.Where(x => x.produitid == produitcree.produitid).FirstOrDefault();
+                            if (mynom == null)
                             {
                                 context.Database.RollbackTransaction();
                                 return;
@@ -465,7 +465,7 @@ namespace Galvalia.ViewModels
 
                                     context.nomenclaturedets.Add(new nomenclaturedet
                                     {
-                                        nomenclatureid = myeofri.nomenclatureid,
+                                        nomenclatureid = mynom.nomenclatureid,
                                         produitid = mypp.produitid,
                                         qte = cc.qte,
                                         pourcentage = cc.pourcentage,
@@ -481,7 +481,7 @@ namespace Galvalia.ViewModels
                                 {
                                     context.nomenclaturedets.Add(new nomenclaturedet
                                     {
-                                        nomenclatureid = myeofri.nomenclatureid,
+                                        nomenclatureid = mynom.nomenclatureid,
                                         produitid = (long)cc.produitid,
                                         qte = cc.qte,
                                         pourcentage = cc.pourcentage,

@@ -307,14 +307,14 @@ namespace Galvalia.ViewModels {
                         db.SaveChanges();
                         // A missing product after insert rolls back the transaction and leaves the
                         // trial unconfirmed.
-                        produit mypppp= db.produits.Where(x=>x.produitcode==myprod).FirstOrDefault();
-                        if (mypppp == null) {
+                        produit produitcree= db.produits.Where(x=>x.produitcode==myprod).FirstOrDefault();
+                        if (produitcree == null) {
                             db.Database.RollbackTransaction();
                             return;
                         }
                         string unff = "Essai "+ Entity.numero;
                         db.nomenclatures.Add(new nomenclature() {
-                            produitid=mypppp.produitid,
+                            produitid=produitcree.produitid,
                             qte = Entity.qte,
                             libelle = unff,
                             ph=Entity.ph,
@@ -326,7 +326,7 @@ namespace Galvalia.ViewModels {
 
                         // The bill is found by product id; since the product was just created, the
                         // only bill for it is the one added above.
-                        nomenclature mynom = db.nomenclatures.Where(x => x.produitid == mypppp.produitid).FirstOrDefault();
+                        nomenclature mynom = db.nomenclatures.Where(x => x.produitid == produitcree.produitid).FirstOrDefault();
                         if (mynom == null) {
                             db.Database.RollbackTransaction();
                             return;
