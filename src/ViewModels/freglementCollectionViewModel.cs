@@ -118,7 +118,7 @@ namespace Galvalia.ViewModels
         /// </summary>
         KeyValuePair<string, string> Getdocnumero(long myid, int typeid, long freglementid)
         {
-            string xxxdocnumero = "";
+            string numerosjoints = "";
             KeyValuePair<string, string> mydocnumero = new KeyValuePair<string, string>();
 
             try
@@ -165,12 +165,12 @@ namespace Galvalia.ViewModels
                         case 0://factire
                             foreach (ffacture x in mycontext.ffactures.Where(x => distid.Contains(x.ffactureid)).AsNoTracking())
                             {
-                                if (xxxdocnumero != "")
+                                if (numerosjoints != "")
                                 {
-                                    xxxdocnumero = xxxdocnumero + " ";
+                                    numerosjoints = numerosjoints + " ";
                                 }
 
-                                xxxdocnumero = xxxdocnumero + x.ffacturenumero.ToString();
+                                numerosjoints = numerosjoints + x.ffacturenumero.ToString();
                                 moddocsens = x.typefactureid.HasValue ? x.typefactureid == 1 ? "D" : "N" : moddocsens;
                             }
                             break;
@@ -178,27 +178,27 @@ namespace Galvalia.ViewModels
 
                             foreach (fbl x in mycontext.fbls.Where(x => distid.Contains(x.fblid)).AsNoTracking())
                             {
-                                if (xxxdocnumero != "")
+                                if (numerosjoints != "")
                                 {
-                                    xxxdocnumero = xxxdocnumero + " ";
+                                    numerosjoints = numerosjoints + " ";
                                 }
 
-                                xxxdocnumero = xxxdocnumero + x.fblnumero.ToString();
+                                numerosjoints = numerosjoints + x.fblnumero.ToString();
                             }
                             break;
                         case 3://comande
                             foreach (fcommande x in mycontext.fcommandes.Where(x => distid.Contains(x.fcommandeid)).AsNoTracking())
                             {
-                                if (xxxdocnumero != "")
+                                if (numerosjoints != "")
                                 {
-                                    xxxdocnumero = xxxdocnumero + " ";
+                                    numerosjoints = numerosjoints + " ";
                                 }
 
-                                xxxdocnumero = xxxdocnumero + x.fcommandenumero.ToString();
+                                numerosjoints = numerosjoints + x.fcommandenumero.ToString();
                             }
                             break;
                     }
-                    mydocnumerox = xxxdocnumero;
+                    mydocnumerox = numerosjoints;
                 }
 
                 mydocnumero = new KeyValuePair<string, string>(mydocnumerox, moddocsens);
