@@ -815,14 +815,14 @@ namespace Galvalia.ViewModels
                         MyClose();
                         info = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Individual, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                         idd = "favoirViewNew" + System.DateTime.Now.ToLongDateString();
-                        var rrr = favoirViewModel.Create(null, info, idd);
-                        rrr.ParentViewModel = this;
+                        var vm3 = favoirViewModel.Create(null, info, idd);
+                        vm3.ParentViewModel = this;
                         if (mydbinit.saisiegridrow == true)
                         {
-                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new favoirwindowView(rrr) { DataContext = rrr }, "Nouveau Avoir Achat", idd));
+                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new favoirwindowView(vm3) { DataContext = vm3 }, "Nouveau Avoir Achat", idd));
                         }
                         else
-                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new favoirView() { DataContext = rrr }, "Nouveau Avoir achat", idd));
+                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new favoirView() { DataContext = vm3 }, "Nouveau Avoir achat", idd));
                         break;
 
 
