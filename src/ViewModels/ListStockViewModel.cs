@@ -56,17 +56,17 @@ namespace Galvalia.ViewModels
         {
             // A layout flagged as default wins; otherwise the first standard layout is used, and
             // if neither exists Myviewid stays 0.
-            var vvv = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
-            if (vvv != null)
+            var vuedefaut = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
+            if (vuedefaut != null)
             {
-                Myviewid = vvv.masterviewid;
+                Myviewid = vuedefaut.masterviewid;
             }
             else
             {
-                var vvv2 = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
-                if (vvv2 != null)
+                var vuestandard = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
+                if (vuestandard != null)
                 {
-                    Myviewid = vvv2.masterviewid;
+                    Myviewid = vuestandard.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
             }
@@ -150,12 +150,12 @@ namespace Galvalia.ViewModels
 
             try
             {
-                var vvv = mydbinit.GetMasterview("ListStockView", Myviewid, mycontext);
+                var vue = mydbinit.GetMasterview("ListStockView", Myviewid, mycontext);
 
-                if (vvv != null)
+                if (vue != null)
                 {
 
-                    foreach (var item in vvv.Mymasterviewdet.Where(x => x.visible == true).OrderBy(x => x.ordree).ToList())
+                    foreach (var item in vue.Mymasterviewdet.Where(x => x.visible == true).OrderBy(x => x.ordree).ToList())
                     {
                         if (item.coltype == "System.Decimal")
                         {
