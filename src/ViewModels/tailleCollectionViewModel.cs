@@ -45,7 +45,7 @@ namespace Galvalia.ViewModels
         /// order, not in insertion or id order.
         /// </summary>
         protected tailleCollectionViewModel(IUnitOfWorkFactory<IdepartmentContextUnitOfWork> unitOfWorkFactory = null)
-            : base(unitOfWorkFactory ?? UnitOfWorkSource.GetUnitOfWorkFactory(), x => x.tailles, query => query.OrderBy(vvv => vvv.ordre))
+            : base(unitOfWorkFactory ?? UnitOfWorkSource.GetUnitOfWorkFactory(), x => x.tailles, query => query.OrderBy(t => t.ordre))
         {
 
            
