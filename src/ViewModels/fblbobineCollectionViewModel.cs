@@ -448,8 +448,8 @@ namespace Galvalia.ViewModels
 
                 // The tab key joins a fixed prefix with today's long date, so every new note
                 // opened on the same day gets the same key.
-                var vvv = $"fblbobineViewNew" + DateTime.Now.ToLongDateString();
-                DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.fblbobineView(null, vvv, this), "Nouveau Reception Bobines", vvv, null));
+                var documentName = $"fblbobineViewNew" + DateTime.Now.ToLongDateString();
+                DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.fblbobineView(null, documentName, this), "Nouveau Reception Bobines", documentName, null));
             }
             catch (Exception ex)
             {
