@@ -278,10 +278,10 @@ namespace Galvalia.ViewModels
                 // On the first load the previous selection is dropped so that the grouping chosen
                 // from the user's rights decides it. On later loads the selection from before is
                 // put back.
-                var ttt=  Selectedfournisseur;
+                var selectionprecedente=  Selectedfournisseur;
                 if (!_isloaded)
                 {
-                    ttt = null;
+                    selectionprecedente = null;
                 }
                 if (!_isloaded)
                 {
@@ -318,9 +318,9 @@ namespace Galvalia.ViewModels
                     RemplirGroupe(TypeGroupe);
                     Valider();
                 }
-                if (ttt != null)
+                if (selectionprecedente != null)
                 {
-                    Selectedfournisseur = ttt;
+                    Selectedfournisseur = selectionprecedente;
                 }
                 // In grouped mode the list always needs a selected entry, or filterffacture shows
                 // no rows.
@@ -604,10 +604,10 @@ namespace Galvalia.ViewModels
             {
                 // Reloading the view list may reset Myviewid, so the current id is saved and
                 // restored afterwards.
-                int TTT = Myviewid;
+                int viewid = Myviewid;
                 _view = mydbinit.GetListMasterview(Classename, mycontext);
                 this.RaisePropertyChanged(x => x.Lookupviews);
-                Myviewid = TTT;
+                Myviewid = viewid;
                 this.RaisePropertyChanged(x => x.Myviewid);
             }
         }
@@ -916,9 +916,9 @@ namespace Galvalia.ViewModels
                         case "Mois":
                             int yyy = 222;
                             int mmm = 44;
-                            string aaa = Selectedfournisseur.id.ToString();
-                            yyy=Convert.ToInt32(aaa.Substring(0, 4));
-                            mmm = Convert.ToInt32(aaa.Substring(4, 2));
+                            string moisan = Selectedfournisseur.id.ToString();
+                            yyy=Convert.ToInt32(moisan.Substring(0, 4));
+                            mmm = Convert.ToInt32(moisan.Substring(4, 2));
 
                             Tilefournisseur = string.Concat("Mois :", Selectedfournisseur.libelle);
                             // The month group id packs year and month as yyyyMM, so the first four
@@ -1023,7 +1023,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                string sss = "";
+                string duau = "";
                 switch (obj)
                 {
                     case "0":
@@ -1040,11 +1040,11 @@ namespace Galvalia.ViewModels
                     case "1":
                         if (datedebut.HasValue)
                         {
-                            sss = sss + "Periode DU : " + datedebut.Value.ToShortDateString();
+                            duau = duau + "Periode DU : " + datedebut.Value.ToShortDateString();
                         }
                         if (datefin.HasValue)
                         {
-                            sss = sss + " AU : " + datefin.Value.ToShortDateString();
+                            duau = duau + " AU : " + datefin.Value.ToShortDateString();
                         }
 
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1)
@@ -1061,19 +1061,19 @@ namespace Galvalia.ViewModels
                     case "2":
                         if (datedebut.HasValue)
                         {
-                            sss = sss + "Periode DU : " + datedebut.Value.ToShortDateString();
+                            duau = duau + "Periode DU : " + datedebut.Value.ToShortDateString();
                         }
                         if (datefin.HasValue)
                         {
-                            sss = sss + " AU : " + datefin.Value.ToShortDateString();
+                            duau = duau + " AU : " + datefin.Value.ToShortDateString();
                         }
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1)
                         {
-                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()), sss, false);
+                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()), duau, false);
                         }
                         else
                         {
-                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>(grid_detail.VisibleItems.Select(x => x as ffacture).ToList()), sss, false);
+                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>(grid_detail.VisibleItems.Select(x => x as ffacture).ToList()), duau, false);
 
                         }
 
@@ -1081,19 +1081,19 @@ namespace Galvalia.ViewModels
                     case "3":
                         if (datedebut.HasValue)
                         {
-                            sss = sss + "Periode DU : " + datedebut.Value.ToShortDateString();
+                            duau = duau + "Periode DU : " + datedebut.Value.ToShortDateString();
                         }
                         if (datefin.HasValue)
                         {
-                            sss = sss + " AU : " + datefin.Value.ToShortDateString();
+                            duau = duau + " AU : " + datefin.Value.ToShortDateString();
                         }
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1)
                         {
-                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()), sss, true);
+                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()), duau, true);
                         }
                         else
                         {
-                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>(grid_detail.VisibleItems.Select(x => x as ffacture).ToList()), sss, true);
+                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>(grid_detail.VisibleItems.Select(x => x as ffacture).ToList()), duau, true);
 
                         }
                         break;
