@@ -158,10 +158,10 @@ namespace Galvalia.ViewModels
             {
                 // Myviewid is saved and written back after the list reloads, so the chosen layout
                 // stays selected when the lookup binding refreshes.
-                int sss = Myviewid;
+                int viewid = Myviewid;
                 _view = mydbinit.GetListMasterview("suiviecmdprodView", mycontext);
                 RaisePropertyChanged(() => Lookupviews);
-                Myviewid = sss;
+                Myviewid = viewid;
                 RaisePropertyChanged(() => Myviewid);
             }
         }
