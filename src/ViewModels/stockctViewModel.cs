@@ -139,21 +139,21 @@ namespace Galvalia.ViewModels
                     var dicocouleurs2 = LookUpcouleurs.ToDictionary(s => s.couleurid, s => s.couleurcode);
                     foreach (var cc in couleurs)
                     {
-                        IDictionary<string, object> sss = new ExpandoObject();
-                        sss["couleurid"] = cc;
+                        IDictionary<string, object> ligne = new ExpandoObject();
+                        ligne["couleurid"] = cc;
                         if (dicocouleurs.ContainsKey(cc))
                         {
-                            sss["couleur"] = dicocouleurs[cc];
+                            ligne["couleur"] = dicocouleurs[cc];
                         }
                         else
                         {
                             // A colour missing from the lookup gets the label "inconnu". The
                             // couleurcode key is left out entirely in that case.
-                            sss["couleur"] = "inconnu";
+                            ligne["couleur"] = "inconnu";
                         }
                         if (dicocouleurs2.ContainsKey(cc))
                         {
-                            sss["couleurcode"] = dicocouleurs2[cc];
+                            ligne["couleurcode"] = dicocouleurs2[cc];
                         }
                         foreach (var tt in tailles)
                         {
@@ -169,19 +169,19 @@ namespace Galvalia.ViewModels
                                 // quantity rounded to 0 decimals. Decimal.Round uses banker's
                                 // rounding, so 2.5 becomes 2 and 3.5 becomes 4. Two sizes with the
                                 // same label write to the same key, and the later one wins.
-                                sss[sizelib.ToString()] = Decimal.Round(myqty,0);
+                                ligne[sizelib.ToString()] = Decimal.Round(myqty,0);
                               } else
                             {
                                 // Size and colour combinations with no stock row still get a 0
                                 // cell, so every colour row has the same set of columns.
-                                sss[sizelib.ToString()] = Decimal.Zero;
+                                ligne[sizelib.ToString()] = Decimal.Zero;
                             }
                             
 
                           
                             dd = dd + 10;
                         }
-                        mes_list.Add(sss as ExpandoObject);
+                        mes_list.Add(ligne as ExpandoObject);
 
                     }
 
