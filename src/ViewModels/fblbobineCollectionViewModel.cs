@@ -774,7 +774,6 @@ namespace Galvalia.ViewModels
                  Expression<Func<fbl, bool>>? expd = null;
                 Expression<Func<fbl, bool>>? exp = null;
                 MycurrentFilterDate = "";
-                var sss = CultureInfo.CurrentCulture;
 
                 var distetatid = new List<int>();
 

@@ -743,7 +743,6 @@ namespace Galvalia.ViewModels
                 Expression<Func<Galvalia.Model.fbr, bool>> filter2 = null;
                 Expression<Func<Galvalia.Model.fbr, bool>> filter3 = null;
                 this.MycurrentFilterDate = "";
-                var xccc = CultureInfo.CurrentCulture;
                 var distetatid = new List<int>();
                 if (Selectedetats != null)
                 {
