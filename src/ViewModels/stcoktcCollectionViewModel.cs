@@ -693,7 +693,7 @@ namespace Galvalia.ViewModels
                 // The flags and id lists are captured as constants, so each disabled filter
                 // becomes a true condition. Contains on a list becomes an IN clause. Rows are
                 // ordered by product code, then ordree.
-                var ttt = mycontext.stockstcviews.AsNoTracking()
+                var requete = mycontext.stockstcviews.AsNoTracking()
                     .   Where(x => true
                     && (isproduit ? x.produitid == Myproduitid : true)
                     && (issite ? distsiteid.Contains(x.siteid) : true)
@@ -708,7 +708,7 @@ namespace Galvalia.ViewModels
 
                 // The results are written to the backing field and the change is raised by name,
                 // which refreshes the bound grid without using the setter.
-                _detjournalproduits = new ObservableCollection<stockstcview>(ttt);
+                _detjournalproduits = new ObservableCollection<stockstcview>(requete);
                 RaisePropertyChanged("detjournalproduits");
             }
             catch (Exception ex)
