@@ -1898,14 +1898,14 @@ namespace Galvalia.ViewModels {
                 if (IsNew()) {
                     return;
                 }
-                var aaaa = Model.freglement.GetfichesuivedetInfo(mycontext.freglements.AsNoTracking().Where(x => x.freglementid == Entity.freglementid));
-                var myfact = aaaa.FirstOrDefault();
+                var reglements = Model.freglement.GetfichesuivedetInfo(mycontext.freglements.AsNoTracking().Where(x => x.freglementid == Entity.freglementid));
+                var myfact = reglements.FirstOrDefault();
                 if (myfact != null) {
-                    myfact.montantnet = Math.Round(aaaa.FirstOrDefault().montantnet, 3);
+                    myfact.montantnet = Math.Round(reglements.FirstOrDefault().montantnet, 3);
                 } else {
                     return;
                 }
-                string montantlettre = ConvertisseurNombreEnLettre.NumberConverted(Math.Round(aaaa.FirstOrDefault().montantnet, 3));
+                string montantlettre = ConvertisseurNombreEnLettre.NumberConverted(Math.Round(reglements.FirstOrDefault().montantnet, 3));
                 FastReport.Report report = new FastReport.Report();
                 MyMasterObjectSource parametre = new MyMasterObjectSource() { freglements = new ObservableCollection<Model.freglement>(){ myfact }, paramstring = montantlettre };
                 mycalcul.ShowReport(parametre, "recufreglement");
