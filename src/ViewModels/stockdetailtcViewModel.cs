@@ -481,12 +481,12 @@ namespace Galvalia.ViewModels
 
                     // Takes one stock per product, the first of each group, and turns it into the
                     // list row. The variant-level rows stay in ListeAllstocks.
-                    var newqqqq = ListeAllstocks.GroupBy(x => x.produitid).Select(g => new dm<stock>(g.FirstOrDefault()));
-                    if (newqqqq != null)
+                    var stocksparproduit = ListeAllstocks.GroupBy(x => x.produitid).Select(g => new dm<stock>(g.FirstOrDefault()));
+                    if (stocksparproduit != null)
                     {
 
-                        var qqq = newqqqq.Select(x => x.disttocks).Distinct();
-                        _Listestocks = new ObservableCollection<stock>(qqq);
+                        var stocksdistincts = stocksparproduit.Select(x => x.disttocks).Distinct();
+                        _Listestocks = new ObservableCollection<stock>(stocksdistincts);
 
 
                         var produitall = ListeAllstocks.Where(x => x.produit2 != null).Select(x => x.produit2).ToList();
@@ -504,8 +504,8 @@ namespace Galvalia.ViewModels
                                 // in _Listestocks, and the exception then ends the whole fill.
                                 foreach (var item in ListeAllstocks.Where(x => x.produit2 != null).Select(x => x.produit2).ToList())
                                 {
-                                    var lll = ListeAllstocks.Where(x => x.produitid == item.produitid).Select(x => x.produit2).ToList();
-                                    _Listestocks.Where(x => x.produitid == item.produitid).FirstOrDefault().detailstocktc = Getdetailtc(lll);
+                                    var variantes = ListeAllstocks.Where(x => x.produitid == item.produitid).Select(x => x.produit2).ToList();
+                                    _Listestocks.Where(x => x.produitid == item.produitid).FirstOrDefault().detailstocktc = Getdetailtc(variantes);
 
                                 }
                             }
