@@ -117,7 +117,7 @@ namespace Galvalia.ViewModels
                 }
                 else if (_valuecheked == 4)
                 {
-                    var myxxx = new
+                    var jour = new
                     {
                         datauj = DateTime.Now.Date
                     };
@@ -127,8 +127,8 @@ namespace Galvalia.ViewModels
                     MyMasterObjectSource tosource = new MyMasterObjectSource();
                     // Today's sales are invoices and untransferred delivery notes dated today or
                     // later with an amount to pay above zero.
-                    var _ff = mycontext.cfactures.AsNoTracking().Where(x => x.cfacturedate.Date >=myxxx.datauj.Date && x.netapayer > 0);
-                    var _gg = mycontext.cbls.AsNoTracking().Where(x => x.cbldate.Date >= myxxx.datauj && x.transfere == false  && x.netapayer > 0);
+                    var _ff = mycontext.cfactures.AsNoTracking().Where(x => x.cfacturedate.Date >=jour.datauj.Date && x.netapayer > 0);
+                    var _gg = mycontext.cbls.AsNoTracking().Where(x => x.cbldate.Date >= jour.datauj && x.transfere == false  && x.netapayer > 0);
                     ObservableCollection<detreleveclient> _detres = new ObservableCollection<detreleveclient>();
                     foreach (client cc in _mylistclients)
                     {
