@@ -360,8 +360,7 @@ public class journalproductionViewModel : DevExpress.Mvvm.ViewModelBase
 
 
                 // Records that are not journalproduit become null entries.
-                ObservableCollection<journalproduit> ddddd = new ObservableCollection<journalproduit>(rr.Select(x => x as journalproduit).ToList());
-                mysource.journalproduits = ddddd;
+                mysource.journalproduits = new ObservableCollection<journalproduit>(rr.Select(x => x as journalproduit).ToList());
                 if (datedebut != null)
                     paramstring += "Periode DU : " + datedebut.Value.ToShortDateString();
                 if (datefin != null)
