@@ -283,10 +283,10 @@ namespace Galvalia.ViewModels
                     );
                 }
             }
-            catch (System.Exception eee)
+            catch (System.Exception ex)
             {
 
-                MessageBox.Show(eee.Message);
+                MessageBox.Show(ex.Message);
             }
         }
         [Command]
@@ -298,7 +298,7 @@ namespace Galvalia.ViewModels
                 // still cleared below.
                 if (mycalcul.Count(itemsdetfc.Where(x => x.iselected)) > 0)
                 {
-                    using (var ccc = new departmentContext())
+                    using (var ctx = new departmentContext())
                     {
                         try
                         {
@@ -312,7 +312,7 @@ namespace Galvalia.ViewModels
                             }
                             // The new note lines and the order link are committed together or not
                             // at all.
-                            ccc.Database.BeginTransaction();
+                            ctx.Database.BeginTransaction();
                             foreach (var dd in itemsdetfc.Where(x => x.iselected))
                             {
                                 // Two discounts in sequence, each applied to the result of the one
@@ -370,7 +370,7 @@ namespace Galvalia.ViewModels
                                 }
                                     // Each note line keeps detfcid so it can be traced back to the
                                     // order line it was delivered from.
-                                    ccc.detfbls.Add(new detfbl
+                                    ctx.detfbls.Add(new detfbl
                                     {
                                         fblid = Entity.fblid,
                                         produitid = dd.produitid,
@@ -402,20 +402,20 @@ namespace Galvalia.ViewModels
                             }
                             // The note lines are saved before the raw update runs, and both are
                             // inside the same transaction.
-                            ccc.SaveChanges();
+                            ctx.SaveChanges();
                             // All listed lines come from the selected order, so the first line
                             // gives its id, whether or not that line was selected.
-                            var fcommm = itemsdetfc.FirstOrDefault().fcommandid;
+                            var commandeid = itemsdetfc.FirstOrDefault().fcommandid;
                             // The values are passed as parameters by ExecuteSqlRaw and are not
                             // pasted into the SQL text.
-                            ccc.Database.ExecuteSqlRaw("update fbls set fcommandeid={0} where fblid={1}", fcommm, Entity.fblid);
-                            ccc.SaveChanges();
-                            ccc.Database.CommitTransaction();
+                            ctx.Database.ExecuteSqlRaw("update fbls set fcommandeid={0} where fblid={1}", commandeid, Entity.fblid);
+                            ctx.SaveChanges();
+                            ctx.Database.CommitTransaction();
                         }
                         catch (Exception ed)
                         {
                             // Undoes the saved note lines and the order link together.
-                            ccc.Database.RollbackTransaction();
+                            ctx.Database.RollbackTransaction();
                             MessageBox.Show(ed.Message);
                         }
 
