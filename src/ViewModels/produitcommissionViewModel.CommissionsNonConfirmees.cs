@@ -179,10 +179,10 @@ namespace Galvalia.ViewModels
                     {
                         if (cc.produit.modecommissionid!=null)
                         {
-                            var cccc = detmodecommissions.Where(x=>x.modecommissionid== cc.produit.modecommissionid && x.remise1<= cc.remise && x.remise2 >=  cc.remise).FirstOrDefault();
-                            if (cccc != null)
+                            var tranche = detmodecommissions.Where(x=>x.modecommissionid== cc.produit.modecommissionid && x.remise1<= cc.remise && x.remise2 >=  cc.remise).FirstOrDefault();
+                            if (tranche != null)
                             {
-                                cc.tauxcommission = cccc.commission;
+                                cc.tauxcommission = tranche.commission;
                                 cc.valcommission = cc.totalhtnet * cc.tauxcommission / 100;
                             }
                         }
