@@ -1048,8 +1048,8 @@ public class MyPopupRemiseViewModel
                             if (mydbinit.myconfigfidelite != null && mydbinit.myconfigfidelite.nbrpoints > 0)
                             {
                                 Galvalia.Model.client myclt;
-                                Galvalia.Model.produit myproddd = caisseViewModel.DefaultCaisse.SelectedProduct;
-                                if (myproddd.isfidelite == false) _fidelite = 0;
+                                Galvalia.Model.produit myprod = caisseViewModel.DefaultCaisse.SelectedProduct;
+                                if (myprod.isfidelite == false) _fidelite = 0;
                                 else
                                 {
                                     myclt = caisseViewModel.DefaultCaisse.Selectedclient;
@@ -1059,7 +1059,7 @@ public class MyPopupRemiseViewModel
                                         // When client tariffs are excluded, a line whose product
                                         // has a client-specific tariff earns no points.
                                         if (mycontext.tarifclientdets.Where(x => x.clientid == myclt.clientid
-                                            && x.produitid == myproddd.produitid).FirstOrDefault() != null) _fidelite = 0;
+                                            && x.produitid == myprod.produitid).FirstOrDefault() != null) _fidelite = 0;
                                         else
                                             _fidelite = _netttc1 * _coef;
                                     }
@@ -1174,8 +1174,8 @@ public class MyPopupRemiseViewModel
                                 if (mydbinit.myconfigfidelite != null && mydbinit.myconfigfidelite.bloque == false && mydbinit.myconfigfidelite.nbrpoints > 0)
                                 {
                                     Galvalia.Model.client myclt;
-                                    Galvalia.Model.produit myproddd = myrow.produit;
-                                    if (myproddd.isfidelite == false) _fidelite = 0;
+                                    Galvalia.Model.produit myprod = myrow.produit;
+                                    if (myprod.isfidelite == false) _fidelite = 0;
                                     else
                                     {
                                         myclt = caisseViewModel.DefaultCaisse.Selectedclient;
@@ -1183,7 +1183,7 @@ public class MyPopupRemiseViewModel
                                         if (mydbinit.myconfigfidelite.inclue_tarifclient == false)
                                         {
                                             if (mycontext.tarifclientdets.Where(x => x.clientid == myclt.clientid
-                                            && x.produitid == myproddd.produitid).FirstOrDefault() != null) _fidelite = 0;
+                                            && x.produitid == myprod.produitid).FirstOrDefault() != null) _fidelite = 0;
                                             else
                                                 _fidelite = _netttc1 * _coef;
                                         }
@@ -1271,8 +1271,8 @@ public class MyPopupRemiseViewModel
                                 if (mydbinit.myconfigfidelite != null && mydbinit.myconfigfidelite.bloque == false && mydbinit.myconfigfidelite.nbrpoints > 0)
                                 {
                                     Galvalia.Model.client myclt;
-                                    Galvalia.Model.produit myproddd = myrow.produit;
-                                    if (myproddd.isfidelite == false) _fidelite = 0;
+                                    Galvalia.Model.produit myprod = myrow.produit;
+                                    if (myprod.isfidelite == false) _fidelite = 0;
                                     else
                                     {
                                         myclt = caisseViewModel.DefaultCaisse.Selectedclient;
@@ -1280,7 +1280,7 @@ public class MyPopupRemiseViewModel
                                         if (mydbinit.myconfigfidelite.inclue_tarifclient == false)
                                         {
                                             if (mycontext.tarifclientdets.Where(x => x.clientid == myclt.clientid
-                                            && x.produitid == myproddd.produitid).FirstOrDefault() != null) _fidelite = 0;
+                                            && x.produitid == myprod.produitid).FirstOrDefault() != null) _fidelite = 0;
                                             else
                                                 _fidelite = _netttc1 * _coef;
                                         }
@@ -1351,8 +1351,8 @@ public class MyPopupRemiseViewModel
                                 Galvalia.Model.client myclt;
                                 // Loyalty here uses the product selected in the checkout view, not
                                 // currentrow.produit, so the two must refer to the same product.
-                                Galvalia.Model.produit myproddd = caisseViewModel.DefaultCaisse.SelectedProduct;
-                                if (myproddd.isfidelite == false) _fidelite = 0;
+                                Galvalia.Model.produit myprod = caisseViewModel.DefaultCaisse.SelectedProduct;
+                                if (myprod.isfidelite == false) _fidelite = 0;
                                 else
                                 {
                                     myclt = caisseViewModel.DefaultCaisse.Selectedclient;
@@ -1360,7 +1360,7 @@ public class MyPopupRemiseViewModel
                                     if (mydbinit.myconfigfidelite.inclue_tarifclient == false)
                                     {
                                         if (mycontext.tarifclientdets.Where(x => x.clientid == myclt.clientid
-                                            && x.produitid == myproddd.produitid).FirstOrDefault() != null) _fidelite = 0;
+                                            && x.produitid == myprod.produitid).FirstOrDefault() != null) _fidelite = 0;
                                         else
                                             _fidelite = _netttc1 * _coef;
                                     }
