@@ -33,7 +33,7 @@ namespace Galvalia.ViewModels
                 var ed = new editmultiple(Entity.dateouverture, 99, MyCurrentItem.produitid, Entity.inventaireid, true, true, Mysiteid,Entity.dateouverture,0);
                 // Subscribed before ShowDialog, which blocks until the dialog shuts, so the grid
                 // is reloaded with whatever the dialog saved.
-                ed.Closed += Eddd_Closed;
+                ed.Closed += Editmultiple_Closed;
                 ed.ShowDialog();
             }
             catch (Exception ex)
@@ -43,7 +43,7 @@ namespace Galvalia.ViewModels
             }
         }
 
-        private void Eddd_Closed(object sender, EventArgs e)
+        private void Editmultiple_Closed(object sender, EventArgs e)
         {
             try
             {

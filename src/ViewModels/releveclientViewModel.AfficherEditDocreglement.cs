@@ -358,7 +358,7 @@ namespace Galvalia.ViewModels
                         j.Title = "Reglement CLient " + projectionEntity.detid;
                         // Closing the payment window reloads the statement, so any change to the
                         // payment shows at once.
-                        j.Closed += Cc88_Closed;
+                        j.Closed += Reglement_Closed;
                         j.ShowDialog();
                         break;
                     case "Retour Argent":
@@ -384,7 +384,7 @@ namespace Galvalia.ViewModels
         /// <summary>
         /// Reloads the statement of the currently selected customer.
         /// </summary>
-        private void Cc88_Closed(object sender, EventArgs e)
+        private void Reglement_Closed(object sender, EventArgs e)
         {
             try
             {

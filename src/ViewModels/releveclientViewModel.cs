@@ -231,12 +231,12 @@ namespace Galvalia.ViewModels
                     return;
                 }
 
-                // The payment window is modal. Cc88_Closed is attached before ShowDialog so that
+                // The payment window is modal. Reglement_Closed is attached before ShowDialog so that
                 // it runs when the dialog closes. The client id is set before showing, so the new
                 // payment is tied to the selected client.
                 creglementwindow wcontrat = new creglementwindow(null);
                 wcontrat.Title = "Nouveau Reglement Client";
-                wcontrat.Closed += Cc88_Closed;
+                wcontrat.Closed += Reglement_Closed;
                 wcontrat.Myclientid = Selectedclient.clientid;
                 wcontrat.ShowDialog();
 
