@@ -1829,15 +1829,15 @@ namespace Galvalia.ViewModels {
                         strdoc = string.Format("ffacture {0}", item.ffactureid);
                         MyClose();
                         parametre = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Individual, UnitOfWorkFactory = null, PrimaryKey = item.ffactureid, IsSharedTreeRoot = false };
-                        ffactureViewModel fffactureDetail = Create(null, parametre, strdoc);
-                        fffactureDetail.ParentViewModel = this.ParentViewModel;
+                        ffactureViewModel ffactureDetail = Create(null, parametre, strdoc);
+                        ffactureDetail.ParentViewModel = this.ParentViewModel;
                         if (mydbinit.saisiegridrow)
                         {
-                            DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new ffacturewindowView(fffactureDetail) { DataContext = fffactureDetail }, string.Format("Facture Fournisseur {0}", item.ffacturenumero), strdoc));
+                            DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new ffacturewindowView(ffactureDetail) { DataContext = ffactureDetail }, string.Format("Facture Fournisseur {0}", item.ffacturenumero), strdoc));
                         }
                         else
                         {
-                            DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new ffactureView { DataContext = fffactureDetail }, string.Format("Facture Fournisseur {0}", item.ffacturenumero), strdoc));
+                            DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new ffactureView { DataContext = ffactureDetail }, string.Format("Facture Fournisseur {0}", item.ffacturenumero), strdoc));
                         }
                         break;
                     case "previous":
@@ -1853,15 +1853,15 @@ namespace Galvalia.ViewModels {
                         strdoc = string.Format("ffacture {0}", item2.ffactureid);
                         MyClose();
                         parametre = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Individual, UnitOfWorkFactory = null, PrimaryKey = item2.ffactureid, IsSharedTreeRoot = false };
-                        ffactureViewModel fffactureDetail2 = Create(null, parametre, strdoc);
-                        fffactureDetail2.ParentViewModel = ParentViewModel;
+                        ffactureViewModel ffactureDetail2 = Create(null, parametre, strdoc);
+                        ffactureDetail2.ParentViewModel = ParentViewModel;
                         if (mydbinit.saisiegridrow)
                         {
-                            DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new ffacturewindowView(fffactureDetail2) { DataContext = fffactureDetail2 }, string.Format("Facture Fournisseur {0}", item2.ffacturenumero), strdoc));
+                            DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new ffacturewindowView(ffactureDetail2) { DataContext = ffactureDetail2 }, string.Format("Facture Fournisseur {0}", item2.ffacturenumero), strdoc));
                         }
                         else
                         {
-                            DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new ffactureView { DataContext = fffactureDetail2 }, string.Format("Facture Fournisseur {0}", item2.ffacturenumero), strdoc));
+                            DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new ffactureView { DataContext = ffactureDetail2 }, string.Format("Facture Fournisseur {0}", item2.ffacturenumero), strdoc));
                         }
                         break;
                 }
