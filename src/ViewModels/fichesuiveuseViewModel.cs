@@ -1611,7 +1611,7 @@ namespace Galvalia.ViewModels
                 Entity.detccid = Mydetccid;
                 if (Mydetccid.HasValue)
                 {
-                    showinfocommmande(Mydetccid.Value);
+                    showinfocommande(Mydetccid.Value);
                 }
             }
         }
@@ -1631,7 +1631,7 @@ namespace Galvalia.ViewModels
                 Entity.pcommandeid = Mypcommandeid;
                 if (Mypcommandeid.HasValue)
                 {
-                    showinfocommmande(Mypcommandeid.Value);
+                    showinfocommande(Mypcommandeid.Value);
                 }
             }
         }
@@ -1929,7 +1929,7 @@ namespace Galvalia.ViewModels
         /// Shows the order number and sets the sales unit. Sales quantities are copied only on a
         /// new sheet, so an existing sheet keeps its own.
         /// </summary>
-        private void showinfocommmande(long detccid)
+        private void showinfocommande(long detccid)
         {
             try
             {
@@ -1955,7 +1955,7 @@ namespace Galvalia.ViewModels
         }
 
 
-        private void getcommmande(long detccid)
+        private void getcommande(long detccid)
         {
             try
             {
@@ -2101,7 +2101,7 @@ namespace Galvalia.ViewModels
             try
             {
                 Mydetccid = ccid;
-                getcommmande(ccid);
+                getcommande(ccid);
             }
             catch (Exception ex)
             {
