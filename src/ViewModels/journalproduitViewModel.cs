@@ -1656,20 +1656,20 @@ namespace Galvalia.ViewModels
                         if (mydbinit.modetransformation > 0 & ISSTOCK)
                         {
                             
-                                List<long> prodddid = new List<long>();
+                                List<long> produitids = new List<long>();
                                 var prodids = mycontext.produitsviews.AsNoTracking().Where(x => (isfournisseur ? x.fournisseurid == ffournisseurid : true) &&
                                  (distcategory4id != null ? x.category4id != null && distcategory4id.Contains((int)x.category4id) : true) && (distcategoryid != null ? x.categoryid != null && distcategoryid.Contains((int)x.categoryid) : true)
                                    && (distfamilleid != null ? distfamilleid.Contains(x.familleid) : true) && (distsousfamilleid != null ? distsousfamilleid.Contains(x.sousfamilleid) : true)
                                     ).ToList();
                                 // The product-id restriction only applies when a supplier,
-                                // category or family filter is active. Otherwise prodddid stays
+                                // category or family filter is active. Otherwise produitids stays
                                 // empty, which the query below treats as no product restriction.
                                 if (isfournisseur || distcategory4id != null || distcategoryid != null || distfamilleid != null || distsousfamilleid != null)
-                                    prodddid = prodids.Select(x => x.produitid).ToList();
+                                    produitids = prodids.Select(x => x.produitid).ToList();
                                 List<Galvalia.Model.bontransformation> trans = Galvalia.Model.bontransformation.GetInfo(mycontext.bontransformations.AsNoTracking().Where(x => true && (isproduit ? x.produitcibleid == vprodid || x.produitsourceid == vprodid : true) &&
                                   (ddebut != null ? x.datetransformation >= datedebut.ToDateTime() : true) && (dfin != null ? x.datetransformation <= datefin.ToDateTime() : true) &&
                                   (distsiteid != null ? distsiteid.Contains(x.siteid) : true) &&
-                                  (prodddid.Any() ? prodddid.Any(vv => vv == x.produitcibleid) || prodddid.Any(vv => vv == x.produitsourceid) : true))
+                                  (produitids.Any() ? produitids.Any(vv => vv == x.produitcibleid) || produitids.Any(vv => vv == x.produitsourceid) : true))
                                   ).ToList();
                                 // Each transformation yields two rows: an entry on the target
                                 // product (qte = qtecible) and an exit on the source product (qte2
@@ -1696,13 +1696,13 @@ namespace Galvalia.ViewModels
                                 var prodids = mycontext.produitsviews.AsNoTracking().Where(x => (isfournisseur ? x.fournisseurid == ffournisseurid : true) &&
                                 (distcategory4id != null ? x.category4id != null && distcategory4id.Contains((int)x.category4id) : true) && (distcategoryid != null ? x.categoryid != null && distcategoryid.Contains((int)x.categoryid) : true)
                                 && (distfamilleid != null ? distfamilleid.Contains(x.familleid) : true) && (distsousfamilleid != null ? distsousfamilleid.Contains(x.sousfamilleid) : true)).ToList();
-                                // Unlike standard mode, prodddid is always the full filtered
+                                // Unlike standard mode, produitids is always the full filtered
                                 // product list here, so an empty prodids list means no product
                                 // restriction.
-                                List<long> prodddid = prodids.Select(x => x.produitid).ToList();
+                                List<long> produitids = prodids.Select(x => x.produitid).ToList();
                                 List<Galvalia.Model.bontransformation> trans = Galvalia.Model.bontransformation.GetInfo(mycontext.bontransformations.AsNoTracking().Where(x => true && (isproduit ? x.produitcibleid == vprodid || x.produitsourceid == vprodid : true) &&
                                   (ddebut != null ? x.datetransformation >= datedebut.ToDateTime() : true) && (dfin != null ? x.datetransformation <= datefin.ToDateTime() : true) &&
-                                  (distsiteid != null ? distsiteid.Contains(x.siteid) : true) && (prodddid.Any() ? prodddid.Contains(x.produitcibleid) || prodddid.Any(vv => vv == x.produitsourceid) : true))
+                                  (distsiteid != null ? distsiteid.Contains(x.siteid) : true) && (produitids.Any() ? produitids.Contains(x.produitcibleid) || produitids.Any(vv => vv == x.produitsourceid) : true))
                                   ).ToList();
 
                                 // Same two-row split as the standard mode, built as
