@@ -161,24 +161,24 @@ namespace Galvalia.ViewModels
                         // The progress bar advances by one for each product copied.
                         dlg.SetProgressProprity(1, mycalcul.Count(listart) * 100, false);
                         dlg.Show();
-                        foreach (produit prrrorigine in listart)
+                        foreach (produit produitorigine in listart)
                         {
                             po++;
                             dlg.UpdateProgress(po);
-                            if (prrrorigine != null)
+                            if (produitorigine != null)
                             {
                                 // The family and sub-family must exist in the target before the
                                 // product that references them, so they are copied first when
                                 // missing.
-                                if (basecontext.familles.Where(x=>x.familleid==prrrorigine.familleid).FirstOrDefault() == null)
+                                if (basecontext.familles.Where(x=>x.familleid==produitorigine.familleid).FirstOrDefault() == null)
                                 {
-                                    famille f=mycontext.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
+                                    famille f=mycontext.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault();
                                     if (f != null) { basecontext.familles.Add(f); }
                                     
                                 }
-                                if (basecontext.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
+                                if (basecontext.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault() == null)
                                 {
-                                    sousfamille f = mycontext.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
+                                    sousfamille f = mycontext.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault();
                                     if (f != null) { basecontext.sousfamilles.Add(f); }
                                     
                                 }
@@ -186,29 +186,29 @@ namespace Galvalia.ViewModels
                                 // aligned for the next import's "greater than last id" test.
                                 basecontext.produits.Add(new produit()
                                 {
-                                    produitid = prrrorigine.produitid,
-                                    produitcode = prrrorigine.produitcode,
-                                    produitlibelle = prrrorigine.produitlibelle,
-                                    produitlibellecourt = prrrorigine.produitlibellecourt,
-                                    typeproduitid = prrrorigine.typeproduitid,
-                                    familleid = prrrorigine.familleid,
-                                    sousfamilleid = prrrorigine.sousfamilleid,
-                                    reference = prrrorigine.reference,
-                                    uniteid = prrrorigine.uniteid,
-                                    ht_achat = prrrorigine.ht_achat,
-                                    ttc_achat = prrrorigine.ttc_achat,
-                                    ht_vente = prrrorigine.ht_vente,
-                                    ht_vente2 = prrrorigine.ht_vente2,
-                                    ttc_vente = prrrorigine.ttc_vente,
-                                    ttc_vente2 = prrrorigine.ttc_vente2,
-                                    fodecachat = prrrorigine.fodecachat,
-                                    dcachat = prrrorigine.dcachat,
-                                    fodecvente = prrrorigine.fodecvente,
-                                    dcvente = prrrorigine.dcvente,
-                                    tvaachat = prrrorigine.tvaachat,
-                                    tvavente = prrrorigine.tvavente,
-                                    taxefamilleid = prrrorigine.taxefamilleid,
-                                    barcode2 = prrrorigine.barcode2,
+                                    produitid = produitorigine.produitid,
+                                    produitcode = produitorigine.produitcode,
+                                    produitlibelle = produitorigine.produitlibelle,
+                                    produitlibellecourt = produitorigine.produitlibellecourt,
+                                    typeproduitid = produitorigine.typeproduitid,
+                                    familleid = produitorigine.familleid,
+                                    sousfamilleid = produitorigine.sousfamilleid,
+                                    reference = produitorigine.reference,
+                                    uniteid = produitorigine.uniteid,
+                                    ht_achat = produitorigine.ht_achat,
+                                    ttc_achat = produitorigine.ttc_achat,
+                                    ht_vente = produitorigine.ht_vente,
+                                    ht_vente2 = produitorigine.ht_vente2,
+                                    ttc_vente = produitorigine.ttc_vente,
+                                    ttc_vente2 = produitorigine.ttc_vente2,
+                                    fodecachat = produitorigine.fodecachat,
+                                    dcachat = produitorigine.dcachat,
+                                    fodecvente = produitorigine.fodecvente,
+                                    dcvente = produitorigine.dcvente,
+                                    tvaachat = produitorigine.tvaachat,
+                                    tvavente = produitorigine.tvavente,
+                                    taxefamilleid = produitorigine.taxefamilleid,
+                                    barcode2 = produitorigine.barcode2,
 
                                 });
                                 // Saving after each product means a failure part-way keeps every

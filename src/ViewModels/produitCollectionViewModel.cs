@@ -449,32 +449,32 @@ namespace Galvalia.ViewModels
                         // The progress maximum is the row count times 100 while each step adds 1.
                         mypreoc.SetProgressProprity(1, mycalcul.Count(lastprod) * 100, false);
                         mypreoc.Show();
-                        foreach (var prrrorigine in lastprod)
+                        foreach (var produitorigine in lastprod)
                         {
 
 
                             att++;
                             mypreoc.UpdateProgress(att);
-                            if (prrrorigine != null)
+                            if (produitorigine != null)
                             {
                                 // A product's famille and sousfamille are copied first, only when
                                 // absent in the target, so the product insert does not point at
                                 // missing rows.
-                                if (newctx.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
+                                if (newctx.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault() == null)
                                 {
-                                    var prrr = ctx.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
-                                    if (prrr != null)
+                                    var familleorigine = ctx.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault();
+                                    if (familleorigine != null)
                                     {
-                                        newctx.familles.Add(prrr);
+                                        newctx.familles.Add(familleorigine);
                                     }
 
                                 }
-                                if (newctx.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
+                                if (newctx.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault() == null)
                                 {
-                                    var prrr = ctx.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
-                                    if (prrr != null)
+                                    var sousfamilleorigine = ctx.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault();
+                                    if (sousfamilleorigine != null)
                                     {
-                                        newctx.sousfamilles.Add(prrr);
+                                        newctx.sousfamilles.Add(sousfamilleorigine);
                                     }
 
                                 }
@@ -483,29 +483,29 @@ namespace Galvalia.ViewModels
 
                                 // The source id is kept as is, so later imports resume from the
                                 // highest imported id.
-                                prr.produitid = prrrorigine.produitid;
-                                prr.produitcode = prrrorigine.produitcode;
-                                prr.produitlibelle = prrrorigine.produitlibelle;
-                                prr.produitlibellecourt = prrrorigine.produitlibellecourt;
-                                prr.typeproduitid = prrrorigine.typeproduitid;
-                                prr.familleid = prrrorigine.familleid;
-                                prr.sousfamilleid = prrrorigine.sousfamilleid;
-                                prr.reference = prrrorigine.reference;
-                                prr.uniteid = prrrorigine.uniteid;
-                                prr.ht_achat = prrrorigine.ht_achat;
-                                prr.ttc_achat = prrrorigine.ttc_achat;
-                                prr.ht_vente = prrrorigine.ht_vente;
-                                prr.ht_vente2 = prrrorigine.ht_vente2;
-                                prr.ttc_vente = prrrorigine.ttc_vente;
-                                prr.ttc_vente2 = prrrorigine.ttc_vente2;
-                                prr.fodecachat = prrrorigine.fodecachat;
-                                prr.dcachat = prrrorigine.dcachat;
-                                prr.fodecvente = prrrorigine.fodecvente;
-                                prr.dcvente = prrrorigine.dcvente;
-                                prr.tvaachat = prrrorigine.tvaachat;
-                                prr.tvavente = prrrorigine.tvavente;
-                                prr.taxefamilleid = prrrorigine.taxefamilleid;
-                                prr.barcode2 = prrrorigine.barcode2;
+                                prr.produitid = produitorigine.produitid;
+                                prr.produitcode = produitorigine.produitcode;
+                                prr.produitlibelle = produitorigine.produitlibelle;
+                                prr.produitlibellecourt = produitorigine.produitlibellecourt;
+                                prr.typeproduitid = produitorigine.typeproduitid;
+                                prr.familleid = produitorigine.familleid;
+                                prr.sousfamilleid = produitorigine.sousfamilleid;
+                                prr.reference = produitorigine.reference;
+                                prr.uniteid = produitorigine.uniteid;
+                                prr.ht_achat = produitorigine.ht_achat;
+                                prr.ttc_achat = produitorigine.ttc_achat;
+                                prr.ht_vente = produitorigine.ht_vente;
+                                prr.ht_vente2 = produitorigine.ht_vente2;
+                                prr.ttc_vente = produitorigine.ttc_vente;
+                                prr.ttc_vente2 = produitorigine.ttc_vente2;
+                                prr.fodecachat = produitorigine.fodecachat;
+                                prr.dcachat = produitorigine.dcachat;
+                                prr.fodecvente = produitorigine.fodecvente;
+                                prr.dcvente = produitorigine.dcvente;
+                                prr.tvaachat = produitorigine.tvaachat;
+                                prr.tvavente = produitorigine.tvavente;
+                                prr.taxefamilleid = produitorigine.taxefamilleid;
+                                prr.barcode2 = produitorigine.barcode2;
 
                                 //insertion
 
