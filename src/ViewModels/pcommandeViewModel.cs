@@ -738,8 +738,8 @@ namespace Galvalia.ViewModels
                     {
                         // initetatid is the status the order had when it was loaded. Moving to a
                         // status of lower priority than that is refused for non-admins.
-                        var mknd = LookUpetat.Where(x => x.etatpcommandeid == this.initetatid).FirstOrDefault();
-                        if (Selectedetat.priorite < mknd.priorite)
+                        var etatinitial = LookUpetat.Where(x => x.etatpcommandeid == this.initetatid).FirstOrDefault();
+                        if (Selectedetat.priorite < etatinitial.priorite)
                         {
                             DXMessageBox.Show("Erreur : Etat Commande non valide Probleme priorité ave facilite de commandfe et driver !");
                             return false;
@@ -1036,8 +1036,8 @@ namespace Galvalia.ViewModels
             {
                 if (IsNew()) return;
                 if (Entity.transfere) return;
-                var bbsc = new Views.mastertransfert();
-                var tr = new masterfactViewModel(bbsc);
+                var fenetre = new Views.mastertransfert();
+                var tr = new masterfactViewModel(fenetre);
                 // typetransfertid 2 selects the delivery-note transfer; createfacture passes 3 for
                 // an invoice. The same order id, mode and site are passed in both cases.
                 tr.getparams(new Dictionary<string, object>((new Dictionary<string, object>() {
@@ -1048,11 +1048,11 @@ namespace Galvalia.ViewModels
                     {"siteid",this.Entity.siteid },
                 {"Mytitle","Transfert Bon de commande N° : " +this.Entity.pcommandenumero.ToString() + " ---> BL" }
                 })));
-                bbsc.DataContext = tr;
+                fenetre.DataContext = tr;
                 // When the transfer window closes, the order is reloaded so that flags the
                 // transfer changed, such as transfere, show here.
-                bbsc.Closed += new EventHandler( Rr_Closed);
-                   bbsc.ShowDialog();
+                fenetre.Closed += new EventHandler( Rr_Closed);
+                   fenetre.ShowDialog();
             }
             catch (Exception ex)
             {
@@ -1078,8 +1078,8 @@ namespace Galvalia.ViewModels
             {
                 if (IsNew()) return;
                 if (Entity.transfere) return;
-                var bbsc = new Views.mastertransfert();
-                var tr = new masterfactViewModel(bbsc);
+                var fenetre = new Views.mastertransfert();
+                var tr = new masterfactViewModel(fenetre);
                 tr.getparams(new Dictionary<string, object>((new Dictionary<string, object>() {
                 {"typeid",1 },
                  {"typetransfertid",3 },
@@ -1088,9 +1088,9 @@ namespace Galvalia.ViewModels
                 {"siteid",this.Entity.siteid },
                 {"Mytitle","Transfert Bon de commande N° : " +this.Entity.pcommandenumero.ToString() + " ---> Facture" }
                 })));
-                bbsc.DataContext = tr;
-                bbsc.Closed += new EventHandler(Rr_Closed);
-                bbsc.ShowDialog();;
+                fenetre.DataContext = tr;
+                fenetre.Closed += new EventHandler(Rr_Closed);
+                fenetre.ShowDialog();;
             }
             catch (DbException ex)
             {
@@ -1471,7 +1471,7 @@ namespace Galvalia.ViewModels
             try
             {
                 var typename = "produitViewNew";
-                ViewModelInitInfo vvmm = new ViewModelInitInfo
+                ViewModelInitInfo initinfo = new ViewModelInitInfo
                 { UnitOfWorkPolicy = UnitOfWorkPolicy.ReuseCurrentOrCreateNew, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                 switch (arg as string)
                 {
@@ -1483,10 +1483,10 @@ namespace Galvalia.ViewModels
                     case ("produit"):
 
 
-                        vvmm = new ViewModelInitInfo
+                        initinfo = new ViewModelInitInfo
                         { UnitOfWorkPolicy = UnitOfWorkPolicy.ReuseCurrentOrCreateNew, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                         typename = "produitViewNew" + DateTime.Now.ToLongDateString();
-                        ProduitViewModel uu = ProduitViewModel.Create(null, vvmm, typename, null, 1, false);
+                        ProduitViewModel uu = ProduitViewModel.Create(null, initinfo, typename, null, 1, false);
 
                         uu.ParentViewModel = this;
                         DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new produitView(0) { DataContext = uu }, "Nouveau Produit", typename, null));
@@ -1499,10 +1499,10 @@ namespace Galvalia.ViewModels
 
 
 
-                        vvmm = new ViewModelInitInfo
+                        initinfo = new ViewModelInitInfo
                         { UnitOfWorkPolicy = UnitOfWorkPolicy.ReuseCurrentOrCreateNew, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                         typename = "clientViewNew" + DateTime.Now.ToLongDateString();
-                        clientViewModel ff = clientViewModel.Create(null, vvmm, typename);
+                        clientViewModel ff = clientViewModel.Create(null, initinfo, typename);
                         ff.ParentViewModel = this;
                         DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new clientView(0) { DataContext = ff }, "Nouveau Client", typename, null));
 
@@ -1512,10 +1512,10 @@ namespace Galvalia.ViewModels
                     case ("pcommande"):
                         MyClose();
 
-                        vvmm = new ViewModelInitInfo
+                        initinfo = new ViewModelInitInfo
                         { UnitOfWorkPolicy = UnitOfWorkPolicy.ReuseCurrentOrCreateNew, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                         typename = "pcommandeViewNew" + DateTime.Now.ToLongDateString();
-                        var ny = pcommandeViewModel.Create(null, vvmm, typename,this.Mytypeid);
+                        var ny = pcommandeViewModel.Create(null, initinfo, typename,this.Mytypeid);
 
                         ny.ParentViewModel = this;
                         var frm = new pcommandeView(ny);
@@ -1537,7 +1537,7 @@ namespace Galvalia.ViewModels
                         if (qq == null)
                         {
                             typename = "fichesuiveuseView";
-                            fichesuiveuseViewModel pq = fichesuiveuseViewModel.Create(null, vvmm, typename, Myclientid, d);
+                            fichesuiveuseViewModel pq = fichesuiveuseViewModel.Create(null, initinfo, typename, Myclientid, d);
 
                             pq.ParentViewModel = this;
                             pq.Myclientid = Myclientid;
@@ -1553,7 +1553,7 @@ namespace Galvalia.ViewModels
                         else
                         {
                             typename = string.Format("fichesuiveuse {0}", qq.fichesuiveuseid);
-                            fichesuiveuseViewModel wr = fichesuiveuseViewModel.Create(null, vvmm, typename, Myclientid, d);
+                            fichesuiveuseViewModel wr = fichesuiveuseViewModel.Create(null, initinfo, typename, Myclientid, d);
 
                             wr.ParentViewModel = this;
                             DevAVDbViewModel.DefaultMenu.RemoveByid(typename);
