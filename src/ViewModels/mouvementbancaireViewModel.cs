@@ -1393,28 +1393,28 @@ namespace Galvalia.ViewModels
         /// </summary>
         private String getdofreglement(freglement creg, List<freglementdet> det)
         {
-            string msxt = "";
+            string numeros = "";
             try
             {
                 // When documentid is nonzero but no matching invoice exists, the exception is
                 // caught and the result stays an empty string.
                 if(creg.documentid!=0)
-                    msxt = mycontext.ffactures.AsNoTracking().Where(x => x.ffactureid == creg.documentid).FirstOrDefault().ffacturenumero.ToString();
+                    numeros = mycontext.ffactures.AsNoTracking().Where(x => x.ffactureid == creg.documentid).FirstOrDefault().ffacturenumero.ToString();
                 else
                 {
                     foreach (var rec in det.Where(x => x.freglementid == creg.freglementid))
                     {
                         // A line break is added before every entry except the first, so two
                         // details give "A\r\nB" with no trailing break.
-                        if (msxt != "") msxt = msxt + " \r\n";
-                        msxt = msxt + rec.documentid.ToString();
+                        if (numeros != "") numeros = numeros + " \r\n";
+                        numeros = numeros + rec.documentid.ToString();
                     }
                 }
                     
             }
             catch (Exception ex)
             { }
-            return msxt;
+            return numeros;
         }
 
         #region nouveau avec selection simultanée
