@@ -231,15 +231,15 @@ namespace Galvalia.ViewModels
 
                 // A short-lived context is used so the removal does not touch entities held by the
                 // shared list context.
-                using (var ctxz = new Galvalia.Model.departmentContext())
+                using (var ctx = new Galvalia.Model.departmentContext())
                 {
                     // The row is re-read by id because list items are loaded without tracking; if
                     // it is already gone, nothing is removed.
-                    var v = ctxz.vehicules.Where(x => x.vehiculeid == myCurrentItem.vehiculeid).FirstOrDefault();
+                    var v = ctx.vehicules.Where(x => x.vehiculeid == myCurrentItem.vehiculeid).FirstOrDefault();
                     if (v != null)
                     {
-                        ctxz.vehicules.Remove(v);
-                        ctxz.SaveChanges();
+                        ctx.vehicules.Remove(v);
+                        ctx.SaveChanges();
                     }
                 }
                 // The list is reloaded before clearing the selection so the deleted row no longer
@@ -262,14 +262,14 @@ namespace Galvalia.ViewModels
                 {
                     return;
                 }
-                using (var ctxz = new Galvalia.Model.departmentContext())
+                using (var ctx = new Galvalia.Model.departmentContext())
                 {
                     if (ISNEW)
                     {
                         // Only libelle and matricule are stored for a new vehicle.
                         vehicule v = new vehicule { libelle = Mylibelle, matricule = Mymatricule };
-                        ctxz.vehicules.Add(v);
-                        ctxz.SaveChanges();
+                        ctx.vehicules.Add(v);
+                        ctx.SaveChanges();
                     }
                     else
                     {
@@ -278,10 +278,10 @@ namespace Galvalia.ViewModels
 
                         // The selected item comes from a no-tracking query, so it is attached and
                         // marked Modified to have all its columns written back.
-                        ctxz.vehicules.Attach(Selectedvehicule);
-                        ctxz.Entry(Selectedvehicule).State = EntityState.Modified;
+                        ctx.vehicules.Attach(Selectedvehicule);
+                        ctx.Entry(Selectedvehicule).State = EntityState.Modified;
 
-                        ctxz.SaveChanges();
+                        ctx.SaveChanges();
 
                     }
                 }
