@@ -1140,9 +1140,9 @@ namespace Galvalia.ViewModels
                             MyClose();
                             param = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Undefined, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                             myidtab = "fcommandeViewNew" + System.DateTime.Now.ToLongDateString();
-                            var ttxx = fcommandeViewModel.Create(null, param, myidtab);
-                            ttxx.ParentViewModel = this;
-                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.fcommandeView() { DataContext = ttxx }, "Nouveau Commande Achat", myidtab, null));
+                            var viewmodel = fcommandeViewModel.Create(null, param, myidtab);
+                            viewmodel.ParentViewModel = this;
+                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.fcommandeView() { DataContext = viewmodel }, "Nouveau Commande Achat", myidtab, null));
 
                             break;
                         default:
