@@ -66,10 +66,10 @@ namespace Galvalia.ViewModels
             }
             else
             {
-                masterview mVsD= Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (mVsD != null)
+                masterview vuestandard= Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (vuestandard != null)
                 {
-                    Myviewid = mVsD.masterviewid;
+                    Myviewid = vuestandard.masterviewid;
                     this.RaisePropertyChanged(x => Myviewid);
                 }
             }
