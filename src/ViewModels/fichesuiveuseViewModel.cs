@@ -2165,8 +2165,7 @@ namespace Galvalia.ViewModels
 
                         clientViewModel myvmq = clientViewModel.Create(null, info, docid);
                         myvmq.ParentViewModel = this;
-                        var tbbq = new TabItem(new clientView(0, null) { DataContext = myvmq }, "Nouveau Client", docid, null);
-                        DevAVDbViewModel.DefaultMenu.Adddetail(tbbq);
+                        DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new clientView(0, null) { DataContext = myvmq }, "Nouveau Client", docid, null));
                         break;
                     case "nomenclature":
                         docid = "nomenclatureNew";
@@ -2176,8 +2175,7 @@ namespace Galvalia.ViewModels
                         nomenclatureViewModel mynon = nomenclatureViewModel.Create(null, info, docid);
                         mynon.ParentViewModel = this;
                         mynon.Mytypeprodid = Mytypeprodid;
-                        var tbbn = new TabItem(new nomenclatureView () { DataContext = mynon }, "Nouveau Formule", docid, null);
-                        DevAVDbViewModel.DefaultMenu.Adddetail(tbbn);
+                        DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new nomenclatureView () { DataContext = mynon }, "Nouveau Formule", docid, null));
                         break;
                     case "fichesuiveuse":
                          MyClose();
