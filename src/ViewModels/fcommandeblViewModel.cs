@@ -230,7 +230,7 @@ namespace Galvalia.ViewModels
                 return new ListCollectionView(_details);
             }
         }
-        private IQueryable<fcommande> gyg(IRepositoryQuery<fcommande> query)
+        private IQueryable<fcommande> commandesnontransferees(IRepositoryQuery<fcommande> query)
         {
             return fcommande.GetcommandeInfo(query).Where(x => x.transfere == false && x.fournisseurid == Entity.fournisseurid);
         }

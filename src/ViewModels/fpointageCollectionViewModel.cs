@@ -716,7 +716,7 @@ namespace Galvalia.ViewModels
 
         }
 
-        private void hak(EntityMessage<freglement, long> x)
+        private void RefreshOnReglement(EntityMessage<freglement, long> x)
         {
             this.Refresh();
         }

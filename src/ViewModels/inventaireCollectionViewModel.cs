@@ -725,7 +725,7 @@ namespace Galvalia.ViewModels
             GC.SuppressFinalize(this);
         }
 
-        private void hey(EntityMessage<creglement, long> x)
+        private void RefreshOnReglement(EntityMessage<creglement, long> x)
         {
             Refresh();
         }

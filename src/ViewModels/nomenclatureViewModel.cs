@@ -950,6 +950,6 @@ namespace Galvalia.ViewModels
                 MessageBox.Show(ex.Message);
             }
         }
-        IQueryable<produit> hdq(IRepositoryQuery<produit> query) => Galvalia.Model.produit.GetProduitInfo4(query, typeproduitid, null);
+        IQueryable<produit> produitsdutype(IRepositoryQuery<produit> query) => Galvalia.Model.produit.GetProduitInfo4(query, typeproduitid, null);
     }
 }

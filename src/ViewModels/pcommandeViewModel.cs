@@ -1616,7 +1616,7 @@ namespace Galvalia.ViewModels
                 MessageBox.Show(ex.Message);
             }
         }
-        private IQueryable<produit> hdv(IRepositoryQuery<produit> query)
+        private IQueryable<produit> produitsdutype(IRepositoryQuery<produit> query)
         {
             return produit.GetProduitInfo4(query, typeproduitid);
         }

@@ -972,7 +972,7 @@ GetLookUpEntitiesViewModel(x => x.LookUpproduits, x => x.produits, query => from
             }
         }
 
-        IQueryable<Galvalia.Model.tarifclientdet> gzv(DevExpress.Mvvm.DataModel.IRepositoryQuery<Galvalia.Model.tarifclientdet> query) {
+        IQueryable<Galvalia.Model.tarifclientdet> tarifsduclient(DevExpress.Mvvm.DataModel.IRepositoryQuery<Galvalia.Model.tarifclientdet> query) {
             return from info in Galvalia.Model.tarifclientdet.GetProduitInfo(query)
                    where info.clientid == Entity.clientid & info.produitid != null
                    select info;
