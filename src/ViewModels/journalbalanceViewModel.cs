@@ -310,11 +310,10 @@ namespace Galvalia.ViewModels
                         // qte is the full weight, qtetrans the empty weight, and qtereduction
                         // their difference.
                         var poids=detjournalproduit2s.Sum(x=>x.qte);
-                        var vvt=detjournalproduit2s.Sum(x=>x.qtetrans);
-                        var vvr=detjournalproduit2s.Sum(x=>x.qtereduction);
+                        var poidsvide=detjournalproduit2s.Sum(x=>x.qtetrans);
                         // The consumed weight is never reported as negative. For example, full
                         // 30.000 and empty 35.000 give 0.000 rather than -5.000.
-                        var vd=poids-vvt;
+                        var vd=poids-poidsvide;
                         if (vd <0) vd = 0;
                         // The site and cashier are looked up from the loaded day row. If the day
                         // was not found, this dereference throws, the inner catch sets result to
@@ -330,7 +329,7 @@ namespace Galvalia.ViewModels
                         b+="</tr>";
                         b += "</tr>";
                         b = b + "<tr><td><b> Entrée  Plein : " + poids.ToString("0.000") + "</b></td></tr>";
-                        b = b + "<tr><td><b> Entrée  Vide : " + vvt.ToString("0.000") + "</b></td></tr>";
+                        b = b + "<tr><td><b> Entrée  Vide : " + poidsvide.ToString("0.000") + "</b></td></tr>";
                         b = b + "<tr><td><b> Poids Consommés : " + vd.ToString("0.000") + "</b></td></tr>"; b += "</tr>";
                         b += "</tr>";
                         // These weight and takings figures are the ones showrecap last computed,
