@@ -1123,16 +1123,16 @@ namespace Galvalia.ViewModels
                         case "produit":
                             param = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Undefined, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                             myidtab = "produitViewNew" + System.DateTime.Now.ToLongDateString();
-                            var ttv = ProduitViewModel.Create(null, param, myidtab, null, 1, false);
-                            ttv.ParentViewModel = this;
-                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new produitView(0) { DataContext = ttv }, "Nouveau Produit", myidtab, null));
+                            var produitvm = ProduitViewModel.Create(null, param, myidtab, null, 1, false);
+                            produitvm.ParentViewModel = this;
+                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new produitView(0) { DataContext = produitvm }, "Nouveau Produit", myidtab, null));
                             break;
                         case "fournisseur":
                             param = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Undefined, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                             myidtab = "fournisseurViewNew" + System.DateTime.Now.ToLongDateString();
-                            var ttx = fournisseurViewModel.Create(null, param, myidtab);
-                            ttx.ParentViewModel = this;
-                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new fournisseurView(0) { DataContext = ttx }, "Nouveau Fournisseur", myidtab, null));
+                            var fournisseurvm = fournisseurViewModel.Create(null, param, myidtab);
+                            fournisseurvm.ParentViewModel = this;
+                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new fournisseurView(0) { DataContext = fournisseurvm }, "Nouveau Fournisseur", myidtab, null));
 
                             break;
                         case "fcommande":
@@ -1140,9 +1140,9 @@ namespace Galvalia.ViewModels
                             MyClose();
                             param = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Undefined, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                             myidtab = "fcommandeViewNew" + System.DateTime.Now.ToLongDateString();
-                            var viewmodel = fcommandeViewModel.Create(null, param, myidtab);
-                            viewmodel.ParentViewModel = this;
-                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.fcommandeView() { DataContext = viewmodel }, "Nouveau Commande Achat", myidtab, null));
+                            var commandevm = fcommandeViewModel.Create(null, param, myidtab);
+                            commandevm.ParentViewModel = this;
+                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.fcommandeView() { DataContext = commandevm }, "Nouveau Commande Achat", myidtab, null));
 
                             break;
                         default:
