@@ -580,10 +580,10 @@ namespace Galvalia.ViewModels
 
                                             if (dd.fblid > 0)
                                             {
-                                                var idxz = dd.fblid;
-                                                var vnomdoc = string.Format("Bon de Reception {0}", idxz);
+                                                var documentid = dd.fblid;
+                                                var vnomdoc = string.Format("Bon de Reception {0}", documentid);
                                                 var nn = vnomdoc;
-                                                DevExpress.Mvvm.ViewModel.ViewModelInitInfo param = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Undefined, PrimaryKey = idxz, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
+                                                DevExpress.Mvvm.ViewModel.ViewModelInitInfo param = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Undefined, PrimaryKey = documentid, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                                                 var tt = fblViewModel.Create(null, param, nn);
 
                                                 tt.ParentViewModel = this;
@@ -703,10 +703,10 @@ namespace Galvalia.ViewModels
 
                                             if (dd.ffactureid > 0)
                                             {
-                                                var idxz = dd.ffactureid;
-                                                var vnomdoc = string.Format("Bon de Reception {0}", idxz);
+                                                var documentid = dd.ffactureid;
+                                                var vnomdoc = string.Format("Bon de Reception {0}", documentid);
                                                 var nn = vnomdoc;
-                                                DevExpress.Mvvm.ViewModel.ViewModelInitInfo param = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Undefined, PrimaryKey = idxz, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
+                                                DevExpress.Mvvm.ViewModel.ViewModelInitInfo param = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Undefined, PrimaryKey = documentid, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                                                 var tt = ffactureViewModel.Create(null, param, nn);
 
                                                 tt.ParentViewModel = this;
