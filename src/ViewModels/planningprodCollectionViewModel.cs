@@ -49,17 +49,17 @@ namespace Galvalia.ViewModels
            	this.RaisePropertyChanged (x => x.Classename);
             // A view marked isdefault wins over the standard view. If neither exists, Myviewid
             // keeps its default value.
-            masterview xrt = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (xrt != null)
+            masterview vuedefaut = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (vuedefaut != null)
             {
-                Myviewid = xrt.masterviewid;
+                Myviewid = vuedefaut.masterviewid;
             }
             else
             {
-                masterview xrt1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (xrt1 != null)
+                masterview vuestandard = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (vuestandard != null)
                 {
-                    Myviewid = xrt1.masterviewid;
+                    Myviewid = vuestandard.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
             }
