@@ -327,8 +327,7 @@ public partial class ProduitViewModel : SingleObjectViewModel<produit, long, dep
                 {
                     if (Selectedsousfamille == null)
                     {
-                        var sds = mycontext.sousfamilles.AsNoTracking().Where(x => (x.sousfamilleid == Mysousfamilleid)).FirstOrDefault();
-                Selectedsousfamille = sds;
+                        Selectedsousfamille = mycontext.sousfamilles.AsNoTracking().Where(x => (x.sousfamilleid == Mysousfamilleid)).FirstOrDefault();
                     }
                     if (Selectedsousfamille == null || string.IsNullOrEmpty(Selectedsousfamille.libellecourt))
                     {
@@ -343,8 +342,7 @@ public partial class ProduitViewModel : SingleObjectViewModel<produit, long, dep
                 {
                     if (Selectedcategory2 == null)
                     {
-                        var sds = mycontext.categories2.AsNoTracking().Where(x => (x.category2id == Mycategory2id)).FirstOrDefault();
-                        Selectedcategory2 = sds;
+                        Selectedcategory2 = mycontext.categories2.AsNoTracking().Where(x => (x.category2id == Mycategory2id)).FirstOrDefault();
                     }
                     if (Selectedcategory2 == null || string.IsNullOrEmpty(Selectedcategory2.libellecourt))
                     {
