@@ -607,8 +607,8 @@ namespace Galvalia.ViewModels
                     // view are created once. The list is then read again.
                     if (!_view.Any())
                     {
-                        var khh = mycontext.masterviewclasses.AsNoTracking().Where(x => x.libelle == Classename).FirstOrDefault();
-                        if (khh == null)
+                        var vueclasse = mycontext.masterviewclasses.AsNoTracking().Where(x => x.libelle == Classename).FirstOrDefault();
+                        if (vueclasse == null)
                         {
                             try
                             {
