@@ -435,9 +435,9 @@ namespace Galvalia.ViewModels
                         Listestks = Listestks.OrderBy(x => x.dlc).ToList();
                         // One entry per product and lot pair, used to find the rows that repeat
                         // the same lot across the two stock sources.
-                        var vvg = Listestks.GroupBy(x => new { x.produitid, x.lot }).Select(x => new Detailvente { produitid = x.Key.produitid, lot = x.Key.lot }).ToList();
+                        var produitslots = Listestks.GroupBy(x => new { x.produitid, x.lot }).Select(x => new Detailvente { produitid = x.Key.produitid, lot = x.Key.lot }).ToList();
                         bool res = true;
-                        foreach (var itemg in vvg)
+                        foreach (var itemg in produitslots)
                         {
                             res = true;
 
