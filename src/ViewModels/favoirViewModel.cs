@@ -982,9 +982,9 @@ namespace Galvalia.ViewModels
                 {
                     if (mydbinit.Istaillecouleur)
                     {
-                        var rvd = new editmultiple(this.Entity.favoirdate, 18, pro.produitid, this.Entity.favoirid, true, true, Mysiteid, null, 0, pro, false, null);
-                        rvd.Closed += Me_Closed;
-                        rvd.ShowDialog();
+                        var fenetre = new editmultiple(this.Entity.favoirdate, 18, pro.produitid, this.Entity.favoirid, true, true, Mysiteid, null, 0, pro, false, null);
+                        fenetre.Closed += Me_Closed;
+                        fenetre.ShowDialog();
 
                     }
                     else
