@@ -1944,10 +1944,10 @@ namespace Galvalia.ViewModels {
                 }else {
                     MyMasterObjectSource parametre = new MyMasterObjectSource() { freglements = new ObservableCollection<Model.freglement>() { myfact }, mysociete = myssoc };
                     if (mydbinit.modeprinttraite==1) {
-                        choixprintView dwv = new choixprintView();
-                        bool? result = dwv.ShowDialog();
+                        choixprintView choix = new choixprintView();
+                        bool? result = choix.ShowDialog();
                         if (result == true) {
-                            parametre.paramint = dwv.choixprintid;
+                            parametre.paramint = choix.choixprintid;
                         }
                     }
                     mycalcul.ShowReport(parametre, "traite");
