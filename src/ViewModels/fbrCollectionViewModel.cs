@@ -957,7 +957,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                var xxt = "";
+                var duau = "";
                 switch (obj)
                 {
                     // Mode "0" prints the current return, mode "1" prints several returns, and
@@ -972,11 +972,11 @@ namespace Galvalia.ViewModels
                     case "1":
                         if (this.datedebut != null)
                         {
-                            xxt = xxt + "Periode DU : " + ((DateTime)this.datedebut).ToShortDateString();
+                            duau = duau + "Periode DU : " + ((DateTime)this.datedebut).ToShortDateString();
                         }
                         if (this.datefin != null)
                         {
-                            xxt = xxt + " AU : " + ((DateTime)this.datefin).ToShortDateString();
+                            duau = duau + " AU : " + ((DateTime)this.datefin).ToShortDateString();
                         }
                         // When more than one row is selected, only the selected rows are printed.
                         // Otherwise every visible row is printed, which follows the grid's filter
@@ -993,20 +993,20 @@ namespace Galvalia.ViewModels
                     case "2":
                         if (this.datedebut != null)
                         {
-                            xxt = xxt + "Periode DU : " + ((DateTime)this.datedebut).ToShortDateString();
+                            duau = duau + "Periode DU : " + ((DateTime)this.datedebut).ToShortDateString();
                         }
                         if (this.datefin != null)
                         {
-                            xxt = xxt + " AU : " + ((DateTime)this.datefin).ToShortDateString();
+                            duau = duau + " AU : " + ((DateTime)this.datefin).ToShortDateString();
                         }
                         var li = this.grid_detail.VisibleItems;
                         if (this.grid_detail.SelectedItems != null && this.grid_detail.SelectedItems.Count > 1)
                         {
-                            mycalcul.PrintMyfbrliste(new ObservableCollection<fbr>((this.grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as fbr).ToList()), xxt);
+                            mycalcul.PrintMyfbrliste(new ObservableCollection<fbr>((this.grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as fbr).ToList()), duau);
                         }
                         else
                         {
-                            mycalcul.PrintMyfbrliste(new ObservableCollection<fbr>(grid_detail.VisibleItems.Select(x => x as fbr).ToList()), xxt);
+                            mycalcul.PrintMyfbrliste(new ObservableCollection<fbr>(grid_detail.VisibleItems.Select(x => x as fbr).ToList()), duau);
                         }
 
                         break;
