@@ -250,12 +250,12 @@ namespace Galvalia.ViewModels
                     // used for reading the list, keeps no deleted entity in its tracker.
                     using (departmentContext dp = new departmentContext())
                     {
-                        unitevente tst = dp.uniteventes.Where(x => x.uniteventeid == myCurrentItem.uniteventeid).FirstOrDefault();
+                        unitevente uniteasupprimer = dp.uniteventes.Where(x => x.uniteventeid == myCurrentItem.uniteventeid).FirstOrDefault();
                        // If the row was already removed elsewhere, nothing is deleted and the
                        // screen is simply refreshed.
-                       if (tst != null)
+                       if (uniteasupprimer != null)
                         {
-                            dp.uniteventes.Remove(tst);
+                            dp.uniteventes.Remove(uniteasupprimer);
                             dp.SaveChanges();
                         }
 
