@@ -316,9 +316,9 @@ namespace Galvalia.ViewModels
             try
             {
                 var mykeyname = "EditMasterViewsortieprodView";
-                var tmd = detailMasterViewModel.Create(null, "sortieprodView", mykeyname);
-                tmd.ParentViewModel = this;
-                var myview = new Views.EditMasterView(null) { DataContext = tmd };
+                var viewmodel = detailMasterViewModel.Create(null, "sortieprodView", mykeyname);
+                viewmodel.ParentViewModel = this;
+                var myview = new Views.EditMasterView(null) { DataContext = viewmodel };
 
 
                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(myview, "MasterView Sorties Prod", mykeyname));
