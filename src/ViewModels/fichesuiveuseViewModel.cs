@@ -1182,11 +1182,11 @@ namespace Galvalia.ViewModels
 
                                         // This query is not materialised. Ordering and enumeration
                                         // run against the database inside the open transaction.
-                                        var mystxk = mydata.stockbylots.Where(x => x.produitid == mymvt.produitid && x.qtenet > 0 && !x.perime);
+                                        var lotsdisponibles = mydata.stockbylots.Where(x => x.produitid == mymvt.produitid && x.qtenet > 0 && !x.perime);
 
 
 
-                                        var mysetdaet = mystxk.OrderBy(x => x.dlc).ThenBy(x => x.qtenet);
+                                        var mysetdaet = lotsdisponibles.OrderBy(x => x.dlc).ThenBy(x => x.qtenet);
                                         foreach (var mysetdet in mysetdaet)
                                         {
 
