@@ -2217,15 +2217,15 @@ namespace Galvalia.ViewModels {
 											UnitOfWorkFactory = null,
 											IsSharedTreeRoot = false
 										};
-										ffactureViewModel idlm = ffactureViewModel.Create(null, parametre, documentName);
-										idlm.ParentViewModel = this;
+										ffactureViewModel viewmodel = ffactureViewModel.Create(null, parametre, documentName);
+										viewmodel.ParentViewModel = this;
 										if (mydbinit.saisiegridrow)
                                         {
-											DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new ffacturewindowView(idlm) { DataContext =idlm }, $"Facture Achat N° {myinv.ffacturenumero}", documentName));
+											DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new ffacturewindowView(viewmodel) { DataContext =viewmodel }, $"Facture Achat N° {myinv.ffacturenumero}", documentName));
                                         }
                                         else
                                         {
-											DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new ffactureView() { DataContext = idlm }, $"Facture Achat N° {myinv.ffacturenumero}", documentName));
+											DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new ffactureView() { DataContext = viewmodel }, $"Facture Achat N° {myinv.ffacturenumero}", documentName));
 										}
 									}
 									// The stored receipt is flagged in the transaction above; the
