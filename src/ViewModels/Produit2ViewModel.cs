@@ -988,17 +988,17 @@ namespace Galvalia.ViewModels
                         // The first row supplies the size keys. Rows that differ from it are not
                         // taken into account.
                         IDictionary<string, object> holder = data_set[0] as IDictionary<string, object>;
-                        IDictionary<string, object> expc = new ExpandoObject();
-                        expc["couleurid"] = selectedcouleur.couleurid;
-                        expc["couleur"] = selectedcouleur.couleurlibelle;
-                        expc["couleurcode"] = selectedcouleur.couleurcode;
+                        IDictionary<string, object> ligne = new ExpandoObject();
+                        ligne["couleurid"] = selectedcouleur.couleurid;
+                        ligne["couleur"] = selectedcouleur.couleurlibelle;
+                        ligne["couleurcode"] = selectedcouleur.couleurcode;
                         var keys = holder.Keys.ToList();
                         foreach (var key in keys)
                         {
                             if (key != "couleurid" && key != "couleur" && key != "couleurcode")
-                                expc[key] = true;
+                                ligne[key] = true;
                         }
-                        data_set.Add(expc as ExpandoObject);
+                        data_set.Add(ligne as ExpandoObject);
                     }
                 }
                 remplir_griddeclinaisons();
