@@ -840,10 +840,10 @@ namespace Galvalia.ViewModels
                                 // the net list price when that figure is zero. Any other value
                                 // always uses the net list price, ht_achat × (1 −
                                 // remise_achat/100). Example: 20 at 10% discount gives 18.
-                                if (mydbinit.modecout == 0)
+                                if (mydbinit.modecout == (int)Modecout.Mc_Pamp)
                                     coutump = mem.produit.pamp > 0 ? mem.produit.pamp :(mem.produit.ht_achat * (1-mem.produit.remise_achat/100));
                                 else
-                                    if (mydbinit.modecout == 1)
+                                    if (mydbinit.modecout == (int)Modecout.Mc_Dernpa)
                                     coutump = mem.produit.dernachat > 0 ? mem.produit.dernachat : (mem.produit.ht_achat * (1 - mem.produit.remise_achat / 100));
                                 else
                                 {
@@ -919,10 +919,10 @@ namespace Galvalia.ViewModels
                                 {
                                     decimal m_coutump = 0;
                                     decimal m_coutumpdevise = 0;
-                                    if (mydbinit.modecout == 0)
+                                    if (mydbinit.modecout == (int)Modecout.Mc_Pamp)
                                         m_coutump = mem.produit.pamp > 0 ? mem.produit.pamp :(mem.produit.ht_achat * (1 - mem.produit.remise_achat / 100));
                                     else
-                                        if (mydbinit.modecout == 1)
+                                        if (mydbinit.modecout == (int)Modecout.Mc_Dernpa)
                                         m_coutump = mem.produit.dernachat > 0 ? mem.produit.dernachat : (mem.produit.ht_achat * (1 - mem.produit.remise_achat / 100));
                                     else
                                     {
