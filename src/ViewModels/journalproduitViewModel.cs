@@ -1232,7 +1232,7 @@ namespace Galvalia.ViewModels
                    ViewModelInitInfo info = new ViewModelInitInfo { UnitOfWorkPolicy = UnitOfWorkPolicy.Isolated, PrimaryKey = projectionEntity.docid, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                     switch (projectionEntity.typeid)
                     {
-                        case 0:
+                        case (int)Typedocuments2.Devis:
                             vkey = string.Format("cdevis {0}", projectionEntity.docid);
                             vtitre = string.Format("Devis CLient {0}", projectionEntity.docnumero);
                             viewmodel = cdevisViewModel.Create(null, info,vkey);
@@ -1247,7 +1247,7 @@ namespace Galvalia.ViewModels
                             else
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cdevisView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 1:
+                        case (int)Typedocuments2.CommandeVente:
                             vkey = string.Format("ccommande {0}", projectionEntity.docid);
                             vtitre = string.Format("Commande CLient {0}", projectionEntity.docnumero);
                             viewmodel = ccommandeViewModel.Create(null, info, vkey, null);
@@ -1257,7 +1257,7 @@ namespace Galvalia.ViewModels
                             else
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new ccommandeView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 2:
+                        case (int)Typedocuments2.Livraison:
                             vkey = string.Format("cbl {0}", projectionEntity.docid);
                             vtitre = string.Format("BL CLient {0}", projectionEntity.docnumero);
                             viewmodel = cblViewModel.Create(null, info, vkey,0);
@@ -1267,7 +1267,7 @@ namespace Galvalia.ViewModels
                             else
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cblView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 3:
+                        case (int)Typedocuments2.FactureVente:
                             vkey = string.Format("cfacture {0}", projectionEntity.docid);
                             vtitre = string.Format("Facture CLient {0}", projectionEntity.docnumero);
                             viewmodel = cfactureViewModel.Create(null, info, vkey);
@@ -1277,7 +1277,7 @@ namespace Galvalia.ViewModels
                             else
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cfactureView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 4:
+                        case (int)Typedocuments2.Ticket:
                             vkey = string.Format("cticket {0}", projectionEntity.docid);
                             vtitre = string.Format("Ticket CLient {0}", projectionEntity.docnumero);
                             viewmodel = cticketViewModel.Create(null, info, vkey);
@@ -1287,7 +1287,7 @@ namespace Galvalia.ViewModels
                             else
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cticketView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 5:
+                        case (int)Typedocuments2.RetourVente:
                             vkey = string.Format("cbr {0}", projectionEntity.docid);
                             vtitre = string.Format("Retour CLient {0}", projectionEntity.docnumero);
                             viewmodel = cbrViewModel.Create(null, info, vkey);
@@ -1297,7 +1297,7 @@ namespace Galvalia.ViewModels
                             else
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new cbrView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 6:
+                        case (int)Typedocuments2.AvoirVente:
                             vkey = string.Format("cavoir {0}", projectionEntity.docid);
                             vtitre = string.Format("Avoir CLient {0}", projectionEntity.docnumero);
                             viewmodel = cavoirViewModel.Create(null, info, vkey);
@@ -1310,14 +1310,14 @@ namespace Galvalia.ViewModels
                         
 
 
-                        case 13:
+                        case (int)Typedocuments2.Sortie:
                             vkey = string.Format("bonsortie {0}", projectionEntity.docid);
                             vtitre = string.Format("Bon Sortie {0}", projectionEntity.docnumero);
                             viewmodel = bonsortieViewModel.Create(null, info, vkey);
                             viewmodel.ParentViewModel = this;
                             DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new bonsortieView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 14:
+                        case (int)Typedocuments2.Entree:
                             // Stock entry vouchers (typeid 14) open with the title "Avoir
                             // Fournisseur".
                             vkey = string.Format("bonentree {0}", projectionEntity.docid);
@@ -1326,7 +1326,7 @@ namespace Galvalia.ViewModels
                             viewmodel.ParentViewModel = this;
                             DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new bonentreeView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 15:
+                        case (int)Typedocuments2.Transfert:
                             vkey = string.Format("bontransfert {0}", projectionEntity.docid);
                             vtitre = string.Format("Transfert {0}", projectionEntity.docnumero);
                             viewmodel = bontransfertViewModel.Create(null, info, vkey);
@@ -1335,14 +1335,14 @@ namespace Galvalia.ViewModels
                             break;
                         // Transformation rows carry typeid 0, so Edit opens them as a sales quote
                         // with the transformation id.
-                        case 16:
+                        case (int)Typedocuments2.Inventaire:
                             vkey = string.Format("inventaire {0}", projectionEntity.docid);
                             vtitre = string.Format("Inventaire {0}", projectionEntity.docnumero);
                             viewmodel = inventaireViewModel.Create(null, info, vkey);
                             viewmodel.ParentViewModel = this;
                             DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new InventaireView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 17:
+                        case (int)Typedocuments2.Production:
                             vkey = string.Format("fichesuiveuse {0}", projectionEntity.docid);
                             vtitre = string.Format("Ordre de fabrication {0}", projectionEntity.docnumero);
                             viewmodel = fichesuiveuseViewModel.Create(null, info, vkey);
@@ -1350,14 +1350,14 @@ namespace Galvalia.ViewModels
                             DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fichesuiveuseView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
 
-                        case 7:
+                        case (int)Typedocuments2.DemandePrix:
                             vkey = string.Format("fdevis {0}", projectionEntity.docid);
                             vtitre = string.Format("Devis Fournisseur {0}", projectionEntity.docnumero);
                             viewmodel = fdevisViewModel.Create(null, info, vkey);
                             viewmodel.ParentViewModel = this;
                             DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fdevisView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 8:
+                        case (int)Typedocuments2.CommandeAchat:
                             vkey = string.Format("fcommande {0}", projectionEntity.docid);
                             vtitre = string.Format("Commande Fournisseur {0}", projectionEntity.docnumero);
                             viewmodel = fcommandeViewModel.Create(null, info, vkey);
@@ -1367,7 +1367,7 @@ namespace Galvalia.ViewModels
                             else
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fcommandeView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 9:
+                        case (int)Typedocuments2.Reception:
                             vkey = string.Format("fbl {0}", projectionEntity.docid);
                             vtitre = string.Format("BL Fournisseur {0}", projectionEntity.docnumero);
                             viewmodel = fblViewModel.Create(null, info, vkey);
@@ -1377,7 +1377,7 @@ namespace Galvalia.ViewModels
                             else
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fblView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 10:
+                        case (int)Typedocuments2.FactureAchat:
                             vkey = string.Format("ffacture {0}", projectionEntity.docid);
                             vtitre = string.Format("Facture Fournisseur {0}", projectionEntity.docnumero);
                             viewmodel = ffactureViewModel.Create(null, info, vkey);
@@ -1387,7 +1387,7 @@ namespace Galvalia.ViewModels
                             else
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new ffactureView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 11:
+                        case (int)Typedocuments2.RetourAchat:
                             vkey = string.Format("fbr {0}", projectionEntity.docid);
                             vtitre = string.Format("Retour Fournisseur {0}", projectionEntity.docnumero);
                             viewmodel = fbrViewModel.Create(null, info, vkey);
@@ -1397,7 +1397,7 @@ namespace Galvalia.ViewModels
                             else
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new fbrView() { DataContext = viewmodel }, vtitre, vkey));
                             break;
-                        case 12:
+                        case (int)Typedocuments2.AvoirAchat:
                             vkey = string.Format("favoir {0}", projectionEntity.docid);
                             vtitre = string.Format("Avoir Fournisseur {0}", projectionEntity.docnumero);
                             viewmodel = favoirViewModel.Create(null, info, vkey);
