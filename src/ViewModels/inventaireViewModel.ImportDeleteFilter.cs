@@ -83,9 +83,9 @@ namespace Galvalia.ViewModels
 										// CSV rows arrive as one column, so the code and quantity
 										// are split on ';' by hand; a line without ';' throws here
 										// and aborts the whole import.
-										string[] falllist = (row[0].ToString()).Split(';');
-										myproduitcode = falllist[0];
-										myqteqtestock = Convert.ToDecimal(falllist[1].ToString());
+										string[] champs = (row[0].ToString()).Split(';');
+										myproduitcode = champs[0];
+										myqteqtestock = Convert.ToDecimal(champs[1].ToString());
 									}
 									else
 									{
@@ -221,9 +221,9 @@ namespace Galvalia.ViewModels
 							{
 								while (reader.Peek() >= 0)
 								{
-									string[] falllist = (reader.ReadLine()).Split(';');
-									string myproduitcode = falllist[0];
-									decimal myqteqtestock = Convert.ToDecimal(falllist[1]);
+									string[] champs = (reader.ReadLine()).Split(';');
+									string myproduitcode = champs[0];
+									decimal myqteqtestock = Convert.ToDecimal(champs[1]);
 									produit myprod = null;
 
 									if (filename.StartsWith("barcode"))
