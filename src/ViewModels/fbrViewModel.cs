@@ -437,12 +437,12 @@ namespace Galvalia.ViewModels
                 // leaves the lines untouched.
                 if (ancienmodeid > 0 && ancienmodeid != Mymodeid) // changing mode
                 {
-                    var azd = mycontext.modepieces.Where(x => x.modepieceid == Entity.modepieceid).FirstOrDefault();
-                    if (azd != null)
+                    var modedoc = mycontext.modepieces.Where(x => x.modepieceid == Entity.modepieceid).FirstOrDefault();
+                    if (modedoc != null)
                     {
                         // Both flags set: every line becomes tax-free. Each TTC field is set equal
                         // to its HT counterpart, e.g. totalht 100 gives totalttc 100.
-                        if (azd.istaxe && azd.istva) // put all tva and taxes to 0
+                        if (modedoc.istaxe && modedoc.istva) // put all tva and taxes to 0
                         {
                             // A separate context keeps the raw SQL outside the screen's own
                             // context and its tracked entities. myrefresh reads the result back.
@@ -465,7 +465,7 @@ namespace Galvalia.ViewModels
                         {
                             // istva alone: purchase dc (taxe1) and fodec (taxe2) from the product
                             // are applied, and VAT is set to 0.
-                            if (azd.istva) // put all tva to  df
+                            if (modedoc.istva) // put all tva to  df
                             {
                                 decimal dc_, fodec_, vdc_, vfodec_, ttc_, hs_, totalht_tva_;
                                 dc_ = 0;
@@ -524,7 +524,7 @@ namespace Galvalia.ViewModels
                             {
                                 // istaxe alone: dc and fodec are zeroed, and the product's
                                 // purchase VAT is applied to the net.
-                                if (azd.istaxe) // put all taxes to df
+                                if (modedoc.istaxe) // put all taxes to df
                                 {
                                     decimal dc_, fodec_, vdc_, vfodec_, vtva_, ttc_, hs_, totalht_tva_;
 

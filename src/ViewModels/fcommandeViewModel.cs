@@ -146,13 +146,13 @@ namespace Galvalia.ViewModels
                 // the same mode never rewrites the lines twice.
                 if (ancienmodeid > 0 && ancienmodeid != Mymodeid)
                 {
-                    var myvav = mycontext.modepieces.Where(x => x.modepieceid == Entity.modepieceid).FirstOrDefault();
-                    if (myvav != null)
+                    var modedoc = mycontext.modepieces.Where(x => x.modepieceid == Entity.modepieceid).FirstOrDefault();
+                    if (modedoc != null)
                     {
                         // A mode flagged both istaxe and istva strips every tax from the lines.
                         // ttc becomes ht and each TTC total becomes its HT total, all in one
                         // set-based statement.
-                        if (myvav.istaxe == true && myvav.istva == true)
+                        if (modedoc.istaxe == true && modedoc.istva == true)
                         {
                             using (departmentContext dbx = new departmentContext())
                             {
@@ -176,7 +176,7 @@ namespace Galvalia.ViewModels
                             // istva alone keeps the two product purchase taxes (dcachat,
                             // fodecachat) and zeroes VAT. Example: totalhtnet 100, dcachat 1,
                             // fodecachat 7 gives vtaxe1 1, vtaxe2 7 and totalttcnet 108.
-                            if (myvav.istva == true)
+                            if (modedoc.istva == true)
                             {
                                 decimal tax, taux1, taxe2, vtaxe1, vtaxe2, ttc, ttcnet;
                                 tax = taux1 = taxe2 = vtaxe1 = vtaxe2 = ttc = ttcnet = 0;
@@ -220,7 +220,7 @@ namespace Galvalia.ViewModels
                                 // istaxe alone drops the two purchase taxes and keeps only VAT.
                                 // Example: totalhtnet 100 with tvaachat 19 gives vtva 19 and
                                 // totalttcnet 119.
-                                if (myvav.istaxe == true)
+                                if (modedoc.istaxe == true)
                                 {
                                     decimal tax, taux1, taxe2, vtaxe1, vtaxe2, ttc, ttcnet, vat, vtva, restt;
                                     tax = taux1 = taxe2 = vtaxe1 = vtaxe2 = ttc = ttcnet = 0;
