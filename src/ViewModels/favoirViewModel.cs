@@ -1148,21 +1148,21 @@ namespace Galvalia.ViewModels
                 var SelectedProduct = LookUpproduits.Where(x => x.produitid == rr.produitid).FirstOrDefault();
                 if (mydbinit.isregroupeqte == true && mydbinit.moderegroupeqte != 1)
                 {
-                    var alret = _Listedets.Where(x => x.produitid == SelectedProduct.produitid && x.id != null).FirstOrDefault();
-                    if (alret != null)
+                    var ligneexistante = _Listedets.Where(x => x.produitid == SelectedProduct.produitid && x.id != null).FirstOrDefault();
+                    if (ligneexistante != null)
                     {
                         if (DXMessageBox.Show("Confirmation", "Article existe déja Voulez vous Continuer ?", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                         {
                             remplirgriddet();
                             return;
                         }
-                        alret.qte = alret.qte + rr.qte;
-                        alret.totalht = alret.qte * alret.prixht;
-                        alret.totalhtnet = alret.totalht * (1 - alret.remise / 100) * (1 - alret.remise2 / 100) * (1 - alret.remise3 / 100);
-                        alret.totalttc = alret.prixttc * alret.qte;
-                        alret.totalttcnet = alret.totalttc * (1 - alret.remise / 100) * (1 - alret.remise2 / 100) * (1 - alret.remise3 / 100);
-                        alret.prixttcnet = alret.prixttc * (1 - alret.remise / 100) * (1 - alret.remise2 / 100) * (1 - alret.remise3 / 100);
-                        editrowdet(alret);
+                        ligneexistante.qte = ligneexistante.qte + rr.qte;
+                        ligneexistante.totalht = ligneexistante.qte * ligneexistante.prixht;
+                        ligneexistante.totalhtnet = ligneexistante.totalht * (1 - ligneexistante.remise / 100) * (1 - ligneexistante.remise2 / 100) * (1 - ligneexistante.remise3 / 100);
+                        ligneexistante.totalttc = ligneexistante.prixttc * ligneexistante.qte;
+                        ligneexistante.totalttcnet = ligneexistante.totalttc * (1 - ligneexistante.remise / 100) * (1 - ligneexistante.remise2 / 100) * (1 - ligneexistante.remise3 / 100);
+                        ligneexistante.prixttcnet = ligneexistante.prixttc * (1 - ligneexistante.remise / 100) * (1 - ligneexistante.remise2 / 100) * (1 - ligneexistante.remise3 / 100);
+                        editrowdet(ligneexistante);
                         remplirgriddet();
                         return;
                     }
