@@ -378,14 +378,14 @@ namespace Galvalia.ViewModels
                                     }
                                     else
                                     {
-                                        var killp = mycontext.users.Where(x => x.userid == Entity.userid).FirstOrDefault();
-                                        Entity.password = killp.password;
+                                        var userenbase = mycontext.users.Where(x => x.userid == Entity.userid).FirstOrDefault();
+                                        Entity.password = userenbase.password;
                                     }
                                 }
                                 else
                                 {
-                                    var killp = mycontext.users.Where(x => x.userid == Entity.userid).FirstOrDefault();
-                                    Entity.password = killp.password;
+                                    var userenbase = mycontext.users.Where(x => x.userid == Entity.userid).FirstOrDefault();
+                                    Entity.password = userenbase.password;
                                 }
                                 saved = base.SaveCore();
                                 myrefresh();
