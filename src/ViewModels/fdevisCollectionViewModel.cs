@@ -206,10 +206,10 @@ namespace Galvalia.ViewModels
                         this.RaisePropertyChanged(x => x.Listefournisseurs);
                         // The current month is preferred when it has quotes. Otherwise the
                         // earliest month in the list is used.
-                        var foo = Listefournisseurs.Where(x => x.id == Convert.ToInt32(DateTime.Now.Year.ToString() + "" + DateTime.Now.Month.ToString("00"))).FirstOrDefault();
-                        if (foo != null)
+                        var moiscourant = Listefournisseurs.Where(x => x.id == Convert.ToInt32(DateTime.Now.Year.ToString() + "" + DateTime.Now.Month.ToString("00"))).FirstOrDefault();
+                        if (moiscourant != null)
                         {
-                            Selectedfournisseur = foo;
+                            Selectedfournisseur = moiscourant;
                         }
                         else
                         {
