@@ -188,8 +188,8 @@ namespace Galvalia.ViewModels
                             // so the removals marked here need no later SaveChanges.
                             context.users.Remove(projectionEntity);
                             context.SaveChanges();
-                            var tosus = context.userbackgrlinks.Where(x => x.userid == projectionEntity.userid).ToList();
-                            context.userbackgrlinks.RemoveRange(tosus);
+                            var liens = context.userbackgrlinks.Where(x => x.userid == projectionEntity.userid).ToList();
+                            context.userbackgrlinks.RemoveRange(liens);
                             var tosus2 = context.userbacklinks.Where(x => x.userid == projectionEntity.userid).ToList();
                             context.userbacklinks.RemoveRange(tosus2);
                             OnEntityDeleted(projectionEntity.userid, projectionEntity);
