@@ -161,7 +161,7 @@ public partial class produitcommissionViewModel : ViewModelBase
 	        r1.AddRange(listdet);
             // This is a query, not a list, so each lookup in the loop below makes its own database
             // round trip.
-            var uff=mycontext.detmodecommissions.AsNoTracking();
+            var baremes=mycontext.detmodecommissions.AsNoTracking();
             foreach (var cc in r1)
             {		
 				if (cc.produit.modecommissionid != null)
@@ -169,7 +169,7 @@ public partial class produitcommissionViewModel : ViewModelBase
 					// Both discount bounds are inclusive. If bands overlap, the first row returned
 					// wins. A line whose product has no mode, or whose discount falls in no band,
 					// keeps its default rate and value.
-					var Jour = uff.Where(x => x.modecommissionid == cc.produit.modecommissionid && x.remise1 <= cc.remise && x.remise2 >= cc.remise).FirstOrDefault();
+					var Jour = baremes.Where(x => x.modecommissionid == cc.produit.modecommissionid && x.remise1 <= cc.remise && x.remise2 >= cc.remise).FirstOrDefault();
 					if (Jour != null) {
 						cc.tauxcommission = Jour.commission;
 						// Commission is a percentage of the net amount before tax, e.g. 250 net at
