@@ -312,11 +312,11 @@ namespace Galvalia.ViewModels {
                             db.Database.RollbackTransaction();
                             return;
                         }
-                        string unff = "Essai "+ Entity.numero;
+                        string libelleessai = "Essai "+ Entity.numero;
                         db.nomenclatures.Add(new nomenclature() {
                             produitid=produitcree.produitid,
                             qte = Entity.qte,
-                            libelle = unff,
+                            libelle = libelleessai,
                             ph=Entity.ph,
                             modeoperatoire=Entity.modeoperatoire,
                             description = Entity.description
