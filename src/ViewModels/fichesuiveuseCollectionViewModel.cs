@@ -311,12 +311,12 @@ namespace Galvalia.ViewModels
                     return;
                 // The delete runs in its own short-lived context, separate from mycontext, so the
                 // grid's data is reloaded afterwards.
-                using (departmentContext myuwn = new departmentContext())
+                using (departmentContext ctx = new departmentContext())
                 {
                     try
                     {
-                        myuwn.fichesuiveuses.Remove(projectionEntity);
-                        myuwn.SaveChanges();
+                        ctx.fichesuiveuses.Remove(projectionEntity);
+                        ctx.SaveChanges();
                     }
                     catch (Exception ex)
                     {
