@@ -607,14 +607,14 @@ namespace Galvalia.ViewModels
 
                 // Visible rows are taken after the grid's filtering and sorting. Rows that are not
                 // journalproduit become null entries.
-                var myojr = new ObservableCollection<journalproduit>(mygrid.VisibleItems.Select(x => x as journalproduit).ToList());
+                var journaux = new ObservableCollection<journalproduit>(mygrid.VisibleItems.Select(x => x as journalproduit).ToList());
 
                 // A missing date prints as dots, so the period line keeps its shape. For example:
                 // "Periode DU : ................. AU : 31/01/2024".
                 if (datedebut.HasValue) paramstring += ("Periode DU : " + datedebut.Value.ToShortDateString()); else paramstring += ("Periode DU : " + ".................");
                 if (datefin.HasValue) paramstring += (" AU : " + datefin.Value.ToShortDateString()); else paramstring += (" AU : " + ".................");
 
-                temelems.journalproduits = myojr;
+                temelems.journalproduits = journaux;
                 temelems.paramstring = paramstring;
 
                 mycalcul.ShowReport(temelems, "journalventenegatif");
