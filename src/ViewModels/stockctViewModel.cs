@@ -193,7 +193,7 @@ namespace Galvalia.ViewModels
                 if (mes_list.Count > 1)
                 {
 
-                    ExpandoObject mythe = null;
+                    ExpandoObject ligneasupprimer = null;
                     foreach (var items in mes_list)
                     {
                         IDictionary<string, object> tt = items as ExpandoObject;
@@ -202,13 +202,13 @@ namespace Galvalia.ViewModels
                         // a value of another numeric type never matches.
                         if (tt.Contains(new KeyValuePair<string, object>("couleurid", -1)))
                         {
-                            mythe = tt as ExpandoObject;
+                            ligneasupprimer = tt as ExpandoObject;
                             break;
                         }
                     }
-                    if (mythe != null)
+                    if (ligneasupprimer != null)
                     {
-                        mes_list.Remove(mythe);
+                        mes_list.Remove(ligneasupprimer);
                     }
 
                 }
