@@ -223,10 +223,10 @@ namespace Galvalia.ViewModels
             // matching stock row is used.
             if (Entity != null && !IsNew())
             {
-                var mysqt = mydbinit.mycontext.stocks.AsNoTracking().Where(x => x.produitid == Entity.produitid).FirstOrDefault();
-                if (mysqt != null)
+                var stockproduit = mydbinit.mycontext.stocks.AsNoTracking().Where(x => x.produitid == Entity.produitid).FirstOrDefault();
+                if (stockproduit != null)
                 {
-                    Myqtestock = mysqt.qtestock;
+                    Myqtestock = stockproduit.qtestock;
                     RaisePropertyChanged(x => x.Myqtestock);
 
                 }
