@@ -141,12 +141,12 @@ namespace Galvalia.ViewModels
 
                 var frmName = "freglementViewNew" + Selectedfournisseur.fournisseurid.ToString();
 
-                var tmi = new ViewModelInitInfo {
+                var initinfo = new ViewModelInitInfo {
                     UnitOfWorkPolicy = UnitOfWorkPolicy.Reuse,
                     UnitOfWorkFactory = null,
                     IsSharedTreeRoot = false,
                 };
-                var mydoc = freglementViewModel.Create(null, tmi, frmName, 0, Selectedfournisseur.fournisseurid);
+                var mydoc = freglementViewModel.Create(null, initinfo, frmName, 0, Selectedfournisseur.fournisseurid);
                 mydoc.ParentViewModel = this;
                 DevAVDbViewModel.DefaultMenu.Adddetail(
                     new TabItem(new freglementView(null) { DataContext = mydoc }, "Nouveau "
@@ -986,8 +986,8 @@ namespace Galvalia.ViewModels
 
                         if (creg.documentid != 0)
                         {
-                            var myect =mycontext.fbls.Where(x => x.fblid == creg.documentid).FirstOrDefault();
-                            vres = myect.fblnumero.ToString();
+                            var bl =mycontext.fbls.Where(x => x.fblid == creg.documentid).FirstOrDefault();
+                            vres = bl.fblnumero.ToString();
                         }
                         else
                         {
@@ -1194,7 +1194,7 @@ namespace Galvalia.ViewModels
                 var taxs = mycontext.modereglements.Select(x => x.libelle).Distinct().ToList();
                 if (projectionEntity != null)
                 {
-                    var tmi = new ViewModelInitInfo
+                    var initinfo = new ViewModelInitInfo
                     {
                         UnitOfWorkPolicy = UnitOfWorkPolicy.Reuse,
                         PrimaryKey = projectionEntity.detid,
@@ -1211,7 +1211,7 @@ namespace Galvalia.ViewModels
                     {
                         case "Facture":
                             frmName = String.Format("ffacture {0}", projectionEntity.detid);
-                            var mydoc21 = ffactureViewModel.Create(null, tmi, frmName);
+                            var mydoc21 = ffactureViewModel.Create(null, initinfo, frmName);
                             mydoc21.ParentViewModel = this;
                             DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(
                             new ffactureView() { DataContext = mydoc21 },
@@ -1219,7 +1219,7 @@ namespace Galvalia.ViewModels
                             break;
                         case "BL":
                             frmName = String.Format("fbl {0}", projectionEntity.detid);
-                            var mydoc22 = fblViewModel.Create(null, tmi, frmName);
+                            var mydoc22 = fblViewModel.Create(null, initinfo, frmName);
                             mydoc22.ParentViewModel = this;
                             DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(
                             new fblView() { DataContext = mydoc22 },
@@ -1227,7 +1227,7 @@ namespace Galvalia.ViewModels
                             break;
                         case "Commande":
                             frmName = String.Format("fcommand {0}", projectionEntity.detid);
-                            var mydoc23 = fcommandeViewModel.Create(null, tmi, frmName);
+                            var mydoc23 = fcommandeViewModel.Create(null, initinfo, frmName);
                             mydoc23.ParentViewModel = this;
                             DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(
                             new fcommandeView() { DataContext = mydoc23 },
@@ -1235,7 +1235,7 @@ namespace Galvalia.ViewModels
                             break;
                         case "Avoir":
                             frmName = String.Format("favoir {0}", projectionEntity.detid);
-                            var mydoc24 = favoirViewModel.Create(null, tmi, frmName);
+                            var mydoc24 = favoirViewModel.Create(null, initinfo, frmName);
                             mydoc24.ParentViewModel = this;
                             DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(
                             new favoirView() { DataContext = mydoc24 },
@@ -1244,7 +1244,7 @@ namespace Galvalia.ViewModels
 
                         case "BR":
                             frmName = String.Format("fbr {0}", projectionEntity.detid);
-                            var mydoc25 = fbrViewModel.Create(null, tmi, frmName);
+                            var mydoc25 = fbrViewModel.Create(null, initinfo, frmName);
                             mydoc25.ParentViewModel = this;
                             DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(
                             new fbrView() { DataContext = mydoc25 },
@@ -1253,7 +1253,7 @@ namespace Galvalia.ViewModels
 
                         case "Reglement":
                             frmName = String.Format("freglement {0}", projectionEntity.detid);
-                            var mydoc26 = freglementViewModel.Create(null, tmi, frmName, 0, 0);
+                            var mydoc26 = freglementViewModel.Create(null, initinfo, frmName, 0, 0);
                             mydoc26.ParentViewModel = this;
                             DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(
                             new freglementView(null) { DataContext = mydoc26 },
