@@ -153,12 +153,12 @@ namespace Galvalia.ViewModels
                         Selectedfournisseur = Listefournisseurs.FirstOrDefault();
                         break;
                     case "Mois":
-                        var qyr = mycontext.fbls.AsNoTracking().Where(x => (true) && (datedebut.HasValue ? x.fbldate.Date >= datedebut : true) && (datefin.HasValue ? x.fbldate.Date <= datefin  : true));
+                        var requete = mycontext.fbls.AsNoTracking().Where(x => (true) && (datedebut.HasValue ? x.fbldate.Date >= datedebut : true) && (datefin.HasValue ? x.fbldate.Date <= datefin  : true));
                         // Each month group gets an id built as year followed by a two-digit month,
                         // so March 2024 gives "2024" + "03" = 202403; ordering these ids sorts the
                         // months chronologically, and the month filter later splits the id back
                         // into year and month.
-                        var grouped = qyr.GroupBy(x => new { x.fbldate.Year, x.fbldate.Month }).Select(x => new { moisannee = DateTimeFormatInfo.CurrentInfo.GetMonthName(x.Key.Month) + " " + x.Key.Year, id = Convert.ToInt32(x.Key.Year + "" + x.Key.Month.ToString("00")) }).ToList();
+                        var grouped = requete.GroupBy(x => new { x.fbldate.Year, x.fbldate.Month }).Select(x => new { moisannee = DateTimeFormatInfo.CurrentInfo.GetMonthName(x.Key.Month) + " " + x.Key.Year, id = Convert.ToInt32(x.Key.Year + "" + x.Key.Month.ToString("00")) }).ToList();
                         if (grouped != null)
                         {
                             _Listefournisseurs = new ObservableCollection<mygroupeproduit>(grouped.Select(x => new mygroupeproduit { id = x.id, libelle = x.moisannee }).OrderBy(x => x.id));
