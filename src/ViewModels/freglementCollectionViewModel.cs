@@ -1194,10 +1194,10 @@ namespace Galvalia.ViewModels
                         foreach (freglement x in mydist1.Where(x => x.montantrs > 0))
                         {
 
-                            freglement retui = freglement.GetInfoRetenue(x);
-                            if (retui != null)
+                            freglement retenue = freglement.GetInfoRetenue(x);
+                            if (retenue != null)
                             {
-                                myretui.Add(retui);
+                                myretui.Add(retenue);
                             }
 
                         }
