@@ -70,10 +70,10 @@ namespace Galvalia.ViewModels
                 }
                 else
                 {
-                    var vw4 = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
-                    if (vw4 != null)
+                    var vuestandard = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
+                    if (vuestandard != null)
                     {
-                        Myviewid = vw4.masterviewid;
+                        Myviewid = vuestandard.masterviewid;
                         RaisePropertyChanged("Myviewid");
                     }
                 }

@@ -68,10 +68,10 @@ namespace Galvalia.ViewModels
                 }
                 else
                 {
-                    var xx1 = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                    if (xx1 != null)
+                    var vuestandard = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                    if (vuestandard != null)
                     {
-                        Myviewid = xx1.masterviewid;
+                        Myviewid = vuestandard.masterviewid;
                         RaisePropertyChanged("Myviewid");
                     }
                 }
