@@ -945,8 +945,8 @@ namespace Galvalia.ViewModels {
                                     if (T1 != VT1) {
                                         VT1 = Math.Round(T1, 3);
                                         VH1 = VT1 / ((1 - Lepro.remise_vente / 100) * (1 + Lepro.dcvente / 100) * (1 + Lepro.fodecvente / 100) * (1 + Lepro.tvavente / 100));
-                                        decimal jj1 = VH1 * (1 - Lepro.remise_vente / 100) - Ch2;
-                                        p1 = Ch2 > 0 ? jj1 / Ch2 * 100 : 0;
+                                        decimal marge = VH1 * (1 - Lepro.remise_vente / 100) - Ch2;
+                                        p1 = Ch2 > 0 ? marge / Ch2 * 100 : 0;
                                     }
                                 }
 
@@ -958,8 +958,8 @@ namespace Galvalia.ViewModels {
                                     if (T1 != VT2) {
                                         VT2 = Math.Round(T1, 3);
                                         VH2 = VT2 / ((1 - Lepro.remise_vente2 / 100) * (1 + Lepro.dcvente / 100) * (1 + Lepro.fodecvente / 100) * (1 + Lepro.tvavente / 100));
-                                        decimal jj1 = VH2 * (1 - Lepro.remise_vente2 / 100) - Ch2;
-                                        p2 = Ch2 > 0 ? jj1 / Ch2 * 100 : 0;
+                                        decimal marge = VH2 * (1 - Lepro.remise_vente2 / 100) - Ch2;
+                                        p2 = Ch2 > 0 ? marge / Ch2 * 100 : 0;
                                     }
                                 }
 
