@@ -82,50 +82,50 @@ namespace Galvalia.ViewModels
                         .Where(x => x.masterviewid == viewid && x.visible == true)
                         .OrderBy(x => x.ordree).ToList();
 
-                    List<Column> listy = new List<Column>();
+                    List<Column> colonnes = new List<Column>();
                     foreach (var i in gg)
                     {
                         // Column kind is chosen by the stored type name; any type not listed here
                         // is shown as a string.
                         if (i.coltype == "System.Int64")
                         {
-                            listy.Add(new Column(i.libelle, i.caption, FieldTypes.Int, i.displayformat,
+                            colonnes.Add(new Column(i.libelle, i.caption, FieldTypes.Int, i.displayformat,
                                 i.largeur, i.minlargeur, i.maxlargeur, i.istotal, showcriteria));
                         }
                         else if (i.coltype == "System.Decimal")
                         {
                             // Decimal columns with no stored display format fall back to a
                             // three-decimal format with space-separated thousands.
-                            listy.Add(new Column(i.libelle, i.caption, FieldTypes.Decimal, !string.IsNullOrEmpty(i.displayformat) ? i.displayformat : "{0:### ### ##0.000}",
+                            colonnes.Add(new Column(i.libelle, i.caption, FieldTypes.Decimal, !string.IsNullOrEmpty(i.displayformat) ? i.displayformat : "{0:### ### ##0.000}",
                                 i.largeur, i.minlargeur, i.maxlargeur, i.istotal, showcriteria));
                         }
                         else if (i.coltype == "System.Boolean")
                         {
                             // Boolean columns never get a total and never show criteria, whatever
                             // the stored view says.
-                            listy.Add(new Column(i.libelle, i.caption, FieldTypes.Bool, i.displayformat,
+                            colonnes.Add(new Column(i.libelle, i.caption, FieldTypes.Bool, i.displayformat,
                                  i.largeur, i.minlargeur, i.maxlargeur, false, false));
                         }
                         else if (i.coltype == "System.DateTime")
                         {
                             // Date columns with no stored format fall back to day/month/year.
-                            listy.Add(new Column(i.libelle, i.caption, FieldTypes.Date, !string.IsNullOrEmpty(i.displayformat) ? i.displayformat : "dd/MM/yyyy",
+                            colonnes.Add(new Column(i.libelle, i.caption, FieldTypes.Date, !string.IsNullOrEmpty(i.displayformat) ? i.displayformat : "dd/MM/yyyy",
                                  i.largeur, i.minlargeur, i.maxlargeur, false, showcriteria));
                         }
                         else
                         {
-                            listy.Add(new Column(i.libelle, i.caption, FieldTypes.String, i.displayformat,
+                            colonnes.Add(new Column(i.libelle, i.caption, FieldTypes.String, i.displayformat,
                                   i.largeur, i.minlargeur, i.maxlargeur, i.istotal, showcriteria));
                         }
 
                     }
-                    this.Columns = listy;
+                    this.Columns = colonnes;
                     if (mymasterview.showsummary == true)
                     {
                         // The count summary goes on the first column that is not summed, so the
                         // row count never shares a cell with a sum; if every column is a total, no
                         // count is shown.
-                        var firstnoresult = listy.Where(x => x.Istotal == false).FirstOrDefault();
+                        var firstnoresult = colonnes.Where(x => x.Istotal == false).FirstOrDefault();
                         if (firstnoresult != null)
                         {
                             var groupItem1 = new GridSummaryItem
@@ -138,7 +138,7 @@ namespace Galvalia.ViewModels
                         }
 
                         // Each summed column shows its sum using that column's own display mask.
-                        foreach (var i in listy.Where(x => x.Istotal == true))
+                        foreach (var i in colonnes.Where(x => x.Istotal == true))
                         {
                             var groupItem2 = new GridSummaryItem
                             {
