@@ -2155,8 +2155,7 @@ namespace Galvalia.ViewModels
                     case "produit":
                         ProduitViewModel myvm = ProduitViewModel.Create(null, info, docid, null,1,false);
                         myvm.ParentViewModel = this;
-                        var tbb = new TabItem(new produitView(0) { DataContext = myvm }, "Nouveau Produit", docid, null);
-                        DevAVDbViewModel.DefaultMenu.Adddetail(tbb);
+                        DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new produitView(0) { DataContext = myvm }, "Nouveau Produit", docid, null));
                         break;
                     case "client":
                         docid = "clientViewNew";
