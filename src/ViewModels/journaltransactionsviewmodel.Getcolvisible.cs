@@ -19,8 +19,7 @@ namespace Galvalia.ViewModels
                 var master = mycontext.masterviews.Where(x => x.classename == classname).FirstOrDefault();
                 // When no masterviews row matches, master is null and this line throws, so the
                 // method returns null.
-                List<Galvalia.Model.masterviewdet> masterviewdets = mycontext.masterviewdets.Where(x => x.masterviewid == master.masterviewid && x.visible == true).OrderBy(x => x.ordree).ToList();
-                return masterviewdets;
+                return mycontext.masterviewdets.Where(x => x.masterviewid == master.masterviewid && x.visible == true).OrderBy(x => x.ordree).ToList();
             }
             catch (Exception ex)
             {

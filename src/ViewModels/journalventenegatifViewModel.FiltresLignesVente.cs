@@ -399,8 +399,7 @@ namespace Galvalia.ViewModels
             {
                 try
                 {
-                    ObservableCollection<client> col = new ObservableCollection<client>(Model.client.GetclientInfo(mycontext.clients, false));
-                    return col;
+                    return new ObservableCollection<client>(Model.client.GetclientInfo(mycontext.clients, false));
                 }
                 catch (System.Exception ex)
                 {
@@ -426,8 +425,7 @@ namespace Galvalia.ViewModels
             {
                 try
                 {
-                    ObservableCollection<fournisseur> col = new ObservableCollection<fournisseur>(Model.fournisseur.GetfournisseurInfo(mycontext.fournisseurs));
-                    return col;
+                    return new ObservableCollection<fournisseur>(Model.fournisseur.GetfournisseurInfo(mycontext.fournisseurs));
                 }
                 catch (System.Exception ex)
                 {
@@ -453,8 +451,7 @@ namespace Galvalia.ViewModels
             {
                 try
                 {
-                    ObservableCollection<produit> col = new ObservableCollection<produit>(Model.produit.GetProduitInfo2(mycontext.produits));
-                    return col;
+                    return new ObservableCollection<produit>(Model.produit.GetProduitInfo2(mycontext.produits));
                 }
                 catch (System.Exception ex)
                 {
