@@ -588,8 +588,7 @@ namespace Galvalia.ViewModels
                         // The cast only succeeds when ItemsSource is an
                         // ObservableCollection<object>. data_set is declared as
                         // ObservableCollection<dynamic>, which is the same runtime type.
-                        var sourceCollection = (ObservableCollection<object>)mygriddeclinaisons.ItemsSource;
-                        data_set = sourceCollection;
+                        data_set = (ObservableCollection<object>)mygriddeclinaisons.ItemsSource;
                     }
                 }
             }
