@@ -209,8 +209,7 @@ public partial class ProduitViewModel : SingleObjectViewModel<produit, long, dep
             }
             // The chosen sub-family is reloaded here because some code schemes below read its
             // short label (libellecourt).
-            var ds = mycontext.sousfamilles.AsNoTracking().Where(x => (x.sousfamilleid == Mysousfamilleid)).FirstOrDefault();
-            Selectedsousfamille = ds;
+            Selectedsousfamille = mycontext.sousfamilles.AsNoTracking().Where(x => (x.sousfamilleid == Mysousfamilleid)).FirstOrDefault();
             if (Entity.promoactif)
             {
                 // The period is checked only when both dates are set. Equal dates pass, and a
