@@ -78,8 +78,7 @@ namespace Galvalia.ViewModels
 
                 if (id > 0)
                 {
-                 famille sel = Listefamilles.Where(x => x.familleid == id).FirstOrDefault();
-                    MyCurrentItem = sel;
+                    MyCurrentItem = Listefamilles.Where(x => x.familleid == id).FirstOrDefault();
 
                 }
             }
