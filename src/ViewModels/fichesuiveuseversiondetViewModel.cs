@@ -995,8 +995,7 @@ namespace Galvalia.ViewModels {
         public void PrintSortie(object arr) {
             try {
                 Galvalia.Model.MyMasterObjectSource data = new Galvalia.Model.MyMasterObjectSource();
-                ObservableCollection<fichesuiveuseversion> myfichesuiveuseversions = new ObservableCollection<fichesuiveuseversion> { Entity };
-                data.fichesuiveuseversions = myfichesuiveuseversions;
+                data.fichesuiveuseversions = new ObservableCollection<fichesuiveuseversion> { Entity };
                 // AsNoTracking reads the lines for the report without tracking them in the shared
                 // context.
                 data.fichesuiveuseversiondets = new ObservableCollection<Model.fichesuiveuseversiondet>(Galvalia.Model.fichesuiveuseversiondet.GetfichesuiveversiondetInfo(mycontext.fichesuiveuseversiondets.AsNoTracking().Where(x => x.fichesuiveuseversionid == this.Entity.fichesuiveuseversionid)).ToList());
