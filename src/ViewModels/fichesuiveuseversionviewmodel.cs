@@ -641,8 +641,7 @@ namespace Galvalia.ViewModels
 
                     if (all != null)
                     {
-                        var myord = fichesuiveuseversion.Getordre(all.Where(x => x.nomenclatureessaiid == Entity.nomenclatureessaiid));
-                        Entity.ordre = myord;
+                        Entity.ordre = fichesuiveuseversion.Getordre(all.Where(x => x.nomenclatureessaiid == Entity.nomenclatureessaiid));
 
                     }
 
