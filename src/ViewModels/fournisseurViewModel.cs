@@ -117,8 +117,7 @@ public class fournisseurViewModel : SingleObjectViewModel<fournisseur, long, Ide
     /// </summary>
     protected override void OnParameterChanged(object parameter) {
         if (parameter == null) {
-            fournisseur newEntity = base.Repository.Create(true);
-            this.Entity = newEntity;
+            this.Entity = base.Repository.Create(true);
             return;
         }
         base.OnParameterChanged(parameter);
