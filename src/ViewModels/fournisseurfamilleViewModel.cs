@@ -89,8 +89,7 @@ namespace Galvalia.ViewModels
                 // the form in "new" mode.
                 if (id > 0)
                 {
-                    var ss = Listefournisseurfamille.Where(x => x.fournisseurfamilleid == id).FirstOrDefault();
-                    MyCurrentItem = ss;
+                    MyCurrentItem = Listefournisseurfamille.Where(x => x.fournisseurfamilleid == id).FirstOrDefault();
                 }
                 else
                     MyCurrentItem = null;
