@@ -86,8 +86,7 @@ namespace Galvalia.ViewModels
                 // is not found, leaves no item selected without running the new-item reset.
                 if (id > 0)
                 {
-                    modecommission det = Listemodecommissions.Where(x => x.modecommissionid == id).FirstOrDefault();
-                    MyCurrentItem = det;
+                    MyCurrentItem = Listemodecommissions.Where(x => x.modecommissionid == id).FirstOrDefault();
                 }
             }
             catch (Exception)
