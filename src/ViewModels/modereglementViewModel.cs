@@ -105,8 +105,7 @@ namespace Galvalia.ViewModels
                 // case.
                 if (id > 0)
                 {
-                    var myc = Listemodereglements.Where(x => x.modereglementid == id).FirstOrDefault();
-                    this.MyCurrentItem = myc;
+                    this.MyCurrentItem = Listemodereglements.Where(x => x.modereglementid == id).FirstOrDefault();
                 }
             }
             catch (Exception)
