@@ -351,8 +351,7 @@ namespace Galvalia.ViewModels
                     // model and Entity without recalculation. The derived values are set
                     // explicitly instead: quantity 1 and total equal to the sale price.
                     IsLockedPrix = true;
-                    var c = this.LookUpproduits.Entities.Where(x => x.produitid == Myproduitid).FirstOrDefault();
-                    SelectedProduct = c;
+                    SelectedProduct = this.LookUpproduits.Entities.Where(x => x.produitid == Myproduitid).FirstOrDefault();
 
                     Myht = SelectedProduct.ht_vente;
                     Myqte = 1;
