@@ -402,8 +402,7 @@ namespace Galvalia.ViewModels
                     return;
                 // The parameter must be a boxed int; anything else throws and is ignored, leaving
                 // tabindex unchanged.
-                var utext = (int)parameter;
-                tabindex = utext;
+                tabindex = (int)parameter;
             }
             catch (Exception ee)
             {
