@@ -103,8 +103,7 @@ namespace Galvalia.ViewModels
                 // the form is not reset to new-entry mode.
                 if (id > 0)
                 {
-                    var myc = Listestatusreglements.Where(x => x.statusreglementid == id).FirstOrDefault();
-                    this.MyCurrentItem = myc;
+                    this.MyCurrentItem = Listestatusreglements.Where(x => x.statusreglementid == id).FirstOrDefault();
                 }
             }
             catch (Exception)
