@@ -48,8 +48,7 @@ namespace Galvalia.ViewModels
                     {
                       // An id with no matching unit leaves MyCurrentItem null, which is the same
                       // as a new unit.
-                      unitevente temp = Listeuniteventes.Where(x => x.uniteventeid == id).FirstOrDefault();
-                       MyCurrentItem = temp;
+                       MyCurrentItem = Listeuniteventes.Where(x => x.uniteventeid == id).FirstOrDefault();
                     }
                     else
                     {
