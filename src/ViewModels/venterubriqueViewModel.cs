@@ -361,8 +361,7 @@ namespace Galvalia.ViewModels
                 MyMasterObjectSource p = new MyMasterObjectSource();
                 // The report receives a copy of the rows, so changes to the grid afterwards do not
                 // affect it.
-                var lp = new ObservableCollection<journalproduit>(detjournalproduits);
-                p.journalproduits = lp;
+                p.journalproduits = new ObservableCollection<journalproduit>(detjournalproduits);
                 if (typeid == 0)
                 {
                     mytitle = "Vente Par " + Myrubrique;
@@ -838,8 +837,7 @@ namespace Galvalia.ViewModels
                         templist = result13;
                         break;
                     case "Mois":
-                        var result15 = listjournal.GroupBy(x => new { x.date.Year, x.date.Month }).Select(x => new journalproduit { doclibelle = string.Format("{1}-{0}", x.Key.Year, x.Key.Month.ToString("00")), qte = x.Sum(j => j.qte), totalttc = x.Sum(j => j.totalttc), totalhtnet = x.Sum(j => j.totalhtnet) });
-                        templist = result15;
+                        templist = listjournal.GroupBy(x => new { x.date.Year, x.date.Month }).Select(x => new journalproduit { doclibelle = string.Format("{1}-{0}", x.Key.Year, x.Key.Month.ToString("00")), qte = x.Sum(j => j.qte), totalttc = x.Sum(j => j.totalttc), totalhtnet = x.Sum(j => j.totalhtnet) });
                         break;
                     default:
                         break;
