@@ -614,16 +614,16 @@ namespace Galvalia.ViewModels {
                             FilterExpression = And(FilterExpression, filtergroup);
                             break;
                         case "Mois":
-                            int yyy = 222;
-                            int mmm = 44;
+                            int annee = 222;
+                            int mois = 44;
                             // Reverses the key built in RemplirGroupe. For example, 202403 gives
                             // year 2024 and month 3. This relies on the id having exactly six
                             // digits, a four-digit year followed by a two-digit month.
                             var val = Selectedfournisseur.id.ToString();
-                            yyy = Convert.ToInt32(val.Substring(0, 4));
-                            mmm = Convert.ToInt32(val.Substring(4, 2));
+                            annee = Convert.ToInt32(val.Substring(0, 4));
+                            mois = Convert.ToInt32(val.Substring(4, 2));
                             Tilefournisseur = "Mois :" + Selectedfournisseur.libelle;
-                            filtergroup = m => m.favoirdate.Year == yyy && m.favoirdate.Month == mmm;
+                            filtergroup = m => m.favoirdate.Year == annee && m.favoirdate.Month == mois;
                             FilterExpression = And(FilterExpression, filtergroup);
                             break;
                         default:
