@@ -911,17 +911,17 @@ namespace Galvalia.ViewModels
                             filter = And(filter, filter3);
                             break;
                         case "Mois":
-                            int yyy = 222;int mmm = 44;
+                            int annee = 222;int mois = 44;
                             var mye = Selectedfournisseur.id.ToString();
                             // The group id is read as the year in the first four digits and the
                             // month in the next two, matching how month ids are built when the
                             // group list is filled (202403 gives 2024 and 3).
-                            yyy = Convert.ToInt32(mye.Substring(0,4));
-                            mmm = Convert.ToInt32(mye.Substring(4, 2));
+                            annee = Convert.ToInt32(mye.Substring(0,4));
+                            mois = Convert.ToInt32(mye.Substring(4, 2));
                             Tilefournisseur = "Mois :" + Selectedfournisseur.libelle;
                             // The year and month are copied into locals so the filter expression
                             // compares against fixed numbers.
-                            filter3 = m => m.fbldate.Year == yyy && m.fbldate.Month == mmm;
+                            filter3 = m => m.fbldate.Year == annee && m.fbldate.Month == mois;
                             filter = And(filter, filter3);
                             break;
                         default:
