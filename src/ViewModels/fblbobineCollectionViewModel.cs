@@ -892,16 +892,16 @@ namespace Galvalia.ViewModels
                            newfilter = And(newfilter, exptop);
                             break;
                         case "Mois":
-                            int yyy = 222;
-                            int mmm = 44;
+                            int annee = 222;
+                            int mois = 44;
                             string valeur = Selectedfournisseur.id.ToString();
                            // The month key is split back into its parts. 202403 gives year 2024
                            // and month 3. The key must be six digits.
-                           yyy = Convert.ToInt32( valeur.Substring(0, 4) );
-                            mmm = Convert.ToInt32(valeur.Substring(4, 2));
+                           annee = Convert.ToInt32( valeur.Substring(0, 4) );
+                            mois = Convert.ToInt32(valeur.Substring(4, 2));
                            
                             Tilefournisseur = "Mois :" + Selectedfournisseur.libelle;
-                            exptop = m => (m.fbldate.Year == yyy) && (m.fbldate.Month == mmm);
+                            exptop = m => (m.fbldate.Year == annee) && (m.fbldate.Month == mois);
                             newfilter = And(newfilter, exptop);
 
                             break;
