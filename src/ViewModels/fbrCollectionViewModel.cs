@@ -859,17 +859,17 @@ namespace Galvalia.ViewModels
 
 
                         case "Mois":
-                            int yyy = 222, mmm = 44;
+                            int annee = 222, mois = 44;
                             var myid = Selectedfournisseur.id.ToString();
 
                             // This reverses the month id built in RemplirGroupe: the first four
                             // characters are the year and the next two are the month, so 202403
-                            // gives yyy = 2024 and mmm = 3. Any id that is not six digits long
+                            // gives annee = 2024 and mois = 3. Any id that is not six digits long
                             // throws here, and the catch below shows the message.
-                            yyy = Convert.ToInt32(myid.Substring(0, 4));
-                            mmm = Convert.ToInt32(myid.Substring(4, 2));
+                            annee = Convert.ToInt32(myid.Substring(0, 4));
+                            mois = Convert.ToInt32(myid.Substring(4, 2));
                             this.Tilefournisseur = "Mois :" + this.Selectedfournisseur.libelle;
-                            filter21 = m => m.fbrdate.Year == yyy && m.fbrdate.Month == mmm;
+                            filter21 = m => m.fbrdate.Year == annee && m.fbrdate.Month == mois;
                             filterBuild = And(filterBuild, filter21);
                             break;
 
