@@ -650,16 +650,16 @@ namespace Galvalia.ViewModels {
                             fil = And(fil, second1);
                             break;
                         case "Mois":
-                            int yyy = 222, mmm = 44;
+                            int annee = 222, mois = 44;
                             var moisan = Selectedfournisseur.id.ToString();
                             // This reverses the month key: the first four digits are the year and
                             // the next two the month. It relies on the key having been built with
                             // a four-digit year.
-                            yyy = Convert.ToInt32(moisan.Substring(0, 4));
-                            mmm = Convert.ToInt32(moisan.Substring(4, 2));
+                            annee = Convert.ToInt32(moisan.Substring(0, 4));
+                            mois = Convert.ToInt32(moisan.Substring(4, 2));
 
                             Tilefournisseur = "Mois :" + Selectedfournisseur.libelle;
-                            second1 = m => m.fcommandedate.Year == yyy && m.fcommandedate.Month == mmm;
+                            second1 = m => m.fcommandedate.Year == annee && m.fcommandedate.Month == mois;
                             fil = And(fil, second1);
                             break;
                     }
