@@ -876,13 +876,13 @@ namespace Galvalia.ViewModels
                         case "Mois":
                             // These numbers are placeholders. They are always overwritten by
                             // parsing the yyyyMM id, e.g. 202403 gives 2024 and 3.
-                            int yyy = 222;
-                            int mmm = 44;
+                            int annee = 222;
+                            int mois = 44;
                             string kk = Selectedfournisseur.id.ToString();
-                            yyy = Convert.ToInt32(kk.Substring(0, 4));
-                            mmm = Convert.ToInt32(kk.Substring(4, 2));
+                            annee = Convert.ToInt32(kk.Substring(0, 4));
+                            mois = Convert.ToInt32(kk.Substring(4, 2));
                             Tilefournisseur = "Mois :" + Selectedfournisseur.libelle;
-                            expr0 = m => m.fdevisdate.Year == yyy && m.fdevisdate.Month == mmm;
+                            expr0 = m => m.fdevisdate.Year == annee && m.fdevisdate.Month == mois;
                             expr = Galvalia.Common.CollectionViewModel<Galvalia.Model.fdevis, Galvalia.Model.fdevis, Int64, Galvalia.departmentContextDataModel.IdepartmentContextUnitOfWork>.And<fdevis>(expr, expr0);
                             break;
                     }
