@@ -914,18 +914,18 @@ namespace Galvalia.ViewModels
                             finalexpression = And(finalexpression, finalexpression2);
                             break;
                         case "Mois":
-                            int yyy = 222;
-                            int mmm = 44;
+                            int annee = 222;
+                            int mois = 44;
                             string moisan = Selectedfournisseur.id.ToString();
-                            yyy=Convert.ToInt32(moisan.Substring(0, 4));
-                            mmm = Convert.ToInt32(moisan.Substring(4, 2));
+                            annee=Convert.ToInt32(moisan.Substring(0, 4));
+                            mois = Convert.ToInt32(moisan.Substring(4, 2));
 
                             Tilefournisseur = string.Concat("Mois :", Selectedfournisseur.libelle);
                             // The month group id packs year and month as yyyyMM, so the first four
                             // digits are the year and the next two the month; for 202403 this
-                            // gives yyy 2024 and mmm 3. This relies on a four-digit year, since a
+                            // gives annee 2024 and mois 3. This relies on a four-digit year, since a
                             // shorter or longer year would shift the split.
-                            finalexpression2 =  m => m.ffacturedate.Year == yyy && m.ffacturedate.Month == mmm;
+                            finalexpression2 =  m => m.ffacturedate.Year == annee && m.ffacturedate.Month == mois;
                             finalexpression = And(finalexpression, finalexpression2);
                             break;
                     }
