@@ -1061,16 +1061,16 @@ namespace Galvalia.ViewModels
                             minitexpr = And(minitexpr, exprfan3);
                             break;
                         case "Mois":
-                            int yyy = 222;
-                            int mmm = 44;
+                            int annee = 222;
+                            int mois = 44;
                             // Month ids are built as year followed by a two-digit month, so 202403
                             // splits into year 2024 and month 3. The id must have six digits for
                             // the Substring calls to work.
                             string zz = Selectedfournisseur.id.ToString();
-                            yyy = Convert.ToInt32(zz.Substring(0, 4));
-                            mmm = Convert.ToInt32(zz.Substring(4, 2));
+                            annee = Convert.ToInt32(zz.Substring(0, 4));
+                            mois = Convert.ToInt32(zz.Substring(4, 2));
                             TileFournisseur = "Mois :" + Selectedfournisseur.libelle;
-                            exprfan3 = m => m.date.Year == yyy && m.date.Month == mmm;
+                            exprfan3 = m => m.date.Year == annee && m.date.Month == mois;
                             minitexpr = And(minitexpr, exprfan3);
                             break;
                     }
