@@ -924,16 +924,16 @@ namespace Galvalia.ViewModels
                             // March 2024 gives 202403, so the first four characters are the year
                             // and the next two the month. This assumes a four-digit year.
                             string mydate = Selectedclient.id.ToString();
-                            int yyy = 222;
-                            int mmm = 44;
+                            int annee = 222;
+                            int mois = 44;
 
 
 
 
-                            yyy = Convert.ToInt32(mydate.Substring(0, 4));
-                            mmm = Convert.ToInt32(mydate.Substring(4, 2));
+                            annee = Convert.ToInt32(mydate.Substring(0, 4));
+                            mois = Convert.ToInt32(mydate.Substring(4, 2));
                             Tileclient = "Mois :" + Selectedclient.libelle;
-                            cmyfilter = m => (m.interventiondate.Year == yyy && m.interventiondate.Month == mmm);
+                            cmyfilter = m => (m.interventiondate.Year == annee && m.interventiondate.Month == mois);
                             myfilter = And(myfilter, cmyfilter);
                             break;
                     }
