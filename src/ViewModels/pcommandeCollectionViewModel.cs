@@ -841,17 +841,17 @@ namespace Galvalia.ViewModels
 
                             break;
                         case "Mois":
-                            int yyy = 0;
-                            int mmm = 0;
+                            int annee = 0;
+                            int mois = 0;
                             // The month id is split back into its first four digits for the year
                             // and the next two for the month. This relies on the format built in
                             // RemplirGroupe.
                             string _id = Selectedclient.id.ToString();
-                            yyy = Convert.ToInt32(_id.Substring(0, 4));
-                            mmm = Convert.ToInt32(_id.Substring(4, 2));
+                            annee = Convert.ToInt32(_id.Substring(0, 4));
+                            mois = Convert.ToInt32(_id.Substring(4, 2));
 
                             TileClient = "Mois :" + Selectedclient.libelle;
-                            mygroupefilter = m => m.pcommandedate.Year == yyy && m.pcommandedate.Month == mmm;
+                            mygroupefilter = m => m.pcommandedate.Year == annee && m.pcommandedate.Month == mois;
                             complexFilter = And(complexFilter, mygroupefilter);
                             break;
                         default:
