@@ -145,7 +145,7 @@ namespace Galvalia.ViewModels
         public decimal Mycoututtctotal { get; set; }
         public decimal Myfrais { get; set; }
 
-        private void dispalycout()
+        private void displaycout()
         {
             try
             {
@@ -176,7 +176,7 @@ namespace Galvalia.ViewModels
             try
             {
                 LoadEntityByKey(Entity.fichesuiveuseid);
-                dispalycout();
+                displaycout();
 
             }
             catch (Exception ex)
@@ -337,7 +337,7 @@ namespace Galvalia.ViewModels
 
                 if (!IsNew())
                 {
-                    dispalycout();
+                    displaycout();
                 }
 
                 // Creation parameters apply only to a new sheet, and they override whatever the

@@ -160,7 +160,7 @@ namespace Galvalia.ViewModels
         public decimal Mycoutuemb { get; set; }
         public decimal Mycoututotal { get; set; }
         public decimal Myfrais { get; set; }
-        private void dispalycout()
+        private void displaycout()
         {
             try
             {
@@ -193,7 +193,7 @@ namespace Galvalia.ViewModels
             {
                 
                 LoadEntityByKey(Entity.nomenclatureid);
-                dispalycout();
+                displaycout();
             }
             catch (Exception)
             { }
@@ -235,7 +235,7 @@ namespace Galvalia.ViewModels
                     {
                         // Cost totals are computed only for formulas that already exist in the
                         // database.
-                        dispalycout();
+                        displaycout();
                     }
                 }
             }
