@@ -93,7 +93,7 @@ namespace Galvalia.ViewModels
 
             LookUptailles = mycontext.tailles.ToList();
 
-            firsstart();
+            firststart();
           
 
 
@@ -225,7 +225,7 @@ namespace Galvalia.ViewModels
         /// applies the filter. Because it sets _isloaded, the matching block in OnLoaded is skipped
         /// afterwards.
         /// </summary>
-        void firsstart()
+        void firststart()
         {
             try
             {
@@ -254,7 +254,7 @@ namespace Galvalia.ViewModels
             try
             {
                 base.OnLoaded();
-                // This block runs only if firsstart did not set _isloaded. It regroups by "Saison"
+                // This block runs only if firststart did not set _isloaded. It regroups by "Saison"
                 // only when mydbinit.Istaillecouleur is true.
                 if (!_isloaded)
                 {
