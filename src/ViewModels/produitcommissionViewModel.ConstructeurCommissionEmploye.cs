@@ -281,10 +281,10 @@ namespace Galvalia.ViewModels
                         // One commission row is created per team member of the document's
                         // employee. An employee with no team members gets no rows and no stock
                         // check.
-                        foreach (var emmmp in l3.employee.teammember)
+                        foreach (var membre in l3.employee.teammember)
                         {
                             // The duplicate check also matches on the team member's employeeid.
-                            var sousorddet = commissions.Where(x => x.produitid == a.l1.produitid && x.detid == a.l1.detcblid && x.docid == l3.cblid && x.stkdocid == a.l1.detdoc.doc.docid && x.docstkid == a.l1.detdoc.docid && x.docstkdetid == a.l1.detdocid && x.employeeid == emmmp.employeeid).FirstOrDefault();
+                            var sousorddet = commissions.Where(x => x.produitid == a.l1.produitid && x.detid == a.l1.detcblid && x.docid == l3.cblid && x.stkdocid == a.l1.detdoc.doc.docid && x.docstkid == a.l1.detdoc.docid && x.docstkdetid == a.l1.detdocid && x.employeeid == membre.employeeid).FirstOrDefault();
                             if (sousorddet == null)
                                 commissions.Add(new journalproduit()
                                 {
@@ -318,10 +318,10 @@ namespace Galvalia.ViewModels
                                     commercial = l3.employee != null ? l3.employee.name : "",
                                     tauxcommission = tauxcommission,
                                     valcommission = a.l1.totalhtnet * tauxcommission / 100,
-                                    employeeid = emmmp.employeeid
+                                    employeeid = membre.employeeid
                                 });
                             // After the loop, emp holds the last team member.
-                            emp = emmmp;
+                            emp = membre;
                             var lst = detcbls.Where(dd => dd.produitid == a.l1.produitid).ToList();
                             if (_rights == RightsTaken.NotAllowed)
                                 lst = lst.Where(dd => dd.siteid == settings.siteid).ToList();
