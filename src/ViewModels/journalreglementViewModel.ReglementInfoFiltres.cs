@@ -24,7 +24,7 @@ namespace Galvalia.ViewModels
 		/// </summary>
 		private ObservableCollection<MyReglementInfo> GetReglementInfo(long Documentid, long numero, bool isvente)
 		{
-			ObservableCollection<MyReglementInfo> aaa = new ObservableCollection<MyReglementInfo>();
+			ObservableCollection<MyReglementInfo> reglements = new ObservableCollection<MyReglementInfo>();
 
 			var agencebs = mycontext.agencebs;
 			var modereglements = mycontext.modereglements;
@@ -56,7 +56,7 @@ namespace Galvalia.ViewModels
 								agence = item.agenceb.libelle,
 								echeance = item.echeance
 							};
-							aaa.Add(data);
+							reglements.Add(data);
 						}
 					}
 					// Split lines use their own detail id as the row id, so row ids from headers
@@ -87,7 +87,7 @@ namespace Galvalia.ViewModels
 								agence = agence,
 								echeance = item.creglement.echeance
 							};
-							aaa.Add(data);
+							reglements.Add(data);
 						}
 					}
 				}
@@ -114,7 +114,7 @@ namespace Galvalia.ViewModels
 								agence = item.agenceb.libelle,
 								echeance = item.echeance
 							};
-							aaa.Add(data);
+							reglements.Add(data);
 						}
 					}
 					var t = freglementdet.GetfreglementdetInfo(mycontext.freglementdets.Where(x => x.documentid == Documentid && x.typeid == SelectedTypeDoc.typeid));
@@ -139,21 +139,21 @@ namespace Galvalia.ViewModels
 								agence = agence,
 								echeance = item.freglement.echeance
 							};
-							aaa.Add(data);
+							reglements.Add(data);
 						}
 					}
 				}
 
 				// An empty result becomes null so callers can tell "no payments" apart from a
 				// filled list; a caller must check for null before using the return value.
-				if (mycalcul.Count(aaa) == 0)//Aucune echeance trouvé
+				if (mycalcul.Count(reglements) == 0)//Aucune echeance trouvé
 				{
-					aaa = null;
+					reglements = null;
 				}
 			}
 			catch (Exception) { }
 
-			return aaa;
+			return reglements;
 		}
 
 		/// <summary>
