@@ -1414,8 +1414,8 @@ namespace Galvalia.ViewModels {
                     if (Entity.typeid == 4) {
                         return;
                     }
-                    var cccdets = mycontext.freglementdets.Where(x => x.freglementid == Entity.freglementid);
-                    var listid=cccdets.Select(p => p.documentid).Distinct();
+                    var reglementdets = mycontext.freglementdets.Where(x => x.freglementid == Entity.freglementid);
+                    var listid=reglementdets.Select(p => p.documentid).Distinct();
                     switch (SelectedType.typeid) {
                         case 0:
                             if (Entity.documentid>0) {
@@ -1458,7 +1458,7 @@ namespace Galvalia.ViewModels {
                                 }
                             } else {
                                 var factures = Model.ffacture.GetfactureInfo(mycontext.ffactures.Where(x => x.fournisseurid == Myfournisseurid && listid.Contains(x.ffactureid)).OrderBy(x => x.ffacturedate).ThenBy(x => x.ffacturenumero));
-                                foreach (var ccdet in cccdets) {
+                                foreach (var ccdet in reglementdets) {
                                     if (ccdet.documentid > 0) {
                                         var dd = factures.Where(x => x.ffactureid == ccdet.documentid).FirstOrDefault();
                                         if (dd.typefacture != null) {
@@ -1485,12 +1485,12 @@ namespace Galvalia.ViewModels {
                                         Acomptesursolde = ccdet.montant;
                                     }
                                 }
-                                foreach (var idavoir in cccdets.Select(p => p.documentavid).Distinct()) {
+                                foreach (var idavoir in reglementdets.Select(p => p.documentavid).Distinct()) {
                                     // Several lines can point at the same credit note. Each credit
                                     // note is shown once, with the sum of its offsets.
                                     if (idavoir > 0 && itemsavoir.Where(x=>x.id== idavoir).FirstOrDefault()==null) {
                                         var item2 = mycontext.favoirs.Where(x => x.fournisseurid == Myfournisseurid && x.favoirid == idavoir).FirstOrDefault();
-                                        var montantav = cccdets.Where(x => x.documentavid == idavoir).Sum(x=>x.montantav);
+                                        var montantav = reglementdets.Where(x => x.documentavid == idavoir).Sum(x=>x.montantav);
                                         itemsavoir.Add(new Detailreglements() { 
                                             id = item2.favoirid, 
                                             numero2 = item2.numerointerne, 
@@ -1526,7 +1526,7 @@ namespace Galvalia.ViewModels {
                                 });
                             } else {
                                 var bls = mycontext.fbls.Where(x => x.fournisseurid == Myfournisseurid && listid.Contains(x.fblid)).OrderBy(x => x.fbldate).ThenBy(x => x.fblnumero);
-                                foreach (var ccdet in cccdets) {
+                                foreach (var ccdet in reglementdets) {
                                     if (ccdet.documentid > 0) {
                                         var dd = bls.Where(x => x.fblid == ccdet.documentid).FirstOrDefault();
                                         itemsreglement.Add(new Detailreglements() { 
@@ -1562,7 +1562,7 @@ namespace Galvalia.ViewModels {
                                 });
                             } else {
                                 var commandes = mycontext.fcommandes.Where(x => x.fournisseurid == Myfournisseurid && listid.Contains(x.fcommandeid)).OrderBy(x => x.fcommandedate).ThenBy(x => x.fcommandenumero);
-                                foreach (var ccdet in cccdets) {
+                                foreach (var ccdet in reglementdets) {
                                     if (ccdet.documentid == 0) {
                                         Acomptesursolde = ccdet.montant;
                                         continue;
