@@ -935,29 +935,29 @@ namespace Galvalia.Views
                         decimal FODECVal = (rr.totalhtnet * (rr.fodec / 100));
                         // The fblid condition keeps an edit from touching a line of another
                         // receipt.
-                        var mydoccc = context.detfbls.Where(x => x.detfblid == rr.id && x.fblid == Entity.fblid).FirstOrDefault();
-                        if (mydoccc != null)
+                        var detailfbl = context.detfbls.Where(x => x.detfblid == rr.id && x.fblid == Entity.fblid).FirstOrDefault();
+                        if (detailfbl != null)
                         {
-                            mydoccc.vtva = TVAVal;
-                            mydoccc.vtaxe1 = DCVal;
-                            mydoccc.vtaxe2 = FODECVal;
-                            mydoccc.ht = rr.prixht;
-                            mydoccc.ttc = rr.prixttc;
-                            mydoccc.totalht = rr.totalht;
-                            mydoccc.totalhtnet = rr.totalhtnet;
-                            mydoccc.totalttc = rr.totalttc;
-                            mydoccc.totalttcnet = rr.totalttcnet;
-                            mydoccc.ttcnet = rr.prixttcnet;
+                            detailfbl.vtva = TVAVal;
+                            detailfbl.vtaxe1 = DCVal;
+                            detailfbl.vtaxe2 = FODECVal;
+                            detailfbl.ht = rr.prixht;
+                            detailfbl.ttc = rr.prixttc;
+                            detailfbl.totalht = rr.totalht;
+                            detailfbl.totalhtnet = rr.totalhtnet;
+                            detailfbl.totalttc = rr.totalttc;
+                            detailfbl.totalttcnet = rr.totalttcnet;
+                            detailfbl.ttcnet = rr.prixttcnet;
 
-                            mydoccc.remise = rr.remise;
-                            mydoccc.remise2 = rr.remise2;
-                            mydoccc.remise3 = rr.remise3;
-                            mydoccc.remiseglobal = rr.remiseg;
-                            mydoccc.description = rr.description;
-                            mydoccc.emplacementid = rr.emplacementid;
-                            mydoccc.fabriquantid = rr.fabriquantid;
-                            context.detfbls.Attach(mydoccc);
-                            context.Entry(mydoccc).State = EntityState.Modified;
+                            detailfbl.remise = rr.remise;
+                            detailfbl.remise2 = rr.remise2;
+                            detailfbl.remise3 = rr.remise3;
+                            detailfbl.remiseglobal = rr.remiseg;
+                            detailfbl.description = rr.description;
+                            detailfbl.emplacementid = rr.emplacementid;
+                            detailfbl.fabriquantid = rr.fabriquantid;
+                            context.detfbls.Attach(detailfbl);
+                            context.Entry(detailfbl).State = EntityState.Modified;
                             context.SaveChanges();
                         }
                     }
@@ -1044,12 +1044,12 @@ namespace Galvalia.Views
                     if (col.Fixed != DevExpress.Xpf.Grid.FixedStyle.Left
                         && col.Fixed != DevExpress.Xpf.Grid.FixedStyle.Right)
                     {
-                        var rrr1 = Mydets.Where(x => x.libelle == col.FieldName).FirstOrDefault();
-                        if (rrr1 != null)
+                        var cdet = Mydets.Where(x => x.libelle == col.FieldName).FirstOrDefault();
+                        if (cdet != null)
                         {
-                            col.Visible = rrr1.visible;
-                            col.Header = rrr1.caption;
-                            col.MinWidth = rrr1.minlargeur;
+                            col.Visible = cdet.visible;
+                            col.Header = cdet.caption;
+                            col.MinWidth = cdet.minlargeur;
                         }
                     }
                 }
@@ -1304,10 +1304,10 @@ namespace Galvalia.Views
                     {
                         // After adding a supplier on a new receipt with none chosen, the last one
                         // in the reloaded list is selected.
-                        var ffflast = Lookupfournisseurs.LastOrDefault();
-                        if (ffflast != null)
+                        var dernierfournisseur = Lookupfournisseurs.LastOrDefault();
+                        if (dernierfournisseur != null)
                         {
-                            Myfournisseurid = ffflast.fournisseurid;
+                            Myfournisseurid = dernierfournisseur.fournisseurid;
                         }
                     }
                 }
@@ -1345,10 +1345,10 @@ namespace Galvalia.Views
                     {
                         if (!Myfabriquantid.HasValue)
                         {
-                            var ffflast = Lookupfabriquants.LastOrDefault();
-                            if (ffflast != null)
+                            var dernierfabriquant = Lookupfabriquants.LastOrDefault();
+                            if (dernierfabriquant != null)
                             {
-                            Myfabriquantid  = ffflast.fabriquantid;
+                            Myfabriquantid  = dernierfabriquant.fabriquantid;
                             }
                         }
                     }
