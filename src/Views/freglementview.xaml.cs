@@ -110,9 +110,9 @@ namespace Galvalia.Views
                     // it reads the supplier straight from the database without tracking, so the
                     // shown balance is the stored one. A missing id gives null here and the
                     // exception is swallowed by the empty catch, leaving the old figures shown.
-                    var dddff = mycontext.fournisseurs.AsNoTracking().Where(x => x.fournisseurid == (long)lookfournisseur.EditValue).FirstOrDefault();
-                    xsolde.Text = dddff.solde.ToString("### ### ##0.000");
-                    xecheance.Text = dddff.echeance.ToString("### ### ##0.000");
+                    var frs = mycontext.fournisseurs.AsNoTracking().Where(x => x.fournisseurid == (long)lookfournisseur.EditValue).FirstOrDefault();
+                    xsolde.Text = frs.solde.ToString("### ### ##0.000");
+                    xecheance.Text = frs.echeance.ToString("### ### ##0.000");
                     if (_freglement != null)
                     {
                         if (_freglement.Mystate == true)
