@@ -370,7 +370,7 @@ namespace Galvalia.Views
                                     // rate of zero the base stays 0 so nothing is divided by zero.
                                     bt = Montantrs / (Tauxrs / 100);
                                 }
-                                var dddf = dc.fretenues.Add(new fretenue()
+                                var retenue = dc.fretenues.Add(new fretenue()
                                 {
                                     fournisseurid = Myfournisseurid,
 
@@ -397,14 +397,14 @@ namespace Galvalia.Views
 
                                 dc.detfretenues.Add(new detfretenue()
                                 {
-                                    fretenueid = dddf.Entity.fretenueid,
+                                    fretenueid = retenue.Entity.fretenueid,
                                     fournisseurid = Myfournisseurid,
                                     montantbrut = bt,
                                     tauxrs = Tauxrs,
                                     montant = Montantrs,
                                     ffactureid = Mydocumentid,
-                                    statusreglementid = dddf.Entity.statusreglementid,
-                                    freglementid = dddf.Entity.freglementid
+                                    statusreglementid = retenue.Entity.statusreglementid,
+                                    freglementid = retenue.Entity.freglementid
                                 });
 
                             }
@@ -487,7 +487,7 @@ namespace Galvalia.Views
                                 {
                                     bt = Montantrs / (Tauxrs / 100);
                                 }
-                                var dddf = dc.fretenues.Add(new fretenue()
+                                var retenue = dc.fretenues.Add(new fretenue()
                                 {
                                     fournisseurid = Myfournisseurid,
 
@@ -511,14 +511,14 @@ namespace Galvalia.Views
                                 dc.SaveChanges();
                                 dc.detfretenues.Add(new detfretenue()
                                 {
-                                    fretenueid = dddf.Entity.fretenueid,
+                                    fretenueid = retenue.Entity.fretenueid,
                                     fournisseurid = Myfournisseurid,
                                     montantbrut = bt,
                                     tauxrs = Tauxrs,
                                     montant = Montantrs,
                                     ffactureid = Mydocumentid,
-                                    statusreglementid = dddf.Entity.statusreglementid,
-                                    freglementid = dddf.Entity.freglementid
+                                    statusreglementid = retenue.Entity.statusreglementid,
+                                    freglementid = retenue.Entity.freglementid
                                 });
                             }
 
