@@ -35,15 +35,15 @@ namespace Galvalia.Views
                 }
 
                 var dec = griddet.CurrentItem;
-                int dddrow = gridview.FocusedRowHandle;
+                int focusedhandle = gridview.FocusedRowHandle;
                 // The first row (handle 0) cannot move up, and negative handles are not data rows,
                 // so both leave the list unchanged.
-                if (dddrow <= 0) return;
-                int newhandle = dddrow - 1;
+                if (focusedhandle <= 0) return;
+                int newhandle = focusedhandle - 1;
 
                 // The focused row handle is used directly as the index in Listedets, so the grid
                 // order must match the list order for the right line to move.
-                Listedets.Move(dddrow, dddrow - 1);
+                Listedets.Move(focusedhandle, focusedhandle - 1);
 
                 // Renumbering runs after the move so the stored order follows the new positions.
                 Rorder(2);
@@ -71,13 +71,13 @@ namespace Galvalia.Views
                 }
 
                 var dec = griddet.CurrentItem;
-                int dddrow = gridview.FocusedRowHandle;
+                int focusedhandle = gridview.FocusedRowHandle;
                 // The last visible row cannot move down; with 3 visible rows, handle 2 is rejected
                 // and handle 1 can move to 2.
-                if (dddrow < 0 || dddrow >= (griddet.VisibleRowCount - 1)) return;
+                if (focusedhandle < 0 || focusedhandle >= (griddet.VisibleRowCount - 1)) return;
 
-                int newhandle = dddrow + 1;
-                Listedets.Move(dddrow, dddrow + 1);
+                int newhandle = focusedhandle + 1;
+                Listedets.Move(focusedhandle, focusedhandle + 1);
 
                 Rorder(2);
                 griddet.UnselectAll();
