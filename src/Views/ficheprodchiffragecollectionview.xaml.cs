@@ -155,14 +155,14 @@ namespace Galvalia.Views
                 liststatusss = mydbinit.mycontext.etatficheprods.AsNoTracking().OrderBy(x => x.etatficheprodid).ToList();
                 foreach (etatficheprod etatdemandeD in liststatusss)
                 {
-                    BarButtonItem rrrrr = new BarButtonItem()
+                    BarButtonItem btstatus = new BarButtonItem()
                     {
                         Content = etatdemandeD.libelle,
                         Tag = etatdemandeD.etatficheprodid,
                         Background = getcolor(etatdemandeD.couleurcode),
                     };
-                    rrrrr.ItemClick += Rrrrr_ItemClick;
-                    brStatus.Items.Add(rrrrr);
+                    btstatus.ItemClick += Rrrrr_ItemClick;
+                    brStatus.Items.Add(btstatus);
                 }
             }
             catch (Exception)

@@ -73,10 +73,10 @@ namespace Galvalia.Views
 
                 foreach (statusreglement item in this.liststatusss)
                 {
-                    BarButtonItem rrrrr = new BarButtonItem { Content = item.libelle, Tag = item.statusreglementid, Background = getcolor(item.couleur) };
-                    rrrrr.ItemClick += Rrrrr_ItemClick;
+                    BarButtonItem btstatus = new BarButtonItem { Content = item.libelle, Tag = item.statusreglementid, Background = getcolor(item.couleur) };
+                    btstatus.ItemClick += Rrrrr_ItemClick;
 
-                    this.brStatus.Items.Add(rrrrr);
+                    this.brStatus.Items.Add(btstatus);
                 }
             }
             catch (Exception)
