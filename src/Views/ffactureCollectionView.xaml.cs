@@ -64,7 +64,7 @@ namespace Galvalia.Views
                     {
                         string line = "DOS#JAL#";
                         var ln2 = item.ffacturedate.Year.ToString();
-                        var fournisseu = "";
+                        var codefournisseur = "";
                         string commandTextpedio2 = "select fournisseurcode from fournisseurs where  fournisseurid = @fournisseurid";
                         // A new context and query run for each invoice to read the supplier code;
                         // if no row matches, result stays a bare object and its ToString text goes
@@ -90,7 +90,7 @@ namespace Galvalia.Views
                                     }
                                 }
                             }
-                            fournisseu = result.ToString();
+                            codefournisseur = result.ToString();
                         }
                         var factnum = "";
                         // A seven-character invoice number loses its first two characters, e.g.
@@ -118,7 +118,7 @@ namespace Galvalia.Views
                         if (item.totaltva == 0)
                         {
 
-                            line += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#MONTANT#" + fournisseu + "#" + n.ToString().Replace(".", ",") + "#C#7000000000#33#Facture N f " + factnum + "#015#" + n + "#DT#01,00000000" + "\n";
+                            line += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#MONTANT#" + codefournisseur + "#" + n.ToString().Replace(".", ",") + "#C#7000000000#33#Facture N f " + factnum + "#015#" + n + "#DT#01,00000000" + "\n";
                             Console.WriteLine(line);
                             // Each line gets its own UTF8Encoding(true) call, but GetBytes never
                             // emits the byte order mark, so the file has none.
@@ -129,19 +129,19 @@ namespace Galvalia.Views
                             var line1 = "DOS#JAL#";
                             // The second line carries totalttc minus droittimbre, e.g. 119.600
                             // minus 0.600 gives 119,000.
-                            line1 += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#MONTANT#7071000000#" + string.Format("{0:0.000}", item.totalttc - item.droittimbre).ToString().Replace(".", ",") + "#D#" + fournisseu + "#33#Facture N f " + factnum + "#015#" + string.Format("{0:0.000}", item.totalttc - item.droittimbre).ToString().Replace(".", ",") + "#DT#01,00000000" + "\n";
+                            line1 += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#MONTANT#7071000000#" + string.Format("{0:0.000}", item.totalttc - item.droittimbre).ToString().Replace(".", ",") + "#D#" + codefournisseur + "#33#Facture N f " + factnum + "#015#" + string.Format("{0:0.000}", item.totalttc - item.droittimbre).ToString().Replace(".", ",") + "#DT#01,00000000" + "\n";
                             info = new UTF8Encoding(true).GetBytes(line1);
                             writer.Write(info, 0, info.Length);
 
                             var line3 = "DOS#JAL#";
-                            line3 += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#TMBRE#6654000000#" + ntmbre.ToString().Replace(".", ",") + "#D#" + fournisseu + "#33#Facture N f " + factnum + "#015#" + ntmbre.ToString().Replace(".", ",") + "#DT#01,00000000" + "\n";
+                            line3 += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#TMBRE#6654000000#" + ntmbre.ToString().Replace(".", ",") + "#D#" + codefournisseur + "#33#Facture N f " + factnum + "#015#" + ntmbre.ToString().Replace(".", ",") + "#DT#01,00000000" + "\n";
                             info = new UTF8Encoding(true).GetBytes(line3);
                             writer.Write(info, 0, info.Length);
                         }
                         else
                         {
 
-                            line += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#MONTANT TTC#" + fournisseu + "#" + n.ToString().Replace(".", ",") + "#C#7000000000#33#FACTURE D'ACHAT F" + factnum + "#015#" + n + "#DT#01,00000000" + "\n";
+                            line += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#MONTANT TTC#" + codefournisseur + "#" + n.ToString().Replace(".", ",") + "#C#7000000000#33#FACTURE D'ACHAT F" + factnum + "#015#" + n + "#DT#01,00000000" + "\n";
                             Console.WriteLine(line);
 
                             var info = new UTF8Encoding(true).GetBytes(line);
@@ -185,19 +185,19 @@ namespace Galvalia.Views
                                 htva = ObjectToDecimalConverter.TryConvertToDecimal(result);
                                 tvamontant = ObjectToDecimalConverter.TryConvertToDecimal(result1);
                             }
-                            var aaa1 = string.Format("{0:0.000}", htva);
-                            var aaa2 = string.Format("{0:0.000}", tvamontant);
+                            var nhtva = string.Format("{0:0.000}", htva);
+                            var ntva = string.Format("{0:0.000}", tvamontant);
 
-                            line1 += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#HTV#7071000000#" + aaa1.ToString().Replace(".", ",") + "#D#" + fournisseu + "#33#FACTURE D'ACHAT F" + factnum + "#015#" + aaa1.ToString().Replace(".", ",") + "#DT#01,00000000" + "\n";
+                            line1 += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#HTV#7071000000#" + nhtva.ToString().Replace(".", ",") + "#D#" + codefournisseur + "#33#FACTURE D'ACHAT F" + factnum + "#015#" + nhtva.ToString().Replace(".", ",") + "#DT#01,00000000" + "\n";
                             info = new UTF8Encoding(true).GetBytes(line1);
                             writer.Write(info, 0, info.Length);
 
-                            line2 += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#TVA#4367500000#" + aaa2.ToString().Replace(".", ",") + "#D#" + fournisseu + "#33#FACTURE D'ACHAT F" + factnum + "#015#" + aaa2.ToString().Replace(".", ",") + "#DT#01,00000000" + "\n";
+                            line2 += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#TVA#4367500000#" + ntva.ToString().Replace(".", ",") + "#D#" + codefournisseur + "#33#FACTURE D'ACHAT F" + factnum + "#015#" + ntva.ToString().Replace(".", ",") + "#DT#01,00000000" + "\n";
                             info = new UTF8Encoding(true).GetBytes(line2);
                             writer.Write(info, 0, info.Length);
 
 
-                            line4 += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#DT TIMBRE#6654000000#" + ntmbre.ToString().Replace(".", ",") + "#D#" + fournisseu + "#33#FACTURE D'ACHAT F" + factnum + "#015#" + ntmbre.ToString().Replace(".", ",") + "#DT#01,00000000" + "\n";
+                            line4 += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#DT TIMBRE#6654000000#" + ntmbre.ToString().Replace(".", ",") + "#D#" + codefournisseur + "#33#FACTURE D'ACHAT F" + factnum + "#015#" + ntmbre.ToString().Replace(".", ",") + "#DT#01,00000000" + "\n";
                             info = new UTF8Encoding(true).GetBytes(line4);
                             writer.Write(info, 0, info.Length);
 
@@ -229,8 +229,8 @@ namespace Galvalia.Views
                                 }
                                 htva = ObjectToDecimalConverter.TryConvertToDecimal(result);
                             }
-                            var aaa3 = string.Format("{0:0.000}", htva);
-                            line5 += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#MONTANT H TVA#7071000000#" + aaa3.ToString().Replace(".", ",") + "#D#" + fournisseu + "#33#FACTURE D'ACHAT F" + factnum + "#015#" + aaa3.ToString().Replace(".", ",") + "#DT#01,00000000" + "\n";
+                            var nhtexonere = string.Format("{0:0.000}", htva);
+                            line5 += ln2 + "#" + item.numerointerne + "#" + item.ffacturedate.ToShortDateString() + "##" + item.numerointerne + "#MONTANT H TVA#7071000000#" + nhtexonere.ToString().Replace(".", ",") + "#D#" + codefournisseur + "#33#FACTURE D'ACHAT F" + factnum + "#015#" + nhtexonere.ToString().Replace(".", ",") + "#DT#01,00000000" + "\n";
                             info = new UTF8Encoding(true).GetBytes(line5);
                             writer.Write(info, 0, info.Length);
 
