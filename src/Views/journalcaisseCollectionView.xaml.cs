@@ -435,15 +435,15 @@ namespace Galvalia.Views
                 }
                 DateTime? vdatedeb = datedebut is null ? null : datedebut.Value;
                 DateTime? vdatefin = datefin is null ? null : datefin.Value;
-                var modeeeetat = comboetat.SelectedIndex;
+                var modeetat = comboetat.SelectedIndex;
                 pb.UpdateProgress(20);
                 // Sessions are filtered by state: index 0 keeps open ones, 1 keeps closed ones, 2
                 // keeps both. Open sessions are tested only against the end date, on
                 // dateouverture, so an open session started before the range still shows. Closed
                 // sessions are tested on datecloture against both bounds.
                 var mylistcaisse = journalcaisse.GetjournalcaisseInfo3(mycontext.journalcaisses.Where(x => true &&
-                  ((modeeeetat == 0 || modeeeetat == 2) && x.isclosed == false && (datefin.HasValue ? x.dateouverture <= vdatefin.Value : true) ||
-                   (modeeeetat == 1 || modeeeetat == 2) && x.isclosed == true &&
+                  ((modeetat == 0 || modeetat == 2) && x.isclosed == false && (datefin.HasValue ? x.dateouverture <= vdatefin.Value : true) ||
+                   (modeetat == 1 || modeetat == 2) && x.isclosed == true &&
                    (datedebut.HasValue? x.datecloture >= vdatedeb.Value:true) && (datefin.HasValue ? x.datecloture <= vdatefin.Value : true)) && (issite ? distsiteid.Contains(x.siteid) : true)
                 ).AsNoTracking().OrderBy(x => x.dateouverture.Date));
                 pb.UpdateProgress(30);
@@ -772,12 +772,12 @@ namespace Galvalia.Views
                 {
 
                     var wind = new Microsoft.Win32.SaveFileDialog();
-                    var vxx = DateTime.Now;
+                    var maintenant = DateTime.Now;
                     // The timestamp is built as yyyyMMddHHmmss, so for example 5 March 2024 at
                     // 14:07:09 gives "20240305140709". Each default file name is unique to the
                     // second.
-                    var vvxx = "" + vxx.Year + vxx.Month.ToString("00") + vxx.Day.ToString("00") + vxx.Hour.ToString("00") + vxx.Minute.ToString("00") + vxx.Second.ToString("00");
-                    wind.FileName = "Cubereglement" + vvxx;
+                    var horodatage = "" + maintenant.Year + maintenant.Month.ToString("00") + maintenant.Day.ToString("00") + maintenant.Hour.ToString("00") + maintenant.Minute.ToString("00") + maintenant.Second.ToString("00");
+                    wind.FileName = "Cubereglement" + horodatage;
                     wind.DefaultExt = ".xlsx";
                     if (wind.ShowDialog() != true)
                     {
