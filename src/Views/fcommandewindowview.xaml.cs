@@ -2130,9 +2130,9 @@ namespace Galvalia.Views
         {
             try {
 
-                object quidd = e.Item.Tag;
+                object tag = e.Item.Tag;
 
-                if (quidd == null)
+                if (tag == null)
                 {
                     return;
                 }
@@ -2159,7 +2159,7 @@ namespace Galvalia.Views
 
 
 
-                switch (quidd.ToString())
+                switch (tag.ToString())
                 {
                     // descriptionart
                     case "0":
@@ -2218,11 +2218,11 @@ namespace Galvalia.Views
                     {
                         Detailvente dd = (Detailvente)qq;
 
-                        var dggg= MyDataContext.Listedets.Where(x=> x.produitid==dd.produitid && x.couleurlibelle==dd.couleurlibelle).ToList();
+                        var lignescouleur= MyDataContext.Listedets.Where(x=> x.produitid==dd.produitid && x.couleurlibelle==dd.couleurlibelle).ToList();
 
-                        var mggg= MyDataContext.LookUpproduits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
+                        var prod= MyDataContext.LookUpproduits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
 
-                        editmultiple ed = new editmultiple(MyDataContext.Entity.fcommandedate, 13, (long)dd.produitid, MyDataContext.Entity.fcommandeid, true, true, MyDataContext.Entity.siteid, null, 0, mggg, true,new ObservableCollection<object >( dggg));
+                        editmultiple ed = new editmultiple(MyDataContext.Entity.fcommandedate, 13, (long)dd.produitid, MyDataContext.Entity.fcommandeid, true, true, MyDataContext.Entity.siteid, null, 0, prod, true,new ObservableCollection<object >( lignescouleur));
 
                         ed.Closed += Me_Closed;
                         ed.iseditcolor = true;
@@ -2483,10 +2483,10 @@ namespace Galvalia.Views
                     {
                         Detailvente dd = (Detailvente)qq;
 
-                        var mggg = MyDataContext.LookUpproduits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
+                        var prod = MyDataContext.LookUpproduits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
 
 
-                        editmultiple ed = new editmultiple(MyDataContext.Entity.fcommandedate, 13, (long)dd.produitid, MyDataContext.Entity.fcommandeid, true, true, MyDataContext.Entity.siteid, null, 0, mggg,false,null);
+                        editmultiple ed = new editmultiple(MyDataContext.Entity.fcommandedate, 13, (long)dd.produitid, MyDataContext.Entity.fcommandeid, true, true, MyDataContext.Entity.siteid, null, 0, prod,false,null);
 
 
                         ed.Closed += Me_Closed;
@@ -2564,8 +2564,8 @@ namespace Galvalia.Views
                                 // remise/100)). VAT uses a base that already includes taxe1 and
                                 // taxe2. For ht 10, qty 2, remise 0, taxe1 1, taxe2 0 and tva 19:
                                 // base 20, vtaxe1 0.2, VAT 20 * 1.01 * 0.19 = 3.838.
-                                decimal tavaa1 = (kk.ht * Myqteaff * (1 - kk.remise / 100)) * (kk.taxe1 / 100);
-                                decimal tavaa2 = (kk.ht * Myqteaff * (1 - kk.remise / 100)) * (kk.taxe2 / 100);
+                                decimal Taxe1 = (kk.ht * Myqteaff * (1 - kk.remise / 100)) * (kk.taxe1 / 100);
+                                decimal Taxe2 = (kk.ht * Myqteaff * (1 - kk.remise / 100)) * (kk.taxe2 / 100);
                                 decimal Tva1 = (kk.ht * Myqteaff * (1 - kk.remise / 100)) * (1 + (kk.taxe1 + kk.taxe2) / 100) * (kk.tva / 100);
                                 decimal Myhtvendu1 = kk.ht * Myqteaff;
                                 decimal Myhtveduu1 = kk.ht * Myqteaff * (1 - kk.remise / 100);
@@ -2604,10 +2604,10 @@ namespace Galvalia.Views
                                     vtva = Tva1,
 
                                     taxe1 = kk.taxe1,
-                                    vtaxe1 = tavaa1,
+                                    vtaxe1 = Taxe1,
 
                                     taxe2 = kk.taxe2,
-                                    vtaxe2 = tavaa2,
+                                    vtaxe2 = Taxe2,
 
                                     taxe3 = 0,
                                     vtaxe3 = 0,
