@@ -44,9 +44,9 @@ namespace Galvalia.Views
                             {
                                 if (rr.detccid != null)
                                 {
-                                    var rrlaprod = db.detccs.Where(x => x.detccid == rr.detccid).FirstOrDefault();
-                                    if (rrlaprod != null)
-                                        lsls = db.detccs.Where(x => x.ccommandeid == rrlaprod.ccommandeid)
+                                    var lignecommande = db.detccs.Where(x => x.detccid == rr.detccid).FirstOrDefault();
+                                    if (lignecommande != null)
+                                        lsls = db.detccs.Where(x => x.ccommandeid == lignecommande.ccommandeid)
                                                       .Select(x => x.detccid)
                                                       .ToList();
                                 }
@@ -65,11 +65,11 @@ namespace Galvalia.Views
                             
                             // The lsls.Any filter becomes an IN list over the collected order line
                             // ids, and lines without an order link are excluded up front.
-                            var rro = db.detcbls.Where(x => x.cblid == Mydocumentid && x.detccid != null && lsls.Any(vv => vv == x.detccid)).ToList();
+                            var lignesliees = db.detcbls.Where(x => x.cblid == Mydocumentid && x.detccid != null && lsls.Any(vv => vv == x.detccid)).ToList();
 
-                            if (rro != null && rro.Count > 0)
+                            if (lignesliees != null && lignesliees.Count > 0)
                             {
-                                db.detcbls.RemoveRange(rro);
+                                db.detcbls.RemoveRange(lignesliees);
                                 db.SaveChanges();
                             }
                         }
@@ -201,39 +201,39 @@ namespace Galvalia.Views
                                     // Rows are loaded before removal so that the delete goes
                                     // through the change tracker; if none match, no SaveChanges is
                                     // issued for that case.
-                                    var rr = db.detcbls.Where(x => x.cblid==Mydocumentid && allitemids.Any(vv=>vv==x.detcblid)).ToList();
-                                    if(rr != null && rr.Count > 0)
+                                    var lignesbl = db.detcbls.Where(x => x.cblid==Mydocumentid && allitemids.Any(vv=>vv==x.detcblid)).ToList();
+                                    if(lignesbl != null && lignesbl.Count > 0)
                                     {
 
-                                        db.detcbls.RemoveRange(rr);
+                                        db.detcbls.RemoveRange(lignesbl);
                                         db.SaveChanges();
                                     }
                                     break;
                                 case 5:
-                                    var rrr = db.detcbrs.Where(x => x.cbrid == Mydocumentid && allitemids.Any(vv=>vv==x.detcbrid)).ToList();
-                                    if (rrr != null && rrr.Count > 0)
+                                    var lignesretour = db.detcbrs.Where(x => x.cbrid == Mydocumentid && allitemids.Any(vv=>vv==x.detcbrid)).ToList();
+                                    if (lignesretour != null && lignesretour.Count > 0)
                                     {
 
-                                        db.detcbrs.RemoveRange(rrr);
+                                        db.detcbrs.RemoveRange(lignesretour);
                                         db.SaveChanges();
                                     }
                                     break;
                                 case 3:
-                                    var rrrd = db.detcfactures.Where(x => x.cfactureid==Mydocumentid && allitemids.Any(vv=>vv==x.detcfactureid)).ToList();
-                                    if (rrrd != null && rrrd.Count > 0)
+                                    var lignesfacture = db.detcfactures.Where(x => x.cfactureid==Mydocumentid && allitemids.Any(vv=>vv==x.detcfactureid)).ToList();
+                                    if (lignesfacture != null && lignesfacture.Count > 0)
                                     {
 
-                                        db.detcfactures.RemoveRange(rrrd);
+                                        db.detcfactures.RemoveRange(lignesfacture);
                                         db.SaveChanges();
                                     }
                                     break;
                                 case 6:
                                     
-                                    var rrrt = db.detcavoirs.Where(x => x.cavoirid == Mydocumentid && allitemids.Any(vv=>vv==x.detcavoirid)).ToList();
-                                    if (rrrt != null && rrrt.Count > 0)
+                                    var lignesavoir = db.detcavoirs.Where(x => x.cavoirid == Mydocumentid && allitemids.Any(vv=>vv==x.detcavoirid)).ToList();
+                                    if (lignesavoir != null && lignesavoir.Count > 0)
                                     {
 
-                                        db.detcavoirs.RemoveRange(rrrt);
+                                        db.detcavoirs.RemoveRange(lignesavoir);
                                         db.SaveChanges();
                                     }
                                     break;
