@@ -184,7 +184,7 @@ namespace Galvalia.Views
                             // that supplier. Its fblid records only the first ticked note.
                             // Suppliers with no ticked child are skipped by the loop.
                             var fblid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
-                            var fff = new_context.ffactures.Add(new ffacture()
+                            var nouvellefacture = new_context.ffactures.Add(new ffacture()
                             {
                                 fblid = fblid,
                                 fournisseurid = ff.fournisseurid,
@@ -205,7 +205,7 @@ namespace Galvalia.Views
                                     {
                                         fblid = cc.id,
                                         detfblid = dd.detfblid,
-                                        ffactureid = fff.Entity.ffactureid,
+                                        ffactureid = nouvellefacture.Entity.ffactureid,
                                         siteid = dd.siteid,
                                         produitid = dd.produitid,
                                         description = dd.description,
@@ -386,7 +386,7 @@ namespace Galvalia.Views
                             // The credit note's fbrid is the first ticked return note. Suppliers
                             // with none ticked are skipped by the loop.
                             var fblid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
-                            var fff = new_context.favoirs.Add(new favoir()
+                            var nouvelavoir = new_context.favoirs.Add(new favoir()
                             {
                                 fbrid = fblid,
                                 fournisseurid = ff.fournisseurid,
@@ -404,7 +404,7 @@ namespace Galvalia.Views
                                     new_context.detfavoirs.Add(new detfavoir()
                                     {
                                         detfbrid = dd.detfbrid,
-                                        favoirid = fff.Entity.favoirid,
+                                        favoirid = nouvelavoir.Entity.favoirid,
                                         siteid = dd.siteid,
                                         produitid = dd.produitid,
                                         description = dd.description,
@@ -537,14 +537,14 @@ namespace Galvalia.Views
                 if (datefin != null)
                     mydatefin = datefin.Value.Date;
 
-                var myy = mycontext.fournisseurs.AsNoTracking().Select(x => new Model.fournisseur() { fournisseurid = x.fournisseurid, nom = x.nom, fournisseurcode = x.fournisseurcode }).ToList();
+                var lsfournisseurs = mycontext.fournisseurs.AsNoTracking().Select(x => new Model.fournisseur() { fournisseurid = x.fournisseurid, nom = x.nom, fournisseurcode = x.fournisseurcode }).ToList();
                 bool isfournisseur = false;
                 if (Selectedfournisseur != null)
                     isfournisseur = true;
                 // This second context is only read here to collect the ids that already exist in
                 // the target. It is opened without the flag, like the target context in Confirmer.
-                var my = new departmentContext();
-                var lsfbls2 = my.fbls.AsNoTracking().Select(x => x.fblid).ToList();
+                var contextecible = new departmentContext();
+                var lsfbls2 = contextecible.fbls.AsNoTracking().Select(x => x.fblid).ToList();
                 // Candidate delivery notes come from mycontext, the source opened with
                 // departmentContext(true), minus every id already present in the target opened
                 // with departmentContext(). A note that was already copied therefore drops out of
@@ -558,7 +558,7 @@ namespace Galvalia.Views
                 var lstblsp = mycontext.detfbls.AsNoTracking().Where(x => lsfbls.Contains(x.fblid) && x.siteid == mydbinit.mysite.siteid);
                 // Per-note totals are built from the detail lines: vtaxe1 goes into totaldc,
                 // vtaxe2 into totalfodec, vtva into totaltva, and totalttcnet into totalttc.
-                var gbp = lstblsp.GroupBy(v => new { v.fblid }).Select(x => new ParentTestData()
+                var totauxdocs = lstblsp.GroupBy(v => new { v.fblid }).Select(x => new ParentTestData()
                 {
                     id = x.Key.fblid,
                     totalht = x.Sum(j => j.totalht),
@@ -572,7 +572,7 @@ namespace Galvalia.Views
                 // The first join keeps only notes that have grouped lines. The second join matches
                 // against the supplier list already loaded in memory, so a note whose supplier is
                 // missing from that list is dropped.
-                var mpv = lsf.Join(gbp, l1 => l1.fblid, l2 => l2.id, (l1, l2) => new { l1, l2 }).Join(myy, h => h.l1.fournisseurid, l3 => l3.fournisseurid, (h, l3) => new ParentTestData()
+                var lsdetail = lsf.Join(totauxdocs, l1 => l1.fblid, l2 => l2.id, (l1, l2) => new { l1, l2 }).Join(lsfournisseurs, h => h.l1.fournisseurid, l3 => l3.fournisseurid, (h, l3) => new ParentTestData()
                 {
                     id = h.l2.id,
                     totalht = h.l2.totalht,
@@ -591,7 +591,7 @@ namespace Galvalia.Views
                 // This is one parent row per supplier, with the sums of its notes. The date and
                 // name come from the first note in the group, so the parent date is only one
                 // sample of its children's dates.
-                var ppv = mpv.GroupBy(v => new { v.fournisseurid }).Select(x => new ParentTestData()
+                var groupes = lsdetail.GroupBy(v => new { v.fournisseurid }).Select(x => new ParentTestData()
                 {
                     fournisseurid = x.Key.fournisseurid,
                     raison = x.FirstOrDefault().raison,
@@ -607,14 +607,14 @@ namespace Galvalia.Views
                     totalttc = x.Sum(j => j.totalttc)
                 });
                 Data = new ObservableCollection<ParentTestData>();
-                foreach (var hfkj in ppv)
+                foreach (var groupe in groupes)
                 {
-                    // The child rows are those from mpv for the same supplier. They become
+                    // The child rows are those from lsdetail for the same supplier. They become
                     // DetData, which is what Confirmer walks through for the lines the user
                     // ticked.
-                    var ghj = mpv.Where(x => x.fournisseurid == hfkj.fournisseurid).Select(x => new TestData() { id = x.id, fournisseurid = x.fournisseurid, raison = x.raison, fournisseurcode = x.fournisseurcode, numero = x.numero, totalht = x.totalht, remise = x.remise, totalhtnet = x.totalhtnet, date = x.date, totaldc = x.totaldc, totalfodec = x.totalfodec, totaltva = x.totaltva, totalttc = x.totalttc });
-                    hfkj.DetData = new ObservableCollection<TestData>(ghj);
-                    Data.Add(hfkj);
+                    var lignesgroupe = lsdetail.Where(x => x.fournisseurid == groupe.fournisseurid).Select(x => new TestData() { id = x.id, fournisseurid = x.fournisseurid, raison = x.raison, fournisseurcode = x.fournisseurcode, numero = x.numero, totalht = x.totalht, remise = x.remise, totalhtnet = x.totalhtnet, date = x.date, totaldc = x.totaldc, totalfodec = x.totalfodec, totaltva = x.totaltva, totalttc = x.totalttc });
+                    groupe.DetData = new ObservableCollection<TestData>(lignesgroupe);
+                    Data.Add(groupe);
                 }
                 RaisePropertyChanged("Data");
                 if (Data != null && Data.Any())
@@ -653,12 +653,12 @@ namespace Galvalia.Views
                 if (datefin != null)
                     mydatefin = datefin.Value.Date;
 
-                var myy = mycontext.fournisseurs.AsNoTracking().Select(x => new Model.fournisseur() { fournisseurid = x.fournisseurid, nom = x.nom, fournisseurcode = x.fournisseurcode }).ToList();
+                var lsfournisseurs = mycontext.fournisseurs.AsNoTracking().Select(x => new Model.fournisseur() { fournisseurid = x.fournisseurid, nom = x.nom, fournisseurcode = x.fournisseurcode }).ToList();
                 bool isfournisseur = false;
                 if (Selectedfournisseur != null)
                     isfournisseur = true;
-                var my = new departmentContext();
-                var lsfbrs2 = my.fbrs.AsNoTracking().Select(x => x.fbrid).ToList();
+                var contextecible = new departmentContext();
+                var lsfbrs2 = contextecible.fbrs.AsNoTracking().Select(x => x.fbrid).ToList();
                 // This mirrors the delivery-note filter on fbrs: ids already present in the target
                 // are excluded, open date bounds are allowed, the total must be positive, and the
                 // supplier filter is optional.
@@ -669,7 +669,7 @@ namespace Galvalia.Views
                 // As for delivery notes, only the current site's detail rows count toward the
                 // totals, and a return note without them is not listed.
                 var lstblsp = mycontext.detfbrs.AsNoTracking().Where(x => lsfbrs.Contains(x.fbrid) && x.siteid == mydbinit.mysite.siteid);
-                var gbp = lstblsp.GroupBy(v => new { v.fbrid }).Select(x => new ParentTestData()
+                var totauxdocs = lstblsp.GroupBy(v => new { v.fbrid }).Select(x => new ParentTestData()
                 {
                     id = x.Key.fbrid,
                     totalht = x.Sum(j => j.totalht),
@@ -680,7 +680,7 @@ namespace Galvalia.Views
                     totaltva = x.Sum(j => j.vtva),
                     totalttc = x.Sum(j => j.totalttcnet)
                 });
-                var mpv = lsf.Join(gbp, l1 => l1.fbrid, l2 => l2.id, (l1, l2) => new { l1, l2 }).Join(myy, h => h.l1.fournisseurid, l3 => l3.fournisseurid, (h, l3) => new ParentTestData()
+                var lsdetail = lsf.Join(totauxdocs, l1 => l1.fbrid, l2 => l2.id, (l1, l2) => new { l1, l2 }).Join(lsfournisseurs, h => h.l1.fournisseurid, l3 => l3.fournisseurid, (h, l3) => new ParentTestData()
                 {
                     id = h.l2.id,
                     totalht = h.l2.totalht,
@@ -696,7 +696,7 @@ namespace Galvalia.Views
                     fournisseurcode = l3.fournisseurcode,
                     numero = h.l1.fbrnumero
                 });
-                var ppv = mpv.GroupBy(v => new { v.fournisseurid }).Select(x => new ParentTestData()
+                var groupes = lsdetail.GroupBy(v => new { v.fournisseurid }).Select(x => new ParentTestData()
                 {
                     fournisseurid = x.Key.fournisseurid,
                     raison = x.FirstOrDefault().raison,
@@ -712,11 +712,11 @@ namespace Galvalia.Views
                     totalttc = x.Sum(j => j.totalttc)
                 });
                 Databr = new ObservableCollection<ParentTestData>();
-                foreach (var hfkj in ppv)
+                foreach (var groupe in groupes)
                 {
-                    var ghj = mpv.Where(x => x.fournisseurid == hfkj.fournisseurid).Select(x => new TestData() { id = x.id, fournisseurid = x.fournisseurid, raison = x.raison, fournisseurcode = x.fournisseurcode, numero = x.numero, totalht = x.totalht, remise = x.remise, totalhtnet = x.totalhtnet, date = x.date, totaldc = x.totaldc, totalfodec = x.totalfodec, totaltva = x.totaltva, totalttc = x.totalttc });
-                    hfkj.DetData = new ObservableCollection<TestData>(ghj);
-                    Databr.Add(hfkj);
+                    var lignesgroupe = lsdetail.Where(x => x.fournisseurid == groupe.fournisseurid).Select(x => new TestData() { id = x.id, fournisseurid = x.fournisseurid, raison = x.raison, fournisseurcode = x.fournisseurcode, numero = x.numero, totalht = x.totalht, remise = x.remise, totalhtnet = x.totalhtnet, date = x.date, totaldc = x.totaldc, totalfodec = x.totalfodec, totaltva = x.totaltva, totalttc = x.totalttc });
+                    groupe.DetData = new ObservableCollection<TestData>(lignesgroupe);
+                    Databr.Add(groupe);
                 }
                 RaisePropertyChanged("Databr");
                 if (Databr != null && Databr.Any())
