@@ -349,10 +349,10 @@ namespace Galvalia.Views
                             var numfacture = cfacture.Getnumber(context.cfactures.AsNoTracking(), ff.date.Year, 0);
                             // The first selected ticket becomes the invoice's cticketid. Rows
                             // with no selected child ticket are skipped by the loop above.
-                            var cttt = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
+                            var premierticketid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
                             var facture = context.cfactures.Add(new cfacture
                             {
-                                cticketid = cttt,
+                                cticketid = premierticketid,
                                 clientid = ff.clientid,
                                 cfacturenumero = numfacture,
                                 cfacturedate = ff.date,
@@ -586,10 +586,10 @@ namespace Galvalia.Views
                             var numfacture = cavoir.Getnumber(context.cavoirs.AsNoTracking(), ff.date.Year, 0);
                             // Same first-selected-ticket rule as the invoices. Rows with no
                             // selected child are skipped by the loop above.
-                            var cttt = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
+                            var premierticketid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
                             var facture = context.cavoirs.Add(new cavoir()
                             {
-                                cbrid = cttt,
+                                cbrid = premierticketid,
                                 clientid = ff.clientid,
                                 cavoirnumero = numfacture,
                                 cavoirdate = ff.date,
