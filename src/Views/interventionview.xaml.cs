@@ -396,19 +396,19 @@ namespace Galvalia.Views
                         try
                         {
                             dd.Database.BeginTransaction();
-                            var existtt = dd.detinterventions.Where(x => x.detinterventionid == MyCurrentItem.detinterventionid).FirstOrDefault();
-                            if (existtt != null)
+                            var ligne = dd.detinterventions.Where(x => x.detinterventionid == MyCurrentItem.detinterventionid).FirstOrDefault();
+                            if (ligne != null)
                             {
                                 // A line that has been copied into a delivery-note line must stay
                                 // in place, so the check runs before Remove.
-                                var excbltt = dd.detcbls.Where(x => x.detinterventionid == existtt.detinterventionid).FirstOrDefault();
-                                if (excbltt != null)
+                                var lignebl = dd.detcbls.Where(x => x.detinterventionid == ligne.detinterventionid).FirstOrDefault();
+                                if (lignebl != null)
                                 {
                                     DXMessageBox.Show("Erreur,Supression impossible Ligne transferé Utilisé");
                                     return;
                                 }
 
-                                dd.detinterventions.Remove(existtt);
+                                dd.detinterventions.Remove(ligne);
                                 dd.SaveChanges();
                             }
 
@@ -2846,7 +2846,7 @@ namespace Galvalia.Views
                 Window Wdd = new Window();
                 Wdd.Content = Myview;
                 Wdd.Title = "Transfert vers BL";
-                Wdd.Closed += new EventHandler(Trrr_Closed);
+                Wdd.Closed += new EventHandler(Transfert_Closed);
                 mydbinit.Showwindow(Wdd);
             }
             catch (Exception)
@@ -2855,7 +2855,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Trrr_Closed(object sender, EventArgs e)
+        private void Transfert_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -2905,17 +2905,17 @@ namespace Galvalia.Views
                         try
                         {
                             dd.Database.BeginTransaction();
-                            var existtt = dd.detinterventions.Where(x => x.detinterventionid == MyCurrentItem.detinterventionid).FirstOrDefault();
-                            if (existtt != null)
+                            var ligne = dd.detinterventions.Where(x => x.detinterventionid == MyCurrentItem.detinterventionid).FirstOrDefault();
+                            if (ligne != null)
                             {
-                                var excbltt = dd.detcbls.Where(x => x.detinterventionid == existtt.detinterventionid).FirstOrDefault();
-                                if (excbltt != null)
+                                var lignebl = dd.detcbls.Where(x => x.detinterventionid == ligne.detinterventionid).FirstOrDefault();
+                                if (lignebl != null)
                                 {
                                     DXMessageBox.Show("Erreur,Supression impossible Ligne transferé Utilisé");
                                     return;
                                 }
 
-                                dd.detinterventions.Remove(existtt);
+                                dd.detinterventions.Remove(ligne);
                                 dd.SaveChanges();
                             }
 
@@ -3013,10 +3013,10 @@ namespace Galvalia.Views
                 item.coutht = 0;
                 item.description = Mydescriptionproduit2;
 
-                var uu = mycontext.libelleinterventions.AsNoTracking().Where(x => x.libelleinterventionid == Mylibelleinterventionid).FirstOrDefault();
-                if (uu != null)
+                var libellechoisi = mycontext.libelleinterventions.AsNoTracking().Where(x => x.libelleinterventionid == Mylibelleinterventionid).FirstOrDefault();
+                if (libellechoisi != null)
                 {
-                    item.libelle = uu.libelle;
+                    item.libelle = libellechoisi.libelle;
 
                 }
                 item.typeid = 1;
