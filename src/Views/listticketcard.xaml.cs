@@ -99,12 +99,12 @@ namespace Galvalia.Views
             {
                 try
                 {
-                    var ddd =Listecaisses.Select(x => x.caisseid).ToList();
-                    if (ddd.Count > 0)
+                    var caisseids =Listecaisses.Select(x => x.caisseid).ToList();
+                    if (caisseids.Count > 0)
                     {
                         // Only journals still open (isclosed false) of the tills in Listecaisses
                         // count. Tickets from closed sessions never show here.
-                        var listid = mycontext.journalcaisses.AsNoTracking().Where(x => x.caisseid != null && ddd.Any(vv => vv == (int)x.caisseid) && x.isclosed == false).Select(x => x.journalcaisseid).ToList();
+                        var listid = mycontext.journalcaisses.AsNoTracking().Where(x => x.caisseid != null && caisseids.Any(vv => vv == (int)x.caisseid) && x.isclosed == false).Select(x => x.journalcaisseid).ToList();
 
                         
 
@@ -248,16 +248,16 @@ namespace Galvalia.Views
                 RaisePropertyChanged("Listedets");
             }
         }
-        private void remplirdet(cticket doccc)
+        private void remplirdet(cticket ticket)
         {
 
             try
             {
-                if (doccc != null)
+                if (ticket != null)
                 {
                     // The ticket is re-read without tracking so that netapayer reflects payments
                     // saved by the payment dialog or the refund code.
-                    MycurrentTicket = mycontext.ctickets.AsNoTracking().Where(x => x.cticketid == doccc.cticketid).FirstOrDefault();
+                    MycurrentTicket = mycontext.ctickets.AsNoTracking().Where(x => x.cticketid == ticket.cticketid).FirstOrDefault();
 
                     // Lines are shown by descending ordre, so the last entered line comes first.
                     Listedets = new ObservableCollection<Galvalia.ViewModels.Detailvente>(Galvalia.ViewModels.Detailvente.GetInfocticket(mycontext.detcticketviews.AsNoTracking().Where(x => x.documentid == MycurrentTicket.cticketid).OrderByDescending(x => x.ordre), 0));
@@ -334,11 +334,11 @@ namespace Galvalia.Views
             {
                 // The next credit-note number for the current year is read through mycontext,
                 // outside the transaction opened on mymodel.
-                long nemro = cavoir.Getnumber(mycontext.cavoirs, DateTime.Now.Year);
+                long numero = cavoir.Getnumber(mycontext.cavoirs, DateTime.Now.Year);
 
                 // The credit amount is the absolute amount due rounded to 3 decimals, e.g.
                 // -12.3456 gives 12.346. All header and line amounts use it, with no tax.
-                decimal vvv = decimal.Round(Math.Abs(CurrentCtickt.netapayer), 3);
+                decimal montantretour = decimal.Round(Math.Abs(CurrentCtickt.netapayer), 3);
                 using (var mymodel = new departmentContext())
                 {
                     try
@@ -346,7 +346,7 @@ namespace Galvalia.Views
 
                         mymodel.Database.BeginTransaction();
 
-                        cavoir newAvoir = new cavoir {cavoirnumero=nemro, cavoirdate=DateTime.Now, datecreation=DateTime.Now, clientid=CurrentCtickt.clientid, etatfactureid=1, modepieceid=CurrentCtickt.modepieceid, siteid=CurrentCtickt.siteid, totalbrutht=vvv, totalnetht=vvv, remise=0, totalqte=1, vremise=0, totalttc=vvv, totaltva=0, netapayer = vvv, droittimbre=0,cticketid= CurrentCtickt.cticketid };
+                        cavoir newAvoir = new cavoir {cavoirnumero=numero, cavoirdate=DateTime.Now, datecreation=DateTime.Now, clientid=CurrentCtickt.clientid, etatfactureid=1, modepieceid=CurrentCtickt.modepieceid, siteid=CurrentCtickt.siteid, totalbrutht=montantretour, totalnetht=montantretour, remise=0, totalqte=1, vremise=0, totalttc=montantretour, totaltva=0, netapayer = montantretour, droittimbre=0,cticketid= CurrentCtickt.cticketid };
                         mymodel.cavoirs.Add(newAvoir);
                         mymodel.SaveChanges();
                         // The single credit line uses the product whose label matches "bon
@@ -355,9 +355,9 @@ namespace Galvalia.Views
                         var  produitinfo = mycontext.produits.FirstOrDefault(x => x.produitlibelle.ToLower() == "bon d'achat");
                         // The saved credit note is read back by its number to get the generated id
                         // for the line.
-                        var ccgg = cavoir.Getfacture(mymodel.cavoirs, nemro);
+                        var avoircree = cavoir.Getfacture(mymodel.cavoirs, numero);
 
-                        mymodel.detcavoirs.Add(new detcavoir {cavoirid=ccgg.cavoirid,produitid=produitinfo.produitid,taxefamilleid= produitinfo.taxefamilleid,qte=1,ht=vvv,ttc=vvv,totalht=vvv,totalhtnet=vvv,totalttc=vvv,totalttcnet=vvv,remise=0,remise2=0,tva=0,vtva=0,taxe1=0,vtaxe1=0,taxe2=0,vtaxe2=0,taxe3=0,vtaxe3=0,taxe4=0,vtaxe4=0,siteid=CurrentCtickt.siteid,date=DateTime.Now });
+                        mymodel.detcavoirs.Add(new detcavoir {cavoirid=avoircree.cavoirid,produitid=produitinfo.produitid,taxefamilleid= produitinfo.taxefamilleid,qte=1,ht=montantretour,ttc=montantretour,totalht=montantretour,totalhtnet=montantretour,totalttc=montantretour,totalttcnet=montantretour,remise=0,remise2=0,tva=0,vtva=0,taxe1=0,vtaxe1=0,taxe2=0,vtaxe2=0,taxe3=0,vtaxe3=0,taxe4=0,vtaxe4=0,siteid=CurrentCtickt.siteid,date=DateTime.Now });
                         mymodel.SaveChanges();
 
                         // Header and line are committed together. On any error both are rolled
@@ -393,17 +393,17 @@ namespace Galvalia.Views
             {
 
                 mycontext.Database.BeginTransaction();
-                decimal vvv = decimal.Round(Math.Abs(CurrentCtickt.netapayer), 3);
+                decimal montantretour = decimal.Round(Math.Abs(CurrentCtickt.netapayer), 3);
                 // If an expense already exists for this ticket, nothing is written and the refund
                 // stops with an error, so a cash refund is recorded at most once per ticket.
-                var dfdf = mycontext.depenses.Where(x => x.cticketid == CurrentCtickt.cticketid).FirstOrDefault();
-                if(dfdf !=null)
+                var depenseexistante = mycontext.depenses.Where(x => x.cticketid == CurrentCtickt.cticketid).FirstOrDefault();
+                if(depenseexistante !=null)
                 {
                     throw new InvalidOperationException("Un retour argent existe déjà pour ce ticket.");
                 }    
                 // The refund is recorded as an expense labelled "Retour Argent" on the ticket's
                 // journal, with its site and branch taken from the current session.
-                mycontext.depenses.Add(new depense {siteid=mydbinit.mysite.siteid, date=DateTime.Now, echeance=DateTime.Now,montant=vvv,modereglementid=1,statusreglementid=2,agencebid=mydbinit.CurrentJournalCaisse.agencebid,numero="", libelle="Retour Argent",datecreation=DateTime.Now,familledepenseid=10,cticketid= CurrentCtickt.cticketid,clientid= CurrentCtickt.clientid,observation="",description="",journalcaisseid= CurrentCtickt.journalcaisseid });
+                mycontext.depenses.Add(new depense {siteid=mydbinit.mysite.siteid, date=DateTime.Now, echeance=DateTime.Now,montant=montantretour,modereglementid=1,statusreglementid=2,agencebid=mydbinit.CurrentJournalCaisse.agencebid,numero="", libelle="Retour Argent",datecreation=DateTime.Now,familledepenseid=10,cticketid= CurrentCtickt.cticketid,clientid= CurrentCtickt.clientid,observation="",description="",journalcaisseid= CurrentCtickt.journalcaisseid });
                 mycontext.SaveChanges();
 
                 mycontext.Database.CommitTransaction();
@@ -457,8 +457,8 @@ namespace Galvalia.Views
                 // leaves without printing or opening the drawer.
                 if(MycurrentTicket.retour && decimal.Round(MycurrentTicket.netapayer,3)< (0.1M))
                 {
-                    var rrss = MypopupRetour.Show("Ticket Retour N° :" + MycurrentTicket.cticketnumero.ToString() + " Montant :" + decimal.Round( Math.Abs(MycurrentTicket.netapayer),3).ToString());
-                    if (rrss == MypopupRetourResult.avoir && succes==false)
+                    var choix = MypopupRetour.Show("Ticket Retour N° :" + MycurrentTicket.cticketnumero.ToString() + " Montant :" + decimal.Round( Math.Abs(MycurrentTicket.netapayer),3).ToString());
+                    if (choix == MypopupRetourResult.avoir && succes==false)
                     {
                         if (!Genereravoire(MycurrentTicket))
                         {
@@ -467,7 +467,7 @@ namespace Galvalia.Views
                         succes = true;
 
                     }
-                    else if (rrss == MypopupRetourResult.retour_argent && succes == false)
+                    else if (choix == MypopupRetourResult.retour_argent && succes == false)
                     { 
                         Genererdepense(MycurrentTicket); 
                         succes = true;
@@ -514,19 +514,19 @@ namespace Galvalia.Views
                         UnitOfWorkFactory = null,
                         IsSharedTreeRoot = false
                     };
-                    var Compptit = string.Format("Reglement Ticket {0}", MycurrentTicket.cticketid);          
-                    var djjj = creglementcaisseViewModel.Create(null, mvmcinfo, Compptit);
-                    djjj.ParentViewModel = this;
+                    var docid = string.Format("Reglement Ticket {0}", MycurrentTicket.cticketid);          
+                    var reglementvm = creglementcaisseViewModel.Create(null, mvmcinfo, docid);
+                    reglementvm.ParentViewModel = this;
 
-                    creglementcaisseView creggg = new creglementcaisseView(MycurrentTicket, 1)
+                    creglementcaisseView creglement = new creglementcaisseView(MycurrentTicket, 1)
                 {
-                    DataContext = djjj
+                    DataContext = reglementvm
 
                 };
                 // Closing the dialog re-reads the ticket, so the remaining amount and list
                 // membership reflect the payment.
-                creggg.Closed += Creggg_Closed;
-                creggg.ShowDialog();
+                creglement.Closed += Creglement_Closed;
+                creglement.ShowDialog();
                 }    
                
             }
@@ -546,7 +546,7 @@ namespace Galvalia.Views
 
         }
 
-        private void Creggg_Closed(object sender, EventArgs e)
+        private void Creglement_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -581,9 +581,9 @@ namespace Galvalia.Views
                         // Tills offered for validation are the other tills of the current site
                         // whose config "modevalidationvente" equals "1". The current till is
                         // always excluded.
-                        var dddd = mycontext.caisseconfigs.AsNoTracking().Where(x => x.caisseid != mydbinit.mycaisse.caisseid && x.libelle == "modevalidationvente" && x.value=="1").ToList().Select(x => x.caisseid).Distinct().ToList(); ;
+                        var caissesvalidation = mycontext.caisseconfigs.AsNoTracking().Where(x => x.caisseid != mydbinit.mycaisse.caisseid && x.libelle == "modevalidationvente" && x.value=="1").ToList().Select(x => x.caisseid).Distinct().ToList(); ;
                        
-                            _Listecaisses = mycontext.caisses.AsNoTracking().Where(x => x.siteid == mydbinit.mysite.siteid && dddd.Any(vv => vv == x.caisseid)).ToList();
+                            _Listecaisses = mycontext.caisses.AsNoTracking().Where(x => x.siteid == mydbinit.mysite.siteid && caissesvalidation.Any(vv => vv == x.caisseid)).ToList();
 
                            
 
