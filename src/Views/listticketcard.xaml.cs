@@ -576,7 +576,6 @@ namespace Galvalia.Views
                     if (_Listecaisses == null)
 
                     {
-                       var ccccc = new List<int>();
 
                         // Tills offered for validation are the other tills of the current site
                         // whose config "modevalidationvente" equals "1". The current till is
