@@ -60,25 +60,25 @@ namespace Galvalia.Views
                             var reglst = dbe.creglementdets.Where(x => x.clientid == pp.clientid && x.typeid == 2 && x.documentid == pp.cblid).ToList();
                             if (reglst != null && reglst.Any())
                             {
-                                var detblll = dbe.detcbls.Where(x => x.cblid == pp.cblid).FirstOrDefault();
-                                if (detblll!=null)
+                                var lignebl = dbe.detcbls.Where(x => x.cblid == pp.cblid).FirstOrDefault();
+                                if (lignebl!=null)
                                 {
-                                    var factt = dbe.detcfactures.Where(x=>x.detcblid == detblll.detcblid).FirstOrDefault();
-                                    if (factt != null)
+                                    var lignefacture = dbe.detcfactures.Where(x=>x.detcblid == lignebl.detcblid).FirstOrDefault();
+                                    if (lignefacture != null)
                                     {
-                                        var ffa = dbe.cfactures.Where(x => x.clientid == pp.clientid && x.cfactureid == factt.cfactureid && x.netapayer > 0).FirstOrDefault();
-                                        if (ffa!=null)
+                                        var facture = dbe.cfactures.Where(x => x.clientid == pp.clientid && x.cfactureid == lignefacture.cfactureid && x.netapayer > 0).FirstOrDefault();
+                                        if (facture!=null)
                                         {
-                                            var reglstb = dbe.creglements.Where(x => x.clientid == pp.clientid && x.typeid == 2 && x.documentid == pp.cblid).ToList();
-                                            foreach(var rr in reglstb)
+                                            var reglements = dbe.creglements.Where(x => x.clientid == pp.clientid && x.typeid == 2 && x.documentid == pp.cblid).ToList();
+                                            foreach(var rr in reglements)
                                             {
-                                                dbe.Database.ExecuteSqlInterpolated($"update creglements set documentid={ffa.cfactureid},typeid=0 where  creglementid={rr.creglementid}");
+                                                dbe.Database.ExecuteSqlInterpolated($"update creglements set documentid={facture.cfactureid},typeid=0 where  creglementid={rr.creglementid}");
                                             }
-                                            var reglstv = dbe.creglementdets.Where(x => x.clientid == pp.clientid && x.typeid == 2 && x.documentid == pp.cblid).ToList();
-                                            foreach (var reg in reglstv)
+                                            var reglementdets = dbe.creglementdets.Where(x => x.clientid == pp.clientid && x.typeid == 2 && x.documentid == pp.cblid).ToList();
+                                            foreach (var reg in reglementdets)
                                             {
                                                 dbe.Database.ExecuteSqlInterpolated($"update creglements set typeid=0 where  creglementid={reg.creglementid} and clientid={reg.clientid}");
-                                                dbe.Database.ExecuteSqlInterpolated($"update creglementdets set documentid={ffa.cfactureid},typeid=0 where  creglementdetid={reg.creglementdetid} and clientid={reg.clientid}");
+                                                dbe.Database.ExecuteSqlInterpolated($"update creglementdets set documentid={facture.cfactureid},typeid=0 where  creglementdetid={reg.creglementdetid} and clientid={reg.clientid}");
                                             }
                                             dbe.SaveChanges();
 
