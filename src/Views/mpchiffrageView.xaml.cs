@@ -389,12 +389,12 @@ namespace Galvalia.Views
                 var frm = new exportinfo("mpchiffrage");
                 var gridexp = griddetprod;
                 var cls = Viewprod.VisibleColumns;
-                var xxx = new List<exportdata>();
+                var listexport = new List<exportdata>();
                 foreach (var item in cls)
                 {
-                    xxx.Add(new exportdata { colonne = item.FieldName, libelle = item.Header.ToString() });
+                    listexport.Add(new exportdata { colonne = item.FieldName, libelle = item.Header.ToString() });
                 }
-                frm.gridControl2.ItemsSource = xxx;
+                frm.gridControl2.ItemsSource = listexport;
                 frm.gridcontrolfinal = gridexp;
                 frm.Show();
             }
