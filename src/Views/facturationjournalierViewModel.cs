@@ -262,8 +262,8 @@ namespace Galvalia.Views
                             // the next number is taken, so later numbers in the same transaction
                             // take account of it.
                             var numefacturebr = cfacture.Getnumber(myctx.cfactures.AsNoTracking(), item.date.Year);
-                            var myctkch = item.DetData.Where(x => x.IsSelected);
-                            if (myctkch != null && myctkch.Any())
+                            var ticketscoches = item.DetData.Where(x => x.IsSelected);
+                            if (ticketscoches != null && ticketscoches.Any())
                             {
                                 cfacture ff = null;
                                 // The invoice is dated with the row's date, not today. It is
@@ -280,7 +280,7 @@ namespace Galvalia.Views
                                 // SaveChanges assigns cfactureid, and the detail lines need it as
                                 // their foreign key.
                                 myctx.SaveChanges();
-                                foreach (var it in myctkch)
+                                foreach (var it in ticketscoches)
                                 {
                                     myctx.detcfactures.Add(new Model.detcfacture()
                                     {
@@ -389,15 +389,15 @@ namespace Galvalia.Views
                             // A credit note is numbered from the saved credit notes of the year of
                             // the row's date.
                             var numefacturebr = Galvalia.Model.cavoir.Getnumber(myctx.cavoirs.AsNoTracking(), item.date.Year);
-                            var myctkch = item.DetData.Where(x => x.IsSelected);
-                            if (myctkch != null && myctkch.Any())
+                            var ticketscoches = item.DetData.Where(x => x.IsSelected);
+                            if (ticketscoches != null && ticketscoches.Any())
                             {
                                 Model.cavoir ff = null;
                                 ff = myctx.cavoirs.Add(new Model.cavoir()
                                 {
                                     // The id of the first selected detail line becomes cbrid,
                                     // the return document linked to the credit note.
-                                    cbrid = myctkch.First().id,
+                                    cbrid = ticketscoches.First().id,
                                     clientid = item.clientid,
                                     cavoirnumero = numefacturebr,
                                     cavoirdate = item.date,
@@ -406,7 +406,7 @@ namespace Galvalia.Views
 
                                 }).Entity;
                                 myctx.SaveChanges();
-                                foreach (var it in myctkch)
+                                foreach (var it in ticketscoches)
                                 {
                                     // For each selected return, its return lines for Mysiteid are
                                     // copied as they are. Taxes are not recomputed here, unlike on
@@ -514,8 +514,8 @@ namespace Galvalia.Views
                             pb.UpdateProgress(mytotal);
                             var myclt = myctx.clients.Where(x => x.clientid == item.clientid).FirstOrDefault();
                             List<Model.detcticket> myLsdetail = new List<Model.detcticket>();
-                            var myctkch = item.DetData.Where(x => x.IsSelected);
-                            if (myctkch != null && myctkch.Any())
+                            var ticketscoches = item.DetData.Where(x => x.IsSelected);
+                            if (ticketscoches != null && ticketscoches.Any())
                             {
                                 cfacture ff = null;
                                 if (this.Cfactureid > 0)
@@ -539,7 +539,7 @@ namespace Galvalia.Views
                                     }).Entity;
                                     myctx.SaveChanges();
                                 }
-                                foreach (var it in myctkch)
+                                foreach (var it in ticketscoches)
                                 {
                                     myctx.detcfactures.Add(new Model.detcfacture()
                                     {
@@ -655,7 +655,7 @@ namespace Galvalia.Views
                     var lsclientprin = mycontext.clients.AsNoTracking().Where(x=>x.isventecomptoir==false).ToList();
                     // These filters are built into the database query. A null date or a null
                     // Myclientid turns the matching filter off.
-                    var lstckelmt = mycontext.ctickets.AsNoTracking().Where(x => x.transfere == false
+                    var ticketsfiltres = mycontext.ctickets.AsNoTracking().Where(x => x.transfere == false
                     && x.totalttc > 0 &&  x.retour==false
                     && (issite == false || distsiteid.Any(vv => vv == x.siteid))
                     && (this.datedebut == null || x.cticketdate.Date == datedepart)
@@ -663,7 +663,7 @@ namespace Galvalia.Views
                     && (isall==false || Myclientid==null || x.clientid!=cltpassager.clientid)
                     && ( Myclientid == null || x.clientid == this.Myclientid)
                     ).ToList();
-                    var lsctickets=lstckelmt.Select(x=>x.cticketid).ToList();
+                    var lsctickets=ticketsfiltres.Select(x=>x.cticketid).ToList();
 
                     List<detcticket> detctickets = new List<detcticket>();
                     List<ParentTestData> mylstkel = new List<ParentTestData>();
@@ -919,7 +919,7 @@ namespace Galvalia.Views
                     var lsclientpassagersid = lsclientpassagers.Select(x => x.clientid).ToList();
                     // The dates here form a range, start through end inclusive. They are compared
                     // by calendar day only.
-                    var lstckelmt = mycontext.ctickets.AsNoTracking().Where(x => x.transfere == false
+                    var ticketsfiltres = mycontext.ctickets.AsNoTracking().Where(x => x.transfere == false
                     && x.totalttc > 0 && x.retour == false
                     && (issite == false || distsiteid.Any(vv => vv == x.siteid))
                     && x.clientid != cltpassager.clientid
@@ -927,7 +927,7 @@ namespace Galvalia.Views
                     && (this.datefin == null || x.cticketdate.Date <= mydatefin)
                     && (isclient == false || Myclientid == null || x.clientid == this.Myclientid)
                     ).ToList();
-                    var lsctickets = lstckelmt.Select(x => x.cticketid).ToList();
+                    var lsctickets = ticketsfiltres.Select(x => x.cticketid).ToList();
 
                     Data = new ObservableCollection<ParentTestData>();
                     List<detcticket> detctickets = new List<detcticket>();
