@@ -247,23 +247,23 @@ namespace Galvalia.Views
         }
 
 
-        private void focusedprecedentitem(object myii)
+        private void focusedprecedentitem(object champ)
         {
 
 
             try
             {
-                if (myii == null)
+                if (champ == null)
                 {
                     return;
                 }
 
-                if (myii is SpinEdit)
+                if (champ is SpinEdit)
                 {
-                    var myii1 = myii as SpinEdit;
-                    var pare = myii1.Parent;
+                    var txted = champ as SpinEdit;
+                    var pare = txted.Parent;
 #pragma warning disable CS8602 // Déréférencement d'une éventuelle référence null.
-                    if (myii1.TabIndex <= 0)
+                    if (txted.TabIndex <= 0)
 #pragma warning restore CS8602 // Déréférencement d'une éventuelle référence null.
                     {
                         return;
@@ -271,7 +271,7 @@ namespace Galvalia.Views
 
 #pragma warning disable CS8602 // Déréférencement d'une éventuelle référence null.
 #pragma warning disable CS8604 // Existence possible d'un argument de référence null.
-                    DevExpress.Xpf.LayoutControl.LayoutItem lb = dynamicInputPanel.FindChild<DevExpress.Xpf.LayoutControl.LayoutItem>("lb_" + myii1.Tag?.ToString());
+                    DevExpress.Xpf.LayoutControl.LayoutItem lb = dynamicInputPanel.FindChild<DevExpress.Xpf.LayoutControl.LayoutItem>("lb_" + txted.Tag?.ToString());
 #pragma warning restore CS8604 // Existence possible d'un argument de référence null.
 #pragma warning restore CS8602 // Déréférencement d'une éventuelle référence null.
                     if (lb != null)
@@ -290,11 +290,11 @@ namespace Galvalia.Views
                             {
                                 try
                                 {
-                                    var ctrlx = dynamicInputPanel.Children[currentIndex] as LayoutItem;
+                                    var layoutItem = dynamicInputPanel.Children[currentIndex] as LayoutItem;
 
-                                    if (ctrlx != null && ctrlx.TabIndex >= 0)
+                                    if (layoutItem != null && layoutItem.TabIndex >= 0)
                                     {
-                                        var uiele = ctrlx.Content;
+                                        var uiele = layoutItem.Content;
                                         if (uiele != null)
                                         {
                                             uiele.Focus();
@@ -636,7 +636,7 @@ namespace Galvalia.Views
             var myvente = "";
             var mydernierachat = "";
             var mydernieredateachat = "";
-            decimal daft = 0;
+            decimal dernierprixht = 0;
             try
             {
                 var showinfoachat = mydbinit.verifdroitbyname("showinfoachat");
@@ -681,13 +681,13 @@ namespace Galvalia.Views
                     // Unit price is the net total divided by quantity: a net total of 30.000 for 4
                     // units gives 7.500. A quantity of 0 or less gives 0 and hides the last-sale
                     // text.
-                    daft = currentdix.qte > 0 ? currentdix.totalhtnet / currentdix.qte : 0;
+                    dernierprixht = currentdix.qte > 0 ? currentdix.totalhtnet / currentdix.qte : 0;
 
                 }
-                var txtiji0 = "";
-                if (daft > 0 && !string.IsNullOrEmpty(mydernieredateachat))
+                var infoderniereevente = "";
+                if (dernierprixht > 0 && !string.IsNullOrEmpty(mydernieredateachat))
                 {
-                    txtiji0 = String.Format("Dernier VenteHT {0}  Le {1}", daft.ToString("0.000"), mydernieredateachat);
+                    infoderniereevente = String.Format("Dernier VenteHT {0}  Le {1}", dernierprixht.ToString("0.000"), mydernieredateachat);
                 }
 
                 // The cost price is shown only to users who have the showinfoachat right.
@@ -696,7 +696,7 @@ namespace Galvalia.Views
                     myvente = String.Format("PrixAchHT {0}", currentprod.prix_revient.ToString("0.000"));
                 }
 
-                mydernierachat = string.Format("{0}   PrixHT {1} PrixTTC {2}  {3}", currentprod.produitlibelle, currentprod.ht_vente.ToString("0.000"), currentprod.ttc_vente.ToString("0.000"), txtiji0);
+                mydernierachat = string.Format("{0}   PrixHT {1} PrixTTC {2}  {3}", currentprod.produitlibelle, currentprod.ht_vente.ToString("0.000"), currentprod.ttc_vente.ToString("0.000"), infoderniereevente);
 
 
 

@@ -175,14 +175,14 @@ public partial class framedetvente : UserControl, INotifyPropertyChanged
     /// content of the first item whose TabIndex is 0 or more. The loop stops at the first one found
     /// or at index 0.
     /// </summary>
-    private void focusedprecedentitem(object myii)
+    private void focusedprecedentitem(object champ)
     {
         try
         {
-            if (myii == null) { return; }
-            if (myii is SpinEdit)
+            if (champ == null) { return; }
+            if (champ is SpinEdit)
             {
-                SpinEdit txted = myii as SpinEdit;
+                SpinEdit txted = champ as SpinEdit;
                 var parenttxt = txted.Parent;
                 // An editor at tab index 0 or below is treated as the first one, so nothing comes
                 // before it.
