@@ -438,8 +438,8 @@ namespace Galvalia.Views
             try
             {
                 // The menu action is chosen by the Tag string, "0" to "6", set on each bar item.
-                var tagtoo = e.Item.Tag;
-                if (tagtoo == null) { return; }
+                var tag = e.Item.Tag;
+                if (tag == null) { return; }
                 Int64 prodid = 0;
                 produitsview prod = null;
 
@@ -452,7 +452,7 @@ namespace Galvalia.Views
                     }
                 }
 
-                switch (tagtoo.ToString())
+                switch (tag.ToString())
                 {
                     case "0":
                     
