@@ -80,14 +80,14 @@ namespace Galvalia.Views
                         Detailvente rr = (Detailvente)(griddet.CurrentItem);
                         // rr.id.Value throws when the line has no id yet, and the catch below
                         // swallows that, so the dialog never opens.
-                        var frmn = new EditdescriptionView(rr, Mytypeid, Mydocumentid, rr.id.Value);
+                        var editWindow = new EditdescriptionView(rr, Mytypeid, Mydocumentid, rr.id.Value);
                         var ww = Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
                         if (ww != null)
                         {
-                            frmn.Owner = ww;
-                            frmn.Topmost = true;
+                            editWindow.Owner = ww;
+                            editWindow.Topmost = true;
                         }
-                        var dialogresult = frmn.ShowDialog();
+                        var dialogresult = editWindow.ShowDialog();
                         if (dialogresult == true)
                         {
                             var c1 = griddet.Columns.Where(x => x.FieldName == "description").FirstOrDefault();
@@ -96,16 +96,16 @@ namespace Galvalia.Views
                                 int rh = gridview.FocusedRowHandle;
                                 // Writes through the grid so the cell shows the new text at once.
                                 // The row object is also assigned directly just below.
-                                griddet.SetCellValue(rh, c1, frmn.txtdescription.Text);
+                                griddet.SetCellValue(rh, c1, editWindow.txtdescription.Text);
                             }
                             var c2 = griddet.Columns.Where(x => x.FieldName == "descriptiontechnique").FirstOrDefault();
                             if (c2 != null)
                             {
                                 int rh = gridview.FocusedRowHandle;
-                                griddet.SetCellValue(rh, c2, frmn.txtdescriptiontechnique.Text);
+                                griddet.SetCellValue(rh, c2, editWindow.txtdescriptiontechnique.Text);
                             }
-                            rr.description = frmn.txtdescription.Text;
-                            rr.descriptiontechnique = frmn.txtdescriptiontechnique.Text;
+                            rr.description = editWindow.txtdescription.Text;
+                            rr.descriptiontechnique = editWindow.txtdescriptiontechnique.Text;
                             // focucednewrow moves focus to the entry fields, so the current item
                             // and row handle are saved here and restored after it.
                             var b1 = griddet.CurrentItem;
@@ -121,19 +121,19 @@ namespace Galvalia.Views
                 else
                 {
                     //  row 0
-                    var frmn = new EditdescriptionView(Row0, Mytypeid, Mydocumentid, 0);
+                    var editWindow = new EditdescriptionView(Row0, Mytypeid, Mydocumentid, 0);
                     var ww = Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
                     if (ww != null)
                     {
-                        frmn.Owner = ww;
-                        frmn.Topmost = true;
+                        editWindow.Owner = ww;
+                        editWindow.Topmost = true;
                     }
-                    var dialogresult = frmn.ShowDialog();
+                    var dialogresult = editWindow.ShowDialog();
                     if (dialogresult == true)
                     {
-                        Row0.description = frmn.txtdescription.Text;
-                        Row0.descriptiontechnique = frmn.txtdescriptiontechnique.Text;
-                        txtdescription.Text = frmn.txtdescription.Text;
+                        Row0.description = editWindow.txtdescription.Text;
+                        Row0.descriptiontechnique = editWindow.txtdescriptiontechnique.Text;
+                        txtdescription.Text = editWindow.txtdescription.Text;
                     }
                 }
             }
@@ -403,11 +403,11 @@ namespace Galvalia.Views
             {
                 // No unit of work factory is given here; the product view model is created with
                 // its own settings.
-                DevExpress.Mvvm.ViewModel.ViewModelInitInfo iii = new DevExpress.Mvvm.ViewModel.ViewModelInitInfo();
-                iii.UnitOfWorkFactory = null;
-                iii.IsSharedTreeRoot = false;
-                string xi = "produitViewNew" + System.DateTime.Now.ToLongDateString();
-                ProduitViewModel Prodvm = ProduitViewModel.Create(null, iii, xi, null, 1, false);
+                DevExpress.Mvvm.ViewModel.ViewModelInitInfo seed = new DevExpress.Mvvm.ViewModel.ViewModelInitInfo();
+                seed.UnitOfWorkFactory = null;
+                seed.IsSharedTreeRoot = false;
+                string tag = "produitViewNew" + System.DateTime.Now.ToLongDateString();
+                ProduitViewModel Prodvm = ProduitViewModel.Create(null, seed, tag, null, 1, false);
                 Prodvm.ParentViewModel = this;
                 wdd = new Window();
                 wdd.DataContext = Prodvm;
@@ -451,15 +451,15 @@ namespace Galvalia.Views
             try
             {
 
-                DevExpress.Mvvm.ViewModel.ViewModelInitInfo iii = new DevExpress.Mvvm.ViewModel.ViewModelInitInfo();
-                iii.PrimaryKey = produitid;
-                iii.UnitOfWorkFactory = null;
-                iii.IsSharedTreeRoot = false;
-                string xi = string.Format("Produit {0}", produitid);
+                DevExpress.Mvvm.ViewModel.ViewModelInitInfo seed = new DevExpress.Mvvm.ViewModel.ViewModelInitInfo();
+                seed.PrimaryKey = produitid;
+                seed.UnitOfWorkFactory = null;
+                seed.IsSharedTreeRoot = false;
+                string tag = string.Format("Produit {0}", produitid);
                 // This first Create call builds a view model that is not kept; the next line
                 // builds the one actually used by the window.
-                ProduitViewModel.Create(null, iii, xi, null, 1, false).ParentViewModel = this;
-                ProduitViewModel Prodvm = ProduitViewModel.Create(null, iii, xi, null, 1, false);
+                ProduitViewModel.Create(null, seed, tag, null, 1, false).ParentViewModel = this;
+                ProduitViewModel Prodvm = ProduitViewModel.Create(null, seed, tag, null, 1, false);
                 Prodvm.ParentViewModel = this;
                 wdd = new Window();
                 wdd.DataContext = Prodvm;
