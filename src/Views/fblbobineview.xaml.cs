@@ -996,9 +996,9 @@ namespace Galvalia.Views
                     // Rows are edited in the reel dialog only when the reel product was found.
                     if (Myproduit != null && Myproduit.typeproduitid == 77)
                     {
-                        var crrr = new addeditbobineView(this.Entity, rr, this, 15,false);
-                        crrr.Closed += Crrr_Closed;
-                        mydbinit.Showwindow(crrr); 
+                        var editbobine = new addeditbobineView(this.Entity, rr, this, 15,false);
+                        editbobine.Closed += Crrr_Closed;
+                        mydbinit.Showwindow(editbobine); 
                     }
                 }
             }
