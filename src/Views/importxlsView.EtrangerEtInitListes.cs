@@ -19,8 +19,8 @@ namespace Galvalia.Views
         {
             try
             {
-                // Each row's ItemArray is kept in column order, so index iii below reads the cell
-                // of colonnes[iii]. This assumes colonnes follows the DataTable column order.
+                // Each row's ItemArray is kept in column order, so index i below reads the cell
+                // of colonnes[i]. This assumes colonnes follows the DataTable column order.
                 var listofdata = dataTable.Rows.Cast<DataRow>();
                 List<object> lgs = new List<object>();
                 foreach (DataRow it in listofdata)
@@ -33,7 +33,7 @@ namespace Galvalia.Views
                 string namelist = "";
                 // This runs once per imported column. It gathers the distinct values of every
                 // column whose target is linked to a lookup table.
-                for (int iii = 0; iii < colonnes.Count; iii++)
+                for (int i = 0; i < colonnes.Count; i++)
                 {
                     List<string> listdata = new List<string>();
                     foreach (dynamic data in lgs)
@@ -42,7 +42,7 @@ namespace Galvalia.Views
                         {
                             // Source names are compared without regard to case, so "Famille" and
                             // "famille" match the same mapping.
-                            if (item.sourcecolumn.ToLower() == colonnes[iii].ToString().ToLower())
+                            if (item.sourcecolumn.ToLower() == colonnes[i].ToString().ToLower())
                             {
                                 // Only targets linked to a non-empty table name count. Other
                                 // columns gather nothing and are never saved.
@@ -58,13 +58,13 @@ namespace Galvalia.Views
                                         // A cell that cannot be read as a string throws here, such
                                         // as DBNull or a number. That row is then skipped for this
                                         // column.
-                                        string testst = data[iii];
+                                        string testst = data[i];
                                     }
                                     catch (Exception)
                                     {
                                         break;
                                     }
-                                    var vdata = data[iii];
+                                    var vdata = data[i];
                                     if (vdata != null)
                                     {
                                         // The Contains check keeps the list distinct. Rows holding
@@ -85,7 +85,7 @@ namespace Galvalia.Views
                     // A column whose cells were all empty or non-text produces no save call.
                     if (listdata.Count > 0)
                     {
-                        save_list_etr(namelist, colonnes[iii].ToString(), listdata);
+                        save_list_etr(namelist, colonnes[i].ToString(), listdata);
                     }
                 }
             }
