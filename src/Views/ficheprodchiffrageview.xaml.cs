@@ -976,13 +976,13 @@ namespace Galvalia.Views
                         // The new line goes last: its priority is the current highest priority
                         // plus one, or 0 when the sheet has no lines yet.
                         int pr = 0;
-                        var rsr = ctx.detficheprodchiffrages.Where(x =>x.ficheprodchiffrageid==Myentity.ficheprodchiffrageid && x.chiffrageid == chiffrageid && x.detchiffrageid == detchiffrageid)
+                        var derniereligne = ctx.detficheprodchiffrages.Where(x =>x.ficheprodchiffrageid==Myentity.ficheprodchiffrageid && x.chiffrageid == chiffrageid && x.detchiffrageid == detchiffrageid)
                                                               .OrderByDescending(x => x.priorite)
                                                               .ThenBy(x => x.detficheprodchiffrageid)
                                                               .FirstOrDefault();
-                        if (rsr != null)
+                        if (derniereligne != null)
                         {
-                            pr = rsr.priorite + 1;
+                            pr = derniereligne.priorite + 1;
                         }
 
 
@@ -1072,10 +1072,10 @@ namespace Galvalia.Views
                 var ficheprod = mycontext.ficheprodchiffrages.AsNoTracking().Where(x => x.chiffrageid == chiffrageid && x.detchiffrageid == detchiffrageid).FirstOrDefault();
                 if (ficheprod != null)
                 { 
-                    var rmm = Etatficheprods.Where(x => x.etatficheprodid == ficheprod.etatficheprodid).FirstOrDefault();
-                    if (rmm != null)
+                    var etat = Etatficheprods.Where(x => x.etatficheprodid == ficheprod.etatficheprodid).FirstOrDefault();
+                    if (etat != null)
                     {
-                        txtetatprod.Text = rmm.libelle;
+                        txtetatprod.Text = etat.libelle;
                     }
                 }
             }
