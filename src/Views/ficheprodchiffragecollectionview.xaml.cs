@@ -101,10 +101,10 @@ namespace Galvalia.Views
                 if (currentstatusid.ToString() == "3")
                 {
 
-                    var Vmm = DataContext as ficheprodchiffrageCollectionViewModel;
-                    if (Vmm is null) return;
+                    var Vm = DataContext as ficheprodchiffrageCollectionViewModel;
+                    if (Vm is null) return;
                     ficheprodchiffrage rset = gridControl.CurrentItem as ficheprodchiffrage;
-                    if (rset != null) Vmm.Edit(rset);
+                    if (rset != null) Vm.Edit(rset);
                 }
             }
             catch (Exception)
