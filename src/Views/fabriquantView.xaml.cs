@@ -131,13 +131,13 @@ public partial class fabriquantView : UserControl, INotifyPropertyChanged
                             DXMessageBox.Show("Libelle existe déja");
                             return;
                         }
-                        var vdst = ctx.fabriquants.Add(new fabriquant
+                        var ajout = ctx.fabriquants.Add(new fabriquant
                         {
                             libelle = this.txtlibelle.Text,
                             description = this.txtdescription.Text,
                         });
                         ctx.SaveChanges();
-                        var addedFab = vdst.Entity;
+                        var addedFab = ajout.Entity;
                     }
                     catch (Exception ex)
                     {
