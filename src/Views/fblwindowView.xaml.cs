@@ -189,9 +189,9 @@ namespace Galvalia.Views
                     bool newline = gridview.FocusedRowHandle == DataControlBase.NewItemRowHandle;
                     
                     var myp = MyDataContext.LookUpproduits.Where(x => x.produitid == rr.produitid).FirstOrDefault();
-                    editremiseView Crrr = new(MyDataContext.Entity, rr, MyDataContext, 15, newline,myp.qtecolisage);
-                    Crrr.Closed += Crrr_Closed1;
-                    mydbinit.Showwindow(Crrr);
+                    editremiseView editremise = new(MyDataContext.Entity, rr, MyDataContext, 15, newline,myp.qtecolisage);
+                    editremise.Closed += Crrr_Closed1;
+                    mydbinit.Showwindow(editremise);
                 }
             }
             catch (Exception ex)
@@ -231,13 +231,13 @@ namespace Galvalia.Views
             try
             {
                 int mydepartid = 1;
-                ViewModelInitInfo ccc = new()
+                ViewModelInitInfo seed = new()
                 {
                     UnitOfWorkFactory = null,
                     IsSharedTreeRoot = false,
                 };
                 var key = "produitViewNew" + DateTime.Now.ToLongDateString();
-                var vm = ProduitViewModel.Create(null, ccc, key, null, mydepartid, false);
+                var vm = ProduitViewModel.Create(null, seed, key, null, mydepartid, false);
                 vm.ParentViewModel = this;
                 wdd = new Window
                 {
@@ -277,15 +277,15 @@ namespace Galvalia.Views
             {
                 int mydepartid = 1;
                 int docid = 2;
-                ViewModelInitInfo ccc = new()
+                ViewModelInitInfo seed = new()
                 {
                     PrimaryKey = produitid,
                     UnitOfWorkFactory = null,
                     IsSharedTreeRoot = false,
                 };
                 var key = string.Format("Produit {0}", produitid);
-                ProduitViewModel.Create(null, ccc, key, null, mydepartid, false).ParentViewModel = this;
-                var vm = ProduitViewModel.Create(null, ccc, key, null, mydepartid, false);
+                ProduitViewModel.Create(null, seed, key, null, mydepartid, false).ParentViewModel = this;
+                var vm = ProduitViewModel.Create(null, seed, key, null, mydepartid, false);
                 vm.ParentViewModel = this;
                 wdd = new Window
                 {
@@ -310,9 +310,9 @@ namespace Galvalia.Views
             try
             {
                 focucednewrow();
-                produitshowView Crrr = new(this, 1, MyDataContext.Mysiteid);
-                Crrr.Closed += Crrr_Closed;
-                mydbinit.Showwindow(Crrr);
+                produitshowView produitshow = new(this, 1, MyDataContext.Mysiteid);
+                produitshow.Closed += Crrr_Closed;
+                mydbinit.Showwindow(produitshow);
             }
             catch (Exception ex)
             {
@@ -527,12 +527,12 @@ namespace Galvalia.Views
                             // The current item and row handle are kept because focucednewrow moves
                             // focus to the entry line; they are put back afterwards so the grid
                             // stays on the edited line.
-                            var iii = griddet.CurrentItem;
+                            var currentitem = griddet.CurrentItem;
                             var ff = gridview.FocusedRowHandle;
                             griddet.RefreshRow(ff);
                             focucednewrow();
                             gridview.FocusedRowHandle = ff;
-                            griddet.CurrentItem = iii;
+                            griddet.CurrentItem = currentitem;
                         }
                     }
                     else if (isrow0)
@@ -905,8 +905,8 @@ namespace Galvalia.Views
                     if (mydbinit.Istaillecouleur)
                     {
                         bool a = false;
-                        var aa = MyDataContext.Listedets.Where(x => x.produitid ==rr.produitid && x.id!=rr.id).FirstOrDefault();
-                        if (aa != null)
+                        var autreligne = MyDataContext.Listedets.Where(x => x.produitid ==rr.produitid && x.id!=rr.id).FirstOrDefault();
+                        if (autreligne != null)
                         {
                             if (DXMessageBox.Show(ViewResources.Confirmation_Caption, "Voulez vous supprimer l'article parent", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                             {
@@ -916,7 +916,7 @@ namespace Galvalia.Views
                         }
                         if(a==true)
                         {
-                            MyDataContext.deleterowdet(rr.id.Value,aa.produitid.Value);
+                            MyDataContext.deleterowdet(rr.id.Value,autreligne.produitid.Value);
                         }
                         else
                         {
@@ -1235,14 +1235,14 @@ namespace Galvalia.Views
             {
                 try
                 {
-                    ChoixColonneWindow Crrr = new("fblwindowView", "Detailvente", griddet);
-                    Crrr.Closed += Cc_Closed;
+                    ChoixColonneWindow choixcolonne = new("fblwindowView", "Detailvente", griddet);
+                    choixcolonne.Closed += Cc_Closed;
                     try
                     {
                         var w = Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
                         if (w != null)
                         {
-                            Crrr.Owner = w;
+                            choixcolonne.Owner = w;
 
                         }
 
@@ -1250,7 +1250,7 @@ namespace Galvalia.Views
                     catch (Exception)
                     {
                     }
-                    Crrr.ShowDialog();
+                    choixcolonne.ShowDialog();
                 }
                 catch (Exception ex)
                 {
@@ -1382,11 +1382,11 @@ namespace Galvalia.Views
                 }
 
                 var fbln = MyDataContext.Entity.fblnumero;
-                var tttc = MyDataContext.Entity.totalttc;
-                var ttc = MyDataContext.Entity.totalnetht;
+                var totalttc = MyDataContext.Entity.totalttc;
+                var totalnetht = MyDataContext.Entity.totalnetht;
                 var rrmise = MyDataContext.Entity.remise;
                 var vremise = MyDataContext.Entity.vremise;
-                var xbrutht = MyDataContext.Entity.totalbrutht;
+                var totalbrutht = MyDataContext.Entity.totalbrutht;
                 // The stamp amount is fixed at 0 here, so it does not change the discount value.
                 int timbre = 0;
                 decimal TotalBrut = 0;
@@ -1396,9 +1396,9 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    TotalBrut = tttc;
+                    TotalBrut = totalttc;
                 }
-                decimal vremisettc = TotalBrut - tttc;
+                decimal vremisettc = TotalBrut - totalttc;
                 vremisettc = vremisettc - timbre;
 
                 int tyid = 15;
@@ -1410,13 +1410,13 @@ namespace Galvalia.Views
                              { "Mytitle"," BL Achat N° : " + MyDataContext.Entity.fblnumero.ToString() },
                               {"Myinitnet",MyDataContext.Entity.totalttc },
                              { "Myinitbrutnet",TotalBrut },
-                                 {"Myinithtnet",ttc},
+                                 {"Myinithtnet",totalnetht},
                                  {"Myinitpremise",rrmise},
                                  { "Myinitvremise",vremise},
                                  {"Myvremisettc",vremisettc},
                              { "typeid",tyid},
                               {"Myinittimbre",timbre},
-                              {"Myinitht",xbrutht}
+                              {"Myinitht",totalbrutht}
                     });
 
                 mymremise.DataContext = mydcremise;
@@ -1558,14 +1558,14 @@ namespace Galvalia.Views
                     {
                         string elem_search_string = "lb_" + item.FieldName;
 
-                        var xx = TreeHelper.FindChild<DevExpress.Xpf.LayoutControl.LayoutItem>(dynamicInputPanel, elem_search_string);
-                        if (xx != null)
+                        var layoutItem = TreeHelper.FindChild<DevExpress.Xpf.LayoutControl.LayoutItem>(dynamicInputPanel, elem_search_string);
+                        if (layoutItem != null)
                         {
-                            layoutItems.Add(xx);
+                            layoutItems.Add(layoutItem);
                             // Removing and re-adding moves an existing item to the end of the
                             // panel, which keeps it in column order.
-                            dynamicInputPanel.Children.Remove(xx);
-                            dynamicInputPanel.Children.Add(xx);
+                            dynamicInputPanel.Children.Remove(layoutItem);
+                            dynamicInputPanel.Children.Add(layoutItem);
 
                         }
                         else
@@ -1749,10 +1749,10 @@ namespace Galvalia.Views
                     foreach (var item in exceptfields)
                     {
                         string elem_search_string2 = "lb_" + item.FieldName;
-                        var xx = TreeHelper.FindChild<DevExpress.Xpf.LayoutControl.LayoutItem>(dynamicInputPanel, elem_search_string2);
-                        if (xx != null)
+                        var layoutItem = TreeHelper.FindChild<DevExpress.Xpf.LayoutControl.LayoutItem>(dynamicInputPanel, elem_search_string2);
+                        if (layoutItem != null)
                         {
-                            xx.Visibility = Visibility.Collapsed;
+                            layoutItem.Visibility = Visibility.Collapsed;
                         }
                     }
 
@@ -1762,24 +1762,24 @@ namespace Galvalia.Views
                     {
                         if (col.FieldName == "action")
                         {
-                            double maxww = col.ActualWidth;
-                            btaddrow0.Width = maxww;
+                            double largeur = col.ActualWidth;
+                            btaddrow0.Width = largeur;
                             Canvas.SetLeft(btaddrow0, LabelTotalWidth);
                             LabelTotalWidth = LabelTotalWidth + col.ActualWidth;
                         }
                         else
                         {
                             string elem_search_string = "lb_" + col.FieldName;
-                            var xx = TreeHelper.FindChild<DevExpress.Xpf.LayoutControl.LayoutItem>(dynamicInputPanel, elem_search_string);
-                            if (xx != null)
+                            var layoutItem = TreeHelper.FindChild<DevExpress.Xpf.LayoutControl.LayoutItem>(dynamicInputPanel, elem_search_string);
+                            if (layoutItem != null)
                             {
-                                double maxww = col.ActualWidth;
-                                xx.Margin = new Thickness(0, 0, 0, 0);
+                                double largeur = col.ActualWidth;
+                                layoutItem.Margin = new Thickness(0, 0, 0, 0);
                                 // One pixel narrower than the column so the item border does not
                                 // push the next one out of line.
-                                xx.Width = maxww - 1;
-                                xx.MinWidth = maxww - 1;
-                                Canvas.SetLeft(xx, LabelTotalWidth);
+                                layoutItem.Width = largeur - 1;
+                                layoutItem.MinWidth = largeur - 1;
+                                Canvas.SetLeft(layoutItem, LabelTotalWidth);
                                 LabelTotalWidth = LabelTotalWidth + col.ActualWidth;
                             }
                         }
@@ -1810,9 +1810,9 @@ namespace Galvalia.Views
                 try
                 {
 
-                    fcomplement Crrr = new(MyDataContext, 2, MyDataContext.Entity.fblid);
-                    Crrr.Closed += Cmpp_Closed;
-                    Crrr.ShowDialog();
+                    fcomplement complement = new(MyDataContext, 2, MyDataContext.Entity.fblid);
+                    complement.Closed += Cmpp_Closed;
+                    complement.ShowDialog();
                 }
                 catch (Exception ex)
                 {
@@ -1844,9 +1844,9 @@ namespace Galvalia.Views
                     {
                         return;
                     }
-                    freglementfact Crrr = new(2, MyDataContext.Entity.netapayer, MyDataContext.Entity.fblid, MyDataContext.Entity.fournisseurid, MyDataContext.Entity.totalttc, 0);
-                    Crrr.Closed += Cmpp_Closed;
-                    Crrr.ShowDialog();
+                    freglementfact reglement = new(2, MyDataContext.Entity.netapayer, MyDataContext.Entity.fblid, MyDataContext.Entity.fournisseurid, MyDataContext.Entity.totalttc, 0);
+                    reglement.Closed += Cmpp_Closed;
+                    reglement.ShowDialog();
                 }
                 catch (Exception ex)
                 {
@@ -1882,8 +1882,8 @@ namespace Galvalia.Views
                     {
                         return;
                     }
-                    historiqueproduitView Crrr = new(null);
-                    Crrr.getparams(new Dictionary<string, object>
+                    historiqueproduitView historique = new(null);
+                    historique.getparams(new Dictionary<string, object>
                     {
                         {"documentid",docid},
                         { "typeid",typeid},
@@ -1893,7 +1893,7 @@ namespace Galvalia.Views
 
                     });
 
-                    Crrr.ShowDialog();
+                    historique.ShowDialog();
                 }
                 catch (Exception ex)
                 {
@@ -2183,19 +2183,19 @@ namespace Galvalia.Views
             {
                 try
                 {
-                    string mytiltexx = "";
+                    string mytitre = "";
                     List<Detailvente> ListDetailventexx = griddet.VisibleItems.OfType<object>().ToList().Select(x => x as Detailvente).ToList();
-                    mytiltexx = "Impression Code à Barre Reception Achat N° " + MyDataContext.Entity.fblnumero.ToString();
+                    mytitre = "Impression Code à Barre Reception Achat N° " + MyDataContext.Entity.fblnumero.ToString();
 
                     if (mydbinit.Istaillecouleur == true)
                     {
-                        barcodeprintctView Crrr = new(ListDetailventexx, mytiltexx, 15, false);
-                        Crrr.ShowDialog();
+                        barcodeprintctView barcodeprint = new(ListDetailventexx, mytitre, 15, false);
+                        barcodeprint.ShowDialog();
                     }
                     else
                     {
-                        barcodeprintctView Crrr = new(ListDetailventexx, mytiltexx, 15, false);
-                        Crrr.ShowDialog();
+                        barcodeprintctView barcodeprint = new(ListDetailventexx, mytitre, 15, false);
+                        barcodeprint.ShowDialog();
                     }
 
                 }
@@ -2385,14 +2385,14 @@ namespace Galvalia.Views
             {
                 try
                 {
-                    notedocView Crrr = new(MyDataContext, 15, MyDataContext.Entity.fblid);
-                    Crrr.Closed += Cmpp_Closed;
+                    notedocView notedoc = new(MyDataContext, 15, MyDataContext.Entity.fblid);
+                    notedoc.Closed += Cmpp_Closed;
                     try
                     {
                         var w = Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
                         if (w != null)
                         {
-                            Crrr.Owner = w;
+                            notedoc.Owner = w;
 
                         }
 
@@ -2402,7 +2402,7 @@ namespace Galvalia.Views
 
 
                     }
-                    Crrr.ShowDialog();
+                    notedoc.ShowDialog();
                 }
                 catch (Exception ex) { }
             }
