@@ -219,21 +219,21 @@ public partial class fbrwindowView : UserControl
             // -2147483647 is the DevExpress new-item row handle. The dialog is told whether the
             // line being edited is that row.
             System.Boolean isaddfacture = (gridview.FocusedRowHandle == -2147483647);
-            editremiseView crrr = new editremiseView(MyDataContext.Entity, rr, MyDataContext, 17, isaddfacture, 0);
-            crrr.Closed += Crrr_Closed1;
+            editremiseView editremise = new editremiseView(MyDataContext.Entity, rr, MyDataContext, 17, isaddfacture, 0);
+            editremise.Closed += Crrr_Closed1;
             try
             {
                 MetroWindow Mainform = System.Windows.Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
                 if (Mainform != null)
                 {
-                    crrr.Owner = Mainform;
+                    editremise.Owner = Mainform;
                 }
             }
             catch (Exception)
             {
 
             }
-            crrr.ShowDialog();
+            editremise.ShowDialog();
 
         }
         catch (Exception io)
@@ -334,9 +334,9 @@ public partial class fbrwindowView : UserControl
         try
         {
             focucednewrow();
-            produitshowView crrr = new produitshowView(this, 1, MyDataContext.Mysiteid);
-            crrr.Closed += Crrr_Closed;
-            mydbinit.Showwindow(crrr);
+            produitshowView produitshow = new produitshowView(this, 1, MyDataContext.Mysiteid);
+            produitshow.Closed += Crrr_Closed;
+            mydbinit.Showwindow(produitshow);
         }
         catch (Exception io)
         {
@@ -529,14 +529,14 @@ public partial class fbrwindowView : UserControl
             if (isrow0 == false && griddet.CurrentItem != null)
             {
                 Detailvente rr = (Detailvente)griddet.CurrentItem;
-                EditdescriptionView crrr = new EditdescriptionView(rr, 17, MyDataContext.Entity.fbrid, rr.id.Value);
+                EditdescriptionView editWindow = new EditdescriptionView(rr, 17, MyDataContext.Entity.fbrid, rr.id.Value);
                 MetroWindow Mainform = System.Windows.Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
                 if (Mainform != null)
                 {
-                    crrr.Owner = Mainform;
-                    crrr.Topmost = true;
+                    editWindow.Owner = Mainform;
+                    editWindow.Topmost = true;
                 }
-                System.Nullable<System.Boolean> fo = crrr.ShowDialog();
+                System.Nullable<System.Boolean> fo = editWindow.ShowDialog();
                 if (fo.HasValue && fo.Value)
                 {
                     {
@@ -547,7 +547,7 @@ public partial class fbrwindowView : UserControl
                         GridColumn cc = cols.FirstOrDefault();
                         if (cc != null)
                         {
-                            griddet.SetCellValue(gridview.FocusedRowHandle, cc, crrr.txtdescription.Text);
+                            griddet.SetCellValue(gridview.FocusedRowHandle, cc, editWindow.txtdescription.Text);
                         }
                     }
                     {
@@ -555,38 +555,38 @@ public partial class fbrwindowView : UserControl
                         GridColumn cc = cols.FirstOrDefault();
                         if (cc != null)
                         {
-                            griddet.SetCellValue(gridview.FocusedRowHandle, cc, crrr.txtdescriptiontechnique.Text);
+                            griddet.SetCellValue(gridview.FocusedRowHandle, cc, editWindow.txtdescriptiontechnique.Text);
                         }
                     }
 
-                    rr.description = crrr.txtdescription.Text;
-                    rr.descriptiontechnique = crrr.txtdescriptiontechnique.Text;
+                    rr.description = editWindow.txtdescription.Text;
+                    rr.descriptiontechnique = editWindow.txtdescriptiontechnique.Text;
                     // The focused item and handle are saved because focucednewrow moves focus to
                     // the entry row. Both are then restored so the user stays on the edited line.
-                    var hh = griddet.CurrentItem;
-                    var ji = gridview.FocusedRowHandle;
-                    griddet.RefreshRow(ji);
+                    var currentitem = griddet.CurrentItem;
+                    var rowhandle = gridview.FocusedRowHandle;
+                    griddet.RefreshRow(rowhandle);
                     focucednewrow();
-                    gridview.FocusedRowHandle = ji;
-                    griddet.CurrentItem = hh;
+                    gridview.FocusedRowHandle = rowhandle;
+                    griddet.CurrentItem = currentitem;
 
                 }
             }
             else if (isrow0)
             {
-                EditdescriptionView crrr = new EditdescriptionView(Row0, 17, MyDataContext.Entity.fbrid);
+                EditdescriptionView editWindow = new EditdescriptionView(Row0, 17, MyDataContext.Entity.fbrid);
                 MetroWindow Mainform = System.Windows.Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
                 if (Mainform != null)
                 {
-                    crrr.Owner = Mainform;
-                    crrr.Topmost = true;
+                    editWindow.Owner = Mainform;
+                    editWindow.Topmost = true;
                 }
-                System.Nullable<System.Boolean> fo = crrr.ShowDialog();
+                System.Nullable<System.Boolean> fo = editWindow.ShowDialog();
                 if (fo.HasValue && fo.Value)
                 {
-                    Row0.description = crrr.txtdescription.Text;
-                    Row0.descriptiontechnique = crrr.txtdescriptiontechnique.Text;
-                    txtdescription.Text = crrr.txtdescription.Text;
+                    Row0.description = editWindow.txtdescription.Text;
+                    Row0.descriptiontechnique = editWindow.txtdescriptiontechnique.Text;
+                    txtdescription.Text = editWindow.txtdescription.Text;
                 }
             }
         }
@@ -1505,12 +1505,12 @@ public partial class fbrwindowView : UserControl
             else if (griddet.CurrentItem != null && gridview.FocusedRowHandle != -2147483647)
             {
                 txtjournal.Text = "";
-                Detailvente rrr = griddet.CurrentItem as Detailvente;
-                if (rrr == null)
+                Detailvente ligne = griddet.CurrentItem as Detailvente;
+                if (ligne == null)
                 {
                     return;
                 }
-                MyDataContext.ShowMyJournal(rrr.produitid);
+                MyDataContext.ShowMyJournal(ligne.produitid);
             }
         }
         catch (Exception)
@@ -1893,8 +1893,8 @@ public partial class fbrwindowView : UserControl
     {
         try
         {
-            var ink = e.Item.Tag;
-            if (ink == null)
+            var tag = e.Item.Tag;
+            if (tag == null)
             {
                 return;
             }
@@ -1916,7 +1916,7 @@ public partial class fbrwindowView : UserControl
             catch (Exception)
             {
             }
-            switch (ink.ToString())
+            switch (tag.ToString())
             {
                 case "0":
                     editdescription(false);
