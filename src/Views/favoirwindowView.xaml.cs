@@ -135,9 +135,9 @@ namespace Galvalia.Views {
           // The handle value tested here marks the grid's new-item row; the editor is told whether
           // it works on an existing line.
           bool isnewrow = gridview.FocusedRowHandle == -2147483647;
-          editremiseView crrr = new editremiseView(MyDataContext.Entity, rr, MyDataContext, 13, isnewrow, 0);
-          crrr.Closed += Crrr_Closed1;
-          mydbinit.Showwindow(crrr);
+          editremiseView editremise = new editremiseView(MyDataContext.Entity, rr, MyDataContext, 13, isnewrow, 0);
+          editremise.Closed += Crrr_Closed1;
+          mydbinit.Showwindow(editremise);
         }
         return;
       } catch (Exception e1) {
@@ -212,13 +212,13 @@ namespace Galvalia.Views {
         // A view model is created here and another on the next line; only the second is bound to
         // the window.
         ProduitViewModel.Create(null, initInfo, message, null, 1, false).ParentViewModel = this;
-        ProduitViewModel ccc = ProduitViewModel.Create(null, initInfo, message, null, 1, false);
-        ccc.ParentViewModel = this;
+        ProduitViewModel produitvm = ProduitViewModel.Create(null, initInfo, message, null, 1, false);
+        produitvm.ParentViewModel = this;
 
         wdd = new Window();
-        wdd.DataContext = ccc;
+        wdd.DataContext = produitvm;
         wdd.Content = new produitView(2) {
-          DataContext = ccc
+          DataContext = produitvm
         };
         wdd.WindowState = WindowState.Maximized;
         wdd.Title = string.Format("Produit {0}", libelle);
@@ -251,9 +251,9 @@ namespace Galvalia.Views {
     private void Crrr_Closed(object sender, EventArgs e) {
       try {
 
-        var iii = sender as produitshowView;
-        if (iii.DialogResult == true) {
-          setproduct(iii.SelectedProduct);
+        var produitshow = sender as produitshowView;
+        if (produitshow.DialogResult == true) {
+          setproduct(produitshow.SelectedProduct);
         }
 
       } catch (Exception e1) {
@@ -1292,9 +1292,9 @@ namespace Galvalia.Views {
 
     private void linkcomplement_Click(object sender, RoutedEventArgs e) {
       try {
-        var frr = new fcomplement(MyDataContext, 6, MyDataContext.Entity.favoirid);
-        frr.Closed += Cmpp_Closed;
-        mydbinit.Showwindow(frr);
+        var complement = new fcomplement(MyDataContext, 6, MyDataContext.Entity.favoirid);
+        complement.Closed += Cmpp_Closed;
+        mydbinit.Showwindow(complement);
       } catch (Exception e1) {
       }
     }
@@ -1311,9 +1311,9 @@ namespace Galvalia.Views {
       try {
         if (!MyDataContext.Isedit)
           return;
-        var frr = new freglementfact(2, MyDataContext.Entity.netapayer, MyDataContext.Entity.favoirid, MyDataContext.Entity.fournisseurid, MyDataContext.Entity.totalttc, 0);
-        frr.Closed += Cmpp_Closed;
-        mydbinit.Showwindow(frr);
+        var reglement = new freglementfact(2, MyDataContext.Entity.netapayer, MyDataContext.Entity.favoirid, MyDataContext.Entity.fournisseurid, MyDataContext.Entity.totalttc, 0);
+        reglement.Closed += Cmpp_Closed;
+        mydbinit.Showwindow(reglement);
       } catch (Exception ex) { }
     }
 
@@ -1584,8 +1584,8 @@ namespace Galvalia.Views {
       try {
         if (MyDataContext.IsNew())
           return;
-        import crrr = new import(18);
-        var isok = crrr.ShowDialog();
+        import importview = new import(18);
+        var isok = importview.ShowDialog();
         if (isok == true) {
           var mylastdet = MyDataContext.Listedets.LastOrDefault();
           int indexorder = 0;
@@ -1595,11 +1595,11 @@ namespace Galvalia.Views {
           using (var mycontext2 = new departmentContext()) {
             try {
               pb = new ProgressDialog();
-              pb.SetProgressProprity(1, mycalcul.Count(crrr.Mydataimport) + 10, false);
+              pb.SetProgressProprity(1, mycalcul.Count(importview.Mydataimport) + 10, false);
               pb.Show();
               pb.UpdateProgress(10);
               mycontext2.Database.BeginTransaction();
-              foreach (var mydet in crrr.Mydataimport) {
+              foreach (var mydet in importview.Mydataimport) {
                 decimal qte = mydet.qte;
                 indexorder = indexorder + 1;
                 // Taxes are computed on the net HT after discount; TVA also includes taxe1 and
@@ -1662,9 +1662,9 @@ namespace Galvalia.Views {
 
     private void linknote_Click(object sender, RoutedEventArgs e) {
       try {
-        var frr = new notedocView(this.MyDataContext, 18, MyDataContext.Entity.favoirid);
-        frr.Closed += Cmpp_Closed;
-        mydbinit.Showwindow(frr);
+        var notedoc = new notedocView(this.MyDataContext, 18, MyDataContext.Entity.favoirid);
+        notedoc.Closed += Cmpp_Closed;
+        mydbinit.Showwindow(notedoc);
       } catch (Exception ex) {
       }
     }
