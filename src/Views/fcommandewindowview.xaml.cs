@@ -226,10 +226,10 @@ namespace Galvalia.Views
                     // that it can treat it differently from a saved line.
                     bool IsNewrow = gridview.FocusedRowHandle == DevExpress.Xpf.Grid.GridControl.NewItemRowHandle ? true : false;
 
-                    editremiseView crrr = new editremiseView(MyDataContext.Entity, dd, MyDataContext, 13, IsNewrow, 0);
+                    editremiseView editremise = new editremiseView(MyDataContext.Entity, dd, MyDataContext, 13, IsNewrow, 0);
 
-                    crrr.Closed += Crrr_Closed1;
-                    mydbinit.Showwindow(crrr);
+                    editremise.Closed += Crrr_Closed1;
+                    mydbinit.Showwindow(editremise);
 
                 }
 
@@ -353,9 +353,9 @@ namespace Galvalia.Views
 
                 focucednewrow();
 
-                produitshowView crrr = new produitshowView(this,1, MyDataContext.Mysiteid);
-                    crrr.Closed += Crrr_Closed;
-                    mydbinit.Showwindow(crrr);
+                produitshowView produitshow = new produitshowView(this,1, MyDataContext.Mysiteid);
+                    produitshow.Closed += Crrr_Closed;
+                    mydbinit.Showwindow(produitshow);
 
 
             }
