@@ -458,21 +458,21 @@ public partial class ffacturewindowView : UserControl
 								{
 									if (dep.produits.Where((produit x) => x.produitid == dd.produitid).FirstOrDefault() == null)
 									{
-										produit prrrorigine = listproduit.Where((produit x) => x.produitid == dd.produitid).FirstOrDefault();
-										if (prrrorigine != null)
+										produit produitorigine = listproduit.Where((produit x) => x.produitid == dd.produitid).FirstOrDefault();
+										if (produitorigine != null)
 										{
-											if (dep.familles.Where((famille x) => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
+											if (dep.familles.Where((famille x) => x.familleid == produitorigine.familleid).FirstOrDefault() == null)
 											{
-												famille famille = listfamilles.Where((famille x) => x.familleid == prrrorigine.familleid).FirstOrDefault();
+												famille famille = listfamilles.Where((famille x) => x.familleid == produitorigine.familleid).FirstOrDefault();
 												if (famille != null)
 												{
 													dep.familles.Add(famille);
 													dep.SaveChanges();
 												}
 											}
-											if (dep.sousfamilles.Where((sousfamille x) => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
+											if (dep.sousfamilles.Where((sousfamille x) => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault() == null)
 											{
-												sousfamille sousfamille = listsousfamilles.Where((sousfamille x) => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
+												sousfamille sousfamille = listsousfamilles.Where((sousfamille x) => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault();
 												if (sousfamille != null)
 												{
 													dep.sousfamilles.Add(sousfamille);
@@ -481,29 +481,29 @@ public partial class ffacturewindowView : UserControl
 											}
 											dep.produits.Add(new produit
 											{
-												produitid = prrrorigine.produitid,
-												produitcode = prrrorigine.produitcode,
-												produitlibelle = prrrorigine.produitlibelle,
-												produitlibellecourt = prrrorigine.produitlibellecourt,
-												typeproduitid = prrrorigine.typeproduitid,
-												familleid = prrrorigine.familleid,
-												sousfamilleid = prrrorigine.sousfamilleid,
-												reference = prrrorigine.reference,
-												uniteid = prrrorigine.uniteid,
-												ht_achat = prrrorigine.ht_achat,
-												ttc_achat = prrrorigine.ttc_achat,
-												ht_vente = prrrorigine.ht_vente,
-												ht_vente2 = prrrorigine.ht_vente2,
-												ttc_vente = prrrorigine.ttc_vente,
-												ttc_vente2 = prrrorigine.ttc_vente2,
-												fodecachat = prrrorigine.fodecachat,
-												dcachat = prrrorigine.dcachat,
-												fodecvente = prrrorigine.fodecvente,
-												dcvente = prrrorigine.dcvente,
-												tvaachat = prrrorigine.tvaachat,
-												tvavente = prrrorigine.tvavente,
-												taxefamilleid = prrrorigine.taxefamilleid,
-												barcode2 = prrrorigine.barcode2
+												produitid = produitorigine.produitid,
+												produitcode = produitorigine.produitcode,
+												produitlibelle = produitorigine.produitlibelle,
+												produitlibellecourt = produitorigine.produitlibellecourt,
+												typeproduitid = produitorigine.typeproduitid,
+												familleid = produitorigine.familleid,
+												sousfamilleid = produitorigine.sousfamilleid,
+												reference = produitorigine.reference,
+												uniteid = produitorigine.uniteid,
+												ht_achat = produitorigine.ht_achat,
+												ttc_achat = produitorigine.ttc_achat,
+												ht_vente = produitorigine.ht_vente,
+												ht_vente2 = produitorigine.ht_vente2,
+												ttc_vente = produitorigine.ttc_vente,
+												ttc_vente2 = produitorigine.ttc_vente2,
+												fodecachat = produitorigine.fodecachat,
+												dcachat = produitorigine.dcachat,
+												fodecvente = produitorigine.fodecvente,
+												dcvente = produitorigine.dcvente,
+												tvaachat = produitorigine.tvaachat,
+												tvavente = produitorigine.tvavente,
+												taxefamilleid = produitorigine.taxefamilleid,
+												barcode2 = produitorigine.barcode2
 											});
 											dep.SaveChanges();
 										}

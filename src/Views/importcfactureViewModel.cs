@@ -116,11 +116,11 @@ namespace Galvalia.Views
                                 // sub-family before the line that references it is written.
                                 if (db.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault() == null)
                                 {
-                                    var prrrorigine = dbold.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
-                                    if (prrrorigine != null)
+                                    var produitorigine = dbold.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
+                                    if (produitorigine != null)
                                     {
-                                        CopierFamilleSousfamille(db, dbold, prrrorigine);
-                                        db.produits.Add(new Model.produit { produitid = prrrorigine.produitid, produitcode = prrrorigine.produitcode, produitlibelle = prrrorigine.produitlibelle, produitlibellecourt = prrrorigine.produitlibellecourt, typeproduitid = prrrorigine.typeproduitid, familleid = prrrorigine.familleid, sousfamilleid = prrrorigine.sousfamilleid, reference = prrrorigine.reference, uniteid = prrrorigine.uniteid, ht_achat = prrrorigine.ht_achat, ttc_achat = prrrorigine.ttc_achat, ht_vente = prrrorigine.ht_vente, ht_vente2 = prrrorigine.ht_vente2, ttc_vente = prrrorigine.ttc_vente, ttc_vente2 = prrrorigine.ttc_vente2, fodecachat = prrrorigine.fodecachat, dcachat = prrrorigine.dcachat, fodecvente = prrrorigine.fodecvente, dcvente = prrrorigine.dcvente, tvaachat = prrrorigine.tvaachat, tvavente = prrrorigine.tvavente, taxefamilleid = prrrorigine.taxefamilleid, barcode2 = prrrorigine.barcode2 });
+                                        CopierFamilleSousfamille(db, dbold, produitorigine);
+                                        db.produits.Add(new Model.produit { produitid = produitorigine.produitid, produitcode = produitorigine.produitcode, produitlibelle = produitorigine.produitlibelle, produitlibellecourt = produitorigine.produitlibellecourt, typeproduitid = produitorigine.typeproduitid, familleid = produitorigine.familleid, sousfamilleid = produitorigine.sousfamilleid, reference = produitorigine.reference, uniteid = produitorigine.uniteid, ht_achat = produitorigine.ht_achat, ttc_achat = produitorigine.ttc_achat, ht_vente = produitorigine.ht_vente, ht_vente2 = produitorigine.ht_vente2, ttc_vente = produitorigine.ttc_vente, ttc_vente2 = produitorigine.ttc_vente2, fodecachat = produitorigine.fodecachat, dcachat = produitorigine.dcachat, fodecvente = produitorigine.fodecvente, dcvente = produitorigine.dcvente, tvaachat = produitorigine.tvaachat, tvavente = produitorigine.tvavente, taxefamilleid = produitorigine.taxefamilleid, barcode2 = produitorigine.barcode2 });
                                         // This save writes the family, sub-family and product
                                         // together, inside the same transaction.
                                         db.SaveChanges();
@@ -235,14 +235,14 @@ namespace Galvalia.Views
                             {
                                 if (db.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault() == null)
                                 {
-                                    var prrrorigine = dbold.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
-                                    if (prrrorigine != null)
+                                    var produitorigine = dbold.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
+                                    if (produitorigine != null)
                                     {
                                        
-                                        CopierFamilleSousfamille(db, dbold, prrrorigine);
+                                        CopierFamilleSousfamille(db, dbold, produitorigine);
                                         // The product is copied together with its family and
                                         // sub-family when they are missing.
-                                        db.produits.Add(new Model.produit { produitid = prrrorigine.produitid, produitcode = prrrorigine.produitcode, produitlibelle = prrrorigine.produitlibelle, produitlibellecourt = prrrorigine.produitlibellecourt, typeproduitid = prrrorigine.typeproduitid, familleid = prrrorigine.familleid, sousfamilleid = prrrorigine.sousfamilleid, reference = prrrorigine.reference, uniteid = prrrorigine.uniteid, ht_achat = prrrorigine.ht_achat, ttc_achat = prrrorigine.ttc_achat, ht_vente = prrrorigine.ht_vente, ht_vente2 = prrrorigine.ht_vente2, ttc_vente = prrrorigine.ttc_vente, ttc_vente2 = prrrorigine.ttc_vente2, fodecachat = prrrorigine.fodecachat, dcachat = prrrorigine.dcachat, fodecvente = prrrorigine.fodecvente, dcvente = prrrorigine.dcvente, tvaachat = prrrorigine.tvaachat, tvavente = prrrorigine.tvavente, taxefamilleid = prrrorigine.taxefamilleid, barcode2 = prrrorigine.barcode2 });
+                                        db.produits.Add(new Model.produit { produitid = produitorigine.produitid, produitcode = produitorigine.produitcode, produitlibelle = produitorigine.produitlibelle, produitlibellecourt = produitorigine.produitlibellecourt, typeproduitid = produitorigine.typeproduitid, familleid = produitorigine.familleid, sousfamilleid = produitorigine.sousfamilleid, reference = produitorigine.reference, uniteid = produitorigine.uniteid, ht_achat = produitorigine.ht_achat, ttc_achat = produitorigine.ttc_achat, ht_vente = produitorigine.ht_vente, ht_vente2 = produitorigine.ht_vente2, ttc_vente = produitorigine.ttc_vente, ttc_vente2 = produitorigine.ttc_vente2, fodecachat = produitorigine.fodecachat, dcachat = produitorigine.dcachat, fodecvente = produitorigine.fodecvente, dcvente = produitorigine.dcvente, tvaachat = produitorigine.tvaachat, tvavente = produitorigine.tvavente, taxefamilleid = produitorigine.taxefamilleid, barcode2 = produitorigine.barcode2 });
                                         db.SaveChanges();
 
                                     }
@@ -304,20 +304,20 @@ namespace Galvalia.Views
         }
 
         // Copies the product's family and sub-family from dbold into db when db does not have them.
-        private static void CopierFamilleSousfamille(Model.departmentContext db, Model.departmentContext dbold, Model.produit prrrorigine)
+        private static void CopierFamilleSousfamille(Model.departmentContext db, Model.departmentContext dbold, Model.produit produitorigine)
         {
-            if (db.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
+            if (db.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault() == null)
             {
-                var fam = dbold.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
+                var fam = dbold.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault();
                 if (fam != null)
                 {
                     db.familles.Add(fam);
                 }
 
             }
-            if (db.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
+            if (db.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault() == null)
             {
-                var sousfam = dbold.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
+                var sousfam = dbold.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault();
                 if (sousfam != null)
                 {
                     db.sousfamilles.Add(sousfam);

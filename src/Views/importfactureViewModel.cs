@@ -159,17 +159,17 @@ namespace Galvalia.Views
                                 {
                                     if (qlu.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault() is null)
                                     {
-                                        var prrrorigine = contextsourcebous.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
-                                        if (prrrorigine != null)
+                                        var produitorigine = contextsourcebous.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
+                                        if (produitorigine != null)
                                         {
                                             // The famille and sous-famille are attached before the
                                             // produit is added, so the produit's references exist
                                             // when the SaveChanges below runs. Entities tracked by
                                             // contextsourcebous are added directly to qlu here
                                             // rather than copied.
-                                            if (qlu.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() is null)
+                                            if (qlu.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault() is null)
                                             {
-                                                var fc = contextsourcebous.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
+                                                var fc = contextsourcebous.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault();
                                                 if (fc != null)
                                                 {
 
@@ -177,9 +177,9 @@ namespace Galvalia.Views
                                                 }
 
                                             }
-                                            if (qlu.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() is null)
+                                            if (qlu.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault() is null)
                                             {
-                                                var fsc = contextsourcebous.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
+                                                var fsc = contextsourcebous.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault();
                                                 if (fsc != null)
                                                 {
 
@@ -190,7 +190,7 @@ namespace Galvalia.Views
 
 
 
-                                            qlu.produits.Add(new produit() { produitid = prrrorigine.produitid, produitcode = prrrorigine.produitcode, produitlibelle = prrrorigine.produitlibelle, produitlibellecourt = prrrorigine.produitlibellecourt, typeproduitid = prrrorigine.typeproduitid, familleid = prrrorigine.familleid, sousfamilleid = prrrorigine.sousfamilleid, reference = prrrorigine.reference, uniteid = prrrorigine.uniteid, ht_achat = prrrorigine.ht_achat, ttc_achat = prrrorigine.ttc_achat, ht_vente = prrrorigine.ht_vente, ht_vente2 = prrrorigine.ht_vente2, ttc_vente = prrrorigine.ttc_vente, ttc_vente2 = prrrorigine.ttc_vente2, fodecachat = prrrorigine.fodecachat, dcachat = prrrorigine.dcachat, fodecvente = prrrorigine.fodecvente, dcvente = prrrorigine.dcvente, tvaachat = prrrorigine.tvaachat, tvavente = prrrorigine.tvavente, taxefamilleid = prrrorigine.taxefamilleid, barcode2 = prrrorigine.barcode2 });
+                                            qlu.produits.Add(new produit() { produitid = produitorigine.produitid, produitcode = produitorigine.produitcode, produitlibelle = produitorigine.produitlibelle, produitlibellecourt = produitorigine.produitlibellecourt, typeproduitid = produitorigine.typeproduitid, familleid = produitorigine.familleid, sousfamilleid = produitorigine.sousfamilleid, reference = produitorigine.reference, uniteid = produitorigine.uniteid, ht_achat = produitorigine.ht_achat, ttc_achat = produitorigine.ttc_achat, ht_vente = produitorigine.ht_vente, ht_vente2 = produitorigine.ht_vente2, ttc_vente = produitorigine.ttc_vente, ttc_vente2 = produitorigine.ttc_vente2, fodecachat = produitorigine.fodecachat, dcachat = produitorigine.dcachat, fodecvente = produitorigine.fodecvente, dcvente = produitorigine.dcvente, tvaachat = produitorigine.tvaachat, tvavente = produitorigine.tvavente, taxefamilleid = produitorigine.taxefamilleid, barcode2 = produitorigine.barcode2 });
                                             qlu.SaveChanges();
                                         }
                                     }
@@ -367,10 +367,10 @@ namespace Galvalia.Views
                             {
                                 if ( qlu.produits.FirstOrDefault(x => x.produitid == dd.produitid) is null)
                                 {
-                                    var prrrorigine = contexteceur.produits.FirstOrDefault(x => x.produitid == dd.produitid);
-                                    if (prrrorigine != null)
+                                    var produitorigine = contexteceur.produits.FirstOrDefault(x => x.produitid == dd.produitid);
+                                    if (produitorigine != null)
                                     {
-                                        qlu.produits.Add(new produit() { produitid = prrrorigine.produitid, produitcode = prrrorigine.produitcode, produitlibelle = prrrorigine.produitlibelle, produitlibellecourt = prrrorigine.produitlibellecourt, typeproduitid = prrrorigine.typeproduitid, familleid = prrrorigine.familleid, sousfamilleid = prrrorigine.sousfamilleid, reference = prrrorigine.reference, uniteid = prrrorigine.uniteid, ht_achat = prrrorigine.ht_achat, ttc_achat = prrrorigine.ttc_achat, ht_vente = prrrorigine.ht_vente, ht_vente2 = prrrorigine.ht_vente2, ttc_vente = prrrorigine.ttc_vente, ttc_vente2 = prrrorigine.ttc_vente2, fodecachat = prrrorigine.fodecachat, dcachat = prrrorigine.dcachat, fodecvente = prrrorigine.fodecvente, dcvente = prrrorigine.dcvente, tvaachat = prrrorigine.tvaachat, tvavente = prrrorigine.tvavente, taxefamilleid = prrrorigine.taxefamilleid, barcode2 = prrrorigine.barcode2 });
+                                        qlu.produits.Add(new produit() { produitid = produitorigine.produitid, produitcode = produitorigine.produitcode, produitlibelle = produitorigine.produitlibelle, produitlibellecourt = produitorigine.produitlibellecourt, typeproduitid = produitorigine.typeproduitid, familleid = produitorigine.familleid, sousfamilleid = produitorigine.sousfamilleid, reference = produitorigine.reference, uniteid = produitorigine.uniteid, ht_achat = produitorigine.ht_achat, ttc_achat = produitorigine.ttc_achat, ht_vente = produitorigine.ht_vente, ht_vente2 = produitorigine.ht_vente2, ttc_vente = produitorigine.ttc_vente, ttc_vente2 = produitorigine.ttc_vente2, fodecachat = produitorigine.fodecachat, dcachat = produitorigine.dcachat, fodecvente = produitorigine.fodecvente, dcvente = produitorigine.dcvente, tvaachat = produitorigine.tvaachat, tvavente = produitorigine.tvavente, taxefamilleid = produitorigine.taxefamilleid, barcode2 = produitorigine.barcode2 });
                                         qlu.SaveChanges();
                                     }
                                 }
@@ -410,10 +410,10 @@ namespace Galvalia.Views
                             {
                                 if (qlu.produits.FirstOrDefault(x => x.produitid == dd.produitid) is null)
                                 {
-                                    var prrrorigine = contexteceur.produits.FirstOrDefault(x => x.produitid == dd.produitid);
-                                    if (prrrorigine != null)
+                                    var produitorigine = contexteceur.produits.FirstOrDefault(x => x.produitid == dd.produitid);
+                                    if (produitorigine != null)
                                     {
-                                        qlu.produits.Add(new produit() { produitid = prrrorigine.produitid, produitcode = prrrorigine.produitcode, produitlibelle = prrrorigine.produitlibelle, produitlibellecourt = prrrorigine.produitlibellecourt, typeproduitid = prrrorigine.typeproduitid, familleid = prrrorigine.familleid, sousfamilleid = prrrorigine.sousfamilleid, reference = prrrorigine.reference, uniteid = prrrorigine.uniteid, ht_achat = prrrorigine.ht_achat, ttc_achat = prrrorigine.ttc_achat, ht_vente = prrrorigine.ht_vente, ht_vente2 = prrrorigine.ht_vente2, ttc_vente = prrrorigine.ttc_vente, ttc_vente2 = prrrorigine.ttc_vente2, fodecachat = prrrorigine.fodecachat, dcachat = prrrorigine.dcachat, fodecvente = prrrorigine.fodecvente, dcvente = prrrorigine.dcvente, tvaachat = prrrorigine.tvaachat, tvavente = prrrorigine.tvavente, taxefamilleid = prrrorigine.taxefamilleid, barcode2 = prrrorigine.barcode2 });
+                                        qlu.produits.Add(new produit() { produitid = produitorigine.produitid, produitcode = produitorigine.produitcode, produitlibelle = produitorigine.produitlibelle, produitlibellecourt = produitorigine.produitlibellecourt, typeproduitid = produitorigine.typeproduitid, familleid = produitorigine.familleid, sousfamilleid = produitorigine.sousfamilleid, reference = produitorigine.reference, uniteid = produitorigine.uniteid, ht_achat = produitorigine.ht_achat, ttc_achat = produitorigine.ttc_achat, ht_vente = produitorigine.ht_vente, ht_vente2 = produitorigine.ht_vente2, ttc_vente = produitorigine.ttc_vente, ttc_vente2 = produitorigine.ttc_vente2, fodecachat = produitorigine.fodecachat, dcachat = produitorigine.dcachat, fodecvente = produitorigine.fodecvente, dcvente = produitorigine.dcvente, tvaachat = produitorigine.tvaachat, tvavente = produitorigine.tvavente, taxefamilleid = produitorigine.taxefamilleid, barcode2 = produitorigine.barcode2 });
                                         qlu.SaveChanges();
                                     }
                                 }
@@ -518,10 +518,10 @@ namespace Galvalia.Views
                                 {
                                     if (qlu.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault() is null)
                                     {
-                                        var prrrorigine = contextsourcebous.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
-                                        if (prrrorigine != null)
+                                        var produitorigine = contextsourcebous.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
+                                        if (produitorigine != null)
                                         {
-                                            qlu.produits.Add(new produit() { produitid = prrrorigine.produitid, produitcode = prrrorigine.produitcode, produitlibelle = prrrorigine.produitlibelle, produitlibellecourt = prrrorigine.produitlibellecourt, typeproduitid = prrrorigine.typeproduitid, familleid = prrrorigine.familleid, sousfamilleid = prrrorigine.sousfamilleid, reference = prrrorigine.reference, uniteid = prrrorigine.uniteid, ht_achat = prrrorigine.ht_achat, ttc_achat = prrrorigine.ttc_achat, ht_vente = prrrorigine.ht_vente, ht_vente2 = prrrorigine.ht_vente2, ttc_vente = prrrorigine.ttc_vente, ttc_vente2 = prrrorigine.ttc_vente2, fodecachat = prrrorigine.fodecachat, dcachat = prrrorigine.dcachat, fodecvente = prrrorigine.fodecvente, dcvente = prrrorigine.dcvente, tvaachat = prrrorigine.tvaachat, tvavente = prrrorigine.tvavente, taxefamilleid = prrrorigine.taxefamilleid, barcode2 = prrrorigine.barcode2 });
+                                            qlu.produits.Add(new produit() { produitid = produitorigine.produitid, produitcode = produitorigine.produitcode, produitlibelle = produitorigine.produitlibelle, produitlibellecourt = produitorigine.produitlibellecourt, typeproduitid = produitorigine.typeproduitid, familleid = produitorigine.familleid, sousfamilleid = produitorigine.sousfamilleid, reference = produitorigine.reference, uniteid = produitorigine.uniteid, ht_achat = produitorigine.ht_achat, ttc_achat = produitorigine.ttc_achat, ht_vente = produitorigine.ht_vente, ht_vente2 = produitorigine.ht_vente2, ttc_vente = produitorigine.ttc_vente, ttc_vente2 = produitorigine.ttc_vente2, fodecachat = produitorigine.fodecachat, dcachat = produitorigine.dcachat, fodecvente = produitorigine.fodecvente, dcvente = produitorigine.dcvente, tvaachat = produitorigine.tvaachat, tvavente = produitorigine.tvavente, taxefamilleid = produitorigine.taxefamilleid, barcode2 = produitorigine.barcode2 });
                                             qlu.SaveChanges();
                                         }
                                     }

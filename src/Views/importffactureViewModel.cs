@@ -181,56 +181,56 @@ namespace Galvalia.Views
                                 // at the SaveChanges after it.
                                 if (dpc.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault() == null)
                                 {
-                                    var prrrorigine =
+                                    var produitorigine =
                                         _mycontext.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
 
 
-                                    if (prrrorigine != null)
+                                    if (produitorigine != null)
                                     {
-                                        if (dpc.familles.Where(x => x.familleid == prrrorigine.familleid)
+                                        if (dpc.familles.Where(x => x.familleid == produitorigine.familleid)
                                                 .FirstOrDefault() == null)
                                         {
                                             var facille = _mycontext.familles
-                                                .Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
+                                                .Where(x => x.familleid == produitorigine.familleid).FirstOrDefault();
                                             // This adds the entity instance read from the source
                                             // context, not a copy. Unlike the supplier and
                                             // product, all of its values are taken as loaded.
                                             if (facille != null) dpc.familles.Add(facille);
                                         }
 
-                                        if (dpc.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid)
+                                        if (dpc.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid)
                                                  .FirstOrDefault() == null)
                                         {
                                             var sousfamille = _mycontext.sousfamilles
-                                                .Where(x => x.sousfamilleid == prrrorigine.sousfamilleid)
+                                                .Where(x => x.sousfamilleid == produitorigine.sousfamilleid)
                                                 .FirstOrDefault();
                                             if (sousfamille != null) dpc.sousfamilles.Add(sousfamille);
                                         }
                                         dpc.produits.Add(new produit
                                         {
-                                            produitid = prrrorigine.produitid,
-                                            produitcode = prrrorigine.produitcode,
-                                            produitlibelle = prrrorigine.produitlibelle,
-                                            produitlibellecourt = prrrorigine.produitlibellecourt,
-                                            typeproduitid = prrrorigine.typeproduitid,
-                                            familleid = prrrorigine.familleid,
-                                            sousfamilleid = prrrorigine.sousfamilleid,
-                                            reference = prrrorigine.reference,
-                                            uniteid = prrrorigine.uniteid,
-                                            ht_achat = prrrorigine.ht_achat,
-                                            ttc_achat = prrrorigine.ttc_achat,
-                                            ht_vente = prrrorigine.ht_vente,
-                                            ht_vente2 = prrrorigine.ht_vente2,
-                                            ttc_vente = prrrorigine.ttc_vente,
-                                            ttc_vente2 = prrrorigine.ttc_vente2,
-                                            fodecachat = prrrorigine.fodecachat,
-                                            dcachat = prrrorigine.dcachat,
-                                            fodecvente = prrrorigine.fodecvente,
-                                            dcvente = prrrorigine.dcvente,
-                                            tvaachat = prrrorigine.tvaachat,
-                                            tvavente = prrrorigine.tvavente,
-                                            taxefamilleid = prrrorigine.taxefamilleid,
-                                            barcode2 = prrrorigine.barcode2,
+                                            produitid = produitorigine.produitid,
+                                            produitcode = produitorigine.produitcode,
+                                            produitlibelle = produitorigine.produitlibelle,
+                                            produitlibellecourt = produitorigine.produitlibellecourt,
+                                            typeproduitid = produitorigine.typeproduitid,
+                                            familleid = produitorigine.familleid,
+                                            sousfamilleid = produitorigine.sousfamilleid,
+                                            reference = produitorigine.reference,
+                                            uniteid = produitorigine.uniteid,
+                                            ht_achat = produitorigine.ht_achat,
+                                            ttc_achat = produitorigine.ttc_achat,
+                                            ht_vente = produitorigine.ht_vente,
+                                            ht_vente2 = produitorigine.ht_vente2,
+                                            ttc_vente = produitorigine.ttc_vente,
+                                            ttc_vente2 = produitorigine.ttc_vente2,
+                                            fodecachat = produitorigine.fodecachat,
+                                            dcachat = produitorigine.dcachat,
+                                            fodecvente = produitorigine.fodecvente,
+                                            dcvente = produitorigine.dcvente,
+                                            tvaachat = produitorigine.tvaachat,
+                                            tvavente = produitorigine.tvavente,
+                                            taxefamilleid = produitorigine.taxefamilleid,
+                                            barcode2 = produitorigine.barcode2,
                                         });
                                         dpc.SaveChanges();
                                     }
@@ -361,35 +361,35 @@ namespace Galvalia.Views
                             {
                                 if (dpc.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault() == null)
                                 {
-                                    var prrrorigine =
+                                    var produitorigine =
                                         _mycontext.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
-                                    if (prrrorigine != null)
+                                    if (produitorigine != null)
                                     {
                                         dpc.produits.Add(new produit
                                         {
-                                            produitid = prrrorigine.produitid,
-                                            produitcode = prrrorigine.produitcode,
-                                            produitlibelle = prrrorigine.produitlibelle,
-                                            produitlibellecourt = prrrorigine.produitlibellecourt,
-                                            typeproduitid = prrrorigine.typeproduitid,
-                                            familleid = prrrorigine.familleid,
-                                            sousfamilleid = prrrorigine.sousfamilleid,
-                                            reference = prrrorigine.reference,
-                                            uniteid = prrrorigine.uniteid,
-                                            ht_achat = prrrorigine.ht_achat,
-                                            ttc_achat = prrrorigine.ttc_achat,
-                                            ht_vente = prrrorigine.ht_vente,
-                                            ht_vente2 = prrrorigine.ht_vente2,
-                                            ttc_vente = prrrorigine.ttc_vente,
-                                            ttc_vente2 = prrrorigine.ttc_vente2,
-                                            fodecachat = prrrorigine.fodecachat,
-                                            dcachat = prrrorigine.dcachat,
-                                            fodecvente = prrrorigine.fodecvente,
-                                            dcvente = prrrorigine.dcvente,
-                                            tvaachat = prrrorigine.tvaachat,
-                                            tvavente = prrrorigine.tvavente,
-                                            taxefamilleid =  prrrorigine.taxefamilleid,
-                                            barcode2 = prrrorigine.barcode2,
+                                            produitid = produitorigine.produitid,
+                                            produitcode = produitorigine.produitcode,
+                                            produitlibelle = produitorigine.produitlibelle,
+                                            produitlibellecourt = produitorigine.produitlibellecourt,
+                                            typeproduitid = produitorigine.typeproduitid,
+                                            familleid = produitorigine.familleid,
+                                            sousfamilleid = produitorigine.sousfamilleid,
+                                            reference = produitorigine.reference,
+                                            uniteid = produitorigine.uniteid,
+                                            ht_achat = produitorigine.ht_achat,
+                                            ttc_achat = produitorigine.ttc_achat,
+                                            ht_vente = produitorigine.ht_vente,
+                                            ht_vente2 = produitorigine.ht_vente2,
+                                            ttc_vente = produitorigine.ttc_vente,
+                                            ttc_vente2 = produitorigine.ttc_vente2,
+                                            fodecachat = produitorigine.fodecachat,
+                                            dcachat = produitorigine.dcachat,
+                                            fodecvente = produitorigine.fodecvente,
+                                            dcvente = produitorigine.dcvente,
+                                            tvaachat = produitorigine.tvaachat,
+                                            tvavente = produitorigine.tvavente,
+                                            taxefamilleid =  produitorigine.taxefamilleid,
+                                            barcode2 = produitorigine.barcode2,
                                         });
                                         dpc.SaveChanges();
                                     }

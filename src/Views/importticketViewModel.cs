@@ -261,12 +261,12 @@ namespace Galvalia.Views
                                     // insert below does not point at an absent product.
                                     if (context.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault() == null)
                                     {
-                                        var prrrorigine = nouvcontext.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
-                                        if (prrrorigine != null)
+                                        var produitorigine = nouvcontext.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
+                                        if (produitorigine != null)
                                         {
-                                            if (context.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
+                                            if (context.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault() == null)
                                             {
-                                                var fambg = nouvcontext.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
+                                                var fambg = nouvcontext.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault();
                                                 if (fambg != null)
                                                 {
                                                     // The family and subfamily entities are taken
@@ -276,9 +276,9 @@ namespace Galvalia.Views
                                                     context.familles.Add(fambg);
                                                 }
                                             }
-                                            if (context.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
+                                            if (context.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault() == null)
                                             {
-                                                var famsbg = nouvcontext.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
+                                                var famsbg = nouvcontext.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault();
                                                 if (famsbg != null)
                                                 {
                                                     context.sousfamilles.Add(famsbg);
@@ -286,29 +286,29 @@ namespace Galvalia.Views
                                             }
                                             context.produits.Add(new produit
                                             {
-                                                produitid = prrrorigine.produitid,
-                                                produitcode = prrrorigine.produitcode,
-                                                produitlibelle = prrrorigine.produitlibelle,
-                                                produitlibellecourt = prrrorigine.produitlibellecourt,
-                                                typeproduitid = prrrorigine.typeproduitid,
-                                                familleid = prrrorigine.familleid,
-                                                sousfamilleid = prrrorigine.sousfamilleid,
-                                                reference = prrrorigine.reference,
-                                                uniteid = prrrorigine.uniteid,
-                                                ht_achat = prrrorigine.ht_achat,
-                                                ttc_achat = prrrorigine.ttc_achat,
-                                                ht_vente = prrrorigine.ht_vente,
-                                                ht_vente2 = prrrorigine.ht_vente2,
-                                                ttc_vente = prrrorigine.ttc_vente,
-                                                ttc_vente2 = prrrorigine.ttc_vente2,
-                                                fodecachat = prrrorigine.fodecachat,
-                                                dcachat = prrrorigine.dcachat,
-                                                fodecvente = prrrorigine.fodecvente,
-                                                dcvente = prrrorigine.dcvente,
-                                                tvaachat = prrrorigine.tvaachat,
-                                                tvavente = prrrorigine.tvavente,
-                                                taxefamilleid = prrrorigine.taxefamilleid,
-                                                barcode2 = prrrorigine.barcode2,
+                                                produitid = produitorigine.produitid,
+                                                produitcode = produitorigine.produitcode,
+                                                produitlibelle = produitorigine.produitlibelle,
+                                                produitlibellecourt = produitorigine.produitlibellecourt,
+                                                typeproduitid = produitorigine.typeproduitid,
+                                                familleid = produitorigine.familleid,
+                                                sousfamilleid = produitorigine.sousfamilleid,
+                                                reference = produitorigine.reference,
+                                                uniteid = produitorigine.uniteid,
+                                                ht_achat = produitorigine.ht_achat,
+                                                ttc_achat = produitorigine.ttc_achat,
+                                                ht_vente = produitorigine.ht_vente,
+                                                ht_vente2 = produitorigine.ht_vente2,
+                                                ttc_vente = produitorigine.ttc_vente,
+                                                ttc_vente2 = produitorigine.ttc_vente2,
+                                                fodecachat = produitorigine.fodecachat,
+                                                dcachat = produitorigine.dcachat,
+                                                fodecvente = produitorigine.fodecvente,
+                                                dcvente = produitorigine.dcvente,
+                                                tvaachat = produitorigine.tvaachat,
+                                                tvavente = produitorigine.tvavente,
+                                                taxefamilleid = produitorigine.taxefamilleid,
+                                                barcode2 = produitorigine.barcode2,
                                             });
                                             context.SaveChanges();
                                         }
@@ -516,37 +516,37 @@ namespace Galvalia.Views
                                 {
                                     if (context.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault() == null)
                                     {
-                                        var prrrorigine = nouvcontext.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
-                                        if (prrrorigine != null)
+                                        var produitorigine = nouvcontext.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
+                                        if (produitorigine != null)
                                         {
 
                                             // Here a missing product is copied without its family
                                             // and subfamily.
                                             context.produits.Add(new produit
                                             {
-                                                produitid = prrrorigine.produitid,
-                                                produitcode = prrrorigine.produitcode,
-                                                produitlibelle = prrrorigine.produitlibelle,
-                                                produitlibellecourt = prrrorigine.produitlibellecourt,
-                                                typeproduitid = prrrorigine.typeproduitid,
-                                                familleid = prrrorigine.familleid,
-                                                sousfamilleid = prrrorigine.sousfamilleid,
-                                                reference = prrrorigine.reference,
-                                                uniteid = prrrorigine.uniteid,
-                                                ht_achat = prrrorigine.ht_achat,
-                                                ttc_achat = prrrorigine.ttc_achat,
-                                                ht_vente = prrrorigine.ht_vente,
-                                                ht_vente2 = prrrorigine.ht_vente2,
-                                                ttc_vente = prrrorigine.ttc_vente,
-                                                ttc_vente2 = prrrorigine.ttc_vente2,
-                                                fodecachat = prrrorigine.fodecachat,
-                                                dcachat = prrrorigine.dcachat,
-                                                fodecvente = prrrorigine.fodecvente,
-                                                dcvente = prrrorigine.dcvente,
-                                                tvaachat = prrrorigine.tvaachat,
-                                                tvavente = prrrorigine.tvavente,
-                                                taxefamilleid = prrrorigine.taxefamilleid,
-                                                barcode2 = prrrorigine.barcode2,
+                                                produitid = produitorigine.produitid,
+                                                produitcode = produitorigine.produitcode,
+                                                produitlibelle = produitorigine.produitlibelle,
+                                                produitlibellecourt = produitorigine.produitlibellecourt,
+                                                typeproduitid = produitorigine.typeproduitid,
+                                                familleid = produitorigine.familleid,
+                                                sousfamilleid = produitorigine.sousfamilleid,
+                                                reference = produitorigine.reference,
+                                                uniteid = produitorigine.uniteid,
+                                                ht_achat = produitorigine.ht_achat,
+                                                ttc_achat = produitorigine.ttc_achat,
+                                                ht_vente = produitorigine.ht_vente,
+                                                ht_vente2 = produitorigine.ht_vente2,
+                                                ttc_vente = produitorigine.ttc_vente,
+                                                ttc_vente2 = produitorigine.ttc_vente2,
+                                                fodecachat = produitorigine.fodecachat,
+                                                dcachat = produitorigine.dcachat,
+                                                fodecvente = produitorigine.fodecvente,
+                                                dcvente = produitorigine.dcvente,
+                                                tvaachat = produitorigine.tvaachat,
+                                                tvavente = produitorigine.tvavente,
+                                                taxefamilleid = produitorigine.taxefamilleid,
+                                                barcode2 = produitorigine.barcode2,
                                             });
                                             context.SaveChanges();
                                         }
@@ -779,20 +779,20 @@ namespace Galvalia.Views
                                 // created before any invoice line refers to them.
                                 if (context.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault() == null)
                                 {
-                                    var prrrorigine = nouvcontext.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
-                                    if (prrrorigine != null)
+                                    var produitorigine = nouvcontext.produits.Where(x => x.produitid == dd.produitid).FirstOrDefault();
+                                    if (produitorigine != null)
                                     {
-                                        if (context.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault() == null)
+                                        if (context.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault() == null)
                                         {
-                                            var fambg = nouvcontext.familles.Where(x => x.familleid == prrrorigine.familleid).FirstOrDefault();
+                                            var fambg = nouvcontext.familles.Where(x => x.familleid == produitorigine.familleid).FirstOrDefault();
                                             if (fambg != null)
                                             {
                                                 context.familles.Add(fambg);
                                             }
                                         }
-                                        if (context.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault() == null)
+                                        if (context.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault() == null)
                                         {
-                                            var famsbg = nouvcontext.sousfamilles.Where(x => x.sousfamilleid == prrrorigine.sousfamilleid).FirstOrDefault();
+                                            var famsbg = nouvcontext.sousfamilles.Where(x => x.sousfamilleid == produitorigine.sousfamilleid).FirstOrDefault();
                                             if (famsbg != null)
                                             {
                                                 context.sousfamilles.Add(famsbg);
@@ -800,29 +800,29 @@ namespace Galvalia.Views
                                         }
                                         context.produits.Add(new produit
                                         {
-                                            produitid = prrrorigine.produitid,
-                                            produitcode = prrrorigine.produitcode,
-                                            produitlibelle = prrrorigine.produitlibelle,
-                                            produitlibellecourt = prrrorigine.produitlibellecourt,
-                                            typeproduitid = prrrorigine.typeproduitid,
-                                            familleid = prrrorigine.familleid,
-                                            sousfamilleid = prrrorigine.sousfamilleid,
-                                            reference = prrrorigine.reference,
-                                            uniteid = prrrorigine.uniteid,
-                                            ht_achat = prrrorigine.ht_achat,
-                                            ttc_achat = prrrorigine.ttc_achat,
-                                            ht_vente = prrrorigine.ht_vente,
-                                            ht_vente2 = prrrorigine.ht_vente2,
-                                            ttc_vente = prrrorigine.ttc_vente,
-                                            ttc_vente2 = prrrorigine.ttc_vente2,
-                                            fodecachat = prrrorigine.fodecachat,
-                                            dcachat = prrrorigine.dcachat,
-                                            fodecvente = prrrorigine.fodecvente,
-                                            dcvente = prrrorigine.dcvente,
-                                            tvaachat = prrrorigine.tvaachat,
-                                            tvavente = prrrorigine.tvavente,
-                                            taxefamilleid = prrrorigine.taxefamilleid,
-                                            barcode2 = prrrorigine.barcode2,
+                                            produitid = produitorigine.produitid,
+                                            produitcode = produitorigine.produitcode,
+                                            produitlibelle = produitorigine.produitlibelle,
+                                            produitlibellecourt = produitorigine.produitlibellecourt,
+                                            typeproduitid = produitorigine.typeproduitid,
+                                            familleid = produitorigine.familleid,
+                                            sousfamilleid = produitorigine.sousfamilleid,
+                                            reference = produitorigine.reference,
+                                            uniteid = produitorigine.uniteid,
+                                            ht_achat = produitorigine.ht_achat,
+                                            ttc_achat = produitorigine.ttc_achat,
+                                            ht_vente = produitorigine.ht_vente,
+                                            ht_vente2 = produitorigine.ht_vente2,
+                                            ttc_vente = produitorigine.ttc_vente,
+                                            ttc_vente2 = produitorigine.ttc_vente2,
+                                            fodecachat = produitorigine.fodecachat,
+                                            dcachat = produitorigine.dcachat,
+                                            fodecvente = produitorigine.fodecvente,
+                                            dcvente = produitorigine.dcvente,
+                                            tvaachat = produitorigine.tvaachat,
+                                            tvavente = produitorigine.tvavente,
+                                            taxefamilleid = produitorigine.taxefamilleid,
+                                            barcode2 = produitorigine.barcode2,
                                         });
                                         context.SaveChanges();
                                     }
