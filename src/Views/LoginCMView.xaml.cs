@@ -148,10 +148,10 @@ namespace Galvalia.Views
                 mycontext.Database.Migrate();
 
 
-                user uuu = null;
+                user utilisateur = null;
                 if (MyCurrentUserID != 0 && IsMiseajour)
                 {
-                    uuu = mycontext.users.AsNoTracking().Where(x => x.userid == MyCurrentUserID).FirstOrDefault();
+                    utilisateur = mycontext.users.AsNoTracking().Where(x => x.userid == MyCurrentUserID).FirstOrDefault();
                 }
                 else
                 {
@@ -159,24 +159,24 @@ namespace Galvalia.Views
                     string mdpp = DateTime.Now.ToString("ddMMyyyy");
                     if (mypassword.Password == "0" + mdpp)
                     {
-                        uuu = mycontext.users.AsNoTracking().Where(x => x.login == "Admin").FirstOrDefault();
+                        utilisateur = mycontext.users.AsNoTracking().Where(x => x.login == "Admin").FirstOrDefault();
                         mydbinit.isroot = true;
                     }
                     else
                     {
-                        uuu = mycontext.users.AsNoTracking().Where(x => x.password == mypassword.Password).FirstOrDefault();
+                        utilisateur = mycontext.users.AsNoTracking().Where(x => x.password == mypassword.Password).FirstOrDefault();
 
                     }
 
                 }
 
-                if (uuu != null)
+                if (utilisateur != null)
                 {
                     mydbinit.mysociete = mycontext.societes.AsNoTracking().FirstOrDefault();
-                    mydbinit.CurrentUserdroit = mycontext.userdroits.AsNoTracking().Where(x => x.userdroitid == uuu.userdroitid).FirstOrDefault();
-                    uuu.userdroit = mydbinit.CurrentUserdroit;
-                    mydbinit.CurrentUser = uuu;
-                    mydbinit.userid = uuu.userid;
+                    mydbinit.CurrentUserdroit = mycontext.userdroits.AsNoTracking().Where(x => x.userdroitid == utilisateur.userdroitid).FirstOrDefault();
+                    utilisateur.userdroit = mydbinit.CurrentUserdroit;
+                    mydbinit.CurrentUser = utilisateur;
+                    mydbinit.userid = utilisateur.userid;
                     if (mydbinit.mysociete.licenseexpired)
                     {
                         isverifdemo = true;
