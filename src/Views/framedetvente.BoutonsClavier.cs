@@ -151,35 +151,35 @@ namespace Galvalia.Views
                 var prodid = Myproduitid;
                 if (prodid == null && griddet.CurrentItem!=null)
                 {
-                    var jj = griddet.CurrentItem as Galvalia.ViewModels.Detailvente;
+                    var ligne = griddet.CurrentItem as Galvalia.ViewModels.Detailvente;
 
-                    prodid=  jj.produitid;
+                    prodid=  ligne.produitid;
                 }
                 if (prodid != null)
                 {
-                    var prt = "";
+                    var libelleproduit = "";
                     // If the product is not in LookUpproduits, the window title ends after
                     // "Historique Vente : " with no label.
-                    var pp = LookUpproduits.Where(x => x.produitid == prodid).FirstOrDefault();
-                    if (pp != null)
+                    var prod = LookUpproduits.Where(x => x.produitid == prodid).FirstOrDefault();
+                    if (prod != null)
                     {
-                        prt=pp.produitlibelle;
+                        libelleproduit=prod.produitlibelle;
                     }
 
                     // The history window gets the current document, type and client, so the shown
                     // sales are limited to that context.
-                    var kkk = new Dictionary<string, object>
+                    var parametres = new Dictionary<string, object>
                     {
                         { "documentid", Mydocumentid },
                         { "typeid",Mytypeid },
-                        {"Mytitle","Historique Vente : "+ prt },
+                        {"Mytitle","Historique Vente : "+ libelleproduit },
                         {"prodid",prodid.Value },
                         { "clientid",Myclientid },
 
 
                     };
 
-                    mydbinit.Showwindow(new historiqueproduitView(kkk));
+                    mydbinit.Showwindow(new historiqueproduitView(parametres));
 
                 }
 
