@@ -99,12 +99,12 @@ namespace Galvalia.Views
                     // Fixed columns keep their designed header, width and visibility.
                     if (col.Fixed != FixedStyle.Left && col.Fixed != FixedStyle.Right)
                     {
-                        var ddd = viewdet.Where(x => x.libelle == col.FieldName).FirstOrDefault();
-                        if (ddd != null)
+                        var cdet = viewdet.Where(x => x.libelle == col.FieldName).FirstOrDefault();
+                        if (cdet != null)
                         {
-                            col.Visible = ddd.visible;
-                            col.Header = ddd.caption;
-                            col.MinWidth = ddd.minlargeur;
+                            col.Visible = cdet.visible;
+                            col.Header = cdet.caption;
+                            col.MinWidth = cdet.minlargeur;
                         }
                     }
 
