@@ -59,9 +59,9 @@ public partial class freglementwindow : System.Windows.Window
 
             // After the save the grid is reloaded, and the selection is restored by matching the
             // id the save returned.
-            var rrr = validereglement(false);
+            var reglementenregistre = validereglement(false);
             remplirgriddet();
-            var rr = Listedets.Where(x => x.id == rrr.freglementid).FirstOrDefault();
+            var rr = Listedets.Where(x => x.id == reglementenregistre.freglementid).FirstOrDefault();
             griddet.SelectedItem = rr;
 
 
@@ -337,27 +337,27 @@ public partial class freglementwindow : System.Windows.Window
                     if (montant <= 0)
                         montant = 0;
 
-                    var ppp = ctx.freglements.Where(x => x.freglementid == Myentity.freglementid).FirstOrDefault();
+                    var reglement = ctx.freglements.Where(x => x.freglementid == Myentity.freglementid).FirstOrDefault();
 
-                    if (ppp != null)
+                    if (reglement != null)
                     {
                         if ((Myentity.typeid == 99) || (Myentity.typeid == 98))
                         {
-                            ppp.documentid = 0;
-                            ppp.nonaffecte = montant;
+                            reglement.documentid = 0;
+                            reglement.nonaffecte = montant;
 
-                            ctx.freglements.Attach(ppp);
-                            ctx.Entry(ppp).State = EntityState.Modified;
+                            ctx.freglements.Attach(reglement);
+                            ctx.Entry(reglement).State = EntityState.Modified;
 
                         }
                         else
                         {
 
-                            ppp.documentid = 0;
-                            ppp.nonaffecte = montant;
+                            reglement.documentid = 0;
+                            reglement.nonaffecte = montant;
 
-                            ctx.freglements.Attach(ppp);
-                            ctx.Entry(ppp).State = EntityState.Modified;
+                            ctx.freglements.Attach(reglement);
+                            ctx.Entry(reglement).State = EntityState.Modified;
                         }
                         ctx.SaveChanges();
                         // The in-memory entity is updated only after the save succeeds, so it
@@ -426,15 +426,15 @@ public partial class freglementwindow : System.Windows.Window
                     if (montant <= 0)
                         montant = 0;
 
-                    var rrr = ctx.freglements.Where(x => x.freglementid == Myentity.freglementid).FirstOrDefault();
+                    var reglement = ctx.freglements.Where(x => x.freglementid == Myentity.freglementid).FirstOrDefault();
 
-                    if (rrr != null)
+                    if (reglement != null)
                     {
-                        rrr.documentid = 0;
-                        rrr.nonaffecte = montant;
+                        reglement.documentid = 0;
+                        reglement.nonaffecte = montant;
 
-                        ctx.freglements.Attach(rrr);
-                        ctx.Entry(rrr).State = EntityState.Modified;
+                        ctx.freglements.Attach(reglement);
+                        ctx.Entry(reglement).State = EntityState.Modified;
                         ctx.SaveChanges();
                         Myentity.documentid = 0;
                         Myentity.nonaffecte = montant;
