@@ -279,7 +279,7 @@ namespace Galvalia.Views
         {
             try
             {
-                var rrr = (DevExpress.Xpf.Grid.GridControl)sender;
+                var grid = (DevExpress.Xpf.Grid.GridControl)sender;
 
             }
             catch (Exception ex)
