@@ -407,7 +407,7 @@ namespace Galvalia.Views
 
                             // The {n} placeholders are sent as parameters by ExecuteSqlRaw. A null
                             // text is stored as "".
-                            var rrr = context.Database.ExecuteSqlRaw("update etapesfabrications set ordre={0}, etapes={1},observation={2} , consigne={3},reel={4},visa_operateur={5} " +
+                            context.Database.ExecuteSqlRaw("update etapesfabrications set ordre={0}, etapes={1},observation={2} , consigne={3},reel={4},visa_operateur={5} " +
                                 "where etapesfabricationid={6}", item.ordre, item.etapes ?? "", Myobservation ?? "", item.consigne ?? "", item.reel ?? "", item.visa_operateur ?? "", item.id);
 
                         }
