@@ -118,7 +118,7 @@ namespace Galvalia.Views
 
                         var WordPressClient = new WordPressPCL.WordPressClient(mydbinit.wordpressapi, "wp/v2/");
 
-                        var mygg = File.OpenRead(ImagePath);
+                        var fluximage = File.OpenRead(ImagePath);
                         // The auth method is set before the JWT token is supplied.
                         WordPressClient.AuthMethod = WordPressPCL.Models.AuthMethod.JWT;
                         WordPressClient.SetJWToken(mydbinit.tokenwordpress);
@@ -126,7 +126,7 @@ namespace Galvalia.Views
                         // The media is created on the website before the database transaction
                         // starts, so a rollback below removes only the row, not the uploaded
                         // media.
-                        var media = await WordPressClient.Media.Create(mygg, destinationpathname);
+                        var media = await WordPressClient.Media.Create(fluximage, destinationpathname);
 
 
 
