@@ -74,11 +74,6 @@ namespace Galvalia.Views
                     }
                 }
 
-                var a2 = sfgrid.ActualWidth;
-                var a21 = sfgrid.PART_ListViewCenter.ActualWidth;
-                var a22 = sfgrid.PART_ListViewRight.ActualWidth;
-                var a3 = sfgrid.PART_ListViewLeft.ActualWidth;
-
                 // Free width per area is the part's actual width minus its fixed columns. Example:
                 // a 600 wide left part holding 200 of fixed columns leaves 400, so two flexible
                 // left columns get 200 each.
