@@ -120,11 +120,11 @@ namespace Galvalia.Views
                         _ventes = new ObservableCollection<TypeDoc>
                             {                             
                                 new TypeDoc((int)TypedocAchat.Devis,Typedocuments.Devis,Mytypeid==(int)TypedocAchat.Devis),
-                                new TypeDoc(13,Typedocuments.Commande,Mytypeid==(int)TypedocAchat.Commande),
-                                new TypeDoc(15,Typedocuments.Livraison,Mytypeid==(int)TypedocAchat.Livraison),
-                                new TypeDoc(16,Typedocuments.Facture,Mytypeid==(int)TypedocAchat.Facture),
-                                new TypeDoc(17,Typedocuments.Retour,Mytypeid==(int)TypedocAchat.Retour),
-                                new TypeDoc(18,Typedocuments.Avoir,Mytypeid==(int)TypedocAchat.Avoir)
+                                new TypeDoc((int)TypedocAchat.Commande,Typedocuments.Commande,Mytypeid==(int)TypedocAchat.Commande),
+                                new TypeDoc((int)TypedocAchat.Livraison,Typedocuments.Livraison,Mytypeid==(int)TypedocAchat.Livraison),
+                                new TypeDoc((int)TypedocAchat.Facture,Typedocuments.Facture,Mytypeid==(int)TypedocAchat.Facture),
+                                new TypeDoc((int)TypedocAchat.Retour,Typedocuments.Retour,Mytypeid==(int)TypedocAchat.Retour),
+                                new TypeDoc((int)TypedocAchat.Avoir,Typedocuments.Avoir,Mytypeid==(int)TypedocAchat.Avoir)
                             
                             };
                     }
