@@ -1423,8 +1423,7 @@ namespace Galvalia.Views
         public ObservableCollection<client> LookUpclients { get
             { try
                 {
-                    var xc = new ObservableCollection<client>(client.GetclientInfo(mycontext.clients, false));
-                    return xc;
+                    return new ObservableCollection<client>(client.GetclientInfo(mycontext.clients, false));
                 }
                 catch (Exception)
                 {
