@@ -113,8 +113,7 @@ namespace Galvalia.Views
             {
                 try
                 {
-                    var lst = new ObservableCollection<client>(client.GetclientInfo(mycontext.clients));
-                    return lst;
+                    return new ObservableCollection<client>(client.GetclientInfo(mycontext.clients));
                 }
                 catch (Exception ex) { }
 
@@ -132,8 +131,7 @@ namespace Galvalia.Views
             {
                 try
                 {
-                    var lst = new ObservableCollection<fournisseur>(fournisseur.GetfournisseurInfo(mycontext.fournisseurs));
-                    return lst;
+                    return new ObservableCollection<fournisseur>(fournisseur.GetfournisseurInfo(mycontext.fournisseurs));
                 }
                 catch (Exception ex) { }
 
@@ -151,8 +149,7 @@ namespace Galvalia.Views
             {
                 try
                 {
-                    var lst = new ObservableCollection<produit>(Galvalia.Model.produit.GetProduitInfo2(mycontext.produits));
-                    return lst;
+                    return new ObservableCollection<produit>(Galvalia.Model.produit.GetProduitInfo2(mycontext.produits));
                 }
                 catch (Exception ex) { }
 
