@@ -441,8 +441,7 @@ namespace Galvalia.Views {
     private void Txtdescription_EditValueChanged(object sender, EditValueChangedEventArgs e) {
       try {
         if (e.NewValue != null) {
-          string mytext = e.NewValue.ToString();
-          Row0.description = mytext;
+          Row0.description = e.NewValue.ToString();
         } else {
           Row0.description = "";
         }

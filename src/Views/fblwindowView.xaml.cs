@@ -572,8 +572,7 @@ namespace Galvalia.Views
                 {
                     if (e.NewValue != null)
                     {
-                        string d = e.NewValue.ToString();
-                        Row0.description = d;
+                        Row0.description = e.NewValue.ToString();
                     }
                     else
                     {

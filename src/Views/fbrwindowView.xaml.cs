@@ -616,8 +616,7 @@ public partial class fbrwindowView : UserControl
         {
             if (e.NewValue != null)
             {
-                var mynewvalue = e.NewValue.ToString();
-                Row0.description = mynewvalue;
+                Row0.description = e.NewValue.ToString();
             }
             else
             {

@@ -678,8 +678,7 @@ namespace Galvalia.Views
 
                 if (e.NewValue != null)
                 {
-                    string txtv = e.NewValue.ToString();
-                    Row0.description = txtv;
+                    Row0.description = e.NewValue.ToString();
 
 
                 }

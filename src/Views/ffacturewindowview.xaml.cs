@@ -712,8 +712,7 @@ public partial class ffacturewindowView : UserControl
 		{
 			if (e.NewValue != null)
 			{
-				string description = e.NewValue.ToString();
-				Row0.description = description;
+				Row0.description = e.NewValue.ToString();
 			}
 			else
 			{

@@ -274,8 +274,7 @@ namespace Galvalia.Views
             {
                 if (e.NewValue != null)
                 {
-                    var tt = e.NewValue.ToString();
-                    Row0.description = tt;
+                    Row0.description = e.NewValue.ToString();
                 }
                 else
                 {

@@ -372,8 +372,7 @@ namespace Galvalia.Views
             {
                 if (e.NewValue != null)
                 {
-                    var b = e.NewValue.ToString();
-                    Row0.description = b;
+                    Row0.description = e.NewValue.ToString();
                 }
                 else
                 {
