@@ -80,8 +80,7 @@ public partial class ListProduitsCaisse : System.Windows.Controls.UserControl, I
             // Rows come back from the stock function for the current site only. They are enriched
             // with the product's ttc_vente and then sorted by ordree, so variants always show in
             // that order.
-            var lst = vproduit2stock.Getproduit2stockInfo(mycontext.vproduit2stocks.FromSql(query).ToList(), Currentproduit.ttc_vente).OrderBy(x => x.ordree).ToList();
-            LookupProduit2s = lst;
+            LookupProduit2s = vproduit2stock.Getproduit2stockInfo(mycontext.vproduit2stocks.FromSql(query).ToList(), Currentproduit.ttc_vente).OrderBy(x => x.ordree).ToList();
         }
         catch (Exception ex)
         {
