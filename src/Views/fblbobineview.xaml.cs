@@ -848,8 +848,7 @@ namespace Galvalia.Views
                     {
                         // Numbering is scoped to reel receipts (modereceptionid 1), to the year of
                         // the receipt date and to the site.
-                        var max = fbl.Getnumber2(context.fbls.Where(x => x.modereceptionid == 1), Mydate.Year, Entity.siteid);
-                        Entity.fblnumero = max;
+                        Entity.fblnumero = fbl.Getnumber2(context.fbls.Where(x => x.modereceptionid == 1), Mydate.Year, Entity.siteid);
 
                         Entity.modereceptionid = 1;
                         context.fbls.Add(Entity);
