@@ -225,8 +225,7 @@ namespace Galvalia.Views
                                         datafrp2.familleid = frmp.familleid;
                                         var res = context.sousfamilles.Add(datafrp2);
                                         context.SaveChanges();
-                                        var dme = res.Entity;
-                                        produittemp1.sousfamilleid = dme.sousfamilleid;
+                                        produittemp1.sousfamilleid = res.Entity.sousfamilleid;
                                     }
                                 }
                                 else if (frp[0] == "sousfamilleid")
@@ -248,8 +247,7 @@ namespace Galvalia.Views
 
                                         var res = context.familles.Add(datafrp2);
                                         context.SaveChanges();
-                                        var dme = res.Entity;
-                                        produittemp1.familleid = dme.familleid;
+                                        produittemp1.familleid = res.Entity.familleid;
                                     }
                                 }
                             }
