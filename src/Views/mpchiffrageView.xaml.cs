@@ -194,8 +194,7 @@ namespace Galvalia.Views
                 }
                 if (SelectedItem2s != null && SelectedItem2s.Count>0)
                 {
-                    var dd = (from x in (from x in SelectedItem2s select x as category2).ToList() select x.category2id).ToList();
-                    Listdistsfam = dd;
+                    Listdistsfam = (from x in (from x in SelectedItem2s select x as category2).ToList() select x.category2id).ToList();
                 }
 
                 // Each filter is applied only when its list is non-empty; with nothing selected
