@@ -556,30 +556,30 @@ namespace Galvalia.Views
         {
             try
             {
-                using (departmentContext mmm = new departmentContext())
+                using (departmentContext context = new departmentContext())
                 {
                     try
                     {
-                        mmm.Database.BeginTransaction();
+                        context.Database.BeginTransaction();
                         if (prodidparent > 0)
                         {
                             // The {0} placeholders are turned into database parameters by
                             // ExecuteSqlRaw, not pasted in as text.
-                            var result = mmm.Database.ExecuteSqlRaw("delete from detbonentrees where bonentreeid={0} and ( detbonentreeid={1} or produitid={2})", Mydocumentid, id, prodidparent);
+                            var result = context.Database.ExecuteSqlRaw("delete from detbonentrees where bonentreeid={0} and ( detbonentreeid={1} or produitid={2})", Mydocumentid, id, prodidparent);
                         }
                         else
                         {
-                            var result = mmm.Database.ExecuteSqlRaw("delete from detbonentrees where bonentreeid={0} and detbonentreeid={1}", Mydocumentid, id);
+                            var result = context.Database.ExecuteSqlRaw("delete from detbonentrees where bonentreeid={0} and detbonentreeid={1}", Mydocumentid, id);
                         }
                         // The raw SQL has already run, so this SaveChanges has no tracked changes
                         // to write. The delete itself is committed by the transaction.
-                        mmm.SaveChanges();
-                        mmm.Database.CommitTransaction();
+                        context.SaveChanges();
+                        context.Database.CommitTransaction();
                     }
                     catch (Exception)
                     {
                         // A failure rolls the delete back, and the grid is reloaded anyway.
-                        mmm.Database.RollbackTransaction();
+                        context.Database.RollbackTransaction();
 
                     }
                 }
@@ -601,25 +601,25 @@ namespace Galvalia.Views
         {
             try
             {
-                using (departmentContext mmm = new departmentContext())
+                using (departmentContext context = new departmentContext())
                 {
                     try
                     {
-                        mmm.Database.BeginTransaction();
+                        context.Database.BeginTransaction();
                         if (prodidparent > 0)
                         {
-                            var result = mmm.Database.ExecuteSqlRaw("delete from detbonsorties where bonsortieid={0} and ( detbonsortieid={1} or produitid={2})", Mydocumentid, id, prodidparent);
+                            var result = context.Database.ExecuteSqlRaw("delete from detbonsorties where bonsortieid={0} and ( detbonsortieid={1} or produitid={2})", Mydocumentid, id, prodidparent);
                         }
                         else
                         {
-                            var result = mmm.Database.ExecuteSqlRaw("delete from detbonsorties where bonsortieid={0} and detbonsortieid={1}", Mydocumentid, id);
+                            var result = context.Database.ExecuteSqlRaw("delete from detbonsorties where bonsortieid={0} and detbonsortieid={1}", Mydocumentid, id);
                         }
-                        mmm.SaveChanges();
-                        mmm.Database.CommitTransaction();
+                        context.SaveChanges();
+                        context.Database.CommitTransaction();
                     }
                     catch (Exception)
                     {
-                        mmm.Database.RollbackTransaction();
+                        context.Database.RollbackTransaction();
 
                     }
                 }
@@ -664,12 +664,12 @@ namespace Galvalia.Views
         {
             try
             {
-                using (departmentContext mmm = new departmentContext())
+                using (departmentContext context = new departmentContext())
                 {
                     try
                     {
 
-                        mmm.Database.BeginTransaction();
+                        context.Database.BeginTransaction();
                         if (allitemids != null && allitemids.Count > 0)
                         {
                             switch (Mytypeid)
@@ -677,19 +677,19 @@ namespace Galvalia.Views
                                 case 7:
                                     // allitemids.Any is translated by EF Core into an IN filter on
                                     // the line ids.
-                                    var res1 = mmm.detbonsorties.Where(x => x.bonsortieid == Mydocumentid && allitemids.Any(vv => vv == x.detbonsortieid)).ToList();
+                                    var res1 = context.detbonsorties.Where(x => x.bonsortieid == Mydocumentid && allitemids.Any(vv => vv == x.detbonsortieid)).ToList();
                                     if (res1 != null && res1.Count > 0)
                                     {
-                                        mmm.detbonsorties.RemoveRange(res1);
-                                        mmm.SaveChanges();
+                                        context.detbonsorties.RemoveRange(res1);
+                                        context.SaveChanges();
                                     }
                                     break;
                                 case 8:
-                                    var res2 = mmm.detbonentrees.Where(x => x.bonentreeid == Mydocumentid && allitemids.Any(vv => vv == x.detbonentreeid)).ToList();
+                                    var res2 = context.detbonentrees.Where(x => x.bonentreeid == Mydocumentid && allitemids.Any(vv => vv == x.detbonentreeid)).ToList();
                                     if (res2 != null && res2.Count > 0)
                                     {
-                                        mmm.detbonentrees.RemoveRange(res2);
-                                        mmm.SaveChanges();
+                                        context.detbonentrees.RemoveRange(res2);
+                                        context.SaveChanges();
                                     }
                                     break;
 
@@ -697,12 +697,12 @@ namespace Galvalia.Views
 
 
                         }
-                        mmm.SaveChanges();
-                        mmm.Database.CommitTransaction();
+                        context.SaveChanges();
+                        context.Database.CommitTransaction();
                     }
                     catch (Exception)
                     {
-                        mmm.Database.RollbackTransaction();
+                        context.Database.RollbackTransaction();
 
                     }
                 }
