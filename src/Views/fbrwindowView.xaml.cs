@@ -431,16 +431,16 @@ public partial class fbrwindowView : UserControl
             {
                 // This uses DataContext, not the MyDataContext given to the constructor, so F5 and
                 // F1 do nothing until a fbrViewModel is set as DataContext.
-                if (this.DataContext is fbrViewModel cmm)
+                if (this.DataContext is fbrViewModel vm)
                 {
-                    cmm.Save();
+                    vm.Save();
                 }
             }
             else if (e.Key == Key.F1)
             {
-                if (this.DataContext is fbrViewModel cmm)
+                if (this.DataContext is fbrViewModel vm)
                 {
-                    cmm.CreateDocument("fbr");
+                    vm.CreateDocument("fbr");
                 }
             }
             else if (e.Key == Key.Escape)
@@ -480,14 +480,14 @@ public partial class fbrwindowView : UserControl
             griddet.LayoutUpdated += Griddet_LayoutUpdated;
             if (mydbinit.modestock > 0)
             {
-                IOrderedQueryable<typestock> lgg = MyDataContext.mycontext.typestocks.AsNoTracking().OrderBy(x => x.typestockid);
+                IOrderedQueryable<typestock> typestocks = MyDataContext.mycontext.typestocks.AsNoTracking().OrderBy(x => x.typestockid);
 
                 // The two stock choices take the labels of the lowest and the highest typestockid.
                 // When there is a single stock type, both show the same label.
-                if (lgg.Any())
+                if (typestocks.Any())
                 {
-                    stkd.Content = lgg.FirstOrDefault().libelle;
-                    stkn.Content = lgg.LastOrDefault().libelle;
+                    stkd.Content = typestocks.FirstOrDefault().libelle;
+                    stkn.Content = typestocks.LastOrDefault().libelle;
                 }
             }
             // This is attached here rather than in XAML, so changes to the description made during
@@ -1974,10 +1974,10 @@ public partial class fbrwindowView : UserControl
                     Detailvente rr = (Detailvente)griddet.CurrentItem;
                     List<Detailvente> lstcols = MyDataContext.Listedets.Where(x => x.produitid == rr.produitid && x.couleurlibelle == rr.couleurlibelle).ToList();
                     var prod = MyDataContext.LookUpproduits.Where(x => x.produitid == rr.produitid).FirstOrDefault();
-                    editmultiple emm = new editmultiple(MyDataContext.Entity.fbrdate, 17, rr.produitid.Value, MyDataContext.Entity.fbrid, true, true, MyDataContext.Entity.siteid, null, 0, prod, true, new ObservableCollection<object>(lstcols));
-                    emm.Closed += Me_Closed;
-                    emm.iseditcolor = true;
-                    mydbinit.Showwindow(emm);
+                    editmultiple ed = new editmultiple(MyDataContext.Entity.fbrdate, 17, rr.produitid.Value, MyDataContext.Entity.fbrid, true, true, MyDataContext.Entity.siteid, null, 0, prod, true, new ObservableCollection<object>(lstcols));
+                    ed.Closed += Me_Closed;
+                    ed.iseditcolor = true;
+                    mydbinit.Showwindow(ed);
                 }
             }
         }
@@ -2214,9 +2214,9 @@ public partial class fbrwindowView : UserControl
                 {
                     Detailvente rr = (Detailvente)griddet.CurrentItem;
                     var prod = MyDataContext.LookUpproduits.Where(x => x.produitid == rr.produitid).FirstOrDefault();
-                    editmultiple emm = new editmultiple(MyDataContext.Entity.fbrdate, 17, rr.produitid.Value, MyDataContext.Entity.fbrid, true, true, MyDataContext.Entity.siteid, null, 0, prod, false, null);
-                    emm.Closed += Me_Closed;
-                    mydbinit.Showwindow(emm);
+                    editmultiple ed = new editmultiple(MyDataContext.Entity.fbrdate, 17, rr.produitid.Value, MyDataContext.Entity.fbrid, true, true, MyDataContext.Entity.siteid, null, 0, prod, false, null);
+                    ed.Closed += Me_Closed;
+                    mydbinit.Showwindow(ed);
                 }
             }
         }
