@@ -966,11 +966,11 @@ namespace Galvalia.Views
                         return;
                     }
                     object vv = griddet.CurrentItem;
-                    int indexx = gridview.FocusedRowHandle;
-                    if (indexx > 0)
+                    int focusedhandle = gridview.FocusedRowHandle;
+                    if (focusedhandle > 0)
                     {
-                        int newid = indexx - 1;
-                        MyDataContext.Listedets.Move(indexx, indexx - 1);
+                        int newid = focusedhandle - 1;
+                        MyDataContext.Listedets.Move(focusedhandle, focusedhandle - 1);
                         // Renumbers the "ordre" field after the move so the saved order follows
                         // the visible order.
                         MyDataContext.Rorder(2);
@@ -996,13 +996,13 @@ namespace Galvalia.Views
 
                     object vv = griddet.CurrentItem;
 
-                    int indexx = gridview.FocusedRowHandle;
+                    int focusedhandle = gridview.FocusedRowHandle;
                     // Handle 0 to count − 2 only, so the last row never moves down and the
                     // new-item row (negative handle) is skipped.
-                    if (indexx >= 0 & indexx < griddet.VisibleRowCount - 1)
+                    if (focusedhandle >= 0 & focusedhandle < griddet.VisibleRowCount - 1)
                     {
-                        int newid = indexx + 1;
-                        MyDataContext.Listedets.Move(indexx, indexx + 1);
+                        int newid = focusedhandle + 1;
+                        MyDataContext.Listedets.Move(focusedhandle, focusedhandle + 1);
                         MyDataContext.Rorder(2);
                         griddet.UnselectAll();
                         griddet.View.FocusedRowHandle = newid;
@@ -2183,17 +2183,17 @@ namespace Galvalia.Views
                 try
                 {
                     string mytitre = "";
-                    List<Detailvente> ListDetailventexx = griddet.VisibleItems.OfType<object>().ToList().Select(x => x as Detailvente).ToList();
+                    List<Detailvente> lignesvisibles = griddet.VisibleItems.OfType<object>().ToList().Select(x => x as Detailvente).ToList();
                     mytitre = "Impression Code à Barre Reception Achat N° " + MyDataContext.Entity.fblnumero.ToString();
 
                     if (mydbinit.Istaillecouleur == true)
                     {
-                        barcodeprintctView barcodeprint = new(ListDetailventexx, mytitre, 15, false);
+                        barcodeprintctView barcodeprint = new(lignesvisibles, mytitre, 15, false);
                         barcodeprint.ShowDialog();
                     }
                     else
                     {
-                        barcodeprintctView barcodeprint = new(ListDetailventexx, mytitre, 15, false);
+                        barcodeprintctView barcodeprint = new(lignesvisibles, mytitre, 15, false);
                         barcodeprint.ShowDialog();
                     }
 
