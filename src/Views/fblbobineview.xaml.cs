@@ -1240,7 +1240,7 @@ namespace Galvalia.Views
         {
             try
             {
-                var crr = new fournisseurView(1);
+                var frsview = new fournisseurView(1);
                 var viewModelInitInfo1 = new ViewModelInitInfo()
                 {
                     UnitOfWorkFactory = null,
@@ -1250,9 +1250,9 @@ namespace Galvalia.Views
                 var MyNewdata = fournisseurViewModel.Create(null, viewModelInitInfo1, MyKey);
                 MyNewdata.ParentViewModel = this;
                 var ww = new Window();
-                crr.DataContext = MyNewdata;
+                frsview.DataContext = MyNewdata;
                 ww.DataContext = MyNewdata;
-                ww.Content = crr;
+                ww.Content = frsview;
                 ww.WindowState = WindowState.Maximized;
                 ww.Title = string.Format("Nouveau fournisseur");
                 ww.Closed += Wdd_Closed;
@@ -1322,9 +1322,9 @@ namespace Galvalia.Views
         {
             try
             {
-                var crr = new fabriquantView();
+                var frsview = new fabriquantView();
                 var ww = new Window();
-                ww.Content = crr;
+                ww.Content = frsview;
                 ww.Title = "Fabriquants";
                 ww.Closed += Wppfabriquant_Closed;
                 mydbinit.Showwindow(ww);
