@@ -104,17 +104,17 @@ namespace Galvalia.Views
                         try
                         {
 
-                            List<long> txx = new List<long>();
+                            List<long> ids = new List<long>();
 
                             // With any row selected, every selected payment is updated.
                             // Otherwise only the current row is updated.
                             if (this.gridControl.SelectedItems != null && this.gridControl.SelectedItems.Count > 0)
                             {
-                            txx = this.gridControl.SelectedItems.Cast<freglement>().ToList().Select(x => x).Select(x => x.freglementid).ToList();
+                            ids = this.gridControl.SelectedItems.Cast<freglement>().ToList().Select(x => x).Select(x => x.freglementid).ToList();
                         }
                             else if (this.gridControl.CurrentItem != null)
                             {
-                                txx.Add(((this.gridControl.CurrentItem as freglement).freglementid));
+                                ids.Add(((this.gridControl.CurrentItem as freglement).freglementid));
                             }
 
 
@@ -128,7 +128,7 @@ namespace Galvalia.Views
                                 {
                                     mycontext.Database.BeginTransaction();
 
-                                    foreach (long el in txx)
+                                    foreach (long el in ids)
                                     {
                                         // ExecuteSqlRaw turns the {0} and {1} placeholders into
                                         // parameters, not into string concatenation.
@@ -367,23 +367,23 @@ namespace Galvalia.Views
 
                 if (s == null) return;
 
-                List<long> txx = new List<long>();
+                List<long> ids = new List<long>();
 
                 // Here any selection, even a single row, takes priority over the current row.
                 if (this.gridControl.SelectedItems != null && this.gridControl.SelectedItems.Count > 0)
                 {
-                    txx = this.gridControl.SelectedItems.Cast<freglement>().ToList().Select(x => x).Select(x => x.freglementid).ToList();
+                    ids = this.gridControl.SelectedItems.Cast<freglement>().ToList().Select(x => x).Select(x => x.freglementid).ToList();
                 }
                 else if (this.gridControl.CurrentItem != null)
                 {
-                    txx.Add((this.gridControl.CurrentItem as freglement).freglementid);
+                    ids.Add((this.gridControl.CurrentItem as freglement).freglementid);
                 }
 
                 switch (s.ToString())
                 {
                     case "0":
                         
-                        if (txx != null && txx.Count > 0)
+                        if (ids != null && ids.Count > 0)
                         {
                             mydbinit.Showwindow(new editcreglementView(null, 0, this));
                         }
@@ -391,14 +391,14 @@ namespace Galvalia.Views
                         break;
                     case "1":
 
-                        if (txx != null && txx.Count > 0)
+                        if (ids != null && ids.Count > 0)
                         {
                             mydbinit.Showwindow(new editcreglementView(null, 1, this));
                         }
                         
                         break;
                     case "2":
-                        if (txx != null && txx.Count > 0)
+                        if (ids != null && ids.Count > 0)
                         {
                             mydbinit.Showwindow(new editcreglementView(null, 2, this));
                         }
