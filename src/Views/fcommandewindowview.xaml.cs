@@ -108,7 +108,7 @@ namespace Galvalia.Views
                     return;
                 }
             }
-            catch (Exception vvv) { }
+            catch (Exception ex) { }
 
             try
             {
