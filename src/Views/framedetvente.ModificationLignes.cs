@@ -98,44 +98,44 @@ namespace Galvalia.Views
                             case 1://commande client
                                 // The line is matched on both its id and the current document, so
                                 // a line id from another document saves nothing.
-                                var wcc = db.detccs.Where(x => x.detccid == rr.id && x.ccommandeid == Mydocumentid).FirstOrDefault();
-                                if (wcc != null)
+                                var lignecc = db.detccs.Where(x => x.detccid == rr.id && x.ccommandeid == Mydocumentid).FirstOrDefault();
+                                if (lignecc != null)
                                 {
-                                    wcc.vtva = tv;
-                                    wcc.vtaxe1 = taxe1;
-                                    wcc.vtaxe2 = taxe2;
-                                    wcc.qte = rr.qte;
-                                    wcc.ht = rr.prixht;
-                                    wcc.ttc = rr.prixttc;
-                                    wcc.totalht = rr.totalht;
-                                    wcc.totalhtnet = rr.totalhtnet;
-                                    wcc.totalttc = rr.totalttc;
-                                    wcc.totalttcnet = rr.totalttcnet;
-                                    wcc.ttcnet = rr.prixttcnet;
-                                    wcc.remise = rr.remise;
-                                    wcc.remise2 = rr.remise2;
-                                    wcc.description = rr.description;
-                                    wcc.descriptiontechnique = rr.descriptiontechnique;
+                                    lignecc.vtva = tv;
+                                    lignecc.vtaxe1 = taxe1;
+                                    lignecc.vtaxe2 = taxe2;
+                                    lignecc.qte = rr.qte;
+                                    lignecc.ht = rr.prixht;
+                                    lignecc.ttc = rr.prixttc;
+                                    lignecc.totalht = rr.totalht;
+                                    lignecc.totalhtnet = rr.totalhtnet;
+                                    lignecc.totalttc = rr.totalttc;
+                                    lignecc.totalttcnet = rr.totalttcnet;
+                                    lignecc.ttcnet = rr.prixttcnet;
+                                    lignecc.remise = rr.remise;
+                                    lignecc.remise2 = rr.remise2;
+                                    lignecc.description = rr.description;
+                                    lignecc.descriptiontechnique = rr.descriptiontechnique;
                                     // The entity is already tracked by this query; marking it
                                     // Modified makes every column be written, not just the changed
                                     // ones.
-                                    db.detccs.Attach(wcc);
-                                    db.Entry(wcc).State = EntityState.Modified;
+                                    db.detccs.Attach(lignecc);
+                                    db.Entry(lignecc).State = EntityState.Modified;
                                     db.SaveChanges();
 
                                 }
                                 break;
 
                             case 2:
-                                var XCBL = db.detcbls.Where(x => x.detcblid == rr.id && x.cblid == Mydocumentid).FirstOrDefault();
-                                if (XCBL != null)
+                                var lignecbl = db.detcbls.Where(x => x.detcblid == rr.id && x.cblid == Mydocumentid).FirstOrDefault();
+                                if (lignecbl != null)
                                 {
                                     var ociqte = rr.qte;
-                                    var newcqte = XCBL.qte;
+                                    var newcqte = lignecbl.qte;
                                     // The stock-minimum check runs only when the quantity changed,
                                     // so editing just the price or discount of a line already
                                     // below minimum never re-prompts.
-                                    if (XCBL.qte != ociqte)
+                                    if (lignecbl.qte != ociqte)
                                     {
                                         // Stock left after the edit, taking rr.qtestock as the
                                         // level that already counts the saved quantity: add the
@@ -159,59 +159,59 @@ namespace Galvalia.Views
                                         }
                                     }
 
-                                    XCBL.vtva = tv;
-                                    XCBL.vtaxe1 = taxe1;
-                                    XCBL.vtaxe2 = taxe2;
-                                    XCBL.qte = rr.qte;
-                                    XCBL.ht = rr.prixht;
-                                    XCBL.ttc = rr.prixttc;
-                                    XCBL.totalht = rr.totalht;
-                                    XCBL.totalhtnet = rr.totalhtnet;
-                                    XCBL.totalttc = rr.totalttc;
-                                    XCBL.totalttcnet = rr.totalttcnet;
-                                    XCBL.ttcnet = rr.prixttcnet;
-                                    XCBL.remise = rr.remise;
-                                    XCBL.remise2 = rr.remise2;
-                                    XCBL.description = rr.description;
-                                    db.detcbls.Attach(XCBL);
-                                    db.Entry(XCBL).State = EntityState.Modified;
+                                    lignecbl.vtva = tv;
+                                    lignecbl.vtaxe1 = taxe1;
+                                    lignecbl.vtaxe2 = taxe2;
+                                    lignecbl.qte = rr.qte;
+                                    lignecbl.ht = rr.prixht;
+                                    lignecbl.ttc = rr.prixttc;
+                                    lignecbl.totalht = rr.totalht;
+                                    lignecbl.totalhtnet = rr.totalhtnet;
+                                    lignecbl.totalttc = rr.totalttc;
+                                    lignecbl.totalttcnet = rr.totalttcnet;
+                                    lignecbl.ttcnet = rr.prixttcnet;
+                                    lignecbl.remise = rr.remise;
+                                    lignecbl.remise2 = rr.remise2;
+                                    lignecbl.description = rr.description;
+                                    db.detcbls.Attach(lignecbl);
+                                    db.Entry(lignecbl).State = EntityState.Modified;
                                     db.SaveChanges();
 
                                 }
                                 break;
 
                             case 5:
-                                var xcbr = db.detcbrs.Where(x => x.detcbrid == rr.id && x.cbrid == Mydocumentid).FirstOrDefault();
-                                if (xcbr != null)
+                                var lignecbr = db.detcbrs.Where(x => x.detcbrid == rr.id && x.cbrid == Mydocumentid).FirstOrDefault();
+                                if (lignecbr != null)
                                 {
-                                    xcbr.vtva = tv;
-                                    xcbr.vtaxe1 = taxe1;
-                                    xcbr.vtaxe2 = taxe2;
-                                    xcbr.qte = rr.qte;
-                                    xcbr.ht = rr.prixht;
-                                    xcbr.ttc = rr.prixttc;
-                                    xcbr.totalht = rr.totalht;
-                                    xcbr.totalhtnet = rr.totalhtnet;
-                                    xcbr.totalttc = rr.totalttc;
-                                    xcbr.totalttcnet = rr.totalttcnet;
-                                    xcbr.ttcnet = rr.prixttcnet;
-                                    xcbr.remise = rr.remise;
-                                    xcbr.remise2 = rr.remise2;
-                                    xcbr.description = rr.description;
-                                    db.detcbrs.Attach(xcbr);
-                                    db.Entry(xcbr).State = EntityState.Modified;
+                                    lignecbr.vtva = tv;
+                                    lignecbr.vtaxe1 = taxe1;
+                                    lignecbr.vtaxe2 = taxe2;
+                                    lignecbr.qte = rr.qte;
+                                    lignecbr.ht = rr.prixht;
+                                    lignecbr.ttc = rr.prixttc;
+                                    lignecbr.totalht = rr.totalht;
+                                    lignecbr.totalhtnet = rr.totalhtnet;
+                                    lignecbr.totalttc = rr.totalttc;
+                                    lignecbr.totalttcnet = rr.totalttcnet;
+                                    lignecbr.ttcnet = rr.prixttcnet;
+                                    lignecbr.remise = rr.remise;
+                                    lignecbr.remise2 = rr.remise2;
+                                    lignecbr.description = rr.description;
+                                    db.detcbrs.Attach(lignecbr);
+                                    db.Entry(lignecbr).State = EntityState.Modified;
                                     db.SaveChanges();
 
                                 }
                                 break;
 
                             case 3:
-                                var xcfacture = db.detcfactures.Where(x => x.detcfactureid == rr.id && x.cfactureid == Mydocumentid).FirstOrDefault();
-                                if (xcfacture != null)
+                                var lignecfacture = db.detcfactures.Where(x => x.detcfactureid == rr.id && x.cfactureid == Mydocumentid).FirstOrDefault();
+                                if (lignecfacture != null)
                                 {
                                     var ociqte = rr.qte;
-                                    var newcqte = xcfacture.qte;
-                                    if (xcfacture.qte != ociqte)
+                                    var newcqte = lignecfacture.qte;
+                                    if (lignecfacture.qte != ociqte)
                                     {
                                         // Same stock projection as the delivery note case: (stock
                                         // - new quantity) + saved quantity. Example: stock 5,
@@ -238,46 +238,46 @@ namespace Galvalia.Views
                                         }
                                     }
 
-                                    xcfacture.vtva = tv;
-                                    xcfacture.vtaxe1 = taxe1;
-                                    xcfacture.vtaxe2 = taxe2;
-                                    xcfacture.qte = rr.qte;
-                                    xcfacture.ht = rr.prixht;
-                                    xcfacture.ttc = rr.prixttc;
-                                    xcfacture.totalht = rr.totalht;
-                                    xcfacture.totalhtnet = rr.totalhtnet;
-                                    xcfacture.totalttc = rr.totalttc;
-                                    xcfacture.totalttcnet = rr.totalttcnet;
-                                    xcfacture.ttcnet = rr.prixttcnet;
-                                    xcfacture.remise = rr.remise;
-                                    xcfacture.remise2 = rr.remise2;
-                                    xcfacture.description = rr.description;
-                                    db.detcfactures.Attach(xcfacture);
-                                    db.Entry(xcfacture).State = EntityState.Modified;
+                                    lignecfacture.vtva = tv;
+                                    lignecfacture.vtaxe1 = taxe1;
+                                    lignecfacture.vtaxe2 = taxe2;
+                                    lignecfacture.qte = rr.qte;
+                                    lignecfacture.ht = rr.prixht;
+                                    lignecfacture.ttc = rr.prixttc;
+                                    lignecfacture.totalht = rr.totalht;
+                                    lignecfacture.totalhtnet = rr.totalhtnet;
+                                    lignecfacture.totalttc = rr.totalttc;
+                                    lignecfacture.totalttcnet = rr.totalttcnet;
+                                    lignecfacture.ttcnet = rr.prixttcnet;
+                                    lignecfacture.remise = rr.remise;
+                                    lignecfacture.remise2 = rr.remise2;
+                                    lignecfacture.description = rr.description;
+                                    db.detcfactures.Attach(lignecfacture);
+                                    db.Entry(lignecfacture).State = EntityState.Modified;
                                     db.SaveChanges();
 
                                 }
                                 break;
                             case 6:
-                                var xav = db.detcavoirs.Where(x => x.detcavoirid == rr.id && x.cavoirid == Mydocumentid).FirstOrDefault();
-                                if (xav != null)
+                                var ligneavoir = db.detcavoirs.Where(x => x.detcavoirid == rr.id && x.cavoirid == Mydocumentid).FirstOrDefault();
+                                if (ligneavoir != null)
                                 {
-                                    xav.vtva = tv;
-                                    xav.vtaxe1 = taxe1;
-                                    xav.vtaxe2 = taxe2;
-                                    xav.qte = rr.qte;
-                                    xav.ht = rr.prixht;
-                                    xav.ttc = rr.prixttc;
-                                    xav.totalht = rr.totalht;
-                                    xav.totalhtnet = rr.totalhtnet;
-                                    xav.totalttc = rr.totalttc;
-                                    xav.totalttcnet = rr.totalttcnet;
-                                    xav.ttcnet = rr.prixttcnet;
-                                    xav.remise = rr.remise;
-                                    xav.remise2 = rr.remise2;
-                                    xav.description = rr.description;
-                                    db.detcavoirs.Attach(xav);
-                                    db.Entry(xav).State = EntityState.Modified;
+                                    ligneavoir.vtva = tv;
+                                    ligneavoir.vtaxe1 = taxe1;
+                                    ligneavoir.vtaxe2 = taxe2;
+                                    ligneavoir.qte = rr.qte;
+                                    ligneavoir.ht = rr.prixht;
+                                    ligneavoir.ttc = rr.prixttc;
+                                    ligneavoir.totalht = rr.totalht;
+                                    ligneavoir.totalhtnet = rr.totalhtnet;
+                                    ligneavoir.totalttc = rr.totalttc;
+                                    ligneavoir.totalttcnet = rr.totalttcnet;
+                                    ligneavoir.ttcnet = rr.prixttcnet;
+                                    ligneavoir.remise = rr.remise;
+                                    ligneavoir.remise2 = rr.remise2;
+                                    ligneavoir.description = rr.description;
+                                    db.detcavoirs.Attach(ligneavoir);
+                                    db.Entry(ligneavoir).State = EntityState.Modified;
                                     db.SaveChanges();
 
                                 }
