@@ -230,14 +230,14 @@ namespace Galvalia.Views {
     }
     /// <summary>
     /// Resets the entry row, then opens the product picker for the document's site; the pick is
-    /// applied in Crrr_Closed.
+    /// applied in Produitshow_Closed.
     /// </summary>
     private void Search() {
       try {
         focucednewrow();
         produitshowView myview = new produitshowView(this, 1, this.MyDataContext.Mysiteid);
 
-        myview.Closed += Crrr_Closed;
+        myview.Closed += Produitshow_Closed;
         mydbinit.Showwindow(myview);
       } catch (Exception e) {
         DXMessageBox.Show(e.Message);
@@ -248,7 +248,7 @@ namespace Galvalia.Views {
     /// Applies the picked product only when the picker closed with DialogResult true; cancel leaves
     /// the entry row empty.
     /// </summary>
-    private void Crrr_Closed(object sender, EventArgs e) {
+    private void Produitshow_Closed(object sender, EventArgs e) {
       try {
 
         var produitshow = sender as produitshowView;

@@ -311,7 +311,7 @@ namespace Galvalia.Views
             {
                 focucednewrow();
                 produitshowView produitshow = new(this, 1, MyDataContext.Mysiteid);
-                produitshow.Closed += Crrr_Closed;
+                produitshow.Closed += Produitshow_Closed;
                 mydbinit.Showwindow(produitshow);
             }
             catch (Exception ex)
@@ -322,7 +322,7 @@ namespace Galvalia.Views
 
 
 
-        private void Crrr_Closed(object? sender, EventArgs e)
+        private void Produitshow_Closed(object? sender, EventArgs e)
         {
             try
             {

@@ -327,7 +327,7 @@ public partial class fbrwindowView : UserControl
 
     /// <summary>
     /// The entry row is reset before the search window opens. The chosen product then lands on a
-    /// clean Row0 through Crrr_Closed.
+    /// clean Row0 through Produitshow_Closed.
     /// </summary>
     private void Search()
     {
@@ -335,7 +335,7 @@ public partial class fbrwindowView : UserControl
         {
             focucednewrow();
             produitshowView produitshow = new produitshowView(this, 1, MyDataContext.Mysiteid);
-            produitshow.Closed += Crrr_Closed;
+            produitshow.Closed += Produitshow_Closed;
             mydbinit.Showwindow(produitshow);
         }
         catch (Exception io)
@@ -344,7 +344,7 @@ public partial class fbrwindowView : UserControl
         }
     }
 
-    private void Crrr_Closed(object sender, EventArgs e)
+    private void Produitshow_Closed(object sender, EventArgs e)
     {
         try
         {

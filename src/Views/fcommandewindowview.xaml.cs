@@ -354,7 +354,7 @@ namespace Galvalia.Views
                 focucednewrow();
 
                 produitshowView produitshow = new produitshowView(this,1, MyDataContext.Mysiteid);
-                    produitshow.Closed += Crrr_Closed;
+                    produitshow.Closed += Produitshow_Closed;
                     mydbinit.Showwindow(produitshow);
 
 
@@ -364,7 +364,7 @@ namespace Galvalia.Views
                 DXMessageBox.Show(ex.Message);
             }
         }
-        private void Crrr_Closed(object sender, EventArgs e)
+        private void Produitshow_Closed(object sender, EventArgs e)
         {
             try
             {

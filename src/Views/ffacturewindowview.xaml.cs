@@ -259,7 +259,7 @@ public partial class ffacturewindowView : UserControl
 		{
 			focucednewrow();
 			produitshowView produitshowView = new produitshowView(this, 1, MyDataContext.Mysiteid);
-			produitshowView.Closed += Crrr_Closed;
+			produitshowView.Closed += Produitshow_Closed;
 			mydbinit.Showwindow(produitshowView);
 		}
 		catch (Exception ex)
@@ -268,7 +268,7 @@ public partial class ffacturewindowView : UserControl
 		}
 	}
 
-	private void Crrr_Closed(object? sender, EventArgs e)
+	private void Produitshow_Closed(object? sender, EventArgs e)
 	{
 		try
 		{

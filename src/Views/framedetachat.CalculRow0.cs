@@ -454,7 +454,7 @@ namespace Galvalia.Views
         }
         /// <summary>
         /// Resets the entry row before the product search window opens. The selection is applied in
-        /// Crrr_Closed, and only when the dialog returns true.
+        /// Produitshow_Closed, and only when the dialog returns true.
         /// </summary>
         private void Search()
         {
@@ -463,7 +463,7 @@ namespace Galvalia.Views
                 focucednewrow();
 
                 produitshowView vm = new produitshowView(this, 0, Mysiteid);
-                vm.Closed += Crrr_Closed;
+                vm.Closed += Produitshow_Closed;
                 mydbinit.Showwindow(vm);
 
             }
@@ -474,7 +474,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Crrr_Closed(object sender, EventArgs e)
+        private void Produitshow_Closed(object sender, EventArgs e)
         {
             try
             {

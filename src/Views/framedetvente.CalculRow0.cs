@@ -465,10 +465,10 @@ namespace Galvalia.Views
             try
             {
                 focucednewrow();
-                // The search window gets this control back, and on close Crrr_Closed passes the
+                // The search window gets this control back, and on close Produitshow_Closed passes the
                 // chosen product to setproduct.
                 var searchw = new produitshowView(this,0, Mysiteid);
-                searchw.Closed += Crrr_Closed;
+                searchw.Closed += Produitshow_Closed;
                 mydbinit.Showwindow(searchw);
 
             }
@@ -477,7 +477,7 @@ namespace Galvalia.Views
                 DXMessageBox.Show(ex.Message);
             }
         }
-        private void Crrr_Closed(object sender, EventArgs e)
+        private void Produitshow_Closed(object sender, EventArgs e)
         {
             try
             {
