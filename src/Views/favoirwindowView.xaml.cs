@@ -136,7 +136,7 @@ namespace Galvalia.Views {
           // it works on an existing line.
           bool isnewrow = gridview.FocusedRowHandle == -2147483647;
           editremiseView editremise = new editremiseView(MyDataContext.Entity, rr, MyDataContext, 13, isnewrow, 0);
-          editremise.Closed += Crrr_Closed1;
+          editremise.Closed += Editremise_Closed;
           mydbinit.Showwindow(editremise);
         }
         return;
@@ -149,7 +149,7 @@ namespace Galvalia.Views {
     /// After the discount editor is accepted, the header is reloaded before the lines, so the
     /// totals and the grid agree.
     /// </summary>
-    private void Crrr_Closed1(object sender, EventArgs e) {
+    private void Editremise_Closed(object sender, EventArgs e) {
       try {
         if ((sender as editremiseView).DialogResult == true) {
           MyDataContext.myrefresh();

@@ -190,7 +190,7 @@ namespace Galvalia.Views
                     
                     var myp = MyDataContext.LookUpproduits.Where(x => x.produitid == rr.produitid).FirstOrDefault();
                     editremiseView editremise = new(MyDataContext.Entity, rr, MyDataContext, 15, newline,myp.qtecolisage);
-                    editremise.Closed += Crrr_Closed1;
+                    editremise.Closed += Editremise_Closed;
                     mydbinit.Showwindow(editremise);
                 }
             }
@@ -206,7 +206,7 @@ namespace Galvalia.Views
         /// After a confirmed discount, document totals and lines are reloaded before returning to
         /// the entry line.
         /// </summary>
-        private void Crrr_Closed1(object? sender, EventArgs e)
+        private void Editremise_Closed(object? sender, EventArgs e)
         {
             try
             {

@@ -220,7 +220,7 @@ public partial class fbrwindowView : UserControl
             // line being edited is that row.
             System.Boolean isaddfacture = (gridview.FocusedRowHandle == -2147483647);
             editremiseView editremise = new editremiseView(MyDataContext.Entity, rr, MyDataContext, 17, isaddfacture, 0);
-            editremise.Closed += Crrr_Closed1;
+            editremise.Closed += Editremise_Closed;
             try
             {
                 MetroWindow Mainform = System.Windows.Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
@@ -247,7 +247,7 @@ public partial class fbrwindowView : UserControl
     /// The grid and totals are reloaded only when the dialog was confirmed. Cancel leaves
     /// everything untouched.
     /// </summary>
-    private void Crrr_Closed1(object sender, EventArgs e)
+    private void Editremise_Closed(object sender, EventArgs e)
     {
         try
         {

@@ -228,7 +228,7 @@ namespace Galvalia.Views
 
                     editremiseView editremise = new editremiseView(MyDataContext.Entity, dd, MyDataContext, 13, IsNewrow, 0);
 
-                    editremise.Closed += Crrr_Closed1;
+                    editremise.Closed += Editremise_Closed;
                     mydbinit.Showwindow(editremise);
 
                 }
@@ -241,7 +241,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Crrr_Closed1(object sender, EventArgs e)
+        private void Editremise_Closed(object sender, EventArgs e)
         {
             try
             {

@@ -153,7 +153,7 @@ public partial class ffacturewindowView : UserControl
 					bool flag = gridview.FocusedRowHandle == GridControl.NewItemRowHandle;
 					produitsview selectedProd = MyDataContext.LookUpproduits.Where((produitsview x) => x.produitid == detailvente.produitid).FirstOrDefault();
 					editremiseView editremiseView = new editremiseView(MyDataContext.Entity, detailvente, MyDataContext, 16, flag, selectedProd.qtecolisage);
-					editremiseView.Closed += Crrr_Closed1;
+					editremiseView.Closed += Editremise_Closed;
 					mydbinit.Showwindow(editremiseView);
 				}
 			}
@@ -168,7 +168,7 @@ public partial class ffacturewindowView : UserControl
 		}
 	}
 
-	private void Crrr_Closed1(object? sender, EventArgs e)
+	private void Editremise_Closed(object? sender, EventArgs e)
 	{
 		try
 		{
