@@ -996,7 +996,7 @@ namespace Galvalia.Views
                     if (Myproduit != null && Myproduit.typeproduitid == 77)
                     {
                         var editbobine = new addeditbobineView(this.Entity, rr, this, 15,false);
-                        editbobine.Closed += Crrr_Closed;
+                        editbobine.Closed += Editbobine_Closed;
                         mydbinit.Showwindow(editbobine); 
                     }
                 }
@@ -1008,7 +1008,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Crrr_Closed(object sender, EventArgs e)
+        private void Editbobine_Closed(object sender, EventArgs e)
         {
             try
             {
