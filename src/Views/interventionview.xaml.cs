@@ -2152,7 +2152,7 @@ namespace Galvalia.Views
         {
         }
 
-        private void Crrr_Closed(object sender, EventArgs e)
+        private void Remplirdet_Closed(object sender, EventArgs e)
         {
             try
             {
