@@ -106,9 +106,9 @@ namespace Galvalia
             try
             {
                 // The search window receives this window, so it can set Selectedclient.
-                // Crrr_Closed then refreshes only if a client is selected.
+                // Clientshow_Closed then refreshes only if a client is selected.
                 clientshowView frm = new clientshowView(this);
-                frm.Closed += Crrr_Closed;
+                frm.Closed += Clientshow_Closed;
                 frm.ShowDialog();
             }
             catch (Exception ex)
@@ -118,7 +118,7 @@ namespace Galvalia
 
         }
 
-        private void Crrr_Closed(object? sender, EventArgs e)
+        private void Clientshow_Closed(object? sender, EventArgs e)
         {
             try
             {

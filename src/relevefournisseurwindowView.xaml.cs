@@ -102,7 +102,7 @@ namespace Galvalia
                 // expected to set Selectedfournisseur. The statement is refreshed only if a
                 // supplier is then selected.
                 Views.fournisseurshowView dt = new Views.fournisseurshowView(this);
-                dt.Closed += Crrr_Closed;
+                dt.Closed += Fournisseurshow_Closed;
                 dt.ShowDialog();
             }
             catch (Exception ex)
@@ -112,7 +112,7 @@ namespace Galvalia
             }
         }
 
-        private void Crrr_Closed(object? sender, EventArgs e)
+        private void Fournisseurshow_Closed(object? sender, EventArgs e)
         {
             try
             {
