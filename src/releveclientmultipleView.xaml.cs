@@ -312,7 +312,7 @@ namespace Galvalia
                 DXMessageBox.Show(ex.Message);
             }
         }
-        private void Crrr_Closed(object sender, EventArgs e)
+        private void Reselectrow_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -323,7 +323,7 @@ namespace Galvalia
 
             }
         }
-        private void Cc88_Closed(object sender, EventArgs e)
+        private void Reselectrow2_Closed(object sender, EventArgs e)
         {
             try
             {

@@ -182,7 +182,7 @@ namespace Galvalia
 
 
 
-        private void Crrr_Closed(object sender, EventArgs e)
+        private void Reselectrow_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -191,7 +191,7 @@ namespace Galvalia
             catch (Exception) { }
         }
 
-        private void Cc88_Closed(object sender, EventArgs e)
+        private void Reselectrow2_Closed(object sender, EventArgs e)
         {
             try
             {
