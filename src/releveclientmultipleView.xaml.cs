@@ -302,8 +302,8 @@ namespace Galvalia
                     return;
 
                 // The statement window is modal, so this method returns only after it is closed.
-                releveclientwindowView crrr = new releveclientwindowView(gridControl0.CurrentItem as client);
-                crrr.ShowDialog();
+                releveclientwindowView fenetrereleve = new releveclientwindowView(gridControl0.CurrentItem as client);
+                fenetrereleve.ShowDialog();
             }
             catch (Exception ex)
             {
