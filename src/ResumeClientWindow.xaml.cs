@@ -491,7 +491,7 @@ namespace Galvalia
             }
         }
 
-        private void Cc88_Closed(object sender, System.EventArgs e)
+        private void Document_Closed(object sender, System.EventArgs e)
         {
         }
 
@@ -549,7 +549,7 @@ namespace Galvalia
                             }
                             wnContainer.WindowState = WindowState.Maximized;
                             wnContainer.Title = $"Facture Client {projectionEntity.Documentid}";
-                            wnContainer.Closed += Cc88_Closed;
+                            wnContainer.Closed += Document_Closed;
                             // ShowDialog blocks until the editor closes. The summary is not
                             // reloaded afterwards, so totals changed in the editor only show after
                             // "Actualiser".
@@ -577,7 +577,7 @@ namespace Galvalia
                             }
                             wnContainer.WindowState = WindowState.Maximized;
                             wnContainer.Title = $"Ticket Client {projectionEntity.Documentid}";
-                            wnContainer.Closed += Cc88_Closed;
+                            wnContainer.Closed += Document_Closed;
                             wnContainer.ShowDialog();
                             break;
 
@@ -602,7 +602,7 @@ namespace Galvalia
                             }
                             wnContainer.WindowState = WindowState.Maximized;
                             wnContainer.Title = $"BL Client {projectionEntity.Documentid}";
-                            wnContainer.Closed += Cc88_Closed;
+                            wnContainer.Closed += Document_Closed;
                             wnContainer.ShowDialog();
                             break;
 
@@ -627,7 +627,7 @@ namespace Galvalia
                             }
                             wnContainer.WindowState = WindowState.Maximized;
                             wnContainer.Title = $"Commande Client {projectionEntity.Documentid}";
-                            wnContainer.Closed += Cc88_Closed;
+                            wnContainer.Closed += Document_Closed;
                             wnContainer.ShowDialog();
                             break;
 
@@ -642,7 +642,7 @@ namespace Galvalia
                             };
                             wnContainer.WindowState = WindowState.Maximized;
                             wnContainer.Title = $"Avoir Client {projectionEntity.Documentid}";
-                            wnContainer.Closed += Cc88_Closed;
+                            wnContainer.Closed += Document_Closed;
                             wnContainer.ShowDialog();
                             break;
 
@@ -657,7 +657,7 @@ namespace Galvalia
                             };
                             wnContainer.WindowState = WindowState.Maximized;
                             wnContainer.Title = $"BR Client {projectionEntity.Documentid}";
-                            wnContainer.Closed += Cc88_Closed;
+                            wnContainer.Closed += Document_Closed;
                             wnContainer.ShowDialog();
                             break;
 
@@ -673,7 +673,7 @@ namespace Galvalia
                                 return;
                             var creglementwindow = new Views.creglementwindow(creglement);
                             creglementwindow.Title = string.Format("Reglement CLient {0}", projectionEntity.Documentid);
-                            creglementwindow.Closed += Cc88_Closed;
+                            creglementwindow.Closed += Document_Closed;
                             creglementwindow.ShowDialog();
                             break;
 
@@ -686,7 +686,7 @@ namespace Galvalia
                                 DataContext = depenseVM
                             };
                             depensview.Title = @"Retour Argent " + projectionEntity.Documentid.ToString();
-                            depensview.Closed += Cc88_Closed;
+                            depensview.Closed += Document_Closed;
                             depensview.ShowDialog();
                             break;
 
@@ -700,7 +700,7 @@ namespace Galvalia
                             {
                                 Title = @"Depense " + projectionEntity.Documentid.ToString()
                             };
-                            depensview0.Closed += Cc88_Closed;
+                            depensview0.Closed += Document_Closed;
                             depensview0.ShowDialog();
                             break;
                     }

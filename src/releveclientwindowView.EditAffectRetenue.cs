@@ -176,7 +176,7 @@ public partial class releveclientwindowView : Window, INotifyPropertyChanged
                          ww.Title=$"Reglement CLient {d.detid}";
                         // The handler is attached before ShowDialog, so it fires when the modal
                         // window closes.
-                        ww.Closed+=Cc88_Closed;
+                        ww.Closed+=Document_Closed;
                         ww.ShowDialog();
                         break;
                     }
@@ -191,13 +191,13 @@ public partial class releveclientwindowView : Window, INotifyPropertyChanged
                         var ww = new depenseView(vm25) { DataContext = vm25 };
                         ww.Title = typen + " " + d.detid;
                            
-                            ww.Closed+= Cc88_Closed;
+                            ww.Closed+= Document_Closed;
                             ww.ShowDialog();
                     }
                     break;
 
             }
-            if(ret is not null) Cc88_Closed(ret, EventArgs.Empty);
+            if(ret is not null) Document_Closed(ret, EventArgs.Empty);
         }
         catch (Exception ex)
         {

@@ -83,11 +83,11 @@ namespace Galvalia
             {
                 if (Selectedclient == null) return;
 
-                // The payment window is modal, so the statement is refreshed in Cc88_Closed only
+                // The payment window is modal, so the statement is refreshed in Document_Closed only
                 // after the payment window is closed.
                 creglementwindow frm = new creglementwindow(null);
                 frm.Title = "Nouveau Reglement Client";
-                frm.Closed += Cc88_Closed;
+                frm.Closed += Document_Closed;
                 frm.Myclientid = Selectedclient.clientid;
                 frm.ShowDialog();
             }
@@ -132,7 +132,7 @@ namespace Galvalia
             }
         }
 
-        private void Cc88_Closed(object? sender, EventArgs e)
+        private void Document_Closed(object? sender, EventArgs e)
         {
             try
             {

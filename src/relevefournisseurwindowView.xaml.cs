@@ -66,7 +66,7 @@ namespace Galvalia
 
 
         /// <summary>
-        /// Opens the payment entry window for the current supplier. When it closes, Cc88_Closed
+        /// Opens the payment entry window for the current supplier. When it closes, Document_Closed
         /// refreshes the statement so the new payment appears.
         /// </summary>
         [Command]
@@ -81,7 +81,7 @@ namespace Galvalia
                     return;
                 Views.freglementwindow fr = new Views.freglementwindow(null);
                 fr.Title = "Nouveau Reglement Fournisseur";
-                fr.Closed += Cc88_Closed;
+                fr.Closed += Document_Closed;
                 fr.Myfournisseurid = Selectedfournisseur.fournisseurid;
                 fr.ShowDialog();
             }
@@ -133,7 +133,7 @@ namespace Galvalia
             }
         }
 
-        private void Cc88_Closed(object? sender, EventArgs e)
+        private void Document_Closed(object? sender, EventArgs e)
         {
             try
             {
@@ -1190,7 +1190,7 @@ namespace Galvalia
                                 wn.Content = new Views.ffactureView() { DataContext = myff };
                             wn.WindowState = WindowState.Maximized;
                             wn.Title = string.Format("Facture Achat {0}", projectionEntity.docid);
-                            wn.Closed += Cc88_Closed;
+                            wn.Closed += Document_Closed;
                             wn.ShowDialog();
                             break;
 
@@ -1208,7 +1208,7 @@ namespace Galvalia
                                 wnbl.Content = new Views.fblView() { DataContext = mybl };
                             wnbl.WindowState = WindowState.Maximized;
                             wnbl.Title = string.Format("Bon reception {0}", projectionEntity.docid);
-                            wnbl.Closed += Cc88_Closed;
+                            wnbl.Closed += Document_Closed;
                             wnbl.ShowDialog();
                             break;
 
@@ -1222,7 +1222,7 @@ namespace Galvalia
                             wnbfc.Content = new Views.fcommandeView() { DataContext = mybfc };
                             wnbfc.WindowState = WindowState.Maximized;
                             wnbfc.Title = string.Format("Commande Achat {0}", projectionEntity.docid);
-                            wnbfc.Closed += Cc88_Closed;
+                            wnbfc.Closed += Document_Closed;
                             wnbfc.ShowDialog();
                             break;
 
@@ -1235,7 +1235,7 @@ namespace Galvalia
                             wnbfc1.Content = new Views.favoirView() { DataContext = mybfc1 };
                             wnbfc1.WindowState = WindowState.Maximized;
                             wnbfc1.Title = string.Format("Avoir Achat {0}", projectionEntity.docid);
-                            wnbfc1.Closed += Cc88_Closed;
+                            wnbfc1.Closed += Document_Closed;
                             wnbfc1.ShowDialog();
                             break;
 
@@ -1248,7 +1248,7 @@ namespace Galvalia
                             wnbfc2.Content = new Views.fbrView() { DataContext = mybfc2 };
                             wnbfc2.WindowState = WindowState.Maximized;
                             wnbfc2.Title = string.Format("BR Client {0}", projectionEntity.docid);
-                            wnbfc2.Closed += Cc88_Closed;
+                            wnbfc2.Closed += Document_Closed;
                             wnbfc2.ShowDialog();
                             break;
 
@@ -1261,7 +1261,7 @@ namespace Galvalia
 
                             Views.freglementwindow fr = new Views.freglementwindow(opt);
                             fr.Title = string.Format("Reglement Fournisseur {0}", projectionEntity.detid);
-                            fr.Closed += Cc88_Closed;
+                            fr.Closed += Document_Closed;
                             fr.ShowDialog();
                             break;
                     }
