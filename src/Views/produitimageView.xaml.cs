@@ -903,7 +903,7 @@ namespace Galvalia.Views
 
         }
 
-        private void Ettt_Closed(object sender, EventArgs e)
+        private void Afficher_Closed(object sender, EventArgs e)
         {
             try
             {

@@ -785,7 +785,7 @@ namespace Galvalia.Views {
         {
         }
 
-        private void Ettt_Closed(object sender, EventArgs e) {
+        private void Afficher_Closed(object sender, EventArgs e) {
             try {
                 Afficher(null);
             } catch (Exception ex) {

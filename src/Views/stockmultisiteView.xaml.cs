@@ -857,7 +857,7 @@ pb.UpdateProgress(100);
         }
   
         
-        private void Ettt_Closed(object? sender, EventArgs e)
+        private void Afficher_Closed(object? sender, EventArgs e)
         {
             try
             {
