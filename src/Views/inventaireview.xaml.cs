@@ -630,7 +630,7 @@ namespace Galvalia.Views
                         return;
                     }
                     editmultiple dialog = new editmultiple(vm.Entity.dateouverture, 99, vm.Myproduitid, vm.Entity.inventaireid, true, true, vm.Mysiteid, vm.Entity.dateouverture, 0, null, false, null);
-                    dialog.Closed += Eddd_Closed;
+                    dialog.Closed += Editmultiple_Closed;
                     dialog.ShowDialog();
                 }
             }
@@ -642,7 +642,7 @@ namespace Galvalia.Views
         /// <summary>
         /// Reloads the grid when the variant dialog closes, so the lines it added appear.
         /// </summary>
-        private void Eddd_Closed(object sender, EventArgs e)
+        private void Editmultiple_Closed(object sender, EventArgs e)
         {
             try
             {
