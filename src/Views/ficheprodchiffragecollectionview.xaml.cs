@@ -114,7 +114,7 @@ namespace Galvalia.Views
         }
        
 
-        private void Libbb_Closed(object sender, EventArgs e)
+        private void Refreshdata_Closed(object sender, EventArgs e)
         {
             try
             {
