@@ -570,14 +570,14 @@ public partial class addeditbobineView : Window, INotifyPropertyChanged
     {
         try
         {
-            var ss = new choixemplacementView(); ss.Closed += Emmpp_Closed; mydbinit.Showwindow(ss);
+            var ss = new choixemplacementView(); ss.Closed += Choixemplacement_Closed; mydbinit.Showwindow(ss);
         }
         catch (Exception) { }
     }
     /// <summary>
     /// The chosen location is applied only when the picker closed with a true DialogResult.
     /// </summary>
-    private void Emmpp_Closed(object? sender, EventArgs e)
+    private void Choixemplacement_Closed(object? sender, EventArgs e)
     {
         try
         {

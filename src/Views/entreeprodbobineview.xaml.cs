@@ -963,7 +963,7 @@ namespace Galvalia.Views
             try
             {
                 choixemplacementView cc = new choixemplacementView();
-                cc.Closed += Emmpp_Closed;
+                cc.Closed += Choixemplacement_Closed;
                 mydbinit.Showwindow(cc);
             }
             catch (Exception)
@@ -971,7 +971,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Emmpp_Closed(object sender, EventArgs e)
+        private void Choixemplacement_Closed(object sender, EventArgs e)
         {
             try
             {

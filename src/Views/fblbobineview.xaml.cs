@@ -1366,7 +1366,7 @@ namespace Galvalia.Views
             {
 
                 var cc = new choixemplacementView();
-                cc.Closed += Emmpp_Closed;
+                cc.Closed += Choixemplacement_Closed;
                 mydbinit.Showwindow(cc);
             }
             catch (Exception ex)
@@ -1376,7 +1376,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Emmpp_Closed(object sender, EventArgs e)
+        private void Choixemplacement_Closed(object sender, EventArgs e)
         {
             try
             {

@@ -2343,7 +2343,7 @@ namespace Galvalia.Views
             try
             {
                 choixemplacementView Myview = new choixemplacementView();
-                Myview.Closed += new EventHandler(Emmpp_Closed);
+                Myview.Closed += new EventHandler(Choixemplacement_Closed);
                 mydbinit.Showwindow(Myview);
             }
             catch (Exception)
@@ -2351,7 +2351,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Emmpp_Closed(object sender, EventArgs e)
+        private void Choixemplacement_Closed(object sender, EventArgs e)
         {
             try
             {
