@@ -151,7 +151,7 @@ namespace Galvalia.Views
             {
                 // Statuses are read once when the control loads, ordered by id so the menu order
                 // stays stable. AsNoTracking is used because they are only displayed. Each status
-                // becomes a menu entry whose Tag holds its id, which Rrrrr_ItemClick reads back.
+                // becomes a menu entry whose Tag holds its id, which Status_ItemClick reads back.
                 liststatusss = mydbinit.mycontext.etatficheprods.AsNoTracking().OrderBy(x => x.etatficheprodid).ToList();
                 foreach (etatficheprod etatdemandeD in liststatusss)
                 {
@@ -161,7 +161,7 @@ namespace Galvalia.Views
                         Tag = etatdemandeD.etatficheprodid,
                         Background = getcolor(etatdemandeD.couleurcode),
                     };
-                    btstatus.ItemClick += Rrrrr_ItemClick;
+                    btstatus.ItemClick += Status_ItemClick;
                     brStatus.Items.Add(btstatus);
                 }
             }
@@ -173,7 +173,7 @@ namespace Galvalia.Views
         #region etat demande client
         List<etatficheprod> liststatusss;
 
-        private void Rrrrr_ItemClick(object sender, ItemClickEventArgs e)
+        private void Status_ItemClick(object sender, ItemClickEventArgs e)
         {
             try
             {

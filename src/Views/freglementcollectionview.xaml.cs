@@ -63,7 +63,7 @@ namespace Galvalia.Views
         }
         /// <summary>
         /// Builds the status submenu from the statusreglements table, ordered by id. Each item's
-        /// Tag holds its statusreglementid, which Rrrrr_ItemClick reads back.
+        /// Tag holds its statusreglementid, which Status_ItemClick reads back.
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -74,7 +74,7 @@ namespace Galvalia.Views
                 foreach (statusreglement item in this.liststatusss)
                 {
                     BarButtonItem btstatus = new BarButtonItem { Content = item.libelle, Tag = item.statusreglementid, Background = getcolor(item.couleur) };
-                    btstatus.ItemClick += Rrrrr_ItemClick;
+                    btstatus.ItemClick += Status_ItemClick;
 
                     this.brStatus.Items.Add(btstatus);
                 }
@@ -90,7 +90,7 @@ namespace Galvalia.Views
         /// </summary>
         private List<statusreglement> liststatusss = new List<statusreglement>();
 
-        private void Rrrrr_ItemClick(object sender, ItemClickEventArgs e)
+        private void Status_ItemClick(object sender, ItemClickEventArgs e)
         {
             try
             {
