@@ -960,7 +960,7 @@ namespace Galvalia
                         Tag = item.statusreglementid,
                         Background = getcolor(item.couleur)
                     };
-                    bt.ItemClick += Rrrrr2_ItemClick;
+                    bt.ItemClick += Statusfreglement_ItemClick;
                     brStatus2.Items.Add(bt);
                     BarButtonItem bt2 = new()
                     {
@@ -968,7 +968,7 @@ namespace Galvalia
                         Tag = item.statusreglementid,
                         Background = getcolor(item.couleur)
                     };
-                    bt2.ItemClick += Rrrrr_ItemClick;
+                    bt2.ItemClick += Statuscreglement_ItemClick;
                     brStatus.Items.Add(bt2);
                 }
             }
@@ -977,7 +977,7 @@ namespace Galvalia
             }
         }
 
-        private void Rrrrr_ItemClick(object sender, ItemClickEventArgs e)
+        private void Statuscreglement_ItemClick(object sender, ItemClickEventArgs e)
         {
             try
             {
@@ -1063,10 +1063,10 @@ namespace Galvalia
         }
 
         /// <summary>
-        /// Works the same way as Rrrrr_ItemClick, but acts on the payments grid and the freglements
+        /// Works the same way as Statuscreglement_ItemClick, but acts on the payments grid and the freglements
         /// table.
         /// </summary>
-        private void Rrrrr2_ItemClick(object sender, ItemClickEventArgs e)
+        private void Statusfreglement_ItemClick(object sender, ItemClickEventArgs e)
         {
             try
             {
