@@ -41,7 +41,7 @@ namespace Galvalia
             if (PropertyChanged != null)
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
-        List<statusreglement> liststatusss = new();
+        List<statusreglement> liststatus = new();
         /// <summary>
         /// The year list starts at the current year and goes back five years. A final 0 entry
         /// stands for "all years".
@@ -950,9 +950,9 @@ namespace Galvalia
             try
             {
                 // This read uses mydbinit's context rather than this control's context.
-                // liststatusss is also used later to look up labels after a status change.
-                liststatusss = mydbinit.mycontext.statusreglements.AsNoTracking().OrderBy(x => x.statusreglementid).ToList();
-                foreach (var item in liststatusss)
+                // liststatus is also used later to look up labels after a status change.
+                liststatus = mydbinit.mycontext.statusreglements.AsNoTracking().OrderBy(x => x.statusreglementid).ToList();
+                foreach (var item in liststatus)
                 {
                     BarButtonItem bt = new()
                     {
@@ -1033,9 +1033,9 @@ namespace Galvalia
                     if ((gridControl.SelectedItems != null) && (gridControl.SelectedItems.Count > 0))
                     {
                         // FirstOrDefault returns null when the status id is missing from
-                        // liststatusss. Reading libelle then throws, and the inner catch swallows
+                        // liststatus. Reading libelle then throws, and the inner catch swallows
                         // the exception.
-                        var selstatus = liststatusss.Where(x => x.statusreglementid == currentstatusid).FirstOrDefault();
+                        var selstatus = liststatus.Where(x => x.statusreglementid == currentstatusid).FirstOrDefault();
                         foreach (var item in gridControl.SelectedItems)
                         {
                             (item as vbalance).statusreglementid = currentstatusid;
@@ -1044,7 +1044,7 @@ namespace Galvalia
                     }
                     else if (gridControl.CurrentItem != null)
                     {
-                        var selstatus = liststatusss.Where(x => x.statusreglementid == currentstatusid).FirstOrDefault();
+                        var selstatus = liststatus.Where(x => x.statusreglementid == currentstatusid).FirstOrDefault();
                         (gridControl.CurrentItem as vbalance).statusreglementid = currentstatusid;
                         (gridControl.CurrentItem as vbalance).statuslibelle = selstatus.libelle;
                     }
@@ -1109,7 +1109,7 @@ namespace Galvalia
                     // The displayed rows are patched only after the commit above succeeded.
                     if ((gridControl2.SelectedItems != null) && (gridControl2.SelectedItems.Count > 0))
                     {
-                        var selstatus = liststatusss.Where(x => x.statusreglementid == currentstatusid).FirstOrDefault();
+                        var selstatus = liststatus.Where(x => x.statusreglementid == currentstatusid).FirstOrDefault();
                         foreach (var item in gridControl2.SelectedItems)
                         {
                             (item as vbalance).statusreglementid = currentstatusid;
@@ -1118,7 +1118,7 @@ namespace Galvalia
                     }
                     else if (gridControl2.CurrentItem != null)
                     {
-                        var selstatus = liststatusss.Where(x => x.statusreglementid == currentstatusid).FirstOrDefault();
+                        var selstatus = liststatus.Where(x => x.statusreglementid == currentstatusid).FirstOrDefault();
                         (gridControl2.CurrentItem as vbalance).statusreglementid = currentstatusid;
                         (gridControl2.CurrentItem as vbalance).statuslibelle = selstatus.libelle;
                     }

@@ -152,8 +152,8 @@ namespace Galvalia.Views
                 // Statuses are read once when the control loads, ordered by id so the menu order
                 // stays stable. AsNoTracking is used because they are only displayed. Each status
                 // becomes a menu entry whose Tag holds its id, which Status_ItemClick reads back.
-                liststatusss = mydbinit.mycontext.etatficheprods.AsNoTracking().OrderBy(x => x.etatficheprodid).ToList();
-                foreach (etatficheprod etatdemandeD in liststatusss)
+                liststatus = mydbinit.mycontext.etatficheprods.AsNoTracking().OrderBy(x => x.etatficheprodid).ToList();
+                foreach (etatficheprod etatdemandeD in liststatus)
                 {
                     BarButtonItem btstatus = new BarButtonItem()
                     {
@@ -171,7 +171,7 @@ namespace Galvalia.Views
             }
         }
         #region etat demande client
-        List<etatficheprod> liststatusss;
+        List<etatficheprod> liststatus;
 
         private void Status_ItemClick(object sender, ItemClickEventArgs e)
         {
@@ -223,7 +223,7 @@ namespace Galvalia.Views
                         // FirstOrDefault returns null if the id is missing from the list loaded at
                         // startup. In that case the row's navigation property is set to null while
                         // the id is still set.
-                        etatficheprod etatficheprodC = liststatusss.Where(x => x.etatficheprodid == selectstatus).FirstOrDefault();
+                        etatficheprod etatficheprodC = liststatus.Where(x => x.etatficheprodid == selectstatus).FirstOrDefault();
                         foreach (object Item in gridControl.SelectedItems)
                         {
                             (Item as ficheprodchiffrage).etatficheprodid = selectstatus; 
@@ -232,7 +232,7 @@ namespace Galvalia.Views
                     }
                     else if (gridControl.CurrentItem != null)
                     {
-                        etatficheprod etatficheprodC = liststatusss.Where(x => x.etatficheprodid == selectstatus).FirstOrDefault();
+                        etatficheprod etatficheprodC = liststatus.Where(x => x.etatficheprodid == selectstatus).FirstOrDefault();
                         (gridControl.CurrentItem as ficheprodchiffrage).etatficheprodid = selectstatus;
                         (gridControl.CurrentItem as ficheprodchiffrage).etatficheprod = etatficheprodC;
                     }

@@ -69,9 +69,9 @@ namespace Galvalia.Views
         {
             try
             {
-                this.liststatusss = mydbinit.mycontext.statusreglements.AsNoTracking().OrderBy(x => x.statusreglementid).ToList();
+                this.liststatus = mydbinit.mycontext.statusreglements.AsNoTracking().OrderBy(x => x.statusreglementid).ToList();
 
-                foreach (statusreglement item in this.liststatusss)
+                foreach (statusreglement item in this.liststatus)
                 {
                     BarButtonItem btstatus = new BarButtonItem { Content = item.libelle, Tag = item.statusreglementid, Background = getcolor(item.couleur) };
                     btstatus.ItemClick += Status_ItemClick;
@@ -88,7 +88,7 @@ namespace Galvalia.Views
         /// Cache of statuses. After an update, the matching status object is attached to the rows
         /// without querying the database again.
         /// </summary>
-        private List<statusreglement> liststatusss = new List<statusreglement>();
+        private List<statusreglement> liststatus = new List<statusreglement>();
 
         private void Status_ItemClick(object sender, ItemClickEventArgs e)
         {
@@ -149,7 +149,7 @@ namespace Galvalia.Views
                             // currentstatus is null if the id isn't in the cached list.
                             if (this.gridControl.SelectedItems != null && this.gridControl.SelectedItems.Count > 0)
                             {
-                                statusreglement currentstatus = this.liststatusss.Where(x => x.statusreglementid == currentstatusid).FirstOrDefault();
+                                statusreglement currentstatus = this.liststatus.Where(x => x.statusreglementid == currentstatusid).FirstOrDefault();
 
                                 foreach (var xx in this.gridControl.SelectedItems)
                                 {
@@ -162,7 +162,7 @@ namespace Galvalia.Views
                             {
                                 if (this.gridControl.CurrentItem != null)
                                 {
-                                    statusreglement currentstatus = this.liststatusss.Where(x => x.statusreglementid == currentstatusid).FirstOrDefault();
+                                    statusreglement currentstatus = this.liststatus.Where(x => x.statusreglementid == currentstatusid).FirstOrDefault();
                                     
                                     (this.gridControl.CurrentItem as freglement).statusreglementid = currentstatusid;
                                     (this.gridControl.CurrentItem as freglement).statusreglement = currentstatus;
