@@ -41,7 +41,7 @@ namespace Galvalia
 
                 // Afficher le rapport fusionné local
                 var previewWindow = new CustomPreview();
-                MergedReport.Preview = previewWindow.previewcpntrol;
+                MergedReport.Preview = previewWindow.previewcontrol;
                 // ShowPrepared displays the pages already prepared in MergedReport without running
                 // the report again. The preview control has to be assigned first so that the pages
                 // appear inside CustomPreview.
@@ -93,7 +93,7 @@ namespace Galvalia
 
                 // Afficher le rapport fusionné local
                 var previewWindow = new CustomPreview();
-                MergedReport.Preview = previewWindow.previewcpntrol;
+                MergedReport.Preview = previewWindow.previewcontrol;
                 MergedReport.ShowPrepared();
                 previewWindow.ShowDialog();
             }
@@ -134,7 +134,7 @@ System.Collections.ObjectModel.ObservableCollection<Galvalia.Model.cblt> prod)
 
                 // Afficher le rapport fusionné local
                 var previewWindow = new CustomPreview();
-                MergedReport.Preview = previewWindow.previewcpntrol;
+                MergedReport.Preview = previewWindow.previewcontrol;
                 MergedReport.ShowPrepared();
                 previewWindow.ShowDialog();
             }
@@ -174,7 +174,7 @@ System.Collections.ObjectModel.ObservableCollection<Galvalia.Model.cbl> prod)
 
                 // Afficher le rapport fusionné local
                 var previewWindow = new CustomPreview();
-                MergedReport.Preview = previewWindow.previewcpntrol;
+                MergedReport.Preview = previewWindow.previewcontrol;
                 MergedReport.ShowPrepared();
                 previewWindow.ShowDialog();
             }
@@ -214,7 +214,7 @@ System.Collections.ObjectModel.ObservableCollection<Galvalia.Model.favoir> prod)
 
                 // Afficher le rapport fusionné local
                 var previewWindow = new CustomPreview();
-                MergedReport.Preview = previewWindow.previewcpntrol;
+                MergedReport.Preview = previewWindow.previewcontrol;
                 MergedReport.ShowPrepared();
                 previewWindow.ShowDialog();
             }
@@ -254,7 +254,7 @@ System.Collections.ObjectModel.ObservableCollection<Galvalia.Model.ffacture> pro
 
                 // Afficher le rapport fusionné local
                 var previewWindow = new CustomPreview();
-                MergedReport.Preview = previewWindow.previewcpntrol;
+                MergedReport.Preview = previewWindow.previewcontrol;
                 MergedReport.ShowPrepared();
                 previewWindow.ShowDialog();
             }
@@ -290,7 +290,7 @@ System.Collections.ObjectModel.ObservableCollection<Galvalia.Model.fbr> prod)
 
                 // Afficher le rapport fusionné local
                 var previewWindow = new CustomPreview();
-                MergedReport.Preview = previewWindow.previewcpntrol;
+                MergedReport.Preview = previewWindow.previewcontrol;
                 MergedReport.ShowPrepared();
                 previewWindow.ShowDialog();
             }
@@ -326,7 +326,7 @@ System.Collections.ObjectModel.ObservableCollection<Galvalia.Model.fbl> prod)
 
                 // Afficher le rapport fusionné local
                 var previewWindow = new CustomPreview();
-                MergedReport.Preview = previewWindow.previewcpntrol;
+                MergedReport.Preview = previewWindow.previewcontrol;
                 MergedReport.ShowPrepared();
                 previewWindow.ShowDialog();
             }
@@ -383,7 +383,7 @@ System.Collections.ObjectModel.ObservableCollection<Galvalia.Model.cfacture> pro
 
                 // Afficher le rapport fusionné local
                 var previewWindow = new CustomPreview();
-                MergedReport.Preview = previewWindow.previewcpntrol;
+                MergedReport.Preview = previewWindow.previewcontrol;
                 MergedReport.ShowPrepared();
                 previewWindow.ShowDialog();
 

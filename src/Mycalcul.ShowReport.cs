@@ -234,7 +234,7 @@ public static partial class mycalcul
             // PrintSettings.Printer affects where the job goes.
             PrinterSettings printerSettings = new PrinterSettings();
             var mypreview = new CustomPreview();
-            MyReport1.Preview = mypreview.previewcpntrol;
+            MyReport1.Preview = mypreview.previewcontrol;
             if (isdirect)
             {
                 if (string.IsNullOrEmpty(printname))
@@ -286,7 +286,7 @@ public static partial class mycalcul
             listsource.Add(myobj);
             var myfr = new CustomPreview();
             var MyReport1 = new FastReport.Report();
-            MyReport1.Preview = myfr.previewcpntrol;
+            MyReport1.Preview = myfr.previewcontrol;
             if (mymasterredport == null)
             {
                 return;
@@ -507,7 +507,7 @@ public static partial class mycalcul
                 }
 
                 var mypreview = new CustomPreview();
-                reportxtra.Preview = mypreview.previewcpntrol;
+                reportxtra.Preview = mypreview.previewcontrol;
                 reportxtra.Show();
                 mypreview.ShowDialog();
 
@@ -613,7 +613,7 @@ public static partial class mycalcul
             }
 
             var mypreview = new CustomPreview();
-            reportxtra.Preview = mypreview.previewcpntrol;
+            reportxtra.Preview = mypreview.previewcontrol;
             reportxtra.Show();
             mypreview.ShowDialog();
 

@@ -489,7 +489,7 @@ namespace Galvalia.Views
 
                 System.Drawing.Printing.PrinterSettings printSettings = new System.Drawing.Printing.PrinterSettings();
                 MasterReport.CustomPreview custPreview = new MasterReport.CustomPreview();
-                compReport.Preview = custPreview.previewcpntrol;
+                compReport.Preview = custPreview.previewcontrol;
                 if (isdirect)
                 {
                     // An empty printer name falls back to the ticket printer.

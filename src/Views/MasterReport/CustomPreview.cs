@@ -7,12 +7,12 @@ using System.Windows.Forms;
 namespace Galvalia.Views.MasterReport
 {
     /// <summary>
-    /// WinForms host for a FastReport PreviewControl; callers load a report into previewcpntrol and
+    /// WinForms host for a FastReport PreviewControl; callers load a report into previewcontrol and
     /// then show the form.
     /// </summary>
     public class CustomPreview : Form
     {
-        public PreviewControl previewcpntrol;
+        public PreviewControl previewcontrol;
         private System.ComponentModel.IContainer components;
 
         public CustomPreview()
@@ -20,11 +20,11 @@ namespace Galvalia.Views.MasterReport
             try
             {
                 InitializeComponent();
-                previewcpntrol = new PreviewControl();
+                previewcontrol = new PreviewControl();
                 // Fill docking lets the preview take the whole client area of the maximized
                 // window.
-                previewcpntrol.Dock = DockStyle.Fill;
-                Controls.Add(previewcpntrol);
+                previewcontrol.Dock = DockStyle.Fill;
+                Controls.Add(previewcontrol);
             }
             catch (Exception ex)
             {
