@@ -17,9 +17,9 @@ namespace Galvalia.Views.Caisse
         public Windowbalance()
         {
             InitializeComponent();
-            // This must follow InitializeComponent, because myviewwww is null until the XAML has
+            // This must follow InitializeComponent, because journalview is null until the XAML has
             // been loaded.
-            myviewwww.mubtexit.Click += Mubtexit_Click;
+            journalview.mubtexit.Click += Mubtexit_Click;
         }
 
         private void Mubtexit_Click(object sender, RoutedEventArgs e)
