@@ -47,17 +47,17 @@ public static partial class mycalcul
                     vtaxe1 = g.Sum(v => v.vtaxe1)
                 });
 
-            foreach (var iii in taxe1List)
+            foreach (var groupetaxe1 in taxe1List)
             {
                 // l numbers the summary lines across DC, Fodec and TVA in that order, giving each
                 // its priorite.
                 l = l + 1;
 
-                boxbasetaxe1 = iii.totalhtnet;
+                boxbasetaxe1 = groupetaxe1.totalhtnet;
 
-                boxtauxtaxe1 = iii.Key;
+                boxtauxtaxe1 = groupetaxe1.Key;
 
-                boxtaxe1 = iii.vtaxe1;
+                boxtaxe1 = groupetaxe1.vtaxe1;
                 base_taxe = base_taxe + boxtaxe1;
                 SousTaxs.Add(new Galvalia.Model.MySousTaxe { libelle = "DC", base_taxe = boxbasetaxe1, taux = boxtauxtaxe1, taxe = boxtaxe1, priorite = l });
 
