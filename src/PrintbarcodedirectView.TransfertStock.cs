@@ -122,12 +122,12 @@ namespace Galvalia
         .OrderBy(x => x.produitcode).ThenBy(x => x.ordree)
         );
 
-                Model.MyMasterObjectSource mmm = new Model.MyMasterObjectSource();
+                Model.MyMasterObjectSource myds = new Model.MyMasterObjectSource();
 
                 // The sites are only set when present, so the report must cope with these
                 // collections being absent.
-                if (site1 != null) { mmm.sites = new ObservableCollection<site>() { site1 }; }
-                if (site2 != null) { mmm.site2s = new ObservableCollection<site>() { site2 }; }
+                if (site1 != null) { myds.sites = new ObservableCollection<site>() { site1 }; }
+                if (site2 != null) { myds.site2s = new ObservableCollection<site>() { site2 }; }
 
                 ObservableCollection<Views.barcodeprint> lsbarcodes = new ObservableCollection<Views.barcodeprint>();
                 foreach (var x in lsprodo)
@@ -249,18 +249,18 @@ namespace Galvalia
                         }
 
 
-                        mmm.pagebarcodeprints = mypagebarcodeprint;
+                        myds.pagebarcodeprints = mypagebarcodeprint;
                     }
                 }
 
-                mmm.barcodeprints = lsbarcodes;
+                myds.barcodeprints = lsbarcodes;
                 System.Threading.Thread.Sleep(500);
                 // The window is hidden before the print job starts, so the progress window does
                 // not stay on screen while FastReport spools.
                 Hide();
 
                 var report = new Report();
-                List<Model.MyMasterObjectSource> mz = new List<Model.MyMasterObjectSource>() { mmm };
+                List<Model.MyMasterObjectSource> mz = new List<Model.MyMasterObjectSource>() { myds };
                 // The name "MasterreportDB" must match the data source name used inside the stored
                 // layout text loaded on the next line. The data is registered before the layout is
                 // loaded.
@@ -412,10 +412,10 @@ namespace Galvalia
                  .OrderBy(x => x.produitcode).ThenBy(x => x.ordree)
                  );
 
-                Model.MyMasterObjectSource mmm = new Model.MyMasterObjectSource();
+                Model.MyMasterObjectSource myds = new Model.MyMasterObjectSource();
 
-                if (rsite1 != null) { mmm.sites = new ObservableCollection<site>() { rsite1 }; }
-                if (rsite2 != null) { mmm.site2s = new ObservableCollection<site>() { rsite2 }; }
+                if (rsite1 != null) { myds.sites = new ObservableCollection<site>() { rsite1 }; }
+                if (rsite2 != null) { myds.site2s = new ObservableCollection<site>() { rsite2 }; }
 
                 ObservableCollection<Views.barcodeprint> lsbarcodes = new ObservableCollection<Views.barcodeprint>();
                 foreach (var x in lsprodo)
@@ -447,12 +447,12 @@ namespace Galvalia
                     }
                 }
 
-                mmm.barcodeprints = lsbarcodes;
+                myds.barcodeprints = lsbarcodes;
                 System.Threading.Thread.Sleep(500);
                 Hide();
 
                 var report = new Report();
-                List<Model.MyMasterObjectSource> mz = new List<Model.MyMasterObjectSource>() { mmm };
+                List<Model.MyMasterObjectSource> mz = new List<Model.MyMasterObjectSource>() { myds };
                 report.RegisterData(mz, "MasterreportDB");
                 report.LoadFromString(mymasterredport.texteformat);  
                 if (string.IsNullOrEmpty(Myimprimante))
