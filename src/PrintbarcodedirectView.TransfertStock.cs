@@ -51,7 +51,7 @@ namespace Galvalia
 
         private void printdirectbarcode()
         {
-            long idddd = 0;
+            long idbontransfert = 0;
             try
             {
                 if (lsdata == null) { return; }
@@ -288,7 +288,7 @@ namespace Galvalia
                 FastReport.Utils.Config.ReportSettings.ShowProgress = false;
                 report.Print();
 
-                idddd = docid;
+                idbontransfert = docid;
 
                 // The transfer document is marked "Imprimé" only after Print returns without
                 // throwing. An error while saving this flag is swallowed, so the labels still
@@ -297,7 +297,7 @@ namespace Galvalia
                 {
                     try
                     {
-                        var ent = con.bontransferts.Where(x => x.bontransfertid == idddd).FirstOrDefault();
+                        var ent = con.bontransferts.Where(x => x.bontransfertid == idbontransfert).FirstOrDefault();
                         if (ent != null)
                         {
 
@@ -340,7 +340,7 @@ namespace Galvalia
         /// </summary>
         private void printdirectbarcodestock()
         {
-            long idddd = 0;
+            long idbontransfert = 0;
             try
             {
                 if (lsdatastock == null) { return; }
@@ -473,13 +473,13 @@ namespace Galvalia
                 report.Print();
 
                 // The stock path also flags the transfer document named by docid as printed.
-                idddd = docid;
+                idbontransfert = docid;
 
                 using (var con = new departmentContext())
                 {
                     try
                     {
-                        var ent = con.bontransferts.Where(x => x.bontransfertid == idddd).FirstOrDefault();
+                        var ent = con.bontransferts.Where(x => x.bontransfertid == idbontransfert).FirstOrDefault();
                         if (ent != null)
                         {
                             ent.libelleprint = "Imprimé";
