@@ -658,7 +658,6 @@ namespace Galvalia
                     var words = text.TrimEnd().Split(new string[] { Separateur }, StringSplitOptions.RemoveEmptyEntries).ToList().Where(a => !(searchStrings).Contains(a));
 
                     {
-                        var sss = words.Count();
                         // Check if there is no overlap
                         foreach (var word in words)
                         {
