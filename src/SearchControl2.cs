@@ -178,7 +178,7 @@ namespace Galvalia
                     if (string.IsNullOrEmpty(searchPhrase))
                         return;
                     var old = GetSearchStrings().Select(a => a.ToUpperInvariant());
-                    var nnn = old.Count();
+                    var nbmots = old.Count();
                     // A one-character phrase, or one made only of '0' characters such as "00",
                     // returns early, so the filter from the previous keystroke stays in effect.
                     int num = searchPhrase.Count(x => x == '0');
