@@ -882,16 +882,16 @@ namespace Galvalia
         {
             try
             {
-                var wwpp = sender as dispatchingmultiexpView;
-                if (wwpp != null)
+                var dispatchingmultiexp = sender as dispatchingmultiexpView;
+                if (dispatchingmultiexp != null)
                 {
-                    if (wwpp.DialogResult == true)
+                    if (dispatchingmultiexp.DialogResult == true)
                     {
                         
 
-                        List<detdispatching> currentsitedetails = wwpp.Listedets;
+                        List<detdispatching> currentsitedetails = dispatchingmultiexp.Listedets;
 
-                        var currentdataligne = Listedata.Where(x => x.sitedestid == wwpp.siteid && x.produit2id == wwpp.produit2id).FirstOrDefault();
+                        var currentdataligne = Listedata.Where(x => x.sitedestid == dispatchingmultiexp.siteid && x.produit2id == dispatchingmultiexp.produit2id).FirstOrDefault();
                         if (currentdataligne != null)
                         {
                             if (currentsitedetails != null && currentsitedetails.Any())
