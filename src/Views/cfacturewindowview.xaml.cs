@@ -600,10 +600,10 @@ namespace Galvalia.Views
                 // explicitly allowed.
                 if (mydbinit.isdbcompta && !mydbinit.autoriserupdatedbcompta)
                     return;
-                var zmess = verifupdatedoc();
-                if (zmess != null && zmess.Length > 0)
+                var messreturn = verifupdatedoc();
+                if (messreturn != null && messreturn.Length > 0)
                 {
-                    DXMessageBox.Show(zmess);
+                    DXMessageBox.Show(messreturn);
                     return;
                 }
                 var myview = new editremiseexcepView(MyDataContext.Entity, MyDataContext.Entity.cfactureid, 3);
@@ -623,10 +623,10 @@ namespace Galvalia.Views
 
                 if (mydbinit.isdbcompta && !mydbinit.autoriserupdatedbcompta)
                     return;
-                var zmess = verifupdatedoc();
-                if (zmess != null && zmess.Length > 0)
+                var messreturn = verifupdatedoc();
+                if (messreturn != null && messreturn.Length > 0)
                 {
-                    DXMessageBox.Show(zmess);
+                    DXMessageBox.Show(messreturn);
                     return;
                 }
                 var z = MyDataContext.Entity.cfacturenumero;
