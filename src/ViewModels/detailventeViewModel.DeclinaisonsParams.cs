@@ -45,7 +45,7 @@ namespace Galvalia.ViewModels
                         }
                     }
                     var mycouleurs = LookUpcouleurs.ToDictionary(s => s.couleurid, s => s.couleurlibelle);
-                    var mytaillles = LookUptailles.ToDictionary(s => s.tailleid, s => s.taillelibelle);
+                    var mytailles = LookUptailles.ToDictionary(s => s.tailleid, s => s.taillelibelle);
                     var mycouleurscode = LookUpcouleurs.ToDictionary(s => s.couleurid, s => s.couleurcode);
                     // Each colour becomes one row. The row has its colour id, label and code, then
                     // one key per size id, starting at 0. For example, 2 colours and 3 sizes give
