@@ -489,7 +489,7 @@ namespace Galvalia.ViewModels
                 RaisePropertyChanged("Listeproduits");
             }
         }
-        #region commmandes
+        #region commandes
 
         private bool _is_first = true;
         private bool refrechcolumns = true;
