@@ -176,7 +176,7 @@ namespace Galvalia.ViewModels
                     Selectedclient = this.Listeclients.FirstOrDefault();
                 }
             }
-            catch (Exception lll) { }
+            catch (Exception ex) { }
         }
 
 

@@ -564,7 +564,7 @@ namespace Galvalia.ViewModels {
                if(parentWindow != null) {
                   win.Owner = parentWindow;
                }
-            } catch(Exception eee) {
+            } catch(Exception ex) {
 
             }
             win.ShowDialog();
@@ -596,7 +596,7 @@ namespace Galvalia.ViewModels {
                      if (parentWindow != null) {
                         win.Owner = parentWindow;
                      }
-                  } catch (Exception eee) {
+                  } catch (Exception ex) {
 
                   }
                   win.ShowDialog();

@@ -144,7 +144,7 @@ namespace Galvalia.ViewModels
                 {
                     return _Listefournisseurs;
                 }
-                catch (Exception eee)
+                catch (Exception ex)
                 {
 
                 }
