@@ -1073,15 +1073,15 @@ namespace Galvalia.ViewModels
 
 
                         case "Mois":
-                            int yyyy = 0;
-                            int mm = 0;
+                            int annee = 0;
+                            int mois = 0;
                             // The month id is split back into year and month, for example 200007
                             // gives "2000" and "07". This relies on a four-digit year.
                             string idmois = Selectedclient.id.ToString();
-                            yyyy = Convert.ToInt32(idmois.Substring(0, 4));
-                            mm = Convert.ToInt32(idmois.Substring(4, 2));
+                            annee = Convert.ToInt32(idmois.Substring(0, 4));
+                            mois = Convert.ToInt32(idmois.Substring(4, 2));
                             TileClient = "Mois :" + Selectedclient.libelle;
-                            filterclt = m => m.ccommandedate.Year == yyyy && m.ccommandedate.Month == mm;
+                            filterclt = m => m.ccommandedate.Year == annee && m.ccommandedate.Month == mois;
 
 
                             filterResult = CollectionViewModel<ccommande, ccommande, long, IdepartmentContextUnitOfWork>.And(filterResult, filterclt);
