@@ -106,12 +106,12 @@ namespace Galvalia.Views
 
 
 
-                        decimal aaa = item.totalttc;
+                        decimal totalttc = item.totalttc;
 
                         // Amounts have three decimals; the dot is turned into a comma in most
                         // amount fields, but this one also appears later unconverted after
                         // "#015#".
-                        string n = string.Format("{0:0.000}", aaa);
+                        string n = string.Format("{0:0.000}", totalttc);
                         string ntmbre = string.Format("{0:0.000}", item.droittimbre);
                         // An invoice without VAT writes three lines: the total, the total less
                         // stamp duty, and the stamp duty.
