@@ -1607,9 +1607,9 @@ namespace Galvalia.ViewModels
                 }
 
             }
-            catch (Exception xcvs)
+            catch (Exception ex)
             {
-                DXMessageBox.Show(xcvs.Message);
+                DXMessageBox.Show(ex.Message);
             }
 
 
@@ -2131,7 +2131,7 @@ namespace Galvalia.ViewModels
                     }
                 }
             }
-            catch (Exception sdf) { }
+            catch (Exception ex) { }
         }
 
         /// <summary>
