@@ -316,13 +316,13 @@ namespace Galvalia
 
                 }
             }
-            catch (Exception ewws)
+            catch (Exception ex)
             {
 
                 // On any error the window closes first and the message is shown afterwards, so the
                 // message box does not appear behind the progress window.
                 Close();
-                MessageBox.Show(ewws.Message);
+                MessageBox.Show(ex.Message);
 
 
 
@@ -493,10 +493,10 @@ namespace Galvalia
                     catch (Exception) { }
                 }
             }
-            catch (Exception ewws)
+            catch (Exception ex)
             {
                 Close();
-                MessageBox.Show(ewws.Message);
+                MessageBox.Show(ex.Message);
             }
 
             Close();

@@ -163,9 +163,9 @@ namespace Galvalia.ViewModels
 
 
             }
-            catch (Exception edf)
+            catch (Exception ex)
             {
-                DXMessageBox.Show(edf.Message);
+                DXMessageBox.Show(ex.Message);
             }
           
         }
@@ -1221,7 +1221,7 @@ namespace Galvalia.ViewModels
 
                                 ctx.Database.CommitTransaction();
                             }
-                            catch (Exception usg)
+                            catch (Exception ex)
                             {
                                 ctx.Database.RollbackTransaction();
                             }
@@ -1340,13 +1340,13 @@ namespace Galvalia.ViewModels
                                 listegroupes = ctx.backgrlinks.ToList();
                                 dlk = ctx.backlinks.ToList();
                             }
-                            catch (Exception dsg)
+                            catch (Exception ex)
                             {
                                 ctx.Database.RollbackTransaction();
                             }
                         }
                     }
-                    catch (Exception dsg) { }
+                    catch (Exception ex) { }
                 }
                 #endregion
                 // Runs on every start, not only after seeding, so databases created earlier
@@ -1483,7 +1483,7 @@ namespace Galvalia.ViewModels
 
                                         ctx.Database.CommitTransaction();
                                     }
-                                    catch (Exception fsr)
+                                    catch (Exception ex)
                                     {
                                         ctx.Database.RollbackTransaction();
                                     }
@@ -1494,7 +1494,7 @@ namespace Galvalia.ViewModels
                            
 
                         }
-                        catch (Exception eax)
+                        catch (Exception ex)
                         {
                             
                         }
@@ -1794,9 +1794,9 @@ namespace Galvalia.ViewModels
 
 
             }
-            catch (Exception adfa)
+            catch (Exception ex)
             {
-                DXMessageBox.Show(adfa.Message);
+                DXMessageBox.Show(ex.Message);
             }
 
 
@@ -1859,7 +1859,7 @@ namespace Galvalia.ViewModels
 
                 return true;
             }
-            catch (Exception dfz)
+            catch (Exception ex)
             {
                
             }
@@ -2259,7 +2259,7 @@ namespace Galvalia.ViewModels
                 }
 
             }
-            catch (Exception lpr) { }
+            catch (Exception ex) { }
         }
         /// <summary>
         /// Always adds the tab, even if a tab with the same ID already exists, after first making
@@ -2325,7 +2325,7 @@ namespace Galvalia.ViewModels
                 }
 
             }
-            catch (Exception mds) { }
+            catch (Exception ex) { }
         }
 
         /// <summary>

@@ -718,9 +718,9 @@ namespace Galvalia.ViewModels
                 RaisePropertyChanged(x => x.TileClient);
                 this.FilterExpression = filter;
             }
-            catch (Exception mqt2)
+            catch (Exception ex)
             {
-                DXMessageBox.Show(mqt2.Message);
+                DXMessageBox.Show(ex.Message);
             }
         }
         [Command]

@@ -216,7 +216,7 @@ namespace Galvalia.ViewModels
 
                 base.OnLoaded();
             }
-            catch (Exception lkl)
+            catch (Exception ex)
             {
 
             }
@@ -449,10 +449,10 @@ namespace Galvalia.ViewModels
 
 
             }
-            catch (Exception loio)
+            catch (Exception ex)
             {
 
-                DXMessageBox.Show(loio.Message);
+                DXMessageBox.Show(ex.Message);
             }
 
 
@@ -604,10 +604,10 @@ namespace Galvalia.ViewModels
                     DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.ccommandeView() { DataContext = mydata }, "Nouveau Commande Vente", newTabKey));
                 }
             }
-            catch (Exception kjj)
+            catch (Exception ex)
             {
 
-                DXMessageBox.Show(kjj.Message);
+                DXMessageBox.Show(ex.Message);
             }
 
 
@@ -654,10 +654,10 @@ namespace Galvalia.ViewModels
 
                 }
             }
-            catch (Exception kjj)
+            catch (Exception ex)
             {
 
-                DXMessageBox.Show(kjj.Message);
+                DXMessageBox.Show(ex.Message);
             }
         }
 
@@ -683,19 +683,19 @@ namespace Galvalia.ViewModels
                         mycontext.ccommandes.Remove(projectionEntity);
                         mycontext.SaveChanges();
                     }
-                    catch (Exception kkj)
+                    catch (Exception ex)
                     {
-                        DXMessageBox.Show(kkj.Message);
+                        DXMessageBox.Show(ex.Message);
                     }
 
                 }
                 this.OnEntityDeleted(projectionEntity.ccommandeid, projectionEntity);
                 this.LoadEntities(true);
             }
-            catch (Exception kkj)
+            catch (Exception ex)
             {
 
-                DXMessageBox.Show(kkj.Message);
+                DXMessageBox.Show(ex.Message);
             }
         }
 
@@ -815,7 +815,7 @@ namespace Galvalia.ViewModels
             }
 
 
-            catch (Exception rrt)
+            catch (Exception ex)
             {
             }
         }
@@ -1168,10 +1168,10 @@ namespace Galvalia.ViewModels
 
 
             }
-            catch (Exception lkl)
+            catch (Exception ex)
             {
 
-                DXMessageBox.Show(lkl.Message);
+                DXMessageBox.Show(ex.Message);
             }
 
         }
@@ -1221,7 +1221,7 @@ namespace Galvalia.ViewModels
 
                 }
             }
-            catch (Exception kki) { DXMessageBox.Show(kki.Message); }
+            catch (Exception ex) { DXMessageBox.Show(ex.Message); }
         }
         #endregion
 

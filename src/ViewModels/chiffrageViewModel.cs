@@ -159,7 +159,7 @@ namespace Galvalia.ViewModels
                 if (currentt is not null)
                     MyCurrentItem = currentt;
             }
-            catch (Exception ert)
+            catch (Exception ex)
             {
 
             }

@@ -1117,9 +1117,9 @@ namespace Galvalia.ViewModels
 
 
             }
-            catch (Exception exz)
+            catch (Exception ex)
             {
-                DXMessageBox.Show("Erreur", exz.Message, MessageBoxButton.OK, MessageBoxImage.Error);
+                DXMessageBox.Show("Erreur", ex.Message, MessageBoxButton.OK, MessageBoxImage.Error);
 
 
             }

@@ -521,10 +521,10 @@ namespace Galvalia.ViewModels
 
                         mycont.SaveChanges();
                     }
-                    catch (Exception ExEx)
+                    catch (Exception ex)
                     {
 
-                        DXMessageBox.Show(ExEx.InnerException != null ? ExEx.InnerException.Message : ExEx.Message);
+                        DXMessageBox.Show(ex.InnerException != null ? ex.InnerException.Message : ex.Message);
                         return;
                     }
                 }

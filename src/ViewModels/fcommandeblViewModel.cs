@@ -428,9 +428,9 @@ namespace Galvalia.ViewModels
                 (((ISupportParentViewModel)this).ParentViewModel as fblViewModel).myrefreshTab();
 
             }
-            catch (Exception dsd)
+            catch (Exception ex)
             {
-                MessageBox.Show(dsd.Message);
+                MessageBox.Show(ex.Message);
             }
         }
     }

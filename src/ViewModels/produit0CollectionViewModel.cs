@@ -670,7 +670,7 @@ namespace Galvalia.ViewModels
                 Tilefiltre = "Filtre     " + TileGroupe + "    " + Tilefamille + "         " + Tilesousfamille + "         " + Tilecategory + "         " + Tilefournisseur;
                 RaisePropertyChanged(x => x.Tilefiltre);
             }
-            catch (Exception ert) { DXMessageBox.Show(ert.Message); }
+            catch (Exception ex) { DXMessageBox.Show(ex.Message); }
            
 
         }

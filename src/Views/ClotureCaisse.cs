@@ -532,9 +532,9 @@ namespace Galvalia.Views
                     {
                         mycalcul.printjournalcaisse(idcloture, true);
                     }
-                    catch (Exception oz)
+                    catch (Exception ex)
                     {
-                        DXMessageBox.Show(oz.Message, "Error");
+                        DXMessageBox.Show(ex.Message, "Error");
                     }
                     this.Close();
                 }
@@ -773,9 +773,9 @@ namespace Galvalia.Views
                 if (retour)
                 {
                     try { mycalcul.printjournalcaisse(idcloture, true); }
-                    catch (Exception oz)
+                    catch (Exception ex)
                     {
-                        DXMessageBox.Show(oz.Message, "Error");
+                        DXMessageBox.Show(ex.Message, "Error");
                     }
                     this.Close();
                 }

@@ -199,11 +199,11 @@ namespace Galvalia.Views
                                 bn=temp.cblnumero;
                                 dcx.Database.CommitTransaction();
                             }
-                            catch (Exception exadailft)
+                            catch (Exception ex)
                             {
 
                                 dcx.Database.RollbackTransaction();
-                                MessageBox.Show(exadailft.Message);
+                                MessageBox.Show(ex.Message);
                             }
                         }
                         break;
@@ -363,11 +363,11 @@ namespace Galvalia.Views
                                 }
                                 dcx.Database.CommitTransaction();
                             }
-                            catch (Exception exadailft)
+                            catch (Exception ex)
                             {
 
                                 dcx.Database.RollbackTransaction();
-                                MessageBox.Show(exadailft.Message);
+                                MessageBox.Show(ex.Message);
                             }
                         }
                         break;

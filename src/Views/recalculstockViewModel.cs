@@ -507,7 +507,7 @@ namespace Galvalia.Views
 
 
             }
-            catch (Exception xss)
+            catch (Exception ex)
             {
             }
 

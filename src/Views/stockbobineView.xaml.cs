@@ -289,7 +289,7 @@ namespace Galvalia.Views
                                 }
 
                             }
-                            catch (Exception xx)
+                            catch (Exception ex)
                             {
 
                             }
