@@ -127,12 +127,12 @@ namespace Galvalia.ViewModels
                     MyMasterObjectSource tosource = new MyMasterObjectSource();
                     // Today's sales are invoices and untransferred delivery notes dated today or
                     // later with an amount to pay above zero.
-                    var _ff = mycontext.cfactures.AsNoTracking().Where(x => x.cfacturedate.Date >=jour.datauj.Date && x.netapayer > 0);
-                    var _gg = mycontext.cbls.AsNoTracking().Where(x => x.cbldate.Date >= jour.datauj && x.transfere == false  && x.netapayer > 0);
+                    var _factures = mycontext.cfactures.AsNoTracking().Where(x => x.cfacturedate.Date >=jour.datauj.Date && x.netapayer > 0);
+                    var _cbls = mycontext.cbls.AsNoTracking().Where(x => x.cbldate.Date >= jour.datauj && x.transfere == false  && x.netapayer > 0);
                     ObservableCollection<detreleveclient> _detres = new ObservableCollection<detreleveclient>();
                     foreach (client cc in _mylistclients)
                     {
-                        cc.cajournalier = _ff.Where(x => x.clientid == cc.clientid).Sum(x => x.netapayer)+ _gg.Where(x => x.clientid == cc.clientid).Sum(x => x.netapayer);
+                        cc.cajournalier = _factures.Where(x => x.clientid == cc.clientid).Sum(x => x.netapayer)+ _cbls.Where(x => x.clientid == cc.clientid).Sum(x => x.netapayer);
                         // The earlier balance is the current balance minus today's sales, e.g.
                         // 1000 - 250 = 750.
                         cc.anciensolde = cc.solde - cc.cajournalier;
@@ -145,19 +145,19 @@ namespace Galvalia.ViewModels
                     MyMasterObjectSource tosource = new MyMasterObjectSource();
                     // A missing bound leaves that side of the date range open; both missing takes
                     // every record.
-                    var _ff = mycontext.cfactures.Where(x => (true == true && (datedebut != null ? x.cfacturedate.Date >= datedebut : true)) && (datefin != null ? x.cfacturedate.Date <= datefin : true))
+                    var _factures = mycontext.cfactures.Where(x => (true == true && (datedebut != null ? x.cfacturedate.Date >= datedebut : true)) && (datefin != null ? x.cfacturedate.Date <= datefin : true))
                         .OrderBy(x => x.cfacturedate).ToList();
-                    var _gg = mycontext.cavoirs.Where(x => (true == true && (datedebut != null ? x.cavoirdate.Date >= datedebut : true)) && (datefin != null ? x.cavoirdate.Date <= datefin : true))
+                    var _avoirs = mycontext.cavoirs.Where(x => (true == true && (datedebut != null ? x.cavoirdate.Date >= datedebut : true)) && (datefin != null ? x.cavoirdate.Date <= datefin : true))
                         .OrderBy(x => x.cavoirdate).ToList();
                     // Payments are filtered on their due date but ordered by their payment date.
-                    var _zz = creglement.GetfichesuivedetInfo(mycontext.creglements.Where(x => (true == true && (datedebut != null ? x.echeance.Date >= datedebut : true)) && (datefin != null ? x.echeance.Date <= datefin : true))
+                    var _reglements = creglement.GetfichesuivedetInfo(mycontext.creglements.Where(x => (true == true && (datedebut != null ? x.echeance.Date >= datedebut : true)) && (datefin != null ? x.echeance.Date <= datefin : true))
                         .OrderBy(x => x.date));
                     foreach (client cc in _mylistclients)
                     {
                         // Period sales are invoice totals minus credit note totals, both including
                         // tax.
-                        cc.cajournalier = _ff.Where(x => x.clientid == cc.clientid).Sum(x => x.totalttc)- _gg.Where(x => x.clientid == cc.clientid).Sum(x => x.totalttc);
-                        cc.anciensolde = _zz.Where(x => x.clientid == cc.clientid).Sum(x => x.montant);
+                        cc.cajournalier = _factures.Where(x => x.clientid == cc.clientid).Sum(x => x.totalttc)- _avoirs.Where(x => x.clientid == cc.clientid).Sum(x => x.totalttc);
+                        cc.anciensolde = _reglements.Where(x => x.clientid == cc.clientid).Sum(x => x.montant);
                         // The balance field is overwritten with sales minus payments, e.g. 1200 -
                         // 800 = 400; these customers come from an untracked query.
                         cc.solde = cc.cajournalier - cc.anciensolde;
