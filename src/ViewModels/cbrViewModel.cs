@@ -757,12 +757,12 @@ namespace Galvalia.ViewModels
                 using var ctx1 = new Galvalia.Model.departmentContext();
                 try
                 {
-                    int _bb = Listedets.Count;
+                    int _ordre = Listedets.Count;
                     ctx1.Database.BeginTransaction();
                     foreach (var rr1 in Listedets)
                     {
-                        ctx1.Database.ExecuteSqlRaw(@"update " + _table + " set ordre={0} where " + _colum + "={1} ", _bb, rr1.id);
-                        _bb--;
+                        ctx1.Database.ExecuteSqlRaw(@"update " + _table + " set ordre={0} where " + _colum + "={1} ", _ordre, rr1.id);
+                        _ordre--;
                     }
                     ctx1.Database.CommitTransaction();
                 }
