@@ -703,8 +703,8 @@ namespace Galvalia.Views
                 // then goes back to the same row index.
                 if (e.Key == Key.Delete)
                 {
-                    var _rr = this.gridControl.CurrentItem as composantchiffrage;
-                    if (_rr == null)
+                    var _composant = this.gridControl.CurrentItem as composantchiffrage;
+                    if (_composant == null)
                         return;
                     e.Handled = true;
                     int idx = this.TableView.FocusedRowHandle;
@@ -722,7 +722,7 @@ namespace Galvalia.Views
                         try
                         {
                             dbcontext.Database.BeginTransaction();
-                            dbcontext.Database.ExecuteSqlRaw("delete from composantchiffrages  where composantchiffrageid={0} ", _rr.composantchiffrageid);
+                            dbcontext.Database.ExecuteSqlRaw("delete from composantchiffrages  where composantchiffrageid={0} ", _composant.composantchiffrageid);
                             dbcontext.Database.CommitTransaction();
                             remplirgrid();
                             if (idx >= 0)
@@ -1554,8 +1554,8 @@ namespace Galvalia.Views
                 if (e.Key == Key.Delete)
                 {
 
-                    var _rr = this.gridControl.CurrentItem as composantchiffrage;
-                    if (_rr == null)
+                    var _composant = this.gridControl.CurrentItem as composantchiffrage;
+                    if (_composant == null)
                         return;
                     e.Handled = true;
                     int idx = this.TableView.FocusedRowHandle;
@@ -1571,7 +1571,7 @@ namespace Galvalia.Views
                         try
                         {
                             dbcontext.Database.BeginTransaction();
-                            dbcontext.Database.ExecuteSqlRaw("delete from composantchiffrages  where composantchiffrageid={0} ", _rr.composantchiffrageid);
+                            dbcontext.Database.ExecuteSqlRaw("delete from composantchiffrages  where composantchiffrageid={0} ", _composant.composantchiffrageid);
                             dbcontext.Database.CommitTransaction();
                             remplirgrid();
 
