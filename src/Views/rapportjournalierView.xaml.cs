@@ -149,18 +149,18 @@ namespace Galvalia.Views
                         // Each date in l011 has exactly one row in items2, built from the same
                         // distinct dates, so First cannot fail here. The row is removed and added
                         // back, which moves it to the end; order is fixed later by sorting.
-                        var l000 = items2.Where(c => c.date == item.date).First();
-                        items2.Remove(l000);
-                        l000.CaVente =ca1;
-                        l000.CaAchat =ca2;
-                        l000.RegVente =ca31;
-                        l000.RegAchat =ca32;
-                         l000.depense=ca33;
+                        var lignejour = items2.Where(c => c.date == item.date).First();
+                        items2.Remove(lignejour);
+                        lignejour.CaVente =ca1;
+                        lignejour.CaAchat =ca2;
+                        lignejour.RegVente =ca31;
+                        lignejour.RegAchat =ca32;
+                         lignejour.depense=ca33;
                         // The day's result is cash based: payments received minus payments made
                         // minus expenses, e.g. 2000 - 800 - 150 gives 1050. Turnover does not
                         // enter into it.
-                        l000.resultat =(ca31-ca32-ca33); 
-                        items2.Add(l000);
+                        lignejour.resultat =(ca31-ca32-ca33); 
+                        items2.Add(lignejour);
                     }
                     // The grid shows the newest day first; the charts below are sorted oldest
                     // first so the curves run left to right.
@@ -172,15 +172,15 @@ namespace Galvalia.Views
                     foreach(var x in items2)
                     {
 
-                        var l0000 = new histo2();
-                        l0000.date = x.date;
-                        l0000.value = x.CaVente;
-                        datashisto1.Add(l0000);
+                        var pointvente = new histo2();
+                        pointvente.date = x.date;
+                        pointvente.value = x.CaVente;
+                        datashisto1.Add(pointvente);
 
-                        var l0001 = new histo2();
-                        l0001.date = x.date;
-                        l0001.value = x.CaAchat;
-                        datashisto2.Add(l0001);
+                        var pointachat = new histo2();
+                        pointachat.date = x.date;
+                        pointachat.value = x.CaAchat;
+                        datashisto2.Add(pointachat);
                     }
                     histogram1.DataSource = datashisto1.OrderBy(x => x.date);
                     histogram2.DataSource = datashisto2.OrderBy(x => x.date);
