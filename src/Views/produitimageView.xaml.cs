@@ -960,19 +960,19 @@ namespace Galvalia.Views
         {
             try
             {
-                var mribsf = mycontext.produitctviews.Where(x=>x.produitid == Entity.produitid);
-                var fds2 = mribsf.GroupBy(x => new { couleurid = x.couleurid })
+                var produitcts = mycontext.produitctviews.Where(x=>x.produitid == Entity.produitid);
+                var groupescouleurs = produitcts.GroupBy(x => new { couleurid = x.couleurid })
                     .Select(x => new
                     {
                         couleurid = x.Key.couleurid,
-                        couleurlibelle = mribsf.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurlibelle,
-                        couleurwebid = mribsf.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurwebid == null
+                        couleurlibelle = produitcts.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurlibelle,
+                        couleurwebid = produitcts.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurwebid == null
                             ? 0
-                            : mribsf.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurwebid,
-                        couleurlibelleweb = mribsf.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurlibelleweb
+                            : produitcts.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurwebid,
+                        couleurlibelleweb = produitcts.Where(j => j.couleurid == x.Key.couleurid).FirstOrDefault().couleurlibelleweb
                     });
-                var fds3 = fds2.Select(x => new produitctview { couleurid = x.couleurid, couleurlibelle = x.couleurlibelle, couleurwebid = x.couleurwebid, couleurlibelleweb = x.couleurlibelleweb }).ToList();
-                this.Listedetcouleurs = new ObservableCollection<produitctview>(fds3);
+                var lscouleurs = groupescouleurs.Select(x => new produitctview { couleurid = x.couleurid, couleurlibelle = x.couleurlibelle, couleurwebid = x.couleurwebid, couleurlibelleweb = x.couleurlibelleweb }).ToList();
+                this.Listedetcouleurs = new ObservableCollection<produitctview>(lscouleurs);
                 RaisePropertyChanged(nameof(Listedetcouleurs));
             }
             catch (Exception)
