@@ -302,7 +302,7 @@ namespace Galvalia.Views
             }
         }
         #endregion
-        #region addd edit delete 
+        #region add edit delete 
 
         bool IsLockedPrix = false;
  
