@@ -561,7 +561,6 @@ namespace Galvalia
                         {
                             int index = prop.LastIndexOf(".");
                             string mfild = prop.Substring(0, index);
-                            var ssll = item.GetType().GetProperties().Select(x => x.Name).ToList();
                             var v = item.GetType().GetProperties().Where(x => x.Name.Contains(mfild)).LastOrDefault().GetValue(item);
                             if (v != null)
                             {

@@ -320,7 +320,6 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                var mzz = mygriddeclinaisons.Columns.Count;
                 if (mygriddeclinaisons.View != null)
                 {
                     mygriddeclinaisons.View.Refresh();

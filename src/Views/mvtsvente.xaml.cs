@@ -68,7 +68,6 @@ namespace Galvalia.Views
 
                 // Loads the size and colour details for the row being navigated to.
                 mvtVm.AfficherTailleCouleur(e.RowData);
-                var jjp = mvtVm.mydata;
 
 
                 // Opens the expander so the size and colour panel is visible after a row change.

@@ -32,7 +32,6 @@ namespace Galvalia.Views
                 // without doing anything.
                 if (selectedType.typeid == 0)
                 {
-                    var ddq = gridControl.SelectedItems;
                     ObservableCollection<object>? MySelecteditem = gridControl.SelectedItems as ObservableCollection<object>;
                     var selectedproduits = MySelecteditem.Select(x => x as vproduitsweb).ToList();
                     if (selectedproduits == null)
