@@ -171,10 +171,10 @@ namespace Galvalia
                     // the current culture.
                     var searchStrings = GetSearchStrings().Select(a => a.ToUpperInvariant());
 
-                    int fgs = searchPhrase.Count(x => x == '0');
+                    int nbzeros = searchPhrase.Count(x => x == '0');
                     // A single character or text made only of '0' characters leaves the existing
                     // filter unchanged.
-                    if (searchPhrase.Length == 1 || fgs == searchPhrase.Length)
+                    if (searchPhrase.Length == 1 || nbzeros == searchPhrase.Length)
                     {
                         return;
                     }
@@ -407,8 +407,8 @@ namespace Galvalia
 
                     var searchStrings = GetSearchStrings().Select(a => a.ToUpperInvariant());
 
-                    int fgs = SearchTextBox.Text.Count(x => x == '0');
-                    if (SearchTextBox.Text.Length == 1 || fgs == SearchTextBox.Text.Length)
+                    int nbzeros = SearchTextBox.Text.Count(x => x == '0');
+                    if (SearchTextBox.Text.Length == 1 || nbzeros == SearchTextBox.Text.Length)
                     {
                         return;
                     }
