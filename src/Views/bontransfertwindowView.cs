@@ -1179,7 +1179,7 @@ namespace Galvalia.Views
         {
             try
             {
-                bool zozo;
+                bool isnumerique;
                 Detailvente line = (Detailvente)e.Row;
                 decimal mvalue;
                 decimal mnewvalue;
@@ -1187,10 +1187,10 @@ namespace Galvalia.Views
                 {
                     case "qte":
 
-                        zozo = decimal.TryParse(e.Value.ToString(), out mnewvalue);
+                        isnumerique = decimal.TryParse(e.Value.ToString(), out mnewvalue);
                         // Quantity must parse and be strictly positive. The line is still updated
                         // with the entered value before the grid reports the cell as invalid.
-                        e.IsValid = zozo && mnewvalue > 0;
+                        e.IsValid = isnumerique && mnewvalue > 0;
                         mvalue = System.Convert.ToDecimal(e.Value);
                         line.qte = mvalue;
                         line.totalht = line.qte * line.prixht;
@@ -1198,8 +1198,8 @@ namespace Galvalia.Views
                         break;
                     case "prixht":
 
-                        zozo = decimal.TryParse(e.Value.ToString(), out mnewvalue);
-                        e.IsValid = zozo;
+                        isnumerique = decimal.TryParse(e.Value.ToString(), out mnewvalue);
+                        e.IsValid = isnumerique;
                         mvalue = System.Convert.ToDecimal(e.Value);
                         line.prixht = mvalue;
                         line.totalht = line.qte * line.prixht;
@@ -1212,9 +1212,9 @@ namespace Galvalia.Views
                         break;
                     case "remise":
 
-                        zozo = decimal.TryParse(e.Value.ToString(), out mnewvalue);
+                        isnumerique = decimal.TryParse(e.Value.ToString(), out mnewvalue);
                         // Discounts are accepted only in the range 0 to 100 inclusive.
-                        e.IsValid = zozo && (mnewvalue >= 0 && mnewvalue <= 100);
+                        e.IsValid = isnumerique && (mnewvalue >= 0 && mnewvalue <= 100);
                         mvalue = System.Convert.ToDecimal(e.Value);
                         line.remise = mvalue;
 
@@ -1223,8 +1223,8 @@ namespace Galvalia.Views
                         break;
                     case "remise2":
 
-                        zozo = decimal.TryParse(e.Value.ToString(), out mnewvalue);
-                        e.IsValid = zozo && (mnewvalue >= 0 && mnewvalue <= 100);
+                        isnumerique = decimal.TryParse(e.Value.ToString(), out mnewvalue);
+                        e.IsValid = isnumerique && (mnewvalue >= 0 && mnewvalue <= 100);
                         mvalue = System.Convert.ToDecimal(e.Value);
                         line.remise2 = mvalue;
 
@@ -1233,8 +1233,8 @@ namespace Galvalia.Views
                         break;
                     case "remise3":
 
-                        zozo = decimal.TryParse(e.Value.ToString(), out mnewvalue);
-                        e.IsValid = zozo && (mnewvalue >= 0 && mnewvalue <= 100);
+                        isnumerique = decimal.TryParse(e.Value.ToString(), out mnewvalue);
+                        e.IsValid = isnumerique && (mnewvalue >= 0 && mnewvalue <= 100);
                         mvalue = System.Convert.ToDecimal(e.Value);
                         line.remise3 = mvalue;
 
@@ -1243,8 +1243,8 @@ namespace Galvalia.Views
                         break;
                     case "totalht":
 
-                        zozo = decimal.TryParse(e.Value.ToString(), out mnewvalue);
-                        e.IsValid = zozo;
+                        isnumerique = decimal.TryParse(e.Value.ToString(), out mnewvalue);
+                        e.IsValid = isnumerique;
                         mvalue = System.Convert.ToDecimal(e.Value);
                         line.totalht = mvalue;
                         // Back-computes the unit price from the typed total. This relies on qte
@@ -1259,8 +1259,8 @@ namespace Galvalia.Views
 
                     case "prixttc":
 
-                        zozo = decimal.TryParse(e.Value.ToString(), out mnewvalue);
-                        e.IsValid = zozo;
+                        isnumerique = decimal.TryParse(e.Value.ToString(), out mnewvalue);
+                        e.IsValid = isnumerique;
                         mvalue = System.Convert.ToDecimal(e.Value);
                         line.prixttc = mvalue;
 
@@ -1278,8 +1278,8 @@ namespace Galvalia.Views
 
                     case "totalttc":
 
-                        zozo = decimal.TryParse(e.Value.ToString(), out mnewvalue);
-                        e.IsValid = zozo;
+                        isnumerique = decimal.TryParse(e.Value.ToString(), out mnewvalue);
+                        e.IsValid = isnumerique;
                         mvalue = System.Convert.ToDecimal(e.Value);
                         line.totalttc = mvalue;
 
@@ -1293,8 +1293,8 @@ namespace Galvalia.Views
                         break;
                     case "totalttcnet":
 
-                        zozo = decimal.TryParse(e.Value.ToString(), out mnewvalue);
-                        e.IsValid = zozo;
+                        isnumerique = decimal.TryParse(e.Value.ToString(), out mnewvalue);
+                        e.IsValid = isnumerique;
                         mvalue = System.Convert.ToDecimal(e.Value);
                         line.totalttcnet = mvalue;
                         line.prixttcnet = line.totalttcnet / line.qte;
@@ -1338,8 +1338,8 @@ namespace Galvalia.Views
 
                     case "totalhtnet":
 
-                        zozo = decimal.TryParse(e.Value.ToString(), out mnewvalue);
-                        e.IsValid = zozo;
+                        isnumerique = decimal.TryParse(e.Value.ToString(), out mnewvalue);
+                        e.IsValid = isnumerique;
                         mvalue = System.Convert.ToDecimal(e.Value);
                         line.totalhtnet = mvalue;
                         // TTC net is rebuilt from the typed HT net with the same dc + fodec and
