@@ -242,16 +242,16 @@ namespace Galvalia.ViewModels
             }
             // A cashier with even one cash journal row cannot be deleted. The delete stops before
             // any SQL runs and leaves the row in place.
-            var tetetmp = mycontext.journalcaisses.Where(x => x.employeeid == projectionEntity.employeeid).FirstOrDefault();
-            if (tetetmp != null)
+            var journalexistant = mycontext.journalcaisses.Where(x => x.employeeid == projectionEntity.employeeid).FirstOrDefault();
+            if (journalexistant != null)
             {
                 DXMessageBox.Show("Suppression impossible", "Des mouvement affectés à ce Caissier");
                 return;
             }
             // Tickets block the delete the same way journal entries do. Both checks read through
             // the shared cached context, not the short-lived one used for the delete.
-            var tetetmp1 = mycontext.ctickets.Where(x => x.employeeid == projectionEntity.employeeid).FirstOrDefault();
-            if (tetetmp1 != null)
+            var ticketexistant = mycontext.ctickets.Where(x => x.employeeid == projectionEntity.employeeid).FirstOrDefault();
+            if (ticketexistant != null)
             {
                 DXMessageBox.Show("Suppression impossible ", "Des mouvement affectés à ce Caissier");
                 return;
