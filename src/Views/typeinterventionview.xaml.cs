@@ -209,10 +209,10 @@ namespace Galvalia.Views
                 if (Parent is Window)
                 {
 
-                    var toto = Parent as Window;
-                    if (toto != null)
+                    var fenetre = Parent as Window;
+                    if (fenetre != null)
                     {
-                        toto.Close();
+                        fenetre.Close();
                     }
                 }
             }
