@@ -40,7 +40,6 @@ namespace Galvalia.Views
                 int nbrcolumn = griddynamique.Columns.Count;
                 foreach (GridColumn col in griddynamique.Columns)
                 {
-                    var iititr = griddynamique.ItemsSource;
                     int tailleidcolonne=0;
                     // These three names are compared exactly and case-sensitively. Any other
                     // column is treated as a size column.
