@@ -64,7 +64,7 @@ public static partial class mycalcul
                 Config.EmailSettings.Address = mydbinit.mysociete.emailadresse;
                 Config.EmailSettings.Name = mydbinit.mysociete.emailname;
                 Config.EmailSettings.Host = mydbinit.mysociete.emailhost;
-                Config.EmailSettings.Port = mydbinit.mysociete.emailport;
+                Config.EmailSettings.Port = (int)mydbinit.mysociete.emailport;
                 Config.EmailSettings.UserName = mydbinit.mysociete.emailusername;
                 Config.EmailSettings.Password = mydbinit.mysociete.emailpassword;
                 Config.EmailSettings.EnableSSL = true;
@@ -167,7 +167,7 @@ public static partial class mycalcul
                 Config.EmailSettings.Address = mydbinit.mysociete.emailadresse;
                 Config.EmailSettings.Name = mydbinit.mysociete.emailname;
                 Config.EmailSettings.Host = mydbinit.mysociete.emailhost;
-                Config.EmailSettings.Port = mydbinit.mysociete.emailport;
+                Config.EmailSettings.Port = (int)mydbinit.mysociete.emailport;
                 Config.EmailSettings.UserName = mydbinit.mysociete.emailusername;
                 Config.EmailSettings.Password = mydbinit.mysociete.emailpassword;
                 Config.EmailSettings.EnableSSL = true;
@@ -297,7 +297,7 @@ public static partial class mycalcul
                 Config.EmailSettings.Address = mydbinit.mysociete.emailadresse;
                 Config.EmailSettings.Name = mydbinit.mysociete.emailname;
                 Config.EmailSettings.Host = mydbinit.mysociete.emailhost;
-                Config.EmailSettings.Port = mydbinit.mysociete.emailport;
+                Config.EmailSettings.Port = (int)mydbinit.mysociete.emailport;
                 Config.EmailSettings.UserName = mydbinit.mysociete.emailusername;
                 Config.EmailSettings.Password = mydbinit.mysociete.emailpassword;
                 Config.EmailSettings.EnableSSL = true;
@@ -387,7 +387,7 @@ public static partial class mycalcul
                 Config.EmailSettings.Address = mydbinit.mysociete.emailadresse;
                 Config.EmailSettings.Name = mydbinit.mysociete.emailname;
                 Config.EmailSettings.Host = mydbinit.mysociete.emailhost;
-                Config.EmailSettings.Port = mydbinit.mysociete.emailport;
+                Config.EmailSettings.Port = (int)mydbinit.mysociete.emailport;
                 Config.EmailSettings.UserName = mydbinit.mysociete.emailusername;
                 Config.EmailSettings.Password = mydbinit.mysociete.emailpassword;
                 Config.EmailSettings.EnableSSL = true;
@@ -538,7 +538,7 @@ public static partial class mycalcul
                 Config.EmailSettings.Address = mydbinit.mysociete.emailadresse;
                 Config.EmailSettings.Name = mydbinit.mysociete.emailname;
                 Config.EmailSettings.Host = mydbinit.mysociete.emailhost;
-                Config.EmailSettings.Port = mydbinit.mysociete.emailport;
+                Config.EmailSettings.Port = (int)mydbinit.mysociete.emailport;
                 Config.EmailSettings.UserName = mydbinit.mysociete.emailusername;
                 Config.EmailSettings.Password = mydbinit.mysociete.emailpassword;
                 Config.EmailSettings.EnableSSL = true;

@@ -366,7 +366,7 @@ namespace Galvalia
         {
             try
             {
-                var element = e.TargetTabItem;
+                var element = e.TargetTabItem as TabItemExt;
                 if (element.Tag != null && element.Tag.ToString() != "")
                 {
                      DevAVDbViewModel.DefaultMenu.SelectByid(element.Tag.ToString());

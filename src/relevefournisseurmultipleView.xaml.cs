@@ -1270,7 +1270,7 @@ namespace Galvalia
                     // is left.
                     gridControl0.View.SearchPanelHorizontalAlignment = myview.filtermulticolumnposition == 0 ? HorizontalAlignment.Center : myview.filtermulticolumnposition == 1 ? HorizontalAlignment.Stretch : myview.filtermulticolumnposition == 2 ? HorizontalAlignment.Right : HorizontalAlignment.Left;
                     (gridControl0.View as TableView).ShowAutoFilterRow = myview.hidefilterrow ? false : true;
-                    (gridControl0.View as TableView).ShowTotalSummary = myview.showsummary;
+                    ((DataViewBase)(gridControl0.View as TableView)).ShowTotalSummary = myview.showsummary;
 
                     // Only visible column definitions are used, in their stored order. Hidden ones
                     // get no grid column at all.

@@ -1703,7 +1703,7 @@ namespace Galvalia.ViewModels
                         // The docking layout is expected to create a layout item whose Tag is the
                         // TabItem id once the tab is added. If no such item exists yet, activation
                         // is skipped.
-                        var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                        var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                         if (selecteditem == null)
                         {
                             return;
@@ -1765,7 +1765,7 @@ namespace Galvalia.ViewModels
                             if (TabItems.Where(x => x.ID == module.libelle).FirstOrDefault() == null)
                             {
                                 TabItems.Add(new TabItem(Activator.CreateInstance(libelletype), module.caption, module.libelle));
-                                var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                                var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                                 if (selecteditem == null)
                                 {
                                     return;
@@ -1776,7 +1776,7 @@ namespace Galvalia.ViewModels
                             }
                             else
                             {
-                                var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                                var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                                 if (selecteditem == null)
                                 {
                                     return;
@@ -1937,7 +1937,7 @@ namespace Galvalia.ViewModels
                     {
                         TabItems.Add(new TabItem(view, module.caption, module.libelle));
                     }
-                    var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                    var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                     if (selecteditem == null)
                     {
                         return;
@@ -2039,7 +2039,7 @@ namespace Galvalia.ViewModels
                         {
                             Clearmaxitems();
                             TabItems.Add(new TabItem(Activator.CreateInstance(libelletype1), module.caption, module.libelle));
-                            var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                            var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                             if (selecteditem == null)
                             {
                                 return;
@@ -2050,7 +2050,7 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                            var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                             if (selecteditem == null)
                             {
                                 return;
@@ -2109,7 +2109,7 @@ namespace Galvalia.ViewModels
                         Clearmaxitems();
 
                         TabItems.Add(new TabItem(Activator.CreateInstance(libelle1type1), module.caption, module.libelle));
-                        var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
+                        var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.libelle).FirstOrDefault();
                         if (selecteditem == null)
                         {
                             return;
@@ -2165,7 +2165,7 @@ namespace Galvalia.ViewModels
                         MyTabItem.SelectedTabIndex = TabItems.IndexOf(ongletexistant);
                     }
 
-                    var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.ID).FirstOrDefault();
+                    var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.ID).FirstOrDefault();
                     if (selecteditem == null)
                     {
                         return;
@@ -2284,7 +2284,7 @@ namespace Galvalia.ViewModels
                     TabItems.Add(module);
                     MyTabItem.SelectedTabIndex = TabItems.IndexOf(module);
 
-                    var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.ID).FirstOrDefault();
+                    var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.ID).FirstOrDefault();
                     if (selecteditem == null)
                     {
                         return;
@@ -2314,7 +2314,7 @@ namespace Galvalia.ViewModels
 
                 if (module != null)
                 {
-                    var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == module.ID).FirstOrDefault();
+                    var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == module.ID).FirstOrDefault();
                     if (selecteditem == null)
                     {
                         return;
@@ -2343,7 +2343,7 @@ namespace Galvalia.ViewModels
 
                 if (module != null)
                 {
-                    var selecteditem = MyTabItem.Items.Where(p => p.Tag.ToString() == itemid).FirstOrDefault();
+                    var selecteditem = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == itemid).FirstOrDefault();
                     // When there is no layout item for the tab, only the list entry is removed and
                     // memory is not cleared.
                     if (selecteditem == null)
@@ -2360,7 +2360,7 @@ namespace Galvalia.ViewModels
 
                         if (info != null)
                         {
-                            var selecteditem1 = MyTabItem.Items.Where(p => p.Tag.ToString() == info.ID).FirstOrDefault();
+                            var selecteditem1 = ((LayoutGroup)MyTabItem).Items.Where(p => p.Tag.ToString() == info.ID).FirstOrDefault();
                             if (selecteditem1 == null)
                             {
                                 return;

@@ -89,18 +89,18 @@ namespace Galvalia.ViewModels
             // OriginalSender is the nested grid that raised the event. The template grid itself is
             // not the one holding the selection, so each expanded detail table reports its own
             // current item.
-            DetailCurrentItem = (e.OriginalSender as SfDataGrid).CurrentItem;
+            DetailCurrentItem = (((GridEventArgs)e).OriginalSender as SfDataGrid).CurrentItem;
 
-            var s = (e.OriginalSender as SfDataGrid).CurrentItem;
+            var s = (((GridEventArgs)e).OriginalSender as SfDataGrid).CurrentItem;
 
-            var selectedCells = (e.OriginalSender as SfDataGrid).GetSelectedCells();
+            var selectedCells = (((GridEventArgs)e).OriginalSender as SfDataGrid).GetSelectedCells();
             // Selection can be cleared to zero cells. Return here before selectedCells[0] is read.
             if (selectedCells.Count == 0)
                 return;
 
             var u = selectedCells[0];
 
-               (e.OriginalSender as SfDataGrid).View.GetPropertyAccessProvider().GetValue(u.RowData,u.Column.MappingName);
+               (((GridEventArgs)e).OriginalSender as SfDataGrid).View.GetPropertyAccessProvider().GetValue(u.RowData,u.Column.MappingName);
 
       
 

@@ -201,7 +201,7 @@ namespace Galvalia.ViewModels
                         // Prints what the grid shows after its own filtering and sorting, not the
                         // full Entities list, so the grid must already be attached through
                         // loadgrid.
-                        var fiche = grid_detail.VisibleItems;
+                        var fiche = grid_detail.VisibleItems as ObservableCollection<Object>;
                         var myfiche = fiche.Select(x => x as alimentation).ToList();
                         mycalcul.PrintMyalimentationliste(new ObservableCollection<alimentation>(myfiche), filters);
                         break;

@@ -675,7 +675,7 @@ namespace Galvalia.ViewModels
                 // Only rows left visible by the grid's filter are touched. Getgridprint must have
                 // stored the grid first, otherwise the null access is caught and its message is
                 // shown.
-                var listeuniqueselect = mygrid.VisibleItems.Select(x => x as produit).ToList();
+                var listeuniqueselect = (mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as produit).ToList();
                 var listeview = listeuniqueselect.Select(x => x.produitid);
                 // Matching is by produitid, so every row sharing an id with a visible row is
                 // updated, including hidden rows from another line of the same product.
@@ -699,7 +699,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                var listeuniqueselect = mygrid.VisibleItems.Select(x => x as produit).ToList();
+                var listeuniqueselect = (mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as produit).ToList();
 
                 var listeview = listeuniqueselect.Select(x => x.produitid);
                 // Only rows that still have a positive count are reset, and the same produitid
@@ -745,7 +745,7 @@ namespace Galvalia.ViewModels
                 }
                 else
                 {
-                    iprintliste = mygrid.VisibleItems.Select(x => x as produit).ToList();
+                    iprintliste = (mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as produit).ToList();
                 }
                 ObservableCollection<barcodeprint> barcodeprints = new ObservableCollection<barcodeprint>();
                 foreach (var itemx in iprintliste)

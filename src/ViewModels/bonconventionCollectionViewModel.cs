@@ -308,7 +308,7 @@ namespace Galvalia.ViewModels
 
                         // Assumes VisibleItems is an ObservableCollection<object>; otherwise the
                         // cast gives null and the error is shown in the catch below.
-                        mycalcul.PrintMybonconventionliste(new ObservableCollection<bonconvention>(grid_detail.VisibleItems.Select(x => x as bonconvention).ToList()));
+                        mycalcul.PrintMybonconventionliste(new ObservableCollection<bonconvention>(((grid_detail.VisibleItems) as ObservableCollection<object>).Select(x => x as bonconvention).ToList()));
 
                         break;
                     default:

@@ -564,7 +564,7 @@ namespace Galvalia.ViewModels
                             filter = filter + " AU : " + datefin.Value.ToShortDateString();
                         }
                         _ = grid_detail.VisibleItems;
-                        _ = new ObservableCollection<bonentree>(grid_detail.VisibleItems.Select(x => x as bonentree).ToList());
+                        _ = new ObservableCollection<bonentree>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as bonentree).ToList());
                         break;
                 }
             }

@@ -677,7 +677,7 @@ namespace Galvalia.ViewModels
                         // This needs grid_detail to be set and VisibleItems to be an
                         // ObservableCollection<object>; otherwise the null reference is caught
                         // below and its message is shown.
-                        var mylist = grid_detail.VisibleItems; ;
+                        var mylist = (grid_detail as GridControl).VisibleItems as ObservableCollection<object>; ;
 
 
                         mycalcul.PrintMybonsortieliste(new ObservableCollection<bonsortie>(mylist.Select(x => x as bonsortie).ToList<bonsortie>()), criteraire);

@@ -748,7 +748,7 @@ namespace Galvalia.ViewModels {
                         {
                             titre = titre + " AU : " + datefin.Value.ToShortDateString();
                         }
-                        var MypageLDF = new ObservableCollection<vcollbontransfertsview>(grid_detail.VisibleItems.Select(x => x as vcollbontransfertsview).ToList());
+                        var MypageLDF = new ObservableCollection<vcollbontransfertsview>((this.grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as vcollbontransfertsview).ToList());
 
 
                         break;

@@ -564,7 +564,7 @@ namespace Galvalia.ViewModels
                         // "1" prints the rows the grid currently shows, in their displayed order,
                         // after grid filtering and sorting. This requires loadgrid to have
                         // attached the grid.
-                        var _mesbl = grid_detail.VisibleItems;
+                        var _mesbl = this.grid_detail.VisibleItems as ObservableCollection<object>;
                         mycalcul.Printlisttransformation(new ObservableCollection<bontransformation>(_mesbl.Select(x => x as bontransformation).ToList()), filtre);
 
                         break;

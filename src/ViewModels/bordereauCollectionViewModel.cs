@@ -680,7 +680,7 @@ namespace Galvalia.ViewModels
                        // Only rows currently visible in the grid are printed, so grid-side
                        // filtering and sorting carry into the list print; this relies on loadgrid
                        // having captured the grid.
-                       var listbl= grid_detail.VisibleItems;
+                       var listbl= grid_detail.VisibleItems as ObservableCollection<object>;
 
                         mycalcul.PrintMybordereauliste(new ObservableCollection<bordereau>(listbl.Select(x => x as bordereau).ToList()), q);
 

@@ -513,7 +513,7 @@ namespace Galvalia.ViewModels
         {
             if (obj != null)
             {
-                var mydatagrid = obj;
+                var mydatagrid = obj as Syncfusion.UI.Xaml.Grid.SfDataGrid;
                 Selected = mydatagrid.SelectedItems;
             }
         }

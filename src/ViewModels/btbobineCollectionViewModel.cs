@@ -554,7 +554,7 @@ namespace Galvalia.ViewModels {
                         if (datefin != null)
                             selpath += " AU : " + datefin.Value.ToShortDateString();
                         var visibleItems = grid_detail.VisibleItems;
-                        new ObservableCollection<vcollbontransfertsview>(visibleItems
+                        new ObservableCollection<vcollbontransfertsview>((visibleItems as ObservableCollection<object>)
                                                            .Select(x => x as vcollbontransfertsview).ToList());
                         break;
                     case "2":

@@ -860,7 +860,7 @@ namespace Galvalia.ViewModels {
                             mycalcul.PrintMycavoirmultiple(new ObservableCollection<Galvalia.Model.cavoir>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => (x as Galvalia.Model.cavoir)).ToList()));
                         }
                         else {
-                          mycalcul.PrintMycavoirmultiple(new ObservableCollection<Galvalia.Model.cavoir>(grid_detail.VisibleItems.Select(x => (x as Galvalia.Model.cavoir)).ToList()));
+                          mycalcul.PrintMycavoirmultiple(new ObservableCollection<Galvalia.Model.cavoir>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => (x as Galvalia.Model.cavoir)).ToList()));
                         }
 
                         break;
@@ -876,7 +876,7 @@ namespace Galvalia.ViewModels {
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1) {
                             mycalcul.PrintMycavoirliste(new ObservableCollection<Galvalia.Model.cavoir>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => (x as Galvalia.Model.cavoir)).ToList()), datefiltre, false);
                         } else {
-                            mycalcul.PrintMycavoirliste(new ObservableCollection<Galvalia.Model.cavoir>(grid_detail.VisibleItems.Select(x => (x as Galvalia.Model.cavoir)).ToList()), datefiltre, false);
+                            mycalcul.PrintMycavoirliste(new ObservableCollection<Galvalia.Model.cavoir>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => (x as Galvalia.Model.cavoir)).ToList()), datefiltre, false);
                         }
                         break;
                     case "3":
@@ -889,7 +889,7 @@ namespace Galvalia.ViewModels {
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1) {
                             mycalcul.PrintMycavoirliste(new ObservableCollection<Galvalia.Model.cavoir>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => (x as Galvalia.Model.cavoir)).ToList()), datefiltre,true);
                         } else {
-                            mycalcul.PrintMycavoirliste(new ObservableCollection<Galvalia.Model.cavoir>(grid_detail.VisibleItems.Select(x => (x as Galvalia.Model.cavoir)).ToList()), datefiltre, true);
+                            mycalcul.PrintMycavoirliste(new ObservableCollection<Galvalia.Model.cavoir>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => (x as Galvalia.Model.cavoir)).ToList()), datefiltre, true);
                         }
                         break;
                     default:

@@ -586,7 +586,7 @@ public class cavoirViewModel : Galvalia.Common.SingleObjectViewModel<Galvalia.Mo
                 // With size and colour products, the line is entered in a separate dialog that
                 // saves it itself, and the grid is reloaded when that dialog closes.
                 if (mydbinit.Istaillecouleur) {
-                    Galvalia.Views.editmultiple form = new Galvalia.Views.editmultiple(Entity.cavoirdate, 2, pr.produitid, Entity.cavoirid, false, false, Mysiteid, null, 0, pr);
+                    Galvalia.Views.editmultiple form = new Galvalia.Views.editmultiple((DateTime)Entity.cavoirdate, 2, pr.produitid, Entity.cavoirid, false, false, Mysiteid, null, 0, pr);
                     form.Closed += Me_Closed;
                     form.ShowDialog();
                     return;

@@ -781,7 +781,7 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            mycalcul.PrintMycblmultiple(new ObservableCollection<cbl>(grid_detail.VisibleItems.Select(x => x as cbl).ToList()));
+                            mycalcul.PrintMycblmultiple(new ObservableCollection<cbl>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as cbl).ToList()));
                         }
                         break;
                     case "2":
@@ -794,7 +794,7 @@ namespace Galvalia.ViewModels
                         {
                             periode = periode + " AU : " + datefin.Value.ToShortDateString();
                         }
-                        mycalcul.PrintMycblliste(new ObservableCollection<cbl>(grid_detail.VisibleItems.Select(x => x as cbl).ToList()), periode);
+                        mycalcul.PrintMycblliste(new ObservableCollection<cbl>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as cbl).ToList()), periode);
                         break;
                 }
             }

@@ -1074,7 +1074,7 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            mycalcul.PrintMycbltmultiple(new ObservableCollection<cblt>(grid_detail.VisibleItems.Select(x => x as cblt).ToList()));
+                            mycalcul.PrintMycbltmultiple(new ObservableCollection<cblt>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as cblt).ToList()));
                         }
                         break;
                     case "2":
@@ -1082,7 +1082,7 @@ namespace Galvalia.ViewModels
                         string mfilter = "";
                         if (datedebut!=null) { mfilter = mfilter + "Periode DU : "+ datedebut.Value.ToShortDateString(); }
                         if (datefin != null) { mfilter = mfilter + " AU : " + datefin.Value.ToShortDateString(); }
-                        mycalcul.PrintMycbltliste(new ObservableCollection<cblt>(grid_detail.VisibleItems.Select(x => x as cblt).ToList()),mfilter);
+                        mycalcul.PrintMycbltliste(new ObservableCollection<cblt>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as cblt).ToList()),mfilter);
                         break;
 
                     default:

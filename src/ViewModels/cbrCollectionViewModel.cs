@@ -829,7 +829,7 @@ namespace Galvalia.ViewModels {
                         // The list printout takes the grid's visible rows, so it follows the
                         // current grouping, filters and sorting. It needs loadgrid to have run,
                         // because grid_detail is null until then.
-                        mycalcul.PrintMycbrliste(new ObservableCollection<cbr>(grid_detail.VisibleItems.Select(x => x as cbr).ToList()), reg);
+                        mycalcul.PrintMycbrliste(new ObservableCollection<cbr>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as cbr).ToList()), reg);
                         break;
                     default:
                         break;

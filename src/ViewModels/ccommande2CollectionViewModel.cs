@@ -597,7 +597,7 @@ namespace Galvalia.ViewModels
                 mydata.ParentViewModel = this;
                 if (mydbinit.saisiegridrow == true)
                 {
-                    DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.ccommandewindowView(mydata) { DataContext = mydata }, "Nouveau Commande Vente", newTabKey));
+                    DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new Galvalia.Views.ccommandewindowView((ccommandeViewModel)mydata) { DataContext = mydata }, "Nouveau Commande Vente", newTabKey));
                 }
                 else
                 {
@@ -643,7 +643,7 @@ namespace Galvalia.ViewModels
 
                     if (mydbinit.saisiegridrow == true)
                     {
-                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Galvalia.Views.ccommandewindowView(mydata) { DataContext = mydata }, $"Commande CLient {projectionEntity.ccommandenumero}", newTabKey));
+                        DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Galvalia.Views.ccommandewindowView((ccommandeViewModel)mydata) { DataContext = mydata }, $"Commande CLient {projectionEntity.ccommandenumero}", newTabKey));
                     }
                     else
                     {
@@ -1214,7 +1214,7 @@ namespace Galvalia.ViewModels
                             temp += " AU : " + datefin.Value.ToShortDateString();
                         }
                      
-                        mycalcul.PrintMyccommandeliste(new ObservableCollection<ccommande>(grid_detail.VisibleItems.Select(x => x as ccommande).ToList()), temp);
+                        mycalcul.PrintMyccommandeliste(new ObservableCollection<ccommande>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as ccommande).ToList()), temp);
 
 
                         break;

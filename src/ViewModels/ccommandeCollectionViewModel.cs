@@ -918,7 +918,7 @@ namespace Galvalia.ViewModels {
                         // Only rows currently visible in the grid are printed, so grid-side
                         // filtering and grouping apply. The header text shows whichever dates are
                         // set.
-                        mycalcul.PrintMyccommandeliste(new ObservableCollection<ccommande>(grid_detail.VisibleItems.Select(x => x as ccommande).ToList()), test);
+                        mycalcul.PrintMyccommandeliste(new ObservableCollection<ccommande>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as ccommande).ToList()), test);
                         break;
                 }
             }

@@ -975,7 +975,7 @@ namespace Galvalia.ViewModels
                         // The printed list follows the grid's visible rows, so any grid-side
                         // filtering and sorting carry over. The cast assumes VisibleItems is an
                         // ObservableCollection of objects.
-                        mycalcul.PrintMycdevisliste(new ObservableCollection<cdevis>(grid_detail.VisibleItems.Select(x => x as cdevis).ToList()), periode);
+                        mycalcul.PrintMycdevisliste(new ObservableCollection<cdevis>((grid_detail.VisibleItems as ObservableCollection<Object>).Select(x => x as cdevis).ToList()), periode);
                         break;
                     default:
                         break;

@@ -1096,7 +1096,7 @@ namespace Galvalia.ViewModels
 						}
 						else
 						{
-							mycalcul.PrintMycfacturemultiple(new ObservableCollection<cfacture>(grid_detail.VisibleItems.Select(x => x as cfacture).ToList()));
+							mycalcul.PrintMycfacturemultiple(new ObservableCollection<cfacture>(((grid_detail.VisibleItems) as ObservableCollection<object>).Select(x => x as cfacture).ToList()));
 
 						}
 
@@ -1117,7 +1117,7 @@ namespace Galvalia.ViewModels
 						}
 						else
 						{
-							mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>(grid_detail.VisibleItems.Select(x => x as cfacture).ToList()), periodefilter);
+							mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>(((grid_detail.VisibleItems) as ObservableCollection<object>).Select(x => x as cfacture).ToList()), periodefilter);
 
 						}
 
@@ -1141,7 +1141,7 @@ namespace Galvalia.ViewModels
 						}
 						else
 						{
-							mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>(grid_detail.VisibleItems.Select(x => x as cfacture).ToList()), periodefilter, true);
+							mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>(((grid_detail.VisibleItems) as ObservableCollection<object>).Select(x => x as cfacture).ToList()), periodefilter, true);
 
 						}
 

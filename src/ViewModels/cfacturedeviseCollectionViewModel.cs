@@ -1109,11 +1109,11 @@ private int _Myviewid;
                         if( grid_detail.SelectedItems.Count>1)
                         mycalcul.PrintMycfacturemultiple(new ObservableCollection<cfacture>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as cfacture).ToList()));
                         else
-                        mycalcul.PrintMycfacturemultiple(new ObservableCollection<cfacture>(grid_detail.VisibleItems.Select(x => x as cfacture).ToList()));
+                        mycalcul.PrintMycfacturemultiple(new ObservableCollection<cfacture>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as cfacture).ToList()));
                     }
                     else
                     {
-                        mycalcul.PrintMycfacturemultiple(new ObservableCollection<cfacture>(grid_detail.VisibleItems.Select(x => x as cfacture).ToList()));
+                        mycalcul.PrintMycfacturemultiple(new ObservableCollection<cfacture>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as cfacture).ToList()));
                     }
 
                     break;
@@ -1133,11 +1133,11 @@ private int _Myviewid;
                         if( grid_detail.SelectedItems.Count>1)
                         mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as cfacture).ToList()), mytitreExport, false);
                         else
-                        mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>(grid_detail.VisibleItems.Select(x => x as cfacture).ToList()), mytitreExport, false);
+                        mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as cfacture).ToList()), mytitreExport, false);
                     }
                     else
                     {
-                        mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>(grid_detail.VisibleItems.Select(x => x as cfacture).ToList()), mytitreExport, false);
+                        mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as cfacture).ToList()), mytitreExport, false);
                     }
                     break;
                 case "3":
@@ -1155,11 +1155,11 @@ private int _Myviewid;
                         if( grid_detail.SelectedItems.Count>1)
                         mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as cfacture).ToList()), mytitreExport, true);
                         else
-                        mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>(grid_detail.VisibleItems.Select(x => x as cfacture).ToList()), mytitreExport, true);
+                        mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as cfacture).ToList()), mytitreExport, true);
                     }
                     else
                     {
-                        mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>(grid_detail.VisibleItems.Select(x => x as cfacture).ToList()), mytitreExport, true);
+                        mycalcul.PrintMycfactureliste(new ObservableCollection<cfacture>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as cfacture).ToList()), mytitreExport, true);
                     }
                     break;
                 case "4":

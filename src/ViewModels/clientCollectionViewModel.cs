@@ -308,15 +308,15 @@ namespace Galvalia.ViewModels
                         // This prints the rows in the grid's current filter and sort order, not
                         // every loaded entity.
                         mycalcul.PrintMyclientliste(new ObservableCollection<client>(
-                            grid_detail.VisibleItems
+                            (this.grid_detail.VisibleItems as ObservableCollection<object>)
                             .Select(x => x as client).ToList()));
                         break;
                     case "3":
-                        mycalcul.PrintMyclientliste(new ObservableCollection<client>(grid_detail.VisibleItems
+                        mycalcul.PrintMyclientliste(new ObservableCollection<client>((this.grid_detail.VisibleItems as ObservableCollection<object>)
                         .Select(x => x as client).ToList().Where(x => x.solde > 0).OrderByDescending(x => x.solde).ToList()));
                         break;
                     case "2":
-                        var t6 = grid_detail.VisibleItems
+                        var t6 = (this.grid_detail.VisibleItems as ObservableCollection<object>)
                         .Select(x => x as client).ToList();
                         var datauj = DateTime.Now.Date;
                         // Today's invoices with a positive amount due; combined with today's

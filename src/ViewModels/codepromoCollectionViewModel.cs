@@ -747,7 +747,7 @@ namespace Galvalia.ViewModels
                         // VisibleItems is cast to ObservableCollection<object>. Any other
                         // collection type makes the cast yield null, and the Select then throws
                         // into the catch below.
-                        var visibleitem = new ObservableCollection<codepromo>(items.Select(x => x as codepromo).ToList());
+                        var visibleitem = new ObservableCollection<codepromo>((items as ObservableCollection<object>).Select(x => x as codepromo).ToList());
                         break;
 
                 }

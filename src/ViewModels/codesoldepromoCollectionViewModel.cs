@@ -504,7 +504,7 @@ namespace Galvalia.ViewModels {
                         var mydata = grid_detail.VisibleItems;
                         // This assumes VisibleItems is an ObservableCollection of objects. Any
                         // other type makes the cast yield null and throws inside Select.
-                        ObservableCollection<codesoldepromo> prst2 = new ObservableCollection<codesoldepromo>(mydata.Select(x => x as codesoldepromo).ToList());
+                        ObservableCollection<codesoldepromo> prst2 = new ObservableCollection<codesoldepromo>((mydata as ObservableCollection<object>).Select(x => x as codesoldepromo).ToList());
                         break;
                 }
             } catch (Exception ex) {

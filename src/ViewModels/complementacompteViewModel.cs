@@ -377,12 +377,12 @@ namespace Galvalia.ViewModels
                 if (IsCardView)
                 {
                     dGrid = gridcart;
-                    myScrollViewer = (System.Windows.Controls.ScrollViewer)gridcart.View.ScrollContentPresenter.TemplatedParent;
+                    myScrollViewer = (System.Windows.Controls.ScrollViewer)(gridcart.View.ScrollContentPresenter as System.Windows.Controls.ScrollContentPresenter).TemplatedParent;
                 }
                 else
                 {
                     dGrid = griddet;
-                    myScrollViewer = (System.Windows.Controls.ScrollViewer)griddet.View.ScrollContentPresenter.TemplatedParent;
+                    myScrollViewer = (System.Windows.Controls.ScrollViewer)(griddet.View.ScrollContentPresenter as System.Windows.Controls.ScrollContentPresenter).TemplatedParent;
 
                 }
 

@@ -827,7 +827,7 @@ namespace Galvalia.ViewModels
                         }
                         // Prints only the rows visible in the grid, so grid filters and sorting
                         // apply to the report.
-                        mycalcul.Printlistecreglement(grid_detail.VisibleItems.Select(x => x as creglement).ToList().ToObservableCollection(), title);
+                        mycalcul.Printlistecreglement((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as creglement).ToList().ToObservableCollection(), title);
 
                         break;
                     case "1":
@@ -842,7 +842,7 @@ namespace Galvalia.ViewModels
 
                         }
                         // Same list and title as "0", with the extra flag set for the report.
-                        mycalcul.Printlistecreglement(grid_detail.VisibleItems.Select(x => x as creglement).ToList().ToObservableCollection(), title, true);
+                        mycalcul.Printlistecreglement((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as creglement).ToList().ToObservableCollection(), title, true);
 
                         break;
                     case "2":
@@ -861,7 +861,7 @@ namespace Galvalia.ViewModels
 
                         // The withholding list is ordered by payment date, whatever the grid's
                         // sorting.
-                        var resultdata = grid_detail.VisibleItems.Select(x => x as creglement).ToList().OrderBy(x => x.date).ToObservableCollection();
+                        var resultdata = (grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as creglement).ToList().OrderBy(x => x.date).ToObservableCollection();
 
                         ObservableCollection<creglement> mydata = new ObservableCollection<creglement>();
                         // A withholding line is only produced for invoice payments (typeid 0) of

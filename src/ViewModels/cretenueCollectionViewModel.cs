@@ -580,7 +580,7 @@ namespace Galvalia.ViewModels
                         // printout matches what is on screen rather than the whole Entities list.
                         var visibleitems = grid_detail.VisibleItems;
 
-                        var myresult = visibleitems;
+                        var myresult = visibleitems as ObservableCollection<object>;
                         var z = myresult.Select(x => x as cretenue).ToList();
                         mycalcul.Printlistcretenue(new ObservableCollection<cretenue>(z), criteria);
 

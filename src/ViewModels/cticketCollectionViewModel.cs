@@ -875,7 +875,7 @@ namespace Galvalia.ViewModels {
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1)
                             mycalcul.PrintMycticketmultiple(new ObservableCollection<cticket>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as cticket).ToList()));
                         else
-                            mycalcul.PrintMycticketmultiple(new ObservableCollection<cticket>(grid_detail.VisibleItems.Select(x => x as cticket).ToList()));
+                            mycalcul.PrintMycticketmultiple(new ObservableCollection<cticket>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as cticket).ToList()));
                         break;
 
                     case "2":
@@ -895,7 +895,7 @@ namespace Galvalia.ViewModels {
                         }
                             // The period text holds only the bounds that are set, for example
                             // "Periode DU : d1 AU : d2".
-                            mycalcul.PrintMycticketliste(new ObservableCollection<cticket>(grid_detail.VisibleItems.Select(x => x as cticket).ToList()), PeriodeTexte);
+                            mycalcul.PrintMycticketliste(new ObservableCollection<cticket>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as cticket).ToList()), PeriodeTexte);
 
                         break;
 

@@ -670,7 +670,7 @@ namespace Galvalia.ViewModels
                             title = title + " AU : " + datefin.Value.ToShortDateString();
                         }
                         var vk = grid_detail.VisibleItems;
-                        var lls = new ObservableCollection<demandetransfertsview>(grid_detail.VisibleItems.Select(x => x as demandetransfertsview).ToList());
+                        var lls = new ObservableCollection<demandetransfertsview>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as demandetransfertsview).ToList());
 
                         break;
                 }

@@ -588,7 +588,7 @@ namespace Galvalia.ViewModels {
             if (selectedproduit != null) {
                var declension = selectedproduit.declinaison;
                if (declension) {
-                  var win = new Galvalia.Views.editmultiple2(Entity.demandetransfertdate, 10, selectedproduit.produitid, Entity.demandetransfertid, true,true,Mysiteid, null, Mysite2id, selectedproduit);
+                  var win = new Galvalia.Views.editmultiple2(Entity.demandetransfertdate, 10, (long)selectedproduit.produitid, Entity.demandetransfertid, true,true,Mysiteid, null, Mysite2id, selectedproduit);
                   win.Closed += Me_Closed;
                   try {
 

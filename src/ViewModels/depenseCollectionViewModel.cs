@@ -1094,7 +1094,7 @@ namespace Galvalia.ViewModels
                         var vss = grid_detail.VisibleItems;
                         // Printing uses the grid's visible items, so it follows the grid's own
                         // filtering and sorting as well as FilterExpression.
-                        mycalcul.PrintMydepenseliste(new ObservableCollection<depense>(grid_detail.VisibleItems.Select(x => x as depense).ToList()), t);
+                        mycalcul.PrintMydepenseliste(new ObservableCollection<depense>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as depense).ToList()), t);
                         break;
                 }
             }

@@ -419,7 +419,7 @@ namespace Galvalia.ViewModels
                         // The cheque id travels as an object; GetHashCode on a boxed int gives
                         // back the same int, so this filter matches the stored fchequeid. The
                         // query is untracked because the cheque is only displayed here.
-                        _detcheques = new ObservableCollection<cheque>(cheque.GetInfo(mycontext.cheques.AsNoTracking<cheque>().Where<cheque>(x => x.chequeid == obj.GetHashCode()).OrderBy<cheque, string>(x => x.numero)));
+                        _detcheques = new ObservableCollection<cheque>(cheque.GetInfo(mycontext.cheques.AsNoTracking<cheque>().Where<cheque>((System.Linq.Expressions.Expression<Func<cheque, bool>>)(x => x.chequeid == obj.GetHashCode())).OrderBy<cheque, string>((System.Linq.Expressions.Expression<Func<cheque, string>>)(x => x.numero))));
                         Selectedcheque = _detcheques.FirstOrDefault();
                         this.RaisePropertyChanged((Expression<Func<depenseViewModel, cheque>>)(x => this.Selectedcheque));
                     }

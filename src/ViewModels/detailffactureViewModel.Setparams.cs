@@ -169,7 +169,7 @@ namespace Galvalia.ViewModels
                     if (griddeclinaison == null){ return; }
                     foreach (var item in griddeclinaison.Columns)
                     {
-                        if (item.MappingName != "couleurid" && item.MappingName != "couleur" && item.MappingName != "couleurcode")
+                        if ((item as Syncfusion.UI.Xaml.Grid.GridColumn).MappingName != "couleurid" && (item as Syncfusion.UI.Xaml.Grid.GridColumn).MappingName != "couleur" && (item as Syncfusion.UI.Xaml.Grid.GridColumn).MappingName != "couleurcode")
                         {
                             try
                             {
@@ -177,7 +177,7 @@ namespace Galvalia.ViewModels
                                 // name gives the id, which is used to look up the size label for
                                 // the header.
                                 idtaille = Convert.ToInt32(item.MappingName);
-                                item.TextAlignment = System.Windows.TextAlignment.Center;
+                                (item as Syncfusion.UI.Xaml.Grid.GridColumn).TextAlignment = System.Windows.TextAlignment.Center;
                             }
                             catch (Exception e)
                             {

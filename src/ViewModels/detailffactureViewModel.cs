@@ -289,12 +289,12 @@ namespace Galvalia.ViewModels
                 if (Mytypeid == (int)mydbinit.typedocument.bl)
                 {
                     // The "as" cast turns each row of another type into null instead of throwing.
-                    var grid = griddet.VisibleItems.Select(x => x as Galvalia.Model.detfbl).ToList();
+                    var grid = ((ObservableCollection<object>)(griddet.VisibleItems as ObservableCollection<object>)).Select(x => x as Galvalia.Model.detfbl).ToList();
                     parms.Add("myprodfbl", grid);
                 }
                 else if(Mytypeid==(int)mydbinit.typedocument.facture)
                 {
-                    var grid = griddet.VisibleItems.Select(x => x as Galvalia.Model.detffacture).ToList();
+                    var grid = ((ObservableCollection<object>)(griddet.VisibleItems as ObservableCollection<object>)).Select(x => x as Galvalia.Model.detffacture).ToList();
                     parms.Add("myprodffact", grid);
                 }
                 var myviewmodel = new barcodeprintViewModel(parms, viewname, false);

@@ -742,7 +742,7 @@ namespace Galvalia.ViewModels
                 MyMasterObjectSource mymodel = new MyMasterObjectSource();
                 // Printing uses the grid's visible rows, so grid-side filtering and sorting carry
                 // into the report.
-                ObservableCollection<cfacture> myselecteditem = new ObservableCollection<cfacture>(mygrid.VisibleItems.Select(x => x as cfacture).ToList());
+                ObservableCollection<cfacture> myselecteditem = new ObservableCollection<cfacture>(((ObservableCollection<object>)mygrid.VisibleItems).Select(x => x as cfacture).ToList());
                 if (datedebut != null)
                 {
                     paramstring = paramstring + "Periode DU : " + ((DateTime)datedebut).ToShortDateString();

@@ -693,9 +693,9 @@ namespace Galvalia.ViewModels {
                         // Otherwise it uses every visible row, so a single selected row prints the
                         // whole filtered list.
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1) {
-                            mycalcul.PrintMyfavoirmultiple(new ObservableCollection<favoir>(((System.Collections.ObjectModel.ObservableCollection<object>)grid_detail.SelectedItems).Select(x => x as favoir).ToList()));
+                            mycalcul.PrintMyfavoirmultiple(new ObservableCollection<favoir>(((System.Collections.ObjectModel.ObservableCollection<object>)grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as favoir).ToList()));
                         } else {
-                            mycalcul.PrintMyfavoirmultiple(new ObservableCollection<favoir>(grid_detail.VisibleItems.Select(x => x as favoir).ToList()));
+                            mycalcul.PrintMyfavoirmultiple(new ObservableCollection<favoir>(((System.Collections.ObjectModel.ObservableCollection<object>)grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as favoir).ToList()));
                         }
                         break;
                     case "2":
@@ -707,9 +707,9 @@ namespace Galvalia.ViewModels {
                         }
                         var clist = grid_detail.VisibleItems;
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1) {
-                            mycalcul.PrintMyfavoirliste(new ObservableCollection<favoir>(((System.Collections.ObjectModel.ObservableCollection<object>)grid_detail.SelectedItems).Select(x => x as favoir).ToList()), theformule, false);
+                            mycalcul.PrintMyfavoirliste(new ObservableCollection<favoir>(((System.Collections.ObjectModel.ObservableCollection<object>)grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as favoir).ToList()), theformule, false);
                         } else {
-                            mycalcul.PrintMyfavoirliste(new ObservableCollection<favoir>(grid_detail.VisibleItems.Select(x => x as favoir).ToList()), theformule, false);
+                            mycalcul.PrintMyfavoirliste(new ObservableCollection<favoir>(((System.Collections.ObjectModel.ObservableCollection<object>)grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as favoir).ToList()), theformule, false);
                         }
                         break;
                     case "3":
@@ -720,9 +720,9 @@ namespace Galvalia.ViewModels {
                             theformule = theformule + " AU : " + datefin.Value.ToShortDateString();
                         }
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1) {
-                            mycalcul.PrintMyfavoirliste(new ObservableCollection<favoir>(((System.Collections.ObjectModel.ObservableCollection<object>)grid_detail.SelectedItems).Select(x => x as favoir).ToList()), theformule, true);
+                            mycalcul.PrintMyfavoirliste(new ObservableCollection<favoir>(((System.Collections.ObjectModel.ObservableCollection<object>)grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as favoir).ToList()), theformule, true);
                         } else {
-                            mycalcul.PrintMyfavoirliste(new ObservableCollection<favoir>(grid_detail.VisibleItems.Select(x => x as favoir).ToList()), theformule, true);
+                            mycalcul.PrintMyfavoirliste(new ObservableCollection<favoir>(((System.Collections.ObjectModel.ObservableCollection<object>)grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as favoir).ToList()), theformule, true);
                         }
                         break;
                     default:

@@ -1040,7 +1040,7 @@ namespace Galvalia.ViewModels
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1)
                             mycalcul.PrintMyfblmultiple(new ObservableCollection<fbl>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as fbl).ToList()));
                         else
-                            mycalcul.PrintMyfblmultiple(new ObservableCollection<fbl>(grid_detail.VisibleItems.Select(x => x as fbl).ToList()));
+                            mycalcul.PrintMyfblmultiple(new ObservableCollection<fbl>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as fbl).ToList()));
                         break;
                     case "2":
                         if (datedebut.HasValue)
@@ -1055,7 +1055,7 @@ namespace Galvalia.ViewModels
 
                             mycalcul.PrintMyfblliste(new ObservableCollection<fbl>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as fbl).ToList()), s);
                         else
-                            mycalcul.PrintMyfblliste(new ObservableCollection<fbl>(grid_detail.VisibleItems.Select(x => x as fbl).ToList()), s);
+                            mycalcul.PrintMyfblliste(new ObservableCollection<fbl>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as fbl).ToList()), s);
                         break;
                     default:
                         break;

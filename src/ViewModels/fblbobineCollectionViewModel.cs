@@ -1007,7 +1007,7 @@ namespace Galvalia.ViewModels
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count>1)
                             mycalcul.PrintMyfblmultiple(new ObservableCollection<fbl>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as fbl).ToList()));
                         else
-                            mycalcul.PrintMyfblmultiple(new ObservableCollection<fbl>(grid_detail.VisibleItems.Select(x => x as fbl).ToList()));
+                            mycalcul.PrintMyfblmultiple(new ObservableCollection<fbl>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as fbl).ToList()));
                         break;
                     case "2":
                         if (datedebut != null)
@@ -1022,7 +1022,7 @@ namespace Galvalia.ViewModels
                         if (grid_detail.SelectedItems != null && grid_detail.SelectedItems.Count > 1)
                             mycalcul.PrintMyfblliste(new ObservableCollection<fbl>((grid_detail.SelectedItems as ObservableCollection<object>).Select(x => x as fbl).ToList()),filterby);
                         else
-                            mycalcul.PrintMyfblliste(new ObservableCollection<fbl>(grid_detail.VisibleItems.Select(x => x as fbl).ToList()),filterby);
+                            mycalcul.PrintMyfblliste(new ObservableCollection<fbl>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as fbl).ToList()),filterby);
 
                         break;
 

@@ -987,7 +987,7 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            mycalcul.PrintMyfbrmultiple(new ObservableCollection<fbr>(grid_detail.VisibleItems.Select(x => x as fbr).ToList()));
+                            mycalcul.PrintMyfbrmultiple(new ObservableCollection<fbr>((this.grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as fbr).ToList()));
                         }
                         break;
                     case "2":
@@ -1006,7 +1006,7 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            mycalcul.PrintMyfbrliste(new ObservableCollection<fbr>(grid_detail.VisibleItems.Select(x => x as fbr).ToList()), duau);
+                            mycalcul.PrintMyfbrliste(new ObservableCollection<fbr>((this.grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as fbr).ToList()), duau);
                         }
 
                         break;

@@ -748,7 +748,7 @@ namespace Galvalia.ViewModels
                             }
                             else
                             {
-                                this.GetService<DevExpress.Mvvm.INavigationService>("dxFrameNavigationServicedetail").Navigate("detailffactureView", new Dictionary<String, object>()
+                                ((DevExpress.Mvvm.INavigationService)this.GetService<DevExpress.Mvvm.INavigationService>("dxFrameNavigationServicedetail")).Navigate("detailffactureView", new Dictionary<String, object>()
                              {
                        { "typeid", 17 }, {"documentid",Entity.fbrid},{"fournisseurid",Entity.fournisseurid},
                          {"date",Entity.fbrdate },
@@ -767,7 +767,7 @@ namespace Galvalia.ViewModels
                         {
                             if (this == null || this.Entity == null || IsNew())
                                 return;
-                            this.GetService<DevExpress.Mvvm.INavigationService>("dxFrameNavigationServicecmd").Navigate("fcommandeblView", Entity.fbrid, this);
+                            ((DevExpress.Mvvm.INavigationService)this.GetService<DevExpress.Mvvm.INavigationService>("dxFrameNavigationServicecmd")).Navigate("fcommandeblView", Entity.fbrid, this);
                             Loadecommandebl = true;
                         }
 

@@ -731,7 +731,7 @@ namespace Galvalia.ViewModels {
                             filtertext = filtertext + " AU : " + datefin.Value.ToShortDateString();
                         }
                         {
-                            var list = grid_detail.VisibleItems.Select(x => x as fcommande).ToList();
+                            var list = (grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as fcommande).ToList();
                             var temp = new ObservableCollection<fcommande>(list);
                         }
                         break;
@@ -743,7 +743,7 @@ namespace Galvalia.ViewModels {
                             filtertext = filtertext + " AU : " + datefin.Value.ToShortDateString();
                         }
                         {
-                            var list = grid_detail.VisibleItems.Select(x => x as fcommande).ToList();
+                            var list = (grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as fcommande).ToList();
                             var temp = new ObservableCollection<fcommande>(list);
                         }
                         break;

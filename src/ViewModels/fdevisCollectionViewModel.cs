@@ -975,7 +975,7 @@ namespace Galvalia.ViewModels
                         // object, and Select on null throws. The catch then shows the error.
                         var list = grid_detail.VisibleItems;
 
-                        ObservableCollection<Galvalia.Model.fdevis> collectionready = new System.Collections.ObjectModel.ObservableCollection<fdevis>((list.Select(x => x as fdevis).ToList()));
+                        ObservableCollection<Galvalia.Model.fdevis> collectionready = new System.Collections.ObjectModel.ObservableCollection<fdevis>(((list as System.Collections.ObjectModel.ObservableCollection<object>).Select(x => x as fdevis).ToList()));
                         break;
 
                 }

@@ -1053,7 +1053,7 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            mycalcul.PrintMyffacturemultiple(new ObservableCollection<ffacture>(grid_detail.VisibleItems.Select(x => x as ffacture).ToList()));
+                            mycalcul.PrintMyffacturemultiple(new ObservableCollection<ffacture>((((GridControl)grid_detail).VisibleItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()));
 
                         }
 
@@ -1073,7 +1073,7 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>(grid_detail.VisibleItems.Select(x => x as ffacture).ToList()), duau, false);
+                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>((((GridControl)grid_detail).VisibleItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()), duau, false);
 
                         }
 
@@ -1093,7 +1093,7 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>(grid_detail.VisibleItems.Select(x => x as ffacture).ToList()), duau, true);
+                            mycalcul.PrintMyffactureliste(new ObservableCollection<ffacture>((((GridControl)grid_detail).VisibleItems as ObservableCollection<object>).Select(x => x as ffacture).ToList()), duau, true);
 
                         }
                         break;

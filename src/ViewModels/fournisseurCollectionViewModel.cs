@@ -276,7 +276,7 @@ namespace Galvalia.ViewModels
                     case "1":
                         // Each visible item is cast with "as", so any row that is not a
                         // fournisseur ends up as null in the printed collection.
-                        var myconnections = new ObservableCollection<fournisseur>(((grid_detail.VisibleItems.Select(x => x as fournisseur).ToList())));
+                        var myconnections = new ObservableCollection<fournisseur>((((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as fournisseur).ToList())));
                         mycalcul.PrintMyfrsliste(myconnections);
                         break;
                 }

@@ -1148,7 +1148,7 @@ namespace Galvalia.ViewModels
                             xtitle = xtitle + " AU : " + datefin.Value.ToShortDateString();
                         // Prints only the rows visible in the grid, in their current order, so the
                         // grid's filtering and grouping decide what appears on the report.
-                        var dist = (grid_detail.VisibleItems.Select(x => x as freglement)).ToList();
+                        var dist = ((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as freglement)).ToList();
                         mycalcul.Printlistefreglement(new ObservableCollection<freglement>(dist), xtitle);
                         break;
                     case "2":// liste des reglement detail ou 
@@ -1157,7 +1157,7 @@ namespace Galvalia.ViewModels
                             xtitle = xtitle + "  Periode DU : " + datedebut.Value.ToShortDateString();
                         if (datefin != null)
                             xtitle = xtitle + " AU : " + datefin.Value.ToShortDateString();
-                        var dist1 = (grid_detail.VisibleItems.Select(x => x as freglement)).ToList();
+                        var dist1 = ((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as freglement)).ToList();
                         ObservableCollection<freglement> mydist = new ObservableCollection<freglement>(dist1);
 
 
@@ -1181,7 +1181,7 @@ namespace Galvalia.ViewModels
                             xtitle = xtitle + "  Periode DU : " + datedebut.Value.ToShortDateString();
                         if (datefin != null)
                             xtitle = xtitle + " AU : " + datefin.Value.ToShortDateString();
-                        var dist12 = (grid_detail.VisibleItems.Select(x => x as freglement)).ToList();
+                        var dist12 = ((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as freglement)).ToList();
 
 
                         var mydist1 = dist12.OrderBy(x => x.date);

@@ -435,7 +435,7 @@ public class fretenueCollectionViewModel : CollectionViewModel<
                         // The cast assumes VisibleItems is an ObservableCollection<object>; any
                         // other collection type yields null and the Select throws, which the catch
                         // below shows as a message.
-                        var imports = new ObservableCollection<fretenue>(grid_detail.VisibleItems.Select<object, fretenue>((x) => { return x as fretenue; }).ToList<fretenue>());
+                        var imports = new ObservableCollection<fretenue>((grid_detail.VisibleItems as ObservableCollection<object>).Select<object, fretenue>((x) => { return x as fretenue; }).ToList<fretenue>());
                         mycalcul.Printlistfretenue(imports, MyPeriode);
                         break;
 

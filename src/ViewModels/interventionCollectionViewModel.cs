@@ -1053,7 +1053,7 @@ namespace Galvalia.ViewModels
                         }
                         else
                         {
-                            mycalcul.Printlistintervention(new ObservableCollection<intervention>(grid_detail.VisibleItems.Select(x => (x as intervention)).ToList()), mytilelib);
+                            mycalcul.Printlistintervention(new ObservableCollection<intervention>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => (x as intervention)).ToList()), mytilelib);
 
                         }
                         break;

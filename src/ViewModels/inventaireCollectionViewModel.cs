@@ -690,7 +690,7 @@ namespace Galvalia.ViewModels
                         // This throws when the grid has not been captured or its visible items are
                         // not an ObservableCollection of objects. The outer catch then shows the
                         // message.
-                        ObservableCollection<inventaire> mycommandess = new ObservableCollection<inventaire>(grid_detail.VisibleItems.Select(x => x as inventaire).ToList());
+                        ObservableCollection<inventaire> mycommandess = new ObservableCollection<inventaire>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as inventaire).ToList());
                         break;                    
                 }
 

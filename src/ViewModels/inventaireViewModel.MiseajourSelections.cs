@@ -207,7 +207,7 @@ namespace Galvalia.ViewModels
                 {
                     // Only the rows visible in the grid are printed, in their current filter and
                     // sort order; if nothing is visible, no report is produced.
-                    var listdetail = grid_detail.VisibleItems.Select(x => x as detinventaire).ToList();
+                    var listdetail = ((((DevExpress.Xpf.Grid.DataControlBase)this.grid_detail).VisibleItems) as ObservableCollection<object>).Select(x => x as detinventaire).ToList();
                     if (listdetail == null || !listdetail.Any())
                     {
                         return;
@@ -573,7 +573,7 @@ namespace Galvalia.ViewModels
                 // colour.
                 if (mydbinit.Istaillecouleur) { return; }
                 Inventairesearch view = new Inventairesearch(Entity);
-                view.DataContext.SetParentViewModel(this);
+                ((FrameworkElement)view).DataContext.SetParentViewModel(this);
                 view.ShowDialog();
             }
             catch (Exception ex)

@@ -1073,7 +1073,7 @@ namespace Galvalia.ViewModels
                 string entete = "";
                 MyMasterObjectSource ds = new MyMasterObjectSource();
                 // Prints the grid's visible rows, so grid filters and sorting apply to the report.
-                ObservableCollection<journalproduit> mylist = new ObservableCollection<journalproduit>(mygrid.VisibleItems.Select(x => x as journalproduit).ToList());
+                ObservableCollection<journalproduit> mylist = new ObservableCollection<journalproduit>((mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as journalproduit).ToList());
                 if (datedebut.HasValue)
                     entete += "Periode DU : " + datedebut.Value.ToShortDateString();
                 else

@@ -601,7 +601,7 @@ namespace Galvalia.ViewModels
                         var myselectedlist = grid_detail.VisibleItems;
                         // VisibleItems must be an ObservableCollection<object>. Otherwise the
                         // as-cast gives null, Select throws, and the error is shown.
-                        mycalcul.PrintMycticketliste(new ObservableCollection<cticket>(myselectedlist.Select(x => x as cticket).ToList()), filteredescription);
+                        mycalcul.PrintMycticketliste(new ObservableCollection<cticket>((myselectedlist as ObservableCollection<object>).Select(x => x as cticket).ToList()), filteredescription);
                     }
                 }
             }

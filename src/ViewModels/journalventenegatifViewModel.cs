@@ -479,7 +479,7 @@ namespace Galvalia.ViewModels
                 if (obj != null && mygrid == null)
                 {
                     mygrid = (DevExpress.Xpf.Grid.GridControl)obj;
-                    this.Affectcolumns(mygrid, Myviewid, "journalproduitView");
+                    this.Affectcolumns((DevExpress.Xpf.Grid.GridControl)mygrid, Myviewid, "journalproduitView");
                 }
                 // From here on, changes to Myviewid send the refresh message.
                 _is_first = false;
@@ -607,7 +607,7 @@ namespace Galvalia.ViewModels
 
                 // Visible rows are taken after the grid's filtering and sorting. Rows that are not
                 // journalproduit become null entries.
-                var journaux = new ObservableCollection<journalproduit>(mygrid.VisibleItems.Select(x => x as journalproduit).ToList());
+                var journaux = new ObservableCollection<journalproduit>((mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as journalproduit).ToList());
 
                 // A missing date prints as dots, so the period line keeps its shape. For example:
                 // "Periode DU : ................. AU : 31/01/2024".

@@ -100,7 +100,7 @@ namespace Galvalia.ViewModels
                     // closes and only writes when the saved report is this designer's report.
                     Config.DesignerSettings.CustomSaveReport -= DesignerSettings_CustomSaveReport;
                     Config.DesignerSettings.CustomSaveReport += DesignerSettings_CustomSaveReport;
-                    DesignerControl.cmdSave.CustomAction += cmdSave_CustomAction;
+                    ((DesignerCommand)DesignerControl.cmdSave).CustomAction += cmdSave_CustomAction;
 
 
                  

@@ -379,7 +379,7 @@ namespace Galvalia.ViewModels
 
             if (obj != null)
             {
-                var myitem = obj;
+                var myitem = obj as Syncfusion.UI.Xaml.Grid.SfDataGrid;
                 Selecteddocumentinfodet = myitem.SelectedItems;
             }
 

@@ -427,7 +427,7 @@ namespace Galvalia.ViewModels
         {
             if (obj != null)
             {
-                var d = obj;
+                var d = obj as Syncfusion.UI.Xaml.Grid.SfDataGrid;
                 // Keeps the grid's own SelectedItems collection rather than a copy, so it follows
                 // later selection changes.
                 Selecteddocumentinfodet = d.SelectedItems;

@@ -932,7 +932,7 @@ namespace Galvalia.ViewModels
                         {
                             filtertxt += " AU : " + datefin.Value.ToShortDateString();
                         }
-                        var _mysrc = new ObservableCollection<pcommande>(grid_detail.VisibleItems.Select(x => x as pcommande).ToList());
+                        var _mysrc = new ObservableCollection<pcommande>((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as pcommande).ToList());
                         break;
                 }
             }

@@ -1067,7 +1067,7 @@ namespace Galvalia.ViewModels
                 }
                 else
                 {
-                    pv = grid_detail.VisibleItems.Select(x => x as produit).ToList();
+                    pv = (grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as produit).ToList();
                 }
                 ObservableCollection<produit> pe = new ObservableCollection<produit>(pv);
                 MyMasterObjectSource myreport = new MyMasterObjectSource();

@@ -655,7 +655,7 @@ namespace Galvalia.ViewModels
                 else
                 {
                     
-                    FinalList = grid_detail.VisibleItems.Select(x => x as produit).ToList();
+                    FinalList = (grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as produit).ToList();
                 }
 
                 ObservableCollection<produit> tmpcollect = new ObservableCollection<produit>(FinalList);

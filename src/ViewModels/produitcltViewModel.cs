@@ -479,7 +479,7 @@ namespace Galvalia.ViewModels
                 }
                 // A null value goes through Convert.ToDateTime, which gives DateTime.MinValue
                 // rather than null.
-                return Convert.ToDateTime(pinfo.GetValue(myObject, null));
+                return (DateTime)Convert.ToDateTime(pinfo.GetValue(myObject, null));
             }
             catch (Exception)
             {

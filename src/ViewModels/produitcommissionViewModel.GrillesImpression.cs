@@ -204,12 +204,12 @@ namespace Galvalia.ViewModels
                 {
                     // Only rows currently visible in the grid are printed, so filtering and
                     // sorting in the grid carry into the report.
-                    selectedrows = mygrid.VisibleItems.Select(x => x as journalproduit).ToList();
+                    selectedrows = (mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as journalproduit).ToList();
 
                 }
                 else
                 {
-                    selectedrows = mygrid2.VisibleItems.Select(x => x as journalproduit).ToList();
+                    selectedrows = (mygrid2.VisibleItems as ObservableCollection<object>).Select(x => x as journalproduit).ToList();
                 }
                 var myjournalproduit = new ObservableCollection<journalproduit>(selectedrows);
                 // A missing start or end date prints as a dotted blank, so the period line always

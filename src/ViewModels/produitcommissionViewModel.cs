@@ -112,7 +112,7 @@ namespace Galvalia.ViewModels
                     // sorting decide which lines close. This assumes VisibleItems is an
                     // ObservableCollection<object>; any other type makes the cast null and the
                     // call throws.
-                    var li = new ObservableCollection<journalproduit>(mygrid.VisibleItems.Select(x => x as journalproduit).ToList());
+                    var li = new ObservableCollection<journalproduit>((mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as journalproduit).ToList());
                     // Type 3 lines are the invoices that get closed here. Distinct keeps each
                     // invoice to one update even when it has many product lines.
                     var fractu =li.Where(x => x.typeid == 3).Select(x => x.docid).Distinct(); 

@@ -1223,7 +1223,7 @@ using System.Windows.Input;
             try
             {
                 // Prints the rows currently visible, after filtering and in grid order.
-                ObservableCollection<produit> articles = new ObservableCollection<produit>(grid_detail.VisibleItems.ToList().Select(x => x as produit));
+                ObservableCollection<produit> articles = new ObservableCollection<produit>((grid_detail.VisibleItems as System.Collections.ObjectModel.ObservableCollection<object>).ToList().Select(x => x as produit));
                 MyMasterObjectSource MyData = new MyMasterObjectSource();
                 MyData.produits = articles;
 

@@ -714,7 +714,7 @@ namespace Galvalia.ViewModels
                         // VisibleItems is read as the rows currently shown by the grid, after its
                         // own filtering and sorting.
                         var infos = grid_detail.VisibleItems;
-                        var Mylist = new ObservableCollection<vcollreassortsview>(infos.Select(x => x as vcollreassortsview).ToList());
+                        var Mylist = new ObservableCollection<vcollreassortsview>((infos as ObservableCollection<object>).Select(x => x as vcollreassortsview).ToList());
                         break;
 
                     default:

@@ -511,7 +511,7 @@ namespace Galvalia.ViewModels
 
                         // Assumes VisibleItems is an ObservableCollection of objects. Any other
                         // type causes an exception, which is shown to the user.
-                        mycalcul.PrintMyreclamationcltliste(new ObservableCollection<reclamationclt>(myitems.Select(x => x as reclamationclt).ToList()), listcriteria);
+                        mycalcul.PrintMyreclamationcltliste(new ObservableCollection<reclamationclt>((myitems as ObservableCollection<object>).Select(x => x as reclamationclt).ToList()), listcriteria);
 
                         break;
 

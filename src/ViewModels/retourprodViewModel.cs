@@ -760,7 +760,7 @@ namespace Galvalia.ViewModels
                 // Only the rows currently visible in the grid are printed, so grid filters and
                 // sorting carry into the printout. This requires loadgrid to have stored the grid
                 // first.
-                mycalcul.PrintMyretourprodliste(new ObservableCollection<Galvalia.Model.retourprod>((mygrid.VisibleItems.Select(x => (x as Galvalia.Model.retourprod)).ToList()))
+                mycalcul.PrintMyretourprodliste(new ObservableCollection<Galvalia.Model.retourprod>((((mygrid.VisibleItems) as ObservableCollection<object>).Select(x => (x as Galvalia.Model.retourprod)).ToList()))
                     , libelle
                     );
 

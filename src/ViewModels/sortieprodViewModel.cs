@@ -761,8 +761,8 @@ namespace Galvalia.ViewModels
                 // Only the rows the grid currently shows are printed, after filtering and sorting.
                 // This depends on VisibleItems being an ObservableCollection<object>; otherwise
                 // the cast yields null and the error is shown in a message.
-                mycalcul.PrintMysortieprodliste(new ObservableCollection<sortieprod>(
-                        mygrid.VisibleItems
+                mycalcul.PrintMysortieprodliste(new ObservableCollection<sortieprod>((
+                        mygrid.VisibleItems as ObservableCollection<object>)
                         .Select(x => x as sortieprod).ToList()), libelle);
 
             }

@@ -400,7 +400,7 @@ namespace Galvalia.ViewModels
 
                 // This depends on loadgrid2 having stored the grid. Before that, mygrid is null
                 // and the exception is swallowed.
-                var mystrings = mygrid.VisibleItems.Select(x => x as stockstcview).ToList();
+                var mystrings = (mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as stockstcview).ToList();
                 ObservableCollection<stockstcview> myitems = new ObservableCollection<stockstcview>(mystrings.ToList());
                 var item = obj as String;
                 switch (item)

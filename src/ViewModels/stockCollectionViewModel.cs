@@ -1125,7 +1125,7 @@ namespace Galvalia.ViewModels
                 // Prints only the rows currently visible in the grid, so filters and grouping
                 // carry through to the printed list. This assumes grid_detail is set and
                 // VisibleItems is an ObservableCollection<object>.
-                var mylistsouche = new ObservableCollection<stock>((grid_detail.VisibleItems.Select(x => x as stock).ToList()));
+                var mylistsouche = new ObservableCollection<stock>(((grid_detail.VisibleItems as ObservableCollection<object>).Select(x => x as stock).ToList()));
 
                 switch (obj.ToString())
                 {

@@ -1093,7 +1093,7 @@ namespace Galvalia.ViewModels
 
                 // Prints exactly the rows currently visible after grid filtering, with "as stock"
                 // applied to each item.
-                ObservableCollection<stock> mylist = new ObservableCollection<stock>(grid_detail.VisibleItems.Select(x => x as stock).ToList());
+                ObservableCollection<stock> mylist = new ObservableCollection<stock>(((IEnumerable<object>)grid_detail.VisibleItems).Select(x => x as stock).ToList());
                 switch(obj)
                 {
                     case "0":

@@ -484,7 +484,7 @@ namespace Galvalia.ViewModels
             {
                 // Only the rows visible in the grid, after its filters and in its sort order, go
                 // to the report.
-                var Listemyresult = new ObservableCollection<suiviecmdprod>(grid_detail.VisibleItems.ToList().Select(x => x as suiviecmdprod));
+                var Listemyresult = new ObservableCollection<suiviecmdprod>((grid_detail.VisibleItems as System.Collections.ObjectModel.ObservableCollection<object>).ToList().Select(x => x as suiviecmdprod));
                 // datedebut.Value and datefin.Value throw when a date is null, such as after
                 // MyReset; the message box then shows the error and no report opens.
                 mycalcul.ShowReport(new MyMasterObjectSource {suiviecmdprods = Listemyresult, paramdate = datedebut.Value, paramdate2=datefin.Value },"suiviecmdprod");

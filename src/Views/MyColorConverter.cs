@@ -36,7 +36,7 @@ namespace Galvalia.Views
                         // background instead of making BrushConverter fail.
                         if (strcolor != "0")
                         {
-                            return (SolidColorBrush)converter.ConvertFrom(strcolor);
+                            return (SolidColorBrush)converter.ConvertFrom(strcolor as string) as SolidColorBrush;
                         }
                         else
                             return null;
@@ -49,7 +49,7 @@ namespace Galvalia.Views
                         strcolor = (value as ccommande).etatcommande.couleurcode;
                         if (strcolor != "0")
                         {
-                            return (SolidColorBrush)converter.ConvertFrom(strcolor);
+                            return (SolidColorBrush)converter.ConvertFrom(strcolor as string) as SolidColorBrush;
                         }
                         else
                             return null;
@@ -66,7 +66,7 @@ namespace Galvalia.Views
                             strcolor = row["couleurcode"].ToString();
                             if (strcolor != "0")
                             {
-                                return (SolidColorBrush)converter.ConvertFrom(strcolor);
+                                return (SolidColorBrush)converter.ConvertFrom(strcolor as string) as SolidColorBrush;
                             }
                             else
                                 return null;

@@ -23,7 +23,7 @@ namespace Galvalia.Views
                 var cell = container as GridCell;
                 // Only the column mapped to "qtestock" is checked; other cells get the default
                 // style.
-                if (cell.ColumnBase.GridColumn.MappingName == "qtestock")
+                if (((cell.ColumnBase.GridColumn) as GridColumn).MappingName == "qtestock")
                 {
                    
                     // At or below the product's stock_min, including equality, the cell uses the

@@ -85,7 +85,7 @@ namespace Galvalia.Views
 
                 _SelectedItems = value;
                 RaisePropertyChanged("SelectedItems");
-                griddetfam.CurrentItem = null;
+                ((DevExpress.Xpf.Grid.DataControlBase)griddetfam).CurrentItem = null;
 
                 if (SelectedItems != null && SelectedItems.Count > 0)
                 {
@@ -295,9 +295,9 @@ namespace Galvalia.Views
         {
             try
             {
-                if (griddetfam.CurrentItem != null)
+                if (((DevExpress.Xpf.Grid.DataControlBase)this.griddetfam).CurrentItem != null)
                 {
-                    tarifclientdet cr= griddetfam.CurrentItem as tarifclientdet;
+                    tarifclientdet cr= ((DevExpress.Xpf.Grid.DataControlBase)this.griddetfam).CurrentItem as tarifclientdet;
                     // The query filters on MycurrentItem while the rate is read from cr; both come
                     // from the same grid row when called from griddetfam_CurrentItemChanged.
                     Listedet1s = new ObservableCollection<produit>(produit.GetProduitInfo(mycontext.produits.AsNoTracking().Where(x => x.isvente == true && x.ismasque == false 
@@ -341,7 +341,7 @@ namespace Galvalia.Views
 
                 if (Listedets != null && Listedets.Any())
                 {
-                    griddetfam.SelectedItem = Listedets.LastOrDefault();
+                    ((DevExpress.Xpf.Grid.DataControlBase)this.griddetfam).SelectedItem = Listedets.LastOrDefault();
                 }
             }
             catch (Exception ex)
@@ -403,9 +403,9 @@ namespace Galvalia.Views
         {
             try
             {
-                if (griddetfam.CurrentItem != null)
+                if (((DevExpress.Xpf.Grid.DataControlBase)this.griddetfam).CurrentItem != null)
                 {
-                    MycurrentItem = griddetfam.CurrentItem as tarifclientdet;
+                    MycurrentItem =((DevExpress.Xpf.Grid.DataControlBase)this.griddetfam).CurrentItem as tarifclientdet;
                 }
                 else
                 {
@@ -431,8 +431,8 @@ namespace Galvalia.Views
         {
             try
             {
-                var item = griddetfam.CurrentItem as tarifclientdet;
-                if (griddetfam.CurrentItem == null) { return; }
+                var item = ((DevExpress.Xpf.Grid.DataControlBase)griddetfam).CurrentItem as tarifclientdet;
+                if (((DevExpress.Xpf.Grid.DataControlBase)griddetfam).CurrentItem == null) { return; }
                 using (
                 departmentContext context = new departmentContext())
                 {

@@ -296,7 +296,7 @@ namespace Galvalia.Views
 				if (gridControl.SelectedItems != null && gridControl.SelectedItems.Count > 1)
 					myexportlist = (from x in gridControl.SelectedItems as ObservableCollection<object> select (x as synthesevente)).ToList();
 				else
-					myexportlist = (from x in gridControl.VisibleItems select (x as synthesevente)).ToList();
+					myexportlist = (from x in gridControl.VisibleItems as ObservableCollection<object> select (x as synthesevente)).ToList();
 
                 ObservableCollection<synthesevente> mysynthesevente = new ObservableCollection<synthesevente>(myexportlist);
 				string mylib = "";
@@ -353,7 +353,7 @@ namespace Galvalia.Views
 				if (gridControl.SelectedItems != null && gridControl.SelectedItems.Count > 1)
 					myexportlist = (from x in gridControl.SelectedItems as ObservableCollection<object> select (x as synthesevente)).ToList();
 				else
-					myexportlist = (from x in gridControl.VisibleItems select (x as synthesevente)).ToList();
+					myexportlist = (from x in gridControl.VisibleItems as ObservableCollection<object> select (x as synthesevente)).ToList();
 
 				ObservableCollection<synthesevente> mysynthesevente = new ObservableCollection<synthesevente>(myexportlist);
 				string mylib = "";

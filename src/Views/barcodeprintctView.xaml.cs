@@ -467,7 +467,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    maitems = gridControl.VisibleItems.Select(x => x as produitctview).ToList();
+                    maitems = (gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as produitctview).ToList();
                 }
 
                
@@ -1123,7 +1123,7 @@ namespace Galvalia.Views
 
                 // Only rows currently visible in the grid are filled, so grid filtering limits
                 // which items change.
-                var maitems = gridControl.VisibleItems.Select(x => x as produitctview).ToList();
+                var maitems = (gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as produitctview).ToList();
 
                 // Rows are matched by produit2id, so rows sharing a variant id all get the
                 // quantity, including rows with the default id when no variant was set.

@@ -403,7 +403,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    List<bonconvention> Litbons = griddet.VisibleItems.Select(x => x as bonconvention).ToList();
+                    List<bonconvention> Litbons = ((System.Collections.ObjectModel.ObservableCollection<object>)griddet.VisibleItems).Select(x => x as bonconvention).ToList();
                     mycalcul.PrintMybonconventionliste(new ObservableCollection<bonconvention>(Litbons));
                 }
             }

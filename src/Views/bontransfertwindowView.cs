@@ -1131,7 +1131,7 @@ namespace Galvalia.Views
             {
                 // Code and reference can only be typed on the new-item row. On existing lines the
                 // product identity stays fixed, and quantities and prices stay editable.
-                if (gridview.FocusedRowHandle != System.Int32.MinValue + 1)
+                if (((DataViewBase)gridview).FocusedRowHandle != System.Int32.MinValue + 1)
                 {
                     if (e.Column.FieldName == "code" || e.Column.FieldName == "reference")
                     {
@@ -1464,7 +1464,7 @@ namespace Galvalia.Views
                     }
                     if (!igonore)
                     {
-                        gridview.CancelRowEdit();
+                        ((DataViewBase)gridview).CancelRowEdit();
                         gridview.CancelRowChanges();
                         focucednewrow();
                         // The outer finally still runs after this return, so focucednewrow is

@@ -41,7 +41,7 @@ namespace Galvalia.Views
                     {
                         // Uses the first open MetroWindow as owner so the dialog centres over the
                         // app and stays above it; with none open the dialog opens unowned.
-                        MahApps.Metro.Controls.MetroWindow thisApp = Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
+                        MahApps.Metro.Controls.MetroWindow thisApp = (MahApps.Metro.Controls.MetroWindow)Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
                         if (thisApp != null)
                         {
                             itemview.Owner = thisApp;

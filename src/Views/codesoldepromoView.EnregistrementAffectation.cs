@@ -198,7 +198,7 @@ namespace Galvalia.Views
                 }
                 // Only rows currently visible in the grid are used, so a grid filter limits which
                 // lines get the new discount.
-                var rr = mygrid.VisibleItems;
+                var rr = ((ObservableCollection<object>)this.mygrid.VisibleItems);
                 // Each visible item is cast to detcodesoldepromo, so the grid must be bound to
                 // that type here.
                 var distvals1 = rr.Select(x => x as Model.detcodesoldepromo).Select(x => x.detcodesoldepromoid).ToList();
@@ -350,7 +350,7 @@ frm.Title = "SoldesPromos" +"        " + Entity.libelle + "        Ajout Produit
 
                 // The journal prints exactly the rows visible in the grid, so grid filters apply
                 // to the report. Items are cast to vdetcodesoldepromo.
-                var mylist = new ObservableCollection<Model.vdetcodesoldepromo>(mygrid.VisibleItems.Select(x => x as Model.vdetcodesoldepromo).ToList());
+                var mylist = new ObservableCollection<Model.vdetcodesoldepromo>(((ObservableCollection<object>)this.mygrid.VisibleItems).Select(x => x as Model.vdetcodesoldepromo).ToList());
                 var gg = new ObservableCollection<codesoldepromo>();
                 gg.Add(Entity);
                 coll2.codesoldepromos = new ObservableCollection<codesoldepromo>(gg);

@@ -483,7 +483,7 @@ public partial class codesoldepromoView : UserControl, INotifyPropertyChanged
                 // The first column is pinned to the left so it stays visible when the grid scrolls
                 // sideways.
                 if (mygrid.Columns.Count > 0)
-                    this.mygrid.Columns[0].Fixed = FixedStyle.Left;
+                    (this.mygrid.Columns[0] as GridColumn).Fixed = FixedStyle.Left;
             }
         }
         catch (Exception ex)

@@ -26,7 +26,7 @@ namespace Galvalia.Views
                 // Only rows currently visible in the grid (after filtering) and with positive
                 // stock are considered.
                 ObservableCollection<vdetcodesoldepromo> myproduits =
-                    new ObservableCollection<vdetcodesoldepromo>((mygrid.VisibleItems.Select(x => x as vdetcodesoldepromo)).ToList().Where(x => x.qtestock > 0));
+                    new ObservableCollection<vdetcodesoldepromo>(((mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as vdetcodesoldepromo)).ToList().Where(x => x.qtestock > 0));
 
                 ObservableCollection<codesoldepromo> mycodes = new ObservableCollection<codesoldepromo>();
                 mycodes.Add(Entity);
@@ -145,7 +145,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    myproduits = (mygrid.VisibleItems.Select(x => x as vdetcodesoldepromo)).ToList();
+                    myproduits = ((mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as vdetcodesoldepromo)).ToList();
                 }
 
 
@@ -207,7 +207,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    myproduits = (mygrid.VisibleItems.Select(x => x as vdetcodesoldepromo)).ToList();
+                    myproduits = ((mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as vdetcodesoldepromo)).ToList();
                 }
 
                 // The filter is the same as for sale labels. Only the "vitrine" argument selects

@@ -37,7 +37,7 @@ namespace Galvalia.Views
                 if (m == MessageBoxResult.No) return;
                 // Only the rows the grid currently shows are saved, so rows hidden by a grid
                 // filter keep their stored discount and price.
-                var src = mygrid.VisibleItems;
+                var src = mygrid.VisibleItems as ObservableCollection<object>;
 
                 // The "as" cast yields null for any visible item that is not a vdetcodesoldepromo.
                 var allstocks = src.Select(x => x as vdetcodesoldepromo).ToList();

@@ -272,7 +272,7 @@ namespace Galvalia.Views
         {
             try
             {
-                var statut = MyComboBox2.SelectedItems;
+                var statut = (ObservableCollection<object>)MyComboBox2.SelectedItems;
                 var dataContext = DataContext as Galvalia.ViewModels.creglementCollectionViewModel;
                 if (dataContext == null)
                 {
@@ -380,7 +380,7 @@ namespace Galvalia.Views
         {
             try
             {
-                var statut = MyComboBox3.SelectedItems;
+                var statut = (ObservableCollection<object>)MyComboBox3.SelectedItems;
                 var dataContext = DataContext as Galvalia.ViewModels.creglementCollectionViewModel;
                 if (dataContext == null)
                 {

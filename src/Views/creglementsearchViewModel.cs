@@ -268,7 +268,7 @@ namespace Galvalia.Views
                     // This branch relies on mygrid being set and VisibleItems being an
                     // ObservableCollection<object>; otherwise the outer catch swallows the cast
                     // failure and nothing is saved.
-                    items = new ObservableCollection<creglement>(mygrid.VisibleItems.Select(x => x as creglement).ToList());
+                    items = new ObservableCollection<creglement>(((ObservableCollection<object>)mygrid.VisibleItems).Select(x => x as creglement).ToList());
 
                 }
 

@@ -86,7 +86,7 @@ public partial class cticketCollectionView : UserControl
 
 
             exportinfo exprt = new exportinfo("listecticket");
-            DevExpress.Xpf.Grid.GridControl gridctrl = gridControl;
+            DevExpress.Xpf.Grid.GridControl gridctrl = gridControl as DevExpress.Xpf.Grid.GridControl;
             var columns = TableView.VisibleColumns;
             List<exportdata> lst = new List<exportdata>();
 

@@ -808,7 +808,7 @@ namespace Galvalia.Views
 
                 // Only the rows left visible after the grid's filters are printed, in their
                 // displayed order. Items that are not receipts become null entries.
-                var ticketall = new ObservableCollection<cticket>((gridControl.VisibleItems.Select(x=>x as cticket)).ToList());
+                var ticketall = new ObservableCollection<cticket>(((gridControl.VisibleItems as ObservableCollection<object>).Select(x=>x as cticket)).ToList());
                 var period = "";
 
                 // With both dates set the heading reads "Periode DU : <start> AU : <end>". With

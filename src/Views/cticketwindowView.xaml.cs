@@ -1255,21 +1255,21 @@ namespace Galvalia.Views
             {
                 if (MyDataContext.Entity.transfere==true)
                 {
-                    e.Source.CancelRowEdit();
+                    (e.Source as DevExpress.Xpf.Grid.DataViewBase).CancelRowEdit();
                     MessageBox.Show("Modification impossible ,ligne bl facturé");
                     return;
                 }
 
                 if (!mydbinit.verifdroitbyname("updatedocvente"))
                 {
-                    e.Source.CancelRowEdit();
+                    (e.Source as DevExpress.Xpf.Grid.DataViewBase).CancelRowEdit();
                     MessageBox.Show("Modification non autorisé");
                     return;
                 }
 
                 if ((mydbinit.CurrentUserdroit.notupdatedocregle == true) && MyDataContext.Entity.acompte > 0 && MyDataContext.Entity.totalqte > 0)
                 {
-                    e.Source.CancelRowEdit();
+                    (e.Source as DevExpress.Xpf.Grid.DataViewBase).CancelRowEdit();
                     MessageBox.Show("Operation Réfusé,Reglement affecté ! ");
                     return;
                 }

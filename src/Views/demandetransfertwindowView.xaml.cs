@@ -1512,7 +1512,7 @@ namespace Galvalia.Views
                
                 string libelle = "";
                 // Only the visible lines are printed, so grid filters also limit the labels.
-                List<Detailvente> tt = griddet.VisibleItems.Select(x => x as Detailvente).ToList();
+                List<Detailvente> tt = (griddet.VisibleItems as ObservableCollection<Object>).Select(x => x as Detailvente).ToList();
 
                 libelle = "Impression Code à Barre Transfert N° " + MyDataContext.Entity.demandetransfertnumero.ToString();
                 
@@ -1544,7 +1544,7 @@ namespace Galvalia.Views
                 if (Mycodepromo == null) { return; }
                 string libelle = "";
                 remiseduau = Mycodepromo.remiseduau;
-                List<Detailvente> tt = griddet.VisibleItems.Select(x => x as Detailvente).ToList();
+                List<Detailvente> tt = (griddet.VisibleItems as ObservableCollection<Object>).Select(x => x as Detailvente).ToList();
                 libelle = "Impression Promo Vitrine Transfert N° " + MyDataContext.Entity.demandetransfertnumero.ToString();
 
                 site site2 = MyDataContext.mycontext.sites.Where(x => x.siteid == MyDataContext.Entity.siterecepteurid).FirstOrDefault();

@@ -341,7 +341,7 @@ namespace Galvalia.Views
                 
                 // With a line selected, focus jumps to the quantity field so it can be edited
                 // straight away; with no selection it goes back to product search.
-                if(griddet.SelectedItem != null)
+                if((object)griddet.SelectedItem !=null)
                 {
                     myqte.Focus();
                 }

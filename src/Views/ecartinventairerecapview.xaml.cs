@@ -212,7 +212,7 @@ namespace Galvalia.Views
                 }
 
 
-                var myinv = this.lookinv.SelectedItems?.Cast<Galvalia.Model.inventaire>().ToList() ?? new List<inventaire>();
+                var myinv = ((System.Collections.Generic.List<Galvalia.Model.inventaire>)(this.lookinv.SelectedItems?.Cast<Galvalia.Model.inventaire>().ToList() ?? new List<inventaire>()));
 
                 var listeinventaireid = myinv.Select(x => x.inventaireid).ToList();
 

@@ -147,7 +147,7 @@ namespace Galvalia.Views
                 if (vqteremise.Value < 0) { DXMessageBox.Show("Valeur non valide"); return; }
                 // Only rows currently visible after filtering are targeted, and they are matched
                 // back to Mydata by produit2id.
-                var visibleRows = griddynamique.VisibleItems;
+                var visibleRows = griddynamique.VisibleItems as ObservableCollection<object>;
 
                 var viewObjects = visibleRows.Select(x => (x as declinaisondata).produit2id).ToList();
                 // With nothing visible there is nothing to fill, so the method returns without

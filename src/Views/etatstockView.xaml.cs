@@ -967,7 +967,7 @@ namespace Galvalia.Views
 
                 // Prints the rows the grid currently shows, so grid filtering and sorting carry
                 // over to the report.
-                var getitems = new ObservableCollection<etatstock>((gridControl.VisibleItems.Select(x => x as etatstock).ToList()));
+                var getitems = new ObservableCollection<etatstock>(((gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as etatstock).ToList()));
 
                 string siteslibelle = "";
                 if (Selectedsites != null && Selectedsites.Count > 0)

@@ -1012,9 +1012,9 @@ namespace Galvalia.Views
                 Model.MyMasterObjectSource mymodel = new Model.MyMasterObjectSource();
                 // VisibleItems reflects the grid's current filter and sort, so the report matches
                 // what is on screen.
-                ObservableCollection<cfacture> visibleItems = new ObservableCollection<cfacture>(mygrid.VisibleItems.Select(x => x as cfacture).ToList());
+                ObservableCollection<cfacture> visibleItems = new ObservableCollection<cfacture>((mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as cfacture).ToList());
 
-                ObservableCollection<cavoir> visibleItems2 = new ObservableCollection<cavoir>(mygrid3.VisibleItems.Select(x => x as cavoir).ToList());
+                ObservableCollection<cavoir> visibleItems2 = new ObservableCollection<cavoir>((mygrid3.VisibleItems as ObservableCollection<object>).Select(x => x as cavoir).ToList());
 
 
                 // A missing bound prints as a dotted placeholder, so the period line always has
@@ -1144,10 +1144,10 @@ namespace Galvalia.Views
             {
                 string observation = "";
                 Model.MyMasterObjectSource mymodel = new Model.MyMasterObjectSource();
-                ObservableCollection<object> visibleItems = mygrid.VisibleItems;
+                ObservableCollection<object> visibleItems = mygrid.VisibleItems as ObservableCollection<object>;
                 ObservableCollection<cfacture> mylist = new ObservableCollection<cfacture>(visibleItems.Select(x => x as cfacture).ToList());
 
-                ObservableCollection<object> visibleItems2 = mygrid3.VisibleItems;
+                ObservableCollection<object> visibleItems2 = mygrid3.VisibleItems as ObservableCollection<object>;
                 ObservableCollection<cavoir> mylist2 = new ObservableCollection<cavoir>(visibleItems2.Select(x => x as cavoir).ToList());
 
 

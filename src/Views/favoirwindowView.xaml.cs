@@ -46,13 +46,13 @@ namespace Galvalia.Views {
         try {
           var focusElement = Keyboard.FocusedElement;
           bool isValidateAllowed = false;
-          var Focucedc = gridview.FocusedColumn;
+          var Focucedc = ((GridViewBase)gridview).FocusedColumn;
           // && binds tighter than ||, so either condition alone is enough to allow validation.
           if (Focucedc != null && Focucedc.FieldName == "action" || focusElement != null && focusElement.ToString() == "DevExpress.Xpf.Editors.InplaceBaseEdit") {
             isValidateAllowed = true;
           }
           if (!isValidateAllowed) {
-                        gridview.CancelRowEdit();
+            ((DataViewBase)gridview).CancelRowEdit();
             gridview.CancelRowChanges();
             focucednewrow();
             return;
@@ -134,7 +134,7 @@ namespace Galvalia.Views {
             return;
           // The handle value tested here marks the grid's new-item row; the editor is told whether
           // it works on an existing line.
-          bool isnewrow = gridview.FocusedRowHandle == -2147483647;
+          bool isnewrow = ((DataViewBase)gridview).FocusedRowHandle == -2147483647;
           editremiseView editremise = new editremiseView(MyDataContext.Entity, rr, MyDataContext, 13, isnewrow, 0);
           editremise.Closed += Editremise_Closed;
           mydbinit.Showwindow(editremise);
@@ -395,19 +395,19 @@ namespace Galvalia.Views {
           if (win1 == true) {
             var myGridcolumndescri = griddet.Columns.Where(x => x.FieldName == "description").FirstOrDefault();
             if (myGridcolumndescri != null)
-              griddet.SetCellValue(gridview.FocusedRowHandle, myGridcolumndescri, win.txtdescription.Text);
+              griddet.SetCellValue(((DataViewBase)gridview).FocusedRowHandle, myGridcolumndescri, win.txtdescription.Text);
             var myGridcolumndescritech = griddet.Columns.Where(x => x.FieldName == "descriptiontechnique").FirstOrDefault();
             if (myGridcolumndescritech != null)
-              griddet.SetCellValue(gridview.FocusedRowHandle, myGridcolumndescritech, win.txtdescriptiontechnique.Text);
+              griddet.SetCellValue(((DataViewBase)gridview).FocusedRowHandle, myGridcolumndescritech, win.txtdescriptiontechnique.Text);
             Curr.description = win.txtdescription.Text;
             Curr.descriptiontechnique = win.txtdescriptiontechnique.Text;
             // The current item and the focused handle are saved because focucednewrow moves focus
             // away; they are restored afterwards so the edited line stays selected.
             var currentSelectedItem = griddet.CurrentItem;
-            int MyFocusedRowHandle = gridview.FocusedRowHandle;
-                        griddet.RefreshRow(MyFocusedRowHandle);
+            int MyFocusedRowHandle = ((DataViewBase)gridview).FocusedRowHandle;
+            ((DataControlBase)griddet).RefreshRow(MyFocusedRowHandle);
             this.focucednewrow();
-                        gridview.FocusedRowHandle = MyFocusedRowHandle;
+            ((DataViewBase)gridview).FocusedRowHandle = MyFocusedRowHandle;
                         griddet.CurrentItem = currentSelectedItem;
           }
         } else if (isrow0) {
@@ -760,7 +760,7 @@ namespace Galvalia.Views {
         if (griddet.CurrentItem == null)
           return;
         var Rcurr = griddet.CurrentItem;
-        int currorder = gridview.FocusedRowHandle;
+        int currorder = ((DataViewBase)gridview).FocusedRowHandle;
         // Handle 0 is already the first line; negative handles are special rows, not list
         // positions.
         if (currorder <= 0) {
@@ -786,9 +786,9 @@ namespace Galvalia.Views {
           return;
         var Rcurr = griddet.CurrentItem;
 
-        int currorder = gridview.FocusedRowHandle;
+        int currorder = ((DataViewBase)gridview).FocusedRowHandle;
         // The last visible line cannot move down; special rows with negative handles are ignored.
-        if (currorder < 0 || currorder >= griddet.VisibleRowCount - 1) {
+        if (currorder < 0 || currorder >= ((DataControlBase)griddet).VisibleRowCount - 1) {
           return;
         }
         int newFocuscedrow = currorder + 1;
@@ -1522,7 +1522,7 @@ namespace Galvalia.Views {
         string mytitre = "";
         // The visible items are used, so the label print follows the grid's current filter and
         // sort.
-        List<Detailvente> lisrtdetailventes = griddet.VisibleItems.Select(x => x as Detailvente).ToList();
+        List<Detailvente> lisrtdetailventes = (griddet.VisibleItems as ObservableCollection<object>).Select(x => x as Detailvente).ToList();
         mytitre = "Impression Code à Barre Avoir Achat N° " + MyDataContext.Entity.favoirnumero.ToString();
         mydbinit.Showwindow(new barcodeprintctView(lisrtdetailventes, mytitre, 18, false, null, null, false, 0));
       } catch (Exception ex) {
@@ -1538,7 +1538,7 @@ namespace Galvalia.Views {
     }
     private bool isnewrow() {
       try {
-        return gridview.FocusedRowHandle == GridControl.NewItemRowHandle;
+        return ((DataViewBase)gridview).FocusedRowHandle == GridControl.NewItemRowHandle;
       } catch (Exception ex) {
       }
       return false;
@@ -1546,7 +1546,7 @@ namespace Galvalia.Views {
 
     private void griddet_MouseDoubleClick(object sender, MouseButtonEventArgs e) {
       try {
-        if (gridview.FocusedRowHandle == GridControl.NewItemRowHandle)
+        if (((DataViewBase)gridview).FocusedRowHandle == GridControl.NewItemRowHandle)
           return;
 
 

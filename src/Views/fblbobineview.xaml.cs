@@ -1150,7 +1150,7 @@ namespace Galvalia.Views
                 string Myh = "";
                 // Labels are printed for the rows currently visible in the grid, in their
                 // displayed order and filtering.
-                var newlist = griddet.VisibleItems.Select(x => x as Detailvente).ToList();
+                var newlist = (griddet.VisibleItems as ObservableCollection<object>).Select(x => x as Detailvente).ToList();
 
                 Myh = "Impression Code à Barre Reception Achat N° " + Entity.fblnumero.ToString();
                 barcodeprintctView ss = new barcodeprintctView(newlist, Myh, 15,false);

@@ -2422,7 +2422,7 @@ namespace Galvalia.Views
             {
                 string mycaption = "";
 
-                List<Detailvente> monj = griddet.VisibleItems.OfType<Detailvente>().Select(x => x).ToList();
+                List<Detailvente> monj = griddet.VisibleItems.OfType<Detailvente>().Select(x => x as Detailvente).ToList();
 
                 mycaption = "Impression Code à Barre Reception Achat N° " + MyDataContext.Entity.fcommandenumero.ToString();
 

@@ -313,7 +313,7 @@ namespace Galvalia.Views
                 // The export window is given the visible columns' field names and headers to
                 // choose from, plus the grid itself to export from.
                 exportinfo expinf = new exportinfo("listeffacture");
-                DevExpress.Xpf.Grid.GridControl gridc = gridControl;
+                DevExpress.Xpf.Grid.GridControl gridc = (DevExpress.Xpf.Grid.GridControl)gridControl;
                 var cll = TableView.VisibleColumns;
                 List<exportdata> lstdata = new List<exportdata>();
                 foreach (DevExpress.Xpf.Grid.GridColumn gc1 in cll)

@@ -2198,7 +2198,7 @@ public partial class ffacturewindowView : UserControl
 		try
 		{
 			string Mytitle = "";
-			List<Detailvente> list = griddet.VisibleItems.Select((object x) => x as Detailvente).ToList();
+			List<Detailvente> list = (griddet.VisibleItems as ObservableCollection<object>).Select((object x) => x as Detailvente).ToList();
 			Mytitle = "Impression Code à Barre Facture Achat N° " + MyDataContext.Entity.numerointerne;
 			barcodeprintctView barcodeprintctView = new barcodeprintctView(list, Mytitle, 16, false, null, null, false, 0m);
 			barcodeprintctView.ShowDialog();

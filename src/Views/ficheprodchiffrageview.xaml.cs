@@ -570,7 +570,7 @@ namespace Galvalia.Views
                 }
 
                 wp.gridControl2.ItemsSource = collist;
-                wp.gridcontrolfinal = gridcontrolPrint;
+                wp.gridcontrolfinal = (DevExpress.Xpf.Grid.GridControl)gridcontrolPrint;
                 wp.Show();
 
 

@@ -940,7 +940,7 @@ namespace Galvalia.Views
         {
             try
             {
-                (mygrid.View.Records.Select(recordentry => recordentry.Data)).Select(x => x as freglement).ToList();
+                (mygrid.View.Records.Select(recordentry => (object)recordentry.Data)).Select(x => x as freglement).ToList();
                 RaisePropertyChanged("Listeproduits");
                 mygrid.View.Refresh();
                 mygrid.View.RefreshFilter();
@@ -1003,7 +1003,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    myselfs = new ObservableCollection<freglement>((mygrid.View.Records.Select(recordentry => recordentry.Data)).Select(x => x as freglement).ToList());
+                    myselfs = new ObservableCollection<freglement>((mygrid.View.Records.Select(recordentry => (object)recordentry.Data)).Select(x => x as freglement).ToList());
                 }
                 bordereauViewModel MyParent = (this as ISupportParentViewModel).ParentViewModel as bordereauViewModel;
                 if (MyParent != null)

@@ -245,7 +245,7 @@ namespace Galvalia.Views
                 {
                     // This branch does not check mygrid for null, and rows that are not freglement
                     // become null entries.
-                    mydetailsel = new ObservableCollection<freglement>(mygrid.VisibleItems.Select(x => x as freglement).ToList());
+                    mydetailsel = new ObservableCollection<freglement>((mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as freglement).ToList());
                 }
                 // Nothing is written unless the parent view model is an fpointageViewModel, even
                 // when the dialog runs for a slip and not a pointage.

@@ -41,7 +41,7 @@ namespace Galvalia.Views
             initlistProduit();
             try
             {
-                var typeopration = MAJ.EditValue.ToString();
+                var typeopration = ((DevExpress.Xpf.Editors.BaseEdit)MAJ).EditValue.ToString();
                 using (var context = new departmentContext())
                 {
                     var typee = new List<string>();
@@ -398,18 +398,18 @@ namespace Galvalia.Views
                                     // chosen in txtchamp. Any other choice leaves mpro null, and
                                     // the row is then added as a new product.
                                     produit mpro = null;
-                                    if (txtchamp.EditValue.ToString() == "Reference")
+                                    if (((DevExpress.Xpf.Editors.BaseEdit)txtchamp).EditValue.ToString() == "Reference")
                                     {
                                         mpro = context.produits.Where(x => x.reference == produittemp1.reference).AsQueryable().FirstOrDefault();
                                     }
-                                    else if (txtchamp.EditValue.ToString() == "Produitcode")
+                                    else if (((DevExpress.Xpf.Editors.BaseEdit)txtchamp).EditValue.ToString() == "Produitcode")
                                     {
                                         // produitcode was just replaced by the generated code, so
                                         // this lookup compares against the spreadsheet value kept
                                         // before that replacement.
                                         mpro = context.produits.Where(x => x.produitcode == produitcodesource).AsQueryable().FirstOrDefault();
                                     }
-                                    else if (txtchamp.EditValue.ToString() == "Codeabare")
+                                    else if (((DevExpress.Xpf.Editors.BaseEdit)txtchamp).EditValue.ToString() == "Codeabare")
                                     {
                                         mpro = context.produits.Where(x => x.barcode2 == produittemp1.barcode2).AsQueryable().FirstOrDefault();
                                     }
@@ -421,12 +421,12 @@ namespace Galvalia.Views
                                         // overwritten only for the price fields chosen in
                                         // txtchampmodifier.
                                         mpro.prix_revient = produittemp1.prix_revient;
-                                        if (txtchampmodifier.EditValue.ToString() == "Prix Achat" || txtchampmodifier.EditValue.ToString() == "Prix Achat et Vente")
+                                        if (((DevExpress.Xpf.Editors.BaseEdit)txtchampmodifier).EditValue.ToString() == "Prix Achat" || ((DevExpress.Xpf.Editors.BaseEdit)txtchampmodifier).EditValue.ToString() == "Prix Achat et Vente")
                                         {
                                             mpro.ttc_achat = produittemp1.ttc_achat;
                                             mpro.ht_achat = produittemp1.ht_achat;
                                         }
-                                        if (txtchampmodifier.EditValue.ToString() == "Prix Vente" || txtchampmodifier.EditValue.ToString() == "Prix Achat et Vente")
+                                        if (((DevExpress.Xpf.Editors.BaseEdit)txtchampmodifier).EditValue.ToString() == "Prix Vente" || ((DevExpress.Xpf.Editors.BaseEdit)txtchampmodifier).EditValue.ToString() == "Prix Achat et Vente")
                                         {
                                             mpro.ttc_vente = produittemp1.ttc_vente;
                                             mpro.ht_vente = produittemp1.ht_vente;

@@ -674,7 +674,7 @@ namespace Galvalia.Views
                 }
                 // The list print uses VisibleItems, so the current filter and sort of the grid
                 // apply to what is printed.
-                ObservableCollection<journalcaisse> mylistobj = new ObservableCollection<journalcaisse>(gridControl.VisibleItems.Select(x => x as journalcaisse).ToList());
+                ObservableCollection<journalcaisse> mylistobj = new ObservableCollection<journalcaisse>((gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as journalcaisse).ToList());
                 // The current date range is passed along with the rows for the report.
                 mycalcul.printlistjournalcaisse(mylistobj, datedebut, datefin);
             }

@@ -352,7 +352,7 @@ namespace Galvalia.Views
             {
                 // VisibleItems reflects the grid's current sorting and filtering, so printing
                 // follows what the user sees rather than the full Listedets.
-                var dt = griddetprod.VisibleItems;
+                var dt = griddetprod.VisibleItems as ObservableCollection<object>;
                 var mylist=dt.Select(x=>x as produitsview).ToList();
                 mycalcul.Printmpchiffragegroupe(new ObservableCollection<produitsview>(mylist), Mychiffrage, false);
             }
@@ -365,7 +365,7 @@ namespace Galvalia.Views
         {
             try
             {
-                var dt = griddetprod.VisibleItems;
+                var dt = griddetprod.VisibleItems as ObservableCollection<object>;
                 var mylist = dt.Select(x => x as produitsview).ToList();
                 // Same rows as Imprimer; only the final flag differs, selecting the second print
                 // layout.

@@ -944,7 +944,7 @@ namespace Galvalia.Views
                 // grid's own filters and search. The cast assumes VisibleItems is an
                 // ObservableCollection<object>; otherwise the null result throws and the print is
                 // silently abandoned.
-                var lst = new ObservableCollection<mvtsproduits>(gridControl.VisibleItems.Select(x => x as mvtsproduits).ToList());
+                var lst = new ObservableCollection<mvtsproduits>((gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as mvtsproduits).ToList());
                 if (lst.Count > 0)
                 {
 

@@ -1091,7 +1091,7 @@ namespace Galvalia.Views
                 var myobject = (produitimage)this.griddet.GetRow(gridview.FocusedRowHandle);
 
 
-                if (griddet.GetCellValue(gridview.FocusedRowHandle, "urlimage") != null && new[] { "", "0" }.Contains(Convert.ToString(griddet.GetCellValue(gridview.FocusedRowHandle, "position"))))
+                if (((GridControl)griddet).GetCellValue(gridview.FocusedRowHandle, "urlimage") != null && new[] { "", "0" }.Contains(Convert.ToString(((GridControl)griddet).GetCellValue(gridview.FocusedRowHandle, "position"))))
                 {
                     var myposition = productsgallery != null
                     ? mycalcul.Count(productsgallery) + 1

@@ -220,7 +220,7 @@ namespace Galvalia.Views
 
                 // Only rows with a positive webid are kept, so products never pushed to the store
                 // are skipped; a selection made up only of such rows gives the warning below.
-                var selectedProduits = (gridControl.SelectedItems as ObservableCollection<object>).Select(x => x as Galvalia.Model.vproduitsweb).ToList().Where(x=>x.webid != null  && x.webid>0).ToList();
+                var selectedProduits = ((gridControl as DevExpress.Xpf.Grid.GridControl).SelectedItems as ObservableCollection<object>).Select(x => x as Galvalia.Model.vproduitsweb).ToList().Where(x=>x.webid != null  && x.webid>0).ToList();
 
 
                 if (selectedProduits == null || !selectedProduits.Any())
@@ -303,7 +303,7 @@ namespace Galvalia.Views
                     return;
                 }
 
-                var selectedProduits = (gridControl.SelectedItems as ObservableCollection<object>).Select(x => x as Galvalia.Model.vproduitsweb).ToList().Where(x => x.webid != null && x.webid > 0).ToList();
+                var selectedProduits = ((gridControl as DevExpress.Xpf.Grid.GridControl).SelectedItems as ObservableCollection<object>).Select(x => x as Galvalia.Model.vproduitsweb).ToList().Where(x => x.webid != null && x.webid > 0).ToList();
 
 
                 if (selectedProduits == null || !selectedProduits.Any())
@@ -410,7 +410,7 @@ namespace Galvalia.Views
                     return;
                 }
 
-                var selectedProduits = (gridControl.SelectedItems as ObservableCollection<object>).Select(x => x as Galvalia.Model.vproduitsweb).ToList().Where(x => x.webid != null && x.webid > 0).ToList();
+                var selectedProduits = ((gridControl as DevExpress.Xpf.Grid.GridControl).SelectedItems as ObservableCollection<object>).Select(x => x as Galvalia.Model.vproduitsweb).ToList().Where(x => x.webid != null && x.webid > 0).ToList();
 
 
                 if (selectedProduits == null || !selectedProduits.Any())
@@ -503,7 +503,7 @@ namespace Galvalia.Views
                     return;
                 }
 
-                var selectedProduits = (gridControl.SelectedItems as ObservableCollection<object>).Select(x => x as Galvalia.Model.vproduitsweb).ToList().Where(x => x.webid != null && x.webid > 0).ToList();
+                var selectedProduits = ((gridControl as DevExpress.Xpf.Grid.GridControl).SelectedItems as ObservableCollection<object>).Select(x => x as Galvalia.Model.vproduitsweb).ToList().Where(x => x.webid != null && x.webid > 0).ToList();
 
 
                 if (selectedProduits == null || !selectedProduits.Any())

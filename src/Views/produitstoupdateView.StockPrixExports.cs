@@ -547,7 +547,7 @@ namespace Galvalia.Views
                 // waiting for the cell to lose focus.
                 if (e.Column.FieldName == "qtestockweb")
                 {
-                    e.Source?.PostEditor();
+                    (e.Source as DataViewBase)?.PostEditor();
                 }
             }
             catch (Exception)

@@ -202,7 +202,7 @@ namespace Galvalia.Views
                             // ListSourceRowIndex points into the pivot's data list. The cast gives
                             // null whenever DataSource is not a List<detreassorttc>, and then
                             // nothing is updated.
-                            var record = (pivotGridControl1.DataSource as List<detreassorttc>)?[row.ListSourceRowIndex];
+                            var record = (pivotGridControl1.DataSource as List<detreassorttc>)?[(int)row.ListSourceRowIndex];
                             if (record != null)
                             {
                                 // The line to change is found by product, current destination site
@@ -1818,7 +1818,7 @@ namespace Galvalia.Views
                         // The progress maximum is 10 per chosen site plus 30. With 3 sites that is
                         // 60, reached by 10 at start, 10 per site, then 10 after the delete and 10
                         // before saving.
-                        pb.SetProgressProprity(1, mpopup.mylistview.SelectedItems.Count * 10+30, false);
+                        pb.SetProgressProprity(1, ((System.Collections.ObjectModel.ObservableCollection<object>)(mpopup.mylistview.SelectedItems)).Count * 10+30, false);
                         pb.Show();
                         pb.UpdateProgress(10);
 

@@ -316,7 +316,7 @@ namespace Galvalia.Views
                 // The report takes only rows the grid shows, after its filters and sorting, so
                 // loadgrid must have set the grid before printing.
                 ObservableCollection<journalproduit> myjournalproduits
-                    = new ObservableCollection<journalproduit>(mygrid.VisibleItems.Select(x => x as journalproduit).ToList());
+                    = new ObservableCollection<journalproduit>(((ObservableCollection<object>)mygrid.VisibleItems).Select(x => x as journalproduit).ToList());
 
 
                 if (datedebut.HasValue)

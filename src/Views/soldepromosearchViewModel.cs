@@ -383,7 +383,7 @@ namespace Galvalia.Views
                 // The report takes the grid's visible rows, so it follows the user's grid filters.
                 // Rows are cast to journalproduit, and any row of another type becomes null in the
                 // list.
-                var li=new ObservableCollection<journalproduit>( mygrid.VisibleItems.Select(x => x as journalproduit).ToList());
+                var li=new ObservableCollection<journalproduit>( (mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as journalproduit).ToList());
                 rapprint.journalproduits = li;
 
                 // Lookupsite queries the database again on every read. The report header gets the
@@ -698,7 +698,7 @@ namespace Galvalia.Views
                 if ((DXMessageBox.Show("Confirmation", "Voulez vous générer remise ?", System.Windows.MessageBoxButton.YesNo) == System.Windows.MessageBoxResult.No))
                     return;
                 // Works on the rows visible in the grid, so grid filters limit what is confirmed.
-                List<produit> li = mygrid.VisibleItems.Select(x => x as produit).ToList();
+                List<produit> li = (mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as produit).ToList();
 
                 // With no visible rows nothing happens and the window stays open.
                 if (li == null || li.Any() == false)
@@ -750,7 +750,7 @@ namespace Galvalia.Views
 
                     return;
                 }
-                var li= mygrid.VisibleItems;
+                var li= mygrid.VisibleItems as ObservableCollection<object>;
                 // Only the rows the grid currently shows, after its own filtering and sorting, get
                 // the discount. Ids are collected so the matching objects can be updated in
                 // LookUpproduits.

@@ -465,7 +465,7 @@ namespace Galvalia.Views
                                 Width = new GridColumnWidth(100, DevExpress.Xpf.Grid.GridColumnUnitType.Star),
                                 ShowCriteriaInAutoFilterRow = true,
                                 AllowConditionalFormattingMenu = true,
-                                EditSettings = new TextEditSettings { MaxWidth = (obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur, HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default },
+                                EditSettings = new TextEditSettings { MaxWidth = (double)((obj.maxlargeur > obj.minlargeur) ? obj.maxlargeur : obj.minlargeur), HorizontalContentAlignment = DevExpress.Xpf.Editors.Settings.EditSettingsHorizontalAlignment.Default },
                             });
                         }
                     }

@@ -85,7 +85,7 @@ namespace Galvalia.Views
             {
                 String mytitre = "";
                 MyMasterObjectSource MyDataGrid = new MyMasterObjectSource();
-                ObservableCollection<stock> MyListe = new ObservableCollection<stock>(mygrid.VisibleItems.Select(x => x as stock).ToList());
+                ObservableCollection<stock> MyListe = new ObservableCollection<stock>((mygrid.VisibleItems as ObservableCollection<object>).Select(x => x as stock).ToList());
                 if (obj is string x)
                     switch (x)
                     {

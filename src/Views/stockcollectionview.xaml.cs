@@ -148,7 +148,7 @@ namespace Galvalia.Views
                 deuxpourc = Mycodepromo.remiseduau;
                 // Prints only rows still visible after filtering and searching, in their visible
                 // order.
-                var listsstock = gridControl.VisibleItems.Select(x => x as stock).ToList();
+                var listsstock = (gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as stock).ToList();
                 titre = "Impression Promo Vitrine ";
                 // The site of the first visible row is used for every label; with no visible rows
                 // nothing is printed.

@@ -275,7 +275,7 @@ namespace Galvalia.Views
                 // Only the rows left visible by the grid's filters and sorting are printed, in
                 // on-screen order. If VisibleItems is not an ObservableCollection<object>, null
                 // reaches the constructor and the print is abandoned silently.
-                var coll = new ObservableCollection<stockstcview>(gridControl.VisibleItems != null ? gridControl.VisibleItems.Select(x => x as stockstcview).ToList() : null);
+                var coll = new ObservableCollection<stockstcview>(gridControl.VisibleItems as ObservableCollection<object> != null ? (gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as stockstcview).ToList() : null);
                 var mode = obj as string;
                 // The mode code sets the report title and is passed on to select the layout. An
                 // unknown code leaves the title empty.
@@ -377,7 +377,7 @@ namespace Galvalia.Views
 
                     var printer = mydbinit.mybarcodeprinter;
                     if (string.IsNullOrEmpty(printer)) { DXMessageBox.Show("Imprimante Barcode non valide"); return false; }
-                    var coll = (gridControl.VisibleItems != null ? gridControl.VisibleItems.Select(x => x as stockstcview).ToList() : null);
+                    var coll = (gridControl.VisibleItems as ObservableCollection<object> != null ? (gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as stockstcview).ToList() : null);
                     // Only rows with positive stock get labels. When nothing remains, no window
                     // opens.
                     coll = coll.Where(x => x.qtestock > 0).ToList();
@@ -921,7 +921,7 @@ namespace Galvalia.Views
                 if (!mydbinit.verifdroitbyname("printetiquettestock")) return;
                 {
                     var coll = new List<stockstcview> { };
-                    coll = (gridControl.VisibleItems != null ? gridControl.VisibleItems.Select(x => x as stockstcview).ToList() : null);
+                    coll = (gridControl.VisibleItems as ObservableCollection<object> != null ? (gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as stockstcview).ToList() : null);
                     // Only positive-stock rows get sale labels, with a site id only when a single
                     // site is present.
                     coll = coll.Where(x => x.qtestock > 0).ToList();
@@ -979,7 +979,7 @@ namespace Galvalia.Views
 
                 // The preview uses the same row selection as sale labels, but sets Isbarcode and
                 // opens through the shared window helper.
-                coll = (gridControl.VisibleItems != null ? gridControl.VisibleItems.Select(x => x as stockstcview).ToList() : null);
+                coll = (gridControl.VisibleItems as ObservableCollection<object> != null ? (gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as stockstcview).ToList() : null);
                 coll = coll.Where(x => x.qtestock > 0).ToList();
                 if (!coll.Any()) return;
                 var listsiteid = coll.Select(x => x.siteid).Distinct().ToList();

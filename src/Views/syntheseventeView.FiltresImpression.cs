@@ -436,7 +436,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    list = gridControl.VisibleItems.Select(x => x as synthesevente).ToList();
+                    list = (gridControl.VisibleItems as ObservableCollection<Object>).Select(x => x as synthesevente).ToList();
                 }
                 ObservableCollection<synthesevente> myList1s = new ObservableCollection<synthesevente>(list);
                 // The subtitle is built from whichever bounds are set. For example, only an end
@@ -485,7 +485,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    list = gridControl.VisibleItems.Select(x => x as synthesevente).ToList();
+                    list = (gridControl.VisibleItems as ObservableCollection<Object>).Select(x => x as synthesevente).ToList();
                 }
                 ObservableCollection<synthesevente> myList1s = new ObservableCollection<synthesevente>(list);
                 string subtitle1 = "";
@@ -544,7 +544,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    list = gridControl.VisibleItems.Select(x => x as synthesevente).ToList();
+                    list = (gridControl.VisibleItems as ObservableCollection<Object>).Select(x => x as synthesevente).ToList();
                 }
                 ObservableCollection<synthesevente> myList1s = new ObservableCollection<synthesevente>(list);
                 string subtitle1 = "";

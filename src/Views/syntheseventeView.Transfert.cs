@@ -38,7 +38,7 @@ namespace Galvalia.Views
                 }
                 else
                 {
-                    mycaplus = gridControl.VisibleItems.Select(x => x as synthesevente).ToList();
+                    mycaplus = (gridControl.VisibleItems as ObservableCollection<object>).Select(x => x as synthesevente).ToList();
                 }
                 // Only rows with a positive transfer quantity count. Ordering by receiving site,
                 // then product, keeps vouchers and their lines in a predictable order.

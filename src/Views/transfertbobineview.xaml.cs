@@ -950,7 +950,7 @@ namespace Galvalia.Views
         string mymes = "";
         // Only the rows currently visible in the grid, after any filtering, are sent to the label
         // print.
-        List<Detailvente> mydetails = griddet.VisibleItems.Select(x => x as Detailvente).ToList();
+        List<Detailvente> mydetails = (griddet.VisibleItems as ObservableCollection<object>).Select(x => x as Detailvente).ToList();
         mymes = "Impression Code à Barre Reception Achat N° " + Entity.bontransfertnumero.ToString();
         var cc = new barcodeprintctView(mydetails, mymes, 15, false, null, null, false, 0m);
         cc.ShowDialog();

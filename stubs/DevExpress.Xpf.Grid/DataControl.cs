@@ -102,9 +102,9 @@ namespace DevExpress.Xpf.Grid
         public abstract DataViewBase DataView { get; }
 
         // ---- rows -------------------------------------------------------------------------------------
-        /// <summary>The rows, in display order (the ItemsControl's view of ItemsSource), as the list type the
-        /// program reads them as.</summary>
-        public ObservableCollection<object> VisibleItems => new ObservableCollection<object>(Rows);
+        /// <summary>The rows, in display order (the ItemsControl's view of ItemsSource). Declared as an IList,
+        /// as the real grid declares it; the list is the ObservableCollection the program casts it to.</summary>
+        public IList VisibleItems => new ObservableCollection<object>(Rows);
         public int VisibleRowCount => RowCount;
 
         /// <summary>The rows of the view, without the new item placeholder the drawn grid adds at the end

@@ -77,11 +77,11 @@ namespace Galvalia.Views.Journal
                 try
                 {
                     GridControl grid = sender as GridControl;
-                    if (grid.SelectedItem == null)
+                    if ((object)grid.SelectedItem == null)
                     {
                         return;
                     }
-                    loggedaction myloggedAction = (loggedaction)grid.SelectedItem;
+                    loggedaction myloggedAction = (loggedaction)(object)grid.SelectedItem;
                     // Stays 1 while captions are known; becomes 0 when mastername returns null,
                     // and then every field is shown instead of only the mapped ones.
                     int count = 1;
@@ -419,11 +419,11 @@ namespace Galvalia.Views.Journal
                 try
                 {
                     GridControl grid = sender as GridControl;
-                    if (grid.SelectedItem == null)
+                    if ((object)grid.SelectedItem == null)
                     {
                         return;
                     }
-                    loggedaction myloggedAction = (loggedaction)grid.SelectedItem;
+                    loggedaction myloggedAction = (loggedaction)(object)grid.SelectedItem;
                     // Stays 1 while captions are known; becomes 0 when mastername returns null,
                     // and then all fields are shown.
                     int count = 1;
