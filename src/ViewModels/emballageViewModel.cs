@@ -630,7 +630,7 @@ namespace Galvalia.ViewModels
                         int myprio= Mypriorite;
                         // A priority of 0 means "append": the new line gets the next number after
                         // the lines currently loaded.
-                        if (myprio == 0) myprio = LookUpemballages.Count() + 1;
+                        if (myprio == 0) myprio = mycalcul.Count(LookUpemballages) + 1;
                         using (departmentContext context = new departmentContext())
                         {
                             

@@ -705,7 +705,7 @@ namespace Galvalia.Views
                 if (Data != null && Data.Any())
                 {
                     // Line count comes from mycalcul.Count over the groups.
-                    Mytotligne = Data.Count();
+                    Mytotligne = mycalcul.Count(Data);
                     Mytotht = Data.Sum(x => x.totalhtnet);
                     Mytotttc = Data.Sum(x => x.totalttc);
                 }
@@ -785,7 +785,7 @@ namespace Galvalia.Views
 
                 if (Databr != null && Databr.Any())
                 {
-                    Mytotlignebr = Databr.Count();
+                    Mytotlignebr = mycalcul.Count(Databr);
                     Mytothtbr = Databr.Sum(x => x.totalhtnet);
                     Mytotttcbr = Databr.Sum(x => x.totalttc);
                 }
