@@ -60,9 +60,6 @@ namespace Galvalia
                     if (mydbinit.modegroupecfacture == 1)
                     {
                         mycfacture = GetfactureInfoToPrint(mycfacturep, true, out mycbls);
-                        // The cast assumes GetfactureInfoToPrint stores its lines as an
-                        // ObservableCollection; any other collection type throws and ends in the
-                        // catch below.
                         mydetcfacturesp = mycfacture.detcfactures;
                     }
                     else

@@ -474,9 +474,6 @@ namespace Galvalia
                 if (CurrentRow == null) return;
 
                 string typemvt = CurrentRow.Type;
-                // Documentid is cast to long here, so a row with no document id throws. The catch
-                // below swallows that, and the detail grid then keeps the previous document's
-                // lines.
                 long documentid = CurrentRow.Documentid;
 
                 // The "# ##0.000" format puts a literal space before the thousands. For example,

@@ -16,7 +16,6 @@ namespace Galvalia.ViewModels
             var iq = from x in query
                      select new Detailvente
                      {
-                         // The casts make the ids nullable to match the target properties.
                          id = x.detdemandetransfertid,
                          produitid = x.produitid,
                          libelle = x.produitlibelle,

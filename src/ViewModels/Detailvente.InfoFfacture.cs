@@ -20,8 +20,6 @@ namespace Galvalia.ViewModels
             IQueryable<Detailvente> result = from p in query
                              select new Detailvente
                              {
-                                 // The view's id is narrowed to long, because rows are keyed by
-                                 // long.
                                  id = p.id,
                                  produitid = p.produitid,
                                  libelle = p.libelle,

@@ -162,8 +162,8 @@ namespace Galvalia.ViewModels
                                 IQueryable<produit> imyprod1 = produit.GetProduitbarcode(mycontext.produits.AsNoTracking()
                                     .Where(x => disttprod.Contains(x.produitid)));
                                 // The lambda parameter is a non-nullable id while the list holds
-                                // long? values. In the invoice branch the id is cast to long?
-                                // explicitly so that Contains compares matching types.
+                                // long? values; the id converts implicitly to long? so that
+                                // Contains compares matching types.
                                 IQueryable<produit2> imyprod2 = produit2.GetProduit2Info(mycontext.produit2s.AsNoTracking().Where(x => disttprod2.Contains(x.produit2id)));
 
                                 // using join with NEW

@@ -322,7 +322,7 @@ namespace Galvalia.ViewModels
 
                 selectedclient = value;
                 // A balance is shown only for a named account client. "Passager" and counter-sale
-                // clients get an empty text. The (bool) casts throw if isventecomptoir is null.
+                // clients get an empty text.
                 if (selectedclient is not null && selectedclient.nom != "Passager" && !selectedclient.isventecomptoir)
                 {
                     // The balance is rounded to a whole number before formatting, so the three

@@ -188,8 +188,6 @@ namespace Galvalia.ViewModels {
                         Selectedentreeclt = MyCurrentItem;
                         Mydescription = myCurrentItem.description;
                         this.Myqte = myCurrentItem.qte;
-                        // qtetheo and ecart are cast to decimal; a null stored value throws here
-                        // and the catch leaves the remaining fields and notifications unapplied.
                         this.Myqtetheo = myCurrentItem.qtetheo;
                         this.Myecart = myCurrentItem.ecart;
                         SelectedProduct = myCurrentItem.produitclt;

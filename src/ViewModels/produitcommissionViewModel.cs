@@ -467,7 +467,7 @@ namespace Galvalia.ViewModels
                 if (Selectedclient != null)
                 {
                     // The salesperson follows the client's assigned employee. A client with no
-                    // employee resets the filter to 0, and the long id is narrowed to int.
+                    // employee resets the filter to 0.
                     Myemployeeid = Selectedclient.employeeid.HasValue ? Selectedclient.employeeid.Value : 0;
                     RaisePropertyChanged("Myemployeeid");
                 }

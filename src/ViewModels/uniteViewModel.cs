@@ -244,9 +244,6 @@ namespace Galvalia.ViewModels
                         Myuniteachat = MyCurrentItem.uniteachat;
                         Myunitevente = MyCurrentItem.unitevente;
                         Myuniteproduction= MyCurrentItem.uniteproduction;
-                        // The casts to decimal are required if coefachat and coefvente are
-                        // nullable in the model. A null factor would then throw, and the catch
-                        // below would leave the form partly filled.
                         Mycoefachat = MyCurrentItem.coefachat;
                         Mycoefvente = MyCurrentItem.coefvente;
                         isbloque = MyCurrentItem.bloque;

@@ -52,8 +52,6 @@ namespace Galvalia.Views
         }
         private void TableView_CustomCellAppearance(object sender, DevExpress.Xpf.Grid.CustomCellAppearanceEventArgs e)
         {
-            // The cast assumes the grid always passes the conditional-formatting argument type; a
-            // different type throws here.
             DevExpress.Xpf.Core.ConditionalFormatting.CustomAppearanceEventArgs eH = e;
             // Setting Result to ConditionalValue and marking it handled keeps the appearance that
             // conditional formatting computed.

@@ -114,8 +114,6 @@ namespace Galvalia.Views
                                 // Mymodaliteid holds the combo selection through the two-way
                                 // binding, not a value read from the control here.
                                 mydoc.modalitereglementid = Mymodaliteid;
-                                // The casts throw when a rating editor is empty; the catch shows
-                                // the message, nothing is saved and the window stays open.
                                 mydoc.valodelai = txtdelai.Value;
                                 mydoc.valoqte = txtqte.Value;
                                 mydoc.valoqualite = txtqlt.Value;
@@ -249,8 +247,7 @@ namespace Galvalia.Views
                 if(currentcalc==true) { return; }
                 currentcalc = true;
                 // Plain mean of the three ratings, e.g. delay 4, quantity 3, quality 5 gives (4 +
-                // 3 + 5) / 3 = 4. An empty spin edit makes the cast throw, the catch swallows it
-                // and the previous average stays.
+                // 3 + 5) / 3 = 4.
                 txtvalorisation.Value = (txtdelai.Value + txtqte.Value + txtqlt.Value) /3;
                 currentcalc = false;
 

@@ -542,8 +542,6 @@ namespace Galvalia.Views
                 {
                     if (it.codepromoid != Mypromoid)
                     {
-                        // The cast throws if the promotion has no discount, which aborts the
-                        // refresh and keeps the previous list.
                         it.remiseduau = codepromocourant.remiseduau;
                         it.datedebutremise = codepromocourant.datedebut;
                         it.datefinremise = codepromocourant.datefin;
