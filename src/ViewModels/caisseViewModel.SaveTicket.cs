@@ -105,8 +105,7 @@ namespace Galvalia.ViewModels
                             {
                                 var fenetreclient = new Galvalia.Views.Caisse.SearshClientView();
 
-                                var mydata = this;
-                                fenetreclient.DataContext = mydata;
+                                fenetreclient.DataContext = this;
                                 var r = fenetreclient.ShowDialog();
                                 bool sansclient = false;
 

@@ -434,18 +434,17 @@ namespace Galvalia.ViewModels
                 // supplies the default green selection and black text brushes instead.
                 if (entityMasterView != null && isNew==false)
                 {
-                    var entv = value;
-                    MasterviewID = entv.masterviewid; 
+                    MasterviewID = value.masterviewid; 
                     this.RaisePropertyChanged(x => x.LookUpmasterviewusers);
 
                     if (entityMasterView.selectedrowcolor != null && entityMasterView.selectedrowcolor != "")
                     {
-                        selectedBrush = new BrushConverter().ConvertFrom(entv.selectedrowcolor) as Brush;
+                        selectedBrush = new BrushConverter().ConvertFrom(value.selectedrowcolor) as Brush;
                         this.RaisePropertyChanged(x => x.SelectedBrush);
                     }
                     if(entityMasterView.selectedcontentrowcolor != null && entityMasterView.selectedcontentrowcolor != "")
                     {
-                        SelectedforegroundBrush = new BrushConverter().ConvertFrom(entv.selectedcontentrowcolor) as Brush;
+                        SelectedforegroundBrush = new BrushConverter().ConvertFrom(value.selectedcontentrowcolor) as Brush;
                         this.RaisePropertyChanged(x => x.SelectedforegroundBrush);
                     }
                     if (entityMasterView.backcolorsummary != null && entityMasterView.backcolorsummary != "")

@@ -165,8 +165,7 @@ namespace Galvalia.ViewModels
 		{
 			if (obj != null)
 			{
-				var gridView = obj;
-				Selecteddocumentinfodet = gridView.SelectedItems;
+				Selecteddocumentinfodet = obj.SelectedItems;
 			}
 		}
 

@@ -153,8 +153,7 @@ namespace Galvalia.ViewModels
 
             if (projectionEntity != null)
             {
-                masterreport currentmasterreport = projectionEntity;
-                var name = string.Format("MasterReport {0}",currentmasterreport.masterreportid);
+                var name = string.Format("MasterReport {0}",projectionEntity.masterreportid);
                 var newChildViewMode = new DevExpress.Mvvm.ViewModel.ViewModelInitInfo
                 {
                     UnitOfWorkPolicy = DevExpress.Mvvm.ViewModel.UnitOfWorkPolicy.Individual,
@@ -165,7 +164,7 @@ namespace Galvalia.ViewModels
                 var ctx = masterreportViewModel.Create(this.UnitOfWorkFactory, newChildViewMode, name);
 
                 ctx.ParentViewModel = this;
-                var tabitem = new TabItem(new Galvalia.Views.masterreportView() { DataContext = ctx }, string.Format("MasterReport {0}", currentmasterreport.libelle), name);
+                var tabitem = new TabItem(new Galvalia.Views.masterreportView() { DataContext = ctx }, string.Format("MasterReport {0}", projectionEntity.libelle), name);
                 DevAVDbViewModel.DefaultMenu.Showdetail(tabitem);
 
             }

@@ -52,11 +52,10 @@ namespace Galvalia.Views
         }
         private void TableView_CustomCellAppearance(object sender, DevExpress.Xpf.Grid.CustomCellAppearanceEventArgs e)
         {
-            DevExpress.Xpf.Core.ConditionalFormatting.CustomAppearanceEventArgs eH = e;
             // Setting Result to ConditionalValue and marking it handled keeps the appearance that
             // conditional formatting computed.
-            eH.Result = eH.ConditionalValue;
-            eH.Handled = true;
+            e.Result = e.ConditionalValue;
+            e.Handled = true;
         }
 
         /// <summary>
