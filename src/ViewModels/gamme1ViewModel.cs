@@ -544,7 +544,6 @@ namespace Galvalia.ViewModels
                 detgamme1 Datedocr = itemsgamme1.Where(x => x.gamme1id.Equals(this.Entity.gamme1id)).LastOrDefault();
                 if (Datedocr != null)
                 {
-                    Datedocr = Datedocr;
                     compteur = Datedocr.ordree;
                 }
                    

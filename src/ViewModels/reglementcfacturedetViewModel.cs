@@ -1052,7 +1052,6 @@ namespace Galvalia.ViewModels {
 		// leave r true.
 		if(r) {
 			remplir_gridreglementdet();
-			ParentViewModel= ParentViewModel;
 			(((ISupportParentViewModel)this).ParentViewModel as cfactureViewModel).myrefresh();
 			LoadEntityByKey(Entity.cfactureid);
 		}
@@ -1093,7 +1092,6 @@ namespace Galvalia.ViewModels {
 			}
 			remplir_gridreglementdet();
 			MyCurrentItem=null;
-			ParentViewModel= ParentViewModel;
 			(((ISupportParentViewModel)this).ParentViewModel as cfactureViewModel).myrefresh();
 			LoadEntityByKey(Entity.cfactureid);
 			MyCurrentItem=null;

@@ -1223,9 +1223,7 @@ namespace Galvalia.ViewModels
                 // entry.
                 remplir_gridreglementdet();
 
-                // The parent is reached through ISupportParentViewModel. The field assignment on
-                // this line does not change which parent is refreshed.
-                ParentViewModel = ParentViewModel;
+                // The parent is reached through ISupportParentViewModel.
                 (((DevExpress.Mvvm.ISupportParentViewModel)this).ParentViewModel as Galvalia.ViewModels.ffactureViewModel).myrefresh();
                 this.LoadEntityByKey(Entity.ffactureid);
                 this.MyCurrentItem = null;
@@ -1321,7 +1319,6 @@ namespace Galvalia.ViewModels
                 // committed state.
                 remplir_gridreglementdet();
                 MyCurrentItem = null;
-                ParentViewModel = ParentViewModel;
                 (((DevExpress.Mvvm.ISupportParentViewModel)this).ParentViewModel as Galvalia.ViewModels.ffactureViewModel).myrefresh();
                 this.LoadEntityByKey(Entity.ffactureid);
                 this.MyCurrentItem = null;
