@@ -76,8 +76,8 @@ namespace Galvalia.Views
 
                 // These nullable copies are what the query compares against. A null bound disables
                 // that side of the date range.
-                DateTime? vdatedeb = datedebut == null ? null : datedebut;
-                DateTime? vdatefin = datefin == null ? null : datefin;
+                DateTime? vdatedeb = datedebut;
+                DateTime? vdatefin = datefin;
 
                 // Id 0 stands for the job (affaire) criterion when nothing is chosen in the first
                 // combo. The same holds for the second combo, where 0 also means "no second
