@@ -293,8 +293,8 @@ namespace Galvalia.Views
                         new TypereglementObject((int) Galvalia.Common.Typereglement.Commande, Galvalia.Common.Typereglement.Commande),
 
                      new TypereglementObject((int) Galvalia.Common.Typereglement.Acomptesursolde, Galvalia.Common.Typereglement.Acomptesursolde),
-                     new TypereglementObject( 99, Galvalia.Common.Typereglement.RistourneAV),
-                                  new TypereglementObject( 98, Galvalia.Common.Typereglement.RistourneBR),
+                     new TypereglementObject((int) Galvalia.Common.Typereglement.RistourneAV, Galvalia.Common.Typereglement.RistourneAV),
+                                  new TypereglementObject((int) Galvalia.Common.Typereglement.RistourneBR, Galvalia.Common.Typereglement.RistourneBR),
 
                      new TypereglementObject((int) Galvalia.Common.Typereglement.Impayé, Galvalia.Common.Typereglement.Impayé)
                     };
