@@ -871,7 +871,7 @@ BEGIN
 END $$;
 
 -- Production sheets: the unit cost of the sheet's output, as the formula screen computes it
--- (nomenclatureViewModel.cs dispalycout: material + packaging + the product's frais). Each component
+-- (nomenclatureViewModel.cs displaycout: material + packaging + the product's frais). Each component
 -- line (fichesuiveusedets) and packaging row (emballages) holds its total cost in cout (coutttc in
 -- TTC); the sheet's share is that total over its quantity, scaled by units per pack as the lines'
 -- own unit costs are (fichesuiveuseViewModel.cs: cout / (qtereel, else qte, else 1) * (qteunitaire,
