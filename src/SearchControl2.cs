@@ -177,8 +177,6 @@ namespace Galvalia
                 {
                     if (string.IsNullOrEmpty(searchPhrase))
                         return;
-                    var old = GetSearchStrings().Select(a => a.ToUpperInvariant());
-                    var nbmots = old.Count();
                     // A one-character phrase, or one made only of '0' characters such as "00",
                     // returns early, so the filter from the previous keystroke stays in effect.
                     int num = searchPhrase.Count(x => x == '0');
@@ -339,7 +337,6 @@ namespace Galvalia
                     {
                         Separateur
                     }, StringSplitOptions.RemoveEmptyEntries).ToList().Where(a => !strings.Contains(a));
-                    var mynum = strings1.Count();
 
                     foreach (string str in strings1)
                     {
