@@ -56,17 +56,17 @@ namespace Galvalia.ViewModels
         {
             // A layout flagged as default wins; otherwise the first standard layout is used, and
             // if neither exists Myviewid stays 0.
-            var vuedefaut = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
-            if (vuedefaut != null)
+            var defaultview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
+            if (defaultview != null)
             {
-                Myviewid = vuedefaut.masterviewid;
+                Myviewid = defaultview.masterviewid;
             }
             else
             {
-                var vuestandard = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
-                if (vuestandard != null)
+                var standardview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
+                if (standardview != null)
                 {
-                    Myviewid = vuestandard.masterviewid;
+                    Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
             }

@@ -59,17 +59,17 @@ namespace Galvalia.ViewModels
             this.RaisePropertyChanged(x => x.Classename);
             // A layout flagged isdefault wins; otherwise the first standard layout is used; if
             // neither exists Myviewid stays 0.
-            masterview mVUd = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (mVUd != null)
+            masterview defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview != null)
             {
-                Myviewid = mVUd.masterviewid;
+                Myviewid = defaultview.masterviewid;
             }
             else
             {
-                masterview vuestandard= Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (vuestandard != null)
+                masterview standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (standardview != null)
                 {
-                    Myviewid = vuestandard.masterviewid;
+                    Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => Myviewid);
                 }
             }

@@ -49,17 +49,17 @@ namespace Galvalia.ViewModels
            	this.RaisePropertyChanged (x => x.Classename);
             // A view marked isdefault wins over the standard view. If neither exists, Myviewid
             // keeps its default value.
-            masterview vuedefaut = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-            if (vuedefaut != null)
+            masterview defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+            if (defaultview != null)
             {
-                Myviewid = vuedefaut.masterviewid;
+                Myviewid = defaultview.masterviewid;
             }
             else
             {
-                masterview vuestandard = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                if (vuestandard != null)
+                masterview standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                if (standardview != null)
                 {
-                    Myviewid = vuestandard.masterviewid;
+                    Myviewid = standardview.masterviewid;
                     this.RaisePropertyChanged(x => x.Myviewid);
                 }
             }

@@ -62,18 +62,18 @@ namespace Galvalia.ViewModels
             {
                 // A view flagged as default takes priority. The standard view is used only when no
                 // default exists.
-                var vw = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
-                if (vw != null)
+                var defaultview = Lookupviews?.Where(x => x.isdefault == true).FirstOrDefault();
+                if (defaultview != null)
                 {
-                    Myviewid = vw.masterviewid;
+                    Myviewid = defaultview.masterviewid;
 
                 }
                 else
                 {
-                    var vuestandard = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
-                    if (vuestandard != null)
+                    var standardview = Lookupviews?.Where(x => x.standard == true).FirstOrDefault();
+                    if (standardview != null)
                     {
-                        Myviewid = vuestandard.masterviewid;
+                        Myviewid = standardview.masterviewid;
                         RaisePropertyChanged("Myviewid");
                     }
                 }

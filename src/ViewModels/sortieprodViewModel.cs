@@ -61,17 +61,17 @@ namespace Galvalia.ViewModels
             {
                 // The user's default layout wins; otherwise the standard layout is used. If
                 // neither exists, Myviewid stays 0.
-                var xx = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
-                if (xx != null)
+                var defaultview = Lookupviews?.Where(x => x.isdefault).FirstOrDefault();
+                if (defaultview != null)
                 {
-                    Myviewid = xx.masterviewid;
+                    Myviewid = defaultview.masterviewid;
                 }
                 else
                 {
-                    var vuestandard = Lookupviews?.Where(x => x.standard).FirstOrDefault();
-                    if (vuestandard != null)
+                    var standardview = Lookupviews?.Where(x => x.standard).FirstOrDefault();
+                    if (standardview != null)
                     {
-                        Myviewid = vuestandard.masterviewid;
+                        Myviewid = standardview.masterviewid;
                         RaisePropertyChanged("Myviewid");
                     }
                 }
