@@ -798,31 +798,31 @@ namespace Galvalia.ViewModels
                     case "produit":
                         info = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Individual, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                         idd = "produitViewNew" + System.DateTime.Now.ToLongDateString();
-                        var vm = ProduitViewModel.Create(null, info, idd, null, 1, false);
-                        vm.ParentViewModel = this;
-                        DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new produitView(0) { DataContext = vm }, "Nouveau Produit", idd));
+                        var produitvm = ProduitViewModel.Create(null, info, idd, null, 1, false);
+                        produitvm.ParentViewModel = this;
+                        DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new produitView(0) { DataContext = produitvm }, "Nouveau Produit", idd));
                         break;
 
                     case "fournisseur":
                         info = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Individual, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                         idd = "fournisseurViewNew" + System.DateTime.Now.ToLongDateString();
-                        var vm2 = fournisseurViewModel.Create(null, info, idd);
-                        vm2.ParentViewModel = this;
-                        DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new fournisseurView(0) { DataContext = vm2 }, "Nouveau Fournisseur", idd));
+                        var fournisseurvm = fournisseurViewModel.Create(null, info, idd);
+                        fournisseurvm.ParentViewModel = this;
+                        DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new fournisseurView(0) { DataContext = fournisseurvm }, "Nouveau Fournisseur", idd));
                         break;
 
                     case "favoir":
                         MyClose();
                         info = new ViewModelInitInfo() { UnitOfWorkPolicy = UnitOfWorkPolicy.Individual, UnitOfWorkFactory = null, IsSharedTreeRoot = false };
                         idd = "favoirViewNew" + System.DateTime.Now.ToLongDateString();
-                        var vm3 = favoirViewModel.Create(null, info, idd);
-                        vm3.ParentViewModel = this;
+                        var avoirvm = favoirViewModel.Create(null, info, idd);
+                        avoirvm.ParentViewModel = this;
                         if (mydbinit.saisiegridrow == true)
                         {
-                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new favoirwindowView(vm3) { DataContext = vm3 }, "Nouveau Avoir Achat", idd));
+                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new favoirwindowView(avoirvm) { DataContext = avoirvm }, "Nouveau Avoir Achat", idd));
                         }
                         else
-                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new favoirView() { DataContext = vm3 }, "Nouveau Avoir achat", idd));
+                            DevAVDbViewModel.DefaultMenu.Adddetail(new TabItem(new favoirView() { DataContext = avoirvm }, "Nouveau Avoir achat", idd));
                         break;
 
 
@@ -982,9 +982,9 @@ namespace Galvalia.ViewModels
                 {
                     if (mydbinit.Istaillecouleur)
                     {
-                        var fenetre = new editmultiple(this.Entity.favoirdate, 18, pro.produitid, this.Entity.favoirid, true, true, Mysiteid, null, 0, pro, false, null);
-                        fenetre.Closed += Me_Closed;
-                        fenetre.ShowDialog();
+                        var fenetremultiple = new editmultiple(this.Entity.favoirdate, 18, pro.produitid, this.Entity.favoirid, true, true, Mysiteid, null, 0, pro, false, null);
+                        fenetremultiple.Closed += Me_Closed;
+                        fenetremultiple.ShowDialog();
 
                     }
                     else
