@@ -111,10 +111,10 @@ namespace Galvalia.ViewModels
             {
                 // The chosen view id is kept across the reload. Re-raising Lookupviews rebinds the
                 // list, and the id is then put back and announced again.
-                var viewidchoisi = Myviewid;
+                var viewid = Myviewid;
                 _view = mydbinit.GetListMasterview("complementacompteView", mycontext);
                 RaisePropertyChanged(x => Lookupviews);
-                Myviewid = viewidchoisi; RaisePropertyChanged(x => Myviewid);
+                Myviewid = viewid; RaisePropertyChanged(x => Myviewid);
 
             }
             

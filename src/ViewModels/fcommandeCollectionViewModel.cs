@@ -651,12 +651,12 @@ namespace Galvalia.ViewModels {
                             break;
                         case "Mois":
                             int annee = 222, mois = 44;
-                            var moisan = Selectedfournisseur.id.ToString();
+                            var idmois = Selectedfournisseur.id.ToString();
                             // This reverses the month key: the first four digits are the year and
                             // the next two the month. It relies on the key having been built with
                             // a four-digit year.
-                            annee = Convert.ToInt32(moisan.Substring(0, 4));
-                            mois = Convert.ToInt32(moisan.Substring(4, 2));
+                            annee = Convert.ToInt32(idmois.Substring(0, 4));
+                            mois = Convert.ToInt32(idmois.Substring(4, 2));
 
                             Tilefournisseur = "Mois :" + Selectedfournisseur.libelle;
                             second1 = m => m.fcommandedate.Year == annee && m.fcommandedate.Month == mois;

@@ -916,9 +916,9 @@ namespace Galvalia.ViewModels
                         case "Mois":
                             int annee = 222;
                             int mois = 44;
-                            string moisan = Selectedfournisseur.id.ToString();
-                            annee=Convert.ToInt32(moisan.Substring(0, 4));
-                            mois = Convert.ToInt32(moisan.Substring(4, 2));
+                            string idmois = Selectedfournisseur.id.ToString();
+                            annee=Convert.ToInt32(idmois.Substring(0, 4));
+                            mois = Convert.ToInt32(idmois.Substring(4, 2));
 
                             Tilefournisseur = string.Concat("Mois :", Selectedfournisseur.libelle);
                             // The month group id packs year and month as yyyyMM, so the first four
