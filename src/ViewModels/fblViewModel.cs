@@ -1432,7 +1432,7 @@ namespace Galvalia.ViewModels {
                 {
                     if(modeupdateproduit == 1)
                     {
-                        using (departmentContext contexte = new departmentContext())
+                        using (departmentContext context = new departmentContext())
                         {
                             try
                             {
@@ -1472,25 +1472,25 @@ namespace Galvalia.ViewModels {
                                 {
                                     mycpmarge2 = 0;
                                 }
-                                contexte.Database.BeginTransaction();
+                                context.Database.BeginTransaction();
                                 // The product's supplier is overwritten only when
                                 // modeupdatefrsproduit is set.
                                 if (mydbinit.modeupdatefrsproduit > 0)
                                 {
-                                    contexte.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge2={4},pmarge={5},remise_achat={6},ttc_achat={7} where produitid={8}",
+                                    context.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge2={4},pmarge={5},remise_achat={6},ttc_achat={7} where produitid={8}",
                                         Myfournisseurid, prixnet, prixnet, myht, mycpmarge2, mycpmarge, mybrutperc, myttct1, myprod.produitid);
                                 }
                                 else
                                 {
-                                    contexte.Database.ExecuteSqlRaw("update produits set cout_revient={0},prix_revient={1},ht_achat={2},pmarge2={3},pmarge={4},remise_achat={5},ttc_achat={6} where produitid={7}",
+                                    context.Database.ExecuteSqlRaw("update produits set cout_revient={0},prix_revient={1},ht_achat={2},pmarge2={3},pmarge={4},remise_achat={5},ttc_achat={6} where produitid={7}",
                                         prixnet, prixnet, myht, mycpmarge2, mycpmarge, mybrutperc, myttct1, myprod.produitid);
                                 }
 
-                                contexte.Database.CommitTransaction();
+                                context.Database.CommitTransaction();
                             }
                             catch (Exception)
                             {
-                                contexte.Database.RollbackTransaction();
+                                context.Database.RollbackTransaction();
                             }
                         }
                     }
@@ -1498,7 +1498,7 @@ namespace Galvalia.ViewModels {
 
 					else if (modeupdateproduit == 3)
 					{
-						using (departmentContext contexte = new departmentContext())
+						using (departmentContext context = new departmentContext())
 						{
 							try
 							{
@@ -1526,20 +1526,20 @@ namespace Galvalia.ViewModels {
 								var pv2ht = prixnet + mymarge2;
 								var pvttcp2 = pv2ht * (1 - (myprod2.remise_vente2 / 100)) * (1 + (myprod2.dcvente + myprod2.fodecvente) / 100) * (1 + myprod2.tvavente / 100);
 
-								contexte.Database.BeginTransaction();
-								contexte.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7},ht_vente={8},ttc_vente={9},ht_vente2={10},ttc_vente2={11} where produitid={12}",
+								context.Database.BeginTransaction();
+								context.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7},ht_vente={8},ttc_vente={9},ht_vente2={10},ttc_vente2={11} where produitid={12}",
 									Myfournisseurid, prixnet, prixnet, myht, mypco1, mypco2, mybrutperc, myttct2, pv1ht, pvttcp1, pv2ht, pvttcp2, myprod2.produitid);
-								contexte.Database.CommitTransaction();
+								context.Database.CommitTransaction();
 							}
 							catch (Exception)
 							{
-								contexte.Database.RollbackTransaction();
+								context.Database.RollbackTransaction();
 							}
 						}
 					}
 					else if (modeupdateproduit == 33)
 					{
-						using (departmentContext contexte = new departmentContext())
+						using (departmentContext context = new departmentContext())
 						{
 							try
 							{
@@ -1591,14 +1591,14 @@ namespace Galvalia.ViewModels {
                                         mypco22 = (pmarge > 0) ? (mytot / pmarge) * 100 : 0;
                                     }
                                 }
-                                contexte.Database.BeginTransaction();
-								contexte.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat=0,ttc_achat={6},ht_vente={7},ttc_vente={8},ht_vente2={9},ttc_vente2={10} where produitid={11}",
+                                context.Database.BeginTransaction();
+								context.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat=0,ttc_achat={6},ht_vente={7},ttc_vente={8},ht_vente2={9},ttc_vente2={10} where produitid={11}",
 									Myfournisseurid, prixnet, prixnet, myht, mypco11, mypco22, myttct3, pv1ht, pvttcp1, pv2ht, pvttcp2, myprod2.produitid);
-								contexte.Database.CommitTransaction();
+								context.Database.CommitTransaction();
 							}
 							catch (Exception)
 							{
-								contexte.Database.RollbackTransaction();
+								context.Database.RollbackTransaction();
 							}
 						}
 					}
@@ -1606,7 +1606,7 @@ namespace Galvalia.ViewModels {
                     {
                         if (DXMessageBox.Show("Confirmation", "Voulez vous mettre à jour les Prix dans Fiche article ?", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                         {
-                            using (departmentContext contexte = new departmentContext())
+                            using (departmentContext context = new departmentContext())
                             {
                                 try
                                 {
@@ -1628,14 +1628,14 @@ namespace Galvalia.ViewModels {
                                     var pv2ht = prixnet + mymarge2;
                                     var pvttcp2 = pv2ht * (1 - (myprod2.remise_vente2 / 100)) * (1 + (myprod2.dcvente + myprod2.fodecvente) / 100) * (1 + myprod2.tvavente / 100);
 
-                                    contexte.Database.BeginTransaction();
-                                    contexte.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7},ht_vente={8},ttc_vente={9},ht_vente2={10},ttc_vente2={11} where produitid={12}",
+                                    context.Database.BeginTransaction();
+                                    context.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7},ht_vente={8},ttc_vente={9},ht_vente2={10},ttc_vente2={11} where produitid={12}",
                                         Myfournisseurid, prixnet, prixnet, myht, mypco11, mypco22, mybrutperc, myttct4, pv1ht, pvttcp1, pv2ht, pvttcp2, myprod2.produitid);
-                                    contexte.Database.CommitTransaction();
+                                    context.Database.CommitTransaction();
                                 }
                                 catch (Exception)
                                 {
-                                    contexte.Database.RollbackTransaction();
+                                    context.Database.RollbackTransaction();
                                 }
                             }
                         }
@@ -1645,7 +1645,7 @@ namespace Galvalia.ViewModels {
                     {
                         if (DXMessageBox.Show("Confirmation", "Voulez vous mettre à jour les Prix dans Fiche article ?", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                         {
-                            using (departmentContext contexte = new departmentContext())
+                            using (departmentContext context = new departmentContext())
                             {
                                 try
                                 {
@@ -1673,14 +1673,14 @@ namespace Galvalia.ViewModels {
                                     }
 
 
-                                    contexte.Database.BeginTransaction();
-                                    contexte.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7} where produitid={8}",
+                                    context.Database.BeginTransaction();
+                                    context.Database.ExecuteSqlRaw("update produits set fournisseurid={0},cout_revient={1},prix_revient={2},ht_achat={3},pmarge={4},pmarge2={5},remise_achat={6},ttc_achat={7} where produitid={8}",
                                         Myfournisseurid, prixnet, prixnet, myht, mycpmarge, mycpmarge2, mybrutperc, myttct, myprod.produitid);
-                                    contexte.Database.CommitTransaction();
+                                    context.Database.CommitTransaction();
                                 }
                                 catch (Exception)
                                 {
-                                    contexte.Database.RollbackTransaction();
+                                    context.Database.RollbackTransaction();
                                 }
                             }
                         }
