@@ -169,9 +169,9 @@ public partial class produitcommissionViewModel : ViewModelBase
 					// Both discount bounds are inclusive. If bands overlap, the first row returned
 					// wins. A line whose product has no mode, or whose discount falls in no band,
 					// keeps its default rate and value.
-					var Jour = baremes.Where(x => x.modecommissionid == cc.produit.modecommissionid && x.remise1 <= cc.remise && x.remise2 >= cc.remise).FirstOrDefault();
-					if (Jour != null) {
-						cc.tauxcommission = Jour.commission;
+					var tranche = baremes.Where(x => x.modecommissionid == cc.produit.modecommissionid && x.remise1 <= cc.remise && x.remise2 >= cc.remise).FirstOrDefault();
+					if (tranche != null) {
+						cc.tauxcommission = tranche.commission;
 						// Commission is a percentage of the net amount before tax, e.g. 250 net at
 						// 5 gives 12.5.
 						cc.valcommission = (cc.totalhtnet * cc.tauxcommission) / 100;

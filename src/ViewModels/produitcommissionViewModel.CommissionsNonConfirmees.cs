@@ -174,12 +174,12 @@ namespace Galvalia.ViewModels
                                                 doctype = x.Select(j => j.doctype).FirstOrDefault(),
                                             }).ToList();
                     detjournalproduit.AddRange(detjournalproduitArticle);
-                    IQueryable<detmodecommission> detmodecommissions = mycontext.detmodecommissions.AsNoTracking();
+                    IQueryable<detmodecommission> baremes = mycontext.detmodecommissions.AsNoTracking();
                     foreach (journalproduit cc in detjournalproduit)
                     {
                         if (cc.produit.modecommissionid!=null)
                         {
-                            var tranche = detmodecommissions.Where(x=>x.modecommissionid== cc.produit.modecommissionid && x.remise1<= cc.remise && x.remise2 >=  cc.remise).FirstOrDefault();
+                            var tranche = baremes.Where(x=>x.modecommissionid== cc.produit.modecommissionid && x.remise1<= cc.remise && x.remise2 >=  cc.remise).FirstOrDefault();
                             if (tranche != null)
                             {
                                 cc.tauxcommission = tranche.commission;
