@@ -72,14 +72,14 @@ namespace Galvalia.ViewModels {
                 datedebut = new DateTime(DateTime.Now.Year, 1, 1);
                 this.RaisePropertyChanged(x => x.datedebut);
             }
-            firsstart();
+            firststart();
         }
 
         /// <summary>
         /// This runs from the constructor and again from OnLoaded. The _isloaded flag makes sure
         /// the grouping setup runs only once, whichever of them comes first.
         /// </summary>
-        void firsstart() {
+        void firststart() {
             try {
                 var pc = Selectedclient;
                 // A selection is only carried over once the screen has already loaded. On the
@@ -292,7 +292,7 @@ namespace Galvalia.ViewModels {
 
 
         /// <summary>
-        /// Same one-time grouping setup as firsstart. Whichever of the two runs first does the
+        /// Same one-time grouping setup as firststart. Whichever of the two runs first does the
         /// work, and the other only reapplies the selection.
         /// </summary>
         public override void OnLoaded() {

@@ -183,10 +183,10 @@ namespace Galvalia.ViewModels
                 this.datedebut = new DateTime(DateTime.Now.Year, 1, 1);
                 RaisePropertyChanged(x => x.datedebut);
             }
-            firsstart();
+            firststart();
 
         }
-       void firsstart()
+       void firststart()
         {
             try
             {
@@ -437,7 +437,7 @@ namespace Galvalia.ViewModels
             }
         }
         /// <summary>
-        /// This mirrors firsstart. Because the constructor already sets _isloaded, usually only the
+        /// This mirrors firststart. Because the constructor already sets _isloaded, usually only the
         /// selection-restore part runs here.
         /// </summary>
         public override void OnLoaded()

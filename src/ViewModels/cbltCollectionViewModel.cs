@@ -98,7 +98,7 @@ namespace Galvalia.ViewModels
             // This applies the initial grouping in the constructor. OnLoaded repeats the same
             // logic, but _isloaded is already true by then, so only the selection-restore part
             // runs again.
-            firsstart();
+            firststart();
             #endregion mesfiltres
 
         }
@@ -111,7 +111,7 @@ namespace Galvalia.ViewModels
         /// client, 2 by user, 3 by commercial, 4 by month, 5 by state. On later calls only the
         /// previous selection is restored.
         /// </summary>
-        private void firsstart()
+        private void firststart()
         {
             try
             {
@@ -389,7 +389,7 @@ namespace Galvalia.ViewModels
 
 
         /// <summary>
-        /// This mirrors firsstart. Because the constructor already set _isloaded, in practice this
+        /// This mirrors firststart. Because the constructor already set _isloaded, in practice this
         /// reapplies the saved selection and ensures a group is selected.
         /// </summary>
         public override void OnLoaded()

@@ -89,13 +89,13 @@ namespace Galvalia.ViewModels {
                 this.RaisePropertyChanged(x => x.datedebut);    //Front-end
             }
 
-            firsstart();
+            firststart();
         }
 
         /// <summary>
         /// On premier appel
         /// </summary>
-        private void firsstart() {
+        private void firststart() {
             try {
                 mygroupeproduit? mycl = Selectedclient;
                 // _isloaded makes the initial grouping setup run only once, whichever of the

@@ -47,7 +47,7 @@ namespace Galvalia.ViewModels
         private ObservableCollection<mygroupeproduit> _Listeclients = new ObservableCollection<mygroupeproduit>();
         /// <summary>
         /// The constructor picks the column layout, the grouping mode and the start date before
-        /// firsstart runs; Valider returns early until _isloaded is set, so setting properties here
+        /// firststart runs; Valider returns early until _isloaded is set, so setting properties here
         /// does not query anything yet.
         /// </summary>
         protected ccommande2CollectionViewModel(IUnitOfWorkFactory<IdepartmentContextUnitOfWork> unitOfWorkFactory = null)
@@ -77,7 +77,7 @@ namespace Galvalia.ViewModels
                 }
 
             }
-            // modecommandeid chooses the initial grouping in firsstart: 0 Client, 1 Tous (no
+            // modecommandeid chooses the initial grouping in firststart: 0 Client, 1 Tous (no
             // grouping), 2 Utilisateur, 3 Commercial, 4 Mois, 5 Etat.
             Myafficheid = mydbinit.CurrentUser.userdroit.modecommandeid;
             Myreculid = mydbinit.CurrentUser.userdroit.reculventeid;
@@ -93,7 +93,7 @@ namespace Galvalia.ViewModels
                 datedebut = new DateTime(DateTime.Now.Year, 1, 1);
                 this.RaisePropertyChanged(x => x.datedebut);
             }
-            firsstart();
+            firststart();
 
 
         }
@@ -107,7 +107,7 @@ namespace Galvalia.ViewModels
         /// the first filter. Later calls keep the current selection, or pick the first group when
         /// grouping is on and nothing is selected.
         /// </summary>
-        private void firsstart()
+        private void firststart()
         {
 
             try

@@ -66,9 +66,9 @@ namespace Galvalia.ViewModels {
                 datedebut = new DateTime(DateTime.Now.Year, 1, 1);
                 this.RaisePropertyChanged(x => x.datedebut);
             }
-            firsstart();
+            firststart();
         }
-        void firsstart()
+        void firststart()
         {
             try
             {
@@ -665,7 +665,7 @@ namespace Galvalia.ViewModels {
         {
             try
             {
-                // Valider does nothing until firsstart sets _isloaded. Property setters run during
+                // Valider does nothing until firststart sets _isloaded. Property setters run during
                 // the constructor, so without this guard they would filter before grouping is
                 // configured.
                 if (!_isloaded)

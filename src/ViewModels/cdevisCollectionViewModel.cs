@@ -110,14 +110,14 @@ namespace Galvalia.ViewModels
                     this.RaisePropertyChanged(x => x.datedebut);
                 }
                 
-                firsstart();
+                firststart();
         }
        /// <summary>
        /// This runs from the constructor, and OnLoaded contains the same steps. Whichever runs
        /// first sets _isloaded, so the grouping is set up once. Both then put back the earlier
        /// selection, or pick the first group entry.
        /// </summary>
-       void firsstart()
+       void firststart()
         {
             try
             {
@@ -713,7 +713,7 @@ namespace Galvalia.ViewModels
         {
             try
             {
-                // Filtering is suppressed until firsstart or OnLoaded has set the grouping. This
+                // Filtering is suppressed until firststart or OnLoaded has set the grouping. This
                 // stops selection changes made during setup from querying early.
                 if (_isloaded == false)
                     return;

@@ -57,7 +57,7 @@ namespace Galvalia.ViewModels {
         mygroupeproduit mySelectedclient;
         /// <summary>
         /// Startup order matters. The grid view is chosen first, then the grouping mode and start
-        /// date are read from the current user's rights, and only then does firsstart build the
+        /// date are read from the current user's rights, and only then does firststart build the
         /// group list and filter.
         /// </summary>
         protected chiffrageCollectionViewModel(IUnitOfWorkFactory<IdepartmentContextUnitOfWork> unitOfWorkFactory = null)
@@ -91,7 +91,7 @@ namespace Galvalia.ViewModels {
                 datedebut = new DateTime(DateTime.Now.Year, 1, 1);
                 this.RaisePropertyChanged(x => x.datedebut);
             }
-            firsstart();
+            firststart();
         }
         /// <summary>
         /// Only version 0 of each estimate is listed. filterchiffrage keeps this condition in every
@@ -106,7 +106,7 @@ namespace Galvalia.ViewModels {
         /// the grouping setup happens only once. The later call only restores or defaults the
         /// selection.
         /// </summary>
-        void firsstart()
+        void firststart()
         {
             try
             {

@@ -68,7 +68,7 @@ namespace Galvalia.ViewModels
                         this.RaisePropertyChanged(x => x.Myviewid);
                     }
                 }
-                // The user's rights decide the first grouping. firsstart maps 0 to Client, 1 to
+                // The user's rights decide the first grouping. firststart maps 0 to Client, 1 to
                 // Tous, 2 to Utilisateur, 3 to Commercial, 4 to Mois and 5 to Etat.
                 Myafficheid = mydbinit.CurrentUser.userdroit.modecommandeid;
                  
@@ -89,10 +89,10 @@ namespace Galvalia.ViewModels
                 }
             }
             // This must run last, because it reads Myafficheid and the dates set above.
-            firsstart();
+            firststart();
         }
 
-        void firsstart()
+        void firststart()
         {
             try
             {
@@ -682,7 +682,7 @@ namespace Galvalia.ViewModels
             try
             {
 
-                // Nothing is filtered before firsstart has marked the screen as loaded.
+                // Nothing is filtered before firststart has marked the screen as loaded.
                 if (!_isloaded) return;
                 ISOPEN = false;
                 this.RaisePropertyChanged(x => x.ISOPEN);
