@@ -33,8 +33,8 @@ namespace Galvalia
                     // a delivery-note line attached.
                     if (mylist.Select(x => x.detcbl).FirstOrDefault() != null)
                     {
-                        var idscbl = mylist.Where(x => x.detcbl != null).Select(x => x.detcbl.cblid).Distinct();
-                        var lsts = mycontext.cbls.AsNoTracking().Where(x => idscbl.Contains(x.cblid)).OrderBy(x => x.cblnumero);
+                        var cblids = mylist.Where(x => x.detcbl != null).Select(x => x.detcbl.cblid).Distinct();
+                        var lsts = mycontext.cbls.AsNoTracking().Where(x => cblids.Contains(x.cblid)).OrderBy(x => x.cblnumero);
                         ObservableCollection<cbl> myobbl = new ObservableCollection<cbl>(lsts);
                         myblfact = myobbl;
                     }
