@@ -1322,9 +1322,9 @@ namespace Galvalia.Views
         {
             try
             {
-                var frsview = new fabriquantView();
+                var fabriquantview = new fabriquantView();
                 var ww = new Window();
-                ww.Content = frsview;
+                ww.Content = fabriquantview;
                 ww.Title = "Fabriquants";
                 ww.Closed += Wppfabriquant_Closed;
                 mydbinit.Showwindow(ww);
