@@ -389,15 +389,15 @@ namespace Galvalia.Views
                             // A credit note is numbered from the saved credit notes of the year of
                             // the row's date.
                             var numefacturebr = Galvalia.Model.cavoir.Getnumber(myctx.cavoirs.AsNoTracking(), item.date.Year);
-                            var ticketscoches = item.DetData.Where(x => x.IsSelected);
-                            if (ticketscoches != null && ticketscoches.Any())
+                            var retourscoches = item.DetData.Where(x => x.IsSelected);
+                            if (retourscoches != null && retourscoches.Any())
                             {
                                 Model.cavoir ff = null;
                                 ff = myctx.cavoirs.Add(new Model.cavoir()
                                 {
                                     // The id of the first selected detail line becomes cbrid,
                                     // the return document linked to the credit note.
-                                    cbrid = ticketscoches.First().id,
+                                    cbrid = retourscoches.First().id,
                                     clientid = item.clientid,
                                     cavoirnumero = numefacturebr,
                                     cavoirdate = item.date,
@@ -406,7 +406,7 @@ namespace Galvalia.Views
 
                                 }).Entity;
                                 myctx.SaveChanges();
-                                foreach (var it in ticketscoches)
+                                foreach (var it in retourscoches)
                                 {
                                     // For each selected return, its return lines for Mysiteid are
                                     // copied as they are. Taxes are not recomputed here, unlike on
