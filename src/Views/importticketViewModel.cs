@@ -586,10 +586,10 @@ namespace Galvalia.Views
                             var numfacture = cavoir.Getnumber(context.cavoirs.AsNoTracking(), ff.date.Year, 0);
                             // Same first-selected-ticket rule as the invoices. Rows with no
                             // selected child are skipped by the loop above.
-                            var premierticketid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
+                            var premierretourid = ff.DetData.Where(x => x.IsSelected).FirstOrDefault().id;
                             var facture = context.cavoirs.Add(new cavoir()
                             {
-                                cbrid = premierticketid,
+                                cbrid = premierretourid,
                                 clientid = ff.clientid,
                                 cavoirnumero = numfacture,
                                 cavoirdate = ff.date,
