@@ -684,10 +684,10 @@ namespace Galvalia.Views
                     dernierprixht = currentdix.qte > 0 ? currentdix.totalhtnet / currentdix.qte : 0;
 
                 }
-                var infoderniereevente = "";
+                var infodernierevente = "";
                 if (dernierprixht > 0 && !string.IsNullOrEmpty(mydernieredateachat))
                 {
-                    infoderniereevente = String.Format("Dernier VenteHT {0}  Le {1}", dernierprixht.ToString("0.000"), mydernieredateachat);
+                    infodernierevente = String.Format("Dernier VenteHT {0}  Le {1}", dernierprixht.ToString("0.000"), mydernieredateachat);
                 }
 
                 // The cost price is shown only to users who have the showinfoachat right.
@@ -696,7 +696,7 @@ namespace Galvalia.Views
                     myvente = String.Format("PrixAchHT {0}", currentprod.prix_revient.ToString("0.000"));
                 }
 
-                mydernierachat = string.Format("{0}   PrixHT {1} PrixTTC {2}  {3}", currentprod.produitlibelle, currentprod.ht_vente.ToString("0.000"), currentprod.ttc_vente.ToString("0.000"), infoderniereevente);
+                mydernierachat = string.Format("{0}   PrixHT {1} PrixTTC {2}  {3}", currentprod.produitlibelle, currentprod.ht_vente.ToString("0.000"), currentprod.ttc_vente.ToString("0.000"), infodernierevente);
 
 
 
