@@ -1770,7 +1770,7 @@ namespace Galvalia.Views
             try
             {
               ChoixColonneWindow cc =  new ChoixColonneWindow(nameof(bontransfertwindowView), nameof(Detailvente), griddet);
-                cc.Closed += Cc_Closed;
+                cc.Closed += Choixcolonne_Closed;
                 cc.ShowDialog();
 
 
@@ -1782,7 +1782,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Cc_Closed(object sender, EventArgs e)
+        private void Choixcolonne_Closed(object sender, EventArgs e)
         {
             try
             {

@@ -1330,7 +1330,7 @@ namespace Galvalia.Views
 
 
                 ChoixColonneWindow wp = new ChoixColonneWindow("cbltwindowView", "Detailvente", griddet);
-                wp.Closed += Cc_Closed;
+                wp.Closed += Choixcolonne_Closed;
                 wp.ShowDialog();
             }
             catch (Exception ex) { }
@@ -1412,7 +1412,7 @@ namespace Galvalia.Views
 
 
         }
-        private void Cc_Closed(object sender, EventArgs e)
+        private void Choixcolonne_Closed(object sender, EventArgs e)
         {
             try
             {

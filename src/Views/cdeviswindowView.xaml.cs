@@ -1108,7 +1108,7 @@ public partial class cdeviswindowView : UserControl
         try
         {
             ChoixColonneWindow cc = new ChoixColonneWindow("cdeviswindowView", "Detailvente", griddet);
-            cc.Closed += Cc_Closed;
+            cc.Closed += Choixcolonne_Closed;
             cc.ShowDialog();
         }
         catch (Exception ex)
@@ -1177,7 +1177,7 @@ public partial class cdeviswindowView : UserControl
         {
         }
     }
-    private void Cc_Closed(object sender, EventArgs e)
+    private void Choixcolonne_Closed(object sender, EventArgs e)
     {
         try
         {

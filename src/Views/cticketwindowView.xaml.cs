@@ -1397,7 +1397,7 @@ namespace Galvalia.Views
             try
             {
                 ChoixColonneWindow focus = new ChoixColonneWindow("cticketwindowView", "Detailvente", griddet);
-                focus.Closed += new EventHandler(Cc_Closed);
+                focus.Closed += new EventHandler(Choixcolonne_Closed);
                 focus.ShowDialog();
             }
             catch (Exception ex)
@@ -1476,7 +1476,7 @@ namespace Galvalia.Views
 
         }
 
-        private void Cc_Closed(object sender, EventArgs e)
+        private void Choixcolonne_Closed(object sender, EventArgs e)
         {
             try
             {

@@ -842,7 +842,7 @@ namespace Galvalia.Views
             #endregion
         }
 
-        private void Cc_Closed(object sender, EventArgs e)
+        private void Choixcolonne_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -875,7 +875,7 @@ namespace Galvalia.Views
                 ChoixColonneWindow cc = new ChoixColonneWindow("entreeprodbobineView", "Detailvente", griddet);
                 // The layout is reapplied after the configuration window closes, so changes show
                 // without reopening the view.
-                cc.Closed += Cc_Closed;
+                cc.Closed += Choixcolonne_Closed;
                 try
                 {
                     // The dialog is owned by the first MetroWindow so it stays centred on the main

@@ -958,7 +958,7 @@ namespace Galvalia.Views {
     private void btconfig_Click(object sender, RoutedEventArgs e) {
       try {
         var mycfg = new ChoixColonneWindow("favoirwindowView", "Detailvente", this.griddet);
-        mycfg.Closed += Cc_Closed;
+        mycfg.Closed += Choixcolonne_Closed;
         mydbinit.Showwindow(mycfg);
       } catch (Exception e1) {
       }
@@ -1007,7 +1007,7 @@ namespace Galvalia.Views {
         griddet.RefreshData();
       } catch (Exception e1) { }
     }
-    private void Cc_Closed(object sender, EventArgs e) {
+    private void Choixcolonne_Closed(object sender, EventArgs e) {
       try {
         loadcolumns();
       } catch (Exception e1) {

@@ -1075,7 +1075,7 @@ namespace Galvalia.Views
 
             }
         }
-        private void Cc_Closed(object sender, EventArgs e)
+        private void Choixcolonne_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -1107,7 +1107,7 @@ namespace Galvalia.Views
             try
             {
                 var cc = new ChoixColonneWindow("fblbobineView", "Detailvente", griddet);
-                cc.Closed += Cc_Closed;
+                cc.Closed += Choixcolonne_Closed;
                 try
                 {
                     var MyWindow = Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();

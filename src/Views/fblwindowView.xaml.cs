@@ -1235,7 +1235,7 @@ namespace Galvalia.Views
                 try
                 {
                     ChoixColonneWindow choixcolonne = new("fblwindowView", "Detailvente", griddet);
-                    choixcolonne.Closed += Cc_Closed;
+                    choixcolonne.Closed += Choixcolonne_Closed;
                     try
                     {
                         var w = Application.Current.Windows.OfType<MahApps.Metro.Controls.MetroWindow>().FirstOrDefault();
@@ -1315,7 +1315,7 @@ namespace Galvalia.Views
                 }
             }
 
-            private void Cc_Closed(object sender, EventArgs e)
+            private void Choixcolonne_Closed(object sender, EventArgs e)
             {
                 try
                 {

@@ -1289,7 +1289,7 @@ public partial class fbrwindowView : UserControl
         try
         {
             ChoixColonneWindow choix = new ChoixColonneWindow("fbrwindowView", "Detailvente", griddet);
-            choix.Closed += Cc_Closed;
+            choix.Closed += Choixcolonne_Closed;
             try
             {
                 MetroWindow Mainform = System.Windows.Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
@@ -1374,7 +1374,7 @@ public partial class fbrwindowView : UserControl
         }
     }
 
-    private void Cc_Closed(object sender, EventArgs e)
+    private void Choixcolonne_Closed(object sender, EventArgs e)
     {
         try
         {

@@ -1507,7 +1507,7 @@ namespace Galvalia.Views
             
             ChoixColonneWindow cc = new ChoixColonneWindow(this.GetType().Name, "Detailvente", griddet);
 
-            cc.Closed += Cc_Closed;
+            cc.Closed += Choixcolonne_Closed;
             mydbinit.Showwindow(cc);
         }
             catch (Exception ex) { }
@@ -1596,7 +1596,7 @@ namespace Galvalia.Views
             catch (Exception ex) { }
         
         }
-        private void Cc_Closed(object sender, EventArgs e)
+        private void Choixcolonne_Closed(object sender, EventArgs e)
         {
             try
             { 

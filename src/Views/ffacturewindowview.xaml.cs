@@ -1310,7 +1310,7 @@ public partial class ffacturewindowView : UserControl
 		try
 		{
 			ChoixColonneWindow choixColonneWindow = new ChoixColonneWindow("ffacturewindowView", "Detailvente", griddet);
-			choixColonneWindow.Closed += Cc_Closed;
+			choixColonneWindow.Closed += Choixcolonne_Closed;
 			choixColonneWindow.ShowDialog();
 		}
 		catch (Exception)
@@ -1366,7 +1366,7 @@ public partial class ffacturewindowView : UserControl
 		}
 	}
 
-	private void Cc_Closed(object? sender, EventArgs e)
+	private void Choixcolonne_Closed(object? sender, EventArgs e)
 	{
 		try
 		{

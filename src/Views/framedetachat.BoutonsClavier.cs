@@ -63,7 +63,7 @@ namespace Galvalia.Views
                 ChoixColonneWindow cs = new ChoixColonneWindow(libclassename, "Detailvente", griddet);
                 // Columns are reloaded only once the chooser window closes, so the grid picks up
                 // whatever visibility was saved there.
-                cs.Closed += Cc_Closed; ; ;
+                cs.Closed += Choixcolonne_Closed; ; ;
                 cs.ShowDialog();
             }
             catch (Exception ex)
@@ -71,7 +71,7 @@ namespace Galvalia.Views
 
             }
         }
-        private void Cc_Closed(object sender, EventArgs e)
+        private void Choixcolonne_Closed(object sender, EventArgs e)
         {
             try
             {

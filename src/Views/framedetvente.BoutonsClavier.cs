@@ -98,7 +98,7 @@ namespace Galvalia.Views
                 // The dialog gets the grid itself and the "Detailvente" key, so the column choice
                 // is tied to this grid and this document line type.
                 var cc = new ChoixColonneWindow(libclassename, "Detailvente", griddet);
-                cc.Closed += Cc_Closed;
+                cc.Closed += Choixcolonne_Closed;
                 cc.ShowDialog();
 
 
@@ -113,7 +113,7 @@ namespace Galvalia.Views
         /// Reloads the columns once the chooser closes, so changes made there show up without
         /// reopening the editor.
         /// </summary>
-        private void Cc_Closed(object? sender, EventArgs e)
+        private void Choixcolonne_Closed(object? sender, EventArgs e)
         {
             try
             {

@@ -882,7 +882,7 @@ namespace Galvalia.Views
             }
 
         }
-        private void Cc_Closed(object sender, EventArgs e)
+        private void Choixcolonne_Closed(object sender, EventArgs e)
         {
             try
             {
@@ -910,10 +910,10 @@ namespace Galvalia.Views
         {
             try
             {
-                // Closing the column chooser reloads the layout through Cc_Closed so changes show
+                // Closing the column chooser reloads the layout through Choixcolonne_Closed so changes show
                 // at once.
                 ChoixColonneWindow cc = new ChoixColonneWindow(nameof(sortieprodbobineView), nameof(Detailvente), griddet);
-                cc.Closed += Cc_Closed;
+                cc.Closed += Choixcolonne_Closed;
                 try
                 {
                     // The dialog is owned by the first MetroWindow, if any, so it stays in front

@@ -884,7 +884,7 @@ namespace Galvalia.Views
       }
     }
 
-    private void Cc_Closed(object sender, EventArgs e)
+    private void Choixcolonne_Closed(object sender, EventArgs e)
     {
       try
       {
@@ -912,7 +912,7 @@ namespace Galvalia.Views
       try
       {
         var cc = new ChoixColonneWindow("transfertbobineView", nameof(Detailvente), griddet);
-        cc.Closed += Cc_Closed;
+        cc.Closed += Choixcolonne_Closed;
         try
         {
           var mywindow = Application.Current.Windows.OfType<MetroWindow>().FirstOrDefault();
