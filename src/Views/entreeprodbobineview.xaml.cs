@@ -765,7 +765,7 @@ namespace Galvalia.Views
                     {
                         addeditbobineView cc1 = new addeditbobineView(this.Entity, rr, this, 34, false);
                         // The list is reloaded when the edit window closes, whatever its result.
-                        cc1.Closed += Addeditbobine_Closed;
+                        cc1.Closed += Editbobine_Closed;
                         mydbinit.Showwindow(cc1);
                     }
 
@@ -777,7 +777,7 @@ namespace Galvalia.Views
             }
         }
 
-        private void Addeditbobine_Closed(object sender, EventArgs e)
+        private void Editbobine_Closed(object sender, EventArgs e)
         {
             try
             {
