@@ -237,12 +237,12 @@ namespace Galvalia.Views
                         // The first pass sets visibility, caption and width for every column that
                         // is not fixed. The second pass sets order, tab stop and read-only only
                         // for visible entries.
-                        var mycol = mdet.FirstOrDefault(x => x.libelle == col.FieldName);
-                        if (mycol != null)
+                        var configcolonne = mdet.FirstOrDefault(x => x.libelle == col.FieldName);
+                        if (configcolonne != null)
                         {
-                            col.Visible = mycol.visible;
-                            col.Header = mycol.caption;
-                            col.MinWidth = mycol.minlargeur;
+                            col.Visible = configcolonne.visible;
+                            col.Header = configcolonne.caption;
+                            col.MinWidth = configcolonne.minlargeur;
                         }
                     }
                 }

@@ -982,11 +982,11 @@ namespace Galvalia.Views {
             continue;
           // Only columns that are not fixed are changed; a field with no saved entry keeps its
           // XAML settings.
-          var mycol = mydetailview.Where(x => x.libelle == col.FieldName).FirstOrDefault();
-          if (mycol != null) {
-            col.Visible = mycol.visible;
-            col.Header = mycol.caption;
-            col.MinWidth = mycol.minlargeur;
+          var configcolonne = mydetailview.Where(x => x.libelle == col.FieldName).FirstOrDefault();
+          if (configcolonne != null) {
+            col.Visible = configcolonne.visible;
+            col.Header = configcolonne.caption;
+            col.MinWidth = configcolonne.minlargeur;
           }
         }
 

@@ -1043,12 +1043,12 @@ namespace Galvalia.Views
                     if (col.Fixed != DevExpress.Xpf.Grid.FixedStyle.Left
                         && col.Fixed != DevExpress.Xpf.Grid.FixedStyle.Right)
                     {
-                        var cdet = Mydets.Where(x => x.libelle == col.FieldName).FirstOrDefault();
-                        if (cdet != null)
+                        var configcolonne = Mydets.Where(x => x.libelle == col.FieldName).FirstOrDefault();
+                        if (configcolonne != null)
                         {
-                            col.Visible = cdet.visible;
-                            col.Header = cdet.caption;
-                            col.MinWidth = cdet.minlargeur;
+                            col.Visible = configcolonne.visible;
+                            col.Header = configcolonne.caption;
+                            col.MinWidth = configcolonne.minlargeur;
                         }
                     }
                 }

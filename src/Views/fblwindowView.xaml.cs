@@ -1281,13 +1281,13 @@ namespace Galvalia.Views
                         {
                             continue;
                         }
-                        var c = details.Where(x => x.libelle == col.FieldName).FirstOrDefault();
-                        if (c != null)
+                        var configcolonne = details.Where(x => x.libelle == col.FieldName).FirstOrDefault();
+                        if (configcolonne != null)
                         {
 
-                            col.Visible = c.visible;
-                            col.Header = c.caption;
-                            col.MinWidth = c.minlargeur;
+                            col.Visible = configcolonne.visible;
+                            col.Header = configcolonne.caption;
+                            col.MinWidth = configcolonne.minlargeur;
                         }
                     }
                     foreach (var cc in details.Where(x => x.visible == true).OrderBy(x => x.ordree))

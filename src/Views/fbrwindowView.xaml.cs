@@ -1337,12 +1337,12 @@ public partial class fbrwindowView : UserControl
                     continue;
                 }
 
-                masterviewdet cdet = columnsorder.Where(x => x.libelle == col.FieldName).FirstOrDefault();
-                if (cdet != null)
+                masterviewdet configcolonne = columnsorder.Where(x => x.libelle == col.FieldName).FirstOrDefault();
+                if (configcolonne != null)
                 {
-                    col.Visible = cdet.visible;
-                    col.Header = cdet.caption;
-                    col.MinWidth = cdet.minlargeur;
+                    col.Visible = configcolonne.visible;
+                    col.Header = configcolonne.caption;
+                    col.MinWidth = configcolonne.minlargeur;
 
                 }
             }

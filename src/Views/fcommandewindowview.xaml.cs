@@ -1548,14 +1548,14 @@ namespace Galvalia.Views
                     if (col.Fixed == FixedStyle.Left || col.Fixed == FixedStyle.Right) continue;
 
                     // A column with no saved entry keeps its XAML settings.
-                    var mydel = mymasterdet.Where(x => x.libelle == col.FieldName).FirstOrDefault();
+                    var configcolonne = mymasterdet.Where(x => x.libelle == col.FieldName).FirstOrDefault();
 
-                    if (mydel != null)
+                    if (configcolonne != null)
                     {
-                        col.Visible = mydel.visible;
-                        col.Header = mydel.caption;
+                        col.Visible = configcolonne.visible;
+                        col.Header = configcolonne.caption;
 
-                        col.MinWidth = mydel.minlargeur;
+                        col.MinWidth = configcolonne.minlargeur;
 
                     }
 

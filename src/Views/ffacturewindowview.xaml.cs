@@ -1336,12 +1336,12 @@ public partial class ffacturewindowView : UserControl
 				{
 					continue;
 				}
-				masterviewdet masterviewdet = orderedQueryable.Where((masterviewdet x) => x.libelle == col.FieldName).FirstOrDefault();
-				if (masterviewdet != null)
+				masterviewdet configcolonne = orderedQueryable.Where((masterviewdet x) => x.libelle == col.FieldName).FirstOrDefault();
+				if (configcolonne != null)
 				{
-					col.Visible = masterviewdet.visible;
-					col.Header = masterviewdet.caption;
-					col.MinWidth = masterviewdet.minlargeur;
+					col.Visible = configcolonne.visible;
+					col.Header = configcolonne.caption;
+					col.MinWidth = configcolonne.minlargeur;
 				}
 			}
 			int num2 = num;

@@ -59,12 +59,12 @@ namespace Galvalia.Views
                         // mydet is a query, so each lookup here runs against the context again. If
                         // several saved rows share a libelle, only the first one by ordree is
                         // used.
-                        var Mydroit = mydet.FirstOrDefault(x => x.libelle == col.FieldName);
-                        if (Mydroit != null)
+                        var configcolonne = mydet.FirstOrDefault(x => x.libelle == col.FieldName);
+                        if (configcolonne != null)
                         {
-                            col.Visible = Mydroit.visible;
-                            col.Header = Mydroit.caption;
-                            col.MinWidth = Mydroit.minlargeur;
+                            col.Visible = configcolonne.visible;
+                            col.Header = configcolonne.caption;
+                            col.MinWidth = configcolonne.minlargeur;
                         }
                     }
                 }

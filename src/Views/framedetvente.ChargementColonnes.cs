@@ -99,12 +99,12 @@ namespace Galvalia.Views
                     // Fixed columns keep their designed header, width and visibility.
                     if (col.Fixed != FixedStyle.Left && col.Fixed != FixedStyle.Right)
                     {
-                        var cdet = viewdet.Where(x => x.libelle == col.FieldName).FirstOrDefault();
-                        if (cdet != null)
+                        var configcolonne = viewdet.Where(x => x.libelle == col.FieldName).FirstOrDefault();
+                        if (configcolonne != null)
                         {
-                            col.Visible = cdet.visible;
-                            col.Header = cdet.caption;
-                            col.MinWidth = cdet.minlargeur;
+                            col.Visible = configcolonne.visible;
+                            col.Header = configcolonne.caption;
+                            col.MinWidth = configcolonne.minlargeur;
                         }
                     }
 

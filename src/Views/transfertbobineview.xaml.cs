@@ -853,12 +853,12 @@ namespace Galvalia.Views
           {
             if (col.Fixed != FixedStyle.Left && col.Fixed != FixedStyle.Right)
             {
-              var k = myqr.Where(x => x.libelle == col.FieldName).FirstOrDefault();
-              if (k != null)
+              var configcolonne = myqr.Where(x => x.libelle == col.FieldName).FirstOrDefault();
+              if (configcolonne != null)
               {
-                col.Visible = k.visible;
-                col.Header = k.caption;
-                col.MinWidth = k.minlargeur;
+                col.Visible = configcolonne.visible;
+                col.Header = configcolonne.caption;
+                col.MinWidth = configcolonne.minlargeur;
               }
             }
           }
