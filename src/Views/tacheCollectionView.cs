@@ -74,7 +74,7 @@ namespace Galvalia.Views
 
         private System.Windows.Forms.NotifyIcon _tray;
         private System.Windows.Threading.DispatcherTimer _notifTimer;
-        private List<statustache> liststatuts = new List<statustache>();
+        private List<statustache> liststatus = new List<statustache>();
         private bool _isInitializing = false;
         private bool _isApplying = false;
         private System.Windows.Threading.DispatcherTimer _filterDebounce;
@@ -1005,22 +1005,22 @@ namespace Galvalia.Views
                 grid.Visibility = Visibility.Visible;
                 gragenda.Visibility = Visibility.Collapsed;
 
-                // The status list is kept in liststatuts so the status menu can assign the
+                // The status list is kept in liststatus so the status menu can assign the
                 // matching statustache object to rows without another query.
-                liststatuts = mydbinit.mycontext.statustaches.AsNoTracking()
+                liststatus = mydbinit.mycontext.statustaches.AsNoTracking()
                       .OrderBy(x => x.ordre).ToList();
-                foreach (var item in liststatuts)
+                foreach (var item in liststatus)
                 {
-                    // Tag holds the status id that Statut_ItemClickAsync parses back; getcolor
+                    // Tag holds the status id that Status_ItemClickAsync parses back; getcolor
                     // returns null for an unreadable colour, leaving the default background.
                     BarButtonItem uu = new BarButtonItem { Content = item.libelle, Tag = item.statustacheid,Background=getcolor(item.couleur) };
-                    uu.ItemClick += Statut_ItemClickAsync;
+                    uu.ItemClick += Status_ItemClickAsync;
                     brStatus.Items.Add(uu);
                 }
             }
             catch { }
         }
-        private async void Statut_ItemClickAsync(object? sender, ItemClickEventArgs e)
+        private async void Status_ItemClickAsync(object? sender, ItemClickEventArgs e)
         {
             try
             {
@@ -1076,7 +1076,7 @@ namespace Galvalia.Views
                     // 3 -. Mise à jour UI locale des objets
                     if (grid.SelectedItems != null && grid.SelectedItems.Count > 0)    // multi
                     {
-                        var newStatus = liststatuts.FirstOrDefault(x => x.statustacheid == currentstatusid);
+                        var newStatus = liststatus.FirstOrDefault(x => x.statustacheid == currentstatusid);
                         foreach (tache selectedItem in grid.SelectedItems)
                         {
                             selectedItem.statustacheid = currentstatusid;
@@ -1085,7 +1085,7 @@ namespace Galvalia.Views
                     }
                     else if (grid.CurrentItem != null)                                  // single
                     {
-                        var newStatus = liststatuts.FirstOrDefault(x => x.statustacheid == currentstatusid);
+                        var newStatus = liststatus.FirstOrDefault(x => x.statustacheid == currentstatusid);
                         (grid.CurrentItem as tache).statustacheid = currentstatusid;
                         (grid.CurrentItem as tache).statustache = newStatus;
                     }
