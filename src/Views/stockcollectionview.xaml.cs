@@ -97,15 +97,15 @@ namespace Galvalia.Views
         /// Copies the chosen promo code only when the dialog closed with true; a false or null
         /// result leaves Mycodepromo null, so the caller stops.
         /// </summary>
-        private void Fenetrepromo_Closed(object sender, EventArgs e)
+        private void Promoshow_Closed(object sender, EventArgs e)
         {
             try
             {
               
-                var dird = (sender as promoshowView);
-                if (dird.DialogResult.Value)
+                var promoshow = (sender as promoshowView);
+                if (promoshow.DialogResult.Value)
                 {
-                    Mycodepromo = dird.SelectedProduct;
+                    Mycodepromo = promoshow.SelectedProduct;
                 }
 
             }
@@ -138,9 +138,9 @@ namespace Galvalia.Views
                 // Reset before showing the dialog so a code left from an earlier click can never
                 // be reused after a cancel.
                 Mycodepromo = null;
-                promoshowView fenetrepromo = new promoshowView(this);
-                fenetrepromo.Closed += Fenetrepromo_Closed;
-                fenetrepromo.ShowDialog();
+                promoshowView promoshow = new promoshowView(this);
+                promoshow.Closed += Promoshow_Closed;
+                promoshow.ShowDialog();
                 if (Mycodepromo == null)
                     return;
                 string titre = "";
