@@ -106,7 +106,7 @@ namespace Galvalia.Views
         /// Re-reads the grid rows from Entities once the closed window is gone, so changes made
         /// there appear in the list.
         /// </summary>
-        private void Fenetre_Closed(object sender, EventArgs e)
+        private void Refreshdata_Closed(object sender, EventArgs e)
         {
             try
             {

@@ -407,7 +407,7 @@ namespace Galvalia.Views
 
 
 
-        private void Fenetre_Closed(object sender, EventArgs e)
+        private void Afficher_Closed(object sender, EventArgs e)
         {
             try
             {
