@@ -415,11 +415,6 @@ namespace Galvalia.Views
                 }
 
 
-                if (griddet.SelectedItems !=null)
-                {
-                    var facturesselectionnees = (griddet.SelectedItems as ObservableCollection<object>).Select(x => x as Model.cfacture).ToList();
-
-                }
             }
             catch (Exception)
             {
