@@ -357,7 +357,7 @@ namespace Galvalia.Views
                 }
                 // Opens the line detail for this product with the note's context. The mode is
                 // reloaded when the selected one no longer matches the note.
-                var cblids = this.GetService<INavigationService>("dxFrameNavigationServicedetail");
+                var navigationService = this.GetService<INavigationService>("dxFrameNavigationServicedetail");
 
 
                 var dd = new Dictionary<string, object>();
@@ -377,7 +377,7 @@ namespace Galvalia.Views
                 dd.Add("istransfere", Entity.transfere);
                 dd.Add("produitd", produitcourant.produitid);
 
-                cblids.Navigate("detailventeView", dd, this);
+                navigationService.Navigate("detailventeView", dd, this);
             }
             catch (Exception ex)
             {
