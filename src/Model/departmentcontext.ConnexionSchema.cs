@@ -76,10 +76,10 @@ namespace Galvalia.Model
 
                     string userpwd = "";
                     // The password depends on the Version key in the cnx section. It stays empty
-                    // only when that key equals Lbttools.
+                    // only when that key equals Lbttools; else it is the cnx section's Password.
                     if (mypath != "Lbttools")
                     {
-                        userpwd = "<DB_PASSWORD>";
+                        userpwd = mydbinit.ReadValue("cnx", "Password", path, "");
                     }
                     optionsBuilder.UseNpgsql("Server=" + ip + ";Port=" + port + ";Database=" + database + ";User Id=postgres;Password=" + userpwd + ";Pooling = true;MinPoolSize=2;MaxPoolSize=100;ApplicationName=Galvalia Business;");
                 }
@@ -139,16 +139,16 @@ namespace Galvalia.Model
                         string userpwd = "";
                         if (mypath == "Lbttools")
                         {
-                            userpwd = "<DB_PASSWORD_ALT>";
+                            userpwd = mydbinit.ReadValue("cnx", "PasswordLbttools", path, "");
                         }
                         else
                         {
-                            userpwd = "<DB_PASSWORD>";
+                            userpwd = mydbinit.ReadValue("cnx", "Password", path, "");
                         }
                         mydbinit.passwordconnection = userpwd;
                     }
                     // These two users connect with the stored password. Any other user name is
-                    // lowercased and given its own password. Lowercasing matches roles created
+                    // lowercased and given the cnx section's UserPassword. Lowercasing matches roles created
                     // with unquoted names, which PostgreSQL stores in lowercase.
                     if (mydbinit.userconnection == "postgres" || mydbinit.userconnection == "neondb_owner")
                     {
@@ -156,7 +156,7 @@ namespace Galvalia.Model
                     }
                     else
                     {
-                        optionsBuilder.UseNpgsql("Server=" + server + ";Port=" + port + ";Database=" + database + ";User Id=" + mydbinit.userconnection.ToLower() + "; Password=<RESTRICTED_USER_PASSWORD>;ApplicationName=Galvalia Business;");
+                        optionsBuilder.UseNpgsql("Server=" + server + ";Port=" + port + ";Database=" + database + ";User Id=" + mydbinit.userconnection.ToLower() + "; Password=" + mydbinit.ReadValue("cnx", "UserPassword", path, "") + ";ApplicationName=Galvalia Business;");
                     }
                 }
 
