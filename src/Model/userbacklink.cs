@@ -14,7 +14,7 @@ namespace Galvalia.Model
 
         /// <summary>
         /// Projects each row as a child node: ParentID is backgrlinkid, so it nests under the
-        /// userbackgrlink row whose ID has the same value.
+        /// userbackgrlink row of the same backgrlinkid.
         /// </summary>
         public static IQueryable<userbacklink> GetInfo(IQueryable<userbacklink> query)
         {

@@ -592,7 +592,7 @@ namespace Galvalia.ViewModels
                             back2 back211 = new back2();
 
                             back211.ParentID = 0;
-                            back211.ID = item.ID;
+                            back211.ID = item.backgrlinkid;
                             back211.libelle = item.libelle;
                             back211.caption = item.caption;
                             back211.description = item.description;
@@ -814,7 +814,7 @@ namespace Galvalia.ViewModels
                         {
                             if (olditemgrid.ParentID == 0)
                             {
-                                var userback = mycontext.userbackgrlinks.Where(x => x.libelle == olditemgrid.libelle && x.userbackgrlinkid == olditemgrid.ID).FirstOrDefault();
+                                var userback = mycontext.userbackgrlinks.Where(x => x.libelle == olditemgrid.libelle && x.backgrlinkid == olditemgrid.ID && x.userid == Entity.userid).FirstOrDefault();
                                 if (userback != null)
                                 {
                                     if (currentrow == "accorde")
