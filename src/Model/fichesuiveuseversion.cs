@@ -50,9 +50,10 @@ namespace Galvalia.Model
                 return max.numero + 1;
             }
 
-            // With no existing row, the first number is the year text followed by "100" and
-            // "0001", parsed as one integer. Any exception during the query or the parse yields 1.
-            return Convert.ToInt32(year + "100" + "0001");
+            // With no existing row, the first number is the year's last two digits followed by
+            // "100" and "0001", parsed as one integer (2024 gives 241000001, which fits an int).
+            // Any exception during the query or the parse yields 1.
+            return Convert.ToInt32(year.ToString().Substring(2, 2) + "100" + "0001");
         }
         catch (Exception)
         {

@@ -192,6 +192,12 @@ public class DocumentNumberingTests
     }
 
     [Fact]
+    public void TrialSheet_FirstNumberOfTheYearIsTheYear100And0001()
+    {
+        Assert.Equal(241000001, fichesuiveuseversion.Getnumber(new fichesuiveuseversion[0].AsQueryable(), 2024));
+    }
+
+    [Fact]
     public void SupplierReturn_PerCurrentSiteWithoutTheSiteInTheNumber()
     {
         var q = new[] { new fbr { fbrnumero = 240004, fbrdate = D(2024), siteid = 1 },
