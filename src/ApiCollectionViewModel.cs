@@ -460,6 +460,9 @@ namespace Galvalia
                     mylist = Entities.ToList();
                 }
                 MyMasterObjectSource ln = new MyMasterObjectSource();
+                // The rows go into the report's list named, like the endpoint, after the entity's
+                // plural (produit gives produits).
+                typeof(MyMasterObjectSource).GetProperty(typeof(TEntity).Name.ToLower().Pluralize())?.SetValue(ln, new ObservableCollection<TEntity>(mylist));
 
                 // Only the argument "0" opens the report.
                 if (obj == "0")
