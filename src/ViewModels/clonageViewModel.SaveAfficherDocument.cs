@@ -141,8 +141,9 @@ namespace Galvalia.ViewModels
                                 switch (MyTypedocument)
                                 {
                                     case "cfacture":
-                                        // Client invoice, quote, delivery note and order lines
-                                        // carry the computed purchase prices htachat and ttcachat.
+                                        // Client invoice, quote, delivery note (plain and
+                                        // transport) and order lines carry the computed purchase
+                                        // prices htachat and ttcachat.
                                         // The supplier-side, transfer, return and credit cases
                                         // below do not set them.
                                         service.detcfactures.Add(new detcfacture { cfactureid = this.Mydocumentid, produitid = infodet.produitid, taxefamilleid= infodet.taxefamille, qte = infodet.qte, ht = infodet.ht, ttc = infodet.ttc,totalht= infodet.totalht, totalhtnet = infodet.totalhtnet, totalttc = infodet.totalttc, totalttcnet = infodet.totalttcnet,remise=infodet.remise, remise2 = infodet.remise2, tva = infodet.tva,vtva= infodet.vtva, taxe1 = infodet.taxe1,vtaxe1= infodet.vtaxe1, taxe2 = infodet.taxe2,vtaxe2= infodet.vtaxe2, taxe3 = infodet.taxe3,vtaxe3= infodet.vtaxe3, taxe4 = infodet.taxe4,vtaxe4= infodet.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = infodet.description, htachat = htachat, ttcachat = ttcachat });
@@ -154,6 +155,9 @@ namespace Galvalia.ViewModels
                                         break;
                                     case "cbl":
                                         service.detcbls.Add(new detcbl { cblid = this.Mydocumentid, produitid = infodet.produitid, taxefamilleid = infodet.taxefamille,qte = infodet.qte, ht = infodet.ht, ttc = infodet.ttc, totalht = infodet.totalht, totalhtnet = infodet.totalhtnet, totalttc = infodet.totalttc, totalttcnet = infodet.totalttcnet, remise = infodet.remise, remise2 = infodet.remise2, tva = infodet.tva, vtva = infodet.vtva, taxe1 = infodet.taxe1, vtaxe1 = infodet.vtaxe1, taxe2 = infodet.taxe2, vtaxe2 = infodet.vtaxe2, taxe3 = infodet.taxe3, vtaxe3 = infodet.vtaxe3, taxe4 = infodet.taxe4, vtaxe4 = infodet.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = infodet.description, htachat = htachat, ttcachat = ttcachat });
+                                        break;
+                                    case "cblt":
+                                        service.detcblts.Add(new detcblt { cbltid = this.Mydocumentid, produitid = infodet.produitid, taxefamilleid = infodet.taxefamille,qte = infodet.qte, ht = infodet.ht, ttc = infodet.ttc, totalht = infodet.totalht, totalhtnet = infodet.totalhtnet, totalttc = infodet.totalttc, totalttcnet = infodet.totalttcnet, remise = infodet.remise, remise2 = infodet.remise2, tva = infodet.tva, vtva = infodet.vtva, taxe1 = infodet.taxe1, vtaxe1 = infodet.vtaxe1, taxe2 = infodet.taxe2, vtaxe2 = infodet.vtaxe2, taxe3 = infodet.taxe3, vtaxe3 = infodet.vtaxe3, taxe4 = infodet.taxe4, vtaxe4 = infodet.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = infodet.description, htachat = htachat, ttcachat = ttcachat });
                                         break;
                                     case "ccommande":
                                         service.detccs.Add(new detcc { ccommandeid = this.Mydocumentid, produitid = infodet.produitid, taxefamilleid = infodet.taxefamille,qte = infodet.qte, ht = infodet.ht, ttc = infodet.ttc, totalht = infodet.totalht, totalhtnet = infodet.totalhtnet, totalttc = infodet.totalttc, totalttcnet = infodet.totalttcnet, remise = infodet.remise, remise2 = infodet.remise2, tva = infodet.tva, vtva = infodet.vtva, taxe1 = infodet.taxe1, vtaxe1 = infodet.vtaxe1, taxe2 = infodet.taxe2, vtaxe2 = infodet.vtaxe2, taxe3 = infodet.taxe3, vtaxe3 = infodet.vtaxe3, taxe4 = infodet.taxe4, vtaxe4 = infodet.vtaxe4, siteid = this.Mysiteid, date = DateTime.Now, ordre = ordre, description = infodet.description, htachat = htachat, ttcachat = ttcachat });
