@@ -960,19 +960,18 @@ namespace Galvalia.ViewModels
                     bool supdossier = false;
                     bool upecheance = false;
                     bool updescription = false;
-                    int? upidref = Mycurrentcheque.chequeid;
-                    // supdossier is still false at this point, so upidref always keeps the cheque
-                    // id.
-                    if (supdossier == true)
-                    {
-                        upidref = null;
-                    }
+                    string upidref = Mycurrentcheque.chequeid.ToString();
                     // The change flags compare the editing fields against the cheque as it was
                     // loaded into Mycurrentcheque. supdossier is true whenever the payment mode is
                     // no longer 2, which this screen uses for payment by cheque; in that case the
                     // cheque is detached from its payment or expense further down.
                     upstatus = Mystatusid != Mycurrentcheque.statuschequeid;
                     supdossier = Mymodeid != 2;
+                    // The payment or expense then lets the cheque go: its fchequeid is written null.
+                    if (supdossier == true)
+                    {
+                        upidref = "null";
+                    }
                     upmontant = Mymontant != Mycurrentcheque.montant;
                     // A changed amount must be present and strictly positive, otherwise the save
                     // is silently abandoned.
@@ -1143,8 +1142,7 @@ namespace Galvalia.ViewModels
 
                                     // With a payment mode other than 2, the cheque is set to
                                     // status 5 (the same status Dechirer sets) and unlinked from
-                                    // the payment. upidref was captured earlier while supdossier
-                                    // was still false, so the payment keeps its fchequeid.
+                                    // the payment, whose fchequeid was written null above.
                                     if (supdossier)
                                     {
                                         mctx.Database.ExecuteSqlRaw("update cheques set statuschequeid=5,freglementid=null,description={0} where chequeid=" + Mycurrentcheque.chequeid.ToString(), Mydescription ?? "");

@@ -37,9 +37,9 @@ public class ChequeTests
     /// <summary>
     /// A supplier payment saved with a cheque takes it (freglementwindow, freglementfact); another
     /// cheque picked frees the first; the delete (the program's own "update cheques set
-    /// freglementid=null", which leaves the status, then the row removed) frees it to 4. A cheque the
-    /// cheque book's Consulter has torn off the payment meanwhile ("statuschequeid=5,freglementid=null",
-    /// the payment keeping its fchequeid) stays torn when the payment is deleted.
+    /// freglementid=null", which leaves the status, then the row removed) frees it to 4. A cheque torn
+    /// off the payment meanwhile ("statuschequeid=5,freglementid=null") while the payment still names
+    /// it stays torn when the payment is deleted.
     /// </summary>
     [Fact]
     public void SupplierPaymentTakesItsChequeAndFreesItOnChangeAndDeleteButNotATornOne()
