@@ -294,10 +294,11 @@ namespace Galvalia.ViewModels
                         // stay at their previous values instead of the partial sum.
                         MyDocumentInfodet doci = item as MyDocumentInfodet;
 
-                        // Only quantity is summed; TotalHT and TotalTTC are reset to zero and
-                        // raised but never accumulated. Example: selected lines with qte 2, 3.5
-                        // and 1 give TotalQte 6.5.
+                        // Quantity and the lines' net amounts before and after tax are summed.
+                        // Example: selected lines with qte 2, 3.5 and 1 give TotalQte 6.5.
                         TotalQte += doci.qte;
+                        TotalHT += doci.totalhtnet;
+                        TotalTTC += doci.totalttcnet;
                     }
                     // The total properties are plain auto-properties, so the view only sees new
                     // values through these explicit notifications.

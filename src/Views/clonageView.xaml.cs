@@ -161,8 +161,8 @@ namespace Galvalia.Views
             {
                 try
                 {
-                    // All three totals are reset on every selection change. Only TotalQte is
-                    // summed from the rows; TotalHT and TotalTTC stay at zero.
+                    // All three totals are reset on every selection change, then summed from
+                    // the selected rows.
                     TotalQte = 0;TotalHT = 0; TotalTTC=0;
                     var temp = obj;
                     // This keeps the grid's own SelectedItems collection, not a copy, so later
@@ -171,10 +171,12 @@ namespace Galvalia.Views
                     foreach (var x in Selecteddocumentinfodet)
                     {
                         // A selected row that is not a MyDocumentInfodet gives null, and reading
-                        // qte then throws. The empty catch below swallows this, so TotalQte keeps
-                        // its partial sum and no change notification is raised.
+                        // qte then throws. The empty catch below swallows this, so the totals keep
+                        // their partial sums and no change notification is raised.
                         var selectedrow=x as Model.MyDocumentInfodet;
                         TotalQte += selectedrow.qte;
+                        TotalHT += selectedrow.totalhtnet;
+                        TotalTTC += selectedrow.totalttcnet;
                     }
                     RaisePropertyChanged("TotalQte");
                     RaisePropertyChanged("TotalHT");
