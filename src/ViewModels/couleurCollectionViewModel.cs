@@ -220,15 +220,17 @@ namespace Galvalia.ViewModels {
 						 return;
 						 }
 						// A new couleur instance is added instead of Selectedcouleur, so only
-						// these four fields are copied and the key is assigned by the database.
-						context.couleurs.Add(new couleur {
+						// these four fields are copied and the key is assigned by the database,
+						// then given back to Selectedcouleur.
+						var added = context.couleurs.Add(new couleur {
 							couleurlibelle = Selectedcouleur.couleurlibelle,
 							description = Selectedcouleur.description,
                             couleurcode = Selectedcouleur.couleurcode,
 							bloque = Selectedcouleur.bloque
 
-						});
+						}).Entity;
 						context.SaveChanges();
+						Selectedcouleur.couleurid = added.couleurid;
 					}
 				} else {
 					using (departmentContext d = new departmentContext()) {
