@@ -588,8 +588,8 @@ namespace Galvalia.ViewModels {
         protected virtual void Dispose(bool disposing) {
             if (!disposedValue) {
                 if (disposing) {
-                    mycontext = null;
                     mycontext.Dispose();
+                    mycontext = null;
                 }
 
                 disposedValue = true;
