@@ -734,8 +734,8 @@ namespace Galvalia.ViewModels {
             {
                 if (disposing)
                 {
-                    mycontext = null;
                     mycontext.Dispose();
+                    mycontext = null;
                 }
 
                 disposedValue = true;
