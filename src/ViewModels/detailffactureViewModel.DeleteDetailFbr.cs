@@ -46,9 +46,8 @@ namespace Galvalia.ViewModels
                 using  (departmentContext mycontext = new departmentContext()) { 
                 if (qte == true)
                 {
-                    // This removes every detfbrs row with this produitid across the whole table,
-                    // not only this invoice's lines.
-                    foreach (var dr in mycontext.detfbrs.Where(x => x.produitid == getmyvaluelong(myCurrentItem, "produitid")))
+                    // This removes every detfbrs row of this document with this produitid.
+                    foreach (var dr in mycontext.detfbrs.Where(x => x.fbrid == Mydocumentid && x.produitid == getmyvaluelong(myCurrentItem, "produitid")))
                     {
                         mycontext.detfbrs.Remove(dr);
                     }
