@@ -22,7 +22,7 @@ namespace Galvalia.ViewModels
     {
         /// <summary>
         /// Deletes the selected detail line, or, when sizes and colours are managed and the user
-        /// also confirms, every detail line of the same product. Any exception is shown to the user
+        /// also confirms, every detail line of the same product in this document. Any exception is shown to the user
         /// rather than rethrown.
         /// </summary>
         private void Deletedetailcbr()
@@ -60,7 +60,7 @@ namespace Galvalia.ViewModels
                         // SelectedProduct's, so the two can differ if the selection is out of
                         // step.
                         long idproduit = (long)((dynamic)myCurrentItem).produitid;
-                        foreach (var element2 in dbcontext.detcbrs.Where(x => x.produitid == idproduit))
+                        foreach (var element2 in dbcontext.detcbrs.Where(x => x.cbrid == Mydocumentid && x.produitid == idproduit))
                         {
                             dbcontext.detcbrs.Remove(element2);
                         }
