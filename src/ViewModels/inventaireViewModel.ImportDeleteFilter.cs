@@ -98,7 +98,7 @@ namespace Galvalia.ViewModels
 									produit myprod = null;
 									// The file name's prefix (barcode, reference, code, id)
 									// selects the match key; a name with none of these prefixes
-									// matches nothing, so every row of it creates a new product.
+									// matches on the product code, the key new products get.
 									if (filename.StartsWith("barcode"))
 									{
 										myprod = LookUpproduits.Where(x => x.barcode2 == myproduitcode).FirstOrDefault();
@@ -114,6 +114,10 @@ namespace Galvalia.ViewModels
 									else if (filename.StartsWith("id"))
 									{
 										myprod = LookUpproduits.Where(x => x.produitid == Int64.Parse(myproduitcode)).FirstOrDefault();
+									}
+									else
+									{
+										myprod = LookUpproduits.Where(x => x.produitcode == myproduitcode).FirstOrDefault();
 									}
 									decimal qtestock = 0;
 									if (myprod != null)
