@@ -144,8 +144,8 @@ namespace Galvalia.ViewModels
                                 }
                                 else
                                 {
-                                    // With neither date set, this branch tests only totalqte.
-                                    foreach (var facture in mycontext.cfactures.Where(m => m.totalqte > 0))
+                                    // With neither date set, this branch tests only totalqte and the customer.
+                                    foreach (var facture in mycontext.cfactures.Where(m => m.totalqte > 0 && (cltid > 0 ? m.clientid == cltid : true)))
                                     {
                                         ViewDocumentInfo.Add(new MyDocumentInfo { id = facture.cfactureid, numero = facture.cfacturenumero, date = facture.cfacturedate, totalht = facture.totalnetht, totalttc = facture.totalttc });
                                     }
@@ -180,7 +180,7 @@ namespace Galvalia.ViewModels
                                 }
                                 else
                                 {
-                                    foreach (var ticket in mycontext.ctickets.Where(m => m.totalqte > 0))
+                                    foreach (var ticket in mycontext.ctickets.Where(m => m.totalqte > 0 && (cltid > 0 ? m.clientid == cltid : true)))
                                     {
                                         ViewDocumentInfo.Add(new MyDocumentInfo { id = ticket.cticketid, numero = ticket.cticketnumero, date = ticket.cticketdate, totalht = ticket.totalnetht, totalttc = ticket.totalttc });
                                     }
@@ -217,7 +217,7 @@ namespace Galvalia.ViewModels
                                 }
                                 else
                                 {
-                                    foreach (var bl in mycontext.cbls.Where(m => m.totalqte > 0))
+                                    foreach (var bl in mycontext.cbls.Where(m => m.totalqte > 0 && (cltid > 0 ? m.clientid == cltid : true)))
                                     {
                                         ViewDocumentInfo.Add(new MyDocumentInfo { id = bl.cblid, numero = bl.cblnumero, date = bl.cbldate, totalht = bl.totalnetht, totalttc = bl.totalttc });
                                     }
@@ -255,7 +255,7 @@ namespace Galvalia.ViewModels
                                 }
                                 else
                                 {
-                                    foreach (var ccommande in mycontext.ccommandes.Where(m =>m.totalqte > 0))
+                                    foreach (var ccommande in mycontext.ccommandes.Where(m =>m.totalqte > 0 && (cltid > 0 ? m.clientid == cltid : true)))
                                     {
                                         ViewDocumentInfo.Add(new MyDocumentInfo { id = ccommande.ccommandeid, numero = ccommande.ccommandenumero, date = ccommande.ccommandedate, totalht = ccommande.totalnetht, totalttc = ccommande.totalttc });
                                     }
@@ -296,7 +296,7 @@ namespace Galvalia.ViewModels
                                 }
                                 else
                                 {
-                                    foreach (var frfacture in mycontext.ffactures.Where(m =>  m.totalqte > 0))
+                                    foreach (var frfacture in mycontext.ffactures.Where(m =>  m.totalqte > 0 && (frsid > 0 ? m.fournisseurid == frsid : true)))
                                     {
                                         ViewDocumentInfo.Add(new MyDocumentInfo { id = frfacture.ffactureid, numero = frfacture.ffacturenumero, date = frfacture.ffacturedate, totalht = frfacture.totalnetht, totalttc = frfacture.totalttc });
                                     }
@@ -331,7 +331,7 @@ namespace Galvalia.ViewModels
                                 }
                                 else
                                 {
-                                    foreach (var frbl in mycontext.fbls.Where(m => m.totalqte > 0))
+                                    foreach (var frbl in mycontext.fbls.Where(m => m.totalqte > 0 && (frsid > 0 ? m.fournisseurid == frsid : true)))
                                     {
                                         ViewDocumentInfo.Add(new MyDocumentInfo { id = frbl.fblid, numero = frbl.fblnumero, date = frbl.fbldate, totalht = frbl.totalnetht, totalttc = frbl.totalttc });
                                     }
@@ -366,7 +366,7 @@ namespace Galvalia.ViewModels
                                 }
                                 else
                                 {
-                                    foreach (var frcommande in mycontext.fcommandes.Where(m =>m.totalqte > 0 ))
+                                    foreach (var frcommande in mycontext.fcommandes.Where(m =>m.totalqte > 0 && (frsid > 0 ? m.fournisseurid == frsid : true)))
                                     {
                                         ViewDocumentInfo.Add(new MyDocumentInfo { id = frcommande.fcommandeid, numero = frcommande.fcommandenumero, date = frcommande.fcommandedate, totalht = frcommande.totalnetht, totalttc = frcommande.totalttc });
                                     }
@@ -405,7 +405,7 @@ namespace Galvalia.ViewModels
                                 }
                                 else
                                 {
-                                    foreach (var cblt in mycontext.cblts.Where(m => m.totalqte > 0 ))
+                                    foreach (var cblt in mycontext.cblts.Where(m => m.totalqte > 0 && (cltid > 0 ? m.clientid == cltid : true)))
                                     {
                                         ViewDocumentInfo.Add(new MyDocumentInfo { id = cblt.cbltid, numero = cblt.cbltnumero, date = cblt.cbltdate, totalht = cblt.totalnetht, totalttc = cblt.totalttc });
                                     }
