@@ -15,7 +15,7 @@ namespace Galvalia.ViewModels
     {
         /// <summary>
         /// Merged order totals per product. Quote receptions, quote details and order details are
-        /// summed first, then order details again and delivery note details are added.
+        /// summed first, then delivery note details are added.
         /// </summary>
         public List<journalproduit> ListeCommande
         {
@@ -116,8 +116,8 @@ namespace Galvalia.ViewModels
                 var list22 = list32.Select(x => new journalproduit() { produitid = x.Key, produit = x.Select(j => j.produit).FirstOrDefault(), ht = x.Select(j => j.ht).FirstOrDefault(), qte = x.Sum(j => j.qte), totalttc = x.Sum(j => j.totalttc), totalhtnet = x.Sum(j => j.totalhtnet), qtetrans = x.Sum(j => j.qtetrans), totalht = x.Sum(j => j.totalht), ttc = x.Select(j => j.ttc).FirstOrDefault(), tva = x.Select(j => j.tva).FirstOrDefault(), typeid = x.Select(j => j.typeid).FirstOrDefault(), fournisseurid = x.Select(j => j.fournisseurid).FirstOrDefault(), siteid = x.Select(j => j.siteid).FirstOrDefault(), sitelibelle = x.Select(j => j.sitelibelle).FirstOrDefault(), familleid = x.Select(j => j.familleid).FirstOrDefault(), sousfamilleid = x.Select(j => j.sousfamilleid).FirstOrDefault(), categoryid = x.Select(j => j.categoryid).FirstOrDefault(), docid = x.Select(j => j.docid).FirstOrDefault(), docnumero = x.Select(j => j.docnumero).FirstOrDefault(), date = x.Select(j => j.date).FirstOrDefault(), doclibelle = x.Select(j => j.doclibelle).FirstOrDefault(), doctype = x.Select(j => j.doctype).FirstOrDefault() }).ToList();
 
 
-                // This is the same order query as jointure46, built again with fresh contexts, and
-                // its rows are added to the merged totals a second time.
+                // This is the same order query as jointure46, built again with fresh contexts; its
+                // rows are already in list22, so they are not added to the merged totals again.
                 var jointure412 = (from l1 in new DatabaseContext().detfc
                                    join l2 in new DatabaseContext().produit
                                    on l1.produitid equals l2.produitid
@@ -179,10 +179,9 @@ namespace Galvalia.ViewModels
 
                               }).ToList();
                 // list22 is already one row per product, so it goes first. Its header fields take
-                // priority over the order and delivery note rows in the final FirstOrDefault.
+                // priority over the delivery note rows in the final FirstOrDefault.
                 var list6s = new List<journalproduit>();
                 list6s.AddRange(list22);
-                list6s.AddRange(list4s);
                 list6s.AddRange(list8s);
                 // This is the second merge by produitid. Quantities and amounts keep adding up,
                 // while text and id fields stay with the first contributor.
