@@ -404,7 +404,7 @@ namespace Galvalia.Views
         /// <summary>
         /// Rebuilds Listedet2s, the candidate documents still to be paid (netapayer above 0.001, a
         /// tolerance for decimal remainders). Only mode 1 is handled; any other value leaves the
-        /// grid unchanged. Candidates are limited to ids already present in Listedets.
+        /// grid unchanged. Documents already present in Listedets are left out.
         /// </summary>
         public void remplir_gridreglementdet(int modeaffcihage)
         {
@@ -422,7 +422,7 @@ namespace Galvalia.Views
                         
                         case 0:
                             {
-                                foreach (var item in cfacture.GetfactureInfo(mycontext.cfactures.Where(x => x.clientid == Myclientid &&  distid.Contains(x.cfactureid)
+                                foreach (var item in cfacture.GetfactureInfo(mycontext.cfactures.Where(x => x.clientid == Myclientid &&  !distid.Contains(x.cfactureid)
                                     && x.netapayer > 0.001m).OrderBy(x => x.cfacturedate).ThenBy(x => x.cfacturenumero)).ToList())
                                 {
                                     if (item.typefacture != null)
@@ -452,7 +452,7 @@ namespace Galvalia.Views
                             {
                                 // Tickets, delivery notes and orders marked transfere are left
                                 // out; invoices have no such filter.
-                                foreach (var item in mycontext.ctickets.Where(x => x.clientid == Myclientid && distid.Contains(x.cticketid)
+                                foreach (var item in mycontext.ctickets.Where(x => x.clientid == Myclientid && !distid.Contains(x.cticketid)
                                     && x.netapayer > 0.001m && x.transfere == false).OrderBy(x => x.cticketdate).ThenBy(x => x.cticketnumero))
                                 {
                                     Listedet2s.Add(new Detailreglements() { id = item.cticketid, numero = item.cticketnumero, date = item.cticketdate, totalttc = item.totalttc, dejapaye = item.acompte, resteapaye = item.totalttc - item.acompte, montantaffecte = 0 });
@@ -462,7 +462,7 @@ namespace Galvalia.Views
 
                         case 2:
                             {
-                                foreach (var item in mycontext.cbls.Where(x => x.clientid == Myclientid && distid.Contains(x.cblid)
+                                foreach (var item in mycontext.cbls.Where(x => x.clientid == Myclientid && !distid.Contains(x.cblid)
                                     && x.netapayer > 0.001m && x.transfere == false).OrderBy(x => x.cbldate).ThenBy(x => x.cblnumero))
                                 {
                                     Listedet2s.Add(new Detailreglements() { id = item.cblid, numero = item.cblnumero, date = item.cbldate, totalttc = item.totalttc, dejapaye = item.acompte, resteapaye = item.totalttc - item.acompte, montantaffecte = 0 });
@@ -472,7 +472,7 @@ namespace Galvalia.Views
 
                         case 3:
                             {
-                                foreach (var item in mycontext.ccommandes.Where(x => x.clientid == Myclientid && distid.Contains(x.ccommandeid)
+                                foreach (var item in mycontext.ccommandes.Where(x => x.clientid == Myclientid && !distid.Contains(x.ccommandeid)
                                     && x.netapayer > 0.001m && x.transfere == false).OrderBy(x => x.ccommandedate).ThenBy(x => x.ccommandenumero))
                                 {
                                     Listedet2s.Add(new Detailreglements() { id = item.ccommandeid, numero = item.ccommandenumero, date = item.ccommandedate, totalttc = item.totalttc, dejapaye = item.acompte, resteapaye = item.totalttc - item.acompte, montantaffecte = 0 });
