@@ -601,7 +601,7 @@ namespace Galvalia.Views
                     // and changing them does not mark anything for saving through mycontext.
                     Myentity = mycontext.creglements.AsNoTracking().Where(x => x.creglementid == Myreglementid).FirstOrDefault();
 
-                    Mytypeid = (Myentity.typeid == 99) ? 5 : (Myentity.typeid == 99) ? 6 : Myentity.typeid;
+                    Mytypeid = (Myentity.typeid == 99) ? 5 : (Myentity.typeid == 98) ? 6 : Myentity.typeid;
 
                     // A withholding record is looked up only when montantrs is positive. A zero or
                     // negative amount leaves Myrsentity null, the same as a line with no
