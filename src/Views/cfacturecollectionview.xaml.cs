@@ -308,7 +308,7 @@ namespace Galvalia.Views
                         string sqlstring2 = "select clientcode from clients where  clientid = @clientid";
                         using (var context = new departmentContext())
                         {
-                            object mystock = new object();
+                            object mystock = "";
 
                             DbConnection conn2 = context.Database.GetDbConnection();
                             if (conn2.State.Equals(ConnectionState.Closed)) { conn2.Open(); }
@@ -325,7 +325,7 @@ namespace Galvalia.Views
                                 using (DbDataReader dr = cmd.ExecuteReader())
                                 {
                                     // If several rows matched, the last one read wins; if none
-                                    // matched, mystock keeps its placeholder object.
+                                    // matched, mystock keeps its empty string.
                                     while (dr.Read())
                                     {
                                         mystock = dr["clientcode"];
@@ -336,9 +336,8 @@ namespace Galvalia.Views
                             }
 
 
-                           // With no matching client this is the ToString of a plain object, not
-                           // an empty string, and that text goes into the client field of every
-                           // line for this invoice.
+                           // With no matching client this is an empty string, so the client
+                           // field of every line for this invoice is left empty.
                            codeclilent = mystock.ToString();
 
                         }
