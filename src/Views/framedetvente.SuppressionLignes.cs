@@ -183,6 +183,9 @@ namespace Galvalia.Views
         {
             try
             {
+                // Invoices and credit notes follow the single-line deletes: nothing is deleted or
+                // refreshed on an accounting database unless updates to it are allowed.
+                if ((Mytypeid == 3 || Mytypeid == 6) && mydbinit.isdbcompta && !mydbinit.autoriserupdatedbcompta) { return; }
                 using (var db = new departmentContext())
                 {
                     try
