@@ -172,7 +172,7 @@ namespace Galvalia.Views
         {
             try
             {
-                clonageViewModel viewmodel = this.DataContext as clonageViewModel;
+                journalreglementViewModel viewmodel = this.DataContext as journalreglementViewModel;
 
                 prodprintGrid.SelectAll(true);
                 // The items source must be an ObservableCollection of MyDocumentInfodet for the
