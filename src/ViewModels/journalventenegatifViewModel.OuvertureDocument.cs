@@ -79,9 +79,7 @@ namespace Galvalia.ViewModels
                             {
                                 str = $"ccommande {projectionEntity.docid}";
                                 str2 = $"Commande CLient {projectionEntity.docnumero}";
-                                // Here the view model type and the view type do not share the same
-                                // prefix, unlike the other cases.
-                                obj = pcommandeViewModel.Create(null, info, str);
+                                obj = ccommandeViewModel.Create(null, info, str);
                                 (obj as dynamic).ParentViewModel = this;
                                 DevAVDbViewModel.DefaultMenu.Showdetail(new TabItem(new Galvalia.Views.ccommandeView() { DataContext = obj }, str2, str));
                                 break;
