@@ -780,7 +780,8 @@ namespace Galvalia.Views
                                 // Each invoice takes the lesser of its net due and the remainder.
                                 // Example: remainder 250 against invoices of 100 and 400 gives
                                 // lines of 100 and 150. Once the remainder reaches zero, the loop
-                                // keeps adding zero-amount lines for the remaining invoices.
+                                // stops, so no zero-amount line is added.
+                                if (montantaffecte <= 0) break;
                                 if (item.netapayer <= montantaffecte)
                                     montant = item.netapayer;
                                 else
