@@ -69,12 +69,12 @@ namespace Galvalia.Views
             try
             {
                 this.InitializeComponent();
-                this.DataContext = this;
                 Modeid = modeliste;
                 Windowparent = wdclt;
                 // A siteid of zero or less falls back to the site in mydbinit. The default of 0
                 // therefore always means "current site", never site 0.
                 Mysiteid = (siteid > 0) ? siteid : mydbinit.mysite.siteid;
+                this.DataContext = this;
                 Height = SystemParameters.PrimaryScreenHeight * 0.8;
                 Width = SystemParameters.PrimaryScreenWidth * 0.8;
             }
