@@ -537,7 +537,7 @@ namespace Galvalia.Views
                 IsBusy = true;
                 RaisePropertyChanged(nameof(IsBusy));
 
-                myindicator.Close();
+                myindicator?.Close();
 
 
 
@@ -781,7 +781,7 @@ namespace Galvalia.Views
                 IsBusy = true;
                 RaisePropertyChanged(nameof(IsBusy));
 
-                myindicator.Close();
+                myindicator?.Close();
 
 
 
