@@ -1112,9 +1112,9 @@ namespace Galvalia.Views
                     gallery.ImagesPaths.RemoveAt(gallery.CurrentImageIndex);
                     // After removing the last entry the index would point past the end, so it is
                     // pulled back to the new last slot; removing the only image leaves the index
-                    // at -1, which the Count guards on the other buttons keep from being used.
+                    // at 0, ready for the next image added.
                     if (gallery.CurrentImageIndex >= gallery.ImagesPaths.Count)
-                        gallery.CurrentImageIndex = gallery.ImagesPaths.Count - 1;
+                        gallery.CurrentImageIndex = Math.Max(gallery.ImagesPaths.Count - 1, 0);
                     RefreshGrid();
                 }
             }
