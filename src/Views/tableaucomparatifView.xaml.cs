@@ -140,15 +140,14 @@ namespace Galvalia.Views
         }
 
         /// <summary>
-        /// Clears the grid source and drops the field so the grid no longer holds the list after it
-        /// is unloaded.
+        /// Clears the grid source so the grid no longer holds the list after it is unloaded. The
+        /// field is kept, as the sales tab fills the grid again when it is shown.
         /// </summary>
         private void gridControl_Unloaded(object sender, RoutedEventArgs e)
         {
             try
             {
                 ((GridControl)sender).ItemsSource = null;
-                gridControl = null;
 
             }
             catch (Exception) { }
