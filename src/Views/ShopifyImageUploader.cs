@@ -241,7 +241,7 @@ mutation stagedUploadsCreate($input: [StagedUploadInput!]!) {
         /// <summary>
         /// Uploads each colour's main image, attaches it to the product and links it to that
         /// colour's variants, then uploads and attaches the colour's other images. Any exception
-        /// stops the remaining uploads with no error surfaced to the caller.
+        /// stops the remaining uploads and is passed on to the caller.
         /// </summary>
         public async Task UploadAllImagesAsync(string productId, List<ProductColor> colors, IProgress<int> progress = null)
         {
@@ -316,6 +316,7 @@ mutation stagedUploadsCreate($input: [StagedUploadInput!]!) {
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
