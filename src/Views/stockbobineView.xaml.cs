@@ -638,22 +638,21 @@ namespace Galvalia.Views
                 }
                 bool isfrs = Myfournisseurid != null;
 
-                // A category flag is cleared when every item of that category is selected, because
-                // selecting all of them is the same as selecting none. An empty selection leaves
-                // the flag at true.
-                if (distfamilleid.Count != 0 && distfamilleid.Count == familles.Count)
+                // A category flag is cleared when no item or every item of that category is
+                // selected, because selecting all of them is the same as selecting none.
+                if (distfamilleid.Count == 0 || distfamilleid.Count == familles.Count)
                 {
                     isfamille = false;
                 }
-                if (distsousfamilleid.Count != 0 && distsousfamilleid.Count == sousfamilles.Count)
+                if (distsousfamilleid.Count == 0 || distsousfamilleid.Count == sousfamilles.Count)
                 {
                     issousfamille = false;
                 }
-                if (distsaisonid.Count != 0 && distsaisonid.Count == saisons.Count)
+                if (distsaisonid.Count == 0 || distsaisonid.Count == saisons.Count)
                 {
                     issaison = false;
                 }
-                if (distrayonid.Count != 0 && distrayonid.Count == rayons.Count)
+                if (distrayonid.Count == 0 || distrayonid.Count == rayons.Count)
                 {
                     israyon = false;
                 }
@@ -678,12 +677,19 @@ namespace Galvalia.Views
                 }
                 pb.UpdateProgress(20);
                 // A product id of 0 means any product. The site list is only consulted when issite
-                // is true, so an empty distsiteid never turns into an empty result.
+                // is true, so an empty distsiteid never turns into an empty result. The family,
+                // sub-family, season, aisle and supplier filters are read from the reel's product.
                 List<vstockbybobine> mylisteart = mycontext.vstockbybobines.AsNoTracking().Where(x => true
 
                 && (myproduitid > 0 ? x.produitid == myproduitid : true)
                  &&
                  (issite ? distsiteid.Contains(x.siteid) : true)
+                 && (isfamille || issousfamille || issaison || israyon || isfrs ? mycontext.produits.Any(p => p.produitid == x.produitid
+                     && (isfamille ? distfamilleid.Contains(p.familleid) : true)
+                     && (issousfamille ? distsousfamilleid.Contains(p.sousfamilleid) : true)
+                     && (issaison ? p.category4id != null && distsaisonid.Contains((int)p.category4id) : true)
+                     && (israyon ? p.categoryid != null && distrayonid.Contains((int)p.categoryid) : true)
+                     && (isfrs ? p.fournisseurid == Myfournisseurid : true)) : true)
 
                 ).ToList();
                 // Rows are ordered by product code in memory, after the query has returned.
