@@ -851,9 +851,11 @@ namespace Galvalia.Views
                 pb.UpdateProgress(50);
 
                 // Uses the same period and status rule as the site query but without the quantity
-                // filter or the site selection; it keeps only the sites passed in, ordered by
-                // site, product code, colour and size.
-                detachats = mycontext.detdemandetransfertsviews.AsNoTracking().Where(x => x.siterecepteurid == 101 && (datedebut.HasValue ? x.date >= vdatedeb : true) && (datefin.HasValue ? x.date <= vdatefin : true) && (vproduitid.HasValue ? x.produitid == vproduitid : true) && (modeetat == 0 ? ( x.etatdemandetransfertid == 2 || x.etatdemandetransfertid == 5) :   modeetat==1 ? x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4)).ToList();
+                // filter or the site selection, plus the filter dialog's families, sub-families,
+                // seasons, aisles and supplier, read from the line's product; it keeps only the
+                // sites passed in, ordered by site, product code, colour and size.
+                detachats = mycontext.detdemandetransfertsviews.AsNoTracking().Where(x => x.siterecepteurid == 101 && (datedebut.HasValue ? x.date >= vdatedeb : true) && (datefin.HasValue ? x.date <= vdatefin : true) && (vproduitid.HasValue ? x.produitid == vproduitid : true) && (modeetat == 0 ? ( x.etatdemandetransfertid == 2 || x.etatdemandetransfertid == 5) :   modeetat==1 ? x.etatdemandetransfertid == 3 : x.etatdemandetransfertid == 4)
+                    && (famidlist.Count != 0 || sousfamidlist.Count != 0 || saisonidlist.Count != 0 || rayonidlist.Count != 0 || isfournisseur ? mycontext.produits.Any(p => p.produitid == x.produitid && (famidlist.Count != 0 ? famidlist.Contains(p.familleid) : true) && (sousfamidlist.Count != 0 ? sousfamidlist.Contains(p.sousfamilleid) : true) && (saisonidlist.Count != 0 ? p.category4id != null && saisonidlist.Contains((int)p.category4id) : true) && (rayonidlist.Count != 0 ? p.categoryid != null && rayonidlist.Contains((int)p.categoryid) : true) && (isfournisseur ? p.fournisseurid == Myfournisseurid : true)) : true)).ToList();
                 detachats = detachats.Where(x => lsdata.Any(vv => vv.siteid == x.siteid)).OrderBy(x=>x.siteid).ThenBy(x=>x.produitcode).ThenBy(x=>x.couleurlibelle).ThenBy(x=> x.taillelibelle).ToList();
                 
                 Listedet3s = new ObservableCollection<detdemandetransfertsview>(detachats);
