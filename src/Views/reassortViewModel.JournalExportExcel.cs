@@ -394,11 +394,11 @@ namespace Galvalia.Views
                                      det2 = det.Details.Where(l3 => (long?)l3.produitid == det.m.produitid).DefaultIfEmpty().Select(l3 => new journalproduit { tiers = l3?.tiers ?? string.Empty, qtestock4 = l3?.qtestock ?? decimal.Zero }).AsList(),
                                  };
 
-                // These rows set only qtestock4. Their produitid, qteent4 and qtesor4 keep the
-                // journalproduit defaults, and the lookups below match on those values.
+                // These rows carry the produitid of their subquerie5 row and set qtestock4. Their
+                // qteent4 and qtesor4 keep the journalproduit defaults.
                 var subquerie23 = from m in subquerie22
                                  from det2a in m.det2.DefaultIfEmpty()
-                                 select new journalproduit {qtestock4 = det2a?.qtestock4 ?? decimal.Zero  };
+                                 select new journalproduit {produitid = m.det.m.produitid, qtestock4 = det2a?.qtestock4 ?? decimal.Zero  };
 
 
                 // Same shape as subquerie4, but the lookups read subquerie23. m4 requires a
@@ -768,7 +768,7 @@ namespace Galvalia.Views
 
                 var subquerie23 = from m in subquerie22
                                  from det2a in m.det2.DefaultIfEmpty()
-                                 select new journalproduit {qtestock4 = det2a?.qtestock4 ?? decimal.Zero  };
+                                 select new journalproduit {produitid = m.det.m.produitid, qtestock4 = det2a?.qtestock4 ?? decimal.Zero  };
 
 
                 // m2 requires a non-zero qteent4 here as well.
@@ -1127,7 +1127,7 @@ namespace Galvalia.Views
 
                 var subquerie23 = from m in subquerie22
                                  from det2a in m.det2.DefaultIfEmpty()
-                                 select new journalproduit {qtestock4 = det2a?.qtestock4 ?? decimal.Zero  };
+                                 select new journalproduit {produitid = m.det.m.produitid, qtestock4 = det2a?.qtestock4 ?? decimal.Zero  };
 
 
                 var subquerie24= from det in resultat.OrderBy(v=>v.Details.Count)
@@ -1481,7 +1481,7 @@ public static async Task<List<journalproduit>> GetList7(DateTime debut, DateTime
 
                 var subquerie23 = from m in subquerie22
                                  from det2a in m.det2.DefaultIfEmpty()
-                                 select new journalproduit {qtestock4 = det2a?.qtestock4 ?? decimal.Zero  };
+                                 select new journalproduit {produitid = m.det.m.produitid, qtestock4 = det2a?.qtestock4 ?? decimal.Zero  };
 
 
                 // The second-pass m2 has no non-zero check, as in GetList4.
