@@ -111,36 +111,40 @@ namespace Galvalia.Views
                 // Both joins are left joins, so every journal line is kept. Without a variant
                 // match, produit2id is 0, colour and size labels are empty, and the barcode falls
                 // back to the product barcode.
-                List<synthesevente> ventes = (from vente1 in journal
+                List<statdetcticketview> ventes = (from vente1 in journal
                                               join prr in produits on vente1.vproduitid equals prr.produitid into det1
                                               from l0 in det1.DefaultIfEmpty(new produitsview())
                                               join prr2 in articles on vente1.vproduitid equals prr2.produit2id into det2
                                               from l2 in det2.DefaultIfEmpty()
-                                              select new synthesevente
+                                              select new statdetcticketview
                                               {
                                                   produitid = l0.produitid,
                                                   produit2id = l2 != null ? l2.produit2id : 0,
                                                   siteid = vente1.vsiteid,
                                                   sitelibelle = vente1.vsitelibelle,
+                                                  date = vente1.vdate,
+                                                  fournisseurid = l0.fournisseurid,
+                                                  familleid = l0.familleid,
+                                                  sousfamilleid = l0.sousfamilleid,
+                                                  categoryid = l0.categoryid,
+                                                  category4id = l0.category4id,
                                                   fournisseurlibelle = l0.fournisseur,
                                                   famillelibelle = l0.famillelibelle,
                                                   sousfamillelibelle = l0.sousfamillelibelle,
                                                   categorylibelle = l0.categorylibelle,
                                                   category4libelle = l0.category4libelle,
-                                                  category2libelle = l0.category2libelle,
-                                                  category3libelle = l0.category3libelle,
-                                                  produitlibelle = l0.produitlibelle,
+                                                  libelle = l0.produitlibelle,
                                                   couleurid = l2 != null ? l2.couleurid.Value : 0,
                                                   tailleid = l2 != null ? l2.tailleid.Value : 0,
                                                   couleurlibelle = l2 != null ? l2.couleurlibelle : "",
                                                   taillelibelle = l2 != null ? l2.taillelibelle : "",
                                                   reference = l0.reference,
                                                   code = l0.produitcode,
-                                                  barcode2 = l2 != null ? l2.barcode2 : l0.barcode2,
-                                                  paht = l0.ht_achat,
-                                                  pattc = l0.ttc_achat,
-                                                  pvht = l0.ht_vente,
-                                                  pvttc = l0.ttc_vente,
+                                                  barcode = l2 != null ? l2.barcode2 : l0.barcode2,
+                                                  htachat = l0.ht_achat,
+                                                  ttcachat = l0.ttc_achat,
+                                                  prixht = l0.ht_vente,
+                                                  prixttc = l0.ttc_vente,
                                                   qte = vente1.vqtesortie - vente1.vqteentree,
                                                   totalttc = vente1.vtotalttc,
                                                   totalttcnet = vente1.vtotalttcnet,
@@ -164,7 +168,7 @@ namespace Galvalia.Views
                 pb.UpdateProgress(40d);
 
                 List<synthesevente> lignes = new List<synthesevente>();
-                List<statdetcticketview> tickets = new List<statdetcticketview>();
+                List<statdetcticketview> tickets = ventes;
 
                 switch (indicateur)
                 {
