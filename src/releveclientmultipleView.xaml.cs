@@ -302,7 +302,7 @@ namespace Galvalia
                     return;
 
                 // The statement window is modal, so this method returns only after it is closed.
-                releveclientwindowView fenetrereleve = new releveclientwindowView(gridControl0.CurrentItem as client);
+                releveclientwindowView fenetrereleve = new releveclientwindowView(mycontext.clients.AsNoTracking().Where(x => x.clientid == (gridControl0.CurrentItem as verifsoldeclt).clientid).FirstOrDefault());
                 fenetrereleve.ShowDialog();
             }
             catch (Exception ex)
