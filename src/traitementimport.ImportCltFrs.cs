@@ -412,7 +412,7 @@ namespace Galvalia
                                     produitcode = Fields[0].ToString(),
                                     barcode2 = Fields[1].ToString(),
                                     produitlibelle = Fields[2].ToString(),
-                                    sousfamilleid = cat9.familleid,
+                                    sousfamilleid = ctx.sousfamilles.Where(x => x.familleid == cat9.familleid).FirstOrDefault().sousfamilleid,
                                     familleid = cat9.familleid,
                                     uniteid = 20,
                                     tvavente = Convert.ToDecimal(Fields[5]) ,
