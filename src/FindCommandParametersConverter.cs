@@ -28,9 +28,8 @@ namespace Galvalia
                 {
                     return null;
                 }
-                // Counts every value, not only dates, so a date fills Mydate only when it is the
-                // first element. For example, [date, date] fills Mydate and Mydate2, but [string,
-                // date] puts the date in Mydate2.
+                // Counts only dates: the first date fills Mydate and any later one Mydate2, so
+                // [string, date, date] fills Mydate and Mydate2.
                 int compteurDate = 0;
                 foreach (var f in values)
                 {
@@ -53,12 +52,12 @@ namespace Galvalia
                         {
                             command_parameters.Mydate2 = (DateTime?)f;
                         }
+                        compteurDate = compteurDate + 1;
                     }
                     else if (f is long)
                     {
                         command_parameters.Myidlong = (long)f;
                     }
-                    compteurDate = compteurDate + 1;
                 }
             }
             catch (Exception) { }
