@@ -462,8 +462,8 @@ namespace Galvalia.ViewModels
         /// <summary>
         /// Validation runs first and stops at the first failing rule. After the base save, a new
         /// sheet gets packaging rows, and an edited sheet whose quantity changed gets its
-        /// components rescaled and its lots regenerated. The whole first block sits inside an empty
-        /// catch, so an exception during lot numbering is swallowed and the save still goes ahead.
+        /// components rescaled and its lots regenerated. An exception in the first block (validation
+        /// and numbering) is shown and stops the save.
         /// </summary>
         protected override bool SaveCore()
         {
@@ -723,7 +723,11 @@ namespace Galvalia.ViewModels
 
             }
 
-            catch { }
+            catch (Exception ex)
+            {
+                DXMessageBox.Show(ex.Message);
+                return false;
+            }
 
             bool confirm = true;
             bool myresult = false;
