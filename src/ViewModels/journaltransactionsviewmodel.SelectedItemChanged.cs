@@ -19,7 +19,7 @@ namespace Galvalia.ViewModels
         /// <summary>
         /// Runs on each grid selection change; rebuilds the change list for the selected
         /// loggedaction from its stored JSON. Any exception, including a JSON parse error, a
-        /// missing key or a non-grid argument, leaves the previous list on screen unchanged.
+        /// missing key or a non-grid argument, clears the list and shows the error.
         /// </summary>
         [Command]
         public void gridControl_SelectedItemChanged (object obj)
@@ -184,7 +184,7 @@ namespace Galvalia.ViewModels
                         this.RaisePropertyChanged(x => x.visnewdata);
                         // Keys come from the new data; a key missing from the original data makes
                         // the indexer return null, and the Value call then throws, ending the
-                        // whole update silently.
+                        // whole update with an error.
                         JObject newjsoncontent = JObject.Parse(arow.newdata);
                         JObject orijsoncontent = JObject.Parse(arow.originaldata);
 
@@ -278,8 +278,10 @@ namespace Galvalia.ViewModels
 
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                Listedetailloguser = new List<newolditem>();
+                DXMessageBox.Show(ex.Message);
             }
         }
 
