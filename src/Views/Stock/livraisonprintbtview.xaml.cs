@@ -119,12 +119,14 @@ namespace Galvalia.Views.Stock
                         }
                         context.Database.CommitTransaction();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
 
-                        // The error is swallowed and the grid rows below are still updated, so
-                        // after a failed save the grid can disagree with the database.
+                        // The error is shown and the save stops here, so the grid rows are not
+                        // updated and the window stays open.
+                        DXMessageBox.Show(ex.Message);
                         context.Database.RollbackTransaction();
+                        return;
                     }
                 }
 
