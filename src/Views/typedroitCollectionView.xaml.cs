@@ -124,7 +124,8 @@ namespace Galvalia.Views
       }
       catch (Exception ex)// pour gerer un saveChange
       {
-        
+        ctx.ChangeTracker.Entries<typedroit>().Where(x => x.State == Microsoft.EntityFrameworkCore.EntityState.Added).ToList().ForEach(x => x.State = Microsoft.EntityFrameworkCore.EntityState.Detached);
+        DXMessageBox.Show(ex.Message);
       }
 
 
@@ -426,6 +427,8 @@ namespace Galvalia.Views
 
             // Any failure, including a failed SaveChanges, reloads the grid so the unsaved row is
             // not left showing.
+            ctx.ChangeTracker.Entries<typedroit>().Where(x => x.State == Microsoft.EntityFrameworkCore.EntityState.Added).ToList().ForEach(x => x.State = Microsoft.EntityFrameworkCore.EntityState.Detached);
+            DXMessageBox.Show(ex.Message);
             var listeregle = ctx.typedroits.OrderByDescending(x => x.typedroitid).ToList();
             gridControl.ItemsSource = listeregle;
           }
