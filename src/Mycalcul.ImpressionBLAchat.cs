@@ -345,9 +345,9 @@ namespace Galvalia
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                 
+                System.Windows.MessageBox.Show(ex.Message);
             }
             return b;
         }
