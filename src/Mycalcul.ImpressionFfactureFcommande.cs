@@ -25,8 +25,8 @@ namespace Galvalia
         /// <summary>
         /// Builds the data source for one invoice and either shows the matching report or, when
         /// ismultiple is set, appends it to MergedReport. The returned report is never assigned
-        /// here, so callers always get null. Any exception is swallowed, so a failed print leaves
-        /// no trace for the caller.
+        /// here, so callers always get null. Any exception is shown in a message box and not
+        /// rethrown.
         /// </summary>
         public static FastReport.Report PrintMyffacture(ffacture facture,bool sans_prix= false,bool ismultiple=false)
         {
@@ -280,7 +280,7 @@ namespace Galvalia
             }
             catch (Exception myerr)
             {
-
+                MessageBox.Show(myerr.Message);
             }
             return report;
         }
