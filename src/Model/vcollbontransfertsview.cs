@@ -15,12 +15,12 @@ namespace Galvalia.Model
         {
             try
             {
-                // In bobine stock mode only the reception mode is filtered and the site rule below
-                // never applies; with the default 0, only rows whose modereceptionid is 0 are
+                // In bobine stock mode the reception mode is filtered first and the site rule below
+                // still applies; with the default 0, only rows whose modereceptionid is 0 are
                 // kept.
                 if (mydbinit.isstockbybobine)
                 {
-                    return
+                    query =
                      query.Where(x =>
                         x.modereceptionid == modereceptionid
                     );

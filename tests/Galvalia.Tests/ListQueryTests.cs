@@ -51,6 +51,21 @@ public class ListQueryTests
         Assert.Null(bontransfert.Getbontransfert(q, 249999));
     }
 
+    [Fact]
+    public void TransferList_InBobineMode_StillLimitedToTheSiteWhenSiteIsMandatoryAndUserSeesBySite()
+    {
+        var q = new[]
+        {
+            new vcollbontransfertsview { bontransfertid = 1, siteid = 2, siterecepteurid = 3, modereceptionid = 2 },
+            new vcollbontransfertsview { bontransfertid = 2, siteid = 3, siterecepteurid = 4, modereceptionid = 2 },
+            new vcollbontransfertsview { bontransfertid = 3, siteid = 2, siterecepteurid = 3, modereceptionid = 0 },
+        }.AsQueryable();
+        mydbinit.isstockbybobine = true;
+        mydbinit.siteclientobligatoire = true;
+        mydbinit.CurrentUserdroit = new userdroit { docventebysite = true };
+        Assert.Equal(new long[] { 1 }, vcollbontransfertsview.GetbtInfo(q, 2).Select(x => x.bontransfertid));
+    }
+
     /// <summary>
     /// A comment, text-only or cancelled line has quantity 0. The editors list a document's lines
     /// through GetProduitInfo, and a delivery or return note's lines through Detailvente.GetInfocbl /
