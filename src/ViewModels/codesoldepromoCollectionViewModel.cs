@@ -425,16 +425,16 @@ namespace Galvalia.ViewModels {
                     }
                 }
                 if (datedebut != null && datefin != null) {
-                    // Both bounds are truncated to midnight. The upper bound therefore matches
-                    // only start dates that are no later than 00:00 on datefin.
+                    // Both bounds compare date parts only and are inclusive, so a code starting
+                    // on datefin at any hour is kept.
                     criteriadate = m => m.datedebut >= Convert.ToDateTime(datedebut).Date
-                               && m.datedebut <= Convert.ToDateTime(datefin).Date;
+                               && m.datedebut.Date <= Convert.ToDateTime(datefin).Date;
                     MycurrentFilterDate = "Date  DU :" + Convert.ToDateTime(datedebut).ToShortDateString() + " AU :" + Convert.ToDateTime(datefin).ToShortDateString();
                 } else if (datedebut != null) {
                     criteriadate = m => m.datedebut >= Convert.ToDateTime(datedebut).Date;
                     MycurrentFilterDate = "Date  DU :" + Convert.ToDateTime(datedebut).ToShortDateString();
                 } else if (datefin != null) {
-                    criteriadate = m => m.datedebut <= Convert.ToDateTime(datefin).Date;
+                    criteriadate = m => m.datedebut.Date <= Convert.ToDateTime(datefin).Date;
                     MycurrentFilterDate = "Date  AU :" + Convert.ToDateTime(datefin).ToShortDateString();
                 }
 
