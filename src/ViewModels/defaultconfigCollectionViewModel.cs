@@ -102,8 +102,8 @@ namespace Galvalia.ViewModels
 
 
         /// <summary>
-        /// Unlike the taille screen, the title is not raised by hand here, and UpdateSelectedEntity
-        /// does not call this method.
+        /// Unlike the taille screen, the title is not raised by hand here. UpdateSelectedEntity also
+        /// calls this method, so New() with nothing selected still binds a blank setting.
         /// </summary>
         protected override void OnSelectedEntityChanged()
         {
@@ -133,7 +133,7 @@ namespace Galvalia.ViewModels
             try
             {
                 base.UpdateSelectedEntity();
-               
+                OnSelectedEntityChanged();
 
             }
             catch (Exception er)
