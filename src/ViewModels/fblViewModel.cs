@@ -1037,9 +1037,12 @@ namespace Galvalia.ViewModels {
 					if (mydbinit.isstockbybobine && Regex.IsMatch(code, @"^\d+$") && code.Length == 18)
 					{
 						//Bobine
-						global::Galvalia.Model.produitsview prod = LookUpproduits.Where(x => x.typeproduitid == 77).FirstOrDefault();
+						// The lookup leaves the roll product out in this mode, so it is read from the
+						// context and added to the lookup, which the product selection reads.
+						global::Galvalia.Model.produitsview prod = mycontext.produitsviews.AsNoTracking().Where(x => x.typeproduitid == 77).FirstOrDefault();
                         if (prod != null)
                         {
+						if (!LookUpproduits.Any(x => x.produitid == prod.produitid)) LookUpproduits.Add(prod);
 						Myproduitid = prod.produitid;
                         }
 						return;
