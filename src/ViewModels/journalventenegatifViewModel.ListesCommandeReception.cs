@@ -34,10 +34,12 @@ namespace Galvalia.ViewModels
                 // qte 8 and ht 10.
                 var list2 = dev.Select(x => new journalproduit() { produitid = x.Key, produit = x.Select(j => j.produit).FirstOrDefault(), ht = x.Select(j => j.ht).FirstOrDefault(), qte = x.Sum(j => j.qte), totalttc = x.Sum(j => j.totalttc), totalhtnet = x.Sum(j => j.totalhtnet), qtetrans = x.Sum(j => j.qtetrans), totalht = x.Sum(j => j.totalht), ttc = x.Select(j => j.ttc).FirstOrDefault(), tva = x.Select(j => j.tva).FirstOrDefault(), typeid = x.Select(j => j.typeid).FirstOrDefault(), fournisseurid = x.Select(j => j.fournisseurid).FirstOrDefault(), siteid = x.Select(j => j.siteid).FirstOrDefault(), sitelibelle = x.Select(j => j.sitelibelle).FirstOrDefault(), familleid = x.Select(j => j.familleid).FirstOrDefault(), sousfamilleid = x.Select(j => j.sousfamilleid).FirstOrDefault(), categoryid = x.Select(j => j.categoryid).FirstOrDefault(), docid = x.Select(j => j.docid).FirstOrDefault(), docnumero = x.Select(j => j.docnumero).FirstOrDefault(), date = x.Select(j => j.date).FirstOrDefault(), doclibelle = x.Select(j => j.doclibelle).FirstOrDefault(), doctype = x.Select(j => j.doctype).FirstOrDefault() }).ToList();
 
-                // Each query opens its own DatabaseContext, and ToList runs it at once. Every read
-                // of this property queries the database again.
-                var jointure2 = (from l1 in new DatabaseContext().detfdevis
-                                join l2 in new DatabaseContext().produit
+                // Each detail query and its product join share one DatabaseContext, since a query
+                // may not span two contexts; the header queries open their own. ToList runs each
+                // query at once, and every read of this property queries the database again.
+                var context = new DatabaseContext();
+                var jointure2 = (from l1 in context.detfdevis
+                                join l2 in context.produit
                                 on l1.produitid equals l2.produitid
                                 select new { l1, l2 }).GroupBy(a => a.l1.fdevisid).ToList();
                 // Headers are grouped by their own key, so each group holds a single header. The
@@ -73,8 +75,8 @@ namespace Galvalia.ViewModels
 
                 // Order details are joined to their product and grouped by order, the same way the
                 // quote details are grouped above.
-                var jointure46 = (from l1 in new DatabaseContext().detfc
-                                 join l2 in new DatabaseContext().produit
+                var jointure46 = (from l1 in context.detfc
+                                 join l2 in context.produit
                                  on l1.produitid equals l2.produitid
                                  select new { l1, l2 }).GroupBy(a => a.l1.fcommandeid).ToList();
                 var jointure45 = (from l3 in new DatabaseContext().fcommande
@@ -116,10 +118,10 @@ namespace Galvalia.ViewModels
                 var list22 = list32.Select(x => new journalproduit() { produitid = x.Key, produit = x.Select(j => j.produit).FirstOrDefault(), ht = x.Select(j => j.ht).FirstOrDefault(), qte = x.Sum(j => j.qte), totalttc = x.Sum(j => j.totalttc), totalhtnet = x.Sum(j => j.totalhtnet), qtetrans = x.Sum(j => j.qtetrans), totalht = x.Sum(j => j.totalht), ttc = x.Select(j => j.ttc).FirstOrDefault(), tva = x.Select(j => j.tva).FirstOrDefault(), typeid = x.Select(j => j.typeid).FirstOrDefault(), fournisseurid = x.Select(j => j.fournisseurid).FirstOrDefault(), siteid = x.Select(j => j.siteid).FirstOrDefault(), sitelibelle = x.Select(j => j.sitelibelle).FirstOrDefault(), familleid = x.Select(j => j.familleid).FirstOrDefault(), sousfamilleid = x.Select(j => j.sousfamilleid).FirstOrDefault(), categoryid = x.Select(j => j.categoryid).FirstOrDefault(), docid = x.Select(j => j.docid).FirstOrDefault(), docnumero = x.Select(j => j.docnumero).FirstOrDefault(), date = x.Select(j => j.date).FirstOrDefault(), doclibelle = x.Select(j => j.doclibelle).FirstOrDefault(), doctype = x.Select(j => j.doctype).FirstOrDefault() }).ToList();
 
 
-                // This is the same order query as jointure46, built again with fresh contexts; its
+                // This is the same order query as jointure46, built again; its
                 // rows are already in list22, so they are not added to the merged totals again.
-                var jointure412 = (from l1 in new DatabaseContext().detfc
-                                   join l2 in new DatabaseContext().produit
+                var jointure412 = (from l1 in context.detfc
+                                   join l2 in context.produit
                                    on l1.produitid equals l2.produitid
                                    select new { l1, l2 }).GroupBy(a => a.l1.fcommandeid).ToList();
                 var jointure413 = (from l3 in new DatabaseContext().fcommande
@@ -149,8 +151,8 @@ namespace Galvalia.ViewModels
                               }).ToList();
                 // Delivery note details are grouped by fblid. Each note contributes only its first
                 // line.
-                var jointure422 = (from l1 in new DatabaseContext().detfbl
-                                   join l2 in new DatabaseContext().produit
+                var jointure422 = (from l1 in context.detfbl
+                                   join l2 in context.produit
                                    on l1.produitid equals l2.produitid
                                    select new { l1, l2 }).GroupBy(a => a.l1.fblid).ToList();
                 var jointure411 = (from l3 in new DatabaseContext().fbl
@@ -208,8 +210,10 @@ namespace Galvalia.ViewModels
             // Like ListeCommande, this getter runs all its queries again on every read.
             get
             {
-                var jointure42 = (from l1 in new DatabaseContext().detfbl
-                                  join l2 in new DatabaseContext().produit
+                // The detail queries and their product joins share one context, as in ListeCommande.
+                var context = new DatabaseContext();
+                var jointure42 = (from l1 in context.detfbl
+                                  join l2 in context.produit
                                   on l1.produitid equals l2.produitid
                                   select new { l1, l2 }).GroupBy(a => a.l1.fblid).ToList();
                 var jointure41 = (from l3 in new DatabaseContext().fbl
@@ -240,8 +244,8 @@ namespace Galvalia.ViewModels
                              }).ToList();
                 // Invoice details are joined to products and grouped by ffactureid. One row per
                 // invoice comes from its first line.
-                var jointure40 = (from l1 in new DatabaseContext().detffacture
-                                 join l2 in new DatabaseContext().produit
+                var jointure40 = (from l1 in context.detffacture
+                                 join l2 in context.produit
                                  on l1.produitid equals l2.produitid
                                  select new { l1, l2 }).GroupBy(a => a.l1.ffactureid).ToList();
                 var jointure39 = (from l3 in new DatabaseContext().ffacture
