@@ -619,15 +619,17 @@ namespace Galvalia.ViewModels
                     }
                     else
                     {
-                        // The product is not copied onto an edited row: changing SelectedProduct
-                        // on an existing return leaves its produitid as it was.
+                        // The product is copied onto an edited row too. The loaded product is
+                        // dropped so that attaching it does not set the old product id back.
                         Selectedretourprod.qte = Myqte;
                         Selectedretourprod.lot = Mylot;
+                        Selectedretourprod.produitid = SelectedProduct.produitid;
+                        Selectedretourprod.produit = null;
                         Selectedretourprod.description = Mydescription;
                         Selectedretourprod.date = Mydate;
                         // Selectedretourprod came from a no-tracking query, so it must be attached
                         // and marked Modified before SaveChanges will issue an update. Every
-                        // column is written, not only the four set above.
+                        // column is written, not only the ones set above.
                         vcontext.retourprods.Attach(Selectedretourprod);
                         vcontext.Entry(Selectedretourprod).State = EntityState.Modified;
                         vcontext.SaveChanges();

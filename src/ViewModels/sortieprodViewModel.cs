@@ -628,9 +628,13 @@ namespace Galvalia.ViewModels
                     }
                     else
                     {
-                        // Only quantity, description and date are copied onto the existing record;
-                        // batch and product changes made in the form are not written when editing.
+                        // The form's values, batch and product included, are copied onto the
+                        // existing record. The loaded product is dropped so that attaching it does
+                        // not set the old product id back.
                         Selectedsortieprod.qte = Myqte;
+                        Selectedsortieprod.lot = Mylot;
+                        Selectedsortieprod.produitid = SelectedProduct.produitid;
+                        Selectedsortieprod.produit = null;
                         Selectedsortieprod.description = Mydescription;
                         Selectedsortieprod.date = Mydate;
                         // The record was read without tracking, so it is attached to a fresh
