@@ -227,7 +227,7 @@ namespace Galvalia.Views
                         }
                     }
                     // The produitid condition is added only when the first name word is numeric,
-                    // but it is matched against Myfilterbarcode, not against that word.
+                    // and it is matched against that word.
                     bool canConvertlong = long.TryParse(cond1, out codbarre);
                     // modefiltreprod == 1 means "begins with" matching. Any other value means
                     // "contains" matching.
@@ -238,7 +238,7 @@ namespace Galvalia.Views
                         if (string.IsNullOrEmpty(cond1))
                         {
                             expression = x => x.ismasque == false && (!string.IsNullOrEmpty(Myfilterbarcode) ? !string.IsNullOrEmpty(Myfilterbarcode) && x.barcode2.ToUpper().StartsWith(Myfilterbarcode.ToUpper()) : true)
-                                && (canConvertlong == true ? x.produitid.ToString().StartsWith(Myfilterbarcode) : true)
+                                && (canConvertlong == true ? x.produitid.ToString().StartsWith(cond1) : true)
                                 && (!string.IsNullOrEmpty(Myfiltercode) ? !string.IsNullOrEmpty(Myfiltercode) && x.produitcode.ToUpper().StartsWith(Myfiltercode.ToUpper()) : true)
                                 && (!string.IsNullOrEmpty(Myfilterreference) ? !string.IsNullOrEmpty(Myfilterreference) && x.reference.ToUpper().StartsWith(Myfilterreference.ToUpper()) : true);
 
@@ -246,7 +246,7 @@ namespace Galvalia.Views
                         else
 
                             expression = x => x.ismasque == false && (!string.IsNullOrEmpty(Myfilterbarcode) ? !string.IsNullOrEmpty(Myfilterbarcode) && x.barcode2.ToUpper().StartsWith(Myfilterbarcode.ToUpper()) : true)
-                           && (canConvertlong == true ? x.produitid.ToString().StartsWith(Myfilterbarcode) : true)
+                           && (canConvertlong == true ? x.produitid.ToString().StartsWith(cond1) : true)
                                && (!string.IsNullOrEmpty(Myfiltercode) ? !string.IsNullOrEmpty(Myfiltercode) && x.produitcode.ToUpper().StartsWith(Myfiltercode.ToUpper()) : true)
                                && (
                                            x.produitlibelle.ToUpper().StartsWith(cond1) &&
@@ -267,7 +267,7 @@ namespace Galvalia.Views
                         {
 
                             expression = x => x.ismasque == false && (!string.IsNullOrEmpty(Myfilterbarcode) ? !string.IsNullOrEmpty(Myfilterbarcode) && x.barcode2.ToUpper().Contains(Myfilterbarcode.ToUpper()) : true)
-                                && (canConvertlong == true ? x.produitid.ToString().Contains(Myfilterbarcode) : true)
+                                && (canConvertlong == true ? x.produitid.ToString().Contains(cond1) : true)
                                 && (!string.IsNullOrEmpty(Myfiltercode) ? !string.IsNullOrEmpty(Myfiltercode) && x.produitcode.ToUpper().Contains(Myfiltercode.ToUpper()) : true)
                                 && (!string.IsNullOrEmpty(Myfilterreference) ? !string.IsNullOrEmpty(Myfilterreference) && x.reference.ToUpper().Contains(Myfilterreference.ToUpper()) : true);
 
@@ -275,7 +275,7 @@ namespace Galvalia.Views
                         else
 
                             expression = x => x.ismasque == false && (!string.IsNullOrEmpty(Myfilterbarcode) ? !string.IsNullOrEmpty(Myfilterbarcode) && x.barcode2.ToUpper().Contains(Myfilterbarcode.ToUpper()) : true)
-                               && (canConvertlong == true ? x.produitid.ToString().Contains(Myfilterbarcode) : true)
+                               && (canConvertlong == true ? x.produitid.ToString().Contains(cond1) : true)
                                && (!string.IsNullOrEmpty(Myfiltercode) ? !string.IsNullOrEmpty(Myfiltercode) && x.produitcode.ToUpper().Contains(Myfiltercode.ToUpper()) : true)
                                && (
                                            x.produitlibelle.ToUpper().Contains(cond1) &&
