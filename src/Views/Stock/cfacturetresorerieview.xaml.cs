@@ -268,9 +268,9 @@ namespace Galvalia.Views.Stock
 
                 }
 
-                // The report is printed only when more than one row is selected; a single selected
-                // row prints nothing.
-                if (this.griddet.SelectedItems != null && this.griddet.SelectedItems.Count > 1)
+                // The report is printed for the selected rows, one or more; with no row selected
+                // nothing is printed.
+                if (this.griddet.SelectedItems != null && this.griddet.SelectedItems.Count > 0)
                 {
                     mycalcul.Printetattresorcfacture(new ObservableCollection<cfacture>(((this.griddet.SelectedItems as ObservableCollection<object>).Select(x =>
                         (x as cfacture)
