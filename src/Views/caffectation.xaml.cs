@@ -752,17 +752,19 @@ namespace Galvalia.Views
                     try
                     {
                         context.Database.BeginTransaction();
-                        if (txtmontant.Value != Myentity.montant)
+                        if (txtmontant.Value != Myentity.montantnet)
                         {
                             var r = context.creglements.Where(x => x.creglementid == Myentity.creglementid).FirstOrDefault();
                             if (r != null)
                             {
-                                r.montant = txtmontant.Value;
+                                r.montant = txtmontant.Value + r.montantrs;
+                                r.montantnet = txtmontant.Value;
                                 context.creglements.Attach(r);
                                 context.Entry(r).State = EntityState.Modified;
                                 context.SaveChanges();
                             }
-                            Myentity.montant = txtmontant.Value;
+                            Myentity.montant = txtmontant.Value + Myentity.montantrs;
+                            Myentity.montantnet = txtmontant.Value;
                         }
 
 
