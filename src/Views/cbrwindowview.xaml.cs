@@ -312,7 +312,7 @@ namespace Galvalia.Views
             {
                 if(!MyDataContext.Isedit) return "Document Vide";
                 if (MyDataContext.Entity.transfere) return "Document transferé";
-                if (MyDataContext.Entity.transfere) return "Modification impossible ,ligne bl facturé";
+                if (MyDataContext.Listedets.Any(x => x.qtetrans > 0)) return "Modification impossible ,ligne bl facturé";
                 if (!mydbinit.verifdroitbyname("updatedocvente")) { return "Modification non autorisé"; }
                 // Users flagged notupdatedocregle cannot edit once a payment (acompte > 0) is
                 // assigned to a document with quantities.
