@@ -199,9 +199,9 @@ namespace Galvalia.Views
                 var currentitem = griddet1.CurrentItem as detfretenue;
                 using (departmentContext context = new())
                 {
-                    // Assignments are matched by record and invoice id, so only the first line for
-                    // that invoice is removed if there are duplicates.
-                    var myentext = context.detfretenues.Where(x => x.fretenueid == Myrsentity.fretenueid && x.ffactureid == currentitem.ffactureid).FirstOrDefault();
+                    // Assignments are matched by record and invoice or credit-note id, so only the
+                    // first line for that document is removed if there are duplicates.
+                    var myentext = context.detfretenues.Where(x => x.fretenueid == Myrsentity.fretenueid && x.ffactureid == currentitem.ffactureid && x.favoirid == currentitem.favoirid).FirstOrDefault();
                     if (myentext != null)
                     {
                         context.detfretenues.Remove(myentext);
@@ -246,13 +246,14 @@ namespace Galvalia.Views
                 if (ST1 > ST2) ST1 = ST2;
                 using (departmentContext context = new())
                 {
-                    // The id is read from the chosen row regardless of its "F" or "AV" tag and is
-                    // always stored as an invoice id.
+                    // The id is read from the chosen row and stored as an invoice id for an "F"
+                    // row or as a credit-note id for an "AV" row.
                     context.detfretenues.Add(new detfretenue
                     {
                         fournisseurid = Myfournisseurid,
                         fretenueid = Myrsentity.fretenueid,
-                        ffactureid = currentitem.id,
+                        ffactureid = currentitem.typelib == "AV" ? null : currentitem.id,
+                        favoirid = currentitem.typelib == "AV" ? currentitem.id : null,
                         montant = ST1,
                         tauxrs = txttaux.Value,
                         montantbrut = ST1 / (txttaux.Value / 100),
